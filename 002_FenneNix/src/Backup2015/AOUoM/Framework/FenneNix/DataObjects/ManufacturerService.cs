@@ -1,0 +1,12 @@
+namespace FenneNix
+{
+    using AE.Net.Mail;
+
+    public class ManufacturerService : DataServiceAttributes<Manufacturer>
+    {
+        public ManufacturerService(SessionInfo session)
+            : base(session, "Manufacturers", "ManufacturerID", RecordTypeEnum.Manufacturer, true)
+        {
+        }
+    }
+}

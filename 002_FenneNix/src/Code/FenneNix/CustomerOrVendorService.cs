@@ -1,0 +1,7 @@
+namespace FenneNix
+{
+    public class CustomerOrVendorService : DataServiceAttributes<CustomerOrVendor>
+    {
+        public CustomerOrVendorService(SessionInfo session) : base(session, "qryNames", "Id", RecordTypeEnum.CustomerOrVendor, true) { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace FenneNix.Master
+{
+	public enum ContractItemBillTypeEnum
+	{
+		PerUser = 1,
+		PerTenant = 2
+	}
+}

@@ -1,0 +1,7 @@
+namespace FenneNix.Master
+{
+	public enum ContractItemEnum
+	{
+		Users = 1
+	}
+}

@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+    public class Invitee
+    {
+        public int id { get; set; }
+        public string title { get; set; }
+    }
+}

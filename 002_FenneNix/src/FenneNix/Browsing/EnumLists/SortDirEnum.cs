@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum SortDirEnum
+	{
+		Asc = 1,
+		Desc = 2
+	}
+}

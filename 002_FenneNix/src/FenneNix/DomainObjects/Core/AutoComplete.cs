@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+    public class AutoComplete
+    {
+        public string value { get; set; }
+        public string label { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace FenneNix.EcommerceIntegration
+{
+    public class Module
+    {
+        public Module()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FenneNix
+{
+	public enum RepairOrderStatusEnum
+	{
+		New = 1,
+		Waiting = 2,
+		InProcess = 3,
+		Closed = 4
+	}
+}

@@ -1,0 +1,9 @@
+namespace FenneNix
+{
+	public enum ReportRenderTypeEnum
+	{
+		Tabular = 1,
+		Summary = 2,
+		Pivot = 3
+	}
+}

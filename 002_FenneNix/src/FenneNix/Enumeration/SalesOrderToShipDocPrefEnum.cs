@@ -1,0 +1,9 @@
+namespace FenneNix
+{
+	public enum SalesOrderToShipDocPrefEnum
+	{
+		AddToSameCustomerLocation = 0,
+		AllwaysNew = 1,
+		AddToSameOrder = 2
+	}
+}

@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum StyleTypeEnum
+	{
+		SingleItem = 1,
+		MultipleItem = 2
+	}
+}

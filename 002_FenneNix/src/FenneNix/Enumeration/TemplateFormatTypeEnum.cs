@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum TemplateFormatTypeEmun
+	{
+		Text = 0,
+		Html = 1
+	}
+}

@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum TemplateTypeEnum
+	{
+		Email = 0,
+		Form = 1
+	}
+}

@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum TermTypeEnum
+	{
+		Standard = 1,
+		DateDriven = 2
+	}
+}

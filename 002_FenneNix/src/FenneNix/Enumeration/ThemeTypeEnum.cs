@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum ThemeTypeEnum
+	{
+		NoStyle = 1,
+		Modern = 2
+	}
+}

@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+	public enum ValidationMessageSeverityEnum
+	{
+		Critical = 1,
+		Warning = 2
+	}
+}

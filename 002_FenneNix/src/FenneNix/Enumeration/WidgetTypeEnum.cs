@@ -1,0 +1,11 @@
+namespace FenneNix
+{
+	public enum WidgetTypeEnum
+	{
+		Note,
+		Chart,
+		ItemStats,
+		OrderVsFilled,
+        ItemPrices
+	}
+}

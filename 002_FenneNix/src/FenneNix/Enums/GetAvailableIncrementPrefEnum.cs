@@ -1,0 +1,10 @@
+namespace FenneNix
+{
+    public enum GetAvailableIncrementPrefEnum
+    {
+        All = 0,
+        One = 1,
+        OrderedOrOne = 2,
+        OrderedOrAll = 3
+    }
+}

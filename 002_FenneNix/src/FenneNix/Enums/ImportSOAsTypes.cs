@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+    public enum ImportSOAsTypes
+    {
+        SalesOrder=0,
+        Quote =1
+    }
+}

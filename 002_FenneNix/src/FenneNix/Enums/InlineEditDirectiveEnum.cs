@@ -1,0 +1,9 @@
+namespace FenneNix
+{
+    public enum InlineEditDirectiveEnum
+    {
+        none = 0,
+        exclude,
+        overrideattributes
+    }
+}

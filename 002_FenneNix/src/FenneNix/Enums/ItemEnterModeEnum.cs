@@ -1,0 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace FenneNix
+{
+    public enum ItemEnterModeEnum
+    {
+        Search = 0,
+        Scan
+    } 
+}

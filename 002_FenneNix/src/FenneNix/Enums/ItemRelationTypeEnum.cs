@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace FenneNix
+{
+        public enum ItemRelationTypeEnum
+    {
+        Replacement = 1, 
+        [Display(ResourceType = typeof(FenneNix.Resources.EnumNames))]
+        UpSell,
+    }
+}

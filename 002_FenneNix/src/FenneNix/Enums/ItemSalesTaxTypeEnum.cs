@@ -1,0 +1,10 @@
+using System;
+
+namespace FenneNix
+{
+    public enum ItemSalesTaxTypeEnum
+    {
+        Single = 85,
+        Group = 80
+    }
+}

@@ -1,0 +1,9 @@
+namespace FenneNix
+{
+    public enum LeadTimeOptionEnum
+    {
+        Item = 0,
+        Recent = 1,
+        Average = 2
+    }
+}

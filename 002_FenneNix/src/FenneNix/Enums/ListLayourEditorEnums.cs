@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+    public enum ListLayourEditorEnums
+    {
+        None = 0,
+        DocFillLotOrSerialOrFillBin
+    }
+}

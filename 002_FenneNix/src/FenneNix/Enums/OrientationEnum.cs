@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace FenneNix
+{
+    public enum OrientationEnum //MUST be on one line per field (enumreader) and keep field values set
+    {
+        Vertical = 0,
+        Horizontal,
+        None
+    }
+}

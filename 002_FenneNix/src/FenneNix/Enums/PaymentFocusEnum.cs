@@ -1,0 +1,8 @@
+namespace FenneNix
+{
+    public enum PaymentFocusEnum
+    {
+        OrderLinks = 0,
+        SalesDocs
+    }
+}

@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace FenneNix
+{
+    public enum PivotColumnEnum
+    {
+        Row = 1,
+        Pivot,
+        Data
+    }
+}

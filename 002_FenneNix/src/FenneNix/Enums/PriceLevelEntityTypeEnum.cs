@@ -1,0 +1,9 @@
+namespace FenneNix
+{
+    public enum PriceLevelEntityTypeEnum
+    {
+        Customer,
+        Item,
+        Vendor
+    }
+}

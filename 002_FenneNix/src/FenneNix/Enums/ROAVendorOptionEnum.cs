@@ -1,0 +1,11 @@
+using System;
+
+namespace FenneNix
+{
+    public enum ROAVendorOptionEnum
+    {
+        All = 0,
+        Selected = 1,
+        Type = 2
+    }
+}

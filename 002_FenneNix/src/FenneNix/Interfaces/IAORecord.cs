@@ -1,0 +1,7 @@
+namespace FenneNix
+{
+    public interface IAORecord
+    {
+        int Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenneNix
+{
+	public interface IAORecordBig
+	{
+		long Id { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace FenneNix
+{
+    public interface IPostingDoc
+    {
+        DateTime? PostingDate { get; set; }
+        DateTime? ClosedDate { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenneNix
+{
+	public struct TransferEdit
+	{
+		public int FillBinCount;
+	}
+}

@@ -1,0 +1,14 @@
+using AttributeExpert;
+using AttributeExpert.AttributeValue.Entities;
+using AttributeExpert.Types;
+
+namespace FenneNix
+{
+    public class ClassService : DataServiceAttributes<Class>
+    {
+        public ClassService(SessionInfo session) :
+           base(session, "Class", "NCClassID", RecordTypeEnum.Class, true)
+        {
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using FenneNix.Procurement;
+using FenneNix.Resources;
+using NCLib.CustomField;
+using System.ComponentModel.DataAnnotations;
+//CQ28626
+
+namespace FenneNix
+{
+    public class QuoteRFQ : PurchaseOrderBase
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public QuoteRFQ(SessionInfo session)
+            : base(session)
+        {
+            InitializeInstance();
+        }
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public QuoteRFQ() : base()
+        {
+            InitializeInstance();
+        }
+
+        private void InitializeInstance()
+        {
+            TranType = RecordTypeEnum.QuoteRFQ;
+            IsApproved = true;
+            LineItems = new System.Collections.Generic.List<LineItem>();
+            VendorRef = new EntityRef();
+            BillAddressRef = new EntityRef();
+            RecordInfo = new RecordInfoDetail();
+            Revision = 1;
+        }
+
+        /// <summary>
+        /// StatusRef property
+        /// </summary>
+        [Display(ResourceType = (typeof(PropertyNames)))]
+        [Required(AllowEmptyStrings = false, ErrorMessageResourceType = (typeof(ValidationErrors)), ErrorMessageResourceName = "Required")]
+        [NCJoinField(TableName = "tblRMAStatus", ForeignKey = "DocStatusId", PrimaryKey = "ID",
+                PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.DocStatus)]
+        public override EntityRef StatusRef { get => base.StatusRef; set => base.StatusRef = value; }
+
+        internal void LoadItems()
+        {
+            var service = new QuoteRFQItemService(AppSession);
+            LineItems.AddRange(service.List(this.ExchangeRate, DocNo));
+        }
+    }
+}

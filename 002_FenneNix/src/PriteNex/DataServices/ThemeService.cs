@@ -1,0 +1,15 @@
+namespace FenneNix
+{
+    public class ThemeService: DataServiceAttributes<Theme>
+    {
+        public ThemeService(SessionInfo session)
+            : base(session, "CssTheme", "Id", RecordTypeEnum.Theme, true) { }
+
+        public Theme GetThemeByThemeType(ThemeTypeEnum type)
+        {
+            Theme t = Load((int)type);
+
+            return t;
+        }
+    }
+}

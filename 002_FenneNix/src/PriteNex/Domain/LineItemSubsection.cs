@@ -1,0 +1,10 @@
+namespace FenneNix
+{
+    public class LineItemSubsection : FormSubSection
+    {
+        public RecordTypeEnum LineItemType { get; set; }
+        public LineItemSubsection()
+        {
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using FenneNix.Resources;
+
+namespace FenneNix
+{
+    public class ItemTransaction : IAORecordBig
+    {
+        public long Id { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        public int DocNo { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        public RecordTypeEnum TranType { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [UIHint("Date")]
+        public DateTime Date { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [UIHint("Date")]
+        public DateTime? PromiseDate { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCJoinField(TableName = "ItemInventory", ForeignKey = "ItemID", PrimaryKey = "NCItemInventoryID", PrimaryName = "FullName", Type = JoinTypeEnum.Inner, RecordType = RecordTypeEnum.Item)]
+        public EntityRef ItemRef { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(ValidationErrors))]
+        [NCJoinField(TableName = "tblLocations", ForeignKey = "LocID", PrimaryKey = "LocID", PrimaryName = "LocLocation", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.Location)]
+        public EntityRef LocationRef { get; set; }
+
+        [UIHint("Amount")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public decimal ValueAmount { get; set; }
+
+        [UIHint("Quantity")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public decimal Quantity { get; set; }
+
+        [NCColumn(Name = "RelatedToTypeId", SetEnumToNullIfZero = false, ConditionalName = "TranTypeID")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public RecordTypeEnum RelatedToEntityType { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCParedJoinField(TableName = "qryNames", ForeignKey = "RelatedToId", PrimaryKey = "NameID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.CustomerOrVendor, SourceForeignKey = "RelatedToTypeId", SourcePrimaryKey = "TranTypeID")]
+        [NCRequiredConditional("RelatedToEntityRef")]
+        public EntityRef RelatedToEntityRef { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCJoinField(TableName = "SalesRep", ForeignKey = "SalesRepId", PrimaryKey = "NCSalesRepID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.SalesRep)]
+        public EntityRef SalesRepRef { get; set; }
+
+        [UIHint("Quantity")]
+        public decimal Committed { get; set; }
+
+        [UIHint("Quantity")]
+        public decimal Allocated { get; set; }
+
+        [UIHint("Quantity")]
+        public decimal InTransit { get; set; }
+
+        [UIHint("Quantity")]
+        [NCColumn("RMA")]
+        public decimal PendingReturn { get; set; }
+
+        [UIHint("Quantity")]
+        public decimal InProduction { get; set; }
+
+        [UIHint("Date")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCReadOnly]
+        public DateTime? PostingDate { get; set; }
+
+        [NCReadOnly]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public bool IsPosted { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCJoinField(TableName = "tblRMAStatus", ForeignKey = "DocStatusId", PrimaryKey = "ID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.DocStatus)]
+        public EntityRef StatusRef { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Web;
+using System.Web.Mvc;
+using FenneNix;
+namespace ELVODEX.Controllers
+{
+    public class inventoryController : Controller
+    {
+        // GET: /Inventory/
+
+        public ActionResult Index()
+        {
+            return RedirectToAction("SerialItems", "lists");
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ELVODEX
+{
+    public class RecurrenceModel : AppPageModel
+    {
+        public FenneNix.ScheduleRecurrence RecurrenceSettings { get; set; }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Web;
+using System.Web.UI;
+using AO.DTO;
+using AO.SMS;
+using AO.Web;
+using Newtonsoft.Json;
+using NLog;
+using AO.CTMS;
+using AO.DBConnections;
+using AO.BusinessLogic;
+using AO.QA;
+
+namespace ELVODEX
+{
+    public partial class TemplateProcessorModel : AppPageModel
+    {
+        private string GetValueForLineItem(dynamic obj, TemplateProcessorModel model, dynamic line_item)
+        {
+            if (line_item != null)
+            {
+                return TemplateHelper.LINEITEM(model, line_item, obj.PropertyName).ToString().ToUpper();
+            }
+            return string.Empty;
+        }
+
+        private string GetValueForLineItemLabel(dynamic obj, TemplateProcessorModel model, dynamic line_details)
+        {
+            if (line_details != null)
+            {
+                return TemplateHelper.LINEITEM(model, line_details, obj.PropertyName).ToString().ToUpper();
+            }
+            return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Web;
+
+namespace ELVODEX
+{
+    public class SystemHealthModel: AppPageModel
+    {
+        public SystemHealthModel()
+        {
+            PageTitle = "System Health";
+        }
+    }
+}

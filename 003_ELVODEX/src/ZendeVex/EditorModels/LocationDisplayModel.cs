@@ -1,0 +1,33 @@
+using FenneNix;
+using ELVODEX;
+using System;
+using System.Web;
+using System.Web.Mvc;
+
+namespace ELVODEX
+{
+    public class LocationDisplayModel : NCDisplayModel<Location>
+    {
+        public LocationDisplayModel() : base(RecordTypeEnum.Location)
+        {
+            MenuId = 65;
+
+            Messages.Add(new Notification() { Title = "RequiresRecalcAvail", Message = Resources.UIMsgs.RequiresRecalcAvail });
+        }
+
+        public void LoadDisplayContainers()
+        {
+            var layoutService = new LayoutEditorModel();
+            DisplayContainers = layoutService.GetDisplayContainer(Type, LayoutTypeEnum.Display, PropertyUnits, Data, false, false, false);
+        }
+
+        public void LoadAll(int id)
+        {
+            LoadData(id);
+            SessionHelper.CheckLocationFilter(AppSession, id);
+            PrepareModel();
+            LoadDisplayContainers();
+            SessionHelper.SaveRecordHistory(AppSession, Type, id, Data.Name);
+        }
+    }
+}

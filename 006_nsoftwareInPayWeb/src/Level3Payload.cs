@@ -1,0 +1,503 @@
+using System;
+namespace PaymentGateway
+{
+    internal sealed class Level3Payload : ITimeoutSettings
+    {
+        #region Constructor And Destructor
+
+        private ILevel3Component component;
+
+        private CsvBuilder commodityCodes = new CsvBuilder();
+        private CsvBuilder descriptions = new CsvBuilder();
+        private CsvBuilder discountAmounts = new CsvBuilder();
+        private CsvBuilder discountRates = new CsvBuilder();
+        private CsvBuilder itemNames = new CsvBuilder();
+        private CsvBuilder productCodes = new CsvBuilder();
+        private CsvBuilder taxAmounts = new CsvBuilder();
+        private CsvBuilder taxRates = new CsvBuilder();
+        private CsvBuilder taxTypes = new CsvBuilder();
+        private CsvBuilder totals = new CsvBuilder();
+        private CsvBuilder unitCosts = new CsvBuilder();
+        private CsvBuilder units = new CsvBuilder();
+        private CsvBuilder specialFieldNames = new CsvBuilder();
+        private CsvBuilder specialFieldValues = new CsvBuilder();
+        private int[] quantities = new int[30];
+        private bool[] taxable = new bool[30];
+        private BundleList items = new BundleList();
+        protected internal BundleList lineItems = new BundleList();
+        internal FieldFormatter validator = new FieldFormatter();
+
+        public Level3Payload(object component, object owner) : base(owner)
+        {
+            if (component is ILevel3Component)
+            {
+                this.component = (ILevel3Component) component;
+            }
+        }
+
+        #endregion
+
+        #region Events
+
+        #region Declarations
+
+        public override void FireError(int code, string description)
+        {
+            if (this.component != null) this.component.FireError(code, description);
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Properties
+
+        #region Declarations
+
+        public int ItemCount()
+        {
+            return this.totals.db();
+        }
+
+        public string GetCommodityCode(int index)
+        {
+            return commodityCodes.dy(index);
+        }
+
+        public string GetDescription(int index)
+        {
+            return this.descriptions.dy(index);
+        }
+
+        public string GetDiscountAmount(int index)
+        {
+            return this.discountAmounts.dy(index);
+        }
+
+        public string GetDiscountRate(int index)
+        {
+            return this.discountRates.dy(index);
+        }
+
+        public string GetItemName(int index)
+        {
+            return this.itemNames.dy(index);
+        }
+
+        public string GetProductCode(int index)
+        {
+            return this.productCodes.dy(index);
+        }
+
+        public int GetQuantity(int index)
+        {
+            return quantities[index];
+        }
+
+        public bool IsTaxable(int index)
+        {
+            return taxable[index];
+        }
+
+        public string GetTaxAmount(int index)
+        {
+            return this.taxAmounts.dy(index);
+        }
+
+        public string GetTaxRate(int index)
+        {
+            return this.taxRates.dy(index);
+        }
+
+        public string GetTaxType(int index)
+        {
+            return this.taxTypes.dy(index);
+        }
+
+        public string GetTotal(int index)
+        {
+            return this.totals.dy(index);
+        }
+
+        public string GetUnits(int index)
+        {
+            return this.units.dy(index);
+        }
+
+        public string GetUnitCost(int index)
+        {
+            return this.unitCosts.dy(index);
+        }
+
+        public int SpecialFieldCount()
+        {
+            return this.specialFieldNames.db();
+        }
+
+        public string GetSpecialFieldName(int index)
+        {
+            return this.specialFieldNames.dy(index);
+        }
+
+        public string GetSpecialFieldValue(int index)
+        {
+            return this.specialFieldValues.dy(index);
+        }
+
+        public BundleList GetItems()
+        {
+            return items;
+        }
+
+        public BundleList GetLineItems()
+        {
+            return lineItems;
+        }
+
+        public int SetItemCount(int count)
+        {
+            if (count > 30) throw new EngineException(503, "Value exceeds maximum number of allowed line items (30).");
+            int start = count <= this.ItemCount() ? count : this.ItemCount();
+            for (int i = start; i < 30; i++)
+            {
+                quantities[i] = 0;
+                taxable[i] = false;
+            }
+
+            commodityCodes.dI(count);
+            this.descriptions.dI(count);
+            this.discountAmounts.dI(count);
+            this.discountRates.dI(count);
+            this.itemNames.dI(count);
+            this.productCodes.dI(count);
+            this.taxAmounts.dI(count);
+            this.taxRates.dI(count);
+            this.taxTypes.dI(count);
+            this.totals.dI(count);
+            this.units.dI(count);
+            this.unitCosts.dI(count);
+            return 0;
+        }
+
+        public int SetCommodityCode(int index, string value)
+        {
+            return validator.SetProperty(commodityCodes, index, value, 1000);
+        }
+
+        public int SetDescription(int index, string value)
+        {
+            return validator.SetProperty(this.descriptions, index, value, 1000);
+        }
+
+        public int SetDiscountAmount(int index, string value)
+        {
+            return validator.SetProperty(this.discountAmounts, index, value, 1000);
+        }
+
+        public int SetDiscountRate(int index, string value)
+        {
+            return validator.SetProperty(this.discountRates, index, value, 1000);
+        }
+
+        public int SetItemName(int index, string value)
+        {
+            return validator.SetProperty(this.itemNames, index, value, 1000);
+        }
+
+        public int SetProductCode(int index, string value)
+        {
+            return validator.SetProperty(this.productCodes, index, value, 1000);
+        }
+
+        public int SetQuantity(int index, int quantity)
+        {
+            if (quantity < 0 || quantity > 99999)
+                throw new EngineException(503, "Invalid ItemQuantity. Must be between 0 and 99,999.");
+            quantities[index] = quantity;
+            return 0;
+        }
+
+        public int SetTaxable(int index, bool taxable)
+        {
+            this.taxable[index] = taxable;
+            return 0;
+        }
+
+        public int SetTaxAmount(int index, string value)
+        {
+            return validator.SetProperty(this.taxAmounts, index, value, 1000);
+        }
+
+        public int SetTaxRate(int index, string value)
+        {
+            return validator.SetProperty(this.taxRates, index, value, 1000);
+        }
+
+        public int SetTaxType(int index, string value)
+        {
+            return validator.SetProperty(this.taxTypes, index, value, 1000);
+        }
+
+        public int SetTotal(int index, string value)
+        {
+            return validator.SetProperty(this.totals, index, value, 1000);
+        }
+
+        public int SetUnits(int index, string value)
+        {
+            return validator.SetProperty(this.units, index, value, 1000);
+        }
+
+        public int SetUnitCost(int index, string value)
+        {
+            return validator.SetProperty(this.unitCosts, index, value, 1000);
+        }
+
+        public int Reset()
+        {
+            this.SetItemCount(0);
+            this.specialFieldNames.@do();
+            this.specialFieldValues.@do();
+            items.Clear();
+            lineItems.Clear();
+            return 0;
+        }
+
+        public int SetLineItem(string name, string value)
+        {
+            if (lineItems == null) lineItems = new BundleList();
+            TextBuilder key = new TextBuilder();
+            key.p(name);
+            int colon = key.lG(":");
+            if (colon >= 0)
+            {
+                key.n(0, colon);
+                int itemIndex = key.e();
+                if (itemIndex < 0 || itemIndex >= lineItems.C())
+                {
+                    throw new EngineException(593, "Invalid LineItem Index specified.");
+                }
+            }
+
+            int existing = lineItems.IndexOf(new NamedValue(name, ""));
+            if (existing >= 0)
+                lineItems.n(new NamedValue(name, value), existing);
+            else
+                lineItems.j(new NamedValue(name, value));
+            return 0;
+        }
+
+        public string BuildXml()
+        {
+            TextBuilder output = new TextBuilder();
+            this.WriteXml(output);
+            return output.q();
+        }
+
+        public int WriteXml(TextBuilder output)
+        {
+            validator.SetAppendNewLine(false);
+            this.LoadFieldsFromItems();
+            this.LoadSpecialFields(lineItems);
+            output.e("<Level3Aggregate>");
+            for (int i = 0; i < this.ItemCount(); i++)
+            {
+                output.e("<LineItem>");
+                validator.AppendElement(output, "CommodityCode", this.GetCommodityCode(i));
+                validator.AppendElement(output, "Description", this.GetDescription(i));
+                validator.AppendElement(output, "DiscountAmount", this.GetDiscountAmount(i));
+                validator.AppendElement(output, "DiscountRate", this.GetDiscountRate(i));
+                validator.AppendElement(output, "Name", this.GetItemName(i));
+                validator.AppendElement(output, "ProductCode", this.GetProductCode(i));
+                validator.AppendIntElement(output, "Quantity", this.GetQuantity(i));
+                validator.AppendElement(output, "Taxable", this.IsTaxable(i) ? "True" : "False");
+                validator.AppendElement(output, "TaxAmount", this.GetTaxAmount(i));
+                validator.AppendElement(output, "TaxRate", this.GetTaxRate(i));
+                validator.AppendElement(output, "TaxType", this.GetTaxType(i));
+                validator.AppendElement(output, "Total", this.GetTotal(i));
+                validator.AppendElement(output, "UnitCost", this.GetUnitCost(i));
+                validator.AppendElement(output, "Units", this.GetUnits(i));
+                output.e("</LineItem>");
+            }
+
+            if (this.specialFieldNames.db() > 0)
+            {
+                TextBuilder tag = new TextBuilder();
+                output.e("<SpecialFields>");
+                for (int i = 0; i < this.specialFieldNames.db(); i++)
+                {
+                    tag.p("_");
+                    tag.e(this.specialFieldNames.dy(i));
+                    validator.AppendElement(output, tag.q(), this.specialFieldValues.dy(i));
+                }
+
+                output.e("</SpecialFields>");
+            }
+
+            output.e("</Level3Aggregate>");
+            return 0;
+        }
+
+        public int ParseXml(string xml)
+        {
+            if (this.dt(xml) == 0) return 0;
+            XmlDocument reader = new XmlDocument(this, new object());
+            this.SetItemCount(0);
+            items.Clear();
+            reader.dC(true);
+            reader.dy(true);
+            reader.dp(xml);
+            PropertyReader properties = new PropertyReader();
+            TextBuilder path = new TextBuilder();
+            this.specialFieldNames.@do();
+            this.specialFieldValues.@do();
+            reader.dZ("/Level3Aggregate/");
+            int count = reader.dX();
+            if (reader.dj("/Level3Aggregate/SpecialFields/")) count--;
+            this.SetItemCount(count);
+            for (int i = 0; i < count; i++)
+            {
+                this.SetCommodityCode(i, this.ReadItemField(reader, properties, path, i, "CommodityCode"));
+                this.SetDescription(i, this.ReadItemField(reader, properties, path, i, "Description"));
+                this.SetDiscountAmount(i, this.ReadItemField(reader, properties, path, i, "DiscountAmount"));
+                this.SetDiscountRate(i, this.ReadItemField(reader, properties, path, i, "DiscountRate"));
+                this.SetItemName(i, this.ReadItemField(reader, properties, path, i, "Name"));
+                this.SetProductCode(i, this.ReadItemField(reader, properties, path, i, "ProductCode"));
+                this.SetQuantity(i, this.de(this.ReadItemField(reader, properties, path, i, "Quantity")));
+                this.SetTaxable(i, this.e(this.ReadItemField(reader, properties, path, i, "Taxable"), "True") == 0);
+                this.SetTaxAmount(i, this.ReadItemField(reader, properties, path, i, "TaxAmount"));
+                this.SetTaxRate(i, this.ReadItemField(reader, properties, path, i, "TaxRate"));
+                this.SetTaxType(i, this.ReadItemField(reader, properties, path, i, "TaxType"));
+                this.SetTotal(i, this.ReadItemField(reader, properties, path, i, "Total"));
+                this.SetUnitCost(i, this.ReadItemField(reader, properties, path, i, "UnitCost"));
+                this.SetUnits(i, this.ReadItemField(reader, properties, path, i, "Units"));
+            }
+
+            this.StoreItemsFromFields();
+            if (reader.dj("/Level3Aggregate/SpecialFields"))
+            {
+                TextBuilder name = new TextBuilder();
+                reader.dZ("/Level3Aggregate/SpecialFields/");
+                int fieldCount = reader.dX();
+                for (int i = 1; i <= fieldCount; i++)
+                {
+                    path.p("/Level3Aggregate/SpecialFields/[");
+                    path.y(i);
+                    path.e("]");
+                    reader.dZ(path.q());
+                    name.p(reader.@do());
+                    if (name.lh("_")) name.lv(1);
+                    this.specialFieldNames.dp(name.q());
+                    this.specialFieldValues.dp(reader.dC());
+                }
+            }
+
+            return 0;
+        }
+
+        private string ReadItemField(XmlDocument reader, PropertyReader properties, TextBuilder path, int index, string field)
+        {
+            path.p("/Level3Aggregate/LineItem[");
+            path.y(index + 1);
+            path.e("]/");
+            path.e(field);
+            return properties.ReadStringProperty(reader, path.q());
+        }
+
+        public int CollectSpecialFields(int index, CsvBuilder names, CsvBuilder values)
+        {
+            names.@do();
+            values.@do();
+            for (int i = 0; i < this.specialFieldNames.db(); i++)
+            {
+                TextBuilder field = new TextBuilder();
+                field.p(this.specialFieldNames.dy(i));
+                if (index < 0)
+                {
+                    if (field.lG(":") < 0)
+                    {
+                        names.dp(this.specialFieldNames.dy(i));
+                        values.dp(this.specialFieldValues.dy(i));
+                    }
+                }
+                else if (field.lG(":") > 0)
+                {
+                    field.n(0, field.lG(":"));
+                    if (this.de(field.q()) == index)
+                    {
+                        field.p(this.specialFieldNames.dy(i));
+                        field.lK(field.lG(":") + 1);
+                        names.dp(field.q());
+                        values.dp(this.specialFieldValues.dy(i));
+                    }
+                }
+            }
+
+            return 0;
+        }
+
+        private void LoadFieldsFromItems()
+        {
+            this.SetItemCount(0);
+            this.SetItemCount(items.C());
+            for (int i = 0; i < items.C(); i++)
+            {
+                CustomerRecord item = (CustomerRecord) items.lK(i);
+                this.SetCommodityCode(i, item.hC());
+                this.SetDescription(i, item.hu());
+                this.SetDiscountAmount(i, item.hv());
+                this.SetDiscountRate(i, item.hf());
+                this.SetItemName(i, item.ht());
+                this.SetProductCode(i, item.he());
+                this.SetQuantity(i, item.GetCount());
+                this.SetTaxable(i, item.GetFlag());
+                this.SetTaxAmount(i, item.hR());
+                this.SetTaxRate(i, item.hp());
+                this.SetTaxType(i, item.hj());
+                this.SetTotal(i, item.hI());
+                this.SetUnitCost(i, item.hZ());
+                this.SetUnits(i, item.GK());
+            }
+        }
+
+        private void StoreItemsFromFields()
+        {
+            items.Clear();
+            for (int i = 0; i < this.ItemCount(); i++)
+            {
+                CustomerRecord item = new CustomerRecord();
+                item.he(this.GetCommodityCode(i));
+                item.hW(this.GetDescription(i));
+                item.hy(this.GetDiscountAmount(i));
+                item.hR(this.GetDiscountRate(i));
+                item.hp(this.GetItemName(i));
+                item.hj(this.GetProductCode(i));
+                item.SetCount(this.GetQuantity(i));
+                item.SetFlag(this.IsTaxable(i));
+                item.GK(this.GetTaxAmount(i));
+                item.Gl(this.GetTaxRate(i));
+                item.GM(this.GetTaxType(i));
+                item.Gd(this.GetTotal(i));
+                item.Gh(this.GetUnitCost(i));
+                item.GG(this.GetUnits(i));
+                items.Add(item);
+            }
+        }
+
+        private void LoadSpecialFields(BundleList fields)
+        {
+            this.specialFieldNames.@do();
+            this.specialFieldValues.@do();
+            for (int i = 0; i < fields.C(); i++)
+            {
+                NamedValue field = (NamedValue) fields.Z(i);
+                this.specialFieldNames.dp(field.GetName());
+                this.specialFieldValues.dp(field.GetValue());
+            }
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

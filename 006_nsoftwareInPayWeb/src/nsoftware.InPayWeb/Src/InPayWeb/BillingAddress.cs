@@ -1,0 +1,101 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class BillingAddress : LicenseChecker, System.ICloneable {
+		private int first;
+		private int second;
+		public object Clone() {
+			return this.MemberwiseClone();
+		}
+
+		private TextBuilder street = new TextBuilder();
+		private TextBuilder street2 = new TextBuilder();
+		private TextBuilder city = new TextBuilder();
+		private TextBuilder state = new TextBuilder();
+		private TextBuilder zip = new TextBuilder();
+		private TextBuilder country = new TextBuilder();
+		internal FieldFormatter xmlWriter = new FieldFormatter();
+		public BillingAddress() : base(new object()) {
+			this.Reset();
+		}
+
+		public int SetStreet(string value) {
+			return this.street.p(value);
+		}
+
+		public int SetStreet2(string value) {
+			return this.street2.p(value);
+		}
+
+		public int SetCity(string value) {
+			return this.city.p(value);
+		}
+
+		public int SetState(string value) {
+			return this.state.p(value);
+		}
+
+		public int SetZip(string value) {
+			return this.zip.p(value);
+		}
+
+		public int SetCountry(string value) {
+			return this.country.p(value);
+		}
+
+		public int SetFirst(int value) {
+			first = value;
+			return 0;
+		}
+
+		public int SetSecond(int value) {
+			second = value;
+			return 0;
+		}
+
+		public string GetStreet() {
+			return this.street.q();
+		}
+
+		public string GetStreet2() {
+			return this.street2.q();
+		}
+
+		public string GetCity() {
+			return this.city.q();
+		}
+
+		public string GetState() {
+			return this.state.q();
+		}
+
+		public string GetZip() {
+			return this.zip.q();
+		}
+
+		public string GetCountry() {
+			return this.country.q();
+		}
+
+		public int GetFirst() {
+			return first;
+		}
+
+		public int GetSecond() {
+			return second;
+		}
+
+		public int Reset() {
+			int result = 0;
+			this.street.X();
+			this.street2.X();
+			this.city.X();
+			this.zip.X();
+			this.country.X();
+			this.SetFirst(0);
+			this.state.X();
+			this.SetSecond(0);
+			return result;
+		}
+	}
+}

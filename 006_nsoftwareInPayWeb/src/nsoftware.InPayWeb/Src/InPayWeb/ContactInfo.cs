@@ -1,0 +1,118 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class ContactInfo : LicenseChecker, System.ICloneable {
+		public object Clone() {
+			return this.MemberwiseClone();
+		}
+
+		private TextBuilder name = new TextBuilder();
+		private TextBuilder company = new TextBuilder();
+		private TextBuilder address = new TextBuilder();
+		private TextBuilder address2 = new TextBuilder();
+		private TextBuilder city = new TextBuilder();
+		private TextBuilder state = new TextBuilder();
+		private TextBuilder zip = new TextBuilder();
+		private TextBuilder country = new TextBuilder();
+		private TextBuilder phone = new TextBuilder();
+		private TextBuilder email = new TextBuilder();
+		public ContactInfo() : base(new object()) {
+			this.Reset();
+		}
+
+		public int SetName(string value) {
+			return this.name.p(value);
+		}
+
+		public int SetCompany(string value) {
+			return this.company.p(value);
+		}
+
+		public int SetAddress(string value) {
+			return this.address.p(value);
+		}
+
+		public int SetAddress2(string value) {
+			return this.address2.p(value);
+		}
+
+		public int SetCity(string value) {
+			return this.city.p(value);
+		}
+
+		public int SetState(string value) {
+			return this.state.p(value);
+		}
+
+		public int SetZip(string value) {
+			return this.zip.p(value);
+		}
+
+		public int SetCountry(string value) {
+			return this.country.p(value);
+		}
+
+		public int SetPhone(string value) {
+			return this.phone.p(value);
+		}
+
+		public int SetEmail(string value) {
+			return this.email.p(value);
+		}
+
+		public string GetName() {
+			return this.name.q();
+		}
+
+		public string GetCompany() {
+			return this.company.q();
+		}
+
+		public string GetAddress() {
+			return this.address.q();
+		}
+
+		public string GetAddress2() {
+			return this.address2.q();
+		}
+
+		public string GetCity() {
+			return this.city.q();
+		}
+
+		public string GetState() {
+			return this.state.q();
+		}
+
+		public string GetZip() {
+			return this.zip.q();
+		}
+
+		public string GetCountry() {
+			return this.country.q();
+		}
+
+		public string GetPhone() {
+			return this.phone.q();
+		}
+
+		public string GetEmail() {
+			return this.email.q();
+		}
+
+		public int Reset() {
+			int result = 0;
+			this.SetName("");
+			this.SetCompany("");
+			this.SetAddress("");
+			this.SetAddress2("");
+			this.SetCity("");
+			this.SetState("");
+			this.SetZip("");
+			this.SetCountry("");
+			this.SetPhone("");
+			this.SetEmail("");
+			return result;
+		}
+	}
+}

@@ -1,0 +1,182 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class CustomerDataFields : System.ICloneable {
+		protected internal bool flag;
+		public object Clone() {
+			return this.MemberwiseClone();
+		}
+
+		protected internal TextBuilder fullName = new TextBuilder();
+		protected internal TextBuilder firstName = new TextBuilder();
+		protected internal TextBuilder lastName = new TextBuilder();
+		protected internal TextBuilder address = new TextBuilder();
+		protected internal TextBuilder address2 = new TextBuilder();
+		protected internal TextBuilder city = new TextBuilder();
+		protected internal TextBuilder state = new TextBuilder();
+		protected internal TextBuilder zip = new TextBuilder();
+		protected internal TextBuilder country = new TextBuilder();
+		protected internal TextBuilder email = new TextBuilder();
+		protected internal TextBuilder fax = new TextBuilder();
+		protected internal TextBuilder phone = new TextBuilder();
+		public CustomerDataFields() {
+			this.Reset();
+		}
+
+		public int SetFlag(bool value) {
+			this.flag = value;
+			return 0;
+		}
+
+		public int SetFullName(string value) {
+			fullName.p(value);
+			return 0;
+		}
+
+		public int SetFirstName(string value) {
+			this.firstName.p(value);
+			return 0;
+		}
+
+		public int SetLastName(string value) {
+			this.lastName.p(value);
+			return 0;
+		}
+
+		public int SetAddress(string value) {
+			this.address.p(value);
+			return 0;
+		}
+
+		public int SetAddress2(string value) {
+			this.address2.p(value);
+			return 0;
+		}
+
+		public int SetCity(string value) {
+			this.city.p(value);
+			return 0;
+		}
+
+		public int SetBytes(byte[] value) {
+			this.city.j(value);
+			return 0;
+		}
+
+		public int SetState(string value) {
+			this.state.p(value);
+			return 0;
+		}
+
+		public int SetZip(string value) {
+			this.zip.p(value);
+			return 0;
+		}
+
+		public int SetCountry(string value) {
+			this.country.p(value);
+			return 0;
+		}
+
+		public int SetEmail(string value) {
+			this.email.p(value);
+			return 0;
+		}
+
+		public int SetFax(string value) {
+			this.fax.p(value);
+			return 0;
+		}
+
+		public int SetPhone(string value) {
+			this.phone.p(value);
+			return 0;
+		}
+
+		public bool GetFlag() {
+			return this.flag;
+		}
+
+		public string GetFullName() {
+			return fullName.q();
+		}
+
+		public string GetFirstName() {
+			return this.firstName.q();
+		}
+
+		public string GetLastName() {
+			return this.lastName.q();
+		}
+
+		public string GetAddress() {
+			return this.address.q();
+		}
+
+		public string GetAddress2() {
+			return this.address2.q();
+		}
+
+		public string GetCity() {
+			return this.city.q();
+		}
+
+		public string GetState() {
+			return this.state.q();
+		}
+
+		public string GetZip() {
+			return this.zip.q();
+		}
+
+		public string GetCountry() {
+			return this.country.q();
+		}
+
+		public string GetEmail() {
+			return this.email.q();
+		}
+
+		public string GetFax() {
+			return this.fax.q();
+		}
+
+		public string GetPhone() {
+			return this.phone.q();
+		}
+
+		protected internal int Reset() {
+			this.flag = false;
+			fullName.X();
+			this.firstName.X();
+			this.lastName.X();
+			this.address.X();
+			this.address2.X();
+			this.city.X();
+			this.state.X();
+			this.zip.X();
+			this.country.X();
+			this.email.X();
+			this.fax.X();
+			this.phone.X();
+			return 0;
+		}
+
+		protected internal int CopyTo() {
+			int result = 0;
+			FieldFormatter formatter = new FieldFormatter();
+			formatter.ApplyEncoding(fullName);
+			formatter.ApplyEncoding(this.firstName);
+			formatter.ApplyEncoding(this.lastName);
+			formatter.ApplyEncoding(this.address);
+			formatter.ApplyEncoding(this.address2);
+			formatter.ApplyEncoding(this.state);
+			formatter.ApplyEncoding(this.zip);
+			formatter.ApplyEncoding(this.country);
+			formatter.ApplyEncoding(this.email);
+			formatter.ApplyEncoding(this.fax);
+			formatter.ApplyEncoding(this.phone);
+			return result;
+		}
+	}
+}

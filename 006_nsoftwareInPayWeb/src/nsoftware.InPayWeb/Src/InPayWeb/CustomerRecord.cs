@@ -1,0 +1,160 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class CustomerRecord : System.ICloneable {
+		private int count;
+		private bool flag;
+		public object Clone() {
+			return this.MemberwiseClone();
+		}
+
+		private TextBuilder fullName = new TextBuilder();
+		private TextBuilder firstName = new TextBuilder();
+		private TextBuilder lastName = new TextBuilder();
+		private TextBuilder address = new TextBuilder();
+		private TextBuilder address2 = new TextBuilder();
+		private TextBuilder city = new TextBuilder();
+		private TextBuilder state = new TextBuilder();
+		private TextBuilder zip = new TextBuilder();
+		private TextBuilder country = new TextBuilder();
+		private TextBuilder email = new TextBuilder();
+		private TextBuilder fax = new TextBuilder();
+		private TextBuilder phone = new TextBuilder();
+		public CustomerRecord() {
+			this.Reset();
+		}
+
+		public string GetFullName() {
+			return this.fullName.q();
+		}
+
+		public string GetFirstName() {
+			return this.firstName.q();
+		}
+
+		public string GetLastName() {
+			return this.lastName.q();
+		}
+
+		public string GetAddress() {
+			return this.address.q();
+		}
+
+		public string GetAddress2() {
+			return this.address2.q();
+		}
+
+		public string GetCity() {
+			return this.city.q();
+		}
+
+		public int GetCount() {
+			return count;
+		}
+
+		public bool GetFlag() {
+			return flag;
+		}
+
+		public string GetState() {
+			return this.state.q();
+		}
+
+		public string GetZip() {
+			return this.zip.q();
+		}
+
+		public string GetCountry() {
+			return this.country.q();
+		}
+
+		public string GetEmail() {
+			return this.email.q();
+		}
+
+		public string GetFax() {
+			return this.fax.q();
+		}
+
+		public string GetPhone() {
+			return this.phone.q();
+		}
+
+		public int SetFullName(string value) {
+			return this.fullName.p(value);
+		}
+
+		public int SetFirstName(string value) {
+			return this.firstName.p(value);
+		}
+
+		public int SetLastName(string value) {
+			return this.lastName.p(value);
+		}
+
+		public int SetAddress(string value) {
+			return this.address.p(value);
+		}
+
+		public int SetAddress2(string value) {
+			return this.address2.p(value);
+		}
+
+		public int SetCity(string value) {
+			return this.city.p(value);
+		}
+
+		public int SetCount(int value) {
+			count = value;
+			return 0;
+		}
+
+		public int SetFlag(bool value) {
+			flag = value;
+			return 0;
+		}
+
+		public int SetState(string value) {
+			return this.state.p(value);
+		}
+
+		public int SetZip(string value) {
+			return this.zip.p(value);
+		}
+
+		public int SetCountry(string value) {
+			return this.country.p(value);
+		}
+
+		public int SetEmail(string value) {
+			return this.email.p(value);
+		}
+
+		public int SetFax(string value) {
+			return this.fax.p(value);
+		}
+
+		public int SetPhone(string value) {
+			return this.phone.p(value);
+		}
+
+		public int Reset() {
+			int result = 0;
+			this.fullName.X();
+			this.firstName.X();
+			this.lastName.X();
+			this.address.X();
+			this.address2.X();
+			this.city.X();
+			this.state.X();
+			this.zip.X();
+			this.country.X();
+			this.email.X();
+			this.fax.X();
+			this.phone.X();
+			count = 0;
+			flag = false;
+			return result;
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class HtmlFormWriter : XmlDocument {
+		private bool textEnabled;
+		private TextBuilder text = new TextBuilder();
+		private CsvBuilder names = new CsvBuilder();
+		private CsvBuilder values = new CsvBuilder();
+		internal HtmlFormWriter(object context) : base(null, context) {
+			textEnabled = true;
+		}
+
+		public override void Finish() {
+			names.@do();
+			this.values.@do();
+			this.text.X();
+
+			textEnabled = false;
+			try { 
+				base.dh();
+			} catch (EngineException) {
+			}
+		}
+
+		internal string NameAt(int index) {
+			return names.dy(index);
+		}
+
+		internal string ValueAt(int index) {
+			return this.values.dy(index);
+		}
+
+		internal int NameCount() {
+			return names.db();
+		}
+
+		internal string Text() {
+			return this.text.q();
+		}
+
+		public override void WriteText(string value) {
+			if (textEnabled) {
+				this.text.e(value);
+				this.text.e(" ");
+			}
+		}
+
+		public override void ReadInputTag(string namespaceUri, string tagName, string qualifiedName, bool isEmpty) {
+			if (ByteArrayCopier.I(tagName, "script")) {
+				textEnabled = false;
+			} else if (ByteArrayCopier.I(tagName, "input")) {
+				int nameIndex = dn().IndexOf("name");
+				int valueIndex = dn().IndexOf("value");
+				if (nameIndex == -1) { nameIndex = dn().IndexOf("NAME"); }
+				if (valueIndex == -1) { valueIndex = dn().IndexOf("VALUE"); }
+				if (nameIndex != -1) { names.dp(((XmlAttributeItem)dn().lK(nameIndex)).MZ()); }
+				if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)dn().lK(valueIndex)).MZ()); }
+			}
+
+		}
+
+		public override void StartScript(string namespaceUri, string tagName, string qualifiedName, bool isEmpty) {
+			if (ByteArrayCopier.I(tagName, "script")) {
+				textEnabled = true;
+			}
+		}
+	}
+}

@@ -1,0 +1,218 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class Level2Data : ITimeoutSettings {
+		private ILevel2Component owner;
+		internal int taxExempt;
+		internal TextBuilder dutyAmount = new TextBuilder();
+		internal TextBuilder freightAmount = new TextBuilder();
+		internal TextBuilder poNumber = new TextBuilder();
+		internal TextBuilder shipFromZip = new TextBuilder();
+		internal TextBuilder shipToZip = new TextBuilder();
+		internal TextBuilder taxAmount = new TextBuilder();
+		internal CsvBuilder specialNames = new CsvBuilder();
+		internal CsvBuilder specialValues = new CsvBuilder();
+		protected internal BundleList pairs = new BundleList();
+		internal FieldFormatter xmlWriter = new FieldFormatter();
+		public Level2Data(object owner, object context) : base(context) {
+			if (owner is ILevel2Component) {
+				this.owner = (ILevel2Component)owner;
+			}
+		}
+
+		public override void FireError(int code, string description) {
+			if (this.owner != null)
+				this.owner.FireError(code, description);
+		}
+
+		public string GetDutyAmount() {
+			return dutyAmount.q();
+		}
+
+		public string GetFreightAmount() {
+			return this.freightAmount.q();
+		}
+
+		public int GetTaxExempt() {
+			return taxExempt;
+		}
+
+		public string GetPoNumber() {
+			return this.poNumber.q();
+		}
+
+		public string GetShipFromZip() {
+			return this.shipFromZip.q();
+		}
+
+		public string GetShipToZip() {
+			return this.shipToZip.q();
+		}
+
+		public string GetTaxAmount() {
+			return this.taxAmount.q();
+		}
+
+		public int GetSpecialFieldCount() {
+			return specialNames.db();
+		}
+
+		public string GetSpecialFieldName(int index) {
+			return specialNames.dy(index);
+		}
+
+		public string GetSpecialFieldValue(int index) {
+			return specialValues.dy(index);
+		}
+
+		public string FindSpecialFieldValue(string name) {
+			int index = 0;
+			while (index < specialNames.db()) {
+				if (base.e(specialNames.dy(index), name) == 0) {
+					return specialValues.dy(index);
+				}
+				index++;
+			}
+			return "";
+		}
+
+		public BundleList GetPairs() {
+			return pairs;
+		}
+
+		public int SetDutyAmount(string value) {
+			return dutyAmount.p(value);
+		}
+
+		public int SetFreightAmount(string value) {
+			return this.freightAmount.p(value);
+		}
+
+		public int SetTaxExempt(int value) {
+			if (!((value >= 0) && (value < 3))) {
+				throw new EngineException(503, "Invalid TaxExempt value (Please see help file for valid values).");
+			}
+			taxExempt = value;
+			return 0;
+		}
+
+		public int SetPoNumber(string value) {
+			return this.poNumber.p(value);
+		}
+
+		public int SetShipFromZip(string value) {
+			return this.shipFromZip.p(value);
+		}
+
+		public int SetShipToZip(string value) {
+			return this.shipToZip.p(value);
+		}
+
+		public int SetTaxAmount(string value) {
+			return this.taxAmount.p(value);
+		}
+
+		public int Reset() {
+			int result = 0;
+			dutyAmount.X();
+			this.freightAmount.X();
+			this.poNumber.X();
+			this.SetTaxExempt(0);
+			this.shipFromZip.X();
+			this.shipToZip.X();
+			this.taxAmount.X();
+			specialNames.@do();
+			specialValues.@do();
+			pairs.Clear();
+			return result;
+		}
+
+		public int AddSpecialField(string name, string value) {
+			int result = 0;
+			if (pairs == null) {
+				pairs = new BundleList();
+			}
+			int index = pairs.IndexOf(new NamedValue(name, ""));
+			if (index >= 0) {
+				pairs.n(new NamedValue(name, value), index);
+			} else {
+				pairs.j(new NamedValue(name, value));
+			}
+			return result;
+		}
+
+		public string ToXml() {
+			TextBuilder buffer = new TextBuilder();
+			this.WriteXml(buffer);
+			return buffer.q();
+		}
+
+		public int WriteXml(TextBuilder output) {
+			int result = 0;
+			xmlWriter.SetAppendNewLine(false);
+			this.LoadSpecialFields(pairs);
+			output.e("<Level2Aggregate>");
+			xmlWriter.AppendElement(output, "DutyAmount", this.GetDutyAmount());
+			xmlWriter.AppendElement(output, "FreightAmount", this.GetFreightAmount());
+			xmlWriter.AppendIntElement(output, "TaxExempt", this.GetTaxExempt());
+			xmlWriter.AppendElement(output, "PONumber", this.GetPoNumber());
+			xmlWriter.AppendElement(output, "ShipFromZip", this.GetShipFromZip());
+			xmlWriter.AppendElement(output, "ShipToZip", this.GetShipToZip());
+			xmlWriter.AppendElement(output, "TaxAmount", this.GetTaxAmount());
+			if (specialNames.db() > 0) {
+				output.e("<SpecialFields>");
+				int index = 0;
+				while (index < specialNames.db()) {
+					xmlWriter.AppendElement(output, specialNames.dy(index), specialValues.dy(index));
+					index++;
+				}
+				output.e("</SpecialFields>");
+			}
+			output.e("</Level2Aggregate>");
+			return result;
+		}
+
+		public int ParseXml(string xml) {
+			int result = 0;
+			XmlDocument reader = new XmlDocument(this, new object());
+			reader.dy(true);
+			reader.dp(xml);
+			PropertyReader properties = new PropertyReader();
+			specialNames.@do();
+			specialValues.@do();
+			this.SetDutyAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/DutyAmount"));
+			this.SetFreightAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/FreightAmount"));
+			this.SetTaxExempt(this.de(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxExempt")));
+			this.SetPoNumber(properties.ReadStringProperty(reader, "/Level2Aggregate/PONumber"));
+			this.SetShipFromZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipFromZip"));
+			this.SetShipToZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipToZip"));
+			this.SetTaxAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxAmount"));
+			if (reader.dj("/Level2Aggregate/SpecialFields")) {
+				reader.dZ("/Level2Aggregate/SpecialFields/");
+				int count = reader.dX();
+				TextBuilder path = new TextBuilder();
+				int index = 1;
+				while (index <= count) {
+					path.p("/Level2Aggregate/SpecialFields/[");
+					path.y(index);
+					path.e("]");
+					reader.dZ(path.q());
+					specialNames.dp(reader.@do());
+					specialValues.dp(reader.dC());
+					index++;
+				}
+			}
+			return result;
+		}
+
+		private void LoadSpecialFields(BundleList source) {
+			specialNames.@do();
+			specialValues.@do();
+			for (int index = 0; index < source.C(); index++) {
+				NamedValue item = (NamedValue)source.Z(index);
+				specialNames.dp(item.GetName());
+				specialValues.dp(item.GetValue());
+			}
+		}
+	}
+}

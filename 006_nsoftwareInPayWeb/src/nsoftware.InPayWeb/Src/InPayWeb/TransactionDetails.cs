@@ -1,0 +1,200 @@
+using System;
+
+namespace PaymentGateway {
+	internal sealed class TransactionDetails : System.ICloneable {
+		private int typeId;
+		private int groupId;
+		private int regionCode;
+		private int countryCode;
+		public object Clone() {
+			return this.MemberwiseClone();
+		}
+
+		private TextBuilder firstName = new TextBuilder();
+		private TextBuilder lastName = new TextBuilder();
+		private TextBuilder company = new TextBuilder();
+		private TextBuilder address = new TextBuilder();
+		private TextBuilder address2 = new TextBuilder();
+		private TextBuilder city = new TextBuilder();
+		private TextBuilder state = new TextBuilder();
+		private TextBuilder zip = new TextBuilder();
+		protected internal TextBuilder country = new TextBuilder();
+		protected internal TextBuilder email = new TextBuilder();
+		protected internal TextBuilder fax = new TextBuilder();
+		public TransactionDetails() {
+			this.Reset();
+		}
+
+		public int SetTypeId(int value) {
+			this.typeId = value;
+			return 0;
+		}
+
+		public int SetTypeId(string value) {
+			TextBuilder buffer = new TextBuilder();
+			buffer.p(value);
+			this.typeId = buffer.e();
+			return 0;
+		}
+
+		public int SetGroupId(int value) {
+			this.groupId = value;
+			return 0;
+		}
+
+		public int SetGroupId(string value) {
+			TextBuilder buffer = new TextBuilder();
+			buffer.p(value);
+			this.groupId = buffer.e();
+			return 0;
+		}
+
+		public int SetFirstName(string value) {
+			return firstName.p(value);
+		}
+
+		public int SetLastName(string value) {
+			return lastName.p(value);
+		}
+
+		public int SetCompany(string value) {
+			return this.company.p(value);
+		}
+
+		public int SetAddress(string value) {
+			return this.address.p(value);
+		}
+
+		public int SetAddress2(string value) {
+			return this.address2.p(value);
+		}
+
+		public int SetCity(string value) {
+			return this.city.p(value);
+		}
+
+		public int SetState(string value) {
+			return this.state.p(value);
+		}
+
+		public int SetRegionCode(int value) {
+			regionCode = value;
+			return 0;
+		}
+
+		public int SetRegionCode(string value) {
+			TextBuilder buffer = new TextBuilder();
+			buffer.p(value);
+			regionCode = buffer.e();
+			return 0;
+		}
+
+		public int SetZip(string value) {
+			return this.zip.p(value);
+		}
+
+		public int SetCountry(string value) {
+			return this.country.p(value);
+		}
+
+		public int SetEmail(string value) {
+			return this.email.p(value);
+		}
+
+		public int SetFax(string value) {
+			return this.fax.p(value);
+		}
+
+		public int SetCountryCode(int value) {
+			countryCode = value;
+			return 0;
+		}
+
+		public int SetCountryCode(string value) {
+			TextBuilder buffer = new TextBuilder();
+			buffer.p(value);
+			countryCode = buffer.e();
+			return 0;
+		}
+
+		public int GetTypeId() {
+			return this.typeId;
+		}
+
+		public int GetGroupId() {
+			return this.groupId;
+		}
+
+		public string GetFirstName() {
+			return firstName.q();
+		}
+
+		public string GetLastName() {
+			return lastName.q();
+		}
+
+		public string GetCompany() {
+			return this.company.q();
+		}
+
+		public string GetAddress() {
+			return this.address.q();
+		}
+
+		public string GetAddress2() {
+			return this.address2.q();
+		}
+
+		public string GetCity() {
+			return this.city.q();
+		}
+
+		public string GetState() {
+			return this.state.q();
+		}
+
+		public int GetRegionCode() {
+			return regionCode;
+		}
+
+		public string GetZip() {
+			return this.zip.q();
+		}
+
+		public string GetCountry() {
+			return this.country.q();
+		}
+
+		public string GetEmail() {
+			return this.email.q();
+		}
+
+		public string GetFax() {
+			return this.fax.q();
+		}
+
+		public int GetCountryCode() {
+			return countryCode;
+		}
+
+		protected internal int Reset() {
+			int result = 0;
+			this.SetTypeId(0);
+			this.SetGroupId(0);
+			firstName.X();
+			lastName.X();
+			this.company.X();
+			this.address.X();
+			this.address2.X();
+			this.city.X();
+			this.state.X();
+			this.SetRegionCode(-1);
+			this.zip.X();
+			this.country.X();
+			this.email.X();
+			this.fax.X();
+			this.SetCountryCode(0);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,781 @@
+using System;
+using System.Windows.Forms;
+
+namespace PaymentGateway
+{
+	internal sealed class GatewayWrapper : ITimeoutSettings
+	{
+	private IErrorListener errorListener;
+	private bool exceptionsOnValidate;
+
+	private CardNumberParser parser = new CardNumberParser();
+
+	public GatewayWrapper(object owner, object context) : base(context) {
+		if(owner is IErrorListener) {
+			this.errorListener = (IErrorListener)owner;
+		}
+
+		try {
+				this.Initialize( );
+		}
+		catch(EngineException) {
+		}
+	}
+	  
+	public override void FireError(int code, string description) { if (errorListener != null) errorListener.FireError(code, description); } 
+
+	public void Initialize() {
+		 
+		this.parser.hI( );
+		exceptionsOnValidate = true;
+	}
+
+	public void Execute() {
+		 
+		try {
+		 
+			this.parser.hZ( );
+		}
+		catch(EngineException ex) {
+			 if (exceptionsOnValidate) throw new EngineException(ex);  
+			this.df(ex);
+		}
+	}
+
+	public int GetStatusCode() {
+		 
+		return this.parser.hW( );
+	}
+
+	public string GetMessage() {
+		 
+		return this.parser.he( );
+	}
+
+	public bool IsApproved() {
+		 
+		return this.parser.hy( );
+	}
+
+	public bool HasResult() {
+		 
+		return this.parser.hR( );
+	}
+
+	public int GetResultCode() {
+		 
+		return this.parser.hp( );
+	}
+
+	public string GetAuthCode() {
+		 
+		return this.parser.hu( );
+	}
+
+	public int GetTransactionId() {
+		 
+		return this.parser.hv( );
+	}
+
+	public int GetSequenceNumber() {
+		 
+		return this.parser.hf( );
+	}
+
+	public string GetReference() {
+		 
+		return this.parser.ht( );
+	}
+
+	public void SetReference(string value) {
+		 
+		this.parser.hZ(value);
+	}
+
+	public void SetCurrencyCode(int value) {
+		 
+		this.parser.GK(value);
+	}
+
+	public void SetCurrencyExponent(int value) {
+		 
+		this.parser.Gl(value);
+	}
+
+	public void SetTerminalId(string value) {
+		 
+		this.parser.GM(value);
+	}
+
+	protected internal override string RenderField(PropertyRequest request) {
+		bool skip;
+		skip = (request.p("NameOnCard") == false);
+		if(!skip) {
+		   skip = (request.X() == false);
+		   if(!skip) return this.parser.hj( );
+		}
+		else {
+		   skip = (request.p("ExceptionsOnValidate") == false);
+		   if(!skip) {
+			  skip = (request.X() == false);
+			  if(!skip) return exceptionsOnValidate ? "True" : "False" ;
+			  exceptionsOnValidate = request.f( );
+			  return "";
+		   }
+		}
+		return base.RenderField(request);
+	}
+
+
+
+	}
+
+	internal class PaymentGatewayBase : RequestProcessorBase
+	{
+	protected internal int gatewayCode;
+	private TextBuilder nameOnCard = new TextBuilder();
+	private TextBuilder authorisationCode = new TextBuilder();
+	private TextBuilder cardType = new TextBuilder();
+	protected internal CsvBuilder requestKeys = new CsvBuilder();
+
+	protected internal CsvBuilder requestValues = new CsvBuilder();
+
+	protected internal BundleList requestPairs = new BundleList();
+	protected internal TextBuilder rawRequest = new TextBuilder();
+	protected internal TextBuilder unencryptedRequest = new TextBuilder();
+	private TextBuilder hashSecret = new TextBuilder();
+	private TextBuilder merchantAlias = new TextBuilder();
+	private TextBuilder terminalId = new TextBuilder();
+	private TextBuilder currencyCode = new TextBuilder();
+	private TextBuilder currencyExponent = new TextBuilder();
+	  
+	protected internal FieldFormatter valueWriter = new FieldFormatter();
+
+	protected internal CsvBuilder inputValues = new CsvBuilder();
+
+	protected internal CsvBuilder fieldNames = new CsvBuilder();
+
+	protected internal CsvBuilder fieldValues = new CsvBuilder();
+
+	protected internal XmlDocument xmlReader = new XmlDocument(null, new Object());
+	  
+	protected internal TextBuilder outputBuffer = new TextBuilder();
+
+	public PaymentGatewayBase(object owner, object context) : base(owner, context) {
+		this.hb(false);
+		this.hs(true);
+	}
+
+	  
+
+	public int GetGatewayCode() {
+		 
+		return this.gatewayCode;
+	}
+
+	public string GetNameOnCard() {
+		 
+		return nameOnCard.q( );
+	}
+
+	public string GetAuthorisationCode() {
+		 
+		return this.authorisationCode.q( );
+	}
+
+	public string GetCardType() {
+		 
+		return this.cardType.q( );
+	}
+
+	public int GetFieldCount() {
+		 
+		return requestKeys.db( );
+	}
+
+	public string GetRequestKey(int index) {
+		 
+		return requestKeys.dy(index);
+	}
+
+	public string GetRequestValue(int index) {
+		 
+		return requestValues.dy(index);
+	}
+
+	public string FindRequestValue(string name) {
+		 
+		int index = 0;
+		while(index < requestKeys.db()) {
+			if(this.e(requestKeys.dy(index), name) == 0) {
+				return requestValues.dy(index);
+			}
+			index++;
+		}
+		return "";
+	}
+
+	public string GetCurrencyCode() {
+		 
+		return this.currencyCode.q( );
+	}
+
+	public string GetCurrencyExponent() {
+		 
+		return this.currencyExponent.q( );
+	}
+	 
+	public string GetHashSecret() {
+		 
+		return this.hashSecret.q( );
+	}
+
+	public string GetMerchantAlias() {
+		 
+		return this.merchantAlias.q( );
+	}
+
+	public string GetTerminalId() {
+		 
+		return this.terminalId.q( );
+	}
+
+	public BundleList GetRequestPairs() {
+		 
+		return requestPairs;
+	}
+
+	public virtual int SetGatewayCode(int code) {
+		 
+		if(!(code >= 0 && code < 91)) throw new EngineException(503, "Invalid Gateway (Please see help file for valid values).");
+		this.gatewayCode = code;
+		return 0;
+	}
+
+	public int FindNameOnCard(string value) {
+		 
+		return this.nameOnCard.p(value);
+	}
+
+	public int FindAuthCode(string value) {
+		 
+		return this.authorisationCode.p(value);
+	}
+
+	public int FindCardType(string value) {
+		 
+		return this.cardType.p(value);
+	}
+
+	public int FindCurrencyCode(string value) {
+		 
+		return this.currencyCode.p(value);
+	}
+
+	public int FindCurrencyExponent(string value) {
+		 
+		return this.currencyExponent.p(value);
+	}
+
+	public int FindHashSecret(string value) {
+		 
+		return this.hashSecret.p(value);
+	}
+
+	public int FindMerchantAlias(string value) {
+		 
+		return this.merchantAlias.p(value);
+	}
+	  
+	public int FindTerminalId(string value) {
+		 
+		return this.terminalId.p(value);
+	}
+
+	  
+	public virtual void ResetState() {
+		 
+		this.dy(2);
+		this.dZ(0);
+		inputValues.@do();
+		fieldNames.@do();
+		fieldValues.@do();
+		xmlReader.dh();
+		this.rawRequest.X();
+		this.unencryptedRequest.X();
+		this.currencyCode.X();
+		currencyExponent.p("2");
+		this.hashSecret.X();
+		this.merchantAlias.X();
+		this.terminalId.X();
+	}
+
+	protected internal override string RenderField(PropertyRequest request) {
+		if(request.p("FullRequest")) {
+		   if(request.X()) return ByteArrayCopier.lC(this.aly == null ? new byte[0] : this.aly) + ((HttpClient)this).dA();
+		}
+		else if(request.p("FullResponse")) {
+			  return 
+					 this.dR()
+				  + "\r\n"
+				  + this.hM()
+				  + "\r\n"
+				  + ByteArrayCopier.lC(this.hl());
+		}
+		else if(request.p("RawRequest")) {
+		   if(request.X()) return ByteArrayCopier.lC(((HttpClient)this).@do( ));
+		   this.rawRequest.p(request.u());
+		   return "";
+		}
+		else if(request.p("RawResponse")) {
+		   if(request.X()) return ByteArrayCopier.lC(this.hl( ));
+		}
+		else if(request.p("UnencryptedRequest")) {
+		   if(request.X()) return this.unencryptedRequest.q( );
+		   return "";
+		}
+		else if(request.p("TransferredHeaders")) {
+		   if(request.X()) return this.hM( );
+		}
+		else if(request.p("CurrencyCode")) {
+		   if(request.X()) return this.GetCurrencyCode( );
+		   this.FindCurrencyCode(request.u());
+		   return "";
+		}
+		else if(request.p("CurrencyExponent")) {
+		   if(request.X()) return this.GetCurrencyExponent( );
+		   this.FindCurrencyExponent(request.u());
+		   return "";
+		}
+		else if(request.p("HashSecret")) {
+		   if(request.X()) return this.GetHashSecret( );
+		   this.FindHashSecret(request.u());
+		   return "";
+		}
+		else if(request.p("MerchantAlias")) {
+		   if(request.X()) return this.GetMerchantAlias( );
+		   this.FindMerchantAlias(request.u());
+		   return "";
+		}
+		else if(request.p("TerminalID")) {
+		   if(request.X()) return this.GetTerminalId( );
+		   this.FindTerminalId(request.u());
+		   return "";
+		}
+		return base.RenderField(request);
+	}
+
+	  
+	public int AddRequestPair(string name, string value) {
+		 
+		int result = 0;
+		if(requestPairs == null) requestPairs = new BundleList();
+		int index;
+		index = requestPairs.IndexOf(new NamedValue(name, ""));
+		if(index >= 0) requestPairs.n(new NamedValue(name, value), index); else requestPairs.j(new NamedValue(name, value));
+		return result;
+	}
+
+	  
+
+	public string TryGetResponseValue(string name) {
+		 
+		try {
+		   return this.GetResponseValue(name);
+		}
+		catch(System.Exception) {
+		   return "";
+		}
+	}
+
+	  
+	public string GetResponseValue(string name) {
+		 
+		if(fieldNames != null && fieldNames.db() > 0) return fieldValues.dy(fieldNames.hl(name));
+		if(inputValues != null && inputValues.db() > 0) return inputValues.dy(this.de(name));
+
+		if(xmlReader == null) throw new EngineException(593, "Empty response or this feature is has not available for this gateway.");
+
+		TextBuilder attribute;
+		TextBuilder path;
+		int atIndex;
+		attribute = new TextBuilder();
+		path = new TextBuilder();
+		path.p(name);
+		atIndex = path.lG("@");
+
+		if(atIndex > 0) {
+		   path.lK(atIndex + 1);
+		   attribute.p(path.q());
+		   path.p(name);
+		   path.n(0, atIndex);
+		}
+
+		try {
+		   xmlReader.dZ(path.q());
+		   if(attribute.C() > 0) return xmlReader.dt(attribute.q( ));
+		   return xmlReader.dC( );
+		}
+		catch(System.Exception) {
+		   throw new EngineException(599, "Invalid property name");
+		}
+	}
+	  
+	protected internal int WriteTimestamp(CsvBuilder output, bool useParts, bool twoDigit) {
+		 
+		int result = 0;
+		SessionIdGenerator clock = SessionIdGenerator.hl();
+		int month = clock.hn();
+		int day = clock.hd();
+		int year = clock.hb();
+		int hour = clock.hh();
+		int minute = clock.hG();
+		int second = clock.hs();
+
+		if(useParts == false) {
+		   String stamp = clock.hK("");
+		   output.@do();
+		   int pos = 0;
+		   output.dp(ByteArrayCopier.X(stamp, pos, pos + 4));
+		   pos += 4;
+		   while(pos + 2 <= stamp.Length) {
+			  output.dp(ByteArrayCopier.X(stamp, pos, pos + 2));
+			  pos += 2;
+		   }
+		   return 0;
+		}
+
+		output.@do();
+		if(twoDigit == true) {
+		   TextBuilder pair = new TextBuilder();
+		   output.dR(year);
+		   pair.X();
+		   pair.y(month / 10);
+		   pair.y(month % 10);
+		   output.dp(pair.q());
+		   pair.X();
+		   pair.y(day / 10);
+		   pair.y(day % 10);
+		   output.dp(pair.q());
+		   pair.X();
+		   pair.y(hour / 10);
+		   pair.y(hour % 10);
+		   output.dp(pair.q());
+		   pair.X();
+		   pair.y(minute / 10);
+		   pair.y(minute % 10);
+		   output.dp(pair.q());
+		   pair.X();
+		   pair.y(second / 10);
+		   pair.y(second % 10);
+		   output.dp(pair.q());
+		}
+		else
+		{
+			output.dR(year);
+			output.dR(month);
+			output.dR(day);
+			output.dR(hour);
+			output.dR(minute);
+			output.dR(second);
+		}
+		return result;
+	}
+
+	  
+	protected internal bool ValidateCheckDigit(string value) {
+		 
+		TextBuilder digit = new TextBuilder();
+		digit.p(value);
+
+		if(digit.C() != 9) return false;
+
+		int sum1;
+		int sum2;
+		int sum3;
+		int pos;
+		int check;
+		sum1 = sum2 = sum3 = pos = 0;
+		while(pos < 9) {
+		   digit.p(value);
+		   digit.n(pos, pos + 1);
+		   if(pos % 3 == 0) sum1 += digit.e( );
+		   else if(pos % 3 == 1) sum2 += digit.e( );
+		   else if(pos % 3 == 2) sum3 += digit.e( );
+		   pos++;
+		}
+		check = (3 * sum1 + 7 * sum2 + sum3) % 10;
+
+		if(check == 0) return true;
+
+		return false;
+	}
+
+	  
+	protected internal string GetEncodedResponse() {
+		 
+		return ByteArrayCopier.lX(this.hl());
+	}
+	  
+	protected internal  int AppendMatchingFields(TextBuilder output, string source, string token, string replacement) {
+		 
+		int result = 0;
+		TextBuilder text = new TextBuilder();
+		text.p(source);
+		int tokenLength = this.dt(token);
+		output.X();
+		int pos = 0;
+		while(pos < text.C()) {
+		   if(this.M(text.lX(pos), token, tokenLength) == 0) {
+			  output.d(replacement, this.dt(replacement));
+			  pos +=  tokenLength - 1;
+		   }
+		   else output.I(text.lC(pos));
+		   pos++;
+		}
+		return result;
+	}
+
+	  
+	protected internal virtual int WriteBytes(Byte[] data) {
+		 
+		return 0;
+	}
+
+	protected internal virtual int OnFieldParsed(int index, string value) {
+		 
+		return 0;
+	}
+	  
+	protected internal int ProcessChar(int index, char value) {
+		 
+		TextBuilder text = new TextBuilder();
+		text.I(value);
+		return this.OnFieldParsed(index, text.q());
+	}
+
+	  
+	protected internal int ParseQueryString(CsvBuilder names, string text) {
+		 
+		return this.ParseFormFields(names, text, 0);
+	}
+
+	protected internal int ParseFormFields(CsvBuilder names, string text, int offset) {
+		 
+		int result = 0;
+		TextBuilder source = new TextBuilder();
+		source.p(text);
+		bool inValue = false;
+		TextBuilder part = new TextBuilder();
+		int pos;
+		int start;
+		pos = start = 0;
+		while(pos < source.C()) {
+		   part.p(source.q());
+		   switch(source.lC(pos)) {
+			  case '=':
+				 if(!inValue) {
+					inValue = true;
+					part.n(start, pos);
+					this.fieldNames.dp(part.q());
+					start = pos + 1;
+				 }
+				 break;
+			  case '&':
+				 if(this.M(part.lX(pos), "&amp;", 5) != 0 && this.M(part.lX(pos), "&apos;", 6) != 0 && this.M(part.lX(pos), "&quot;", 6) != 0) {
+					inValue = false;
+					part.n(start, pos);
+					this.fieldValues.dp(part.q());
+					start = pos + 1;
+				 }
+				 break;
+			  case '\n':
+			  case '\u001C':
+				 inValue = false;
+				 part.n(start, pos);
+				 this.fieldValues.dp(part.q());
+				 start = pos + 1;
+				 break;
+			  default:
+				 break;
+		   }
+		   pos++;
+		}
+
+		if(start != pos) {
+		   part.p(source.q());
+		   if(this.fieldNames.db() > this.fieldValues.db()) {
+			  part.n(start, pos);
+			  this.fieldValues.dp(part.q());
+		   }
+		   else {
+			  part.n(start, pos);
+			  this.fieldNames.dp(part.q());
+		   }
+		}
+
+		if(this.fieldValues.db() < this.fieldNames.db()) this.fieldValues.dI(this.fieldNames.db());
+		else if(this.fieldValues.db() > this.fieldNames.db()) this.fieldNames.dI(this.fieldValues.db());
+
+		pos = 0;
+		while(pos < this.fieldNames.db()) {
+		   int index;
+		   index = 0;
+		   while(index < names.db()) {
+			  if(this.e(names.dy(index), this.fieldNames.dy(pos)) == 0) {
+				  part.p(fieldValues.dy(pos));
+				  this.valueWriter.ApplyEncoding(part);
+				  this.OnFieldParsed(index + offset, part.q());
+			  }
+			  index++;
+		   }
+		   pos++;
+		}
+
+		return result;
+	}
+
+	protected internal int SplitValues(CsvBuilder indexes, string text, char separator, bool quoted) {
+		 
+		return this.SplitValuesWithQuotes(indexes, text, separator, quoted, 0);
+	}
+
+	protected internal int SplitValuesWithQuotes(CsvBuilder indexes, string text, char separator, bool quoted, int offset) {
+		 
+		int result = 0;
+		TextBuilder source = new TextBuilder();
+		source.p(text);
+		int start = 0;
+		int pos = start;
+		int length = 0;
+
+		if(quoted && source.lC(start) == '"') {
+			pos++;
+			start++;
+		}
+
+		TextBuilder part = new TextBuilder();
+		while(pos < source.C()) {
+		   if(source.lC(pos) == separator) {
+			  length = pos - start;
+			  if(quoted && pos > 0 && source.lC(pos - 1) == '"' && length > 0) length--;
+			  part.p(source.q());
+			  part.n(start, start + length);
+			  this.inputValues.dp(part.q());
+			  start = pos + 1;
+			  if(quoted && start < source.C() && source.lC(start) == '"') {
+				 pos++;
+				 start++;
+			  }
+		   }
+		   pos++;
+		}
+
+		if(start != pos) {
+		   part.p(source.q());
+		   part.n(start, pos);
+		   this.inputValues.dp(part.q());
+		}
+
+		int index;
+		index = 0;
+		while(index < indexes.db()) {
+		   pos = indexes.dZ(index);
+		   if(pos != -1) {
+			if(pos > this.inputValues.db()) {
+				return 0;
+			}
+
+			this.OnFieldParsed(index + offset, this.inputValues.dy(pos));
+		   }
+		   index++;
+		}
+
+		return result;
+	}
+
+	protected internal int ParseXmlResponse(CsvBuilder paths, string xml, string root) {
+		 
+		return this.ParseXmlFields(paths, xml, root, 0);
+	}
+
+	protected internal int ParseXmlFields(CsvBuilder paths, string xml, string root, int offset) {
+		 
+		int result = 0;
+		try {
+		   this.xmlReader.dh();
+		   this.xmlReader.dy(true);
+		   this.xmlReader.de(xml);
+		}
+		catch(EngineException ex) {
+		   throw new EngineException(ex.A(), "Unable to parse response XML.");
+		}
+		int index = 0;
+		while(index < paths.db()) {
+		   try {
+			  TextBuilder path;
+			  path = new TextBuilder();
+
+			  if(this.t("/[1]/", root) == 0) {
+				 this.xmlReader.dZ("/");
+				 path.p("/");
+				 path.e(this.xmlReader.@do());
+				 path.e("/");
+			  }
+			  else
+			  {
+				 if(this.M(paths.dy(index), "/", 1) != 0) path.p(root);
+			  }
+
+			  path.e(paths.dy(index));
+			  TextBuilder attribute = new TextBuilder();
+			  int atIndex = path.lG("@");
+
+			  if(atIndex != -1) {
+				 TextBuilder temp = new TextBuilder();
+				 temp.p(path.q());
+				 temp.lK(atIndex + 1);
+				 attribute.p(temp.q());
+				 temp.p(path.q());
+				 temp.n(0, atIndex);
+				 path.p(temp.q());
+			  }
+
+			  this.xmlReader.dZ(path.q());
+			  if(attribute.C() > 0) this.OnFieldParsed(index + offset, this.xmlReader.df(attribute.q()));
+			  else this.OnFieldParsed(index + offset, this.xmlReader.dC());
+		   }
+		   catch(EngineException) {
+		   }
+		   index++;
+		}
+
+		this.xmlReader.dZ("/");
+		return result;
+	}
+
+	  
+	protected internal void RebuildRequestPairs() {
+		 
+		requestPairs.Clear();
+		for(int index = 0; index < requestKeys.db(); index++) {
+		   requestPairs.j(new NamedValue(requestKeys.dy(index), requestValues.dy(index)));
+		}
+	}
+
+	  
+	protected internal void LoadRequestPairs(BundleList pairs) {
+		 
+		requestKeys.@do();
+		requestValues.@do();
+		for(int index = 0; index < pairs.C(); index++) {
+		   NamedValue pair = (NamedValue)pairs.Z(index);
+		   this.requestKeys.dp(pair.GetName( ));
+		   this.requestValues.dp(pair.GetValue());
+		}
+	}
+
+
+
+	}
+}

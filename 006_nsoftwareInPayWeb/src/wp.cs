@@ -1,0 +1,87 @@
+namespace PaymentGateway {
+    internal sealed class DeflateHelper {
+        private System.IO.MemoryStream outputStream = null;
+        private ByteBufferStream inputBuffer = null;
+        private qf deflater = null;
+        private qv inflater = null;
+        private int compressionLevel = 4;
+        
+        public DeflateHelper() {
+        }
+        
+        public byte[] Compress(byte[] data, int offset, int length) {
+            try {
+                if (this.outputStream == null) {
+                    this.outputStream = new System.IO.MemoryStream();
+                    deflater = new qf(this.outputStream);
+                    deflater.df(true);
+                    deflater.dt(compressionLevel);
+                }
+                
+                deflater.h(data, offset, length);
+                deflater.W();
+                byte[] result = this.outputStream.ToArray();
+                this.outputStream.SetLength(0);
+                return result;
+            }
+            catch (System.IO.IOException ex) {
+                throw new EngineException(ex);
+            }
+        }
+        
+        public byte[] Decompress(byte[] data, int offset, int length) {
+            this.SetInput(data, offset, length);
+            byte[] chunk = new byte[2000];
+            ByteBuilder result = new ByteBuilder();
+            int read;
+            while ((read = this.ReadInflated(chunk, 0, chunk.Length)) > 0) {
+                result.h(chunk, 0, read);
+            }
+            return result.X();
+        }
+        
+        public void SetInput(byte[] data, int offset, int length) {
+            try {
+                if (inputBuffer == null) {
+                    inputBuffer = new ByteBufferStream(ByteArrayCopier.M(data, offset, length));
+                    inflater = new qv(inputBuffer);
+                    inflater.dt(true);
+                    inflater.df(true);
+                }
+                else {
+                    inputBuffer.h(data, offset, length);
+                }
+            }
+            catch (System.IO.IOException ex) {
+                throw new EngineException(ex);
+            }
+        }
+        
+        public int ReadInflated(byte[] data, int offset, int length) {
+            try {
+                return inflater.d(data, offset, length);
+            }
+            catch (System.IO.IOException ex) {
+                throw new EngineException(ex);
+            }
+        }
+        
+        public void FlushAndClose() {
+            try {
+                if (deflater != null) {
+                    deflater.e();
+                }
+                
+                if (inflater != null) {
+                    inflater.e();
+                }
+            }
+            catch (System.IO.IOException ex) {
+                throw new EngineException(ex);
+            }
+        }
+        public void SetCompressionLevel(int level) {
+            compressionLevel = level;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+namespace PaymentGateway {
+    internal sealed class PropertyReader {
+        public string ReadStringProperty(XmlDocument document, string name) {
+            if (document.dj(name)) {
+                try {
+                    document.dZ(name);
+                    return document.dC();
+                }
+                catch (EngineException) {
+                    return "";
+                }
+            }
+            else
+                return "";
+        }
+        
+        public int ReadIntProperty(XmlDocument document, string name) {
+            return this.ParseInt(this.ReadStringProperty(document, name));
+        }
+        
+        public int WriteProperty(XmlDocument document, string name, TextBuilder output) {
+            document.dZ(name);
+            return output.p(document.dC());
+        }
+        
+        public int ParseInt(string text) {
+            if ((text == null) || (text.Length == 0)) {
+                return 0;
+            }
+            
+            int result;
+            int sign;
+            int index;
+            sign = 1;
+            index = 0;
+            
+            if ('-' == text[0]) {
+                sign = -1;
+                index++;
+            }
+            
+            for (result = 0; index < text.Length; index++) {
+                if ((text[index] < '0') || (text[index] > '9')) {
+                    return (sign * result);
+                }
+                
+                result = (10 * result) + (text[index] - '0');
+            }
+            
+            return (sign * result);
+        }
+    }
+}

@@ -1,0 +1,335 @@
+using System;
+namespace MimeCore{
+	sealed class CommodityItem:ICloneable{
+		
+		#region Private fields
+		int sortOrder;
+		int itemCount;
+		int numberOfUnits;
+		int quantity;
+		int hsCodeCount;
+		int sequenceNumber;
+		int priority;
+		int dimensionLength;
+		int dimensionWidth;
+		int dimensionHeight;
+		bool isDocument;
+		bool isSignatureRequired;
+		TextBuffer description=new TextBuffer();
+		TextBuffer commodityCode=new TextBuffer();
+		TextBuffer supplementalCode=new TextBuffer();
+		TextBuffer commodityName=new TextBuffer();
+		TextBuffer hsTariffCode=new TextBuffer();
+		TextBuffer countryOfOrigin=new TextBuffer();
+		TextBuffer customsNotes=new TextBuffer();
+		TextBuffer lineNotes=new TextBuffer();
+		TextBuffer lineReference=new TextBuffer();
+		TextBuffer provinceOfOrigin=new TextBuffer();
+		TextBuffer packagingType=new TextBuffer();
+		TextBuffer unitOfMeasure=new TextBuffer();
+		TextBuffer commodityClass=new TextBuffer();
+		TextBuffer sku=new TextBuffer();
+		TextBuffer unitValue=new TextBuffer();
+		TextBuffer customsDuty=new TextBuffer();
+		TextBuffer importerReference=new TextBuffer();
+		TextBuffer unitWeight=new TextBuffer();
+		#endregion
+		
+		public CommodityItem(){
+			countryOfOrigin.A("US");
+			unitWeight.A("0.00");
+			quantity=1;
+			unitOfMeasure.A("EA");
+			unitValue.A("1.00");
+			numberOfUnits=1;
+			sortOrder=0;
+			hsCodeCount=0;
+			sequenceNumber=0;
+			priority=0;
+			isSignatureRequired=false;
+			lineNotes.y();
+			lineReference.y();
+			dimensionHeight=0;
+			dimensionLength=0;
+			dimensionWidth=0;
+			customsNotes.y();
+			commodityCode.y();
+			commodityName.y();
+			supplementalCode.y();
+			itemCount=0;
+			isDocument=false;
+			packagingType.y();
+			sku.y();
+		} // new CommodityItem
+		
+		public CommodityItem(string description,string countryOfOrigin,string unitWeight):this(description,countryOfOrigin,"","",unitWeight,1,"EA","1.00",1,0){
+		} // new CommodityItem
+		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,int quantity,string unitOfMeasure,string unitValue):this(description,countryOfOrigin,hsTariffCode,"","0.00",quantity,unitOfMeasure,unitValue,1,0){
+		} // new CommodityItem
+		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,int quantity,string unitOfMeasure,string unitValue):this(description,countryOfOrigin,hsTariffCode,commodityClass,"0.00",quantity,unitOfMeasure,unitValue,1,0){
+		} // new CommodityItem
+		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,string unitWeight,int quantity,string unitOfMeasure,string unitValue):this(description,countryOfOrigin,hsTariffCode,commodityClass,unitWeight,quantity,unitOfMeasure,unitValue,1,0){
+		} // new CommodityItem
+		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,string unitWeight,int quantity,string unitOfMeasure,string unitValue,int numberOfUnits):this(description,countryOfOrigin,hsTariffCode,commodityClass,unitWeight,quantity,unitOfMeasure,unitValue,numberOfUnits,0){
+		} // new CommodityItem
+		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,string unitWeight,int quantity,string unitOfMeasure,string unitValue,int numberOfUnits,int sortOrder){
+			this.description.A(description);
+			this.countryOfOrigin.A(countryOfOrigin);
+			this.hsTariffCode.A(hsTariffCode);
+			this.commodityClass.A(commodityClass);
+			this.unitWeight.A(unitWeight);
+			this.quantity=quantity;
+			this.unitOfMeasure.A(unitOfMeasure);
+			this.unitValue.A(unitValue);
+			this.numberOfUnits=numberOfUnits;
+			this.sortOrder=sortOrder;
+			
+			hsCodeCount=0;
+			sequenceNumber=0;
+			priority=0;
+			isSignatureRequired=false;
+			lineNotes.y();
+			lineReference.y();
+			dimensionHeight=0;
+			dimensionLength=0;
+			dimensionWidth=0;
+			customsNotes.y();
+			commodityCode.y();
+			commodityName.y();
+			supplementalCode.y();
+			itemCount=0;
+			isDocument=false;
+			packagingType.y();
+			provinceOfOrigin.y();
+			sku.y();
+		} // new CommodityItem
+		
+		#region Public methods
+
+		public string GetDescription(){
+			return description.q();
+		} // GetDescription
+		public int GetSortOrder(){
+			return sortOrder;
+		} // GetSortOrder
+		public string GetCommodityCode(){
+			return commodityCode.q();
+		} // GetCommodityCode
+		public bool GetIsDocument(){
+			return isDocument;
+		} // GetIsDocument
+
+		public string GetCommodityName(){
+			return commodityName.q();
+		} // GetCommodityName
+		public string GetSupplementalCode(){
+			return supplementalCode.q();
+		} // GetSupplementalCode
+		public int GetItemCount(){
+			return itemCount;
+		} // GetItemCount
+		public int GetUnitWeightPrecision(){
+			return unitWeight.K();
+		} // GetUnitWeightPrecision
+
+		public string GetHsTariffCode(){
+			return hsTariffCode.q();
+		} // GetHsTariffCode
+		public string GetCountryOfOrigin(){
+			return countryOfOrigin.q();
+		} // GetCountryOfOrigin
+
+		public bool GetIsSignatureRequired(){
+			return isSignatureRequired;
+		} // GetIsSignatureRequired
+		public string GetLineNotes(){
+			return lineNotes.q();
+		} // GetLineNotes
+		public string GetLineReference(){
+			return lineReference.q();
+		} // GetLineReference
+
+		public int GetDimensionHeight(){
+			return dimensionHeight;
+		} // GetDimensionHeight
+		public int GetDimensionLength(){
+			return dimensionLength;
+		} // GetDimensionLength
+		public int GetDimensionWidth(){
+			return dimensionWidth;
+		} // GetDimensionWidth
+
+		public string GetCustomsNotes(){
+			return customsNotes.q();
+		} // GetCustomsNotes
+		public int GetNumberOfUnits(){
+			return numberOfUnits;
+		} // GetNumberOfUnits
+
+		public string GetPackagingType(){
+			return packagingType.q();
+		} // GetPackagingType
+		public int GetQuantity(){
+			return quantity;
+		} // GetQuantity
+		public string GetUnitOfMeasure(){
+			return unitOfMeasure.q();
+		} // GetUnitOfMeasure
+		public string GetCommodityClass(){
+			return commodityClass.q();
+		} // GetCommodityClass
+		public string GetUnitValue(){
+			return unitValue.q();
+		} // GetUnitValue
+		public string GetCustomsDuty(){
+			return customsDuty.q();
+		} // GetCustomsDuty
+		public string GetUnitWeight(){
+			return unitWeight.q();
+		} // GetUnitWeight
+		public int GetHsCodeCount(){
+			return hsCodeCount;
+		} // GetHsCodeCount
+		public int GetSequenceNumber(){
+			return sequenceNumber;
+		} // GetSequenceNumber
+		public int GetPriority(){
+			return priority;
+		} // GetPriority
+		public string GetImporterReference(){
+			return importerReference.q();
+		} // GetImporterReference
+		public string GetProvinceOfOrigin(){
+			return provinceOfOrigin.q();
+		} // GetProvinceOfOrigin
+		public string GetSku(){
+			return sku.q();
+		} // GetSku
+
+		public void SetDescription(string value){
+			description.A(value);
+		} // SetDescription
+
+		public void SetSortOrder(int value){
+			sortOrder=value;
+		} // SetSortOrder
+
+		public void SetCommodityCode(string value){
+			commodityCode.A(value);
+		} // SetCommodityCode
+
+		public void SetIsDocument(bool value){
+			isDocument=value;
+		} // SetIsDocument
+
+		public void SetCommodityName(string value){
+			commodityName.A(value);
+		} // SetCommodityName
+
+		public void SetSupplementalCode(string value){
+			supplementalCode.A(value);
+		} // SetSupplementalCode
+
+		public void SetItemCount(int value){
+			itemCount=value;
+		} // SetItemCount
+
+		public void SetHsTariffCode(string value){
+			hsTariffCode.A(value);
+		} // SetHsTariffCode
+
+		public void SetCountryOfOrigin(string value){
+			countryOfOrigin.A(value);
+		} // SetCountryOfOrigin
+
+		public void SetIsSignatureRequired(bool value){
+			isSignatureRequired=value;
+		} // SetIsSignatureRequired
+
+		public void SetLineNotes(string value){
+			lineNotes.A(value);
+		} // SetLineNotes
+
+		public void SetLineReference(string value){
+			lineReference.A(value);
+		} // SetLineReference
+
+		public void SetDimensionHeight(int value){
+			dimensionHeight=value;
+		} // SetDimensionHeight
+
+		public void SetDimensionLength(int value){
+			dimensionLength=value;
+		} // SetDimensionLength
+
+		public void SetDimensionWidth(int value){
+			dimensionWidth=value;
+		} // SetDimensionWidth
+
+		public void SetCustomsNotes(string value){
+			customsNotes.A(value);
+		} // SetCustomsNotes
+
+		public void SetNumberOfUnits(int value){
+			numberOfUnits=value;
+		} // SetNumberOfUnits
+
+		public void SetPackagingType(string value){
+			packagingType.A(value);
+		} // SetPackagingType
+
+		public void SetQuantity(int value){
+			quantity=value;
+		} // SetQuantity
+
+		public void SetUnitOfMeasure(string value){
+			unitOfMeasure.A(value);
+		} // SetUnitOfMeasure
+
+		public void SetCommodityClass(string value){
+			commodityClass.A(value);
+		} // SetCommodityClass
+
+		public void SetUnitValue(string value){
+			unitValue.A(value);
+		} // SetUnitValue
+
+		public void SetCustomsDuty(string value){
+			customsDuty.A(value);
+		} // SetCustomsDuty
+
+		public void SetUnitWeight(string value){
+			unitWeight.A(value);
+		} // SetUnitWeight
+
+		public void SetHsCodeCount(int value){
+			hsCodeCount=value;
+		} // SetHsCodeCount
+
+		public void SetSequenceNumber(int value){
+			sequenceNumber=value;
+		} // SetSequenceNumber
+
+		public void SetPriority(int value){
+			priority=value;
+		} // SetPriority
+
+		public void SetImporterReference(string value){
+			importerReference.A(value);
+		} // SetImporterReference
+
+		public void SetProvinceOfOrigin(string value){
+			provinceOfOrigin.A(value);
+		} // SetProvinceOfOrigin
+
+		public void SetSku(string value){
+			sku.A(value);
+		} // SetSku
+
+		public object Clone(){
+			return MemberwiseClone();
+		} // Clone
+
+		#endregion
+	}
+}

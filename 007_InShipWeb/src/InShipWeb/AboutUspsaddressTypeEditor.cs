@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.InteropServices;
+using System.ComponentModel;
+using System.Drawing.Design;
+
+namespace nsoftware.InShip {
+	[ComVisible(false)]
+	public class AboutUspsaddressTypeEditor : MimeCore.ProductLinkEditor {
+		public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, IServiceProvider provider, object value) {
+			return base.OpenProductPage(40, context, provider, value);
+		}
+	}
+}

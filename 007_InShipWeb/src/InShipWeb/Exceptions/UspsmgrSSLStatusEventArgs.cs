@@ -1,0 +1,18 @@
+namespace nsoftware.InShip {
+	/// <summary>
+	/// Information about the secure connection progress.
+	/// </summary>
+	public class UspsmgrSSLStatusEventArgs : System.EventArgs {
+		/// <summary>
+		/// The status message.
+		/// </summary>
+		public string Message {
+			get { return this._Message; }
+		}
+		
+
+		
+		internal string Charset = null;
+		internal string _Message = null;
+	}
+}

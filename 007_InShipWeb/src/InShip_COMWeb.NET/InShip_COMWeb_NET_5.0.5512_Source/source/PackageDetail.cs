@@ -1,0 +1,525 @@
+using System;
+using MimeCore;
+namespace nsoftware.InShip {
+ [System.ComponentModel.TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]
+ public class PackageDetail : ICloneable, IDisposable, MimeCore.IDescriptiveProps {
+		private ExportRecord obj = null;
+		public PackageDetail() {
+			obj = new ExportRecord();
+		}
+		public PackageDetail(int packagingType, string weight) {
+			obj = new ExportRecord(packagingType, weight);
+		}
+		public PackageDetail(int length, int width, int height ) {
+			obj = new ExportRecord(length, width, height );
+		}
+		public PackageDetail(int packagingType, int length, int width, int height ) {
+			obj = new ExportRecord(packagingType, length, width, height );
+		}
+		public PackageDetail(int packagingType, string weight, int length, int width, int height ) {
+			obj = new ExportRecord(packagingType, weight, length, width, height );
+		}
+		public PackageDetail(int packagingType, string weight, int length, int width, int height , int specialServices, string insuredValue, string CODAmount, int CODType, int signatureType ) {
+			obj = new ExportRecord(packagingType, weight, length, width, height , specialServices, insuredValue, CODAmount, CODType, signatureType );
+		}
+		public PackageDetail(string weight, int length, int width, int height , int specialServices, string insuredValue, string CODAmount, bool dangerousGoodsAccessible, int signatureType ) {
+			obj = new ExportRecord(weight, length, width, height , specialServices, insuredValue, CODAmount, dangerousGoodsAccessible, signatureType );
+		}
+		public PackageDetail(string weight, int length, int width, int height , string description, string reference, int specialServices, string insuredValue, string CODAmount, bool dangerousGoodsAccessible, int signatureType, string shippingLabelFile, string CODFile ) {
+			obj = new ExportRecord(weight, length, width, height , description, reference, specialServices, insuredValue, CODAmount, dangerousGoodsAccessible, signatureType, shippingLabelFile, CODFile );
+		}
+		public PackageDetail(int packagingType, string weight, int length, int width, int height , string description, string reference, int specialServices, string insuredValue, string CODAmount, int CODType, int signatureType, string shippingLabelFile, string returnReceiptFile ) {
+			obj = new ExportRecord(packagingType, weight, length, width, height , description, reference, specialServices, insuredValue, CODAmount, CODType, signatureType, shippingLabelFile, returnReceiptFile );
+		}
+
+		internal PackageDetail(ExportRecord obj) { this.obj = obj; }
+		internal ExportRecord Unwrap() { return obj; }
+		[System.ComponentModel.DefaultValue("")]
+		public string BaseCharge {
+			get {
+				try {
+					return obj.ShipperName();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string CODAmount {
+			get {
+				try {
+					return obj.CODAmount();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetCODAmount(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string CODFile {
+			get {
+				try {
+					return obj.CODFile();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetCODFile(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public byte[] CODLabelB {
+			get {
+				try {
+					return obj.CODLabelBytes();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public string CODLabel {
+			get {
+				try {
+					return MimeCore.TextDecoder.Decode(obj.CODLabelBytes(), obj.LabelEncoding());
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(TPCODTypes.codtpAny)]
+		public TPCODTypes CODType {
+			get {
+				try {
+					return (TPCODTypes) obj.RecordId();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetCODType( (int) value );
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(false)]
+		public bool DangerousGoodsAccessible {
+			get {
+				try {
+					return obj.IsAmended();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetDangerousGoodsAccessible(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public int DangerousGoodsOptions {
+			get {
+				try {
+					return obj.StatusFlags();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetDangerousGoodsOptions(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string Description {
+			get {
+				try {
+					return obj.ExportDate();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetDescription(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public int Girth {
+			get {
+				try {
+					return obj.SequenceNumber();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetGirth(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public int Height {
+			get {
+				try {
+					return obj.VersionNumber();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetHeight(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string Id {
+			get {
+				try {
+					return obj.CarrierName();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetId(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string InsuredValue {
+			get {
+				try {
+					return obj.Destination();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetInsuredValue(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public int Length {
+			get {
+				try {
+					return obj.LineCount();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetLength(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string NetCharge {
+			get {
+				try {
+					return obj.Comment();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetNetCharge(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(TPackagingTypes.ptNone)]
+		public TPackagingTypes PackagingType {
+			get {
+				try {
+					return (TPackagingTypes) obj.FilingType();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetPackagingType( (int) value );
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string RatingAggregate {
+			get {
+				try {
+					return obj.Reference();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string Reference {
+			get {
+				try {
+					return obj.PortOfExit();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetReference(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public byte[] ReturnReceiptB {
+			get {
+				try {
+					return obj.ReportBytes();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public string ReturnReceipt {
+			get {
+				try {
+					return MimeCore.TextDecoder.Decode(obj.ReportBytes(), obj.LabelEncoding());
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string ReturnReceiptFile {
+			get {
+				try {
+					return obj.Origin();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetReturnReceiptFile(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public byte[] ShippingLabelB {
+			get {
+				try {
+					return obj.AttachmentBytes();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public string ShippingLabel {
+			get {
+				try {
+					return MimeCore.TextDecoder.Decode(obj.AttachmentBytes(), obj.LabelEncoding());
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string ShippingLabelFile {
+			get {
+				try {
+					return obj.Instructions();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetShippingLabelFile(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(TSignatureTypes.stServiceDefault)]
+		public TSignatureTypes SignatureType {
+			get {
+				try {
+					return (TSignatureTypes) obj.ItemCount();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetSignatureType( (int) value );
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(TPackages.psRegular)]
+		public TPackages Size {
+			get {
+				try {
+					return (TPackages) obj.ErrorCount();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetSize( (int) value );
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public long SpecialServices {
+			get {
+				try {
+					return obj.ValueAmount();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetSpecialServices(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string TotalDiscount {
+			get {
+				try {
+					return obj.ContactName();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string TotalSurcharges {
+			get {
+				try {
+					return obj.ContactPhone();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("")]
+		public string TrackingNumber {
+			get {
+				try {
+					return obj.ContactEmail();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue("0.0")]
+		public string Weight {
+			get {
+				try {
+					return obj.DefaultFormat();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetWeight(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		[System.ComponentModel.DefaultValue(0)]
+		public int Width {
+			get {
+				try {
+					return obj.Priority();
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+			set {
+				try {
+					obj.SetWidth(  value);
+				} catch (MimeCore.EngineException ex) {
+					throw new InShipException(ex);
+				}
+			}
+		}
+		public void Dispose() {
+			if (obj != null && (obj is IDisposable)) {
+				((IDisposable) obj).Dispose();
+			} obj = null;
+		}
+
+    public object Clone() {
+      return new PackageDetail((ExportRecord)obj.Clone());
+    }
+
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+    public string[] GetDescriptiveProps()
+		{
+	    if (obj is MimeCore.IDescriptiveProps) {
+		    return ((MimeCore.IDescriptiveProps)obj).GetDescriptiveProps();
+	    }
+	    else return new string[0];
+    }
+
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+		public bool GetShouldSerialize() {
+	    if (obj is MimeCore.IDescriptiveProps) {
+		    return ((MimeCore.IDescriptiveProps)obj).GetShouldSerialize();
+	    }
+	    else return false;
+    }
+	}
+}

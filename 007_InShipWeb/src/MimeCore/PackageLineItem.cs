@@ -1,0 +1,270 @@
+using System;
+namespace MimeCore
+{
+    internal sealed class PackageLineItem : System.ICloneable
+    {
+  private int length;
+  private int width;
+  private int height;
+  private int specialServiceFlags;
+  private int quantity;
+  private int pieceCount;
+  private int weightWhole;
+  private int weightFraction;
+  private int precision;
+  private TextBuffer description = new TextBuffer();
+  private TextBuffer content = new TextBuffer();
+  private TextBuffer reference = new TextBuffer();
+  private TextBuffer units = new TextBuffer();
+  private TextBuffer packageType = new TextBuffer();
+  private TextBuffer unitOfMeasure = new TextBuffer();
+  private TextBuffer quantityText = new TextBuffer();
+  private TextBuffer unitPrice = new TextBuffer();
+  private TextBuffer customsValue = new TextBuffer();
+  private TextBuffer dimensionsText = new TextBuffer();
+  private TextBuffer insuredValue = new TextBuffer();
+
+
+  public PackageLineItem()
+  {
+    ResetPackage();
+  }
+  public PackageLineItem(string description, string reference, string insuredValue):this(description, 0, 0, 1, "", reference, 1, 0, "EA", "1.00", insuredValue, 0, 0, 0, "0.0")
+  {
+  }
+  public PackageLineItem(string description,  string content, string reference, int pieceCount, string unitOfMeasure,string unitPrice):this(description, 0, 0, 1, content, reference, 1, pieceCount, unitOfMeasure, unitPrice, "0.00", 0, 0, 0, "0.0")
+  {
+  }
+  public PackageLineItem(string description,  string content, string reference, int pieceCount, string unitOfMeasure, string unitPrice, string insuredValue):this(description, 0, 0, 1, content, reference, 1, pieceCount, unitOfMeasure, unitPrice, insuredValue, 0, 0, 0, "0.0")
+  {
+  }
+  public PackageLineItem(string description, int length, int width, int height, string insuredValue, int weightWhole, int weightFraction, int precision, string dimensionsText):this(description, length, width, height, "", "US", 1, 0, "EA", "1.00", insuredValue, weightWhole, weightFraction, precision, dimensionsText)
+  {
+  }
+	public PackageLineItem(string description,  string content, string reference, int quantity, int pieceCount, string unitOfMeasure,  string unitPrice, string insuredValue) : this(description, 0, 0, 1, content, reference, quantity, pieceCount, unitOfMeasure, unitPrice, insuredValue, 0, 0, 0, "0.0")
+  {
+  }
+  public PackageLineItem(string description, int length, int width, int height, string content,string reference, int quantity, int pieceCount, string unitOfMeasure,string unitPrice, string insuredValue, int weightWhole, int weightFraction, int precision, string dimensionsText)
+  {
+    this.description.A(description);
+    this.height = height;
+    this.content.A(content);
+    specialServiceFlags = 0;
+    this.reference.A(reference);
+    this.units.y();
+    this.quantity = quantity;
+    this.packageType.y();
+    this.pieceCount = pieceCount;
+    this.unitOfMeasure.A(unitOfMeasure);
+    this.quantityText.j(this.quantity);
+    this.unitPrice.A(unitPrice);
+    this.customsValue.y();
+    this.dimensionsText.A(dimensionsText);
+    this.insuredValue.A(insuredValue);
+    this.weightWhole = weightWhole;
+    this.weightFraction = weightFraction;
+    this.precision = precision;
+    this.length = length;
+    this.width = width;
+  }
+  public string GetDescription()
+  {
+    return description.q();
+  }
+  public int GetLength()
+  {
+    return length;
+  }
+  public int GetWidth()
+  {
+    return width;
+  }
+  public int GetHeight()
+  {
+    return height;
+  }
+  public string GetContent()
+  {
+    return content.q();
+  }
+  public int GetSpecialServiceFlags()
+  {
+    return specialServiceFlags;
+  }
+  public bool HasOptionA()
+  {
+    return ((specialServiceFlags & 1) != 0);
+  }
+  public bool HasOptionB()
+  {
+    return ((specialServiceFlags & 2) != 0);
+  }
+  public string GetReference()
+  {
+    return reference.q();
+  }
+  public string GetUnits()
+  {
+    return units.q();
+  }
+  public int GetQuantity()
+  {
+    return quantity;
+  }
+  public bool HasOptionC()
+  {
+    return ((specialServiceFlags & 4) != 0);
+  }
+  public string GetPackageType()
+  {
+    return packageType.q();
+  }
+  public int GetPieceCount()
+  {
+    return pieceCount;
+  }
+  public string GetUnitOfMeasure()
+  {
+    return unitOfMeasure.q();
+  }
+  public bool HasOptionD()
+  {
+    return ((specialServiceFlags & 8) != 0);
+  }
+  public string GetUnitPrice()
+  {
+    return unitPrice.q();
+  }
+  public bool HasOptionE()
+  {
+    return ((specialServiceFlags & 16) != 0);
+  }
+  public string GetCustomsValue()
+  {
+    return customsValue.q();
+  }
+  public string GetInsuredValue()
+  {
+    return insuredValue.q();
+  }
+  public int GetWeightWhole()
+  {
+    return weightWhole;
+  }
+  public int GetWeightFraction()
+  {
+    return weightFraction;
+  }
+  public int GetPrecision()
+  {
+    return precision;
+  }
+  public string GetDimensionsText()
+  {
+    return dimensionsText.q();
+  }
+  public void SetDescription(string value)
+  {
+    this.description.A(value);
+  }
+  public void SetLength(int value)
+  {
+    length = value;
+  }
+  public void SetWidth(int value)
+  {
+    width = value;
+  }
+  public void SetHeight(int value)
+  {
+    height = value;
+  }
+  public void SetContent(string value)
+  {
+    content.A(value);
+  }
+  public void SetSpecialServiceFlags(int value)
+  {
+    specialServiceFlags = value;
+  }
+  public void SetReference(string value)
+  {
+    reference.A(value);
+  }
+  public void SetUnits(string value)
+  {
+    units.A(value);
+  }
+  public void SetQuantity(int value)
+  {
+    quantity = value;
+  }
+  public void SetPackageType(string value)
+  {
+    packageType.A(value);
+  }
+  public void SetPieceCount(int value)
+  {
+    pieceCount = value;
+  }
+  public void SetUnitOfMeasure(string value)
+  {
+    unitOfMeasure.A(value);
+  }
+  public void SetUnitPrice(string value)
+  {
+    unitPrice.A(value);
+  }
+  public void SetCustomsValue(string value)
+  {
+    customsValue.A(value);
+  }
+  public void SetInsuredValue(string value)
+  {
+    insuredValue.A(value);
+  }
+  public void SetWeightWhole(int value)
+  {
+    weightWhole = value;
+  }
+  public void SetWeightFraction(int value)
+  {
+    weightFraction = value;
+  }
+  public void SetPrecision(int value)
+  {
+    precision = value;
+  }
+  public void SetDimensionsText(string value)
+  {
+    dimensionsText.A(value);
+  }
+  public void ResetPackage()
+  {
+    description.y();
+    height = 1;
+    content.y();
+    specialServiceFlags = 0;
+    reference.A("US");
+    units.y();
+    quantity = 1;
+    packageType.y();
+    pieceCount = 1;
+    unitOfMeasure.A("EA");
+    quantityText.j(quantity);
+    unitPrice.A("1.00");
+    customsValue.y();
+    dimensionsText.y();
+    insuredValue.A("0.00");
+    weightWhole = 0;
+    weightFraction = 0;
+    precision = 0;
+    length = 0;
+    width = 0;
+  }
+  public object Clone()
+  {
+    return MemberwiseClone();
+  }
+    }
+}

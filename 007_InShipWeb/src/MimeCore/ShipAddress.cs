@@ -1,0 +1,32 @@
+namespace MimeCore {
+
+internal sealed class ShipAddress : System.ICloneable {
+private TextBuffer city = new TextBuffer();
+private TextBuffer countryCode = new TextBuffer();
+private TextBuffer stateProvinceCode = new TextBuffer();
+private TextBuffer postalCode = new TextBuffer();
+
+public ShipAddress() {}
+
+public string GetCity() {return city.q();}
+
+public string GetCountryCode() {return countryCode.q();}
+
+public string GetStateProvinceCode() {return stateProvinceCode.q();}
+
+public string GetPostalCode() {return postalCode.q();}
+
+public void SetCity(string value) {city.A(value);}
+
+public void SetCountryCode(string value) {countryCode.A(value);}
+
+public void SetStateProvinceCode(string value) {stateProvinceCode.A(value);}
+
+public void SetPostalCode(string value) {postalCode.A(value);}
+
+public void Reset() {city.y(); countryCode.y(); stateProvinceCode.y(); postalCode.y();}
+
+public object Clone() {return MemberwiseClone();}
+
+}
+}

@@ -1,0 +1,10 @@
+namespace nsoftware.InShip  { 
+	using System;
+
+	public class CanadaposttrackNotificationEventArgs : System.EventArgs { 
+		public string Message { get { return _Message; } }
+
+		internal string Charset = null;
+		internal string _Message = null;
+	}  
+}

@@ -1,0 +1,9 @@
+using System.Drawing.Design;
+using MimeCore;
+using nsoftware.async;
+
+namespace nsoftware.InShip{
+public enum UpsratesCODTypes {codtsCash, codtsCheck};
+public enum UpsratesCustomerTypes {ccShipperNumber, ccDaily, ccRetail, ccStandard};
+public enum UpsratesPickupTypes {ptDailyPickup, ptCustomerCounter, ptOneTimePickup, ptOnCallAir, ptLetterCenter, ptAirServiceCenter};
+}

@@ -1,0 +1,7 @@
+using System.Drawing.Design;
+using MimeCore;
+using nsoftware.async;
+
+namespace nsoftware.InShip{
+	public enum UpstrackIdentifierTypes {uitPackageTrackingNumber, uitMasterTrackingNumber, uitReferenceNumber, uitShipmentBookmark};
+}

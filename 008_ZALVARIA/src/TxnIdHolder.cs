@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALVARIA
+{
+	class TxnIdHolder
+	{
+		public RecordTypeEnum TranTpe {get; set;}
+		public int DocNo {get; set;}
+        public String TxnID { get; set; }
+	}
+}
