@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Linq;
-using AOBaseLib7.Attributes;
-using AOBaseLib7.Enums;
 using FenneNix.Resources;
 using Newtonsoft.Json;
 
@@ -98,8 +96,8 @@ namespace FenneNix
             if (data != null)
             {
                 List<FilterField> fltrs = new List<FilterField>();
-                fltrs.Add(new FilterField() { PropertyName = "Id", IsHidden = true, Operator = AOBaseLib7.Enums.FilterOpEnum.ncNotEqualTo, FieldType = AOBaseLib7.Enums.DataTypeEnum.ncInt, FilterValueArray = data.Id.ToString() });
-                fltrs.Add(new FilterField() { PropertyName = "Abbreviation", IsHidden = true, Operator = AOBaseLib7.Enums.FilterOpEnum.ncEqualTo, FieldType = AOBaseLib7.Enums.DataTypeEnum.ncString, FilterValueArray = data.Abbreviation });
+                fltrs.Add(new FilterField() { PropertyName = "Id", IsHidden = true, Operator = FenneNix.FilterOpEnum.ncNotEqualTo, FieldType = FenneNix.DataTypeEnum.ncInt, FilterValueArray = data.Id.ToString() });
+                fltrs.Add(new FilterField() { PropertyName = "Abbreviation", IsHidden = true, Operator = FenneNix.FilterOpEnum.ncEqualTo, FieldType = FenneNix.DataTypeEnum.ncString, FilterValueArray = data.Abbreviation });
                 var entities = this.List(fltrs);
                 if (entities.Count() > 0)
                 {

@@ -1,5 +1,3 @@
-using AOBaseLib7.Attributes;
-using AOBaseLib7.Enums;
 using System.ComponentModel.DataAnnotations;
 using FenneNix.Resources;
 using Newtonsoft.Json;

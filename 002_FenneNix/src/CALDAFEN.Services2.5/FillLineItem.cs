@@ -4,21 +4,14 @@ using System.Linq;
 
 namespace FenneNix
 {
-    public class FillLineItem : LineItem
+    public partial class FillLineItem : LineItem
     {
-        public virtual int DocNo { get; set; }
-        public virtual RecordTypeEnum TranType { get; set; }
 
-        public List<FillBin> Bins { get; set; }
 
-        public virtual bool TrackLotOrSerial { get; set; }
 
-        public int DefaultBinId { get; set; }
 
-        public override decimal Quantity { get; set; } // originalquantity/totalquantity
 
         
-        public virtual decimal UomConversionRate { get; set; }
 
         
         internal decimal Allocate(IDoc doc, decimal qty, List<Inventory> available,SessionInfo session)

@@ -1,6 +1,3 @@
-using AOBaseLib7;
-using AOBaseLib7.Attributes;
-using AOBaseLib7.Enums;
 
 using Newtonsoft.Json;
 

@@ -1,5 +1,3 @@
-using AOBaseLib7.Attributes;
-using AOBaseLib7.Enums;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,7 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using AOBaseLib7;
-using AOBaseLib7.Attributes;
-using AOBaseLib7.Enums;
 using Newtonsoft.Json;
 
 namespace FenneNix

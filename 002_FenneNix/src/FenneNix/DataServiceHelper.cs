@@ -2,7 +2,7 @@ using System;
 
 namespace FenneNix
 {
-    public class DataServiceHelper
+    public partial class DataServiceHelper
     {
         public static object GetService(RecordTypeEnum type, SessionInfo session)
         {

@@ -25,7 +25,7 @@ namespace FenneNix
 
         [NCExcludeFromSave]
         [NCInlineEditDirective(Directive = InlineEditDirectiveEnum.overrideattributes)]
-        [NCJoinedCustomFields("LotOrSerialRef")]
+        [NCJoinedCustomFields(new[] { "LotOrSerialRef" })]
         public List<CustomFieldData> CustomFields
         {
             get;

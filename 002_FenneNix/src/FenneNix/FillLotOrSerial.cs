@@ -81,7 +81,7 @@ namespace FenneNix
         [NCColumn("ILNoQuantity")]
         [Display(ResourceType = typeof(Resources.PropertyNames))]
         [UIHint("Quantity")]
-        [CustomRangeAttribute(Maximum = double.MaxValue, PropertyName = "MinQuantity")]
+        [CustomRange(Maximum = double.MaxValue, PropertyName = "MinQuantity")]
         public override decimal Quantity
         {
             get;

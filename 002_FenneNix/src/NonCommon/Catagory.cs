@@ -1,6 +1,3 @@
-using AttributeExpert;
-using AttributeExpert.AttributeValue.Entities;
-using AttributeExpert.Types;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,3 @@
-using AttributeExpert;
-using AttributeExpert.AttributeValue.Entities;
-using AttributeExpert.Types;
 
 namespace FenneNix
 {

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Web.Mvc;
 using System.Web.UI.WebControls;
-using AttributeExpert;
 
 namespace FenneNix
 {

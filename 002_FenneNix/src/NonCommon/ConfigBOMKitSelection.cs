@@ -1,8 +1,6 @@
 using System;
 using System.Web.Mvc;
 using System.Web.UI.WebControls;
-using AttributeExpert;
-using AttributeExpert.Types;
 
 namespace FenneNix
 {

@@ -1,8 +1,6 @@
 using System.Web.Mvc;
 using System.Collections.Generic;
 using System.Web.UI.WebControls;
-using AttributeExpert.Types;
-using AttributeExpert;
 
 namespace FenneNix
 {

@@ -4,14 +4,13 @@ using System.Data.SqlClient;
 using System.Reflection;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
-using nsoftware.InShipWeb;
 using FenneNix;
 using System.Xml.Schema;
 using System.Data.Common;
 
 namespace FenneNix
 {
-    public class DataServiceAttributes<T> where T : new()
+    public partial class DataServiceAttributes<T> where T : new()
     {
         internal string GetFixedValue(PropertyInfo p, dynamic value, bool allowEmptyString = false, bool enumNullIfZero = false, SQLParameterInfo parameter = null)
         {

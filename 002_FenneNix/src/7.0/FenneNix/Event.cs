@@ -15,7 +15,7 @@ namespace FenneNix
             BaseType = ActivityTypeEnum.Event;
         }
 
-        [Display(ResourceType = typeof(PropertyNameExep))]
+        [Display(ResourceType = typeof(PropertyNames))]
         [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required",
             ErrorMessageResourceType = typeof(ValidationErrors))]
         [NCColumn("DueDateTime")]

@@ -1,4 +1,3 @@
-using AbstractObjects;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -5,10 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Web;
-using FenneNix.Imports;
 using FenneNix.Resources;
 using FenneNix.Synchronization;
-using FenneNix.Utilities;
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace

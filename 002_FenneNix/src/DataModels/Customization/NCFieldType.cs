@@ -1,4 +1,3 @@
-using AOBaseLib7.Enums;
 using System;
 
 namespace FenneNix

@@ -1,4 +1,3 @@
-using AOBaseLib7.Enums;
 
 namespace FenneNix
 {

@@ -1,4 +1,3 @@
-using AOBaseLib7.Enums;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 

@@ -5,14 +5,14 @@ namespace FenneNix
 {
     public class StyleItemService : DataServiceAttributes<StyleItem>
     {
-        public StyleItemService(SessionInfo session) : base(session, "tblStyleMatrix", "StyleMatrixID", AOBaseLib7.Enums.RecordTypeEnum.StyleItem)
+        public StyleItemService(SessionInfo session) : base(session, "tblStyleMatrix", "StyleMatrixID", FenneNix.RecordTypeEnum.StyleItem)
         {
         }
 
         public List<StyleItem> GetBySetOfIds(List<int> ids)
         {
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField() { IsHidden = true, FilterValueArray = string.Join(",", ids.ToArray()), PropertyName = "Id", FieldName = AOBaseLib7.Enums.FilterFieldEnum.StyleMatrixID.ToString(), Operator = AOBaseLib7.Enums.FilterOpEnum.ncIn });
+            filters.Add(new FilterField() { IsHidden = true, FilterValueArray = string.Join(",", ids.ToArray()), PropertyName = "Id", FieldName = "StyleMatrixID", Operator = FenneNix.FilterOpEnum.ncIn });
             return List(filters);
         }
         public EntityRef ValidateBeforeAssociateItem(int styleId, int matrixId, int associateditemId)

@@ -1,4 +1,3 @@
-using AOBaseLib7.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Libraries.Data.SQLHelper;
 using System.Linq;
 
 namespace FenneNix

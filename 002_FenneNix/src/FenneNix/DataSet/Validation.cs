@@ -16,16 +16,16 @@ namespace FenneNix
     {
         //Only valid for server side validation; need to modify AppData's !$.validator.addMethod("numeric", function (value, element) { return /^[0-9E-]+$/.test(value); }) to 
         //to account for dash; not important.
-        protected override ValidationResult IsValid(object value, ValidationContext validationContext)
+        protected override System.ComponentModel.DataAnnotations.ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            ValidationResult result = ValidationResult.Success;
+            System.ComponentModel.DataAnnotations.ValidationResult result = System.ComponentModel.DataAnnotations.ValidationResult.Success;
             try
             {
                 foreach (char c in value.ToString().ToList<Char>())
                 {
                     if (char.IsNumber(c) == false)
                     {
-                        result = new ValidationResult(ErrorMessageString);
+                        result = new System.ComponentModel.DataAnnotations.ValidationResult(ErrorMessageString);
                         break;
                     }
                 }

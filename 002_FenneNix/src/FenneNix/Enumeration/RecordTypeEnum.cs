@@ -278,6 +278,7 @@ namespace FenneNix
 		FormEditModel = 3065,
 		FormContainer = 3066,
 		ReorderPoint = 3067,
-		CartEditModel = 3068
+		CartEditModel = 3068,
+		LabelSize = 3069, LabelTemplate = 3070, TempFillBin = 3071, SalesReturn = 3072, CashSale = 3073, ARInvoice = 3074, Report = 3075, NcNotDefined = 3076
 	}
 }

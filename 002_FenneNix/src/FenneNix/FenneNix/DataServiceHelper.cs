@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using nsoftware.InPay;
 using System.Data;
 using System.Data.SqlClient;
 using NLog;

@@ -3,8 +3,8 @@ namespace FenneNix
     using System;
     using System.Collections.Generic;
     using System.Data.SqlClient;
-    using Resources;
-    using Synchronization;
+    using FenneNix.Resources;
+    using FenneNix.Synchronization;
     using System.Threading.Tasks;
     using Newtonsoft.Json;
     using System.ComponentModel.DataAnnotations;

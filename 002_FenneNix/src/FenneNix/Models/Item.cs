@@ -52,7 +52,7 @@ namespace FenneNix
         /// <summary>
         /// Gets and sets an Record's Full Name
         /// </summary>
-        [Display(ResourceType = typeof(PropertyNameExep))]
+        [Display(ResourceType = typeof(PropertyNames))]
         [NCExcludeFromImport]
         [NCReadOnly]
         public override string FullName

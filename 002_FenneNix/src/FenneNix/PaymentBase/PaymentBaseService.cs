@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FenneNix.Synchronization;
-using FenneNix.BlackBox;
 
 namespace FenneNix
 {

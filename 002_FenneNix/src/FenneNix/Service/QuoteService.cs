@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Data.SqlClient;
 using System.Web;
 using System.Dynamic;
-using FenneNix.Helpers;
 
 namespace FenneNix
 {

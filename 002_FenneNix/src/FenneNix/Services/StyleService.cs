@@ -4,7 +4,6 @@ using System.Linq;
 using FenneNix.Resources;
 using FenneNix.Services;
 using FenneNix;
-using FenneNix.Services.Inventory;
 
 
 namespace FenneNix

@@ -1,6 +1,3 @@
-using FenneNix.Data;
-using FenneNix.DyDataConvertor;
-using FenneNix.Lib;
 using FenneNix.Resources;
 using FenneNix.Synchronization;
 using System;

@@ -1,5 +1,4 @@
 using FenneNix.Resources;
-using CustomerAce.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

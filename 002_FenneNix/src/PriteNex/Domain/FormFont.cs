@@ -1,5 +1,4 @@
 using FenneNix.Resources;
-using FenneNix.Resources.ViewModels.ControlViewModels;
 using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using AO.Registration;
 using FenneNix.Resources;
 
 namespace FenneNix

@@ -16,9 +16,9 @@ namespace FenneNix
             yield return rule;
         }
 
-        protected override ValidationResult IsValid(object value, ValidationContext validationContext)
+        protected override System.ComponentModel.DataAnnotations.ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            return ValidationResult.Success;
+            return System.ComponentModel.DataAnnotations.ValidationResult.Success;
         }
     }
 }

@@ -1,10 +1,3 @@
-using FenneNix.Helpers.Address;
-using FenneNix.Helpers.Calculations;
-using FenneNix.Helpers.DateInterval;
-using FenneNix.Helpers.Inventory;
-using FenneNix.Helpers.Tasks;
-using FenneNix.Helpers.Thread;
-using FenneNix.Helpers.Utils;
 using FenneNix.Resources;
 using System;
 using System.Collections.Generic;

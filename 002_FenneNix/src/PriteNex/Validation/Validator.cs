@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FenneNix.Helpers;
 using System.Reflection;
 using System.Linq.Expressions;
-using AO.LogEvent;
-using AORestClient;
 using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix

@@ -9,6 +9,7 @@ namespace FenneNix
     [NCDisplayHint(ValueProperty = "Id", TextProperty = "Subject", RequiresIdForUpdate = true)]
     public class Task : ActivityBase, IActivityReminder
     {
+        public static System.Threading.Tasks.TaskFactory Factory { get { return System.Threading.Tasks.Task.Factory; } } // Task.Factory.StartNew in namespace FenneNix
         public Task()
             : base()
         {

@@ -1,11 +1,8 @@
-using AOBaseLib7.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using AOBaseLib7.Attributes;
 using FenneNix.Resources;
-using AOBaseLib7.Resources;
 using Newtonsoft.Json;
 
 namespace FenneNix

@@ -96,7 +96,7 @@ namespace FenneNix
         public EntityRef ShipMethodRef { get; set; }
 
 
-        [Display(ResourceType = typeof(PropertyNameExep))]
+        [Display(ResourceType = typeof(PropertyNames))]
         public DateTime? FinishedDateTime { get; set; }
 
 

@@ -2,7 +2,6 @@ using System;
 using FenneNix.Resources;
 using AE.Net.Mail;
 using System.ComponentModel.DataAnnotations;
-using FenneNix.EntitiesWithContextLib;
 
 namespace FenneNix
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using FenneNix.Resources;
 using System.Data.SqlClient;
-using FenneNix.EntitiesWithContextLib;
 
 namespace FenneNix
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Data;
 using FenneNix.Resources;
 using Newtonsoft.Json;
-using FenneNix.EntitiesWithContextLib;
 
 namespace FenneNix
 {

@@ -1,5 +1,4 @@
 using FenneNix.Resources;
-using nsoftware.InPayWeb;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,7 @@ using System.Reflection;
 
 namespace FenneNix
 {
-    public class Validator<T> where T : new()
+    public partial class Validator<T> where T : new()
     {
         public T Data { get; set; }
         SessionInfo _session;

@@ -16,7 +16,7 @@ namespace FenneNix.EcommerceIntegration
 
         public int Id { get; set; }
 
-        [Display(ResourceType = typeof(FenneNix.Resources.PropertyNameExep))]
+        [Display(ResourceType = typeof(FenneNix.Resources.PropertyNames))]
         [NCJoinField(
             TableName = "OrderSource",
             ForeignKey = "OrderSourceId",

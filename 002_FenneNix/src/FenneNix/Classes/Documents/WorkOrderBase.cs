@@ -6,11 +6,9 @@ using System.Web;
 using System.ComponentModel.DataAnnotations;
 using FenneNix.Resources;
 using System.Web.Script.Serialization;
-using FenneNix.EntityInterfaces;
 using Newtonsoft.Json;
 using FenneNix.Services;
 using FenneNix.Synchronization;
-using FenneNix.Helpers;
 
 namespace FenneNix
 {

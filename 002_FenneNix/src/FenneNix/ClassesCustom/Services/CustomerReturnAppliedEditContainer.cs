@@ -1,4 +1,3 @@
-using Database;
 using NLog;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -18,7 +18,7 @@ namespace FenneNix
         [NCJoinFieldExtension(PropertyName="TypeRef", FieldName="ActivityEnum")]
         public ActivityTypeEnum BaseType { get; set; }
 
-        [Display(ResourceType = typeof(Resources.PropertyNameExep))]
+        [Display(ResourceType = typeof(Resources.PropertyNames))]
         [NCJoinField(TableName = "ActivityType", ForeignKey = "ActivityTypeRefId", PrimaryKey = "Id", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.ActivityType)]
         [Required(AllowEmptyStrings=false, ErrorMessageResourceName="Required", ErrorMessageResourceType=typeof(Resources.ValidationErrors))]
         public EntityRef TypeRef { get; set; }

@@ -1,7 +1,4 @@
-using FenneNix.BaseUI;
-using FenneNix.Controllers;
 using FenneNix.Resources;
-using FenneNix.StringUtil;
 using AuthorizeNet.Api.Contracts.V1;
 using AuthorizeNet.Api.Controllers;
 using AuthorizeNet.Api.Controllers.Bases;

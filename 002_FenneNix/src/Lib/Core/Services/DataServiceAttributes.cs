@@ -1,11 +1,9 @@
-using FenneNix.Enums;
 
 namespace FenneNix
 {
-    public class DataServiceAttributes<T>
+    public partial class DataServiceAttributes<T>
         where T : new()
     {
-        public bool IgnoreDataConversion { get; set; }
 
         internal virtual void ApplyDataConversion(object data)
         {

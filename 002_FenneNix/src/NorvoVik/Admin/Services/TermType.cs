@@ -1,4 +1,3 @@
-using System.Libraries.Data.SQLHelper;
 
 namespace FenneNix
 {

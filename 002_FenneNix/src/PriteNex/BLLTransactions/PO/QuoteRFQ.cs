@@ -1,7 +1,5 @@
 using System;
-using FenneNix.Procurement;
 using FenneNix.Resources;
-using NCLib.CustomField;
 using System.ComponentModel.DataAnnotations;
 //CQ28626
 

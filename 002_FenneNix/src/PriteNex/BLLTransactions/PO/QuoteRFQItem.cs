@@ -1,7 +1,5 @@
 using System;
-using NCLib.CustomField;
 using System.ComponentModel.DataAnnotations;
-using FenneNix.Procurement;
 using FenneNix.Resources;
 //CQ28626
 namespace FenneNix

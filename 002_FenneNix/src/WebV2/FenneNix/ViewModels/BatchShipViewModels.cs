@@ -116,7 +116,7 @@ namespace FenneNix
         [Range(0, Int32.MaxValue, ErrorMessageResourceType = typeof(ValidationErrors), ErrorMessageResourceName = "Range")]
         public decimal QuantityAllocated { get; set; }
 
-        [Display(ResourceType = typeof(PropertyNameExep))]
+        [Display(ResourceType = typeof(PropertyNames))]
         [NCExcludeFromSave]
         [NCExcludeFromLoad]
         [UIHint("Quantity")]

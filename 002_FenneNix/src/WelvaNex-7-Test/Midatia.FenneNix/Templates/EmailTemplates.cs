@@ -1,4 +1,3 @@
-using AO.Data;
 
 using FenneNix.Resources;
 

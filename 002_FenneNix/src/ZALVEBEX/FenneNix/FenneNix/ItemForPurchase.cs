@@ -1,6 +1,4 @@
-using FenneNix.Enums;
 using FenneNix.Services;
-using FenneNix.Services.Models;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

@@ -1,7 +1,4 @@
-using FenneNix.Db;
-using FenneNix.Enums;
 using FenneNix.Resources;
-using FenneNix.Services.Models;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 

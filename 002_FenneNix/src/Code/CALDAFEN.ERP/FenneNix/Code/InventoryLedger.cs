@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AEnterprise;
 using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix

@@ -1,13 +1,9 @@
 using System;
 using System.Web;
 using System.Reflection;
-using RendaVio.Common;
-using RendaVio.Extensions.DynamicBind;
-using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Dynamic;
 using System.ComponentModel.DataAnnotations;
-using RendaVio.AWS;
 using Newtonsoft.Json.Linq;
 
 namespace FenneNix

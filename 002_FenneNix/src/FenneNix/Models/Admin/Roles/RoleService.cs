@@ -1,5 +1,4 @@
 using System;
-using System.Libraries.Data.SQLHelper;
 using FenneNix.Resources;
 using Newtonsoft.Json;
 

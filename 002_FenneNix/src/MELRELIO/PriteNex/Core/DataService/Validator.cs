@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using FenneNix.Mvc.Models;
 using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix

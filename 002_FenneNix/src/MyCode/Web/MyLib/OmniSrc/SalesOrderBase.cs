@@ -1,14 +1,4 @@
 using FenneNix.Resources;
-using DevDefined.OAuth.Consumer;
-using DevDefined.OAuth.Framework;
-using DevDefined.OAuth.Framework.Signing;
-using DevDefined.OAuth.Utility;
-using Intuit.Ipp.Security;
-using Intuit.Ipp.ReportService;
-using Intuit.Ipp.QueryFilter;
-using Intuit.Ipp.Exception;
-using nsoftware.InPayWeb;
-using nsoftware.InShipWeb;
 using Newtonsoft.Json;
 using NLog;
 using System;

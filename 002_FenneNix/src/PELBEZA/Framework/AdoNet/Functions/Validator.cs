@@ -1,7 +1,5 @@
 using FenneNix;
-using FenneNix.Errors;
 using FenneNix.Services;
-using FenneNix.Services.CORE;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -11,7 +9,7 @@ using FenneNix.Resources;
 
 namespace FenneNix
 {
-    public class Validator<T> where T : new()
+    public partial class Validator<T> where T : new()
     {
         private EntityRef ValidateEntityRef(EntityRef value, List<ValidationResult> results, System.Reflection.PropertyInfo propInfo, PropertyUnit propertyUnit,Dictionary<string,string> validatedProps,ValidationMessageSeverityEnum warning = ValidationMessageSeverityEnum.Warning)
         {

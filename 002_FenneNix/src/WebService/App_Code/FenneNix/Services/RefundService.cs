@@ -1,5 +1,5 @@
 namespace FenneNix {
-	using Resources;
+	using FenneNix.Resources;
 	using System;
 	using System.Collections.Generic;
 	using System.Data.SqlClient;

@@ -3,7 +3,7 @@ namespace FenneNix
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
-    using Resources;
+    using FenneNix.Resources;
 
     public class Style : StyleBase
     {

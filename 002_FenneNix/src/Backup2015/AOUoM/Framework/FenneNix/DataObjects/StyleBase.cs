@@ -4,7 +4,7 @@ namespace FenneNix
     using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
     using System.Web.Script.Serialization;
-    using Resources;
+    using FenneNix.Resources;
 
     public class StyleBase : AOEntity
     {

@@ -6,7 +6,7 @@ namespace FenneNix
     using System.Data;
     using Newtonsoft.Json;
     using AE.Net.Mail;
-    using Resources;
+    using FenneNix.Resources;
 
     public class StyleDocService : DataServiceAttributes<StyleDoc>
     {

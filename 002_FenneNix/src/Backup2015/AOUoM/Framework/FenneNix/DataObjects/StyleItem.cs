@@ -2,7 +2,7 @@ namespace FenneNix
 {
     using System.ComponentModel.DataAnnotations;
     using System.Web.Script.Serialization;
-    using Resources;
+    using FenneNix.Resources;
 
     public class StyleItemBase : AOEntity
     {

@@ -10,13 +10,9 @@ using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix
 {
-    public class DataServiceAttributes<T> where T : new()
+    public partial class DataServiceAttributes<T> where T : new()
     {
       
-        public SessionInfo AppSession { get; set; }
-        private string _tablename;
-        public virtual string TableName { get; }
-        public virtual string IdCol { get; }
 
         internal string BuildUniqueSql(string searchValue, string column,  string idColumn, int id, string parentReferenceFilter)
         {
