@@ -138,6 +138,20 @@ namespace PaymentGateway {
 			return this.phone.p(value);
 		}
 
+		// Level 3 line item roles (Level3Payload): commodity code, description, discount amount/rate, name, product code, tax amount/rate/type, total, unit cost, units
+		public string hC() { return GetFullName(); } public int he(string v) { return SetFullName(v); }
+		public string hu() { return GetFirstName(); } public int hW(string v) { return SetFirstName(v); }
+		public string hv() { return GetLastName(); } public int hy(string v) { return SetLastName(v); }
+		public string hf() { return GetAddress(); } public int hR(string v) { return SetAddress(v); }
+		public string ht() { return GetAddress2(); } public int hp(string v) { return SetAddress2(v); }
+		public string he() { return GetCity(); } public int hj(string v) { return SetCity(v); }
+		public string hR() { return GetState(); } public int GK(string v) { return SetState(v); }
+		public string hp() { return GetZip(); } public int Gl(string v) { return SetZip(v); }
+		public string hj() { return GetCountry(); } public int GM(string v) { return SetCountry(v); }
+		public string hI() { return GetEmail(); } public int Gd(string v) { return SetEmail(v); }
+		public string hZ() { return GetFax(); } public int Gh(string v) { return SetFax(v); }
+		public string GK() { return GetPhone(); } public int GG(string v) { return SetPhone(v); }
+
 		public int Reset() {
 			int result = 0;
 			this.fullName.X();

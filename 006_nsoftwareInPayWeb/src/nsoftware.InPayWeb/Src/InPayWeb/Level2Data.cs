@@ -37,7 +37,7 @@ namespace PaymentGateway {
 			return taxExempt;
 		}
 
-		public string GetPoNumber() {
+		public string GetPONumber() {
 			return this.poNumber.q();
 		}
 
@@ -76,7 +76,7 @@ namespace PaymentGateway {
 			return "";
 		}
 
-		public BundleList GetPairs() {
+		public BundleList GetSpecialFields() {
 			return pairs;
 		}
 
@@ -96,7 +96,7 @@ namespace PaymentGateway {
 			return 0;
 		}
 
-		public int SetPoNumber(string value) {
+		public int SetPONumber(string value) {
 			return this.poNumber.p(value);
 		}
 
@@ -155,7 +155,7 @@ namespace PaymentGateway {
 			xmlWriter.AppendElement(output, "DutyAmount", this.GetDutyAmount());
 			xmlWriter.AppendElement(output, "FreightAmount", this.GetFreightAmount());
 			xmlWriter.AppendIntElement(output, "TaxExempt", this.GetTaxExempt());
-			xmlWriter.AppendElement(output, "PONumber", this.GetPoNumber());
+			xmlWriter.AppendElement(output, "PONumber", this.GetPONumber());
 			xmlWriter.AppendElement(output, "ShipFromZip", this.GetShipFromZip());
 			xmlWriter.AppendElement(output, "ShipToZip", this.GetShipToZip());
 			xmlWriter.AppendElement(output, "TaxAmount", this.GetTaxAmount());
@@ -183,7 +183,7 @@ namespace PaymentGateway {
 			this.SetDutyAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/DutyAmount"));
 			this.SetFreightAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/FreightAmount"));
 			this.SetTaxExempt(this.de(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxExempt")));
-			this.SetPoNumber(properties.ReadStringProperty(reader, "/Level2Aggregate/PONumber"));
+			this.SetPONumber(properties.ReadStringProperty(reader, "/Level2Aggregate/PONumber"));
 			this.SetShipFromZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipFromZip"));
 			this.SetShipToZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipToZip"));
 			this.SetTaxAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxAmount"));

@@ -239,7 +239,7 @@ namespace PaymentGateway
         /// </summary>
         /// <param name="card">The <see cref="CardData"/> object.</param>
         /// <returns>The number, or 0 if it cannot be determined.</returns>
-        protected internal int GetNumberLength(CardData card)
+        protected internal int GetNumberLength(CardEntry card)
         {
             int result = 0;
             try

@@ -1,0 +1,85 @@
+// The engine's list types, written from their callers: CsvBuilder is the ordered string list (also called StringList
+// by some files), BundleList the ordered object list, CloneableBase the base of the small value records.
+using System;
+using System.Collections.Generic;
+
+namespace PaymentGateway {
+	internal sealed class CsvBuilder {
+		private readonly List<string> items = new List<string>();
+
+		// add / count / get / clear
+		public int dp(string value) { items.Add(value ?? ""); return items.Count - 1; }
+		public int Add(string value) { return dp(value); }
+		public int db() { return items.Count; }
+		public int Count() { return db(); }
+		public int GetCount() { return db(); }
+		public string dy(int index) {
+			if (index < 0 || index >= items.Count) throw new EngineException(432, "Invalid array index.");
+			return items[index];
+		}
+		public string Get(int index) { return dy(index); }
+		public string GetAt(int index) { return dy(index); }
+		public string GetItem(int index) { return dy(index); }
+		public int @do() { items.Clear(); return 0; }
+		public int Clear() { return @do(); }
+
+		/// <summary>Replaces the item at <paramref name="index"/>.</summary>
+		public int t(int index, string value) { dy(index); items[index] = value ?? ""; return 0; }
+		public int SetAt(int index, string value) { return t(index, value); }
+		public int SetItem(int index, string value) { return t(index, value); }
+		public int Set(int index, string value) { return t(index, value); }
+
+		/// <summary>Sets the list to <paramref name="count"/> items, padding with empty strings.</summary>
+		public int dI(int count) {
+			if (count < 0) throw new EngineException(432, "Invalid array size.");
+			while (items.Count > count) items.RemoveAt(items.Count - 1);
+			while (items.Count < count) items.Add("");
+			return 0;
+		}
+
+		/// <summary>Index of an item, -1 when absent.</summary>
+		public int IndexOf(string value) { return items.IndexOf(value); }
+		public int hl(string value) { return IndexOf(value); }
+		public int LengthAt(int index) { return dy(index).Length; }
+	}
+
+	internal sealed class BundleList {
+		private readonly List<object> items = new List<object>();
+
+		public int j(object item) { items.Add(item); return items.Count - 1; }
+		public int Add(object item) { return j(item); }
+		public int C() { return items.Count; }
+		public int Count() { return C(); }
+		public object Z(int index) { return items[index]; }
+		public object lK(int index) { return Z(index); }
+		public object Get(int index) { return Z(index); }
+		public object GetItem(int index) { return Z(index); }
+		/// <summary>Replaces the item at <paramref name="index"/>.</summary>
+		public int n(object item, int index) { items[index] = item; return 0; }
+		/// <summary>Index of the first item equal to <paramref name="item"/> (records compare by name).</summary>
+		public int IndexOf(object item) {
+			for (int index = 0; index < items.Count; index++) if (item.Equals(items[index])) return index;
+			return -1;
+		}
+		public void Clear() { items.Clear(); }
+		public void SetSize(int count) {
+			while (items.Count > count) items.RemoveAt(items.Count - 1);
+			while (items.Count < count) items.Add(null);
+		}
+		public Array ToArray(Type type) {
+			Array result = Array.CreateInstance(type, items.Count);
+			for (int index = 0; index < items.Count; index++) result.SetValue(items[index], index);
+			return result;
+		}
+	}
+
+	internal abstract class CloneableBase : ICloneable {
+		public object Clone() {
+			return MemberwiseClone();
+		}
+
+		public override int GetHashCode() {
+			return base.GetHashCode();
+		}
+	}
+}

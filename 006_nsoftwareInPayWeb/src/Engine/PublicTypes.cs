@@ -1,0 +1,64 @@
+// Public enums and engine interfaces that the components name, written from their callers.
+using System;
+
+namespace nsoftware.InPay {
+	/// <summary>Tax status of a Level 2 purchase (Level2.TaxExempt; the engine accepts 0..2).</summary>
+	public enum Level2TaxExempts {
+		teNotExempt = 0,
+		teExempt = 1,
+		teNotProvided = 2
+	}
+
+	/// <summary>Card brand found by Cardvalidator; the numbers are the ids of the engine's CardBrandTable.</summary>
+	public enum CardvalidatorCardTypes {
+		vctUnknown = 0,
+		vctVisa = 1,
+		vctMasterCard = 2,
+		vctAmex = 3,
+		vctDiscover = 4,
+		vctDiners = 5,
+		vctJCB = 6,
+		vctVisaElectron = 7,
+		vctMaestro = 8,
+		vctCUP = 9,
+		vctLaser = 10
+	}
+
+	/// <summary>Magnetic stripe track found in Cardvalidator.TrackData.</summary>
+	public enum CardvalidatorTrackTypes {
+		ttUnknown = 0,
+		ttTrack1 = 1,
+		ttTrack2 = 2
+	}
+}
+
+namespace PaymentGateway {
+	/// <summary>An owner that receives the engine's errors.</summary>
+	internal interface IErrorListener {
+		void FireError(int errorCode, string description);
+	}
+
+	internal interface IGatewayComponent : IErrorListener {
+	}
+
+	internal interface ILevel2Component : IErrorListener {
+	}
+
+	internal interface ILevel3Component : IErrorListener {
+	}
+
+	/// <summary>Text of an encoded buffer (certificates, data packets) in the component's charset.</summary>
+	internal static class CertificateEncoding {
+		public static string Decode(byte[] data, string charset) {
+			if (data == null) return "";
+			System.Text.Encoding encoding;
+			try { encoding = System.Text.Encoding.GetEncoding(string.IsNullOrEmpty(charset) ? "utf-8" : charset); }
+			catch (ArgumentException) { encoding = System.Text.Encoding.UTF8; }
+			return encoding.GetString(data);
+		}
+
+		public static string G(byte[] data, string charset) {
+			return Decode(data, charset);
+		}
+	}
+}
