@@ -273,7 +273,7 @@ namespace PaymentGateway
             {
                 key.n(0, colon);
                 int itemIndex = key.e();
-                if (itemIndex < 0 || itemIndex >= lineItems.C())
+                if (itemIndex < 0 || itemIndex >= items.C())
                 {
                     throw new EngineException(593, "Invalid LineItem Index specified.");
                 }

@@ -4,6 +4,8 @@
 using System;
 using System.ComponentModel;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace PaymentGateway {
 	/// <summary>Root of the engine classes: licence flags, shared constants and small string helpers.</summary>
 	internal class LicenseChecker {
