@@ -22,6 +22,8 @@ namespace PaymentGateway {
 		public int SetValue(string value) { return p(value); }
 		public int SetText(string value) { return p(value); }
 		public int j(string value) { return p(value); }
+		/// <summary>Sets the text from bytes (ISO-8859-1, one character per byte).</summary>
+		public int j(byte[] value) { return p(Encoding.GetEncoding("ISO-8859-1").GetString(value ?? new byte[0])); }
 		public string q() { return text.ToString(); }
 		public string q(int start, int end) { return Slice(start, end); }
 		public string GetText() { return q(); }
@@ -36,6 +38,9 @@ namespace PaymentGateway {
 		// append
 		public int e(string value) { text.Append(value); return 0; }
 		public int Append(string value) { return e(value); }
+		/// <summary>Appends text with the XML special characters escaped.</summary>
+		public int lf(string value) { text.Append(System.Security.SecurityElement.Escape(value ?? "")); return 0; }
+		public int AppendEscaped(string value) { return lf(value); }
 		public int I(char value) { text.Append(value); return 0; }
 		public int AppendChar(char value) { return I(value); }
 		public int y(int value) { text.Append(value); return 0; }
