@@ -10,6 +10,9 @@ namespace PaymentGateway {
 		// add / count / get / clear
 		public int dp(string value) { items.Add(value ?? ""); return items.Count - 1; }
 		public int Add(string value) { return dp(value); }
+		public int dR(int value) { return dp(value.ToString()); }
+		/// <summary>The item at <paramref name="index"/> read as an integer.</summary>
+		public int dZ(int index) { return new PropertyReader().ParseInt(dy(index).Trim()); }
 		public int db() { return items.Count; }
 		public int Count() { return db(); }
 		public int GetCount() { return db(); }

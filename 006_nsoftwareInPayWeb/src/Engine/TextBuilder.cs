@@ -43,6 +43,8 @@ namespace PaymentGateway {
 		public int AppendEscaped(string value) { return lf(value); }
 		public int I(char value) { text.Append(value); return 0; }
 		public int AppendChar(char value) { return I(value); }
+		/// <summary>Appends the first <paramref name="length"/> characters of a string.</summary>
+		public int d(string value, int length) { text.Append(value ?? "", 0, Math.Min(length, (value ?? "").Length)); return 0; }
 		public int y(int value) { text.Append(value); return 0; }
 		public int AppendNumber(int value) { return y(value); }
 		public int R(long value) { text.Append(value); return 0; }

@@ -38,6 +38,8 @@ namespace PaymentGateway {
 			return 0;
 		}
 		public int Parse(string xml) { return dp(xml); }
+		public new int de(string xml) { return dp(xml); }
+		public int LoadText(string xml) { return dp(xml); }
 
 		/// <summary>Forgets the loaded document.</summary>
 		public int dh() { document = null; current = null; return 0; }
@@ -47,6 +49,7 @@ namespace PaymentGateway {
 			if (document == null || document.DocumentElement == null || path == null) return null;
 			string[] steps = path.Trim('/').Split('/');
 			System.Xml.XmlElement node = null;
+			if (path.Trim('/').Length == 0) return document.DocumentElement;
 			for (int i = 0; i < steps.Length; i++) {
 				string step = steps[i];
 				if (step.Length == 0) continue;
@@ -117,6 +120,7 @@ namespace PaymentGateway {
 		public string AttributeName(int index) { return Current().Attributes[index].Name; }
 		public string AttributeValue(int index) { return Current().Attributes[index].Value; }
 		/// <summary>Value of an attribute of the current element, "" when absent.</summary>
-		public string de(string name) { return Current().GetAttribute(name); }
+		public new string dt(string name) { return Current().GetAttribute(name); }
+		public string df(string name) { return dt(name); }
 	}
 }
