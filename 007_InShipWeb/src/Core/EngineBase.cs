@@ -1,0 +1,101 @@
+// Root classes of every engine (missing from the tree), written from their callers:
+// LicenseChecker - static licence questions (all answer "not licensed": the check stays in force) and the text helpers
+//                  every engine uses (length, comparisons, number parsing);
+// ITimeoutSettings - the engine base: owner component, sync root, timeout, charset, error reporting, Config(), Dispose.
+namespace MimeCore {
+  using System;
+  using System.Globalization;
+
+  internal class LicenseChecker {
+    internal static readonly byte[] mj = new byte[0];
+
+    // "is the licence check skipped / already satisfied?" - never, in this build
+    public static bool v() { return false; }
+    public static bool IsLicensed() { return false; }
+    public static bool IsRuntimeLicensed() { return false; }
+    public static bool IsRoyaltyLicense() { return false; }
+    public static bool HasValidLicense() { return false; }
+    public static bool IsLicenseCheckSkipped() { return false; }
+    public static bool IsPackaged() { return false; }
+    public static bool IsUnlocked() { return false; }
+    public static bool IsDesignTime() { return false; }
+    public static bool Check() { return false; }
+    public static bool IsFullyLicensed() { return false; }
+    public static bool IsValid() { return false; }
+    public static bool Validate() { return false; }
+    public static bool IsCheckRequired() { return true; }
+
+    // length of a possibly null string
+    public int Lv(string s) { return s == null ? 0 : s.Length; }
+    public int TextLength(string s) { return Lv(s); }
+    // case-insensitive compare (0 = equal)
+    public int I(string a, string b) { return string.Compare(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase); }
+    public int CompareNoCase(string a, string b) { return I(a, b); }
+    // case-sensitive compare (0 = equal)
+    public int K(string a, string b) { return string.CompareOrdinal(a ?? "", b ?? ""); }
+    // integer value of a text (0 when it is none)
+    public int FF(string s) {
+      long r; if (long.TryParse((s ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r)) return (int)r;
+      double d; if (double.TryParse((s ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return (int)d;
+      return 0;
+    }
+    public int ParseInt(string s) { return FF(s); }
+  }
+
+  internal class ITimeoutSettings : LicenseChecker, IDisposable {
+    protected internal object owner;
+    protected internal object mw;          // sync root shared with the component
+    private int timeout = 60;
+    private string charset = "UTF-8";
+
+    public ITimeoutSettings(object owner, object context) {
+      this.owner = owner;
+      this.mw = context ?? new object();
+    }
+
+    public object y() { return mw; }
+    public object GetSyncRoot() { return mw; }
+    public void A(object value) { mw = value ?? new object(); }
+    public void SetSyncRoot(object value) { A(value); }
+
+    public void Z(int seconds) { timeout = seconds; }
+    public void SetTimeout(int seconds) { timeout = seconds; }
+    public int GetTimeout() { return timeout; }
+    public int My() { return timeout; }
+
+    public string b() { return charset; }
+    public string GetCharset() { return charset; }
+    public void SetCharset(string value) { charset = string.IsNullOrEmpty(value) ? "UTF-8" : value; }
+
+    // an exception thrown by the component's own event handler: reported back through the component's OnError
+    public void w(EngineException e) { ReportError(e); }
+    public void ReportException(EngineException e) { ReportError(e); }
+    public virtual void ReportError(EngineException e) {
+      IComponentEvents sink = owner as IComponentEvents;
+      if (sink != null) sink.FireError(e.v(), e.y());
+    }
+
+    // Config("Name") / Config("Name=Value")
+    public string Lr(string configuration) { return Config(configuration); }
+    public virtual string Config(string configuration) {
+      FieldReader option = new FieldReader(configuration);
+      return GetOptionValue(option);
+    }
+    protected internal virtual string GetOptionValue(FieldReader option) {
+      if (option.A("Timeout")) { if (option.y()) return GetTimeout().ToString(CultureInfo.InvariantCulture); Z(option.K()); return ""; }
+      if (option.A("Charset") || option.A("CodePage")) { if (option.y()) return charset; SetCharset(option.d()); return ""; }
+      if (option.y()) return "";
+      throw new EngineException(589, "Unknown configuration setting: " + option.n());
+    }
+
+    public virtual void Release(bool disposing) { }
+    public void Dispose() { Release(true); }
+  }
+
+  // the engine -> component callbacks every component implements
+  internal interface IComponentEvents {
+    void FireError(int errorCode, string description);
+    void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept);
+    void FireSSLStatus(string message);
+  }
+}

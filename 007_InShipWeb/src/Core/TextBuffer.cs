@@ -1,0 +1,85 @@
+// Own support type of the engine (missing from the tree): the string buffer the request builders and parsers share.
+// Written from its callers; several naming generations of the same member are kept as the callers use them.
+namespace MimeCore {
+  using System;
+  using System.Globalization;
+  using System.Text;
+
+  internal sealed class TextBuffer {
+    private StringBuilder sb = new StringBuilder();
+
+    public TextBuffer() { }
+    public TextBuffer(string value) { A(value); }
+
+    // read
+    public string q() { return sb.ToString(); }
+    public string GetText() { return q(); }
+    public string GetString() { return q(); }
+    public string GetValue() { return q(); }
+    public string Text() { return q(); }
+    public override string ToString() { return q(); }
+    // write
+    public void A(string value) { sb.Length = 0; if (value != null) sb.Append(value); }
+    public void SetText(string value) { A(value); }
+    public void Set(string value) { A(value); }
+    public void SetValue(string value) { A(value); }
+    public void Assign(string value) { A(value); }
+    // append
+    public void n(string value) { if (value != null) sb.Append(value); }
+    public void n() { sb.Append("\r\n"); }
+    public void Append(string value) { n(value); }
+    public void MC(TextBuffer other) { if (other != null) sb.Append(other.q()); }
+    public void P(char c) { sb.Append(c); }
+    public void j(int value) { sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void j(long value) { sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void AppendInt(int value) { j(value); }
+    public void AppendNumber(int value) { j(value); }
+    // appends at most count characters of value
+    public void L(string value, int count) { if (value == null) return; sb.Append(value.Length > count ? value.Substring(0, count) : value); }
+    // clear / length
+    public void y() { sb.Length = 0; }
+    public void Clear() { y(); }
+    public int H() { return sb.Length; }
+    public int Length() { return sb.Length; }
+    public int Size() { return sb.Length; }
+    // comparisons and searches
+    public bool MG(string value) { return string.Equals(q(), value, StringComparison.OrdinalIgnoreCase); }
+    public bool EqualsText(string value) { return string.Equals(q(), value, StringComparison.Ordinal); }
+    public bool StartsWith(string value) { return q().StartsWith(value ?? "", StringComparison.Ordinal); }
+    public bool Contains(string value) { return q().IndexOf(value ?? "", StringComparison.Ordinal) >= 0; }
+    public int ML(string value) { return q().IndexOf(value, StringComparison.Ordinal); }
+    public int IndexOf(string value) { return ML(value); }
+    public int IndexOf(string value, int start) { return start >= sb.Length ? -1 : q().IndexOf(value, start, StringComparison.Ordinal); }
+    public int MF(char c) { return q().IndexOf(c); }
+    public int Mx(string value) { return q().LastIndexOf(value, StringComparison.Ordinal); }
+    public int LastIndexOf(string value) { return Mx(value); }
+    // substrings
+    public string Mq(int start) { return start >= sb.Length ? "" : q().Substring(start); }
+    public string SubstringFrom(int start) { return Mq(start); }
+    public string Substring(int start, int count) { string s = q(); if (start >= s.Length) return ""; return s.Substring(start, Math.Min(count, s.Length - start)); }
+    // keeps count characters from start
+    public void x(int start, int count) { A(Substring(start, count)); }
+    public void Crop(int start, int count) { x(start, count); }
+    // drops the first count characters
+    public void w(int count) { A(Mq(count)); }
+    public void RemoveFirst(int count) { w(count); }
+    // sets the buffer to the first count characters of value
+    public void F(string value, int count) { y(); L(value, count); }
+    public void Slice(int start, int count) { x(start, count); }
+    // trims white space at both ends
+    public void d() { A(q().Trim()); }
+    // numbers
+    public int K() { return ToInt(); }
+    public int ToInt() {
+      string s = q().Trim(); int i = 0; int sign = 1; long v = 0;
+      if (i < s.Length && (s[i] == '-' || s[i] == '+')) { if (s[i] == '-') sign = -1; i++; }
+      while (i < s.Length && char.IsDigit(s[i])) { v = v * 10 + (s[i] - '0'); if (v > int.MaxValue) break; i++; }
+      return (int)(sign * v);
+    }
+    public void Replace(string oldValue, string newValue) { sb.Replace(oldValue, newValue ?? ""); }
+    public void SetChar(char c) { A(c.ToString()); }
+    public void Load(string value) { A(value); }
+    public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); }
+    public byte[] GetBytes() { return Encoding.UTF8.GetBytes(q()); }
+  }
+}

@@ -1,0 +1,43 @@
+// Own support type of the engine (missing from the tree): static text helpers (null-safe strings, byte <-> text,
+// substrings, encodings: mode 1 = base64, 2 = hex, 3 = URL form encoding).
+namespace MimeCore {
+  using System;
+  using System.Text;
+
+  internal static class TextHelper {
+    public static string S(string value) { return value ?? ""; }
+    // bytes of a reply or request as text
+    public static string Mv(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+    public static string My(byte[] data) { return Mv(data); }
+    public static string BytesToString(byte[] data) { return Mv(data); }
+    // characters start .. end-1 of value
+    public static string y(string value, int start, int end) {
+      value = value ?? "";
+      if (start >= value.Length || end <= start) return "";
+      if (end > value.Length) end = value.Length;
+      return value.Substring(start, end - start);
+    }
+    // encode text
+    public static string O(int mode, string value) {
+      value = value ?? "";
+      switch (mode) {
+        case 1: return Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
+        case 2: { StringBuilder sb = new StringBuilder(); foreach (byte b in Encoding.UTF8.GetBytes(value)) sb.Append(b.ToString("X2")); return sb.ToString(); }
+        case 3: return Uri.EscapeDataString(value).Replace("%20", "+");
+        default: return value;
+      }
+    }
+    // decode text
+    public static string x(int mode, string value) {
+      value = value ?? "";
+      try {
+        switch (mode) {
+          case 1: return Encoding.UTF8.GetString(Convert.FromBase64String(value));
+          case 2: { byte[] b = new byte[value.Length / 2]; for (int i = 0; i < b.Length; i++) b[i] = Convert.ToByte(value.Substring(2 * i, 2), 16); return Encoding.UTF8.GetString(b); }
+          case 3: return Uri.UnescapeDataString(value.Replace('+', ' '));
+          default: return value;
+        }
+      } catch (FormatException ex) { throw new EngineException(ex, 160, "Invalid encoded data: " + ex.Message); }
+    }
+  }
+}
