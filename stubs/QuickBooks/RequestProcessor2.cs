@@ -1,7 +1,7 @@
 // Stand-in for QuickBooks Desktop's qbXML request processor (COM class QBXMLRP2Lib.RequestProcessor2 of the
 // QuickBooks SDK). QuickBooks itself is a Windows host program that can't be had here: this managed class takes
 // its place with the members ZALVARIA's QBDWrapper calls. Its "company file" is an XML file of Ret elements
-// (SampleCompany.xml beside this assembly, or the file named by QB_COMPANY_FILE, or the one passed to BeginSession).
+// (SampleCompany.xml beside this assembly (its CodeBase, not a shadow copy), or the file named by QB_COMPANY_FILE, or the one passed to BeginSession).
 // It answers XxxQueryRq (filters ListID/TxnID/FullName/RefNumber, ActiveStatus, modified-date range, MaxReturned,
 // IncludeRetElement, iterator Start/Continue over several pages) and XxxAddRq (stored back in the company file).
 // Failures are COMExceptions, as the real processor raises them.
@@ -39,7 +39,7 @@ namespace QBXMLRP2Lib
             get
             {
                 string file = Environment.GetEnvironmentVariable("QB_COMPANY_FILE");
-                return string.IsNullOrEmpty(file) ? Path.Combine(Path.GetDirectoryName(typeof(RequestProcessor2).Assembly.Location), "SampleCompany.xml") : Path.GetFullPath(file);
+                return string.IsNullOrEmpty(file) ? Path.Combine(Path.GetDirectoryName(new Uri(typeof(RequestProcessor2).Assembly.CodeBase).LocalPath), "SampleCompany.xml") : Path.GetFullPath(file);
             }
         }
 
