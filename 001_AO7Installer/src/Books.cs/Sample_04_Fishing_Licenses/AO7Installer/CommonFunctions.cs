@@ -1,4 +1,5 @@
 using FenneNix;
+using ZALVARIA;
 using System;
 using System.Collections.Generic;
 using System.IO;
