@@ -96,16 +96,16 @@ CREATE TABLE [PendingSignup] (
 GO
 
 CREATE TABLE [refCountry] (
-    [CountryID] int IDENTITY(1,1) NOT NULL,
+    [CountryID] nvarchar(10) NOT NULL,
     [Country] nvarchar(255) NULL,
     CONSTRAINT [PK_refCountry] PRIMARY KEY ([CountryID])
 );
 GO
 
 CREATE TABLE [refStates] (
-    [StateID] int IDENTITY(1,1) NOT NULL,
+    [StateID] nvarchar(10) NOT NULL,
     [State] nvarchar(255) NULL,
-    [StateCountryID] nvarchar(255) NULL,
+    [StateCountryID] nvarchar(10) NULL,
     [Rate] decimal(18,4) NULL,
     CONSTRAINT [PK_refStates] PRIMARY KEY ([StateID])
 );

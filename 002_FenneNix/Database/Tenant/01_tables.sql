@@ -12,7 +12,7 @@ CREATE TABLE [Account] (
 GO
 
 CREATE TABLE [AccountType] (
-    [NCAccountTypeID] int IDENTITY(1,1) NOT NULL,
+    [NCAccountTypeID] int NOT NULL,
     [AccountType] nvarchar(255) NULL,
     [DisplayOrder] smallint NULL,
     [Visible] bit NULL DEFAULT 0,
@@ -345,6 +345,11 @@ CREATE TABLE [Contact] (
     [UserLastModified] nvarchar(255) NULL,
     [TimeModified] datetime NULL,
     [Position] nvarchar(50) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_Contact] PRIMARY KEY ([ID])
 );
 GO
@@ -457,6 +462,11 @@ CREATE TABLE [Customer] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_Customer] PRIMARY KEY ([NCCustomerID])
 );
 GO
@@ -570,6 +580,11 @@ CREATE TABLE [Employee] (
     [ListID] nvarchar(50) NULL,
     [EditSequence] nvarchar(50) NULL,
     [SyncQB] bit NULL DEFAULT 1,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_Employee] PRIMARY KEY ([NCEmployeeID])
 );
 GO
@@ -616,7 +631,7 @@ CREATE TABLE [ForecastItem] (
 GO
 
 CREATE TABLE [Gateway] (
-    [ID] int IDENTITY(1,1) NOT NULL,
+    [ID] int NOT NULL,
     [Gateway] nvarchar(255) NULL,
     CONSTRAINT [PK_Gateway] PRIMARY KEY ([ID])
 );
@@ -750,6 +765,11 @@ CREATE TABLE [ItemInventory] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_ItemInventory] PRIMARY KEY ([NCItemInventoryID])
 );
 GO
@@ -1036,7 +1056,7 @@ CREATE TABLE [RecordHistory] (
 GO
 
 CREATE TABLE [refAppMenu] (
-    [Id] int IDENTITY(1,1) NOT NULL,
+    [Id] int NOT NULL,
     [Uri] nvarchar(255) NULL,
     [Caption] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
@@ -1103,7 +1123,7 @@ CREATE TABLE [refCustomFieldSelection] (
 GO
 
 CREATE TABLE [refCustomFieldTables] (
-    [TableId] int IDENTITY(1,1) NOT NULL,
+    [TableId] int NOT NULL,
     [TableName] nvarchar(255) NULL,
     [TableDisplay] nvarchar(255) NULL,
     [IsActive] bit NULL DEFAULT 1,
@@ -1118,13 +1138,23 @@ CREATE TABLE [refCustomFieldTables] (
 GO
 
 CREATE TABLE [refDocStatusAppliesTo] (
-    [AppliesToTranTypeId] int NULL
+    [AppliesToTranTypeId] int NULL,
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [DocStatusTypeId] int NULL,
+    CONSTRAINT [PK_refDocStatusAppliesTo] PRIMARY KEY ([Id])
 );
 GO
 
 CREATE TABLE [refDocStatusType] (
-    [Id] int NULL,
-    [CanReplicate] bit NULL DEFAULT 0
+    [Id] int NOT NULL,
+    [CanReplicate] bit NULL DEFAULT 0,
+    [Name] nvarchar(255) NULL,
+    [Description] nvarchar(max) NULL,
+    [IsClosed] bit NULL DEFAULT 0,
+    [IsSystem] bit NULL DEFAULT 0,
+    [DisplayOrder] smallint NULL,
+    [IsActive] bit NULL DEFAULT 1,
+    CONSTRAINT [PK_refDocStatusType] PRIMARY KEY ([Id])
 );
 GO
 
@@ -1157,7 +1187,7 @@ CREATE TABLE [refNCFieldType] (
     [RptFieldType] nvarchar(255) NULL,
     [DisplayName] nvarchar(255) NULL,
     [RptFieldFormat] nvarchar(255) NULL,
-    [TypeID] int IDENTITY(1,1) NOT NULL,
+    [TypeID] int NOT NULL,
     CONSTRAINT [PK_refNCFieldType] PRIMARY KEY ([TypeID])
 );
 GO
@@ -1184,14 +1214,14 @@ CREATE TABLE [refNCListFields] (
 GO
 
 CREATE TABLE [refPaymentType] (
-    [PaymentTypeID] int IDENTITY(1,1) NOT NULL,
+    [PaymentTypeID] int NOT NULL,
     [PaymentType] nvarchar(255) NULL,
     CONSTRAINT [PK_refPaymentType] PRIMARY KEY ([PaymentTypeID])
 );
 GO
 
 CREATE TABLE [refPriceLevelType] (
-    [PriceLevelTypeID] int IDENTITY(1,1) NOT NULL,
+    [PriceLevelTypeID] int NOT NULL,
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
     [IsVendorPrice] bit NULL DEFAULT 0,
@@ -1200,9 +1230,9 @@ CREATE TABLE [refPriceLevelType] (
 GO
 
 CREATE TABLE [refRepairType] (
-    [ID] int IDENTITY(1,1) NOT NULL,
+    [ID] int NOT NULL,
     [Name] nvarchar(255) NULL,
-    CONSTRAINT [PK_refRepairType] PRIMARY KEY ([ID])
+    CONSTRAINT [PK_refRepairType] PRIMARY KEY ([Id])
 );
 GO
 
@@ -1233,7 +1263,7 @@ CREATE TABLE [refReports] (
 GO
 
 CREATE TABLE [refReportSource] (
-    [Id] int IDENTITY(1,1) NOT NULL,
+    [Id] int NOT NULL,
     [Name] nvarchar(255) NULL,
     [IncludedTypes] nvarchar(255) NULL,
     [PointerSQL] nvarchar(max) NULL,
@@ -1256,13 +1286,13 @@ GO
 CREATE TABLE [refRole] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(50) NULL,
-    [nameof(CreatedBy)] nvarchar(255) NULL,
-    [nameof(CreatedDate)] datetime NULL,
-    [nameof(ModifiedBy)] nvarchar(255) NULL,
-    [nameof(ModifiedDate)] datetime NULL,
+    [CreatedBy] nvarchar(255) NULL,
+    [CreatedDate] datetime NULL,
+    [ModifiedBy] nvarchar(255) NULL,
+    [ModifiedDate] datetime NULL,
     [IsCustom] bit NULL DEFAULT 0,
     [Description] nvarchar(255) NULL,
-    [JsonExceptions] nvarchar(255) NULL,
+    [JsonExceptions] nvarchar(max) NULL,
     [Type] int NULL,
     [CanManageProfileLists] bit NULL DEFAULT 0,
     [CanEditActivityHistory] bit NULL DEFAULT 0,
@@ -1272,7 +1302,7 @@ CREATE TABLE [refRole] (
 GO
 
 CREATE TABLE [refTermType] (
-    [ID] int IDENTITY(1,1) NOT NULL,
+    [ID] tinyint NOT NULL,
     [Name] nvarchar(255) NULL,
     [Desc] nvarchar(max) NULL,
     [displayorder] smallint NULL,
@@ -1281,7 +1311,7 @@ CREATE TABLE [refTermType] (
 GO
 
 CREATE TABLE [refTimeZone] (
-    [Id] int IDENTITY(1,1) NOT NULL,
+    [Id] smallint NOT NULL,
     [Name] nvarchar(255) NULL,
     [UseDaylightTime] bit NULL DEFAULT 0,
     [GmtAdjustment] smallint NULL,
@@ -1290,7 +1320,7 @@ CREATE TABLE [refTimeZone] (
 GO
 
 CREATE TABLE [refTranType] (
-    [TxnTypeID] int IDENTITY(1,1) NOT NULL,
+    [TxnTypeID] smallint NOT NULL,
     [TxnTypeName] nvarchar(255) NULL,
     [TxnTypeQBName] nvarchar(255) NULL,
     [TxnTypeDisplayOrder] smallint NULL,
@@ -1618,6 +1648,11 @@ CREATE TABLE [tblAdj] (
     [AdjCntID] int NULL,
     [Revision] smallint NULL,
     [AdjTranType] int NOT NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblAdj] PRIMARY KEY ([AdjID], [AdjTranType])
 );
 GO
@@ -1636,6 +1671,11 @@ CREATE TABLE [tblAdjItem] (
     [COGSAccountRef] int NULL,
     [ExpenseAccountRef] int NULL,
     [AdjItemCostPer] decimal(18,4) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblAdjItem] PRIMARY KEY ([AdjItemID])
 );
 GO
@@ -1740,6 +1780,11 @@ CREATE TABLE [tblBill] (
     [BillAmountPaid] decimal(18,4) NULL,
     [BillIsPosted] bit NULL DEFAULT 0,
     [BillPostingDate] datetime NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblBill] PRIMARY KEY ([BillID], [BillTranID])
 );
 GO
@@ -1770,6 +1815,11 @@ CREATE TABLE [tblBillItem] (
     [BItemMatrixID] int NULL,
     [StyleID] int NULL,
     [StyleSKU] nvarchar(255) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblBillItem] PRIMARY KEY ([BItemID])
 );
 GO
@@ -1859,6 +1909,11 @@ CREATE TABLE [tblCount] (
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
     [CntTranType] int NOT NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblCount] PRIMARY KEY ([CntID], [CntTranType])
 );
 GO
@@ -1874,12 +1929,17 @@ CREATE TABLE [tblCountItem] (
     [CntIUserLastModified] nvarchar(255) NULL,
     [CntModifiedDate] datetime NULL,
     [NCUnitOfMeasureID] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblCountItem] PRIMARY KEY ([CIID])
 );
 GO
 
 CREATE TABLE [tblCountry] (
-    [CountryID] int IDENTITY(1,1) NOT NULL,
+    [CountryID] nvarchar(10) NOT NULL,
     [Country] nvarchar(255) NULL,
     CONSTRAINT [PK_tblCountry] PRIMARY KEY ([CountryID])
 );
@@ -1909,6 +1969,11 @@ CREATE TABLE [tblItem_LotSer] (
     [Expiry] datetime NULL,
     [Description] nvarchar(max) NULL,
     [DateTimeModified] datetime NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblItem_LotSer] PRIMARY KEY ([TableID])
 );
 GO
@@ -2042,6 +2107,11 @@ CREATE TABLE [tblLocations] (
     [LocAvailable] bit NULL DEFAULT 0,
     [Notes] nvarchar(4000) NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblLocations] PRIMARY KEY ([LocID])
 );
 GO
@@ -2151,6 +2221,11 @@ CREATE TABLE [tblPO] (
     [POCustomerPO] nvarchar(255) NULL,
     [POShippedStatus] int NULL,
     [DocStatusId] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2171,6 +2246,11 @@ CREATE TABLE [tblPOItem] (
     [POIIsManuallyCleared] bit NULL DEFAULT 0,
     [POICostPer] decimal(18,4) NULL,
     [POIVendorPartNo] nvarchar(255) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblPOItem] PRIMARY KEY ([POICntr])
 );
 GO
@@ -2272,6 +2352,11 @@ CREATE TABLE [tblRepairOrder] (
     [ROSyncQB] bit NULL DEFAULT 0,
     [ActgSyncDateTime] datetime NULL,
     [PostingDate] datetime NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblRepairOrder] PRIMARY KEY ([ROID], [ROTranTypeID])
 );
 GO
@@ -2295,6 +2380,11 @@ CREATE TABLE [tblRepairOrderItem] (
     [ROICloseDate] datetime NULL,
     [ROIReceivedDate] datetime NULL,
     [ROIReturnDate] datetime NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblRepairOrderItem] PRIMARY KEY ([ROIID])
 );
 GO
@@ -2458,6 +2548,11 @@ CREATE TABLE [tblSalesOrder] (
     [SORev] smallint NULL,
     [SODueDate] datetime NULL,
     [SOIsClosed] bit NULL DEFAULT 0,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblSalesOrder] PRIMARY KEY ([SOID])
 );
 GO
@@ -2509,7 +2604,12 @@ CREATE TABLE [tblSalesOrderItem] (
     [SOIPromiseDate] datetime NULL,
     [SOIWeight] decimal(18,4) NULL,
     [SOIQtyAllocated] decimal(18,4) NULL,
-    [SOIQtyCommitted] decimal(18,4) NULL
+    [SOIQtyCommitted] decimal(18,4) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL
 );
 GO
 
@@ -2608,6 +2708,11 @@ CREATE TABLE [tblShipDoc] (
     [SDSOID] int NULL,
     [SDSOTranTypeID] int NULL,
     [SDDocStatusId] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblShipDoc] PRIMARY KEY ([SDID], [SDTranType])
 );
 GO
@@ -2646,6 +2751,11 @@ CREATE TABLE [tblShipDocItem] (
     [SDIMatrixID] int NULL,
     [StyleID] int NULL,
     [StyleSKU] nvarchar(255) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblShipDocItem] PRIMARY KEY ([SDICntr])
 );
 GO
@@ -2684,9 +2794,9 @@ CREATE TABLE [tblShipDocPkgs] (
 GO
 
 CREATE TABLE [tblStates] (
-    [StateID] int IDENTITY(1,1) NOT NULL,
+    [StateID] nvarchar(10) NOT NULL,
     [State] nvarchar(255) NULL,
-    [StateCountryID] nvarchar(255) NULL,
+    [StateCountryID] nvarchar(10) NULL,
     CONSTRAINT [PK_tblStates] PRIMARY KEY ([StateID])
 );
 GO
@@ -2769,6 +2879,11 @@ CREATE TABLE [tblTransfer] (
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
     [TfrTranType] int NOT NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblTransfer] PRIMARY KEY ([TfrID], [TfrTranType])
 );
 GO
@@ -2786,6 +2901,11 @@ CREATE TABLE [tblTransferItem] (
     [AssetAccountRef] int NULL,
     [COGSAccountRef] int NULL,
     [ExpenseAccountRef] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblTransferItem] PRIMARY KEY ([TfrItemID])
 );
 GO
@@ -2850,6 +2970,11 @@ CREATE TABLE [tblValAdj] (
     [Revision] smallint NULL,
     [ValAdjRef] nvarchar(50) NULL,
     [ValAdjTranType] int NOT NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblValAdj] PRIMARY KEY ([ValAdjID], [ValAdjTranType])
 );
 GO
@@ -2866,6 +2991,11 @@ CREATE TABLE [tblValAdjItem] (
     [AssetAccountRef] int NULL,
     [COGSAccountRef] int NULL,
     [ExpenseAccountRef] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblValAdjItem] PRIMARY KEY ([VAICntr])
 );
 GO
@@ -2929,6 +3059,11 @@ CREATE TABLE [tblWOComponent] (
     [WOCIsCosted] bit NULL DEFAULT 0,
     [IsOneTime] bit NULL DEFAULT 0,
     [WOCClass] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_tblWOComponent] PRIMARY KEY ([WOCID])
 );
 GO
@@ -2944,7 +3079,12 @@ GO
 CREATE TABLE [tblWorkOrder] (
     [WODocNo] int NULL,
     [WOTranType] int NULL,
-    [WOID] int NULL
+    [WOID] int NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL
 );
 GO
 
@@ -3058,6 +3198,11 @@ CREATE TABLE [Vendor] (
     [EditSequence] nvarchar(255) NULL,
     [SyncQB] bit NULL DEFAULT 1,
     [IsActive] bit NULL DEFAULT 1,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL,
     CONSTRAINT [PK_Vendor] PRIMARY KEY ([NCVendorID])
 );
 GO
@@ -3122,7 +3267,12 @@ CREATE TABLE [tblSalesOrderShipDate] (
     [SOIDSOIItemID] int NULL,
     [SOIDSOIDisplayOrder] int NULL,
     [PromiseDate] datetime NULL,
-    [Quantity] decimal(18,4) NULL
+    [Quantity] decimal(18,4) NULL,
+    [NCCustom1] nvarchar(255) NULL,
+    [NCCustom2] nvarchar(255) NULL,
+    [NCCustom3] nvarchar(255) NULL,
+    [NCCustom4] nvarchar(255) NULL,
+    [NCCustom5] nvarchar(255) NULL
 );
 GO
 

@@ -1,0 +1,334 @@
+-- Seed data the program reads before a user can do anything: reference tables, company preferences,
+-- one company, one location (with its default bin), one role, one user and its login.
+-- Synced lists (Currency, Term ...) are seeded with SyncQB = 1: the services read them only where SyncQB <> '0'.
+
+-- refNCFieldType: one row per DataTypeEnum value (FenneNix.DataTypeEnum, ncString = 1 ...)
+INSERT INTO [refNCFieldType] ([TypeID],[TypeName],[TypeControl],[SQLType],[RptFieldType],[DisplayName],[RptFieldFormat]) VALUES
+(1,'ncString','TextBox','nvarchar(255)','String','Text',NULL),
+(2,'ncDate','DatePicker','datetime','DateTime','Date','d'),
+(3,'ncInt','TextBox','int','Int32','Whole Number','N0'),
+(4,'ncCost','TextBox','decimal(18,4)','Decimal','Cost','N4'),
+(5,'ncYesNo','CheckBox','bit','Boolean','Yes/No',NULL),
+(6,'ncQuantity','TextBox','decimal(18,4)','Decimal','Quantity','N2'),
+(7,'ncSelect','DropDownList','nvarchar(255)','String','Selection List',NULL),
+(8,'ncPrice','TextBox','decimal(18,4)','Decimal','Price','N2'),
+(9,'ncAmount','TextBox','decimal(18,4)','Decimal','Amount','N2'),
+(10,'ncDatetime','DateTimePicker','datetime','DateTime','Date and Time','g'),
+(11,'ncMemo','TextArea','nvarchar(max)','String','Memo',NULL),
+(12,'ncImage','Image','nvarchar(255)','String','Image',NULL),
+(13,'ncPassword','Password','nvarchar(255)','String','Password',NULL),
+(14,'ncEmail','Email','nvarchar(255)','String','Email',NULL),
+(15,'ncPercent','TextBox','decimal(18,4)','Decimal','Percent','P2'),
+(16,'ncUrl','Url','nvarchar(255)','String','Web Address',NULL);
+GO
+
+-- refTranType: the record types (FenneNix.RecordTypeEnum) that are documents or synced lists, in sync order
+INSERT INTO [refTranType] ([TxnTypeID],[TxnTypeName],[TxnTypeQBName],[TxnTypeDisplayOrder],[TxnTypeActive],[ObjName],[IsTxn],[ListID],[ListName],[LineFactor],[LotFactor],[SyncQOrder],[RoleGroup],[NCTable],[ParentTxnTypeId]) VALUES
+(1,'Adjustment','InventoryAdjustment',10,1,'Adjustment',1,0,NULL,1,1,210,'Warehouse','tblAdj',0),
+(2,'Receiver','Bill',11,1,'Receiver',1,0,NULL,1,1,220,'Purchasing','tblBill',0),
+(3,'Work Order','BuildAssembly',12,1,'WorkOrder',1,0,NULL,1,1,230,'Production','tblWorkOrder',0),
+(4,'Shipping Document','Invoice',13,1,'ShipDoc',1,0,NULL,-1,-1,240,'Sales','tblShipDoc',0),
+(5,'Transfer','Transfer',14,1,'Transfer',1,0,NULL,0,0,250,'Warehouse','tblTransfer',0),
+(6,'Purchase Order','PurchaseOrder',15,1,'PurchaseOrder',1,0,NULL,0,0,200,'Purchasing','tblPO',0),
+(7,'Sales Order','SalesOrder',16,1,'SalesOrder',1,0,NULL,0,0,190,'Sales','tblSalesOrder',0),
+(8,'Vendor Return','VendorCredit',17,1,'VendorReturn',1,0,NULL,-1,-1,260,'Purchasing','tblBill',2),
+(9,'Disassembly','BuildAssembly',18,1,'Disassembly',1,0,NULL,1,1,270,'Production','tblWorkOrder',3),
+(10,'Customer Return','CreditMemo',19,1,'CustomerReturn',1,0,NULL,1,1,280,'Sales','tblShipDoc',4),
+(13,'Quote','Estimate',20,1,'Quote',1,0,NULL,0,0,180,'Sales','tblSalesOrder',7),
+(21,'Value Adjustment','InventoryAdjustment',21,1,'ValueAdjustment',1,0,NULL,0,0,290,'Warehouse','tblValAdj',0),
+(22,'Count','InventoryAdjustment',22,1,'Count',1,0,NULL,1,1,300,'Warehouse','tblCount',0),
+(100,'Item','Item',30,1,'Item',0,100,'Items',0,0,60,'Lists','ItemInventory',0),
+(120,'Customer','Customer',31,1,'Customer',0,120,'Customers',0,0,70,'Lists','Customer',0),
+(130,'Vendor','Vendor',32,1,'Vendor',0,130,'Vendors',0,0,80,'Lists','Vendor',0),
+(170,'Currency','Currency',33,1,'Currency',0,170,'Currencies',0,0,10,'Lists','Currency',0),
+(190,'Term','StandardTerms',34,1,'Term',0,190,'Terms',0,0,20,'Lists','Term',0),
+(200,'Payment Method','PaymentMethod',35,1,'PaymentMethod',0,200,'Payment Methods',0,0,30,'Lists','PaymentMethod',0),
+(250,'Ship Method','ShipMethod',36,1,'ShipMethod',0,250,'Ship Methods',0,0,40,'Lists','ShipMethod',0),
+(270,'Discount','ItemDiscount',37,1,'Discount',0,270,'Discounts',0,0,55,'Lists','ItemDiscount',0),
+(280,'Price Level','PriceLevel',38,1,'PriceLevel',0,280,'Price Levels',0,0,65,'Lists','tblPriceLevel',0),
+(320,'Sales Tax Code','SalesTaxCode',39,1,'SalesTaxCode',0,320,'Sales Tax Codes',0,0,45,'Lists','SalesTaxCode',0),
+(350,'Account','Account',40,1,'Account',0,350,'Accounts',0,0,5,'Lists','Account',0),
+(370,'Sales Rep','SalesRep',41,1,'SalesRep',0,370,'Sales Reps',0,0,50,'Lists','SalesRep',0),
+(380,'Class','Class',42,1,'Class',0,380,'Classes',0,0,15,'Lists','Class',0),
+(390,'Item Sales Tax','ItemSalesTax',43,1,'ItemSalesTax',0,390,'Item Sales Taxes',0,0,47,'Lists','ItemSalesTax',0),
+(640,'Repair Order','SalesOrder',23,1,'RepairOrder',1,0,NULL,0,0,310,'Sales','tblRepairOrder',0),
+(660,'Payment','ReceivePayment',24,1,'Payment',1,0,NULL,0,0,320,'Sales','Payment',0),
+(670,'Refund','Check',25,1,'Refund',1,0,NULL,0,0,330,'Sales','Payment',660);
+GO
+
+-- document statuses: refDocStatusType (FenneNix.StatusTypeEnum), what each applies to, and the editable
+-- status list per document type (tblRMAStatus; DisplayOrder 1 = the status a new document starts in)
+INSERT INTO [refDocStatusType] ([Id],[Name],[Description],[CanReplicate],[IsClosed],[IsSystem],[DisplayOrder],[IsActive]) VALUES
+(4,'Waiting',NULL,1,0,1,1,1),(5,'Ready',NULL,1,0,1,2,1),(6,'In Production',NULL,0,0,1,3,1),(7,'Finished',NULL,0,1,1,4,1),(8,'History',NULL,0,1,1,5,1),
+(100,'Processing',NULL,1,0,1,10,1),(200,'Credit Hold',NULL,1,0,1,20,1),(300,'Payment Pending',NULL,1,0,1,30,1),(310,'Released',NULL,1,0,1,31,1),
+(400,'Approved',NULL,1,0,1,40,1),(410,'Picked',NULL,0,0,1,41,1),(450,'Presented',NULL,1,0,1,45,1),(460,'Pending Return',NULL,1,0,1,46,1),
+(480,'Sent',NULL,1,0,1,48,1),(490,'In Transit',NULL,0,0,1,49,1),(530,'Shipped',NULL,0,1,1,53,1),(540,'Returned',NULL,0,1,1,54,1),
+(550,'Received',NULL,0,1,1,55,1),(595,'Voided',NULL,0,1,1,59,1),(600,'Closed',NULL,0,1,1,60,1),(610,'Closed Lost',NULL,0,1,1,61,1),(620,'Closed Won',NULL,0,1,1,62,1);
+GO
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES
+(100,7),(200,7),(300,7),(400,7),(410,7),(595,7),(600,7),
+(100,13),(600,13),
+(100,6),(310,6),(480,6),(490,6),(595,6),(600,6),
+(100,4),(530,4),(595,4),
+(450,10),(460,10),(540,10),(595,10),
+(100,2),(550,2),(595,2),
+(100,8),(550,8),(595,8),
+(4,3),(5,3),(6,3),(7,3),(8,3),
+(4,9),(5,9),(6,9),(7,9),(8,9),
+(100,640),(600,640),
+(100,500),(610,500),(620,500),
+(100,1),(600,1),(100,5),(490,5),(600,5),(100,21),(600,21),(100,22),(600,22);
+GO
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1,
+       CASE WHEN S.[Id] IN (100, 4, 450) THEN 1 ELSE 2 END, A.[AppliesToTranTypeId], S.[Id], 1
+FROM [refDocStatusAppliesTo] A INNER JOIN [refDocStatusType] S ON S.[Id] = A.[DocStatusTypeId]
+ORDER BY A.[AppliesToTranTypeId], S.[Id];
+GO
+
+-- small fixed lists
+INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
+GO
+INSERT INTO [refPriceLevelType] ([PriceLevelTypeID],[PriceLevelTypeName],[Description],[IsVendorPrice]) VALUES
+(1,'Fixed %','Increase or decrease every price by a fixed percentage',0),
+(2,'Per Item','A price per item',0),
+(3,'Volume','Prices by quantity breaks',0),
+(4,'Vendor','Vendor cost per item',1);
+GO
+INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
+GO
+INSERT INTO [refTimeZone] ([Id],[Name],[UseDaylightTime],[GmtAdjustment]) VALUES
+(1,'(GMT-10:00) Hawaii',0,-10),(2,'(GMT-09:00) Alaska',1,-9),(3,'(GMT-08:00) Pacific Time (US & Canada)',1,-8),
+(4,'(GMT-07:00) Arizona',0,-7),(5,'(GMT-07:00) Mountain Time (US & Canada)',1,-7),(6,'(GMT-06:00) Central Time (US & Canada)',1,-6),
+(7,'(GMT-05:00) Eastern Time (US & Canada)',1,-5),(8,'(GMT-04:00) Atlantic Time (Canada)',1,-4),(9,'(GMT) Greenwich Mean Time',0,0),
+(10,'(GMT+01:00) Central European Time',1,1),(11,'(GMT+02:00) Eastern European Time',1,2),(12,'(GMT+05:30) India',0,5),
+(13,'(GMT+08:00) China',0,8),(14,'(GMT+09:00) Japan',0,9),(15,'(GMT+10:00) Sydney',1,10);
+GO
+INSERT INTO [tblCountry] ([CountryID],[Country]) VALUES ('US','United States'),('CA','Canada'),('MX','Mexico'),('GB','United Kingdom'),('AU','Australia'),('DE','Germany'),('FR','France');
+GO
+INSERT INTO [tblStates] ([StateID],[State],[StateCountryID]) VALUES
+('AL','Alabama','US'),('AK','Alaska','US'),('AZ','Arizona','US'),('AR','Arkansas','US'),('CA','California','US'),('CO','Colorado','US'),
+('CT','Connecticut','US'),('DE','Delaware','US'),('DC','District of Columbia','US'),('FL','Florida','US'),('GA','Georgia','US'),('HI','Hawaii','US'),
+('ID','Idaho','US'),('IL','Illinois','US'),('IN','Indiana','US'),('IA','Iowa','US'),('KS','Kansas','US'),('KY','Kentucky','US'),('LA','Louisiana','US'),
+('ME','Maine','US'),('MD','Maryland','US'),('MA','Massachusetts','US'),('MI','Michigan','US'),('MN','Minnesota','US'),('MS','Mississippi','US'),
+('MO','Missouri','US'),('MT','Montana','US'),('NE','Nebraska','US'),('NV','Nevada','US'),('NH','New Hampshire','US'),('NJ','New Jersey','US'),
+('NM','New Mexico','US'),('NY','New York','US'),('NC','North Carolina','US'),('ND','North Dakota','US'),('OH','Ohio','US'),('OK','Oklahoma','US'),
+('OR','Oregon','US'),('PA','Pennsylvania','US'),('RI','Rhode Island','US'),('SC','South Carolina','US'),('SD','South Dakota','US'),('TN','Tennessee','US'),
+('TX','Texas','US'),('UT','Utah','US'),('VT','Vermont','US'),('VA','Virginia','US'),('WA','Washington','US'),('WV','West Virginia','US'),
+('WI','Wisconsin','US'),('WY','Wyoming','US');
+GO
+INSERT INTO [AccountType] ([NCAccountTypeID],[AccountType],[DisplayOrder],[Visible]) VALUES
+(1,'AccountsPayable',1,1),(2,'AccountsReceivable',2,1),(3,'Bank',3,1),(4,'CostOfGoodsSold',4,1),(5,'CreditCard',5,1),(6,'Equity',6,1),
+(7,'Expense',7,1),(8,'FixedAsset',8,1),(9,'Income',9,1),(10,'LongTermLiability',10,1),(11,'OtherAsset',11,1),(12,'OtherCurrentAsset',12,1),
+(13,'OtherCurrentLiability',13,1),(14,'OtherExpense',14,1),(15,'OtherIncome',15,1),(16,'NonPosting',16,1);
+GO
+
+-- company preferences: the schema version the updater writes (PriteNex/DatabaseUpdaterClass.cs) and the defaults the pages read
+INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog],[DateTimeModified],[PreferenceTextValue]) VALUES
+('ELVODEX_Version','7.1.3',0,GETDATE(),NULL),
+('HomeCurrency','1',0,GETDATE(),NULL),
+('DefaultLocation','1',0,GETDATE(),NULL),
+('DisableProductionMenu','0',0,GETDATE(),NULL);
+GO
+
+-- the company, its home currency, base unit of measure, one location with its default bin
+INSERT INTO [Company] ([CompanyName],[SmtpPort],[SmtpHost],[SmtpUserName],[SmtpPassword],[SmtpUseSSL],[DefaultFromEmail],[Addr1],[Addr2],[Addr3],[City],[State],[PostalCode],[Country],[Phone],[Fax],[Email],[SyncQB],[CompanyLogo],[Website],[IsAwsHosted])
+VALUES ('ELVODEX Sample Company',25,'127.0.0.1',NULL,NULL,0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
+GO
+INSERT INTO [Currency] ([TimeCreated],[TimeModified],[Name],[ExchangeRate],[Symbol],[Code],[IsActive],[ListID],[EditSequence],[SyncQB])
+VALUES (GETDATE(),GETDATE(),'US Dollar',1,'$','USD',1,NULL,NULL,1);
+GO
+INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Each',GETDATE(),'ea',1,0,1);
+GO
+INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
+VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
+GO
+INSERT INTO [tblBin] ([BinName],[LocID],[IsActive],[IsDefault],[IsAvailable]) VALUES ('Default',1,1,1,1);
+GO
+
+-- custom-field slots: columns NCCustom1..5 of each table; QBField NULL = free slot
+INSERT INTO [refCustomFieldTables] ([TableId],[TableName],[TableDisplay],[IsActive],[AutoFillFrom],[FillType],[CanCopyFrom],[CanBeQBMapped],[CustomFields],[CanShowCustomFields]) VALUES
+(1,'ItemInventory','Items',1,NULL,0,0,0,5,1),
+(2,'Customer','Customers',1,NULL,0,0,0,5,1),
+(3,'Vendor','Vendors',1,NULL,0,0,0,5,1),
+(4,'Contact','Contacts',1,NULL,0,0,0,5,1),
+(5,'Employee','Employees',1,NULL,0,0,0,5,1),
+(6,'tblLocations','Locations',1,NULL,0,0,0,5,1),
+(7,'tblSalesOrder','Sales Orders',1,NULL,0,0,0,5,1),
+(8,'tblSalesOrderItem','Sales Order Lines',1,NULL,0,1,0,5,1),
+(9,'tblSalesOrderShipDate','Sales Order Ship Dates',1,NULL,0,0,0,5,1),
+(10,'tblPO','Purchase Orders',1,NULL,0,0,0,5,1),
+(11,'tblPOItem','Purchase Order Lines',1,NULL,0,1,0,5,1),
+(12,'tblShipDoc','Shipping Documents',1,NULL,0,0,0,5,1),
+(13,'tblShipDocItem','Shipping Document Lines',1,NULL,0,1,0,5,1),
+(14,'tblBill','Receivers',1,NULL,0,0,0,5,1),
+(15,'tblBillItem','Receiver Lines',1,NULL,0,1,0,5,1),
+(16,'tblAdj','Adjustments',1,NULL,0,0,0,5,1),
+(17,'tblAdjItem','Adjustment Lines',1,NULL,0,1,0,5,1),
+(18,'tblTransfer','Transfers',1,NULL,0,0,0,5,1),
+(19,'tblTransferItem','Transfer Lines',1,NULL,0,1,0,5,1),
+(20,'tblValAdj','Value Adjustments',1,NULL,0,0,0,5,1),
+(21,'tblValAdjItem','Value Adjustment Lines',1,NULL,0,1,0,5,1),
+(22,'tblWorkOrder','Work Orders',1,NULL,0,0,0,5,1),
+(23,'tblWOComponent','Work Order Components',1,NULL,0,0,0,5,1),
+(24,'tblRepairOrder','Repair Orders',1,NULL,0,0,0,5,1),
+(25,'tblRepairOrderItem','Repair Order Lines',1,NULL,0,1,0,5,1),
+(26,'tblItem_LotSer','Lots and Serial Numbers',1,NULL,0,0,0,5,1),
+(27,'tblCount','Counts',1,NULL,0,0,0,5,1),
+(28,'tblCountItem','Count Lines',1,NULL,0,1,0,5,1);
+GO
+
+INSERT INTO [refCustomFields] ([DateTimeModified],[NCTable],[NCField],[QBField],[NCFieldTypeID],[FieldSize],[AllowNegative],[IsRequired]) VALUES
+(GETDATE(),'ItemInventory','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'ItemInventory','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'ItemInventory','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'ItemInventory','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'ItemInventory','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'Customer','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'Customer','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'Customer','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'Customer','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'Customer','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'Vendor','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'Vendor','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'Vendor','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'Vendor','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'Vendor','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'Contact','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'Contact','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'Contact','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'Contact','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'Contact','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'Employee','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'Employee','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'Employee','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'Employee','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'Employee','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblLocations','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblLocations','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblLocations','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblLocations','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblLocations','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrder','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrder','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrder','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrder','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrder','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderShipDate','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderShipDate','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderShipDate','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderShipDate','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblSalesOrderShipDate','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblPO','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblPO','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblPO','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblPO','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblPO','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblPOItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblPOItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblPOItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblPOItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblPOItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblShipDoc','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblShipDoc','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblShipDoc','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblShipDoc','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblShipDoc','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblShipDocItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblShipDocItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblShipDocItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblShipDocItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblShipDocItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblBill','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblBill','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblBill','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblBill','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblBill','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblBillItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblBillItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblBillItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblBillItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblBillItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblAdj','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblAdj','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblAdj','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblAdj','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblAdj','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblAdjItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblAdjItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblAdjItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblAdjItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblAdjItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblTransfer','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblTransfer','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblTransfer','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblTransfer','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblTransfer','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblTransferItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblTransferItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblTransferItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblTransferItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblTransferItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblValAdj','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblValAdj','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblValAdj','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblValAdj','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblValAdj','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblValAdjItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblValAdjItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblValAdjItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblValAdjItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblValAdjItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblWorkOrder','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblWorkOrder','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblWorkOrder','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblWorkOrder','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblWorkOrder','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblWOComponent','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblWOComponent','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblWOComponent','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblWOComponent','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblWOComponent','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrder','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrder','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrder','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrder','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrder','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrderItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrderItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrderItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrderItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblRepairOrderItem','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblItem_LotSer','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblItem_LotSer','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblItem_LotSer','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblItem_LotSer','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblItem_LotSer','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblCount','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblCount','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblCount','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblCount','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblCount','NCCustom5',NULL,1,50,0,0),
+(GETDATE(),'tblCountItem','NCCustom1',NULL,1,50,0,0),
+(GETDATE(),'tblCountItem','NCCustom2',NULL,1,50,0,0),
+(GETDATE(),'tblCountItem','NCCustom3',NULL,1,50,0,0),
+(GETDATE(),'tblCountItem','NCCustom4',NULL,1,50,0,0),
+(GETDATE(),'tblCountItem','NCCustom5',NULL,1,50,0,0);
+GO
+
+-- one administrator: role, user and the login the web application's sign-in page checks
+-- (LoginService.Load(email) / IsPasswordValid: PasswordEncrypted = Password.ComputeSaltedHash(password, PasswordSalt))
+INSERT INTO [refRole] ([Name],[CreatedBy],[CreatedDate],[ModifiedBy],[ModifiedDate],[IsCustom],[Description],[JsonExceptions],[Type],[CanManageProfileLists],[CanEditActivityHistory],[IsActive])
+VALUES ('Administrator','System',GETDATE(),'System',GETDATE(),0,'Full access to every page',NULL,470,1,1,1);
+GO
+INSERT INTO [User] ([Username],[UserCreated],[DateTimeCreated],[UserLastModified],[DateTimeModified],[RoleId],[UserGroupId],[FirstName],[LastName],[Email],[TimeZoneId],[Position],[IsSyncing],[EmailIntType],[IsActive])
+VALUES ('admin','System',GETDATE(),'System',GETDATE(),1,NULL,'Admin','User','admin@elvodex.local',6,'Administrator',0,0,1);
+GO
+INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[ResetPasswordGuid],[ResetPassTimeStamp],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
+VALUES (470,1,'admin@elvodex.local','PENDING',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
+GO
