@@ -467,6 +467,7 @@ CREATE TABLE [Customer] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [OnCreditHold] bit NULL DEFAULT 0,
     CONSTRAINT [PK_Customer] PRIMARY KEY ([NCCustomerID])
 );
 GO
@@ -770,6 +771,10 @@ CREATE TABLE [ItemInventory] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [AvgCost] decimal(18,4) NULL,
+    [StdCost] decimal(18,4) NULL,
+    [ProcessCost] decimal(18,4) NULL,
+    [LastSaleDate] datetime NULL,
     CONSTRAINT [PK_ItemInventory] PRIMARY KEY ([NCItemInventoryID])
 );
 GO
@@ -1633,7 +1638,7 @@ CREATE TABLE [tblAdj] (
     [AdjModifiedBy] nvarchar(255) NULL,
     [AdjLastModified] datetime NULL,
     [AdjID] int NOT NULL,
-    [AdjTranID] int NULL,
+    [AdjTranID] int NOT NULL,
     [AdjComment] nvarchar(max) NULL,
     [AdjLocationID] int NULL,
     [AdjAccountID] int NULL,
@@ -1647,13 +1652,12 @@ CREATE TABLE [tblAdj] (
     [ClosedDate] datetime NULL,
     [AdjCntID] int NULL,
     [Revision] smallint NULL,
-    [AdjTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblAdj] PRIMARY KEY ([AdjID], [AdjTranType])
+    CONSTRAINT [PK_tblAdj] PRIMARY KEY ([AdjID], [AdjTranID])
 );
 GO
 
@@ -2152,7 +2156,15 @@ GO
 
 CREATE TABLE [tblNCLedger] (
     [TxnID] int NULL,
-    [ItemID] int NULL
+    [ItemID] int NULL,
+    [LedgerID] int IDENTITY(1,1) NOT NULL,
+    [LocID] int NULL,
+    [BinID] int NULL,
+    [LotSer] nvarchar(255) NULL,
+    [Quantity] decimal(18,4) NULL,
+    [ValueAmount] decimal(18,4) NULL,
+    [TxnDate] datetime NULL,
+    CONSTRAINT [PK_tblNCLedger] PRIMARY KEY ([LedgerID])
 );
 GO
 
@@ -2160,8 +2172,10 @@ CREATE TABLE [tblNCTransactions] (
     [DocNo] int NULL,
     [TranType] int NULL,
     [ProcessID] int NULL,
-    [NCTxnID] int NULL,
-    [TxnDate] datetime NULL
+    [NCTxnID] int IDENTITY(1,1) NOT NULL,
+    [TxnDate] datetime NULL,
+    [DateTimeCreated] datetime NULL,
+    CONSTRAINT [PK_tblNCTransactions] PRIMARY KEY ([NCTxnID])
 );
 GO
 
@@ -2226,6 +2240,7 @@ CREATE TABLE [tblPO] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [POClosedDate] datetime NULL,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2553,6 +2568,10 @@ CREATE TABLE [tblSalesOrder] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [SOLastShipDate] datetime NULL,
+    [SOShippedStatus] int NULL,
+    [SOPostingDate] datetime NULL,
+    [SOClosedDate] datetime NULL,
     CONSTRAINT [PK_tblSalesOrder] PRIMARY KEY ([SOID])
 );
 GO
@@ -2614,7 +2633,19 @@ CREATE TABLE [tblSalesOrderItem] (
 GO
 
 CREATE TABLE [tblSalesOrderItemBOMConfig] (
-    [BOMCompID] int NULL
+    [BOMCompID] int NULL,
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [SOISOID] int NULL,
+    [SOISOTranTypeID] int NULL,
+    [SOIItemID] int NULL,
+    [SOIDisplayOrder] smallint NULL,
+    [KitCompID] int NULL,
+    [Qty] decimal(18,4) NULL,
+    [Price] decimal(18,4) NULL,
+    [ItemID] int NULL,
+    [SOIStdPrice] decimal(18,4) NULL,
+    [SOIStdCost] decimal(18,4) NULL,
+    CONSTRAINT [PK_tblSalesOrderItemBOMConfig] PRIMARY KEY ([Id])
 );
 GO
 
@@ -3069,22 +3100,51 @@ CREATE TABLE [tblWOComponent] (
 GO
 
 CREATE TABLE [tblWOProcess] (
-    [WOPID] int NULL,
+    [WOPID] int IDENTITY(1,1) NOT NULL,
     [WOID] int NULL,
     [WOProcessID] int NULL,
-    [WOPDisplayOrder] int NULL
+    [WOPDisplayOrder] int NULL,
+    [WOPLocID] int NULL,
+    [WOPTimeUOMID] int NULL,
+    [WOPTimeToBudget] decimal(18,4) NULL,
+    [WOPTimeToActual] decimal(18,4) NULL,
+    [WOPDateTimeStarted] datetime NULL,
+    [WOPDateTimeEnded] datetime NULL,
+    [WOPNotes] nvarchar(max) NULL,
+    [WOPStatus] int NULL,
+    [ProcessStatusId] int NULL,
+    CONSTRAINT [PK_tblWOProcess] PRIMARY KEY ([WOPID])
 );
 GO
 
 CREATE TABLE [tblWorkOrder] (
     [WODocNo] int NULL,
     [WOTranType] int NULL,
-    [WOID] int NULL,
+    [WOID] int IDENTITY(1,1) NOT NULL,
+    [WODate] datetime NULL,
+    [WODueDate] datetime NULL,
+    [WOFinishedDate] datetime NULL,
+    [WOItemID] int NULL,
+    [WOQtyOrdered] decimal(18,4) NULL,
+    [WOQtyProduced] decimal(18,4) NULL,
+    [WODateCreated] datetime NULL,
+    [WOLastModified] datetime NULL,
+    [WOCreatedBy] nvarchar(255) NULL,
+    [WOModifiedBy] nvarchar(255) NULL,
+    [WOMemo] nvarchar(max) NULL,
+    [WONotes] nvarchar(max) NULL,
+    [WOStatus] int NULL,
+    [WOLastLocID] int NULL,
+    [WOClass] int NULL,
+    [DocStatusId] int NULL,
+    [WOLastStepId] int NULL,
+    [Revision] smallint NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
-    [NCCustom5] nvarchar(255) NULL
+    [NCCustom5] nvarchar(255) NULL,
+    CONSTRAINT [PK_tblWorkOrder] PRIMARY KEY ([WOID])
 );
 GO
 

@@ -90,10 +90,20 @@ GO
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
 GO
 INSERT INTO [refPriceLevelType] ([PriceLevelTypeID],[PriceLevelTypeName],[Description],[IsVendorPrice]) VALUES
-(1,'Fixed %','Increase or decrease every price by a fixed percentage',0),
-(2,'Per Item','A price per item',0),
-(3,'Volume','Prices by quantity breaks',0),
-(4,'Vendor','Vendor cost per item',1);
+(10,'Company Wide','Every price raised or lowered by the rate',0),
+(20,'Customer Discount','Customer discount off the base price',0),
+(30,'Customer Markup','Customer markup over the base price',0),
+(40,'Customer Item Price','A fixed price per item',0),
+(50,'Item Markup','A markup per item',0),
+(60,'Volume Discount','Discount by quantity breaks',0),
+(70,'Add On Prices','An add-on price per item',0),
+(80,'Customer Item Discount','A discount per item',0),
+(90,'Currency Price','A price per item in the level''s currency',0),
+(100,'Customer Item By Percentage','A percentage per item',0),
+(110,'Customer Pricing Group','A group of price levels',0),
+(120,'Customer Stacked Percentages','Percentages applied in turn',0),
+(130,'Volume Discount By Price','A price by quantity breaks',0),
+(140,'Vendor Discount','Vendor cost per item',1);
 GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
