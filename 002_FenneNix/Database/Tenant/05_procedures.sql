@@ -1,0 +1,561 @@
+-- Stored procedures the FenneNix services and the web application call (as text batches: EXEC name arg, arg ...).
+-- Each computes its result from the tenant tables. Plain T-SQL for SQL Server and the stand-in under stubs/SqlServer.
+
+-- ===== Stock availability =====
+-- tblItemLot holds every quantity a document line puts into or takes out of a bin (signed: + in, - out);
+-- tblItemLotNumbers splits those rows by lot or serial number for items with HasLotSer = 1.
+-- tblItemAvailable is the availability the pages read (per item, bin and lot):
+--   SumQty = net of all rows, Committed/Allocated = what open sales orders and work orders hold back,
+--   InTransit = transfers shipped and not yet received, RMA = customer returns not yet returned,
+--   WIP = work-order output not yet finished, Unavail = 0 (bins and locations flag their own availability).
+CREATE PROCEDURE [dbo].[sp_RecalcAvailWithParam]
+    @ItemIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+
+    DELETE FROM [tblItemAvailable]
+    WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
+
+    -- items without lot / serial tracking: one row per item and bin
+    INSERT INTO [tblItemAvailable] ([ItemID], [BinID], [LocID], [LotSer], [ItemLotSerId], [NCUnitOfMeasureID],
+        [SumQty], [Committed], [Allocated], [InTransit], [RMA], [WIP], [Unavail], [DateTimeModified])
+    SELECT L.[ItemLotItemID], L.[ItemLotBinID], B.[LocID], NULL, NULL, I.[NCUnitOfMeasureID],
+        SUM(L.[ItemLotQty]),
+        -SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (7, 640) THEN L.[ItemLotQty] ELSE 0 END),
+        -SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] < 0 AND ISNULL(WS.[StatusTypeId], 0) NOT IN (7, 8, 600) THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] = 5 AND L.[ItemLotQty] > 0 AND TS.[StatusTypeId] = 490 THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] = 10 AND RS.[StatusTypeId] IN (450, 460) THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] > 0 AND ISNULL(WS.[StatusTypeId], 0) IN (5, 6) THEN L.[ItemLotQty] ELSE 0 END),
+        0, GETDATE()
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    LEFT JOIN [tblTransfer] T ON L.[ItemLotTxnTypeID] = 5 AND T.[TfrID] = L.[ItemLotSourceID]
+    LEFT JOIN [tblRMAStatus] TS ON TS.[ID] = T.[DocStatusId]
+    LEFT JOIN [tblShipDoc] R ON L.[ItemLotTxnTypeID] = 10 AND R.[SDID] = L.[ItemLotSourceID] AND R.[SDTranType] = 10
+    LEFT JOIN [tblRMAStatus] RS ON RS.[ID] = R.[DocStatusId]
+    LEFT JOIN [tblWorkOrder] W ON L.[ItemLotTxnTypeID] IN (3, 9) AND W.[WODocNo] = L.[ItemLotSourceID] AND W.[WOTranType] = L.[ItemLotTxnTypeID]
+    LEFT JOIN [tblRMAStatus] WS ON WS.[ID] = W.[DocStatusId]
+    WHERE ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%')
+    GROUP BY L.[ItemLotItemID], L.[ItemLotBinID], B.[LocID], I.[NCUnitOfMeasureID];
+
+    -- lot / serial tracked items: one row per item, bin and lot or serial number
+    INSERT INTO [tblItemAvailable] ([ItemID], [BinID], [LocID], [LotSer], [ItemLotSerId], [NCUnitOfMeasureID],
+        [SumQty], [Committed], [Allocated], [InTransit], [RMA], [WIP], [Unavail], [DateTimeModified])
+    SELECT N.[ILNoItemID], N.[ILNoBinID], B.[LocID], N.[ILNoNumber], MAX(S.[TableID]), I.[NCUnitOfMeasureID],
+        SUM(N.[ILNoQuantity]),
+        -SUM(CASE WHEN N.[ILNoTxnTypeID] IN (7, 640) THEN N.[ILNoQuantity] ELSE 0 END),
+        -SUM(CASE WHEN N.[ILNoTxnTypeID] IN (3, 9) AND N.[ILNoQuantity] < 0 THEN N.[ILNoQuantity] ELSE 0 END),
+        SUM(CASE WHEN N.[ILNoTxnTypeID] = 5 AND N.[ILNoQuantity] > 0 AND TS.[StatusTypeId] = 490 THEN N.[ILNoQuantity] ELSE 0 END),
+        SUM(CASE WHEN N.[ILNoTxnTypeID] = 10 AND RS.[StatusTypeId] IN (450, 460) THEN N.[ILNoQuantity] ELSE 0 END),
+        0, 0, GETDATE()
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    LEFT JOIN [tblItem_LotSer] S ON S.[ItemID] = N.[ILNoItemID] AND S.[LotSer] = N.[ILNoNumber]
+    LEFT JOIN [tblTransfer] T ON N.[ILNoTxnTypeID] = 5 AND T.[TfrID] = N.[ILNoSourceID]
+    LEFT JOIN [tblRMAStatus] TS ON TS.[ID] = T.[DocStatusId]
+    LEFT JOIN [tblShipDoc] R ON N.[ILNoTxnTypeID] = 10 AND R.[SDID] = N.[ILNoSourceID] AND R.[SDTranType] = 10
+    LEFT JOIN [tblRMAStatus] RS ON RS.[ID] = R.[DocStatusId]
+    WHERE I.[HasLotSer] = 1
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%')
+    GROUP BY N.[ILNoItemID], N.[ILNoBinID], B.[LocID], N.[ILNoNumber], I.[NCUnitOfMeasureID];
+
+    -- the item's own on-hand total
+    UPDATE [ItemInventory]
+    SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
+                             FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
+    WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_RecalcAvail]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC [dbo].[sp_RecalcAvailWithParam] NULL;
+END
+GO
+
+-- on-premises ledger: one tblNCTransactions row per document (and work-order step) and one tblNCLedger row per bin / lot movement
+CREATE PROCEDURE [dbo].[sp_RecordTransaction]
+    @DocNo int,
+    @TranType int,
+    @ProcessID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @TxnID int;
+    DECLARE @TxnDate datetime;
+    SET @TxnDate = GETDATE();
+
+    DELETE FROM [tblNCLedger] WHERE [TxnID] IN
+        (SELECT [NCTxnID] FROM [tblNCTransactions] WHERE [DocNo] = @DocNo AND [TranType] = @TranType
+           AND ISNULL([ProcessID], 0) = ISNULL(@ProcessID, 0));
+    DELETE FROM [tblNCTransactions] WHERE [DocNo] = @DocNo AND [TranType] = @TranType AND ISNULL([ProcessID], 0) = ISNULL(@ProcessID, 0);
+
+    INSERT INTO [tblNCTransactions] ([DocNo], [TranType], [ProcessID], [TxnDate], [DateTimeCreated])
+    VALUES (@DocNo, @TranType, @ProcessID, @TxnDate, @TxnDate);
+    SET @TxnID = @@IDENTITY;
+
+    INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
+    SELECT @TxnID, L.[ItemLotItemID], B.[LocID], L.[ItemLotBinID], NULL, L.[ItemLotQty],
+           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
+           @TxnDate
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    WHERE L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType AND ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ProcessID IS NULL OR L.[ItemLotRefNo2] = @ProcessID);
+
+    INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
+    SELECT @TxnID, N.[ILNoItemID], B.[LocID], N.[ILNoBinID], N.[ILNoNumber], N.[ILNoQuantity],
+           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
+           @TxnDate
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    WHERE N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType AND I.[HasLotSer] = 1
+      AND (@ProcessID IS NULL OR N.[ILNoRefNo2] = @ProcessID);
+END
+GO
+
+-- the bin an item is put into / taken from at a location: the item's default bin when it is at that location,
+-- else the bin already holding the item there, else the location's default bin
+CREATE PROCEDURE [dbo].[sp_GetDefaultBin]
+    @ItemID int,
+    @LocationID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @BinID int;
+    SELECT TOP 1 @BinID = B.[BinID] FROM [ItemInventory] I INNER JOIN [tblBin] B ON B.[BinID] = I.[DefaultBinId]
+    WHERE I.[NCItemInventoryID] = @ItemID AND B.[LocID] = @LocationID AND B.[IsActive] = 1;
+    IF @BinID IS NULL
+        SELECT TOP 1 @BinID = A.[BinID] FROM [tblItemAvailable] A INNER JOIN [tblBin] B ON B.[BinID] = A.[BinID]
+        WHERE A.[ItemID] = @ItemID AND B.[LocID] = @LocationID AND B.[IsActive] = 1
+        ORDER BY A.[SumQty] DESC;
+    IF @BinID IS NULL
+        SELECT TOP 1 @BinID = [BinID] FROM [tblBin] WHERE [LocID] = @LocationID AND [IsActive] = 1 ORDER BY [IsDefault] DESC, [BinID];
+    SELECT ISNULL(@BinID, 0) AS [BinID];
+END
+GO
+
+-- quantities in the system per item, bin and lot at a location on a date (count sheets)
+CREATE PROCEDURE [dbo].[sp_GetItemCount]
+    @LocationID int,
+    @Date datetime
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT L.[ItemLotItemID] AS [ItemID], I.[FullName] AS [fullname], I.[SalesDesc], L.[ItemLotBinID] AS [BinID], B.[BinName] AS [binname],
+           CAST(NULL AS nvarchar(255)) AS [LotSer], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort], SUM(L.[ItemLotQty]) AS [Quantity]
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    INNER JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE B.[LocID] = @LocationID AND ISNULL(I.[HasLotSer], 0) = 0 AND L.[ItemLotCreateDate] < DATEADD(day, 1, @Date)
+      AND L.[ItemLotTxnTypeID] NOT IN (7, 13, 640)
+    GROUP BY L.[ItemLotItemID], I.[FullName], I.[SalesDesc], L.[ItemLotBinID], B.[BinName], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
+    UNION ALL
+    SELECT N.[ILNoItemID], I.[FullName], I.[SalesDesc], N.[ILNoBinID], B.[BinName], N.[ILNoNumber], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort],
+           SUM(N.[ILNoQuantity])
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    INNER JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE B.[LocID] = @LocationID AND I.[HasLotSer] = 1 AND N.[ILNoCreateDate] < DATEADD(day, 1, @Date)
+      AND N.[ILNoTxnTypeID] NOT IN (7, 13, 640)
+    GROUP BY N.[ILNoItemID], I.[FullName], I.[SalesDesc], N.[ILNoBinID], B.[BinName], N.[ILNoNumber], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
+    ORDER BY 3, 5;
+END
+GO
+-- ===== Sales orders, quotes and purchase orders =====
+-- Order lines: tblSalesOrderItem (SO/quote, SOISOID + SOISOTranTypeID) and tblPOItem (POIPOID + POITranID);
+-- their promise dates: tblSalesOrderShipDate (SOID*), their ship-to splits: tblSalesOrderItemLoc (SOIL*), both shared by SOs and POs.
+-- Shipping documents (tblShipDocItem, SDISOIL* = the order line) fill SO lines; receivers (tblBillItem, BItemPO* = the PO line) fill PO lines.
+
+CREATE PROCEDURE [dbo].[sp_UpdateSOShipped]
+    @DocNos nvarchar(max),
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@DocNos, ''), ' ', '') + ',';
+
+    UPDATE [tblSalesOrderItemLoc]
+    SET [SOILShipped] = ISNULL((SELECT SUM(ABS(D.[SDIQuantity]) * CASE WHEN D.[SDISDTranTypeID] = 10 THEN -1 ELSE 1 END)
+                                FROM [tblShipDocItem] D
+                                WHERE D.[SDISOILSOID] = [tblSalesOrderItemLoc].[SOILSOID]
+                                  AND D.[SDISOILSOTranTypeID] = [tblSalesOrderItemLoc].[SOILSOTranTypeID]
+                                  AND D.[SDISOILDisplayOrder] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder]
+                                  AND (D.[SDISOILShipDate] IS NULL OR D.[SDISOILShipDate] = [tblSalesOrderItemLoc].[SOILSOIDShipDate])
+                                  AND (D.[SDIAddSeqNo] IS NULL OR D.[SDIAddSeqNo] = [tblSalesOrderItemLoc].[SOILAddSeqNo])), 0)
+    WHERE [SOILSOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOILSOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItem]
+    SET [SOIQtyShipped] = ISNULL((SELECT SUM(ABS(D.[SDIQuantity]) * CASE WHEN D.[SDISDTranTypeID] = 10 THEN -1 ELSE 1 END)
+                                  FROM [tblShipDocItem] D
+                                  WHERE D.[SDISOILSOID] = [tblSalesOrderItem].[SOISOID]
+                                    AND D.[SDISOILSOTranTypeID] = [tblSalesOrderItem].[SOISOTranTypeID]
+                                    AND D.[SDISOILDisplayOrder] = [tblSalesOrderItem].[SOIDisplayOrder]), 0)
+    WHERE [SOISOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOISOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItem]
+    SET [SOIIsCleared] = CASE WHEN ISNULL([SOIIsManuallyCleared], 0) = 1 OR ([SOIQuantity] <> 0 AND ABS([SOIQtyShipped]) >= ABS([SOIQuantity])) THEN 1 ELSE 0 END
+    WHERE [SOISOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOISOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrder]
+    SET [SOLastShipDate] = (SELECT MAX(S.[SDDate]) FROM [tblShipDoc] S INNER JOIN [tblShipDocItem] D ON D.[SDISDID] = S.[SDID] AND D.[SDISDTranTypeID] = S.[SDTranType]
+                            WHERE D.[SDISOILSOID] = [tblSalesOrder].[SOID] AND D.[SDISOILSOTranTypeID] = [tblSalesOrder].[SOTranTypeID])
+    WHERE [SOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOID] AS nvarchar(20)) + ',%';
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdatePOShipped]
+    @DocNos nvarchar(max),
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@DocNos, ''), ' ', '') + ',';
+
+    UPDATE [tblPOItem]
+    SET [POIQtyShipped] = ISNULL((SELECT SUM(ABS(B.[BItemQuantity]) * CASE WHEN B.[BItemBillTranID] = 8 THEN -1 ELSE 1 END)
+                                  FROM [tblBillItem] B
+                                  WHERE B.[BItemPOID] = [tblPOItem].[POIPOID] AND B.[BItemPOTranID] = [tblPOItem].[POITranID]
+                                    AND B.[BItemPOSeqNo] = [tblPOItem].[POISeqNo]), 0)
+    WHERE [POITranID] = @TranType AND @List LIKE '%,' + CAST([POIPOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItemLoc]
+    SET [SOILShipped] = ISNULL((SELECT SUM(ABS(B.[BItemQuantity]) * CASE WHEN B.[BItemBillTranID] = 8 THEN -1 ELSE 1 END)
+                                FROM [tblBillItem] B
+                                WHERE B.[BItemPOID] = [tblSalesOrderItemLoc].[SOILSOID] AND B.[BItemPOTranID] = [tblSalesOrderItemLoc].[SOILSOTranTypeID]
+                                  AND B.[BItemPOSeqNo] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder]
+                                  AND (B.[BItemShipDate] IS NULL OR B.[BItemShipDate] = [tblSalesOrderItemLoc].[SOILSOIDShipDate])), 0)
+    WHERE [SOILSOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOILSOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblPOItem]
+    SET [POIIsCleared] = CASE WHEN ISNULL([POIIsManuallyCleared], 0) = 1 OR ([POIQuantity] <> 0 AND ABS([POIQtyShipped]) >= ABS([POIQuantity])) THEN 1 ELSE 0 END
+    WHERE [POITranID] = @TranType AND @List LIKE '%,' + CAST([POIPOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblPO]
+    SET [POShippedStatus] = CASE
+            WHEN NOT EXISTS (SELECT 1 FROM [tblPOItem] P WHERE P.[POIPOID] = [tblPO].[POID] AND P.[POITranID] = [tblPO].[POTranID] AND P.[POIQtyShipped] <> 0) THEN 0
+            WHEN EXISTS (SELECT 1 FROM [tblPOItem] P WHERE P.[POIPOID] = [tblPO].[POID] AND P.[POITranID] = [tblPO].[POTranID] AND ABS(P.[POIQtyShipped]) < ABS(P.[POIQuantity])) THEN 1
+            ELSE 2 END
+    WHERE [POTranID] = @TranType AND @List LIKE '%,' + CAST([POID] AS nvarchar(20)) + ',%';
+END
+GO
+
+-- order totals from the lines (amounts are quantity in base units times price per base unit)
+CREATE PROCEDURE [dbo].[sp_UpdateSOVariables]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Lines decimal(18,4), @Taxable decimal(18,4), @FedTax decimal(18,4), @StateTax decimal(18,4);
+    SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
+           @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
+           @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
+           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIStateTaxRate], 0) ELSE 0 END), 0)
+    FROM [tblSalesOrderItem]
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+
+    UPDATE [tblSalesOrder]
+    SET [SOFedTaxableAmount] = @Taxable,
+        [SOStateTaxableAmount] = @Taxable,
+        [SOFedTaxAmount] = ROUND(@FedTax, 2),
+        [SOStateTaxAmount] = ROUND(@StateTax, 2),
+        [SOAmount] = @Lines + ISNULL([SOShipPrice], 0)
+                     - CASE WHEN [DiscountIsByAmount] = 1 THEN ISNULL([SODiscountAmount], 0) ELSE @Lines * ISNULL([SODiscountAmount], 0) END
+                     + ROUND(@FedTax, 2) + ROUND(@StateTax, 2)
+    WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdatePOVariables]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [tblPO]
+    SET [POAmount] = ISNULL((SELECT SUM(P.[POIQuantity] * P.[POICostPer]) FROM [tblPOItem] P
+                             WHERE P.[POIPOID] = @DocNo AND P.[POITranID] = @TranType), 0)
+    WHERE [POID] = @DocNo AND [POTranID] = @TranType;
+END
+GO
+
+-- kit groups numbered 1..n in line order within one order
+CREATE PROCEDURE [dbo].[sp_UpdateSOKitGroups]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [tblSalesOrderItem]
+    SET [KitGroupId] = (SELECT COUNT(DISTINCT X.[KitGroupId]) FROM [tblSalesOrderItem] X
+                        WHERE X.[SOISOID] = @DocNo AND X.[SOISOTranTypeID] = @TranType AND X.[KitGroupId] <> 0
+                          AND X.[KitGroupId] <= [tblSalesOrderItem].[KitGroupId])
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [KitGroupId] <> 0;
+END
+GO
+
+-- FilledStatusEnum: 0 None, 1 Partial, 2 All
+CREATE PROCEDURE [dbo].[sp_GetFilledStatus_AOW]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Lines int, @Filled int, @Touched int;
+    IF @TranType = 6
+        SELECT @Lines = COUNT(*),
+               @Filled = ISNULL(SUM(CASE WHEN ABS([POIQtyShipped]) >= ABS([POIQuantity]) OR [POIIsCleared] = 1 THEN 1 ELSE 0 END), 0),
+               @Touched = ISNULL(SUM(CASE WHEN [POIQtyShipped] <> 0 THEN 1 ELSE 0 END), 0)
+        FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType;
+    ELSE
+        SELECT @Lines = COUNT(*),
+               @Filled = ISNULL(SUM(CASE WHEN ABS([SOIQtyShipped]) >= ABS([SOIQuantity]) OR [SOIIsCleared] = 1 THEN 1 ELSE 0 END), 0),
+               @Touched = ISNULL(SUM(CASE WHEN [SOIQtyShipped] <> 0 THEN 1 ELSE 0 END), 0)
+        FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+    SELECT CASE WHEN @Lines = 0 OR @Touched = 0 THEN 0 WHEN @Filled = @Lines THEN 2 ELSE 1 END AS [FilledStatus];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetPOFilledStatus_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE
+        WHEN NOT EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POIQtyShipped] <> 0) THEN 0
+        WHEN EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND ABS([POIQtyShipped]) < ABS([POIQuantity])) THEN 1
+        ELSE 2 END AS [FilledStatus];
+END
+GO
+
+-- 1 when every line is cleared (filled or cleared by hand), else 0
+CREATE PROCEDURE [dbo].[sp_IsPurchaseOrderClosed_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType)
+                 AND NOT EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType
+                                 AND ISNULL([POIIsCleared], 0) = 0 AND ISNULL([POIIsManuallyCleared], 0) = 0 AND ABS(ISNULL([POIQtyShipped], 0)) < ABS([POIQuantity]))
+           THEN 1 ELSE 0 END AS [IsClosed];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_IsSalesOrderClosed_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType)
+                 AND NOT EXISTS (SELECT 1 FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType
+                                 AND ISNULL([SOIIsCleared], 0) = 0 AND ISNULL([SOIIsManuallyCleared], 0) = 0 AND ABS(ISNULL([SOIQtyShipped], 0)) < ABS([SOIQuantity]))
+           THEN 1 ELSE 0 END AS [IsClosed];
+END
+GO
+
+-- two result sets, one count each: shipped quantities on promise dates, then on ship-to splits (0 = still editable)
+CREATE PROCEDURE [dbo].[sp_GetEditabilityOfPromiseDateAndShipTo_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(*) AS [ShippedDates] FROM [tblSalesOrderItem]
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND ISNULL([SOIQtyShipped], 0) <> 0;
+    SELECT COUNT(*) AS [ShippedShipTos] FROM [tblSalesOrderItemLoc]
+    WHERE [SOILSOID] = @DocNo AND [SOILSOTranTypeID] = @TranType AND ISNULL([SOILShipped], 0) <> 0;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetEditabilityOfPromiseDateForPO_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(*) AS [ReceivedLines] FROM [tblPOItem]
+    WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND ISNULL([POIQtyShipped], 0) <> 0;
+END
+GO
+
+-- a PO line's promise date (tblSalesOrderShipDate); returns its id
+CREATE PROCEDURE [dbo].[sp_SaveShipDate]
+    @Id int,
+    @DocNo int,
+    @TranType int,
+    @ItemID int,
+    @LineNo int,
+    @ShipDate datetime,
+    @NCCustom1 nvarchar(255) = NULL, @NCCustom2 nvarchar(255) = NULL, @NCCustom3 nvarchar(255) = NULL,
+    @NCCustom4 nvarchar(255) = NULL, @NCCustom5 nvarchar(255) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF ISNULL(@Id, 0) = 0
+    BEGIN
+        INSERT INTO [tblSalesOrderShipDate] ([SOIDSOID], [SOIDSOTranTypeID], [SOIDSOIItemID], [SOIDSOIDisplayOrder], [SOIDShipDate], [PromiseDate],
+            [NCCustom1], [NCCustom2], [NCCustom3], [NCCustom4], [NCCustom5])
+        VALUES (@DocNo, @TranType, @ItemID, @LineNo, @ShipDate, @ShipDate, @NCCustom1, @NCCustom2, @NCCustom3, @NCCustom4, @NCCustom5);
+        SET @Id = @@IDENTITY;
+    END
+    ELSE
+        UPDATE [tblSalesOrderShipDate]
+        SET [SOIDSOID] = @DocNo, [SOIDSOTranTypeID] = @TranType, [SOIDSOIItemID] = @ItemID, [SOIDSOIDisplayOrder] = @LineNo,
+            [SOIDShipDate] = @ShipDate, [PromiseDate] = @ShipDate,
+            [NCCustom1] = @NCCustom1, [NCCustom2] = @NCCustom2, [NCCustom3] = @NCCustom3, [NCCustom4] = @NCCustom4, [NCCustom5] = @NCCustom5
+        WHERE [SOIDCntr] = @Id;
+    SELECT @Id AS [Id];
+END
+GO
+
+-- a PO line's ship-to split (tblSalesOrderItemLoc) with its quantities; returns its id
+CREATE PROCEDURE [dbo].[sp_SaveShipTo]
+    @Id int,
+    @DocNo int,
+    @TranType int,
+    @ItemID int,
+    @LineNo int,
+    @ShipDate datetime,
+    @AddSeqNo int = 0,
+    @Quantity decimal(18,4) = 0,
+    @Shipped decimal(18,4) = 0,
+    @Canceled decimal(18,4) = 0,
+    @CustomerID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF ISNULL(@Id, 0) = 0
+    BEGIN
+        INSERT INTO [tblSalesOrderItemLoc] ([SOILSOID], [SOILSOTranTypeID], [SOILSOIItemID], [SOILItemID], [SOILSOIDisplayOrder], [SOILDisplayOrder],
+            [SOILSOIDShipDate], [SOILShipDate], [SOILAddSeqNo], [SOILQuantity], [SOILShipped], [SOILCustomerID])
+        VALUES (@DocNo, @TranType, @ItemID, @ItemID, @LineNo, @LineNo, @ShipDate, @ShipDate, @AddSeqNo, @Quantity - ISNULL(@Canceled, 0), @Shipped, @CustomerID);
+        SET @Id = @@IDENTITY;
+    END
+    ELSE
+        UPDATE [tblSalesOrderItemLoc]
+        SET [SOILSOID] = @DocNo, [SOILSOTranTypeID] = @TranType, [SOILSOIItemID] = @ItemID, [SOILItemID] = @ItemID,
+            [SOILSOIDisplayOrder] = @LineNo, [SOILDisplayOrder] = @LineNo, [SOILSOIDShipDate] = @ShipDate, [SOILShipDate] = @ShipDate,
+            [SOILAddSeqNo] = @AddSeqNo, [SOILQuantity] = @Quantity - ISNULL(@Canceled, 0), [SOILShipped] = @Shipped, [SOILCustomerID] = @CustomerID
+        WHERE [SOILCntr] = @Id;
+    SELECT @Id AS [Id];
+END
+GO
+
+-- open PO ship-to splits to receive (vendor and / or a list of POs)
+CREATE PROCEDURE [dbo].[sp_GetPurchaseOrderToReceive_ELVODEX]
+    @VendorID int = NULL,
+    @POs nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@POs, ''), ' ', '') + ',';
+    SELECT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILCntr], L.[SOILSOIDisplayOrder],
+           L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS [QuantityToReceive]
+    FROM [tblSalesOrderItemLoc] L
+    INNER JOIN [tblPO] P ON P.[POID] = L.[SOILSOID] AND P.[POTranID] = L.[SOILSOTranTypeID]
+    INNER JOIN [tblPOItem] I ON I.[POIPOID] = L.[SOILSOID] AND I.[POITranID] = L.[SOILSOTranTypeID] AND I.[POISeqNo] = L.[SOILSOIDisplayOrder]
+    WHERE L.[SOILSOTranTypeID] = 6 AND ISNULL(P.[POIsClosed], 0) = 0 AND ISNULL(I.[POIIsCleared], 0) = 0
+      AND ABS(ISNULL(L.[SOILShipped], 0)) < ABS(L.[SOILQuantity])
+      AND (@VendorID IS NULL OR P.[POVendorID] = @VendorID)
+      AND (@POs IS NULL OR @List LIKE '%,' + CAST(P.[POID] AS nvarchar(20)) + ',%')
+    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID], L.[SOILSOIDisplayOrder];
+END
+GO
+
+-- customer put on / taken off credit hold: its open sales orders move to / from the Credit Hold status
+CREATE PROCEDURE [dbo].[sp_UpdateSalesOrderStatusAfterEditCustomerOnHold]
+    @CustomerID int,
+    @OnHold bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @HoldStatus int, @OpenStatus int;
+    SELECT TOP 1 @HoldStatus = [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 200 AND [IsActive] = 1 ORDER BY [DisplayOrder];
+    SELECT TOP 1 @OpenStatus = [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 100 AND [IsActive] = 1 ORDER BY [DisplayOrder];
+    IF @OnHold = 1
+        UPDATE [tblSalesOrder] SET [DocStatusId] = @HoldStatus
+        WHERE [SOCustomerID] = @CustomerID AND [SOTranTypeID] = 7 AND ISNULL([SOIsClosed], 0) = 0 AND @HoldStatus IS NOT NULL
+          AND ISNULL([DocStatusId], 0) IN (SELECT [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] IN (100, 300, 400));
+    ELSE
+        UPDATE [tblSalesOrder] SET [DocStatusId] = @OpenStatus
+        WHERE [SOCustomerID] = @CustomerID AND [SOTranTypeID] = 7 AND ISNULL([SOIsClosed], 0) = 0 AND @OpenStatus IS NOT NULL
+          AND [DocStatusId] IN (SELECT [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 200);
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateCustomerLastSaleDate]
+    @CustomerID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Customer]
+    SET [LastSaleDate] = (SELECT MAX([SDDate]) FROM [tblShipDoc] WHERE [SDCustomerID] = @CustomerID AND [SDTranType] = 4)
+    WHERE [NCCustomerID] = @CustomerID;
+END
+GO
+
+-- sales order lines with their promise dates and ship-to splits (one row per split), then the configured-BOM selections
+CREATE PROCEDURE [dbo].[sp_LoadSalesOrderItems]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[SOICntr], I.[SOISOID], I.[SOISOTranTypeID], I.[SOIDisplayOrder], I.[SOIItemID], II.[FullName] AS [ItemName], I.[SOIDescription], I.[SOIComment],
+           I.[SOICustomerNum], I.[SOIIsCleared], I.[SOIIsManuallyCleared], I.[SOISalesTaxCode], T.[Name] AS [SalesTaxCodeName], I.[SOIIsTaxable],
+           I.[SOIFedTaxRate], I.[SOIStateTaxRate], I.[SOIConversionRate], I.[SOIUOMID], U.[UOMShort], U.[UOMMeasure], II.[Weight], II.[ImageFile],
+           I.[SOIPrice], I.[SOIStdCost], I.[SOIAvgCost], I.[SOIStdPrice], II.[NCItemTypeID], II.[MftgPartNumber], I.[SOIQuantity], I.[SOIQtyShipped],
+           ISNULL(I.[KitGroupId], 0) AS [KitGroupId], ISNULL(I.[SOIMatrixID], 0) AS [SOIMatrixID], ISNULL(I.[KitComponentID], 0) AS [KitComponentID],
+           KC.[KitItemID], KI.[FullName] AS [KitItemName], KI.[SalesDesc] AS [KitDesc], KI.[ImageFile] AS [KitItemImageFile],
+           KI.[NCUnitOfMeasureID] AS [KitUOMId], KU.[UOMShort] AS [KitUOMShort], KS.[KitSelectionID], KC.[ComponentName], KS.[IsOneTime],
+           D.[SOIDCntr], ISNULL(D.[SOIDShipDate], S.[SOOrderDate]) AS [SOIDShipDate],
+           L.[SOILCntr], L.[SOILAddSeqNo], A.[AddTitle], ISNULL(L.[SOILQuantity], I.[SOIQuantity]) AS [SOILQuantity],
+           ISNULL(L.[SOILShipped], I.[SOIQtyShipped]) AS [SOILShipped], ISNULL(L.[SOILKitQuantity], 0) AS [SOILKitQuantity],
+           ST.[StyleID], ST.[StyleName], ST.[StyleItemID] AS [StyleItemId], ST.[StyleDescription], ST.[IsSingle] AS [IsPercentage], ST.[StyleType], I.[StyleSKU],
+           D.[NCCustom1] AS [SODNCCustom1], I.[NCCustom1], I.[NCCustom2], I.[NCCustom3], I.[NCCustom4], I.[NCCustom5]
+    FROM [tblSalesOrderItem] I
+    INNER JOIN [tblSalesOrder] S ON S.[SOID] = I.[SOISOID] AND S.[SOTranTypeID] = I.[SOISOTranTypeID]
+    LEFT JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[SOIItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[SOIUOMID]
+    LEFT JOIN [SalesTaxCode] T ON T.[NCSalesTaxCodeID] = I.[SOISalesTaxCode]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = I.[KitComponentID]
+    LEFT JOIN [ItemInventory] KI ON KI.[NCItemInventoryID] = KC.[KitItemID]
+    LEFT JOIN [tblUnitOfMeasure] KU ON KU.[UOMID] = KI.[NCUnitOfMeasureID]
+    LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = I.[KitComponentID] AND KS.[KitSelectionItemID] = I.[SOIItemID]
+    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = I.[StyleID]
+    LEFT JOIN [tblSalesOrderShipDate] D ON D.[SOIDSOID] = I.[SOISOID] AND D.[SOIDSOTranTypeID] = I.[SOISOTranTypeID] AND D.[SOIDSOIDisplayOrder] = I.[SOIDisplayOrder]
+    LEFT JOIN [tblSalesOrderItemLoc] L ON L.[SOILSOID] = I.[SOISOID] AND L.[SOILSOTranTypeID] = I.[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = I.[SOIDisplayOrder]
+                                       AND (D.[SOIDShipDate] IS NULL OR L.[SOILSOIDShipDate] = D.[SOIDShipDate])
+    LEFT JOIN [tblAddresses] A ON A.[AddSourceID] = S.[SOCustomerID] AND A.[AddSeqNo] = L.[SOILAddSeqNo]
+    WHERE I.[SOISOID] = @DocNo AND I.[SOISOTranTypeID] = @TranType
+    ORDER BY I.[SOIDisplayOrder], D.[SOIDShipDate], L.[SOILAddSeqNo];
+
+    SELECT C.[SOIDisplayOrder], C.[BOMCompID], C.[ItemID], SI.[FullName] AS [SelectionName], SI.[SalesDesc] AS [SelectionDesc], C.[Qty], C.[Price],
+           C.[SOIStdCost], C.[SOIStdPrice], C.[KitCompID], KC.[ComponentName], KS.[KitSelectionID] AS [KitSelectionId]
+    FROM [tblSalesOrderItemBOMConfig] C
+    LEFT JOIN [ItemInventory] SI ON SI.[NCItemInventoryID] = C.[ItemID]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = C.[KitCompID]
+    LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = C.[KitCompID] AND KS.[KitSelectionItemID] = C.[ItemID]
+    WHERE C.[SOISOID] = @DocNo AND C.[SOISOTranTypeID] = @TranType
+    ORDER BY C.[SOIDisplayOrder];
+END
+GO
