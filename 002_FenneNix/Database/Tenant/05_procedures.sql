@@ -559,3 +559,70 @@ BEGIN
     ORDER BY C.[SOIDisplayOrder];
 END
 GO
+-- ===== Prices =====
+-- A price level's price for an item: dbo.fn_GetPriceLevelPrice_ELVODEX (PriceLevelTypeEnum rules written there).
+-- Row PriceID 0 is the item's standard price (home currency: the caller converts it); the level rows are already converted.
+CREATE PROCEDURE [dbo].[sp_GetItemPrices_AOW]
+    @ItemID int,
+    @Quantity decimal(18,4),
+    @CurrencyID int = NULL,
+    @ExchangeRate decimal(18,6) = 1,
+    @PriceLevelID int = NULL,
+    @CustomerID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustLevel int;
+    IF @CustomerID IS NOT NULL SELECT @CustLevel = [PriceNameID] FROM [Customer] WHERE [NCCustomerID] = @CustomerID;
+
+    SELECT 0 AS [PriceID], CAST('Standard' AS nvarchar(255)) AS [PriceName], ISNULL([Price], 0) AS [Price]
+    FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID
+    UNION ALL
+    SELECT [PriceLevelID], [Name], [dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)
+    FROM [tblPriceLevel]
+    WHERE [dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) IS NOT NULL
+      AND (@PriceLevelID IS NULL OR [PriceLevelID] = @PriceLevelID)
+      AND (@PriceLevelID IS NOT NULL OR @CustomerID IS NULL OR [PriceLevelID] = @CustLevel OR [PriceLevelTypeID] IN (10, 60, 130))
+    ORDER BY 1;
+END
+GO
+
+-- the price a customer pays: the customer's price level when it prices the item, else the lowest company-wide / volume level,
+-- else the standard price (converted by the exchange rate)
+CREATE PROCEDURE [dbo].[sp_GetPrice]
+    @ItemID int,
+    @Quantity decimal(18,4),
+    @CustomerID int,
+    @CurrencyID int = 0,
+    @ExchangeRate decimal(18,6) = 1
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustLevel int, @Currency int, @Price decimal(18,4);
+    SET @Currency = CASE WHEN ISNULL(@CurrencyID, 0) = 0 THEN NULL ELSE @CurrencyID END;
+    IF ISNULL(@ExchangeRate, 0) = 0 SET @ExchangeRate = 1;
+    SELECT @CustLevel = [PriceNameID] FROM [Customer] WHERE [NCCustomerID] = @CustomerID;
+    IF @CustLevel IS NOT NULL
+        SET @Price = [dbo].[fn_GetPriceLevelPrice_ELVODEX](@CustLevel, @ItemID, @Quantity, @Currency, @ExchangeRate);
+    IF @Price IS NULL
+        SELECT @Price = MIN([dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @Currency, @ExchangeRate))
+        FROM [tblPriceLevel] WHERE [PriceLevelTypeID] IN (10, 60, 130);
+    IF @Price IS NULL
+        SELECT @Price = ISNULL([Price], 0) / @ExchangeRate FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
+    SELECT ISNULL(@Price, 0) AS [Price];
+END
+GO
+
+-- a kit's price: the default selection of every component (price on the selection, else the item's price) times its quantity per kit
+CREATE PROCEDURE [dbo].[sp_GetKitItemPrice_AOW]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(SUM(ISNULL(S.[QtyPerUnit], 1) * CASE WHEN ISNULL(S.[Price], 0) <> 0 THEN S.[Price] ELSE ISNULL(I.[Price], 0) END), 0) AS [Price]
+    FROM [KitComponent] C
+    INNER JOIN [KitSelection] S ON S.[KitComponentID] = C.[KitComponentID] AND S.[IsDefault] = 1
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = S.[KitSelectionItemID]
+    WHERE C.[KitItemID] = @ItemID AND ISNULL(C.[IsActive], 1) = 1 AND ISNULL(S.[IsActive], 1) = 1;
+END
+GO

@@ -1,0 +1,105 @@
+-- Scalar functions named in the SQL the code sends and in [NCCalculatedField] formulas.
+
+-- last day of the date's month (charts group sales by month with it)
+CREATE FUNCTION [dbo].[fn_EndOfMonth] (@Date datetime)
+RETURNS datetime
+AS
+BEGIN
+    RETURN DATEADD(day, -1, DATEADD(month, DATEDIFF(month, 0, @Date) + 1, 0));
+END
+GO
+
+-- the conversion rate (units of measure) of the document line a fill-bin row belongs to
+CREATE FUNCTION [dbo].[fn_GetLineConversionForFillBin_ELVODEX]
+    (@TranType int, @DocNo int, @ItemID int, @Ref1 int, @Ref2 int, @Ref3 int)
+RETURNS decimal(18,4)
+AS
+BEGIN
+    DECLARE @Rate decimal(18,4);
+    IF @TranType IN (7, 13)
+        SELECT TOP 1 @Rate = [SOIConversionRate] FROM [tblSalesOrderItem]
+        WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [SOIDisplayOrder] = @Ref1;
+    ELSE IF @TranType IN (4, 10)
+        SELECT TOP 1 @Rate = [SDIConversionRate] FROM [tblShipDocItem]
+        WHERE [SDISDID] = @DocNo AND [SDISDTranTypeID] = @TranType AND [SDIDisplayOrder] = @Ref1;
+    ELSE IF @TranType = 6
+        SELECT TOP 1 @Rate = [POIConversionRate] FROM [tblPOItem]
+        WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POISeqNo] = @Ref1;
+    ELSE IF @TranType IN (2, 8)
+        SELECT TOP 1 @Rate = [BItemConversionRate] FROM [tblBillItem]
+        WHERE [BItemBillID] = @DocNo AND [BItemBillTranID] = @TranType AND [BItemSeqNo] = @Ref1;
+    ELSE IF @TranType IN (3, 9)
+        SELECT TOP 1 @Rate = C.[WOCConvRate] FROM [tblWOComponent] C INNER JOIN [tblWOProcess] P ON P.[WOPID] = C.[WOPID]
+        INNER JOIN [tblWorkOrder] W ON W.[WOID] = P.[WOID]
+        WHERE W.[WODocNo] = @DocNo AND W.[WOTranType] = @TranType AND C.[WOCItemID] = @ItemID AND C.[WOCDisplayOrder] = @Ref1;
+    RETURN CASE WHEN ISNULL(@Rate, 0) = 0 THEN 1 ELSE @Rate END;
+END
+GO
+
+-- the item's price on a date: its own price level (when active on that date) applied to its standard price
+CREATE FUNCTION [dbo].[fn_GetItemBasePrice] (@ItemID int, @Date datetime)
+RETURNS decimal(18,4)
+AS
+BEGIN
+    DECLARE @Price decimal(18,4), @Cost decimal(18,4), @LevelID int, @Type int, @Rate decimal(18,4), @UseCost bit, @Detail decimal(18,4);
+    SELECT @Price = ISNULL([Price], 0), @Cost = ISNULL([PurchaseCost], 0), @LevelID = [PriceLevelID]
+    FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
+    IF @LevelID IS NULL RETURN ISNULL(@Price, 0);
+    SELECT @Type = [PriceLevelTypeID], @Rate = ISNULL([Rate], 0), @UseCost = ISNULL([UseCostForBase], 0)
+    FROM [tblPriceLevel]
+    WHERE [PriceLevelID] = @LevelID AND ISNULL([IsActive], 1) = 1
+      AND (ISNULL([CheckStartEndDate], 0) = 0 OR (@Date >= ISNULL([StartDate], @Date) AND @Date <= ISNULL([EndDate], @Date)));
+    IF @Type IS NULL RETURN @Price;
+    SELECT TOP 1 @Detail = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @LevelID AND [DetailID] = @ItemID;
+    IF @Type IN (40, 70, 90) RETURN ISNULL(@Detail, @Price);
+    IF @Type IN (50, 80, 100) RETURN CASE WHEN @UseCost = 1 THEN @Cost ELSE @Price END * (1 + ISNULL(@Detail, 0));
+    RETURN CASE WHEN @UseCost = 1 THEN @Cost ELSE @Price END * (1 + @Rate);
+END
+GO
+
+-- the active delivery services of a shipping carrier, comma separated
+CREATE FUNCTION [dbo].[fn_GetActiveCarrierDeliveryServices] (@CarrierID int)
+RETURNS nvarchar(max)
+AS
+BEGIN
+    DECLARE @Result nvarchar(max), @LastID int, @ID int, @Name nvarchar(255);
+    SET @LastID = 0;
+    WHILE 1 = 1
+    BEGIN
+        SET @ID = NULL;
+        SELECT TOP 1 @ID = [ID], @Name = [ServiceName] FROM [ShippingCarrierEstimatorServices]
+        WHERE [CarrierID] = @CarrierID AND ISNULL([IsActive], 1) = 1 AND [ID] > @LastID ORDER BY [ID];
+        IF @ID IS NULL BREAK;
+        SET @Result = CASE WHEN @Result IS NULL THEN @Name ELSE @Result + ', ' + @Name END;
+        SET @LastID = @ID;
+    END
+    RETURN ISNULL(@Result, '');
+END
+GO
+-- helper of sp_GetItemPrices_AOW / sp_GetPrice: one price level's price for an item and quantity,
+-- NULL when the level does not price the item (inactive, out of its dates, no detail row, vendor level)
+CREATE FUNCTION [dbo].[fn_GetPriceLevelPrice_ELVODEX]
+    (@PriceLevelID int, @ItemID int, @Quantity decimal(18,4), @CurrencyID int, @ExchangeRate decimal(18,6))
+RETURNS decimal(18,4)
+AS
+BEGIN
+    DECLARE @Price decimal(18,4), @Cost decimal(18,4), @Base decimal(18,4), @Type int, @Rate decimal(18,4), @UseCost bit,
+            @LevelCurrency int, @Detail decimal(18,4), @Volume decimal(18,4);
+    IF ISNULL(@ExchangeRate, 0) = 0 SET @ExchangeRate = 1;
+    SELECT @Price = ISNULL([Price], 0), @Cost = ISNULL([PurchaseCost], 0) FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
+    SELECT @Type = [PriceLevelTypeID], @Rate = ISNULL([Rate], 0), @UseCost = ISNULL([UseCostForBase], 0), @LevelCurrency = [NCCurrencyID]
+    FROM [tblPriceLevel]
+    WHERE [PriceLevelID] = @PriceLevelID AND ISNULL([IsActive], 1) = 1 AND ISNULL([SyncQB], 1) <> 0
+      AND (ISNULL([CheckStartEndDate], 0) = 0 OR (GETDATE() >= ISNULL([StartDate], GETDATE()) AND GETDATE() <= ISNULL([EndDate], GETDATE())));
+    IF @Type IS NULL OR @Type = 140 RETURN NULL;
+    SET @Base = CASE WHEN @UseCost = 1 THEN @Cost ELSE @Price END;
+    SELECT TOP 1 @Detail = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] = @ItemID;
+    SELECT TOP 1 @Volume = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] <= @Quantity ORDER BY [DetailID] DESC;
+    IF @Type = 90 RETURN CASE WHEN @LevelCurrency = @CurrencyID THEN @Detail ELSE NULL END;
+    IF @Type IN (40, 70) RETURN @Detail / @ExchangeRate;
+    IF @Type IN (50, 80, 100) RETURN CASE WHEN @Detail IS NULL THEN NULL ELSE @Base * (1 + @Detail) / @ExchangeRate END;
+    IF @Type = 60 RETURN @Base * (1 + ISNULL(@Volume, 0)) / @ExchangeRate;
+    IF @Type = 130 RETURN ISNULL(@Volume, @Price) / @ExchangeRate;
+    RETURN @Base * (1 + @Rate) / @ExchangeRate;
+END
+GO
