@@ -626,3 +626,340 @@ BEGIN
     WHERE C.[KitItemID] = @ItemID AND ISNULL(C.[IsActive], 1) = 1 AND ISNULL(S.[IsActive], 1) = 1;
 END
 GO
+-- ===== Items, kits and bills of material =====
+-- A BOM (tblBOM, one per finished item) has steps (tblBOMProcess -> tblProcess) and components per step (tblBOMComponents).
+-- A kit item has components (KitComponent, KitItemID = the kit) with selections (KitSelection, KitSelectionItemID = the item chosen).
+
+-- the BOM of an item: one row per step and component (steps without components and BOMs without steps still give a row)
+CREATE PROCEDURE [dbo].[sp_LoadBOM_ELVODEX]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT B.[BOMID], B.[ItemID], FG.[FullName] AS [FGName], B.[BOMInstructions], B.[SumOfCosts], B.[IsPhantom], B.[QtyIsPercentage],
+           FG.[SalesDesc], FG.[Price],
+           P.[BOMProcessID], P.[ProcessID], PR.[ProcessDescription], PR.[ProcessName], P.[TimeToComplete], P.[TimeUOMID], TU.[UOMShort] AS [StepUOM],
+           P.[DisplayOrder], P.[LocationID], L.[LocLocation], P.[LocationID] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
+           C.[BOMComponentID], C.[CompItemID], C.[CompDescription], CI.[FullName] AS [CompName], C.[CompDisplayOrder], C.[IsCosted], C.[IsOneTime],
+           ISNULL(CI.[PurchaseCost], 0) AS [CostPer], C.[QuantityPer], CI.[PurchaseDesc] AS [CompPurchaseDesc], CI.[PurchaseDesc] AS [CompPurchaseDescription],
+           CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], C.[KitComponentID], KC.[ComponentName],
+           KS.[KitSelectionID], KC.[ComponentType], ISNULL(C.[IsActive], 1) AS [CompIsActive],
+           C.[UseUOMID], ISNULL(UD.[Conversion], 1) AS [UseFactor], UU.[UOMShort] AS [UseUOM], CI.[DefaultBinId] AS [DefaultBin]
+    FROM [tblBOM] B
+    INNER JOIN [ItemInventory] FG ON FG.[NCItemInventoryID] = B.[ItemID]
+    LEFT JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+    LEFT JOIN [tblProcess] PR ON PR.[ProcessID] = P.[ProcessID]
+    LEFT JOIN [tblUnitOfMeasure] TU ON TU.[UOMID] = P.[TimeUOMID]
+    LEFT JOIN [tblLocations] L ON L.[LocID] = P.[LocationID]
+    LEFT JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+    LEFT JOIN [ItemInventory] CI ON CI.[NCItemInventoryID] = C.[CompItemID]
+    LEFT JOIN [tblUnitOfMeasure] CU ON CU.[UOMID] = CI.[NCUnitOfMeasureID]
+    LEFT JOIN [tblUnitOfMeasure] UU ON UU.[UOMID] = C.[UseUOMID]
+    LEFT JOIN [tblUomSetDetail] UD ON UD.[UomSetId] = CI.[UomSetId] AND UD.[UomId] = C.[UseUOMID]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = C.[KitComponentID]
+    LEFT JOIN [KitSelection] KS ON KS.[BOMCompID] = C.[BOMComponentID]
+    WHERE B.[ItemID] = @ItemID
+    ORDER BY P.[DisplayOrder], P.[BOMProcessID], C.[CompDisplayOrder];
+END
+GO
+
+-- step parts cost = costed components' purchase cost times quantity per; BOM cost = sum of the steps (parts and non-parts)
+CREATE PROCEDURE [dbo].[sp_Update_BOMCost_AOW]
+    @BOMID int = NULL,
+    @BOMProcessID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @BOMID IS NULL SELECT @BOMID = [BOMID] FROM [tblBOMProcess] WHERE [BOMProcessID] = @BOMProcessID;
+    UPDATE [tblBOMProcess]
+    SET [PartsCost] = ISNULL((SELECT SUM(C.[QuantityPer] * ISNULL(I.[PurchaseCost], 0)) FROM [tblBOMComponents] C
+                              INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = C.[CompItemID]
+                              WHERE C.[BOMProcessID] = [tblBOMProcess].[BOMProcessID] AND C.[IsCosted] = 1 AND ISNULL(C.[IsActive], 1) = 1), 0)
+    WHERE [BOMID] = @BOMID;
+    UPDATE [tblBOM]
+    SET [SumOfCosts] = ISNULL((SELECT SUM(ISNULL(P.[PartsCost], 0) + ISNULL(P.[NonPartsCost], 0)) FROM [tblBOMProcess] P
+                               WHERE P.[BOMID] = @BOMID AND ISNULL(P.[IsActive], 1) = 1), 0)
+    WHERE [BOMID] = @BOMID;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateBomComponentIsCosted_ELVODEX]
+    @BOMComponentID int,
+    @IsCosted bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @BOMProcessID int;
+    UPDATE [tblBOMComponents] SET [IsCosted] = @IsCosted WHERE [BOMComponentID] = @BOMComponentID;
+    SELECT @BOMProcessID = [BOMProcessID] FROM [tblBOMComponents] WHERE [BOMComponentID] = @BOMComponentID;
+    IF @BOMProcessID IS NOT NULL EXEC [dbo].[sp_Update_BOMCost_AOW] NULL, @BOMProcessID;
+END
+GO
+
+-- a kit component of an assembly changed type: its BOM component takes the default selection's item, selections point back to it
+CREATE PROCEDURE [dbo].[sp_FixKitSelectionAndBomComponentForChangeType]
+    @KitComponentID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @ItemID int, @BOMComponentID int;
+    SELECT TOP 1 @ItemID = [KitSelectionItemID] FROM [KitSelection] WHERE [KitComponentID] = @KitComponentID ORDER BY [IsDefault] DESC, [KitSelectionID];
+    SELECT TOP 1 @BOMComponentID = [BOMComponentID] FROM [tblBOMComponents] WHERE [KitComponentID] = @KitComponentID ORDER BY [BOMComponentID];
+    IF @BOMComponentID IS NOT NULL
+    BEGIN
+        UPDATE [tblBOMComponents] SET [CompItemID] = ISNULL(@ItemID, [CompItemID]) WHERE [BOMComponentID] = @BOMComponentID;
+        UPDATE [KitSelection] SET [BOMCompID] = @BOMComponentID WHERE [KitComponentID] = @KitComponentID;
+    END
+    SELECT ISNULL(@BOMComponentID, 0) AS [BOMComponentID];
+END
+GO
+
+-- every item that is, at any depth, a component of the item's BOM
+CREATE PROCEDURE [dbo].[sp_GetSubItemIDs]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    WITH [Sub] ([ItemID], [Depth]) AS (
+        SELECT C.[CompItemID], 1 FROM [tblBOM] B
+        INNER JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+        INNER JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+        WHERE B.[ItemID] = @ItemID
+        UNION ALL
+        SELECT C.[CompItemID], S.[Depth] + 1 FROM [Sub] S
+        INNER JOIN [tblBOM] B ON B.[ItemID] = S.[ItemID]
+        INNER JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+        INNER JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+        WHERE S.[Depth] < 20
+    )
+    SELECT [ItemID] FROM [Sub] GROUP BY [ItemID];
+END
+GO
+
+-- a kit: its image, cost and price, then one row per component and selection (with the variable rules of each component)
+CREATE PROCEDURE [dbo].[sp_LoadKit]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT IMG.[PicName], IMG.[PicPath], IMG.[IsDoc], IMG.[IsFromWeb],
+           K.[PurchaseCost] AS [KICost], K.[Price] AS [KIPrice],
+           C.[KitComponentID], C.[ComponentType], C.[IsActive], C.[DisplayOrder], C.[ComponentName], C.[Description],
+           S.[KitSelectionID], S.[IsDefault], S.[IsOneTime], S.[IsActive] AS [SelectionIsActive], S.[KitSelectionItemID],
+           SI.[FullName], SI.[SalesDesc], CASE WHEN ISNULL(S.[Price], 0) <> 0 THEN S.[Price] ELSE SI.[Price] END AS [Price],
+           S.[QtyPerUnit], S.[BOMCompID], S.[IsOptional],
+           SIMG.[PicName] AS [SelPicName], SIMG.[PicPath] AS [SelPicPath], SIMG.[IsDoc] AS [SelIsDoc], SIMG.[IsFromWeb] AS [SelIsFromWeb],
+           SI.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], CAST(1 AS decimal(18,4)) AS [ConvRate], SI.[PurchaseCost] AS [StdCost], SI.[Price] AS [StdPrice],
+           R.[CntrID], R.[KitComponentItemID], RI.[FullName] AS [KitItemName], R.[PreComponentID], PC.[ComponentName] AS [PreComponentName],
+           R.[PreComponentItemID], PI.[FullName] AS [PreItemName]
+    FROM [ItemInventory] K
+    LEFT JOIN [ItemImage] IMG ON IMG.[ItemID] = K.[NCItemInventoryID] AND IMG.[IsDefault] = 1
+    LEFT JOIN [KitComponent] C ON C.[KitItemID] = K.[NCItemInventoryID]
+    LEFT JOIN [KitSelection] S ON S.[KitComponentID] = C.[KitComponentID]
+    LEFT JOIN [ItemInventory] SI ON SI.[NCItemInventoryID] = S.[KitSelectionItemID]
+    LEFT JOIN [ItemImage] SIMG ON SIMG.[ItemID] = S.[KitSelectionItemID] AND SIMG.[IsDefault] = 1
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = SI.[NCUnitOfMeasureID]
+    LEFT JOIN [KitVariableRule] R ON R.[KitComponentID] = C.[KitComponentID] AND R.[KitComponentItemID] = S.[KitSelectionItemID]
+    LEFT JOIN [ItemInventory] RI ON RI.[NCItemInventoryID] = R.[KitComponentItemID]
+    LEFT JOIN [KitComponent] PC ON PC.[KitComponentID] = R.[PreComponentID]
+    LEFT JOIN [ItemInventory] PI ON PI.[NCItemInventoryID] = R.[PreComponentItemID]
+    WHERE K.[NCItemInventoryID] = @ItemID
+    ORDER BY C.[DisplayOrder], C.[KitComponentID], S.[KitSelectionID], R.[CntrID];
+END
+GO
+
+-- copies the target item's settings from the source item: prices, costs, units, accounts, vendors, customers' part numbers,
+-- price-level prices and reorder points
+CREATE PROCEDURE [dbo].[sp_CopyItemFrom_ELVODEX]
+    @SourceID int,
+    @TargetID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE T
+    SET [PurchaseDesc] = S.[PurchaseDesc], [SalesDesc] = S.[SalesDesc], [NCUnitOfMeasureID] = S.[NCUnitOfMeasureID], [MakeUseTypeID] = S.[MakeUseTypeID],
+        [SalesAccountRef] = S.[SalesAccountRef], [SalesTaxCodeRef] = S.[SalesTaxCodeRef], [PurchaseTaxCodeRef] = S.[PurchaseTaxCodeRef],
+        [Price] = S.[Price], [PurchaseCost] = S.[PurchaseCost], [Weight] = S.[Weight], [Volume] = S.[Volume], [PrefVendorRef] = S.[PrefVendorRef],
+        [UomSetId] = S.[UomSetId], [DefaultClassId] = S.[DefaultClassId], [PriceLevelID] = S.[PriceLevelID], [ManID] = S.[ManID],
+        [COGSAccountRef] = S.[COGSAccountRef], [AssetAccountRef] = S.[AssetAccountRef], [ExpenseAccountRef] = S.[ExpenseAccountRef],
+        [WarrantyTypeID] = S.[WarrantyTypeID], [ReorderPoint] = S.[ReorderPoint], [ReorderAmount] = S.[ReorderAmount], [MaxQty] = S.[MaxQty],
+        [MakeTime] = S.[MakeTime], [PurchasesUOMID] = S.[PurchasesUOMID], [PurchaseFactor] = S.[PurchaseFactor]
+    FROM [ItemInventory] T INNER JOIN [ItemInventory] S ON S.[NCItemInventoryID] = @SourceID
+    WHERE T.[NCItemInventoryID] = @TargetID;
+
+    INSERT INTO [ItemVendor] ([NCVendorID], [NCItemInventoryID], [VendorPartNo], [Cost], [VendorUPC], [IsDefault], [MinOrder], [OrderIncrement], [Leadtime], [IsActive])
+    SELECT V.[NCVendorID], @TargetID, V.[VendorPartNo], V.[Cost], NULL, V.[IsDefault], V.[MinOrder], V.[OrderIncrement], V.[Leadtime], V.[IsActive]
+    FROM [ItemVendor] V WHERE V.[NCItemInventoryID] = @SourceID
+      AND NOT EXISTS (SELECT 1 FROM [ItemVendor] X WHERE X.[NCItemInventoryID] = @TargetID AND X.[NCVendorID] = V.[NCVendorID]);
+
+    INSERT INTO [tblPriceLevelDetail] ([PriceLevelID], [DetailID], [Rate], [DisplayOrder])
+    SELECT D.[PriceLevelID], @TargetID, D.[Rate], D.[DisplayOrder]
+    FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] P ON P.[PriceLevelID] = D.[PriceLevelID]
+    WHERE D.[DetailID] = @SourceID AND P.[PriceLevelTypeID] IN (40, 50, 70, 80, 90, 100)
+      AND NOT EXISTS (SELECT 1 FROM [tblPriceLevelDetail] X WHERE X.[PriceLevelID] = D.[PriceLevelID] AND X.[DetailID] = @TargetID);
+
+    INSERT INTO [ItemLocationReorderPoints] ([ItemID], [LocationID], [ReorderPoint], [ReorderAmount], [MaxQuantity])
+    SELECT @TargetID, R.[LocationID], R.[ReorderPoint], R.[ReorderAmount], R.[MaxQuantity]
+    FROM [ItemLocationReorderPoints] R WHERE R.[ItemID] = @SourceID
+      AND NOT EXISTS (SELECT 1 FROM [ItemLocationReorderPoints] X WHERE X.[ItemID] = @TargetID AND X.[LocationID] = R.[LocationID]);
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_DeleteStyleMatrixWhenItemIsDeleted_ELVODEX]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE FROM [tblStyleMatrix] WHERE [ItemID] = @ItemID;
+    UPDATE [ItemInventory] SET [StyleMatrixId] = NULL WHERE [NCItemInventoryID] = @ItemID;
+END
+GO
+
+-- item look-up for the line-item pickers; the searched column is returned under the ItemSearchByEnum name
+-- (NameOrNumber 0, Description 1, UPC 2, ManufacturerPartNo 3, VendorPartNo 4, CustomerPartNo 5)
+CREATE PROCEDURE [dbo].[sp_SearchItemID_AOW]
+    @Search nvarchar(255),
+    @SearchBy int,
+    @Count int,
+    @VendorOrCustomerID int = NULL,
+    @TranType int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT TOP (@Count) I.[NCItemInventoryID] AS [Id], I.[FullName] AS [DisplayNameOrNumber], I.[FullName] AS [NameOrNumber],
+           I.[SalesDesc] AS [Description], I.[UPC], I.[MftgPartNumber] AS [ManufacturerPartNo],
+           V.[VendorPartNo], C.[CustomerNo] AS [CustomerPartNo], I.[NCItemTypeID]
+    FROM [ItemInventory] I
+    LEFT JOIN [ItemVendor] V ON V.[NCItemInventoryID] = I.[NCItemInventoryID] AND V.[NCVendorID] = @VendorOrCustomerID AND @TranType IN (2, 6, 8)
+    LEFT JOIN [ItemCustomer] C ON C.[ItemID] = I.[NCItemInventoryID] AND C.[CustomerID] = @VendorOrCustomerID AND @TranType NOT IN (2, 6, 8)
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0
+      AND ((@SearchBy = 0 AND I.[FullName] LIKE @Search)
+        OR (@SearchBy = 1 AND (I.[SalesDesc] LIKE @Search OR I.[PurchaseDesc] LIKE @Search))
+        OR (@SearchBy = 2 AND I.[UPC] LIKE @Search)
+        OR (@SearchBy = 3 AND I.[MftgPartNumber] LIKE @Search)
+        OR (@SearchBy = 4 AND V.[VendorPartNo] LIKE @Search)
+        OR (@SearchBy = 5 AND C.[CustomerNo] LIKE @Search))
+    ORDER BY I.[FullName];
+END
+GO
+
+-- an item group's accounts and units pushed down to its items
+CREATE PROCEDURE [dbo].[sp_propogateitemgroupproperties]
+    @GroupID int,
+    @ModifiedBy nvarchar(255) = NULL,
+    @ModifiedDate datetime = NULL,
+    @IsSaaS bit = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE I
+    SET [SalesAccountRef] = ISNULL(G.[IncomeAccount], I.[SalesAccountRef]),
+        [COGSAccountRef] = ISNULL(G.[COGSAccount], I.[COGSAccountRef]),
+        [AssetAccountRef] = ISNULL(G.[AssetAccount], I.[AssetAccountRef]),
+        [ExpenseAccountRef] = ISNULL(G.[ExpenseAccount], I.[ExpenseAccountRef]),
+        [ModifiedBy] = ISNULL(@ModifiedBy, I.[ModifiedBy]),
+        [TimeModified] = ISNULL(@ModifiedDate, GETDATE())
+    FROM [ItemInventory] I INNER JOIN [tblMakeUseType] G ON G.[MakeUseTypeID] = I.[MakeUseTypeID]
+    WHERE G.[MakeUseTypeID] = @GroupID;
+END
+GO
+
+-- items of a unit-of-measure set take the set's primary unit
+CREATE PROCEDURE [dbo].[sp_UpdateItemForUOMSet_ELVODEX]
+    @UomSetID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [ItemInventory]
+    SET [NCUnitOfMeasureID] = (SELECT TOP 1 D.[UomId] FROM [tblUomSetDetail] D WHERE D.[UomSetId] = @UomSetID ORDER BY D.[IsPrimary] DESC, D.[Id])
+    WHERE [UomSetId] = @UomSetID AND EXISTS (SELECT 1 FROM [tblUomSetDetail] D WHERE D.[UomSetId] = @UomSetID);
+END
+GO
+
+-- turns unit-of-measure sets on (1) or off (0): the EnableUOMSets preference, and on enabling one set per unit for the items without a set
+CREATE PROCEDURE [dbo].[sp_enabledisable_uomset]
+    @Enable bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [CompanyPreference] WHERE [PreferenceName] = 'EnableUOMSets') = 0
+        INSERT INTO [CompanyPreference] ([PreferenceName], [PreferenceValue], [ShowDialog], [DateTimeModified]) VALUES ('EnableUOMSets', CAST(@Enable AS nvarchar(1)), 0, GETDATE());
+    ELSE
+        UPDATE [CompanyPreference] SET [PreferenceValue] = CAST(@Enable AS nvarchar(1)), [DateTimeModified] = GETDATE() WHERE [PreferenceName] = 'EnableUOMSets';
+    IF @Enable = 1
+    BEGIN
+        INSERT INTO [tblUOMSet] ([Name], [UserCreated], [CreatedDateTime], [UserLastModified], [ModifiedDateTime])
+        SELECT U.[UOMMeasure], 'System', GETDATE(), 'System', GETDATE() FROM [tblUnitOfMeasure] U
+        WHERE NOT EXISTS (SELECT 1 FROM [tblUOMSet] S WHERE S.[Name] = U.[UOMMeasure])
+          AND EXISTS (SELECT 1 FROM [ItemInventory] I WHERE I.[NCUnitOfMeasureID] = U.[UOMID] AND I.[UomSetId] IS NULL);
+        INSERT INTO [tblUomSetDetail] ([UomSetId], [UomId], [Conversion], [IsPrimary], [IsPurchaseAs], [IsSoldAs], [IsUsedAs], [IsProducedAs], [IsShippedAs])
+        SELECT S.[Id], U.[UOMID], 1, 1, 1, 1, 1, 1, 1 FROM [tblUOMSet] S INNER JOIN [tblUnitOfMeasure] U ON U.[UOMMeasure] = S.[Name]
+        WHERE NOT EXISTS (SELECT 1 FROM [tblUomSetDetail] D WHERE D.[UomSetId] = S.[Id]);
+        UPDATE [ItemInventory]
+        SET [UomSetId] = (SELECT TOP 1 D.[UomSetId] FROM [tblUomSetDetail] D WHERE D.[UomId] = [ItemInventory].[NCUnitOfMeasureID] AND D.[IsPrimary] = 1 ORDER BY D.[UomSetId])
+        WHERE [UomSetId] IS NULL AND [NCUnitOfMeasureID] IS NOT NULL;
+    END
+END
+GO
+
+-- kit selections' items with their sales tax codes (cart tax estimate); @SelectionIDs is a comma list of KitSelectionID
+CREATE PROCEDURE [dbo].[sp_GetSelectionsTaxInfo]
+    @SelectionIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@SelectionIDs, ''), ' ', '') + ',';
+    SELECT S.[KitSelectionID], I.[NCItemInventoryID], I.[SalesTaxCodeRef], I.[NCItemTypeID]
+    FROM [KitSelection] S INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = S.[KitSelectionItemID]
+    WHERE @List LIKE '%,' + CAST(S.[KitSelectionID] AS nvarchar(20)) + ',%';
+END
+GO
+
+-- items for the time-entry combo: service items (NCItemTypeID 105) whose unit is a time unit; Id / Desc pairs
+CREATE PROCEDURE [dbo].[sp_ComboListForTimeBasedItems]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[NCItemInventoryID] AS [Id], I.[FullName] AS [Desc]
+    FROM [ItemInventory] I LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) = 1 OR I.[NCItemTypeID] = 105)
+    ORDER BY I.[FullName];
+END
+GO
+
+-- item sales taxes that can be chosen on their own (not groups)
+CREATE PROCEDURE [dbo].[sp_ItemTaxDropDown]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT [NCItemSalesTaxID], [Name] FROM [ItemSalesTax]
+    WHERE ISNULL([IsActive], 1) = 1 AND ISNULL([SyncQB], 1) <> 0 AND ISNULL([NCItemTypeID], 85) <> 80
+    ORDER BY [Name];
+END
+GO
+
+-- a style's attributes, then their selections
+CREATE PROCEDURE [dbo].[sp_GetStyleAttributes]
+    @StyleID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT A.[AttrID], A.[AttrName], SA.[DisplayOrder]
+    FROM [tblStyleAttributes] SA INNER JOIN [tblAttribute] A ON A.[AttrID] = SA.[AttributeID]
+    WHERE SA.[StyleID] = @StyleID
+    ORDER BY SA.[DisplayOrder];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetStyleSelections]
+    @StyleID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT S.[AttrID], S.[AttrSelID], S.[AttrSelName], S.[AttrSelShort]
+    FROM [tblStyleAttributes] SA INNER JOIN [tblAttributeSelection] S ON S.[AttrID] = SA.[AttributeID]
+    WHERE SA.[StyleID] = @StyleID AND ISNULL(S.[AttrSelIsActive], 1) = 1
+    ORDER BY SA.[DisplayOrder], S.[AttrSelID];
+END
+GO
