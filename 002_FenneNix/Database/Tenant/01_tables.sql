@@ -1789,6 +1789,8 @@ CREATE TABLE [tblBill] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [BillSourceID] int NULL,
+    [BillSourceTranTypeID] int NULL,
     CONSTRAINT [PK_tblBill] PRIMARY KEY ([BillID], [BillTranID])
 );
 GO

@@ -963,3 +963,354 @@ BEGIN
     ORDER BY SA.[DisplayOrder], S.[AttrSelID];
 END
 GO
+-- ===== Payments, returns, customers, contacts =====
+-- CustomerLedger: one row per document or payment that changes what a customer owes (payments and credits negative);
+-- CustomerLedgerApplied links a payment / credit (From) to what it pays (To); CustomerLedgerOrderLink links a payment to an order.
+
+-- a customer's payments and credits with money left to apply (Applied is what is already applied, negative)
+CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
+    @CustomerID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[ExchangeRate], 1) AS [ExchangeRate],
+           -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
+             + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
+    FROM [CustomerLedger] CL
+    LEFT JOIN [Payment] P ON P.[ID] = CL.[DocNo] AND P.[PaymentTranType] = CL.[TranType]
+    WHERE CL.[CustomerID] = @CustomerID
+      AND CL.[TranType] IN (660, 675, 10)
+      AND ABS(CL.[Amount]) > ABS(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
+                                + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0))
+    ORDER BY CL.[EntryDate], CL.[ID];
+END
+GO
+
+-- a customer's open orders and invoices not fully paid
+CREATE PROCEDURE [dbo].[sp_GetUnpaidDocsToApplyToPayment_ELVODEX]
+    @CustomerID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT 0 AS [ID], S.[SOID] AS [DocNo], S.[SOTranTypeID] AS [TranType], S.[SOOrderDate] AS [Date], ISNULL(S.[SOAmount], 0) AS [TotalAmount],
+           ISNULL(S.[SOFXRate], 1) AS [SalesDocExchangeRate],
+           ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID] AND O.[AmountApplied] > 0), 0) AS [PaidOrRefundAmount],
+           ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID] AND O.[AmountApplied] < 0), 0) AS [Rufunded]
+    FROM [tblSalesOrder] S
+    WHERE S.[SOCustomerID] = @CustomerID AND S.[SOTranTypeID] = 7 AND ISNULL(S.[SOIsClosed], 0) = 0
+      AND ISNULL(S.[SOAmount], 0) > ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID]), 0)
+    UNION ALL
+    SELECT 0, D.[SDID], D.[SDTranType], D.[SDDate], ISNULL(D.[SDAmount], 0), ISNULL(D.[SDFXRate], 1),
+           ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType] AND A.[AmountApplied] > 0), 0),
+           ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType] AND A.[AmountApplied] < 0), 0)
+    FROM [tblShipDoc] D
+    WHERE D.[SDCustomerID] = @CustomerID AND D.[SDTranType] = 4
+      AND ISNULL(D.[SDAmount], 0) > ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType]), 0)
+    ORDER BY 4, 2;
+END
+GO
+
+-- terms and total of a shipping document (decides whether its payment is recorded)
+CREATE PROCEDURE [dbo].[sp_GetShipDocQBInfo_QBO]
+    @DocNo int,
+    @TranType int,
+    @ForSync bit = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT D.[SDID], D.[SDTranType], ISNULL(T.[TermType], 1) AS [TermType], ISNULL(D.[SDAmount], 0) AS [SDPaymentAmount],
+           D.[SDQBTxnID], D.[SDQBDocNo], D.[SDCustomerID], C.[ListID] AS [CustomerListID]
+    FROM [tblShipDoc] D
+    LEFT JOIN [Term] T ON T.[NCTermID] = D.[SDTermID]
+    LEFT JOIN [Customer] C ON C.[NCCustomerID] = D.[SDCustomerID]
+    WHERE D.[SDID] = @DocNo AND D.[SDTranType] = @TranType;
+END
+GO
+
+-- receiver lines that can still be returned to the vendor: per line (SumLine) and, for tracked items, per lot (SumLot)
+CREATE PROCEDURE [dbo].[sp_GetBillReturnInfo]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT B.[BItemSeqNo], B.[BitemItemID] AS [ItemID],
+           ABS(B.[BItemQuantity]) - ISNULL((SELECT SUM(ABS(R.[BItemQuantity])) FROM [tblBillItem] R INNER JOIN [tblBill] RB ON RB.[BillID] = R.[BItemBillID] AND RB.[BillTranID] = R.[BItemBillTranID]
+                                             WHERE R.[BItemBillTranID] = 8 AND RB.[BillSourceID] = @DocNo AND R.[BItemSeqNo] = B.[BItemSeqNo]), 0) AS [SumLine],
+           N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
+    FROM [tblBillItem] B
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = B.[BItemBillID] AND N.[ILNoTxnTypeID] = B.[BItemBillTranID] AND N.[ILNoRefNo1] = B.[BItemSeqNo]
+    WHERE B.[BItemBillID] = @DocNo AND B.[BItemBillTranID] = @TranType AND B.[BItemQuantity] <> 0
+    ORDER BY B.[BItemSeqNo];
+END
+GO
+
+-- shipping-document lines that can still be returned by the customer
+CREATE PROCEDURE [dbo].[sp_GetShipDocReturnInfo]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT D.[SDIDisplayOrder], D.[SDISOILItemID] AS [ItemID],
+           ABS(D.[SDIQuantity]) - ISNULL((SELECT SUM(ABS(R.[SDIQuantity])) FROM [tblShipDocItem] R INNER JOIN [tblShipDoc] RS ON RS.[SDID] = R.[SDISDID] AND RS.[SDTranType] = R.[SDISDTranTypeID]
+                                          WHERE R.[SDISDTranTypeID] = 10 AND RS.[SDSourceID] = @DocNo AND R.[SDIDisplayOrder] = D.[SDIDisplayOrder]), 0) AS [SumLine],
+           N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
+    FROM [tblShipDocItem] D
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = D.[SDISDID] AND N.[ILNoTxnTypeID] = D.[SDISDTranTypeID] AND N.[ILNoRefNo1] = D.[SDIDisplayOrder]
+    WHERE D.[SDISDID] = @DocNo AND D.[SDISDTranTypeID] = @TranType AND D.[SDIQuantity] <> 0
+    ORDER BY D.[SDIDisplayOrder];
+END
+GO
+
+-- e-mail addresses (address, name) for a record: the customer / vendor itself, its contacts and addresses, or a document's customer / vendor
+CREATE PROCEDURE [dbo].[sp_GetEmails_ELVODEX]
+    @RecordType int,
+    @ID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustomerID int, @VendorID int;
+    IF @RecordType IN (120, 500) SET @CustomerID = @ID;
+    ELSE IF @RecordType = 130 SET @VendorID = @ID;
+    ELSE IF @RecordType IN (7, 13) SELECT @CustomerID = [SOCustomerID] FROM [tblSalesOrder] WHERE [SOID] = @ID AND [SOTranTypeID] = @RecordType;
+    ELSE IF @RecordType IN (4, 10) SELECT @CustomerID = [SDCustomerID] FROM [tblShipDoc] WHERE [SDID] = @ID AND [SDTranType] = @RecordType;
+    ELSE IF @RecordType = 640 SELECT @CustomerID = [ROCustomerID] FROM [tblRepairOrder] WHERE [ROID] = @ID;
+    ELSE IF @RecordType = 6 SELECT @VendorID = [POVendorID] FROM [tblPO] WHERE [POID] = @ID AND [POTranID] = 6;
+    ELSE IF @RecordType IN (2, 8) SELECT @VendorID = [BillVendorID] FROM [tblBill] WHERE [BillID] = @ID AND [BillTranID] = @RecordType;
+
+    SELECT [Email], ISNULL([FullName], [Email]) AS [Name] FROM [Customer]
+    WHERE [NCCustomerID] = @CustomerID AND ISNULL([Email], '') <> ''
+    UNION
+    SELECT [Email], ISNULL([FirstName] + ' ', '') + ISNULL([LastName], '') FROM [Contact]
+    WHERE [CustomerID] = @CustomerID AND ISNULL([Email], '') <> ''
+    UNION
+    SELECT [AddEmail], ISNULL([AddContact], [AddEmail]) FROM [tblAddresses]
+    WHERE [AddSourceID] = @CustomerID AND ISNULL([AddEmail], '') <> ''
+    UNION
+    SELECT [AddEmail], ISNULL([AddContact], [AddEmail]) FROM [tblVendorAddresses]
+    WHERE [VendorID] = @VendorID AND ISNULL([AddEmail], '') <> '';
+END
+GO
+
+-- a customer's address (insert or update by sequence number); custom-field slots may follow by name
+CREATE PROCEDURE [dbo].[sp_Save_CustomerAddress]
+    @CustomerID int, @SeqNo int, @IsActive bit, @IsDefault bit, @Title nvarchar(255),
+    @Addr1 nvarchar(255), @Addr2 nvarchar(255), @Addr3 nvarchar(255), @Addr4 nvarchar(255),
+    @City nvarchar(255), @State nvarchar(255), @Zip nvarchar(255), @Country nvarchar(255), @Contact nvarchar(255),
+    @AltContact nvarchar(255), @Email nvarchar(255), @Fax nvarchar(255), @Phone nvarchar(255), @AltPhone nvarchar(255), @Note nvarchar(max) = NULL,
+    @SalesTaxCodeID int = NULL, @ItemSalesTaxID int = NULL, @LocationID int = NULL, @Website nvarchar(255) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [tblAddresses] WHERE [AddSourceID] = @CustomerID AND [AddSeqNo] = @SeqNo) = 0
+        INSERT INTO [tblAddresses] ([AddSourceID], [AddSeqNo], [AddIsActive], [AddDefault], [AddTitle], [AddAddr1], [AddAddr2], [AddAddr3], [AddAddr4],
+            [AddCity], [AddState], [AddZip], [AddCountry], [AddContact], [AddAltContact], [AddEmail], [AddFax], [AddPhone], [AddAltPhone],
+            [AddSalesTaxCodeRef], [AddItemSalesTaxRef], [AddLocID], [AddWebsite])
+        VALUES (@CustomerID, @SeqNo, @IsActive, @IsDefault, @Title, @Addr1, @Addr2, @Addr3, @Addr4, @City, @State, @Zip, @Country, @Contact,
+            @AltContact, @Email, @Fax, @Phone, @AltPhone, @SalesTaxCodeID, @ItemSalesTaxID, @LocationID, @Website);
+    ELSE
+        UPDATE [tblAddresses]
+        SET [AddIsActive] = @IsActive, [AddDefault] = @IsDefault, [AddTitle] = @Title, [AddAddr1] = @Addr1, [AddAddr2] = @Addr2, [AddAddr3] = @Addr3,
+            [AddAddr4] = @Addr4, [AddCity] = @City, [AddState] = @State, [AddZip] = @Zip, [AddCountry] = @Country, [AddContact] = @Contact,
+            [AddAltContact] = @AltContact, [AddEmail] = @Email, [AddFax] = @Fax, [AddPhone] = @Phone, [AddAltPhone] = @AltPhone,
+            [AddSalesTaxCodeRef] = @SalesTaxCodeID, [AddItemSalesTaxRef] = @ItemSalesTaxID, [AddLocID] = @LocationID, [AddWebsite] = @Website
+        WHERE [AddSourceID] = @CustomerID AND [AddSeqNo] = @SeqNo;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_Save_VendorAddress]
+    @VendorID int, @SeqNo int, @IsActive bit, @IsDefault bit, @Title nvarchar(255),
+    @Addr1 nvarchar(255), @Addr2 nvarchar(255), @Addr3 nvarchar(255), @Addr4 nvarchar(255),
+    @City nvarchar(255), @State nvarchar(255), @Zip nvarchar(255), @Country nvarchar(255), @Contact nvarchar(255),
+    @AltContact nvarchar(255), @Email nvarchar(255), @Fax nvarchar(255), @Phone nvarchar(255), @AltPhone nvarchar(255), @Note nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [tblVendorAddresses] WHERE [VendorID] = @VendorID AND [SeqNo] = @SeqNo) = 0
+        INSERT INTO [tblVendorAddresses] ([VendorID], [SeqNo], [AddIsActive], [AddDefault], [AddTitle], [AddAddr1], [AddAddr2], [AddAddr3], [AddAddr4],
+            [AddCity], [AddState], [AddZip], [AddCountry], [AddContact], [AddAltContact], [AddEmail], [AddFax], [AddPhone], [AddAltPhone])
+        VALUES (@VendorID, @SeqNo, @IsActive, @IsDefault, @Title, @Addr1, @Addr2, @Addr3, @Addr4, @City, @State, @Zip, @Country, @Contact,
+            @AltContact, @Email, @Fax, @Phone, @AltPhone);
+    ELSE
+        UPDATE [tblVendorAddresses]
+        SET [AddIsActive] = @IsActive, [AddDefault] = @IsDefault, [AddTitle] = @Title, [AddAddr1] = @Addr1, [AddAddr2] = @Addr2, [AddAddr3] = @Addr3,
+            [AddAddr4] = @Addr4, [AddCity] = @City, [AddState] = @State, [AddZip] = @Zip, [AddCountry] = @Country, [AddContact] = @Contact,
+            [AddAltContact] = @AltContact, [AddEmail] = @Email, [AddFax] = @Fax, [AddPhone] = @Phone, [AddAltPhone] = @AltPhone
+        WHERE [VendorID] = @VendorID AND [SeqNo] = @SeqNo;
+END
+GO
+
+-- ===== Activities (events, tasks) =====
+-- events whose end has passed are closed (all, or the one given)
+CREATE PROCEDURE [dbo].[sp_ClosePastEvents_AOW]
+    @Now datetime,
+    @ActivityID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Activity]
+    SET [IsClosed] = 1, [ClosedDateTime] = @Now
+    WHERE ISNULL([IsClosed], 0) = 0 AND ISNULL([EndDateTime], [DueDateTime]) < @Now
+      AND (@ActivityID IS NULL OR [Id] = @ActivityID)
+      AND [ActivityTypeRefId] IN (SELECT [Id] FROM [ActivityType] WHERE [ActivityEnum] = 1);
+END
+GO
+
+-- an event dragged or resized in the calendar
+CREATE PROCEDURE [dbo].[sp_UpdateEventFromUI_ELVODEX]
+    @ID int,
+    @Start datetime,
+    @End datetime,
+    @IsAllDay bit,
+    @Now datetime,
+    @UserName nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Activity]
+    SET [DueDateTime] = @Start, [EndDateTime] = @End, [IsAllDay] = @IsAllDay, [ModifiedDateTime] = @Now, [UserLastModified] = @UserName,
+        [IsClosed] = CASE WHEN @End >= @Now THEN 0 ELSE [IsClosed] END,
+        [ClosedDateTime] = CASE WHEN @End >= @Now THEN NULL ELSE [ClosedDateTime] END
+    WHERE [Id] = @ID;
+END
+GO
+
+-- ===== Custom fields =====
+-- a custom-field slot changes its data type / size (the slot columns are nvarchar and hold every type)
+CREATE PROCEDURE [dbo].[sp_ChangeFieldType]
+    @TableName nvarchar(255),
+    @FieldName nvarchar(255),
+    @TypeID int,
+    @FieldSize int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [refCustomFields]
+    SET [NCFieldTypeID] = @TypeID, [FieldSize] = @FieldSize, [DateTimeModified] = GETDATE()
+    WHERE [NCTable] = @TableName AND [NCField] = @FieldName;
+END
+GO
+
+-- list and report column definitions of a custom field follow its data type
+CREATE PROCEDURE [dbo].[sp_UpdateRptAndListCustFldTypes]
+    @FieldName nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [refNCListFields]
+    SET [TypeID] = (SELECT TOP 1 F.[NCFieldTypeID] FROM [refCustomFields] F WHERE F.[NCField] = @FieldName),
+        [Caption] = ISNULL((SELECT TOP 1 F.[QBField] FROM [refCustomFields] F WHERE F.[NCField] = @FieldName), [Caption])
+    WHERE [FieldName] = @FieldName OR [Name] = @FieldName;
+END
+GO
+
+-- ===== Shipping estimator, carts, RFQs =====
+-- ship methods linked to carrier rate services, for a destination country (DestinationType 0 any, 1 domestic, 2 international)
+CREATE PROCEDURE [dbo].[sp_ShippingEstLinkedMethods]
+    @Country nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT S.[ServiceName], M.[ShippingEstimatorAssignRateToDoc], M.[ShippingEstimatorMarkup], M.[NCShipMethodID], M.[Name] AS [ShipMethod], M.[Price]
+    FROM [ShipMethod] M INNER JOIN [ShippingCarrierEstimatorServices] S ON S.[ID] = M.[ShippingEstimatorServiceID]
+    WHERE ISNULL(M.[IsActive], 1) = 1 AND ISNULL(M.[SyncQB], 1) <> 0 AND ISNULL(S.[IsActive], 1) = 1
+      AND (ISNULL(M.[ShippingEstimatorDestinationType], 0) = 0
+        OR (M.[ShippingEstimatorDestinationType] = 1 AND ISNULL(@Country, '') IN ('', 'US', 'USA', 'United States'))
+        OR (M.[ShippingEstimatorDestinationType] = 2 AND ISNULL(@Country, '') NOT IN ('', 'US', 'USA', 'United States')))
+    ORDER BY S.[ServiceName];
+END
+GO
+
+-- a cart's lines (all, one, or those after a given line)
+CREATE PROCEDURE [dbo].[sp_LoadCartItemsDisplay]
+    @CartID int,
+    @CartItemID int = NULL,
+    @AfterCartItemID int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT C.[CartItemId], C.[CartId], C.[ItemId], C.[Quantity], C.[Price], C.[UomId], CAST(1 AS decimal(18,4)) AS [ConversionRate],
+           I.[FullName] AS [ItemName], ISNULL(C.[Description], I.[SalesDesc]) AS [Description], I.[SalesDesc], U.[UOMShort], I.[ImageFile], I.[NCItemTypeID],
+           CAST(CASE WHEN EXISTS (SELECT 1 FROM [CartItemKit] K WHERE K.[CartItemId] = C.[CartItemId]) THEN 1 ELSE 0 END AS bit) AS [HasSelections],
+           C.[Quantity] * C.[Price] AS [PriceExt]
+    FROM [CartItem] C
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = C.[ItemId]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = C.[UomId]
+    WHERE C.[CartId] = @CartID AND (@CartItemID IS NULL OR C.[CartItemId] = @CartItemID) AND C.[CartItemId] > ISNULL(@AfterCartItemID, 0)
+    ORDER BY C.[CartItemId];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_LoadCartKitItemsDisplay]
+    @CartItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT K.[CartitemKitId], S.[KitSelectionID] AS [KitSelectionId], K.[Quantity], K.[Price], I.[NCItemInventoryID], I.[FullName] AS [ItemName], I.[SalesDesc]
+    FROM [CartItemKit] K
+    LEFT JOIN [KitSelection] S ON S.[KitComponentID] = K.[KitCompId] AND S.[KitSelectionItemID] = K.[ItemId]
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = K.[ItemId]
+    WHERE K.[CartItemId] = @CartItemID
+    ORDER BY K.[CartitemKitId];
+END
+GO
+
+-- vendors that supply at least one item of a sales order / quote
+CREATE PROCEDURE [dbo].[sp_GetVendorsForSaleOrderItemRFQ_ELVODEX]
+    @SOID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT V.[NCVendorID], V.[Name]
+    FROM [Vendor] V
+    WHERE ISNULL(V.[IsActive], 1) = 1 AND ISNULL(V.[SyncQB], 1) <> 0
+      AND EXISTS (SELECT 1 FROM [tblSalesOrderItem] I INNER JOIN [ItemVendor] IV ON IV.[NCItemInventoryID] = I.[SOIItemID]
+                  WHERE I.[SOISOID] = @SOID AND I.[SOISOTranTypeID] = @TranType AND IV.[NCVendorID] = V.[NCVendorID])
+    ORDER BY V.[Name];
+END
+GO
+
+-- RFQ lines of a purchase order
+CREATE PROCEDURE [dbo].[sp_GetSaleOrderItemRFQByPOID_ELVODEX]
+    @POID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT R.[RFQItemID] AS [Id], R.[RFQSOID] AS [SOISOID], R.[RFQSOTranID] AS [SOISOTranTypeID], R.[POID], R.[RFQVendorID], R.[RFQIsSelected],
+           R.[RFQSOItemDispOrder] AS [SOIDisplayOrder], ISNULL(I.[SOIConversionRate], 1) AS [ConvRate], R.[RFQDisplayOrder] AS [LineNo],
+           R.[RFQSOItemID] AS [SOIItemID], II.[FullName], II.[PurchaseDesc], I.[SOIUOMID] AS [UOMId], U.[UOMShort], I.[SOICntr], I.[SOIPrice],
+           R.[RFQCost], I.[SOIQuantity] AS [Qty]
+    FROM [tblSaleOrderItemRFQ] R
+    LEFT JOIN [tblSalesOrderItem] I ON I.[SOISOID] = R.[RFQSOID] AND I.[SOISOTranTypeID] = R.[RFQSOTranID] AND I.[SOIDisplayOrder] = R.[RFQSOItemDispOrder]
+    LEFT JOIN [ItemInventory] II ON II.[NCItemInventoryID] = R.[RFQSOItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[SOIUOMID]
+    WHERE R.[POID] = @POID
+    ORDER BY R.[RFQDisplayOrder];
+END
+GO
+
+-- lines of a sales order / quote a vendor can quote on, with the vendor's RFQ line when one exists
+CREATE PROCEDURE [dbo].[sp_GetSaleOrderItemBySOIDandVendorId_ELVODEX]
+    @VendorID int,
+    @SOID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(R.[RFQItemID], 0) AS [Id], I.[SOISOID], I.[SOISOTranTypeID], R.[POID], ISNULL(R.[RFQVendorID], @VendorID) AS [RFQVendorID],
+           ISNULL(R.[RFQIsSelected], 0) AS [RFQIsSelected], I.[SOIDisplayOrder], ISNULL(I.[SOIConversionRate], 1) AS [ConvRate],
+           I.[SOIDisplayOrder] AS [LineNo], I.[SOIItemID], II.[FullName], II.[PurchaseDesc], I.[SOIUOMID] AS [UOMId], U.[UOMShort], I.[SOICntr], I.[SOIPrice],
+           ISNULL(R.[RFQCost], IV.[Cost]) AS [RFQCost], I.[SOIQuantity] AS [Qty]
+    FROM [tblSalesOrderItem] I
+    INNER JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[SOIItemID]
+    LEFT JOIN [ItemVendor] IV ON IV.[NCItemInventoryID] = I.[SOIItemID] AND IV.[NCVendorID] = @VendorID
+    LEFT JOIN [tblSaleOrderItemRFQ] R ON R.[RFQSOID] = I.[SOISOID] AND R.[RFQSOTranID] = I.[SOISOTranTypeID]
+                                      AND R.[RFQSOItemDispOrder] = I.[SOIDisplayOrder] AND R.[RFQVendorID] = @VendorID
+    WHERE (@SOID IS NULL OR (I.[SOISOID] = @SOID AND I.[SOISOTranTypeID] = @TranType))
+      AND (@VendorID IS NULL OR IV.[NCVendorID] IS NOT NULL OR R.[RFQItemID] IS NOT NULL)
+    ORDER BY I.[SOIDisplayOrder];
+END
+GO
