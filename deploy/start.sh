@@ -1,0 +1,49 @@
+#!/usr/bin/env bash
+# Starts ELVODEX on this machine: the SQL Server stand-in (stubs/SqlServer) with the schema and seed loaded,
+# fastcgi-mono-server4 (the web application under Mono) and nginx, all bound to 127.0.0.1.
+# Stop with deploy/stop.sh. Ports: WEB_PORT (8080), FCGI_PORT (9000); the SQL port is the one in 003_ELVODEX/Web.config.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+REPO=$PWD
+WEB=$REPO/003_ELVODEX
+RUN=${ELVODEX_RUN:-$REPO/deploy/run}
+WEB_PORT=${WEB_PORT:-8080}
+FCGI_PORT=${FCGI_PORT:-9000}
+SQL_PORT=$(sed -n 's/.*name="DatabaseConnection" connectionString="Data Source=127\.0\.0\.1,\([0-9]*\);.*/\1/p' "$WEB/Web.config")
+mkdir -p "$RUN/logs" "$RUN/tmp" "$RUN/data"
+
+if [ -f "$RUN/fastcgi.pid" ] && kill -0 "$(cat "$RUN/fastcgi.pid")" 2>/dev/null; then
+  echo "ELVODEX already runs (deploy/stop.sh stops it)"; exit 1
+fi
+[ -f "$WEB/bin/ELVODEX.dll" ] || dotnet build "$REPO/ELVODEX.sln" -nologo -v:q
+
+wait_port() {  # wait until something listens on 127.0.0.1:$1
+  for _ in $(seq 1 ${2:-60}); do (echo > /dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.5; done
+  echo "nothing listens on 127.0.0.1:$1 (logs in $RUN/logs)"; return 1
+}
+
+# 1. the SQL Server stand-in, with the schema and the seed data loaded into a new database
+if [ -x "$REPO/stubs/SqlServer/start.sh" ]; then
+  "$REPO/stubs/SqlServer/start.sh" "$SQL_PORT" "$RUN/data" > "$RUN/logs/sqlserver.log" 2>&1 &
+  echo $! > "$RUN/sqlserver.pid"
+  wait_port "$SQL_PORT"
+else
+  echo "warning: stubs/SqlServer/start.sh not found: no database on 127.0.0.1:$SQL_PORT"
+fi
+
+# 2. the web application (xsp4 from Debian dies under Mono 6.8; fastcgi-mono-server4 works)
+MONO_ENV_OPTIONS=--debug fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:$FCGI_PORT \
+  /logfile="$RUN/logs/fastcgi.log" > "$RUN/logs/fastcgi.out" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+wait_port "$FCGI_PORT"
+
+# 3. nginx in front of it, with the config shipped in deploy/
+sed -e "s#@RUN@#$RUN#g" -e "s#@ROOT@#$WEB#g" -e "s#@WEB_PORT@#$WEB_PORT#g" -e "s#@FCGI_PORT@#$FCGI_PORT#g" \
+  "$REPO/deploy/nginx.conf" > "$RUN/nginx.conf"
+nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/logs/nginx.out" 2>&1 &
+echo $! > "$RUN/nginx.pid.start"
+wait_port "$WEB_PORT"
+
+echo "ELVODEX runs at http://127.0.0.1:$WEB_PORT/  (log in at http://127.0.0.1:$WEB_PORT/account/Login)"
+echo "seeded login: ${ELVODEX_LOGIN:-see README: the seeded login}"
+echo "stop with: bash deploy/stop.sh"
