@@ -11,7 +11,7 @@ namespace ELVODEX
     /// <summary>
     /// Model for LayoutEditor.
     /// </summary>
-    public class LayoutEditorModel: GenericEditorModel<SavedLayout>
+    public partial class LayoutEditorModel: GenericEditorModel<SavedLayout>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="LayoutEditorModel"/> class.

@@ -7,7 +7,7 @@ using System.Data;
 
 namespace ELVODEX
 {
-    public class TemplateProcessorModel : AppPageModel
+    public partial class TemplateProcessorModel : AppPageModel
     {
         private List<KeyValuePair<object, List<string>>> BuildComponentsLabel(XElement body, dynamic obj, LabelEditModel labelmodel, TemplateProcessorModel model, int startLabel)
         {

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.Collections.Generic;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System.Net.Mail;
 
 namespace ELVODEX.Controllers

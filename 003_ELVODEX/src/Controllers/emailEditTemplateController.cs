@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 namespace ELVODEX.Controllers
 {

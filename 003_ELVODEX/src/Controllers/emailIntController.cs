@@ -10,7 +10,7 @@ using System.Net;
 using System.Collections.Specialized;
 using Newtonsoft.Json;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 namespace ELVODEX.Controllers
 {
@@ -74,7 +74,7 @@ namespace ELVODEX.Controllers
 
 
             return notification != null ? (ActionResult)PartialView("~/Views/notification/Index.cshtml", new NotificationModel { Notice = notification })
-                : RedirectToAction("Index", "admin");
+                : RedirectToAction("Index", "companypref");
         }
 
         public ActionResult Disconnect()
@@ -93,7 +93,7 @@ namespace ELVODEX.Controllers
             }
 
             return notification != null ? (ActionResult)PartialView("~/Views/notification/Index.cshtml", new NotificationModel { Notice = notification })
-                       : RedirectToAction("Index", "admin");
+                       : RedirectToAction("Index", "companypref");
         }
 
         public void GetAccessToken(int type, string code, string key)

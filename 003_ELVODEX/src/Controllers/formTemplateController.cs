@@ -635,12 +635,12 @@ namespace ELVODEX.Controllers
                 return RedirectToAction("Index", "notification", new { notificationId = SessionHelper.SaveNotificationInSession(notification) });
             }
 
-            return RedirectToAction("Edit", "templates", new { type = type, id = id });
+            return RedirectToAction("Index", "formTemplate", new { type = type, id = id });
         }
 
         public ActionResult resetFormEdit(int id, int type)
         {
-            return RedirectToAction("Edit", "templates", new { type = type, id = id });
+            return RedirectToAction("Index", "formTemplate", new { type = type, id = id });
         }
 
         /// <summary>

@@ -7,11 +7,11 @@ using System.Web.Mvc;
 using Newtonsoft.Json;
 using System.Data;
 using FenneNix.Resources;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 namespace ELVODEX.Controllers
 {
-    public class lineitemController : RenderToStringController
+    public partial class lineitemController : RenderToStringController
     {
         #region Methods
         #region Cost Price

@@ -1,6 +1,6 @@
 using FenneNix;
 using FenneNix.EDI825;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using ELVODEX.Converter;
 using RazorEngine;

@@ -5,7 +5,7 @@ using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using Newtonsoft.Json;
 
 namespace ELVODEX.Controllers

@@ -12,7 +12,7 @@ using System.Security.Cryptography;
 
 namespace ELVODEX
 {
-    public class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
+    public partial class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
     {
         #region web interface
 

@@ -25,6 +25,10 @@ namespace FenneNix
         InsufficientInventory =               12,
         WarningNegativeInventory =            13,
         TrialExpired =                        14,
-        NoQtyForValuation =                   15
+        NoQtyForValuation =                   15,
+        AccessDenied =                        16,
+        ApiAccessFail =                       17,
+        InitFail =                            18,
+        BinOrLotSerialIsRequired =            19
     }
 }

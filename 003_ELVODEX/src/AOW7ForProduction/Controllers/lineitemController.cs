@@ -14,7 +14,7 @@ using FenneNix.Helpers;
 
 namespace ELVODEX.Controllers
 {
-    public class lineitemController : RenderToStringController
+    public partial class lineitemController : RenderToStringController
     {
 
         public JsonResult ChangeSOLinePercentage(int tranType, int docNo,int lineId, String prop, decimal percent)

@@ -1,6 +1,6 @@
 using FenneNix;
 using FenneNix.Helpers;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System;
 using System.Web.Mvc;
 

@@ -9,7 +9,7 @@ using FenneNix;
 
 namespace ELVODEX.Controllers
 {
-    public class appquariRoler : RenderToStringController
+    public class apphomeController : RenderToStringController
     {
         //
         // GET: /App/Home/

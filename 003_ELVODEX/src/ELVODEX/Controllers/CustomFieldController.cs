@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using FenneNix.Auth;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix;
 using FenneNix.Resources;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ELVODEX.Resources;

@@ -1,7 +1,7 @@
 using ELVODEX.Models.Customer;
 using ELVODEX.Models.Shared;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using System;
 using System.Web.Mvc;

@@ -1,5 +1,5 @@
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

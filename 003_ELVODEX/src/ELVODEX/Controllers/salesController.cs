@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.Mvc;
 using ELVODEX;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using Resources;
 using System.Net.Mail;
 using RazorEngine;

@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.Mvc;
 using FenneNix;
 using FenneNix.Attributes;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Searchers;
 using FenneNix.Services;
 

@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.Mvc;
 using FenneNix;
 using ELVODEX.Models;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Services;
 using ELVODEX;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using ELVODEX.Services;
 
@@ -263,7 +263,7 @@ namespace ELVODEX.Controllers
             {
                 return RedirectToAction("Index", "notification", new {y = SessionHelper.SaveNotificationInSession(objNotification)});
             }
-            return RedirectToAction("Index", "admin");
+            return RedirectToAction("Index", "companypref");
         }
     }
 }

@@ -7,7 +7,7 @@ using FenneNix;
 
 namespace ELVODEX
 {
-    public static class MVCStringHelper
+    public static partial class MVCStringHelper
     {
         public static MvcHtmlString GenericEditorTextBoxFor<TModel, TValue>(this HtmlHelper<TModel> html,
         Expression<Func<TModel, TValue>> expression, IDictionary<string, object> htmlAttributes = null,

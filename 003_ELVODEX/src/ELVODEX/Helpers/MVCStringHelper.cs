@@ -10,7 +10,7 @@ using Microsoft.Win32;
 
 namespace ELVODEX
 {
-    public static class MVCStringHelper
+    public static partial class MVCStringHelper
     {
         public static MvcHtmlString DisplayCompositeDiv(this HtmlHelper html, Object data, PropertyUnit unit, DisplayComposite displayComp, IDictionary<string, object> htmlAttributes = null)
         {

@@ -1,5 +1,5 @@
 using FenneNix;
-using ELVODEX.Helpers;
+using ELVODEX;
 using System;
 using System.Collections.Generic;
 using System.Linq;

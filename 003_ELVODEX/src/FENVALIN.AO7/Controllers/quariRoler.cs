@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using System.Net.Mail;
 #endregion + System base
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -27,7 +27,7 @@ namespace ELVODEX.Controllers {
         public string propertyname {get;set;}
         public int displayorder {get; set;}
     }
-    public class quariRoler : Controller {
+    public class homeController : Controller {
         public ActionResult Index() {
             var pt = "Order Time";
             if (SystemVariables.IsSaaS == false)

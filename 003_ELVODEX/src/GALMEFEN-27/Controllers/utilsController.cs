@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.Linq;
 using A = FenneNix.Resources;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 namespace ELVODEX.Controllers
 {

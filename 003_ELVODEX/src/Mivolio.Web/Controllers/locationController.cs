@@ -4,7 +4,7 @@ namespace ELVODEX.Controllers
     using Resources;
     using System;
     using System.Web.Mvc;
-    using FenneNix.Loggers;
+    using static FenneNix.Loggers;
 
     public class locationController : Controller
     {

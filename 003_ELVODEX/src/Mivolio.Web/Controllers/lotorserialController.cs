@@ -5,7 +5,7 @@ namespace ELVODEX.Controllers
     using System;
     using System.Web.Mvc;
     using Resources;
-    using FenneNix.Loggers;
+    using static FenneNix.Loggers;
    
 
     public class lotorserialController : Controller

@@ -9,8 +9,9 @@ namespace ELVODEX.Controllers
     {
         // GET: /notification/
 
-        public ActionResult Index(String id)
+        public ActionResult Index(String id, String key = null, String nid = null, String noticeToken = null, String refId = null, String notificationId = null, String ntf = null, String listType = null, String y = null, String notificationKey = null, String msg = null, String x = null, String token = null, String noteid = null)
         {
+            id = id ?? key ?? nid ?? noticeToken ?? refId ?? notificationId ?? ntf ?? listType ?? y ?? notificationKey ?? msg ?? x ?? token ?? noteid;
             if (null == id || 0 == id.Length)
                 id = "foobar";
 
@@ -28,7 +29,6 @@ namespace ELVODEX.Controllers
                 if (ErrorCodeEnum.ApiAccessFail == notice.ErrorCode || ErrorCodeEnum.InitFail == notice.ErrorCode)
                 {
                     SessionHelper.ClearSession();
-                    return RedirectToAction("licensekey", "ao6start");
                 }
             }
 

@@ -1,5 +1,5 @@
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using System;
 using System.Web;

@@ -96,7 +96,6 @@ namespace ELVODEX
                 .ToArray());
         }
 
-        private static Random random = new Random();
 
         private bool IsNotDoc(object obj)
         {

@@ -1,6 +1,6 @@
 using FenneNix;
 using FenneNix.Drawing;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using FenneNix.Services;
 using ELVODEX.Models;

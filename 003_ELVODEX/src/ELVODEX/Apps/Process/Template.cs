@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace ELVODEX
 {
-    public class TemplateProcessorModel : AppPageModel
+    public partial class TemplateProcessorModel : AppPageModel
     {
         public TemplateProcessorModel(TemplateTypeEnum templateType, int templateId, RecordTypeEnum recordType, int recordId, int contactId = 0, bool forJason = false) : base(forJason)
         {

@@ -7,7 +7,7 @@ using System.Web;
 
 namespace ELVODEX
 {
-	public class LayoutEditorModel : GenericEditorModel<SavedLayout>
+	public partial class LayoutEditorModel : GenericEditorModel<SavedLayout>
 	{
 		public NCListJson GetDefaultListLayout ( RecordTypeEnum type, LayoutTypeEnum layout, LayoutSubTypeEnum layoutSubType
 																					 , RecordTypeEnum parentType, int parentId )

@@ -4,7 +4,7 @@ using FenneNix;
 
 namespace ELVODEX
 {
-    public class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
+    public partial class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
     {
         public string EditFormBarcode(string propertyName, FormContainer container, string css,dynamic value)
         {

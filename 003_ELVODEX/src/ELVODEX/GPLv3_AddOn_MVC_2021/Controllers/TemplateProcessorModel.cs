@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Web;
 using System.Xml.Serialization;
-using static FenneNix.TemplateHelper;
+using static ELVODEX.TemplateHelper;
 
 
 namespace ELVODEX

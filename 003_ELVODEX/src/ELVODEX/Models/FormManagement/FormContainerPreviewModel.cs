@@ -1,6 +1,6 @@
 using AOFile;
 using FenneNix;
-using ELVODEX.Helpers;
+using ELVODEX;
 using ELVODEX.Models.Api.Desktop.Response;
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Web;
 using static FenneNix.EntityDataUnit;
-using static ELVODEX.Helpers.SessionHelper;
+using static ELVODEX.SessionHelper;
 
 namespace ELVODEX
 {

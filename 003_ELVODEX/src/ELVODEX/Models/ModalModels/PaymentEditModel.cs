@@ -1,6 +1,6 @@
 using FenneNix;
 using FenneNix.Resources;
-using ELVODEX.Helpers;
+using ELVODEX;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@
 using System;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 #endregion
 

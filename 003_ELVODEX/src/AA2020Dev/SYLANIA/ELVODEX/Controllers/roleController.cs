@@ -6,7 +6,7 @@ using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using Resources;
 using RazorEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Web.Mvc;
 using FenneNix;
 using FenneNix.Resources;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System.IO;
 using FenneNix.Cache;
 using System.Web;

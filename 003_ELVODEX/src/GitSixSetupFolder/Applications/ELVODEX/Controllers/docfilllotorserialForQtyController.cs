@@ -6,7 +6,7 @@ using System.Web.Mvc;
 using System.Linq.Expressions;
 
 using FenneNix.Resources;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using ELVODEX.Controllers;
 using FenneNix.Security;
 using System.Web;

@@ -1,6 +1,6 @@
 using FenneNix;
 using ELVODEX.ActionFilters;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System;
 using System.Collections.Generic;
 using System.Web;

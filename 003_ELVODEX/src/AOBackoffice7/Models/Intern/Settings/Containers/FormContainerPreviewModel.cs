@@ -6,7 +6,7 @@ using System.Web;
 
 namespace ELVODEX
 {
-    public class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
+    public partial class FormContainerPreviewModel : GenericEditorModel<FormEditModel>, IEditModelExtention
     {
         public RecordTypeEnum PrimaryRecordType { get; set; }
         public FormContainerPreviewModel()

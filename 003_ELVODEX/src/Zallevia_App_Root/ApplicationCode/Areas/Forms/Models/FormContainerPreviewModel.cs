@@ -1,5 +1,5 @@
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using Newtonsoft.Json;
 using Resources;
 using System;

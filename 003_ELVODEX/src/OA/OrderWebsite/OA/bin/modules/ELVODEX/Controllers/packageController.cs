@@ -5,7 +5,7 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.SessionState;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Classes;
 using Newtonsoft.Json;
 using FenneNix.Entities;
