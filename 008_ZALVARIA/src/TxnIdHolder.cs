@@ -1,4 +1,5 @@
 using System;
+using FenneNix;
 
 namespace ZALVARIA
 {
