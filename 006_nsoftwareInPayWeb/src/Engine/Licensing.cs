@@ -27,6 +27,9 @@ namespace PaymentGateway {
 			this.context = context;
 		}
 
+		/// <summary>The context object the engine object was made with.</summary>
+		internal object zg { get { return context; } }
+
 		private static bool IsFipsEnforced() {
 			try { return System.Security.Cryptography.CryptoConfig.AllowOnlyFipsAlgorithms; } catch (Exception) { return false; }
 		}

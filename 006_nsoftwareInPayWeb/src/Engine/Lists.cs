@@ -44,6 +44,7 @@ namespace PaymentGateway {
 		public int IndexOf(string value) { return items.IndexOf(value); }
 		public int hl(string value) { return IndexOf(value); }
 		public int LengthAt(int index) { return dy(index).Length; }
+		public int hK(int index) { return LengthAt(index); }
 	}
 
 	internal sealed class BundleList {

@@ -75,6 +75,7 @@ namespace PaymentGateway {
 		public string GetCharset() { return charset; }
 		public int GetTimeout() { return timeout; }
 		public int getTimeout() { return timeout; }
+		public int lv() { return timeout; }
 		public int SetTimeout(int value) {
 			if (value < 0) throw new EngineException(505, "Timeout must be a positive number of seconds.");
 			timeout = value;
@@ -82,7 +83,7 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Reports an error through the owner's error event.</summary>
-		public void RaiseError(EngineException error) { FireError(error.GetCode(), error.Message); }
+		public virtual void RaiseError(EngineException error) { FireError(error.GetCode(), error.Message); }
 		public void ReportError(EngineException error) { RaiseError(error); }
 		public void df(EngineException error) { RaiseError(error); }
 

@@ -60,6 +60,15 @@ namespace PaymentGateway {
 		public int s(string value, int start) { return IndexOf(value, start); }
 		public bool lh(string value) { return text.ToString().StartsWith(value, StringComparison.Ordinal); }
 		public bool StartsWith(string value) { return lh(value); }
+		/// <summary>Index of a character at or after <paramref name="start"/>.</summary>
+		public int b(char value, int start) { return start >= text.Length ? -1 : text.ToString().IndexOf(value, start); }
+		public int LastIndexOf(string value) { return text.ToString().LastIndexOf(value, StringComparison.Ordinal); }
+		public int ls(string value) { return LastIndexOf(value); }
+		/// <summary>Is the text equal to a string (ll: exactly, lM: ignoring case).</summary>
+		public bool ll(string value) { return text.ToString() == value; }
+		public bool IsEqualTo(string value) { return ll(value); }
+		public bool lM(string value) { return string.Equals(text.ToString(), value, StringComparison.OrdinalIgnoreCase); }
+		public bool ld(string value) { return EndsWith(value); }
 		public bool EndsWith(string value) { return text.ToString().EndsWith(value, StringComparison.Ordinal); }
 		public bool Contains(string value) { return lG(value) >= 0; }
 
@@ -79,6 +88,12 @@ namespace PaymentGateway {
 		public string SubstringFrom(int start) { return SliceFrom(start); }
 		public string lX(int start) { return SliceFrom(start); }
 		public int Trim() { p(text.ToString().Trim()); return 0; }
+		public int v() { return Trim(); }
+		/// <summary>Lower-cases the text.</summary>
+		public int t() { p(text.ToString().ToLowerInvariant()); return 0; }
+		public int ToLower() { return t(); }
+		/// <summary>Appends a value URL-encoded (form encoding).</summary>
+		public int lt(string value) { text.Append(System.Web.HttpUtility.UrlEncode(value ?? "")); return 0; }
 		public int u() { return Trim(); }
 		public int lb(TextBuilder other) { return p(other.q()); }
 		public bool lo(string value) { return Contains(value); }

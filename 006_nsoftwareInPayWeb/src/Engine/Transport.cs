@@ -10,26 +10,146 @@ using System.Text;
 namespace PaymentGateway {
 	internal class ResponseBase : ITimeoutSettings {
 		protected internal object owner;
-		private bool acceptAnyServerCert;
-		private string acceptedServerCert = "";
+		private CertificateData acceptServerCert;
+		private CertificateData clientCert;
+		private CertificateData serverCert;
+		private ProxyData proxy = new ProxyData();
+		private EngineException lastError;
+		/// <summary>SSL start mode of the raw connection: 2 = SSL from the start (implicit), otherwise plain TCP.</summary>
+		protected internal int akb;
+		/// <summary>Received bytes of the last exchange (HTTP body or raw socket answer).</summary>
+		protected internal byte[] received = new byte[0];
+		private System.Net.Sockets.TcpClient socket;
+		private Stream stream;
+		private byte[] endOfLine = new byte[0];
 
 		public ResponseBase(object owner, object context) : base(context) {
 			this.owner = owner;
 		}
 
-		/// <summary>Accept any server certificate (true), or only the one whose thumbprint or encoding is given.</summary>
-		public void SetSSLAcceptServerCert(bool anyCertificate, string certificate) {
-			acceptAnyServerCert = anyCertificate;
-			acceptedServerCert = certificate ?? "";
+		// SSL and proxy settings, under the names the components use
+		public CertificateData GetSSLAcceptServerCert() { return acceptServerCert; }
+		public void SetSSLAcceptServerCert(CertificateData value) { acceptServerCert = value; }
+		public CertificateData GetSSLCert() { return clientCert; }
+		public void SetSSLCert(CertificateData value) { clientCert = value; }
+		public CertificateData GetSSLServerCert() { return serverCert; }
+		public ProxyData GetProxy() { return proxy; }
+		public void SetProxy(ProxyData value) { proxy = value ?? new ProxyData(); }
+		public CertificateData getSSLAcceptServerCert() { return acceptServerCert; }
+		public void setSSLAcceptServerCert(CertificateData value) { acceptServerCert = value; }
+		public CertificateData getSSLCert() { return clientCert; }
+		public void setSSLCert(CertificateData value) { clientCert = value; }
+		public CertificateData getSSLServerCert() { return serverCert; }
+		public ProxyData getProxy() { return proxy; }
+		public void setProxy(ProxyData value) { SetProxy(value); }
+		public string getCharset() { return GetCharset(); }
+		public object getSyncObject() { return GetSyncRoot(); }
+		public void setSyncObject(object value) { SetSyncRoot(value); }
+		public int setTimeout(int value) { return SetTimeout(value); }
+		public string config(string request) { return Config(request); }
+		public string ApplyConfig(string request) { return Config(request); }
+		/// <summary>An error raised by the owner's event handler; it is thrown when the engine call returns.</summary>
+		public void setLastError(EngineException error) { lastError = error; }
+		protected internal void ThrowLastError() {
+			EngineException error = lastError;
+			lastError = null;
+			if (error != null) throw error;
 		}
 
-		/// <summary>Decides on a server certificate the platform did not trust.</summary>
+		/// <summary>Decides on the server certificate: the platform's verdict, the accepted certificate, or the owner's SSLServerAuthentication event.</summary>
 		protected internal bool AcceptServerCertificate(System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Net.Security.SslPolicyErrors errors) {
-			if (errors == System.Net.Security.SslPolicyErrors.None || acceptAnyServerCert) return true;
-			if (certificate == null || acceptedServerCert.Length == 0) return false;
-			return string.Equals(certificate.GetCertHashString(), acceptedServerCert.Replace(" ", ""), StringComparison.OrdinalIgnoreCase)
-				|| acceptedServerCert == Convert.ToBase64String(certificate.GetRawCertData());
+			if (certificate != null) serverCert = new CertificateData(certificate);
+			bool accept = errors == System.Net.Security.SslPolicyErrors.None || (acceptServerCert != null && acceptServerCert.Accepts(certificate));
+			ICertificateHost host = owner as ICertificateHost;
+			if (host != null && certificate != null) {
+				bool[] answer = { accept };
+				host.FireSSLServerAuthentication(certificate.GetRawCertData(), certificate.Subject, certificate.Issuer, errors.ToString(), answer);
+				accept = answer[0];
+				host.FireSSLStatus(accept ? "Server certificate accepted." : "Server certificate rejected.");
+			}
+			return accept;
 		}
+
+		// raw TCP/SSL exchange (LinkPoint): connect, send, read until the server closes, disconnect
+		/// <summary>Line end appended to data sent on the raw connection.</summary>
+		public int MC(byte[] value) { endOfLine = value ?? new byte[0]; return 0; }
+		/// <summary>Number of connection attempts (at least one).</summary>
+		public int lj(int value) { attempts = Math.Max(1, value); return 0; }
+		private int attempts = 1;
+
+		/// <summary>Connects to host:port, with SSL when akb is 2.</summary>
+		public int b(string host, int port) {
+			Mq(false);
+			Exception failure = null;
+			for (int attempt = 0; attempt < attempts && socket == null; attempt++) {
+				try {
+					System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient();
+					if (!client.ConnectAsync(host, port).Wait(GetTimeout() > 0 ? GetTimeout() * 1000 : -1)) { client.Close(); throw new TimeoutException("Timeout connecting to " + host + ":" + port + "."); }
+					client.ReceiveTimeout = client.SendTimeout = GetTimeout() * 1000;
+					socket = client;
+				}
+				catch (Exception ex) { failure = ex; }
+			}
+			if (socket == null) throw new EngineException(failure, 153, "Connection to " + host + ":" + port + " failed: " + (failure == null ? "" : failure.Message));
+			stream = socket.GetStream();
+			if (akb == 2) {
+				System.Net.Security.SslStream ssl = new System.Net.Security.SslStream(stream, false, (sender, certificate, chain, errors) => AcceptServerCertificate(certificate, errors));
+				try { ssl.AuthenticateAsClient(host); }
+				catch (Exception ex) { Mq(false); throw new EngineException(ex, 154, "SSL handshake with " + host + " failed: " + ex.Message); }
+				stream = ssl;
+			}
+			return 0;
+		}
+
+		/// <summary>Sends data (and the line end) on the raw connection.</summary>
+		public int dA(byte[] data) {
+			if (stream == null) throw new EngineException(155, "Not connected.");
+			try {
+				stream.Write(data, 0, data.Length);
+				if (endOfLine.Length > 0) stream.Write(endOfLine, 0, endOfLine.Length);
+				stream.Flush();
+			}
+			catch (IOException ex) { throw new EngineException(ex, 156, "Send failed: " + ex.Message); }
+			return 0;
+		}
+
+		/// <summary>Reads the answer until the server closes the connection, then disconnects.</summary>
+		public int dK() {
+			if (stream == null) throw new EngineException(155, "Not connected.");
+			using (MemoryStream copy = new MemoryStream()) {
+				try { stream.CopyTo(copy); }
+				catch (IOException ex) { Mq(false); throw new EngineException(ex, 157, "Receive failed: " + ex.Message); }
+				received = copy.ToArray();
+			}
+			Mq(false);
+			return 0;
+		}
+
+		/// <summary>Closes the raw connection (the flag asks for a graceful close; both end it).</summary>
+		public int Mq(bool graceful) {
+			if (stream != null) { try { stream.Close(); } catch (IOException) { } stream = null; }
+			if (socket != null) { socket.Close(); socket = null; }
+			return 0;
+		}
+
+		public override void Dispose() {
+			Mq(false);
+			base.Dispose();
+		}
+	}
+
+	/// <summary>One form variable of a request: dW() is its name, @do() its value.</summary>
+	internal sealed class NameValuePair {
+		private readonly string name;
+		private readonly string value;
+
+		public NameValuePair(string name, string value) {
+			this.name = name ?? "";
+			this.value = value ?? "";
+		}
+
+		public string dW() { return name; }
+		public string @do() { return value; }
 	}
 
 	internal class HttpClient : ResponseBase {
@@ -37,15 +157,21 @@ namespace PaymentGateway {
 		private byte[] postData = new byte[0];
 		private string contentType = "";
 		private string otherHeaders = "";
+		private readonly System.Collections.Generic.List<string> addedHeaders = new System.Collections.Generic.List<string>();
+		private readonly System.Collections.Generic.List<NameValuePair> form = new System.Collections.Generic.List<NameValuePair>();
+		private string userAgent = "E-Payment Integrator V6";
+		private string user = "";
+		private string password = "";
 		private int method = 2;
-		private int formVarCount;
 		private bool followRedirects;
 		private bool keepAlive = true;
+		private HttpWebRequest active;
+		/// <summary>Raw mode: 1 sends the post data alone (no HTTP request line or headers) on a raw connection.</summary>
+		protected internal new int d;
 		/// <summary>The request line and headers last sent.</summary>
 		protected internal byte[] aly;
 		private string statusLine = "";
 		private string responseHeaders = "";
-		private byte[] responseBody = new byte[0];
 
 		public HttpClient(object owner, object context) : base(owner, context) {
 		}
@@ -56,31 +182,69 @@ namespace PaymentGateway {
 		public int SetPostData(byte[] value) { return hG(value); }
 		public int hn(string value) { contentType = value ?? ""; return 0; }
 		public int SetContentType(string value) { return hn(value); }
-		public int SetOtherHeaders(string value) { otherHeaders = value ?? ""; return 0; }
+		/// <summary>The caller's extra header lines ("Name: value", one a line).</summary>
+		public string dW() { return otherHeaders; }
+		public int hv(string value) { otherHeaders = value ?? ""; return 0; }
+		public int SetOtherHeaders(string value) { return hv(value); }
+		/// <summary>Adds header lines for this transaction only.</summary>
+		public int hf(string value) { addedHeaders.Add(value ?? ""); return 0; }
+		/// <summary>Keeps the first <paramref name="count"/> header lines added with hf.</summary>
+		public int dp(int count) { if (count < addedHeaders.Count) addedHeaders.RemoveRange(count, addedHeaders.Count - count); return 0; }
+		public string dt() { return userAgent; }
+		public int hC(string value) { userAgent = value ?? ""; return 0; }
+		/// <summary>HTTP (basic) authentication user and password.</summary>
+		public int hq(string value) { user = value ?? ""; return 0; }
+		public int hA(string value) { password = value ?? ""; return 0; }
 		/// <summary>Default method of the next request: 0 GET, 1 HEAD, 2 POST.</summary>
 		public int dy(int value) { method = value; return 0; }
-		/// <summary>Number of form variables to encode as the body; 0 sends the post data as it is.</summary>
-		public int dZ(int value) { formVarCount = value; return 0; }
+		/// <summary>Follow redirects: 0 never, otherwise always.</summary>
+		public int hy(int value) { followRedirects = value != 0; return 0; }
 		public int hb(bool value) { followRedirects = value; return 0; }
 		public int hs(bool value) { keepAlive = value; return 0; }
 
+		// form variables, sent URL-encoded as the body when there are any
+		public new int t(string name, string value) { form.Add(new NameValuePair(name, value)); return 0; }
+		public int dX() { return form.Count; }
+		public NameValuePair dj(int index) { return form[index]; }
+		/// <summary>Sets the number of form variables; 0 clears them.</summary>
+		public int dZ(int count) { if (count < form.Count) form.RemoveRange(count, form.Count - count); return 0; }
+
 		// the answer
-		public byte[] hl() { return responseBody; }
+		public byte[] hl() { return received; }
 		public string hM() { return responseHeaders; }
 		public string dR() { return statusLine; }
 		/// <summary>The request body last sent, as text.</summary>
 		public string dA() { return Encoding.UTF8.GetString(postData); }
-		/// <summary>The request last sent: request line, headers and body.</summary>
+		/// <summary>The request last sent: request line, headers and body (the body alone in raw mode).</summary>
 		public byte[] @do() {
-			byte[] head = aly ?? new byte[0];
+			byte[] head = d == 1 || aly == null ? new byte[0] : aly;
 			byte[] all = new byte[head.Length + postData.Length];
 			Array.Copy(head, all, head.Length);
 			Array.Copy(postData, 0, all, head.Length, postData.Length);
 			return all;
 		}
 
-		/// <summary>Posts the post data to the URL.</summary>
-		public int dq() { return hM(2); }
+		/// <summary>Stops the request in progress.</summary>
+		public void Interrupt() {
+			HttpWebRequest request = active;
+			if (request != null) request.Abort();
+			Mq(false);
+		}
+		public void interrupt() { Interrupt(); }
+
+		/// <summary>Posts the form variables (or the post data) to the URL.</summary>
+		public int dq() {
+			if (form.Count > 0) {
+				StringBuilder body = new StringBuilder();
+				foreach (NameValuePair pair in form) {
+					if (body.Length > 0) body.Append('&');
+					body.Append(System.Web.HttpUtility.UrlEncode(pair.dW())).Append('=').Append(System.Web.HttpUtility.UrlEncode(pair.@do()));
+				}
+				postData = Encoding.UTF8.GetBytes(body.ToString());
+				if (contentType.Length == 0) contentType = "application/x-www-form-urlencoded";
+			}
+			return hM(method);
+		}
 
 		/// <summary>Sends the request with the given method (0 GET, 1 HEAD, 2 POST) and stores the answer.</summary>
 		public int hM(int requestMethod) {
@@ -89,15 +253,23 @@ namespace PaymentGateway {
 			if (!Uri.TryCreate(url, UriKind.Absolute, out target) || (target.Scheme != Uri.UriSchemeHttp && target.Scheme != Uri.UriSchemeHttps))
 				throw new EngineException(152, "Invalid URL: " + url);
 			string verb = requestMethod == 0 ? "GET" : requestMethod == 1 ? "HEAD" : "POST";
-			statusLine = ""; responseHeaders = ""; responseBody = new byte[0];
+			statusLine = ""; responseHeaders = ""; received = new byte[0];
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(target);
 			request.Method = verb;
 			request.Timeout = GetTimeout() > 0 ? GetTimeout() * 1000 : System.Threading.Timeout.Infinite;
 			request.ReadWriteTimeout = request.Timeout;
 			request.AllowAutoRedirect = followRedirects;
 			request.KeepAlive = keepAlive;
+			request.UserAgent = userAgent;
+			request.Proxy = GetProxy().ToWebProxy();
 			request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => AcceptServerCertificate(certificate, errors);
-			foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)) {
+			if (GetSSLCert() != null && GetSSLCert().Encoded.Length > 0)
+				request.ClientCertificates.Add(new System.Security.Cryptography.X509Certificates.X509Certificate(GetSSLCert().Encoded));
+			if (user.Length > 0)
+				request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+			StringBuilder extra = new StringBuilder(otherHeaders.TrimEnd('\r', '\n'));
+			foreach (string added in addedHeaders) extra.Append("\r\n").Append(added.TrimEnd('\r', '\n'));
+			foreach (string line in extra.ToString().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)) {
 				int colon = line.IndexOf(':');
 				if (colon > 0) request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
 			}
@@ -108,10 +280,11 @@ namespace PaymentGateway {
 				request.ContentLength = postData.Length;
 				head.Append("Content-Type: ").Append(request.ContentType).Append("\r\nContent-Length: ").Append(postData.Length).Append("\r\n");
 			}
-			if (otherHeaders.Length > 0) head.Append(otherHeaders.TrimEnd('\r', '\n')).Append("\r\n");
+			foreach (string line in extra.ToString().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)) head.Append(line).Append("\r\n");
 			head.Append("\r\n");
 			aly = Encoding.UTF8.GetBytes(head.ToString());
 			HttpWebResponse response;
+			active = request;
 			try {
 				if (verb == "POST") {
 					using (Stream body = request.GetRequestStream()) body.Write(postData, 0, postData.Length);
@@ -122,22 +295,34 @@ namespace PaymentGateway {
 				response = ex.Response as HttpWebResponse;
 				if (response == null) throw new EngineException(ex, 153, "Connection to " + target.Authority + " failed: " + ex.Message);
 			}
+			finally {
+				active = null;
+			}
 			using (response) {
 				statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 				responseHeaders = response.Headers.ToString().TrimEnd('\r', '\n');
 				using (Stream body = response.GetResponseStream())
 				using (MemoryStream copy = new MemoryStream()) {
 					body.CopyTo(copy);
-					responseBody = copy.ToArray();
+					received = copy.ToArray();
 				}
 				if ((int)response.StatusCode >= 400) throw new EngineException((int)response.StatusCode, "HTTP error: " + statusLine);
 			}
+			ThrowLastError();
 			return 0;
 		}
 	}
 
 	internal class RequestProcessorBase : HttpClient {
+		/// <summary>Set by the engine's constructor once it is attached to its owner; errors before that are thrown.</summary>
+		protected internal bool isInitialized;
+
 		public RequestProcessorBase(object owner, object context) : base(owner, context) {
+		}
+
+		public override void RaiseError(EngineException error) {
+			if (!isInitialized) throw error;
+			base.RaiseError(error);
 		}
 
 		/// <summary>Compares the first <paramref name="count"/> characters (ordinal); 0 when they match.</summary>

@@ -12,6 +12,16 @@ namespace PaymentGateway {
 		public static string lX(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		/// <summary>Text as bytes, one byte per character.</summary>
 		public static byte[] lf(string text) { return Latin1.GetBytes(text ?? ""); }
+		/// <summary>Do two strings match, ignoring case.</summary>
+		public static bool I(string left, string right) { return string.Equals(left, right, StringComparison.OrdinalIgnoreCase); }
+		public static bool EqualsIgnoreCase(string left, string right) { return I(left, right); }
+
+		/// <summary>Converts text in a mode: 9 decodes XML/HTML character entities.</summary>
+		public static string G(int mode, string text) {
+			if (mode == 9) return System.Net.WebUtility.HtmlDecode(text ?? "");
+			throw new EngineException(901, "Unsupported text conversion " + mode + ".");
+		}
+
 		/// <summary>The characters of <paramref name="text"/> from start up to (not including) end.</summary>
 		public static string X(string text, int start, int end) { return text.Substring(start, Math.Min(end, text.Length) - start); }
 	}

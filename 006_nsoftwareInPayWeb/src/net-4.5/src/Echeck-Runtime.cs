@@ -46,8 +46,8 @@ public class Echeck : System.Web.UI.Control, IEcheckComponent, ICertificateHost 
     try {
       syncObj = new Object();
       obj = new PaymentGatewayClient(this, syncObj);
-      obj.setCheckNumber("");
-      obj.setCompanyName("");
+      obj.SetCheckNumber("");
+      obj.SetCompanyName("");
       obj.SetGatewayCode(0);
       ((PaymentGatewayBase)obj).FindNameOnCard("");
       obj.FindNameOnCard("");
@@ -424,7 +424,7 @@ private static readonly Object licenseManagerLock = new Object();
     }
     set { 
       try {
-        obj.setCheckNumber(value);
+        obj.SetCheckNumber(value);
       } catch (EngineException e) {
         throw new InPayEcheckException(e);
       }
@@ -445,7 +445,7 @@ private static readonly Object licenseManagerLock = new Object();
     }
     set { 
       try {
-        obj.setCompanyName(value);
+        obj.SetCompanyName(value);
       } catch (EngineException e) {
         throw new InPayEcheckException(e);
       }
@@ -753,7 +753,7 @@ private static readonly Object licenseManagerLock = new Object();
   public string TransactionId {
     get {
       try {
-        return obj.getTransactionId();
+        return obj.GetTransactionId();
       } catch (EngineException e) {
         throw new InPayEcheckException(e);
       }

@@ -3,23 +3,23 @@ namespace PaymentGateway {
   
   internal class GatewayProfile: PaymentGatewayBase {
     
-    protected internal StringList RequestFields = new StringList();
+    protected internal CsvBuilder RequestFields = new CsvBuilder();
     
-    protected internal StringList ResponseFields = new StringList();
+    protected internal CsvBuilder ResponseFields = new CsvBuilder();
     
-    protected internal StringList TransactionTypes = new StringList();
+    protected internal CsvBuilder TransactionTypes = new CsvBuilder();
     
-    protected internal StringList AccountTypes = new StringList();
+    protected internal CsvBuilder AccountTypes = new CsvBuilder();
     
-    protected internal StringList AccountHolderTypes = new StringList();
+    protected internal CsvBuilder AccountHolderTypes = new CsvBuilder();
     
-    protected internal StringList EntryClasses = new StringList();
+    protected internal CsvBuilder EntryClasses = new CsvBuilder();
     
-    protected internal StringList ResultCodes = new StringList();
+    protected internal CsvBuilder ResultCodes = new CsvBuilder();
     
-    protected internal StringList BoolValues = new StringList();
+    protected internal CsvBuilder BoolValues = new CsvBuilder();
     
-    protected internal StringList BoolFormats = new StringList();
+    protected internal CsvBuilder BoolFormats = new CsvBuilder();
     
     public GatewayProfile(object host, object context)
          : base(host, context) {

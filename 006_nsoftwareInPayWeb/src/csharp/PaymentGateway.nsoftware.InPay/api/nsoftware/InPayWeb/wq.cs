@@ -182,6 +182,11 @@ namespace PaymentGateway
         /// <param name="name">Element name.</param>
         /// <param name="value">Element value.</param>
         /// <returns>Always 0.</returns>
+        public int p(TextBuilder builder, string name, string value) { return this.AppendElement(builder, name, value); }
+        public int X(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
+        public int GG(TextBuilder text) { return this.TrimQuotes(text); }
+        public int Gn(TextBuilder text) { return text.u(); }
+
         public int AppendIntElement(TextBuilder builder, string name, int value)
         {
             TextBuilder text = new TextBuilder();
