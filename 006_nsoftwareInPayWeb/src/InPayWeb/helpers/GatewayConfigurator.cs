@@ -1,16 +1,5 @@
 namespace PaymentGateway {
-    internal class GatewayConfigurator : PaymentGatewayBase {
-        protected internal TextBuilder Header;
-        protected internal CsvBuilder Buffer;
-        protected internal CsvBuilder Index;
-        protected internal CsvBuilder Cache;
-        protected internal CsvBuilder Data;
-        protected internal CsvBuilder Keys;
-        protected internal CsvBuilder Pending;
-        protected internal CsvBuilder Nodes;
-        protected internal CsvBuilder Edges;
-        protected internal CsvBuilder Events;
-        protected internal CsvBuilder Labels;
+    internal partial class GatewayConfigurator : PaymentGatewayBase {
 
         protected internal int GetGatewayCode() {
             int a = 0;

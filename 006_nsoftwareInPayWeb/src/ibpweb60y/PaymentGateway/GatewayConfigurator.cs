@@ -1,7 +1,7 @@
 using System;
 namespace PaymentGateway
 {
-    internal class GatewayConfigurator : PaymentGatewayBase
+    internal partial class GatewayConfigurator : PaymentGatewayBase
     {
         protected internal TextBuilder Header = new TextBuilder();
         protected internal CsvBuilder Buffer = new CsvBuilder();
