@@ -152,6 +152,21 @@ namespace PaymentGateway {
 		public string @do() { return value; }
 	}
 
+	/// <summary>One response header: lG(name) tells whether it is that header.</summary>
+	internal sealed class HttpHeader {
+		private readonly string name;
+		private readonly string value;
+
+		public HttpHeader(string name, string value) {
+			this.name = name ?? "";
+			this.value = value ?? "";
+		}
+
+		public bool lG(string header) { return string.Equals(name, header, StringComparison.OrdinalIgnoreCase); }
+		public string GetName() { return name; }
+		public string GetValue() { return value; }
+	}
+
 	internal class HttpClient : ResponseBase {
 		private string url = "";
 		private byte[] postData = new byte[0];
@@ -175,6 +190,16 @@ namespace PaymentGateway {
 
 		public HttpClient(object owner, object context) : base(owner, context) {
 		}
+
+		/// <summary>Reports the response status line; the default keeps it as the last status.</summary>
+		public virtual void OnStatusChanged(string status, bool[] flags) { lastStatus = status; }
+		private string lastStatus = "";
+		/// <summary>Reports one response header; the default adds it to the header list.</summary>
+		public virtual void OnGatewayResponse(string name, string value, string field3, string field4, string field5, bool flag) { headers.j(new HttpHeader(name, value)); }
+		private BundleList headers = new BundleList();
+		/// <summary>Response headers of the last request (HttpHeader).</summary>
+		public BundleList dZ() { return headers; }
+		public int hK() { return headers.C(); }
 
 		// request settings
 		public int hd(string value) { url = value ?? ""; return 0; }
@@ -301,6 +326,9 @@ namespace PaymentGateway {
 			using (response) {
 				statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 				responseHeaders = response.Headers.ToString().TrimEnd('\r', '\n');
+				OnStatusChanged(statusLine, new bool[] { (int)response.StatusCode < 400 });
+				headers = new BundleList();
+				foreach (string key in response.Headers.AllKeys) OnGatewayResponse(key, response.Headers[key], "", "", "", false);
 				using (Stream body = response.GetResponseStream())
 				using (MemoryStream copy = new MemoryStream()) {
 					body.CopyTo(copy);

@@ -261,7 +261,7 @@ namespace nsoftware.InPay {
         public EPCard Card {
             get {
                 try {
-                    PaymentGateway.CardData card = obj.GetTerminalId();
+                    PaymentGateway.CardEntry card = obj.GetTerminalId();
                     return card == null ? null : new EPCard(card);
                 } catch (PaymentGateway.EngineException ex) {
                     throw new InPayIchargeException(ex);

@@ -178,7 +178,7 @@ namespace PaymentGateway {
 			int cardTypeIndex;
 			
 			if(CardData == null) {
-				CardData = new CardData("", -1, -1);
+				CardData = new CardEntry("", -1, -1);
 			}
 			
 			

@@ -10,7 +10,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	private bool testMode;
 	private bool UseFirstLevelLabels;
 	private EndpointConfig configuration 		= null;
-	protected internal CardData CardData = new CardData();
+	protected internal CardEntry CardData = new CardEntry();
 	private Customer AddressInfo = new Customer();
 	private ContactInfo ShippingInfo = new ContactInfo();
 	private bool useEmvMode;
@@ -248,7 +248,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	/// <summary>
 	///  Property 
 	/// </summary>
-	public CardData GetTerminalId()
+	public CardEntry GetTerminalId()
 	{
 		return CardData;
 	}
@@ -1058,7 +1058,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	/// <summary>
 	///  Property 
 	/// </summary>
-	public void SetCardData(CardData value) {
+	public void SetCardData(CardEntry value) {
 		CardData = value;
 	}
 
