@@ -45,9 +45,11 @@ namespace PaymentGateway {
 		public bool hR() { return dateCheckPassed; }
 		public int hp() { return trackType; }
 
-		/// <summary>Number of digits in a card number (spaces and dashes ignored).</summary>
+		/// <summary>Brand of a card number (CardBrandTable id, 0 when unknown).</summary>
 		public static int hj(string value) {
-			return Digits(value).Length;
+			string digits = Digits(value);
+			foreach (CardBrand brand in CardBrandTable.Brands) if (Matches(brand, digits)) return brand.Id;
+			return 0;
 		}
 
 		private static string Digits(string value) {

@@ -193,10 +193,10 @@ namespace nsoftware.InPay {
 		public string Code { get { return response.GetResultCode(); } }
 		public string CVVResult { get { return response.he(); } }
 		public string Data { get { return response.GetContent(); } }
-		public string ErrorCode { get { return response.hR(); } }
-		public string ErrorText { get { return response.hp(); } }
-		public string InvoiceNumber { get { return response.hj(); } }
-		public string ProcessorCode { get { return response.hI(); } }
+		public string ErrorCode { get { return response.hy(); } }
+		public string ErrorText { get { return response.hR(); } }
+		public string InvoiceNumber { get { return response.hp(); } }
+		public string ProcessorCode { get { return response.hj(); } }
 		public string Text { get { return response.GetResponseText(); } }
 		public string TransactionId { get { return response.GetTransactionId(); } }
 	}

@@ -19,6 +19,16 @@ namespace nsoftware.InPay {
 		gwQBMS = 61, gwHeartland = 62, gwBluePay = 67, gwAdyen = 68, gwPayTrace = 70, gwAuthorizeNetXML = 85
 	}
 
+	/// <summary>The exception the Icharge component throws.</summary>
+	[Serializable]
+	public class InPayIchargeException : InPayException {
+		public InPayIchargeException() : base() { }
+		public InPayIchargeException(string msg) : base(msg) { }
+		public InPayIchargeException(string msg, Exception e) : base(msg, e) { }
+		protected InPayIchargeException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+		internal InPayIchargeException(EngineException e) : base(e) { }
+	}
+
 	/// <summary>A payment card: number, expiry, CVV data, or swiped track data.</summary>
 	public class EPCard {
 		internal CardEntry card;
@@ -57,8 +67,8 @@ namespace nsoftware.InPay {
 
 		internal ContactInfo Unwrap() { return contact; }
 
-		public string Name { get { return contact.GetName(); } set { contact.SetName(value); } }
-		public string Company { get { return contact.GetCompany(); } set { contact.SetCompany(value); } }
+		public string FirstName { get { return contact.GetName(); } set { contact.SetName(value); } }
+		public string LastName { get { return contact.GetCompany(); } set { contact.SetCompany(value); } }
 		public string Address { get { return contact.GetAddress(); } set { contact.SetAddress(value); } }
 		public string Address2 { get { return contact.GetAddress2(); } set { contact.SetAddress2(value); } }
 		public string City { get { return contact.GetCity(); } set { contact.SetCity(value); } }

@@ -45,6 +45,8 @@ namespace PaymentGateway {
 		public int hl(string value) { return IndexOf(value); }
 		public int LengthAt(int index) { return dy(index).Length; }
 		public int hK(int index) { return LengthAt(index); }
+		/// <summary>Appends text to the last item.</summary>
+		public int dj(string value) { if (items.Count == 0) items.Add(""); items[items.Count - 1] += value ?? ""; return 0; }
 	}
 
 	internal sealed class BundleList {

@@ -2,11 +2,11 @@
 using System;
 
 namespace nsoftware.InPay {
-	/// <summary>Tax status of a Level 2 purchase (Level2.TaxExempt; the engine accepts 0..2).</summary>
+	/// <summary>Tax status of a Level 2 purchase (Level2.TaxExempt; the engine accepts 0..2, gateways send 1 as exempt, 2 as not exempt).</summary>
 	public enum Level2TaxExempts {
-		teNotExempt = 0,
+		teNotProvided = 0,
 		teExempt = 1,
-		teNotProvided = 2
+		teNotExempt = 2
 	}
 
 	/// <summary>Card brand found by Cardvalidator; the numbers are the ids of the engine's CardBrandTable.</summary>

@@ -20,6 +20,15 @@ namespace PaymentGateway {
 		public bool EndsWith(string value) { return text.ToString().EndsWith(value, StringComparison.Ordinal); }
 		public byte[] GetBytes() { return Encoding.GetEncoding("ISO-8859-1").GetBytes(text.ToString()); }
 		public byte[] hu() { return GetBytes(); }
+		// the buffer as text: set, find, crop, read
+		public int hI(string value) { return Set(value); }
+		public string hC() { return GetString(); }
+		public int GG(string value) { return text.ToString().IndexOf(value ?? "", StringComparison.Ordinal); }
+		/// <summary>Crops the buffer to [start, end).</summary>
+		public int lX(int start, int end) { string whole = text.ToString(); return Set(whole.Substring(start, Math.Min(end, whole.Length) - start)); }
+		/// <summary>Keeps the buffer from <paramref name="start"/> on.</summary>
+		public int GM(int start) { string whole = text.ToString(); return Set(start >= whole.Length ? "" : whole.Substring(start)); }
+		public int hv() { return GetLength(); }
 	}
 
 	/// <summary>Turns a byte payload into text: 0 plain, 1 Base64, 2 hex, 3 URL (form) decoding, the mode used on gateway answers.</summary>

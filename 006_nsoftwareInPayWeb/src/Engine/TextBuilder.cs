@@ -56,6 +56,8 @@ namespace PaymentGateway {
 		public int IndexOf(string value) { return lG(value); }
 		public int IndexOf(string value, int start) { return start >= text.Length ? -1 : text.ToString().IndexOf(value, start, StringComparison.Ordinal); }
 		public int IndexOfText(string value) { return lG(value); }
+		public int IndexOf(char value) { return text.ToString().IndexOf(value); }
+		public int IndexOf(char value, int start) { return start >= text.Length ? -1 : text.ToString().IndexOf(value, start); }
 		public int ln(char value) { return text.ToString().IndexOf(value); }
 		public int s(string value, int start) { return IndexOf(value, start); }
 		public bool lh(string value) { return text.ToString().StartsWith(value, StringComparison.Ordinal); }
@@ -89,9 +91,13 @@ namespace PaymentGateway {
 		public string lX(int start) { return SliceFrom(start); }
 		public int Trim() { p(text.ToString().Trim()); return 0; }
 		public int v() { return Trim(); }
+		public int y() { return Trim(); }
 		/// <summary>Lower-cases the text.</summary>
 		public int t() { p(text.ToString().ToLowerInvariant()); return 0; }
 		public int ToLower() { return t(); }
+		/// <summary>Upper-cases the text.</summary>
+		public int f() { p(text.ToString().ToUpperInvariant()); return 0; }
+		public int RemoveLeading(int count) { return lv(count); }
 		/// <summary>Appends a value URL-encoded (form encoding).</summary>
 		public int lt(string value) { text.Append(System.Web.HttpUtility.UrlEncode(value ?? "")); return 0; }
 		public int u() { return Trim(); }

@@ -8,7 +8,12 @@ using System.Net;
 using System.Text;
 
 namespace PaymentGateway {
-	internal class ResponseBase : ITimeoutSettings {
+	/// <summary>The raw-connection side of the transport, as some builders cast to it.</summary>
+	internal interface ConnectionHandler {
+		int dK();
+	}
+
+	internal class ResponseBase : ITimeoutSettings, ConnectionHandler {
 		protected internal object owner;
 		private CertificateData acceptServerCert;
 		private CertificateData clientCert;
@@ -150,6 +155,8 @@ namespace PaymentGateway {
 
 		public string dW() { return name; }
 		public string @do() { return value; }
+		public string GetName() { return name; }
+		public string GetValue() { return value; }
 	}
 
 	/// <summary>One response header: lG(name) tells whether it is that header.</summary>
@@ -165,6 +172,7 @@ namespace PaymentGateway {
 		public bool lG(string header) { return string.Equals(name, header, StringComparison.OrdinalIgnoreCase); }
 		public string GetName() { return name; }
 		public string GetValue() { return value; }
+		public string j() { return value; }
 	}
 
 	internal class HttpClient : ResponseBase {
@@ -195,7 +203,9 @@ namespace PaymentGateway {
 		public virtual void OnStatusChanged(string status, bool[] flags) { lastStatus = status; }
 		private string lastStatus = "";
 		/// <summary>Reports one response header; the default adds it to the header list.</summary>
-		public virtual void OnGatewayResponse(string name, string value, string field3, string field4, string field5, bool flag) { headers.j(new HttpHeader(name, value)); }
+		public virtual void OnGatewayResponse(string name, string value, string field3, string field4, string field5, bool flag) { u(name, value); }
+		/// <summary>Adds a response header to the header list.</summary>
+		public int u(string name, string value) { headers.j(new HttpHeader(name, value)); return 0; }
 		private BundleList headers = new BundleList();
 		/// <summary>Response headers of the last request (HttpHeader).</summary>
 		public BundleList dZ() { return headers; }

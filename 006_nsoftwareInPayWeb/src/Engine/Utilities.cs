@@ -8,6 +8,8 @@ namespace PaymentGateway {
 
 		/// <summary>Bytes as text, one character per byte.</summary>
 		public static string lC(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
+		/// <summary>Base64 encoding of bytes, as bytes.</summary>
+		public static byte[] lM(byte[] data) { return Latin1.GetBytes(Convert.ToBase64String(data ?? new byte[0])); }
 		/// <summary>Response bytes as text (UTF-8).</summary>
 		public static string lX(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		/// <summary>Text as bytes, one byte per character.</summary>
@@ -26,13 +28,30 @@ namespace PaymentGateway {
 		public static string X(string text, int start, int end) { return text.Substring(start, Math.Min(end, text.Length) - start); }
 	}
 
-	/// <summary>A moment in local time with its parts, and its "yyyyMMddHHmmss" stamp.</summary>
+	/// <summary>A moment in local time (and, made with new, a source of random session ids) with its parts, and its "yyyyMMddHHmmss" stamp.</summary>
 	internal sealed class SessionIdGenerator {
 		private readonly DateTime moment;
 
 		private SessionIdGenerator(DateTime moment) {
 			this.moment = moment;
 		}
+
+		private Random random;
+
+		public SessionIdGenerator() : this(DateTime.Now) {
+		}
+
+		/// <summary>Seeds the random source.</summary>
+		public int hM() { random = new Random(Guid.NewGuid().GetHashCode()); return 0; }
+		public int Seed() { return hM(); }
+		/// <summary>A random session id: the prefix and 16 hex digits.</summary>
+		public string dZ(string prefix) {
+			if (random == null) hM();
+			byte[] bytes = new byte[8];
+			random.NextBytes(bytes);
+			return (prefix ?? "") + BitConverter.ToString(bytes).Replace("-", "");
+		}
+		public string Next(string prefix) { return dZ(prefix); }
 
 		/// <summary>Now.</summary>
 		public static SessionIdGenerator hl() { return new SessionIdGenerator(DateTime.Now); }

@@ -269,7 +269,7 @@ namespace nsoftware.InPay {
             }
             set {
                 try {
-                    obj.SetCard(value == null ? null : value.Unwrap());
+                    obj.SetCardData(value == null ? null : value.Unwrap());
                 } catch (PaymentGateway.EngineException ex) {
                     throw new InPayIchargeException(ex);
                 }
@@ -293,7 +293,7 @@ namespace nsoftware.InPay {
             }
             set {
                 try {
-                    obj.SetCustomer(value == null ? null : value.Unwrap());
+                    obj.SetAddressInfo(value == null ? null : value.Unwrap());
                 } catch (PaymentGateway.EngineException ex) {
                     throw new InPayIchargeException(ex);
                 }

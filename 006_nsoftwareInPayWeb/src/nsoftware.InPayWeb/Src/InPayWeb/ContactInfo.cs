@@ -114,5 +114,9 @@ namespace PaymentGateway {
 			this.SetEmail("");
 			return result;
 		}
-	}
+	
+		// shipping fields as the card builders read them (request fields 25..34)
+		public string hC() { return GetName(); } public string hu() { return GetCompany(); } public string hv() { return GetAddress(); } public string hf() { return GetAddress2(); } public string ht() { return GetCity(); }
+		public string he() { return GetState(); } public string hW() { return GetZip(); } public string hy() { return GetCountry(); } public string hR() { return GetPhone(); } public string hp() { return GetEmail(); }
+}
 }

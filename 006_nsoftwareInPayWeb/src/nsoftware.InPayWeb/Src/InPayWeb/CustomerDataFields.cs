@@ -145,23 +145,22 @@ namespace PaymentGateway {
 			return this.phone.q();
 		}
 
-		// Gateway response roles (Icharge/Echeck response, shown as EPResponse); the setters are filled by response field index:
+		// Gateway response roles (Icharge/Echeck response, shown as EPResponse); setters and getters by response field index:
 		// 0 code, 1 text, 2 approval code, 3 transaction id, 4 CVV result, 5 AVS result, 6 invoice, 7 amount, 8 processor code, 9 error code, 10 error text
 		private TextBuilder content = new TextBuilder();
 		public int hI(string v) { return content.p(v); } public string hW() { return content.q(); } public string GetContent() { return content.q(); }
-		public int he(string v) { return SetFullName(v); } public string hC() { return GetFullName(); }
-		public int hW(string v) { return SetFirstName(v); } public string hu() { return GetFirstName(); } public string GetAuthCode() { return GetFirstName(); }
-		public int hy(string v) { return SetLastName(v); } public string hv() { return GetLastName(); }
-		public int hR(string v) { return SetAddress(v); } public string hf() { return GetAddress(); } public string GetAvsResult() { return GetAddress(); }
 		public int hp(string v) { return SetAddress2(v); } public string ht() { return GetAddress2(); } public string GetResultCode() { return GetAddress2(); }
+		public int Gh(string v) { return SetFax(v); } public string hI() { return GetFax(); } public string GetResponseText() { return GetFax(); } public string GetResultMessage() { return GetFax(); } public int SetResponseReason(string v) { return SetFax(v); }
+		public int hW(string v) { return SetFirstName(v); } public string hu() { return GetFirstName(); } public string GetAuthCode() { return GetFirstName(); }
+		public int GG(string v) { return SetPhone(v); } public string hZ() { return GetPhone(); } public string GetTransactionId() { return GetPhone(); }
 		public int hj(string v) { return SetCity(v); } public string he() { return GetCity(); }
-		public int GK(string v) { return SetState(v); } public string hR() { return GetState(); }
-		public int Gl(string v) { return SetZip(v); } public string hp() { return GetZip(); }
-		public int GM(string v) { return SetCountry(v); } public string hj() { return GetCountry(); }
-		public int Gd(string v) { return SetEmail(v); } public string hI() { return GetEmail(); }
-		public int Gh(string v) { return SetFax(v); } public string hZ() { return GetFax(); } public string GetResponseText() { return GetFax(); } public string GetResultMessage() { return GetFax(); } public int SetResponseReason(string v) { return SetFax(v); }
-		public int GG(string v) { return SetPhone(v); } public string GK() { return GetPhone(); } public string GetTransactionId() { return GetPhone(); }
-		public bool IsApproved() { return GetFlag(); }
+		public int hR(string v) { return SetAddress(v); } public string hf() { return GetAddress(); } public string GetAvsResult() { return GetAddress(); }
+		public int GM(string v) { return SetCountry(v); } public string hp() { return GetCountry(); }
+		public int hy(string v) { return SetLastName(v); } public string hv() { return GetLastName(); }
+		public int Gd(string v) { return SetEmail(v); } public string hj() { return GetEmail(); }
+		public int GK(string v) { return SetState(v); } public string hy() { return GetState(); }
+		public int Gl(string v) { return SetZip(v); } public string hR() { return GetZip(); }
+		public bool IsApproved() { return GetFlag(); } public bool hC() { return GetFlag(); }
 
 		protected internal int Reset() {
 			this.flag = false;

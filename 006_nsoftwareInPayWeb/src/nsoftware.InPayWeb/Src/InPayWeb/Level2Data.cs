@@ -214,5 +214,12 @@ namespace PaymentGateway {
 				specialValues.dp(item.GetValue());
 			}
 		}
-	}
+	
+		// Level 2 fields as the card builders read them (field order of the aggregate) and the special fields by index
+		public string hf() { return GetDutyAmount(); } public string hW() { return GetFreightAmount(); } public int hv() { return GetTaxExempt(); } public int GetTaxStatus() { return GetTaxExempt(); }
+		public string ht() { return GetPONumber(); } public string he() { return GetShipFromZip(); } public string hC() { return GetShipToZip(); } public string hu() { return GetTaxAmount(); }
+		public int hy() { return GetSpecialFieldCount(); } public int FieldCount() { return GetSpecialFieldCount(); } public int SpecialFieldCount() { return GetSpecialFieldCount(); }
+		public string he(int index) { return GetSpecialFieldName(index); } public string hW(int index) { return GetSpecialFieldValue(index); } public string hy(string name) { return FindSpecialFieldValue(name); }
+		public string GetFieldName(int index) { return GetSpecialFieldName(index); } public string GetFieldValue(int index) { return GetSpecialFieldValue(index); }
+}
 }

@@ -524,5 +524,15 @@ namespace PaymentGateway
 			ExpirationBuffer.y(this.ExpirationYear);
 			return ExpirationBuffer.q();
 		}
-	}
+	
+		// roles the card builders call under other names: brand, number, track data, CVV indicator, validation flag, reset
+		private bool validationDisabled;
+		public int GetCardType() { return new FieldFormatter().GetNumberLength(this); } public int hv() { return GetCardType(); }
+		public string GetCardNumber() { return GetAccountNumber(); } public string he() { return GetAccountNumber(); } public string hW() { return GetTrackData(); }
+		public bool hR() { return IsKeyedEntry(); } public bool hp() { return HasTrackData() && GetTrackData().IndexOf('^') >= 0; } public bool hj() { return HasTrackData() && GetTrackData().IndexOf('^') < 0; }
+		public int hp(int value) { return SetCvvPresence(value); } public int hf() { return ParseTrackData(); }
+		public bool IsValidationDisabled() { return validationDisabled; } public void SetValidationDisabled(bool value) { validationDisabled = value; }
+		public int ClearAccountData() { AccountNumber.X(); trackData.X(); RawAccountData.X(); CvvPresence = 0; return 0; }
+		public int Reset() { ClearAccountData(); ExpirationMonth = 1; ExpirationYear = 0; EntryDataSource = 1; return 0; } public int Clear() { return Reset(); }
+}
 }

@@ -185,6 +185,13 @@ namespace PaymentGateway
         public int p(TextBuilder builder, string name, string value) { return this.AppendElement(builder, name, value); }
         public int X(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
         public int GG(TextBuilder text) { return this.TrimQuotes(text); }
+        public int WriteElement(TextBuilder builder, string name, string value) { return this.AppendElement(builder, name, value); }
+        public int WriteElement(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
+        public int WriteRequiredElement(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
+        public int WriteElementWithAttributes(TextBuilder builder, string name, string value, bool force, string attributes) { return this.AppendTag(builder, name, value, force, attributes); }
+        public int j(TextBuilder builder, string name, int value) { return this.AppendIntElement(builder, name, value); }
+        public int y(RecordBuffer buffer, string value, int width) { return this.WriteFixedString(buffer, value, width); }
+        public int hj(CardEntry card) { return this.GetNumberLength(card); }
         public int Gn(TextBuilder text) { return text.u(); }
 
         public int AppendIntElement(TextBuilder builder, string name, int value)
