@@ -1,5 +1,6 @@
 // Test stand-in for an Authorize.Net-style AIM gateway (form POST in, delimited answer out), on 127.0.0.1 and a
-// free port. It checks the merchant credentials and the bank routing number (ABA check digit), declines amounts
+// free port. It checks the merchant credentials, the bank routing number (ABA check digit) or card number (Luhn),
+// honours the delimiter and encapsulation the request asks for, declines amounts
 // over 1000.00, and answers in the AIM layout: code, subcode, reason code, text, approval code, AVS, transaction id,
 // invoice, ..., amount at 9, card code at 38.
 using System;
@@ -54,7 +55,8 @@ namespace Tests.InPay {
 			fields[9] = form["x_amount"] ?? "";
 			decimal amount;
 			if (form["x_login"] != "merchant" || form["x_tran_key"] != "secret") Set(fields, "3", "13", "The merchant login ID or password is invalid.");
-			else if (!AbaValid(form["x_bank_aba_code"])) Set(fields, "3", "9", "The ABA code is invalid.");
+			else if (form["x_bank_aba_code"] != null && !AbaValid(form["x_bank_aba_code"])) Set(fields, "3", "9", "The ABA code is invalid.");
+			else if (form["x_bank_aba_code"] == null && !LuhnValid(form["x_card_num"])) Set(fields, "3", "6", "The credit card number is invalid.");
 			else if (!decimal.TryParse(form["x_amount"], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out amount)) Set(fields, "3", "5", "A valid amount is required.");
 			else if (amount > 1000m) Set(fields, "2", "2", "This transaction has been declined.");
 			else {
@@ -63,13 +65,27 @@ namespace Tests.InPay {
 				fields[6] = (nextTransaction++).ToString();
 				fields[5] = "P";
 			}
+			string delimiter = form["x_delim_char"] ?? form["x_ADC_Delim_Character"] ?? ",";
+			string encapsulation = form["x_encap_char"] ?? "";
 			StringBuilder line = new StringBuilder();
-			foreach (string field in fields) line.Append(line.Length > 0 ? "," : "").Append('"').Append(field).Append('"');
+			for (int i = 0; i < fields.Length; i++) line.Append(i > 0 ? delimiter : "").Append(encapsulation).Append(fields[i]).Append(encapsulation);
 			return line.ToString();
 		}
 
 		private static void Set(string[] fields, string code, string reason, string text) {
 			fields[0] = code; fields[1] = "1"; fields[2] = reason; fields[3] = text;
+		}
+
+		private static bool LuhnValid(string number) {
+			if (string.IsNullOrEmpty(number)) return false;
+			int sum = 0;
+			for (int i = 0; i < number.Length; i++) {
+				int digit = number[number.Length - 1 - i] - '0';
+				if (digit < 0 || digit > 9) return false;
+				if (i % 2 == 1) { digit *= 2; if (digit > 9) digit -= 9; }
+				sum += digit;
+			}
+			return sum % 10 == 0;
 		}
 
 		private static bool AbaValid(string aba) {
