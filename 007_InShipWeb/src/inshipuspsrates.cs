@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 namespace nsoftware.InShip {
 	[System.ComponentModel.DefaultEvent("OnSSLStatus")]
 	[System.ComponentModel.LicenseProviderAttribute(typeof(UspsratesExtraValues))]
-	public class Uspsrates : System.Web.UI.Control, ICoreComponent, IComponentEvents {
+	public class Uspsrates : System.Web.UI.Control, IRateErrorNotifier, IComponentEvents {
 		private static readonly object licenseManagerLock = new object();
 
 		private static string aspxRenderTemplate = "<div style='display:inline-block;padding:4px;font:messagebox;color:buttontext;background-color:buttonface;border:solid 1px;border-color:buttonhighlight buttonshadow buttonshadow buttonhighlight;white-space:nowrap;'><b>{0}</b> - {1}<br>{2}</div>";

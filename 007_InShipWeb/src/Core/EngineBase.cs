@@ -40,6 +40,21 @@ namespace MimeCore {
       return 0;
     }
     public int ParseInt(string s) { return FF(s); }
+    // a flag set as Config() reports it
+    public static string FormatFlags(int flags) { return flags.ToString(CultureInfo.InvariantCulture); }
+
+    // Config("Name") reads a setting, Config("Name=Value") sets it
+    public virtual string Config(string configuration) { return GetOptionValue(new FieldReader(configuration)); }
+    public string Lr(string configuration) { return Config(configuration); }
+    protected internal virtual string GetOptionValue(FieldReader option) {
+      if (option.y()) return "";
+      throw new EngineException(589, "Unknown configuration setting: " + option.n());
+    }
+  }
+
+  // milliseconds clock (request ids, time stamps)
+  internal static class Clock {
+    public static long H() { return DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond; }
   }
 
   internal class ITimeoutSettings : LicenseChecker, IDisposable {
@@ -70,22 +85,17 @@ namespace MimeCore {
     // an exception thrown by the component's own event handler: reported back through the component's OnError
     public void w(EngineException e) { ReportError(e); }
     public void ReportException(EngineException e) { ReportError(e); }
-    public virtual void ReportError(EngineException e) {
+    public void ReportError(EngineException e) { ReportError(e.v(), e.y()); }
+    public void RaiseException(EngineException e) { ReportError(e.v(), e.y()); }
+    public virtual void ReportError(int code, string description) {
       IComponentEvents sink = owner as IComponentEvents;
-      if (sink != null) sink.FireError(e.v(), e.y());
+      if (sink != null) sink.FireError(code, description);
     }
 
-    // Config("Name") / Config("Name=Value")
-    public string Lr(string configuration) { return Config(configuration); }
-    public virtual string Config(string configuration) {
-      FieldReader option = new FieldReader(configuration);
-      return GetOptionValue(option);
-    }
-    protected internal virtual string GetOptionValue(FieldReader option) {
+    protected internal override string GetOptionValue(FieldReader option) {
       if (option.A("Timeout")) { if (option.y()) return GetTimeout().ToString(CultureInfo.InvariantCulture); Z(option.K()); return ""; }
       if (option.A("Charset") || option.A("CodePage")) { if (option.y()) return charset; SetCharset(option.d()); return ""; }
-      if (option.y()) return "";
-      throw new EngineException(589, "Unknown configuration setting: " + option.n());
+      return base.GetOptionValue(option);
     }
 
     public virtual void Release(bool disposing) { }

@@ -7,6 +7,7 @@ namespace MimeCore {
 
   internal sealed class TextBuffer {
     private StringBuilder sb = new StringBuilder();
+    private byte[] raw;        // the bytes behind the text when it was set from bytes or base64-decoded
 
     public TextBuffer() { }
     public TextBuffer(string value) { A(value); }
@@ -19,25 +20,35 @@ namespace MimeCore {
     public string Text() { return q(); }
     public override string ToString() { return q(); }
     // write
-    public void A(string value) { sb.Length = 0; if (value != null) sb.Append(value); }
+    public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
+    // set from bytes (a reply body, UTF-8)
+    public void T(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
+    // base64-decodes the text in place (labels and documents arrive base64-encoded)
+    public void Decode() {
+      byte[] b;
+      try { b = Convert.FromBase64String(q().Trim()); }
+      catch (FormatException ex) { throw new EngineException(ex, 160, "Invalid base64 data: " + ex.Message); }
+      A(Encoding.GetEncoding(28591).GetString(b));
+      raw = b;
+    }
     public void SetText(string value) { A(value); }
     public void Set(string value) { A(value); }
     public void SetValue(string value) { A(value); }
     public void Assign(string value) { A(value); }
     // append
-    public void n(string value) { if (value != null) sb.Append(value); }
+    public void n(string value) { raw = null; if (value != null) sb.Append(value); }
     public void n() { sb.Append("\r\n"); }
     public void Append(string value) { n(value); }
-    public void MC(TextBuffer other) { if (other != null) sb.Append(other.q()); }
-    public void P(char c) { sb.Append(c); }
-    public void j(int value) { sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
-    public void j(long value) { sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void MC(TextBuffer other) { raw = null; if (other != null) sb.Append(other.q()); }
+    public void P(char c) { raw = null; sb.Append(c); }
+    public void j(int value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void j(long value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
     public void AppendInt(int value) { j(value); }
     public void AppendNumber(int value) { j(value); }
     // appends at most count characters of value
-    public void L(string value, int count) { if (value == null) return; sb.Append(value.Length > count ? value.Substring(0, count) : value); }
+    public void L(string value, int count) { raw = null; if (value == null) return; sb.Append(value.Length > count ? value.Substring(0, count) : value); }
     // clear / length
-    public void y() { sb.Length = 0; }
+    public void y() { raw = null; sb.Length = 0; }
     public void Clear() { y(); }
     public int H() { return sb.Length; }
     public int Length() { return sb.Length; }
@@ -56,9 +67,11 @@ namespace MimeCore {
     // substrings
     public string Mq(int start) { return start >= sb.Length ? "" : q().Substring(start); }
     public string SubstringFrom(int start) { return Mq(start); }
-    public string Substring(int start, int count) { string s = q(); if (start >= s.Length) return ""; return s.Substring(start, Math.Min(count, s.Length - start)); }
+    private string Part(int start, int count) { string s = q(); if (start < 0) start = 0; if (start >= s.Length || count <= 0) return ""; return s.Substring(start, Math.Min(count, s.Length - start)); }
+    // keeps characters start .. end-1
+    public void Substring(int start, int end) { A(Part(start, end - start)); }
     // keeps count characters from start
-    public void x(int start, int count) { A(Substring(start, count)); }
+    public void x(int start, int count) { A(Part(start, count)); }
     public void Crop(int start, int count) { x(start, count); }
     // drops the first count characters
     public void w(int count) { A(Mq(count)); }
@@ -76,10 +89,11 @@ namespace MimeCore {
       while (i < s.Length && char.IsDigit(s[i])) { v = v * 10 + (s[i] - '0'); if (v > int.MaxValue) break; i++; }
       return (int)(sign * v);
     }
-    public void Replace(string oldValue, string newValue) { sb.Replace(oldValue, newValue ?? ""); }
+    public void Replace(string oldValue, string newValue) { raw = null; sb.Replace(oldValue, newValue ?? ""); }
     public void SetChar(char c) { A(c.ToString()); }
     public void Load(string value) { A(value); }
     public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); }
-    public byte[] GetBytes() { return Encoding.UTF8.GetBytes(q()); }
+    public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
+    public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }
 }

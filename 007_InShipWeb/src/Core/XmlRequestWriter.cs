@@ -12,6 +12,7 @@ namespace MimeCore {
     public XmlRequestWriter() { }
 
     public void SetEscape(bool value) { escape = value; }
+    public void xd(bool value) { escape = value; }
     private string Esc(string value) {
       if (value == null) return "";
       if (!escape) return value;
@@ -54,6 +55,7 @@ namespace MimeCore {
       Ev(name, value);
     }
     public void T(string name, string value, bool optional) { K(name, value, optional); }
+    public void T(string name, int value, bool required) { EH(name, value); }
     // numeric elements
     public void EH(string name, int value) { Ev(name, value.ToString(CultureInfo.InvariantCulture)); }
     public void WriteIntElement(string name, int value) { EH(name, value); }
@@ -61,6 +63,9 @@ namespace MimeCore {
     public void WriteNumber(string name, string value) { K(name, value, true); }
     public void WriteNumber(string name, string value, bool optional) { K(name, value, optional); }
     public void WriteNumberElement(string name, string value) { K(name, value, true); }
+    public void WriteNumber(string name, int value) { EH(name, value); }
+    public void WriteNumber(string name, int value, bool required) { if (required || value != 0) EH(name, value); }
+    public void WriteNumberElement(string name, int value, bool required) { if (required || value != 0) EH(name, value); }
     public void WriteNumberElement(string name, string value, bool optional) { K(name, value, optional); }
     // open / close / empty
     public void xb(string name) { sb.Append('<').Append(name).Append(">\r\n"); }
@@ -73,7 +78,6 @@ namespace MimeCore {
     public void EndElement(string name) { xI(name); }
     public void CloseTag(string name) { xI(name); }
     public void xK(string name) { sb.Append('<').Append(name).Append("/>\r\n"); }
-    public void xd(string name) { xK(name); }
     public void AddEmptyElement(string name) { xK(name); }
   }
 }

@@ -24,6 +24,15 @@ public void SetStateProvinceCode(string value) {stateProvinceCode.A(value);}
 
 public void SetPostalCode(string value) {postalCode.A(value);}
 
+// the same record as the USPS account: AccountNumber = city, Password = countryCode, Server = stateProvinceCode, UserId = postalCode
+public string GetAccountId() {return city.q();}
+public string GetPassword() {return countryCode.q();}
+public string GetServer() {return stateProvinceCode.q();}
+public string GetUserId() {return postalCode.q();}
+public string FC() {return postalCode.q();}
+public string FL() {return city.q();}
+public string FF() {return countryCode.q();}
+
 public void Reset() {city.y(); countryCode.y(); stateProvinceCode.y(); postalCode.y();}
 
 public object Clone() {return MemberwiseClone();}

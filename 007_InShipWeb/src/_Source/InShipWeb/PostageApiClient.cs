@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Web;
 
-using nsoftware.InShip.System;
 
 namespace MimeCore {
 	internal class PostageApiClient : ServiceBase {

@@ -4,7 +4,7 @@ using System.Text;
 namespace MimeCore
 {
 	//not intended for direct use
-	internal sealed class ExportRecord : ICloneable
+	internal class ExportRecord : ICloneable
 	{
 		private int recordId;
 		private int sequenceNumber;
@@ -939,7 +939,7 @@ namespace MimeCore
 	}
 
 	//not intended for direct use
-	internal sealed class CommodityLine : ICloneable
+	internal partial class CommodityLine : ICloneable
 	{
 		private int quantity;
 		private int secondQuantity;

@@ -48,14 +48,14 @@ namespace nsoftware.InShip {
 		public string CODAmount {
 			get {
 				try {
-					return obj.CODAmount();
+					return obj.ExporterCode();
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetCODAmount(  value);
+					obj.SetExporterCode(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -65,14 +65,14 @@ namespace nsoftware.InShip {
 		public string CODFile {
 			get {
 				try {
-					return obj.CODFile();
+					return obj.ForwarderName();
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetCODFile(  value);
+					obj.SetForwarderName(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -81,7 +81,7 @@ namespace nsoftware.InShip {
 		public byte[] CODLabelB {
 			get {
 				try {
-					return obj.CODLabelBytes();
+					return obj.DocumentBytes();
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -90,7 +90,7 @@ namespace nsoftware.InShip {
 		public string CODLabel {
 			get {
 				try {
-					return MimeCore.TextDecoder.Decode(obj.CODLabelBytes(), obj.LabelEncoding());
+					return MimeCore.TextDecoder.Decode(obj.DocumentBytes(), null);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -107,7 +107,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetCODType( (int) value );
+					obj.SetRecordId( (int) value );
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -124,7 +124,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetDangerousGoodsAccessible(  value);
+					obj.SetAmended(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -141,7 +141,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetDangerousGoodsOptions(  value);
+					obj.SetStatusFlags(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -158,7 +158,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetDescription(  value);
+					obj.SetExportDate(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -175,7 +175,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetGirth(  value);
+					obj.SetSequenceNumber(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -192,7 +192,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetHeight(  value);
+					obj.SetVersionNumber(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -209,7 +209,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetId(  value);
+					obj.SetCarrierName(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -226,7 +226,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetInsuredValue(  value);
+					obj.SetDestination(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -243,7 +243,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetLength(  value);
+					obj.SetLineCount(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -260,7 +260,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetNetCharge(  value);
+					obj.SetComment(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -277,7 +277,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetPackagingType( (int) value );
+					obj.SetFilingType( (int) value );
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -322,7 +322,7 @@ namespace nsoftware.InShip {
 		public string ReturnReceipt {
 			get {
 				try {
-					return MimeCore.TextDecoder.Decode(obj.ReportBytes(), obj.LabelEncoding());
+					return MimeCore.TextDecoder.Decode(obj.ReportBytes(), null);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -339,7 +339,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetReturnReceiptFile(  value);
+					obj.SetOrigin(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -357,7 +357,7 @@ namespace nsoftware.InShip {
 		public string ShippingLabel {
 			get {
 				try {
-					return MimeCore.TextDecoder.Decode(obj.AttachmentBytes(), obj.LabelEncoding());
+					return MimeCore.TextDecoder.Decode(obj.AttachmentBytes(), null);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -374,7 +374,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetShippingLabelFile(  value);
+					obj.SetInstructions(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -391,7 +391,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetSignatureType( (int) value );
+					obj.SetItemCount( (int) value );
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -408,7 +408,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetSize( (int) value );
+					obj.SetErrorCount( (int) value );
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -425,7 +425,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetSpecialServices(  value);
+					obj.SetValueAmount(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -472,7 +472,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetWeight(  value);
+					obj.SetDefaultFormat(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
@@ -489,7 +489,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetWidth(  value);
+					obj.SetPriority(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}

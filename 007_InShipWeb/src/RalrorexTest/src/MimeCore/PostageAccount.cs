@@ -4,7 +4,7 @@ namespace MimeCore
 {
     internal sealed class PostageAccount : PostageApiClient
     {
-        internal IEngineHost Listener;
+        internal IPaymentErrorNotifier Listener;
         private TextBuffer postageBalance = new TextBuffer();
         private TextBuffer ascendingBalance = new TextBuffer();
         private TextBuffer serialNumber = new TextBuffer();
@@ -13,9 +13,9 @@ namespace MimeCore
 
         public PostageAccount(object host, object parent) : base(host, parent)
         {
-        if (host is IEngineHost)
+        if (host is IPaymentErrorNotifier)
         {
-            Listener = (IEngineHost)(host);
+            Listener = (IPaymentErrorNotifier)(host);
         }
 
             try

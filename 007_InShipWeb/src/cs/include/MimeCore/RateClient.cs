@@ -273,10 +273,10 @@ namespace MimeCore {
 			writer.Append( "<RateV4Request USERID=\"" );
 			writer.Append( Settings.GetUserId() );
 			writer.Append( "\"" );
-			condition = ( ( MimeCore.LicenseChecker )this ).TextLength( this.GetLoginPassword() ) <= 0;
+			condition = ( ( MimeCore.LicenseChecker )this ).TextLength( Settings.GetPassword() ) <= 0;
 			if( !condition ) {
 				writer.Append( " PASSWORD=\"" );
-				writer.Append( this.GetLoginPassword() );
+				writer.Append( Settings.GetPassword() );
 				writer.Append( "\"" );
 			}
 			writer.Append( ">\r\n" );
@@ -364,11 +364,11 @@ namespace MimeCore {
 				weight.Append( " lbs " );
 				weight.AppendInt( this.GetXmlInt( "/RateV4Response/Package[%i]/Ounces", index, RequestXml ) );
 				weight.Append( " oz" );
-				package.SetWeight( weight.Text() );
-				package.SetWidth( this.GetXmlInt( "/RateV4Response/Package[%i]/Width", index, RequestXml ) );
-				package.SetLength( this.GetXmlInt( "/RateV4Response/Package[%i]/Length", index, RequestXml ) );
-				package.SetHeight( this.GetXmlInt( "/RateV4Response/Package[%i]/Height", index, RequestXml ) );
-				package.SetGirth( this.GetXmlInt( "/RateV4Response/Package[%i]/Girth", index, RequestXml ) );
+				package.SetDefaultFormat( weight.Text() );
+				package.SetPriority( this.GetXmlInt( "/RateV4Response/Package[%i]/Width", index, RequestXml ) );
+				package.SetLineCount( this.GetXmlInt( "/RateV4Response/Package[%i]/Length", index, RequestXml ) );
+				package.SetVersionNumber( this.GetXmlInt( "/RateV4Response/Package[%i]/Height", index, RequestXml ) );
+				package.SetSequenceNumber( this.GetXmlInt( "/RateV4Response/Package[%i]/Girth", index, RequestXml ) );
 				bool isMachinable = ( this.CompareText( this.GetXmlValueOf( "/RateV4Response/Package[%i]/Machinable", index, RequestXml ), "TRUE" ) == 0 ) ? true : false;
 				this.SetMachinable( isMachinable );
 				MimeCore.TextBuffer buffer = new MimeCore.TextBuffer();
@@ -376,7 +376,7 @@ namespace MimeCore {
 				int size = 0;
 				while( size < 4 ) {
 					if( buffer.EqualsText( base.GetSizeName( size ) ) ) {
-						package.SetSize( size );
+						package.SetErrorCount( size );
 					}
 					size++;
 				}
@@ -384,13 +384,13 @@ namespace MimeCore {
 				int container = 0;
 				while( container < 45 ) {
 					if( buffer.EqualsText( this.GetContainerName( container ) ) ) {
-						package.SetContainer( container );
+						package.SetFilingType( container );
 					}
 					container++;
 				}
 				buffer.Assign( this.GetXmlValueOf( "/RateV4Response/Package[%i]/FirstClassMailType", index, RequestXml ) );
 				if( buffer.Length() > 0 ) {
-					package.SetContainer( this.ParseFirstClassMailType( buffer.Text() ) );
+					package.SetFilingType( this.ParseFirstClassMailType( buffer.Text() ) );
 				}
 				this.EnsureCapacity( this.zones );
 				this.EnsureCapacity( this.restrictionTexts );
@@ -483,7 +483,7 @@ namespace MimeCore {
 			writer.Append( " USERID=\"" );
 			writer.Append( Settings.GetUserId() );
 			writer.Append( "\"" );
-			bool condition = ( ( MimeCore.LicenseChecker )this ).TextLength( this.GetLoginPassword() ) <= 0;
+			bool condition = ( ( MimeCore.LicenseChecker )this ).TextLength( Settings.GetPassword() ) <= 0;
 			if( !condition ) {
 				writer.Append( " PASSWORD=\"" );
 				writer.Append( Settings.GetPassword() );

@@ -24,7 +24,7 @@ namespace nsoftware.InShip {
 
 [DefaultEvent("OnSSLStatus")]
 [LicenseProvider(typeof(UspsmgrExtraValues))]
-    public class Uspsmgr : System.Web.UI.Control, IEngineHost, IComponentEvents {
+    public class Uspsmgr : System.Web.UI.Control, IPaymentErrorNotifier, IComponentEvents {
     private PostageAccount obj;
     private object syncObj;
     private string rtk;

@@ -1,0 +1,270 @@
+// The XML-over-HTTP base of the carrier engines (missing from the tree; its callers know it as FlagValues, and the
+// USPS engines as ServiceBase, see below). It posts the request document to the account's server URL, keeps the reply
+// (text, bytes, parsed document in `avi`), reads values from it by path, and holds the connection settings
+// (timeout, proxy, firewall, SSL certificates, SSLEnabledProtocols). Also holds the special-service bit values.
+// HTTP goes through System.Net.HttpWebRequest.
+namespace MimeCore {
+  using System;
+  using System.Collections.Generic;
+  using System.Globalization;
+  using System.IO;
+  using System.Net;
+  using System.Text;
+
+  internal class FlagValues : ITimeoutSettings {
+    // special-service bits (the order the USPS engine lists them in)
+    public const long G = 1L << 0, M = 1L << 1, aud = 1L << 2, L = 1L << 3, F = 1L << 4, x = 1L << 5, C = 1L << 6, O = 1L << 7,
+      u = 1L << 8, aue = 1L << 9, auf = 1L << 10, aug = 1L << 11, auh = 1L << 12, aui = 1L << 13, auj = 1L << 14, auk = 1L << 15,
+      aum = 1L << 16, aun = 1L << 17, auo = 1L << 18, aup = 1L << 19, auq = 1L << 20, aur = 1L << 21, aus = 1L << 22, aut = 1L << 23,
+      auu = 1L << 24, auv = 1L << 25, auw = 1L << 26, aux = 1L << 27, auy = 1L << 28, auz = 1L << 29, ava = 1L << 30, avb = 1L << 31,
+      avc = 1L << 32, avd = 1L << 33, ave = 1L << 34, avf = 1L << 35, avg = 1L << 36, avh = 1L << 37, MH = 1L << 38,
+      aul = 1L << 39, Md = 1L << 40,
+      // UPS shipment options
+      Mb = 1L << 41, MI = 1L << 42, MK = 1L << 43, CarbonNeutral = 1L << 44, Mn = 1L << 45, DropoffAtFacility = 1L << 46;
+
+    protected internal HttpSession avi;          // the reply document
+    protected internal bool avk = true;          // Overwrite files
+    protected internal object mt;                // router owning this engine (Ez* components); null when a component owns it
+
+    private byte[] postData = new byte[0];
+    private string contentType = "";
+    private byte[] sentRequest = new byte[0];
+    private byte[] response = new byte[0];
+    private long rangeStart;
+    private int statusCode;
+    private bool keepAlive;
+    private string userAgent = "Shipping Integrator V5 [Build 5512]";
+    private int sslEnabledProtocols = 4032;
+    private FirewallData firewall = new FirewallData();
+    private ProxyEntry proxy = new ProxyEntry();
+    private CertificateData sslAcceptServerCert = new CertificateData();
+    private CertificateData sslCert = new CertificateData();
+    private CertificateData sslServerCert = new CertificateData();
+
+    public FlagValues(object owner, object context) : base(owner, context) {
+      avi = new HttpSession(null, mw);
+    }
+
+    public HttpSession XmlNavigator { get { return avi; } }
+    // case-insensitive compare (0 = equal)
+    public int CompareText(string a, string b) { return string.Compare(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase); }
+    public HttpSession TraceLog { get { return avi; } }
+
+    // ---- request ----
+    public void Fr(TextBuffer body) { postData = Encoding.UTF8.GetBytes(body == null ? "" : body.q()); }
+    public void SetPostData(byte[] data) { postData = data ?? new byte[0]; }
+    public void Fq(string value) { contentType = value ?? ""; }
+    public void xG(long offset) { rangeStart = offset; response = new byte[0]; statusCode = 0; }
+    public void EF(bool value) { keepAlive = value; }
+    // clears what the last request left (post data, reply, content type)
+    public void EA() { postData = new byte[0]; response = new byte[0]; sentRequest = new byte[0]; contentType = ""; statusCode = 0; rangeStart = 0; }
+    public void ES() { EA(); }
+    public byte[] Lu() { return sentRequest; }
+    public int GetStatusCode() { return statusCode; }
+
+    // POST the post data to url
+    public void EZ(string url) { Send("POST", url, postData); }
+    // GET url
+    public void Ew(string url) { Send("GET", url, null); }
+
+    // the reply
+    public string FM() { return TextHelper.Mv(response); }
+    public byte[] Fv() { return response; }
+
+    protected internal void Send(string method, string url, byte[] body) {
+      if (string.IsNullOrEmpty(url)) throw new EngineException(593, "You must specify the Server URL.");
+      HttpWebRequest req;
+      try { req = (HttpWebRequest)WebRequest.Create(url); }
+      catch (Exception ex) { throw new EngineException(ex, 118, "Invalid URL: " + url); }
+      ApplySecurityProtocols();
+      req.Method = method;
+      req.Timeout = GetTimeout() > 0 ? GetTimeout() * 1000 : System.Threading.Timeout.Infinite;
+      req.ReadWriteTimeout = req.Timeout;
+      req.UserAgent = userAgent;
+      req.KeepAlive = keepAlive;
+      req.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+      if (rangeStart > 0) req.AddRange(rangeStart);
+      if (proxy != null && proxy.GetHost().Length > 0) {
+        WebProxy wp = new WebProxy(proxy.GetHost(), proxy.GetPort());
+        if (proxy.GetUserName().Length > 0) wp.Credentials = new NetworkCredential(proxy.GetUserName(), proxy.GetPassword());
+        req.Proxy = wp;
+      }
+      if (sslCert != null && sslCert.Encoded.Length > 0) {
+        try { req.ClientCertificates.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2(sslCert.Encoded, sslCert.StorePassword)); }
+        catch (Exception ex) { throw new EngineException(ex, 280, "Cannot load the SSL client certificate: " + ex.Message); }
+      }
+      sentRequest = body ?? new byte[0];
+      response = new byte[0];
+      try {
+        if (body != null) {
+          req.ContentType = contentType.Length > 0 ? contentType : "text/xml; charset=utf-8";
+          req.ContentLength = body.Length;
+          using (Stream s = req.GetRequestStream()) s.Write(body, 0, body.Length);
+        }
+        using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse()) {
+          statusCode = (int)resp.StatusCode;
+          response = ReadAll(resp);
+        }
+      } catch (WebException ex) {
+        HttpWebResponse resp = ex.Response as HttpWebResponse;
+        if (resp == null) throw new EngineException(ex, 151, "HTTP transport error: " + ex.Message);
+        using (resp) {
+          statusCode = (int)resp.StatusCode;
+          response = ReadAll(resp);
+          throw new EngineException(ex, 151, "HTTP protocol error. " + statusCode + " " + resp.StatusDescription + ".");
+        }
+      }
+    }
+
+    private static byte[] ReadAll(HttpWebResponse resp) {
+      using (Stream s = resp.GetResponseStream())
+      using (MemoryStream ms = new MemoryStream()) {
+        if (s != null) s.CopyTo(ms);
+        return ms.ToArray();
+      }
+    }
+
+    // SSLEnabledProtocols bit mask (0x30 SSL3, 0xC0 TLS1.0, 0x300 TLS1.1, 0xC00 TLS1.2)
+    private void ApplySecurityProtocols() {
+      SecurityProtocolType p = 0;
+      if ((sslEnabledProtocols & 0x30) != 0) p |= SecurityProtocolType.Ssl3;
+      if ((sslEnabledProtocols & 0xC0) != 0) p |= SecurityProtocolType.Tls;
+      if ((sslEnabledProtocols & 0x300) != 0) p |= SecurityProtocolType.Tls11;
+      if ((sslEnabledProtocols & 0xC00) != 0) p |= SecurityProtocolType.Tls12;
+      if (p != 0) {
+        try { ServicePointManager.SecurityProtocol = p; } catch (NotSupportedException) { }
+      }
+    }
+
+    // ---- reading the reply by path ----
+    // value at path, moving the cursor there
+    public string Fv(string path) { avi.LT(path); return avi.Lb(); }
+    // value at basePath + path, "" when it is not there
+    public string MO(string basePath, string path) {
+      string full = Join(basePath, path);
+      if (!avi.LK(full)) return "";
+      avi.LT(full);
+      return avi.Lb();
+    }
+    // value of path below the (index+1)-th child of basePath
+    public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
+    // value of path below child (detail+1) of child (index+1) of basePath
+    public string j(string basePath, int index, int detail, string path) {
+      return MO(Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"), path);
+    }
+    // appends the XML of the (index+1)-th child of basePath
+    public void j(string basePath, TextBuffer target, int index) {
+      string p = Join(basePath, "[" + (index + 1) + "]");
+      if (index < 0 || !avi.LK(p)) return;
+      avi.LT(p);
+      target.n(avi.LM());
+    }
+    // number of children called name below basePath
+    public int MM(string basePath, string name) {
+      int n = 0;
+      while (avi.LK(Join(basePath, name + "[" + (n + 1) + "]"))) n++;
+      return n;
+    }
+    // position among all children of basePath of the k-th child called name (0 when there is none)
+    public int T(string basePath, string name, int k) { return Position(basePath, name, k); }
+    // the same below the parentPosition-th child of basePath
+    public int d(string basePath, int parentPosition, string name, int k) { return Position(Join(basePath, "[" + parentPosition + "]"), name, k); }
+
+    private int Position(string basePath, string name, int k) {
+      if (k <= 0 || !avi.LK(basePath)) return 0;
+      avi.LT(basePath);
+      int count = avi.LH();
+      int seen = 0;
+      for (int i = 1; i <= count; i++) {
+        avi.LT(Join(basePath, "[" + i + "]"));
+        if (avi.Lr() == name || avi.Lq() == name) {
+          seen++;
+          if (seen == k) return i;
+        }
+      }
+      return 0;
+    }
+
+    protected internal static string Join(string a, string b) {
+      a = a ?? ""; b = b ?? "";
+      if (a.Length == 0) return b;
+      if (b.Length == 0) return a;
+      if (a.EndsWith("/")) return b.StartsWith("/") ? a + b.Substring(1) : a + b;
+      return b.StartsWith("/") ? a + b : a + "/" + b;
+    }
+
+    // ---- connection settings ----
+    public FirewallData Mw() { return firewall; }
+    public void Mw(FirewallData value) { firewall = value ?? new FirewallData(); }
+    public FirewallData GetFirewall() { return Mw(); }
+    public void SetFirewall(FirewallData value) { Mw(value); }
+    public ProxyEntry LO() { return proxy; }
+    public void Fx(ProxyEntry value) { proxy = value ?? new ProxyEntry(); }
+    public ProxyEntry GetProxy() { return LO(); }
+    public void SetProxy(ProxyEntry value) { Fx(value); }
+    public CertificateData MT() { return sslAcceptServerCert; }
+    public void Mj(CertificateData value) { sslAcceptServerCert = value ?? new CertificateData(); }
+    public CertificateData GetSSLAcceptServerCert() { return MT(); }
+    public void SetSSLAcceptServerCert(CertificateData value) { Mj(value); }
+    public CertificateData GetSslAcceptServerCert() { return MT(); }
+    public void SetSslAcceptServerCert(CertificateData value) { Mj(value); }
+    public CertificateData ME() { return sslCert; }
+    public void MC(CertificateData value) { sslCert = value ?? new CertificateData(); }
+    public CertificateData GetSSLCert() { return ME(); }
+    public void SetSSLCert(CertificateData value) { MC(value); }
+    public CertificateData GetSslCert() { return ME(); }
+    public void SetSslCert(CertificateData value) { MC(value); }
+    public CertificateData MA() { return sslServerCert; }
+    public CertificateData GetSSLServerCert() { return MA(); }
+    public CertificateData GetSslServerCert() { return MA(); }
+
+    // ---- Config ----
+    protected internal override string GetOptionValue(FieldReader option) { return ProcessRequest(option); }
+
+    protected internal virtual string ProcessRequest(FieldReader option) {
+      if (option.A("SSLEnabledProtocols")) {
+        if (option.y()) return sslEnabledProtocols.ToString(CultureInfo.InvariantCulture);
+        sslEnabledProtocols = option.K();
+        return "";
+      }
+      if (option.A("UserAgent")) {
+        if (option.y()) return userAgent;
+        userAgent = option.d();
+        return "";
+      }
+      if (option.A("KeepAlive")) {
+        if (option.y()) return keepAlive ? "True" : "False";
+        keepAlive = option.I();
+        return "";
+      }
+      return base.GetOptionValue(option);
+    }
+  }
+
+  // The USPS engines' name for the same base (form-field web APIs): I(name, value) adds a form field, Lr(url) posts the
+  // fields, Lb(0) clears them; the text helpers of LicenseChecker are reached by casting, as the callers do.
+  internal class ServiceBase : FlagValues {
+    private List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+    public ServiceBase(object owner, object context) : base(owner, context) { }
+
+    // keeps the first count form fields
+    public void Lb(int count) { if (count < fields.Count) fields.RemoveRange(count, fields.Count - count); }
+    public new void I(string name, string value) { fields.Add(new KeyValuePair<string, string>(name, value ?? "")); }
+    // posts the form fields to url
+    public new void Lr(string url) {
+      StringBuilder sb = new StringBuilder();
+      foreach (KeyValuePair<string, string> f in fields) {
+        if (sb.Length > 0) sb.Append('&');
+        sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
+      }
+      Fq("application/x-www-form-urlencoded");
+      Send("POST", url, Encoding.UTF8.GetBytes(sb.ToString()));
+    }
+    // ends the exchange: keepAlive keeps the connection, keepFields keeps the form fields for another request
+    public void r(bool keepAliveAfter, bool keepFields) {
+      EF(keepAliveAfter);
+      if (!keepFields) fields.Clear();
+    }
+  }
+}
