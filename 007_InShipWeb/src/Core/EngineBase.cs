@@ -63,6 +63,8 @@ namespace MimeCore {
     private int timeout = 60;
     private string charset = "UTF-8";
 
+    public ITimeoutSettings(object context) : this(null, context) { }
+
     public ITimeoutSettings(object owner, object context) {
       this.owner = owner;
       this.mw = context ?? new object();
@@ -92,7 +94,9 @@ namespace MimeCore {
       if (sink != null) sink.FireError(code, description);
     }
 
-    protected internal override string GetOptionValue(FieldReader option) {
+    protected internal override string GetOptionValue(FieldReader option) { return ResolveValue(option); }
+
+    protected internal virtual string ResolveValue(FieldReader option) {
       if (option.A("Timeout")) { if (option.y()) return GetTimeout().ToString(CultureInfo.InvariantCulture); Z(option.K()); return ""; }
       if (option.A("Charset") || option.A("CodePage")) { if (option.y()) return charset; SetCharset(option.d()); return ""; }
       return base.GetOptionValue(option);

@@ -221,7 +221,9 @@ namespace MimeCore {
     // ---- Config ----
     protected internal override string GetOptionValue(FieldReader option) { return ProcessRequest(option); }
 
-    protected internal virtual string ProcessRequest(FieldReader option) {
+    protected internal virtual string ProcessRequest(FieldReader option) { return Resolve(option); }
+
+    protected internal virtual string Resolve(FieldReader option) {
       if (option.A("SSLEnabledProtocols")) {
         if (option.y()) return sslEnabledProtocols.ToString(CultureInfo.InvariantCulture);
         sslEnabledProtocols = option.K();

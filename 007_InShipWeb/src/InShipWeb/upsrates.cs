@@ -612,7 +612,7 @@ public nsoftware.InShip.UpsratesCODTypes CODType {
 }
 
 /// <summary>Customer classification code.</summary>
-[DefaultValue(InShip.UpsratesCustomerTypes.ccShipperNumber), Category("UPSRates"), Description("Customer classification code."), Browsable(true)]
+[DefaultValue(InShip.UpsratesCustomerTypes.ctShipperNumber), Category("UPSRates"), Description("Customer classification code."), Browsable(true)]
 public nsoftware.InShip.UpsratesCustomerTypes CustomerType {
   get {
     try {

@@ -3,6 +3,6 @@ using MimeCore;
 
 namespace nsoftware.InShip{
 public enum UpsratesCODTypes {codtsCash, codtsCheck};
-public enum UpsratesCustomerTypes {ccShipperNumber, ccDaily, ccRetail, ccStandard};
+public enum UpsratesCustomerTypes {ctShipperNumber, ctDaily, ctRetail, ctOccasional};
 public enum UpsratesPickupTypes {ptDailyPickup, ptCustomerCounter, ptOneTimePickup, ptOnCallAir, ptLetterCenter, ptAirServiceCenter};
 }

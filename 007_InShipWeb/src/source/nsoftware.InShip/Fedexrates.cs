@@ -588,7 +588,7 @@ obj.SetApiVersion("1.0");
       [Browsable(true)]
       [Description("Identifies the method by which the package is to be tendered to FedEx.")]
       [Category("FedExRates")]
-      [DefaultValue(FedexratesDropoffTypes.dtRegularPickup)]
+      [DefaultValue(FedexratesDropoffTypes.ddtRegularPickup)]
       public FedexratesDropoffTypes DropoffType {
         get {
           try {
