@@ -12,7 +12,7 @@ namespace nsoftware.InShip {
 	/// </summary>
 	[LicenseProvider(typeof(InShip.UspsaddressExtraValues))]
 	[DefaultEventAttribute("OnSSLStatus")]
-	 public class Uspsaddress: System.Web.UI.Control, MimeCore.IComponentOwner, MimeCore.IComponentEvents {
+	 public class Uspsaddress: System.Web.UI.Control, MimeCore.IAddressErrorNotifier, MimeCore.IComponentEvents {
 		private object GetHttpContextBase()
 		{
 			return System.Web.HttpContext.Current;

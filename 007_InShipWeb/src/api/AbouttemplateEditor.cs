@@ -5,7 +5,6 @@ using System.Windows.Forms.Design;
 using System.Web.UI.Design;
 using System.ComponentModel.Design;
 using System.Web.UI;
-using nsoftware.InShip.System;
 
 namespace nsoftware.InShip {
 	public class AboutUpsshipTypeEditor : UITypeEditor {

@@ -9,7 +9,6 @@ using System.Windows.Forms.Design;
 using System.Web.UI;
 using System.Web.UI.Design;
 
-using nsoftware.InShip.System;
 
 namespace nsoftware.InShip
 {

@@ -1,6 +1,5 @@
 using System.Drawing.Design;
 using MimeCore;
-using nsoftware.async;
 
 namespace nsoftware.InShip{
 public enum UpsfreightshipCODTypes {fcodtsCertifiedCheck, fcodtsCash, fcodtsCompanyCheck};
