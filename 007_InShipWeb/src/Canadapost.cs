@@ -99,7 +99,7 @@ get {
 if (rtk == null || rtk.Length <= 0)
 try {
      int bnPid = 0;
-     rtk = MimeCore.LicenseHelper.E(15, typeof(Canadapostrates), out bnPid);
+     rtk = MimeCore.LicenseHelper.E(15, typeof(Canadapostrates), ref bnPid);
 } catch (Exception) {
      // ignore the exception
 }
@@ -666,7 +666,7 @@ if (savedLicense == null)
 {
 string bnLicenseKey = null;
      try {
-          bnLicenseKey = MimeCore.LicenseHelper.E(15, type, out bnPid);
+          bnLicenseKey = MimeCore.LicenseHelper.E(15, type, ref bnPid);
      } catch (Exception) {
      }
      if (bnLicenseKey != null) {

@@ -45,6 +45,10 @@ namespace MimeCore {
     public void Fv(string v) { SetState(v); }
     public void Fq(string v) { SetCountryCode(v); }
     public void Fy(string v) { SetZipCode(v); }
+    public void FC(string v) { SetAddress1(v); }
+    public void FO(string v) { SetAddress2(v); }
+    // a country code is set
+    public bool Fr() { return countryCode.Length > 0; }
     // clears the address (country back to US)
     public void Fq() { Reset(); }
     public void Clear() { Reset(); }

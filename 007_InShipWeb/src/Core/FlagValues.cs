@@ -20,7 +20,9 @@ namespace MimeCore {
       avc = 1L << 32, avd = 1L << 33, ave = 1L << 34, avf = 1L << 35, avg = 1L << 36, avh = 1L << 37, MH = 1L << 38,
       aul = 1L << 39, Md = 1L << 40,
       // UPS shipment options
-      Mb = 1L << 41, MI = 1L << 42, MK = 1L << 43, CarbonNeutral = 1L << 44, Mn = 1L << 45, DropoffAtFacility = 1L << 46;
+      Mb = 1L << 41, MI = 1L << 42, MK = 1L << 43, CarbonNeutral = 1L << 44, Mn = 1L << 45, DropoffAtFacility = 1L << 46,
+      // Canada Post options
+      CollectOnDelivery = 1L << 47, ReturnShipment = 1L << 48, HoldForPickup = 1L << 49, DoNotSafeDrop = 1L << 50;
 
     protected internal HttpSession avi;          // the reply document
     protected internal bool avk = true;          // Overwrite files
@@ -35,6 +37,12 @@ namespace MimeCore {
     private bool keepAlive;
     private string userAgent = "Shipping Integrator V5 [Build 5512]";
     private int sslEnabledProtocols = 4032;
+    private string accept = "";
+    private string user = "", password = "";
+    private int authScheme;                      // 0 = Basic
+    private int followRedirects = 1;             // 0 = never, otherwise follow
+    private List<string> extraHeaders = new List<string>();
+    private string statusLine = "";
     private FirewallData firewall = new FirewallData();
     private ProxyEntry proxy = new ProxyEntry();
     private CertificateData sslAcceptServerCert = new CertificateData();
@@ -52,6 +60,24 @@ namespace MimeCore {
 
     // ---- request ----
     public void Fr(TextBuffer body) { postData = Encoding.UTF8.GetBytes(body == null ? "" : body.q()); }
+    public void Fr(string body) { postData = Encoding.UTF8.GetBytes(body ?? ""); }
+    public void SetContentType(string value) { Fq(value); }
+    public void SetAccept(string value) { accept = value ?? ""; }
+    public void Fn(string value) { SetAccept(value); }
+    // HTTP authentication: scheme (0 = Basic), user, password
+    public void FK(int scheme) { authScheme = scheme; }
+    public void Fd(string value) { user = value ?? ""; }
+    public void Fb(string value) { password = value ?? ""; }
+    public string LK() { return user; }
+    public string Ln() { return password; }
+    // an extra request header line "Name: value"
+    public void FS(string headerLine) { if (!string.IsNullOrEmpty(headerLine)) extraHeaders.Add(headerLine); }
+    public void FZ(int mode) { followRedirects = mode; }
+    // status line of the last reply ("HTTP/1.1 200 OK") and its code
+    public string LP() { return statusLine; }
+    public string LA(string line) { string[] p = (line ?? "").Split(' '); return p.Length > 1 ? p[1] : ""; }
+    // lets time pass while waiting for a retry
+    public void Mj() { System.Threading.Thread.Sleep(10); }
     public void SetPostData(byte[] data) { postData = data ?? new byte[0]; }
     public void Fq(string value) { contentType = value ?? ""; }
     public void xG(long offset) { rangeStart = offset; response = new byte[0]; statusCode = 0; }
@@ -83,6 +109,14 @@ namespace MimeCore {
       req.UserAgent = userAgent;
       req.KeepAlive = keepAlive;
       req.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+      req.AllowAutoRedirect = followRedirects != 0;
+      if (accept.Length > 0) req.Accept = accept;
+      if (user.Length > 0 && authScheme == 0)
+        req.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+      foreach (string h in extraHeaders) {
+        int c = h.IndexOf(':');
+        if (c > 0) req.Headers[h.Substring(0, c).Trim()] = h.Substring(c + 1).Trim();
+      }
       if (rangeStart > 0) req.AddRange(rangeStart);
       if (proxy != null && proxy.GetHost().Length > 0) {
         WebProxy wp = new WebProxy(proxy.GetHost(), proxy.GetPort());
@@ -103,6 +137,7 @@ namespace MimeCore {
         }
         using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse()) {
           statusCode = (int)resp.StatusCode;
+          statusLine = "HTTP/" + resp.ProtocolVersion + " " + statusCode + " " + resp.StatusDescription;
           response = ReadAll(resp);
         }
       } catch (WebException ex) {
@@ -110,6 +145,7 @@ namespace MimeCore {
         if (resp == null) throw new EngineException(ex, 151, "HTTP transport error: " + ex.Message);
         using (resp) {
           statusCode = (int)resp.StatusCode;
+          statusLine = "HTTP/" + resp.ProtocolVersion + " " + statusCode + " " + resp.StatusDescription;
           response = ReadAll(resp);
           throw new EngineException(ex, 151, "HTTP protocol error. " + statusCode + " " + resp.StatusDescription + ".");
         }
@@ -185,6 +221,19 @@ namespace MimeCore {
       return 0;
     }
 
+    public HttpSession navigator { get { return avi; } }
+    public int Len(string s) { return s == null ? 0 : s.Length; }
+    // value at path ("" when it is not there)
+    public string GetXmlValue(string path) { return MO(path, ""); }
+    // value at a path whose "%i" is the (0-based) index written 1-based
+    public string GetIndexedValue(string path, int index) {
+      int i = (path ?? "").IndexOf("%i", StringComparison.Ordinal);
+      return GetXmlValue(i < 0 ? path : path.Substring(0, i) + (index + 1) + path.Substring(i + 2));
+    }
+    public int CountElements(string basePath, string name) { return MM(basePath, name); }
+    // path of the n-th (1-based) child of basePath
+    public void BuildIndexedPath(string basePath, TextBuffer result, int n) { result.A(Join(basePath, "[" + n + "]")); }
+
     protected internal static string Join(string a, string b) {
       a = a ?? ""; b = b ?? "";
       if (a.Length == 0) return b;
@@ -223,7 +272,9 @@ namespace MimeCore {
 
     protected internal virtual string ProcessRequest(FieldReader option) { return Resolve(option); }
 
-    protected internal virtual string Resolve(FieldReader option) {
+    protected internal virtual string Resolve(FieldReader option) { return ProcessOption(option); }
+
+    protected internal virtual string ProcessOption(FieldReader option) {
       if (option.A("SSLEnabledProtocols")) {
         if (option.y()) return sslEnabledProtocols.ToString(CultureInfo.InvariantCulture);
         sslEnabledProtocols = option.K();

@@ -14,6 +14,7 @@ namespace MimeCore {
     private string deliveryDate = "", deliveryDay = "", deliveryTime = "", transitTime = "", aggregate = "", shipDate = "", shipTime = "";
     private string commitments = "", customerCenterCutoff = "", guaranteedDescription = "", indemnityCoverage = "";
     private string insuranceComment = "", insuranceCost = "", maxDimensions = "", maxWeight = "", packagingType = "";
+    private string elementPath = "", guaranteed = "";
     private int serviceType, businessDays, delayDays, holidays, restDays, classId;
 
     // ServiceDetail
@@ -86,6 +87,16 @@ namespace MimeCore {
     public void SetRateScale(string v) { rateScale = v ?? ""; }
     public void SetRateZone(string v) { rateZone = v ?? ""; }
     public void SetAggregate(string v) { aggregate = v ?? ""; }
+
+    // Canada Post price quote (RateQuoteRequest)
+    public void SetElementPath(string v) { elementPath = v ?? ""; }
+    public string GetElementPath() { return elementPath; }
+    public void SetServiceCode(int v) { serviceType = v; }
+    public void SetBaseCharge(string v) { SetHts(v ?? ""); }
+    public void SetTotalDue(string v) { SetDescription(v ?? ""); }
+    public void SetDiscounts(string v) { accountTotalDiscount = v ?? ""; }
+    public void SetSurcharges(string v) { accountTotalSurcharge = v ?? ""; }
+    public void SetGuaranteed(string v) { guaranteed = v ?? ""; guaranteedDescription = guaranteed; }
 
     // FedEx rate reply (RateReplyXmlWriter)
     public void xy(string v) { serviceTypeDescription = v ?? ""; }

@@ -22,6 +22,10 @@ namespace MimeCore {
     // write
     public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
     // set from bytes (a reply body, UTF-8)
+    public void S(byte[] data) { T(data); }
+    public string v() { return q(); }
+    // appends count copies of c
+    public void r(int count, char c) { raw = null; if (count > 0) sb.Append(c, count); }
     public void T(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
     // base64-decodes the text in place (labels and documents arrive base64-encoded)
     public void Decode() {

@@ -64,6 +64,7 @@ namespace MimeCore {
     public void WriteNumber(string name, string value, bool optional) { K(name, value, optional); }
     public void WriteNumberElement(string name, string value) { K(name, value, true); }
     public void WriteNumber(string name, int value) { EH(name, value); }
+    public void WriteNumberElement(string name, int value) { EH(name, value); }
     public void WriteNumber(string name, int value, bool required) { if (required || value != 0) EH(name, value); }
     public void WriteNumberElement(string name, int value, bool required) { if (required || value != 0) EH(name, value); }
     public void WriteNumberElement(string name, string value, bool optional) { K(name, value, optional); }

@@ -1,5 +1,5 @@
 namespace MimeCore {
-internal class PostalServiceClient : ShipmentOptions {
+internal class PostalServiceClient : FlagValues {
   // package members
   protected internal TextBuffer WarningText = new TextBuffer();
   protected internal TextBuffer RequestUrl = new TextBuffer();
@@ -115,11 +115,11 @@ internal class PostalServiceClient : ShipmentOptions {
   }
 
   // private methods
-  private void ReadStatus( RequestContext request, TextBuffer status ) {
+  private void ReadStatus( FlagValues request, TextBuffer status ) {
     status.A( LA( request.LP() ) );
   }
   protected internal void SendWithRetry( TextBuffer url, TextBuffer mediaType, TextBuffer response ) {
-    RequestContext request = new RequestContext( this, new object() );
+    FlagValues request = new FlagValues( this, new object() );
     request.xG( 0L );
     request.FK( 0 );
     request.Fn( mediaType.q() );
