@@ -222,6 +222,16 @@ namespace MimeCore {
     }
 
     public HttpSession navigator { get { return avi; } }
+    // value at a path whose "%i" is the (0-based) index written 1-based
+    public string MC(string path, int index) { return GetIndexedValue(path, index); }
+    // writes content (its bytes) to fileName; an existing file is replaced only when Overwrite (avk) is on
+    public void Mv(string fileName, TextBuffer content) {
+      if (string.IsNullOrEmpty(fileName)) return;
+      if (File.Exists(fileName) && !avk) throw new EngineException(301, "File exists and Overwrite is off: " + fileName);
+      try { File.WriteAllBytes(fileName, content == null ? new byte[0] : content.GetBytes()); }
+      catch (IOException ex) { throw new EngineException(ex, 302, "Cannot write " + fileName + ": " + ex.Message); }
+      catch (UnauthorizedAccessException ex) { throw new EngineException(ex, 302, "Cannot write " + fileName + ": " + ex.Message); }
+    }
     public int Len(string s) { return s == null ? 0 : s.Length; }
     // value at path ("" when it is not there)
     public string GetXmlValue(string path) { return MO(path, ""); }

@@ -31,4 +31,7 @@ namespace nsoftware.InShip {
   public enum FedexratesDropoffTypes { ddtRegularPickup = 0, ddtRequestCourier = 1, ddtDropBox = 2, ddtBusinessServiceCenter = 3, ddtStation = 4 }
   public enum FedexratesHomeDeliveryTypes { hdtAppointment = 0, hdtDateCertain = 1, hdtEvening = 2 }
   public enum FedexratesRateTypes { rtList = 0, rtPreferred = 2 }
+
+  /// <summary>What Canadaposttrack's TrackingNumber holds (the engine's tracking modes).</summary>
+  public enum CanadaposttrackIdentifierTypes { itTrackingNumber = 0, itDNC = 1, itReferenceNumber = 2 }
 }

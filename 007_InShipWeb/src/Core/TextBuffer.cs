@@ -41,7 +41,14 @@ namespace MimeCore {
     public void Assign(string value) { A(value); }
     // append
     public void n(string value) { raw = null; if (value != null) sb.Append(value); }
-    public void n() { sb.Append("\r\n"); }
+    // base64-decodes the content in place (labels, images, letters); text that is not base64 stays as it is
+    public void n() {
+      string s = q().Trim();
+      if (s.Length == 0 || s.Length % 4 != 0) return;
+      try { Decode(); } catch (EngineException) { }
+    }
+    // appends value URL-encoded (a path or query part)
+    public void MI(string value) { raw = null; sb.Append(Uri.EscapeDataString(value ?? "")); }
     public void Append(string value) { n(value); }
     public void MC(TextBuffer other) { raw = null; if (other != null) sb.Append(other.q()); }
     public void P(char c) { raw = null; sb.Append(c); }

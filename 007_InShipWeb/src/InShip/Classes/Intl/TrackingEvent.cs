@@ -1,6 +1,6 @@
 using System;
 namespace MimeCore{
-	sealed class TrackingEvent:ICloneable {
+	class TrackingEvent:ICloneable {
 		public TrackingEvent(){
 			Reset();
 		}
