@@ -623,7 +623,7 @@ public void GetRates()
 {
 if (!(rtk_pass)) { MimeCore.LicenseHelper.G(15, typeof(Canadapostrates), rtk); rtk_pass = true; }
 try {
-obj.CheckErrors();
+obj.GetFormattedError();
 } catch (MimeCore.EngineException ibe) {
 throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
 }

@@ -20,6 +20,8 @@ namespace Tests.InShip
         public string LastContentType = "";
         public string LastMethod = "";
         public string LastPath = "";
+        public string LastAuthorization = "";
+        public string LastAccept = "";
 
         public CarrierServer()
         {
@@ -44,6 +46,8 @@ namespace Tests.InShip
                 LastContentType = ctx.Request.ContentType ?? "";
                 LastMethod = ctx.Request.HttpMethod;
                 LastPath = ctx.Request.Url.AbsolutePath;
+                LastAuthorization = ctx.Request.Headers["Authorization"] ?? "";
+                LastAccept = ctx.Request.Headers["Accept"] ?? "";
                 byte[] reply = Encoding.UTF8.GetBytes(ReplyBody);
                 ctx.Response.StatusCode = ReplyStatus;
                 ctx.Response.ContentType = "text/xml";

@@ -173,8 +173,8 @@ namespace MimeCore {
     }
 
     // ---- reading the reply by path ----
-    // value at path, moving the cursor there
-    public string Fv(string path) { avi.LT(path); return avi.Lb(); }
+    // value at path, moving the cursor there ("" and the cursor unchanged when the path is not in the reply)
+    public string Fv(string path) { if (!avi.LK(path)) return ""; avi.LT(path); return avi.Lb(); }
     // value at basePath + path, "" when it is not there
     public string MO(string basePath, string path) {
       string full = Join(basePath, path);

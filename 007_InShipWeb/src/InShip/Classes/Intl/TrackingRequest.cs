@@ -260,7 +260,7 @@ namespace MimeCore{
 					trackingEvent.SetProvince(MC("/tracking-detail/significant-events/[%i]/event-province",index));
 					events.Add(trackingEvent);
 					
-					dateTime.A(base.Fv("/tracking-detail/significant-events/[%i]/signatory-name"));
+					dateTime.A(MC("/tracking-detail/significant-events/[%i]/signatory-name",index));
 					if (((LicenseChecker)this).Lv(dateTime.q())>0) {
 						signatoryName.A(dateTime.q());
 					}
