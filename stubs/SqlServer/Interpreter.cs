@@ -497,13 +497,14 @@ namespace SqlServerStandIn
                 if (arg != null && arg.IsOutput && arg.ParameterValue is VariableReference vr) outputs.Add(Tuple.Create(pn, vr.Name));
             }
             int status = 0;
+            bool noCount = NoCount;
             frames.Push(frame);
             try
             {
                 foreach (var s in body.StatementList.Statements) ExecStatement(s, w);
             }
             catch (ReturnSignal r) { status = Convert.ToInt32(r.Value ?? 0L, CultureInfo.InvariantCulture); }
-            finally { DropTableVars(frame); frames.Pop(); }
+            finally { DropTableVars(frame); frames.Pop(); NoCount = noCount; }
             foreach (var o in outputs) { var v = GetVar(o.Item2); v.Value = v.Type.ToStorage(frame.Vars[o.Item1].Value); }
             if (spec.Variable != null) GetVar(spec.Variable.Name).Value = (long)status;
             w?.ReturnStatus(status);
