@@ -359,12 +359,14 @@ namespace SqlServerStandIn
             var spec = ins.InsertSpecification;
             if (spec.InsertSource is ExecuteInsertSource) throw new SqlError(50000, 16, "INSERT ... EXEC is not supported by the SQL Server stand-in.");
             string ret = Returning(spec.OutputClause, out var desc);
-            var sb = new StringBuilder("INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
+            var sb = new StringBuilder(With(ins) + "INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
             if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
             Output(w, Run(Db(), sb.Append(ret).ToString(), Params()), desc, 0xC3);
         }
+
+        string With(DataModificationStatement st) => st.WithCtesAndXmlNamespaces == null ? "" : Gen(Rewrite(st.WithCtesAndXmlNamespaces)) + " ";
 
         static List<NamedTableReference> Tables(TableReference t, List<NamedTableReference> acc)
         {
@@ -415,7 +417,7 @@ namespace SqlServerStandIn
                       " FROM (SELECT [" + refName + "].rowid AS __rid" + string.Concat(sets.Select((s, i) => ", " + Gen(Rewrite(s.Item2)) + " AS __v" + i)) +
                       " " + Gen(spec.FromClause) + where + ") AS __src WHERE [" + real + "].rowid = __src.__rid";
             }
-            Output(w, Run(Db(), sql + ret, Params()), desc, 0xC5);
+            Output(w, Run(Db(), With(up) + sql + ret, Params()), desc, 0xC5);
         }
 
         void Delete(DeleteStatement del, TokenWriter w)
@@ -436,7 +438,7 @@ namespace SqlServerStandIn
                 else
                     sql = "DELETE FROM " + Gen(target) + " WHERE rowid IN (SELECT " + Gen(target) + ".rowid FROM " + Gen(target) + ", " + from.Trim().Substring(4) + where + ")";
             }
-            Output(w, Run(Db(), sql + ret, Params()), desc, 0xC4);
+            Output(w, Run(Db(), With(del) + sql + ret, Params()), desc, 0xC4);
         }
 
         // ---------- modules: procedures and scalar functions
