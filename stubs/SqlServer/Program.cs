@@ -39,9 +39,9 @@ namespace SqlServerStandIn
                         return 2;
                 }
             }
+            var fresh = new HashSet<string>(loads.Select(l => l.Key).Where(db => !File.Exists(Server.PathOf(data, db))), StringComparer.OrdinalIgnoreCase);
             var server = new Server(data, user, password);
-            var fresh = new HashSet<string>(loads.Select(l => l.Key).Where(db => !server.Exists(db)), StringComparer.OrdinalIgnoreCase);
-            foreach (var db in fresh) server.Create(db);
+            foreach (var db in fresh) if (!server.Exists(db)) server.Create(db);
             foreach (var l in loads)
             {
                 if (!fresh.Contains(l.Key)) { Console.WriteLine("database " + l.Key + " exists; not loading " + l.Value); continue; }
@@ -51,7 +51,7 @@ namespace SqlServerStandIn
                 {
                     Console.Error.WriteLine(l.Value + ": error " + e.Number + ": " + e.Message);
                     session.Close();
-                    foreach (var db in fresh) server.Drop(db);
+                    foreach (var db in fresh) if (server.Exists(db)) server.Drop(db);
                     return 1;
                 }
                 finally { session.Close(); }

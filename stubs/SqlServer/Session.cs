@@ -33,7 +33,8 @@ namespace SqlServerStandIn
 
         public bool CheckLogin(string u, string p) => string.Equals(u, user, StringComparison.OrdinalIgnoreCase) && (password == null || p == password);
 
-        public string PathOf(string db) => Path.Combine(DataDir, db.ToLowerInvariant() + ".sqlite");
+        public string PathOf(string db) => PathOf(DataDir, db);
+        public static string PathOf(string dir, string db) => Path.Combine(Path.GetFullPath(dir), db.ToLowerInvariant() + ".sqlite");
         public bool Exists(string db) => db != "" && db.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(PathOf(db));
 
         public void Create(string db)

@@ -157,7 +157,9 @@ namespace SqlServerStandIn
                             case "IDENT_CURRENT":
                                 return ParseExpr("(SELECT seq FROM sqlite_sequence WHERE lower(name) = lower(" + Gen(fc.Parameters[0]) + "))");
                             case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
-                                if (fc.Parameters.Count > 0 && fc.Parameters[0] is ColumnReferenceExpression part && part.MultiPartIdentifier?.Identifiers.Count == 1
+                                if (fc.Parameters.Count > 0 && fc.Parameters[0] is IdentifierLiteral il && DateParts.Contains(il.Value))
+                                    fc.Parameters[0] = new StringLiteral { Value = il.Value };
+                                else if (fc.Parameters.Count > 0 && fc.Parameters[0] is ColumnReferenceExpression part && part.MultiPartIdentifier?.Identifiers.Count == 1
                                     && DateParts.Contains(part.MultiPartIdentifier.Identifiers[0].Value))
                                     fc.Parameters[0] = new StringLiteral { Value = part.MultiPartIdentifier.Identifiers[0].Value };
                                 break;
