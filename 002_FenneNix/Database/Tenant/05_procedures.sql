@@ -1,0 +1,1316 @@
+-- Stored procedures the FenneNix services and the web application call (as text batches: EXEC name arg, arg ...).
+-- Each computes its result from the tenant tables. Plain T-SQL for SQL Server and the stand-in under stubs/SqlServer.
+
+-- ===== Stock availability =====
+-- tblItemLot holds every quantity a document line puts into or takes out of a bin (signed: + in, - out);
+-- tblItemLotNumbers splits those rows by lot or serial number for items with HasLotSer = 1.
+-- tblItemAvailable is the availability the pages read (per item, bin and lot):
+--   SumQty = net of all rows, Committed/Allocated = what open sales orders and work orders hold back,
+--   InTransit = transfers shipped and not yet received, RMA = customer returns not yet returned,
+--   WIP = work-order output not yet finished, Unavail = 0 (bins and locations flag their own availability).
+CREATE PROCEDURE [dbo].[sp_RecalcAvailWithParam]
+    @ItemIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+
+    DELETE FROM [tblItemAvailable]
+    WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
+
+    -- items without lot / serial tracking: one row per item and bin
+    INSERT INTO [tblItemAvailable] ([ItemID], [BinID], [LocID], [LotSer], [ItemLotSerId], [NCUnitOfMeasureID],
+        [SumQty], [Committed], [Allocated], [InTransit], [RMA], [WIP], [Unavail], [DateTimeModified])
+    SELECT L.[ItemLotItemID], L.[ItemLotBinID], B.[LocID], NULL, NULL, I.[NCUnitOfMeasureID],
+        SUM(L.[ItemLotQty]),
+        -SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (7, 640) THEN L.[ItemLotQty] ELSE 0 END),
+        -SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] < 0 AND ISNULL(WS.[StatusTypeId], 0) NOT IN (7, 8, 600) THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] = 5 AND L.[ItemLotQty] > 0 AND TS.[StatusTypeId] = 490 THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] = 10 AND RS.[StatusTypeId] IN (450, 460) THEN L.[ItemLotQty] ELSE 0 END),
+        SUM(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] > 0 AND ISNULL(WS.[StatusTypeId], 0) IN (5, 6) THEN L.[ItemLotQty] ELSE 0 END),
+        0, GETDATE()
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    LEFT JOIN [tblTransfer] T ON L.[ItemLotTxnTypeID] = 5 AND T.[TfrID] = L.[ItemLotSourceID]
+    LEFT JOIN [tblRMAStatus] TS ON TS.[ID] = T.[DocStatusId]
+    LEFT JOIN [tblShipDoc] R ON L.[ItemLotTxnTypeID] = 10 AND R.[SDID] = L.[ItemLotSourceID] AND R.[SDTranType] = 10
+    LEFT JOIN [tblRMAStatus] RS ON RS.[ID] = R.[DocStatusId]
+    LEFT JOIN [tblWorkOrder] W ON L.[ItemLotTxnTypeID] IN (3, 9) AND W.[WODocNo] = L.[ItemLotSourceID] AND W.[WOTranType] = L.[ItemLotTxnTypeID]
+    LEFT JOIN [tblRMAStatus] WS ON WS.[ID] = W.[DocStatusId]
+    WHERE ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%')
+    GROUP BY L.[ItemLotItemID], L.[ItemLotBinID], B.[LocID], I.[NCUnitOfMeasureID];
+
+    -- lot / serial tracked items: one row per item, bin and lot or serial number
+    INSERT INTO [tblItemAvailable] ([ItemID], [BinID], [LocID], [LotSer], [ItemLotSerId], [NCUnitOfMeasureID],
+        [SumQty], [Committed], [Allocated], [InTransit], [RMA], [WIP], [Unavail], [DateTimeModified])
+    SELECT N.[ILNoItemID], N.[ILNoBinID], B.[LocID], N.[ILNoNumber], MAX(S.[TableID]), I.[NCUnitOfMeasureID],
+        SUM(N.[ILNoQuantity]),
+        -SUM(CASE WHEN N.[ILNoTxnTypeID] IN (7, 640) THEN N.[ILNoQuantity] ELSE 0 END),
+        -SUM(CASE WHEN N.[ILNoTxnTypeID] IN (3, 9) AND N.[ILNoQuantity] < 0 THEN N.[ILNoQuantity] ELSE 0 END),
+        SUM(CASE WHEN N.[ILNoTxnTypeID] = 5 AND N.[ILNoQuantity] > 0 AND TS.[StatusTypeId] = 490 THEN N.[ILNoQuantity] ELSE 0 END),
+        SUM(CASE WHEN N.[ILNoTxnTypeID] = 10 AND RS.[StatusTypeId] IN (450, 460) THEN N.[ILNoQuantity] ELSE 0 END),
+        0, 0, GETDATE()
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    LEFT JOIN [tblItem_LotSer] S ON S.[ItemID] = N.[ILNoItemID] AND S.[LotSer] = N.[ILNoNumber]
+    LEFT JOIN [tblTransfer] T ON N.[ILNoTxnTypeID] = 5 AND T.[TfrID] = N.[ILNoSourceID]
+    LEFT JOIN [tblRMAStatus] TS ON TS.[ID] = T.[DocStatusId]
+    LEFT JOIN [tblShipDoc] R ON N.[ILNoTxnTypeID] = 10 AND R.[SDID] = N.[ILNoSourceID] AND R.[SDTranType] = 10
+    LEFT JOIN [tblRMAStatus] RS ON RS.[ID] = R.[DocStatusId]
+    WHERE I.[HasLotSer] = 1
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%')
+    GROUP BY N.[ILNoItemID], N.[ILNoBinID], B.[LocID], N.[ILNoNumber], I.[NCUnitOfMeasureID];
+
+    -- the item's own on-hand total
+    UPDATE [ItemInventory]
+    SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
+                             FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
+    WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_RecalcAvail]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC [dbo].[sp_RecalcAvailWithParam] NULL;
+END
+GO
+
+-- on-premises ledger: one tblNCTransactions row per document (and work-order step) and one tblNCLedger row per bin / lot movement
+CREATE PROCEDURE [dbo].[sp_RecordTransaction]
+    @DocNo int,
+    @TranType int,
+    @ProcessID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @TxnID int;
+    DECLARE @TxnDate datetime;
+    SET @TxnDate = GETDATE();
+
+    DELETE FROM [tblNCLedger] WHERE [TxnID] IN
+        (SELECT [NCTxnID] FROM [tblNCTransactions] WHERE [DocNo] = @DocNo AND [TranType] = @TranType
+           AND ISNULL([ProcessID], 0) = ISNULL(@ProcessID, 0));
+    DELETE FROM [tblNCTransactions] WHERE [DocNo] = @DocNo AND [TranType] = @TranType AND ISNULL([ProcessID], 0) = ISNULL(@ProcessID, 0);
+
+    INSERT INTO [tblNCTransactions] ([DocNo], [TranType], [ProcessID], [TxnDate], [DateTimeCreated])
+    VALUES (@DocNo, @TranType, @ProcessID, @TxnDate, @TxnDate);
+    SET @TxnID = @@IDENTITY;
+
+    INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
+    SELECT @TxnID, L.[ItemLotItemID], B.[LocID], L.[ItemLotBinID], NULL, L.[ItemLotQty],
+           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
+           @TxnDate
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    WHERE L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType AND ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ProcessID IS NULL OR L.[ItemLotRefNo2] = @ProcessID);
+
+    INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
+    SELECT @TxnID, N.[ILNoItemID], B.[LocID], N.[ILNoBinID], N.[ILNoNumber], N.[ILNoQuantity],
+           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
+           @TxnDate
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    WHERE N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType AND I.[HasLotSer] = 1
+      AND (@ProcessID IS NULL OR N.[ILNoRefNo2] = @ProcessID);
+END
+GO
+
+-- the bin an item is put into / taken from at a location: the item's default bin when it is at that location,
+-- else the bin already holding the item there, else the location's default bin
+CREATE PROCEDURE [dbo].[sp_GetDefaultBin]
+    @ItemID int,
+    @LocationID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @BinID int;
+    SELECT TOP 1 @BinID = B.[BinID] FROM [ItemInventory] I INNER JOIN [tblBin] B ON B.[BinID] = I.[DefaultBinId]
+    WHERE I.[NCItemInventoryID] = @ItemID AND B.[LocID] = @LocationID AND B.[IsActive] = 1;
+    IF @BinID IS NULL
+        SELECT TOP 1 @BinID = A.[BinID] FROM [tblItemAvailable] A INNER JOIN [tblBin] B ON B.[BinID] = A.[BinID]
+        WHERE A.[ItemID] = @ItemID AND B.[LocID] = @LocationID AND B.[IsActive] = 1
+        ORDER BY A.[SumQty] DESC;
+    IF @BinID IS NULL
+        SELECT TOP 1 @BinID = [BinID] FROM [tblBin] WHERE [LocID] = @LocationID AND [IsActive] = 1 ORDER BY [IsDefault] DESC, [BinID];
+    SELECT ISNULL(@BinID, 0) AS [BinID];
+END
+GO
+
+-- quantities in the system per item, bin and lot at a location on a date (count sheets)
+CREATE PROCEDURE [dbo].[sp_GetItemCount]
+    @LocationID int,
+    @Date datetime
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT L.[ItemLotItemID] AS [ItemID], I.[FullName] AS [fullname], I.[SalesDesc], L.[ItemLotBinID] AS [BinID], B.[BinName] AS [binname],
+           CAST(NULL AS nvarchar(255)) AS [LotSer], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort], SUM(L.[ItemLotQty]) AS [Quantity]
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    INNER JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE B.[LocID] = @LocationID AND ISNULL(I.[HasLotSer], 0) = 0 AND L.[ItemLotCreateDate] < DATEADD(day, 1, @Date)
+      AND L.[ItemLotTxnTypeID] NOT IN (7, 13, 640)
+    GROUP BY L.[ItemLotItemID], I.[FullName], I.[SalesDesc], L.[ItemLotBinID], B.[BinName], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
+    UNION ALL
+    SELECT N.[ILNoItemID], I.[FullName], I.[SalesDesc], N.[ILNoBinID], B.[BinName], N.[ILNoNumber], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort],
+           SUM(N.[ILNoQuantity])
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    INNER JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE B.[LocID] = @LocationID AND I.[HasLotSer] = 1 AND N.[ILNoCreateDate] < DATEADD(day, 1, @Date)
+      AND N.[ILNoTxnTypeID] NOT IN (7, 13, 640)
+    GROUP BY N.[ILNoItemID], I.[FullName], I.[SalesDesc], N.[ILNoBinID], B.[BinName], N.[ILNoNumber], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
+    ORDER BY 3, 5;
+END
+GO
+-- ===== Sales orders, quotes and purchase orders =====
+-- Order lines: tblSalesOrderItem (SO/quote, SOISOID + SOISOTranTypeID) and tblPOItem (POIPOID + POITranID);
+-- their promise dates: tblSalesOrderShipDate (SOID*), their ship-to splits: tblSalesOrderItemLoc (SOIL*), both shared by SOs and POs.
+-- Shipping documents (tblShipDocItem, SDISOIL* = the order line) fill SO lines; receivers (tblBillItem, BItemPO* = the PO line) fill PO lines.
+
+CREATE PROCEDURE [dbo].[sp_UpdateSOShipped]
+    @DocNos nvarchar(max),
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@DocNos, ''), ' ', '') + ',';
+
+    UPDATE [tblSalesOrderItemLoc]
+    SET [SOILShipped] = ISNULL((SELECT SUM(ABS(D.[SDIQuantity]) * CASE WHEN D.[SDISDTranTypeID] = 10 THEN -1 ELSE 1 END)
+                                FROM [tblShipDocItem] D
+                                WHERE D.[SDISOILSOID] = [tblSalesOrderItemLoc].[SOILSOID]
+                                  AND D.[SDISOILSOTranTypeID] = [tblSalesOrderItemLoc].[SOILSOTranTypeID]
+                                  AND D.[SDISOILDisplayOrder] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder]
+                                  AND (D.[SDISOILShipDate] IS NULL OR D.[SDISOILShipDate] = [tblSalesOrderItemLoc].[SOILSOIDShipDate])
+                                  AND (D.[SDIAddSeqNo] IS NULL OR D.[SDIAddSeqNo] = [tblSalesOrderItemLoc].[SOILAddSeqNo])), 0)
+    WHERE [SOILSOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOILSOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItem]
+    SET [SOIQtyShipped] = ISNULL((SELECT SUM(ABS(D.[SDIQuantity]) * CASE WHEN D.[SDISDTranTypeID] = 10 THEN -1 ELSE 1 END)
+                                  FROM [tblShipDocItem] D
+                                  WHERE D.[SDISOILSOID] = [tblSalesOrderItem].[SOISOID]
+                                    AND D.[SDISOILSOTranTypeID] = [tblSalesOrderItem].[SOISOTranTypeID]
+                                    AND D.[SDISOILDisplayOrder] = [tblSalesOrderItem].[SOIDisplayOrder]), 0)
+    WHERE [SOISOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOISOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItem]
+    SET [SOIIsCleared] = CASE WHEN ISNULL([SOIIsManuallyCleared], 0) = 1 OR ([SOIQuantity] <> 0 AND ABS([SOIQtyShipped]) >= ABS([SOIQuantity])) THEN 1 ELSE 0 END
+    WHERE [SOISOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOISOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrder]
+    SET [SOLastShipDate] = (SELECT MAX(S.[SDDate]) FROM [tblShipDoc] S INNER JOIN [tblShipDocItem] D ON D.[SDISDID] = S.[SDID] AND D.[SDISDTranTypeID] = S.[SDTranType]
+                            WHERE D.[SDISOILSOID] = [tblSalesOrder].[SOID] AND D.[SDISOILSOTranTypeID] = [tblSalesOrder].[SOTranTypeID])
+    WHERE [SOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOID] AS nvarchar(20)) + ',%';
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdatePOShipped]
+    @DocNos nvarchar(max),
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@DocNos, ''), ' ', '') + ',';
+
+    UPDATE [tblPOItem]
+    SET [POIQtyShipped] = ISNULL((SELECT SUM(ABS(B.[BItemQuantity]) * CASE WHEN B.[BItemBillTranID] = 8 THEN -1 ELSE 1 END)
+                                  FROM [tblBillItem] B
+                                  WHERE B.[BItemPOID] = [tblPOItem].[POIPOID] AND B.[BItemPOTranID] = [tblPOItem].[POITranID]
+                                    AND B.[BItemPOSeqNo] = [tblPOItem].[POISeqNo]), 0)
+    WHERE [POITranID] = @TranType AND @List LIKE '%,' + CAST([POIPOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblSalesOrderItemLoc]
+    SET [SOILShipped] = ISNULL((SELECT SUM(ABS(B.[BItemQuantity]) * CASE WHEN B.[BItemBillTranID] = 8 THEN -1 ELSE 1 END)
+                                FROM [tblBillItem] B
+                                WHERE B.[BItemPOID] = [tblSalesOrderItemLoc].[SOILSOID] AND B.[BItemPOTranID] = [tblSalesOrderItemLoc].[SOILSOTranTypeID]
+                                  AND B.[BItemPOSeqNo] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder]
+                                  AND (B.[BItemShipDate] IS NULL OR B.[BItemShipDate] = [tblSalesOrderItemLoc].[SOILSOIDShipDate])), 0)
+    WHERE [SOILSOTranTypeID] = @TranType AND @List LIKE '%,' + CAST([SOILSOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblPOItem]
+    SET [POIIsCleared] = CASE WHEN ISNULL([POIIsManuallyCleared], 0) = 1 OR ([POIQuantity] <> 0 AND ABS([POIQtyShipped]) >= ABS([POIQuantity])) THEN 1 ELSE 0 END
+    WHERE [POITranID] = @TranType AND @List LIKE '%,' + CAST([POIPOID] AS nvarchar(20)) + ',%';
+
+    UPDATE [tblPO]
+    SET [POShippedStatus] = CASE
+            WHEN NOT EXISTS (SELECT 1 FROM [tblPOItem] P WHERE P.[POIPOID] = [tblPO].[POID] AND P.[POITranID] = [tblPO].[POTranID] AND P.[POIQtyShipped] <> 0) THEN 0
+            WHEN EXISTS (SELECT 1 FROM [tblPOItem] P WHERE P.[POIPOID] = [tblPO].[POID] AND P.[POITranID] = [tblPO].[POTranID] AND ABS(P.[POIQtyShipped]) < ABS(P.[POIQuantity])) THEN 1
+            ELSE 2 END
+    WHERE [POTranID] = @TranType AND @List LIKE '%,' + CAST([POID] AS nvarchar(20)) + ',%';
+END
+GO
+
+-- order totals from the lines (amounts are quantity in base units times price per base unit)
+CREATE PROCEDURE [dbo].[sp_UpdateSOVariables]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Lines decimal(18,4), @Taxable decimal(18,4), @FedTax decimal(18,4), @StateTax decimal(18,4);
+    SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
+           @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
+           @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
+           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIStateTaxRate], 0) ELSE 0 END), 0)
+    FROM [tblSalesOrderItem]
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+
+    UPDATE [tblSalesOrder]
+    SET [SOFedTaxableAmount] = @Taxable,
+        [SOStateTaxableAmount] = @Taxable,
+        [SOFedTaxAmount] = ROUND(@FedTax, 2),
+        [SOStateTaxAmount] = ROUND(@StateTax, 2),
+        [SOAmount] = @Lines + ISNULL([SOShipPrice], 0)
+                     - CASE WHEN [DiscountIsByAmount] = 1 THEN ISNULL([SODiscountAmount], 0) ELSE @Lines * ISNULL([SODiscountAmount], 0) END
+                     + ROUND(@FedTax, 2) + ROUND(@StateTax, 2)
+    WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdatePOVariables]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [tblPO]
+    SET [POAmount] = ISNULL((SELECT SUM(P.[POIQuantity] * P.[POICostPer]) FROM [tblPOItem] P
+                             WHERE P.[POIPOID] = @DocNo AND P.[POITranID] = @TranType), 0)
+    WHERE [POID] = @DocNo AND [POTranID] = @TranType;
+END
+GO
+
+-- kit groups numbered 1..n in line order within one order
+CREATE PROCEDURE [dbo].[sp_UpdateSOKitGroups]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [tblSalesOrderItem]
+    SET [KitGroupId] = (SELECT COUNT(DISTINCT X.[KitGroupId]) FROM [tblSalesOrderItem] X
+                        WHERE X.[SOISOID] = @DocNo AND X.[SOISOTranTypeID] = @TranType AND X.[KitGroupId] <> 0
+                          AND X.[KitGroupId] <= [tblSalesOrderItem].[KitGroupId])
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [KitGroupId] <> 0;
+END
+GO
+
+-- FilledStatusEnum: 0 None, 1 Partial, 2 All
+CREATE PROCEDURE [dbo].[sp_GetFilledStatus_AOW]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Lines int, @Filled int, @Touched int;
+    IF @TranType = 6
+        SELECT @Lines = COUNT(*),
+               @Filled = ISNULL(SUM(CASE WHEN ABS([POIQtyShipped]) >= ABS([POIQuantity]) OR [POIIsCleared] = 1 THEN 1 ELSE 0 END), 0),
+               @Touched = ISNULL(SUM(CASE WHEN [POIQtyShipped] <> 0 THEN 1 ELSE 0 END), 0)
+        FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType;
+    ELSE
+        SELECT @Lines = COUNT(*),
+               @Filled = ISNULL(SUM(CASE WHEN ABS([SOIQtyShipped]) >= ABS([SOIQuantity]) OR [SOIIsCleared] = 1 THEN 1 ELSE 0 END), 0),
+               @Touched = ISNULL(SUM(CASE WHEN [SOIQtyShipped] <> 0 THEN 1 ELSE 0 END), 0)
+        FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+    SELECT CASE WHEN @Lines = 0 OR @Touched = 0 THEN 0 WHEN @Filled = @Lines THEN 2 ELSE 1 END AS [FilledStatus];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetPOFilledStatus_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE
+        WHEN NOT EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POIQtyShipped] <> 0) THEN 0
+        WHEN EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND ABS([POIQtyShipped]) < ABS([POIQuantity])) THEN 1
+        ELSE 2 END AS [FilledStatus];
+END
+GO
+
+-- 1 when every line is cleared (filled or cleared by hand), else 0
+CREATE PROCEDURE [dbo].[sp_IsPurchaseOrderClosed_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType)
+                 AND NOT EXISTS (SELECT 1 FROM [tblPOItem] WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType
+                                 AND ISNULL([POIIsCleared], 0) = 0 AND ISNULL([POIIsManuallyCleared], 0) = 0 AND ABS(ISNULL([POIQtyShipped], 0)) < ABS([POIQuantity]))
+           THEN 1 ELSE 0 END AS [IsClosed];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_IsSalesOrderClosed_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CASE WHEN EXISTS (SELECT 1 FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType)
+                 AND NOT EXISTS (SELECT 1 FROM [tblSalesOrderItem] WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType
+                                 AND ISNULL([SOIIsCleared], 0) = 0 AND ISNULL([SOIIsManuallyCleared], 0) = 0 AND ABS(ISNULL([SOIQtyShipped], 0)) < ABS([SOIQuantity]))
+           THEN 1 ELSE 0 END AS [IsClosed];
+END
+GO
+
+-- two result sets, one count each: shipped quantities on promise dates, then on ship-to splits (0 = still editable)
+CREATE PROCEDURE [dbo].[sp_GetEditabilityOfPromiseDateAndShipTo_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(*) AS [ShippedDates] FROM [tblSalesOrderItem]
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND ISNULL([SOIQtyShipped], 0) <> 0;
+    SELECT COUNT(*) AS [ShippedShipTos] FROM [tblSalesOrderItemLoc]
+    WHERE [SOILSOID] = @DocNo AND [SOILSOTranTypeID] = @TranType AND ISNULL([SOILShipped], 0) <> 0;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetEditabilityOfPromiseDateForPO_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(*) AS [ReceivedLines] FROM [tblPOItem]
+    WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND ISNULL([POIQtyShipped], 0) <> 0;
+END
+GO
+
+-- a PO line's promise date (tblSalesOrderShipDate); returns its id
+CREATE PROCEDURE [dbo].[sp_SaveShipDate]
+    @Id int,
+    @DocNo int,
+    @TranType int,
+    @ItemID int,
+    @LineNo int,
+    @ShipDate datetime,
+    @NCCustom1 nvarchar(255) = NULL, @NCCustom2 nvarchar(255) = NULL, @NCCustom3 nvarchar(255) = NULL,
+    @NCCustom4 nvarchar(255) = NULL, @NCCustom5 nvarchar(255) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF ISNULL(@Id, 0) = 0
+    BEGIN
+        INSERT INTO [tblSalesOrderShipDate] ([SOIDSOID], [SOIDSOTranTypeID], [SOIDSOIItemID], [SOIDSOIDisplayOrder], [SOIDShipDate], [PromiseDate],
+            [NCCustom1], [NCCustom2], [NCCustom3], [NCCustom4], [NCCustom5])
+        VALUES (@DocNo, @TranType, @ItemID, @LineNo, @ShipDate, @ShipDate, @NCCustom1, @NCCustom2, @NCCustom3, @NCCustom4, @NCCustom5);
+        SET @Id = @@IDENTITY;
+    END
+    ELSE
+        UPDATE [tblSalesOrderShipDate]
+        SET [SOIDSOID] = @DocNo, [SOIDSOTranTypeID] = @TranType, [SOIDSOIItemID] = @ItemID, [SOIDSOIDisplayOrder] = @LineNo,
+            [SOIDShipDate] = @ShipDate, [PromiseDate] = @ShipDate,
+            [NCCustom1] = @NCCustom1, [NCCustom2] = @NCCustom2, [NCCustom3] = @NCCustom3, [NCCustom4] = @NCCustom4, [NCCustom5] = @NCCustom5
+        WHERE [SOIDCntr] = @Id;
+    SELECT @Id AS [Id];
+END
+GO
+
+-- a PO line's ship-to split (tblSalesOrderItemLoc) with its quantities; returns its id
+CREATE PROCEDURE [dbo].[sp_SaveShipTo]
+    @Id int,
+    @DocNo int,
+    @TranType int,
+    @ItemID int,
+    @LineNo int,
+    @ShipDate datetime,
+    @AddSeqNo int = 0,
+    @Quantity decimal(18,4) = 0,
+    @Shipped decimal(18,4) = 0,
+    @Canceled decimal(18,4) = 0,
+    @CustomerID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF ISNULL(@Id, 0) = 0
+    BEGIN
+        INSERT INTO [tblSalesOrderItemLoc] ([SOILSOID], [SOILSOTranTypeID], [SOILSOIItemID], [SOILItemID], [SOILSOIDisplayOrder], [SOILDisplayOrder],
+            [SOILSOIDShipDate], [SOILShipDate], [SOILAddSeqNo], [SOILQuantity], [SOILShipped], [SOILCustomerID])
+        VALUES (@DocNo, @TranType, @ItemID, @ItemID, @LineNo, @LineNo, @ShipDate, @ShipDate, @AddSeqNo, @Quantity - ISNULL(@Canceled, 0), @Shipped, @CustomerID);
+        SET @Id = @@IDENTITY;
+    END
+    ELSE
+        UPDATE [tblSalesOrderItemLoc]
+        SET [SOILSOID] = @DocNo, [SOILSOTranTypeID] = @TranType, [SOILSOIItemID] = @ItemID, [SOILItemID] = @ItemID,
+            [SOILSOIDisplayOrder] = @LineNo, [SOILDisplayOrder] = @LineNo, [SOILSOIDShipDate] = @ShipDate, [SOILShipDate] = @ShipDate,
+            [SOILAddSeqNo] = @AddSeqNo, [SOILQuantity] = @Quantity - ISNULL(@Canceled, 0), [SOILShipped] = @Shipped, [SOILCustomerID] = @CustomerID
+        WHERE [SOILCntr] = @Id;
+    SELECT @Id AS [Id];
+END
+GO
+
+-- open PO ship-to splits to receive (vendor and / or a list of POs)
+CREATE PROCEDURE [dbo].[sp_GetPurchaseOrderToReceive_ELVODEX]
+    @VendorID int = NULL,
+    @POs nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@POs, ''), ' ', '') + ',';
+    SELECT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILCntr], L.[SOILSOIDisplayOrder],
+           L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS [QuantityToReceive]
+    FROM [tblSalesOrderItemLoc] L
+    INNER JOIN [tblPO] P ON P.[POID] = L.[SOILSOID] AND P.[POTranID] = L.[SOILSOTranTypeID]
+    INNER JOIN [tblPOItem] I ON I.[POIPOID] = L.[SOILSOID] AND I.[POITranID] = L.[SOILSOTranTypeID] AND I.[POISeqNo] = L.[SOILSOIDisplayOrder]
+    WHERE L.[SOILSOTranTypeID] = 6 AND ISNULL(P.[POIsClosed], 0) = 0 AND ISNULL(I.[POIIsCleared], 0) = 0
+      AND ABS(ISNULL(L.[SOILShipped], 0)) < ABS(L.[SOILQuantity])
+      AND (@VendorID IS NULL OR P.[POVendorID] = @VendorID)
+      AND (@POs IS NULL OR @List LIKE '%,' + CAST(P.[POID] AS nvarchar(20)) + ',%')
+    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID], L.[SOILSOIDisplayOrder];
+END
+GO
+
+-- customer put on / taken off credit hold: its open sales orders move to / from the Credit Hold status
+CREATE PROCEDURE [dbo].[sp_UpdateSalesOrderStatusAfterEditCustomerOnHold]
+    @CustomerID int,
+    @OnHold bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @HoldStatus int, @OpenStatus int;
+    SELECT TOP 1 @HoldStatus = [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 200 AND [IsActive] = 1 ORDER BY [DisplayOrder];
+    SELECT TOP 1 @OpenStatus = [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 100 AND [IsActive] = 1 ORDER BY [DisplayOrder];
+    IF @OnHold = 1
+        UPDATE [tblSalesOrder] SET [DocStatusId] = @HoldStatus
+        WHERE [SOCustomerID] = @CustomerID AND [SOTranTypeID] = 7 AND ISNULL([SOIsClosed], 0) = 0 AND @HoldStatus IS NOT NULL
+          AND ISNULL([DocStatusId], 0) IN (SELECT [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] IN (100, 300, 400));
+    ELSE
+        UPDATE [tblSalesOrder] SET [DocStatusId] = @OpenStatus
+        WHERE [SOCustomerID] = @CustomerID AND [SOTranTypeID] = 7 AND ISNULL([SOIsClosed], 0) = 0 AND @OpenStatus IS NOT NULL
+          AND [DocStatusId] IN (SELECT [ID] FROM [tblRMAStatus] WHERE [TranTypeId] = 7 AND [StatusTypeId] = 200);
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateCustomerLastSaleDate]
+    @CustomerID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Customer]
+    SET [LastSaleDate] = (SELECT MAX([SDDate]) FROM [tblShipDoc] WHERE [SDCustomerID] = @CustomerID AND [SDTranType] = 4)
+    WHERE [NCCustomerID] = @CustomerID;
+END
+GO
+
+-- sales order lines with their promise dates and ship-to splits (one row per split), then the configured-BOM selections
+CREATE PROCEDURE [dbo].[sp_LoadSalesOrderItems]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[SOICntr], I.[SOISOID], I.[SOISOTranTypeID], I.[SOIDisplayOrder], I.[SOIItemID], II.[FullName] AS [ItemName], I.[SOIDescription], I.[SOIComment],
+           I.[SOICustomerNum], I.[SOIIsCleared], I.[SOIIsManuallyCleared], I.[SOISalesTaxCode], T.[Name] AS [SalesTaxCodeName], I.[SOIIsTaxable],
+           I.[SOIFedTaxRate], I.[SOIStateTaxRate], I.[SOIConversionRate], I.[SOIUOMID], U.[UOMShort], U.[UOMMeasure], II.[Weight], II.[ImageFile],
+           I.[SOIPrice], I.[SOIStdCost], I.[SOIAvgCost], I.[SOIStdPrice], II.[NCItemTypeID], II.[MftgPartNumber], I.[SOIQuantity], I.[SOIQtyShipped],
+           ISNULL(I.[KitGroupId], 0) AS [KitGroupId], ISNULL(I.[SOIMatrixID], 0) AS [SOIMatrixID], ISNULL(I.[KitComponentID], 0) AS [KitComponentID],
+           KC.[KitItemID], KI.[FullName] AS [KitItemName], KI.[SalesDesc] AS [KitDesc], KI.[ImageFile] AS [KitItemImageFile],
+           KI.[NCUnitOfMeasureID] AS [KitUOMId], KU.[UOMShort] AS [KitUOMShort], KS.[KitSelectionID], KC.[ComponentName], KS.[IsOneTime],
+           D.[SOIDCntr], ISNULL(D.[SOIDShipDate], S.[SOOrderDate]) AS [SOIDShipDate],
+           L.[SOILCntr], L.[SOILAddSeqNo], A.[AddTitle], ISNULL(L.[SOILQuantity], I.[SOIQuantity]) AS [SOILQuantity],
+           ISNULL(L.[SOILShipped], I.[SOIQtyShipped]) AS [SOILShipped], ISNULL(L.[SOILKitQuantity], 0) AS [SOILKitQuantity],
+           ST.[StyleID], ST.[StyleName], ST.[StyleItemID] AS [StyleItemId], ST.[StyleDescription], ST.[IsSingle] AS [IsPercentage], ST.[StyleType], I.[StyleSKU],
+           D.[NCCustom1] AS [SODNCCustom1], I.[NCCustom1], I.[NCCustom2], I.[NCCustom3], I.[NCCustom4], I.[NCCustom5]
+    FROM [tblSalesOrderItem] I
+    INNER JOIN [tblSalesOrder] S ON S.[SOID] = I.[SOISOID] AND S.[SOTranTypeID] = I.[SOISOTranTypeID]
+    LEFT JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[SOIItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[SOIUOMID]
+    LEFT JOIN [SalesTaxCode] T ON T.[NCSalesTaxCodeID] = I.[SOISalesTaxCode]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = I.[KitComponentID]
+    LEFT JOIN [ItemInventory] KI ON KI.[NCItemInventoryID] = KC.[KitItemID]
+    LEFT JOIN [tblUnitOfMeasure] KU ON KU.[UOMID] = KI.[NCUnitOfMeasureID]
+    LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = I.[KitComponentID] AND KS.[KitSelectionItemID] = I.[SOIItemID]
+    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = I.[StyleID]
+    LEFT JOIN [tblSalesOrderShipDate] D ON D.[SOIDSOID] = I.[SOISOID] AND D.[SOIDSOTranTypeID] = I.[SOISOTranTypeID] AND D.[SOIDSOIDisplayOrder] = I.[SOIDisplayOrder]
+    LEFT JOIN [tblSalesOrderItemLoc] L ON L.[SOILSOID] = I.[SOISOID] AND L.[SOILSOTranTypeID] = I.[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = I.[SOIDisplayOrder]
+                                       AND (D.[SOIDShipDate] IS NULL OR L.[SOILSOIDShipDate] = D.[SOIDShipDate])
+    LEFT JOIN [tblAddresses] A ON A.[AddSourceID] = S.[SOCustomerID] AND A.[AddSeqNo] = L.[SOILAddSeqNo]
+    WHERE I.[SOISOID] = @DocNo AND I.[SOISOTranTypeID] = @TranType
+    ORDER BY I.[SOIDisplayOrder], D.[SOIDShipDate], L.[SOILAddSeqNo];
+
+    SELECT C.[SOIDisplayOrder], C.[BOMCompID], C.[ItemID], SI.[FullName] AS [SelectionName], SI.[SalesDesc] AS [SelectionDesc], C.[Qty], C.[Price],
+           C.[SOIStdCost], C.[SOIStdPrice], C.[KitCompID], KC.[ComponentName], KS.[KitSelectionID] AS [KitSelectionId]
+    FROM [tblSalesOrderItemBOMConfig] C
+    LEFT JOIN [ItemInventory] SI ON SI.[NCItemInventoryID] = C.[ItemID]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = C.[KitCompID]
+    LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = C.[KitCompID] AND KS.[KitSelectionItemID] = C.[ItemID]
+    WHERE C.[SOISOID] = @DocNo AND C.[SOISOTranTypeID] = @TranType
+    ORDER BY C.[SOIDisplayOrder];
+END
+GO
+-- ===== Prices =====
+-- A price level's price for an item: dbo.fn_GetPriceLevelPrice_ELVODEX (PriceLevelTypeEnum rules written there).
+-- Row PriceID 0 is the item's standard price (home currency: the caller converts it); the level rows are already converted.
+CREATE PROCEDURE [dbo].[sp_GetItemPrices_AOW]
+    @ItemID int,
+    @Quantity decimal(18,4),
+    @CurrencyID int = NULL,
+    @ExchangeRate decimal(18,6) = 1,
+    @PriceLevelID int = NULL,
+    @CustomerID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustLevel int;
+    IF @CustomerID IS NOT NULL SELECT @CustLevel = [PriceNameID] FROM [Customer] WHERE [NCCustomerID] = @CustomerID;
+
+    SELECT 0 AS [PriceID], CAST('Standard' AS nvarchar(255)) AS [PriceName], ISNULL([Price], 0) AS [Price]
+    FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID
+    UNION ALL
+    SELECT [PriceLevelID], [Name], [dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)
+    FROM [tblPriceLevel]
+    WHERE [dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) IS NOT NULL
+      AND (@PriceLevelID IS NULL OR [PriceLevelID] = @PriceLevelID)
+      AND (@PriceLevelID IS NOT NULL OR @CustomerID IS NULL OR [PriceLevelID] = @CustLevel OR [PriceLevelTypeID] IN (10, 60, 130))
+    ORDER BY 1;
+END
+GO
+
+-- the price a customer pays: the customer's price level when it prices the item, else the lowest company-wide / volume level,
+-- else the standard price (converted by the exchange rate)
+CREATE PROCEDURE [dbo].[sp_GetPrice]
+    @ItemID int,
+    @Quantity decimal(18,4),
+    @CustomerID int,
+    @CurrencyID int = 0,
+    @ExchangeRate decimal(18,6) = 1
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustLevel int, @Currency int, @Price decimal(18,4);
+    SET @Currency = CASE WHEN ISNULL(@CurrencyID, 0) = 0 THEN NULL ELSE @CurrencyID END;
+    IF ISNULL(@ExchangeRate, 0) = 0 SET @ExchangeRate = 1;
+    SELECT @CustLevel = [PriceNameID] FROM [Customer] WHERE [NCCustomerID] = @CustomerID;
+    IF @CustLevel IS NOT NULL
+        SET @Price = [dbo].[fn_GetPriceLevelPrice_ELVODEX](@CustLevel, @ItemID, @Quantity, @Currency, @ExchangeRate);
+    IF @Price IS NULL
+        SELECT @Price = MIN([dbo].[fn_GetPriceLevelPrice_ELVODEX]([PriceLevelID], @ItemID, @Quantity, @Currency, @ExchangeRate))
+        FROM [tblPriceLevel] WHERE [PriceLevelTypeID] IN (10, 60, 130);
+    IF @Price IS NULL
+        SELECT @Price = ISNULL([Price], 0) / @ExchangeRate FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
+    SELECT ISNULL(@Price, 0) AS [Price];
+END
+GO
+
+-- a kit's price: the default selection of every component (price on the selection, else the item's price) times its quantity per kit
+CREATE PROCEDURE [dbo].[sp_GetKitItemPrice_AOW]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(SUM(ISNULL(S.[QtyPerUnit], 1) * CASE WHEN ISNULL(S.[Price], 0) <> 0 THEN S.[Price] ELSE ISNULL(I.[Price], 0) END), 0) AS [Price]
+    FROM [KitComponent] C
+    INNER JOIN [KitSelection] S ON S.[KitComponentID] = C.[KitComponentID] AND S.[IsDefault] = 1
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = S.[KitSelectionItemID]
+    WHERE C.[KitItemID] = @ItemID AND ISNULL(C.[IsActive], 1) = 1 AND ISNULL(S.[IsActive], 1) = 1;
+END
+GO
+-- ===== Items, kits and bills of material =====
+-- A BOM (tblBOM, one per finished item) has steps (tblBOMProcess -> tblProcess) and components per step (tblBOMComponents).
+-- A kit item has components (KitComponent, KitItemID = the kit) with selections (KitSelection, KitSelectionItemID = the item chosen).
+
+-- the BOM of an item: one row per step and component (steps without components and BOMs without steps still give a row)
+CREATE PROCEDURE [dbo].[sp_LoadBOM_ELVODEX]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT B.[BOMID], B.[ItemID], FG.[FullName] AS [FGName], B.[BOMInstructions], B.[SumOfCosts], B.[IsPhantom], B.[QtyIsPercentage],
+           FG.[SalesDesc], FG.[Price],
+           P.[BOMProcessID], P.[ProcessID], PR.[ProcessDescription], PR.[ProcessName], P.[TimeToComplete], P.[TimeUOMID], TU.[UOMShort] AS [StepUOM],
+           P.[DisplayOrder], P.[LocationID], L.[LocLocation], P.[LocationID] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
+           C.[BOMComponentID], C.[CompItemID], C.[CompDescription], CI.[FullName] AS [CompName], C.[CompDisplayOrder], C.[IsCosted], C.[IsOneTime],
+           ISNULL(CI.[PurchaseCost], 0) AS [CostPer], C.[QuantityPer], CI.[PurchaseDesc] AS [CompPurchaseDesc], CI.[PurchaseDesc] AS [CompPurchaseDescription],
+           CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], C.[KitComponentID], KC.[ComponentName],
+           KS.[KitSelectionID], KC.[ComponentType], ISNULL(C.[IsActive], 1) AS [CompIsActive],
+           C.[UseUOMID], ISNULL(UD.[Conversion], 1) AS [UseFactor], UU.[UOMShort] AS [UseUOM], CI.[DefaultBinId] AS [DefaultBin]
+    FROM [tblBOM] B
+    INNER JOIN [ItemInventory] FG ON FG.[NCItemInventoryID] = B.[ItemID]
+    LEFT JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+    LEFT JOIN [tblProcess] PR ON PR.[ProcessID] = P.[ProcessID]
+    LEFT JOIN [tblUnitOfMeasure] TU ON TU.[UOMID] = P.[TimeUOMID]
+    LEFT JOIN [tblLocations] L ON L.[LocID] = P.[LocationID]
+    LEFT JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+    LEFT JOIN [ItemInventory] CI ON CI.[NCItemInventoryID] = C.[CompItemID]
+    LEFT JOIN [tblUnitOfMeasure] CU ON CU.[UOMID] = CI.[NCUnitOfMeasureID]
+    LEFT JOIN [tblUnitOfMeasure] UU ON UU.[UOMID] = C.[UseUOMID]
+    LEFT JOIN [tblUomSetDetail] UD ON UD.[UomSetId] = CI.[UomSetId] AND UD.[UomId] = C.[UseUOMID]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = C.[KitComponentID]
+    LEFT JOIN [KitSelection] KS ON KS.[BOMCompID] = C.[BOMComponentID]
+    WHERE B.[ItemID] = @ItemID
+    ORDER BY P.[DisplayOrder], P.[BOMProcessID], C.[CompDisplayOrder];
+END
+GO
+
+-- step parts cost = costed components' purchase cost times quantity per; BOM cost = sum of the steps (parts and non-parts)
+CREATE PROCEDURE [dbo].[sp_Update_BOMCost_AOW]
+    @BOMID int = NULL,
+    @BOMProcessID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @BOMID IS NULL SELECT @BOMID = [BOMID] FROM [tblBOMProcess] WHERE [BOMProcessID] = @BOMProcessID;
+    UPDATE [tblBOMProcess]
+    SET [PartsCost] = ISNULL((SELECT SUM(C.[QuantityPer] * ISNULL(I.[PurchaseCost], 0)) FROM [tblBOMComponents] C
+                              INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = C.[CompItemID]
+                              WHERE C.[BOMProcessID] = [tblBOMProcess].[BOMProcessID] AND C.[IsCosted] = 1 AND ISNULL(C.[IsActive], 1) = 1), 0)
+    WHERE [BOMID] = @BOMID;
+    UPDATE [tblBOM]
+    SET [SumOfCosts] = ISNULL((SELECT SUM(ISNULL(P.[PartsCost], 0) + ISNULL(P.[NonPartsCost], 0)) FROM [tblBOMProcess] P
+                               WHERE P.[BOMID] = @BOMID AND ISNULL(P.[IsActive], 1) = 1), 0)
+    WHERE [BOMID] = @BOMID;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateBomComponentIsCosted_ELVODEX]
+    @BOMComponentID int,
+    @IsCosted bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @BOMProcessID int;
+    UPDATE [tblBOMComponents] SET [IsCosted] = @IsCosted WHERE [BOMComponentID] = @BOMComponentID;
+    SELECT @BOMProcessID = [BOMProcessID] FROM [tblBOMComponents] WHERE [BOMComponentID] = @BOMComponentID;
+    IF @BOMProcessID IS NOT NULL EXEC [dbo].[sp_Update_BOMCost_AOW] NULL, @BOMProcessID;
+END
+GO
+
+-- a kit component of an assembly changed type: its BOM component takes the default selection's item, selections point back to it
+CREATE PROCEDURE [dbo].[sp_FixKitSelectionAndBomComponentForChangeType]
+    @KitComponentID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @ItemID int, @BOMComponentID int;
+    SELECT TOP 1 @ItemID = [KitSelectionItemID] FROM [KitSelection] WHERE [KitComponentID] = @KitComponentID ORDER BY [IsDefault] DESC, [KitSelectionID];
+    SELECT TOP 1 @BOMComponentID = [BOMComponentID] FROM [tblBOMComponents] WHERE [KitComponentID] = @KitComponentID ORDER BY [BOMComponentID];
+    IF @BOMComponentID IS NOT NULL
+    BEGIN
+        UPDATE [tblBOMComponents] SET [CompItemID] = ISNULL(@ItemID, [CompItemID]) WHERE [BOMComponentID] = @BOMComponentID;
+        UPDATE [KitSelection] SET [BOMCompID] = @BOMComponentID WHERE [KitComponentID] = @KitComponentID;
+    END
+    SELECT ISNULL(@BOMComponentID, 0) AS [BOMComponentID];
+END
+GO
+
+-- every item that is, at any depth, a component of the item's BOM
+CREATE PROCEDURE [dbo].[sp_GetSubItemIDs]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    WITH [Sub] ([ItemID], [Depth]) AS (
+        SELECT C.[CompItemID], 1 FROM [tblBOM] B
+        INNER JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+        INNER JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+        WHERE B.[ItemID] = @ItemID
+        UNION ALL
+        SELECT C.[CompItemID], S.[Depth] + 1 FROM [Sub] S
+        INNER JOIN [tblBOM] B ON B.[ItemID] = S.[ItemID]
+        INNER JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+        INNER JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+        WHERE S.[Depth] < 20
+    )
+    SELECT [ItemID] FROM [Sub] GROUP BY [ItemID];
+END
+GO
+
+-- a kit: its image, cost and price, then one row per component and selection (with the variable rules of each component)
+CREATE PROCEDURE [dbo].[sp_LoadKit]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT IMG.[PicName], IMG.[PicPath], IMG.[IsDoc], IMG.[IsFromWeb],
+           K.[PurchaseCost] AS [KICost], K.[Price] AS [KIPrice],
+           C.[KitComponentID], C.[ComponentType], C.[IsActive], C.[DisplayOrder], C.[ComponentName], C.[Description],
+           S.[KitSelectionID], S.[IsDefault], S.[IsOneTime], S.[IsActive] AS [SelectionIsActive], S.[KitSelectionItemID],
+           SI.[FullName], SI.[SalesDesc], CASE WHEN ISNULL(S.[Price], 0) <> 0 THEN S.[Price] ELSE SI.[Price] END AS [Price],
+           S.[QtyPerUnit], S.[BOMCompID], S.[IsOptional],
+           SIMG.[PicName] AS [SelPicName], SIMG.[PicPath] AS [SelPicPath], SIMG.[IsDoc] AS [SelIsDoc], SIMG.[IsFromWeb] AS [SelIsFromWeb],
+           SI.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], CAST(1 AS decimal(18,4)) AS [ConvRate], SI.[PurchaseCost] AS [StdCost], SI.[Price] AS [StdPrice],
+           R.[CntrID], R.[KitComponentItemID], RI.[FullName] AS [KitItemName], R.[PreComponentID], PC.[ComponentName] AS [PreComponentName],
+           R.[PreComponentItemID], PI.[FullName] AS [PreItemName]
+    FROM [ItemInventory] K
+    LEFT JOIN [ItemImage] IMG ON IMG.[ItemID] = K.[NCItemInventoryID] AND IMG.[IsDefault] = 1
+    LEFT JOIN [KitComponent] C ON C.[KitItemID] = K.[NCItemInventoryID]
+    LEFT JOIN [KitSelection] S ON S.[KitComponentID] = C.[KitComponentID]
+    LEFT JOIN [ItemInventory] SI ON SI.[NCItemInventoryID] = S.[KitSelectionItemID]
+    LEFT JOIN [ItemImage] SIMG ON SIMG.[ItemID] = S.[KitSelectionItemID] AND SIMG.[IsDefault] = 1
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = SI.[NCUnitOfMeasureID]
+    LEFT JOIN [KitVariableRule] R ON R.[KitComponentID] = C.[KitComponentID] AND R.[KitComponentItemID] = S.[KitSelectionItemID]
+    LEFT JOIN [ItemInventory] RI ON RI.[NCItemInventoryID] = R.[KitComponentItemID]
+    LEFT JOIN [KitComponent] PC ON PC.[KitComponentID] = R.[PreComponentID]
+    LEFT JOIN [ItemInventory] PI ON PI.[NCItemInventoryID] = R.[PreComponentItemID]
+    WHERE K.[NCItemInventoryID] = @ItemID
+    ORDER BY C.[DisplayOrder], C.[KitComponentID], S.[KitSelectionID], R.[CntrID];
+END
+GO
+
+-- copies the target item's settings from the source item: prices, costs, units, accounts, vendors, customers' part numbers,
+-- price-level prices and reorder points
+CREATE PROCEDURE [dbo].[sp_CopyItemFrom_ELVODEX]
+    @SourceID int,
+    @TargetID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE T
+    SET [PurchaseDesc] = S.[PurchaseDesc], [SalesDesc] = S.[SalesDesc], [NCUnitOfMeasureID] = S.[NCUnitOfMeasureID], [MakeUseTypeID] = S.[MakeUseTypeID],
+        [SalesAccountRef] = S.[SalesAccountRef], [SalesTaxCodeRef] = S.[SalesTaxCodeRef], [PurchaseTaxCodeRef] = S.[PurchaseTaxCodeRef],
+        [Price] = S.[Price], [PurchaseCost] = S.[PurchaseCost], [Weight] = S.[Weight], [Volume] = S.[Volume], [PrefVendorRef] = S.[PrefVendorRef],
+        [UomSetId] = S.[UomSetId], [DefaultClassId] = S.[DefaultClassId], [PriceLevelID] = S.[PriceLevelID], [ManID] = S.[ManID],
+        [COGSAccountRef] = S.[COGSAccountRef], [AssetAccountRef] = S.[AssetAccountRef], [ExpenseAccountRef] = S.[ExpenseAccountRef],
+        [WarrantyTypeID] = S.[WarrantyTypeID], [ReorderPoint] = S.[ReorderPoint], [ReorderAmount] = S.[ReorderAmount], [MaxQty] = S.[MaxQty],
+        [MakeTime] = S.[MakeTime], [PurchasesUOMID] = S.[PurchasesUOMID], [PurchaseFactor] = S.[PurchaseFactor]
+    FROM [ItemInventory] T INNER JOIN [ItemInventory] S ON S.[NCItemInventoryID] = @SourceID
+    WHERE T.[NCItemInventoryID] = @TargetID;
+
+    INSERT INTO [ItemVendor] ([NCVendorID], [NCItemInventoryID], [VendorPartNo], [Cost], [VendorUPC], [IsDefault], [MinOrder], [OrderIncrement], [Leadtime], [IsActive])
+    SELECT V.[NCVendorID], @TargetID, V.[VendorPartNo], V.[Cost], NULL, V.[IsDefault], V.[MinOrder], V.[OrderIncrement], V.[Leadtime], V.[IsActive]
+    FROM [ItemVendor] V WHERE V.[NCItemInventoryID] = @SourceID
+      AND NOT EXISTS (SELECT 1 FROM [ItemVendor] X WHERE X.[NCItemInventoryID] = @TargetID AND X.[NCVendorID] = V.[NCVendorID]);
+
+    INSERT INTO [tblPriceLevelDetail] ([PriceLevelID], [DetailID], [Rate], [DisplayOrder])
+    SELECT D.[PriceLevelID], @TargetID, D.[Rate], D.[DisplayOrder]
+    FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] P ON P.[PriceLevelID] = D.[PriceLevelID]
+    WHERE D.[DetailID] = @SourceID AND P.[PriceLevelTypeID] IN (40, 50, 70, 80, 90, 100)
+      AND NOT EXISTS (SELECT 1 FROM [tblPriceLevelDetail] X WHERE X.[PriceLevelID] = D.[PriceLevelID] AND X.[DetailID] = @TargetID);
+
+    INSERT INTO [ItemLocationReorderPoints] ([ItemID], [LocationID], [ReorderPoint], [ReorderAmount], [MaxQuantity])
+    SELECT @TargetID, R.[LocationID], R.[ReorderPoint], R.[ReorderAmount], R.[MaxQuantity]
+    FROM [ItemLocationReorderPoints] R WHERE R.[ItemID] = @SourceID
+      AND NOT EXISTS (SELECT 1 FROM [ItemLocationReorderPoints] X WHERE X.[ItemID] = @TargetID AND X.[LocationID] = R.[LocationID]);
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_DeleteStyleMatrixWhenItemIsDeleted_ELVODEX]
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE FROM [tblStyleMatrix] WHERE [ItemID] = @ItemID;
+    UPDATE [ItemInventory] SET [StyleMatrixId] = NULL WHERE [NCItemInventoryID] = @ItemID;
+END
+GO
+
+-- item look-up for the line-item pickers; the searched column is returned under the ItemSearchByEnum name
+-- (NameOrNumber 0, Description 1, UPC 2, ManufacturerPartNo 3, VendorPartNo 4, CustomerPartNo 5)
+CREATE PROCEDURE [dbo].[sp_SearchItemID_AOW]
+    @Search nvarchar(255),
+    @SearchBy int,
+    @Count int,
+    @VendorOrCustomerID int = NULL,
+    @TranType int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT TOP (@Count) I.[NCItemInventoryID] AS [Id], I.[FullName] AS [DisplayNameOrNumber], I.[FullName] AS [NameOrNumber],
+           I.[SalesDesc] AS [Description], I.[UPC], I.[MftgPartNumber] AS [ManufacturerPartNo],
+           V.[VendorPartNo], C.[CustomerNo] AS [CustomerPartNo], I.[NCItemTypeID]
+    FROM [ItemInventory] I
+    LEFT JOIN [ItemVendor] V ON V.[NCItemInventoryID] = I.[NCItemInventoryID] AND V.[NCVendorID] = @VendorOrCustomerID AND @TranType IN (2, 6, 8)
+    LEFT JOIN [ItemCustomer] C ON C.[ItemID] = I.[NCItemInventoryID] AND C.[CustomerID] = @VendorOrCustomerID AND @TranType NOT IN (2, 6, 8)
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0
+      AND ((@SearchBy = 0 AND I.[FullName] LIKE @Search)
+        OR (@SearchBy = 1 AND (I.[SalesDesc] LIKE @Search OR I.[PurchaseDesc] LIKE @Search))
+        OR (@SearchBy = 2 AND I.[UPC] LIKE @Search)
+        OR (@SearchBy = 3 AND I.[MftgPartNumber] LIKE @Search)
+        OR (@SearchBy = 4 AND V.[VendorPartNo] LIKE @Search)
+        OR (@SearchBy = 5 AND C.[CustomerNo] LIKE @Search))
+    ORDER BY I.[FullName];
+END
+GO
+
+-- an item group's accounts and units pushed down to its items
+CREATE PROCEDURE [dbo].[sp_propogateitemgroupproperties]
+    @GroupID int,
+    @ModifiedBy nvarchar(255) = NULL,
+    @ModifiedDate datetime = NULL,
+    @IsSaaS bit = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE I
+    SET [SalesAccountRef] = ISNULL(G.[IncomeAccount], I.[SalesAccountRef]),
+        [COGSAccountRef] = ISNULL(G.[COGSAccount], I.[COGSAccountRef]),
+        [AssetAccountRef] = ISNULL(G.[AssetAccount], I.[AssetAccountRef]),
+        [ExpenseAccountRef] = ISNULL(G.[ExpenseAccount], I.[ExpenseAccountRef]),
+        [ModifiedBy] = ISNULL(@ModifiedBy, I.[ModifiedBy]),
+        [TimeModified] = ISNULL(@ModifiedDate, GETDATE())
+    FROM [ItemInventory] I INNER JOIN [tblMakeUseType] G ON G.[MakeUseTypeID] = I.[MakeUseTypeID]
+    WHERE G.[MakeUseTypeID] = @GroupID;
+END
+GO
+
+-- items of a unit-of-measure set take the set's primary unit
+CREATE PROCEDURE [dbo].[sp_UpdateItemForUOMSet_ELVODEX]
+    @UomSetID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [ItemInventory]
+    SET [NCUnitOfMeasureID] = (SELECT TOP 1 D.[UomId] FROM [tblUomSetDetail] D WHERE D.[UomSetId] = @UomSetID ORDER BY D.[IsPrimary] DESC, D.[Id])
+    WHERE [UomSetId] = @UomSetID AND EXISTS (SELECT 1 FROM [tblUomSetDetail] D WHERE D.[UomSetId] = @UomSetID);
+END
+GO
+
+-- turns unit-of-measure sets on (1) or off (0): the EnableUOMSets preference, and on enabling one set per unit for the items without a set
+CREATE PROCEDURE [dbo].[sp_enabledisable_uomset]
+    @Enable bit
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [CompanyPreference] WHERE [PreferenceName] = 'EnableUOMSets') = 0
+        INSERT INTO [CompanyPreference] ([PreferenceName], [PreferenceValue], [ShowDialog], [DateTimeModified]) VALUES ('EnableUOMSets', CAST(@Enable AS nvarchar(1)), 0, GETDATE());
+    ELSE
+        UPDATE [CompanyPreference] SET [PreferenceValue] = CAST(@Enable AS nvarchar(1)), [DateTimeModified] = GETDATE() WHERE [PreferenceName] = 'EnableUOMSets';
+    IF @Enable = 1
+    BEGIN
+        INSERT INTO [tblUOMSet] ([Name], [UserCreated], [CreatedDateTime], [UserLastModified], [ModifiedDateTime])
+        SELECT U.[UOMMeasure], 'System', GETDATE(), 'System', GETDATE() FROM [tblUnitOfMeasure] U
+        WHERE NOT EXISTS (SELECT 1 FROM [tblUOMSet] S WHERE S.[Name] = U.[UOMMeasure])
+          AND EXISTS (SELECT 1 FROM [ItemInventory] I WHERE I.[NCUnitOfMeasureID] = U.[UOMID] AND I.[UomSetId] IS NULL);
+        INSERT INTO [tblUomSetDetail] ([UomSetId], [UomId], [Conversion], [IsPrimary], [IsPurchaseAs], [IsSoldAs], [IsUsedAs], [IsProducedAs], [IsShippedAs])
+        SELECT S.[Id], U.[UOMID], 1, 1, 1, 1, 1, 1, 1 FROM [tblUOMSet] S INNER JOIN [tblUnitOfMeasure] U ON U.[UOMMeasure] = S.[Name]
+        WHERE NOT EXISTS (SELECT 1 FROM [tblUomSetDetail] D WHERE D.[UomSetId] = S.[Id]);
+        UPDATE [ItemInventory]
+        SET [UomSetId] = (SELECT TOP 1 D.[UomSetId] FROM [tblUomSetDetail] D WHERE D.[UomId] = [ItemInventory].[NCUnitOfMeasureID] AND D.[IsPrimary] = 1 ORDER BY D.[UomSetId])
+        WHERE [UomSetId] IS NULL AND [NCUnitOfMeasureID] IS NOT NULL;
+    END
+END
+GO
+
+-- kit selections' items with their sales tax codes (cart tax estimate); @SelectionIDs is a comma list of KitSelectionID
+CREATE PROCEDURE [dbo].[sp_GetSelectionsTaxInfo]
+    @SelectionIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@SelectionIDs, ''), ' ', '') + ',';
+    SELECT S.[KitSelectionID], I.[NCItemInventoryID], I.[SalesTaxCodeRef], I.[NCItemTypeID]
+    FROM [KitSelection] S INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = S.[KitSelectionItemID]
+    WHERE @List LIKE '%,' + CAST(S.[KitSelectionID] AS nvarchar(20)) + ',%';
+END
+GO
+
+-- items for the time-entry combo: service items (NCItemTypeID 105) whose unit is a time unit; Id / Desc pairs
+CREATE PROCEDURE [dbo].[sp_ComboListForTimeBasedItems]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[NCItemInventoryID] AS [Id], I.[FullName] AS [Desc]
+    FROM [ItemInventory] I LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) = 1 OR I.[NCItemTypeID] = 105)
+    ORDER BY I.[FullName];
+END
+GO
+
+-- item sales taxes that can be chosen on their own (not groups)
+CREATE PROCEDURE [dbo].[sp_ItemTaxDropDown]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT [NCItemSalesTaxID], [Name] FROM [ItemSalesTax]
+    WHERE ISNULL([IsActive], 1) = 1 AND ISNULL([SyncQB], 1) <> 0 AND ISNULL([NCItemTypeID], 85) <> 80
+    ORDER BY [Name];
+END
+GO
+
+-- a style's attributes, then their selections
+CREATE PROCEDURE [dbo].[sp_GetStyleAttributes]
+    @StyleID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT A.[AttrID], A.[AttrName], SA.[DisplayOrder]
+    FROM [tblStyleAttributes] SA INNER JOIN [tblAttribute] A ON A.[AttrID] = SA.[AttributeID]
+    WHERE SA.[StyleID] = @StyleID
+    ORDER BY SA.[DisplayOrder];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_GetStyleSelections]
+    @StyleID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT S.[AttrID], S.[AttrSelID], S.[AttrSelName], S.[AttrSelShort]
+    FROM [tblStyleAttributes] SA INNER JOIN [tblAttributeSelection] S ON S.[AttrID] = SA.[AttributeID]
+    WHERE SA.[StyleID] = @StyleID AND ISNULL(S.[AttrSelIsActive], 1) = 1
+    ORDER BY SA.[DisplayOrder], S.[AttrSelID];
+END
+GO
+-- ===== Payments, returns, customers, contacts =====
+-- CustomerLedger: one row per document or payment that changes what a customer owes (payments and credits negative);
+-- CustomerLedgerApplied links a payment / credit (From) to what it pays (To); CustomerLedgerOrderLink links a payment to an order.
+
+-- a customer's payments and credits with money left to apply (Applied is what is already applied, negative)
+CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
+    @CustomerID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[ExchangeRate], 1) AS [ExchangeRate],
+           -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
+             + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
+    FROM [CustomerLedger] CL
+    LEFT JOIN [Payment] P ON P.[ID] = CL.[DocNo] AND P.[PaymentTranType] = CL.[TranType]
+    WHERE CL.[CustomerID] = @CustomerID
+      AND CL.[TranType] IN (660, 675, 10)
+      AND ABS(CL.[Amount]) > ABS(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
+                                + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0))
+    ORDER BY CL.[EntryDate], CL.[ID];
+END
+GO
+
+-- a customer's open orders and invoices not fully paid
+CREATE PROCEDURE [dbo].[sp_GetUnpaidDocsToApplyToPayment_ELVODEX]
+    @CustomerID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT 0 AS [ID], S.[SOID] AS [DocNo], S.[SOTranTypeID] AS [TranType], S.[SOOrderDate] AS [Date], ISNULL(S.[SOAmount], 0) AS [TotalAmount],
+           ISNULL(S.[SOFXRate], 1) AS [SalesDocExchangeRate],
+           ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID] AND O.[AmountApplied] > 0), 0) AS [PaidOrRefundAmount],
+           ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID] AND O.[AmountApplied] < 0), 0) AS [Rufunded]
+    FROM [tblSalesOrder] S
+    WHERE S.[SOCustomerID] = @CustomerID AND S.[SOTranTypeID] = 7 AND ISNULL(S.[SOIsClosed], 0) = 0
+      AND ISNULL(S.[SOAmount], 0) > ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[DocNo] = S.[SOID] AND O.[TranType] = S.[SOTranTypeID]), 0)
+    UNION ALL
+    SELECT 0, D.[SDID], D.[SDTranType], D.[SDDate], ISNULL(D.[SDAmount], 0), ISNULL(D.[SDFXRate], 1),
+           ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType] AND A.[AmountApplied] > 0), 0),
+           ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType] AND A.[AmountApplied] < 0), 0)
+    FROM [tblShipDoc] D
+    WHERE D.[SDCustomerID] = @CustomerID AND D.[SDTranType] = 4
+      AND ISNULL(D.[SDAmount], 0) > ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[DocNo] = D.[SDID] AND A.[TranType] = D.[SDTranType]), 0)
+    ORDER BY 4, 2;
+END
+GO
+
+-- terms and total of a shipping document (decides whether its payment is recorded)
+CREATE PROCEDURE [dbo].[sp_GetShipDocQBInfo_QBO]
+    @DocNo int,
+    @TranType int,
+    @ForSync bit = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT D.[SDID], D.[SDTranType], ISNULL(T.[TermType], 1) AS [TermType], ISNULL(D.[SDAmount], 0) AS [SDPaymentAmount],
+           D.[SDQBTxnID], D.[SDQBDocNo], D.[SDCustomerID], C.[ListID] AS [CustomerListID]
+    FROM [tblShipDoc] D
+    LEFT JOIN [Term] T ON T.[NCTermID] = D.[SDTermID]
+    LEFT JOIN [Customer] C ON C.[NCCustomerID] = D.[SDCustomerID]
+    WHERE D.[SDID] = @DocNo AND D.[SDTranType] = @TranType;
+END
+GO
+
+-- receiver lines that can still be returned to the vendor: per line (SumLine) and, for tracked items, per lot (SumLot)
+CREATE PROCEDURE [dbo].[sp_GetBillReturnInfo]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT B.[BItemSeqNo], B.[BitemItemID] AS [ItemID],
+           ABS(B.[BItemQuantity]) - ISNULL((SELECT SUM(ABS(R.[BItemQuantity])) FROM [tblBillItem] R INNER JOIN [tblBill] RB ON RB.[BillID] = R.[BItemBillID] AND RB.[BillTranID] = R.[BItemBillTranID]
+                                             WHERE R.[BItemBillTranID] = 8 AND RB.[BillSourceID] = @DocNo AND R.[BItemSeqNo] = B.[BItemSeqNo]), 0) AS [SumLine],
+           N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
+    FROM [tblBillItem] B
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = B.[BItemBillID] AND N.[ILNoTxnTypeID] = B.[BItemBillTranID] AND N.[ILNoRefNo1] = B.[BItemSeqNo]
+    WHERE B.[BItemBillID] = @DocNo AND B.[BItemBillTranID] = @TranType AND B.[BItemQuantity] <> 0
+    ORDER BY B.[BItemSeqNo];
+END
+GO
+
+-- shipping-document lines that can still be returned by the customer
+CREATE PROCEDURE [dbo].[sp_GetShipDocReturnInfo]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT D.[SDIDisplayOrder], D.[SDISOILItemID] AS [ItemID],
+           ABS(D.[SDIQuantity]) - ISNULL((SELECT SUM(ABS(R.[SDIQuantity])) FROM [tblShipDocItem] R INNER JOIN [tblShipDoc] RS ON RS.[SDID] = R.[SDISDID] AND RS.[SDTranType] = R.[SDISDTranTypeID]
+                                          WHERE R.[SDISDTranTypeID] = 10 AND RS.[SDSourceID] = @DocNo AND R.[SDIDisplayOrder] = D.[SDIDisplayOrder]), 0) AS [SumLine],
+           N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
+    FROM [tblShipDocItem] D
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = D.[SDISDID] AND N.[ILNoTxnTypeID] = D.[SDISDTranTypeID] AND N.[ILNoRefNo1] = D.[SDIDisplayOrder]
+    WHERE D.[SDISDID] = @DocNo AND D.[SDISDTranTypeID] = @TranType AND D.[SDIQuantity] <> 0
+    ORDER BY D.[SDIDisplayOrder];
+END
+GO
+
+-- e-mail addresses (address, name) for a record: the customer / vendor itself, its contacts and addresses, or a document's customer / vendor
+CREATE PROCEDURE [dbo].[sp_GetEmails_ELVODEX]
+    @RecordType int,
+    @ID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CustomerID int, @VendorID int;
+    IF @RecordType IN (120, 500) SET @CustomerID = @ID;
+    ELSE IF @RecordType = 130 SET @VendorID = @ID;
+    ELSE IF @RecordType IN (7, 13) SELECT @CustomerID = [SOCustomerID] FROM [tblSalesOrder] WHERE [SOID] = @ID AND [SOTranTypeID] = @RecordType;
+    ELSE IF @RecordType IN (4, 10) SELECT @CustomerID = [SDCustomerID] FROM [tblShipDoc] WHERE [SDID] = @ID AND [SDTranType] = @RecordType;
+    ELSE IF @RecordType = 640 SELECT @CustomerID = [ROCustomerID] FROM [tblRepairOrder] WHERE [ROID] = @ID;
+    ELSE IF @RecordType = 6 SELECT @VendorID = [POVendorID] FROM [tblPO] WHERE [POID] = @ID AND [POTranID] = 6;
+    ELSE IF @RecordType IN (2, 8) SELECT @VendorID = [BillVendorID] FROM [tblBill] WHERE [BillID] = @ID AND [BillTranID] = @RecordType;
+
+    SELECT [Email], ISNULL([FullName], [Email]) AS [Name] FROM [Customer]
+    WHERE [NCCustomerID] = @CustomerID AND ISNULL([Email], '') <> ''
+    UNION
+    SELECT [Email], ISNULL([FirstName] + ' ', '') + ISNULL([LastName], '') FROM [Contact]
+    WHERE [CustomerID] = @CustomerID AND ISNULL([Email], '') <> ''
+    UNION
+    SELECT [AddEmail], ISNULL([AddContact], [AddEmail]) FROM [tblAddresses]
+    WHERE [AddSourceID] = @CustomerID AND ISNULL([AddEmail], '') <> ''
+    UNION
+    SELECT [AddEmail], ISNULL([AddContact], [AddEmail]) FROM [tblVendorAddresses]
+    WHERE [VendorID] = @VendorID AND ISNULL([AddEmail], '') <> '';
+END
+GO
+
+-- a customer's address (insert or update by sequence number); custom-field slots may follow by name
+CREATE PROCEDURE [dbo].[sp_Save_CustomerAddress]
+    @CustomerID int, @SeqNo int, @IsActive bit, @IsDefault bit, @Title nvarchar(255),
+    @Addr1 nvarchar(255), @Addr2 nvarchar(255), @Addr3 nvarchar(255), @Addr4 nvarchar(255),
+    @City nvarchar(255), @State nvarchar(255), @Zip nvarchar(255), @Country nvarchar(255), @Contact nvarchar(255),
+    @AltContact nvarchar(255), @Email nvarchar(255), @Fax nvarchar(255), @Phone nvarchar(255), @AltPhone nvarchar(255), @Note nvarchar(max) = NULL,
+    @SalesTaxCodeID int = NULL, @ItemSalesTaxID int = NULL, @LocationID int = NULL, @Website nvarchar(255) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [tblAddresses] WHERE [AddSourceID] = @CustomerID AND [AddSeqNo] = @SeqNo) = 0
+        INSERT INTO [tblAddresses] ([AddSourceID], [AddSeqNo], [AddIsActive], [AddDefault], [AddTitle], [AddAddr1], [AddAddr2], [AddAddr3], [AddAddr4],
+            [AddCity], [AddState], [AddZip], [AddCountry], [AddContact], [AddAltContact], [AddEmail], [AddFax], [AddPhone], [AddAltPhone],
+            [AddSalesTaxCodeRef], [AddItemSalesTaxRef], [AddLocID], [AddWebsite])
+        VALUES (@CustomerID, @SeqNo, @IsActive, @IsDefault, @Title, @Addr1, @Addr2, @Addr3, @Addr4, @City, @State, @Zip, @Country, @Contact,
+            @AltContact, @Email, @Fax, @Phone, @AltPhone, @SalesTaxCodeID, @ItemSalesTaxID, @LocationID, @Website);
+    ELSE
+        UPDATE [tblAddresses]
+        SET [AddIsActive] = @IsActive, [AddDefault] = @IsDefault, [AddTitle] = @Title, [AddAddr1] = @Addr1, [AddAddr2] = @Addr2, [AddAddr3] = @Addr3,
+            [AddAddr4] = @Addr4, [AddCity] = @City, [AddState] = @State, [AddZip] = @Zip, [AddCountry] = @Country, [AddContact] = @Contact,
+            [AddAltContact] = @AltContact, [AddEmail] = @Email, [AddFax] = @Fax, [AddPhone] = @Phone, [AddAltPhone] = @AltPhone,
+            [AddSalesTaxCodeRef] = @SalesTaxCodeID, [AddItemSalesTaxRef] = @ItemSalesTaxID, [AddLocID] = @LocationID, [AddWebsite] = @Website
+        WHERE [AddSourceID] = @CustomerID AND [AddSeqNo] = @SeqNo;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_Save_VendorAddress]
+    @VendorID int, @SeqNo int, @IsActive bit, @IsDefault bit, @Title nvarchar(255),
+    @Addr1 nvarchar(255), @Addr2 nvarchar(255), @Addr3 nvarchar(255), @Addr4 nvarchar(255),
+    @City nvarchar(255), @State nvarchar(255), @Zip nvarchar(255), @Country nvarchar(255), @Contact nvarchar(255),
+    @AltContact nvarchar(255), @Email nvarchar(255), @Fax nvarchar(255), @Phone nvarchar(255), @AltPhone nvarchar(255), @Note nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF (SELECT COUNT(*) FROM [tblVendorAddresses] WHERE [VendorID] = @VendorID AND [SeqNo] = @SeqNo) = 0
+        INSERT INTO [tblVendorAddresses] ([VendorID], [SeqNo], [AddIsActive], [AddDefault], [AddTitle], [AddAddr1], [AddAddr2], [AddAddr3], [AddAddr4],
+            [AddCity], [AddState], [AddZip], [AddCountry], [AddContact], [AddAltContact], [AddEmail], [AddFax], [AddPhone], [AddAltPhone])
+        VALUES (@VendorID, @SeqNo, @IsActive, @IsDefault, @Title, @Addr1, @Addr2, @Addr3, @Addr4, @City, @State, @Zip, @Country, @Contact,
+            @AltContact, @Email, @Fax, @Phone, @AltPhone);
+    ELSE
+        UPDATE [tblVendorAddresses]
+        SET [AddIsActive] = @IsActive, [AddDefault] = @IsDefault, [AddTitle] = @Title, [AddAddr1] = @Addr1, [AddAddr2] = @Addr2, [AddAddr3] = @Addr3,
+            [AddAddr4] = @Addr4, [AddCity] = @City, [AddState] = @State, [AddZip] = @Zip, [AddCountry] = @Country, [AddContact] = @Contact,
+            [AddAltContact] = @AltContact, [AddEmail] = @Email, [AddFax] = @Fax, [AddPhone] = @Phone, [AddAltPhone] = @AltPhone
+        WHERE [VendorID] = @VendorID AND [SeqNo] = @SeqNo;
+END
+GO
+
+-- ===== Activities (events, tasks) =====
+-- events whose end has passed are closed (all, or the one given)
+CREATE PROCEDURE [dbo].[sp_ClosePastEvents_AOW]
+    @Now datetime,
+    @ActivityID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Activity]
+    SET [IsClosed] = 1, [ClosedDateTime] = @Now
+    WHERE ISNULL([IsClosed], 0) = 0 AND ISNULL([EndDateTime], [DueDateTime]) < @Now
+      AND (@ActivityID IS NULL OR [Id] = @ActivityID)
+      AND [ActivityTypeRefId] IN (SELECT [Id] FROM [ActivityType] WHERE [ActivityEnum] = 1);
+END
+GO
+
+-- an event dragged or resized in the calendar
+CREATE PROCEDURE [dbo].[sp_UpdateEventFromUI_ELVODEX]
+    @ID int,
+    @Start datetime,
+    @End datetime,
+    @IsAllDay bit,
+    @Now datetime,
+    @UserName nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [Activity]
+    SET [DueDateTime] = @Start, [EndDateTime] = @End, [IsAllDay] = @IsAllDay, [ModifiedDateTime] = @Now, [UserLastModified] = @UserName,
+        [IsClosed] = CASE WHEN @End >= @Now THEN 0 ELSE [IsClosed] END,
+        [ClosedDateTime] = CASE WHEN @End >= @Now THEN NULL ELSE [ClosedDateTime] END
+    WHERE [Id] = @ID;
+END
+GO
+
+-- ===== Custom fields =====
+-- a custom-field slot changes its data type / size (the slot columns are nvarchar and hold every type)
+CREATE PROCEDURE [dbo].[sp_ChangeFieldType]
+    @TableName nvarchar(255),
+    @FieldName nvarchar(255),
+    @TypeID int,
+    @FieldSize int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [refCustomFields]
+    SET [NCFieldTypeID] = @TypeID, [FieldSize] = @FieldSize, [DateTimeModified] = GETDATE()
+    WHERE [NCTable] = @TableName AND [NCField] = @FieldName;
+END
+GO
+
+-- list and report column definitions of a custom field follow its data type
+CREATE PROCEDURE [dbo].[sp_UpdateRptAndListCustFldTypes]
+    @FieldName nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [refNCListFields]
+    SET [TypeID] = (SELECT TOP 1 F.[NCFieldTypeID] FROM [refCustomFields] F WHERE F.[NCField] = @FieldName),
+        [Caption] = ISNULL((SELECT TOP 1 F.[QBField] FROM [refCustomFields] F WHERE F.[NCField] = @FieldName), [Caption])
+    WHERE [FieldName] = @FieldName OR [Name] = @FieldName;
+END
+GO
+
+-- ===== Shipping estimator, carts, RFQs =====
+-- ship methods linked to carrier rate services, for a destination country (DestinationType 0 any, 1 domestic, 2 international)
+CREATE PROCEDURE [dbo].[sp_ShippingEstLinkedMethods]
+    @Country nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT S.[ServiceName], M.[ShippingEstimatorAssignRateToDoc], M.[ShippingEstimatorMarkup], M.[NCShipMethodID], M.[Name] AS [ShipMethod], M.[Price]
+    FROM [ShipMethod] M INNER JOIN [ShippingCarrierEstimatorServices] S ON S.[ID] = M.[ShippingEstimatorServiceID]
+    WHERE ISNULL(M.[IsActive], 1) = 1 AND ISNULL(M.[SyncQB], 1) <> 0 AND ISNULL(S.[IsActive], 1) = 1
+      AND (ISNULL(M.[ShippingEstimatorDestinationType], 0) = 0
+        OR (M.[ShippingEstimatorDestinationType] = 1 AND ISNULL(@Country, '') IN ('', 'US', 'USA', 'United States'))
+        OR (M.[ShippingEstimatorDestinationType] = 2 AND ISNULL(@Country, '') NOT IN ('', 'US', 'USA', 'United States')))
+    ORDER BY S.[ServiceName];
+END
+GO
+
+-- a cart's lines (all, one, or those after a given line)
+CREATE PROCEDURE [dbo].[sp_LoadCartItemsDisplay]
+    @CartID int,
+    @CartItemID int = NULL,
+    @AfterCartItemID int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT C.[CartItemId], C.[CartId], C.[ItemId], C.[Quantity], C.[Price], C.[UomId], CAST(1 AS decimal(18,4)) AS [ConversionRate],
+           I.[FullName] AS [ItemName], ISNULL(C.[Description], I.[SalesDesc]) AS [Description], I.[SalesDesc], U.[UOMShort], I.[ImageFile], I.[NCItemTypeID],
+           CAST(CASE WHEN EXISTS (SELECT 1 FROM [CartItemKit] K WHERE K.[CartItemId] = C.[CartItemId]) THEN 1 ELSE 0 END AS bit) AS [HasSelections],
+           C.[Quantity] * C.[Price] AS [PriceExt]
+    FROM [CartItem] C
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = C.[ItemId]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = C.[UomId]
+    WHERE C.[CartId] = @CartID AND (@CartItemID IS NULL OR C.[CartItemId] = @CartItemID) AND C.[CartItemId] > ISNULL(@AfterCartItemID, 0)
+    ORDER BY C.[CartItemId];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_LoadCartKitItemsDisplay]
+    @CartItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT K.[CartitemKitId], S.[KitSelectionID] AS [KitSelectionId], K.[Quantity], K.[Price], I.[NCItemInventoryID], I.[FullName] AS [ItemName], I.[SalesDesc]
+    FROM [CartItemKit] K
+    LEFT JOIN [KitSelection] S ON S.[KitComponentID] = K.[KitCompId] AND S.[KitSelectionItemID] = K.[ItemId]
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = K.[ItemId]
+    WHERE K.[CartItemId] = @CartItemID
+    ORDER BY K.[CartitemKitId];
+END
+GO
+
+-- vendors that supply at least one item of a sales order / quote
+CREATE PROCEDURE [dbo].[sp_GetVendorsForSaleOrderItemRFQ_ELVODEX]
+    @SOID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT V.[NCVendorID], V.[Name]
+    FROM [Vendor] V
+    WHERE ISNULL(V.[IsActive], 1) = 1 AND ISNULL(V.[SyncQB], 1) <> 0
+      AND EXISTS (SELECT 1 FROM [tblSalesOrderItem] I INNER JOIN [ItemVendor] IV ON IV.[NCItemInventoryID] = I.[SOIItemID]
+                  WHERE I.[SOISOID] = @SOID AND I.[SOISOTranTypeID] = @TranType AND IV.[NCVendorID] = V.[NCVendorID])
+    ORDER BY V.[Name];
+END
+GO
+
+-- RFQ lines of a purchase order
+CREATE PROCEDURE [dbo].[sp_GetSaleOrderItemRFQByPOID_ELVODEX]
+    @POID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT R.[RFQItemID] AS [Id], R.[RFQSOID] AS [SOISOID], R.[RFQSOTranID] AS [SOISOTranTypeID], R.[POID], R.[RFQVendorID], R.[RFQIsSelected],
+           R.[RFQSOItemDispOrder] AS [SOIDisplayOrder], ISNULL(I.[SOIConversionRate], 1) AS [ConvRate], R.[RFQDisplayOrder] AS [LineNo],
+           R.[RFQSOItemID] AS [SOIItemID], II.[FullName], II.[PurchaseDesc], I.[SOIUOMID] AS [UOMId], U.[UOMShort], I.[SOICntr], I.[SOIPrice],
+           R.[RFQCost], I.[SOIQuantity] AS [Qty]
+    FROM [tblSaleOrderItemRFQ] R
+    LEFT JOIN [tblSalesOrderItem] I ON I.[SOISOID] = R.[RFQSOID] AND I.[SOISOTranTypeID] = R.[RFQSOTranID] AND I.[SOIDisplayOrder] = R.[RFQSOItemDispOrder]
+    LEFT JOIN [ItemInventory] II ON II.[NCItemInventoryID] = R.[RFQSOItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[SOIUOMID]
+    WHERE R.[POID] = @POID
+    ORDER BY R.[RFQDisplayOrder];
+END
+GO
+
+-- lines of a sales order / quote a vendor can quote on, with the vendor's RFQ line when one exists
+CREATE PROCEDURE [dbo].[sp_GetSaleOrderItemBySOIDandVendorId_ELVODEX]
+    @VendorID int,
+    @SOID int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(R.[RFQItemID], 0) AS [Id], I.[SOISOID], I.[SOISOTranTypeID], R.[POID], ISNULL(R.[RFQVendorID], @VendorID) AS [RFQVendorID],
+           ISNULL(R.[RFQIsSelected], 0) AS [RFQIsSelected], I.[SOIDisplayOrder], ISNULL(I.[SOIConversionRate], 1) AS [ConvRate],
+           I.[SOIDisplayOrder] AS [LineNo], I.[SOIItemID], II.[FullName], II.[PurchaseDesc], I.[SOIUOMID] AS [UOMId], U.[UOMShort], I.[SOICntr], I.[SOIPrice],
+           ISNULL(R.[RFQCost], IV.[Cost]) AS [RFQCost], I.[SOIQuantity] AS [Qty]
+    FROM [tblSalesOrderItem] I
+    INNER JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[SOIItemID]
+    LEFT JOIN [ItemVendor] IV ON IV.[NCItemInventoryID] = I.[SOIItemID] AND IV.[NCVendorID] = @VendorID
+    LEFT JOIN [tblSaleOrderItemRFQ] R ON R.[RFQSOID] = I.[SOISOID] AND R.[RFQSOTranID] = I.[SOISOTranTypeID]
+                                      AND R.[RFQSOItemDispOrder] = I.[SOIDisplayOrder] AND R.[RFQVendorID] = @VendorID
+    WHERE (@SOID IS NULL OR (I.[SOISOID] = @SOID AND I.[SOISOTranTypeID] = @TranType))
+      AND (@VendorID IS NULL OR IV.[NCVendorID] IS NOT NULL OR R.[RFQItemID] IS NOT NULL)
+    ORDER BY I.[SOIDisplayOrder];
+END
+GO
