@@ -155,7 +155,7 @@ namespace SqlServerStandIn
                             case "LEN": fc.FunctionName.Value = "tsql_len"; break;
                             case "SCOPE_IDENTITY": fc.FunctionName.Value = "last_insert_rowid"; break;
                             case "IDENT_CURRENT":
-                                return ParseExpr("(SELECT seq FROM sqlite_sequence WHERE lower(name) = lower(" + Gen(fc.Parameters[0]) + "))");
+                                return ParseExpr("(SELECT seq FROM main.sqlite_sequence WHERE lower(name) = lower(" + Gen(fc.Parameters[0]) + "))");
                             case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
                                 if (fc.Parameters.Count > 0 && fc.Parameters[0] is IdentifierLiteral il && DateParts.Contains(il.Value))
                                     fc.Parameters[0] = new StringLiteral { Value = il.Value };
@@ -188,7 +188,7 @@ namespace SqlServerStandIn
             }
         }
 
-        string ColumnSql(ColumnDefinition col, List<string> identity)
+        string ColumnSql(ColumnDefinition col, List<string> identity, bool temp = false)
         {
             string n = col.ColumnIdentifier.Value;
             if (col.ComputedColumnExpression != null) return "[" + n + "] AS (" + Gen(Rewrite(col.ComputedColumnExpression)) + ")";
@@ -196,7 +196,7 @@ namespace SqlServerStandIn
             var ct = ColType.Parse(type);
             var sb = new StringBuilder("[" + n + "] ");
             bool isIdentity = col.IdentityOptions != null && identity != null && identity.Count == 0;
-            if (isIdentity) { identity.Add(n); sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT"); }
+            if (isIdentity) { identity.Add(n); sb.Append(temp ? "INTEGER PRIMARY KEY" : "INTEGER PRIMARY KEY AUTOINCREMENT"); }
             else sb.Append(type);
             foreach (var c in col.Constraints) sb.Append(ConstraintSql(c, isIdentity, true));
             if (col.DefaultConstraint != null) sb.Append(" DEFAULT (" + Gen(Rewrite(col.DefaultConstraint.Expression)) + ")");
@@ -233,7 +233,7 @@ namespace SqlServerStandIn
         string TableSql(string name, TableDefinition def, bool temp)
         {
             var identity = new List<string>();
-            var parts = def.ColumnDefinitions.Select(c => ColumnSql(c, identity)).ToList();
+            var parts = def.ColumnDefinitions.Select(c => ColumnSql(c, identity, temp)).ToList();
             foreach (var tc in def.TableConstraints)
             {
                 if (tc is UniqueConstraintDefinition u && u.IsPrimaryKey && identity.Count > 0)

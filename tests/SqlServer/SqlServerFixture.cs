@@ -7,6 +7,9 @@ using System.Data.SqlClient;
 
 namespace Tests.SqlServer
 {
+    [Xunit.CollectionDefinition("SqlServer")]
+    public class SqlServerCollection : Xunit.ICollectionFixture<SqlServerFixture> { }
+
     /// <summary>Starts the SQL Server stand-in (stubs/SqlServer) on a free 127.0.0.1 port with a new data folder
     /// and the test schema loaded into database "tenant"; stops it and removes the folder at the end.</summary>
     public sealed class SqlServerFixture : IDisposable
@@ -64,6 +67,10 @@ namespace Tests.SqlServer
             using (var cmd = new SqlCommand("USE [" + db + "];", c)) cmd.ExecuteNonQuery();
             return c;
         }
+
+        /// <summary>A location of the test's own, so tests can share the database.</summary>
+        public static int NewLocation(SqlConnection c, string name) =>
+            Convert.ToInt32(Scalar(c, "INSERT INTO tblLocations (LocLocation) VALUES ('" + name + "') SELECT IDENT_CURRENT('tblLocations')"));
 
         public static object Scalar(SqlConnection c, string sql, SqlTransaction t = null)
         {
