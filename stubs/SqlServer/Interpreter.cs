@@ -330,7 +330,7 @@ namespace SqlServerStandIn
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }
-            var desc = Describe(s.QueryExpression);
+            var desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces);
             var r = Run(Db(), SelectSql(s), Params());
             var cols = Columns(r, desc);
             w?.ResultSet(cols, r.Rows);

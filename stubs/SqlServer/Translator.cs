@@ -251,10 +251,20 @@ namespace SqlServerStandIn
 
         // ---------- result column types
 
-        List<Tuple<string, ColType>> Describe(QueryExpression q)
+        List<Tuple<string, ColType>> Describe(QueryExpression q, WithCtesAndXmlNamespaces with = null)
         {
             while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
             while (q is QueryParenthesisExpression qp) q = qp.QueryExpression;
+            // SELECT * FROM cte: the columns the common table expression declares
+            if (with != null && q is QuerySpecification star && star.SelectElements.Count == 1 && star.SelectElements[0] is SelectStarExpression se && se.Qualifier == null
+                && star.FromClause?.TableReferences.Count == 1 && star.FromClause.TableReferences[0] is NamedTableReference from)
+            {
+                var cte = with.CommonTableExpressions.FirstOrDefault(c => string.Equals(c.ExpressionName.Value, from.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
+                var inner = cte == null ? null : Describe(cte.QueryExpression);
+                if (inner != null && cte.Columns.Count == inner.Count)
+                    return inner.Select((d, i) => Tuple.Create(cte.Columns[i].Value, d.Item2)).ToList();
+                return inner;
+            }
             if (!(q is QuerySpecification qs) || qs.SelectElements.Any(e => !(e is SelectScalarExpression))) return null;
             return qs.SelectElements.Select(Describe).ToList();
         }
