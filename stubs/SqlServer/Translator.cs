@@ -30,6 +30,7 @@ namespace SqlServerStandIn
         string SelectSql(SelectStatement s)
         {
             s.OptimizerHints.Clear();
+            while (s.QueryExpression is QueryParenthesisExpression qp && qp.OrderByClause == null && qp.OffsetClause == null) s.QueryExpression = qp.QueryExpression;
             return Gen(Rewrite(s));
         }
 
@@ -106,6 +107,9 @@ namespace SqlServerStandIn
                 case NamedTableReference nt:
                     nt.TableHints.Clear();
                     return nt;
+                case QualifiedJoin qj when qj.SecondTableReference is JoinTableReference inner:
+                    qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
+                    return qj;
                 case SchemaObjectName so:
                     while (so.Identifiers.Count > 1) so.Identifiers.RemoveAt(0);
                     return so;
