@@ -76,9 +76,11 @@ namespace SqlServerStandIn
 
         void ExecStatement(TSqlStatement st, TokenWriter w)
         {
+            if (Interrupted) throw new AbortBatch();
             try { Exec(st, w); }
             catch (SqlError e)
             {
+                if (Interrupted) throw new AbortBatch();
                 LastError = e.Number;
                 if (tryDepth > 0 || w == null) { if (w == null) lastThrown = e; throw; }
                 w.Message(true, e.Number, e.Class, e.Message, "", st.StartLine);

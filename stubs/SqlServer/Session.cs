@@ -101,7 +101,7 @@ namespace SqlServerStandIn
                 c.Open();
                 raw.sqlite3_busy_timeout(c.Handle, 30000);
                 h = new DbHandle { Name = name, Conn = c };
-                dbs[name] = h;
+                lock (dbs) dbs[name] = h;
                 Exec(h, "PRAGMA foreign_keys=ON");
                 Exec(h, "PRAGMA case_sensitive_like=OFF");
                 Functions.Register(this, c, name);
@@ -109,6 +109,18 @@ namespace SqlServerStandIn
             if (inTran && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
             return h;
         }
+
+        volatile bool interrupted;
+        public bool Interrupted => interrupted;
+
+        /// <summary>Attention from the client: stops the running statement (called from the connection's reader thread).</summary>
+        public void Interrupt()
+        {
+            interrupted = true;
+            lock (dbs) foreach (var h in dbs.Values) raw.sqlite3_interrupt(h.Conn.Handle);
+        }
+
+        public void ClearInterrupt() { interrupted = false; }
 
         public void Close()
         {

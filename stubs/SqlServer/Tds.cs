@@ -184,6 +184,7 @@ namespace SqlServerStandIn
         readonly Server server;
         Session session;
         int packetSize = 4096;
+        volatile bool busy;
         byte packetId;
 
         public TdsConnection(TcpClient client, Server server)
@@ -235,8 +236,25 @@ namespace SqlServerStandIn
             {
                 using (client)
                 {
-                    Tuple<byte, byte, byte[]> m;
-                    while ((m = ReadMessage()) != null)
+                    // a reader thread queues the requests, so that an attention can interrupt the one being carried out
+                    var queue = new System.Collections.Concurrent.BlockingCollection<Tuple<byte, byte, byte[]>>();
+                    new System.Threading.Thread(() =>
+                    {
+                        try
+                        {
+                            Tuple<byte, byte, byte[]> r;
+                            while ((r = ReadMessage()) != null)
+                            {
+                                if (r.Item1 == 0x06 && busy) session?.Interrupt();
+                                if (Environment.GetEnvironmentVariable("SQLSTANDIN_TRACE") == "1") Console.Error.WriteLine("message 0x" + r.Item1.ToString("X2") + (busy ? " while busy" : ""));
+                                queue.Add(r);
+                            }
+                        }
+                        catch (IOException) { }
+                        catch (ObjectDisposedException) { }
+                        finally { queue.CompleteAdding(); }
+                    }) { IsBackground = true }.Start();
+                    foreach (var m in queue.GetConsumingEnumerable())
                     {
                         switch (m.Item1)
                         {
@@ -244,7 +262,7 @@ namespace SqlServerStandIn
                             case 0x10: if (!Login(m.Item3)) return; break;
                             case 0x01: Batch(m.Item2, m.Item3); break;
                             case 0x0E: TransactionRequest(m.Item2, m.Item3); break;
-                            case 0x06: { var w = new TokenWriter(); w.Done(0xFD, TokenWriter.Attn, 0, 0); Send(0x04, w.ToArray()); break; }
+                            case 0x06: { session?.ClearInterrupt(); var w = new TokenWriter(); w.Done(0xFD, TokenWriter.Attn, 0, 0); Send(0x04, w.ToArray()); break; }
                             default:
                                 {
                                     var w = new TokenWriter();
@@ -338,8 +356,10 @@ namespace SqlServerStandIn
             int off = SkipAllHeaders(p);
             string sql = Encoding.Unicode.GetString(p, off, p.Length - off);
             var w = new TokenWriter();
-            session.ExecuteBatch(sql, w);
-            Send(0x04, w.ToArray());
+            busy = true;
+            try { session.ExecuteBatch(sql, w); }
+            finally { busy = false; }
+            if (!session.Interrupted) Send(0x04, w.ToArray());   // else the attention's DONE answers it
         }
 
         void TransactionRequest(byte status, byte[] p)
