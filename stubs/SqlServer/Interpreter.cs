@@ -480,25 +480,50 @@ namespace SqlServerStandIn
             string name = pr.ProcedureReference.ProcedureVariable != null
                 ? Convert.ToString(GetVar(pr.ProcedureReference.ProcedureVariable.Name).Value, CultureInfo.InvariantCulture)
                 : pr.ProcedureReference.ProcedureReference.Name.BaseIdentifier.Value;
+            var args = pr.Parameters.Select(a => new ProcArg
+            {
+                Name = a.Variable?.Name,
+                IsDefault = a.ParameterValue is DefaultLiteral,
+                Value = a.ParameterValue is DefaultLiteral ? null : Eval(a.ParameterValue),
+                Output = a.IsOutput && a.ParameterValue is VariableReference
+            }).ToList();
+            int status = RunProcedure(name, args, w);
+            for (int i = 0; i < args.Count; i++)
+                if (args[i].Output) { var v = GetVar(((VariableReference)pr.Parameters[i].ParameterValue).Name); v.Value = v.Type.ToStorage(args[i].Value); }
+            if (spec.Variable != null) GetVar(spec.Variable.Name).Value = (long)status;
+            w?.ReturnStatus(status);
+            w?.Done(0xFE, 0, 0xE0, 0);
+        }
+
+        public sealed class ProcArg
+        {
+            public string Name;          // null: positional
+            public object Value;
+            public bool IsDefault, Output;
+        }
+
+        /// <summary>Runs a stored procedure with its arguments; output arguments get their new values. Returns the RETURN status.</summary>
+        public int RunProcedure(string name, List<ProcArg> args, TokenWriter w)
+        {
             var body = LoadModule(CurrentDb, name, "PROCEDURE") as ProcedureStatementBody;
             if (body == null) throw new SqlError(2812, 16, "Could not find stored procedure '" + name + "'.");
-            var frame = new Frame { Depth = F.Depth + 1, InProc = true };
-            var positional = pr.Parameters.Where(p => p.Variable == null).ToList();
-            if (pr.Parameters.Count > body.Parameters.Count) throw new SqlError(8144, 16, "Procedure or function " + name + " has too many arguments specified.");
-            var outputs = new List<Tuple<string, string>>();
+            var frame = new Frame { Depth = frames.Count == 0 ? 1 : F.Depth + 1, InProc = true };
+            var positional = args.Where(p => p.Name == null).ToList();
+            if (args.Count > body.Parameters.Count) throw new SqlError(8144, 16, "Procedure or function " + name + " has too many arguments specified.");
+            var bound = new Dictionary<ProcArg, string>();
             for (int i = 0; i < body.Parameters.Count; i++)
             {
                 var p = body.Parameters[i];
                 string pn = p.VariableName.Value;
-                var arg = pr.Parameters.FirstOrDefault(a => a.Variable != null && string.Equals(a.Variable.Name, pn, StringComparison.OrdinalIgnoreCase))
+                var arg = args.FirstOrDefault(a => a.Name != null && string.Equals(a.Name, pn, StringComparison.OrdinalIgnoreCase))
                           ?? (i < positional.Count ? positional[i] : null);
                 var t = ColType.Parse(TypeText(p.DataType)) ?? ColType.NVarCharMax;
                 object value;
-                if (arg != null && !(arg.ParameterValue is DefaultLiteral)) value = Eval(arg.ParameterValue);
+                if (arg != null && !arg.IsDefault) value = arg.Value;
                 else if (p.Value != null) value = Eval(p.Value);
                 else throw new SqlError(201, 16, "Procedure or function '" + name + "' expects parameter '" + pn + "', which was not supplied.");
                 frame.Vars[pn] = new Var { Type = t, Value = t.ToStorage(value) };
-                if (arg != null && arg.IsOutput && arg.ParameterValue is VariableReference vr) outputs.Add(Tuple.Create(pn, vr.Name));
+                if (arg != null && arg.Output) bound[arg] = pn;
             }
             int status = 0;
             bool noCount = NoCount;
@@ -509,10 +534,8 @@ namespace SqlServerStandIn
             }
             catch (ReturnSignal r) { status = Convert.ToInt32(r.Value ?? 0L, CultureInfo.InvariantCulture); }
             finally { DropTableVars(frame); frames.Pop(); NoCount = noCount; }
-            foreach (var o in outputs) { var v = GetVar(o.Item2); v.Value = v.Type.ToStorage(frame.Vars[o.Item1].Value); }
-            if (spec.Variable != null) GetVar(spec.Variable.Name).Value = (long)status;
-            w?.ReturnStatus(status);
-            w?.Done(0xFE, 0, 0xE0, 0);
+            foreach (var b in bound) b.Key.Value = frame.Vars[b.Value].Value;
+            return status;
         }
 
         /// <summary>A scalar CREATE FUNCTION called from a query: its body runs through the interpreter.</summary>

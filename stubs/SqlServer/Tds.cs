@@ -86,7 +86,13 @@ namespace SqlServerStandIn
             foreach (var c in cols)
             {
                 w.Write(0u); w.Write((ushort)0x0009);
-                var t = c.Type;
+                TypeInfo(c.Type);
+                BVarchar(c.Name);
+            }
+        }
+
+        void TypeInfo(ColType t)
+        {
                 switch (t.Kind)
                 {
                     case Kind.Int: w.Write((byte)0x26); w.Write((byte)t.Size); break;
@@ -98,17 +104,17 @@ namespace SqlServerStandIn
                     case Kind.NVarChar: w.Write((byte)0xE7); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size * 2)); w.Write(Collation); break;
                     case Kind.VarBinary: w.Write((byte)0xA5); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size)); break;
                 }
-                BVarchar(c.Name);
-            }
         }
 
         public void Row(IList<Column> cols, object[] values)
         {
             w.Write((byte)0xD1);
-            for (int i = 0; i < cols.Count; i++)
-            {
-                var t = cols[i].Type;
-                object v = t.ToWire(values[i]);
+            for (int i = 0; i < cols.Count; i++) Value(cols[i].Type, values[i]);
+        }
+
+        void Value(ColType t, object value)
+        {
+                object v = t.ToWire(value);
                 switch (t.Kind)
                 {
                     case Kind.Int:
@@ -164,7 +170,6 @@ namespace SqlServerStandIn
                             break;
                         }
                 }
-            }
         }
 
         static decimal Pow10(int n) { decimal r = 1; while (n-- > 0) r *= 10; return r; }
