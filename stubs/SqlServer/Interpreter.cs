@@ -151,21 +151,21 @@ namespace SqlServerStandIn
                 case CreateTableStatement ct:
                     {
                         string name = ct.SchemaObjectName.BaseIdentifier.Value;
-                        Exec(Db(), TableSql(name, ct.Definition, false));
+                        Exec(Db(null, true), TableSql(name, ct.Definition, false));
                         var idCol = ct.Definition.ColumnDefinitions.FirstOrDefault(c => c.IdentityOptions != null);
                         if (idCol?.IdentityOptions.IdentitySeed != null)
                         {
                             long seed = Convert.ToInt64(Eval(idCol.IdentityOptions.IdentitySeed), CultureInfo.InvariantCulture);
-                            Run(Db(), "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s)", new Dictionary<string, object> { ["@n"] = name, ["@s"] = seed - 1 });
+                            Run(Db(null, true), "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s)", new Dictionary<string, object> { ["@n"] = name, ["@s"] = seed - 1 });
                         }
                         break;
                     }
                 case ViewStatementBody v:
                     {
                         string name = v.SchemaObjectName.BaseIdentifier.Value;
-                        if (!(v is CreateViewStatement)) Exec(Db(), "DROP VIEW IF EXISTS [" + name + "]");
+                        if (!(v is CreateViewStatement)) Exec(Db(null, true), "DROP VIEW IF EXISTS [" + name + "]");
                         string cols = v.Columns.Count > 0 ? "(" + string.Join(", ", v.Columns.Select(c => "[" + c.Value + "]")) + ")" : "";
-                        Exec(Db(), "CREATE VIEW [" + name + "]" + cols + " AS " + SelectSql(v.SelectStatement));
+                        Exec(Db(null, true), "CREATE VIEW [" + name + "]" + cols + " AS " + SelectSql(v.SelectStatement));
                         break;
                     }
                 case ProcedureStatementBody p: SaveModule(p.ProcedureReference.Name.BaseIdentifier.Value, "PROCEDURE", p is CreateProcedureStatement, st); break;
@@ -183,7 +183,7 @@ namespace SqlServerStandIn
                         string table = ci.OnName.BaseIdentifier.Value;
                         string cols = string.Join(", ", ci.Columns.Select(c => "[" + c.Column.MultiPartIdentifier.Identifiers.Last().Value + "]" + (c.SortOrder == SortOrder.Descending ? " DESC" : "")));
                         string where = ci.FilterPredicate != null ? " WHERE " + Gen(Rewrite(ci.FilterPredicate)) : "";
-                        Exec(Db(), "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX [" + table + "_" + ci.Name.Value + "] ON [" + table + "] (" + cols + ")" + where);
+                        Exec(Db(null, true), "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX [" + table + "_" + ci.Name.Value + "] ON [" + table + "] (" + cols + ")" + where);
                         break;
                     }
                 case DropObjectsStatement dr:
@@ -197,11 +197,11 @@ namespace SqlServerStandIn
                             {
                                 if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM sqlite_master WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
                                     throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
-                                Exec(Db(), "DROP " + kind + " IF EXISTS [" + name + "]");
+                                Exec(Db(null, true), "DROP " + kind + " IF EXISTS [" + name + "]");
                             }
                             else
                             {
-                                var r = Run(Db(), "DELETE FROM __tsql_modules WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
+                                var r = Run(Db(null, true), "DELETE FROM __tsql_modules WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
                                 if (r.Changes == 0 && !dr.IsIfExists) throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
                             }
                         }
@@ -212,7 +212,7 @@ namespace SqlServerStandIn
                         string table = at.SchemaObjectName.BaseIdentifier.Value;
                         if (at.Definition.TableConstraints.Count > 0)
                             throw new SqlError(50000, 16, "The SQL Server stand-in takes constraints only inside CREATE TABLE (table '" + table + "').");
-                        foreach (var c in at.Definition.ColumnDefinitions) Exec(Db(), "ALTER TABLE [" + table + "] ADD COLUMN " + ColumnSql(c, null));
+                        foreach (var c in at.Definition.ColumnDefinitions) Exec(Db(null, true), "ALTER TABLE [" + table + "] ADD COLUMN " + ColumnSql(c, null));
                         break;
                     }
                 case CreateDatabaseStatement cd: Server.Create(cd.DatabaseName.Value); break;
@@ -328,7 +328,7 @@ namespace SqlServerStandIn
             {
                 string sql0 = SelectSql(s.QueryExpression == null ? s : s);
                 var into = s.Into.BaseIdentifier.Value; s.Into = null;
-                var r0 = Run(Db(), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
+                var r0 = Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }
@@ -365,7 +365,7 @@ namespace SqlServerStandIn
             if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
-            Output(w, Run(Db(), sb.Append(ret).ToString(), Params()), desc, 0xC3);
+            Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference)), sb.Append(ret).ToString(), Params()), desc, 0xC3);
         }
 
         string With(DataModificationStatement st) => st.WithCtesAndXmlNamespaces == null ? "" : Gen(Rewrite(st.WithCtesAndXmlNamespaces)) + " ";
@@ -419,7 +419,7 @@ namespace SqlServerStandIn
                       " FROM (SELECT [" + refName + "].rowid AS __rid" + string.Concat(sets.Select((s, i) => ", " + Gen(Rewrite(s.Item2)) + " AS __v" + i)) +
                       " " + Gen(spec.FromClause) + where + ") AS __src WHERE [" + real + "].rowid = __src.__rid";
             }
-            Output(w, Run(Db(), With(up) + sql + ret, Params()), desc, 0xC5);
+            Output(w, Run(Db(null, true), With(up) + sql + ret, Params()), desc, 0xC5);
         }
 
         void Delete(DeleteStatement del, TokenWriter w)
@@ -440,7 +440,7 @@ namespace SqlServerStandIn
                 else
                     sql = "DELETE FROM " + Gen(target) + " WHERE rowid IN (SELECT " + Gen(target) + ".rowid FROM " + Gen(target) + ", " + from.Trim().Substring(4) + where + ")";
             }
-            Output(w, Run(Db(), With(del) + sql + ret, Params()), desc, 0xC4);
+            Output(w, Run(Db(null, true), With(del) + sql + ret, Params()), desc, 0xC4);
         }
 
         // ---------- modules: procedures and scalar functions
@@ -451,7 +451,7 @@ namespace SqlServerStandIn
             var args = new Dictionary<string, object> { ["@n"] = name, ["@k"] = kind, ["@d"] = text };
             if (create && Run(Db(), "SELECT 1 FROM __tsql_modules WHERE name = @n", args).Rows.Count > 0)
                 throw new SqlError(2714, 16, "There is already an object named '" + name + "' in the database.");
-            Run(Db(), "INSERT OR REPLACE INTO __tsql_modules(name, kind, definition) VALUES (@n, @k, @d)", args);
+            Run(Db(null, true), "INSERT OR REPLACE INTO __tsql_modules(name, kind, definition) VALUES (@n, @k, @d)", args);
         }
 
         TSqlStatement LoadModule(string db, string name, string kind)

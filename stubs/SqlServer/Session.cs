@@ -91,7 +91,9 @@ namespace SqlServerStandIn
 
         public Session(Server server, string db) { Server = server; loginDb = db; CurrentDb = db; }
 
-        public DbHandle Db(string name = null)
+        /// <summary>The SQLite connection of a database. Inside a transaction the write lock is taken at the first
+        /// statement that writes (write = true); reads before it see committed data, as under READ COMMITTED.</summary>
+        public DbHandle Db(string name = null, bool write = false)
         {
             name = name ?? CurrentDb;
             if (!dbs.TryGetValue(name, out var h))
@@ -106,7 +108,7 @@ namespace SqlServerStandIn
                 Exec(h, "PRAGMA case_sensitive_like=OFF");
                 Functions.Register(this, c, name);
             }
-            if (inTran && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
+            if (inTran && write && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
             return h;
         }
 
