@@ -76,9 +76,11 @@ namespace SqlServerStandIn
 
         void ExecStatement(TSqlStatement st, TokenWriter w)
         {
+            if (Interrupted) throw new AbortBatch();
             try { Exec(st, w); }
             catch (SqlError e)
             {
+                if (Interrupted) throw new AbortBatch();
                 LastError = e.Number;
                 if (tryDepth > 0 || w == null) { if (w == null) lastThrown = e; throw; }
                 w.Message(true, e.Number, e.Class, e.Message, "", st.StartLine);
@@ -149,21 +151,21 @@ namespace SqlServerStandIn
                 case CreateTableStatement ct:
                     {
                         string name = ct.SchemaObjectName.BaseIdentifier.Value;
-                        Exec(Db(), TableSql(name, ct.Definition, false));
+                        Exec(Db(null, true), TableSql(name, ct.Definition, false));
                         var idCol = ct.Definition.ColumnDefinitions.FirstOrDefault(c => c.IdentityOptions != null);
                         if (idCol?.IdentityOptions.IdentitySeed != null)
                         {
                             long seed = Convert.ToInt64(Eval(idCol.IdentityOptions.IdentitySeed), CultureInfo.InvariantCulture);
-                            Run(Db(), "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s)", new Dictionary<string, object> { ["@n"] = name, ["@s"] = seed - 1 });
+                            Run(Db(null, true), "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s)", new Dictionary<string, object> { ["@n"] = name, ["@s"] = seed - 1 });
                         }
                         break;
                     }
                 case ViewStatementBody v:
                     {
                         string name = v.SchemaObjectName.BaseIdentifier.Value;
-                        if (!(v is CreateViewStatement)) Exec(Db(), "DROP VIEW IF EXISTS [" + name + "]");
+                        if (!(v is CreateViewStatement)) Exec(Db(null, true), "DROP VIEW IF EXISTS [" + name + "]");
                         string cols = v.Columns.Count > 0 ? "(" + string.Join(", ", v.Columns.Select(c => "[" + c.Value + "]")) + ")" : "";
-                        Exec(Db(), "CREATE VIEW [" + name + "]" + cols + " AS " + SelectSql(v.SelectStatement));
+                        Exec(Db(null, true), "CREATE VIEW [" + name + "]" + cols + " AS " + SelectSql(v.SelectStatement));
                         break;
                     }
                 case ProcedureStatementBody p: SaveModule(p.ProcedureReference.Name.BaseIdentifier.Value, "PROCEDURE", p is CreateProcedureStatement, st); break;
@@ -181,7 +183,7 @@ namespace SqlServerStandIn
                         string table = ci.OnName.BaseIdentifier.Value;
                         string cols = string.Join(", ", ci.Columns.Select(c => "[" + c.Column.MultiPartIdentifier.Identifiers.Last().Value + "]" + (c.SortOrder == SortOrder.Descending ? " DESC" : "")));
                         string where = ci.FilterPredicate != null ? " WHERE " + Gen(Rewrite(ci.FilterPredicate)) : "";
-                        Exec(Db(), "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX [" + table + "_" + ci.Name.Value + "] ON [" + table + "] (" + cols + ")" + where);
+                        Exec(Db(null, true), "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX [" + table + "_" + ci.Name.Value + "] ON [" + table + "] (" + cols + ")" + where);
                         break;
                     }
                 case DropObjectsStatement dr:
@@ -195,11 +197,11 @@ namespace SqlServerStandIn
                             {
                                 if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM sqlite_master WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
                                     throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
-                                Exec(Db(), "DROP " + kind + " IF EXISTS [" + name + "]");
+                                Exec(Db(null, true), "DROP " + kind + " IF EXISTS [" + name + "]");
                             }
                             else
                             {
-                                var r = Run(Db(), "DELETE FROM __tsql_modules WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
+                                var r = Run(Db(null, true), "DELETE FROM __tsql_modules WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
                                 if (r.Changes == 0 && !dr.IsIfExists) throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
                             }
                         }
@@ -210,7 +212,7 @@ namespace SqlServerStandIn
                         string table = at.SchemaObjectName.BaseIdentifier.Value;
                         if (at.Definition.TableConstraints.Count > 0)
                             throw new SqlError(50000, 16, "The SQL Server stand-in takes constraints only inside CREATE TABLE (table '" + table + "').");
-                        foreach (var c in at.Definition.ColumnDefinitions) Exec(Db(), "ALTER TABLE [" + table + "] ADD COLUMN " + ColumnSql(c, null));
+                        foreach (var c in at.Definition.ColumnDefinitions) Exec(Db(null, true), "ALTER TABLE [" + table + "] ADD COLUMN " + ColumnSql(c, null));
                         break;
                     }
                 case CreateDatabaseStatement cd: Server.Create(cd.DatabaseName.Value); break;
@@ -326,11 +328,11 @@ namespace SqlServerStandIn
             {
                 string sql0 = SelectSql(s.QueryExpression == null ? s : s);
                 var into = s.Into.BaseIdentifier.Value; s.Into = null;
-                var r0 = Run(Db(), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
+                var r0 = Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }
-            var desc = Describe(s.QueryExpression);
+            var desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces);
             var r = Run(Db(), SelectSql(s), Params());
             var cols = Columns(r, desc);
             w?.ResultSet(cols, r.Rows);
@@ -359,12 +361,14 @@ namespace SqlServerStandIn
             var spec = ins.InsertSpecification;
             if (spec.InsertSource is ExecuteInsertSource) throw new SqlError(50000, 16, "INSERT ... EXEC is not supported by the SQL Server stand-in.");
             string ret = Returning(spec.OutputClause, out var desc);
-            var sb = new StringBuilder("INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
+            var sb = new StringBuilder(With(ins) + "INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
             if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
-            Output(w, Run(Db(), sb.Append(ret).ToString(), Params()), desc, 0xC3);
+            Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference)), sb.Append(ret).ToString(), Params()), desc, 0xC3);
         }
+
+        string With(DataModificationStatement st) => st.WithCtesAndXmlNamespaces == null ? "" : Gen(Rewrite(st.WithCtesAndXmlNamespaces)) + " ";
 
         static List<NamedTableReference> Tables(TableReference t, List<NamedTableReference> acc)
         {
@@ -415,7 +419,7 @@ namespace SqlServerStandIn
                       " FROM (SELECT [" + refName + "].rowid AS __rid" + string.Concat(sets.Select((s, i) => ", " + Gen(Rewrite(s.Item2)) + " AS __v" + i)) +
                       " " + Gen(spec.FromClause) + where + ") AS __src WHERE [" + real + "].rowid = __src.__rid";
             }
-            Output(w, Run(Db(), sql + ret, Params()), desc, 0xC5);
+            Output(w, Run(Db(null, true), With(up) + sql + ret, Params()), desc, 0xC5);
         }
 
         void Delete(DeleteStatement del, TokenWriter w)
@@ -436,7 +440,7 @@ namespace SqlServerStandIn
                 else
                     sql = "DELETE FROM " + Gen(target) + " WHERE rowid IN (SELECT " + Gen(target) + ".rowid FROM " + Gen(target) + ", " + from.Trim().Substring(4) + where + ")";
             }
-            Output(w, Run(Db(), sql + ret, Params()), desc, 0xC4);
+            Output(w, Run(Db(null, true), With(del) + sql + ret, Params()), desc, 0xC4);
         }
 
         // ---------- modules: procedures and scalar functions
@@ -447,7 +451,7 @@ namespace SqlServerStandIn
             var args = new Dictionary<string, object> { ["@n"] = name, ["@k"] = kind, ["@d"] = text };
             if (create && Run(Db(), "SELECT 1 FROM __tsql_modules WHERE name = @n", args).Rows.Count > 0)
                 throw new SqlError(2714, 16, "There is already an object named '" + name + "' in the database.");
-            Run(Db(), "INSERT OR REPLACE INTO __tsql_modules(name, kind, definition) VALUES (@n, @k, @d)", args);
+            Run(Db(null, true), "INSERT OR REPLACE INTO __tsql_modules(name, kind, definition) VALUES (@n, @k, @d)", args);
         }
 
         TSqlStatement LoadModule(string db, string name, string kind)
@@ -476,38 +480,62 @@ namespace SqlServerStandIn
             string name = pr.ProcedureReference.ProcedureVariable != null
                 ? Convert.ToString(GetVar(pr.ProcedureReference.ProcedureVariable.Name).Value, CultureInfo.InvariantCulture)
                 : pr.ProcedureReference.ProcedureReference.Name.BaseIdentifier.Value;
+            var args = pr.Parameters.Select(a => new ProcArg
+            {
+                Name = a.Variable?.Name,
+                IsDefault = a.ParameterValue is DefaultLiteral,
+                Value = a.ParameterValue is DefaultLiteral ? null : Eval(a.ParameterValue),
+                Output = a.IsOutput && a.ParameterValue is VariableReference
+            }).ToList();
+            int status = RunProcedure(name, args, w);
+            for (int i = 0; i < args.Count; i++)
+                if (args[i].Output) { var v = GetVar(((VariableReference)pr.Parameters[i].ParameterValue).Name); v.Value = v.Type.ToStorage(args[i].Value); }
+            if (spec.Variable != null) GetVar(spec.Variable.Name).Value = (long)status;
+            w?.ReturnStatus(status);
+            w?.Done(0xFE, 0, 0xE0, 0);
+        }
+
+        public sealed class ProcArg
+        {
+            public string Name;          // null: positional
+            public object Value;
+            public bool IsDefault, Output;
+        }
+
+        /// <summary>Runs a stored procedure with its arguments; output arguments get their new values. Returns the RETURN status.</summary>
+        public int RunProcedure(string name, List<ProcArg> args, TokenWriter w)
+        {
             var body = LoadModule(CurrentDb, name, "PROCEDURE") as ProcedureStatementBody;
             if (body == null) throw new SqlError(2812, 16, "Could not find stored procedure '" + name + "'.");
-            var frame = new Frame { Depth = F.Depth + 1, InProc = true };
-            var positional = pr.Parameters.Where(p => p.Variable == null).ToList();
-            if (pr.Parameters.Count > body.Parameters.Count) throw new SqlError(8144, 16, "Procedure or function " + name + " has too many arguments specified.");
-            var outputs = new List<Tuple<string, string>>();
+            var frame = new Frame { Depth = frames.Count == 0 ? 1 : F.Depth + 1, InProc = true };
+            var positional = args.Where(p => p.Name == null).ToList();
+            if (args.Count > body.Parameters.Count) throw new SqlError(8144, 16, "Procedure or function " + name + " has too many arguments specified.");
+            var bound = new Dictionary<ProcArg, string>();
             for (int i = 0; i < body.Parameters.Count; i++)
             {
                 var p = body.Parameters[i];
                 string pn = p.VariableName.Value;
-                var arg = pr.Parameters.FirstOrDefault(a => a.Variable != null && string.Equals(a.Variable.Name, pn, StringComparison.OrdinalIgnoreCase))
+                var arg = args.FirstOrDefault(a => a.Name != null && string.Equals(a.Name, pn, StringComparison.OrdinalIgnoreCase))
                           ?? (i < positional.Count ? positional[i] : null);
                 var t = ColType.Parse(TypeText(p.DataType)) ?? ColType.NVarCharMax;
                 object value;
-                if (arg != null && !(arg.ParameterValue is DefaultLiteral)) value = Eval(arg.ParameterValue);
+                if (arg != null && !arg.IsDefault) value = arg.Value;
                 else if (p.Value != null) value = Eval(p.Value);
                 else throw new SqlError(201, 16, "Procedure or function '" + name + "' expects parameter '" + pn + "', which was not supplied.");
                 frame.Vars[pn] = new Var { Type = t, Value = t.ToStorage(value) };
-                if (arg != null && arg.IsOutput && arg.ParameterValue is VariableReference vr) outputs.Add(Tuple.Create(pn, vr.Name));
+                if (arg != null && arg.Output) bound[arg] = pn;
             }
             int status = 0;
+            bool noCount = NoCount;
             frames.Push(frame);
             try
             {
                 foreach (var s in body.StatementList.Statements) ExecStatement(s, w);
             }
             catch (ReturnSignal r) { status = Convert.ToInt32(r.Value ?? 0L, CultureInfo.InvariantCulture); }
-            finally { DropTableVars(frame); frames.Pop(); }
-            foreach (var o in outputs) { var v = GetVar(o.Item2); v.Value = v.Type.ToStorage(frame.Vars[o.Item1].Value); }
-            if (spec.Variable != null) GetVar(spec.Variable.Name).Value = (long)status;
-            w?.ReturnStatus(status);
-            w?.Done(0xFE, 0, 0xE0, 0);
+            finally { DropTableVars(frame); frames.Pop(); NoCount = noCount; }
+            foreach (var b in bound) b.Key.Value = frame.Vars[b.Value].Value;
+            return status;
         }
 
         /// <summary>A scalar CREATE FUNCTION called from a query: its body runs through the interpreter.</summary>

@@ -86,7 +86,13 @@ namespace SqlServerStandIn
             foreach (var c in cols)
             {
                 w.Write(0u); w.Write((ushort)0x0009);
-                var t = c.Type;
+                TypeInfo(c.Type);
+                BVarchar(c.Name);
+            }
+        }
+
+        void TypeInfo(ColType t)
+        {
                 switch (t.Kind)
                 {
                     case Kind.Int: w.Write((byte)0x26); w.Write((byte)t.Size); break;
@@ -98,17 +104,17 @@ namespace SqlServerStandIn
                     case Kind.NVarChar: w.Write((byte)0xE7); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size * 2)); w.Write(Collation); break;
                     case Kind.VarBinary: w.Write((byte)0xA5); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size)); break;
                 }
-                BVarchar(c.Name);
-            }
         }
 
         public void Row(IList<Column> cols, object[] values)
         {
             w.Write((byte)0xD1);
-            for (int i = 0; i < cols.Count; i++)
-            {
-                var t = cols[i].Type;
-                object v = t.ToWire(values[i]);
+            for (int i = 0; i < cols.Count; i++) Value(cols[i].Type, values[i]);
+        }
+
+        void Value(ColType t, object value)
+        {
+                object v = t.ToWire(value);
                 switch (t.Kind)
                 {
                     case Kind.Int:
@@ -164,7 +170,6 @@ namespace SqlServerStandIn
                             break;
                         }
                 }
-            }
         }
 
         static decimal Pow10(int n) { decimal r = 1; while (n-- > 0) r *= 10; return r; }
@@ -184,6 +189,7 @@ namespace SqlServerStandIn
         readonly Server server;
         Session session;
         int packetSize = 4096;
+        volatile bool busy;
         byte packetId;
 
         public TdsConnection(TcpClient client, Server server)
@@ -235,8 +241,25 @@ namespace SqlServerStandIn
             {
                 using (client)
                 {
-                    Tuple<byte, byte, byte[]> m;
-                    while ((m = ReadMessage()) != null)
+                    // a reader thread queues the requests, so that an attention can interrupt the one being carried out
+                    var queue = new System.Collections.Concurrent.BlockingCollection<Tuple<byte, byte, byte[]>>();
+                    new System.Threading.Thread(() =>
+                    {
+                        try
+                        {
+                            Tuple<byte, byte, byte[]> r;
+                            while ((r = ReadMessage()) != null)
+                            {
+                                if (r.Item1 == 0x06 && busy) session?.Interrupt();
+                                if (Environment.GetEnvironmentVariable("SQLSTANDIN_TRACE") == "1") Console.Error.WriteLine("message 0x" + r.Item1.ToString("X2") + (busy ? " while busy" : ""));
+                                queue.Add(r);
+                            }
+                        }
+                        catch (IOException) { }
+                        catch (ObjectDisposedException) { }
+                        finally { queue.CompleteAdding(); }
+                    }) { IsBackground = true }.Start();
+                    foreach (var m in queue.GetConsumingEnumerable())
                     {
                         switch (m.Item1)
                         {
@@ -244,7 +267,7 @@ namespace SqlServerStandIn
                             case 0x10: if (!Login(m.Item3)) return; break;
                             case 0x01: Batch(m.Item2, m.Item3); break;
                             case 0x0E: TransactionRequest(m.Item2, m.Item3); break;
-                            case 0x06: { var w = new TokenWriter(); w.Done(0xFD, TokenWriter.Attn, 0, 0); Send(0x04, w.ToArray()); break; }
+                            case 0x06: { session?.ClearInterrupt(); var w = new TokenWriter(); w.Done(0xFD, TokenWriter.Attn, 0, 0); Send(0x04, w.ToArray()); break; }
                             default:
                                 {
                                     var w = new TokenWriter();
@@ -338,8 +361,10 @@ namespace SqlServerStandIn
             int off = SkipAllHeaders(p);
             string sql = Encoding.Unicode.GetString(p, off, p.Length - off);
             var w = new TokenWriter();
-            session.ExecuteBatch(sql, w);
-            Send(0x04, w.ToArray());
+            busy = true;
+            try { session.ExecuteBatch(sql, w); }
+            finally { busy = false; }
+            if (!session.Interrupted) Send(0x04, w.ToArray());   // else the attention's DONE answers it
         }
 
         void TransactionRequest(byte status, byte[] p)
