@@ -1314,3 +1314,376 @@ BEGIN
     ORDER BY I.[SOIDisplayOrder];
 END
 GO
+-- ===== Reorder analysis =====
+-- A run (ReorderAnalysisResult) holds one ReorderAnalysisResultItem per item (ROIRId = the run); the procedures fill in
+-- availability, requirements, quantities on order, historical usage, vendor details and lead times.
+-- @Locations / @items are comma lists or NULL for all; dates are the end of the analysed period.
+
+-- candidate items: inventory items (of the given item type when one is given) of the item group / vendor / class, stocked at the location
+CREATE PROCEDURE [dbo].[sp_GetROA_PrelimItemsList_ELVODEX]
+    @RecordType int,
+    @ItemGroupID int = NULL,
+    @VendorID int = NULL,
+    @ClassID int = NULL,
+    @LocationID int = NULL,
+    @ReorderPointOnly int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[NCItemInventoryID]
+    FROM [ItemInventory] I
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0
+      AND I.[NCItemTypeID] IN (101, 102, 107, 110)
+      AND (@RecordType NOT BETWEEN 101 AND 109 OR I.[NCItemTypeID] = @RecordType)
+      AND (@ItemGroupID IS NULL OR I.[MakeUseTypeID] = @ItemGroupID)
+      AND (@ClassID IS NULL OR I.[DefaultClassId] = @ClassID)
+      AND (@VendorID IS NULL OR I.[PrefVendorRef] = @VendorID
+           OR EXISTS (SELECT 1 FROM [ItemVendor] V WHERE V.[NCItemInventoryID] = I.[NCItemInventoryID] AND V.[NCVendorID] = @VendorID))
+      AND (ISNULL(@ReorderPointOnly, 0) = 0
+           OR ISNULL((SELECT TOP 1 R.[ReorderPoint] FROM [ItemLocationReorderPoints] R WHERE R.[ItemID] = I.[NCItemInventoryID] AND R.[LocationID] = @LocationID), I.[ReorderPoint]) > 0)
+    ORDER BY I.[FullName];
+END
+GO
+
+-- open requirements up to a date: one row per item (Required, ItemID)
+CREATE PROCEDURE [dbo].[sp_GetRequiredItemsForROA_ELVODEX]
+    @Tdate datetime,
+    @Locations nvarchar(max) = NULL,
+    @Items nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max), @ItemList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    SET @ItemList = ',' + REPLACE(ISNULL(@Items, ''), ' ', '') + ',';
+    SELECT SUM(R.[Quantity]) AS [Required], R.[ItemId] AS [ItemID]
+    FROM [elvodex_qryRequiredDetails] R
+    WHERE R.[PromiseDate] <= @Tdate
+      AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(R.[LocId] AS nvarchar(20)) + ',%')
+      AND (@Items IS NULL OR @ItemList LIKE '%,' + CAST(R.[ItemId] AS nvarchar(20)) + ',%')
+    GROUP BY R.[ItemId]
+    HAVING SUM(R.[Quantity]) > 0;
+END
+GO
+
+-- quantity on order for one item up to a date
+CREATE PROCEDURE [dbo].[sp_GetOnOrderByItem_ELVODEX]
+    @Tdate datetime,
+    @Locations nvarchar(max) = NULL,
+    @ItemID int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    SELECT ISNULL(SUM(O.[Quantity]), 0) AS [OnOrder]
+    FROM [elvodex_qryOnOrderDetail] O
+    WHERE O.[ItemId] = @ItemID AND O.[PromiseDate] <= @Tdate
+      AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(O.[LocId] AS nvarchar(20)) + ',%');
+END
+GO
+
+-- the requirements behind an item's Required figure
+CREATE PROCEDURE [dbo].[sp_GetRequiredDetailsByItem_ELVODEX]
+    @ItemID int,
+    @Tdate datetime,
+    @Locations nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    SELECT R.[Quantity] AS [Required], R.[DocNo] AS [TargetDocNo], R.[TranType] AS [TargetTranType],
+           CASE WHEN R.[TranType] = 3 THEN R.[StepId] ELSE R.[DisplayOrder] END AS [TargetLineNo], R.[PromiseDate] AS [TargetShipDate]
+    FROM [elvodex_qryRequiredDetails] R
+    WHERE R.[ItemId] = @ItemID AND R.[PromiseDate] <= @Tdate
+      AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(R.[LocId] AS nvarchar(20)) + ',%')
+    ORDER BY R.[PromiseDate], R.[DocNo];
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateAvailableForROA_ELVODEX]
+    @ROIId int,
+    @Locations nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    UPDATE [ReorderAnalysisResultItem]
+    SET [Available] = ISNULL((SELECT SUM(S.[Available]) FROM [elvodex_qryInventoryStatusByLocation] S
+                              WHERE S.[ItemID] = [ReorderAnalysisResultItem].[ItemId]
+                                AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(S.[LocId] AS nvarchar(20)) + ',%')), 0)
+    WHERE [ROIRId] = @ROIId;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateOnOrderForROA_ELVODEX]
+    @ROIId int,
+    @Tdate datetime,
+    @Locations nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    UPDATE [ReorderAnalysisResultItem]
+    SET [OnOrder] = ISNULL((SELECT SUM(O.[Quantity]) FROM [elvodex_qryOnOrderDetail] O
+                            WHERE O.[ItemId] = [ReorderAnalysisResultItem].[ItemId] AND O.[PromiseDate] <= @Tdate
+                              AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(O.[LocId] AS nvarchar(20)) + ',%')), 0)
+    WHERE [ROIRId] = @ROIId;
+END
+GO
+
+CREATE PROCEDURE [dbo].[sp_UpdateRequiredForROA_ELVODEX]
+    @ROIId int,
+    @Tdate datetime,
+    @Locations nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max);
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    UPDATE [ReorderAnalysisResultItem]
+    SET [Required] = ISNULL((SELECT SUM(R.[Quantity]) FROM [elvodex_qryRequiredDetails] R
+                             WHERE R.[ItemId] = [ReorderAnalysisResultItem].[ItemId] AND R.[PromiseDate] <= @Tdate
+                               AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(R.[LocId] AS nvarchar(20)) + ',%')), 0)
+    WHERE [ROIRId] = @ROIId;
+END
+GO
+
+-- usage in a past period: quantities shipped and used in production, and the average per day
+CREATE PROCEDURE [dbo].[sp_UpdateHistoricalForROA_ELVODEX]
+    @ROIId int,
+    @FromDate datetime,
+    @ToDate datetime,
+    @Locations nvarchar(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @LocList nvarchar(max), @Days int;
+    SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
+    SET @Days = DATEDIFF(day, @FromDate, @ToDate) + 1;
+    IF @Days < 1 SET @Days = 1;
+    UPDATE [ReorderAnalysisResultItem]
+    SET [HistoricalUsage] = ISNULL((SELECT -SUM(L.[ItemLotQty]) FROM [tblItemLot] L LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+                                    WHERE L.[ItemLotItemID] = [ReorderAnalysisResultItem].[ItemId] AND L.[ItemLotTxnTypeID] IN (3, 4, 9)
+                                      AND L.[ItemLotQty] < 0 AND L.[ItemLotCreateDate] BETWEEN @FromDate AND @ToDate
+                                      AND (@Locations IS NULL OR @LocList LIKE '%,' + CAST(B.[LocID] AS nvarchar(20)) + ',%')), 0)
+    WHERE [ROIRId] = @ROIId;
+    UPDATE [ReorderAnalysisResultItem]
+    SET [AvgDailyUsage] = ISNULL([HistoricalUsage], 0) / @Days
+    WHERE [ROIRId] = @ROIId;
+END
+GO
+
+-- reorder points, amounts, vendor, cost, unit and the quantity to order for each result item
+CREATE PROCEDURE [dbo].[sp_PopulateItemDetailsForROA_ELVODEX]
+    @RecordType int,
+    @ROAId int,
+    @DefaultLeadTime smallint,
+    @VendorID int = NULL,
+    @LocationID int = NULL,
+    @ReorderPoint int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE R
+    SET [ReorderPoint] = ISNULL(LR.[ReorderPoint], ISNULL(I.[ReorderPoint], 0)),
+        [ReorderAmount] = ISNULL(LR.[ReorderAmount], ISNULL(I.[ReorderAmount], 0)),
+        [MaxQty] = ISNULL(LR.[MaxQuantity], ISNULL(I.[MaxQty], 0)),
+        [VendorId] = ISNULL(@VendorID, I.[PrefVendorRef]),
+        [UomId] = ISNULL(I.[PurchasesUOMID], I.[NCUnitOfMeasureID]),
+        [ConversionRate] = CASE WHEN ISNULL(I.[PurchaseFactor], 0) = 0 THEN 1 ELSE I.[PurchaseFactor] END,
+        [Cost] = ISNULL((SELECT TOP 1 V.[Cost] FROM [ItemVendor] V WHERE V.[NCItemInventoryID] = I.[NCItemInventoryID]
+                         AND V.[NCVendorID] = ISNULL(@VendorID, I.[PrefVendorRef])), ISNULL(I.[PurchaseCost], 0)),
+        [Leadtime] = ISNULL((SELECT TOP 1 V.[Leadtime] FROM [ItemVendor] V WHERE V.[NCItemInventoryID] = I.[NCItemInventoryID]
+                             AND V.[NCVendorID] = ISNULL(@VendorID, I.[PrefVendorRef])), @DefaultLeadTime)
+    FROM [ReorderAnalysisResultItem] R
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = R.[ItemId]
+    LEFT JOIN [ItemLocationReorderPoints] LR ON LR.[ItemID] = R.[ItemId] AND LR.[LocationID] = @LocationID
+    WHERE R.[ROIRId] = @ROAId;
+
+    -- what to order: up to the maximum when one is set, else the shortfall below the reorder point / requirements, at least the reorder amount
+    UPDATE [ReorderAnalysisResultItem]
+    SET [OrderQuantity] = CASE
+            WHEN ISNULL([MaxQty], 0) > 0 AND ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0) < ISNULL([MaxQty], 0)
+                THEN ISNULL([MaxQty], 0) - (ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0))
+            WHEN ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0) - ISNULL([ReorderPoint], 0) < 0
+                THEN CASE WHEN ISNULL([ReorderPoint], 0) + ISNULL([Required], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0) > ISNULL([ReorderAmount], 0)
+                          THEN ISNULL([ReorderPoint], 0) + ISNULL([Required], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0)
+                          ELSE ISNULL([ReorderAmount], 0) END
+            ELSE 0 END
+    WHERE [ROIRId] = @ROAId;
+END
+GO
+
+-- lead times and the reorder point / maximum they imply from the average daily usage
+CREATE PROCEDURE [dbo].[sp_PopulateLeadTimesForROA_ELVODEX]
+    @ROAId int,
+    @DefaultLeadTime smallint,
+    @LocationID int = NULL,
+    @ReorderPoint int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [ReorderAnalysisResultItem]
+    SET [Leadtime] = CASE WHEN ISNULL([Leadtime], 0) = 0 THEN @DefaultLeadTime ELSE [Leadtime] END
+    WHERE [ROIRId] = @ROAId;
+    UPDATE [ReorderAnalysisResultItem]
+    SET [ReorderPointComputed] = ISNULL([AvgDailyUsage], 0) * ([Leadtime] + ISNULL([SafetyStockDays], 0)),
+        [MaxQtyComputed] = ISNULL([AvgDailyUsage], 0) * ([Leadtime] + ISNULL([SafetyStockDays], 0) + ISNULL([MaxQtyDays], 0))
+    WHERE [ROIRId] = @ROAId;
+END
+GO
+
+-- ===== Item figures, dependencies, valuation =====
+-- available, on order, required, earliest receipt and how many could be made from stock (BOM components)
+CREATE PROCEDURE [dbo].[sp_LoadItemInfo_ELVODEX]
+    @ItemID int,
+    @Date datetime
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CanMake decimal(18,4);
+    SELECT @CanMake = MIN(CASE WHEN C.[QuantityPer] > 0 THEN FLOOR(ISNULL(S.[Available], 0) / C.[QuantityPer]) ELSE NULL END)
+    FROM [tblBOM] B
+    INNER JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
+    INNER JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
+    LEFT JOIN [elvodex_qryInventoryStatusByItem] S ON S.[ItemId] = C.[CompItemID]
+    WHERE B.[ItemID] = @ItemID AND ISNULL(C.[IsActive], 1) = 1;
+
+    SELECT S.[ItemId], S.[Available], S.[OnHand],
+           ISNULL((SELECT SUM(O.[Quantity]) FROM [elvodex_qryOnOrderDetail] O WHERE O.[ItemId] = @ItemID AND O.[PromiseDate] <= @Date), 0) AS [OnOrder],
+           ISNULL((SELECT SUM(R.[Quantity]) FROM [elvodex_qryRequiredDetails] R WHERE R.[ItemId] = @ItemID AND R.[PromiseDate] <= @Date), 0) AS [Required],
+           (SELECT MIN(O.[PromiseDate]) FROM [elvodex_qryOnOrderDetail] O WHERE O.[ItemId] = @ItemID) AS [ETA],
+           ISNULL(@CanMake, 0) AS [CanMake]
+    FROM [elvodex_qryInventoryStatusByItem] S
+    WHERE S.[ItemId] = @ItemID;
+END
+GO
+
+-- drops the item's dependencies whose source or target line is gone, cleared or no longer the item's, and trims them to what is still open
+CREATE PROCEDURE [dbo].[sp_RecalcDep]
+    @ItemID int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE FROM [tblDependency]
+    WHERE (@ItemID IS NULL OR [DepItemID] = @ItemID)
+      AND (([SourceTranType] = 6 AND NOT EXISTS (SELECT 1 FROM [tblPOItem] P WHERE P.[POIPOID] = [tblDependency].[SourceID] AND P.[POITranID] = 6
+                                                  AND P.[POISeqNo] = [tblDependency].[SourceLineNo] AND P.[POIItemID] = [tblDependency].[DepItemID]
+                                                  AND ISNULL(P.[POIIsCleared], 0) = 0))
+        OR ([TargetTranType] IN (7, 13) AND NOT EXISTS (SELECT 1 FROM [tblSalesOrderItem] S WHERE S.[SOISOID] = [tblDependency].[TargetID]
+                                                  AND S.[SOISOTranTypeID] = [tblDependency].[TargetTranType] AND S.[SOIDisplayOrder] = [tblDependency].[TargetLineNo]
+                                                  AND S.[SOIItemID] = [tblDependency].[DepItemID] AND ISNULL(S.[SOIIsCleared], 0) = 0)));
+    UPDATE [tblDependency]
+    SET [Quantity] = (SELECT S.[SOIQuantity] - ISNULL(S.[SOIQtyShipped], 0) FROM [tblSalesOrderItem] S
+                      WHERE S.[SOISOID] = [tblDependency].[TargetID] AND S.[SOISOTranTypeID] = [tblDependency].[TargetTranType]
+                        AND S.[SOIDisplayOrder] = [tblDependency].[TargetLineNo] AND S.[SOIItemID] = [tblDependency].[DepItemID])
+    WHERE (@ItemID IS NULL OR [DepItemID] = @ItemID) AND [TargetTranType] IN (7, 13)
+      AND [Quantity] > (SELECT S.[SOIQuantity] - ISNULL(S.[SOIQtyShipped], 0) FROM [tblSalesOrderItem] S
+                        WHERE S.[SOISOID] = [tblDependency].[TargetID] AND S.[SOISOTranTypeID] = [tblDependency].[TargetTranType]
+                          AND S.[SOIDisplayOrder] = [tblDependency].[TargetLineNo] AND S.[SOIItemID] = [tblDependency].[DepItemID]);
+END
+GO
+
+-- purchase-order lines with their promise dates and ship-to splits (one row per split)
+CREATE PROCEDURE [dbo].[sp_LoadPOItems_ELVODEX]
+    @DocNo int,
+    @TranType int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT I.[POICntr], I.[POIPOID], I.[POISeqNo], I.[POIItemID], II.[FullName], I.[POIDescription], I.[POIComment], I.[POIQuantity], I.[POIQtyShipped],
+           I.[POIUOMID], U.[UOMShort], U.[UOMMeasure], I.[POIConversionRate], I.[POICostPer], I.[POIIsCleared], I.[POIIsManuallyCleared], I.[POIVendorPartNo],
+           II.[NCItemTypeID], II.[ImageFile], II.[MftgPartNumber], ISNULL(II.[StyleMatrixId], 0) AS [POIMatrixID],
+           ST.[StyleID], ST.[StyleName], ST.[StyleItemID] AS [StyleItemId], ST.[StyleDescription], ST.[StyleType], II.[FullName] AS [StyleSKU],
+           D.[SOIDCntr], ISNULL(D.[SOIDShipDate], P.[POShipDate]) AS [SOIDShipDate],
+           L.[SOILCntr], ISNULL(L.[SOILQuantity], I.[POIQuantity]) AS [SOILQuantity], ISNULL(L.[SOILShipped], I.[POIQtyShipped]) AS [SOILShipped],
+           I.[NCCustom1], I.[NCCustom2], I.[NCCustom3], I.[NCCustom4], I.[NCCustom5]
+    FROM [tblPOItem] I
+    INNER JOIN [tblPO] P ON P.[POID] = I.[POIPOID] AND P.[POTranID] = I.[POITranID]
+    LEFT JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[POIItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[POIUOMID]
+    LEFT JOIN [tblStyleMatrix] SM ON SM.[StyleMatrixID] = II.[StyleMatrixId]
+    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = SM.[StyleID]
+    LEFT JOIN [tblSalesOrderShipDate] D ON D.[SOIDSOID] = I.[POIPOID] AND D.[SOIDSOTranTypeID] = I.[POITranID] AND D.[SOIDSOIDisplayOrder] = I.[POISeqNo]
+    LEFT JOIN [tblSalesOrderItemLoc] L ON L.[SOILSOID] = I.[POIPOID] AND L.[SOILSOTranTypeID] = I.[POITranID] AND L.[SOILSOIDisplayOrder] = I.[POISeqNo]
+                                       AND (D.[SOIDShipDate] IS NULL OR L.[SOILSOIDShipDate] = D.[SOIDShipDate])
+    WHERE I.[POIPOID] = @DocNo AND I.[POITranID] = @TranType
+    ORDER BY I.[POISeqNo], D.[SOIDShipDate], L.[SOILCntr];
+END
+GO
+
+-- the valuation layers an item's value adjustment can change: receipts (and other incoming rows) up to the date, for a lot / location /
+-- document when given, with the quantity and value not yet used
+CREATE PROCEDURE [dbo].[sp_GetValuationStack_ELVODEX]
+    @ItemID int,
+    @Date datetime,
+    @LotSer nvarchar(255) = NULL,
+    @LocID int = NULL,
+    @DocNo int = NULL,
+    @TranType int = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT V.[Id], V.[RecordType], V.[TableId], L.[ItemLotTxnTypeID] AS [TranType], L.[ItemLotSourceID] AS [DocNo], L.[ItemLotItemID] AS [ItemRef_Id],
+           L.[ItemLotRefNo1] AS [Ref1], L.[ItemLotRefNo2] AS [Ref2], L.[ItemLotRefNo3] AS [Ref3], L.[ItemLotBinID] AS [BinRef_Id], B.[LocID] AS [LocationRef_Id],
+           CAST(NULL AS nvarchar(255)) AS [LotOrSerialNo],
+           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [Quantity],
+           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [OldValue],
+           CAST(0 AS decimal(18,4)) AS [Amount], V.[SourceUseId]
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
+    LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
+    WHERE L.[ItemLotItemID] = @ItemID AND L.[ItemLotQty] > 0 AND L.[ItemLotCreateDate] <= @Date
+      AND (@LocID IS NULL OR B.[LocID] = @LocID)
+      AND (@DocNo IS NULL OR (L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType))
+      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+    UNION ALL
+    SELECT V.[Id], V.[RecordType], V.[TableId], N.[ILNoTxnTypeID], N.[ILNoSourceID], N.[ILNoItemID], N.[ILNoRefNo1], N.[ILNoRefNo2], N.[ILNoRefNo3],
+           N.[ILNoBinID], B.[LocID], N.[ILNoNumber],
+           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           0, V.[SourceUseId]
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
+    WHERE N.[ILNoItemID] = @ItemID AND N.[ILNoQuantity] > 0 AND N.[ILNoCreateDate] <= @Date
+      AND (@LotSer IS NULL OR N.[ILNoNumber] = @LotSer)
+      AND (@LocID IS NULL OR B.[LocID] = @LocID)
+      AND (@DocNo IS NULL OR (N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType))
+      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+    ORDER BY 5, 1;
+END
+GO
+
+-- a value adjustment's lines with the valuation layers they change (SourceUseId of a layer row = the adjustment line)
+CREATE PROCEDURE [dbo].[sp_LoadValuationItems_ELVODEX]
+    @DocNo int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT A.[VAICntr], A.[VAIAmount], A.[VAIDisplayOrder], A.[VAIItemID] AS [ItemRef_Id], I.[FullName] AS [ItemName], I.[ListID] AS [ExternaId],
+           A.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], A.[VAIDescription] AS [Description], I.[NCItemTypeID] AS [NCItemTypeId], I.[HasLotSer],
+           A.[AssetAccountRef] AS [AssetAccountId], AC.[FullName] AS [AssetAccountName], AC.[ListID] AS [AssetAccountExternalId],
+           COALESCE(L.[ItemLotBinID], N.[ILNoBinID]) AS [BinRef_Id], N.[ILNoNumber] AS [LotOrSerialNo], V.[TableId], V.[RecordType],
+           BN.[BinName], BN.[LocID], LC.[LocLocation], V.[Amount] AS [ValueAmount], V.[OldValue] AS [SourceUseAmount],
+           V.[Amount] AS [TargetValueAmount], V.[Quantity] AS [TargetQuantity],
+           COALESCE(L.[ItemLotSourceID], N.[ILNoSourceID]) AS [TargetDocNo], COALESCE(L.[ItemLotTxnTypeID], N.[ILNoTxnTypeID]) AS [TargetTranType],
+           COALESCE(L.[ItemLotRefNo1], N.[ILNoRefNo1]) AS [TargetRef1], COALESCE(L.[ItemLotRefNo2], N.[ILNoRefNo2]) AS [TargetRef2],
+           COALESCE(L.[ItemLotRefNo3], N.[ILNoRefNo3]) AS [TargetRef3], V.[SourceUseId] AS [UseId], V.[TableId] AS [TargetTableId], V.[Id] AS [SourceUse_Id]
+    FROM [tblValAdjItem] A
+    LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = A.[VAIItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = A.[NCUnitOfMeasureID]
+    LEFT JOIN [Account] AC ON AC.[NCAccountID] = A.[AssetAccountRef]
+    LEFT JOIN [tblItemLotValuation] V ON V.[SourceUseId] = A.[VAICntr]
+    LEFT JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
+    LEFT JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    LEFT JOIN [tblBin] BN ON BN.[BinID] = COALESCE(L.[ItemLotBinID], N.[ILNoBinID])
+    LEFT JOIN [tblLocations] LC ON LC.[LocID] = BN.[LocID]
+    WHERE A.[VAIValAdjID] = @DocNo
+    ORDER BY A.[VAIDisplayOrder], V.[Id];
+END
+GO
