@@ -281,6 +281,10 @@ CREATE TABLE [Class] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_Class] PRIMARY KEY ([NCClassID])
 );
 GO
@@ -462,6 +466,10 @@ CREATE TABLE [Customer] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
@@ -533,6 +541,10 @@ CREATE TABLE [CustomerType] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_CustomerType] PRIMARY KEY ([NCCustomerTypeID])
 );
 GO
@@ -685,6 +697,10 @@ CREATE TABLE [ItemDiscount] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_ItemDiscount] PRIMARY KEY ([NCItemDiscountID])
 );
 GO
@@ -766,6 +782,8 @@ CREATE TABLE [ItemInventory] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
@@ -3282,6 +3300,10 @@ CREATE TABLE [VendorType] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_VendorType] PRIMARY KEY ([NCVendorTypeID])
 );
 GO

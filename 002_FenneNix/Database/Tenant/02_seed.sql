@@ -340,5 +340,5 @@ INSERT INTO [User] ([Username],[UserCreated],[DateTimeCreated],[UserLastModified
 VALUES ('admin','System',GETDATE(),'System',GETDATE(),1,NULL,'Admin','User','admin@elvodex.local',6,'Administrator',0,0,1);
 GO
 INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[ResetPasswordGuid],[ResetPassTimeStamp],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
-VALUES (470,1,'admin@elvodex.local','PENDING',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
+VALUES (470,1,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
 GO
