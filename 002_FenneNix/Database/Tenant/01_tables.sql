@@ -3,11 +3,12 @@
 -- Plain T-SQL for SQL Server (and the SQL Server stand-in under stubs/SqlServer). Load order: Tenant/01..05.
 
 CREATE TABLE [Account] (
-    [NCAccountID] int NULL,
+    [NCAccountID] int IDENTITY(1,1) NOT NULL,
     [FullName] nvarchar(255) NULL,
     [ListID] nvarchar(255) NULL,
     [AccountType] nvarchar(255) NULL,
-    [Name] nvarchar(255) NULL
+    [Name] nvarchar(255) NULL,
+    CONSTRAINT [PK_Account] PRIMARY KEY ([NCAccountID])
 );
 GO
 
@@ -2065,8 +2066,9 @@ CREATE TABLE [tblItemLotValuation] (
     [OldValue] decimal(18,4) NULL,
     [Amount] decimal(18,4) NULL,
     [SourceUseId] int NULL,
-    [Id] int NULL,
-    [Quantity] decimal(18,4) NULL
+    [Id] int NOT NULL,
+    [Quantity] decimal(18,4) NULL,
+    CONSTRAINT [PK_tblItemLotValuation] PRIMARY KEY ([Id])
 );
 GO
 
@@ -2601,7 +2603,7 @@ CREATE TABLE [tblSalesOrderItem] (
     [SOISOTranTypeID] int NULL,
     [SOISOID] int NULL,
     [SOIDisplayOrder] int NULL,
-    [SOICntr] int NULL,
+    [SOICntr] int IDENTITY(1,1) NOT NULL,
     [SOIDescription] nvarchar(max) NULL,
     [SOIPrice] decimal(18,4) NULL,
     [SOISalesTaxCode] int NULL,
@@ -2648,7 +2650,8 @@ CREATE TABLE [tblSalesOrderItem] (
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
-    [NCCustom5] nvarchar(255) NULL
+    [NCCustom5] nvarchar(255) NULL,
+    CONSTRAINT [PK_tblSalesOrderItem] PRIMARY KEY ([SOICntr])
 );
 GO
 
@@ -3311,7 +3314,7 @@ GO
 CREATE TABLE [tblSalesOrderItemLoc] (
     [SOILCustomerID] int NULL,
     [SOILKitQuantity] int NULL,
-    [SOILCntr] int NULL,
+    [SOILCntr] int IDENTITY(1,1) NOT NULL,
     [SOILSOID] int NULL,
     [SOILSOTranTypeID] int NULL,
     [SOILSOIItemID] int NULL,
@@ -3323,7 +3326,8 @@ CREATE TABLE [tblSalesOrderItemLoc] (
     [SOILItemID] int NULL,
     [SOILDisplayOrder] smallint NULL,
     [SOILShipToID] int NULL,
-    [SOILShipDate] datetime NULL
+    [SOILShipDate] datetime NULL,
+    CONSTRAINT [PK_tblSalesOrderItemLoc] PRIMARY KEY ([SOILCntr])
 );
 GO
 
@@ -3345,7 +3349,7 @@ CREATE TABLE [tblSalesOrderShipDate] (
     [SOILCustomerID] int NULL,
     [SOILKitQuantity] int NULL,
     [SOIDShipDate] datetime NULL,
-    [SOIDCntr] int NULL,
+    [SOIDCntr] int IDENTITY(1,1) NOT NULL,
     [SOIDSOID] int NULL,
     [SOIDSOTranTypeID] int NULL,
     [SOIDSOIItemID] int NULL,
@@ -3356,7 +3360,8 @@ CREATE TABLE [tblSalesOrderShipDate] (
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
-    [NCCustom5] nvarchar(255) NULL
+    [NCCustom5] nvarchar(255) NULL,
+    CONSTRAINT [PK_tblSalesOrderShipDate] PRIMARY KEY ([SOIDCntr])
 );
 GO
 

@@ -5,7 +5,7 @@ CREATE FUNCTION [dbo].[fn_EndOfMonth] (@Date datetime)
 RETURNS datetime
 AS
 BEGIN
-    RETURN DATEADD(day, -1, DATEADD(month, DATEDIFF(month, 0, @Date) + 1, 0));
+    RETURN EOMONTH(@Date);
 END
 GO
 
@@ -74,6 +74,20 @@ BEGIN
         SET @LastID = @ID;
     END
     RETURN ISNULL(@Result, '');
+END
+GO
+
+-- the day number of a date (days since a fixed origin, from its year, month and day), for whole-day comparisons and differences
+CREATE FUNCTION [dbo].[fn_DayNumber_ELVODEX] (@Date datetime)
+RETURNS int
+AS
+BEGIN
+    DECLARE @Y int, @M int, @D int, @A int;
+    SET @Y = YEAR(@Date);
+    SET @M = MONTH(@Date);
+    SET @D = DAY(@Date);
+    SET @A = (@M - 14) / 12;
+    RETURN (1461 * (@Y + 4800 + @A)) / 4 + (367 * (@M - 2 - 12 * @A)) / 12 - (3 * ((@Y + 4900 + @A) / 100)) / 4 + @D - 32075;
 END
 GO
 -- helper of sp_GetItemPrices_AOW / sp_GetPrice: one price level's price for an item and quantity,

@@ -6,8 +6,8 @@ AS
 SELECT L.[SOILCntr] * 10 + 6 AS [Id], L.[SOILSOID] AS [DocNo], L.[SOILSOTranTypeID] AS [TranType],
        ISNULL(L.[SOILSOIDShipDate], P.[POShipDate]) AS [PromiseDate], I.[POIItemID] AS [ItemId], P.[POLocationID] AS [LocId],
        130 AS [RelatedToTypeId], P.[POVendorID] AS [RelatedToId], P.[DocStatusId],
-       L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS [Quantity],
-       (L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0)) * ISNULL(I.[POICostPer], 0) AS [Amount]
+       CAST(L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS decimal(18,4)) AS [Quantity],
+       CAST((L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0)) * ISNULL(I.[POICostPer], 0) AS decimal(18,4)) AS [Amount]
 FROM [tblSalesOrderItemLoc] L
 INNER JOIN [tblPO] P ON P.[POID] = L.[SOILSOID] AND P.[POTranID] = L.[SOILSOTranTypeID]
 INNER JOIN [tblPOItem] I ON I.[POIPOID] = L.[SOILSOID] AND I.[POITranID] = L.[SOILSOTranTypeID] AND I.[POISeqNo] = L.[SOILSOIDisplayOrder]
@@ -34,11 +34,11 @@ AS
 SELECT I.[SOICntr] * 10 + 7 AS [Id], I.[SOISOID] AS [DocNo], I.[SOISOTranTypeID] AS [TranType], S.[SOOrderDate] AS [Date],
        ISNULL((SELECT MIN(D.[SOIDShipDate]) FROM [tblSalesOrderShipDate] D WHERE D.[SOIDSOID] = I.[SOISOID] AND D.[SOIDSOTranTypeID] = I.[SOISOTranTypeID]
                AND D.[SOIDSOIDisplayOrder] = I.[SOIDisplayOrder]), ISNULL(S.[SODueDate], S.[SOOrderDate])) AS [PromiseDate],
-       I.[SOIItemID] AS [ItemId], S.[SOShipFromID] AS [LocId], I.[SOIQuantity] - ISNULL(I.[SOIQtyShipped], 0) AS [Quantity],
+       I.[SOIItemID] AS [ItemId], S.[SOShipFromID] AS [LocId], CAST(I.[SOIQuantity] - ISNULL(I.[SOIQtyShipped], 0) AS decimal(18,4)) AS [Quantity],
        120 AS [RelatedToTypeId], S.[SOCustomerID] AS [RelatedToId], S.[SOSalesRepID], I.[SOIDisplayOrder] AS [DisplayOrder], S.[DocStatusId],
        0 AS [StepId],
-       ISNULL((SELECT SUM(X.[Quantity]) FROM [tblDependency] X WHERE X.[TargetID] = I.[SOISOID] AND X.[TargetTranType] = I.[SOISOTranTypeID]
-               AND X.[TargetLineNo] = I.[SOIDisplayOrder] AND X.[DepItemID] = I.[SOIItemID]), 0) AS [QuantityAssociated],
+       CAST(ISNULL((SELECT SUM(X.[Quantity]) FROM [tblDependency] X WHERE X.[TargetID] = I.[SOISOID] AND X.[TargetTranType] = I.[SOISOTranTypeID]
+               AND X.[TargetLineNo] = I.[SOIDisplayOrder] AND X.[DepItemID] = I.[SOIItemID]), 0) AS decimal(18,4)) AS [QuantityAssociated],
        CAST(0 AS decimal(18,4)) AS [QuantityPreviouslyAssociated]
 FROM [tblSalesOrderItem] I
 INNER JOIN [tblSalesOrder] S ON S.[SOID] = I.[SOISOID] AND S.[SOTranTypeID] = I.[SOISOTranTypeID]
@@ -59,11 +59,11 @@ GO
 -- availability per item and location (bins and locations flagged unavailable count as Unavailable)
 CREATE VIEW [dbo].[elvodex_qryInventoryStatusByLocation]
 AS
-SELECT CAST(A.[ItemID] AS bigint) * 100000 + ISNULL(A.[LocID], 0) AS [Id], A.[ItemID], A.[LocId],
-       A.[Available], A.[SumQty], A.[Owned], A.[OnHand], A.[Committed], A.[Allocated], A.[InTransit], A.[RMA], A.[WIP], A.[Unavailable],
-       ISNULL(O.[OnOrder], 0) AS [OnOrder], ISNULL(R.[Required], 0) AS [Required],
-       A.[Available] + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) AS [AvailableNetRequired],
-       CASE WHEN A.[Available] + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) < 0 THEN ISNULL(R.[Required], 0) - A.[Available] - ISNULL(O.[OnOrder], 0) ELSE 0 END AS [Deficiency]
+SELECT CAST(A.[ItemID] AS bigint) * 100000 + CAST(ISNULL(A.[LocID], 0) AS decimal(18,4)) AS [Id], A.[ItemID], A.[LocId],
+       CAST(A.[Available] AS decimal(18,4)) AS [Available], CAST(A.[SumQty] AS decimal(18,4)) AS [SumQty], CAST(A.[Owned] AS decimal(18,4)) AS [Owned], CAST(A.[OnHand] AS decimal(18,4)) AS [OnHand], CAST(A.[Committed] AS decimal(18,4)) AS [Committed], CAST(A.[Allocated] AS decimal(18,4)) AS [Allocated], CAST(A.[InTransit] AS decimal(18,4)) AS [InTransit], CAST(A.[RMA] AS decimal(18,4)) AS [RMA], CAST(A.[WIP] AS decimal(18,4)) AS [WIP], CAST(A.[Unavailable] AS decimal(18,4)) AS [Unavailable],
+       CAST(ISNULL(O.[OnOrder], 0) AS decimal(18,4)) AS [OnOrder], CAST(ISNULL(R.[Required], 0) AS decimal(18,4)) AS [Required],
+       CAST(A.[Available] + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) AS decimal(18,4)) AS [AvailableNetRequired],
+       CAST(CASE WHEN A.[Available] + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) < 0 THEN ISNULL(R.[Required], 0) - A.[Available] - ISNULL(O.[OnOrder], 0) ELSE 0 END AS decimal(18,4)) AS [Deficiency]
 FROM (SELECT IA.[ItemID], IA.[LocID],
              SUM(CASE WHEN ISNULL(B.[IsAvailable], 1) = 0 OR ISNULL(L.[LocAvailable], 1) = 0 THEN 0 ELSE IA.[SumQty] - IA.[RMA] - IA.[InTransit] END + IA.[Unavail]) AS [Available],
              SUM(IA.[SumQty]) AS [SumQty],
@@ -86,13 +86,13 @@ GO
 CREATE VIEW [dbo].[elvodex_qryInventoryStatusByItem]
 AS
 SELECT I.[NCItemInventoryID] AS [ItemId],
-       ISNULL(A.[Available], 0) AS [Available], ISNULL(A.[SumQty], 0) AS [SumQty], ISNULL(A.[Owned], 0) AS [Owned], ISNULL(A.[OnHand], 0) AS [OnHand],
-       ISNULL(A.[Committed], 0) AS [Committed], ISNULL(A.[Allocated], 0) AS [Allocated], ISNULL(A.[InTransit], 0) AS [InTransit],
-       ISNULL(A.[RMA], 0) AS [RMA], ISNULL(A.[WIP], 0) AS [WIP], ISNULL(A.[Unavailable], 0) AS [Unavailable],
-       ISNULL(O.[OnOrder], 0) AS [OnOrder], ISNULL(R.[Required], 0) AS [Required],
-       ISNULL(A.[Available], 0) + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) AS [AvailableNetRequired],
-       CASE WHEN ISNULL(A.[Available], 0) + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) < 0
-            THEN ISNULL(R.[Required], 0) - ISNULL(A.[Available], 0) - ISNULL(O.[OnOrder], 0) ELSE 0 END AS [Deficiency]
+       CAST(ISNULL(A.[Available], 0) AS decimal(18,4)) AS [Available], CAST(ISNULL(A.[SumQty], 0) AS decimal(18,4)) AS [SumQty], CAST(ISNULL(A.[Owned], 0) AS decimal(18,4)) AS [Owned], CAST(ISNULL(A.[OnHand], 0) AS decimal(18,4)) AS [OnHand],
+       CAST(ISNULL(A.[Committed], 0) AS decimal(18,4)) AS [Committed], CAST(ISNULL(A.[Allocated], 0) AS decimal(18,4)) AS [Allocated], CAST(ISNULL(A.[InTransit], 0) AS decimal(18,4)) AS [InTransit],
+       CAST(ISNULL(A.[RMA], 0) AS decimal(18,4)) AS [RMA], CAST(ISNULL(A.[WIP], 0) AS decimal(18,4)) AS [WIP], CAST(ISNULL(A.[Unavailable], 0) AS decimal(18,4)) AS [Unavailable],
+       CAST(ISNULL(O.[OnOrder], 0) AS decimal(18,4)) AS [OnOrder], CAST(ISNULL(R.[Required], 0) AS decimal(18,4)) AS [Required],
+       CAST(ISNULL(A.[Available], 0) + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) AS decimal(18,4)) AS [AvailableNetRequired],
+       CAST(CASE WHEN ISNULL(A.[Available], 0) + ISNULL(O.[OnOrder], 0) - ISNULL(R.[Required], 0) < 0
+            THEN ISNULL(R.[Required], 0) - ISNULL(A.[Available], 0) - ISNULL(O.[OnOrder], 0) ELSE 0 END AS decimal(18,4)) AS [Deficiency]
 FROM [ItemInventory] I
 LEFT JOIN (SELECT [ItemID], SUM([Available]) AS [Available], SUM([SumQty]) AS [SumQty], SUM([Owned]) AS [Owned], SUM([OnHand]) AS [OnHand],
                   SUM([Committed]) AS [Committed], SUM([Allocated]) AS [Allocated], SUM([InTransit]) AS [InTransit], SUM([RMA]) AS [RMA],
@@ -111,11 +111,11 @@ SELECT CAST([SOID] AS bigint) * 1000 + [SOTranTypeID] AS [Id], [SOID] AS [DocNo]
        [SOShipFromID] AS [LocId], [SOSalesRepID] AS [SalesRepId], CAST(CASE WHEN [SOPostingDate] IS NULL THEN 0 ELSE 1 END AS bit) AS [IsPosted]
 FROM [tblSalesOrder]
 UNION ALL
-SELECT CAST([SDID] AS bigint) * 1000 + [SDTranType], [SDID], 120, [SDCustomerID], [SDDate], [SDTranType], [SDDescription], 0, 0, 0, [DocStatusId], [SDRev],
+SELECT CAST([SDID] AS bigint) * 1000 + [SDTranType], [SDID], 120, [SDCustomerID], [SDDate], [SDTranType], [SDDescription], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [SDRev],
        [SDPostingDate], NULL, [SDLocationID], [SDSalesRepID], CASE WHEN [SDPostingDate] IS NULL THEN 0 ELSE 1 END
 FROM [tblShipDoc]
 UNION ALL
-SELECT CAST([POID] AS bigint) * 1000 + [POTranID], [POID], 130, [POVendorID], [POOrderDate], [POTranID], [PODescription], 0, 0, 0, [DocStatusId], NULL,
+SELECT CAST([POID] AS bigint) * 1000 + [POTranID], [POID], 130, [POVendorID], [POOrderDate], [POTranID], [PODescription], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], NULL,
        NULL, [POClosedDate], [POLocationID], NULL, 0
 FROM [tblPO]
 UNION ALL
@@ -123,25 +123,25 @@ SELECT CAST([BillID] AS bigint) * 1000 + [BillTranID], [BillID], 130, [BillVendo
        [DocStatusId], NULL, [BillPostingDate], NULL, [BillLocationID], NULL, CASE WHEN [BillPostingDate] IS NULL THEN 0 ELSE 1 END
 FROM [tblBill]
 UNION ALL
-SELECT CAST([AdjID] AS bigint) * 1000 + [AdjTranID], [AdjID], 0, NULL, [AdjDate], [AdjTranID], [AdjComment], 0, 0, 0, [DocStatusId], [Revision], NULL, [ClosedDate],
+SELECT CAST([AdjID] AS bigint) * 1000 + [AdjTranID], [AdjID], 0, NULL, [AdjDate], [AdjTranID], [AdjComment], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [Revision], NULL, [ClosedDate],
        [AdjLocationID], NULL, 0
 FROM [tblAdj]
 UNION ALL
-SELECT CAST([TfrID] AS bigint) * 1000 + 5, [TfrID], 0, NULL, [TfrDate], 5, [TfrMemo], 0, 0, 0, [DocStatusId], [Revision], NULL, [ClosedDate], [TfrFromLocationID], NULL, 0
+SELECT CAST([TfrID] AS bigint) * 1000 + 5, [TfrID], 0, NULL, [TfrDate], 5, [TfrMemo], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [Revision], NULL, [ClosedDate], [TfrFromLocationID], NULL, 0
 FROM [tblTransfer]
 UNION ALL
-SELECT CAST([ValAdjID] AS bigint) * 1000 + 21, [ValAdjID], 130, [ValAdjVendorID], [ValAdjDate], 21, [ValAdjMemo], 0, 0, 0, [DocStatusId], [Revision], NULL, [ClosedDate], NULL, NULL, 0
+SELECT CAST([ValAdjID] AS bigint) * 1000 + 21, [ValAdjID], 130, [ValAdjVendorID], [ValAdjDate], 21, [ValAdjMemo], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [Revision], NULL, [ClosedDate], NULL, NULL, 0
 FROM [tblValAdj]
 UNION ALL
-SELECT CAST([CntID] AS bigint) * 1000 + 22, [CntID], 0, NULL, [CntDate], 22, [CntMemo], 0, 0, 0, [DocStatusId], [Revision], NULL, NULL, [CntLocID], NULL, 0
+SELECT CAST([CntID] AS bigint) * 1000 + 22, [CntID], 0, NULL, [CntDate], 22, [CntMemo], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [Revision], NULL, NULL, [CntLocID], NULL, 0
 FROM [tblCount]
 UNION ALL
-SELECT CAST([WODocNo] AS bigint) * 1000 + [WOTranType], [WODocNo], 0, NULL, [WODate], [WOTranType], [WOMemo], 0, 0, 0, [DocStatusId], [Revision], NULL,
+SELECT CAST([WODocNo] AS bigint) * 1000 + [WOTranType], [WODocNo], 0, NULL, [WODate], [WOTranType], [WOMemo], CAST(0 AS bit), CAST(0 AS bit), CAST(0 AS bit), [DocStatusId], [Revision], NULL,
        [WOFinishedDate], [WOLastLocID], NULL, 0
 FROM [tblWorkOrder]
 UNION ALL
-SELECT CAST([ROID] AS bigint) * 1000 + 640, [ROID], 120, [ROCustomerID], [ROOrderDate], 640, NULL, 0, 0, 0, NULL, [RORev], [PostingDate], NULL, NULL, [ROSalesRepID],
-       CASE WHEN [PostingDate] IS NULL THEN 0 ELSE 1 END
+SELECT CAST([ROID] AS bigint) * 1000 + 640, [ROID], 120, [ROCustomerID], [ROOrderDate], 640, CAST(NULL AS nvarchar(max)), 0, 0, 0, NULL, [RORev], [PostingDate], CAST(NULL AS datetime), CAST(NULL AS int), [ROSalesRepID],
+       CAST(CASE WHEN [PostingDate] IS NULL THEN 0 ELSE 1 END AS bit)
 FROM [tblRepairOrder];
 GO
 
@@ -157,13 +157,13 @@ CREATE VIEW [dbo].[elvodex_qryItemTransactionList]
 AS
 SELECT L.[ItemLotID] AS [Id], L.[ItemLotSourceID] AS [DocNo], L.[ItemLotTxnTypeID] AS [TranType], ISNULL(D.[Date], L.[ItemLotCreateDate]) AS [Date],
        L.[ItemLotCreateDate] AS [PromiseDate], L.[ItemLotItemID] AS [ItemID], B.[LocID],
-       ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS [ValueAmount],
+       CAST(ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
        L.[ItemLotQty] AS [Quantity], D.[RelatedToTypeId], D.[RelatedToId], D.[SalesRepId],
-       CASE WHEN L.[ItemLotTxnTypeID] IN (7, 640) THEN -L.[ItemLotQty] ELSE 0 END AS [Committed],
-       CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] < 0 THEN -L.[ItemLotQty] ELSE 0 END AS [Allocated],
-       CASE WHEN L.[ItemLotTxnTypeID] = 5 AND L.[ItemLotQty] > 0 THEN L.[ItemLotQty] ELSE 0 END AS [InTransit],
-       CASE WHEN L.[ItemLotTxnTypeID] = 10 THEN L.[ItemLotQty] ELSE 0 END AS [RMA],
-       CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] > 0 THEN L.[ItemLotQty] ELSE 0 END AS [InProduction],
+       CAST(CASE WHEN L.[ItemLotTxnTypeID] IN (7, 640) THEN -L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [Committed],
+       CAST(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] < 0 THEN -L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [Allocated],
+       CAST(CASE WHEN L.[ItemLotTxnTypeID] = 5 AND L.[ItemLotQty] > 0 THEN L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [InTransit],
+       CAST(CASE WHEN L.[ItemLotTxnTypeID] = 10 THEN L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [RMA],
+       CAST(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] > 0 THEN L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [InProduction],
        D.[PostingDate], ISNULL(D.[IsPosted], 0) AS [IsPosted], D.[DocStatusId]
 FROM [tblItemLot] L
 LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
@@ -177,7 +177,7 @@ SELECT L.[ItemLotID] * 2 AS [Id], L.[ItemLotTxnTypeID] AS [TranType], L.[ItemLot
        L.[ItemLotRefNo1] AS [Ref1], L.[ItemLotRefNo2] AS [Ref2], L.[ItemLotRefNo3] AS [Ref3], L.[ItemLotBinID] AS [BinRef_Id], L.[ItemLotQty] AS [Quantity],
        L.[ItemLotCreateDate] AS [ModifiedDate], B.[LocID] AS [LocRef_Id],
        [dbo].[fn_GetLineConversionForFillBin_ELVODEX](L.[ItemLotTxnTypeID], L.[ItemLotSourceID], L.[ItemLotItemID], L.[ItemLotRefNo1], L.[ItemLotRefNo2], L.[ItemLotRefNo3]) AS [UomConversionRate],
-       ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS [ValueAmount],
+       CAST(ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
        I.[SalesDesc] AS [Description], CAST(NULL AS nvarchar(255)) AS [LotOrSerialNo], CAST(NULL AS nvarchar(255)) AS [PartOf],
        CAST(NULL AS int) AS [WarrantyTypeRef_Id], CAST(NULL AS int) AS [WarrantyDays], CAST(NULL AS int) AS [LotOrSerialRef_Id], L.[ItemLotQty] AS [MovementQuantity]
 FROM [tblItemLot] L

@@ -158,7 +158,7 @@ BEGIN
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
     INNER JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
     LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
-    WHERE B.[LocID] = @LocationID AND ISNULL(I.[HasLotSer], 0) = 0 AND L.[ItemLotCreateDate] < DATEADD(day, 1, @Date)
+    WHERE B.[LocID] = @LocationID AND ISNULL(I.[HasLotSer], 0) = 0 AND [dbo].[fn_DayNumber_ELVODEX](L.[ItemLotCreateDate]) <= [dbo].[fn_DayNumber_ELVODEX](@Date)
       AND L.[ItemLotTxnTypeID] NOT IN (7, 13, 640)
     GROUP BY L.[ItemLotItemID], I.[FullName], I.[SalesDesc], L.[ItemLotBinID], B.[BinName], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
     UNION ALL
@@ -168,10 +168,10 @@ BEGIN
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
     INNER JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
     LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
-    WHERE B.[LocID] = @LocationID AND I.[HasLotSer] = 1 AND N.[ILNoCreateDate] < DATEADD(day, 1, @Date)
+    WHERE B.[LocID] = @LocationID AND I.[HasLotSer] = 1 AND [dbo].[fn_DayNumber_ELVODEX](N.[ILNoCreateDate]) <= [dbo].[fn_DayNumber_ELVODEX](@Date)
       AND N.[ILNoTxnTypeID] NOT IN (7, 13, 640)
     GROUP BY N.[ILNoItemID], I.[FullName], I.[SalesDesc], N.[ILNoBinID], B.[BinName], N.[ILNoNumber], I.[HasLotSer], I.[NCUnitOfMeasureID], U.[UOMShort]
-    ORDER BY 3, 5;
+    ORDER BY 2, 5;
 END
 GO
 -- ===== Sales orders, quotes and purchase orders =====
@@ -1306,6 +1306,7 @@ BEGIN
            ISNULL(R.[RFQCost], IV.[Cost]) AS [RFQCost], I.[SOIQuantity] AS [Qty]
     FROM [tblSalesOrderItem] I
     INNER JOIN [ItemInventory] II ON II.[NCItemInventoryID] = I.[SOIItemID]
+    LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[SOIUOMID]
     LEFT JOIN [ItemVendor] IV ON IV.[NCItemInventoryID] = I.[SOIItemID] AND IV.[NCVendorID] = @VendorID
     LEFT JOIN [tblSaleOrderItemRFQ] R ON R.[RFQSOID] = I.[SOISOID] AND R.[RFQSOTranID] = I.[SOISOTranTypeID]
                                       AND R.[RFQSOItemDispOrder] = I.[SOIDisplayOrder] AND R.[RFQVendorID] = @VendorID
@@ -1463,7 +1464,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @LocList nvarchar(max), @Days int;
     SET @LocList = ',' + REPLACE(ISNULL(@Locations, ''), ' ', '') + ',';
-    SET @Days = DATEDIFF(day, @FromDate, @ToDate) + 1;
+    SET @Days = [dbo].[fn_DayNumber_ELVODEX](@ToDate) - [dbo].[fn_DayNumber_ELVODEX](@FromDate) + 1;
     IF @Days < 1 SET @Days = 1;
     UPDATE [ReorderAnalysisResultItem]
     SET [HistoricalUsage] = ISNULL((SELECT -SUM(L.[ItemLotQty]) FROM [tblItemLot] L LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
