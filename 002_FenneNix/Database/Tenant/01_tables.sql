@@ -45,6 +45,8 @@ CREATE TABLE [Activity] (
     [Priority] int NULL,
     [IsAllDay] bit NULL DEFAULT 0,
     [EndDateTime] datetime NULL,
+    [RecurrenceMasterId] int NULL,
+    [InviteeMasterId] int NULL,
     CONSTRAINT [PK_Activity] PRIMARY KEY ([Id])
 );
 GO
@@ -794,6 +796,9 @@ CREATE TABLE [ItemInventory] (
     [StdCost] decimal(18,4) NULL,
     [ProcessCost] decimal(18,4) NULL,
     [LastSaleDate] datetime NULL,
+    [UseUOMID] int NULL,
+    [UseFactor] decimal(18,4) NULL,
+    [IsQBAssembly] bit NULL DEFAULT 0,
     CONSTRAINT [PK_ItemInventory] PRIMARY KEY ([NCItemInventoryID])
 );
 GO
@@ -1132,6 +1137,7 @@ CREATE TABLE [refCustomFields] (
     [FieldSize] int NULL,
     [AllowNegative] bit NULL DEFAULT 0,
     [IsRequired] bit NULL DEFAULT 0,
+    [IsQBMapped] bit NULL DEFAULT 0,
     CONSTRAINT [PK_refCustomFields] PRIMARY KEY ([TableID])
 );
 GO
@@ -1966,6 +1972,7 @@ GO
 CREATE TABLE [tblCountry] (
     [CountryID] nvarchar(10) NOT NULL,
     [Country] nvarchar(255) NULL,
+    [ShippingRatesEstimatorCountryCode] nvarchar(10) NULL,
     CONSTRAINT [PK_tblCountry] PRIMARY KEY ([CountryID])
 );
 GO
@@ -2068,6 +2075,7 @@ CREATE TABLE [tblItemLotValuation] (
     [SourceUseId] int NULL,
     [Id] int NOT NULL,
     [Quantity] decimal(18,4) NULL,
+    [ValueAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblItemLotValuation] PRIMARY KEY ([Id])
 );
 GO
@@ -2594,6 +2602,7 @@ CREATE TABLE [tblSalesOrder] (
     [SOShippedStatus] int NULL,
     [SOPostingDate] datetime NULL,
     [SOClosedDate] datetime NULL,
+    [SOApproved] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblSalesOrder] PRIMARY KEY ([SOID])
 );
 GO
@@ -3229,6 +3238,8 @@ CREATE TABLE [User] (
     [EmailIntegrationSettingsJson] nvarchar(max) NULL,
     [EmailIntType] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [Prefs] nvarchar(max) NULL,
+    [Password] nvarchar(255) NULL,
     CONSTRAINT [PK_User] PRIMARY KEY ([NCUserID])
 );
 GO

@@ -16,22 +16,22 @@ RETURNS decimal(18,4)
 AS
 BEGIN
     DECLARE @Rate decimal(18,4);
+    -- the fill-bin references (FillBinService.PopulateStructure): shipping documents and receivers give the linked order in Ref1/Ref2
+    -- and their own line number in Ref3; work-order components give the step in Ref1 and the component in Ref2; orders give none
     IF @TranType IN (7, 13)
         SELECT TOP 1 @Rate = [SOIConversionRate] FROM [tblSalesOrderItem]
-        WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [SOIDisplayOrder] = @Ref1;
+        WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [SOIItemID] = @ItemID ORDER BY [SOIDisplayOrder];
     ELSE IF @TranType IN (4, 10)
         SELECT TOP 1 @Rate = [SDIConversionRate] FROM [tblShipDocItem]
-        WHERE [SDISDID] = @DocNo AND [SDISDTranTypeID] = @TranType AND [SDIDisplayOrder] = @Ref1;
+        WHERE [SDISDID] = @DocNo AND [SDISDTranTypeID] = @TranType AND [SDIDisplayOrder] = @Ref3;
     ELSE IF @TranType = 6
         SELECT TOP 1 @Rate = [POIConversionRate] FROM [tblPOItem]
-        WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POISeqNo] = @Ref1;
+        WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POIItemID] = @ItemID ORDER BY [POISeqNo];
     ELSE IF @TranType IN (2, 8)
         SELECT TOP 1 @Rate = [BItemConversionRate] FROM [tblBillItem]
-        WHERE [BItemBillID] = @DocNo AND [BItemBillTranID] = @TranType AND [BItemSeqNo] = @Ref1;
-    ELSE IF @TranType IN (3, 9)
-        SELECT TOP 1 @Rate = C.[WOCConvRate] FROM [tblWOComponent] C INNER JOIN [tblWOProcess] P ON P.[WOPID] = C.[WOPID]
-        INNER JOIN [tblWorkOrder] W ON W.[WOID] = P.[WOID]
-        WHERE W.[WODocNo] = @DocNo AND W.[WOTranType] = @TranType AND C.[WOCItemID] = @ItemID AND C.[WOCDisplayOrder] = @Ref1;
+        WHERE [BItemBillID] = @DocNo AND [BItemBillTranID] = @TranType AND [BItemSeqNo] = @Ref3;
+    ELSE IF @TranType IN (3, 9) AND ISNULL(@Ref2, 0) <> 0
+        SELECT TOP 1 @Rate = [WOCConvRate] FROM [tblWOComponent] WHERE [WOCID] = @Ref2;
     RETURN CASE WHEN ISNULL(@Rate, 0) = 0 THEN 1 ELSE @Rate END;
 END
 GO

@@ -110,7 +110,7 @@ BEGIN
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
     LEFT JOIN [tblBin] B ON B.[BinID] = L.[ItemLotBinID]
     WHERE L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType AND ISNULL(I.[HasLotSer], 0) = 0
-      AND (@ProcessID IS NULL OR L.[ItemLotRefNo2] = @ProcessID);
+      AND (@ProcessID IS NULL OR L.[ItemLotRefNo1] = @ProcessID);
 
     INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
     SELECT @TxnID, N.[ILNoItemID], B.[LocID], N.[ILNoBinID], N.[ILNoNumber], N.[ILNoQuantity],
@@ -120,7 +120,7 @@ BEGIN
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
     LEFT JOIN [tblBin] B ON B.[BinID] = N.[ILNoBinID]
     WHERE N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType AND I.[HasLotSer] = 1
-      AND (@ProcessID IS NULL OR N.[ILNoRefNo2] = @ProcessID);
+      AND (@ProcessID IS NULL OR N.[ILNoRefNo1] = @ProcessID);
 END
 GO
 
@@ -1040,7 +1040,7 @@ BEGIN
                                              WHERE R.[BItemBillTranID] = 8 AND RB.[BillSourceID] = @DocNo AND R.[BItemSeqNo] = B.[BItemSeqNo]), 0) AS [SumLine],
            N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
     FROM [tblBillItem] B
-    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = B.[BItemBillID] AND N.[ILNoTxnTypeID] = B.[BItemBillTranID] AND N.[ILNoRefNo1] = B.[BItemSeqNo]
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = B.[BItemBillID] AND N.[ILNoTxnTypeID] = B.[BItemBillTranID] AND N.[ILNoRefNo3] = B.[BItemSeqNo] AND N.[ILNoItemID] = B.[BitemItemID]
     WHERE B.[BItemBillID] = @DocNo AND B.[BItemBillTranID] = @TranType AND B.[BItemQuantity] <> 0
     ORDER BY B.[BItemSeqNo];
 END
@@ -1058,7 +1058,7 @@ BEGIN
                                           WHERE R.[SDISDTranTypeID] = 10 AND RS.[SDSourceID] = @DocNo AND R.[SDIDisplayOrder] = D.[SDIDisplayOrder]), 0) AS [SumLine],
            N.[ILNoNumber], ABS(ISNULL(N.[ILNoQuantity], 0)) AS [SumLot]
     FROM [tblShipDocItem] D
-    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = D.[SDISDID] AND N.[ILNoTxnTypeID] = D.[SDISDTranTypeID] AND N.[ILNoRefNo1] = D.[SDIDisplayOrder]
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoSourceID] = D.[SDISDID] AND N.[ILNoTxnTypeID] = D.[SDISDTranTypeID] AND N.[ILNoRefNo3] = D.[SDIDisplayOrder] AND N.[ILNoItemID] = D.[SDISOILItemID]
     WHERE D.[SDISDID] = @DocNo AND D.[SDISDTranTypeID] = @TranType AND D.[SDIQuantity] <> 0
     ORDER BY D.[SDIDisplayOrder];
 END
