@@ -1,6 +1,16 @@
 -- ELVODEX tenant (company) database: one table for each table the FenneNix services and raw SQL name,
--- with the columns their entities map (see the [NCColumn]/[NCJoinField]/address/record-info attributes).
--- Plain T-SQL for SQL Server (and the SQL Server stand-in under stubs/SqlServer). Load order: Tenant/01..05.
+-- with the columns their entities map ([NCColumn], [NCJoinField] foreign keys, address / person / record-info /
+-- external-ref / doc-ref column groups) plus the columns the raw SQL names. Plain T-SQL for SQL Server and the
+-- SQL Server stand-in (stubs/SqlServer). Load order into the tenant database: Tenant/01_tables, 02_seed,
+-- 03_functions, 04_views, 05_procedures.
+-- Types: int ids and foreign keys, int for enums, smallint / bit / datetime as the properties hold them,
+-- decimal(18,4) for quantities, money and rates, nvarchar with the [StringLength] where given (255, or max for
+-- memo-like columns, where not). Ids are IDENTITY where the service is auto-numbered; documents are keyed by
+-- DocNo + TranType. Entities on AOEntity / AOSimpleSyncedEntity / AOComplexSyncedEntity also carry IsActive,
+-- Name, FullName, SubLevel, Description, ListID, EditSequence and SyncQB (DEFAULT 1: synced lists are read only
+-- where SyncQB <> '0'). Tables with custom fields have the slot columns NCCustom1..NCCustom5 (refCustomFields).
+-- tblShipDoc and tblBill take the sales-order / purchase-order header columns under the SD / Bill prefixes
+-- (their entity bases ShipDocBase / ReceiverBase are not in the first commit).
 
 CREATE TABLE [Account] (
     [NCAccountID] int IDENTITY(1,1) NOT NULL,
