@@ -1621,6 +1621,8 @@ CREATE TABLE [SyncJobDetail] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [SyncJobId] int NULL,
     [SyncQueueId] int NULL,
+    [CreatedDate] datetime NULL,
+    [EntityRunOrder] int NULL,
     CONSTRAINT [PK_SyncJobDetail] PRIMARY KEY ([Id])
 );
 GO
