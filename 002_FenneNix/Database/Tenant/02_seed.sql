@@ -136,8 +136,15 @@ GO
 -- company preferences: the schema version the updater writes (PriteNex/DatabaseUpdaterClass.cs) and the defaults the pages read
 INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog],[DateTimeModified],[PreferenceTextValue]) VALUES
 ('ELVODEX_Version','7.1.3',0,GETDATE(),NULL),
-('HomeCurrency','1',0,GETDATE(),NULL),
-('DefaultLocation','1',0,GETDATE(),NULL),
+('QtyDecimal','2',0,GETDATE(),NULL),
+('PriceDecimal','2',0,GETDATE(),NULL),
+('CostDecimal','2',0,GETDATE(),NULL),
+('EnableUOMSets','0',0,GETDATE(),NULL),
+('EnableFX','0',0,GETDATE(),NULL),
+('AllowNegInv','0',0,GETDATE(),NULL),
+('RMA_In_Avail','1',0,GETDATE(),NULL),
+('InTran_In_Avail','1',0,GETDATE(),NULL),
+('MonthEndYear','12',0,GETDATE(),NULL),
 ('DisableProductionMenu','0',0,GETDATE(),NULL);
 GO
 
