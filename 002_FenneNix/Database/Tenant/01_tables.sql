@@ -1951,13 +1951,12 @@ CREATE TABLE [tblCount] (
     [CntType] int NULL,
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
-    [CntTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblCount] PRIMARY KEY ([CntID], [CntTranType])
+    CONSTRAINT [PK_tblCount] PRIMARY KEY ([CntID])
 );
 GO
 
@@ -2953,13 +2952,12 @@ CREATE TABLE [tblTransfer] (
     [ClosedDate] datetime NULL,
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
-    [TfrTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblTransfer] PRIMARY KEY ([TfrID], [TfrTranType])
+    CONSTRAINT [PK_tblTransfer] PRIMARY KEY ([TfrID])
 );
 GO
 
@@ -3044,13 +3042,12 @@ CREATE TABLE [tblValAdj] (
     [ClosedDate] datetime NULL,
     [Revision] smallint NULL,
     [ValAdjRef] nvarchar(50) NULL,
-    [ValAdjTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblValAdj] PRIMARY KEY ([ValAdjID], [ValAdjTranType])
+    CONSTRAINT [PK_tblValAdj] PRIMARY KEY ([ValAdjID])
 );
 GO
 
