@@ -809,6 +809,7 @@ CREATE TABLE [ItemInventory] (
     [UseUOMID] int NULL,
     [UseFactor] decimal(18,4) NULL,
     [IsQBAssembly] bit NULL DEFAULT 0,
+    [CostType] int NULL,
     CONSTRAINT [PK_ItemInventory] PRIMARY KEY ([NCItemInventoryID])
 );
 GO
@@ -1694,6 +1695,7 @@ CREATE TABLE [tblAdj] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [StatusType] int NULL,
     CONSTRAINT [PK_tblAdj] PRIMARY KEY ([AdjID], [AdjTranID])
 );
 GO
@@ -2282,6 +2284,7 @@ CREATE TABLE [tblPO] (
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
     [POClosedDate] datetime NULL,
+    [StatusType] int NULL,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2614,6 +2617,26 @@ CREATE TABLE [tblSalesOrder] (
     [SOPostingDate] datetime NULL,
     [SOClosedDate] datetime NULL,
     [SOApproved] bit NULL DEFAULT 0,
+    [SOAllowBackOrder] bit NULL DEFAULT 0,
+    [SOInternalShippingInstructions] nvarchar(max) NULL,
+    [SOIsCreditHold] bit NULL DEFAULT 0,
+    [CustomerPO] nvarchar(255) NULL,
+    [Date] datetime NULL,
+    [DiscountAmount] decimal(18,4) NULL,
+    [DocNo] int NULL,
+    [ExchangeRate] decimal(18,4) NULL,
+    [FOB] nvarchar(255) NULL,
+    [InternalNotes] nvarchar(max) NULL,
+    [ItemSalesTaxRate] decimal(18,4) NULL,
+    [Memo] nvarchar(max) NULL,
+    [OnCreditHold] bit NULL DEFAULT 0,
+    [PaidAmount] decimal(18,4) NULL,
+    [Revision] smallint NULL,
+    [ShipAmount] decimal(18,4) NULL,
+    [StatusType] int NULL,
+    [TermType] int NULL,
+    [TotalAmount] decimal(18,4) NULL,
+    [TranType] int NULL,
     CONSTRAINT [PK_tblSalesOrder] PRIMARY KEY ([SOID])
 );
 GO
