@@ -155,6 +155,8 @@ CREATE TABLE [BacthShipFillSOLine] (
     [LotSer] nvarchar(255) NULL,
     [BinId] int NULL,
     [Quantity] decimal(18,4) NULL,
+    [SDID] int NULL,
+    [SDTranType] int NULL,
     CONSTRAINT [PK_BacthShipFillSOLine] PRIMARY KEY ([Id])
 );
 GO
@@ -215,6 +217,12 @@ CREATE TABLE [BatchShipSOLines] (
     [SOLineNo] smallint NULL,
     [QuantityOpen] decimal(18,4) NULL,
     [UomConversionRate] decimal(18,4) NULL,
+    [BacthShipSOLineId] int NULL,
+    [BinId] int NULL,
+    [LotSer] nvarchar(255) NULL,
+    [Quantity] decimal(18,4) NULL,
+    [SDID] int NULL,
+    [SDTranType] int NULL,
     CONSTRAINT [PK_BatchShipSOLines] PRIMARY KEY ([Id])
 );
 GO
@@ -271,6 +279,10 @@ CREATE TABLE [Category] (
     [DateTimeModified] datetime NULL,
     [ParentId] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [CategoryCustId] int NULL,
+    [CategoryItemId] int NULL,
+    [CustId] int NULL,
+    [ItemId] int NULL,
     CONSTRAINT [PK_Category] PRIMARY KEY ([CategoryId])
 );
 GO
@@ -1066,6 +1078,7 @@ CREATE TABLE [QBXMLInfo] (
     [TranTypeId] int NULL,
     [Active] bit NULL DEFAULT 0,
     [ListKey] nvarchar(255) NULL,
+    [QBXMLTagID] int NULL,
     CONSTRAINT [PK_QBXMLInfo] PRIMARY KEY ([RunOrder])
 );
 GO
@@ -1666,6 +1679,8 @@ CREATE TABLE [tblAddresses] (
     [AddLocID] int NULL,
     [AddItemSalesTaxRef] int NULL,
     [AddSalesTaxCodeRef] int NULL,
+    [SeqNo] int NULL,
+    [VendorID] int NULL,
     CONSTRAINT [PK_tblAddresses] PRIMARY KEY ([AddSeqNo])
 );
 GO
@@ -1751,6 +1766,12 @@ CREATE TABLE [tblAttribute] (
     [DateTimeModified] datetime NULL,
     [AttrIsActive] bit NULL DEFAULT 0,
     [IsActive] bit NULL DEFAULT 1,
+    [AttrSelID] int NULL,
+    [AttrSelIsActive] bit NULL DEFAULT 0,
+    [AttrSelName] nvarchar(255) NULL,
+    [AttrSelShort] nvarchar(255) NULL,
+    [AttributeID] int NULL,
+    [StyleID] int NULL,
     CONSTRAINT [PK_tblAttribute] PRIMARY KEY ([AttrID])
 );
 GO
@@ -1763,6 +1784,8 @@ CREATE TABLE [tblAttributeSelection] (
     [AttrSelIsActive] bit NULL DEFAULT 0,
     [AttrID] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [AttributeID] int NULL,
+    [StyleID] int NULL,
     CONSTRAINT [PK_tblAttributeSelection] PRIMARY KEY ([AttrSelID])
 );
 GO
@@ -2416,6 +2439,7 @@ CREATE TABLE [tblRepairOrder] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [OrderSourceId] int NULL,
     CONSTRAINT [PK_tblRepairOrder] PRIMARY KEY ([ROID], [ROTranTypeID])
 );
 GO
@@ -2444,6 +2468,10 @@ CREATE TABLE [tblRepairOrderItem] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [ID] int NULL,
+    [ROLTROIID] int NULL,
+    [ROLTTargetID] int NULL,
+    [ROLTTargetTranType] int NULL,
     CONSTRAINT [PK_tblRepairOrderItem] PRIMARY KEY ([ROIID])
 );
 GO
@@ -2886,6 +2914,11 @@ CREATE TABLE [tblShipDocPkgs] (
     [ModifiedDateTime] datetime NULL,
     [PackageTypeID] int NULL,
     [Cost] decimal(18,4) NULL,
+    [ItemId] int NULL,
+    [LineNumber] smallint NULL,
+    [LotSer] nvarchar(255) NULL,
+    [PkgItemId] int NULL,
+    [Qty] decimal(18,4) NULL,
     CONSTRAINT [PK_tblShipDocPkgs] PRIMARY KEY ([PkgId])
 );
 GO
@@ -3025,6 +3058,7 @@ CREATE TABLE [tblUOMSet] (
     [CreatedDateTime] datetime NULL,
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
+    [UomId] int NULL,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3159,6 +3193,13 @@ CREATE TABLE [tblWOComponent] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [AppTypeId] int NULL,
+    [Id] int NULL,
+    [LastSyncJob] datetime NULL,
+    [TimeCreated] datetime NULL,
+    [TimeModified] datetime NULL,
+    [UserCreated] nvarchar(255) NULL,
+    [UserLastModified] nvarchar(255) NULL,
     CONSTRAINT [PK_tblWOComponent] PRIMARY KEY ([WOCID])
 );
 GO
@@ -3329,6 +3370,13 @@ CREATE TABLE [Vendor] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [Phone] nvarchar(255) NULL,
+    [AltPhone] nvarchar(255) NULL,
+    [Fax] nvarchar(255) NULL,
+    [Email] nvarchar(255) NULL,
+    [Contact] nvarchar(255) NULL,
+    [AltContact] nvarchar(255) NULL,
+    [Website] nvarchar(255) NULL,
     CONSTRAINT [PK_Vendor] PRIMARY KEY ([NCVendorID])
 );
 GO
