@@ -23,7 +23,7 @@ CREATE TABLE [Account] (
 GO
 
 CREATE TABLE [AccountType] (
-    [NCAccountTypeID] int NOT NULL,
+    [NCAccountTypeID] nvarchar(50) NOT NULL,
     [AccountType] nvarchar(255) NULL,
     [DisplayOrder] smallint NULL,
     [Visible] bit NULL DEFAULT 0,
@@ -1301,7 +1301,7 @@ CREATE TABLE [refReportGrouping] (
 GO
 
 CREATE TABLE [refReports] (
-    [ReportText] int IDENTITY(1,1) NOT NULL,
+    [ReportText] nvarchar(255) NOT NULL,
     [ReportActive] int NULL,
     [ReportIsDefault] int NULL,
     [ReportSource] nvarchar(255) NULL,

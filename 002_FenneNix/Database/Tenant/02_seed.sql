@@ -128,9 +128,9 @@ INSERT INTO [tblStates] ([StateID],[State],[StateCountryID]) VALUES
 ('WI','Wisconsin','US'),('WY','Wyoming','US');
 GO
 INSERT INTO [AccountType] ([NCAccountTypeID],[AccountType],[DisplayOrder],[Visible]) VALUES
-(1,'AccountsPayable',1,1),(2,'AccountsReceivable',2,1),(3,'Bank',3,1),(4,'CostOfGoodsSold',4,1),(5,'CreditCard',5,1),(6,'Equity',6,1),
-(7,'Expense',7,1),(8,'FixedAsset',8,1),(9,'Income',9,1),(10,'LongTermLiability',10,1),(11,'OtherAsset',11,1),(12,'OtherCurrentAsset',12,1),
-(13,'OtherCurrentLiability',13,1),(14,'OtherExpense',14,1),(15,'OtherIncome',15,1),(16,'NonPosting',16,1);
+('AccountsPayable','AccountsPayable',1,1),('AccountsReceivable','AccountsReceivable',2,1),('Bank','Bank',3,1),('CostOfGoodsSold','CostOfGoodsSold',4,1),('CreditCard','CreditCard',5,1),('Equity','Equity',6,1),
+('Expense','Expense',7,1),('FixedAsset','FixedAsset',8,1),('Income','Income',9,1),('LongTermLiability','LongTermLiability',10,1),('OtherAsset','OtherAsset',11,1),('OtherCurrentAsset','OtherCurrentAsset',12,1),
+('OtherCurrentLiability','OtherCurrentLiability',13,1),('OtherExpense','OtherExpense',14,1),('OtherIncome','OtherIncome',15,1),('NonPosting','NonPosting',16,1);
 GO
 
 -- company preferences: the schema version the updater writes (PriteNex/DatabaseUpdaterClass.cs) and the defaults the pages read
