@@ -1,18 +1,29 @@
 -- ELVODEX tenant (company) database: one table for each table the FenneNix services and raw SQL name,
--- with the columns their entities map (see the [NCColumn]/[NCJoinField]/address/record-info attributes).
--- Plain T-SQL for SQL Server (and the SQL Server stand-in under stubs/SqlServer). Load order: Tenant/01..05.
+-- with the columns their entities map ([NCColumn], [NCJoinField] foreign keys, address / person / record-info /
+-- external-ref / doc-ref column groups) plus the columns the raw SQL names. Plain T-SQL for SQL Server and the
+-- SQL Server stand-in (stubs/SqlServer). Load order into the tenant database: Tenant/01_tables, 02_seed,
+-- 03_functions, 04_views, 05_procedures.
+-- Types: int ids and foreign keys, int for enums, smallint / bit / datetime as the properties hold them,
+-- decimal(18,4) for quantities, money and rates, nvarchar with the [StringLength] where given (255, or max for
+-- memo-like columns, where not). Ids are IDENTITY where the service is auto-numbered; documents are keyed by
+-- DocNo + TranType. Entities on AOEntity / AOSimpleSyncedEntity / AOComplexSyncedEntity also carry IsActive,
+-- Name, FullName, SubLevel, Description, ListID, EditSequence and SyncQB (DEFAULT 1: synced lists are read only
+-- where SyncQB <> '0'). Tables with custom fields have the slot columns NCCustom1..NCCustom5 (refCustomFields).
+-- tblShipDoc and tblBill take the sales-order / purchase-order header columns under the SD / Bill prefixes
+-- (their entity bases ShipDocBase / ReceiverBase are not in the first commit).
 
 CREATE TABLE [Account] (
-    [NCAccountID] int NULL,
+    [NCAccountID] int IDENTITY(1,1) NOT NULL,
     [FullName] nvarchar(255) NULL,
     [ListID] nvarchar(255) NULL,
     [AccountType] nvarchar(255) NULL,
-    [Name] nvarchar(255) NULL
+    [Name] nvarchar(255) NULL,
+    CONSTRAINT [PK_Account] PRIMARY KEY ([NCAccountID])
 );
 GO
 
 CREATE TABLE [AccountType] (
-    [NCAccountTypeID] int NOT NULL,
+    [NCAccountTypeID] nvarchar(50) NOT NULL,
     [AccountType] nvarchar(255) NULL,
     [DisplayOrder] smallint NULL,
     [Visible] bit NULL DEFAULT 0,
@@ -44,6 +55,8 @@ CREATE TABLE [Activity] (
     [Priority] int NULL,
     [IsAllDay] bit NULL DEFAULT 0,
     [EndDateTime] datetime NULL,
+    [RecurrenceMasterId] int NULL,
+    [InviteeMasterId] int NULL,
     CONSTRAINT [PK_Activity] PRIMARY KEY ([Id])
 );
 GO
@@ -142,6 +155,8 @@ CREATE TABLE [BacthShipFillSOLine] (
     [LotSer] nvarchar(255) NULL,
     [BinId] int NULL,
     [Quantity] decimal(18,4) NULL,
+    [SDID] int NULL,
+    [SDTranType] int NULL,
     CONSTRAINT [PK_BacthShipFillSOLine] PRIMARY KEY ([Id])
 );
 GO
@@ -202,6 +217,12 @@ CREATE TABLE [BatchShipSOLines] (
     [SOLineNo] smallint NULL,
     [QuantityOpen] decimal(18,4) NULL,
     [UomConversionRate] decimal(18,4) NULL,
+    [BacthShipSOLineId] int NULL,
+    [BinId] int NULL,
+    [LotSer] nvarchar(255) NULL,
+    [Quantity] decimal(18,4) NULL,
+    [SDID] int NULL,
+    [SDTranType] int NULL,
     CONSTRAINT [PK_BatchShipSOLines] PRIMARY KEY ([Id])
 );
 GO
@@ -258,6 +279,10 @@ CREATE TABLE [Category] (
     [DateTimeModified] datetime NULL,
     [ParentId] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [CategoryCustId] int NULL,
+    [CategoryItemId] int NULL,
+    [CustId] int NULL,
+    [ItemId] int NULL,
     CONSTRAINT [PK_Category] PRIMARY KEY ([CategoryId])
 );
 GO
@@ -281,6 +306,10 @@ CREATE TABLE [Class] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_Class] PRIMARY KEY ([NCClassID])
 );
 GO
@@ -462,6 +491,10 @@ CREATE TABLE [Customer] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
@@ -533,6 +566,10 @@ CREATE TABLE [CustomerType] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_CustomerType] PRIMARY KEY ([NCCustomerTypeID])
 );
 GO
@@ -685,6 +722,10 @@ CREATE TABLE [ItemDiscount] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_ItemDiscount] PRIMARY KEY ([NCItemDiscountID])
 );
 GO
@@ -766,6 +807,8 @@ CREATE TABLE [ItemInventory] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
@@ -775,6 +818,10 @@ CREATE TABLE [ItemInventory] (
     [StdCost] decimal(18,4) NULL,
     [ProcessCost] decimal(18,4) NULL,
     [LastSaleDate] datetime NULL,
+    [UseUOMID] int NULL,
+    [UseFactor] decimal(18,4) NULL,
+    [IsQBAssembly] bit NULL DEFAULT 0,
+    [CostType] int NULL,
     CONSTRAINT [PK_ItemInventory] PRIMARY KEY ([NCItemInventoryID])
 );
 GO
@@ -1031,6 +1078,7 @@ CREATE TABLE [QBXMLInfo] (
     [TranTypeId] int NULL,
     [Active] bit NULL DEFAULT 0,
     [ListKey] nvarchar(255) NULL,
+    [QBXMLTagID] int NULL,
     CONSTRAINT [PK_QBXMLInfo] PRIMARY KEY ([RunOrder])
 );
 GO
@@ -1113,6 +1161,7 @@ CREATE TABLE [refCustomFields] (
     [FieldSize] int NULL,
     [AllowNegative] bit NULL DEFAULT 0,
     [IsRequired] bit NULL DEFAULT 0,
+    [IsQBMapped] bit NULL DEFAULT 0,
     CONSTRAINT [PK_refCustomFields] PRIMARY KEY ([TableID])
 );
 GO
@@ -1252,7 +1301,7 @@ CREATE TABLE [refReportGrouping] (
 GO
 
 CREATE TABLE [refReports] (
-    [ReportText] int IDENTITY(1,1) NOT NULL,
+    [ReportText] nvarchar(255) NOT NULL,
     [ReportActive] int NULL,
     [ReportIsDefault] int NULL,
     [ReportSource] nvarchar(255) NULL,
@@ -1586,6 +1635,8 @@ CREATE TABLE [SyncJobDetail] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [SyncJobId] int NULL,
     [SyncQueueId] int NULL,
+    [CreatedDate] datetime NULL,
+    [EntityRunOrder] int NULL,
     CONSTRAINT [PK_SyncJobDetail] PRIMARY KEY ([Id])
 );
 GO
@@ -1628,6 +1679,8 @@ CREATE TABLE [tblAddresses] (
     [AddLocID] int NULL,
     [AddItemSalesTaxRef] int NULL,
     [AddSalesTaxCodeRef] int NULL,
+    [SeqNo] int NULL,
+    [VendorID] int NULL,
     CONSTRAINT [PK_tblAddresses] PRIMARY KEY ([AddSeqNo])
 );
 GO
@@ -1657,6 +1710,7 @@ CREATE TABLE [tblAdj] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [StatusType] int NULL,
     CONSTRAINT [PK_tblAdj] PRIMARY KEY ([AdjID], [AdjTranID])
 );
 GO
@@ -1712,6 +1766,12 @@ CREATE TABLE [tblAttribute] (
     [DateTimeModified] datetime NULL,
     [AttrIsActive] bit NULL DEFAULT 0,
     [IsActive] bit NULL DEFAULT 1,
+    [AttrSelID] int NULL,
+    [AttrSelIsActive] bit NULL DEFAULT 0,
+    [AttrSelName] nvarchar(255) NULL,
+    [AttrSelShort] nvarchar(255) NULL,
+    [AttributeID] int NULL,
+    [StyleID] int NULL,
     CONSTRAINT [PK_tblAttribute] PRIMARY KEY ([AttrID])
 );
 GO
@@ -1724,6 +1784,8 @@ CREATE TABLE [tblAttributeSelection] (
     [AttrSelIsActive] bit NULL DEFAULT 0,
     [AttrID] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [AttributeID] int NULL,
+    [StyleID] int NULL,
     CONSTRAINT [PK_tblAttributeSelection] PRIMARY KEY ([AttrSelID])
 );
 GO
@@ -1914,13 +1976,12 @@ CREATE TABLE [tblCount] (
     [CntType] int NULL,
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
-    [CntTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblCount] PRIMARY KEY ([CntID], [CntTranType])
+    CONSTRAINT [PK_tblCount] PRIMARY KEY ([CntID])
 );
 GO
 
@@ -1947,6 +2008,7 @@ GO
 CREATE TABLE [tblCountry] (
     [CountryID] nvarchar(10) NOT NULL,
     [Country] nvarchar(255) NULL,
+    [ShippingRatesEstimatorCountryCode] nvarchar(10) NULL,
     CONSTRAINT [PK_tblCountry] PRIMARY KEY ([CountryID])
 );
 GO
@@ -2047,8 +2109,10 @@ CREATE TABLE [tblItemLotValuation] (
     [OldValue] decimal(18,4) NULL,
     [Amount] decimal(18,4) NULL,
     [SourceUseId] int NULL,
-    [Id] int NULL,
-    [Quantity] decimal(18,4) NULL
+    [Id] int NOT NULL,
+    [Quantity] decimal(18,4) NULL,
+    [ValueAmount] decimal(18,4) NULL,
+    CONSTRAINT [PK_tblItemLotValuation] PRIMARY KEY ([Id])
 );
 GO
 
@@ -2243,6 +2307,7 @@ CREATE TABLE [tblPO] (
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
     [POClosedDate] datetime NULL,
+    [StatusType] int NULL,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2374,6 +2439,7 @@ CREATE TABLE [tblRepairOrder] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [OrderSourceId] int NULL,
     CONSTRAINT [PK_tblRepairOrder] PRIMARY KEY ([ROID], [ROTranTypeID])
 );
 GO
@@ -2402,6 +2468,10 @@ CREATE TABLE [tblRepairOrderItem] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [ID] int NULL,
+    [ROLTROIID] int NULL,
+    [ROLTTargetID] int NULL,
+    [ROLTTargetTranType] int NULL,
     CONSTRAINT [PK_tblRepairOrderItem] PRIMARY KEY ([ROIID])
 );
 GO
@@ -2574,6 +2644,27 @@ CREATE TABLE [tblSalesOrder] (
     [SOShippedStatus] int NULL,
     [SOPostingDate] datetime NULL,
     [SOClosedDate] datetime NULL,
+    [SOApproved] bit NULL DEFAULT 0,
+    [SOAllowBackOrder] bit NULL DEFAULT 0,
+    [SOInternalShippingInstructions] nvarchar(max) NULL,
+    [SOIsCreditHold] bit NULL DEFAULT 0,
+    [CustomerPO] nvarchar(255) NULL,
+    [Date] datetime NULL,
+    [DiscountAmount] decimal(18,4) NULL,
+    [DocNo] int NULL,
+    [ExchangeRate] decimal(18,4) NULL,
+    [FOB] nvarchar(255) NULL,
+    [InternalNotes] nvarchar(max) NULL,
+    [ItemSalesTaxRate] decimal(18,4) NULL,
+    [Memo] nvarchar(max) NULL,
+    [OnCreditHold] bit NULL DEFAULT 0,
+    [PaidAmount] decimal(18,4) NULL,
+    [Revision] smallint NULL,
+    [ShipAmount] decimal(18,4) NULL,
+    [StatusType] int NULL,
+    [TermType] int NULL,
+    [TotalAmount] decimal(18,4) NULL,
+    [TranType] int NULL,
     CONSTRAINT [PK_tblSalesOrder] PRIMARY KEY ([SOID])
 );
 GO
@@ -2583,7 +2674,7 @@ CREATE TABLE [tblSalesOrderItem] (
     [SOISOTranTypeID] int NULL,
     [SOISOID] int NULL,
     [SOIDisplayOrder] int NULL,
-    [SOICntr] int NULL,
+    [SOICntr] int IDENTITY(1,1) NOT NULL,
     [SOIDescription] nvarchar(max) NULL,
     [SOIPrice] decimal(18,4) NULL,
     [SOISalesTaxCode] int NULL,
@@ -2630,7 +2721,8 @@ CREATE TABLE [tblSalesOrderItem] (
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
-    [NCCustom5] nvarchar(255) NULL
+    [NCCustom5] nvarchar(255) NULL,
+    CONSTRAINT [PK_tblSalesOrderItem] PRIMARY KEY ([SOICntr])
 );
 GO
 
@@ -2822,6 +2914,11 @@ CREATE TABLE [tblShipDocPkgs] (
     [ModifiedDateTime] datetime NULL,
     [PackageTypeID] int NULL,
     [Cost] decimal(18,4) NULL,
+    [ItemId] int NULL,
+    [LineNumber] smallint NULL,
+    [LotSer] nvarchar(255) NULL,
+    [PkgItemId] int NULL,
+    [Qty] decimal(18,4) NULL,
     CONSTRAINT [PK_tblShipDocPkgs] PRIMARY KEY ([PkgId])
 );
 GO
@@ -2911,13 +3008,12 @@ CREATE TABLE [tblTransfer] (
     [ClosedDate] datetime NULL,
     [DocStatusId] int NULL,
     [Revision] smallint NULL,
-    [TfrTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblTransfer] PRIMARY KEY ([TfrID], [TfrTranType])
+    CONSTRAINT [PK_tblTransfer] PRIMARY KEY ([TfrID])
 );
 GO
 
@@ -2962,6 +3058,7 @@ CREATE TABLE [tblUOMSet] (
     [CreatedDateTime] datetime NULL,
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
+    [UomId] int NULL,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3002,13 +3099,12 @@ CREATE TABLE [tblValAdj] (
     [ClosedDate] datetime NULL,
     [Revision] smallint NULL,
     [ValAdjRef] nvarchar(50) NULL,
-    [ValAdjTranType] int NOT NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblValAdj] PRIMARY KEY ([ValAdjID], [ValAdjTranType])
+    CONSTRAINT [PK_tblValAdj] PRIMARY KEY ([ValAdjID])
 );
 GO
 
@@ -3097,6 +3193,13 @@ CREATE TABLE [tblWOComponent] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [AppTypeId] int NULL,
+    [Id] int NULL,
+    [LastSyncJob] datetime NULL,
+    [TimeCreated] datetime NULL,
+    [TimeModified] datetime NULL,
+    [UserCreated] nvarchar(255) NULL,
+    [UserLastModified] nvarchar(255) NULL,
     CONSTRAINT [PK_tblWOComponent] PRIMARY KEY ([WOCID])
 );
 GO
@@ -3208,6 +3311,8 @@ CREATE TABLE [User] (
     [EmailIntegrationSettingsJson] nvarchar(max) NULL,
     [EmailIntType] int NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [Prefs] nvarchar(max) NULL,
+    [Password] nvarchar(255) NULL,
     CONSTRAINT [PK_User] PRIMARY KEY ([NCUserID])
 );
 GO
@@ -3265,6 +3370,13 @@ CREATE TABLE [Vendor] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [Phone] nvarchar(255) NULL,
+    [AltPhone] nvarchar(255) NULL,
+    [Fax] nvarchar(255) NULL,
+    [Email] nvarchar(255) NULL,
+    [Contact] nvarchar(255) NULL,
+    [AltContact] nvarchar(255) NULL,
+    [Website] nvarchar(255) NULL,
     CONSTRAINT [PK_Vendor] PRIMARY KEY ([NCVendorID])
 );
 GO
@@ -3282,6 +3394,10 @@ CREATE TABLE [VendorType] (
     [Parent] nvarchar(255) NULL,
     [ParentID] int NULL,
     [SubLevel] int NULL,
+    [Description] nvarchar(max) NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_VendorType] PRIMARY KEY ([NCVendorTypeID])
 );
 GO
@@ -3289,7 +3405,7 @@ GO
 CREATE TABLE [tblSalesOrderItemLoc] (
     [SOILCustomerID] int NULL,
     [SOILKitQuantity] int NULL,
-    [SOILCntr] int NULL,
+    [SOILCntr] int IDENTITY(1,1) NOT NULL,
     [SOILSOID] int NULL,
     [SOILSOTranTypeID] int NULL,
     [SOILSOIItemID] int NULL,
@@ -3301,7 +3417,8 @@ CREATE TABLE [tblSalesOrderItemLoc] (
     [SOILItemID] int NULL,
     [SOILDisplayOrder] smallint NULL,
     [SOILShipToID] int NULL,
-    [SOILShipDate] datetime NULL
+    [SOILShipDate] datetime NULL,
+    CONSTRAINT [PK_tblSalesOrderItemLoc] PRIMARY KEY ([SOILCntr])
 );
 GO
 
@@ -3323,7 +3440,7 @@ CREATE TABLE [tblSalesOrderShipDate] (
     [SOILCustomerID] int NULL,
     [SOILKitQuantity] int NULL,
     [SOIDShipDate] datetime NULL,
-    [SOIDCntr] int NULL,
+    [SOIDCntr] int IDENTITY(1,1) NOT NULL,
     [SOIDSOID] int NULL,
     [SOIDSOTranTypeID] int NULL,
     [SOIDSOIItemID] int NULL,
@@ -3334,7 +3451,8 @@ CREATE TABLE [tblSalesOrderShipDate] (
     [NCCustom2] nvarchar(255) NULL,
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
-    [NCCustom5] nvarchar(255) NULL
+    [NCCustom5] nvarchar(255) NULL,
+    CONSTRAINT [PK_tblSalesOrderShipDate] PRIMARY KEY ([SOIDCntr])
 );
 GO
 
