@@ -22,14 +22,18 @@ wait_port() {  # wait until something listens on 127.0.0.1:$1
   echo "nothing listens on 127.0.0.1:$1 (logs in $RUN/logs)"; return 1
 }
 
-# 1. the SQL Server stand-in, with the schema and the seed data loaded into a new database
-if [ -x "$REPO/stubs/SqlServer/start.sh" ]; then
-  "$REPO/stubs/SqlServer/start.sh" "$SQL_PORT" "$RUN/data" > "$RUN/logs/sqlserver.log" 2>&1 &
-  echo $! > "$RUN/sqlserver.pid"
-  wait_port "$SQL_PORT"
-else
-  echo "warning: stubs/SqlServer/start.sh not found: no database on 127.0.0.1:$SQL_PORT"
-fi
+# 1. the SQL Server stand-in (stubs/SqlServer), with the schema and the seed loaded into new databases
+SQL_DB=$(sed -n 's/.*name="DatabaseConnection" connectionString="[^"]*Initial Catalog=\([^;]*\);.*/\1/p' "$WEB/Web.config")
+SQL_PASSWORD=$(sed -n 's/.*name="DatabaseConnection" connectionString="[^"]*Password=\([^;]*\);.*/\1/p' "$WEB/Web.config")
+SQL_DLL=$REPO/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll
+[ -f "$SQL_DLL" ] || dotnet build "$REPO/stubs/SqlServer/SqlServer.csproj" -nologo -v:q
+loads=()
+for f in "$REPO"/002_FenneNix/Database/Tenant/*.sql; do loads+=(--load "$SQL_DB=$f"); done
+for f in "$REPO"/002_FenneNix/Database/Master/*.sql; do loads+=(--load "master=$f"); done
+for f in "$REPO"/002_FenneNix/Database/NCKEYS/*.sql; do loads+=(--load "NCKEYS=$f"); done
+dotnet "$SQL_DLL" --port "$SQL_PORT" --data "$RUN/data" --password "$SQL_PASSWORD" "${loads[@]}" > "$RUN/logs/sqlserver.log" 2>&1 &
+echo $! > "$RUN/sqlserver.pid"
+wait_port "$SQL_PORT" 240
 
 # 2. the web application (xsp4 from Debian dies under Mono 6.8; fastcgi-mono-server4 works)
 MONO_ENV_OPTIONS=--debug fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:$FCGI_PORT \
@@ -45,5 +49,5 @@ echo $! > "$RUN/nginx.pid.start"
 wait_port "$WEB_PORT"
 
 echo "ELVODEX runs at http://127.0.0.1:$WEB_PORT/  (log in at http://127.0.0.1:$WEB_PORT/account/Login)"
-echo "seeded login: ${ELVODEX_LOGIN:-see README: the seeded login}"
+echo "seeded login: admin@elvodex.local (password: see README)"
 echo "stop with: bash deploy/stop.sh"

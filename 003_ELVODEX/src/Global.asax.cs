@@ -16,6 +16,7 @@ namespace ELVODEX
 
         public static void RegisterAll(RouteCollection routes, GlobalFilterCollection filters)
         {
+            FilterConfig.RegisterGlobalFilters(filters);
             RouteConfig.RegisterRoutes(routes);
         }
     }
