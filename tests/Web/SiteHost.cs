@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
+using System.Web.Compilation;
 using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -61,6 +63,35 @@ namespace Tests.Web
             foreach (var pair in data.Values)
                 if (pair.Key != "controller" && pair.Key != "action") values.Add(pair.Key + "=" + pair.Value);
             return values.ToArray();
+        }
+
+        /// <summary>Compiles one view the way the site does on its first request (BuildManager, mcs); null when it
+        /// compiles, else the compiler's errors.</summary>
+        public string Compile(string virtualPath)
+        {
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", TextWriter.Null));
+            try
+            {
+                BuildManager.GetCompiledType(virtualPath);
+                return null;
+            }
+            catch (Exception e)
+            {
+                for (Exception x = e; x != null; x = x.InnerException)
+                {
+                    // Mono reports a failed build as its own CompilationException; both carry the compiler's Results
+                    var resultsProperty = x.GetType().GetProperty("Results");
+                    var results = resultsProperty == null ? null : resultsProperty.GetValue(x, null) as System.CodeDom.Compiler.CompilerResults;
+                    if (results != null)
+                        return string.Join("\n", results.Errors.Cast<System.CodeDom.Compiler.CompilerError>()
+                            .Where(r => !r.IsWarning).Select(r => "  " + Path.GetFileName(r.FileName) + "(" + r.Line + "): " + r.ErrorNumber + " " + r.ErrorText));
+                }
+                return "  " + e.GetType().Name + ": " + e.Message;
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         private sealed class Request : SimpleWorkerRequest
