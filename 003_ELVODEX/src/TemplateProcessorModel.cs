@@ -32,8 +32,8 @@ namespace ELVODEX
                             IsHidden = true,
                             PropertyName = "ParentId",
                             FilterValueArray = step.Id.ToString(),
-                            Operator = FilterOpEnum.StringEquals,
-                            FieldType = DataTypeEnum.Lookup
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncSelect
                         });
                         filteriedlineitems.AddRange(((IEnumerable<LineItem>)servicemain.GetListWithPaging(data,
                             new Paging

@@ -46,7 +46,7 @@ namespace ELVODEX
         private void LoadLookupLists()
         {
             List<FilterField> ff = new List<FilterField>();
-            ff.Add(new FilterField() { FilterValueArray = 1.ToString(), PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+            ff.Add(new FilterField() { FilterValueArray = 1.ToString(), PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             IEnumerable<SelectListItem> items = ((List<Uom>)new UomService(AppSession).List(ff)).Select(l => new SelectListItem
             {
                 Value = l.Id.ToString(),

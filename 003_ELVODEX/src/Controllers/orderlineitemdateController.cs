@@ -8,8 +8,6 @@ using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web.UI;
 using FenneNix;
-using FenneNix.Config;
-using FenneNix.Linq;
 
 namespace ELVODEX.Controllers
 {

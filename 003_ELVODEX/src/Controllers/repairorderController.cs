@@ -1,8 +1,6 @@
 using FenneNix;
-using FenneNix.EDI825;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
-using ELVODEX.Converter;
 using RazorEngine;
 using RazorEngine.Configuration;
 using System;

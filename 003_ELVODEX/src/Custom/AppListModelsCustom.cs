@@ -28,7 +28,7 @@ namespace ELVODEX
             Columns.Add(new ListColumn() { DisplayOrder = 5, PropertyName = "UomRef.Name" });
             
             Sorts.Fields.Add(new SortField { PropertyName = "FullName", Direction = SortDirEnum.Asc });
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
         }
 
         private void SetDefaultRoleParameters()
@@ -47,7 +47,7 @@ namespace ELVODEX
                 Direction = SortDirEnum.Asc
             });
 
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
         }
 
         private void SetDefaultOrderSourceParameters()
@@ -138,7 +138,7 @@ namespace ELVODEX
         private void SetDefaultUserParameters()
         {
             Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Asc });
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
             Columns.Add(new ListColumn { DisplayOrder = 1, PropertyName = "Name" });
             Columns.Add(new ListColumn { DisplayOrder = 2, PropertyName = "RoleRef.Name" });
             Columns.Add(new ListColumn { DisplayOrder = 3, PropertyName = "Email" });
@@ -157,7 +157,7 @@ namespace ELVODEX
             Columns.Add(new ListColumn() { DisplayOrder = 7, PropertyName = "Phone" });
 
             Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Asc });
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
         }
 
         private void SetDefaultLocationParameters()
@@ -172,7 +172,7 @@ namespace ELVODEX
 
 
             Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Asc });
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
         }
 
         private void SetDefaultBinParameters()
@@ -184,7 +184,7 @@ namespace ELVODEX
             Columns.Add(new ListColumn() { DisplayOrder = 4, PropertyName = "IsAvailable" });
 
             Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Asc });
-            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" });
+            Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" });
 
         }
 

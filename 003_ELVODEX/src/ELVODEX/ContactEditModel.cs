@@ -56,7 +56,7 @@ namespace ELVODEX
             advancedFilters.Clear();
             advancedFilters.Add(new FilterField()
             {
-                FieldType = DataTypeEnum.Integer,
+                FieldType = DataTypeEnum.ncInt,
                 IsHidden = true,
                 PropertyName = "IsActive",
                 FilterValueArray = "1"

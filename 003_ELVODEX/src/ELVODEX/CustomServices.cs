@@ -62,7 +62,7 @@ namespace ELVODEX
 			}
 			else
 			{
-				UpdateParm.Add(new FilterField() { IsHidden = true, PropertyName = "Id", FieldName = "PriceLevelDetailID", Operator = FilterOpEnum.InList, FilterValueArray = String.Join(",", PriceLevelDetailIds), FieldType = DataTypeEnum.Number });
+				UpdateParm.Add(new FilterField() { IsHidden = true, PropertyName = "Id", FieldName = "PriceLevelDetailID", Operator = FilterOpEnum.ncIn, FilterValueArray = String.Join(",", PriceLevelDetailIds), FieldType = DataTypeEnum.ncInt });
 				PriceLevelDetails.AddRange(Svc.List(UpdateParm));
 			}
 

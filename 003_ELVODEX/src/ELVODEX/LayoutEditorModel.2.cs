@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
 using FenneNix;
-using FenneNix.Util;
 using Newtonsoft.Json;
 
 namespace ELVODEX

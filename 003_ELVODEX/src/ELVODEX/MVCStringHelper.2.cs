@@ -417,17 +417,17 @@ namespace ELVODEX
             if (!String.IsNullOrEmpty(link.Caption))
                 value = link.Caption;
             string resString = UIHelper.GetDynamicResource("MiscLabels", value, value);
-            if (link.Type == FenneNix.LinkInfoTypeEnum.Edit || link.Type == FenneNix.LinkInfoTypeEnum.Add || link.Type == FenneNix.LinkInfoTypeEnum.Remove
-                || link.Type == FenneNix.LinkInfoTypeEnum.Config || link.Type == FenneNix.LinkInfoTypeEnum.Act)
+            if (link.Type == FenneNix.LinkInfoTypeEnum.Edit || link.Type == FenneNix.LinkInfoTypeEnum.Add || link.Type == FenneNix.LinkInfoTypeEnum.Delete
+                || link.Type == FenneNix.LinkInfoTypeEnum.Config || link.Type == FenneNix.LinkInfoTypeEnum.Action)
             {
                 string url = "~/content/webimages/edit_icon.png";
-                if (link.Type == FenneNix.LinkInfoTypeEnum.Remove)
+                if (link.Type == FenneNix.LinkInfoTypeEnum.Delete)
                     url = "~/content/webimages/remove_icon.png";
                 else if (link.Type == FenneNix.LinkInfoTypeEnum.Config)
                     url = "~/content/webimages/config_icon.png";
                 else if (link.Type == FenneNix.LinkInfoTypeEnum.Add)
                     url = "~/content/webimages/clone_icon.png";
-                else if (link.Type == FenneNix.LinkInfoTypeEnum.Act)
+                else if (link.Type == FenneNix.LinkInfoTypeEnum.Action)
                     url = "~/content/webimages/re_run_icon_gray_14px.png";
                 var img = new TagBuilder("img") { Attributes = { { "src", UrlHelper.GenerateContentUrl(url, html.ViewContext.HttpContext) }, { "alt", resString } } };
                 return MvcHtmlString.Create(img.ToString());

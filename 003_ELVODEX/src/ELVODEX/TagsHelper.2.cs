@@ -12,7 +12,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.ComponentModel.DataAnnotations;
 using AC = FenneNix.AppConstants;
-using ELVODEX.Data;
 using FenneNix;
 
 namespace ELVODEX

@@ -2,15 +2,8 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 using System.Web.UI;
-using AO.DTO;
-using AO.SMS;
-using AO.Web;
 using Newtonsoft.Json;
 using NLog;
-using AO.CTMS;
-using AO.DBConnections;
-using AO.BusinessLogic;
-using AO.QA;
 
 namespace ELVODEX
 {

@@ -66,7 +66,7 @@ namespace ELVODEX
             filter.Add(new FilterField()
             {
                 IsHidden = true,
-                FieldType = DataTypeEnum.Boolean,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1"
             });

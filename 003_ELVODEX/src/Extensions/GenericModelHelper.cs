@@ -2210,7 +2210,7 @@ namespace ELVODEX
                     };
                     var fils = new List<FilterField>();
                     fils.Add(new FilterField { PropertyName = "TableName", FilterValueArray = "tblSalesOrderItemRFQ" });
-                    fils.Add(new FilterField { PropertyName = "Caption", Operator = FilterOpEnum.IsNotBlank });
+                    fils.Add(new FilterField { PropertyName = "Caption", Operator = FilterOpEnum.ncNotIsNull });
                     List<CustomFieldDefinition> custFieldDefs = new CustomFieldDataService(AppSession).List(fils, null, "").OrderBy((CustomFieldDefinition o) => o.Id).ToList();
                     quote.CustomFields = new List<CustomFieldData>();
                     if (custFieldDefs != null)

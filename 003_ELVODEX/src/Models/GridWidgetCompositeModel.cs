@@ -1,6 +1,5 @@
 using FenneNix;
 using System.Web;
-using System.Web.Http;
 using System.Web.Mvc;
 
 namespace ELVODEX

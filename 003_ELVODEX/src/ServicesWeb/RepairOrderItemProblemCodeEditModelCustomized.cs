@@ -1,5 +1,4 @@
 using FenneNix;
-using FenneNix.DataServices;
 using FenneNix.Resources;
 using System;
 using System.Collections.Generic;
@@ -147,7 +146,7 @@ namespace ELVODEX
         {
 
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool });
+            filters.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             dynamic itemCodeService = new ProblemCodeService(AppSession);
             var problemCodeList = (List<ProblemCode>)itemCodeService.List(filters);
             IEnumerable<SelectListItem> problemCodes = problemCodeList.Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name });

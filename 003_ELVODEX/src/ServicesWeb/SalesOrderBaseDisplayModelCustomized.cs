@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 
 using FenneNix;
-using FenneNix.DataServices;
 using FenneNix.Resources;
 
 namespace ELVODEX
@@ -173,7 +172,7 @@ namespace ELVODEX
             filters.Add(new FilterField
             {
                 IsHidden = true,
-                FieldType = DataTypeEnum.Bool,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1",
             });
@@ -197,7 +196,7 @@ namespace ELVODEX
             filters.Add(new FilterField
             {
                 IsHidden = true,
-                FieldType = DataTypeEnum.Bool,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1"
             });

@@ -29,6 +29,11 @@ namespace FenneNix
         /// <summary>
 		/// The LinkInfo is used for a RowImage on the ConfiguredList (Report mode)
 		/// </summary>
-		RowImage = 6
+		RowImage = 6,
+        DoNotUse = 7,
+        Only = 8,
+        Both = 9,
+        LeftNav = 10,
+        Inline = 11
     }
 }

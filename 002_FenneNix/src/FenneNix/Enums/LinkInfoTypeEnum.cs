@@ -22,6 +22,14 @@ namespace FenneNix
         /// <summary>
         /// Special case for reports which reload the report!
         /// </summary>
-        Re_Run
+        Re_Run,
+        InternalLink,
+        Routing,
+        RunFunction,
+        Editrow,
+        Count,
+        LinkFromApi,
+        Attach,
+        InlineLoaded
     }
 }

@@ -9,7 +9,6 @@ using System.Dynamic;
 
 using Newtonsoft.Json;
 using FenneNix;
-using FenneNix.Helpers;
 
 
 namespace ELVODEX.Controllers

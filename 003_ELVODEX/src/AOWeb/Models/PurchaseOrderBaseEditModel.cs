@@ -46,8 +46,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Boolean
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             var termService = new TermService(this.AppSession);
@@ -109,7 +109,7 @@ namespace ELVODEX
             {
                 FilterValueArray = ParentId.ToString(),
                 PropertyName = "VendorRef.Id",
-                Operator = FilterOpEnum.Equals
+                Operator = FilterOpEnum.ncEqualTo
             });
 
             IEnumerable<SelectListItem> addressSelectList = addressService.List(filterList).Select(a => new SelectListItem()

@@ -1,5 +1,4 @@
 using FenneNix;
-using FenneNix.Helpers;
 using static FenneNix.Loggers;
 using System;
 using System.Web.Mvc;

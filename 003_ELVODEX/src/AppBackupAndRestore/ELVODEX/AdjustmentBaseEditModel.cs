@@ -39,8 +39,8 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> globalAccountFilters = new List<FilterField>();
-            globalAccountFilters.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool });
-            globalAccountFilters.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.NotEqual });
+            globalAccountFilters.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
+            globalAccountFilters.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.ncNotEqualTo });
             var accountTypeService = new AccountTypeService(AppSession);
             var accountTypes = accountTypeService.List().ToDictionary(i => i.NCAccountTypeID, i => i.AccountType);
             dynamic accountService = new AccountService(AppSession);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Web.Mvc;
+using Filter = FenneNix.Filter;
 using FenneNix;
 using Resources;
 using System.Collections;
@@ -350,21 +351,21 @@ namespace ELVODEX.Controllers
                         || roleType == RecordTypeEnum.Vendor || roleType == RecordTypeEnum.Job
                         || roleType == RecordTypeEnum.SalesRepresentative || roleType == RecordTypeEnum.Item)
                     {
-                        filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.NotEqualTo, FieldType = DataTypeEnum.Boolean });
+                        filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncYesNo });
                     }
                     if (si.AppSession.SalesRefFilter != null && si.AppSession.SalesRefFilter.Count() > 0)
                     {
                         if (recordType == (int)RecordTypeEnum.Customer || recordType == (int)RecordTypeEnum.Lead)
-                            filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "SalesRepRef.Id", Operator = FilterOpEnum.In, FilterValueArray = string.Join(",", si.AppSession.SalesRefFilter), FieldType = DataTypeEnum.Alphanumeric });
+                            filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "SalesRepRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", si.AppSession.SalesRefFilter), FieldType = DataTypeEnum.ncString });
                     }
 
                     if (si.AppSession.LocationFilter != null && si.AppSession.LocationFilter.Count() > 0 && recordType == (int)RecordTypeEnum.Location)
                     {
-                        filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", Operator = FilterOpEnum.In, FilterValueArray = string.Join(",", si.AppSession.LocationFilter), FieldType = DataTypeEnum.Alphanumeric });
+                        filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", si.AppSession.LocationFilter), FieldType = DataTypeEnum.ncString });
                     }
                     if (searchTerm != null && searchTerm != "")
                     {
-                        filter.Fields.Add(new FilterField { PropertyName = textProperty, FilterValueArray = searchTerm, Operator = FilterOpEnum.Like });
+                        filter.Fields.Add(new FilterField { PropertyName = textProperty, FilterValueArray = searchTerm, Operator = FilterOpEnum.ncLike });
                     }
 
                     SetFiltersByParentType(filter.Fields, type, parentType, nameId, roleType, customWhere);
@@ -431,19 +432,19 @@ namespace ELVODEX.Controllers
             switch (pType)
             {
                 case RecordTypeEnum.Integration:
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "IntegrationRef.Id", Operator = FilterOpEnum.IsNotNull });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "IntegrationRef.Id", Operator = FilterOpEnum.ncNotIsNull });
                     filters.Add(new FilterField
                     {
                         IsHidden = true,
                         PropertyName = "Type",
-                        Operator = FilterOpEnum.NotIn,
+                        Operator = FilterOpEnum.ncNotIn,
                         FilterValueArray = string.Format("{0},{1},{2},{3}", (int)ItemTypeEnum.TradedAsset,
                             (int)ItemTypeEnum.Bullion, (int)ItemTypeEnum.Coin, (int)ItemTypeEnum.StoredMoney)
                     });
                     break;
                 case RecordTypeEnum.Location:
                     if (rType == RecordTypeEnum.ItemLocation && nameId > 0)
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     break;
                 case RecordTypeEnum.Style:
                 case RecordTypeEnum.StylePart:
@@ -451,11 +452,11 @@ namespace ELVODEX.Controllers
                     {
                         if (rType == RecordTypeEnum.LotOrSerial)
                         {
-                            filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                            filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
                         else if (rType == RecordTypeEnum.VendorContact)
                         {
-                            filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                            filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
                     }
                     break;
@@ -463,13 +464,13 @@ namespace ELVODEX.Controllers
                 case RecordTypeEnum.WorkOrderLine:
                     if (nameId > 0 && rType == RecordTypeEnum.LotOrSerial)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.ConversionList:
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "KitType", Operator = FilterOpEnum.EqualsNumericValue, FilterValueArray = "0" });
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", Operator = FilterOpEnum.NotEqualTo, FilterValueArray = string.Format("{0}", (int)ItemTypeEnum.Coin) });
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator = FilterOpEnum.NotEqualTo, FilterValueArray = string.Format("{0}", SystemConsts.StyleItemGroupId) });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "KitType", Operator = FilterOpEnum.ncEqualTo, FilterValueArray = "0" });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = string.Format("{0}", (int)ItemTypeEnum.Coin) });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = string.Format("{0}", SystemConsts.StyleItemGroupId) });
                     break;
                 case RecordTypeEnum.StyleMatrix:
                     filters.Add(new FilterField
@@ -494,20 +495,20 @@ namespace ELVODEX.Controllers
                         {
                             customerIdStr = nameId.ToString();
                         }
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = customerIdStr, Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = customerIdStr, Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     if (pType == RecordTypeEnum.Quote && rType == RecordTypeEnum.Customer)
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "IsLead", FilterValueArray = "0", Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Boolean });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "IsLead", FilterValueArray = "0", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
                     break;
                 case RecordTypeEnum.Inventory:
                     if (masterType == RecordTypeEnum.ItemLocation)
                     {
                         locationId = new CountService(SessionHelper.GetSessionInfo()).GetLocation(nameId);
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locationId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locationId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     else if (rType == RecordTypeEnum.Item)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0},{1}", (int)ItemTypeEnum.TradedAsset, (int)ItemTypeEnum.Bullion), Operator = FilterOpEnum.In, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0},{1}", (int)ItemTypeEnum.TradedAsset, (int)ItemTypeEnum.Bullion), Operator = FilterOpEnum.ncIn, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.SalesOrder:
@@ -516,31 +517,31 @@ namespace ELVODEX.Controllers
                     {
                         if (rType == RecordTypeEnum.LotOrSerial)
                         {
-                            filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                            filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
                         else
                         {
-                            filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                            filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                             if (rType == RecordTypeEnum.Customer)
-                                filters.Add(new FilterField { IsHidden = true, PropertyName = "IsLead", FilterValueArray = "0", Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Boolean });
+                                filters.Add(new FilterField { IsHidden = true, PropertyName = "IsLead", FilterValueArray = "0", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
                         }
                     }
                     break;
                 case RecordTypeEnum.Requisition:
                     if (rType == RecordTypeEnum.CustomerContact && nameId > 0)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     if (rType == RecordTypeEnum.VendorContact && nameId > 0)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.ItemProxy:
                 case RecordTypeEnum.SubItem:
                     if (rType == RecordTypeEnum.Item)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator = FilterOpEnum.NotEqualTo, FilterValueArray = string.Format("{0}", SystemConsts.StyleItemGroupId) });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = string.Format("{0}", SystemConsts.StyleItemGroupId) });
                         string itemTypes = string.Join(",", new List<int>() { (int)ItemTypeEnum.Bullion, (int)ItemTypeEnum.StoredMoney });
                         if (pType == RecordTypeEnum.ItemProxy)
                             filters.Add(new FilterField
@@ -548,8 +549,8 @@ namespace ELVODEX.Controllers
                                 IsHidden = true,
                                 PropertyName = "Type",
                                 FilterValueArray = itemTypes,
-                                Operator = FilterOpEnum.In,
-                                FieldType = DataTypeEnum.Alphanumeric
+                                Operator = FilterOpEnum.ncIn,
+                                FieldType = DataTypeEnum.ncString
                             });
                         else
                             filters.Add(new FilterField
@@ -557,31 +558,31 @@ namespace ELVODEX.Controllers
                                 IsHidden = true,
                                 PropertyName = "Type",
                                 FilterValueArray = ((int)ItemTypeEnum.Bullion).ToString(),
-                                Operator = FilterOpEnum.EqualsNumericValue,
-                                FieldType = DataTypeEnum.Alphanumeric
+                                Operator = FilterOpEnum.ncEqualTo,
+                                FieldType = DataTypeEnum.ncString
                             });
                     }
                     else if (rType == RecordTypeEnum.LotOrSerial && nameId != 0)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.Job:
                     if (nameId > 0)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.Item:
                     if (rType == RecordTypeEnum.LotOrSerial)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.SalesRepresentative:
                     if (rType == RecordTypeEnum.SalesRepresentative)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "PaymentRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "PaymentRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.LineItem:
@@ -599,15 +600,15 @@ namespace ELVODEX.Controllers
                             IsHidden = true,
                             PropertyName = "Type",
                             FilterValueArray = ((int)transactionType).ToString(),
-                            Operator = FilterOpEnum.EqualsNumericValue,
-                            FieldType = DataTypeEnum.Numeric
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncInt
                         });
 
                         filters.Add(new FilterField
                         {
                             IsHidden = true,
                             PropertyName = "StyleMatrixId",
-                            Operator = FilterOpEnum.IsNullValue
+                            Operator = FilterOpEnum.ncIsNull
                         });
                     }
                     break;
@@ -635,13 +636,13 @@ namespace ELVODEX.Controllers
                 case RecordTypeEnum.WorkTicket:
                     if (rType == RecordTypeEnum.Item)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemTypeEnum.Coin).ToString(), Operator = FilterOpEnum.NotEqualTo, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemTypeEnum.Coin).ToString(), Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.Opportunity:
                     if (rType == RecordTypeEnum.CustomerContact && nameId > 0)
                     {
-                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                        filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
                 case RecordTypeEnum.StockCountSession:
@@ -651,8 +652,8 @@ namespace ELVODEX.Controllers
                         {
                             PropertyName = "Type",
                             FilterValueArray = ((int)ItemTypeEnum.TradedAsset).ToString() + "," + ((int)ItemTypeEnum.Bullion).ToString(),
-                            Operator = FilterOpEnum.In,
-                            FieldType = DataTypeEnum.Numeric,
+                            Operator = FilterOpEnum.ncIn,
+                            FieldType = DataTypeEnum.ncInt,
                             IsHidden = true
                         });
                         return;
@@ -669,7 +670,7 @@ namespace ELVODEX.Controllers
 
                         if (rType == RecordTypeEnum.ItemLocation)
                         {
-                            filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locationID.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                            filters.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locationID.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
                         else if (rType == RecordTypeEnum.LotOrSerial)
                         {
@@ -680,22 +681,22 @@ namespace ELVODEX.Controllers
                                 List<FilterField> invfilters = new List<FilterField>();
                                 invfilters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = itemId.ToString() });
                                 invfilters.Add(new FilterField { IsHidden = true, PropertyName = "BinRef.Id", FilterValueArray = binId.ToString() });
-                                invfilters.Add(new FilterField { IsHidden = true, PropertyName = "OnHand", Operator = FilterOpEnum.GreaterThan, FilterValueArray = "0" });
-                                invfilters.Add(new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", Operator = FilterOpEnum.IsNotNull });
+                                invfilters.Add(new FilterField { IsHidden = true, PropertyName = "OnHand", Operator = FilterOpEnum.ncGreaterThan, FilterValueArray = "0" });
+                                invfilters.Add(new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", Operator = FilterOpEnum.ncNotIsNull });
 
                                 List<Inventory> inventoryItms = (List<Inventory>)invService.List(invfilters, null, "");
                                 if (inventoryItms.Count == 0)
                                 {
-                                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = "-1", Operator = FilterOpEnum.EqualsNumericValue }); // not valid id
+                                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = "-1", Operator = FilterOpEnum.ncEqualTo }); // not valid id
                                     return;
                                 }
 
                                 string lotOrSerialIds = string.Join(",", inventoryItms.Select(i => i.LotOrSerialRef.Id.ToString()).ToArray());
-                                filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = lotOrSerialIds, Operator = FilterOpEnum.In, FieldType = DataTypeEnum.Numeric });
+                                filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = lotOrSerialIds, Operator = FilterOpEnum.ncIn, FieldType = DataTypeEnum.ncInt });
                             }
                             else
                             {
-                                filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = itemId.ToString(), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                                filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = itemId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                             }
                         }
                     }
@@ -713,20 +714,20 @@ namespace ELVODEX.Controllers
 
                 if (customWhere.Split(new[] { '-' })[2] == "ProxyRef")
                 {
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "IntegrationRef.Id", Operator = FilterOpEnum.IsNotNull });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "IntegrationRef.Id", Operator = FilterOpEnum.ncNotIsNull });
                 }
                 if (!SystemVariables.IsSaaS || si.SyncInventoryToAccounting)
                 {
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0}", (int)itemType), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0}", (int)itemType), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                 }
                 else
                 {
-                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", Operator = FilterOpEnum.NotIn, FilterValueArray = string.Format("{0},{1},{2},{3}", (int)ItemTypeEnum.TradedAsset, (int)ItemTypeEnum.Bullion, (int)ItemTypeEnum.Coin, (int)ItemTypeEnum.StoredMoney) });
+                    filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", Operator = FilterOpEnum.ncNotIn, FilterValueArray = string.Format("{0},{1},{2},{3}", (int)ItemTypeEnum.TradedAsset, (int)ItemTypeEnum.Bullion, (int)ItemTypeEnum.Coin, (int)ItemTypeEnum.StoredMoney) });
                 }
             }
             else
             {
-                filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0}", (int)itemType), Operator = FilterOpEnum.EqualsNumericValue, FieldType = DataTypeEnum.Numeric });
+                filters.Add(new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = string.Format("{0}", (int)itemType), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
             }
         }
 
@@ -908,7 +909,7 @@ namespace ELVODEX.Controllers
 
                         // Idea from OWASP:
                         // https://www.owasp.org/index.php/CSV_Excel_Macro_Injection
-                        if (!string.IsNullOrEmpty(value) && headerField.DateType == DataTypeEnum.Alphanumeric || headerField.DateType == DataTypeEnum.Special)
+                        if (!string.IsNullOrEmpty(value) && headerField.DateType == DataTypeEnum.ncString || headerField.DateType == DataTypeEnum.Special)
                         {
                             if (!ignoreSecurityEscape && (value.Contains('=') || value.Contains('+') || value.Contains('-') || value.Contains('@') || value.Contains('|') || value.Contains('%')))
                             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using UIModels;
 using System.Web.Routing;
 using FenneNix;
 
@@ -471,10 +470,10 @@ namespace ELVODEX.Controllers
         {
             //AddFilters
             var filters = new List<FilterField>();
-            filters.Add(new FilterField { IsHidden = true, FilterValueArray = 1.ToString(), PropertyName = "IsActive", Operator = FilterOpEnum.Eq, FieldType = DataTypeEnum.Bool });
+            filters.Add(new FilterField { IsHidden = true, FilterValueArray = 1.ToString(), PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             if (SessionHelper.GetSessionInfo().UserGroup != null && SessionHelper.GetSessionInfo().UserGroup.Count() > 0)
             {
-                filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.List, FilterValueArray = string.Join(",", SessionHelper.GetSessionInfo().UserGroup) + "," + SessionHelper.GetSessionInfo().AOId.ToString(), FieldType = DataTypeEnum.Int });
+                filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", SessionHelper.GetSessionInfo().UserGroup) + "," + SessionHelper.GetSessionInfo().AOId.ToString(), FieldType = DataTypeEnum.ncInt });
             }
 
             var users = new UserService(SessionHelper.GetSessionInfo());
@@ -493,14 +492,14 @@ namespace ELVODEX.Controllers
         {
             var sessionInfo = SessionHelper.GetSessionInfo();
             ////Apply Type Filter
-            filters.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Event).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.List, FieldType = DataTypeEnum.Int });
+            filters.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Event).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.ncIn, FieldType = DataTypeEnum.ncInt });
 
             DateTime startDateConvert = sessionInfo.GetSaveDateTime(Convert.ToDateTime(startDate));
             DateTime endDateConvert = sessionInfo.GetSaveDateTime(Convert.ToDateTime(endDate));
 
             ////Apply current date filter
-            filters.Add(new FilterField { IsHidden = true, PropertyName = "DueDate", FieldType = DataTypeEnum.DateTime, FilterValueArray = startDateConvert.ToString(), DateMacro = DateMacroEnum.Between, DontAddTimePadding = true });
-            filters.Add(new FilterField { IsHidden = true, PropertyName = "EndDate", FieldType = DataTypeEnum.DateTime, FilterValueArray = string.Format(",{0}", endDateConvert.ToString()), DateMacro = DateMacroEnum.Between, DontAddTimePadding = true });
+            filters.Add(new FilterField { IsHidden = true, PropertyName = "DueDate", FieldType = DataTypeEnum.ncDatetime, FilterValueArray = startDateConvert.ToString(), DateMacro = DateMacroEnum.Between, DontAddTimePadding = true });
+            filters.Add(new FilterField { IsHidden = true, PropertyName = "EndDate", FieldType = DataTypeEnum.ncDatetime, FilterValueArray = string.Format(",{0}", endDateConvert.ToString()), DateMacro = DateMacroEnum.Between, DontAddTimePadding = true });
 
             if (forCalendar)
             {

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
-using FenneNix.Auth;
 
 namespace ELVODEX.Controllers
 {
@@ -50,7 +49,7 @@ namespace ELVODEX.Controllers
 
                 List<FilterField> filter = new List<FilterField>();
                 filter.Add(new FilterField { IsHidden = true, PropertyName = "TableName", FilterValueArray = tbl });
-                filter.Add(new FilterField { IsHidden = true, PropertyName = "Caption", Operator = FilterOpEnum.Contains });
+                filter.Add(new FilterField { IsHidden = true, PropertyName = "Caption", Operator = FilterOpEnum.ncLike });
 
                 CustomFieldDataService custFieldService = new CustomFieldDataService(m.AppSession);
                 list = custFieldService.List(filter, null).OrderBy(o => o.Id).ToList();

@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
-using FenneNix.Auth;
 
 namespace ELVODEX.Controllers
 {

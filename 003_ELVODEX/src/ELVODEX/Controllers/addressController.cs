@@ -40,7 +40,7 @@ namespace ELVODEX.Controllers
                     {
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
-                        link.Type = LinkInfoTypeEnum.New;
+                        link.Type = LinkInfoTypeEnum.Add;
                         link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { type = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }

@@ -206,7 +206,7 @@ namespace ELVODEX.Controllers
                     IsHidden = true,
                     PropertyName = "IsActive",
                     FilterValueArray = "1",
-                    FieldType = DataTypeEnum.Boolean
+                    FieldType = DataTypeEnum.ncYesNo
                 });
                 filters.Add(new FilterField()
                 {

@@ -146,7 +146,7 @@ namespace ELVODEX.Controllers
                 //we want to be able to to import items are new even if 
                 //the prop is not in the layout
                 if(model.Data.RecordType==RecordTypeEnum.ProdItem || model.Data.RecordType ==RecordTypeEnum.PurchItem)
-                    pUnits.Add(new PropertyUnit { Key = "IsNew", ParentProperty = "IsNew", DateType = DataTypeEnum.Boolean, DisplayName = FenneNix.Resources.PropertyNames.IsNew, IsRequired = true, ParentDataType = "boolean" });
+                    pUnits.Add(new PropertyUnit { Key = "IsNew", ParentProperty = "IsNew", DateType = DataTypeEnum.ncYesNo, DisplayName = FenneNix.Resources.PropertyNames.IsNew, IsRequired = true, ParentDataType = "boolean" });
                 
 
                 var mapColumns = pUnits.Where(i => i.IncludeInColumns && !i.IsExcludedFromImport && i.ParentProperty !="IntegrationRef" && 
@@ -348,7 +348,7 @@ namespace ELVODEX.Controllers
 
                 var svc = new CSVMappingService(model.AppSession);
                 var filter = new List<FilterField>();
-                filter.Add(new FilterField() { PropertyName = "IsDefault", FilterValueArray = "0",Operator=FilterOpEnum.Equals, IsHidden = true });
+                filter.Add(new FilterField() { PropertyName = "IsDefault", FilterValueArray = "0",Operator=FilterOpEnum.ncEqualTo, IsHidden = true });
                 filter.Add(new FilterField() { PropertyName = "RecordType", FilterValueArray = id.ToString(), IsHidden = true });
                 list = svc.List(filter);
             }

@@ -1,5 +1,3 @@
-using ELVODEX.Models.Customer;
-using ELVODEX.Models.Shared;
 using FenneNix;
 using static FenneNix.Loggers;
 using FenneNix.Resources;

@@ -2,9 +2,7 @@ using FenneNix;
 using System.Linq;
 using System.Web.Mvc;
 
-using ELVODEX.Classes;
 
-using ELVODEX.Classes.Helpers;
 using System;
 using RazorEngine.Templating;
 using System.Data.SqlClient;
@@ -12,7 +10,6 @@ using System.Net.Configuration;
 using System.Drawing.Imaging;
 using System.Web;
 using System.Data;
-using Google.Apis.Gmail.v1;
 using System.Security.Policy;
 using System.Dynamic;
 using Microsoft.SqlServer.Server;
@@ -20,7 +17,6 @@ using System.Linq.Expressions;
 using System.Web.UI.WebControls;
 using Newtonsoft.Json.Linq;
 using NLog.Filters;
-using Google.Apis.Gmail.v1.Data;
 using System.Web.UI;
 
 namespace ELVODEX.Controllers

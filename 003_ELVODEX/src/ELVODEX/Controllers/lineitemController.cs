@@ -2,20 +2,9 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Services.Api;
 using System.Web.UI;
-using FenneNix.Services.Api.Infrastructure;
-using FenneNix.GlobalFunctions;
-using FenneNix.Services.Api.ReportSettings;
-using FenneNix.Services.Api.EmailTemplates.Tags;
-using FenneNix.Services.PrintTransaction;
-using FenneNix.Services.Api.CustomFields;
 using System.Web.UI.WebControls;
-using FenneNix.Entities.Business;
-using FenneNix.Entities.Business.Service;
-using FenneNix.Entities.System;
 using FenneNix.Services;
-using FenneNix.Entities.Cloud;
 
 namespace ELVODEX.Controllers
 {

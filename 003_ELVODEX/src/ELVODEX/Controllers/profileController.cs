@@ -9,7 +9,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using System.Web.Services;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -886,8 +885,8 @@ namespace ELVODEX.Controllers
             {
                 List<FenneNix.FilterField> FilterFields = new List<FenneNix.FilterField>();
 
-                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
-                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Standard).ToString(), FieldType = DataTypeEnum.Id });
+                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
+                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Standard).ToString(), FieldType = DataTypeEnum.ncInt });
 
                 var serv = new ItemSalesTaxService(SessionHelper.GetSessionInfo());
                 lookup = serv.List(FilterFields).Select(i => new SelectListItem { Text = i.Name, Value = i.Id.ToString() });

@@ -1,7 +1,6 @@
 using FenneNix;
 using static FenneNix.Loggers;
 using FenneNix.Services;
-using ELVODEX.Models;
 using System;
 using System.Linq;
 using System.Web.Mvc;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Attributes;
 using static FenneNix.Loggers;
-using FenneNix.Searchers;
 using FenneNix.Services;
 
 namespace ELVODEX.Controllers

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using ELVODEX.Models;
 using static FenneNix.Loggers;
 using FenneNix.Services;
 using ELVODEX;

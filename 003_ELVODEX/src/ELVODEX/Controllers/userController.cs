@@ -3,7 +3,6 @@ using System.Web.Mvc;
 using FenneNix;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
-using ELVODEX.Services;
 
 namespace ELVODEX.Controllers
 {

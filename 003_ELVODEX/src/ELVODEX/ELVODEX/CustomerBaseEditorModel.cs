@@ -39,7 +39,7 @@ namespace ELVODEX
             //CustomerType
             dynamic service = new CustomerTypeService(AppSession);
             var filters = new List<FilterField>();
-            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Bool });
+            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             var typeItems = (service.List(filters) as List<CustomerType>)
                 .Select(a =>
                 {
@@ -81,7 +81,7 @@ namespace ELVODEX
             service = new SalesRepService(AppSession);
             if (AppSession.SalesRefFilter != null && AppSession.SalesRefFilter.Count() > 0)
             {
-                filters.Add(new FilterField() { PropertyName = "Id", Operator = FilterOpEnum.IsIn, FilterValueArray = string.Join(",", AppSession.SalesRefFilter), FieldType = DataTypeEnum.Integer });
+                filters.Add(new FilterField() { PropertyName = "Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.SalesRefFilter), FieldType = DataTypeEnum.ncInt });
             }
             var salesrepItems = (service.List(filters) as List<SalesRep>)
                 .Select(a =>
@@ -222,7 +222,7 @@ namespace ELVODEX
             //Account: ARAccount
             filters = new List<FilterField>();
             service = new AccountService(AppSession);
-            filters.Add(new FilterField() { FieldType = DataTypeEnum.Bool, PropertyName = "IsActive", FilterValueArray = "1" });
+            filters.Add(new FilterField() { FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "1" });
             List<Account> accountList = service.List(filters) as List<Account>;
             var arAccountItems = accountList.Select(a =>
             {

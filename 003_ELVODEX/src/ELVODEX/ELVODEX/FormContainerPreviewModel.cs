@@ -259,7 +259,7 @@ namespace ELVODEX
 
                     var filters = new List<FilterField>();
                     filters.Add(new FilterField {PropertyName = "TableName", FilterValueArray = nameof(RecordTypeEnum.tblSalesOrderItemRFQ)});
-                    filters.Add(new FilterField {PropertyName = "Caption", Operator = FilterOpEnum.NotNull });
+                    filters.Add(new FilterField {PropertyName = "Caption", Operator = FilterOpEnum.ncNotIsNull });
                     List<CustomFieldDefinition> cfd = new CustomFieldDataService(AppSession).List(filters)
                         .OrderBy(f => f.Id).ToList();
                     sales_order_rfq.CustomFields = new List<CustomFieldData>();

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Configuration;
-using System.Web.Http;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web.Security;
@@ -18,7 +17,6 @@ using FenneNix.Synchronization;
 using FenneNix.Resources;
 using Resources;
 using System.Xml.Serialization;
-using System.Web.Http.Results;
 
 namespace ELVODEX
 {
@@ -56,16 +54,16 @@ namespace ELVODEX
                         {
                             FilterValueArray = "AccountsPayable,AccountsReceivable",
                             PropertyName = "AccountType",
-                            Operator = FilterOpEnum.In,
-                            FieldType = DataTypeEnum.String
+                            Operator = FilterOpEnum.ncIn,
+                            FieldType = DataTypeEnum.ncString
 
                         },
                         new FilterField()
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
                     var arAccounts = acSrv.List(arApplicableAccts2);
@@ -110,8 +108,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var Users = new UserService(AppSession).List(userlist);
                     var UserList = Users.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name }).ToList();
@@ -166,16 +164,16 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                   
                     fltrs.Add(new FilterField()
                     {
                         FilterValueArray = Convert.ToString(Convert.ToInt32(ItemTypeEnum.Assembly)),
                         PropertyName = "Type",
-                        Operator = FilterOpEnum.In,
-                        FieldType = DataTypeEnum.String
+                        Operator = FilterOpEnum.ncIn,
+                        FieldType = DataTypeEnum.ncString
                     });
                     var items = new ItemService(AppSession).List(fltrs);
                     var ItemAssemblies = items.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name });
@@ -219,8 +217,8 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
                     var Acconts = new AccountService(AppSession).List(arAcc);
@@ -251,15 +249,15 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         },
                         new FilterField()
                         {
                             FilterValueArray = Convert.ToString(Convert.ToInt32(ItemTypeEnum.Service)),
                             PropertyName = "Type",
-                            Operator = FilterOpEnum.In,
-                            FieldType = DataTypeEnum.String
+                            Operator = FilterOpEnum.ncIn,
+                            FieldType = DataTypeEnum.ncString
                         }
 
                     };
@@ -272,8 +270,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var sehaha = SE.List();
                     var services = sehaha.Select(a => new SelectListItem() { Value = a.ID.ToString(), Text = a.ServiceName });
@@ -335,8 +333,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var currs = cs.List(currFilters);
                     var currss = currs.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name }).ToList();
@@ -349,8 +347,8 @@ namespace ELVODEX
                         FilterValueArray = "1",
                         FieldName = "IsVendorPrice",
                         PropertyName = "IsVendorPrice",
-                        Operator = FilterOpEnum.NotEqual,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncNotEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var ptys = plts.List(currFilters).Select(a => new SelectListItem() { Text = string.Format("{0} - {1}", a.PriceLevelTypeName, a.Description), Value = a.PriceLevelTypeID.ToString() });
                     LookupLists.Add("Types", ptys);
@@ -407,8 +405,8 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
 
@@ -477,7 +475,7 @@ namespace ELVODEX
                     var sellerVendors = vendors.OrderBy(v => v.Name).Where(v=> v.IsActive).Select(v => new SelectListItem() { Text = v.Name, Value = v.Id.ToString() });
                     LookupLists.Add("VendorsRef", sellerVendors);
                     var currFilter = new List<FilterField>();
-                    currFilter.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean});
+                    currFilter.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo});
                     currFilter.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Group).ToString() });
                     var item = new ItemSalesTaxService(AppSession);
                     var member = item.List(currFilter);
@@ -604,14 +602,14 @@ namespace ELVODEX
 
                     var activityTypesS = new ActivityTypeService(AppSession);
                     var activities = new List<FilterField>();
-                    activities.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+                    activities.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
 
-                    activities.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ActivityTypePostToEnum.Contact).ToString(), Operator=FilterOpEnum.In });
+                    activities.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ActivityTypePostToEnum.Contact).ToString(), Operator=FilterOpEnum.ncIn });
                     var ats = activityTypesS.List(activities);
                     LookupLists.Add("ActivityTypeRef", ats.Select(r => new SelectListItem() { Text = r.Name, Value = r.Id.ToString() }));
 
                     var activities2 = new List<FilterField>();
-                    activities2.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+                    activities2.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
                     var ugService = new UserGroupService(AppSession);
                     var userGroups = ugService.List(activities2).OrderBy(x=> x.Id);
                     LookupLists.Add("UserGroupRef", userGroups.Select(r => new SelectListItem() { Text = r.Name, Value = r.Id.ToString() }));

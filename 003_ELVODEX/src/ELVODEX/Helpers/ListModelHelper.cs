@@ -304,8 +304,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equals,
-                        FieldType = DataTypeEnum.Boolean,
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo,
                     });
                     var vendors = vendorService.List(vendorFilters).OrderBy(v => v.Name).Select(a => new System.Web.Mvc.SelectListItem
                     {
@@ -631,7 +631,7 @@ namespace ELVODEX
             model.Columns.Add(new ListColumn { DisplayOrder = 4, PropertyName = "Message" });
             model.Columns.Add(new ListColumn { DisplayOrder = 5, PropertyName = "ErrorCode" });
             model.Columns.Add(new ListColumn { DisplayOrder = 6, PropertyName = "Severity" });
-            model.Sorts.Fields.Add(new SortField { PropertyName = "RecordIndex", Direction = SortDirEnum.Ascending });
+            model.Sorts.Fields.Add(new SortField { PropertyName = "RecordIndex", Direction = SortDirEnum.Asc });
             model.Links = new List<LinkInfo>();
             if (importJob.Id > 0 && importJob.ValidationJson != "")
             {
@@ -718,7 +718,7 @@ namespace ELVODEX
             model.Columns.Add(new ListColumn { DisplayOrder = 4, PropertyName = "RelatedToEntityRef.Name" });
             model.Columns.Add(new ListColumn { DisplayOrder = 5, PropertyName = "DueDate" });
             model.Columns.Add(new ListColumn { DisplayOrder = 6, PropertyName = "Reminder" });
-            model.Sorts.Fields.Add(new SortField { PropertyName = "DueDate", Direction = SortDirEnum.Descending });
+            model.Sorts.Fields.Add(new SortField { PropertyName = "DueDate", Direction = SortDirEnum.Desc });
         }
 
         public static void InitializeShippingRatesList(NCListModel<ShippingRatesEstimatorDetail> model)
@@ -745,33 +745,33 @@ namespace ELVODEX
         {
             string result = string.Empty;
             string filterValue = string.Empty;
-            if (filter.FieldType == DataTypeEnum.Date ||
-                 (filter.FieldType == DataTypeEnum.Enum && filter.Operator != FilterOpEnum.IsNull && filter.Operator != FilterOpEnum.IsNotNull))
+            if (filter.FieldType == DataTypeEnum.ncDate ||
+                 (filter.FieldType == DataTypeEnum.ncSelect && filter.Operator != FilterOpEnum.ncIsNull && filter.Operator != FilterOpEnum.ncNotIsNull))
             {
                 if (filter.DateMacro == DateMacroEnum.Custom)
                 {
                     string[] dateArray = filter.FilterValueArray.Split(',');
                     if (dateArray.Length == 1)
                     {
-                        filterValue = "FilterOpEnum_" + FilterOpEnum.GreaterThanEqual.ToString();
-                        result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.GreaterThanEqual.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.IsWord);
+                        filterValue = "FilterOpEnum_" + FilterOpEnum.ncGreaterThanOrEqualTo.ToString();
+                        result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncGreaterThanOrEqualTo.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.IsWord);
                     }
                     else
                     {
                         if (dateArray[0].Length == 0)
                         {
-                            filterValue = "FilterOpEnum_" + FilterOpEnum.LessThanEqual;
-                            result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.LessThanEqual.ToString()), Convert.ToDateTime(dateArray[1]).Date.ToShortDateString(), MiscLabels.IsWord);
+                            filterValue = "FilterOpEnum_" + FilterOpEnum.ncLessThanOrEqualTo;
+                            result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncLessThanOrEqualTo.ToString()), Convert.ToDateTime(dateArray[1]).Date.ToShortDateString(), MiscLabels.IsWord);
                         }
                         else if (dateArray[1].Length == 0)
                         {
-                            filterValue = "FilterOpEnum_" + FilterOpEnum.GreaterThanEqual;
-                            result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.GreaterThanEqual.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.IsWord);
+                            filterValue = "FilterOpEnum_" + FilterOpEnum.ncGreaterThanOrEqualTo;
+                            result = string.Format("{0} {3} {1} to {2}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncGreaterThanOrEqualTo.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.IsWord);
                         }
                         else
                         {
-                            filterValue = "FilterOpEnum_" + FilterOpEnum.Between;
-                            result = string.Format("{0} {5} {1} {2} {3} {4}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.Between.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.And, Convert.ToDateTime(dateArray[1]).Date.ToShortDateString(), MiscLabels.IsWord);
+                            filterValue = "FilterOpEnum_" + FilterOpEnum.ncBetween;
+                            result = string.Format("{0} {5} {1} {2} {3} {4}", unit.Caption, SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncBetween.ToString()), Convert.ToDateTime(dateArray[0]).Date.ToShortDateString(), MiscLabels.And, Convert.ToDateTime(dateArray[1]).Date.ToShortDateString(), MiscLabels.IsWord);
                         }
                     }
                 }
@@ -785,16 +785,16 @@ namespace ELVODEX
             else
             {
                 filterValue = "FilterOpEnum_" + filter.Operator.ToString();
-                if (filter.Operator == FilterOpEnum.IsNull || filter.Operator == FilterOpEnum.IsNotNull)
+                if (filter.Operator == FilterOpEnum.ncIsNull || filter.Operator == FilterOpEnum.ncNotIsNull)
                 {
                     result = string.Format("{0} {2} {1}", unit.Caption,
-                        SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.GreaterThanEqual.ToString()), MiscLabels.IsWord);
+                        SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncGreaterThanOrEqualTo.ToString()), MiscLabels.IsWord);
                 }
-                else if (filter.FieldType == DataTypeEnum.Boolean)
+                else if (filter.FieldType == DataTypeEnum.ncYesNo)
                 {
                     result = string.Format("{0} {2} {1}", unit.Caption, filter.FilterValueArray == "1" ? EnumStrings.bool_true.ToLower() : EnumStrings.bool_false.ToLower(), MiscLabels.EqualsWord);
                 }
-                else if (filter.Operator == FilterOpEnum.Like && filter.Operator == FilterOpEnum.NotLike)
+                else if (filter.Operator == FilterOpEnum.ncLike && filter.Operator == FilterOpEnum.ncNotLike)
                 {
                     result = string.Format("{0} {3} {1} {2}", unit.Caption,
                         SessionHelper.GetDynamicResource("EnumStrings", filterValue, filter.Operator.ToString()), MiscLabels.Selection.ToLower(), MiscLabels.IsWord);
@@ -814,7 +814,7 @@ namespace ELVODEX
                         filterStr = String.Join(",", results.ToArray());
                     }
                     result = string.Format("{0} {3} {1} {2}", unit.Caption,
-                        SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.GreaterThanEqual.ToString()), filterStr, MiscLabels.IsWord);
+                        SessionHelper.GetDynamicResource("EnumStrings", filterValue, FilterOpEnum.ncGreaterThanOrEqualTo.ToString()), filterStr, MiscLabels.IsWord);
                 }
             }
             return result;

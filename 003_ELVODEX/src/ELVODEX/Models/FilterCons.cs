@@ -17,7 +17,7 @@ namespace ELVODEX
                 case FilterConstEnum.OrdersDueToday:
                 case FilterConstEnum.OrdersDueThisWeek:
                     constlist.Add(new FilterField { IsSaved = false, PropertyName = "IsClosed", FilterValueArray = "0" });//false
-                    var promisedatefilter = new FilterField { IsHidden = true, PropertyName = "PromiseDate", IsSaved = false, FieldType = DataTypeEnum.Date };
+                    var promisedatefilter = new FilterField { IsHidden = true, PropertyName = "PromiseDate", IsSaved = false, FieldType = DataTypeEnum.ncDate };
                     if (name == FilterConstEnum.OrdersDueThisWeek)
                     {
                         promisedatefilter.DateMacro = DateMacroEnum.ThisWeek;
@@ -34,7 +34,7 @@ namespace ELVODEX
                     constlist.Add(promisedatefilter);
                     break;
                 case FilterConstEnum.OrdersPlacedToday:
-                    constlist.Add(new FilterField { IsHidden = true, PropertyName = "Date", IsSaved = false, FieldType = DataTypeEnum.Date, DateMacro = DateMacroEnum.Today });
+                    constlist.Add(new FilterField { IsHidden = true, PropertyName = "Date", IsSaved = false, FieldType = DataTypeEnum.ncDate, DateMacro = DateMacroEnum.Today });
                     break;
                 case FilterConstEnum.UninvoicedShipDocs:
                     constlist.Add(new FilterField { IsSaved = false, PropertyName = "IsInvoiced", FilterValueArray = "0", IsHidden = true });//false
@@ -45,14 +45,14 @@ namespace ELVODEX
                 case FilterConstEnum.LinkedPO:
                     if (HttpContext.Current.Session["LinkedPO"] != null)
                     {
-                        constlist.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.IsIn, FilterValueArray = HttpContext.Current.Session["LinkedPO"].ToString() });
+                        constlist.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, FilterValueArray = HttpContext.Current.Session["LinkedPO"].ToString() });
                         HttpContext.Current.Session.Remove("LinkedPO");
                     }
                     break;
                 case FilterConstEnum.LinkedWO:
                     if (HttpContext.Current.Session["LinkedWO"] != null)
                     {
-                        constlist.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.IsIn, FilterValueArray = HttpContext.Current.Session["LinkedWO"].ToString() });
+                        constlist.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, FilterValueArray = HttpContext.Current.Session["LinkedWO"].ToString() });
                         HttpContext.Current.Session.Remove("LinkedWO");
                     }
                     break;

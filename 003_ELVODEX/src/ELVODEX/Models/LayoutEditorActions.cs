@@ -1,6 +1,5 @@
 using FenneNix;
 using ELVODEX.Controllers;
-using ELVODEX.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -99,7 +99,7 @@ namespace ELVODEX
         {
             FormTemplateService formSvc = new FormTemplateService(AppSession);
             List<FilterField> ff = new List<FilterField>()
-            { new FilterField() { IsHidden = true, FieldType = DataTypeEnum.Bit, PropertyName = "IsActive", FilterValueArray="1"},
+            { new FilterField() { IsHidden = true, FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray="1"},
               new FilterField() { IsHidden = true, PropertyName = "RecordType", FilterValueArray=((int)this.Type).ToString()},
          };
         }

@@ -1,12 +1,10 @@
 using FenneNix;
-using FenneNix.Base;
 using re = FenneNix.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
-using System.Web.Http;
 
 namespace ELVODEX
 {
@@ -65,8 +63,8 @@ namespace ELVODEX
                 {
                     FilterValueArray = "1",
                     PropertyName = "IsActive",
-                    Operator = FilterOpEnum.Equals,
-                    FieldType = DataTypeEnum.Boolean
+                    Operator = FilterOpEnum.ncEqualTo,
+                    FieldType = DataTypeEnum.ncYesNo
                 }
             };
 

@@ -241,8 +241,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Bool
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     IEnumerable<SelectListItem> selectListItems =
                         svc.List(filterFieldList, null, "").OrderBy(v => v.Name).Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name });
@@ -274,7 +274,7 @@ namespace ELVODEX
             var filterFieldList = new List<FenneNix.FilterField>();
             filterFieldList.Add(new FenneNix.FilterField
             {
-                FieldType = FenneNix.DataTypeEnum.Bool,
+                FieldType = FenneNix.DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1"
             });

@@ -26,8 +26,8 @@ namespace ELVODEX
                 {
                     FilterValueArray = "1",
                     PropertyName = "IsActive",
-                    Operator = FilterOpEnum.Equal,
-                    FieldType = DataTypeEnum.Bit
+                    Operator = FilterOpEnum.ncEqualTo,
+                    FieldType = DataTypeEnum.ncYesNo
                 }
             };
             var vendorTypes = from vt in vtSvc.List(vendorTypeFilter) select new SelectListItem() { Value = vt.Id.ToString(), Text = vt.FullName };
@@ -45,8 +45,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "AccountsPayable",
                 PropertyName = "AccountType",
-                Operator = FilterOpEnum.Contains,
-                FieldType = DataTypeEnum.String
+                Operator = FilterOpEnum.ncLike,
+                FieldType = DataTypeEnum.ncString
             });
 
             AccountService glService = new AccountService(this.AppSession);

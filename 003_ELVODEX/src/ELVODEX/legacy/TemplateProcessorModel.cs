@@ -5,6 +5,7 @@ namespace ELVODEX {
     using System.Text;
     using System.Web;
     using System.Web.Mvc;
+    using Filter = FenneNix.Filter;
     using System.Web.UI;
     using System.Xml.Linq;
     using FenneNix;
@@ -326,8 +327,8 @@ namespace ELVODEX {
                                                 IsHidden = true,
                                                 PropertyName = "ParentId",
                                                 FilterValueArray = step.Id.ToString(),
-                                                Operator = FilterOpEnum.Equal,
-                                                FieldType = DataTypeEnum.Integer
+                                                Operator = FilterOpEnum.ncEqualTo,
+                                                FieldType = DataTypeEnum.ncInt
                                             });
                                             list_ls.AddRange(((IEnumerable<LineItem>)service.GetListWithPaging(instance, new Paging() {
                                                 MaxRecordsPerPage = 10000000,
@@ -450,7 +451,7 @@ namespace ELVODEX {
                                                             if (string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)).Length == 0) {
                                                                 tmp_da = new List<DocFillLotOrSerial>();
                                                             } else {
-                                                                filter_ser_lots.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.InArray, FilterValueArray = string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)) });
+                                                                filter_ser_lots.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)) });
                                                                 tmp_da = service_tmp_da.List(filter_ser_lots, null, "");
                                                                 service_tmp_da.PrepareListForDisplay(tmp_da);
                                                             }

@@ -8,10 +8,8 @@ using System.Net.Mail;
 #endregion + System base
 using FenneNix;
 using static FenneNix.Loggers;
-using Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using FenneNix.Logic;
 #region + AOW
 using ELVODEX.Resources;
 using System.IO;

@@ -743,7 +743,7 @@ namespace ELVODEX
                     });
                     LinkInfo li18 = new LinkInfo() {
                         Uri = "~/ecommerceintegration/deactivate/#Id#",
-                        Type = LinkInfoTypeEnum.EcDeactivate,
+                        Type = LinkInfoTypeEnum.Deactivate,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -753,7 +753,7 @@ namespace ELVODEX
                     Links.Add(li18);
                     LinkInfo li20 = new LinkInfo() {
                         Uri = "~/ecommerceintegration/activate/#Id#",
-                        Type = LinkInfoTypeEnum.EcActivate,
+                        Type = LinkInfoTypeEnum.Activate,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -763,7 +763,7 @@ namespace ELVODEX
                     Links.Add(li20);
                     Links.Add(new LinkInfo() {
                         Uri = "~/ecommerceintegration/startjob/#Id#",
-                        Type = LinkInfoTypeEnum.RunTask,
+                        Type = LinkInfoTypeEnum.StartJob,
                         DisplayOrder = 3,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -2313,7 +2313,7 @@ namespace ELVODEX
                     Links.Add(new LinkInfo() {
                         DisplayOrder = 3,
                         Uri = "~/reorderanalysis/Re_Run/?id=#Id#",
-                        Type = LinkInfoTypeEnum.ReRun,
+                        Type = LinkInfoTypeEnum.Re_Run,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.ReRun, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });

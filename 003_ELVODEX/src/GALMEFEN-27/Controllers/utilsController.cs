@@ -908,7 +908,7 @@ namespace ELVODEX.Controllers
                     new FilterField
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.In,
+                        Operator = FilterOpEnum.ncIn,
                         FilterValueArray = String.Join(",",list),
                     }
                 };

@@ -5,7 +5,6 @@ using System.Web.Mvc;
 
 using RazorEngine;
 using FenneNix;
-using FenneNix.MRP;
 
 namespace ELVODEX.Controllers
 {

@@ -88,7 +88,7 @@ namespace ELVODEX
                 IsHidden = true,
                 PropertyName = "IsActive",
                 FilterValueArray = "1",
-                FieldType = DataTypeEnum.Boolean
+                FieldType = DataTypeEnum.ncYesNo
             });
             FormTemplateFilter.Add(new FilterField()
             {

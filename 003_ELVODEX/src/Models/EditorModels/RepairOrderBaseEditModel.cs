@@ -43,8 +43,8 @@ namespace ELVODEX
             filters.Add(new FilterField {
                 FilterValueArray = "1",
                 PropertyName = nameof(Term.IsActive),
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Logical
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             dynamic service = new TermService(AppSession);
@@ -369,8 +369,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = nameof(Term.IsActive),
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Logical
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             dynamic service = new DiscountService(AppSession);

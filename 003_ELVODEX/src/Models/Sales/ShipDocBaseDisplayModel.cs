@@ -125,7 +125,7 @@ namespace ELVODEX
         {
             FormTemplateService formTemplateService = new FormTemplateService(AppSession);
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField { FieldType = DataTypeEnum.Bit, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
+            filters.Add(new FilterField { FieldType = DataTypeEnum.ncYesNo, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
             filters.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)Type).ToString() });
             Templates = formTemplateService.List(filters);
         }

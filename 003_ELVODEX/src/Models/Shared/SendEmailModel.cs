@@ -115,7 +115,7 @@ namespace ELVODEX
                 filters.Add(new FilterField
                 {
                     PropertyName = "Id",
-                    Operator = FilterOpEnum.In,
+                    Operator = FilterOpEnum.ncIn,
                     FilterValueArray = string.Join(",", DefaultAttachments)
                 });
                 Attachments.AddRange(as7.List(filters));
@@ -174,13 +174,13 @@ namespace ELVODEX
                 PropertyName = "IsActive",
                 IsHidden = true,
                 FilterValueArray = "1",
-                FieldType = DataTypeEnum.Bit
+                FieldType = DataTypeEnum.ncYesNo
             });
             filters.Add(new FilterField
             {
                 PropertyName = "Email",
                 IsHidden = true,
-                Operator = FilterOpEnum.IsNotNull
+                Operator = FilterOpEnum.ncNotIsNull
             });
             return filters;
         }

@@ -269,8 +269,8 @@ namespace ELVODEX
 
             fld.FieldType = DataServiceHelper.GetDataTypeByString(column.DataType);
             if(column.DataType == "EntityRef" || column.IsEnum)
-                fld.Operator = FilterOpEnum.IsAssigned;  
-            if(fld.FieldType == DataTypeEnum.Bool)
+                fld.Operator = FilterOpEnum.ncNotIsNull;  
+            if(fld.FieldType == DataTypeEnum.ncYesNo)
                 fld.FilterValueArray = "1";
 
             fld.Key = Guid.NewGuid().ToString();
@@ -617,7 +617,7 @@ namespace ELVODEX
                 var gTable = Grouping.DataSources.Where(d => d.Key == fld.ReportDataSourceKey.Split('?')[0]).FirstOrDefault();
                 var col = gTable.Columns.Where(c => c.Key == fld.PropertyName).FirstOrDefault();
 
-                if (fld.FieldType == DataTypeEnum.Date || fld.FieldType == DataTypeEnum.DateTime)
+                if (fld.FieldType == DataTypeEnum.ncDate || fld.FieldType == DataTypeEnum.ncDatetime)
                 {
                     if (fld.DateMacro == DateMacroEnum.SpecificDate)
                     {
@@ -642,7 +642,7 @@ namespace ELVODEX
                         }
                     } 
                 }
-                else if (fld.Operator != FilterOpEnum.IsNull && fld.Operator != FilterOpEnum.IsNotNull)
+                else if (fld.Operator != FilterOpEnum.ncIsNull && fld.Operator != FilterOpEnum.ncNotIsNull)
                 {
                     if (fld.FilterValueArray == null || fld.FilterValueArray.Length == 0)
                     {
@@ -650,9 +650,9 @@ namespace ELVODEX
                             msg += Environment.NewLine;
                         msg += string.Format(FenneNix.Resources.ValidationErrors.FilterNoValue, col.DisplayName);
                     }
-                    else if (fld.FieldType != DataTypeEnum.String && fld.FieldType != DataTypeEnum.EntityRef
-                            && fld.FieldType != DataTypeEnum.Enum &&  fld.Operator != FilterOpEnum.IsAssigned 
-                            && fld.Operator != FilterOpEnum.IsNotAssigned && !ReflectionHelper.IsNumber(fld.FilterValueArray))
+                    else if (fld.FieldType != DataTypeEnum.ncString && fld.FieldType != DataTypeEnum.EntityRef
+                            && fld.FieldType != DataTypeEnum.ncSelect &&  fld.Operator != FilterOpEnum.ncNotIsNull 
+                            && fld.Operator != FilterOpEnum.ncIsNull && !ReflectionHelper.IsNumber(fld.FilterValueArray))
                     {
                         if (msg.Length > 0)
                             msg += Environment.NewLine;
@@ -957,14 +957,14 @@ namespace ELVODEX
                     var filter = new FilterField { PropertyName = col.PropertyName, ReportDataSourceKey = col.ReportDataSourceKey, Key = fld.Key };
                     if (string.IsNullOrEmpty(fld.FilterValueArray))
                     {
-                        filter.Operator = FilterOpEnum.IsNull;
+                        filter.Operator = FilterOpEnum.ncIsNull;
                     }
                     else if (cCol.DataType.ToLower() == "datetime")
                     {
                         var dt = Convert.ToDateTime(fld.FilterValueArray);
                         var interval = col.DateDisplayInterval;
 
-                        filter.FieldType = DataTypeEnum.DateTime;
+                        filter.FieldType = DataTypeEnum.ncDatetime;
                         filter.DateMacro = DateMacroEnum.SpecificDate;
                         var s = DateTimeHelper.GetBeginingOfPeriod(dt, interval);
 
@@ -972,7 +972,7 @@ namespace ELVODEX
                     }
                     else
                     {
-                        filter.Operator = FilterOpEnum.Equal;
+                        filter.Operator = FilterOpEnum.ncEqualTo;
                         filter.FilterValueArray = fld.FilterValueArray;
                     }
                     Data.Filters.Fields.Add(filter);

@@ -174,8 +174,8 @@ namespace ELVODEX
         private void SetDefaultParameters()
         {
             this.Columns.Add(new ListColumn { DisplayOrder = 1, PropertyName = "Name" });
-            this.Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Ascending });
-            this.Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.List, FilterValueArray = "1" });
+            this.Sorts.Fields.Add(new SortField { PropertyName = "Name", Direction = SortDirEnum.Asc });
+            this.Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncSelect, FilterValueArray = "1" });
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace ELVODEX
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "StdPrice" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "StdCost" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "NewPrice", IsEditable = true });
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroupItemEdit:
@@ -502,17 +502,17 @@ namespace ELVODEX
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "StdCost" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "Rate", IsEditable = true });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "NewPrice", IsEditable = true });
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroupItem:
                     {
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "DisplayOrder", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "DisplayOrder", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemEdit:
                     {
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroup:
@@ -520,7 +520,7 @@ namespace ELVODEX
                         this.Pagings.RecordsPerPage = 10;
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "ItemGroupRef.Name" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "Rate", IsEditable = true });
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroupItemGroup:
@@ -531,7 +531,7 @@ namespace ELVODEX
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "Cost" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "Price" });
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "UomRef.Name" });
-                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Ascending });
+                        this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
               
@@ -574,8 +574,8 @@ namespace ELVODEX
         private void SetAccountParameters()
         {
             this.Columns.Add(new ListColumn { DisplayOrder = 1, PropertyName = "FullName" });
-            this.Sorts.Fields.Add(new SortField { PropertyName = "FullName", Direction = SortDirEnum.Ascending });
-            this.Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.List, FilterValueArray = "1" });
+            this.Sorts.Fields.Add(new SortField { PropertyName = "FullName", Direction = SortDirEnum.Asc });
+            this.Filters.Fields.Add(new FilterField { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncSelect, FilterValueArray = "1" });
         }
 
         public void LoadProfileListParameters()
@@ -610,7 +610,7 @@ namespace ELVODEX
             this.Columns.Add(new ListColumn { DisplayOrder = 2, PropertyName = "ReorderPoint", IsEditable = true });
             this.Columns.Add(new ListColumn { DisplayOrder = 3, PropertyName = "ReorderAmount", IsEditable = true });
             this.Columns.Add(new ListColumn { DisplayOrder = 4, PropertyName = "MaxQty", IsEditable = true });
-            this.Sorts.Fields.Add(new SortField { PropertyName = "LocationRef.Name", Direction = SortDirEnum.Ascending });
+            this.Sorts.Fields.Add(new SortField { PropertyName = "LocationRef.Name", Direction = SortDirEnum.Asc });
         }
     }
 

@@ -1,7 +1,4 @@
 using FenneNix;
-using Google.Apis.Gmail.v1;
-using Google.Apis.Gmail.v1.Data;
-using Google.Apis.Services;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json.Linq;
 using RazorEngine;
@@ -18,16 +15,6 @@ using System.Runtime.CompilerServices;
 using System.Web;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using static Google.Apis.Gmail.v1.UsersResource.LabelsResource.CreateRequest;
-using static Google.Apis.Gmail.v1.UsersResource.LabelsResource.ListRequest;
-using static Google.Apis.Gmail.v1.UsersResource.LabelsResource.UpdateRequest;
-using static Google.Apis.Gmail.v1.UsersResource.MessagesResource;
-using static Google.Apis.Gmail.v1.UsersResource.MessagesResource.InsertRequest;
-using static Google.Apis.Gmail.v1.UsersResource.MessagesResource.ListRequest;
-using static Google.Apis.Gmail.v1.UsersResource.ThreadsResource.ListRequest;
-using static Google.Apis.Gmail.v1.UsersResource.ThreadsResource.ModifyRequest;
-using static Google.Apis.Gmail.v1.UsersResource.ThreadsResource.TrashRequest;
-using static Google.Apis.Gmail.v1.UsersResource.WatchRequest;
 
 namespace ELVODEX
 {

@@ -7,9 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using FenneNix;
 using FenneNix.Resources;
-using prinovik.sf.email;
-using OrderEntry.Validation;
-using FenneNix.Reports;
 using Newtonsoft.Json;
 
 namespace ELVODEX
@@ -225,12 +222,12 @@ namespace ELVODEX
             string attributeName = schema.Caption;
             
 
-            if (schema.DataType == DataTypeEnum.ListSingle)
+            if (schema.DataType == DataTypeEnum.ncSelect)
             {
                 builder = new TagBuilder("select");
                 builder.Attributes.Add(new KeyValuePair<string, string>("entityref", "false"));
             }
-            else if (schema.DataType == DataTypeEnum.Text)
+            else if (schema.DataType == DataTypeEnum.ncString)
             {
                 builder = new TagBuilder("textarea");
                 builder.Attributes.Add(new KeyValuePair<string, string>("rows", "4"));
@@ -239,7 +236,7 @@ namespace ELVODEX
             else
             {
                 builder = new TagBuilder("input");
-                if (schema.DataType == DataTypeEnum.CheckBox)
+                if (schema.DataType == DataTypeEnum.ncYesNo)
                 {
                     builder.Attributes.Add(new KeyValuePair<string, string>("type", "checkbox"));
                 }
@@ -249,7 +246,7 @@ namespace ELVODEX
                 }
             }
             builder.Attributes.Add(new KeyValuePair<string, string>("name", propertyName));
-            if (!(schema.DataType == DataTypeEnum.CheckBox))
+            if (!(schema.DataType == DataTypeEnum.ncYesNo))
             {
                 builder.Attributes.Add(new KeyValuePair<string, string>("data-val", "true"));// makes no sense for check boxes, not validatable
             }
@@ -260,19 +257,19 @@ namespace ELVODEX
                 builder.Attributes.Add(new KeyValuePair<string, string>("data-val-required", string.Format(message, attributeName)));
             }
 
-            if (schema.DataType == DataTypeEnum.String)
+            if (schema.DataType == DataTypeEnum.ncString)
             {
                 message = ValidationErrors.MaxStringLen;
                 builder.Attributes.Add(new KeyValuePair<string, string>("data-val-length", string.Format(message, attributeName, schema.FieldSize)));
                 builder.Attributes.Add(new KeyValuePair<string, string>(" data-val-length-max", schema.FieldSize.ToString()));
             }
-            else if (schema.DataType == DataTypeEnum.Date || schema.DataType == DataTypeEnum.DateTime)
+            else if (schema.DataType == DataTypeEnum.ncDate || schema.DataType == DataTypeEnum.ncDatetime)
             {
                 builder.Attributes.Add(new KeyValuePair<string, string>("datepicker", "true"));
                 builder.Attributes.Add(new KeyValuePair<string, string>("id", Guid.NewGuid().ToString()));
             }
-            else if (schema.DataType == DataTypeEnum.Money || schema.DataType == DataTypeEnum.Numeric || schema.DataType == DataTypeEnum.Uint || schema.DataType == DataTypeEnum.Int
-                || schema.DataType == DataTypeEnum.Long || schema.DataType == DataTypeEnum.Int || schema.DataType == DataTypeEnum.Decimal)
+            else if (schema.DataType == DataTypeEnum.Money || schema.DataType == DataTypeEnum.ncInt || schema.DataType == DataTypeEnum.Uint || schema.DataType == DataTypeEnum.ncInt
+                || schema.DataType == DataTypeEnum.ncInt || schema.DataType == DataTypeEnum.ncInt || schema.DataType == DataTypeEnum.ncQuantity)
             {
                 AddRangeAttribute(builder, attributeName, 0, int.MaxValue);
             }
@@ -282,12 +279,12 @@ namespace ELVODEX
             {
                 fieldData = existingCustomField.Value;
 
-                if (schema.DataType == DataTypeEnum.Date || schema.DataType == DataTypeEnum.DateTime) {
+                if (schema.DataType == DataTypeEnum.ncDate || schema.DataType == DataTypeEnum.ncDatetime) {
                     fieldData = Convert.ToDateTime(fieldData).ToShortDateString();
                 }
             }
 
-            if (schema.DataType == DataTypeEnum.ListSingle)
+            if (schema.DataType == DataTypeEnum.ncSelect)
             {
                 var option = new TagBuilder("option");
                 option.SetInnerText("");
@@ -321,14 +318,14 @@ namespace ELVODEX
                 }
 
             }
-            else if (schema.DataType == DataTypeEnum.CheckBox)
+            else if (schema.DataType == DataTypeEnum.ncYesNo)
             {
                 if (Convert.ToString(fieldData) != string.Empty && bool.Parse(fieldData.ToString()))
                 {
                     builder.Attributes.Add(new KeyValuePair<string, string>("checked", "checked"));
                 }
             }
-            else if (schema.DataType == DataTypeEnum.Text)
+            else if (schema.DataType == DataTypeEnum.ncString)
             {
                 builder.InnerHtml = fieldData.ToString();
             }

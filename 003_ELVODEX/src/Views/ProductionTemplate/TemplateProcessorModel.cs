@@ -1,6 +1,4 @@
 using FenneNix;
-using FenneNix.AuditCode;
-using FenneNix.AuditCode.Typed;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

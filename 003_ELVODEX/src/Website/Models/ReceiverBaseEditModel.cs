@@ -44,7 +44,7 @@ namespace ELVODEX
 
             var filters = new List<FilterField>
             {
-                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Eq, FieldType = DataTypeEnum.Bool }
+                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo }
             };
 
             dynamic service;
@@ -74,7 +74,7 @@ namespace ELVODEX
             this.LookupLists.Add("CurrencyRef", displayValues);
 
             service = new VendorAddressService(AppSession);
-            filters.Add(new FilterField { FilterValueArray = ParentId.ToString(), PropertyName = "VendorRef.Id", Operator = FilterOpEnum.Eq });
+            filters.Add(new FilterField { FilterValueArray = ParentId.ToString(), PropertyName = "VendorRef.Id", Operator = FilterOpEnum.ncEqualTo });
             displayValues = ((List<VendorAddress>)service.List(filters)).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name });
             this.LookupLists.Add("BillAddressRef", displayValues);
         }

@@ -126,7 +126,7 @@ namespace ELVODEX
         {
             // Locations
             var filterLocation = new List<FilterField>();
-            filterLocation.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Boolean });
+            filterLocation.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             var locationList = new LocationService(AppSession).List(filterLocation);
 
             var locationNameValues = locationList.Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name });

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using FenneNix;
+using FenneNix.Services;
 using FenneNix.Synchronization;
 using Newtonsoft.Json;
 using System.Resources;

@@ -140,7 +140,7 @@ namespace ELVODEX
             }
 
             var filters = new List<FilterField>();
-            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Boolean });
+            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
 
             TermService ts = new TermService(this.AppSession);
             var tList = (List<Term>)ts.List(filters);
@@ -161,9 +161,9 @@ namespace ELVODEX
                     new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.OneOf,
+                        Operator = FilterOpEnum.ncIn,
                         FilterValueArray = string.Join(",", AppSession.SalesRefFilter),
-                        FieldType = DataTypeEnum.Integer
+                        FieldType = DataTypeEnum.ncInt
                     });
             }
             var sList = (List<SalesRep>)srs.List(filters);
@@ -197,9 +197,9 @@ namespace ELVODEX
                     new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.OneOf,
+                        Operator = FilterOpEnum.ncIn,
                         FilterValueArray = string.Join(",", AppSession.LocationFilter),
-                        FieldType = DataTypeEnum.Integer
+                        FieldType = DataTypeEnum.ncInt
                     });
             }
             var locList = (List<Location>)locSvc.List(filters);
@@ -223,7 +223,7 @@ namespace ELVODEX
             ContactService ConSvc = new ContactService(this.AppSession);
             if (this.Data.CustomerRef !=null)
             {
-                filters.Add(new FilterField() { PropertyName = "CustomerRef.Id", Operator = FilterOpEnum.Equal, FilterValueArray = this.Data.CustomerRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                filters.Add(new FilterField() { PropertyName = "CustomerRef.Id", Operator = FilterOpEnum.ncEqualTo, FilterValueArray = this.Data.CustomerRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
                 var conList = (List<Contact>)ConSvc.List(filters);
                 var conLL = from a in conList
                             select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
@@ -293,7 +293,7 @@ namespace ELVODEX
             }
             dynamic service = new TermService(AppSession);
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Boolean });
+            filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             if (propertyName == "ShipMethodRef")
             {
                 service = new ShipMethodService(this.AppSession);

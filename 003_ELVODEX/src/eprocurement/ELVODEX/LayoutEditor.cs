@@ -36,30 +36,30 @@ namespace ELVODEX
                         {
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
 
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "5", FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "5", FieldType = DataTypeEnum.ncInt });
 
 
                             //Make filter for Inner joins
                             if (nclistInfo.LayoutSubType != LayoutSubTypeEnum.Normal)
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
                                 if(masterObject.TrackLotOrSerial == true) // Tracked by Serial or Lot
                                 {
-                                    f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.Integer };
+                                    f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
                                 }
                                 else
                                 {
-                                    f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.Integer };
+                                    f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
                                 }
                             }
                             else if (nclistInfo.LayoutSubType == LayoutSubTypeEnum.Normal)
                             {
-                                f = new FilterField() { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer };
+                                f = new FilterField() { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
 
 
@@ -68,64 +68,64 @@ namespace ELVODEX
                         {
 
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.ncInt });
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
                             if(masterObject.TrackLotOrSerial == true) // Tracked by Serial or Lot
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = masterObject.LinkedInfo.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = ((int)masterObject.LinkedInfo.TranType).ToString(), FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo3", PropertyName = "Ref3", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = masterObject.LinkedInfo.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = ((int)masterObject.LinkedInfo.TranType).ToString(), FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo3", PropertyName = "Ref3", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
                             else
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = masterObject.LinkedInfo.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = ((int)masterObject.LinkedInfo.TranType).ToString(), FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo3", PropertyName = "Ref3", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = masterObject.LinkedInfo.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = ((int)masterObject.LinkedInfo.TranType).ToString(), FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo3", PropertyName = "Ref3", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
 
                         }
                         else if (nclistInfo.ParentType == RecordTypeEnum.PalletAdj)
                         {
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "1", FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "1", FieldType = DataTypeEnum.ncInt });
 
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            f = new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer };
+                            f = new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                         }
                         else if (nclistInfo.ParentType == RecordTypeEnum.PalletShip)
                         {
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "1120", FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = "1120", FieldType = DataTypeEnum.ncInt });
 
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            f = new FilterField() { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer };
+                            f = new FilterField() { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                         }
                         else if (nclistInfo.ParentType == RecordTypeEnum.RepairOrderLineItem)
                         {
                             var lineItem = new RepairOrderLineItemService(AppSession).Load(masterObject.ParentId);
 
-                            f = new FilterField() { PropertyName = "Ref1", FilterValueArray = lineItem.LineNo.ToString(), FieldType = DataTypeEnum.Integer };
+                            f = new FilterField() { PropertyName = "Ref1", FilterValueArray = lineItem.LineNo.ToString(), FieldType = DataTypeEnum.ncInt };
 
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.ncInt });
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "Ref2", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "Ref2", FilterValueArray = masterObject.LineNo.ToString(), FieldType = DataTypeEnum.ncInt });
                         }
                         else if (nclistInfo.ParentType == RecordTypeEnum.WorkOrderStep)
                         {
@@ -133,22 +133,22 @@ namespace ELVODEX
                             var workOrder = DataServiceHelper.GetService(masterObject.TranType, AppSession).Load(step.WOID);
 
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)masterObject.TranType).ToString(), FieldType = DataTypeEnum.ncInt });
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = workOrder.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = workOrder.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
                             if (masterObject.TrackLotOrSerial == true) // Tracked by Serial or Lot
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = step.StepRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = masterObject.Id.ToString(), FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = step.StepRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = masterObject.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
                             else
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = step.StepRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = masterObject.Id.ToString(), FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = step.StepRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = masterObject.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
                         }
                         else if (nclistInfo.ParentType == RecordTypeEnum.WorkOrder || nclistInfo.ParentType == RecordTypeEnum.ItemAssembly)
@@ -156,25 +156,25 @@ namespace ELVODEX
                             //Apply filters
 
                             //Filter by TranType
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
 
 
                             // Add DocNo filter , but hide from UI
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = masterObject.DocNo.ToString(), FieldType = DataTypeEnum.ncInt });
 
 
                             //Make filter for Inner joins
-                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.Integer });
+                            nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
                             if (masterObject.TrackLotOrSerial == true)
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = "0", FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = "0", FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = "0", FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo2", PropertyName = "Ref2", FilterValueArray = "0", FieldType = DataTypeEnum.ncInt };
                             }
                             else
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = "0", FieldType = DataTypeEnum.Integer });
-                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = "0", FieldType = DataTypeEnum.Integer };
+                                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = "0", FieldType = DataTypeEnum.ncInt });
+                                f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo2", PropertyName = "Ref2", FilterValueArray = "0", FieldType = DataTypeEnum.ncInt };
 
                             }
 
@@ -197,48 +197,48 @@ namespace ELVODEX
                         etROARunId = service.GetRunId(nclistInfo.ParentId);
                     }
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ROIRId", FilterValueArray = etROARunId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ROIRId", FilterValueArray = etROARunId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if(nclistInfo.Type == RecordTypeEnum.ReminderTaskGroup)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.ActivityTaskGroup)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ActivityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ActivityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.VendorPricingPriceBreak)
                 {
 
                     nclistInfo.Filters.Fields.Clear();
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.PurchaseOrder)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
 
                 else if (nclistInfo.Type == RecordTypeEnum.SpecialPricing)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.CustomerTransactionHeader)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.CustomerContactShortOrLongPrefix || nclistInfo.Type == RecordTypeEnum.Contact)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -246,14 +246,14 @@ namespace ELVODEX
 
                 else if (nclistInfo.Type == RecordTypeEnum.ItemBinLocation)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
                 else if(nclistInfo.Type == RecordTypeEnum.ItemLotSerial && nclistInfo.ParentType == RecordTypeEnum.Vendor)
                 {
                     //Filter by Vendor
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -261,7 +261,7 @@ namespace ELVODEX
                 {
                     //Filter by Item
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -269,7 +269,7 @@ namespace ELVODEX
                 {
                     //Filter by Item
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -277,7 +277,7 @@ namespace ELVODEX
                 {
                     //Filter by Item
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "PrimaryItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "PrimaryItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -286,7 +286,7 @@ namespace ELVODEX
                 {
                     //Filter by Item
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "KitComponentRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "KitComponentRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -294,7 +294,7 @@ namespace ELVODEX
                 {
                     //Filter by Item
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -302,7 +302,7 @@ namespace ELVODEX
                 {
                     //Filter by StepId
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "BOMStepId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "BOMStepId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -311,7 +311,7 @@ namespace ELVODEX
                 {
                     //Filter by Step
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "BOMId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "BOMId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -320,7 +320,7 @@ namespace ELVODEX
                 {
                     //Filter by Check Id
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
@@ -340,23 +340,23 @@ namespace ELVODEX
                 {
                     if (nclistInfo.LayoutType == LayoutTypeEnum.NCListChild)
                     {
-                        FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                         f = ff;
                     }
                 }
                 
                 else if (nclistInfo.Type == RecordTypeEnum.Event)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "EntityId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "EntityId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.Attachment)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.LaborSchedule)
                 {
@@ -368,18 +368,18 @@ namespace ELVODEX
                         tempId = WorkOrderHelper.GetDocId(AppSession, nclistInfo.ParentId, nclistInfo.ParentType);
                     }
 
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "WOID", FilterValueArray = tempId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "WOID", FilterValueArray = tempId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.Material)
                 {
                     //DocNo
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
 
                     //Filter by TranType
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
 
                 }
                 else if(nclistInfo.Type == RecordTypeEnum.RFQItem)
@@ -390,90 +390,90 @@ namespace ELVODEX
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.WorkOrderStep)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "WOPID", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "WOPID", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.PickSheetOrShipPackageItem && nclistInfo.ParentType != RecordTypeEnum.ShipPackage)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.ShipPackage)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.PickSheetOrShipPackageItemBin)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ParentId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "ParentId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.RepairOrderLinkedTransaction)
                 {
                     //Filter by ParentId
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.InSelect, InSelectStatement = SystemConsts.INSELECT_REPAIRORDER_HISTORY.Replace("{!filter}", nclistInfo.ParentId.ToString()), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_REPAIRORDER_HISTORY.Replace("{!filter}", nclistInfo.ParentId.ToString()), FieldType = DataTypeEnum.ncInt });
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.Task || nclistInfo.Type == RecordTypeEnum.TaskClosed)
                 {
                     //Filter by InviteeMasterId
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "InviteeMasterId", Operator = FilterOpEnum.IsNull, FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "InviteeMasterId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });
 
                     //for obj or etc.
                     if (UIHelper.IsDocType(nclistInfo.ParentType, AppSession))
                     {
-                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToDocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToDocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                         nclistInfo.Filters.Fields.Add(f);
 
-                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToDocType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToDocType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                     else if(nclistInfo.ParentType == RecordTypeEnum.Contact)
                     {
-                        f = new FilterField() { IsHidden = true, PropertyName = "ContactRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField() { IsHidden = true, PropertyName = "ContactRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                     else
                     {
-                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                         nclistInfo.Filters.Fields.Add(f);
 
-                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
                     }
 
 
                     if (nclistInfo.Type == RecordTypeEnum.TaskClosed)
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "IsClosed", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "IsClosed", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
                     }
                     else if (nclistInfo.Type == RecordTypeEnum.Task)
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "IsClosed", FilterValueArray = "0", FieldType = DataTypeEnum.Boolean });
+                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "IsClosed", FilterValueArray = "0", FieldType = DataTypeEnum.ncYesNo });
                     }
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.ItemAlias)
                 {
                     //Filter by ItemId
-                    f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.LaborScheduleWorkOrder)
                 {
                     //Filter by DocNo
-                    f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.BinLevelTransaction)
                 {
                     if (nclistInfo.ParentType == RecordTypeEnum.Item)
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                     else if (nclistInfo.ParentType == RecordTypeEnum.LotOrSerial)
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                     else
                     {
                         //Filter by Location
-                        f = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                 }
 
@@ -483,52 +483,52 @@ namespace ELVODEX
 
                     if (roleRecordType == RecordTypeEnum.Item)
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                     else if (roleRecordType == RecordTypeEnum.RepairOrderRole)
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.InSelect, InSelectStatement = SystemConsts.INSELECT_REPAIRORDER_LINKEDTRANSACTIONS.Replace("{!filter}", nclistInfo.ParentId.ToString()), FieldType = DataTypeEnum.Long });
+                        nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_REPAIRORDER_LINKEDTRANSACTIONS.Replace("{!filter}", nclistInfo.ParentId.ToString()), FieldType = DataTypeEnum.ncInt });
                     }
                     else
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                 }
 
                 else if (nclistInfo.Type == RecordTypeEnum.PriceLevelLine)
                 {
                     nclistInfo.Filters.Fields = new List<FilterField>();
-                    f = new FilterField { IsHidden = true, PropertyName = "PriceLevelRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "PriceLevelRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.PriceLevelItemAdjustment || nclistInfo.Type == RecordTypeEnum.PriceLevelCategoryAdjustment || nclistInfo.Type == RecordTypeEnum.PriceLevelCustomerAdjustment || nclistInfo.Type == RecordTypeEnum.PriceLevelVendorAdjustment)
                 {
-                    f = new FilterField { IsHidden = true, PropertyName = "PriceLevelRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "PriceLevelRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.BatchShipSalesInvoice || nclistInfo.Type == RecordTypeEnum.etBatchShipSalesOrderItems)
                 {
-                    f = new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
 
                     nclistInfo.Filters.Fields.Add(f);
-                    f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                 }
 
 
                 else if (nclistInfo.Type == RecordTypeEnum.BacthShipInvoiceNumber)
                 {
-                    f = new FilterField { IsHidden = true, PropertyName = "CRTranTypeRaw", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "CRTranTypeRaw", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
 
                     nclistInfo.Filters.Fields.Add(f);
-                    f = new FilterField { IsHidden = true, PropertyName = "DocRefRaw.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                    f = new FilterField { IsHidden = true, PropertyName = "DocRefRaw.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
 
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.ItemDependency)
                 {
                     if (nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "TargetInfo.TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "TargetInfo.TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
 
                         nclistInfo.Filters.Fields.Add(f);
-                        f = new FilterField { IsHidden = true, PropertyName = "TargetInfo.DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "TargetInfo.DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
 
 
@@ -536,16 +536,16 @@ namespace ELVODEX
                     else if (nclistInfo.ParentType == RecordTypeEnum.WorkOrder)
                     {
                         //Filter by Work Order Steps
-                        f = new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.InSelect, InSelectStatement = SystemConsts.INSELECT_WORKORDER_DEPENDENCY.Replace("{!filter}", nclistInfo.ParentId.ToString()) };
+                        f = new FilterField { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_WORKORDER_DEPENDENCY.Replace("{!filter}", nclistInfo.ParentId.ToString()) };
 
                     }
                     else
                     {
                         //Filter by SourceInfo.TranType
-                        f = new FilterField { IsHidden = true, PropertyName = "SourceInfo.TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "SourceInfo.TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
 
                         nclistInfo.Filters.Fields.Add(f);
-                        f = new FilterField { IsHidden = true, PropertyName = "SourceInfo.DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "SourceInfo.DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
 
                 }
@@ -554,17 +554,17 @@ namespace ELVODEX
                 {
                     if (nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "TranType", Operator = FilterOpEnum.InSelect, InSelectStatement = SystemConsts.INSELECT_DOC_DEPENDENCY_TARGET_TRANTYPE.Replace("{!filter2}", ((int)nclistInfo.ParentType).ToString()).Replace("{!filter}", nclistInfo.ParentId.ToString()) };
+                        f = new FilterField { IsHidden = true, PropertyName = "TranType", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_DOC_DEPENDENCY_TARGET_TRANTYPE.Replace("{!filter2}", ((int)nclistInfo.ParentType).ToString()).Replace("{!filter}", nclistInfo.ParentId.ToString()) };
 
                         nclistInfo.Filters.Fields.Add(f);
-                        f = new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.InSelect, InSelectStatement = SystemConsts.INSELECT_DOC_DEPENDENCY_TARGET_DOC.Replace("{!filter2}", ((int)nclistInfo.ParentType).ToString()).Replace("{!filter}", nclistInfo.ParentId.ToString()) };
+                        f = new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_DOC_DEPENDENCY_TARGET_DOC.Replace("{!filter2}", ((int)nclistInfo.ParentType).ToString()).Replace("{!filter}", nclistInfo.ParentId.ToString()) };
                     }
                     else
                     {
-                        f = new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt };
 
                         nclistInfo.Filters.Fields.Add(f);
-                        f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer };
+                        f = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     }
                 }
 
@@ -572,14 +572,14 @@ namespace ELVODEX
                 {
                     nclistInfo.Filters.Fields = new List<FilterField>();
 
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "BatchShipSalesOrdersId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "BatchShipSalesOrdersId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
 
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.etBatchShipPackingListLines)
                 {
                     nclistInfo.Filters.Fields = new List<FilterField>();
 
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "BacthShipSOLineId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, FieldName = "BacthShipSOLineId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
 
                 }
 
@@ -605,26 +605,26 @@ namespace ELVODEX
 
                 if (nclistInfo.LayoutType == LayoutTypeEnum.EmbededForm && nclistInfo.Type == RecordTypeEnum.Task)
                 {
-                    nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "IsClosed", FilterValueArray = "0" , FieldType = DataTypeEnum.Boolean });
-                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "AssignedToRef.Id", FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.Integer });
-                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityRef.Id", FilterValueArray = "0", Operator = FilterOpEnum.NotEqual, FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "IsClosed", FilterValueArray = "0" , FieldType = DataTypeEnum.ncYesNo });
+                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "AssignedToRef.Id", FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt });
+                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityRef.Id", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt });
 
                     List<int> taskEntityTypes = new List<int>() { (int)RecordTypeEnum.Customer, (int)RecordTypeEnum.Prospect };
 
-                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityType", FilterValueArray = String.Join(",", taskEntityTypes), Operator = FilterOpEnum.InSelect, FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityType", FilterValueArray = String.Join(",", taskEntityTypes), Operator = FilterOpEnum.ncIn, FieldType = DataTypeEnum.ncInt });
 
                 }
 
                 else if (nclistInfo.LayoutType == LayoutTypeEnum.EmbededForm && nclistInfo.Type == RecordTypeEnum.BatchShip)
                 {
-                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "BatchShipId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer });
+                    nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "BatchShipId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
                 }
             }
 
 
             if (nclistInfo.Type == RecordTypeEnum.AddItemRequestApprove)
             {
-                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "CreatedDateTime", Operator = FilterOpEnum.GreaterThanOrEqualTo, FieldType = DataTypeEnum.DateTime });
+                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "CreatedDateTime", Operator = FilterOpEnum.ncGreaterThanOrEqualTo, FieldType = DataTypeEnum.ncDatetime });
 
             }
             else if (nclistInfo.Type == RecordTypeEnum.ReminderTask)
@@ -636,7 +636,7 @@ namespace ELVODEX
             else if (nclistInfo.Type == RecordTypeEnum.HtmlDocument)
             {
                 //Document record must be hidden
-                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "Amount", Operator = FilterOpEnum.NotEqual, FilterValueArray = "0", IsHidden = true , FieldType = DataTypeEnum.Decimal});
+                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "Amount", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = "0", IsHidden = true , FieldType = DataTypeEnum.ncQuantity});
             }
 
             if (nclistInfo.LayoutType == LayoutTypeEnum.EmbededForm)
@@ -645,19 +645,19 @@ namespace ELVODEX
                 {
                     if (nclistInfo.Type != RecordTypeEnum.Task)
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.Integer });
+                        nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
                     }
                 }
             }
 
             if (nclistInfo.Type == RecordTypeEnum.Item && nclistInfo.LayoutType == LayoutTypeEnum.Dashboard)
             {
-                nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.IsNull, FieldType = DataTypeEnum.Integer });
+                nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });
             }
 
             if ((nclistInfo.Type == RecordTypeEnum.CustomerContact))
             {
-                nclistInfo.Filters.Fields.Add(new FilterField() {IsHidden = true,TableName= "tblMakeUseType", FieldName = "IsUIHidden", FilterValueArray = "0",  FieldType = DataTypeEnum.Boolean });
+                nclistInfo.Filters.Fields.Add(new FilterField() {IsHidden = true,TableName= "tblMakeUseType", FieldName = "IsUIHidden", FilterValueArray = "0",  FieldType = DataTypeEnum.ncYesNo });
             }
 
             if (nclistInfo.LayoutType == LayoutTypeEnum.Dashboard && nclistInfo.Type == RecordTypeEnum.Task)
@@ -667,7 +667,7 @@ namespace ELVODEX
                 {
                     if (AppSession.UserGroup != null && AppSession.UserGroup.Count() > 0)
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "AssignedToRef.Id", Operator = FilterOpEnum.InSelect, FilterValueArray = string.Join(",", AppSession.UserGroup) + "," + AppSession.AOId.ToString(), FieldType = DataTypeEnum.Integer });
+                        nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "AssignedToRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.UserGroup) + "," + AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt });
                     }
                 }
             }
@@ -682,7 +682,7 @@ namespace ELVODEX
                     syncJobId = (int)sessionSyncJobId;
                 }
 
-                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "SyncQJobId", Operator = syncJobId == 0 ? FilterOpEnum.IsNull : FilterOpEnum.Equals, FilterValueArray = syncJobId.ToString(), IsHidden = true, FieldType = DataTypeEnum.Integer });
+                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "SyncQJobId", Operator = syncJobId == 0 ? FilterOpEnum.ncIsNull : FilterOpEnum.ncEqualTo, FilterValueArray = syncJobId.ToString(), IsHidden = true, FieldType = DataTypeEnum.ncInt });
             }
 
             if (nclistInfo.Type == RecordTypeEnum.etScratchPadOpenPOs || nclistInfo.Type == RecordTypeEnum.etScratchPadCheckResults || nclistInfo.Type == RecordTypeEnum.etScratchPadStockStatusItems || nclistInfo.Type == RecordTypeEnum.BatchInvoice)
@@ -694,7 +694,7 @@ namespace ELVODEX
                 {
                     if (!role.GetHasRight(exception.RecordType, RoleRightsEnum.View))
                     {
-                        nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "TranType", Operator = FilterOpEnum.NotEqual, FilterValueArray = ((int)exception.RecordType).ToString(), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                        nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "TranType", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = ((int)exception.RecordType).ToString(), FieldType = DataTypeEnum.ncInt, IsHidden = true });
                     }
                 }
             }
@@ -710,7 +710,7 @@ namespace ELVODEX
                     {
                         if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "LocationRef.Id").Count() == 0)
                         {
-                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "LocationRef.Id", Operator = FilterOpEnum.InSelect, FilterValueArray = string.Join(",", AppSession.LocationFilter), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "LocationRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.LocationFilter), FieldType = DataTypeEnum.ncInt, IsHidden = true });
                         }
                     }
 
@@ -719,7 +719,7 @@ namespace ELVODEX
                     {
                         if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "FromLocationRef.Id").Count() == 0)
                         {
-                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "FromLocationRef.Id", Operator = FilterOpEnum.InSelect, FilterValueArray = string.Join(",", AppSession.LocationFilter), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "FromLocationRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.LocationFilter), FieldType = DataTypeEnum.ncInt, IsHidden = true });
                         }
                     }
                 }
@@ -735,7 +735,7 @@ namespace ELVODEX
                     {
                         if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "SalesRepRef.Id").Count() == 0)
                         {
-                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "SalesRepRef.Id", Operator = FilterOpEnum.InSelect, FilterValueArray = string.Join(",", AppSession.SalesRefFilter), FieldType = DataTypeEnum.Integer, IsHidden = true  });
+                            nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "SalesRepRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.SalesRefFilter), FieldType = DataTypeEnum.ncInt, IsHidden = true  });
                         }
                     }
 
@@ -746,7 +746,7 @@ namespace ELVODEX
                         {
                             if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "RelatedToEntityRef.Id").Count() == 0)
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "RelatedToEntityRef.Id", Operator = FilterOpEnum.InSubQuery, InSelectStatement = SystemConsts.INSELECT_REPS_IN_CUSTOMERS.Replace("{!filter}", String.Join(",", AppSession.SalesRefFilter)), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "RelatedToEntityRef.Id", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_REPS_IN_CUSTOMERS.Replace("{!filter}", String.Join(",", AppSession.SalesRefFilter)), FieldType = DataTypeEnum.ncInt, IsHidden = true });
                             }
                         }
                         //Add filter for RelatedToEntityType
@@ -754,7 +754,7 @@ namespace ELVODEX
                         {
                             if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "RelatedToEntityType").Count() == 0)
                             {
-                                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "RelatedToEntityType", Operator = FilterOpEnum.InSelect, FilterValueArray = string.Join(",", new List<int> { 120, 500 }), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                                nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "RelatedToEntityType", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", new List<int> { 120, 500 }), FieldType = DataTypeEnum.ncInt, IsHidden = true });
                             }
                         }
                     }

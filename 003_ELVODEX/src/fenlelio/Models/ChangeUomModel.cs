@@ -1,5 +1,4 @@
 using FenneNix;
-using Google.Apis.Gmail.v1;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using FenneNix;
-using AOWeb7;
 using System.Web.Mvc;
-using AOMobileLinkLib;
 
 namespace ELVODEX
 {
@@ -175,7 +173,7 @@ namespace ELVODEX
 
             var filterFields = new List<FilterField>();
 
-            filterFields.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+            filterFields.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
 
             var lookupItems = from a in dataService.List(filterFields)
                               select new SelectListItem { Value = a.Id.ToString(), Text = a.Name };

@@ -144,8 +144,8 @@ namespace ELVODEX
                 var locs = new FilterField();
                 locs.FilterValueArray = "1";
                 locs.PropertyName = "IsActive";
-                locs.Operator = FilterOpEnum.Equal;
-                locs.FieldType = DataTypeEnum.Boolean;
+                locs.Operator = FilterOpEnum.ncEqualTo;
+                locs.FieldType = DataTypeEnum.ncYesNo;
 
                 var searchFilters = new List<FilterField>();
                 searchFilters.Add(locs);

@@ -1,11 +1,7 @@
 using FenneNix;
-using FenneNix.Drawing;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
 using FenneNix.Services;
-using ELVODEX.Models;
-using ELVODEX.Models.Shared;
-using ELVODEX.Properties;
 using ELVODEX.Resources;
 using System;
 using System.Collections.Generic;
@@ -13,7 +9,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
-using ELVODEX.Models.Reports;
 using System.Web.Script.Serialization;
 
 

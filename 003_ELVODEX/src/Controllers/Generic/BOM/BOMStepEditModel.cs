@@ -23,8 +23,8 @@ namespace ELVODEX
                 {
                     FilterValueArray = "1",
                     PropertyName = "IsActive",
-                    Operator = FilterOpEnum.Equals,
-                    FieldType = DataTypeEnum.Boolean
+                    Operator = FilterOpEnum.ncEqualTo,
+                    FieldType = DataTypeEnum.ncYesNo
                 }
             };
 
@@ -41,8 +41,8 @@ namespace ELVODEX
                 IsHidden = true,
                 FilterValueArray = "0",
                 FieldName = "UOMIsDateTime",
-                Operator = FilterOpEnum.NotEquals,
-                FieldType = DataTypeEnum.Integer
+                Operator = FilterOpEnum.ncNotEqualTo,
+                FieldType = DataTypeEnum.ncInt
             });
 
             var items = service.List(filters).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name});
@@ -94,8 +94,8 @@ namespace ELVODEX
                         {
                             PropertyName = "IsActive",
                             FilterValueArray = "1",
-                            Operator = FilterOpEnum.Equals,
-                            FieldType = DataTypeEnum.Boolean,
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo,
                             IsHidden = true,
                         }
                     };

@@ -209,7 +209,7 @@ namespace ELVODEX
         {
             List<FilterField> filterFields = new List<FilterField>();
 
-            filterFields.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal_To, FieldType = DataTypeEnum.Boolean });
+            filterFields.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             dynamic serviceLocs = new LocationService(AppSession);
             var locs = (List<Location>)serviceLocs.List(filterFields);
             var locItems = from a in locs
@@ -296,8 +296,8 @@ namespace ELVODEX
             if (_rMATypes == null)
             {
                 List<FilterField> filterfields = new List<FilterField>();
-                filterfields.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal_To, FieldType = DataTypeEnum.Boolean });
-                filterfields.Add(new FilterField() { PropertyName = "RepairTypeRef.Id", FilterValueArray = string.Format("{0}", 1), Operator = (_isInternal) ? FilterOpEnum.Equal_To : FilterOpEnum.Not_Equal_To, FieldType = DataTypeEnum.Integer });
+                filterfields.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
+                filterfields.Add(new FilterField() { PropertyName = "RepairTypeRef.Id", FilterValueArray = string.Format("{0}", 1), Operator = (_isInternal) ? FilterOpEnum.ncEqualTo : FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt });
                 RMATypeService service = new RMATypeService(AppSession);
                 _rMATypes= service.List(filterfields);
 

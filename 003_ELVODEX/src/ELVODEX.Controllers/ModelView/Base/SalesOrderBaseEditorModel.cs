@@ -42,8 +42,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Bool
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             };
 
             filterList.Add(activeFilter);
@@ -72,9 +72,9 @@ namespace ELVODEX
                     FilterField salesRepFilter = new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.Contains,
+                        Operator = FilterOpEnum.ncLike,
                         FilterValueArray = string.Join(",", AppSession.SalesRefFilter),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                         IsHidden = true
                     };
 
@@ -128,9 +128,9 @@ namespace ELVODEX
                     FilterField locationRefFilter = new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.Contains,
+                        Operator = FilterOpEnum.ncLike,
                         FilterValueArray = string.Join(",", AppSession.LocationFilter),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                     };
 
                     filterList.Add(locationRefFilter);
@@ -160,9 +160,9 @@ namespace ELVODEX
                     FilterField customerFilter = new FilterField()
                     {
                         PropertyName = "CustomerRef.Id",
-                        Operator = FilterOpEnum.Equals,
+                        Operator = FilterOpEnum.ncEqualTo,
                         FilterValueArray = Data.CustomerRef.Id.ToString(),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                         IsHidden = true
                     };
 
@@ -196,8 +196,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Bool
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             };
 
             filterList.Add(activeFilter);

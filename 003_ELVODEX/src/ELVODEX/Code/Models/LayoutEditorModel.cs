@@ -33,7 +33,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityPreviouslyAssociated" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityAssociated", IsEditable = true } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemSNBin:
 				case RecordTypeEnum.ItemLotBin:
@@ -42,7 +42,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "LotOrSerialNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Description" } );
-					query.Sorts.Fields.Add( new SortField() { FieldName = "ILNoNumber", PropertyName = "LotOrSerialNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { FieldName = "ILNoNumber", PropertyName = "LotOrSerialNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.ItemLocation:
 					query.Pagings.RecordsPerPage = 10;
@@ -50,7 +50,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "DocNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Date" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "MovementQuantity" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.DepositPayment:
 				case RecordTypeEnum.BillPayment:
@@ -73,7 +73,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Amount" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "AppliedAmount" } );
 					}
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.DepositRefund:
 				case RecordTypeEnum.CustomerRefund:
@@ -96,7 +96,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "AppliedAmount" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Unapplied" } );
 					}
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.ItemVendor:
 					query.Pagings.RecordsPerPage = 100000;
@@ -112,7 +112,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PORef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "LocationRef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ETA" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemLocationWO:
 					query.Pagings.RecordsPerPage = 100000;
@@ -124,7 +124,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity", EditableContentType = UIElementsEnum.TextBoxMaskedDecimal, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "WORef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ETA" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.CreditMemo:
 				case RecordTypeEnum.DebitMemo:
@@ -136,7 +136,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "OpenAmount" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "AppliedAmount", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Unapplied" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.Invoice:
 				case RecordTypeEnum.SalesCredit:
@@ -152,12 +152,12 @@ namespace ELVODEX
 					if ( layout == LayoutTypeEnum.TreeViewFromLineSales )
 					{
 						query.Pagings.RecordsPerPage = 5;
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					}
 					else
 					{
 						query.Pagings.RecordsPerPage = 10;
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					}
 					break;
 				case RecordTypeEnum.VendorReturn:
@@ -167,7 +167,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "VendorRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "StatusRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Action" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Bill:
 					lc = 1;
@@ -182,7 +182,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Cost", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsIncluded", EditableContentType = UIElementsEnum.CheckBox, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsSelected", EditableContentType = UIElementsEnum.CheckBox, IsEditable = true } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.PurchaseOrderLog:
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "ItemRef.Name" } );
@@ -193,7 +193,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Price" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "UomRef.Name" } );
 					query.Pagings.RecordsPerPage = 5;
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.PasswordSchema:
 					query.Pagings.RecordsPerPage = 10;
@@ -201,7 +201,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "RecordType" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "LastResultsDateTime" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "FinishedDateTime", IfChanges = true } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemReOrder:
 					query.Pagings.RecordsPerPage = 10;
@@ -216,7 +216,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 9, PropertyName = "Cost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 10, PropertyName = "SuggestedOrderQuantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 11, PropertyName = "ETA" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ReOrderPO:
 					query.Pagings.RecordsPerPage = 10;
@@ -233,7 +233,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 11, PropertyName = "OrderQuantity", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 12, PropertyName = "ETA" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 12, PropertyName = "DocNo" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemLocationReOrder:
 					query.Pagings.RecordsPerPage = 10;
@@ -247,20 +247,20 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "ReorderPointComputed" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 9, PropertyName = "MaxQtyDays", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 10, PropertyName = "MaxQtyComputed" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.User:
 				case RecordTypeEnum.ListAccount:
 				case RecordTypeEnum.PaymentTerm:
 				case RecordTypeEnum.Role:
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "FullName" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				default:
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.FieldOption:
 				case RecordTypeEnum.TaskOption:
@@ -292,11 +292,11 @@ namespace ELVODEX
 						{
 							query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Priority" } );
 						}
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "DueDate", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "DueDate", Direction = SortDirEnum.Asc } );
 					}
 					else
 					{
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "ClosedDateTime", Direction = SortDirEnum.DESC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "ClosedDateTime", Direction = SortDirEnum.Desc } );
 					}
 					break;
 				case RecordTypeEnum.ItemSN:
@@ -306,7 +306,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "ExpirationDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "RecordInfo.ModifiedDate" } );
 					query.Sorts.Fields.RemoveAll( p => p.PropertyName == string.Empty );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordInfo.ModifiedDate", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordInfo.ModifiedDate", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.OverShortActivityLog:
 					query.Pagings.RecordsPerPage = 10;
@@ -316,7 +316,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "TenderType" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Amount" } );
 					query.Sorts.Fields.RemoveAll( p => p.PropertyName == string.Empty );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.ItemLocationBinLotSN:
 					InventoryService service = new InventoryService( AppSession );
@@ -339,7 +339,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = qtyColumn } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "UomRef.Name" } );
 					query.Sorts.Fields.RemoveAll( p => p.PropertyName == string.Empty );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "BinRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "BinRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Document:
 					query.Sorts.Fields.RemoveAll( p => p.PropertyName == string.Empty );
@@ -351,14 +351,14 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "SourceInfo.TranType" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "SourceInfo.DocNo" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "SourceInfo.PromiseDate" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "SourceInfo.PromiseDate", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "SourceInfo.PromiseDate", Direction = SortDirEnum.Asc } );
 					}
 					else
 					{
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "TargetInfo.TranType" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "TargetInfo.DocNo" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "TargetInfo.PromiseDate" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "TargetInfo.PromiseDate", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "TargetInfo.PromiseDate", Direction = SortDirEnum.Asc } );
 					}
 					query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "UomRef.Name" } );
@@ -373,7 +373,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "Date" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "Memo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c++, PropertyName = "Status" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.ChangeForm:
 					query.Pagings.RecordsPerPage = 10;
@@ -386,7 +386,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "Cost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "Amount" } );
 					query.Sorts.Fields.RemoveAll( p => p.PropertyName == string.Empty );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.BillMatch:
 					lc = 1;
@@ -398,7 +398,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityCounted", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityInSystem" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "UomRef" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Works:
 					query.Pagings.RecordsPerPage = 10;
@@ -407,7 +407,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Date" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "LocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "ClassRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.CycleCount:
 					query.Pagings.RecordsPerPage = 10;
@@ -417,7 +417,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "UomRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Cost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "CostExt" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Check:
 					query.Pagings.RecordsPerPage = 10;
@@ -426,7 +426,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "LocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ClassRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.InventoryTransfer:
 					query.Pagings.RecordsPerPage = 10;
@@ -436,7 +436,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "UomRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Cost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "CostExt" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ReceiveInventory:
 				case RecordTypeEnum.BillCredit:
@@ -448,8 +448,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "LocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "TotalAmount" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
-					query.Filters.Fields.Add( new FilterField() { IsHidden = true, Operator = FilterOpEnum.Equals, PropertyName = "TranType", FilterValueArray = ( ( int )this.Type ).ToString() } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
+					query.Filters.Fields.Add( new FilterField() { IsHidden = true, Operator = FilterOpEnum.ncEqualTo, PropertyName = "TranType", FilterValueArray = ( ( int )this.Type ).ToString() } );
 					break;
 				case RecordTypeEnum.ItemAssemblyByItem:
 					query.Pagings.RecordsPerPage = 10;
@@ -459,7 +459,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "LocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "TotalAmount" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.SalesReceiptLine:
 					query.Pagings.RecordsPerPage = 10;
@@ -470,7 +470,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Price" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "PriceExt" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "SalesTaxCodeRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Order:
 				case RecordTypeEnum.Sale:
@@ -501,13 +501,13 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "IsReturned" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "StatusRef.Name" } );
 					if ( query.LayoutType != LayoutTypeEnum.TreeViewFromLineSales )
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					else
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.Employee:
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "RoleRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Email" } );
@@ -524,7 +524,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "OrderIncrement" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Leadtime" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "IsDefault" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					}
 					else
 					{
@@ -535,7 +535,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "MinOrder" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "OrderIncrement" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Leadtime" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "VendorRef.Name", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "VendorRef.Name", Direction = SortDirEnum.Asc } );
 					}
 					break;
 				case RecordTypeEnum.ItemCrossSell:
@@ -543,14 +543,14 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "CustomerRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "CustomerNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Note" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "CustomerRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "CustomerRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemSubstitute:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "RelatedItemRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Description" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "RelatedItemType" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "RelatedItemRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "RelatedItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemAssembly:
 					query.Pagings.RecordsPerPage = 10;
@@ -573,7 +573,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "IsDefault" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "IsOptional" } );
 					}
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Kit:
 					query.Pagings.RecordsPerPage = 10;
@@ -581,7 +581,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Type" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Description" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "IsActive" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ProjectDefaultTask:
 					query.Pagings.RecordsPerPage = 10;
@@ -595,7 +595,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "IsOneTime" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 9, PropertyName = "IsCosted" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 10, PropertyName = "IsActive" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ProjectDefaultStep:
 					query.Pagings.RecordsPerPage = 10;
@@ -608,7 +608,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "NonPartsCost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "TotalCost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 9, PropertyName = "IsActive" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DisplayOrder", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ImportFile:
 					query.Pagings.RecordsPerPage = 10;
@@ -620,7 +620,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Inserts" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "Updates" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "Errors" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "CreatedDateTime", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "CreatedDateTime", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.PurchaseRequest:
 					query.Pagings.RecordsPerPage = 10;
@@ -639,7 +639,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PromiseDate" } );
 					}
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.WorkOrder:
 					query.Pagings.RecordsPerPage = 10;
@@ -649,7 +649,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "UomRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Cost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "CostExt" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.SalesLine:
 					{
@@ -672,7 +672,7 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "SalesTaxCodeRef.Name" } );
 						if ( parentType == RecordTypeEnum.Invoice )
 							query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsCleared" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					}
 					break;
 				case RecordTypeEnum.AdjustmentLine:
@@ -686,14 +686,14 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "NewValue" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "UomRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ItemCrossReference:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "RecordInfo.CreatedDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "RecordInfo.CreatedBy" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.TimeEntry:
 					query.Pagings.RecordsPerPage = 10;
@@ -701,7 +701,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "StartDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "EndDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Hours" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ShippingPackage:
 					lc = 1;
@@ -710,7 +710,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "TrackingNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Weight" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Action" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "PackageNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "PackageNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ShippingPackageItem:
 				case RecordTypeEnum.ShippingPackageItemSN:
@@ -718,7 +718,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "ItemRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "LotOrSerialNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Quantity", IsEditable = type == RecordTypeEnum.ShippingPackageItem } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.PurchaseOrder:
 				case RecordTypeEnum.Credit:
@@ -730,8 +730,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "QuantityOrdered" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "StatusType" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
-					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "StatusType", Operator = FilterOpEnum.NotEquals, FieldType = DataTypeEnum.Integer, FilterValueArray = ( ( int )StatusTypeEnum.Installed ).ToString() } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
+					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "StatusType", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt, FilterValueArray = ( ( int )StatusTypeEnum.Installed ).ToString() } );
 					break;
 				case RecordTypeEnum.TaskLabor:
 					query.Pagings.RecordsPerPage = 10;
@@ -742,7 +742,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "UomRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "StdCost" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "StdCostExt" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.TaskStep:
 					query.Pagings.RecordsPerPage = 10;
@@ -754,7 +754,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "StartDateTime" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "FinishedDateTime" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "StepNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "StepNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Task:
 					query.Pagings.RecordsPerPage = 5;
@@ -764,14 +764,14 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "RelatedToEntityRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "DueDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Reminder" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DueDate", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DueDate", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.DocTemplate:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "RecordInfo.DateTimeCreated" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "RecordInfo.CreatedBy" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.FedExRateInfo:
 					query.Pagings.RecordsPerPage = 10;
@@ -780,7 +780,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ServiceDeliveryDateOrTransitDays" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PublishedListRate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "AccountNegotiatedRate" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "ServiceTypeDescription", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "ServiceTypeDescription", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.PurchaseOrderLine:
 				case RecordTypeEnum.SalesOrderLine:
@@ -790,7 +790,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityFilled" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "QuantityUnfilled" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.ProjectCategory:
 					query.Pagings.RecordsPerPage = 10;
@@ -799,7 +799,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "IsCustom" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "RecordInfo.ModifiedDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "RecordInfo.ModifiedBy" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Subject", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Subject", Direction = SortDirEnum.Asc } );
 					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.ProjectTaskType:
@@ -811,8 +811,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "IsDefault" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "RecordInfo.ModifiedDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "RecordInfo.ModifiedBy" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordType", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { FieldType = DataTypeEnum.Bool, PropertyName = "IsActive", FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordType", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.ProjectOptionType:
 					query.Pagings.RecordsPerPage = 10;
@@ -822,8 +822,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "IsDefault" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "RecordInfo.ModifiedDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "RecordInfo.ModifiedBy" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordType", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { FieldType = DataTypeEnum.Bool, PropertyName = "IsActive", FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "RecordType", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.TransferIn:
 					query.Pagings.RecordsPerPage = 10;
@@ -832,7 +832,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "FromLocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ToLocationRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.TransferLine:
 					query.Pagings.RecordsPerPage = 10;
@@ -840,7 +840,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Description" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "UomRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Equipment:
 					query.Pagings.RecordsPerPage = 10;
@@ -849,8 +849,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "CustomerRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "EstCompletionDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
-					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "StatusRef.Id", Operator = FilterOpEnum.NotEquals, FieldType = DataTypeEnum.Integer, FilterValueArray = ( ( long )StatusEnum.Completed ).ToString() } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
+					query.Filters.Fields.Add( new FilterField() { IsHidden = true, PropertyName = "StatusRef.Id", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt, FilterValueArray = ( ( long )StatusEnum.Completed ).ToString() } );
 					break;
 				case RecordTypeEnum.RMAItem:
 					query.Pagings.RecordsPerPage = 10;
@@ -860,7 +860,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Quantity" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "UomRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Price" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.RMAItemSN:
 					query.Pagings.RecordsPerPage = 10;
@@ -876,14 +876,14 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 10, PropertyName = "WarrantyTypeRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 11, PropertyName = "WarrentyExpDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 12, PropertyName = "EmployeeRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "LineNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.RMAComment:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "ProblemCodeRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Description" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Comments" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.RMA:
 					query.Pagings.RecordsPerPage = 10;
@@ -892,7 +892,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "CustomerRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "EstCompletionDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.ChangeLog:
 					query.Pagings.RecordsPerPage = 10;
@@ -901,7 +901,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Date" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "RelatedToEntityRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Quantity" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Date", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.CreditRequestItem:
 					query.Pagings.RecordsPerPage = 10;
@@ -911,7 +911,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Date" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "PromiseDate" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Quantity" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "PromiseDate", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Expense:
 					query.Pagings.RecordsPerPage = 10;
@@ -921,7 +921,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "VendorRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "VendorRefNo" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.DESC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
 				case RecordTypeEnum.Item:
 					query.Pagings.RecordsPerPage = 10;
@@ -930,8 +930,8 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "FullName" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "ItemGroupRef.Name" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Description" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.ASC } );
-						query.Filters.Fields.Add( new FilterField() { PropertyName = "Type", Operator = FilterOpEnum.NotEquals, FilterValueArray = ( ( int )ItemTypeEnum.Group ).ToString() } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.Asc } );
+						query.Filters.Fields.Add( new FilterField() { PropertyName = "Type", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = ( ( int )ItemTypeEnum.Group ).ToString() } );
 					}
 					else
 					{
@@ -940,8 +940,8 @@ namespace ELVODEX
 						query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "ItemGroupRef.Name" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Description" } );
 						query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "UomRef.Name" } );
-						query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.ASC } );
-						query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+						query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.Asc } );
+						query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					}
 					break;
 				case RecordTypeEnum.ShipToAddress:
@@ -954,8 +954,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Contact" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Email" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "Phone" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Contact:
 					query.Pagings.RecordsPerPage = query.LayoutType == LayoutTypeEnum.Sidebar ? 3 : 10;
@@ -965,8 +965,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "Email" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Phone" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "AddressRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Location:
 					query.Pagings.RecordsPerPage = 10;
@@ -976,14 +976,14 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "State" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 5, PropertyName = "Zip" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "Country" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.BinLocation:
 					query.Pagings.RecordsPerPage = 100;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "BinRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Quantity" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "BinRef.Name", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "BinRef.Name", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.InventoryAdjustment:
 					query.Pagings.RecordsPerPage = 100;
@@ -995,7 +995,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 6, PropertyName = "OldValue" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "Amount", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 8, PropertyName = "NewValue" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.ASC } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.Bin:
 					query.Pagings.RecordsPerPage = 10;
@@ -1003,8 +1003,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "IsActive" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "IsDefault" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "IsAvailable" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.CustomList:
 					query.Pagings.RecordsPerPage = 10;
@@ -1012,8 +1012,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Description" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "IsActive" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 3, PropertyName = "IsCustom" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Vendor:
 					query.Pagings.RecordsPerPage = 10;
@@ -1023,8 +1023,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PrimaryBillAddress.City" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PrimaryBillAddress.State" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "TypeRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "Name", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Customer:
 				case RecordTypeEnum.Prospect:
@@ -1036,8 +1036,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "BillAddress.State" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "TypeRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "SalesRepRef.Name" } );
-					query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.ASC } );
-					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool, FilterValueArray = "1" } );
+					query.Sorts.Fields.Add( new SortField() { PropertyName = "FullName", Direction = SortDirEnum.Asc } );
+					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 			}
 			return query;

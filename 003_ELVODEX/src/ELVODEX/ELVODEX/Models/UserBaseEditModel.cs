@@ -1,6 +1,7 @@
 #region Using directives
 
 using FenneNix;
+using FenneNix.Services;
 using FenneNix.Resources;
 using System;
 using System.Collections.Generic;
@@ -34,7 +35,7 @@ namespace ELVODEX
 
             List<FilterField> filterFields = new List<FilterField>();
 
-            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
 
             List<Role> roles = new RoleService(AppSession).List(filterFields);
             List<TimeZone> timezones = new TimeZoneService(AppSession).List();

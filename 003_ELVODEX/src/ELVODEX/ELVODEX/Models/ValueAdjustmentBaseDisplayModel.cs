@@ -59,7 +59,7 @@ namespace ELVODEX
 
             FormTemplateService templateService = new FormTemplateService(AppSession);
             List<FilterField> filterFields = new List<FilterField>();
-            filterFields.Add(new FilterField() { FieldType = DataTypeEnum.Boolean, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
+            filterFields.Add(new FilterField() { FieldType = DataTypeEnum.ncYesNo, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
             filterFields.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)Type).ToString() });
             Templates = templateService.List(filterFields);
 

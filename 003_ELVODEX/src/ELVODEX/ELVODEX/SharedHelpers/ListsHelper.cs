@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using Filter = FenneNix.Filter;
 using ELVODEX.Resources;
 using FenneNix;
 using System.Data.SqlClient;
-using FenneNix.Authentication;
 using System.Collections;
 
 namespace ELVODEX
@@ -20,10 +20,10 @@ namespace ELVODEX
             dynamic svc = DataServiceHelper.GetService(rType, SessionHelper.GetSessionInfo());
             Filter f = new Filter();
 
-            f.Fields.Add(new FilterField { PropertyName = propertyName, FilterValueArray = searchTerm, FieldType = DataTypeEnum.String, Operator = FilterOpEnum.Contains });
+            f.Fields.Add(new FilterField { PropertyName = propertyName, FilterValueArray = searchTerm, FieldType = DataTypeEnum.ncString, Operator = FilterOpEnum.ncLike });
             if (rType == RecordTypeEnum.Item)
             {
-                f.Fields.Add(new FilterField { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.Equal_To });
+                f.Fields.Add(new FilterField { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.ncEqualTo });
             }
             Paging pg = new Paging() { RecordsPerPage = recordsPerPage, PageNumber = 1 };
             Sort sort = new Sort();
@@ -223,13 +223,13 @@ namespace ELVODEX
                         }
                         switch (propType)
                         {
-                            case DataTypeEnum.DateTime:
+                            case DataTypeEnum.ncDatetime:
                                 col.EditableContentType = UIElementsEnum.DateTimePicker;
                                 break;
                             case DataTypeEnum.Time:
                                 col.EditableContentType = UIElementsEnum.TimePicker;
                                 break;
-                            case DataTypeEnum.Boolean:
+                            case DataTypeEnum.ncYesNo:
                                 col.EditableContentType = UIElementsEnum.CheckBox;
                                 break;
                             default:

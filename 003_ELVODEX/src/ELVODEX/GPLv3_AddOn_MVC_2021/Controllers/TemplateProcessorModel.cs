@@ -1,5 +1,4 @@
 using FenneNix;
-using AppSettingsModel7;
 using System;
 using System.Data.SqlClient;
 using System.Dynamic;

@@ -91,7 +91,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             var adjustmentfilter = new List<FilterField>();
-            adjustmentfilter.Add(new FilterField { FieldType = DataTypeEnum.Bool, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.IsNotEqualTo });
+            adjustmentfilter.Add(new FilterField { FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo });
 
             IEnumerable<SelectListItem> _uoms = (new UomService(AppSession)).List(adjustmentfilter).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Abbreviation });
             LookupLists.Add("UomRef", _uoms);
@@ -138,7 +138,7 @@ namespace ELVODEX
 
             filters.Add(new FilterField { PropertyName = "DocNo", FilterValueArray = adjustment.DocNo.ToString(), IsHidden = true });
             filters.Add(new FilterField { PropertyName = "TranType", FilterValueArray = ((int)adjustment.TranType).ToString(), IsHidden = true });
-            filters.Add(new FilterField { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.IsEqualTo, IsHidden = true });
+            filters.Add(new FilterField { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.ncEqualTo, IsHidden = true });
 
             ((FillLineItem)Data).Bins = _service.List(filters);
             if (((FillLineItem)Data).TrackLotOrSerial)

@@ -39,8 +39,8 @@ namespace ELVODEX
                 new FilterField() {
                     FilterValueArray="1",
                     PropertyName=Account.PropertyMetaData.IsActive.PropertyName,
-                    Operator=FilterOpEnum.Equal,
-                    FieldType=DataTypeEnum.Boolean
+                    Operator=FilterOpEnum.ncEqualTo,
+                    FieldType=DataTypeEnum.ncYesNo
                 }
             };
 

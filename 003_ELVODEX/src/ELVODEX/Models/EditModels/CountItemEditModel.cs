@@ -21,8 +21,8 @@ namespace ELVODEX
                 new FilterField() {
                     FilterValueArray="1",
                     PropertyName=Uom.PropertyMetaData.IsActive.PropertyName,
-                    Operator=FilterOpEnum.Equal,
-                    FieldType=DataTypeEnum.Boolean
+                    Operator=FilterOpEnum.ncEqualTo,
+                    FieldType=DataTypeEnum.ncYesNo
                 }
             };
 

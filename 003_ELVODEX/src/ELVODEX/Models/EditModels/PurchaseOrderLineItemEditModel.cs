@@ -51,7 +51,7 @@ namespace ELVODEX
             {
                 PropertyName = "IsActive",
                 FilterValueArray = "0",
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
 
             lookupSource = new UomService(AppSession);

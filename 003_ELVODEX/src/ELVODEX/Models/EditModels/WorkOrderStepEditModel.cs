@@ -45,8 +45,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equal,
-                FieldType = DataTypeEnum.Boolean
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             dynamic lookupSource = new LocationService(AppSession);
@@ -75,8 +75,8 @@ namespace ELVODEX
             filterFields.Add(new FilterField()
             {
                 FieldName = "UOMIsDateTime",
-                Operator = FilterOpEnum.Equal,
-                FieldType = DataTypeEnum.Integer,
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncInt,
                 FilterValueArray = "0"
             });
             List<Uom> uoms = uomService.List(filterFields);
@@ -93,7 +93,7 @@ namespace ELVODEX
 
             DocStatusService docStatusService = new DocStatusService(AppSession);
             filterFields.Add(new FilterField() { PropertyName = "RecordType", FilterValueArray = string.Format("{0}", (int)ParentType) });
-            filterFields.Add(new FilterField() { PropertyName = "StatusType", Operator = FilterOpEnum.NotEqual, FilterValueArray = string.Format("{0}", (int)StatusTypeEnum.Deleted) });
+            filterFields.Add(new FilterField() { PropertyName = "StatusType", Operator = FilterOpEnum.ncNotEqualTo, FilterValueArray = string.Format("{0}", (int)StatusTypeEnum.Deleted) });
             List<DocStatus> statuses = docStatusService.List(filterFields);
             
             selectList = from a in statuses select new SelectListItem

@@ -1,7 +1,5 @@
-using AOFile;
 using FenneNix;
 using ELVODEX;
-using ELVODEX.Models.Api.Desktop.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;

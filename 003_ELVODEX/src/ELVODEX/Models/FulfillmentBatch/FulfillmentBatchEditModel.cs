@@ -51,7 +51,7 @@ namespace ELVODEX
         {
             //Build generic filter
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField{ FieldType = DataTypeEnum.Boolean,
+            filters.Add(new FilterField{ FieldType = DataTypeEnum.ncYesNo,
                 FilterValueArray = "1",
                 PropertyName = "IsActive"
             

@@ -207,7 +207,7 @@ namespace ELVODEX
             this.fulfillmentSODetailsModel = new FulfillmentSODetailsModel(this.fulfillmentSaleOrderModel.List.FirstOrDefault().Id);
             FormTemplateService ftService = new FormTemplateService(this.AppSession);
             List<FilterField> ffList = new List<FilterField>() {
-                new FilterField() { PropertyName = "IsActive", FilterValueArray = 1.ToString(), FieldType = DataTypeEnum.Int, IsHidden = true },
+                new FilterField() { PropertyName = "IsActive", FilterValueArray = 1.ToString(), FieldType = DataTypeEnum.ncInt, IsHidden = true },
                 new FilterField() { PropertyName = "RecordType", FilterValueArray = ((int)RecordTypeEnum.FulfillmentSalesOrder).ToString(), IsHidden = true }
             };
        

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Web;
 using System.Web.Mvc;
 
@@ -212,8 +213,8 @@ namespace ELVODEX
             {
                  FilterValueArray="1",
                  PropertyName="IsActive",
-                 Operator= FilterOpEnum.Equal,
-                  FieldType=DataTypeEnum.Bool
+                 Operator= FilterOpEnum.ncEqualTo,
+                  FieldType=DataTypeEnum.ncYesNo
                  
             });
             var intervals = EnumHelper<DisplayDateIntervalEnum>.GetSelectList().Where(i => i.Value == ((int)DisplayDateIntervalEnum.Day).ToString() || i.Value == ((int)DisplayDateIntervalEnum.Week).ToString());

@@ -480,7 +480,7 @@ namespace ELVODEX
 				IsVisible = isvisible,
 				Key = Guid.NewGuid().ToString(), //derive a new key
 				PropertiesContainers = new List<PropertiesContainer>(),
-				Type = DisplayContainerTypeEnum.TabContainer,
+				Type = DisplayContainerTypeEnum.Tab,
 				Id = string.Format("SavedLayout{0}", caption)
 			};
 
@@ -816,10 +816,10 @@ namespace ELVODEX
 				if (string.IsNullOrEmpty(container.Key))
 					container.Key = Guid.NewGuid().ToString();
 
-				if (container.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (container.Type == DisplayContainerTypeEnum.Properties)
 					DetermineDisplayUnitsUsedSub((PropertiesContainer)container);
 				else
-					if (container.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (container.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					var tabContainer = (TabsContainer)container;
 
@@ -867,7 +867,7 @@ namespace ELVODEX
 						prop.IsRequired = true;
 
 					//if there is a child prop, mark the composite as IsUsed = true
-					if (prop.DateType != DataTypeEnum.Narrative && !string.IsNullOrEmpty(prop.ChildProperty))
+					if (prop.DateType != DataTypeEnum.ncMemo && !string.IsNullOrEmpty(prop.ChildProperty))
 					{
 						var dc = DisplayUnits.OfType<DisplayComposite>().Where(x => x.PropertyName == prop.ParentProperty).FirstOrDefault();
 
@@ -944,14 +944,14 @@ namespace ELVODEX
 			foreach (var dContainer in this.DisplayContainers)
 			{
 				//cast the PropertiesContainer
-				if (dContainer.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (dContainer.Type == DisplayContainerTypeEnum.Properties)
 				{
 					//Find a DisplayContainer with the given key
 					if (containerKey == dContainer.Key)
 						container = (PropertiesContainer)dContainer;
 				}
 				else //cast the TabContainer
-					if (dContainer.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (dContainer.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					//Find the Tab that has the DisplayContainer with the given Key in its PropertiesContainers
 					foreach (PropTabContainer tab in ((TabsContainer)dContainer).Tabs.OrderBy(o => o.DisplayOrder))
@@ -1065,7 +1065,7 @@ namespace ELVODEX
 
 			foreach (var dContainer in this.DisplayContainers)
 			{
-				if (dContainer.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (dContainer.Type == DisplayContainerTypeEnum.Properties)
 				{
 					var container = (PropertiesContainer)dContainer;
 
@@ -1080,7 +1080,7 @@ namespace ELVODEX
 						break;
 				}
 				else //cast the TabContainer
-					if (dContainer.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (dContainer.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					//Find the Tab that has the DisplayContainer with the given Key in its PropertiesContainers
 					foreach (PropTabContainer tab in ((TabsContainer)dContainer).Tabs.OrderBy(o => o.DisplayOrder))

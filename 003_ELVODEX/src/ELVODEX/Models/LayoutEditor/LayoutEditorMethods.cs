@@ -1,6 +1,5 @@
 using FenneNix;
 using ELVODEX.Controllers;
-using ELVODEX.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +75,7 @@ namespace ELVODEX
 			foreach (var dContainer in this.DisplayContainers)
 			{
 				//cast the PropertiesContainer
-				if (dContainer.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (dContainer.Type == DisplayContainerTypeEnum.Properties)
 				{
 					propertiesContainer = (PropertiesContainer)dContainer;
 					var displayUnit = propertiesContainer.GetPropertyUnit(propertyName);
@@ -84,7 +83,7 @@ namespace ELVODEX
 						propertiesContainer.DisplayUnits.Remove(displayUnit);
 				}
 				else //cast the TabContainer
-					if (dContainer.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (dContainer.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					//figure out what tab the properties container is on by going through each and checking the key
 					foreach (PropTabContainer tab in ((TabsContainer)dContainer).Tabs.OrderBy(o => o.DisplayOrder))
@@ -112,7 +111,7 @@ namespace ELVODEX
 			foreach (var dContainer in this.DisplayContainers)
 			{
 				//cast the PropertiesContainer
-				if (dContainer.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (dContainer.Type == DisplayContainerTypeEnum.Properties)
 				{
 					propertiesContainer = (PropertiesContainer)dContainer;
 
@@ -126,7 +125,7 @@ namespace ELVODEX
 					}
 				}
 				else //cast the TabContainer
-					if (dContainer.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (dContainer.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					//figure out what tab the properties container is on by going through each and checking the key
 					foreach (PropTabContainer tab in ((TabsContainer)dContainer).Tabs.OrderBy(o => o.DisplayOrder))
@@ -157,7 +156,7 @@ namespace ELVODEX
 			foreach (var dContainer in this.DisplayContainers)
 			{
 				//cast the PropertiesContainer
-				if (dContainer.Type == DisplayContainerTypeEnum.PropertiesContainer)
+				if (dContainer.Type == DisplayContainerTypeEnum.Properties)
 				{
 					var propertiesContainer = (PropertiesContainer)dContainer;
 
@@ -171,7 +170,7 @@ namespace ELVODEX
 					}
 				}
 				else //cast the TabContainer
-					if (dContainer.Type == DisplayContainerTypeEnum.TabsContainer)
+					if (dContainer.Type == DisplayContainerTypeEnum.Tabs)
 				{
 					//figure out what tab the properties container is on by going through each and checking the key
 					foreach (PropTabContainer tab in ((TabsContainer)dContainer).Tabs.OrderBy(o => o.DisplayOrder))

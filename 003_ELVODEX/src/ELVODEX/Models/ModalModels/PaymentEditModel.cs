@@ -41,7 +41,7 @@ namespace ELVODEX
         {
             dynamic svc = new PaymentMethodService(AppSession);
             List<FilterField> DefaultFilter = new List<FilterField> {
-                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.EqualTo, FieldType = DataTypeEnum.Bool }
+                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo }
             };
 
             PaymentMethods = (List<PaymentMethod>)svc.List();

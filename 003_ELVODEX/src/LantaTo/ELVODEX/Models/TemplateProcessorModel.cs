@@ -75,7 +75,7 @@ namespace ELVODEX
                             }
                             else
                             {
-                                filterfields.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.Equal, FilterValueArray = string.Join(",", docfilllotorserialitem.Bins.SelectMany(b => b.LotOrSerials).Select(f=>f.Id))
+                                filterfields.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncEqualTo, FilterValueArray = string.Join(",", docfilllotorserialitem.Bins.SelectMany(b => b.LotOrSerials).Select(f=>f.Id))
                                     });
                                 currentdynamicRecord = docfilllotorserialservice.List(filterfields, null, "");
                                 //once we have populated the record. We need prepare for Display or Prepare for Edit.

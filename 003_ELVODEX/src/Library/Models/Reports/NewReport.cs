@@ -88,7 +88,7 @@ namespace ELVODEX
 			filters.Add(new FilterField()
 			{
 				IsHidden					= true,
-				FieldType					= DataTypeEnum.Boolean,
+				FieldType					= DataTypeEnum.ncYesNo,
 				FieldName					= "IsActive",
 				FilterValueArray			= "1"
 			});
@@ -101,7 +101,7 @@ namespace ELVODEX
 					IsHidden				= true,
 					FieldName				= "RoleGroup",
 					FilterValueArray		= "Production",
-					Operator				= FilterOpEnum.NotEqual
+					Operator				= FilterOpEnum.ncNotEqualTo
 				});
 			}
 

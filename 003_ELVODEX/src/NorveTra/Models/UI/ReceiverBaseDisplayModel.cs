@@ -85,7 +85,7 @@ namespace ELVODEX
                 new FilterField()
                 {
                     IsHidden = true,
-                    FieldType = DataTypeEnum.Bit,
+                    FieldType = DataTypeEnum.ncYesNo,
                     PropertyName = "IsActive",
                     FilterValueArray = "1"
                 },

@@ -36,8 +36,8 @@ namespace ELVODEX
             fieldsToFind.Add(new FilterField {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.eq,
-                FieldType = DataTypeEnum.CHAR
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncString
             });
 
             // Item Group Lookup

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FenneNix;
 using System.Xml.Linq;
-using ElvaLiaWebClient7;
 using System.Web.Configuration;
 using System.Net.Mail;
 

@@ -17,16 +17,16 @@ namespace ELVODEX
         // Set filters for dashboard open items model 
         private void SetDashBoardOpenTasksFilters(INCList nclistInfo)
         {
-            nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "IsClosed", FilterValueArray = "0", FieldType = DataTypeEnum.Boolean, IsHidden = true });
-            nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "AssignedToRef.Id", FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.Integer, IsHidden = true });
+            nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "IsClosed", FilterValueArray = "0", FieldType = DataTypeEnum.ncYesNo, IsHidden = true });
+            nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "AssignedToRef.Id", FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt, IsHidden = true });
 
             // Also limit to activities
             if (nclistInfo.LayoutType == LayoutTypeEnum.GridInlineActivitiesAll)
-                nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "BaseType", FilterValueArray = ((int)BaseTypeEnum.Activity).ToString(), FieldType = DataTypeEnum.Integer, IsHidden = true });
+                nclistInfo.Filters.Fields.Add(new FilterField { PropertyName = "BaseType", FilterValueArray = ((int)BaseTypeEnum.Activity).ToString(), FieldType = DataTypeEnum.ncInt, IsHidden = true });
 
             ActivityListModeEnum mode = CookieHelper.GetCookiedHomeTaskListMode();
 
-            var dateFilter = new FilterField { PropertyName = "DueDate", FieldType = DataTypeEnum.Date, IsHidden = true };
+            var dateFilter = new FilterField { PropertyName = "DueDate", FieldType = DataTypeEnum.ncDate, IsHidden = true };
             nclistInfo.Filters.Fields.Add(dateFilter);
             DateTime now = AppSession.GetServerDateTime();
             switch (mode)

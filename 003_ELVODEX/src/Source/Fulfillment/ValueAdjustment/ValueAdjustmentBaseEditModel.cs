@@ -54,9 +54,9 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Bool });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             //Get the account types for display.
-            filter.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.NotEqual });
+            filter.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.ncNotEqualTo });
             AccountTypeService accountTypeService = new AccountTypeService(this.AppSession);
             var accountTypes = accountTypeService.List().ToDictionary(i => i.NCAccountTypeID, i => i.AccountType);
             // account

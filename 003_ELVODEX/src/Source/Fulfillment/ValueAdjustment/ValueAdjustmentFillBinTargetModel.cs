@@ -85,7 +85,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Bool });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             var locationList = new LocationService(this.AppSession).List(filter).Select(a => new SelectListItem()
             {
                 Value = a.Id.ToString(),

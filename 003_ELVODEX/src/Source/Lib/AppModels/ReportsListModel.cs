@@ -41,7 +41,7 @@ namespace ELVODEX
 				new FilterField()
 				{
 					FieldName = "IsActive",
-					FieldType = DataTypeEnum.Boolean,
+					FieldType = DataTypeEnum.ncYesNo,
 					FilterValueArray = "1"
 				}
 			);
@@ -54,7 +54,7 @@ namespace ELVODEX
 					{
 						IsHidden = true,
 						FieldName = "RoleGroup",
-						Operator = FilterOpEnum.EntityNotContains,
+						Operator = FilterOpEnum.ncNotLike,
 						FilterValueArray = "Production"
 					}
 				);

@@ -1,7 +1,5 @@
 using FenneNix;
 using FenneNix.Resources;
-using ELVODEX.Model;
-using ELVODEX.Model.ListModels;
 using System;
 using System.Collections.Generic;
 using System.IO;

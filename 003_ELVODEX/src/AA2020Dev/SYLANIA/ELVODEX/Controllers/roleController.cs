@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;
-using Google.Apis.Gmail.v1;
-using Google.Apis.Gmail.v1.Data;
-using Google.Apis.Services;
-using Google.Apis.Util.Store;
 using FenneNix;
+using FenneNix.Services;
 using static FenneNix.Loggers;
 using FenneNix.Resources;
 using Resources;
 using RazorEngine;
 using RazorEngine.Configuration;
 using RazorEngine.Templating;
-using Google.Apis.Upload;
 
 
 namespace ELVODEX.Controllers

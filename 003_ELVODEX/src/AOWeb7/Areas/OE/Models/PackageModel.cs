@@ -118,8 +118,8 @@ namespace ELVODEX {
                 new FilterField {
                     FilterValueArray = "1",
                     PropertyName = "IsActive",
-                    Operator = FilterOpEnum.EQUALS,
-                    FieldType = DataTypeEnum.Bit
+                    Operator = FilterOpEnum.ncEqualTo,
+                    FieldType = DataTypeEnum.ncYesNo
                 }
             };
             IEnumerable<SelectListItem> list = new PackageTypeService(AppSession).List(filter, null, "").Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name });
@@ -152,8 +152,8 @@ namespace ELVODEX {
             filter.Add(new FilterField {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.EQUALS,
-                FieldType = DataTypeEnum.Bit
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             if (id == 0) {

@@ -43,10 +43,10 @@ namespace ELVODEX
             var fs = new List<FilterField>();
             fs.Add(new FilterField() { 
                 IsHidden = true, 
-                FieldType = DataTypeEnum.Boolean,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "0",
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
             AvailableAttributes = ssrv.List(fs);
             //get the uoms for us
@@ -77,14 +77,14 @@ namespace ELVODEX
                     (int)ItemTypeEnum.Service,
                     (int)ItemTypeEnum.GoodsItem
                 ),
-                Operator = FilterOpEnum.IsIn
+                Operator = FilterOpEnum.ncIn
             });
             igs = new ItemGroupService(this.AppSession);
             fs.Add(new FilterField() { 
                 IsHidden = true, 
                 PropertyName = "Id",
                 FilterValueArray = SystemConsts.StyleItemGroupId.ToString(),
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
 
             GroupsList = new List<ItemGroup>();
@@ -119,7 +119,7 @@ namespace ELVODEX
             fs.Add(new FilterField() { 
                 IsHidden = true,
                 PropertyName="StyleAttributeRef.Id", 
-                Operator = FilterOpEnum.IsIn,
+                Operator = FilterOpEnum.ncIn,
                 FilterValueArray=ids
             });
             AvailableSelections = sts.List(fs);

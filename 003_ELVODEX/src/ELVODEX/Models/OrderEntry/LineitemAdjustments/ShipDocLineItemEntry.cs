@@ -49,7 +49,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             object service = null;
 
             // Access object values from JS by "UomRef[id].name"

@@ -28,7 +28,7 @@ namespace ELVODEX
             ShippingCarrierService carsvc = new ShippingCarrierService(AppSession);
             this.ShippingCarriers = carsvc.List();
             var filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             ShipMethodService shipsvc = new ShipMethodService(SessionHelper.GetSessionInfo());
             IEnumerable<SelectListItem> shipmethods = (from ShipMethod a in shipsvc.List(filter) select new SelectListItem { Value = a.Id.ToString(), Text = a.Name });
             this.LookupLists.Add("ShipMethodRef", shipmethods);
@@ -37,7 +37,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
 
             ShippingCarrierAccountService shipacctsvc = new ShippingCarrierAccountService(this.AppSession);
             this.ShippingCarrierAccounts = shipacctsvc.List(filter);

@@ -53,7 +53,7 @@ namespace ELVODEX
             object service = null;
 
             List<FilterField> filterFields = new List<FilterField>();
-            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool});
+            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo});
             
             service = new UomService(AppSession);
             options = ((List<Uom>)((dynamic)service).List(filterFields)).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Abbreviation });

@@ -4,9 +4,7 @@ using FenneNix;
 using FenneNix.Resources;
 using static FenneNix.Loggers;
 using System.IO;
-using FenneNix.Cache;
 using System.Web;
-using FenneNix.Integration.Webhooks;
 
 namespace ELVODEX.Controllers
 {

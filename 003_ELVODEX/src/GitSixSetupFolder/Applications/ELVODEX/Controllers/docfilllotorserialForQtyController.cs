@@ -8,7 +8,6 @@ using System.Linq.Expressions;
 using FenneNix.Resources;
 using static FenneNix.Loggers;
 using ELVODEX.Controllers;
-using FenneNix.Security;
 using System.Web;
 using System.Web.Script.Serialization;
 

@@ -46,7 +46,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             //Location
-            var filter = new List<FilterField>() { new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean } };
+            var filter = new List<FilterField>() { new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo } };
             dynamic service = new LocationService(AppSession);
             var locations = (List<Location>)service.List(filter);
             var items = locations.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name });
@@ -138,7 +138,7 @@ namespace ELVODEX
             var filter = new List<FilterField>();
             filter.Add(new FilterField() { PropertyName = "DocNo", FilterValueArray = wo.DocNo.ToString() });
             filter.Add(new FilterField() { PropertyName = "TranType", FilterValueArray = ((int)wo.TranType).ToString() });
-            filter.Add(new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.Equals });
+            filter.Add(new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.ncEqualTo });
 
             Data.Bins = fillBinService.List(filter, null, "");
             foreach (var bin in Data.Bins)

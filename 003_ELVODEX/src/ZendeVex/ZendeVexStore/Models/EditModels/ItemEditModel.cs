@@ -57,7 +57,7 @@ namespace ELVODEX
             IEnumerable<SelectListItem> items;
             List<FilterField> filterFields = new List<FilterField>() 
             { 
-                new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean }
+                new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo }
             };
 
             // Not going to make AccountTypeService for the account types, so create

@@ -50,7 +50,7 @@ namespace ELVODEX
         {
             var s = new FormTemplateService(AppSession);
             var filters = new List<FilterField>();
-            filters.Add(new FilterField { FieldType = DataTypeEnum.Boolean, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
+            filters.Add(new FilterField { FieldType = DataTypeEnum.ncYesNo, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" });
             filters.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)Type).ToString() });
             Templates = s.List(filters);
         }

@@ -86,7 +86,7 @@ namespace ELVODEX
             var filters = new List<FilterField>();
             filters.Add(new FilterField() { PropertyName = "DocNo", FilterValueArray = tr.DocNo.ToString() });
             filters.Add(new FilterField() { PropertyName = "TranType", FilterValueArray = ((int)RecordTypeEnum.Transfer).ToString() });            
-            filters.Add(new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.Equals });
+            filters.Add(new FilterField() { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.ncEqualTo });
             var fillBins = binService.List(filters);
             Data.Bins = fillBins.Where(i => i.Ref1 == -1).OrderBy(i => i.Id).ToList();
             Data.ToBins = fillBins.Where(i => i.Ref1 == 1).OrderBy(i => i.Id).ToList();
@@ -143,7 +143,7 @@ namespace ELVODEX
             #region UomRef
             List<FilterField> filter = new List<FilterField>();
             filter.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Boolean });
+                Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             obj = new UomService(AppSession);
             ddlItems = (from uom in (List<Uom>)obj.List(filter) select new SelectListItem() { Value = uom.Id.ToString(), Text = uom.Abbreviation });
             LookupLists.Add("UomRef", ddlItems);

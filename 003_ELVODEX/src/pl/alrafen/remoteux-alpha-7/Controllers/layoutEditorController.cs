@@ -1,13 +1,10 @@
 using FenneNix;
-using ELVODEX.ActionFilters;
 using static FenneNix.Loggers;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
-using ELVODEX.Helper;
-using ELVODEX.Models.Settings.LayoutEditorModels;
 
 namespace ELVODEX.Controllers
 {

@@ -275,8 +275,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Boolean
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             });
 
             var locations = new LocationService(this.AppSession).List(filterList, null, "");

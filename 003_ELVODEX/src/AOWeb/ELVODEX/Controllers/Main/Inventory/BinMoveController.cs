@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using Filter = FenneNix.Filter;
 
 namespace ELVODEX
 {
@@ -110,7 +111,7 @@ namespace ELVODEX
         public IEnumerable<FenneNix.Inventory> GetListItem2(int binId)
         {
             List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { IsHidden = true, PropertyName = "BinRef.Id", FilterValueArray = binId.ToString() }, 
-					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0",Operator= FilterOpEnum.GreaterThan} };
+					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0",Operator= FilterOpEnum.ncGreaterThan} };
 
             return new FenneNix.InventoryService(AppSession).List(recordsFilter)
                            .GroupBy(i => i.ItemRef.Id)
@@ -131,7 +132,7 @@ namespace ELVODEX
         {
             List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = itemid.ToString() }, 
                                                                         new FilterField { IsHidden = true, PropertyName = "BinRef.Id", FilterValueArray = binid.ToString() }, 
-					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0", Operator = FilterOpEnum.GreaterThan} };
+					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0", Operator = FilterOpEnum.ncGreaterThan} };
 
             return new FenneNix.InventoryService(AppSession).List(recordsFilter);
         }
@@ -139,7 +140,7 @@ namespace ELVODEX
         public List<Bin> GetBinToList2(int locid)
         {
             List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locid.ToString() },
-					                                                    new FilterField { FieldType= DataTypeEnum.Boolean, IsHidden= true, PropertyName= "IsActive", FilterValueArray="1" }
+					                                                    new FilterField { FieldType= DataTypeEnum.ncYesNo, IsHidden= true, PropertyName= "IsActive", FilterValueArray="1" }
                                                                       };
 
             return new BinService(AppSession).List(recordsFilter);
@@ -148,7 +149,7 @@ namespace ELVODEX
         public IEnumerable<FenneNix.Inventory> GetBinFromList2(int locid)
         {
             List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locid.ToString() }, 
-					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0",Operator= FilterOpEnum.GreaterThan} };
+					                                                    new FilterField { IsHidden = true, PropertyName = "OnHand", FilterValueArray = "0",Operator= FilterOpEnum.ncGreaterThan} };
 
             return new FenneNix.InventoryService(AppSession).List(recordsFilter)
                            .GroupBy(i => i.BinRef.Id)

@@ -23,44 +23,44 @@ namespace ELVODEX
                 {
                     switch (custFieldDef.DataType)
                     {
-                        case DataTypeEnum.CurrencyValue:
-                        case DataTypeEnum.FloatValue:
-                        case DataTypeEnum.DecimalValue:
+                        case DataTypeEnum.ncAmount:
+                        case DataTypeEnum.ncQuantity:
+                        case DataTypeEnum.ncQuantity:
                             x.Value = "$10";
                             break;
-                        case DataTypeEnum.DateValue:
+                        case DataTypeEnum.ncDate:
                             x.Value = "1/1/2000";
                             break;
-                        case DataTypeEnum.DateTimeValue:
+                        case DataTypeEnum.ncDatetime:
                             x.Value = "1/1/2000 12:00:00";
                             break;
-                        case DataTypeEnum.EmailValue:
+                        case DataTypeEnum.ncEmail:
                             x.Value = "support@vendor.example";
                             break;
-                        case DataTypeEnum.ImageValue:
+                        case DataTypeEnum.ncImage:
                             x.Value = "[IMAGE]";
                             break;
-                        case DataTypeEnum.IntegerValue:
-                        case DataTypeEnum.IntegerHugeValue:
+                        case DataTypeEnum.ncInt:
+                        case DataTypeEnum.ncInt:
                             x.Value = "5";
                             break;
-                        case DataTypeEnum.MultiSelectListValue:
+                        case DataTypeEnum.ncSelect:
                             x.Value = "[SELECTED DEFAULT]";
                             break;
-                        case DataTypeEnum.NameValue:
-                        case DataTypeEnum.TextValue:
+                        case DataTypeEnum.ncString:
+                        case DataTypeEnum.ncString:
                             x.Value = "Default";
                             break;
-                        case DataTypeEnum.PasswordValue:
+                        case DataTypeEnum.ncPassword:
                             x.Value = "********";
                             break;
-                        case DataTypeEnum.PercentValue:
+                        case DataTypeEnum.ncPercent:
                             x.Value = "5%";
                             break;
-                        case DataTypeEnum.UrlValue:
+                        case DataTypeEnum.ncUrl:
                             x.Value = "https://www.vendor.example";
                             break;
-                        case DataTypeEnum.YesNoValue:
+                        case DataTypeEnum.ncYesNo:
                             x.Value = "Yes";
                             break;
                         default:

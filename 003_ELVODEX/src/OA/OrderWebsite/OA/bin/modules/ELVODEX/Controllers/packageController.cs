@@ -6,9 +6,7 @@ using System.Web.Routing;
 using System.Web.SessionState;
 using FenneNix;
 using static FenneNix.Loggers;
-using FenneNix.Classes;
 using Newtonsoft.Json;
-using FenneNix.Entities;
 using System.Web.Util;
 using System.Dynamic;
 
