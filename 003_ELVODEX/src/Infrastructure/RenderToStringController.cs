@@ -26,5 +26,17 @@ namespace ELVODEX
                 return writer.GetStringBuilder().ToString();
             }
         }
+
+        /// <summary>Saves a posted form through the edit model chosen at run time (line editors); returns its result.</summary>
+        protected int SaveData(dynamic model, FormCollection formCollection)
+        {
+            return model.SaveData(formCollection);
+        }
+
+        /// <summary>Saves through an edit model's SaveDataSpecial (order line dates): message and new id.</summary>
+        protected decimal[] SaveDataSpecial(dynamic model, FormCollection formCollection, dynamic type)
+        {
+            return model.SaveDataSpecial(formCollection, type);
+        }
     }
 }
