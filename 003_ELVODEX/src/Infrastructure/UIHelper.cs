@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Web;
+using System.Web.Mvc;
+using FenneNix;
+
+namespace ELVODEX
+{
+    /// <summary>Menus, transaction types, static lookup lists and resource texts for the pages.</summary>
+    public static class UIHelper
+    {
+        private const string MenuSessionKey = "AppMenu";
+        private static readonly ConcurrentDictionary<int, List<TranType>> TranTypesByTenant = new ConcurrentDictionary<int, List<TranType>>();
+
+        #region Menus
+
+        /// <summary>The application menu (table refAppMenu) in display order, kept in the session until ClearMenuCache.</summary>
+        public static List<Menu> GetMenu(SessionInfo session)
+        {
+            if (session == null)
+                session = SessionHelper.GetSessionInfo();
+            var state = HttpContext.Current == null ? null : HttpContext.Current.Session;
+            var menu = state == null ? null : state[MenuSessionKey] as List<Menu>;
+            if (menu == null)
+            {
+                menu = new AppMenuService(session).List().OrderBy(m => m.DisplayOrder).ToList();
+                if (state != null)
+                    state[MenuSessionKey] = menu;
+            }
+            return menu;
+        }
+
+        /// <summary>One menu entry by id (null when there is none).</summary>
+        public static Menu GetMenu(int menuId)
+        {
+            return GetMenu(SessionHelper.GetSessionInfo()).FirstOrDefault(m => m.Id == menuId);
+        }
+
+        /// <summary>Drops the cached menu so that the next page reads it again (after menu entries were switched on or off).</summary>
+        public static void ClearMenuCache(SessionInfo session)
+        {
+            if (HttpContext.Current != null && HttpContext.Current.Session != null)
+                HttpContext.Current.Session.Remove(MenuSessionKey);
+        }
+
+        /// <summary>The page title of a menu entry: its AppMenuLabels text "C_{id}", else its caption.</summary>
+        public static string GetPageTitleFromMenu(int menuId, SessionInfo session)
+        {
+            Menu menu = GetMenu(session).FirstOrDefault(m => m.Id == menuId);
+            return menu == null ? string.Empty : GetResourceString("C_" + menu.Id, typeof(Resources.AppMenuLabels), menu.Caption);
+        }
+
+        /// <summary>Whether a menu entry is switched on; whenMissing when the menu has no such entry.</summary>
+        public static bool IsMenuActive(int menuId, bool whenMissing)
+        {
+            Menu menu = GetMenu(menuId);
+            return menu == null ? whenMissing : !menu.InActive;
+        }
+
+        /// <summary>The details page (menu entry) of a record type.</summary>
+        public static Menu GetDetailsPage(RecordTypeEnum type, SessionInfo session)
+        {
+            return GetMenu(session).FirstOrDefault(m => m.IsDetailPage && m.RecordTypeId == (short)type);
+        }
+
+        /// <summary>A record type's module is active unless every menu entry of that type is switched off.</summary>
+        public static bool IsModuleActive(RecordTypeEnum type)
+        {
+            var entries = GetMenu(SessionHelper.GetSessionInfo()).Where(m => m.RecordTypeId == (short)type).ToList();
+            return entries.Count == 0 || entries.Any(m => !m.InActive);
+        }
+
+        #endregion
+
+        #region Transaction types
+
+        /// <summary>The transaction types (table refTranType), read once per tenant.</summary>
+        public static List<TranType> GetTranTypes(SessionInfo session)
+        {
+            if (session == null)
+                session = SessionHelper.GetSessionInfo();
+            return TranTypesByTenant.GetOrAdd(session.TenantId, t => new refTranTypeService(session).List());
+        }
+
+        public static TranType GetTranType(RecordTypeEnum type)
+        {
+            return GetTranTypes(SessionHelper.GetSessionInfo()).FirstOrDefault(t => t.TxnTypeID == (int)type)
+                   ?? new TranType { TxnTypeID = (short)type, TxnTypeName = type.ToString() };
+        }
+
+        /// <summary>True for record types that are documents (transactions with a DocNo).</summary>
+        public static bool IsDocType(RecordTypeEnum type, SessionInfo session)
+        {
+            return GetTranTypes(session).Any(t => t.TxnTypeID == (int)type && t.IsTxn);
+        }
+
+        #endregion
+
+        #region Lists and texts
+
+        /// <summary>
+        /// A fixed lookup list for a drop-down: "AccountTypeList" (account types), "LocationList" (locations), else the FenneNix
+        /// enum of that name (or name + "Enum": ActivityType, TenderType, TermType, DateMacroEnum, FilterOpEnum …) with its display names.
+        /// </summary>
+        public static IEnumerable<SelectListItem> GetStaticList(string listName, SessionInfo session)
+        {
+            switch (listName)
+            {
+                case "AccountTypeList":
+                    return new AccountTypeService(session).List().Where(a => a.Visible).OrderBy(a => a.DisplayOrder)
+                        .Select(a => new SelectListItem { Value = a.AccountType, Text = a.AccountType }).ToList();
+                case "LocationList":
+                    return new LocationService(session).List().OrderBy(l => l.Name)
+                        .Select(l => new SelectListItem { Value = l.Id.ToString(), Text = l.Name }).ToList();
+            }
+
+            Assembly fenneNix = typeof(RecordTypeEnum).Assembly;
+            Type enumType = fenneNix.GetType("FenneNix." + listName) ?? fenneNix.GetType("FenneNix." + listName + "Enum");
+            if (enumType == null || !enumType.IsEnum)
+                throw new ArgumentException("Unknown list: " + listName, "listName");
+            var helper = typeof(EnumHelper<>).MakeGenericType(enumType);
+            return (IEnumerable<SelectListItem>)helper.GetMethod("GetSelectList").Invoke(null, new object[] { null });
+        }
+
+        /// <summary>The text of a resource key in a resource class (its static property or ResourceManager), else defaultValue, else the key.</summary>
+        public static string GetResourceString(string key, Type resourceType, string defaultValue = null)
+        {
+            string text = null;
+            if (resourceType != null && !string.IsNullOrEmpty(key))
+            {
+                const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+                try
+                {
+                    PropertyInfo property = resourceType.GetProperty(key, flags);
+                    if (property != null && property.PropertyType == typeof(string))
+                        text = (string)property.GetValue(null);
+                    else
+                    {
+                        PropertyInfo manager = resourceType.GetProperty("ResourceManager", flags);
+                        if (manager != null)
+                            text = ((ResourceManager)manager.GetValue(null)).GetString(key, CultureInfo.CurrentUICulture);
+                    }
+                }
+                catch (Exception)
+                {
+                    text = null; // resources not loadable (outside the web host): fall back below
+                }
+            }
+            return !string.IsNullOrEmpty(text) ? text : defaultValue ?? key;
+        }
+
+        /// <summary>A text of an App_GlobalResources class read by name.</summary>
+        public static string GetDynamicResource(string className, string resourceName, string defaultValue)
+        {
+            return SessionHelper.GetDynamicResource(className, resourceName, defaultValue);
+        }
+
+        /// <summary>The URL of the company's logo.</summary>
+        public static string GetLogoPath()
+        {
+            Company company = new CompanyService(SessionHelper.GetSessionInfo()).Load(SystemConsts.CompanyId);
+            return company == null ? string.Empty : SessionHelper.GetImagePath(company.CompanyLogo);
+        }
+
+        #endregion
+
+        #region Reports and schedules
+
+        public static ReportGrouping GetGrouping(SessionInfo session, int groupId)
+        {
+            return new ReportGroupingService(session).Load(groupId);
+        }
+
+        /// <summary>How a recurrence reads: "Every 2 days", "Every week on Monday, Friday", "Every month on day 5" …, with its end date.</summary>
+        public static string GetScheduleRecurrenceCaption(ScheduleRecurrence recurrence)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            int every = Math.Max(1, recurrence.Frequency);
+            string caption;
+            switch (recurrence.FrequencyType)
+            {
+                case ScheduleFrequencyTypeEnum.Daily:
+                    caption = recurrence.OptionFrequency == ScheduleRecurrence.SCHEDULE_FREQUENCY_DAILY_EACHWEEKDAY
+                        ? "Every weekday" : every == 1 ? "Every day" : string.Format("Every {0} days", every);
+                    break;
+                case ScheduleFrequencyTypeEnum.Weekly:
+                    caption = (every == 1 ? "Every week" : string.Format("Every {0} weeks", every))
+                        + (recurrence.Weekdays != null && recurrence.Weekdays.Count > 0
+                            ? " on " + string.Join(", ", recurrence.Weekdays.Select(d => culture.DateTimeFormat.GetDayName(d))) : string.Empty);
+                    break;
+                case ScheduleFrequencyTypeEnum.Monthly:
+                    caption = (every == 1 ? "Every month" : string.Format("Every {0} months", every))
+                        + (recurrence.OptionFrequency == ScheduleRecurrence.SCHEDULE_FREQUENCY_MONTHLY_ONDAYOFMONTHOFEVERYXMONTHS
+                            ? " on day " + recurrence.DayOfTheMonth
+                            : string.Format(" on the {0} {1}", recurrence.FirstLastOf, recurrence.Weekdays != null && recurrence.Weekdays.Count > 0
+                                ? culture.DateTimeFormat.GetDayName(recurrence.Weekdays[0]) : string.Empty));
+                    break;
+                case ScheduleFrequencyTypeEnum.None:
+                    return string.Empty;
+                default:
+                    caption = string.Format("Every year on {0} {1}", culture.DateTimeFormat.GetMonthName(Math.Max((short)1, recurrence.Month)), recurrence.DayOfTheMonth);
+                    break;
+            }
+            return recurrence.EndDate > recurrence.StartDate
+                ? string.Format("{0}, until {1}", caption, recurrence.EndDate.ToString("d", culture)) : caption;
+        }
+
+        #endregion
+    }
+}
