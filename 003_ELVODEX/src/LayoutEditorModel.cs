@@ -236,8 +236,8 @@ namespace ELVODEX
             //Erase layouts from cache so it will be reloaded from cache when needed.
             CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.Lookups));  // Lookup
             CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.NavigationMenus));
-            CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.ListGrid));
-            CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.RecordEditor));
+            CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.FullList));
+            CacheManager.RemoveCache(CacheManager.ConstructKey(AppSession.TenantId, Editor.RecordType, LayoutTypeEnum.Editor));
 
             return s.Save(Data).Id;
         }

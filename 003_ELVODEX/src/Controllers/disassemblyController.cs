@@ -46,7 +46,7 @@ namespace ELVODEX.Controllers
 
                 model.DisplayContainers.Add(container);
 
-                model.LoadPropertyUnits(LayoutTypeEnum.TransactionAdd);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.Data = new FenneNix.Disassembly();
                 model.Data.ItemRef = null;
             }
@@ -72,7 +72,7 @@ namespace ELVODEX.Controllers
                 int itemId = int.Parse(Request.Form["ItemRef"]);
                 model.Data = new FenneNix.Disassembly { AppSession = model.AppSession };
                 model.LoadLookupLists();
-                model.LoadPropertyUnits(LayoutTypeEnum.TransactionAdd);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.DisableQuantity = true;
                 model.LoadDisplayContainers();
                 new DateIntervalInfo(model.AppSession).InitializeDates((IDoc)model.Data);

@@ -281,7 +281,7 @@ namespace ELVODEX.Controllers
                 else if (item.Type == ItemTypeEnum.Kit)
                     message = 1;
 
-                else if (item.Type == ItemTypeEnum.FlatRateService)
+                else if (item.Type == ItemTypeEnum.Service)
                 {
                     if (rt == RecordTypeEnum.SalesOrder || rt == RecordTypeEnum.Quote)
                     {

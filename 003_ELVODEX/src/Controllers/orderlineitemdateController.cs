@@ -36,7 +36,7 @@ namespace ELVODEX.Controllers
                 try
                 {
                     model.ParentId = lineId;
-                    model.LayoutType = LayoutTypeEnum.ChildTransaction;
+                    model.LayoutType = LayoutTypeEnum.ChildList;
                    
                     model.LoadListParameters(false);
                     LoadListOfPromiseDates(type, document, lineId, model);
@@ -178,7 +178,7 @@ namespace ELVODEX.Controllers
             try
             {
                 model = ListModelHelper.GetListModel(info.Type, info);
-                model.LayoutType = LayoutTypeEnum.ChildTransaction;
+                model.LayoutType = LayoutTypeEnum.ChildList;
                 model.LoadListParameters(false);
 
                 if (info.ParentType == RecordTypeEnum.PurchaseOrderLineItem)

@@ -40,7 +40,7 @@ namespace ELVODEX.Controllers
                     }
                 );
                 model.LoadQuickLinks();
-                model.LoadPropertyUnits(LayoutTypeEnum.Add);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.Data = new RepairOrder();
             }
             catch (Exception exc)

@@ -73,7 +73,7 @@ namespace ELVODEX
         {
             //Layout Container
             var lm = new LayoutEditorModel();
-            DisplayContainers = lm.GetDisplayContainer(Type, LayoutTypeEnum.CustomerEdit, PropertyUnits, Data, false);
+            DisplayContainers = lm.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data, false);
             if (!IsChildForm)
             {
                 DisplayContainers.First().DisplayUnits.Add(new DisplayProperty
@@ -102,9 +102,9 @@ namespace ELVODEX
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions, checkBoxList.ToArray());
 
             //Determine if any properties the user did not have access to left off the UI
-            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.CustomerEdit, CustomFieldDefinitions, false);
+            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Editor, CustomFieldDefinitions, false);
             var sendingLeftOutFields = new List<string>();
-            var recordProps = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Write);
+            var recordProps = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Edit);
             if (recordProps != null)
             {
                 sendingLeftOutFields.AddRange(recordProps);
@@ -126,7 +126,7 @@ namespace ELVODEX
             CheckRole(id == 0);
 
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.CustomerEdit);            
+            LoadPropertyUnits(LayoutTypeEnum.Editor);            
             LoadDisplayContainers();
             LoadData(id);
         }

@@ -18,11 +18,11 @@ namespace ELVODEX
 
 		public void LoadDisplayContainers()
         {
-			object menu = HttpContext.Current.Session[$"TLS={(int)Type}-{(int)LayoutTypeEnum.Display}"];
+			object menu = HttpContext.Current.Session[$"TLS={(int)Type}-{(int)LayoutTypeEnum.Details}"];
 
             SavedLayoutService sls = new SavedLayoutService(AppSession);
 			SavedLayout defaultLayout = null;
-			defaultLayout = sls.Load(Type, LayoutTypeEnum.Display);
+			defaultLayout = sls.Load(Type, LayoutTypeEnum.Details);
 			if (defaultLayout != null && defaultLayout.Id != 0 && !SystemVariables.IsSaaS)
             {
                 DisplayContainers = JsonHelper.ToObjectAuto<List<DisplayContainer>>(defaultLayout.LayoutJson);
@@ -55,14 +55,14 @@ namespace ELVODEX
             else
             {
 				LayoutEditorModel leModel = new LayoutEditorModel();
-				DisplayContainers = leModel.GetDisplayContainer(Type, LayoutTypeEnum.Display, PropertyUnits, Data, IsForCRMCenter, false, false);
+				DisplayContainers = leModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, IsForCRMCenter, false, false);
             }
 
             if(menu != null && defaultLayout.Id == 0 && !SystemVariables.IsSaaS)
             {
                 defaultLayout = new SavedLayout();
-                defaultLayout.Name = $"{Type} {LayoutTypeEnum.Display}";
-                defaultLayout.LayoutType = LayoutTypeEnum.Display;
+                defaultLayout.Name = $"{Type} {LayoutTypeEnum.Details}";
+                defaultLayout.LayoutType = LayoutTypeEnum.Details;
                 defaultLayout.RecordType = Type;
 
                 defaultLayout.UserRef = new EntityRef { Id = AppSession.AOId };

@@ -112,7 +112,7 @@ namespace ELVODEX
                 {
                     List<string> properties = SessionHelper.GetRoleRecordTypeExcludedProperties(_session.RoleId,
                                                           RecordTypeEnum.LayoutItem,
-                                                          RoleRightsEnum.Update);
+                                                          RoleRightsEnum.Edit);
 
                     if (_model.Data.Type == ItemTypeEnum.Kit)
                     {

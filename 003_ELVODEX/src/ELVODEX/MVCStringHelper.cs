@@ -84,7 +84,7 @@ namespace ELVODEX
                     tag.Attributes.Add(key.Key, key.Value.ToString());
                 }
             }
-            if (display.LabelTag == TagEnum.H3)
+            if (display.LabelTag == TagEnum.h3)
             {
                 tag.Attributes.Add("class", "caption-label");
             }
@@ -149,7 +149,7 @@ namespace ELVODEX
 
             if (col.ShowLabel)
             {
-                t1 = TagsHelper.CaptionLabel(data, unit.Key, ref txt, TagEnum.H3, htmlAttributes);
+                t1 = TagsHelper.CaptionLabel(data, unit.Key, ref txt, TagEnum.h3, htmlAttributes);
             }
             t =TagsHelper.DataLabel(data, unit.Key, htmlAttributes, null,null,false,false);
             return MvcHtmlString.Create(((col.ShowLabel) && t1 != null ? t1.ToString(TagRenderMode.Normal) : "") + t.ToString(TagRenderMode.Normal));

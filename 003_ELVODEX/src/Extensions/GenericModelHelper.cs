@@ -368,7 +368,7 @@ namespace ELVODEX
                     dynamic propRestrictions = accounting.GetPropertyRestrictions(service.RecordType);
                     if (propRestrictions.Count > 0)
                     {
-                        List<PropertyUnit> propUnits = (List<PropertyUnit>)SessionHelper.GetPropertyUnits(service.RecordType, LayoutTypeEnum.FormEdit, null);
+                        List<PropertyUnit> propUnits = (List<PropertyUnit>)SessionHelper.GetPropertyUnits(service.RecordType, LayoutTypeEnum.Editor, null);
                         excludedDueToAccounting.AddRange(propRestrictions);
                         foreach (dynamic entry in propRestrictions)
                         {
@@ -1289,7 +1289,7 @@ namespace ELVODEX
                     Name = "T-shirt",
                     Description = "T-shirt"
                 };
-                worderbase.ItemType = ItemTypeEnum.AssemblyItem;
+                worderbase.ItemType = ItemTypeEnum.Assembly;
                 worderbase.LineNo = 1;
                 worderbase.LocationRef = new EntityRef
                 {
@@ -1608,7 +1608,7 @@ namespace ELVODEX
                     Name = "T-shirt",
                     Description = "T-shirt"
                 };
-                discWOPrev.ItemType = ItemTypeEnum.AssemblyItem;
+                discWOPrev.ItemType = ItemTypeEnum.Assembly;
                 discWOPrev.LineNo = 1;
                 discWOPrev.LocationRef = new EntityRef
                 {
@@ -1769,7 +1769,7 @@ namespace ELVODEX
                     saleLinItem.MarginPercent = 1.00M;
                     saleLinItem.MarkupPercent = 1.00M;
                     saleLinItem.DiscountPercent = 1.00M;
-                    saleLinItem.ItemType = ItemTypeEnum.PartItem;
+                    saleLinItem.ItemType = ItemTypeEnum.Part;
 
                     saleLinItem.ItemRef = new EntityRef
                     {
@@ -1799,7 +1799,7 @@ namespace ELVODEX
                     purLinitem.LineInstructions = "Some instruction";
                     purLinitem.ImageFile = "Image File";
                     purLinitem.Quantity = 1.00M;
-                    purLinitem.ItemType = ItemTypeEnum.PartItem;
+                    purLinitem.ItemType = ItemTypeEnum.Part;
 
                     purLinitem.ItemRef = new EntityRef
                     {
@@ -1838,7 +1838,7 @@ namespace ELVODEX
                         ShipToId = 1,
                         TranType = RecordTypeEnum.ReceiverLineItem
                     };
-                    rcvLineItem.ItemType = ItemTypeEnum.PartItem;
+                    rcvLineItem.ItemType = ItemTypeEnum.Part;
 
                     rcvLineItem.ItemRef = new EntityRef
                     {
@@ -1890,7 +1890,7 @@ namespace ELVODEX
                         ShipToId = 1,
                         TranType = RecordTypeEnum.ReceiverLineItem
                     };
-                    shpDocLineItem.ItemType = ItemTypeEnum.PartItem;
+                    shpDocLineItem.ItemType = ItemTypeEnum.Part;
 
                     shpDocLineItem.ItemRef = new EntityRef
                     {
@@ -1935,7 +1935,7 @@ namespace ELVODEX
                     };
                     wkOrderComponent.ImageFile = "Image File";
                     wkOrderComponent.Quantity = 1.00M;
-                    wkOrderComponent.ItemType = ItemTypeEnum.PartItem;
+                    wkOrderComponent.ItemType = ItemTypeEnum.Part;
 
                     wkOrderComponent.ItemRef = new EntityRef
                     {
@@ -1993,7 +1993,7 @@ namespace ELVODEX
                     adjItem.UomConversionRate = 1.00M;
                     adjItem.ImageFile = "Image File";
                     adjItem.Quantity = 1.00M;
-                    adjItem.ItemType = ItemTypeEnum.PartItem;
+                    adjItem.ItemType = ItemTypeEnum.Part;
 
                     adjItem.ItemRef = new EntityRef
                     {
@@ -2058,7 +2058,7 @@ namespace ELVODEX
                     lItem.UomConversionRate = 1.00M;
                     lItem.ImageFile = "Image File";
                     lItem.Quantity = 1.00M;
-                    lItem.ItemType = ItemTypeEnum.PartItem;
+                    lItem.ItemType = ItemTypeEnum.Part;
 
                     lItem.ItemRef = new EntityRef
                     {
@@ -2122,7 +2122,7 @@ namespace ELVODEX
                     transferLineItm.UomConversionRate = 1.00M;
                     transferLineItm.ImageFile = "Image File";
                     transferLineItm.Quantity = 1.00M;
-                    transferLineItm.ItemType = ItemTypeEnum.PartItem;
+                    transferLineItm.ItemType = ItemTypeEnum.Part;
 
                     transferLineItm.ItemRef = new EntityRef
                     {
@@ -2355,7 +2355,7 @@ namespace ELVODEX
         {
             int displayOrder = 1;
 
-            return SessionHelper.GetPropertyUnits(recordType, LayoutTypeEnum.RecordView)
+            return SessionHelper.GetPropertyUnits(recordType, LayoutTypeEnum.Details)
                 .OrderBy(c => c.Caption)
                 .Where(d => d.Key != "NCCompanyID")
                 .Where(d => d.Key != "SyncQB")

@@ -43,7 +43,7 @@ namespace ELVODEX
             CheckRole(id == 0);
 
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.EditLayout);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadData(id);
             this.LoadDisplayContainers();
         }

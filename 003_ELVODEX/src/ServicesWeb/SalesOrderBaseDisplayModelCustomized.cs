@@ -54,7 +54,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutModel = new LayoutEditorModel();
-            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.DisplayLayout, PropertyUnits, Data);
+            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
 
             if ((((SalesDoc)Data).TranType == RecordTypeEnum.Lead) || ((SalesDoc)Data).TermType == TermPayTypeEnum.Undefined)
             {
@@ -147,7 +147,7 @@ namespace ELVODEX
 
             if (Type == RecordTypeEnum.SalesOrder)
             {
-                bool isSupervisor = SessionHelper.GetRole(AppSession.RoleId).GetHasRight(Type, RoleRightsEnum.Write, "IsApproved");
+                bool isSupervisor = SessionHelper.GetRole(AppSession.RoleId).GetHasRight(Type, RoleRightsEnum.Edit, "IsApproved");
                 var salesOrder = (SalesOrder)Data;
                 if (!isSupervisor)
                 {

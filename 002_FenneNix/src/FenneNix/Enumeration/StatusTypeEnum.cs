@@ -25,6 +25,12 @@ namespace FenneNix
 		Voided = 595,
 		Closed = 600,
 		ClosedLost = 610,    // Leads only
-		ClosedWon = 620      // Leads only
+		ClosedWon = 620, // Leads only
+		Open = 1000,
+		Unspecified = 1010,
+		Quantity = 1020,
+		Quote = 1030,
+		Deleted = 1040,
+		Installed = 1050
 	}
 }

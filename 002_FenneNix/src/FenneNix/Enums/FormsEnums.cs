@@ -4,7 +4,8 @@ namespace FenneNix
     {
         Header = 1,
         Items = 2,
-        Footer = 3
+        Footer = 3,
+        Primary = 4
     }
 
     public enum FormSubSectionEnum

@@ -5,6 +5,7 @@ namespace FenneNix
         None = 0,
         BomConfiguration = 1,
         To = 2,
-        From = 3
+        From = 3,
+        Edit = 4
     }
 }

@@ -6,6 +6,8 @@ namespace FenneNix
     {
         Vertical = 0,
         Horizontal,
-        None
+        None,
+        Left = 3,
+        Right = 4
     }
 }

@@ -260,5 +260,8 @@ namespace FenneNix
         [Display(ResourceType = typeof(Resources.EnumNames))]
         trailing12months,
         custom,
+        Between,
+        EarlierThan,
+        SpecificDate
     }
 }

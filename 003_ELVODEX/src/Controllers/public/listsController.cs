@@ -171,7 +171,7 @@ namespace ELVODEX.Controllers
             if (notification != null)
                 return Json(notification, JsonRequestBehavior.AllowGet);
 
-            if (model.LayoutType == LayoutTypeEnum.Card)
+            if (model.LayoutType == LayoutTypeEnum.CardList)
             {
                 model.HTML = RenderPartialViewToString("~/Views/Shared/_cardListData.cshtml", model);
             }
@@ -1039,7 +1039,7 @@ namespace ELVODEX.Controllers
             {
                 if (layout == LayoutTypeEnum.ChildList)
                     return PartialView("~/Views/Shared/_ChildList.cshtml", model);
-                else if (layout == LayoutTypeEnum.Table)
+                else if (layout == LayoutTypeEnum.FullList)
                     return PartialView("~/Views/Shared/_listTable.cshtml", model);
                 else
                     return PartialView("~/Views/Shared/_cardList.cshtml", model);

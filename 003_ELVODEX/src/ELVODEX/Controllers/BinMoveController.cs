@@ -114,7 +114,7 @@ namespace  ELVODEX.Controllers
 			};
 		}
 		if (notification != null) return Json(notification, JsonRequestBehavior.AllowGet);
-		if (record.LayoutType == LayoutTypeEnum.Card)
+		if (record.LayoutType == LayoutTypeEnum.CardList)
 		{
 			record.HTML = RenderPartialViewToString("~/Views/Shared/_cardListData.cshtml", record);
 		}

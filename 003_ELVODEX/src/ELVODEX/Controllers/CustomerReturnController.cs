@@ -34,7 +34,7 @@ namespace ELVODEX.Controllers
                 grp.DisplayUnits.Add(new DisplayProperty { Column = 1, Row = 2, PropertyName = "CustomerRef", ShowLabel = false });
                 model.DisplayContainers.Add(grp);
 
-                model.LoadPropertyUnits(LayoutTypeEnum.Editable);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.Data = new CustomerReturn();
 
             }

@@ -230,7 +230,7 @@ namespace ELVODEX.Controllers
                 model.HideSideMenu = true;
                 dynamic actService = DataServiceHelper.GetService(RecordTypeEnum.Activity, SessionHelper.GetSessionInfo()) as dynamic;
                 var listModel = new NCListModel<Activity>(RecordTypeEnum.Activity);
-                listModel.LayoutType = LayoutTypeEnum.Full;
+                listModel.LayoutType = LayoutTypeEnum.FullList;
                 listModel.LoadListParameters();
                 var result = actService.GetOpenActivityCount(listModel.AppSession.AOId);
                 if (result == 0)
@@ -329,7 +329,7 @@ namespace ELVODEX.Controllers
             {
                 chartWidget = new DisplayWidgetChart();
                 chartWidget.ChartType = ChartTypeEnum.Doughnut;
-                chartWidget.DateFilter = DateMacroEnum.AllPeriods;
+                chartWidget.DateFilter = DateMacroEnum.all;
                 chartWidget.GroupBy = ChartGroupByEnum.ActivityType;
                 chartWidget.Source = ChartSourceEnum.Activity;
                 chartWidget.Unit = ChartUnitEnum.Count;

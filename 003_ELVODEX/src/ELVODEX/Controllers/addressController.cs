@@ -36,7 +36,7 @@ namespace ELVODEX.Controllers
                     model.LoadListParameters(false);
                     var role = SessionHelper.GetRole(SessionHelper.GetSessionInfo().RoleId);
                     LinkInfo link;
-                    if (role.GetHasRight(type, RoleRightsEnum.New))
+                    if (role.GetHasRight(type, RoleRightsEnum.Create))
                     {
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;

@@ -31,7 +31,7 @@ namespace ELVODEX.Controllers
                     ncList = ListModelHelper.GetListModel(childType);
                     ncList.ParentId = nameId;
                     ncList.LayoutType = LayoutTypeEnum.Default1;
-                    ncList.LayoutSubType = forBomConfiguration ? LayoutSubTypeEnum.KitForBomConfiguration : LayoutSubTypeEnum.Default;
+                    ncList.LayoutSubType = forBomConfiguration ? LayoutSubTypeEnum.BomConfiguration : LayoutSubTypeEnum.None;
                     ncList.LoadListParameters(false);
 
                     // Skip loading the selection list. 

@@ -134,7 +134,7 @@ namespace ELVODEX.Controllers
                 
                 var pc = new PropertiesContainer { DisplayOrder = 1, DisplayUnits = new List<DisplayUnit> { new DisplayProperty { Column = 1, Row = 1, PropertyName = "CustomerRef", ShowLabel = false } } };
                 pageModel.DisplayContainers.Add(pc);
-                pageModel.LoadPropertyUnits(LayoutTypeEnum.Editable);
+                pageModel.LoadPropertyUnits(LayoutTypeEnum.Editor);
 
                 //Blank SalesOrder
                 pageModel.Data = new SalesOrder();

@@ -250,9 +250,9 @@ namespace ELVODEX
                 readCheckPropFields.AddRange(ncCheckProps.Split(',').ToList());
             }
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions, readCheckPropFields.ToArray()); // Custom fields have to be added fromCollection is parsed.
-            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Edit, CustomFieldDefinitions);
+            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Editor, CustomFieldDefinitions);
             List<string> recordTypeExcludedProperties = new List<string>();
-            List<string> excludedProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Update);
+            List<string> excludedProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Edit);
             if (excludedProperties != null)
             {
                 recordTypeExcludedProperties.AddRange(excludedProperties);
@@ -293,7 +293,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutEditorModel = new LayoutEditorModel();
-            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Edit, PropertyUnits, Data);
+            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
 
             LayoutEditor layoutEditor = new LayoutEditor(DisplayContainers);
             if (!string.IsNullOrEmpty(Data.IntegrationRef.Id))
@@ -307,7 +307,7 @@ namespace ELVODEX
             CheckRole(id == 0);
             AccountingSettings = AppSession.GetAccountingSettings();
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadData(id);
             LoadDisplayContainers();
             int salesRepRefId = 0;

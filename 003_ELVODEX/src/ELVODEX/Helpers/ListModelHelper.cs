@@ -748,7 +748,7 @@ namespace ELVODEX
             if (filter.FieldType == DataTypeEnum.ncDate ||
                  (filter.FieldType == DataTypeEnum.ncSelect && filter.Operator != FilterOpEnum.ncIsNull && filter.Operator != FilterOpEnum.ncNotIsNull))
             {
-                if (filter.DateMacro == DateMacroEnum.Custom)
+                if (filter.DateMacro == DateMacroEnum.custom)
                 {
                     string[] dateArray = filter.FilterValueArray.Split(',');
                     if (dateArray.Length == 1)

@@ -54,19 +54,19 @@ namespace ELVODEX
                     string displayAsProperty = "Salutation";
 
                     string potentialProperty = displayComp.PropertyName + "." + displayAsProperty;
-                    var res1 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.Read, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "Salutation")) : string.Empty;
+                    var res1 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.View, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "Salutation")) : string.Empty;
 
                     displayAsProperty = "FirstName";
                     potentialProperty = displayComp.PropertyName + "." + displayAsProperty;
-                    var res2 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.Read, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "FirstName")) : string.Empty;
+                    var res2 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.View, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "FirstName")) : string.Empty;
 
                     displayAsProperty = "MiddleName";
                     potentialProperty = displayComp.PropertyName + "." + displayAsProperty;
-                    var res3 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.Read, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "MiddleName")) : string.Empty;
+                    var res3 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.View, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "MiddleName")) : string.Empty;
 
                     displayAsProperty = "LastName";
                     potentialProperty = displayComp.PropertyName + "." + displayAsProperty;
-                    var res4 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.Read, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "LastName")) : string.Empty;
+                    var res4 = (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.View, potentialProperty)) ? Convert.ToString(DataServiceHelper.GetNestedPropertyValue(value, "LastName")) : string.Empty;
 
                     displayValue += res1;
 
@@ -106,7 +106,7 @@ namespace ELVODEX
                     foreach (PropertyInfo propInfo in properties)
                     {
                         string potentialProperty = displayComp.PropertyName + "." + propInfo.Name;
-                        if (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.Read, potentialProperty))
+                        if (role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(model.Type), RoleRightsEnum.View, potentialProperty))
                         {
                             if (propInfo.Name == "City" || propInfo.Name == "State" || propInfo.Name == "Zip")
                             {

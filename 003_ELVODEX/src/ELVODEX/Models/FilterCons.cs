@@ -20,11 +20,11 @@ namespace ELVODEX
                     var promisedatefilter = new FilterField { IsHidden = true, PropertyName = "PromiseDate", IsSaved = false, FieldType = DataTypeEnum.ncDate };
                     if (name == FilterConstEnum.OrdersDueThisWeek)
                     {
-                        promisedatefilter.DateMacro = DateMacroEnum.ThisWeek;
+                        promisedatefilter.DateMacro = DateMacroEnum.week;
                     }
                     else if (name == FilterConstEnum.OrdersDueToday)
                     {
-                        promisedatefilter.DateMacro = DateMacroEnum.Today;
+                        promisedatefilter.DateMacro = DateMacroEnum.today;
                     }
                     else
                     {
@@ -34,7 +34,7 @@ namespace ELVODEX
                     constlist.Add(promisedatefilter);
                     break;
                 case FilterConstEnum.OrdersPlacedToday:
-                    constlist.Add(new FilterField { IsHidden = true, PropertyName = "Date", IsSaved = false, FieldType = DataTypeEnum.ncDate, DateMacro = DateMacroEnum.Today });
+                    constlist.Add(new FilterField { IsHidden = true, PropertyName = "Date", IsSaved = false, FieldType = DataTypeEnum.ncDate, DateMacro = DateMacroEnum.today });
                     break;
                 case FilterConstEnum.UninvoicedShipDocs:
                     constlist.Add(new FilterField { IsSaved = false, PropertyName = "IsInvoiced", FilterValueArray = "0", IsHidden = true });//false

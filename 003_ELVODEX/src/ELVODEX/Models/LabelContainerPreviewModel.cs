@@ -44,7 +44,7 @@ namespace ELVODEX
         }
         public void LoadData(LabelTemplate label, bool isDefault = false)
         {
-            var prop = DataServiceHelper.GetPropertyUnits(this.AppSession, this.PrimaryRecordType, LayoutTypeEnum.List, null, false, false);           
+            var prop = DataServiceHelper.GetPropertyUnits(this.AppSession, this.PrimaryRecordType, LayoutTypeEnum.FullList, null, false, false);           
             this.IsDefault = isDefault;
             var items = label;
            if(items.TemplateType == TemplateTypeEnum.label)

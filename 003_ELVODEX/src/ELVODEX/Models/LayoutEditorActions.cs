@@ -61,7 +61,7 @@ namespace ELVODEX
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid };
 
 						if (objData.TranType == RecordTypeEnum.TransferOrders)
-							grid.LayoutSubType = LayoutSubTypeEnum.TransferOrderFromColumns;
+							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
 
@@ -89,7 +89,7 @@ namespace ELVODEX
 
 							comb = new PropertiesContainer();
 							comb.DisplayUnits = new List<DisplayUnit>();
-							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid, LayoutSubType = LayoutSubTypeEnum.TransferOrderToColumns });
+							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid, LayoutSubType = LayoutSubTypeEnum.To });
 							newTab.IsVisible = isVisible;
 							newTab.PropertiesContainers.Add(comb);
 
@@ -107,7 +107,7 @@ namespace ELVODEX
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins };
 
 						if (objData.TranType == RecordTypeEnum.TransferOrders)
-							grid.LayoutSubType = LayoutSubTypeEnum.TransferOrderFromColumns;
+							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
 						var isVisible = true;
@@ -135,7 +135,7 @@ namespace ELVODEX
 
 							comb = new PropertiesContainer();
 							comb.DisplayUnits = new List<DisplayUnit>();
-							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins, LayoutSubType = LayoutSubTypeEnum.TransferOrderToColumns });
+							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins, LayoutSubType = LayoutSubTypeEnum.To });
 
 							newTab.PropertiesContainers.Add(comb);
 							newTab.IsVisible = isVisible;

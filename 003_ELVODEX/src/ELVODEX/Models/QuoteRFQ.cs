@@ -78,7 +78,7 @@ namespace ELVODEX
 
         public void LoadAll(int id)
         {
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
             this.LoadData(id);

@@ -47,7 +47,7 @@ namespace ELVODEX
         {
             DisplayContainers = new List<DisplayContainer>();
             var layoutModel = new LayoutEditorModel();
-            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.EditorLayout, PropertyUnits,
+            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits,
                 Data, false, false, DisableQuantity);
             var layoutHelper = new LayoutEditor(DisplayContainers);
             layoutHelper.AddFillBinStructure(Data, 0, false);
@@ -121,7 +121,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             LoadData(id);
-            LoadPropertyUnits(LayoutTypeEnum.EditorLayout);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadLookupLists();
             PageTitle = string.Format(Resources.MiscLabels.LineItemEditFor, Resources.MiscLabels.LineItem,

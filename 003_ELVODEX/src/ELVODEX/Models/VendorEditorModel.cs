@@ -91,7 +91,7 @@ namespace ELVODEX
 
                 Data.BillAddresses.Add((VendorAddress)addrSvc.LoadPrimary(Data.Id, RecordTypeEnum.Vendor));
 
-                PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Edit, CustomFieldDefinitions);
+                PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Editor, CustomFieldDefinitions);
 
                 List<string> skipPropertyList = new List<string>();
                 skipPropertyList.Add("IntegrationRef");
@@ -139,7 +139,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutModel = new LayoutEditorModel();
-            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Edit, PropertyUnits, Data);
+            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
             LayoutEditor layout = new LayoutEditor(DisplayContainers);
             if (!String.IsNullOrEmpty(Data.IntegrationRef.Id))   layout.RemoveDisplayUnit("ProxyRef");
         }
@@ -153,7 +153,7 @@ namespace ELVODEX
             this.CheckRole(id == 0);
             this.LoadData(id);
             this.LoadLookupLists();
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             if (!String.IsNullOrEmpty(Data.Name))
             {

@@ -541,7 +541,7 @@ namespace ELVODEX
             {
                 if (!string.IsNullOrEmpty(control.PropertyName) && control.Types != null && control.Types.Count > 0)
                 {
-                    control.RoleHide = control.Types.Where(x => _role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(x), RoleRightsEnum.Read, control.PropertyName)).Count() == 0;
+                    control.RoleHide = control.Types.Where(x => _role.GetHasRight(DataServiceHelper.GetRecordTypeEnumForRole(x), RoleRightsEnum.View, control.PropertyName)).Count() == 0;
                 }
             }
             var sectionMetadata =

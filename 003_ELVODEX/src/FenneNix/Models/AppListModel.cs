@@ -124,7 +124,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     };
                     Links.Add(li2);
-                    if (LayoutSubType == LayoutSubTypeEnum.BillOfMaterial) {
+                    if (LayoutSubType == LayoutSubTypeEnum.BomConfiguration) {
                         li2.ShowConditions = new List<LinkInfoShowCondition>();
                         li2.ShowConditions.Add(new LinkInfoShowCondition() {
                             PropertyName = "IsDefault",
@@ -160,7 +160,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.Task:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/lists/deleteRecord?type=" + (int)Type + "&id=#Id#",
                             Type = LinkInfoTypeEnum.Delete,
@@ -178,7 +178,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.LotOrSerial:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/lists/deleteRecord?type=" + (int)Type + "&id=#Id#",
                             Type = LinkInfoTypeEnum.Delete,
@@ -239,7 +239,7 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.Contact:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Edit",
                             Type = LinkInfoTypeEnum.Add,
@@ -969,7 +969,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "CustomerRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -1023,7 +1023,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "VendorRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -1051,7 +1051,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.JournalEntry:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/valueadjustment/Edit",
                             Type = LinkInfoTypeEnum.Add,
@@ -1179,7 +1179,7 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.Activity:
-                    if ((LayoutType == LayoutTypeEnum.List) || (LayoutType == LayoutTypeEnum.Calendar)) {
+                    if ((LayoutType == LayoutTypeEnum.FullList) || (LayoutType == LayoutTypeEnum.Calendar)) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/utils/redirectThroughLink?type=#RelatedToDocType#&id=#RelatedToDocNo#",
                             Type = LinkInfoTypeEnum.InternalLink,
@@ -1232,7 +1232,7 @@ namespace ELVODEX
                             }
                         });
                     }
-                    if (LayoutType == LayoutTypeEnum.RelationalList) {
+                    if (LayoutType == LayoutTypeEnum.ChildList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/activity/childEdit?nameId=#RelatedToEntityRef.Id#&id=#Id#&tranType=#RelatedToEntityType#&actType=#BaseType#&modelType=" + ((int)Type).ToString(),
                             Type = LinkInfoTypeEnum.Edit,
@@ -1409,7 +1409,7 @@ namespace ELVODEX
                             break;
                         }
                     }
-                    if (LayoutType == LayoutTypeEnum.List && Type == RecordTypeEnum.ShipDoc) {
+                    if (LayoutType == LayoutTypeEnum.FullList && Type == RecordTypeEnum.ShipDoc) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -2001,7 +2001,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "CustomerRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,

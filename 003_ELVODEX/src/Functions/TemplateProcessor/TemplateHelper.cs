@@ -248,37 +248,37 @@ namespace ELVODEX
 
             if (innerObject is AdjustmentLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.AdjustmentLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.AdjustmentLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.AdjustmentLineItem);
             }
             else if (innerObject is ReceiverLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ReceiverLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ReceiverLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.ReceiverLineItem);
             }
             else if (innerObject is WorkOrderComponent)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.WorkOrderComponent, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.WorkOrderComponent, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.WorkOrderComponent);
             }
             else if (innerObject is PurchaseOrderLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.PurchaseOrderLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.PurchaseOrderLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.PurchaseOrderLineItem);
             }
             else if (innerObject is SalesOrderLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.SalesOrderLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.SalesOrderLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.SalesOrderLineItem);
             }
             else if (innerObject is ShipDocLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ShipDocLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ShipDocLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.ShipDocLineItem);
             }
             else if (innerObject is TransferLineItem)
             {
-                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.TransferLineItem, LayoutTypeEnum.Edit, null, false, false);
+                propertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.TransferLineItem, LayoutTypeEnum.Editor, null, false, false);
                 customFields = DataServiceHelper.GetCustomFieldSchema(model.AppSession, RecordTypeEnum.TransferLineItem);
             }
 

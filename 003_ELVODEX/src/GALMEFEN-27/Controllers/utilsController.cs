@@ -994,7 +994,7 @@ namespace ELVODEX.Controllers
             IEnumerable<SelectListItem> result = null;
             try
             {
-                List<PropertyUnit> list = SessionHelper.GetPropertyUnits(recordTypeEnum, LayoutTypeEnum.Edit);
+                List<PropertyUnit> list = SessionHelper.GetPropertyUnits(recordTypeEnum, LayoutTypeEnum.Editor);
                 int displayOrder = 1;
 
                 if (templateType == (int)FormTemplateTypeEnum.CustomerAdvice)

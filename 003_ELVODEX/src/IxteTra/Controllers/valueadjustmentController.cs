@@ -148,7 +148,7 @@ namespace ELVODEX.Controllers
                 {
                     m = ListModelHelper.GetListModel(RecordTypeEnum.ValueAdjustmentFillBinTarget);
                     m.ParentId = lineId;
-                    m.LayoutType = LayoutTypeEnum.Child;
+                    m.LayoutType = LayoutTypeEnum.ChildList;
                     m.Data = docNo;
 
                     m.LoadListParameters(false);
@@ -189,7 +189,7 @@ namespace ELVODEX.Controllers
                 {
                     m = ListModelHelper.GetListModel(RecordTypeEnum.ValueAdjustmentFillBinTarget, info);
                     m.ParentId = info.ParentId;
-                    m.LayoutType = LayoutTypeEnum.Child;
+                    m.LayoutType = LayoutTypeEnum.ChildList;
                     m.Data = info.Data;
 
                     m.LoadListParameters(false);

@@ -46,7 +46,7 @@ namespace ELVODEX.Controllers
                 });
                 m.DisplayContainers.Add(pc1);
 
-                m.LoadPropertyUnits(LayoutTypeEnum.Add);
+                m.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 m.Data = new VendorReturn();
             }
             catch (Exception e)

@@ -108,7 +108,7 @@ namespace ELVODEX.Controllers
             {
                 iListPublic = ListModelHelper.GetListModel(rt);
                 iListPublic.ParentId = (nameId);
-                iListPublic.LayoutType = LayoutTypeEnum.Child ; //Do not include RecordType column for child lists
+                iListPublic.LayoutType = LayoutTypeEnum.ChildList ; //Do not include RecordType column for child lists
                 iListPublic.LoadListParameters(false);
                 iListPublic.LoadListData();
             }

@@ -38,7 +38,7 @@ namespace ELVODEX
         public void GetListModel()
         {
             ListModel = new NCListModel<CustomerLedgerExistingPayment>(RecordTypeEnum.CustomerLedgerExistingPayment);
-            ListModel.LayoutType = LayoutTypeEnum.ListView;
+            ListModel.LayoutType = LayoutTypeEnum.FullList;
             ListModel.ParentType = RecordTypeEnum.DocPayment;
             ListModel.ParentId = TargetDocNo;
             ListModel.LoadListParameters(false);

@@ -20,7 +20,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutEditorModel = new LayoutEditorModel();
-            this.DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.DataView, this.PropertyUnits, this.Data, false, false, false);
+            this.DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.FullList, this.PropertyUnits, this.Data, false, false, false);
         }
 
         public List<DocStatus> Statuses { get; set; }

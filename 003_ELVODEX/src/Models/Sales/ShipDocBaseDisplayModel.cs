@@ -18,7 +18,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel lem = new LayoutEditorModel();
-            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.Display, PropertyUnits, Data, false, false, false);
+            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, false);
             LayoutEditor le = new LayoutEditor(DisplayContainers);
             if (Type != RecordTypeEnum.ShipDoc)
             {

@@ -17,7 +17,7 @@ namespace ELVODEX.Controllers {
             try {
                 list = ListModelHelper.GetListModel(recordType);
                 list.ParentId = nameId;
-                list.LayoutType = LayoutTypeEnum.ChildPage;
+                list.LayoutType = LayoutTypeEnum.ChildList;
                 list.LoadListParameters(false);
                 list.LoadListData();
             } catch (Exception exc) {

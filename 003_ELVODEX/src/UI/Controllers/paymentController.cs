@@ -34,7 +34,7 @@ namespace ELVODEX.Controllers
                         ctlList = new NCListModel<CustomerLedgerAppliedRefundPayment>(RecordTypeEnum.CustomerLedgerAppliedRefundPayment);
                         ctlList.ParentId = docNo;
                         ctlList.ParentType = rt;
-                        ctlList.LayoutType = LayoutTypeEnum.NCList;
+                        ctlList.LayoutType = LayoutTypeEnum.FullList;
                         ctlList.LoadListParameters(false);
                         ((NCListModel<CustomerLedgerAppliedRefundPayment>)ctlList).List = rcw.RefundLinks;
                     }
@@ -51,7 +51,7 @@ namespace ELVODEX.Controllers
                         ctlList.Type = (rt == RecordTypeEnum.CustomerLedgerOrder ? RecordTypeEnum.CustomerLedgerOrderLinkPayment : RecordTypeEnum.CustomerLedgerAppliedPayment);
                         ctlList.ParentId = docNo;
                         ctlList.ParentType = rt;
-                        ctlList.LayoutType = LayoutTypeEnum.NCList;
+                        ctlList.LayoutType = LayoutTypeEnum.FullList;
                         ctlList.LoadListParameters(false);
 
                         //set the appropriate list to the ctlList

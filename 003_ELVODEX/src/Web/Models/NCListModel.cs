@@ -38,7 +38,7 @@ namespace ELVODEX
             Columns.Add(new ListColumn { DisplayOrder = 5, PropertyName = "AssignedToRef.Name" });
             if (Type == RecordTypeEnum.Task)
             {
-                if (LayoutType == LayoutTypeEnum.List)
+                if (LayoutType == LayoutTypeEnum.FullList)
                 {
                     Columns.Add(new ListColumn { DisplayOrder = 6, PropertyName = "Phone" });
                     Columns.Add(new ListColumn { DisplayOrder = 7, PropertyName = "Email" });

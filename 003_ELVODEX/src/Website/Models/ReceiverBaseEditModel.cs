@@ -138,7 +138,7 @@ namespace ELVODEX
                 CustomFieldDataService customFieldDataService = new CustomFieldDataService(AppSession);
                 ((PurchaseDoc)Data).CustomFields = customFieldDataService.SetupCustomFields(((PurchaseDoc)Data).CustomFieldTable, this.CustomFieldDefinitions);
 
-                var excluded = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Read);
+                var excluded = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.View);
 
                 if (excluded == null)
                     this.RoleHidenProperties = new List<string>();

@@ -76,7 +76,7 @@ namespace ELVODEX
         {
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadData(id);
         }

@@ -98,7 +98,7 @@ namespace ELVODEX
             IsforBOMConfig = false;
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadData(id);
         }
@@ -106,7 +106,7 @@ namespace ELVODEX
         public void LoadForBomConfiguration()
         {
             IsforBOMConfig = true;
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadLookupLists();
             LoadDisplayContainers();
         }

@@ -43,7 +43,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             CheckRole(id == 0);
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadData(id);
         }

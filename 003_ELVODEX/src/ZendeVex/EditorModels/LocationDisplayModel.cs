@@ -18,7 +18,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             var layoutService = new LayoutEditorModel();
-            DisplayContainers = layoutService.GetDisplayContainer(Type, LayoutTypeEnum.Display, PropertyUnits, Data, false, false, false);
+            DisplayContainers = layoutService.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, false);
         }
 
         public void LoadAll(int id)

@@ -26,7 +26,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             var layoutService = new LayoutEditorModel();
-            DisplayContainers = layoutService.GetDisplayContainer(Type, LayoutTypeEnum.Edit, PropertyUnits, Data, false, false, false);
+            DisplayContainers = layoutService.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data, false, false, false);
         }
 
         public override void LoadData(int id)
@@ -42,7 +42,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             CheckRole(id == 0);
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadLookupLists();
             LoadData(id);
@@ -72,7 +72,7 @@ namespace ELVODEX
             var service = new LocationService(AppSession);
             if(Data.Id != 0)
             {
-                var exclude = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, this.Type, RoleRightsEnum.Write);
+                var exclude = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, this.Type, RoleRightsEnum.Edit);
                 service.ExcludeProperties = exclude==null? null: exclude.ToArray();
             }
            

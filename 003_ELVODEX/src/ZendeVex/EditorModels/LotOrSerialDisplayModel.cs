@@ -17,7 +17,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             var layoutEditorModel = new LayoutEditorModel();
-            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Display, PropertyUnits, Data, false, false, false);
+            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, false);
         }
 
         public void LoadAll(int id)

@@ -105,7 +105,7 @@ namespace ELVODEX
                 throw new Exception(FenneNix.Resources.ValidationErrors.DocIsReadOnly);
             }
             this.LoadLookupLists();
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             var sr = 0;
             if (Data.SalesRepRef != null)
@@ -124,7 +124,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel lem = new LayoutEditorModel();
-            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.Edit, PropertyUnits, Data);
+            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
 
         }
 
@@ -284,7 +284,7 @@ namespace ELVODEX
         {
             if (PropertyUnits == null || PropertyUnits.Count == 0)
             {
-                LoadPropertyUnits(LayoutTypeEnum.Edit);
+                LoadPropertyUnits(LayoutTypeEnum.Editor);
             }
             this.LookupLists.Clear();
             if (DisplayContainers != null)

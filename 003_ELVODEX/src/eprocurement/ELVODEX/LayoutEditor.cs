@@ -19,7 +19,7 @@ namespace ELVODEX
                 return;
             }
 
-            if (nclistInfo.LayoutType == LayoutTypeEnum.NCListChild)
+            if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList)
             {
                 FilterField f = null;
 
@@ -44,20 +44,20 @@ namespace ELVODEX
 
 
                             //Make filter for Inner joins
-                            if (nclistInfo.LayoutSubType != LayoutSubTypeEnum.Normal)
+                            if (nclistInfo.LayoutSubType != LayoutSubTypeEnum.None)
                             {
                                 nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
 
                                 if(masterObject.TrackLotOrSerial == true) // Tracked by Serial or Lot
                                 {
-                                    f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
+                                    f = new FilterField() { IsHidden = true, FieldName = "ILNoRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.From ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
                                 }
                                 else
                                 {
-                                    f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.FromType1 ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
+                                    f = new FilterField() { IsHidden = true, FieldName = "ItemLotRefNo1", PropertyName = "Ref1", FilterValueArray = nclistInfo.LayoutSubType == LayoutSubTypeEnum.From ? "-1" : "1", FieldType = DataTypeEnum.ncInt };
                                 }
                             }
-                            else if (nclistInfo.LayoutSubType == LayoutSubTypeEnum.Normal)
+                            else if (nclistInfo.LayoutSubType == LayoutSubTypeEnum.None)
                             {
                                 f = new FilterField() { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = masterObject.ItemRef.Id.ToString(), FieldType = DataTypeEnum.ncInt };
                             }
@@ -324,13 +324,13 @@ namespace ELVODEX
                     f = ff;
                 }
 
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.NCListChild && nclistInfo.Type == RecordTypeEnum.ItemShip && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemShip && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_SHIPDOCS_SALESORDER };
                     f = ff;
                 }
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.NCListChild && nclistInfo.Type == RecordTypeEnum.ItemReceipt && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemReceipt && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_RECEIVERS_PURCHASEORDER };
@@ -338,7 +338,7 @@ namespace ELVODEX
                 }
                 else if ((nclistInfo.Type == RecordTypeEnum.SalesOrder || nclistInfo.Type == RecordTypeEnum.Quote || nclistInfo.Type == RecordTypeEnum.ItemShip) || (nclistInfo.Type == RecordTypeEnum.BatchInvoice))
                 {
-                    if (nclistInfo.LayoutType == LayoutTypeEnum.NCListChild)
+                    if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList)
                     {
                         FilterField ff = new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                         f = ff;
@@ -592,7 +592,7 @@ namespace ELVODEX
             // Apply Dashboard filters
             else
             {
-                if (nclistInfo.LayoutType == LayoutTypeEnum.Dashboard || nclistInfo.LayoutType == LayoutTypeEnum.HomePage)
+                if (nclistInfo.LayoutType == LayoutTypeEnum.DashBoardList || nclistInfo.LayoutType == LayoutTypeEnum.DashBoardList)
                 {
                     if (isLoaded == false)
                     {
@@ -650,7 +650,7 @@ namespace ELVODEX
                 }
             }
 
-            if (nclistInfo.Type == RecordTypeEnum.Item && nclistInfo.LayoutType == LayoutTypeEnum.Dashboard)
+            if (nclistInfo.Type == RecordTypeEnum.Item && nclistInfo.LayoutType == LayoutTypeEnum.DashBoardList)
             {
                 nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });
             }
@@ -660,7 +660,7 @@ namespace ELVODEX
                 nclistInfo.Filters.Fields.Add(new FilterField() {IsHidden = true,TableName= "tblMakeUseType", FieldName = "IsUIHidden", FilterValueArray = "0",  FieldType = DataTypeEnum.ncYesNo });
             }
 
-            if (nclistInfo.LayoutType == LayoutTypeEnum.Dashboard && nclistInfo.Type == RecordTypeEnum.Task)
+            if (nclistInfo.LayoutType == LayoutTypeEnum.DashBoardList && nclistInfo.Type == RecordTypeEnum.Task)
             {
                 //Limit Reminder tasks to current user for Task Assignee
                 if (nclistInfo.Filters.Fields.Where(f => f.PropertyName == "AssignedToRef.Id").Count() == 0) //OnlyAdd AssignedTo=AOId of TaskAssignee dashlet when Filters.Fields is empty

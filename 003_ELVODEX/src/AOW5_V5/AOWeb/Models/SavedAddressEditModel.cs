@@ -110,7 +110,7 @@ namespace ELVODEX
             
 
             #region Load the property units - note that we need this for the validation step
-            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Edit, CustomFieldDefinitions, false, false);
+            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Editor, CustomFieldDefinitions, false, false);
             #endregion
 
             #region Verify that all properties that should be there are
@@ -194,7 +194,7 @@ namespace ELVODEX
             if (Type == RecordTypeEnum.Customer || (int)Type == 131)
             {
                 var les = new LayoutEditorModel();
-                DisplayContainers = les.GetDisplayContainer(Type, LayoutTypeEnum.Edit, PropertyUnits, Data);
+                DisplayContainers = les.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
                 return;
             }
 
@@ -303,7 +303,7 @@ namespace ELVODEX
         {
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadData(id);
         }

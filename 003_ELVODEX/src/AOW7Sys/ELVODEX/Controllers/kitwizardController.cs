@@ -179,7 +179,7 @@ namespace ELVODEX.Controllers
             int lineId = Convert.ToInt32(formCollection["lineId"]);
             int itemId = Convert.ToInt32(formCollection["itemId"]);
             model = new KitItemForSaleModel(tType, docNo, lineId, itemId);
-            if (EnumHelper<ItemTypeEnum>.ParseInt(itemTypeInt) == ItemTypeEnum.KitItemForSale)
+            if (EnumHelper<ItemTypeEnum>.ParseInt(itemTypeInt) == ItemTypeEnum.Kit)
             {
                 model.Data = JsonHelper.ToObjectAuto<KitItemForSale>(json);
             }
@@ -194,7 +194,7 @@ namespace ELVODEX.Controllers
         private string GetJson(KitItemForSaleModel model)
         {
             model.Data.IsLoaded = false;
-            return model.Data.Type == ItemTypeEnum.KitItemForSale ? JsonHelper.ToJSONAuto<KitItemForSale>(model.Data) :
+            return model.Data.Type == ItemTypeEnum.Kit ? JsonHelper.ToJSONAuto<KitItemForSale>(model.Data) :
                                                                     JsonHelper.ToJSONAuto<ConfigBOMForSale>((ConfigBOMForSale)model.Data);
         }
 

@@ -263,7 +263,7 @@ namespace ELVODEX.Controllers
 
                 labelTemplateLoaded.DisplayUnits = new List<DisplayUnit>();
                 int displayOrder = 1;
-                List<PropertyUnit> ru = DataServiceHelper.GetPropertyUnits(SessionHelper.GetSessionInfo(), labelTemplateLoaded.LabelTemplate.RecordType, LayoutTypeEnum.LineItemEdit, null, false, false);
+                List<PropertyUnit> ru = DataServiceHelper.GetPropertyUnits(SessionHelper.GetSessionInfo(), labelTemplateLoaded.LabelTemplate.RecordType, LayoutTypeEnum.Editor, null, false, false);
 
                 foreach (PropertyUnit p in ru.OrderBy(o => o.Caption).ToList())
                 {

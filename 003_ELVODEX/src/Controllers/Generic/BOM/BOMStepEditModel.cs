@@ -73,7 +73,7 @@ namespace ELVODEX
         {
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Customer_Edit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadData(id);
             CheckPrimaryUOM(id);

@@ -37,7 +37,7 @@ namespace ELVODEX
             CheckRole(id == 0);
             LoadData(id);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.LineItemEdit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
         }
 
@@ -330,7 +330,7 @@ namespace ELVODEX
 
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions);
 
-            var ExcludeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Modify);
+            var ExcludeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Edit);
             string[] excludeProperties = null;
             if (ExcludeProperties != null && ExcludeProperties.Count > 0)
             {

@@ -184,7 +184,7 @@ namespace ELVODEX
         {
             if (this.PropertyUnits == null || this.PropertyUnits.Count == 0)
             {
-                this.LoadPropertyUnits(LayoutTypeEnum.MainDetails);
+                this.LoadPropertyUnits(LayoutTypeEnum.Details);
             }
 
             LookupLists.Clear();
@@ -420,7 +420,7 @@ namespace ELVODEX
             // AppSession must be populated after the data object!
             Data.AppSession = AppSession;
 
-            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.MainDetails, CustomFieldDefinitions);
+            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Details, CustomFieldDefinitions);
 
             List<string> yesNoProperties = new List<string>();
             List<string> dataProperties = new List<string>();
@@ -541,7 +541,7 @@ namespace ELVODEX
        public void LoadDisplayContainers()
         {
             LayoutEditorModel helper = new LayoutEditorModel();
-            DisplayContainers = helper.GetDisplayContainer(Type, LayoutTypeEnum.MainDetails, PropertyUnits, Data);
+            DisplayContainers = helper.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
             
         }
 
@@ -555,7 +555,7 @@ namespace ELVODEX
         public void LoadAll(int docNo)
         {
             CheckRole(docNo == 0);
-            this.LoadPropertyUnits(LayoutTypeEnum.MainDetails);
+            this.LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadData(docNo);
             LoadDisplayContainers();
             AdjustDisplayContainerLoadDataPartTwo();

@@ -108,7 +108,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "VendorRef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Quantity", EditableContentType = UIElementsEnum.TextBoxMaskedDecimal, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Cost", EditableContentType = UIElementsEnum.TextBoxMaskedDecimal, IsEditable = true } );
-					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsDropShip", EditableContentType = UIElementsEnum.CheckBox, IsEditable = true } );
+					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsDropShip", EditableContentType = UIElementsEnum.Checkbox, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PORef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "LocationRef.Name", EditableContentType = UIElementsEnum.TextBoxAutoComplete, IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "ETA" } );
@@ -180,8 +180,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Price", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "MarginPercent", IsEditable = true } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "Cost", IsEditable = true } );
-					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsIncluded", EditableContentType = UIElementsEnum.CheckBox, IsEditable = true } );
-					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsSelected", EditableContentType = UIElementsEnum.CheckBox, IsEditable = true } );
+					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsIncluded", EditableContentType = UIElementsEnum.Checkbox, IsEditable = true } );
+					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "IsSelected", EditableContentType = UIElementsEnum.Checkbox, IsEditable = true } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "Id", Direction = SortDirEnum.Asc } );
 					break;
 				case RecordTypeEnum.PurchaseOrderLog:
@@ -958,7 +958,7 @@ namespace ELVODEX
 					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Contact:
-					query.Pagings.RecordsPerPage = query.LayoutType == LayoutTypeEnum.Sidebar ? 3 : 10;
+					query.Pagings.RecordsPerPage = query.LayoutType == LayoutTypeEnum.SideList ? 3 : 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "Name" } );
 					if ( query.LayoutType == LayoutTypeEnum.TopNav )
 						query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "CustomerRef.Name" } );

@@ -186,7 +186,7 @@ namespace ELVODEX
                     if (data != null &&
                         data is PriceLevelDetailItemGroup)
                     {
-                        TagBuilder percent = new TagBuilder(TagEnum.Label.ToString());
+                        TagBuilder percent = new TagBuilder(TagEnum.label.ToString());
                         percent.Attributes.Add("class", "caption-label");
                         percent.Attributes.Add("style", "padding-left: 5px");
                         percent.InnerHtml = "%";

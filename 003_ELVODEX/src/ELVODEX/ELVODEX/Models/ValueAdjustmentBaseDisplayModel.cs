@@ -32,7 +32,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel em = new LayoutEditorModel();
-            DisplayContainers = em.GetDisplayContainer(Type, LayoutTypeEnum.DisplayLayout, PropertyUnits, Data);
+            DisplayContainers = em.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
         }
 
         public override void LoadData(int docNo)

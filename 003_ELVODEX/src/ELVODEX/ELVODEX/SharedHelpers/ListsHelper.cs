@@ -230,10 +230,10 @@ namespace ELVODEX
                                 col.EditableContentType = UIElementsEnum.TimePicker;
                                 break;
                             case DataTypeEnum.ncYesNo:
-                                col.EditableContentType = UIElementsEnum.CheckBox;
+                                col.EditableContentType = UIElementsEnum.Checkbox;
                                 break;
                             default:
-                                col.EditableContentType = UIElementsEnum.TextBox;
+                                col.EditableContentType = UIElementsEnum.Input;
                                 break;
                         }
                     }

@@ -98,7 +98,7 @@ namespace ELVODEX
                 DisplayComposite dispCom = new DisplayComposite { PropertyName = item.Key };
                 dispCom.Caption = ReflectionHelper.GetResourceString(item.Key, typeof(global::FenneNix.Resources.PropertyNames));
                 dispCom.DisplayAs = "PhysicalAddress";
-                dispCom.LabelTag = TagEnum.Strong;
+                dispCom.LabelTag = TagEnum.strong;
                 Data.Container.DisplayUnits.Add(dispCom);
             }
         }

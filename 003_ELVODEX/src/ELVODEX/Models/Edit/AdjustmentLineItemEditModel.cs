@@ -51,7 +51,7 @@ namespace ELVODEX
             DisplayContainers = new List<DisplayContainer>();
 
             var mytypes = new LayoutEditorModel();
-            DisplayContainers = mytypes.GetDisplayContainer(Type, LayoutTypeEnum.Detail, PropertyUnits, Data, false, false, DisableQuantity);
+            DisplayContainers = mytypes.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, DisableQuantity);
             LayoutEditor layouteditor = new LayoutEditor(DisplayContainers);
             layouteditor.AddFillBinStructure(Data, 0, false);
         }
@@ -100,7 +100,7 @@ namespace ELVODEX
         public void LoadAll(int adjustmentlineitemid)
         {
             this.LoadData(adjustmentlineitemid);
-            this.LoadPropertyUnits(LayoutTypeEnum.Detail);
+            this.LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
             this.PageTitle = string.Format(Resources.MiscLabels.LineItemEditFor, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type),EnumHelper<RecordTypeEnum>.GetDisplayValue(this.TransactionType)+ " " + this.ParentId.ToString());
         }

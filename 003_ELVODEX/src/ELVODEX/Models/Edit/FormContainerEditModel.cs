@@ -56,7 +56,7 @@ namespace ELVODEX
 
         public RoleRightsEnum roleRight
         {
-            get { return RoleRightsEnum.ModifyRecords; }
+            get { return RoleRightsEnum.Edit; }
         }
 
         public ITabContainer Tab
@@ -69,7 +69,7 @@ namespace ELVODEX
 
         public void LoadAll(int id)
         {
-            this.LoadPropertyUnits(LayoutTypeEnum.Detail);
+            this.LoadPropertyUnits(LayoutTypeEnum.Details);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
             this.LoadData(id);

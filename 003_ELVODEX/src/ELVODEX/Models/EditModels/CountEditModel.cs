@@ -22,7 +22,7 @@ namespace ELVODEX
 
             LayoutEditorModel layoutEditorModel=new LayoutEditorModel();
 
-            this.DisplayContainers=layoutEditorModel.GetDisplayContainer(this.Type, LayoutTypeEnum.EditRecord, this.PropertyUnits, this.Data);
+            this.DisplayContainers=layoutEditorModel.GetDisplayContainer(this.Type, LayoutTypeEnum.Editor, this.PropertyUnits, this.Data);
 
             LayoutEditor layoutEditor=new LayoutEditor(this.DisplayContainers);
 
@@ -132,7 +132,7 @@ namespace ELVODEX
         {
             this.CheckRole(docNo==0);
             this.LoadData(docNo);
-            this.LoadPropertyUnits(LayoutTypeEnum.EditRecord);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
 

@@ -71,7 +71,7 @@ namespace ELVODEX
             this.CheckRole(id==0);
 
             this.LoadLookupLists();
-            this.LoadPropertyUnits(LayoutTypeEnum.EditRecord);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadData(id);
         }

@@ -36,7 +36,7 @@ namespace ELVODEX
 
             DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel editorModel = new LayoutEditorModel();
-            DisplayContainers = editorModel.GetDisplayContainer(Type, LayoutTypeEnum.Detail, PropertyUnits, Data);
+            DisplayContainers = editorModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
         }
 
 
@@ -136,7 +136,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             LoadData(id);
-            LoadPropertyUnits(LayoutTypeEnum.Detail);
+            LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
             LoadLookupLists();
 

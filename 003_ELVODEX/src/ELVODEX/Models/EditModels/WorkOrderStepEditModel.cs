@@ -23,7 +23,7 @@ namespace ELVODEX
         {
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Detail);
+            LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
             LoadData(id);
         }

@@ -372,7 +372,7 @@ namespace ELVODEX
             FormSection bodySection = new FormSection
             {
                 DisplayOrder = 2,
-                Type = FormSectionEnum.Body,
+                Type = FormSectionEnum.Items,
                 SubSections = new List<FormSubSection>(),
             };
 
@@ -396,7 +396,7 @@ namespace ELVODEX
             defaultAddressProps = transactionLineItemProperties.ToArray();
             if (savedContainer != null)
             {
-                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Body, FormSubSectionEnum.ItemList);
+                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Items, FormSubSectionEnum.ItemList);
                 defaultAddressProps = getUsedSubSection(bodySubSection);
             }
 

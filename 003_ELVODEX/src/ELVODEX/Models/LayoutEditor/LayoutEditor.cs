@@ -78,7 +78,7 @@ namespace ELVODEX
 			DisplayUnits = new List<DisplayUnit>();
 
 			//based on the pref turn off showing the uom property
-			if (RecordType == RecordTypeEnum.LogisticInfoDistributionOrders && LayoutType == LayoutTypeEnum.Entry)
+			if (RecordType == RecordTypeEnum.LogisticInfoDistributionOrders && LayoutType == LayoutTypeEnum.Editor)
 			{
 				if ((bool)SessionHelper.GetPrefValue("EnableUOMSets", typeof(bool), false))
 					PropertyUnits.RemoveAll(k => k.Key == "UomRef");
@@ -89,7 +89,7 @@ namespace ELVODEX
 			if (RecordType == RecordTypeEnum.PaymentDisbursements || RecordType == RecordTypeEnum.AutomatedReceipts)
 				PropertyUnits.RemoveAll(k => k.Key == "UpdateCustomerRecord");
 
-			foreach (var prop in PropertyUnits.Where(p => (LayoutType == LayoutTypeEnum.Entry && !p.IsReadOnly) || (LayoutType == LayoutTypeEnum.Detail && !p.IsParentContainer)))
+			foreach (var prop in PropertyUnits.Where(p => (LayoutType == LayoutTypeEnum.Editor && !p.IsReadOnly) || (LayoutType == LayoutTypeEnum.Details && !p.IsParentContainer)))
 			{
 				if (DetermineJurisdicationBasedInclusion(prop.Key))
 				{
@@ -111,7 +111,7 @@ namespace ELVODEX
 			}
 
 			var groupedComps = PropertyUnits.Where(
-				p => ((LayoutType == LayoutTypeEnum.Entry && !p.IsExcludeFromSave && !p.IsReadOnly) || (LayoutType == LayoutTypeEnum.Detail && !p.IsParentContainer)) &&
+				p => ((LayoutType == LayoutTypeEnum.Editor && !p.IsExcludeFromSave && !p.IsReadOnly) || (LayoutType == LayoutTypeEnum.Details && !p.IsParentContainer)) &&
 						(p.ParentDataType == "Address" || p.ParentDataType == "Person" || p.ParentDataType == "CustomerAddress"
 						|| p.ParentDataType == "VendorAddress" || p.ParentDataType == "PhysicalAddress")).GroupBy(p => p.ParentProperty);
 
@@ -154,7 +154,7 @@ namespace ELVODEX
 			var dispProp = DisplayUnits.OfType<DisplayProperty>().Where(p => p.PropertyName == propertyName).FirstOrDefault();
 			var result = new SinglePropertyLayoutEditorUnit() { Display = dispProp, LayoutType = LayoutType, Prop = prop, IsDrag = isDrag };
 
-			if (prop.UIHint == "TextArea" && lType == LayoutTypeEnum.Detail)
+			if (prop.UIHint == "TextArea" && lType == LayoutTypeEnum.Details)
 			{
 				var disp = new DisplayWidget();
 				ReflectionHelper.CopyCommonProperties(dispProp, disp);
@@ -199,7 +199,7 @@ namespace ELVODEX
 					var dp = DisplayUnits.OfType<DisplayProperty>().Where(d => d.PropertyName == propName).FirstOrDefault();
 					var hint = PropertyUnits.Where(pu => pu.Key == dp.PropertyName).Select(uh => uh.UIHint).FirstOrDefault();
 
-					if (LayoutType == LayoutTypeEnum.Entry || hint == "TextArea")
+					if (LayoutType == LayoutTypeEnum.Editor || hint == "TextArea")
 					{
 						dp.IsUsed = false;
 
@@ -212,7 +212,7 @@ namespace ELVODEX
 
 					var dc = DisplayUnits.OfType<DisplayComposite>().Where(d => d.PropertyName == propName).FirstOrDefault();
 
-					if (LayoutType == LayoutTypeEnum.Entry)
+					if (LayoutType == LayoutTypeEnum.Editor)
 					{
 						dc.IsUsed = false;
 						ToggleIsUsedOnCompositeForProps(dc);
@@ -225,7 +225,7 @@ namespace ELVODEX
 					var dp = DisplayUnits.OfType<DisplayProperty>().Where(d => d.PropertyName == propName).FirstOrDefault();
 					var hint = PropertyUnits.Where(pu => pu.Key == dp.PropertyName).Select(uh => uh.UIHint).FirstOrDefault();
 
-					if (LayoutType == LayoutTypeEnum.Entry || hint == "TextArea")
+					if (LayoutType == LayoutTypeEnum.Editor || hint == "TextArea")
 						dp.IsUsed = false;
 				}
 
@@ -334,7 +334,7 @@ namespace ELVODEX
 			//see if the display unit is already assigned a container
 			var container = GetContainer(containerKey);
 
-			if (LayoutType == LayoutTypeEnum.Detail)
+			if (LayoutType == LayoutTypeEnum.Details)
 				if (container.DisplayUnits.FirstOrDefault() is DisplayGrid)
 					//we can ONLY add a display unit not a grid to the detail containers, so just leave it if it is
 					return null;
@@ -348,7 +348,7 @@ namespace ELVODEX
 
 				var disp = new DisplayProperty();
 
-				if (LayoutType == LayoutTypeEnum.Entry)
+				if (LayoutType == LayoutTypeEnum.Editor)
 				{
 					du.IsUsed = true;
 					ReflectionHelper.CopyCommonProperties(du, disp);
@@ -359,7 +359,7 @@ namespace ELVODEX
 				}
 				else
 				{
-					if (LayoutType == LayoutTypeEnum.Detail && hint == "TextArea")
+					if (LayoutType == LayoutTypeEnum.Details && hint == "TextArea")
 					{
 						var widget = new DisplayWidget();
 						widget.Column = 1;
@@ -371,7 +371,7 @@ namespace ELVODEX
 						widget.Row = container.DisplayUnits.Count + 1;
 						container.DisplayUnits.Add(widget);
 					}
-					else if (LayoutType == LayoutTypeEnum.Detail)
+					else if (LayoutType == LayoutTypeEnum.Details)
 					{
 						ReflectionHelper.CopyCommonProperties(du, disp);
 						disp.Column = col;
@@ -381,7 +381,7 @@ namespace ELVODEX
 				}
 
 				//make available in the property units
-				if (LayoutType == LayoutTypeEnum.Entry)
+				if (LayoutType == LayoutTypeEnum.Editor)
 					ToggleIsUsedOnDisplayPropForComposite(disp, true);
 
 				RemumberRows(container, col);
@@ -411,7 +411,7 @@ namespace ELVODEX
 			{
 				var du = DisplayUnits.OfType<DisplayComposite>().Where(p => p.PropertyName == propertyName).FirstOrDefault();
 
-				if (LayoutType == LayoutTypeEnum.Entry)
+				if (LayoutType == LayoutTypeEnum.Editor)
 					du.IsUsed = true;
 
 				var narrDisp = new DisplayComposite();
@@ -422,7 +422,7 @@ namespace ELVODEX
 				narrDisp.Row = container.DisplayUnits.Count + 1;
 				container.DisplayUnits.Add(narrDisp);
 				//make available in the property units
-				if (LayoutType == LayoutTypeEnum.Entry)
+				if (LayoutType == LayoutTypeEnum.Editor)
 					ToggleIsUsedOnCompositeForProps(du);
 
 				RemumberRows(container, col);
@@ -691,7 +691,7 @@ namespace ELVODEX
 				{
 					DisplayUnits.Where(du => du.Caption == item.Caption).ToList().ForEach(d => d.IsUsed = false);
 
-					if (item is DisplayComposite && LayoutType == LayoutTypeEnum.Entry)
+					if (item is DisplayComposite && LayoutType == LayoutTypeEnum.Editor)
 					{
 						var dc = (DisplayComposite)item;
 						this.ToggleIsUsedOnCompositeForProps(dc);
@@ -736,7 +736,7 @@ namespace ELVODEX
 		public void Validate()
 		{
 			//skip for detail layouts
-			if (LayoutType == LayoutTypeEnum.Detail)
+			if (LayoutType == LayoutTypeEnum.Details)
 				return;
 
 			var invalids = new List<string>();
@@ -854,7 +854,7 @@ namespace ELVODEX
 
 				if (dp != null)
 				{
-					if (LayoutType == LayoutTypeEnum.Entry)
+					if (LayoutType == LayoutTypeEnum.Editor)
 						dp.IsUsed = true;
 
 					d.Caption = dp.Caption;
@@ -872,7 +872,7 @@ namespace ELVODEX
 						var dc = DisplayUnits.OfType<DisplayComposite>().Where(x => x.PropertyName == prop.ParentProperty).FirstOrDefault();
 
 						if (dc != null)
-							if (LayoutType == LayoutTypeEnum.Entry)
+							if (LayoutType == LayoutTypeEnum.Editor)
 								dc.IsUsed = true;
 					}
 				}
@@ -880,7 +880,7 @@ namespace ELVODEX
 
 			//now iterate widgets
 
-			if (LayoutType == LayoutTypeEnum.Detail || RecordType == RecordTypeEnum.SalesQuotes || RecordType == RecordTypeEnum.SalesOrders ||
+			if (LayoutType == LayoutTypeEnum.Details || RecordType == RecordTypeEnum.SalesQuotes || RecordType == RecordTypeEnum.SalesOrders ||
 				RecordType == RecordTypeEnum.PurchaseQuotes || RecordType == RecordTypeEnum.PurchaseOrders
 				|| RecordType == RecordTypeEnum.SalesInvoices)
 			{
@@ -893,7 +893,7 @@ namespace ELVODEX
 
 					var hint = PropertyUnits.Where(pu => pu.Key == dp.PropertyName).Select(uh => uh.UIHint).FirstOrDefault();
 
-					if (LayoutType == LayoutTypeEnum.Detail && hint == "TextArea")
+					if (LayoutType == LayoutTypeEnum.Details && hint == "TextArea")
 						dp.IsUsed = true;
 				}
 			}
@@ -904,7 +904,7 @@ namespace ELVODEX
 				//get the display prop
 				var dc = DisplayUnits.OfType<DisplayComposite>().Where(x => x.PropertyName == d.PropertyName).FirstOrDefault();
 
-				if (LayoutType == LayoutTypeEnum.Entry)
+				if (LayoutType == LayoutTypeEnum.Editor)
 				{
 					dc.IsUsed = true;
 

@@ -56,7 +56,7 @@ namespace ELVODEX
 			var cfService = new CustomFieldDataService(AppSession);
 			CustomFieldDefinitions = cfService.LoadCustomFieldSchema(false, service.TableName);
 
-			PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Display, CustomFieldDefinitions);
+			PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Details, CustomFieldDefinitions);
 
 			DisplayContainers = new List<DisplayContainer>();
 		}

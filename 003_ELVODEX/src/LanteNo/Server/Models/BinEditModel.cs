@@ -95,7 +95,7 @@ namespace ELVODEX
         {
             CheckRole(id == 0);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.CardView);
+            LoadPropertyUnits(LayoutTypeEnum.CardList);
             LoadDisplayContainers();    
             LoadData(id);
         }

@@ -30,7 +30,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Job:
                     Type = RecordTypeEnum.JobItem;
                     break;
-                case ItemTypeEnum.NonPart:
+                case ItemTypeEnum.NonInventoryPart:
                     Type = RecordTypeEnum.NonPartItem;
                     break;
                 case ItemTypeEnum.Kit:
@@ -93,7 +93,7 @@ namespace ELVODEX
 
         public void LoadDisplayContainers()
         {
-            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(DataServiceHelper.GetRecordTypeEnumForRole(Type), LayoutTypeEnum.DetailView, PropertyUnits, Data, false, false, false, new ItemStruct { _itemType = _itemType });
+            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(DataServiceHelper.GetRecordTypeEnumForRole(Type), LayoutTypeEnum.Details, PropertyUnits, Data, false, false, false, new ItemStruct { _itemType = _itemType });
 
             var layOutEditor = new LayoutEditor(DisplayContainers);
             if (_itemType == ItemTypeEnum.Kit)
@@ -133,7 +133,7 @@ namespace ELVODEX
                 layOutEditor.RemoveDisplayUnit("ClassRef");
             }
 
-            if (_itemType != ItemTypeEnum.Part && _itemType != ItemTypeEnum.NonPart && _itemType != ItemTypeEnum.Assembly) {
+            if (_itemType != ItemTypeEnum.Part && _itemType != ItemTypeEnum.NonInventoryPart && _itemType != ItemTypeEnum.Assembly) {
                 layOutEditor.RemoveDisplayUnit("Weight");
                 layOutEditor.RemoveDisplayUnit("Volume");
             }
@@ -162,7 +162,7 @@ namespace ELVODEX
                 layOutEditor.RemoveDisplayUnit("BuildAmount");
                 layOutEditor.RemoveDisplayUnit("MakeTime");
             }
-            if (_itemType != ItemTypeEnum.Part && _itemType != ItemTypeEnum.Assembly && _itemType != ItemTypeEnum.NonPart)
+            if (_itemType != ItemTypeEnum.Part && _itemType != ItemTypeEnum.Assembly && _itemType != ItemTypeEnum.NonInventoryPart)
             {
                 layOutEditor.RemoveDisplayUnit("ManufacturerRef");
                 layOutEditor.RemoveDisplayUnit("ManufacturerPartNo");

@@ -114,7 +114,7 @@ namespace ELVODEX
 		public static bool CanCreateReport(SessionInfo session, SavedReport report)
 		{
 			Role role						= SessionHelper.GetRole(session.RoleId);
-			bool allowed					= role.GetHasRight(RecordTypeEnum.Reports, RoleRightsEnum.Add);
+			bool allowed					= role.GetHasRight(RecordTypeEnum.Reports, RoleRightsEnum.Create);
 			return allowed;
 		}
 		public static bool CanEditReport(SessionInfo session, SavedReport report)

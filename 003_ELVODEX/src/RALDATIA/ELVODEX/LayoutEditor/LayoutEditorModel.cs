@@ -44,11 +44,11 @@ namespace ELVODEX
                     dateFilter.FilterValueArray = "," + now.Date.AddDays(7).ToShortDateString();
                     break;
                 case ActivityListModeEnum.ThisMonth:
-                    dateFilter.DateMacro = DateMacroEnum.ThisMonth;
+                    dateFilter.DateMacro = DateMacroEnum.month;
                     dateFilter.FilterValueArray = string.Empty;
                     break;
                 case ActivityListModeEnum.Today:
-                    dateFilter.DateMacro = DateMacroEnum.Today;
+                    dateFilter.DateMacro = DateMacroEnum.today;
                     dateFilter.FilterValueArray = string.Empty;
                     break;
                 case ActivityListModeEnum.Tomorrow:

@@ -42,7 +42,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel model = new LayoutEditorModel();
-            DisplayContainers = model.GetDisplayContainer(this.Type, LayoutTypeEnum.Edit, this.PropertyUnits, this.Data, false, false, false, null);
+            DisplayContainers = model.GetDisplayContainer(this.Type, LayoutTypeEnum.Editor, this.PropertyUnits, this.Data, false, false, false, null);
 
             LayoutEditor editor = new LayoutEditor(this.DisplayContainers);
             editor.ToggleDisableDisplayUnit("DocNo", true);
@@ -144,7 +144,7 @@ namespace ELVODEX
         public void LoadAll(int docNo)
         {
             CheckRole(docNo == 0);
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
             this.LoadData(docNo);

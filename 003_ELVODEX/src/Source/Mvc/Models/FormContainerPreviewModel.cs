@@ -22,7 +22,7 @@ namespace ELVODEX
             {
                 case FormSubSectionEnum.SalesTotals:
                     new LayoutHelper(this.AppSession);
-                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Company, LayoutTypeEnum.Detail, new List<CustomFieldDefinition>(), false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Company, LayoutTypeEnum.Details, new List<CustomFieldDefinition>(), false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
                         return d.Key != "NCCompanyID";
                     }).Where<PropertyUnit>(delegate (PropertyUnit d)
@@ -52,7 +52,7 @@ namespace ELVODEX
                     if (this.PrimaryRecordType == RecordTypeEnum.Customer)
                     {
                         CustomerAddress customeraddress = new CustomerAddress();
-                        list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerAddress, LayoutTypeEnum.Detail, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                        list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerAddress, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                         {
                             return !d.IsExcludeFromSave;
                         })
@@ -78,7 +78,7 @@ namespace ELVODEX
 
                 case FormSubSectionEnum.SalesDetails:
                     new LayoutHelper(this.AppSession);
-                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerContact, LayoutTypeEnum.Detail, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerContact, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
                         return d.Key != "RecordInfo";
                     })

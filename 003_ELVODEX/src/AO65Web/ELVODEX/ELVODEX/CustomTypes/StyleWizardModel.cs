@@ -232,7 +232,7 @@ namespace ELVODEX
                 }
                 else
                 {
-                    var includeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, RecordTypeEnum.SalesOrderLineItem, RoleRightsEnum.Update);
+                    var includeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, RecordTypeEnum.SalesOrderLineItem, RoleRightsEnum.Edit);
                     doc.UpdateStyleSalesOrderLineItem(Data, includeProperties == null ? null : includeProperties.ToArray());
                 }
 
@@ -261,7 +261,7 @@ namespace ELVODEX
             }
             else
             {
-                var includeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, RecordTypeEnum.PurchaseOrderLineItem, RoleRightsEnum.Update);
+                var includeProperties = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, RecordTypeEnum.PurchaseOrderLineItem, RoleRightsEnum.Edit);
                 doc.UpdateStylePurchaseOrderLineItem(Data, includeProperties == null ? null : includeProperties.ToArray());
             }
 

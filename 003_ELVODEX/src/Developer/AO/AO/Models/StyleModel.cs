@@ -73,7 +73,7 @@ namespace ELVODEX
                 PropertyName = "ItemType",
                 FilterValueArray = string.Format("{0},{1},{2},{3}", 
                     (int)ItemTypeEnum.GoodsItemMatrix,
-                    (int)ItemTypeEnum.BillOfMaterial,
+                    (int)ItemTypeEnum.Assembly,
                     (int)ItemTypeEnum.Service,
                     (int)ItemTypeEnum.GoodsItem
                 ),
@@ -89,7 +89,7 @@ namespace ELVODEX
 
             GroupsList = new List<ItemGroup>();
             GroupsList.Add(new ItemGroup());
-            GroupsList.AddRange(igs.List(fs).Where(z => (SessionHelper.IsProductionEnabled() || (z.ItemType != ItemTypeEnum.BillOfMaterial && z.ItemType != ItemTypeEnum.KitItem))));
+            GroupsList.AddRange(igs.List(fs).Where(z => (SessionHelper.IsProductionEnabled() || (z.ItemType != ItemTypeEnum.Assembly && z.ItemType != ItemTypeEnum.Kit))));
         }
 
         public void PrepareForEditItems(int itemId)
@@ -157,7 +157,7 @@ namespace ELVODEX
             {
                 ColumnDefinitions.Add(new ListColumn() { 
                     IsEditable=false, 
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = att.Name
                 });
             }
@@ -168,13 +168,13 @@ namespace ELVODEX
                 ColumnDefinitions.Add(new ListColumn()
                 {
                     IsEditable = true,
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = "Sku"
                 });
                 ColumnDefinitions.Add(new ListColumn()
                 {
                     IsEditable = true,
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = "UPC"
                 });
             }
@@ -183,13 +183,13 @@ namespace ELVODEX
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "PriceDif"
             });
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "CostDif"
             });
 
@@ -197,13 +197,13 @@ namespace ELVODEX
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.CheckBox,
+                EditableContentType = UIElementsEnum.Checkbox,
                 PropertyName = "IsActive"
             });
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = false,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "Actions"
             });
         }
@@ -467,7 +467,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Service:
                     recordtype = RecordTypeEnum.StyleService;
                     break;
-                case ItemTypeEnum.BillOfMaterial:
+                case ItemTypeEnum.Assembly:
                     recordtype = RecordTypeEnum.StyleBill;
                     break;
             }

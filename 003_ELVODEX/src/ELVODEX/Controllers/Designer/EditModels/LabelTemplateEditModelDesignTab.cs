@@ -14,11 +14,11 @@ namespace ELVODEX
 
 			if (parentLabelTemplate.IsCustom == false)
 			{
-				roleRight = FenneNix.RoleRightsEnum.Read;
+				roleRight = FenneNix.RoleRightsEnum.View;
 			}
 			else
 			{
-				roleRight = FenneNix.RoleRightsEnum.ReadWrite;
+				roleRight = FenneNix.RoleRightsEnum.Edit;
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace ELVODEX
         {
             this.DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel layoutModel = new LayoutEditorModel();
-            this.DisplayContainers = layoutModel.GetDisplayContainer(this.Type, LayoutTypeEnum.Edit, this.PropertyUnits, this.Data, false, false, this.DisableQuantity);
+            this.DisplayContainers = layoutModel.GetDisplayContainer(this.Type, LayoutTypeEnum.Editor, this.PropertyUnits, this.Data, false, false, this.DisableQuantity);
             LayoutEditor lay = new LayoutEditor(this.DisplayContainers);
             lay.AddFillBinStructure(this.Data);
         }
@@ -96,7 +96,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             this.LoadData(id);
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
 

@@ -36,7 +36,7 @@ namespace ELVODEX
         {
             DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel layoutEditor = new LayoutEditorModel();
-            DisplayContainers = layoutEditor.GetDisplayContainer(Type, LayoutTypeEnum.SalesOrderLineItemEdit,
+            DisplayContainers = layoutEditor.GetDisplayContainer(Type, LayoutTypeEnum.Editor,
                                                                  PropertyUnits, Data, false, false, false,
                                                                  new SalesOrderLineItemStruct
                                                                      {
@@ -232,7 +232,7 @@ namespace ELVODEX
         {
             LoadData(id);
 
-            LoadPropertyUnits(LayoutTypeEnum.SalesOrderLineItemEdit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadLookupLists();
             PageTitle = String.Format(MiscLabels.LineItemEditFor, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type), EnumHelper<RecordTypeEnum>.GetDisplayValue(TranType) + " " + ParentId.ToString());

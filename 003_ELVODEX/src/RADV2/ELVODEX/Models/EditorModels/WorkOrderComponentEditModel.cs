@@ -39,7 +39,7 @@ namespace ELVODEX
         {
             DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel editModel = new LayoutEditorModel();
-            DisplayContainers = editModel.GetDisplayContainer(Type, LayoutTypeEnum.TransactionDetail, PropertyUnits, Data, false, false, DisableQuantity);
+            DisplayContainers = editModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, DisableQuantity);
         }
 
         
@@ -71,7 +71,7 @@ namespace ELVODEX
         {
             LoadData(id);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.TransactionDetail);
+            LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
         }
 

@@ -17,7 +17,7 @@ namespace ELVODEX
         {
             #region Improve load time
             //Load property units 
-            PropertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ItemVariant, LayoutTypeEnum.Create, null, false, false);
+            PropertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ItemVariant, LayoutTypeEnum.Editor, null, false, false);
             #endregion
             DocNo = docNo;
             TranType = tranType;

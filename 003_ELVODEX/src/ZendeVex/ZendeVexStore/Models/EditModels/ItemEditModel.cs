@@ -24,7 +24,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Part: Type = RecordTypeEnum.PartItem; break;
                 case ItemTypeEnum.Service: Type = RecordTypeEnum.ServiceItem; break;
                 case ItemTypeEnum.Job: Type = RecordTypeEnum.JobItem; break;
-                case ItemTypeEnum.NonPart: Type = RecordTypeEnum.NonPartItem; break;
+                case ItemTypeEnum.NonInventoryPart: Type = RecordTypeEnum.NonPartItem; break;
                 case ItemTypeEnum.Kit: Type = RecordTypeEnum.KitItem; break;
                 case ItemTypeEnum.OtherCharge: Type = RecordTypeEnum.OtherChargeItem; break;
                 case ItemTypeEnum.Assembly: Type = RecordTypeEnum.AssemblyItem; break;
@@ -161,7 +161,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Part: Data = (PartItem)o; break;
                 case ItemTypeEnum.Service: Data = (ServiceItem)o; break;
                 case ItemTypeEnum.Job: Data = (JobItem)o; break;
-                case ItemTypeEnum.NonPart: Data = (NonPartItem)o; break;
+                case ItemTypeEnum.NonInventoryPart: Data = (NonPartItem)o; break;
                 case ItemTypeEnum.OtherCharge: Data = (OtherChargeItem)o; break;
                 case ItemTypeEnum.Kit: Data = (KitItem)o; break;
                 case ItemTypeEnum.Assembly: Data = (AssemblyItem)o; break;
@@ -236,7 +236,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Part: Data = (PartItem)o; break;
                 case ItemTypeEnum.Service: Data = (ServiceItem)o; break;
                 case ItemTypeEnum.Job: Data = (JobItem)o; break;
-                case ItemTypeEnum.NonPart: Data = (NonPartItem)o; break;
+                case ItemTypeEnum.NonInventoryPart: Data = (NonPartItem)o; break;
                 case ItemTypeEnum.OtherCharge: Data = (OtherChargeItem)o; break;
                 case ItemTypeEnum.Kit: Data = (KitItem)o; break;
                 case ItemTypeEnum.Assembly: Data = (AssemblyItem)o; break;
@@ -321,7 +321,7 @@ namespace ELVODEX
 
             // Only parts and assemblies can be marked as having a weight. Assemblies
             // take on the characteristics (weight, volume) of its members
-            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.NonPart)
+            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.NonInventoryPart)
             {
                 lEdit.RemoveDisplayUnit("Weight");
                 lEdit.RemoveDisplayUnit("Volume");
@@ -350,7 +350,7 @@ namespace ELVODEX
                 lEdit.ToggleDisableDisplayUnit("AssetAccountRef", !itemParams.allowEditToGroupDefaults);
             }
 
-            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.Service && itemParams._itemType != ItemTypeEnum.NonPart)
+            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.Service && itemParams._itemType != ItemTypeEnum.NonInventoryPart)
             {
                 lEdit.HideTab("ItemPurchasing");
             }
@@ -385,7 +385,7 @@ namespace ELVODEX
                 lEdit.RemoveDisplayUnit("MakeTime");
             }
 
-            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.NonPart)
+            if (itemParams._itemType != ItemTypeEnum.Part && itemParams._itemType != ItemTypeEnum.Assembly && itemParams._itemType != ItemTypeEnum.NonInventoryPart)
             {
                 lEdit.RemoveDisplayUnit("ManufacturerRef");
                 lEdit.RemoveDisplayUnit("ManufacturerPartNo");

@@ -14,7 +14,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             var editor = new LayoutEditorModel();
-            DisplayContainers = editor.GetDisplayContainer(Type, LayoutTypeEnum.Detail, PropertyUnits, Data);
+            DisplayContainers = editor.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
         }
 
         public override void LoadData(int docNo)

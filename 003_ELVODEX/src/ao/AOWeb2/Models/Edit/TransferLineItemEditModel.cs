@@ -48,7 +48,7 @@ namespace ELVODEX
 
             LayoutEditorModel lem = new LayoutEditorModel();
             
-            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.LineItem, PropertyUnits, Data, false, false, DisableQuantity);
+            DisplayContainers = lem.GetDisplayContainer(Type, LayoutTypeEnum.DocItems, PropertyUnits, Data, false, false, DisableQuantity);
 
             // Here we call the appropriate method to get the inline display containers of
             // the type we want to edit
@@ -108,7 +108,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             LoadData(id);
-            LoadPropertyUnits(LayoutTypeEnum.LineItem);
+            LoadPropertyUnits(LayoutTypeEnum.DocItems);
             LoadDisplayContainers();
             PageTitle = string.Format(MiscLabels.LineItemEditFor, EnumHelper<RecordTypeEnum>.GetDisplayValue(this.Type), EnumHelper<RecordTypeEnum>.GetDisplayValue(TranType) + " " + ParentId.ToString());
         }

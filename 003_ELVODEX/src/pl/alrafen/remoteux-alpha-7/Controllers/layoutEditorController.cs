@@ -186,7 +186,7 @@ namespace ELVODEX.Controllers
 
                 DisplayUnit unit = model.Editor.AddDisplayUnit(key, row, propertyName, type);
 
-                if (model.Editor.LayoutType == LayoutTypeEnum.List)
+                if (model.Editor.LayoutType == LayoutTypeEnum.FullList)
                 {
                     if (unit == null)
                     {
@@ -407,8 +407,8 @@ namespace ELVODEX.Controllers
                     // clear all cached layouts for this particular record type
                     SessionInfo si = SessionHelper.GetSessionInfo();
                     string key1 = CacheManager.ConstructKey(si.TenantId, r, model.Editor.LayoutType);
-                    string key2 = CacheManager.ConstructKey(si.TenantId, r, LayoutTypeEnum.View);
-                    string key3 = CacheManager.ConstructKey(si.TenantId, r, LayoutTypeEnum.List);
+                    string key2 = CacheManager.ConstructKey(si.TenantId, r, LayoutTypeEnum.Details);
+                    string key3 = CacheManager.ConstructKey(si.TenantId, r, LayoutTypeEnum.FullList);
                     CacheManager.RemoveCache(key1);
                     CacheManager.RemoveCache(key2);
                     CacheManager.RemoveCache(key3);
@@ -469,8 +469,8 @@ namespace ELVODEX.Controllers
                     // clear all cached layouts for this particular record type
                     SessionInfo si = SessionHelper.GetSessionInfo();
                     string key1 = CacheManager.ConstructKey(si.TenantId, rt, lt);
-                    string key2 = CacheManager.ConstructKey(si.TenantId, rt, LayoutTypeEnum.View);
-                    string key3 = CacheManager.ConstructKey(si.TenantId, rt, LayoutTypeEnum.List);
+                    string key2 = CacheManager.ConstructKey(si.TenantId, rt, LayoutTypeEnum.Details);
+                    string key3 = CacheManager.ConstructKey(si.TenantId, rt, LayoutTypeEnum.FullList);
                     CacheManager.RemoveCache(key1);
                     CacheManager.RemoveCache(key2);
                     CacheManager.RemoveCache(key3);

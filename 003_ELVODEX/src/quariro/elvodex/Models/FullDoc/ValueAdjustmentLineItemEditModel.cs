@@ -66,7 +66,7 @@ namespace ELVODEX
         {
             this.LoadData(id);
 
-            this.LoadPropertyUnits(LayoutTypeEnum.ValueAdjustLineItem);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
 
             this.LoadDisplayContainers();
 

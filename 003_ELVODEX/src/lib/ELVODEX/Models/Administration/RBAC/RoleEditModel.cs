@@ -92,7 +92,7 @@ namespace ELVODEX
                 IGenericEditor model = GenericModelHelper.GetEditorModel(rType);
                 if (model != null)
                 {
-                    model.PropertyUnits = SessionHelper.GetPropertyUnits(rType, LayoutTypeEnum.PropDetail, null, false, false);
+                    model.PropertyUnits = SessionHelper.GetPropertyUnits(rType, LayoutTypeEnum.Details, null, false, false);
                     model.PropertyUnits.RemoveAll(i => i.IsTextProperty || i.IsValueProperty || i.IsRequired || i.IsExcludedFromRole);
                     this.PropertyUnits = model.PropertyUnits;
 

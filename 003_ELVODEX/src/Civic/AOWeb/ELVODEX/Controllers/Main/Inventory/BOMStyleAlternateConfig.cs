@@ -113,8 +113,8 @@ namespace ELVODEX
         public void FixColumDefinitions(StyleModel model)
         {
             List<ListColumn> cd = model.ColumnDefinitions.Where(col => IsInAttribute(col.PropertyName, model)).ToList();
-            cd.Add(new ListColumn { IsEditable = true, IfChanges= false, LabelTag= TagEnum.Account, PropertyName= "AlternateQuantityPer", DisplayOrder= 0, ShowLabel= true, RecordType= RecordTypeEnum.Adjustment, EditableContentType= FenneNix.UIElementsEnum.TextField  });
-            cd.Add(new ListColumn { IsEditable = true, IfChanges = false, LabelTag = TagEnum.Account, PropertyName = "AlternateItemRef.Name", DisplayOrder = 0, ShowLabel = true, RecordType = RecordTypeEnum.Adjustment, EditableContentType = FenneNix.UIElementsEnum.ComboBox });
+            cd.Add(new ListColumn { IsEditable = true, IfChanges= false, LabelTag= TagEnum.Account, PropertyName= "AlternateQuantityPer", DisplayOrder= 0, ShowLabel= true, RecordType= RecordTypeEnum.Adjustment, EditableContentType= FenneNix.UIElementsEnum.Input  });
+            cd.Add(new ListColumn { IsEditable = true, IfChanges = false, LabelTag = TagEnum.Account, PropertyName = "AlternateItemRef.Name", DisplayOrder = 0, ShowLabel = true, RecordType = RecordTypeEnum.Adjustment, EditableContentType = FenneNix.UIElementsEnum.DropDown });
                     
             model.ColumnDefinitions = cd;
         }
