@@ -102,20 +102,20 @@ namespace ELVODEX.Controllers
             EmailIntUtil util = new EmailIntUtil(SessionHelper.GetSessionInfo());
             using (WebClient client = new WebClient())
             {
-                if (type == (int)EmailIntTypeEnum.Outlook)
+                if (type == (int)EmailIntTypeEnum.Outlook365)
                 {
                     client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 }
 
                 try
                 {
-                    byte[] result = client.UploadValues(new Uri(util.GetInfo(InfoFromXMLEnum.AccessTokenUrl, key, EnumHelper<EmailIntTypeEnum>.GetType(type))), "POST", new NameValueCollection()
+                    byte[] result = client.UploadValues(new Uri(util.GetInfo(InfoFromXMLEnum.getAccessTokenUrl, key, EnumHelper<EmailIntTypeEnum>.GetType(type))), "POST", new NameValueCollection()
                 {
-                    { "grant_type", util.GetInfo(InfoFromXMLEnum.AccessTokenGrantType, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "grant_type", util.GetInfo(InfoFromXMLEnum.authorization_code, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
                     { "code", code },
-                    { "client_id", util.GetInfo(InfoFromXMLEnum.AppId, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
-                    { "client_secret",  util.GetInfo(InfoFromXMLEnum.PWD, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
-                    { "redirect_uri",  util.GetInfo(InfoFromXMLEnum.RedirectUri, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) }
+                    { "client_id", util.GetInfo(InfoFromXMLEnum.client_id, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "client_secret",  util.GetInfo(InfoFromXMLEnum.client_secret, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "redirect_uri",  util.GetInfo(InfoFromXMLEnum.redirect_uri, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) }
                 });
 
                     dynamic accessToekn = System.Text.Encoding.ASCII.GetString(result);

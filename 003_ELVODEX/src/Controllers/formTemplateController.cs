@@ -101,7 +101,7 @@ namespace ELVODEX.Controllers
                         {
                             switch (st.Type)
                             {
-                                case FormSubSectionEnum.Details:
+                                case FormSubSectionEnum.DocDetail:
                                     st.datarow = 1;
                                     st.datacolumn = 1;
                                     break;
@@ -222,7 +222,7 @@ namespace ELVODEX.Controllers
 
 
             modelEdit.DetailsOption.DisplayUnits = displayUnits.OfType<DisplayProperty>().ToList();
-            modelEdit.DetailsOption.IsNotStyle = (DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]))) != DisplayDetailsLineItemsEnum.StyleLineItemsDetails;
+            modelEdit.DetailsOption.IsNotStyle = (DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]))) != DisplayDetailsLineItemsEnum.Style;
             modelEdit.DetailsOption.Type = (int)DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]));
 
             return Json(new { propertiesView = responseFromServerToProperties, htmlView = responseFromServer, dOp = modelEdit.DetailsOption }, JsonRequestBehavior.AllowGet);

@@ -158,7 +158,7 @@ namespace ELVODEX
                                     break;
                             }
                         }
-                        else if (propTabConatiner.CombinedTabTypes != ListLayourEditorEnums.Undefined)
+                        else if (propTabConatiner.CombinedTabTypes != ListLayourEditorEnums.None)
                         {
                             switch (propTabConatiner.CombinedTabTypes)
                             {

@@ -2337,7 +2337,7 @@ namespace ELVODEX
                         }
                         break;
                     }
-                case DisplayDetailsLineItemsEnum.KitSelection:
+                case DisplayDetailsLineItemsEnum.Kit_Config:
                     dispProperties = GetNonPrimaryDisplayUnits(RecordTypeEnum.KitSelection, false);
                     break;
                 case DisplayDetailsLineItemsEnum.SoToFilFoToFilFoToFilWoToFillFill:

@@ -5,6 +5,7 @@ namespace FenneNix
 		Repair = 1,
 		ReturnAndRepairForCustomer = 2,
 		ReturnAndRepairForStock = 3,
-		ReturnAndReplace = 4
+		ReturnAndReplace = 4,
+		Internal = 5
 	};
 }

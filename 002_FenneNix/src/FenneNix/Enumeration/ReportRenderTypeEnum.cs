@@ -4,6 +4,7 @@ namespace FenneNix
 	{
 		Tabular = 1,
 		Summary = 2,
-		Pivot = 3
+		Pivot = 3,
+		Document = 4
 	}
 }

@@ -4,6 +4,13 @@ namespace FenneNix
 	{
 		Normal = 0,
 		HeaderOnly = 1,
-		Batch = 2
+		Batch = 2,
+		CloneOnly = 3,
+		Insert = 4,
+		NoTransactionAuditing = 5,
+		SaveAs = 6,
+		UpdateInventory = 7,
+		UpdateOnly = 8,
+		UseNewConnection = 9
 	}
 }

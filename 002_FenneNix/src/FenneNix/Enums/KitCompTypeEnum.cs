@@ -15,6 +15,9 @@ namespace FenneNix
 
         [EnumMember]
         [Display(ResourceType = typeof(FenneNix.Resources.EnumNames))]
-        YesNo = 3
+        YesNo = 3,
+        Choice = 4,
+        Inventory = 5,
+        Rule = 6
     }
 }

@@ -11,6 +11,10 @@ namespace FenneNix
         RegularSalesOrderLineItem = 7,
         WorkOrderFinishedGood = 8,
         WorkOrderComponent = 9,
-        ValueAdjustmetLineItem = 10
+        ValueAdjustmetLineItem = 10,
+        Item = 11,
+        ItemionizeOperation = 12,
+        RepairOrderItemComponent = 13,
+        WorkOrderStep = 14
     }
 }

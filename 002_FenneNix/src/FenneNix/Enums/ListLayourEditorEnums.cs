@@ -3,6 +3,7 @@ namespace FenneNix
     public enum ListLayourEditorEnums
     {
         None = 0,
-        DocFillLotOrSerialOrFillBin
+        DocFillLotOrSerialOrFillBin,
+        LineItems = 1
     }
 }

@@ -3,6 +3,10 @@ namespace FenneNix
     public enum PaymentFocusEnum
     {
         OrderLinks = 0,
-        SalesDocs
+        SalesDocs,
+        CreditMemo = 1,
+        Customer = 2,
+        SalesReturn = 3,
+        Transaction = 4
     }
 }

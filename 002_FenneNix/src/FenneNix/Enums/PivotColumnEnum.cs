@@ -6,6 +6,10 @@ namespace FenneNix
     {
         Row = 1,
         Pivot,
-        Data
+        Data,
+        Column = 2,
+        TotalOfSums = 3,
+        XCol = 4,
+        YCol = 5
     }
 }

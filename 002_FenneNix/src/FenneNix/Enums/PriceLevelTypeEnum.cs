@@ -19,6 +19,20 @@ namespace FenneNix
         VolumeDiscountByPrice = 130,
         VendorDiscount = 140,
         VendorVolumeDiscount = 150,
-        VendorVolumeDiscountByCost = 160
+        VendorVolumeDiscountByCost = 160,
+        Cost = 161,
+        Customer = 162,
+        Discount = 163,
+        FixedPrice = 164,
+        Item = 165,
+        Job = 166,
+        Location = 167,
+        PercentRate = 168,
+        PriceLevel = 169,
+        RawPrice = 170,
+        StdCost = 171,
+        SubPriceGroup = 172,
+        Volume = 173,
+        WideMarkup = 174
     }
 }

@@ -11,7 +11,8 @@ namespace FenneNix
         Purchases,
         NetReceiving,
         Inventory,
-        WorkOrders
+        WorkOrders,
+        Activity
     }
 
     public enum ActivityTypeEnum
@@ -19,7 +20,9 @@ namespace FenneNix
         Event = 1,
         Task = 2,
         Email = 3,
-        Log = 4
+        Log = 4,
+        Note = 5,
+        Telephone = 6
     }
 
     public enum AddCostTypeEnum
@@ -28,6 +31,10 @@ namespace FenneNix
         Volume,
         Weight,
         Quantity,
+        AddOnly,
+        AllocateToDirectCost,
+        AllocateToQuantity,
+        AllocateToValue
     }
 
     public enum AddressTypeEnum
@@ -47,6 +54,7 @@ namespace FenneNix
         Cart,
         CRM,
         EDI,
+        Integration
     }
 
     public enum CartTypeEnum
@@ -172,7 +180,8 @@ namespace FenneNix
     public enum ChartTypeEnum
     {
         Pie,
-        Bar
+        Bar,
+        Doughnut
     }
 
     public enum ChartGroupByEnum
@@ -181,13 +190,15 @@ namespace FenneNix
         Item,
         Customer,
         Vendor,
-        Location
+        Location,
+        ActivityType
     }
 
     public enum ChartUnitEnum
     {
         Amount,
         Quantity,
+        Count
     }
 
     public enum ColumnSummaryTypeEnum
@@ -207,7 +218,9 @@ namespace FenneNix
         [Display(ResourceType = typeof(Resources.EnumNames))]
         DefaultVendorCost,
         [Display(ResourceType = typeof(Resources.EnumNames))]
-        SumOfBomCosts
+        SumOfBomCosts,
+        RollupCost = 1,
+        StdCost = 2
     }
 
     [Serializable]

@@ -518,7 +518,7 @@ namespace ELVODEX.Controllers
         {
             ActivityService actService = new ActivityService(SessionHelper.GetSessionInfo());
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Appointment).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncString });
+            filter.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Event).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncString });
             var resourceList = actService.List(filter).Where(x => (x.InviteeMasterId == activityId) || ((x as Activity).Id == activityId)).Select(r => new { r.AssignedToRef.Id, r.AssignedToRef.Name }).ToArray();
             return Json(resourceList, JsonRequestBehavior.AllowGet);
         }

@@ -431,7 +431,7 @@ namespace ELVODEX.Controllers
 
         public JsonResult getAfterSaveDetails(int ncid)
         {
-            var obj = new { filledstatus = EnumHelper<FilledStatusEnum>.GetDisplayValue(FilledStatusEnum.NotFilled), allocatedquantity = Convert.ToDecimal(0), filledstatusId = 0 };
+            var obj = new { filledstatus = EnumHelper<FilledStatusEnum>.GetDisplayValue(FilledStatusEnum.None), allocatedquantity = Convert.ToDecimal(0), filledstatusId = 0 };
             Notification noty = null;
             try
             {

@@ -886,7 +886,7 @@ namespace ELVODEX.Controllers
                 List<FenneNix.FilterField> FilterFields = new List<FenneNix.FilterField>();
 
                 FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
-                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Standard).ToString(), FieldType = DataTypeEnum.ncInt });
+                FilterFields.Add(new FilterField() { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Single).ToString(), FieldType = DataTypeEnum.ncInt });
 
                 var serv = new ItemSalesTaxService(SessionHelper.GetSessionInfo());
                 lookup = serv.List(FilterFields).Select(i => new SelectListItem { Text = i.Name, Value = i.Id.ToString() });

@@ -23,11 +23,11 @@ namespace ELVODEX
 				//we need to build it differently since the type may be changed later in the fillbin automation.
 				if (isOnlyForLayout)
 				{
-					var newTab1 = new PropTabContainer { Id = tabId, DisplayOrder = lastDisplayOrder, Caption = Resources.MiscLabels.LotSerialNumbers + " Or " + Resources.MiscLabels.Bins, CombinedTabTypes = ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection };
+					var newTab1 = new PropTabContainer { Id = tabId, DisplayOrder = lastDisplayOrder, Caption = Resources.MiscLabels.LotSerialNumbers + " Or " + Resources.MiscLabels.Bins, CombinedTabTypes = ListLayourEditorEnums.DocFillLotOrSerialOrFillBin };
 
 					var comb1 = new PropertiesContainer();
 					comb1.DisplayUnits = new List<DisplayUnit>();
-					comb1.DisplayUnits.Add(new DisplayGrid() { CombinedTabTypes = ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection });
+					comb1.DisplayUnits.Add(new DisplayGrid() { CombinedTabTypes = ListLayourEditorEnums.DocFillLotOrSerialOrFillBin });
 
 					newTab1.PropertiesContainers.Add(comb1);
 
@@ -42,7 +42,7 @@ namespace ELVODEX
 
 					//if null don't bother.  This may only happen with servery odd merge situation, since there is no Lot/Bin tab
 					//would be excluded from the previous serialized layout, but would be available here
-					var isToggled = lotOrBinTab != null && lotOrBinTab.CombinedTabTypes == ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection;
+					var isToggled = lotOrBinTab != null && lotOrBinTab.CombinedTabTypes == ListLayourEditorEnums.DocFillLotOrSerialOrFillBin;
 
 					if (!isToggled && lastDisplayOrder == 0 && lotOrBinTab != null)
 						return;

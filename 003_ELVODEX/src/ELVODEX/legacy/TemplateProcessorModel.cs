@@ -130,8 +130,8 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.BillTo:
-                case FormSubSectionEnum.ShipTo: {
+                case FormSubSectionEnum.Address1:
+                case FormSubSectionEnum.Address2: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
                         properties = subSect.DisplayUnitsList.OfType<DisplayProperty>().Where(p => p.IsUsed).OrderBy(o => o.DisplayOrderToFormEdit).ToList();
@@ -205,7 +205,7 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.ShipAddress: {
+                case FormSubSectionEnum.Address2: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
 
@@ -288,7 +288,7 @@ namespace ELVODEX {
                         element.Add(new XElement("h6", new XAttribute("class", "editable_font"), string.IsNullOrEmpty(messageFromSetup) ? " " : messageFromSetup));
                         break;
                     }
-                case FormSubSectionEnum.LineItems: {
+                case FormSubSectionEnum.ItemSubSection: {
                         element.Add(new XElement("table", new XElement("thead"), new XElement("tbody")));
                         row = element.Descendants("table").FirstOrDefault().Descendants("thead").FirstOrDefault();
                         row.Add(new XElement("tr", new XAttribute("class", "editable_color")));
@@ -437,7 +437,7 @@ namespace ELVODEX {
                                                         dynamic definition = service_cf.GetCustomFieldDefinitions();
                                                         List<CustomFieldData> customFieldData = customFieldDataService.SetupCustomFields("tblSalesOrderShipDate", definition);
                                                     }
-                                                } else if (rowInfo is DocFillLotOrSerial || (rowInfo is ShipDocLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is AdjustmentLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is ReceiverLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is WorkOrderComponent && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || rowInfo is TransferLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferToBins || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferBins)))))))))) {
+                                                } else if (rowInfo is DocFillLotOrSerial || (rowInfo is ShipDocLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is AdjustmentLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is ReceiverLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is WorkOrderComponent && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || rowInfo is TransferLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferToBins || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferBins)))))))))) {
                                                     idFlg = true;
                                                     if (ConversionsHelper.IsTrackQuantityType(rowInfo.ItemType)) {
                                                         if (rowInfo.TrackLotOrSerial) {

@@ -99,7 +99,7 @@ namespace ELVODEX
 
                         if (this.TargetTranType == RecordTypeEnum.SalesOrder)
                         {
-                            wrapper.Focus = PaymentFocusEnum.Order;
+                            wrapper.Focus = PaymentFocusEnum.OrderLinks;
 
                             CustomerLedgerOrderLinkSalesDoc link = wrapper.OrderLinks.Where(f => f.DocNo == targetDoc.DocNo && f.TranType == targetDoc.TranType).FirstOrDefault();
 
@@ -117,7 +117,7 @@ namespace ELVODEX
                         }
                         else
                         {
-                            wrapper.Focus = PaymentFocusEnum.SalesDoc;
+                            wrapper.Focus = PaymentFocusEnum.SalesDocs;
                             CustomerLedgerAppliedSalesDoc link = wrapper.SalesDocLinks.Where(f => f.DocNo == targetDoc.DocNo && f.TranType == targetDoc.TranType).FirstOrDefault();
 
                             if (link == null)       // if null, create a new link
@@ -144,7 +144,7 @@ namespace ELVODEX
 
                         if (this.TargetTranType == RecordTypeEnum.SalesOrder)
                         {
-                            payment.Focus = PaymentFocusEnum.Order;
+                            payment.Focus = PaymentFocusEnum.OrderLinks;
                             CustomerLedgerOrderLinkSalesDoc link = payment.OrderLinks.Where(f => f.DocNo == targetDoc.DocNo && f.TranType == targetDoc.TranType).FirstOrDefault();
                             if (link == null)       // if null, create a new link
                             {
@@ -160,7 +160,7 @@ namespace ELVODEX
                         }
                         else
                         {
-                            payment.Focus = PaymentFocusEnum.SalesDoc;
+                            payment.Focus = PaymentFocusEnum.SalesDocs;
                             CustomerLedgerAppliedSalesDoc link = payment.SalesDocLinks.Where(f => f.DocNo == targetDoc.DocNo && f.TranType == targetDoc.TranType).FirstOrDefault();
 
                             if (link == null)       // if null, create a new link

@@ -227,7 +227,7 @@ namespace ELVODEX.Controllers
                 {
                     //we received Payment
                     Payment p = (Payment)model.Data;
-                    if (p.Focus == PaymentFocusEnum.Order)
+                    if (p.Focus == PaymentFocusEnum.OrderLinks)
                     {
                         clist = new NCListModel<CustomerLedgerOrderLinkSalesDoc>(RecordTypeEnum.CustomerLedgerOrderLinkSalesDoc);
                         clist.List.AddRange(p.OrderLinks);

@@ -6,6 +6,8 @@ namespace FenneNix
 		PaidInFullUponOrdering = 2,
 		ManualPayments = 3,
 		PaidInFullUponShipping = 4,
-		PaymentUponOrderingPaidInFullUponShipping = 5
+		PaymentUponOrderingPaidInFullUponShipping = 5,
+		COD = 6,
+		Undefined = 7
 	}
 }

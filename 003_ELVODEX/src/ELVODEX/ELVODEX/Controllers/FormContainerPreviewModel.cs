@@ -33,7 +33,7 @@ namespace ELVODEX
                         return JsonHelper.ToJSON(new  { Width = "1", Height = "30" });
                     case SizeEnum.Medium:
                         return JsonHelper.ToJSON(new  { Width = "1.3", Height = "60" });
-                    case SizeEnum.Big:
+                    case SizeEnum.Large:
                         return JsonHelper.ToJSON(new  { Width = "1.7", Height = "90" });
 
                 }

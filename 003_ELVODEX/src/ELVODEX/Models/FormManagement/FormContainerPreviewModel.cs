@@ -34,7 +34,7 @@ namespace ELVODEX
             bool isHeaderSectionUsed = true;
             if (savedContainer != null)
             {
-                var headerSub = getSubSection(savedContainer, FormSectionEnum.Header, FormSubSectionEnum.CompanyInfo);
+                var headerSub = getSubSection(savedContainer, FormSectionEnum.Header, FormSubSectionEnum.Company);
                 var headerDu = headerSub.DisplayUnitsList.OfType<DisplayComposite>().FirstOrDefault();
                 if (headerDu != null)
                 {
@@ -48,7 +48,7 @@ namespace ELVODEX
             FormSubSection headerSubSection = new FormSubSection
             {
                 DisplayOrder = subCounter++,
-                Type = FormSubSectionEnum.CompanyInfo,
+                Type = FormSubSectionEnum.Company,
                 DisplayUnitsList = new List<DisplayUnit>{
                         new DisplayComposite {
                             Row = 7,
@@ -87,8 +87,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Check:
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Price", "PriceExt", "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ShipAddress");
 
                     if (PrimaryRecordType == RecordTypeEnum.Bill)
                     {
@@ -124,8 +124,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Prepaid:
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Cost", "CostExt", "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ShipAddress");
 
                     columnsToCenter = new string[] { "TotalAmount" }.ToList();
                     if (PrimaryRecordType == RecordTypeEnum.PurchaseOrder)
@@ -138,7 +138,7 @@ namespace ELVODEX
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Cost", "CostExt", "UomRef.Name"}.ToList();
 
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
 
                     if (PrimaryRecordType == RecordTypeEnum.CreditPurchase)
                     {
@@ -166,7 +166,7 @@ namespace ELVODEX
                         "LineNo", "ItemRef.Name", "Description",
                         "Quantity", "Cost", "CostExt",
                         "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "Address");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "Address");
                     lineItemType = RecordTypeEnum.LocationDetail;
                     columnsToCenter = new string[] { "TotalAmount" }.ToList();
                     break;
@@ -182,8 +182,8 @@ namespace ELVODEX
                         "LineNo", "ItemRef.Name", "Description",
                         "Quantity","UomRef.Name"}.ToList();
 
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "FromAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ToAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "FromAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ToAddress");
 
                     lineItemType = RecordTypeEnum.TransferDetail;
                     break;
@@ -194,7 +194,7 @@ namespace ELVODEX
                     nonTransactionProperties = new string[] { "DocNo", "OrderDate" }.ToList();
                     footerProperties = new List<string>();
 
-                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.Address1, "ShipAddress");
                     lineItemType = RecordTypeEnum.SalesOrderDetail;
                     break;
                 default:
@@ -317,7 +317,7 @@ namespace ELVODEX
                 bool isContactSectionUsed = true;
                 if (savedContainer != null)
                 {
-                    var contactSub = getSubSection(savedContainer, FormSectionEnum.Header, FormSubSectionEnum.ContactInfo);
+                    var contactSub = getSubSection(savedContainer, FormSectionEnum.Header, FormSubSectionEnum.Contact);
                     var contactDu = contactSub.DisplayUnitsList.OfType<DisplayComposite>().FirstOrDefault();
                     if (contactDu != null)
                         isContactSectionUsed = contactDu.IsUsed;
@@ -333,7 +333,7 @@ namespace ELVODEX
                 FormSubSection subSectionContact = new FormSubSection
                 {
                     DisplayOrder = subCounter++,
-                    Type = FormSubSectionEnum.ContactInfo,
+                    Type = FormSubSectionEnum.Contact,
                     DisplayUnitsList = new List<DisplayUnit>
                         {
                             new DisplayComposite {
@@ -379,7 +379,7 @@ namespace ELVODEX
             LineItemSubsection detailsSubSection = new LineItemSubsection
             {
                 DisplayOrder = subCounter++,
-                Type = FormSubSectionEnum.ItemList,
+                Type = FormSubSectionEnum.ItemSubSection,
                 LineItemType = lineItemType,
                 DisplayUnitsList = new List<DisplayUnit>
                     {
@@ -396,7 +396,7 @@ namespace ELVODEX
             defaultAddressProps = transactionLineItemProperties.ToArray();
             if (savedContainer != null)
             {
-                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Items, FormSubSectionEnum.ItemList);
+                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Items, FormSubSectionEnum.ItemSubSection);
                 defaultAddressProps = getUsedSubSection(bodySubSection);
             }
 
@@ -437,13 +437,13 @@ namespace ELVODEX
             subSection = new FormSubSection
             {
                 DisplayOrder = subCounter++,
-                Type = FormSubSectionEnum.ItemListTotal,
+                Type = FormSubSectionEnum.Summary,
                 DisplayUnitsList = new List<DisplayUnit>()
             };
 
             if (savedContainer != null)
             {
-                var footerSubSection = getSubSection(savedContainer, FormSectionEnum.Footer, FormSubSectionEnum.ItemListTotal);
+                var footerSubSection = getSubSection(savedContainer, FormSectionEnum.Footer, FormSubSectionEnum.Summary);
                 defaultAddressProps = getUsedSubSection(footerSubSection);
             }
             setSectionDisplayUnits(

@@ -217,7 +217,7 @@ namespace ELVODEX
                   FieldType=DataTypeEnum.ncYesNo
                  
             });
-            var intervals = EnumHelper<DisplayDateIntervalEnum>.GetSelectList().Where(i => i.Value == ((int)DisplayDateIntervalEnum.Day).ToString() || i.Value == ((int)DisplayDateIntervalEnum.Week).ToString());
+            var intervals = EnumHelper<DisplayDateIntervalEnum>.GetSelectList().Where(i => i.Value == ((int)DisplayDateIntervalEnum.day).ToString() || i.Value == ((int)DisplayDateIntervalEnum.week).ToString());
 
             LookupLists.Add("Interval", intervals);
 

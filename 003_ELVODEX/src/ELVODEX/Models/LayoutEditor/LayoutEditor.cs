@@ -340,7 +340,7 @@ namespace ELVODEX
 					return null;
 
 			//add it to the collection
-			if (type == DisplayUnitTypeEnum.Property)
+			if (type == DisplayUnitTypeEnum.Data)
 			{
 				//get the prop unit
 				var du = DisplayUnits.OfType<DisplayProperty>().Where(p => p.PropertyName == propertyName).FirstOrDefault();
@@ -388,13 +388,13 @@ namespace ELVODEX
 
 				return disp;
 			}
-			else if (type == DisplayUnitTypeEnum.DisplayLabel)
+			else if (type == DisplayUnitTypeEnum.Label)
 			{
 				var du = new DisplayLabel
 				{
 					Caption = "New Label",
 					Size = 20,
-					Type = DisplayUnitTypeEnum.DisplayLabel,
+					Type = DisplayUnitTypeEnum.Label,
 					LabelTag = TagEnum.Address,
 					Column = col,
 					Row = container.DisplayUnits.Count + 1,

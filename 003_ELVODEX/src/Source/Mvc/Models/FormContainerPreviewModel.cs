@@ -20,7 +20,7 @@ namespace ELVODEX
             int displayOrder = 1;
             switch (type)
             {
-                case FormSubSectionEnum.SalesTotals:
+                case FormSubSectionEnum.Summary:
                     new LayoutHelper(this.AppSession);
                     list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Company, LayoutTypeEnum.Details, new List<CustomFieldDefinition>(), false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
@@ -44,11 +44,11 @@ namespace ELVODEX
                         select d).OfType<DisplayProperty>().ToList<DisplayProperty>();
                     return list;
 
-                case FormSubSectionEnum.ItemGrid:
+                case FormSubSectionEnum.ItemSubSection:
                     return null;
 
                 case FormSubSectionEnum.ShipWhere:
-                case FormSubSectionEnum.Shipto:
+                case FormSubSectionEnum.Address2:
                     if (this.PrimaryRecordType == RecordTypeEnum.Customer)
                     {
                         CustomerAddress customeraddress = new CustomerAddress();

@@ -55,17 +55,17 @@ namespace ELVODEX
             {
                 switch (LineItemType)
                 {
-                    case LineItemTypeEnum.Adjustment:
+                    case LineItemTypeEnum.AdjustmentLineItem:
                         return RecordTypeEnum.AdjustmentLineItem;
-                    case LineItemTypeEnum.PurchaseOrder:
+                    case LineItemTypeEnum.PurchaseOrderLineItem:
                         return RecordTypeEnum.PurchaseOrderLineItem;
-                    case LineItemTypeEnum.PurchaseReceiving:
+                    case LineItemTypeEnum.ReceiverLineItem:
                         return RecordTypeEnum.PurchaseReceivingLineItem;
                     case LineItemTypeEnum.RepairOrderItemComponent:
                         return RecordTypeEnum.RepairOrderItemComponent;
                     case LineItemTypeEnum.Item:
                         return RecordTypeEnum.ShipDocLineItem;
-                    case LineItemTypeEnum.Transfer:
+                    case LineItemTypeEnum.TransferLineItem:
                         return RecordTypeEnum.TransferLineItem;
                     case LineItemTypeEnum.ItemionizeOperation:
                         return RecordTypeEnum.ItemionizerLi;
@@ -235,7 +235,7 @@ namespace ELVODEX
                     doc.AppSession = AppSession;
                     li = doc.AddPurchaseOrderLineItem(Data.Id, Data.Quantity, Data.Cost);
                     doc.SavePurchaseOrderLineItem((PurchaseOrderLineItem)li);
-                    LineItemType = LineItemTypeEnum.PurchaseOrder;
+                    LineItemType = LineItemTypeEnum.PurchaseOrderLineItem;
                     dynamic purchaseOrderSvc = DataServiceHelper.GetService(doc.TranType, AppSession);
                     purchaseOrderSvc.Save((PurchaseOrder)doc);
                     break;
@@ -246,7 +246,7 @@ namespace ELVODEX
                     doc.SaveReceiverLineItem((ReceiverLineItem)li);
                     ReceiverBase RBdoc = (ReceiverBase)doc;
                     ErrorCode = RBdoc.AttemptFill((ReceiverLineItem)li, Data.Quantity);
-                    LineItemType = LineItemTypeEnum.PurchaseReceiving;
+                    LineItemType = LineItemTypeEnum.ReceiverLineItem;
                     dynamic receiverSvc = DataServiceHelper.GetService(RBdoc.TranType, AppSession);
                     if (RBdoc.TranType == RecordTypeEnum.Receiver)
                     {
@@ -269,14 +269,14 @@ namespace ELVODEX
                     {
                         ErrorCode = adj.AttemptFill((AdjustmentLineItem)li, Data.Quantity);
                     }
-                    LineItemType = LineItemTypeEnum.Adjustment;
+                    LineItemType = LineItemTypeEnum.AdjustmentLineItem;
                     break;
                 case RecordTypeEnum.Transfer:
                     Transfer tr = (Transfer)doc;
                     tr.AppSession = AppSession;
                     li = tr.AddTransferLineItem(Data.Id);
                     tr.SaveTransferLineItem((TransferLineItem)li, Data.Quantity);
-                    LineItemType = LineItemTypeEnum.Transfer;
+                    LineItemType = LineItemTypeEnum.TransferLineItem;
                     break;
                 case RecordTypeEnum.WorkOrder:
                 case RecordTypeEnum.WorkOrderPlus:

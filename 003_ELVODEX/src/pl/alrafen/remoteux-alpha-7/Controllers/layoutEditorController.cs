@@ -110,7 +110,7 @@ namespace ELVODEX.Controllers
                 string propertyName = form["propertyName"];
                 DisplayUnitTypeEnum type = EnumHelper<DisplayUnitTypeEnum>.ParseInt(Convert.ToInt32(form["type"]));
 
-                if (type == DisplayUnitTypeEnum.SingleProperty)
+                if (type == DisplayUnitTypeEnum.Data)
                 {
                     SinglePropertyLayoutEditorUnit unit = model.Editor.BuildSinglePropertyLayoutEditorUnit(propertyName, model.Editor.LayoutType, true);
 

@@ -17,7 +17,7 @@ namespace ELVODEX
             string addressName = EnumHelper<FormSubSectionEnum>.GetDisplayValue(type);
             switch (type)
             {
-                case FormSubSectionEnum.BillAddress:
+                case FormSubSectionEnum.Address1:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
@@ -41,7 +41,7 @@ namespace ELVODEX
                             break;
                     }
                     break;
-                case FormSubSectionEnum.ShipAddress:
+                case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Order:

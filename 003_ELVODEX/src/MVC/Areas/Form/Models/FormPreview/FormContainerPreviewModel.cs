@@ -86,7 +86,7 @@ namespace ELVODEX
             string classNmae = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.BillAddress:
+                case FormSubSectionEnum.Address1:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
@@ -110,7 +110,7 @@ namespace ELVODEX
                             break;
                     }
                     break;
-                case FormSubSectionEnum.ShipAddress:
+                case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Order:
@@ -141,7 +141,7 @@ namespace ELVODEX
             string addressName = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.BillAddress:
+                case FormSubSectionEnum.Address1:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
@@ -165,7 +165,7 @@ namespace ELVODEX
                             break;
                     }
                     break;
-                case FormSubSectionEnum.ShipAddress:
+                case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Order:

@@ -407,7 +407,7 @@ namespace ELVODEX
                             }
 
 
-                            else if (subSec.Type == FormSubSectionEnum.ShipTo)
+                            else if (subSec.Type == FormSubSectionEnum.Address2)
                             {
                                 if (Data.RecordType == RecordTypeEnum.SO)
                                 {
