@@ -23,7 +23,7 @@ namespace ELVODEX.Controllers
                 IDoc document = SessionHelper.GetDocFromSessionState(docNo, type);
                 if (type == RecordTypeEnum.SalesOrder || type == RecordTypeEnum.QuoteSales)
                 {
-                    model = new NCListModel<FenneNix.SalesOrderLineItemDate>(RecordTypeEnum.SalesOrderLineItemDate);
+                    model = new NCListModel<FenneNix.SalesOrderLineItemDate>(RecordTypeEnum.SalesOrderLineItemShipDate);
                     model.ParentType = RecordTypeEnum.SalesOrderLineItem;
                     
                 }
@@ -79,8 +79,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    type = RecordTypeEnum.SalesOrderLineItemDate;
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    type = RecordTypeEnum.SalesOrderLineItemShipDate;
                 }
 
            
@@ -117,8 +117,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemDate);
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemShipDate);
                 }
             }
             catch (Exception ex)
@@ -153,8 +153,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemDate);
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemShipDate);
                 }
             }
             catch (Exception ex)

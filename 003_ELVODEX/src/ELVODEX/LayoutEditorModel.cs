@@ -139,9 +139,9 @@ namespace ELVODEX
                                 case RecordTypeEnum.BillLine:
                                 case RecordTypeEnum.CreditMemoLine:
                                 case RecordTypeEnum.EstimateLine:
-                                case RecordTypeEnum.SalesOrderLine:
+                                case RecordTypeEnum.SalesOrderLineItem:
                                 case RecordTypeEnum.ReceiptLine:
-                                case RecordTypeEnum.PurchaseOrderLine:
+                                case RecordTypeEnum.PurchaseOrderLineItem:
                                 case RecordTypeEnum.VendorCreditLine:
                                 case RecordTypeEnum.CheckLine:
                                 case RecordTypeEnum.DepositLine:

@@ -25,8 +25,8 @@ namespace ELVODEX
                 case RecordTypeEnum.DocStatus:
                     return new GenericEditorModel<DocStatus>(RecordTypeEnum.DocStatus);
 
-                case RecordTypeEnum.Uom:
-                    return new GenericEditorModel<UomSet>(RecordTypeEnum.Uom);
+                case RecordTypeEnum.UOM:
+                    return new GenericEditorModel<UomSet>(RecordTypeEnum.UOM);
 
                 case RecordTypeEnum.Bin:
                     return new GenericEditorModel<Bin>(RecordTypeEnum.Bin);
@@ -46,8 +46,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ItemImage:
                     return new GenericEditorModel<ItemImage>(RecordTypeEnum.ItemImage);
 
-                case RecordTypeEnum.Bom:
-                    return new GenericEditorModel<BOM>(RecordTypeEnum.Bom);
+                case RecordTypeEnum.BOM:
+                    return new GenericEditorModel<BOM>(RecordTypeEnum.BOM);
 
                 case RecordTypeEnum.ShipDocLineItem:
                     return new GenericEditorModel<ShipDocLineItem>(RecordTypeEnum.ShipDocLineItem);
@@ -88,8 +88,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Task:
                     return new GenericEditorModel<Task>(RecordTypeEnum.Task);
 
-                case RecordTypeEnum.LogEntry:
-                    return new GenericEditorModel<Log>(RecordTypeEnum.LogEntry);
+                case RecordTypeEnum.Log:
+                    return new GenericEditorModel<Log>(RecordTypeEnum.Log);
 
                 case RecordTypeEnum.Event:
                     return new GenericEditorModel<Event>(RecordTypeEnum.Event);
@@ -106,8 +106,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Manufacturer:
                     return new GenericEditorModel<Manufacturer>(RecordTypeEnum.Manufacturer);
 
-                case RecordTypeEnum.Uom2:
-                    return new GenericEditorModel<Uom>(RecordTypeEnum.Uom2);
+                case RecordTypeEnum.UOM:
+                    return new GenericEditorModel<Uom>(RecordTypeEnum.UOM);
 
                 case RecordTypeEnum.Account:
                     return new GenericEditorModel<Account>(RecordTypeEnum.Account);
@@ -145,8 +145,8 @@ namespace ELVODEX
                 case RecordTypeEnum.RMAType:
                     return new GenericEditorModel<RMAType>(RecordTypeEnum.RMAType);
 
-                case RecordTypeEnum.StyleAttribute:
-                    return new GenericEditorModel<StyleAttribute>(RecordTypeEnum.StyleAttribute);
+                case RecordTypeEnum.ItemStyleAttribute:
+                    return new GenericEditorModel<StyleAttribute>(RecordTypeEnum.ItemStyleAttribute);
 
                 case RecordTypeEnum.SalesRep:
                     return new GenericEditorModel<SalesRep>(RecordTypeEnum.SalesRep);
@@ -181,8 +181,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new GenericEditorModel<ShippingCarrierAccount>(RecordTypeEnum.ShippingCarrierAccount);
 
-                case RecordTypeEnum.CustomFieldDefinition:
-                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomFieldDefinition);
+                case RecordTypeEnum.CustomField:
+                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomField);
 
                 case RecordTypeEnum.CustomMessage:
                     return new GenericEditorModel<CustomMessage>(RecordTypeEnum.CustomMessage);
@@ -307,8 +307,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustment:
                     return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.ValueAdjustment);
 
-                case RecordTypeEnum.QuotePurchase:
-                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuotePurchase);
+                case RecordTypeEnum.QuoteRFQ:
+                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuoteRFQ);
 
                 case RecordTypeEnum.ValueAdjustmentFillBinTarget:
                     return new GenericEditorModel<ValueAdjustmentFillBinTarget>(RecordTypeEnum.ValueAdjustmentFillBinTarget);
@@ -319,7 +319,7 @@ namespace ELVODEX
                 case RecordTypeEnum.BOMComponent:
                     return new GenericEditorModel<BOMComponent>(RecordTypeEnum.BOMComponent);
 
-                case RecordTypeEnum.RepairOrderItem:
+                case RecordTypeEnum.RepairOrderLineItem:
                     return new RepairOrderItemEditModel();
 
                 case RecordTypeEnum.RepairOrder:
@@ -331,8 +331,8 @@ namespace ELVODEX
                 case RecordTypeEnum.KitSelection:
                     return new GenericEditorModel<KitSelection>(RecordTypeEnum.KitSelection);
 
-                case RecordTypeEnum.ReorderPointByLocation:
-                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPointByLocation);
+                case RecordTypeEnum.ReorderPoint:
+                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPoint);
 
                 case RecordTypeEnum.ReorderAnalysis:
                 case RecordTypeEnum.ReorderAnalysisResultItem:
@@ -1068,7 +1068,7 @@ namespace ELVODEX
                 };
                 salesOrder.StatusType = StatusTypeEnum.Open;
                 salesOrder.TotalAmount = Convert.ToDecimal(10);
-                salesOrder.TranType = RecordTypeEnum.QuotePurchase;
+                salesOrder.TranType = RecordTypeEnum.QuoteRFQ;
                 salesOrder.VendorRef = new EntityRef
                 {
                     Id = 1,

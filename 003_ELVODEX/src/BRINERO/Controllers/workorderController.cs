@@ -12,7 +12,7 @@ namespace ELVODEX.Controllers
         // GET: workorder
         public ActionResult Index()
         {
-            return RedirectToAction("fl", "lists", new { id = (int)RecordTypeEnum.WO });
+            return RedirectToAction("fl", "lists", new { id = (int)RecordTypeEnum.WorkOrder });
         }
 
         [HttpGet]
@@ -22,7 +22,7 @@ namespace ELVODEX.Controllers
             WorkOrderBaseEditModel m = null; 
             try
             {
-                m = new WorkOrderBaseEditModel(RecordTypeEnum.WO);
+                m = new WorkOrderBaseEditModel(RecordTypeEnum.WorkOrder);
                 m.CheckRole();
 
                 m.DisplayContainers = new List<DisplayContainer>();
@@ -62,7 +62,7 @@ namespace ELVODEX.Controllers
             WorkOrderBaseEditModel m = null; 
             try
             {
-                m = new WorkOrderBaseEditModel(RecordTypeEnum.WO);
+                m = new WorkOrderBaseEditModel(RecordTypeEnum.WorkOrder);
                 int itemRef = int.Parse(Request.Form["ItemRef"]);
                 m.Data = new WorkOrder() { AppSession = m.AppSession };
                 m.LoadLookupLists();
@@ -106,11 +106,11 @@ namespace ELVODEX.Controllers
 
             try
             {
-                m = new WorkOrderBaseDisplayModel(RecordTypeEnum.WO);
+                m = new WorkOrderBaseDisplayModel(RecordTypeEnum.WorkOrder);
                 m.LoadAll(id);
 
                 SessionHelper.SaveDocInSessionState(m.Data);
-                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.WO) + " - " + m.Data.DocNo;
+                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.WorkOrder) + " - " + m.Data.DocNo;
                 
                 Menu menu = UIHelper.GetMenu((int)MenuEnum.WorkOrderBase);
                 m.SetShowEdit(menu);
@@ -140,7 +140,7 @@ namespace ELVODEX.Controllers
             WorkOrderBaseEditModel m = null; 
             try
             {
-                m = new WorkOrderBaseEditModel(RecordTypeEnum.WO);
+                m = new WorkOrderBaseEditModel(RecordTypeEnum.WorkOrder);
                 m.LoadAll(id);
             }
             catch (Exception exc)
@@ -302,7 +302,7 @@ namespace ELVODEX.Controllers
         {
             Notification notice = null;
             int newDocNo = 0;
-            RecordTypeEnum tranType = RecordTypeEnum.WO; 
+            RecordTypeEnum tranType = RecordTypeEnum.WorkOrder; 
             try
             {
                 tranType = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["tranType"]));

@@ -349,7 +349,7 @@ namespace ELVODEX.Controllers
                     var roleType = DataServiceHelper.GetRecordTypeEnumForRole(type);
                     if (roleType == RecordTypeEnum.Lead || roleType == RecordTypeEnum.Customer
                         || roleType == RecordTypeEnum.Vendor || roleType == RecordTypeEnum.Job
-                        || roleType == RecordTypeEnum.SalesRepresentative || roleType == RecordTypeEnum.Item)
+                        || roleType == RecordTypeEnum.SalesRep || roleType == RecordTypeEnum.Item)
                     {
                         filter.Fields.Add(new FilterField { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncYesNo });
                     }
@@ -454,7 +454,7 @@ namespace ELVODEX.Controllers
                         {
                             filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
-                        else if (rType == RecordTypeEnum.VendorContact)
+                        else if (rType == RecordTypeEnum.Contact)
                         {
                             filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
@@ -512,7 +512,7 @@ namespace ELVODEX.Controllers
                     }
                     break;
                 case RecordTypeEnum.SalesOrder:
-                case RecordTypeEnum.SalesOrderLine:
+                case RecordTypeEnum.SalesOrderLineItem:
                     if (nameId > 0)
                     {
                         if (rType == RecordTypeEnum.LotOrSerial)
@@ -528,11 +528,11 @@ namespace ELVODEX.Controllers
                     }
                     break;
                 case RecordTypeEnum.Requisition:
-                    if (rType == RecordTypeEnum.CustomerContact && nameId > 0)
+                    if (rType == RecordTypeEnum.Contact && nameId > 0)
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
-                    if (rType == RecordTypeEnum.VendorContact && nameId > 0)
+                    if (rType == RecordTypeEnum.Contact && nameId > 0)
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
@@ -579,8 +579,8 @@ namespace ELVODEX.Controllers
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
                     break;
-                case RecordTypeEnum.SalesRepresentative:
-                    if (rType == RecordTypeEnum.SalesRepresentative)
+                case RecordTypeEnum.SalesRep:
+                    if (rType == RecordTypeEnum.SalesRep)
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "PaymentRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
@@ -640,7 +640,7 @@ namespace ELVODEX.Controllers
                     }
                     break;
                 case RecordTypeEnum.Opportunity:
-                    if (rType == RecordTypeEnum.CustomerContact && nameId > 0)
+                    if (rType == RecordTypeEnum.Contact && nameId > 0)
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }

@@ -57,7 +57,7 @@ namespace ELVODEX
                     purchase_order.UomRef = new EntityRef() { Name = "EA" };
                     purchase_order.TranType = RecordTypeEnum.tblPurchaseOrderDetail;
                     break;
-                case RecordTypeEnum.tblReceiverDetail:
+                case RecordTypeEnum.ReceiverLineItem:
                     var receiver = o as ReceiverLineItem;
                     receiver.Id = 1;
                     receiver.LineNo = 1;
@@ -67,7 +67,7 @@ namespace ELVODEX
                     receiver.ClassRef = new EntityRef() { Name = "The class", Description = "The class" };
                     receiver.ImageFile = "Image File";
                     receiver.Quantity = 1.00m;
-                    receiver.LinkedInfo = new LinkedLineItemInfo() { DocNo = 1, IsCleared = true, IsManuallyCleared = true, LineNo = 1, PromiseDate = DateTime.Now.AddDays(1), QuantityFilled = 1.00m, QuantityOrdered = 1.00m, ShipToId = 1, TranType = RecordTypeEnum.tblReceiverDetail };
+                    receiver.LinkedInfo = new LinkedLineItemInfo() { DocNo = 1, IsCleared = true, IsManuallyCleared = true, LineNo = 1, PromiseDate = DateTime.Now.AddDays(1), QuantityFilled = 1.00m, QuantityOrdered = 1.00m, ShipToId = 1, TranType = RecordTypeEnum.ReceiverLineItem };
                     receiver.ItemType = ItemTypeEnum.MasterItemOptions;
                     receiver.ItemRef = new EntityRef() { Name = "Hammer" };
                     receiver.UomRef = new EntityRef() { Name = "EA" };
@@ -79,7 +79,7 @@ namespace ELVODEX
                     receiver.TrackLotOrSerial = true;
                     receiver.Volume = 1.00m;
                     receiver.Weight = 1.00m;
-                    receiver.TranType = RecordTypeEnum.tblReceiverDetail;
+                    receiver.TranType = RecordTypeEnum.ReceiverLineItem;
                     break;
                 case RecordTypeEnum.tblShipDocDetail:
                     var shipping = o as ShipDocLineItem;
@@ -91,7 +91,7 @@ namespace ELVODEX
                     shipping.ClassRef = new EntityRef() { Name = "The class", Description = "The class" };
                     shipping.ImageFile = "Image File";
                     shipping.Quantity = 1.00m;
-                    shipping.LinkedInfo = new LinkedLineItemInfo() { DocNo = 1, IsCleared = true, IsManuallyCleared = true, LineNo = 1, PromiseDate = DateTime.Now.AddDays(1), QuantityFilled = 1.00m, QuantityOrdered = 1.00m, ShipToId = 1, TranType = RecordTypeEnum.tblReceiverDetail };
+                    shipping.LinkedInfo = new LinkedLineItemInfo() { DocNo = 1, IsCleared = true, IsManuallyCleared = true, LineNo = 1, PromiseDate = DateTime.Now.AddDays(1), QuantityFilled = 1.00m, QuantityOrdered = 1.00m, ShipToId = 1, TranType = RecordTypeEnum.ReceiverLineItem };
                     shipping.ItemType = ItemTypeEnum.MasterItemOptions;
                     shipping.ItemRef = new EntityRef() { Name = "Hammer" };
                     shipping.UomRef = new EntityRef() { Name = "EA" };

@@ -93,7 +93,7 @@ namespace ELVODEX
                 #endregion
 
                 #region UomSet
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     PageTitle = ClassNames.UOMSet;
                     MenuId = (int)EditNavTypeEnum.UOMSets;
                     break;
@@ -125,7 +125,7 @@ namespace ELVODEX
                 #endregion
 
                 #region Uom
-                case RecordTypeEnum.Uom:
+                case RecordTypeEnum.UOM:
                     PageTitle = ClassNames.UOM;
                     MenuId = (int)EditNavTypeEnum.UOMs;
                     break;
@@ -312,7 +312,7 @@ namespace ELVODEX
                     LookupLists.Add("RepairTypeID", repairTypes.Select(r => new SelectListItem() { Text = r.Name, Value = r.ID.ToString() }));
                     break;
                 #endregion
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     MenuId = (int)EditNavTypeEnum.Attributes;
                     PageTitle = ClassNames.Attribute;
                     break;
@@ -562,7 +562,7 @@ namespace ELVODEX
                         new SelectListItem() { Text = ClassNames.SalesOrder, Value = ((int)RecordTypeEnum.SalesOrder).ToString() },
                         new SelectListItem() { Text = ClassNames.Quote, Value = ((int)RecordTypeEnum.Quote).ToString() },
 
-                        new SelectListItem() { Text = ClassNames.SalesOrderLineItem, Value = ((int)RecordTypeEnum.SalesOrderLine).ToString() },
+                        new SelectListItem() { Text = ClassNames.SalesOrderLineItem, Value = ((int)RecordTypeEnum.SalesOrderLineItem).ToString() },
                         new SelectListItem() { Text = ClassNames.CountItem, Value = ((int)RecordTypeEnum.CountItem).ToString() },
                     };
                     var checkRole = SessionHelper.GetRole(AppSession.RoleId, AppSession);
@@ -740,7 +740,7 @@ namespace ELVODEX
                     }
                     service = new EmployeeOrOtherNameService(AppSession);
                     break;
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     service = new StyleAttributeService(AppSession);
                     if (formCollection.AllKeys.Contains("SelectionsJson"))
                     {
@@ -761,7 +761,7 @@ namespace ELVODEX
                         (Data as ItemSalesTax).Members = JsonConvert.DeserializeObject<List<ItemSalesTaxGroupMember>>(formCollection["SelectionsJson"]);
                     }
                     break;
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     service = new UomSetService(AppSession);
                     if (formCollection.AllKeys.Contains("SelectionsJson"))
                     {

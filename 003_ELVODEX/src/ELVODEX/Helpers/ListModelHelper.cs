@@ -60,7 +60,7 @@ namespace ELVODEX
                     return new NCListModel<CustomerLedgerAppliedSalesDoc>(type);
                 case RecordTypeEnum.ShippingRatesEstimatorDetail:
                     return new NCListModel<ShippingRatesEstimatorDetail>(type);
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     return new NCListModel<UomSet>(type);
                 case RecordTypeEnum.BOM:
                     return new NCListModel<BOM>(type);
@@ -72,7 +72,7 @@ namespace ELVODEX
                     return new NCListModel<ActivityStatus>(type);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(type);
-                case RecordTypeEnum.Uom:
+                case RecordTypeEnum.UOM:
                     return new NCListModel<Uom>(type);
                 case RecordTypeEnum.Account:
                     return new NCListModel<Account>(type);
@@ -102,7 +102,7 @@ namespace ELVODEX
                     return new NCListModel<WarrantyType>(type);
                 case RecordTypeEnum.RMAType:
                     return new NCListModel<RMAType>(type);
-                case RecordTypeEnum.StyleAttribute:
+                case RecordTypeEnum.ItemStyleAttribute:
                     return new NCListModel<StyleAttribute>(type);
                 case RecordTypeEnum.SalesRep:
                     return new NCListModel<SalesRep>(type);
@@ -126,7 +126,7 @@ namespace ELVODEX
                     return new NCListModel<ProductionCenter>(type);
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new NCListModel<ShippingCarrierAccount>(type);
-                case RecordTypeEnum.CustomFieldDefinition:
+                case RecordTypeEnum.CustomField:
                     return new NCListModel<CustomFieldDefinition>(type);
                 case RecordTypeEnum.Customer:
                     return new NCListModel<Customer>(type);
@@ -244,7 +244,7 @@ namespace ELVODEX
                     return new NCListModel<PriceLevelDetail>(type);
                 case RecordTypeEnum.SalesOrderLineItemShipTo:
                     return new NCListModel<SalesOrderLineItemShipTo>(type);
-                case RecordTypeEnum.SalesOrderLineItemDate:
+                case RecordTypeEnum.SalesOrderLineItemShipDate:
                     return new NCListModel<SalesOrderLineItemDate>(type);
                 case RecordTypeEnum.EmailTemplate:
                     return new NCListModel<EmailTemplate>(type);
@@ -284,7 +284,7 @@ namespace ELVODEX
                     return new NCListModel<Synchronization.SyncQueue>(type);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(type);
-                case RecordTypeEnum.ReorderPointByLocation:
+                case RecordTypeEnum.ReorderPoint:
                     return new NCListModel<ReorderPointByLocation>(type);
                 case RecordTypeEnum.Doc:
                     return new NCListModel<Doc>(type);
@@ -376,7 +376,7 @@ namespace ELVODEX
                     return new NCListModel<ItemBuyOrSell>(info);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(info);
-                case RecordTypeEnum.Uom:
+                case RecordTypeEnum.UOM:
                     return new NCListModel<Uom>(info);
                 case RecordTypeEnum.Account:
                     return new NCListModel<Account>(info);
@@ -404,7 +404,7 @@ namespace ELVODEX
                     return new NCListModel<WarrantyType>(info);
                 case RecordTypeEnum.RMAType:
                     return new NCListModel<RMAType>(info);
-                case RecordTypeEnum.StyleAttribute:
+                case RecordTypeEnum.ItemStyleAttribute:
                     return new NCListModel<StyleAttribute>(info);
                 case RecordTypeEnum.SalesRep:
                     return new NCListModel<SalesRep>(info);
@@ -428,7 +428,7 @@ namespace ELVODEX
                     return new NCListModel<ProductionCenter>(info);
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new NCListModel<ShippingCarrierAccount>(info);
-                case RecordTypeEnum.CustomFieldDefinition:
+                case RecordTypeEnum.CustomField:
                     return new NCListModel<CustomFieldDefinition>(info);
                 case RecordTypeEnum.Customer:
                     return new NCListModel<Customer>(info);
@@ -536,7 +536,7 @@ namespace ELVODEX
                     return new NCListModel<PriceLevelDetailVolume>(info);
                 case RecordTypeEnum.SalesOrderLineItemShipTo:
                     return new NCListModel<SalesOrderLineItemShipTo>(info);
-                case RecordTypeEnum.SalesOrderLineItemDate:
+                case RecordTypeEnum.SalesOrderLineItemShipDate:
                     return new NCListModel<SalesOrderLineItemDate>(info);
                 case RecordTypeEnum.EmailTemplate:
                     return new NCListModel<EmailTemplate>(info);
@@ -577,7 +577,7 @@ namespace ELVODEX
                     return new NCListModel<Currency>(info);
                 case RecordTypeEnum.UserGroup:
                     return new NCListModel<UserGroup>(info);
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     return new NCListModel<UomSet>(info);
                 case RecordTypeEnum.ActivityType:
                     return new NCListModel<ActivityType>(info);
@@ -587,7 +587,7 @@ namespace ELVODEX
                     return new NCListModel<Synchronization.SyncQueue>(info);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(info);
-                case RecordTypeEnum.ReorderPointByLocation:
+                case RecordTypeEnum.ReorderPoint:
                     return new NCListModel<ReorderPointByLocation>(info);
                 case RecordTypeEnum.Doc:
                     return new NCListModel<Doc>(info);

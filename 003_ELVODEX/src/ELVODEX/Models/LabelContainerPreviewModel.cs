@@ -252,13 +252,13 @@ namespace ELVODEX
                     case RecordTypeEnum.SalesInvoice:
                         return (int)RecordTypeEnum.SalesInvoiceLine;
                     case RecordTypeEnum.SalesOrder:
-                        return (int)RecordTypeEnum.SalesOrderLine;
+                        return (int)RecordTypeEnum.SalesOrderLineItem;
                     case RecordTypeEnum.ItemAssembly:
                         return (int)RecordTypeEnum.ItemAssemblyLine;
                     case RecordTypeEnum.VendorBill:
                         return (int)RecordTypeEnum.VendorBillLine;
                     case RecordTypeEnum.PurchaseOrder:
-                        return (int)RecordTypeEnum.PurchaseOrderLine;
+                        return (int)RecordTypeEnum.PurchaseOrderLineItem;
                     case RecordTypeEnum.OpenBalance:
                         return (int)RecordTypeEnum.OpenBalanceLine;
                     case RecordTypeEnum.JournalEntry:
@@ -266,10 +266,10 @@ namespace ELVODEX
                     case RecordTypeEnum.ReceiveItem:
                         return (int)RecordTypeEnum.ReceiveItemLine;
                     case RecordTypeEnum.SalesReceipt:
-                    case RecordTypeEnum.Estimate:
+                    case RecordTypeEnum.Quote:
                     case RecordTypeEnum.CustomerCredit:
                         return 0;
-                    case RecordTypeEnum.InventoryAdjustment:
+                    case RecordTypeEnum.Adjustment:
                         return (int)RecordTypeEnum.InventoryAdjustmentLine;
                     default:
                         break;
@@ -297,14 +297,14 @@ namespace ELVODEX
                     case RecordTypeEnum.ItemAssembly:
                     case RecordTypeEnum.OpenBalance:
                     case RecordTypeEnum.SalesReceipt:
-                    case RecordTypeEnum.Estimate:
+                    case RecordTypeEnum.Quote:
                     case RecordTypeEnum.CustomerCredit:
                         var t2 = all.Where(l => l.Value == ((int)DisplayDetailsLineItemsEnum.CustomField).ToString()).Select(l => new SelectListItem { Value = l.Value, Text = l.Text });
                         return new Dictionary<int, string> { { Convert.ToInt32(t2.FirstOrDefault().Value), t2.FirstOrDefault().Text } };
                     case RecordTypeEnum.VendorBill:
                         var t3 = all.Where(l => l.Value == ((int)DisplayDetailsLineItemsEnum.CustomField).ToString()).Select(l => new SelectListItem { Value = l.Value, Text = l.Text });
                         return new Dictionary<int, string> { { Convert.ToInt32(t3.FirstOrDefault().Value), t3.FirstOrDefault().Text } };
-                    case RecordTypeEnum.InventoryAdjustment:
+                    case RecordTypeEnum.Adjustment:
                         IEnumerable<SelectListItem> t4 = all.Where(l => l.Value == ((int)DisplayDetailsLineItemsEnum.SerialOrLotNumber).ToString() || l.Value == ((int)DisplayDetailsLineItemsEnum.NonInventory).ToString()).Select(l => new SelectListItem { Value = l.Value, Text = l.Text });
                         dict_res = new Dictionary<int, string>();
                         t4.ToList().ForEach(d => dict_res.Add(Convert.ToInt32(d.Value), d.Text));
@@ -386,10 +386,10 @@ namespace ELVODEX
                             case RecordTypeEnum.ItemAssembly:
                             case RecordTypeEnum.VendorBill:
                                 obj_child = RecordTypeEnum.SerialLotNo; 
-                                object_child_type = RecordTypeEnum.TransferLine;
+                                object_child_type = RecordTypeEnum.TransferLineItem;
                                 break;
                             default:
-                                object_child_type = RecordTypeEnum.TransferLine;
+                                object_child_type = RecordTypeEnum.TransferLineItem;
                                 break;
                         }
                         if (val != null)

@@ -60,7 +60,7 @@ namespace ELVODEX
 
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid };
 
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
@@ -81,7 +81,7 @@ namespace ELVODEX
 							container.Tabs.Add(newTab);
 
 						//add the to lots
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 						{
 							lastDisplayOrder = lastDisplayOrder + 1;
 
@@ -106,7 +106,7 @@ namespace ELVODEX
 						comb.DisplayUnits = new List<DisplayUnit>();
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins };
 
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
@@ -127,7 +127,7 @@ namespace ELVODEX
 							container.Tabs.Add(newTab);
 
 						//add the to bins
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 						{
 							lastDisplayOrder = lastDisplayOrder + 1;
 
@@ -148,7 +148,7 @@ namespace ELVODEX
 				//also need the Available tab not for interco ship type
 				if (!objData.IsSource && !isOnlyForLayout)
 				{
-					if (objData.TranType != RecordTypeEnum.FillInWizard && objData.TranType != RecordTypeEnum.TransferOrders)
+					if (objData.TranType != RecordTypeEnum.FillInWizard && objData.TranType != RecordTypeEnum.Transfer)
 					{
 						lastDisplayOrder = lastDisplayOrder + 1;
 						tabId = objData.TranType.ToString() + "Available";

@@ -29,7 +29,7 @@ namespace ELVODEX {
                 if (id != 0) {
                     Data = service.Load(id);
                     IDoc doc = SessionHelper.GetDocFromSessionState(orderlineitem.DocNo, orderlineitem.TranType);
-                    if (type == RecordTypeEnum.SalesOrderLineItemDate) {
+                    if (type == RecordTypeEnum.SalesOrderLineItemShipDate) {
                         var so = (SalesOrder)doc;
                         var soli = (RegularSalesOrderLineItem)so.LineItems.FirstOrDefault(i => i.Id == orderlineitem.Id);
                         if (soli != null) {
@@ -52,7 +52,7 @@ namespace ELVODEX {
                     }
                 }
                 else {
-                    if (type == RecordTypeEnum.SalesOrderLineItemDate) {
+                    if (type == RecordTypeEnum.SalesOrderLineItemShipDate) {
                         Data = new SalesOrderLineItemDate();
                     }
                     else {
@@ -113,7 +113,7 @@ namespace ELVODEX {
             var itemid = Convert.ToInt32(formCollection["ItemId"]);
             var qty = Convert.ToDecimal(formCollection["Quantity"]);
 
-            if (type == RecordTypeEnum.SalesOrderLineItemDate) {
+            if (type == RecordTypeEnum.SalesOrderLineItemShipDate) {
                 this.GetCustomFieldSchema();
 
                 this.Data = new SalesOrderLineItemDate();

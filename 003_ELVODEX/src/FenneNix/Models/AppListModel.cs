@@ -66,18 +66,18 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.RecPayDocument:
                     Links.Add(new LinkInfo() {
-                        Uri = "~/payment/Edit?doc=" + ParentId + "&trantype=" + (int)ParentType + "&PaymentId=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.PaymentRefund,
+                        Uri = "~/payment/Edit?doc=" + ParentId + "&trantype=" + (int)ParentType + "&PaymentId=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.Refund,
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
-                        LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PaymentRefund))
+                        LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.Refund))
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/payment/delete?type=" + (int)Type + "&id=#Id#&pmtid=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.PaymentRefund + "&docNo=" + ParentId + "&trantype=" + (int)ParentType,
+                        Uri = "~/payment/delete?type=" + (int)Type + "&id=#Id#&pmtid=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.Refund + "&docNo=" + ParentId + "&trantype=" + (int)ParentType,
                         Type = LinkInfoTypeEnum.Delete,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
-                        LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PaymentRefund))
+                        LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.Refund))
                     });
                     Links.Add(new LinkInfo() {
                         Placement = LinkInfoPlacementEnum.None,
@@ -85,7 +85,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "payment",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.PaymentRefund }
+                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Refund }
                         }
                     });
                     break;
@@ -150,7 +150,7 @@ namespace ELVODEX
                         }
                     });
                     break;
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     if (ParentType == RecordTypeEnum.LabelItem) {
                         Links.Add(new LinkInfo() {
                             Placement = LinkInfoPlacementEnum.Both,
@@ -1260,7 +1260,7 @@ namespace ELVODEX
                         });
                     }
                     break;
-                case RecordTypeEnum.Note:
+                case RecordTypeEnum.Log:
                     Links.Add(new LinkInfo() {
                         Uri = "~/activity/childEdit?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)ParentType + "&actType=#BaseType#&modelType=" + ((int)Type).ToString(),
                         Type = LinkInfoTypeEnum.Edit,
@@ -1732,7 +1732,7 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.PromiseDateHistory:
                     Links.Add(new LinkInfo() {
-                        Uri = "~/orderlineitemdate/EditPromiseDate?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)RecordTypeEnum.OrderLine,
+                        Uri = "~/orderlineitemdate/EditPromiseDate?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)RecordTypeEnum.SalesOrderLineItem,
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
@@ -1744,7 +1744,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "orderlineitemdate",
                             Action = "EditPromiseDate",
-                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.OrderLine, lineType = (int)LayoutSubType }
+                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.SalesOrderLineItem, lineType = (int)LayoutSubType }
                         },
                         PreventRenderAction = true
                     });
@@ -1761,7 +1761,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "orderlineitemdate",
                             Action = "EditPromiseDate",
-                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.OrderLine, lineType = (int)LayoutSubType }
+                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.SalesOrderLineItem, lineType = (int)LayoutSubType }
                         },
                         PreventRenderAction = true
                     });
@@ -2018,7 +2018,7 @@ namespace ELVODEX
                         });
                     }
                     break;
-                case RecordTypeEnum.RepairOrderItem:
+                case RecordTypeEnum.RepairOrderLineItem:
                     Links.Add(new LinkInfo() {
                         Uri = " ",
                         Type = LinkInfoTypeEnum.Count,
@@ -2120,8 +2120,8 @@ namespace ELVODEX
                     });
                     break;
 
-                case RecordTypeEnum.OrderLine:
-                case RecordTypeEnum.PurchaseOrderLine:
+                case RecordTypeEnum.SalesOrderLineItem:
+                case RecordTypeEnum.PurchaseOrderLineItem:
                 case RecordTypeEnum.ReceiverLine:
                 case RecordTypeEnum.ReturnLine:
                 case RecordTypeEnum.ShipAssembly:
@@ -2145,7 +2145,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "ItemRef.Name"
                     });
-                    if (Type == RecordTypeEnum.ReceiverLine || Type == RecordTypeEnum.PurchaseOrderLine) {
+                    if (Type == RecordTypeEnum.ReceiverLine || Type == RecordTypeEnum.PurchaseOrderLineItem) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/utils/redirectThroughLink?type=#LinkedInfo.TranType#&id=#LinkedInfo.DocNo#",
                             Type = LinkInfoTypeEnum.InternalLink,
@@ -2153,7 +2153,7 @@ namespace ELVODEX
                             PropertyName = "LinkedInfo.DocNo"
                         });
                     }
-                    if (Type == RecordTypeEnum.OrderLine && ParentType == RecordTypeEnum.Quote) {
+                    if (Type == RecordTypeEnum.SalesOrderLineItem && ParentType == RecordTypeEnum.Quote) {
                         dynamic sorfqEnabled = SessionHelper.GetPrefValue("SORFQEnabled", typeof(bool), false);
                         if (sorfqEnabled) {
                             Links.Add(new LinkInfo() {

@@ -313,7 +313,7 @@ namespace ELVODEX
                 case RecordTypeEnum.FulfillmentOrderSalesOrderLine:
                     SetDefaultFulfillmentSOLine();
                     break;
-                case RecordTypeEnum.SalesOrderLine:
+                case RecordTypeEnum.SalesOrderLineItem:
                     SetDefaultFulfillmentFillSOLine();
                     break;
                 case RecordTypeEnum.FulfillmentOrderSalesOrderLineFillSalesOrderLine:
@@ -357,7 +357,7 @@ namespace ELVODEX
                 case RecordTypeEnum.Alerts:
                     SetDefaultAlertParameters();
                     break;
-                case RecordTypeEnum.PurchaseOrderLine:
+                case RecordTypeEnum.PurchaseOrderLineItem:
                     SetDefaultPurchaseOrderLineParameters();
                     break;
                 case RecordTypeEnum.Attachment:
@@ -393,7 +393,7 @@ namespace ELVODEX
                 case RecordTypeEnum.BinMoveLine:
                     SetDefaultBinMoveParameters();
                     break;
-                case RecordTypeEnum.ReorderPointByLocation:
+                case RecordTypeEnum.ReorderPoint:
                     SetDefaultReorderPointByLocation();
                     break;
                 case RecordTypeEnum.FulfillmentOrderBatchShipment:
@@ -474,7 +474,7 @@ namespace ELVODEX
                 case RecordTypeEnum.Opportunity:
                 case RecordTypeEnum.Project:
                 case RecordTypeEnum.Kit:
-                case RecordTypeEnum.Note:
+                case RecordTypeEnum.Log:
                 case RecordTypeEnum.Workflow:
                   var objGrid = new LayoutEditorModel();
                   var layout = objGrid.GetListLayout(this.Type, LayoutType, ParentType, LayoutSubType, ParentId);

@@ -82,7 +82,7 @@ namespace ELVODEX
                 {
                     MenuId = 151;
                 }
-                else if (Type == RecordTypeEnum.PO)
+                else if (Type == RecordTypeEnum.PurchaseOrder)
                 {
                     MenuId = 150;
                 }

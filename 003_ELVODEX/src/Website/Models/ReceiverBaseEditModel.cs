@@ -12,7 +12,7 @@ namespace ELVODEX
     {
         public ReceiverBaseEditModel(RecordTypeEnum type) : base(type, false)
         {
-            if (type == RecordTypeEnum.Recv)
+            if (type == RecordTypeEnum.Receiver)
                 MenuId = 97;
             else
                 MenuId = 100;
@@ -37,7 +37,7 @@ namespace ELVODEX
         {
 
 
-            if (Type != RecordTypeEnum.Recv)
+            if (Type != RecordTypeEnum.Receiver)
                 PageTitle = FenneNix.Resources.ClassNames.VendorReturn;
             else
                 PageTitle = FenneNix.Resources.ClassNames.Receiver;
@@ -115,7 +115,7 @@ namespace ELVODEX
             CheckRole(docNo == 0);
 
             object dataService = DataServiceHelper.GetType(Type);
-            if (Type == RecordTypeEnum.Recv)
+            if (Type == RecordTypeEnum.Receiver)
                 Data = (Receiver)Activator.CreateInstance(dataService as Type);
             else
                 Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
@@ -167,7 +167,7 @@ namespace ELVODEX
             if (isNew)
             {
                 dynamic dataService = DataServiceHelper.GetType(Type);
-                if (Type == RecordTypeEnum.Recv)
+                if (Type == RecordTypeEnum.Receiver)
                     Data = (Receiver)Activator.CreateInstance(dataService as Type);
                 else
                     Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
@@ -197,7 +197,7 @@ namespace ELVODEX
 
             service.ShareConnection(null);
 
-            if (Type == RecordTypeEnum.Recv)
+            if (Type == RecordTypeEnum.Receiver)
                 service.Save((Receiver)Data);
             else
                 service.Save((VendorReturn)Data);

@@ -64,7 +64,7 @@ namespace ELVODEX
 
 
                         }
-                        else if (nclistInfo.ParentType == RecordTypeEnum.ItemAdjustment || nclistInfo.ParentType == RecordTypeEnum.InventoryCount)
+                        else if (nclistInfo.ParentType == RecordTypeEnum.Adjustment || nclistInfo.ParentType == RecordTypeEnum.InventoryCount)
                         {
 
                             //Filter by TranType
@@ -609,7 +609,7 @@ namespace ELVODEX
                     nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "AssignedToRef.Id", FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt });
                     nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityRef.Id", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo, FieldType = DataTypeEnum.ncInt });
 
-                    List<int> taskEntityTypes = new List<int>() { (int)RecordTypeEnum.Customer, (int)RecordTypeEnum.Prospect };
+                    List<int> taskEntityTypes = new List<int>() { (int)RecordTypeEnum.Customer, (int)RecordTypeEnum.Lead };
 
                     nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, PropertyName = "RelatedToEntityType", FilterValueArray = String.Join(",", taskEntityTypes), Operator = FilterOpEnum.ncIn, FieldType = DataTypeEnum.ncInt });
 
@@ -641,7 +641,7 @@ namespace ELVODEX
 
             if (nclistInfo.LayoutType == LayoutTypeEnum.EmbededForm)
             {
-                if (nclistInfo.ParentType == RecordTypeEnum.Customer || nclistInfo.ParentType == RecordTypeEnum.Prospect)
+                if (nclistInfo.ParentType == RecordTypeEnum.Customer || nclistInfo.ParentType == RecordTypeEnum.Lead)
                 {
                     if (nclistInfo.Type != RecordTypeEnum.Task)
                     {
@@ -655,7 +655,7 @@ namespace ELVODEX
                 nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });
             }
 
-            if ((nclistInfo.Type == RecordTypeEnum.CustomerContact))
+            if ((nclistInfo.Type == RecordTypeEnum.Contact))
             {
                 nclistInfo.Filters.Fields.Add(new FilterField() {IsHidden = true,TableName= "tblMakeUseType", FieldName = "IsUIHidden", FilterValueArray = "0",  FieldType = DataTypeEnum.ncYesNo });
             }

@@ -103,7 +103,7 @@ namespace ELVODEX.Controllers
                             EntityToEdit = new ReceiverLineItemEditModel(parentRecordType, docNum, lineItemID, false);
                             EntityToEdit.IsInlineEdit = true;
                             break;
-                        case RecordTypeEnum.Shipment:
+                        case RecordTypeEnum.ShipDoc:
                             EntityToEdit = new ShipDocLineItemEditModel(parentRecordType, docNum, lineItemID, false);
                             EntityToEdit.IsInlineEdit = true;
                             break;

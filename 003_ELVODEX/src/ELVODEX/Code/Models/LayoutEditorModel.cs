@@ -472,7 +472,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "SalesTaxCodeRef.Name" } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
-				case RecordTypeEnum.Order:
+				case RecordTypeEnum.SalesOrder:
 				case RecordTypeEnum.Sale:
 				case RecordTypeEnum.ReOrderSO:
 					if ( query.LayoutType == LayoutTypeEnum.TreeViewFromLineSales )
@@ -495,7 +495,7 @@ namespace ELVODEX
 					}
 					query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "CustomerPO" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "TotalAmount" } );
-					if ( query.Type == RecordTypeEnum.Order )
+					if ( query.Type == RecordTypeEnum.SalesOrder )
 						query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "IsShipped" } );
 					else if ( query.Type == RecordTypeEnum.Sale )
 						query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "IsReturned" } );
@@ -782,8 +782,8 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "AccountNegotiatedRate" } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "ServiceTypeDescription", Direction = SortDirEnum.Asc } );
 					break;
-				case RecordTypeEnum.PurchaseOrderLine:
-				case RecordTypeEnum.SalesOrderLine:
+				case RecordTypeEnum.PurchaseOrderLineItem:
+				case RecordTypeEnum.SalesOrderLineItem:
 					query.Pagings.RecordsPerPage = 10000;
 					lc = 1;
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "PromiseDate" } );
@@ -834,7 +834,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "StatusRef.Name" } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "DocNo", Direction = SortDirEnum.Desc } );
 					break;
-				case RecordTypeEnum.TransferLine:
+				case RecordTypeEnum.TransferLineItem:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "ItemRef.Name" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "Description" } );
@@ -985,7 +985,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 4, PropertyName = "Quantity" } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "BinRef.Name", Direction = SortDirEnum.Asc } );
 					break;
-				case RecordTypeEnum.InventoryAdjustment:
+				case RecordTypeEnum.Adjustment:
 					query.Pagings.RecordsPerPage = 100;
 					query.Columns.Add( new ListColumn() { DisplayOrder = 1, PropertyName = "TranType" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = 2, PropertyName = "DocNo" } );
@@ -1027,7 +1027,7 @@ namespace ELVODEX
 					query.Filters.Fields.Add( new FilterField() { PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo, FilterValueArray = "1" } );
 					break;
 				case RecordTypeEnum.Customer:
-				case RecordTypeEnum.Prospect:
+				case RecordTypeEnum.Lead:
 					query.Pagings.RecordsPerPage = 10;
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "FullName" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = lc++, PropertyName = "CompanyName" } );

@@ -207,28 +207,28 @@ namespace ELVODEX
                     {
                         case RecordTypeEnum.salesOrder:
                         case RecordTypeEnum.estimate:
-                            PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.salesOrderLine, false);
-                            FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.salesOrderLine).ToList();
+                            PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.SalesOrderLineItem, false);
+                            FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.SalesOrderLineItem).ToList();
                             setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);
                             break;
                         case RecordTypeEnum.purchaseOrder:
-                            PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.purchaseOrderLine, false);
-                            FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.purchaseOrderLine).ToList();
+                            PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.PurchaseOrderLineItem, false);
+                            FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.PurchaseOrderLineItem).ToList();
                             setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);
                             break;
                     }
                     break;
                 case DisplayDetailsLineItemsEnum.Vertical:
-                    PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.component, false);
-                    FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.component).ToList();
+                    PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.WorkOrderComponent, false);
+                    FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.WorkOrderComponent).ToList();
                     setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);
                     break;
                 case DisplayDetailsLineItemsEnum.BinLotExpiration:
                 case DisplayDetailsLineItemsEnum.LotExpiration:
                 case DisplayDetailsLineItemsEnum.LotSerialNumber:
                 case DisplayDetailsLineItemsEnum.SerialNumber:
-                    PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.lotSerialNumbered, false);
-                    FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.lotSerialNumbered).ToList();
+                    PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.LotOrSerial, false);
+                    FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.LotOrSerial).ToList();
                     setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);
                     break;
                 default:
@@ -241,14 +241,14 @@ namespace ELVODEX
         {
             switch (recordType)
             {
-                case RecordTypeEnum.salesOrderLine:
-                case RecordTypeEnum.purchaseOrderLine:
+                case RecordTypeEnum.SalesOrderLineItem:
+                case RecordTypeEnum.PurchaseOrderLineItem:
                     return new string[] { "PromiseDate", "Quantity", "QuantityUnfilled" };
-                case RecordTypeEnum.component:
+                case RecordTypeEnum.WorkOrderComponent:
                     return new string[] { "ItemRef.Name", "Description", "QuantityPer" };
-                case RecordTypeEnum.lotSerialNumbered:
+                case RecordTypeEnum.LotOrSerial:
                     return new string[] { "BinRef.Name", "LotOrSerialNo", "Quantity" };
-                case RecordTypeEnum.bin:
+                case RecordTypeEnum.Bin:
                     return new string[] { "BinRef.Name", "Quantity" };
                 default:
                     throw new NotImplementedException();

@@ -75,7 +75,7 @@ namespace ELVODEX
 	{
 		public NewReportModel()
 		{
-			string msg				= SessionHelper.GetCheckRoleAddOrEditMsg(AppSession.RoleId, true, RecordTypeEnum.Reports, AppSession);
+			string msg				= SessionHelper.GetCheckRoleAddOrEditMsg(AppSession.RoleId, true, RecordTypeEnum.Report, AppSession);
 			if (msg.Length > 0) 
 				throw new Exception(msg);
 			MenuId	= 167;
@@ -114,7 +114,7 @@ namespace ELVODEX
 		public static bool CanCreateReport(SessionInfo session, SavedReport report)
 		{
 			Role role						= SessionHelper.GetRole(session.RoleId);
-			bool allowed					= role.GetHasRight(RecordTypeEnum.Reports, RoleRightsEnum.Create);
+			bool allowed					= role.GetHasRight(RecordTypeEnum.Report, RoleRightsEnum.Create);
 			return allowed;
 		}
 		public static bool CanEditReport(SessionInfo session, SavedReport report)
@@ -122,7 +122,7 @@ namespace ELVODEX
 			Role role						= SessionHelper.GetRole(session.RoleId);
 			if (session.AOId != report.UserId && session.RoleId != SystemConsts.AdminRoleId) 
 				return false;
-			bool allowed					= role.GetHasRight(RecordTypeEnum.Reports, RoleRightsEnum.Edit);
+			bool allowed					= role.GetHasRight(RecordTypeEnum.Report, RoleRightsEnum.Edit);
 			return report.IsCustom && allowed;
 		}
 		public static bool CanDeleteReport(SessionInfo session, SavedReport report)
@@ -130,7 +130,7 @@ namespace ELVODEX
 			Role role						= SessionHelper.GetRole(session.RoleId);
 			if (session.AOId != report.UserId && session.RoleId != SystemConsts.AdminRoleId) 
 				return false;
-			bool allowed					= role.GetHasRight(RecordTypeEnum.Reports, RoleRightsEnum.Delete);
+			bool allowed					= role.GetHasRight(RecordTypeEnum.Report, RoleRightsEnum.Delete);
 			return report.IsCustom && allowed;
 		}
 		/// <summary>

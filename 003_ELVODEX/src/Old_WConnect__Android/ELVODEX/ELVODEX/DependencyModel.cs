@@ -47,7 +47,7 @@ namespace ELVODEX
 
             LookupLists.Add("ItemGroupRef", itemGroups);
 
-            if (this.RecordTypeToCreate == RecordTypeEnum.PO)
+            if (this.RecordTypeToCreate == RecordTypeEnum.PurchaseOrder)
             {
                 //Vendors Lookup
                 serviceObject = new VendorService(this.AppSession);
@@ -76,7 +76,7 @@ namespace ELVODEX
         /// <param name="tranType"></param>
         public void PrepareLinkedPOs(int docNo, RecordTypeEnum tranType)
         {
-            RecordTypeToCreate = RecordTypeEnum.PO;
+            RecordTypeToCreate = RecordTypeEnum.PurchaseOrder;
 
             Dependencies = new List<LinkedDocInfo>();
 
@@ -92,7 +92,7 @@ namespace ELVODEX
 
         public void PrepareLinkedWOs(int docNo, RecordTypeEnum tranType)
         {
-            RecordTypeToCreate = RecordTypeEnum.WO;
+            RecordTypeToCreate = RecordTypeEnum.WorkOrder;
 
             Dependencies = new List<LinkedDocInfo>();
 
@@ -124,7 +124,7 @@ namespace ELVODEX
 
             if (src.Count() == 1)
             {
-                if (src.FirstOrDefault().TranType == RecordTypeEnum.SO)
+                if (src.FirstOrDefault().TranType == RecordTypeEnum.SalesOrder)
                     createdDocNo = src.FirstOrDefault().DocNo;
             }
             else if (list.Count > 0)
@@ -153,7 +153,7 @@ namespace ELVODEX
 
             if (src.Count() == 1)
             {
-                if (src.FirstOrDefault().TranType == RecordTypeEnum.SO)
+                if (src.FirstOrDefault().TranType == RecordTypeEnum.SalesOrder)
                     createdDocNo = src.FirstOrDefault().DocNo;
             }
             else if (list.Count > 0)

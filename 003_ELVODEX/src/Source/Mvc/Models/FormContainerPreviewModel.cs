@@ -78,7 +78,7 @@ namespace ELVODEX
 
                 case FormSubSectionEnum.SalesDetails:
                     new LayoutHelper(this.AppSession);
-                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerContact, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Contact, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
                         return d.Key != "RecordInfo";
                     })

@@ -19,7 +19,7 @@ namespace ELVODEX.Controllers
         public PartialViewResult ChildList(Int32 nameId)
         {
             INCList modelList = null;
-            var recordType = RecordTypeEnum.bin;
+            var recordType = RecordTypeEnum.Bin;
             Notification notice = null;
             try
             {
@@ -120,7 +120,7 @@ namespace ELVODEX.Controllers
             {
                 m = new AppPageModel(true, false);
 
-                var service = FenneNix.DataServiceHelper.GetService(RecordTypeEnum.bin, m.AppSession);
+                var service = FenneNix.DataServiceHelper.GetService(RecordTypeEnum.Bin, m.AppSession);
                 ((dynamic)service).Delete(nameId, id);
 
                 notice = SessionHelper.GetNotification(new Exception(UIMsgs.RecordDeleted));

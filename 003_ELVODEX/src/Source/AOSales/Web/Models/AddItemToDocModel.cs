@@ -118,12 +118,12 @@ namespace ELVODEX
                         ReflectionHelper.CopyCommonProperties(Item, Data);
                         FillLotOrSerialIsRequired = false;
                         break;
-                    case RecordTypeEnum.QtyAdjustment:
+                    case RecordTypeEnum.Adjustment:
                     case RecordTypeEnum.WorkOrderPlus:
                     case RecordTypeEnum.ValueAdjustmentPlus:
                     case RecordTypeEnum.Transfer:
                     case RecordTypeEnum.WorkOrder:
-                        if (TranType == RecordTypeEnum.QtyAdjustment)
+                        if (TranType == RecordTypeEnum.Adjustment)
                             Data.MinQuantity = -1 * Double.MaxValue;
                         var itemHasQty = new ItemHasQuantity();
                         itemHasQty.AppSession = AppSession;
@@ -136,7 +136,7 @@ namespace ELVODEX
                         ReflectionHelper.CopyCommonProperties(itemHasQty, Data);
                         FillLotOrSerialIsRequired = itemHasQty.TrackLotOrSerial;
                         break;
-                    case RecordTypeEnum.Shipment:
+                    case RecordTypeEnum.ShipDoc:
                     case RecordTypeEnum.CustomerReturn:
                     case RecordTypeEnum.SalesOrder:
                     case RecordTypeEnum.QtySalesOrder:
@@ -158,7 +158,7 @@ namespace ELVODEX
                             item.Quantity = (decimal)qty;
                         else
                             item.Quantity = 1;
-                        if (TranType == RecordTypeEnum.Shipment || TranType == RecordTypeEnum.CustomerReturn)
+                        if (TranType == RecordTypeEnum.ShipDoc || TranType == RecordTypeEnum.CustomerReturn)
                             FillLotOrSerialIsRequired = item.TrackLotOrSerial;
                         Data.UomConversionRate = (item.SaleUomConversionRate == null ? 1 : (decimal)item.SaleUomConversionRate);
 
@@ -194,7 +194,7 @@ namespace ELVODEX
 
             switch (TranType)
             {
-                case RecordTypeEnum.Shipment:
+                case RecordTypeEnum.ShipDoc:
                 case RecordTypeEnum.CustomerReturn:
                     ShipDocBase SOdoc = (ShipDocBase)doc;
                     SOdoc.AppSession = AppSession;
@@ -204,7 +204,7 @@ namespace ELVODEX
                     LineItemType = LineItemTypeEnum.Item;
                     dynamic shipDocService = DataServiceHelper.GetService(SOdoc.TranType, AppSession);
                     ErrorCode = SOdoc.AttemptFill(sosdli, Data.Quantity);
-                    if (SOdoc.TranType == RecordTypeEnum.Shipment)
+                    if (SOdoc.TranType == RecordTypeEnum.ShipDoc)
                     {
                         shipDocService.Save((ShipDoc)doc);
                     }
@@ -257,7 +257,7 @@ namespace ELVODEX
                         receiverSvc.Save((VendorReturn)doc);
                     }
                     break;
-                case RecordTypeEnum.QtyAdjustment:
+                case RecordTypeEnum.Adjustment:
                     doc.AppSession = AppSession;
                     Adjustment adj = (Adjustment)doc;
                     li = adj.AddAdjustmentLineItem(Data.Id);

@@ -23,10 +23,10 @@ namespace ELVODEX
                         case RecordTypeEnum.Adjustment:
                             addressName = String.Format(addressName, "Adjustment Address");
                             break;
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                             addressName = String.Format(addressName, "Bill Address");
                             break;
@@ -36,7 +36,7 @@ namespace ELVODEX
                             addressName = String.Format(addressName, "Bill Address");
                             break;
 
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = String.Format(addressName, "From Address");
                             break;
                     }
@@ -44,15 +44,15 @@ namespace ELVODEX
                 case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.ShippingOnline:
                             addressName = String.Format(addressName, "Ship Address");
                             break;
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = String.Format(addressName, "To Address");
                             break;
                     }

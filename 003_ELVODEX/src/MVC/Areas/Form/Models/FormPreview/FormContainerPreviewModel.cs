@@ -92,10 +92,10 @@ namespace ELVODEX
                         case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.Adjustment_Info;
                             break;
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                             classNmae = MiscLabels.Bill_Info;
                             break;
@@ -105,7 +105,7 @@ namespace ELVODEX
                             classNmae = MiscLabels.Bill_Info;
                             break;
 
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.From_Info;
                             break;
                     }
@@ -113,14 +113,14 @@ namespace ELVODEX
                 case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                             classNmae = MiscLabels.Ship_Info;
                             break;
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.To_Info;
                             break;
 
@@ -147,10 +147,10 @@ namespace ELVODEX
                         case RecordTypeEnum.Adjustment:
                             addressName = FenneNix.Resources.PropertyNames.Address;
                             break;
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                             addressName = MiscLabels.BILLTO;
                             break;
@@ -160,7 +160,7 @@ namespace ELVODEX
                             addressName = MiscLabels.BILLTO;
                             break;
 
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = MiscLabels.FROM_;
                             break;
                     }
@@ -168,15 +168,15 @@ namespace ELVODEX
                 case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.ShippingOnline:
                             addressName = MiscLabels.SHIPTO;
                             break;
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = MiscLabels.TO_;
                             break;
 

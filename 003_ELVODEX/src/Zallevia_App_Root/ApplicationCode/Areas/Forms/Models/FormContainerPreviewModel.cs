@@ -409,14 +409,14 @@ namespace ELVODEX
 
                             else if (subSec.Type == FormSubSectionEnum.Address2)
                             {
-                                if (Data.RecordType == RecordTypeEnum.SO)
+                                if (Data.RecordType == RecordTypeEnum.SalesOrder)
                                 {
-                                    dpToSet = Data.Container.DisplayUnits.OfType<DisplayProperty>().Where(fprop => fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ShipAddress.Addr1" : "Addr1") ||
-                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ShipAddress.Addr2" : "Addr2") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ShipAddress.City" : "City") ||
-                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ShipAddress.State" : "State") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ShipAddress.Zip" : "Zip") ||
-                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ToAddress.Addr1" : "Addr1") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ToAddress.Addr2" : "Addr2") ||
-                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ToAddress.City" : "City") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ToAddress.State" : "State") ||
-                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SO ? "ToAddress.Zip" : "Zip"));
+                                    dpToSet = Data.Container.DisplayUnits.OfType<DisplayProperty>().Where(fprop => fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ShipAddress.Addr1" : "Addr1") ||
+                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ShipAddress.Addr2" : "Addr2") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ShipAddress.City" : "City") ||
+                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ShipAddress.State" : "State") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ShipAddress.Zip" : "Zip") ||
+                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ToAddress.Addr1" : "Addr1") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ToAddress.Addr2" : "Addr2") ||
+                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ToAddress.City" : "City") || fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ToAddress.State" : "State") ||
+                                fprop.PropertyName == (Data.RecordType != RecordTypeEnum.SalesOrder ? "ToAddress.Zip" : "Zip"));
                                 }
                                 else
                                 {
