@@ -1,0 +1,68 @@
+using FenneNix;
+
+namespace ELVODEX
+{
+    // Details page models whose files are absent: each loads its record, the property units and the details layout
+    // (the user's saved layout or the default one), like the other NCDisplayModel pages.
+
+    public class CountDisplayModel : NCDisplayModel<Count>
+    {
+        public CountDisplayModel(RecordTypeEnum type) : base(type)
+        {
+            MenuId = 106;
+        }
+
+        public void LoadAll(int id)
+        {
+            LoadData(id);
+            PrepareModel();
+            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
+        }
+    }
+
+    public class ContactDisplayModel : NCDisplayModel<Contact>
+    {
+        public ContactDisplayModel(RecordTypeEnum type) : base(type)
+        {
+            MenuId = 123;
+        }
+
+        public void LoadAll(int id)
+        {
+            LoadData(id);
+            PrepareModel();
+            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
+        }
+    }
+
+    public class RepairOrderBaseDisplayModel : NCDisplayModel<RepairOrder>
+    {
+        public RepairOrderBaseDisplayModel() : base(RecordTypeEnum.RepairOrder)
+        {
+            MenuId = 181;
+        }
+
+        public void LoadAll(int docNo)
+        {
+            LoadData(docNo);
+            Data.AppSession = AppSession;
+            PrepareModel();
+            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
+        }
+    }
+
+    public class BOMDetailModel : NCDisplayModel<BOM>
+    {
+        public BOMDetailModel() : base(RecordTypeEnum.BOM)
+        {
+        }
+
+        public void LoadAll(int id)
+        {
+            LoadData(id);
+            PrepareModel();
+            DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
+            PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + Data.Id;
+        }
+    }
+}
