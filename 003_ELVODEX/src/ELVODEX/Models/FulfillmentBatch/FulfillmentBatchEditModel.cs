@@ -135,7 +135,7 @@ namespace ELVODEX
 		this.Data.FinishedDateTime = null;
 		if (service.GetSalesOrders(this.Data).Count == 0)
 		{
-			throw new UIException(Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
+			throw new UIException(global::Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
 		}
 		this.Data = service.Save(Data);
 
