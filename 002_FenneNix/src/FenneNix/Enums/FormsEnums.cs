@@ -4,7 +4,8 @@ namespace FenneNix
     {
         Header = 1,
         Items = 2,
-        Footer = 3
+        Footer = 3,
+        Primary = 4
     }
 
     public enum FormSubSectionEnum
@@ -18,6 +19,35 @@ namespace FenneNix
         Summary = 7,
         DocFinal = 8,
         CustomMessage = 9,
-        ItemSubSection = 10
+        ItemSubSection = 10,
+        BillFooter = 11,
+        BottomLeft = 12,
+        BottomRight = 13,
+        CenterLeft = 14,
+        CenterRight = 15,
+        CustomFields = 16,
+        Empty = 17,
+        Footer = 18,
+        FooterLeft = 19,
+        FooterRight = 20,
+        InstructionsHeader = 21,
+        Invoice = 22,
+        MasterLeft = 23,
+        MasterRight = 24,
+        OnTheBill = 25,
+        Orderer = 26,
+        Payment = 27,
+        PropertyFooter = 28,
+        PropertyHeader = 29,
+        SalesDetails = 30,
+        ShipDoc = 31,
+        ShipFooter = 32,
+        ShipWhere = 33,
+        Shipment = 34,
+        TabLabel = 35,
+        Tax = 36,
+        Transaction = 37,
+        Transfer = 38,
+        UserDefinedHeader = 39
     }
 }

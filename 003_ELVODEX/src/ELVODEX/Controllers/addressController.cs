@@ -36,11 +36,11 @@ namespace ELVODEX.Controllers
                     model.LoadListParameters(false);
                     var role = SessionHelper.GetRole(SessionHelper.GetSessionInfo().RoleId);
                     LinkInfo link;
-                    if (role.GetHasRight(type, RoleRightsEnum.New))
+                    if (role.GetHasRight(type, RoleRightsEnum.Create))
                     {
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
-                        link.Type = LinkInfoTypeEnum.New;
+                        link.Type = LinkInfoTypeEnum.Add;
                         link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { type = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }

@@ -78,7 +78,7 @@ namespace ELVODEX
 
         public void LoadAll(int id)
         {
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
             this.LoadData(id);
@@ -99,7 +99,7 @@ namespace ELVODEX
         {
             FormTemplateService formSvc = new FormTemplateService(AppSession);
             List<FilterField> ff = new List<FilterField>()
-            { new FilterField() { IsHidden = true, FieldType = DataTypeEnum.Bit, PropertyName = "IsActive", FilterValueArray="1"},
+            { new FilterField() { IsHidden = true, FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray="1"},
               new FilterField() { IsHidden = true, PropertyName = "RecordType", FilterValueArray=((int)this.Type).ToString()},
          };
         }

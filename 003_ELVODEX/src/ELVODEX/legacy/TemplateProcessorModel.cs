@@ -5,6 +5,7 @@ namespace ELVODEX {
     using System.Text;
     using System.Web;
     using System.Web.Mvc;
+    using Filter = FenneNix.Filter;
     using System.Web.UI;
     using System.Xml.Linq;
     using FenneNix;
@@ -129,8 +130,8 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.BillTo:
-                case FormSubSectionEnum.ShipTo: {
+                case FormSubSectionEnum.Address1:
+                case FormSubSectionEnum.Address2: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
                         properties = subSect.DisplayUnitsList.OfType<DisplayProperty>().Where(p => p.IsUsed).OrderBy(o => o.DisplayOrderToFormEdit).ToList();
@@ -204,7 +205,7 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.ShipAddress: {
+                case FormSubSectionEnum.Address2: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
 
@@ -287,7 +288,7 @@ namespace ELVODEX {
                         element.Add(new XElement("h6", new XAttribute("class", "editable_font"), string.IsNullOrEmpty(messageFromSetup) ? " " : messageFromSetup));
                         break;
                     }
-                case FormSubSectionEnum.LineItems: {
+                case FormSubSectionEnum.ItemSubSection: {
                         element.Add(new XElement("table", new XElement("thead"), new XElement("tbody")));
                         row = element.Descendants("table").FirstOrDefault().Descendants("thead").FirstOrDefault();
                         row.Add(new XElement("tr", new XAttribute("class", "editable_color")));
@@ -326,8 +327,8 @@ namespace ELVODEX {
                                                 IsHidden = true,
                                                 PropertyName = "ParentId",
                                                 FilterValueArray = step.Id.ToString(),
-                                                Operator = FilterOpEnum.Equal,
-                                                FieldType = DataTypeEnum.Integer
+                                                Operator = FilterOpEnum.ncEqualTo,
+                                                FieldType = DataTypeEnum.ncInt
                                             });
                                             list_ls.AddRange(((IEnumerable<LineItem>)service.GetListWithPaging(instance, new Paging() {
                                                 MaxRecordsPerPage = 10000000,
@@ -436,7 +437,7 @@ namespace ELVODEX {
                                                         dynamic definition = service_cf.GetCustomFieldDefinitions();
                                                         List<CustomFieldData> customFieldData = customFieldDataService.SetupCustomFields("tblSalesOrderShipDate", definition);
                                                     }
-                                                } else if (rowInfo is DocFillLotOrSerial || (rowInfo is ShipDocLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is AdjustmentLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is ReceiverLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || (rowInfo is WorkOrderComponent && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.LotSerialNumbers) || (rowInfo is DocFillLotOrSerial || rowInfo is TransferLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferToBins || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferBins)))))))))) {
+                                                } else if (rowInfo is DocFillLotOrSerial || (rowInfo is ShipDocLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is AdjustmentLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is ReceiverLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || (rowInfo is WorkOrderComponent && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.DocFillLotOrSerial) || (rowInfo is DocFillLotOrSerial || rowInfo is TransferLineItem && (container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.BomComponents || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferToBins || container.DetailsOption.Type == (int)DisplayDetailsLineItemsEnum.TransferBins)))))))))) {
                                                     idFlg = true;
                                                     if (ConversionsHelper.IsTrackQuantityType(rowInfo.ItemType)) {
                                                         if (rowInfo.TrackLotOrSerial) {
@@ -450,7 +451,7 @@ namespace ELVODEX {
                                                             if (string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)).Length == 0) {
                                                                 tmp_da = new List<DocFillLotOrSerial>();
                                                             } else {
-                                                                filter_ser_lots.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.InArray, FilterValueArray = string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)) });
+                                                                filter_ser_lots.Add(new FilterField() { IsHidden = true, PropertyName = "Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", thisItem.Bins.SelectMany(b => b.LotOrSerials).Select(f => f.Id)) });
                                                                 tmp_da = service_tmp_da.List(filter_ser_lots, null, "");
                                                                 service_tmp_da.PrepareListForDisplay(tmp_da);
                                                             }

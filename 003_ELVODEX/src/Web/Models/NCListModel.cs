@@ -38,7 +38,7 @@ namespace ELVODEX
             Columns.Add(new ListColumn { DisplayOrder = 5, PropertyName = "AssignedToRef.Name" });
             if (Type == RecordTypeEnum.Task)
             {
-                if (LayoutType == LayoutTypeEnum.List)
+                if (LayoutType == LayoutTypeEnum.FullList)
                 {
                     Columns.Add(new ListColumn { DisplayOrder = 6, PropertyName = "Phone" });
                     Columns.Add(new ListColumn { DisplayOrder = 7, PropertyName = "Email" });
@@ -82,7 +82,7 @@ namespace ELVODEX
                 {
                     MenuId = 151;
                 }
-                else if (Type == RecordTypeEnum.PO)
+                else if (Type == RecordTypeEnum.PurchaseOrder)
                 {
                     MenuId = 150;
                 }
