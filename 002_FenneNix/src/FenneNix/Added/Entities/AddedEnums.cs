@@ -1,0 +1,48 @@
+namespace FenneNix
+{
+    /// <summary>Unit a label size is given in (SavedLabelSize, PrintNode paper choice).</summary>
+    public enum UnitOfMeasurementEnum
+    {
+        Inch = 0,
+        CM = 1
+    }
+
+    /// <summary>Order labels are filled on a sheet.</summary>
+    public enum ColumnDirectionEnum
+    {
+        AccrossThenDown = 0,
+        DownThenAccross = 1
+    }
+
+    /// <summary>Document status values as stored in the status columns; the same numbers as StatusTypeEnum (tblRMAStatus.StatusTypeId).</summary>
+    public enum DocStatusTypeEnum
+    {
+        Open = StatusTypeEnum.Presented,
+        Returned = StatusTypeEnum.Returned,
+        Closed = StatusTypeEnum.Closed
+    }
+
+    /// <summary>Status steps of a record, on the StatusTypeEnum scale.</summary>
+    public enum RecordStatusEnum
+    {
+        Completed = StatusTypeEnum.Closed
+    }
+
+    /// <summary>Status steps of a quote, on the StatusTypeEnum scale.</summary>
+    public enum QuoteStatusTypeEnum
+    {
+        Expired = StatusTypeEnum.Closed
+    }
+
+    /// <summary>listTypeID values of the SalesRep table (the record type of the name).</summary>
+    public enum ListTypeEnum
+    {
+        SalesRep = RecordTypeEnum.SalesRep
+    }
+
+    /// <summary>App types of order sources as stored in AppTypeId (same numbers as AppTypeEnum).</summary>
+    public enum EnumAppTypes
+    {
+        QBShipping = AppTypeEnum.Shipping
+    }
+}
