@@ -97,6 +97,41 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void FindLocations_ByPostalCode_OfficesParsed()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody =
+                    "<post-office-list xmlns=\"http://www.canadapost.ca/ws/postoffice\">" +
+                    "<post-office><address><city>OTTAWA</city><latitude>45.4215</latitude><longitude>-75.6972</longitude>" +
+                    "<postal-code>K1P5A1</postal-code><province>ON</province><office-address>59 SPARKS ST</office-address></address>" +
+                    "<distance>0.42</distance><location>SPARKS STREET PO</location><name>OTTAWA STN B</name><office-id>0000102024</office-id>" +
+                    "<bilingual-designation>true</bilingual-designation></post-office>" +
+                    "<post-office><address><city>OTTAWA</city><latitude>45.4190</latitude><longitude>-75.7010</longitude>" +
+                    "<postal-code>K1R7X7</postal-code><province>ON</province><office-address>400 ALBERT ST</office-address></address>" +
+                    "<distance>1.10</distance><location>ALBERT ST PO</location><name>OTTAWA STN D</name><office-id>0000102030</office-id>" +
+                    "<bilingual-designation>false</bilingual-designation></post-office></post-office-list>";
+                var engine = new PostOfficeLocator(null, new object());
+                Login(engine, server);
+                engine.GetTickCount().SetPostalCode("K1A0B1");
+
+                engine.GetResponseText();
+
+                Assert.Equal("/rs/postoffice", server.LastPath);
+                Assert.Contains("postalCode=K1A0B1", server.LastQuery);
+                Assert.Contains("application/vnd.cpc.postoffice+xml", server.LastAccept);
+                var offices = new CanadaPostLocationDetailList(engine.GetConfig(), true);
+                Assert.Equal(2, offices.Count);
+                Assert.Equal("OTTAWA STN B", offices[0].Name);
+                Assert.Equal("59 SPARKS ST", offices[0].OfficeAddress);
+                Assert.Equal("45.4215, -75.6972", offices[0].Coordinates);
+                Assert.True(offices[0].BilingualDesignation);
+                Assert.Equal("1.10", offices[1].Distance);
+                Assert.False(offices[1].BilingualDesignation);
+            }
+        }
+
+        [Fact]
         public void ErrorMessages_BecomeEngineError()
         {
             using (var server = new CarrierServer())

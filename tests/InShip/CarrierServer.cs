@@ -21,6 +21,7 @@ namespace Tests.InShip
         public string LastMethod = "";
         public string LastPath = "";
         public string LastAuthorization = "";
+        public string LastQuery = "";
         public string LastAccept = "";
 
         public CarrierServer()
@@ -46,6 +47,7 @@ namespace Tests.InShip
                 LastContentType = ctx.Request.ContentType ?? "";
                 LastMethod = ctx.Request.HttpMethod;
                 LastPath = ctx.Request.Url.AbsolutePath;
+                LastQuery = ctx.Request.Url.Query;
                 LastAuthorization = ctx.Request.Headers["Authorization"] ?? "";
                 LastAccept = ctx.Request.Headers["Accept"] ?? "";
                 byte[] reply = Encoding.UTF8.GetBytes(ReplyBody);

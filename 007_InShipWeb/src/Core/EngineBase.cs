@@ -47,6 +47,7 @@ namespace MimeCore {
     public virtual string Config(string configuration) { return GetOptionValue(new FieldReader(configuration)); }
     public string Lr(string configuration) { return Config(configuration); }
     public string ProcessConfig(string configuration) { return Config(configuration); }
+    public string QueryConfig(string configuration) { return Config(configuration); }
     protected internal virtual string GetOptionValue(FieldReader option) {
       if (option.y()) return "";
       throw new EngineException(589, "Unknown configuration setting: " + option.n());

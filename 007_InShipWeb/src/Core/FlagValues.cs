@@ -176,12 +176,7 @@ namespace MimeCore {
     // value at path, moving the cursor there ("" and the cursor unchanged when the path is not in the reply)
     public string Fv(string path) { if (!avi.LK(path)) return ""; avi.LT(path); return avi.Lb(); }
     // value at basePath + path, "" when it is not there
-    public string MO(string basePath, string path) {
-      string full = Join(basePath, path);
-      if (!avi.LK(full)) return "";
-      avi.LT(full);
-      return avi.Lb();
-    }
+    public string MO(string basePath, string path) { return Value(avi, Join(basePath, path)); }
     // value of path below the (index+1)-th child of basePath
     public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
     // value of path below child (detail+1) of child (index+1) of basePath
@@ -196,24 +191,43 @@ namespace MimeCore {
       target.n(avi.LM());
     }
     // number of children called name below basePath
-    public int MM(string basePath, string name) {
+    public int MM(string basePath, string name) { return Count(avi, basePath, name); }
+    // position among all children of basePath of the k-th child called name (0 when there is none)
+    public int T(string basePath, string name, int k) { return Position(avi, basePath, name, k); }
+    // the same below the parentPosition-th child of basePath
+    public int d(string basePath, int parentPosition, string name, int k) { return Position(avi, Join(basePath, "[" + parentPosition + "]"), name, k); }
+
+    // the same helpers on another parsed document
+    public int n(HttpSession doc, string basePath, string name) { return Count(doc, basePath, name); }
+    public int H(HttpSession doc, string basePath, string name, int k) { return Position(doc, basePath, name, k); }
+    // the number at path below the (index+1)-th child of basePath
+    public int v(HttpSession doc, string basePath, int index, string path) { return FF(Value(doc, Join(Join(basePath, "[" + (index + 1) + "]"), path))); }
+    public int y(HttpSession doc, string basePath, string name, int parentPosition) { return Count(doc, Join(basePath, "[" + parentPosition + "]"), name); }
+    public int q(HttpSession doc, string basePath, int parentPosition, string name, int k) { return Position(doc, Join(basePath, "[" + parentPosition + "]"), name, k); }
+    public string q(HttpSession doc, string basePath, int index, int detail) {
+      return Value(doc, Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"));
+    }
+
+    private static string Value(HttpSession doc, string path) {
+      if (!doc.LK(path)) return "";
+      doc.LT(path);
+      return doc.Lb();
+    }
+
+    private static int Count(HttpSession doc, string basePath, string name) {
       int n = 0;
-      while (avi.LK(Join(basePath, name + "[" + (n + 1) + "]"))) n++;
+      while (doc.LK(Join(basePath, name + "[" + (n + 1) + "]"))) n++;
       return n;
     }
-    // position among all children of basePath of the k-th child called name (0 when there is none)
-    public int T(string basePath, string name, int k) { return Position(basePath, name, k); }
-    // the same below the parentPosition-th child of basePath
-    public int d(string basePath, int parentPosition, string name, int k) { return Position(Join(basePath, "[" + parentPosition + "]"), name, k); }
 
-    private int Position(string basePath, string name, int k) {
-      if (k <= 0 || !avi.LK(basePath)) return 0;
-      avi.LT(basePath);
-      int count = avi.LH();
+    private static int Position(HttpSession doc, string basePath, string name, int k) {
+      if (k <= 0 || !doc.LK(basePath)) return 0;
+      doc.LT(basePath);
+      int count = doc.LH();
       int seen = 0;
       for (int i = 1; i <= count; i++) {
-        avi.LT(Join(basePath, "[" + i + "]"));
-        if (avi.Lr() == name || avi.Lq() == name) {
+        doc.LT(Join(basePath, "[" + i + "]"));
+        if (doc.Lr() == name || doc.Lq() == name) {
           seen++;
           if (seen == k) return i;
         }

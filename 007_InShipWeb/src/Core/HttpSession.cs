@@ -144,6 +144,7 @@ namespace MimeCore {
     // attributes of the element at the cursor
     public string AttributeName(int i) { return Cur().Attributes[i].LocalName; }
     public string AttributeValue(int i) { return Cur().Attributes[i].Value; }
+    public string Lq(string attribute) { return GetAttributeValue(attribute); }
     public string GetAttributeValue(string name) { XmlAttribute a = Cur().Attributes[name]; return a == null ? "" : a.Value; }
     public void Dispose() { EZ(); }
   }

@@ -92,6 +92,7 @@ namespace MimeCore {
     public void Slice(int start, int count) { x(start, count); }
     // trims white space at both ends
     public void d() { A(q().Trim()); }
+    public void I() { d(); }
     // numbers
     public int K() { return ToInt(); }
     public int ToInt() {
