@@ -70,6 +70,24 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void PriorityMailDeliveryTime_RequestedAndDaysRead()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<?xml version=\"1.0\"?><PriorityMailResponse><OriginZip>20770</OriginZip>" +
+                                   "<DestinationZip>90210</DestinationZip><Days>3</Days></PriorityMailResponse>";
+                var engine = NewEngine(server);
+                engine.SetServiceType(72);
+                engine.BuildDomesticCommitmentRequest();
+
+                Assert.Equal("PriorityMail", server.FormField("API"));
+                Assert.Contains("<OriginZip>20770</OriginZip>", server.FormField("XML"));
+                Assert.Contains("<DestinationZip>90210</DestinationZip>", server.FormField("XML"));
+                Assert.Equal("3", engine.HasFlagAud());
+            }
+        }
+
+        [Fact]
         public void ErrorReply_BecomesEngineError()
         {
             using (var server = new CarrierServer())

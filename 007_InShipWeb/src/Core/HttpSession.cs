@@ -135,6 +135,8 @@ namespace MimeCore {
     public string GetSelectedSource() { return LM(); }
     // the whole document as text
     public string Lu() { return doc == null ? "" : doc.OuterXml; }
+    // "/root" of the loaded document ("" when none)
+    public string GetRootPath() { return doc == null || doc.DocumentElement == null ? "" : "/" + doc.DocumentElement.LocalName; }
     public string GetCurrentPath() {
       if (current == null) return "";
       string p = ""; XmlNode n = current;

@@ -28,6 +28,10 @@ namespace MimeCore {
     public string Eq(HttpSession session, string path) { return Read(session, path); }
     public string K(HttpSession session, string path, int index) { return Read(session, Fill(path, index)); }
     public string y(HttpSession session, string path, int index, int subIndex) { return Read(session, Fill(path, index, subIndex)); }
-    public string n(HttpSession session, string path, string name) { return Read(session, FlagValues.Join(path, name)); }
+    // value of name below path; an empty path means the document's root element
+    public string n(HttpSession session, string path, string name) {
+      if (string.IsNullOrEmpty(path) && session != null) path = session.GetRootPath();
+      return Read(session, FlagValues.Join(path, name));
+    }
   }
 }
