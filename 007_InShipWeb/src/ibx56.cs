@@ -1,7 +1,7 @@
 namespace MimeCore {
     using System;
 
-    internal sealed class StatusRecord : ICloneable {
+    internal class StatusRecord : ICloneable {
         private int flags;
         private int level;
         private TextBuffer label = new TextBuffer();

@@ -34,4 +34,25 @@ namespace nsoftware.InShip {
 
   /// <summary>What Canadaposttrack's TrackingNumber holds (the engine's tracking modes).</summary>
   public enum CanadaposttrackIdentifierTypes { itTrackingNumber = 0, itDNC = 1, itReferenceNumber = 2 }
+
+  // enums of the shipping/export data wrappers (codes as ShipEnumLabels maps them; unknown codes left unnamed)
+  public enum CommercialInvoicePurposes { cipSold = 0, cipGift = 1, cipNotSold = 2, cipPersonalEffects = 3, cipRepairAndReturn = 6, cipSample = 7 }
+  public enum CommercialInvoiceTerms { citFca = 0, citFob = 1, citCfr = 3, citCif = 4, citCip = 5, citCpt = 6, citDdp = 8, citDdu = 9, citExw = 12 }
+  public enum TCommodityPackagingTypes {
+    cptBag = 0, cptBarrel = 2, cptBundle = 3, cptBox = 5, cptBucket = 6, cptCase = 11, cptContainer = 13, cptCrate = 14, cptCarton = 16,
+    cptCylinder = 17, cptDrum = 18, cptOther = 20, cptPail = 21, cptPiece = 22, cptPallet = 25, cptReel = 27, cptRoll = 28, cptSkid = 29,
+    cptTube = 31, cptTank = 32, cptBasket = 36, cptEnvelope = 37, cptHamper = 38
+  }
+  public enum TFreightCommodityPackagingTypes {
+    fcptOther = 0, fcptBag, fcptBarrel, fcptBasket, fcptBox, fcptBucket, fcptBundle, fcptCarton, fcptCase, fcptContainer, fcptCrate,
+    fcptCylinder, fcptDrum, fcptEnvelope, fcptHamper, fcptPail, fcptPallet, fcptPiece, fcptReel, fcptRoll, fcptSkid, fcptTank, fcptTube
+  }
+  public enum TFreightClass { fc50 = 0, fc55, fc60, fc65, fc70, fc77_5, fc85, fc92_5, fc100, fc110 }
+  public enum TFreightGuaranteeTypes { fgtGuaranteedDate = 0, fgtGuaranteedMorning = 1 }
+  public enum TExportTypes { etDomestic = 0, etInternational = 1 }
+  public enum TRecipientTypes { rtUnspecified = 0, rtRecipient = 1, rtShipper = 2, rtBroker = 3, rtOther = 4, rtThirdParty = 5 }
+  public enum TExceptionCodes { ecUnspecified = 0 }
+  public enum TInBondCodes { ibcNotInBond = 0 }
+  public enum TCloseReportTypes { crtUnspecified = 0 }
+  public enum TFreightReferenceTypes { frtBillOfLadingNumber = 0 }
 }

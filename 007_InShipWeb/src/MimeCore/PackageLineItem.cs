@@ -1,7 +1,7 @@
 using System;
 namespace MimeCore
 {
-    internal sealed class PackageLineItem : System.ICloneable
+    internal class PackageLineItem : System.ICloneable
     {
   private int length;
   private int width;

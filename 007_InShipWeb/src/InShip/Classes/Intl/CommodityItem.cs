@@ -1,6 +1,6 @@
 using System;
 namespace MimeCore{
-	sealed class CommodityItem:ICloneable{
+	class CommodityItem:ICloneable{
 		
 		#region Private fields
 		int sortOrder;

@@ -1,6 +1,6 @@
 using System;
 namespace MimeCore{
-	sealed class ContactParty:ICloneable{
+	class ContactParty:ICloneable{
 
 		public ContactParty(){
 			quantity=0;

@@ -1,6 +1,6 @@
 using System;
 namespace MimeCore{
-	sealed class RateQuote:ICloneable{
+	class RateQuote:ICloneable{
 		public RateQuote(){
 			baseRate.A("0.00");
 			surcharge.A("0.00");

@@ -689,7 +689,7 @@ namespace MimeCore
 	}
 
 	//not intended for direct use
-	internal sealed class ReferenceCode : ICloneable
+	internal class ReferenceCode : ICloneable
 	{
 		private int sequence;
 		private int length;
