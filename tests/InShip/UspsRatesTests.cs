@@ -50,8 +50,11 @@ namespace Tests.InShip
                     "<Postage CLASSID=\"3\"><MailService>Priority Mail Express 1-Day</MailService><Rate>44.50</Rate></Postage>" +
                     "</Package></RateV4Response>";
                 var engine = NewEngine(server);
+                engine.Config("SSLEnabledProtocols=4032");
                 engine.SubmitRateRequest();
 
+                Assert.Equal("4032", engine.Config("SSLEnabledProtocols"));
+                Assert.Contains("<RateV4Response>", engine.Config("RawResponse"));
                 Assert.Equal("RateV4", server.FormField("API"));
                 string xml = server.FormField("XML");
                 Assert.Contains("<RateV4Request USERID=\"USER1\"", xml);
