@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Web.Mvc;
 using FenneNix.Resources;
 using static FenneNix.DocumentPrinter;
-using AE.Net.Mail;
 
 namespace FenneNix
 {

@@ -504,7 +504,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 var alertSvc = new AlertService(sessionClone);
-                var afterSave = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                var afterSave = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alertSvc.ProcessAlert(this, this.TranType, afterSave);
             });
         }

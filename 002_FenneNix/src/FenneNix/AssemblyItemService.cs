@@ -65,7 +65,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(sessiondClone);
-                RunAlertAfterEnum alertType = (isCreate) ? RunAlertAfterEnum.AfterInsert : RunAlertAfterEnum.AfterUpdate;
+                RunAlertAfterEnum alertType = (isCreate) ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alertService.ProcessAlert<AssemblyItem>(savedItem, this.RecordType, alertType);
             });
 

@@ -1,4 +1,3 @@
-using AE.Net.Mail;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

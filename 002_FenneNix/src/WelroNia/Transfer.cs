@@ -204,7 +204,7 @@ namespace FenneNix
                 if (!IsLoaded){_statusRef=value;return;}
                 var oldStatusType = StatusType;
                 var newStatus = new DocStatusService(AppSession).Load(value.Id);
-                if (newStatus.StatusType > StatusTypeEnum.Open && LineItems.Count == 0)
+                if (newStatus.StatusType > StatusTypeEnum.Waiting && LineItems.Count == 0)
                 {
                     throw new Exception(String.Format(Resources.ValidationErrors.ChangeStatus_NoLines, newStatus.Name));
                 }
@@ -229,7 +229,7 @@ namespace FenneNix
 
                 }
                 bool closeTransfer = false;
-                IsReceived = StatusType > StatusTypeEnum.Partial;
+                IsReceived = StatusType > StatusTypeEnum.PartiallyReceived;
                 if (oldStatusType != StatusType)
                     closeTransfer = true;
                 PostingDate = Date;

@@ -89,7 +89,7 @@ namespace FenneNix
 
             Sort sort = new Sort();
             string sortfield = "Date";
-            if (batch.OrderSOsBy == BatchShipOrderByEnum.DocNo)
+            if (batch.OrderSOsBy == BatchShipOrderByEnum.OrderNo)
                 sortfield = "DocNo";
             else if (batch.OrderSOsBy == BatchShipOrderByEnum.PromiseDate)
                 sortfield = "PromiseDate";

@@ -27,7 +27,7 @@ namespace FenneNix
                 var sql = $@"SELECT tblBOMComponentStyleAlt.* FROM tblBOMComponentStyleAlt INNER JOIN
                          tblStyleMatrix ON tblBOMComponentStyleAlt.StyleMatrixId = tblStyleMatrix.StyleMatrixID INNER JOIN 
                          tblStyle ON tblStyleMatrix.StyleID = tblStyle.StyleID 
-                         WHERE  tblStyle.StyleType = {(int)StyleTypeEnum.Matrix} AND tblStyleMatrix.ItemID = {itemId}";
+                         WHERE  tblStyle.StyleType = {(int)StyleTypeEnum.MultipleItem} AND tblStyleMatrix.ItemID = {itemId}";
                 using (SqlDataReader rdr = DB.ExecReader(sql))
                 {
                     while (rdr.Read())

@@ -109,7 +109,7 @@ namespace FenneNix
 
        internal override bool RunSaveSubFunc(string functionName = "")
        {
-           return SaveMode == SaveModeEnum.Full;
+           return SaveMode == SaveModeEnum.Normal;
        }
 
       public void UpdateStatus(PurchaseOrder data, bool updateAfterLinkedDocSaveOrDelete = false)
@@ -161,16 +161,16 @@ namespace FenneNix
                   }
                   else
                   {
-                     if (data.IsApproved && (data.StatusRef.IsNullOrZero() || data.StatusType < StatusTypeEnum.Filled))
+                     if (data.IsApproved && (data.StatusRef.IsNullOrZero() || data.StatusType < StatusTypeEnum.Received))
                      {
-                        sql = String.Format(sql, (int)StatusTypeEnum.Filled);
+                        sql = String.Format(sql, (int)StatusTypeEnum.Received);
                      }
                      else
                      {
                         if (data.IsApproved && !data.StatusRef.IsNullOrZero() &&
                             data.StatusType == StatusTypeEnum.Closed)
                         {
-                           sql = String.Format(sql, (int)StatusTypeEnum.Filled);
+                           sql = String.Format(sql, (int)StatusTypeEnum.Received);
                         }
                         else
                         {

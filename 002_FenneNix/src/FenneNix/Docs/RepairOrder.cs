@@ -284,7 +284,7 @@ namespace FenneNix
                 // did a change take place
                 if (oldStatusType != status.StatusType)
                 {
-                    if (status.StatusType > StatusTypeEnum.Estimating && LineItems.Count == 0)
+                    if (status.StatusType > StatusTypeEnum.Waiting && LineItems.Count == 0)
                     {
                         throw new Exception(String.Format(Resources.ValidationErrors.ChangeStatus_NoLines, status.Name));
                     }

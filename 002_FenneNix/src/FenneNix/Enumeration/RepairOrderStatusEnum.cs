@@ -5,6 +5,7 @@ namespace FenneNix
 		New = 1,
 		Waiting = 2,
 		InProcess = 3,
-		Closed = 4
+		Closed = 4,
+		Approved = 5
 	}
 }

@@ -4,6 +4,7 @@ namespace FenneNix
 	{
 		AddToSameCustomerLocation = 0,
 		AllwaysNew = 1,
-		AddToSameOrder = 2
+		AddToSameOrder = 2,
+		AskPreference = 3
 	}
 }

@@ -25,6 +25,7 @@ namespace FenneNix
 		Voided = 595,
 		Closed = 600,
 		ClosedLost = 610,    // Leads only
-		ClosedWon = 620      // Leads only
+		ClosedWon = 620,      // Leads only
+		Default = 0, OpenRecurring = 10, PartiallyReceived = 545
 	}
 }

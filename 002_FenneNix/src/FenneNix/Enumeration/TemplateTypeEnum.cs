@@ -3,6 +3,7 @@ namespace FenneNix
 	public enum TemplateTypeEnum
 	{
 		Email = 0,
-		Form = 1
+		Form = 1,
+		Label = 2
 	}
 }

@@ -8,6 +8,7 @@ namespace FenneNix
         NonInventoryPart = 30,
         OtherCharge = 40,
         Assembly = 45,
-        Kit = 70
+        Kit = 70,
+        Discount = 50
     }
 }

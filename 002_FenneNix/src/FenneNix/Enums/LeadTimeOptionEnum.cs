@@ -4,6 +4,7 @@ namespace FenneNix
     {
         Item = 0,
         Recent = 1,
-        Average = 2
+        Average = 2,
+        None = 3
     }
 }

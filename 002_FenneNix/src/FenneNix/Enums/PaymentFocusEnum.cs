@@ -3,6 +3,7 @@ namespace FenneNix
     public enum PaymentFocusEnum
     {
         OrderLinks = 0,
-        SalesDocs
+        SalesDocs,
+        Payments = 2
     }
 }

@@ -7,6 +7,7 @@ namespace FenneNix
         USAePay = 7,
 
         QuickbooksMerchantServices = 61,
-        BluePay = 67
+        BluePay = 67,
+        None = 0
     }
 }

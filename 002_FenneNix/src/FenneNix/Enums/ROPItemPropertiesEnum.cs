@@ -13,6 +13,7 @@ namespace FenneNix
     {
         Leadtime = 0,
         ReorderPoint = 1,
-        MaxQty = 2
+        MaxQty = 2,
+        Cost = 3
     }
 }

@@ -12,7 +12,7 @@ namespace FenneNix
     /// SQL Server literals for the statements the services build (Fix*), typed readers of SqlDataReader columns (DB*Value)
     /// and small data helpers.
     /// </summary>
-    public static class DBFunc
+    public static partial class DBFunc
     {
         public const string Null = "NULL";
 
@@ -238,20 +238,6 @@ namespace FenneNix
                 db.HandleCloseConnection();
             }
             return list;
-        }
-
-        /// <summary>Runs a stored procedure with the filters as parameters (@FieldName = FilterValueArray).</summary>
-        public static SqlDataReader GetSP(DBConn db, string sql, List<FilterField> parameters)
-        {
-            var sb = new StringBuilder(sql);
-            if (parameters != null && parameters.Count > 0)
-            {
-                var args = new List<string>();
-                foreach (var f in parameters)
-                    args.Add("@" + f.FieldName + "=" + FixString(f.FilterValueArray, false));
-                sb.Append(" ").Append(string.Join(",", args));
-            }
-            return db.ExecReader(sb.ToString());
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace FenneNix
         }
 
         /// <summary>A string converted to the type (nullable, enum by name or number, Guid, bool, numbers in invariant culture).</summary>
-        public static object GetPropertyValueFromString(string value, Type type)
+        public static dynamic GetPropertyValueFromString(string value, Type type)
         {
             Type t = GetUnderlyingType(type);
             if (string.IsNullOrEmpty(value))
@@ -71,7 +71,7 @@ namespace FenneNix
             return Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
         }
 
-        public static object GetPropertyValueFromString(Type owner, string value, Type type)
+        public static dynamic GetPropertyValueFromString(Type owner, string value, Type type)
         {
             return GetPropertyValueFromString(value, type);
         }

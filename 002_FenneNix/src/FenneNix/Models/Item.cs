@@ -480,7 +480,7 @@ namespace FenneNix
                 Task.Factory.StartNew(() =>
                 {
                     var alertSvc = new AlertService(sessionClone);
-                    RunAlertAfterEnum onEvent = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.ModifyOrCreate;
+                    RunAlertAfterEnum onEvent = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                     alertSvc.ProcessAlert(this, RecordTypeEnum.Item, onEvent);
                 });
             }

@@ -51,7 +51,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(sessionClone);
-                var runAlertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                var runAlertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alertService.ProcessAlert<KitItem>(data, RecordType, runAlertAfter);
             });
 

@@ -330,7 +330,7 @@ namespace FenneNix
         internal virtual bool RunSaveSubFunc(string functionName = "")
         {
             
-            if (SaveMode == SaveModeEnum.New  )
+            if (SaveMode == SaveModeEnum.Normal  )
             {
                 return true;
             }

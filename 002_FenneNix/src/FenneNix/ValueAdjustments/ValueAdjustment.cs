@@ -900,7 +900,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 AlertService svc = new AlertService(sessionClone);
-                RunAlertAfterEnum runAfter = isNew == true ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                RunAlertAfterEnum runAfter = isNew == true ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 svc.ProcessAlert<ValueAdjustment>(this, this.TranType, runAfter);
             });
 

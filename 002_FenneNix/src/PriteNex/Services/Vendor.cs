@@ -85,7 +85,7 @@ namespace FenneNix
             Task t = Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(newSessionClone);
-                RunAlertAfterEnum action = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                RunAlertAfterEnum action = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alertService.ProcessAlert<Vendor>(result, RecordType, action);
             });
 

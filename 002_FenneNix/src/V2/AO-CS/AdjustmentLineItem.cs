@@ -1,6 +1,5 @@
 using System;
 using FenneNix.Resources;
-using AE.Net.Mail;
 using System.ComponentModel.DataAnnotations;
 
 namespace FenneNix

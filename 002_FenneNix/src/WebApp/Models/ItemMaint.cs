@@ -27,7 +27,7 @@ namespace FenneNix
             var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 var alertService = new AlertService(sessionClone);
-                alertService.ProcessAlert(data, RecordType, isCreate ? RunAlertAfterEnum.Insert : RunAlertAfterEnum.Update);
+                alertService.ProcessAlert(data, RecordType, isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify);
             });
 
             return data;

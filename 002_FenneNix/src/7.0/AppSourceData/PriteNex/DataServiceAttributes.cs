@@ -393,7 +393,7 @@ namespace FenneNix
                     CacheManager.SetCache(cacheKey, cols, 0);
                 }
             }
-            if (cachedData != CacheDataEnum.Common)
+            if (cachedData != CacheDataEnum.System)
             {
                 List<CustomFieldDefinition> CFDefs = GetCustomFieldDefinitions();
                 if (CFDefs != null)

@@ -243,7 +243,7 @@ namespace FenneNix
         [NCExcludeFromSave]
         [NCExcludeFromLoad]
         [NCExcludeFromLayout]
-        public bool CanProcess { get { return this.StatusType <= StatusTypeEnum.In_Stock; } }
+        public bool CanProcess { get { return this.StatusType <= StatusTypeEnum.Ready; } }
 
         #endregion
 
@@ -871,14 +871,14 @@ namespace FenneNix
                     }
 
                     // If we attempt to finish the WO check we've produced something first
-                    if (Quantity == 0 && (int)newStatus.StatusType > (int)StatusTypeEnum.In_Stock && Steps.Where(s => s.FinishedDateTime == null && s.Id != step.Id).Count() == 0)
+                    if (Quantity == 0 && (int)newStatus.StatusType > (int)StatusTypeEnum.Ready && Steps.Where(s => s.FinishedDateTime == null && s.Id != step.Id).Count() == 0)
                     {
                         throw new UIException(ValidationErrors.AttemptFinishWOWithNoQtyProduced);
                     }
 
                     // Handle date fields
                     DateIntervalInfo dateIntInfo = new DateIntervalInfo(AppSession);
-                    if ((int)newStatus.StatusType > (int)StatusTypeEnum.NotStarted)
+                    if ((int)newStatus.StatusType > (int)StatusTypeEnum.Waiting)
                     {
                         // Logic says if we have a start date don't change it, otherwise change it.
                         if (!step.StartDateTime.HasValue)
@@ -886,7 +886,7 @@ namespace FenneNix
                             step.StartDateTime = dateIntInfo.GetInProductionDateAndTime(this);
                         }
 
-                        if ((int)newStatus.StatusType > (int)StatusTypeEnum.In_Stock)
+                        if ((int)newStatus.StatusType > (int)StatusTypeEnum.Ready)
                         {
                             step.FinishedDateTime = dateIntInfo.GetInProductionDateAndTime(this);
                         }
@@ -1630,7 +1630,7 @@ namespace FenneNix
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(sessionClone);
-                RunAlertAfterEnum runAfterEnum = isNew ? RunAlertAfterEnum.CreateRecord : RunAlertAfterEnum.ChangeRecord;
+                RunAlertAfterEnum runAfterEnum = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
 
                 if (this.TranType == RecordTypeEnum.WorkOrder)
                 {

@@ -84,7 +84,7 @@ namespace FenneNix
 
             SessionInfo sessionClone = ReflectionHelper.CopyCommonProperties(AppSession, new SessionInfo());
 
-            RunAlertAfterEnum alertEnum = isNew ? RunAlertAfterEnum.AfterInsert : RunAlertAfterEnum.ChangeStatus;
+            RunAlertAfterEnum alertEnum = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.ChangeStatus;
 
             Task.Factory.StartNew(() =>
             {

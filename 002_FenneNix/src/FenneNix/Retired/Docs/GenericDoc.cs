@@ -18,7 +18,7 @@ namespace FenneNix
         public bool IsReadOnly { get { return true; } set { } }
         public List<CustomFieldData> CustomFields { get { return null; } set { } }
         public EntityRef StatusRef { get { return null; } set { } }
-        public StatusTypeEnum StatusType { get { return StatusTypeEnum.Null; } set { } }
+        public StatusTypeEnum StatusType { get { return StatusTypeEnum.Default; } set { } }
         public Int16 Revision { get { return 1; } set { } }
     }
 }

@@ -31,7 +31,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 var svc = new AlertService(sess2);
-                var RunAlertOn = isAlertCreate ? RunAlertAfterEnum.Created : RunAlertAfterEnum.Modified;
+                var RunAlertOn = isAlertCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 svc.ProcessAlert<NonPartItem>(data, RecordType, RunAlertOn);
             });
 

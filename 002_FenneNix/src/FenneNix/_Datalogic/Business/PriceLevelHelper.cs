@@ -119,7 +119,7 @@ namespace FenneNix
                 var clause = "SELECT  COUNT(tblPriceLevel.PriceLevelTypeID) AS Expr " +
                             "FROM ItemInventory " +
                             "INNER JOIN tblPriceLevel ON ItemInventory.PriceLevelID = tblPriceLevel.PriceLevelID " +
-                            "WHERE tblPriceLevel.PriceLevelTypeID = "+(int)PriceLevelTypeEnum.Volume+" AND " +
+                            "WHERE tblPriceLevel.PriceLevelTypeID = "+(int)PriceLevelTypeEnum.VolumeDiscount+" AND " +
                             " ItemInventory.NCItemInventoryID = "+itemId;
                 return Convert.ToInt32( db.ExecScalar(clause))!=0;
             }

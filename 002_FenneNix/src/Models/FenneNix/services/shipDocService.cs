@@ -291,7 +291,7 @@ namespace FenneNix
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 AlertService alertSvc = new AlertService(alertSessionClone);
-                RunAlertAfterEnum alertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Edit;
+                RunAlertAfterEnum alertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alertSvc.ProcessAlert(data, RecordType, alertAfter);
             });
 
@@ -338,12 +338,12 @@ namespace FenneNix
                         }
                         else
                         {
-                            sql = string.Format(sql, (int)StatusTypeEnum.NeedsProcessing);
+                            sql = string.Format(sql, (int)StatusTypeEnum.Processing);
                         }
                     }
                     else if (lineCount == 0)
                     {
-                        sql = string.Format(sql, (int)StatusTypeEnum.NeedsProcessing);
+                        sql = string.Format(sql, (int)StatusTypeEnum.Processing);
                     }
                     else if (data.StatusRef != null && data.IsShipped && (int)data.StatusType < (int)StatusTypeEnum.Shipped)
                     {
@@ -356,15 +356,15 @@ namespace FenneNix
                     }
                     else if (data.IsPaymentPending)
                     {
-                        sql = string.Format(sql, (int)StatusTypeEnum.FinishedProcessing); //now uses FinishedProcessingID
+                        sql = string.Format(sql, (int)StatusTypeEnum.PaymentPending); //now uses FinishedProcessingID
                     }
                     else if (lineCount > 0 && data.StatusType == StatusTypeEnum.PaymentPending && !data.IsPaymentPending)
                     {
-                        sql = string.Format(sql, (int)StatusTypeEnum.PickedAndPacked);
+                        sql = string.Format(sql, (int)StatusTypeEnum.Picked);
                     }
-                    else if ((int)data.StatusType < (int)StatusTypeEnum.FinishedProcessing)
+                    else if ((int)data.StatusType < (int)StatusTypeEnum.PaymentPending)
                     {
-                        sql = string.Format(sql, (int)StatusTypeEnum.NeedsProcessing);
+                        sql = string.Format(sql, (int)StatusTypeEnum.Processing);
                     }
                     else
                     {
@@ -870,7 +870,7 @@ namespace FenneNix
             {
                 IsHidden = true,
                 PropertyName = "StatusType",
-                FilterValueArray = string.Format("{0}", (int)StatusTypeEnum.Expected),
+                FilterValueArray = string.Format("{0}", (int)StatusTypeEnum.InTransit),
                 Operator = FilterOpEnum.ncNotEqualTo,
                 FieldType = DataTypeEnum.ncInt
             });

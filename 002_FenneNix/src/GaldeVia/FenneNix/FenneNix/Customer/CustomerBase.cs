@@ -142,7 +142,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 var alerter = new AlertService(sessionClone);
-                var action = (isCreate) ? RunAlertAfterEnum.Add : RunAlertAfterEnum.Edit;
+                var action = (isCreate) ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 alerter.ProcessAlert(data, rType, action);
             });
         }

@@ -493,7 +493,7 @@ namespace FenneNix
                 DocStatusService dss = new DocStatusService(AppSession);
                 DocStatus ds = dss.Load(value.Id);                
 
-                if (ds.StatusType > StatusTypeEnum.Void && LineItems.Count == 0)
+                if (ds.StatusType > StatusTypeEnum.Voided && LineItems.Count == 0)
                 {
                     throw new Exception(string.Format(ValidationErrors.ChangeStatus_NoLines, ds.Name));
                 }
@@ -511,7 +511,7 @@ namespace FenneNix
                             _ForceReopen = true;
                         }
                         SalesOrder so = (SalesOrder)this;
-                        if (ds.StatusType >= StatusTypeEnum.ReleaseForPicking && (int)ds.StatusType < 595)
+                        if (ds.StatusType >= StatusTypeEnum.Released && (int)ds.StatusType < 595)
                         {
                             CompanyPrefService cps = new CompanyPrefService(AppSession);
                             dynamic reqShipMethod = cps.GetPrefValue("EnforceShipMethod", typeof(bool), false);
@@ -526,7 +526,7 @@ namespace FenneNix
                             if (so.IsCreditHold)
                             {
                                 updateSource = false;
-                                filter = string.Format(filter, (int)StatusTypeEnum.OnCreditHold, _statusRef.Id);
+                                filter = string.Format(filter, (int)StatusTypeEnum.CreditHold, _statusRef.Id);
                             }
                             else if (so.IsPaymentPending)
                             {
@@ -776,7 +776,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(sessionClone);
-                RunAlertAfterEnum alertTime = (isNew) ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                RunAlertAfterEnum alertTime = (isNew) ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 if (TranType == RecordTypeEnum.SalesOrder)
                     alertService.ProcessAlert<SalesOrder>((SalesOrder)this, TranType, alertTime);
                 else
@@ -2213,7 +2213,7 @@ namespace FenneNix
                             LoadFromReaderSalesOrderLine(dr, sos, cfss, soiFields);
                             sos.IsSingle = DBFunc.DBBoolValue(dr, "IsPercentage");
                             //name edge case.
-                            if (DBFunc.DBInt16Value(dr, "StyleType") == (short)StyleTypeEnum.Matrix)
+                            if (DBFunc.DBInt16Value(dr, "StyleType") == (short)StyleTypeEnum.MultipleItem)
                             {
                                 sos.ItemRef.Name = DBFunc.DBStringValue(dr, "StyleSKU");
                             }
@@ -2612,7 +2612,7 @@ namespace FenneNix
             //if no line items then ready to close
             if (LineItems.Count == 0)
             {
-                if(StatusType > StatusTypeEnum.Void)
+                if(StatusType > StatusTypeEnum.Voided)
                 {
                     //set to first on-deck doc
                     DocStatusService dss = new DocStatusService(AppSession);

@@ -3,7 +3,6 @@ namespace FenneNix
     using System;
     using System.ComponentModel.DataAnnotations;
     using System.Collections.Generic;
-    using AE.Net.Mail;
 
     [NCDisplayHint(ValueProperty = "Id", TextProperty = "Name", ChildOfProperty = "CustomerRef")]
     public class Contact : AOEntity, IPerson

@@ -2,7 +2,6 @@ namespace FenneNix
 {
     using System;
     using System.Collections.Generic;
-    using AE.Net.Mail;
 
     public class ContactService : DataServiceAttributes<Contact>
     {

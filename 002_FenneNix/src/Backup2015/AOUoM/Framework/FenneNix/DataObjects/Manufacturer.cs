@@ -1,7 +1,6 @@
 namespace FenneNix
 {
     using System.ComponentModel.DataAnnotations;
-    using AE.Net.Mail;
 
     [NCDisplayHint(ValueProperty = "Id", TextProperty = "Name")]
     public class Manufacturer : AOEntity

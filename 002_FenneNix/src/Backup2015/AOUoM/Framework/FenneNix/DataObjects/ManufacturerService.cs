@@ -1,6 +1,5 @@
 namespace FenneNix
 {
-    using AE.Net.Mail;
 
     public class ManufacturerService : DataServiceAttributes<Manufacturer>
     {

@@ -5,7 +5,6 @@ namespace FenneNix
     using System.Linq;
     using System.Data;
     using Newtonsoft.Json;
-    using AE.Net.Mail;
     using FenneNix.Resources;
 
     public class StyleDocService : DataServiceAttributes<StyleDoc>

@@ -45,7 +45,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 var AlertSvc = new AlertService(sessionClone);
-                var runAlertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Update;
+                var runAlertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 AlertSvc.ProcessAlert(savedItem, this.RecordType, runAlertAfter);
             });
             return savedItem;

@@ -32,7 +32,7 @@ namespace FenneNix
             var cs = ReflectionHelper.CopyCommonProperties(AppSession, new SessionInfo());
             Task.Factory.StartNew(() => {
                 var svc = new AlertService(cs);
-                RunAlertAfterEnum alertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Edit;
+                RunAlertAfterEnum alertAfter = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
                 svc.ProcessAlert(data, RecordType, alertAfter);
             });
             return data;
