@@ -10,7 +10,7 @@ namespace FenneNix
     {
         public LabelTemplate()
         {
-            this.TemplateType = TemplateTypeEnum.Label;
+            this.TemplateType = TemplateTypeEnum.label;
             this.FormatType = TemplateFormatTypeEmun.Html;
         }
 

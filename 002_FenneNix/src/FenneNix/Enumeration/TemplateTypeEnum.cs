@@ -4,6 +4,7 @@ namespace FenneNix
 	{
 		Email = 0,
 		Form = 1,
-		Label = 2
+		Notification = 2,
+		label = 3
 	}
 }

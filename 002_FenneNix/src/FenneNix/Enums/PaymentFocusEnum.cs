@@ -4,6 +4,10 @@ namespace FenneNix
     {
         OrderLinks = 0,
         SalesDocs,
-        Payments = 2
+        CreditMemo = 1,
+        Customer = 2,
+        SalesReturn = 3,
+        Transaction = 4,
+        Payments = 5
     }
 }

@@ -9,12 +9,11 @@ using System.Dynamic;
 
 using Newtonsoft.Json;
 using FenneNix;
-using FenneNix.Helpers;
 
 
 namespace ELVODEX.Controllers
 {
-    public class lineitemController : RenderToStringController
+    public partial class lineitemController : RenderToStringController
     {
 
         public JsonResult ChangeSOLinePercentage(int tranType, int docNo,int lineId, String prop, decimal percent)

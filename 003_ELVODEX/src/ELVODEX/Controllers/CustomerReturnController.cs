@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using System.Net.Sockets;
 
@@ -34,7 +34,7 @@ namespace ELVODEX.Controllers
                 grp.DisplayUnits.Add(new DisplayProperty { Column = 1, Row = 2, PropertyName = "CustomerRef", ShowLabel = false });
                 model.DisplayContainers.Add(grp);
 
-                model.LoadPropertyUnits(LayoutTypeEnum.Editable);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.Data = new CustomerReturn();
 
             }

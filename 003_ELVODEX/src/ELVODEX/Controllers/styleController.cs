@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Attributes;
-using FenneNix.Loggers;
-using FenneNix.Searchers;
+using static FenneNix.Loggers;
 using FenneNix.Services;
 
 namespace ELVODEX.Controllers

@@ -1,6 +1,5 @@
 using FenneNix;
 using ELVODEX.Controllers;
-using ELVODEX.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,11 +23,11 @@ namespace ELVODEX
 				//we need to build it differently since the type may be changed later in the fillbin automation.
 				if (isOnlyForLayout)
 				{
-					var newTab1 = new PropTabContainer { Id = tabId, DisplayOrder = lastDisplayOrder, Caption = Resources.MiscLabels.LotSerialNumbers + " Or " + Resources.MiscLabels.Bins, CombinedTabTypes = ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection };
+					var newTab1 = new PropTabContainer { Id = tabId, DisplayOrder = lastDisplayOrder, Caption = Resources.MiscLabels.LotSerialNumbers + " Or " + Resources.MiscLabels.Bins, CombinedTabTypes = ListLayourEditorEnums.DocFillLotOrSerialOrFillBin };
 
 					var comb1 = new PropertiesContainer();
 					comb1.DisplayUnits = new List<DisplayUnit>();
-					comb1.DisplayUnits.Add(new DisplayGrid() { CombinedTabTypes = ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection });
+					comb1.DisplayUnits.Add(new DisplayGrid() { CombinedTabTypes = ListLayourEditorEnums.DocFillLotOrSerialOrFillBin });
 
 					newTab1.PropertiesContainers.Add(comb1);
 
@@ -43,7 +42,7 @@ namespace ELVODEX
 
 					//if null don't bother.  This may only happen with servery odd merge situation, since there is no Lot/Bin tab
 					//would be excluded from the previous serialized layout, but would be available here
-					var isToggled = lotOrBinTab != null && lotOrBinTab.CombinedTabTypes == ListLayourEditorEnums.LotOrSerialNumbersAndBinSelection;
+					var isToggled = lotOrBinTab != null && lotOrBinTab.CombinedTabTypes == ListLayourEditorEnums.DocFillLotOrSerialOrFillBin;
 
 					if (!isToggled && lastDisplayOrder == 0 && lotOrBinTab != null)
 						return;
@@ -61,8 +60,8 @@ namespace ELVODEX
 
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid };
 
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
-							grid.LayoutSubType = LayoutSubTypeEnum.TransferOrderFromColumns;
+						if (objData.TranType == RecordTypeEnum.Transfer)
+							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
 
@@ -82,7 +81,7 @@ namespace ELVODEX
 							container.Tabs.Add(newTab);
 
 						//add the to lots
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 						{
 							lastDisplayOrder = lastDisplayOrder + 1;
 
@@ -90,7 +89,7 @@ namespace ELVODEX
 
 							comb = new PropertiesContainer();
 							comb.DisplayUnits = new List<DisplayUnit>();
-							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid, LayoutSubType = LayoutSubTypeEnum.TransferOrderToColumns });
+							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGrid, LayoutSubType = LayoutSubTypeEnum.To });
 							newTab.IsVisible = isVisible;
 							newTab.PropertiesContainers.Add(comb);
 
@@ -107,8 +106,8 @@ namespace ELVODEX
 						comb.DisplayUnits = new List<DisplayUnit>();
 						var grid = new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins };
 
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
-							grid.LayoutSubType = LayoutSubTypeEnum.TransferOrderFromColumns;
+						if (objData.TranType == RecordTypeEnum.Transfer)
+							grid.LayoutSubType = LayoutSubTypeEnum.From;
 
 						comb.DisplayUnits.Add(grid);
 						var isVisible = true;
@@ -128,7 +127,7 @@ namespace ELVODEX
 							container.Tabs.Add(newTab);
 
 						//add the to bins
-						if (objData.TranType == RecordTypeEnum.TransferOrders)
+						if (objData.TranType == RecordTypeEnum.Transfer)
 						{
 							lastDisplayOrder = lastDisplayOrder + 1;
 
@@ -136,7 +135,7 @@ namespace ELVODEX
 
 							comb = new PropertiesContainer();
 							comb.DisplayUnits = new List<DisplayUnit>();
-							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins, LayoutSubType = LayoutSubTypeEnum.TransferOrderToColumns });
+							comb.DisplayUnits.Add(new DisplayGrid() { RecordType = RecordTypeEnum.FillInWizardGridOnlyBins, LayoutSubType = LayoutSubTypeEnum.To });
 
 							newTab.PropertiesContainers.Add(comb);
 							newTab.IsVisible = isVisible;
@@ -149,7 +148,7 @@ namespace ELVODEX
 				//also need the Available tab not for interco ship type
 				if (!objData.IsSource && !isOnlyForLayout)
 				{
-					if (objData.TranType != RecordTypeEnum.FillInWizard && objData.TranType != RecordTypeEnum.TransferOrders)
+					if (objData.TranType != RecordTypeEnum.FillInWizard && objData.TranType != RecordTypeEnum.Transfer)
 					{
 						lastDisplayOrder = lastDisplayOrder + 1;
 						tabId = objData.TranType.ToString() + "Available";

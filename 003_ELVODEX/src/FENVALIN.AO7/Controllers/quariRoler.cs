@@ -7,11 +7,9 @@ using System.Web.UI.WebControls;
 using System.Net.Mail;
 #endregion + System base
 using FenneNix;
-using FenneNix.Loggers;
-using Exceptions;
+using static FenneNix.Loggers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using FenneNix.Logic;
 #region + AOW
 using ELVODEX.Resources;
 using System.IO;
@@ -27,7 +25,7 @@ namespace ELVODEX.Controllers {
         public string propertyname {get;set;}
         public int displayorder {get; set;}
     }
-    public class quariRoler : Controller {
+    public class homeController : Controller {
         public ActionResult Index() {
             var pt = "Order Time";
             if (SystemVariables.IsSaaS == false)

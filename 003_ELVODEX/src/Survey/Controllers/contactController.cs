@@ -1,5 +1,5 @@
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using System;
 using System.Web;
@@ -20,7 +20,7 @@ namespace ELVODEX.Controllers {
             try {
                 list = ListModelHelper.GetListModel(recordType);
                 list.ParentId = nameId;
-                list.LayoutType = LayoutTypeEnum.ChildPage;
+                list.LayoutType = LayoutTypeEnum.ChildList;
                 list.LoadListParameters(false);
                 list.LoadListData();
             } catch (Exception exc) {

@@ -42,8 +42,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Bool
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             };
 
             filterList.Add(activeFilter);
@@ -72,9 +72,9 @@ namespace ELVODEX
                     FilterField salesRepFilter = new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.Contains,
+                        Operator = FilterOpEnum.ncLike,
                         FilterValueArray = string.Join(",", AppSession.SalesRefFilter),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                         IsHidden = true
                     };
 
@@ -128,9 +128,9 @@ namespace ELVODEX
                     FilterField locationRefFilter = new FilterField()
                     {
                         PropertyName = "Id",
-                        Operator = FilterOpEnum.Contains,
+                        Operator = FilterOpEnum.ncLike,
                         FilterValueArray = string.Join(",", AppSession.LocationFilter),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                     };
 
                     filterList.Add(locationRefFilter);
@@ -160,9 +160,9 @@ namespace ELVODEX
                     FilterField customerFilter = new FilterField()
                     {
                         PropertyName = "CustomerRef.Id",
-                        Operator = FilterOpEnum.Equals,
+                        Operator = FilterOpEnum.ncEqualTo,
                         FilterValueArray = Data.CustomerRef.Id.ToString(),
-                        FieldType = DataTypeEnum.Int,
+                        FieldType = DataTypeEnum.ncInt,
                         IsHidden = true
                     };
 
@@ -184,7 +184,7 @@ namespace ELVODEX
         {
             if (this.PropertyUnits == null || this.PropertyUnits.Count == 0)
             {
-                this.LoadPropertyUnits(LayoutTypeEnum.MainDetails);
+                this.LoadPropertyUnits(LayoutTypeEnum.Details);
             }
 
             LookupLists.Clear();
@@ -196,8 +196,8 @@ namespace ELVODEX
             {
                 FilterValueArray = "1",
                 PropertyName = "IsActive",
-                Operator = FilterOpEnum.Equals,
-                FieldType = DataTypeEnum.Bool
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncYesNo
             };
 
             filterList.Add(activeFilter);
@@ -420,7 +420,7 @@ namespace ELVODEX
             // AppSession must be populated after the data object!
             Data.AppSession = AppSession;
 
-            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.MainDetails, CustomFieldDefinitions);
+            PropertyUnits = SessionHelper.GetPropertyUnits(Type, LayoutTypeEnum.Details, CustomFieldDefinitions);
 
             List<string> yesNoProperties = new List<string>();
             List<string> dataProperties = new List<string>();
@@ -541,7 +541,7 @@ namespace ELVODEX
        public void LoadDisplayContainers()
         {
             LayoutEditorModel helper = new LayoutEditorModel();
-            DisplayContainers = helper.GetDisplayContainer(Type, LayoutTypeEnum.MainDetails, PropertyUnits, Data);
+            DisplayContainers = helper.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
             
         }
 
@@ -555,7 +555,7 @@ namespace ELVODEX
         public void LoadAll(int docNo)
         {
             CheckRole(docNo == 0);
-            this.LoadPropertyUnits(LayoutTypeEnum.MainDetails);
+            this.LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadData(docNo);
             LoadDisplayContainers();
             AdjustDisplayContainerLoadDataPartTwo();

@@ -21,8 +21,8 @@ namespace ELVODEX
                 new FilterField() {
                     FilterValueArray="1",
                     PropertyName=Uom.PropertyMetaData.IsActive.PropertyName,
-                    Operator=FilterOpEnum.Equal,
-                    FieldType=DataTypeEnum.Boolean
+                    Operator=FilterOpEnum.ncEqualTo,
+                    FieldType=DataTypeEnum.ncYesNo
                 }
             };
 
@@ -71,7 +71,7 @@ namespace ELVODEX
             this.CheckRole(id==0);
 
             this.LoadLookupLists();
-            this.LoadPropertyUnits(LayoutTypeEnum.EditRecord);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadData(id);
         }

@@ -36,7 +36,7 @@ namespace ELVODEX
 
             DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel editorModel = new LayoutEditorModel();
-            DisplayContainers = editorModel.GetDisplayContainer(Type, LayoutTypeEnum.Detail, PropertyUnits, Data);
+            DisplayContainers = editorModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
         }
 
 
@@ -51,7 +51,7 @@ namespace ELVODEX
             {
                 PropertyName = "IsActive",
                 FilterValueArray = "0",
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
 
             lookupSource = new UomService(AppSession);
@@ -136,7 +136,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             LoadData(id);
-            LoadPropertyUnits(LayoutTypeEnum.Detail);
+            LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
             LoadLookupLists();
 

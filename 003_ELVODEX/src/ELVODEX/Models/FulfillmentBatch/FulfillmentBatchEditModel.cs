@@ -51,7 +51,7 @@ namespace ELVODEX
         {
             //Build generic filter
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField{ FieldType = DataTypeEnum.Boolean,
+            filters.Add(new FilterField{ FieldType = DataTypeEnum.ncYesNo,
                 FilterValueArray = "1",
                 PropertyName = "IsActive"
             
@@ -135,7 +135,7 @@ namespace ELVODEX
 		this.Data.FinishedDateTime = null;
 		if (service.GetSalesOrders(this.Data).Count == 0)
 		{
-			throw new UIException(Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
+			throw new UIException(global::Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
 		}
 		this.Data = service.Save(Data);
 

@@ -42,7 +42,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel model = new LayoutEditorModel();
-            DisplayContainers = model.GetDisplayContainer(this.Type, LayoutTypeEnum.Edit, this.PropertyUnits, this.Data, false, false, false, null);
+            DisplayContainers = model.GetDisplayContainer(this.Type, LayoutTypeEnum.Editor, this.PropertyUnits, this.Data, false, false, false, null);
 
             LayoutEditor editor = new LayoutEditor(this.DisplayContainers);
             editor.ToggleDisableDisplayUnit("DocNo", true);
@@ -54,9 +54,9 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Bool });
+            filter.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
             //Get the account types for display.
-            filter.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.NotEqual });
+            filter.Add(new FilterField { FilterValueArray = "NonPosting", PropertyName = "AccountType", Operator = FilterOpEnum.ncNotEqualTo });
             AccountTypeService accountTypeService = new AccountTypeService(this.AppSession);
             var accountTypes = accountTypeService.List().ToDictionary(i => i.NCAccountTypeID, i => i.AccountType);
             // account
@@ -129,7 +129,7 @@ namespace ELVODEX
                 Data = service.Load(docNo);
                 if (Data.IsReadOnly)
                 {
-                    throw new UIException(Resources.ValidationErrors.DocIsReadOnly);
+                    throw new UIException(global::Resources.ValidationErrors.DocIsReadOnly);
                 }
             }
             SessionHelper.SaveRecordHistory(this.AppSession, this.Type, this.Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(this.Type) + " - " + this.Data.DocNo);
@@ -144,7 +144,7 @@ namespace ELVODEX
         public void LoadAll(int docNo)
         {
             CheckRole(docNo == 0);
-            this.LoadPropertyUnits(LayoutTypeEnum.Edit);
+            this.LoadPropertyUnits(LayoutTypeEnum.Editor);
             this.LoadDisplayContainers();
             this.LoadLookupLists();
             this.LoadData(docNo);

@@ -5,10 +5,8 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.SessionState;
 using FenneNix;
-using FenneNix.Loggers;
-using FenneNix.Classes;
+using static FenneNix.Loggers;
 using Newtonsoft.Json;
-using FenneNix.Entities;
 using System.Web.Util;
 using System.Dynamic;
 
