@@ -14,7 +14,7 @@ namespace FenneNix
             : base(session, "SavedTemplate", "Id", RecordTypeEnum.LabelTemplate, true)
         {
             DefaultFilters = new List<FilterField>();
-            DefaultFilters.Add(new FilterField { FilterValueArray = ((int)TemplateTypeEnum.Label).ToString(), PropertyName = "TemplateType", IsHidden = true });
+            DefaultFilters.Add(new FilterField { FilterValueArray = ((int)TemplateTypeEnum.label).ToString(), PropertyName = "TemplateType", IsHidden = true });
         }
 
         public override bool Delete(int id)
@@ -89,7 +89,7 @@ namespace FenneNix
                 //if the record being save is default
                 if (data.IsDefault)
                 {
-                    string query = string.Format("UPDATE [{0}] SET IsDefault = 0 WHERE TemplateType = {1} AND RecordType = {2} and {3}<>{4}", TableName, (int)TemplateTypeEnum.Label, (int)data.RecordType, IdCol, data.Id);
+                    string query = string.Format("UPDATE [{0}] SET IsDefault = 0 WHERE TemplateType = {1} AND RecordType = {2} and {3}<>{4}", TableName, (int)TemplateTypeEnum.label, (int)data.RecordType, IdCol, data.Id);
                     DB.ExecNonQuery(query);
                 }
                 //if not default, an alternate default must be set instead

@@ -22,6 +22,7 @@ namespace FenneNix
         Serialized = 150,
         StoredMoney = 155,
         Style = 160,
-        TradedAsset = 165
+        TradedAsset = 165,
+        Discount = 50
     }
 }

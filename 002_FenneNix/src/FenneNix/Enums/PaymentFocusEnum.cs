@@ -7,6 +7,7 @@ namespace FenneNix
         CreditMemo = 1,
         Customer = 2,
         SalesReturn = 3,
-        Transaction = 4
+        Transaction = 4,
+        Payments = 5
     }
 }
