@@ -44,5 +44,59 @@ namespace Tests.InPay {
 				Assert.Equal("A1000", response.GetAuthCode());
 			}
 		}
-	}
+	
+		[Fact]
+		public void AuthorizeNet_decline_refund_and_void_are_built_and_read() {
+			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
+				ErrorForwardingWriter engine = Engine(1, gateway.Url);
+				engine.FindCurrencyCode("5000.00");
+				engine.Sale();
+				Assert.False(engine.GetEncodedResponse().IsApproved());
+				Assert.Equal("This transaction has been declined.", engine.GetEncodedResponse().GetResponseText());
+
+				engine.Refund("2149186848", "1.00");
+				Assert.Equal("CREDIT", gateway.LastRequest["x_type"]);
+				Assert.Equal("2149186848", gateway.LastRequest["x_trans_id"]);
+				Assert.Equal("1.00", gateway.LastRequest["x_amount"]);
+				Assert.True(engine.GetEncodedResponse().IsApproved());
+
+				engine.Void("2149186848");
+				Assert.Equal("VOID", gateway.LastRequest["x_type"]);
+				Assert.Equal("2149186848", gateway.LastRequest["x_trans_id"]);
+			}
+		}
+
+		[Fact]
+		public void A_malformed_card_request_is_rejected_before_it_is_sent() {
+			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
+				ErrorForwardingWriter engine = Engine(1, gateway.Url);
+				engine.FindCurrencyCode("1000");
+				Assert.Equal(511, Assert.Throws<EngineException>(() => engine.Sale()).GetCode());
+				ErrorForwardingWriter noGateway = new ErrorForwardingWriter(null, new object());
+				Assert.Equal(510, Assert.Throws<EngineException>(() => noGateway.Sale()).GetCode());
+				Assert.Equal(0, gateway.Requests);
+			}
+		}
+
+		[Theory]
+		[InlineData(6, CardGatewayStandIn.Format.PayflowPro, "V5000", "V5001")]
+		[InlineData(7, CardGatewayStandIn.Format.USAePay, "5000", "5001")]
+		[InlineData(61, CardGatewayStandIn.Format.Qbms, "Q5000", "Q5001")]
+		[InlineData(67, CardGatewayStandIn.Format.BluePay, "5000", "5001")]
+		public void Other_program_gateways_approve_and_decline(int code, CardGatewayStandIn.Format format, string approvedId, string declinedId) {
+			using (CardGatewayStandIn gateway = new CardGatewayStandIn(format)) {
+				ErrorForwardingWriter engine = Engine(code, gateway.Url);
+				engine.FindHashSecret("T-77");
+				engine.FindCurrencyCode("25.00");
+				engine.Sale();
+				Assert.Contains("4111111111111111", gateway.LastBody);
+				Assert.True(engine.GetEncodedResponse().IsApproved());
+				Assert.Equal(approvedId, engine.GetEncodedResponse().GetTransactionId());
+				engine.FindCurrencyCode("2500.00");
+				engine.Sale();
+				Assert.False(engine.GetEncodedResponse().IsApproved());
+				Assert.Equal(declinedId, engine.GetEncodedResponse().GetTransactionId());
+			}
+		}
+}
 }

@@ -9,14 +9,13 @@ namespace PaymentGateway {
 		/// <summary>The configured FieldFormatter, reached under the name some builders use.</summary>
 		protected internal static readonly FieldFormatter XmlFieldWriter = new FieldFormatter();
 
-		private string transactionId = "";
 		private string terminalType = "";
 		private string dataCash3DSCardholderRegistered = "";
 
 		// transaction type and request values
 		public int bo() { return GetTransactionType(); }
 		/// <summary>The original transaction id for captures, refunds and voids (request field 42).</summary>
-		public int SetTransactionId(string value) { transactionId = value ?? ""; return FindNameOnCard(transactionId); }
+		public int SetTransactionId(string value) { return SetUserId(value ?? ""); }
 		public int GetLength(string value) { return dt(value); }
 		/// <summary>The authorization code of a forced sale (request field 41).</summary>
 		public int he(string value) { return Description.p(value); }
@@ -25,7 +24,8 @@ namespace PaymentGateway {
 		public int CompareText(string left, string right) { return e(left, right); }
 		public int CompareNoCase(string left, string right) { return e(left, right); }
 
-		// name/value request fields (form variables)
+		// name/value request fields (form variables); t is declared here, below PaymentGatewayBase, whose own t compares
+		public new int t(string name, string value) { return AddFormVar(name, value); }
 		public int AddField(string name, string value) { return t(name, value); }
 		public int SetConfigValue(string name, string value) { return t(name, value); }
 		public int RequestFieldCount() { return dX(); }

@@ -16,9 +16,9 @@ namespace PaymentGateway {
 		public int db() { return items.Count; }
 		public int Count() { return db(); }
 		public int GetCount() { return db(); }
+		/// <summary>The item at <paramref name="index"/>; "" for an index outside the list (a field the answer lacks).</summary>
 		public string dy(int index) {
-			if (index < 0 || index >= items.Count) throw new EngineException(432, "Invalid array index.");
-			return items[index];
+			return index < 0 || index >= items.Count ? "" : items[index];
 		}
 		public string Get(int index) { return dy(index); }
 		public string GetAt(int index) { return dy(index); }
@@ -27,7 +27,11 @@ namespace PaymentGateway {
 		public int Clear() { return @do(); }
 
 		/// <summary>Replaces the item at <paramref name="index"/>.</summary>
-		public int t(int index, string value) { dy(index); items[index] = value ?? ""; return 0; }
+		public int t(int index, string value) {
+			if (index < 0 || index >= items.Count) throw new EngineException(432, "Invalid array index.");
+			items[index] = value ?? "";
+			return 0;
+		}
 		public int SetAt(int index, string value) { return t(index, value); }
 		public int SetItem(int index, string value) { return t(index, value); }
 		public int Set(int index, string value) { return t(index, value); }

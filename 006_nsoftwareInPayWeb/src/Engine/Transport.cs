@@ -238,7 +238,8 @@ namespace PaymentGateway {
 		public int hs(bool value) { keepAlive = value; return 0; }
 
 		// form variables, sent URL-encoded as the body when there are any
-		public new int t(string name, string value) { form.Add(new NameValuePair(name, value)); return 0; }
+		/// <summary>Adds a form variable (the gateway engines reach it as t(name, value)).</summary>
+		public int AddFormVar(string name, string value) { form.Add(new NameValuePair(name, value)); return 0; }
 		public int dX() { return form.Count; }
 		public NameValuePair dj(int index) { return form[index]; }
 		/// <summary>Sets the number of form variables; 0 clears them.</summary>

@@ -102,10 +102,12 @@ namespace PaymentGateway {
 			if (buildDom && open != null) open.Text.Append(text);
 		}
 
-		/// <summary>Reads a document: reports its parts to the hooks; the root becomes the current element.</summary>
+		/// <summary>Reads a document: reports its parts to the hooks; the root becomes the current element.
+		/// Empty input reads as an empty document (no element is found in it).</summary>
 		public int dp(string xml) {
 			Finish();
 			string text = xml ?? "";
+			if (text.Trim().Length == 0) return 0;
 			int pos = 0;
 			int depth = 0;
 			bool sawRoot = false;

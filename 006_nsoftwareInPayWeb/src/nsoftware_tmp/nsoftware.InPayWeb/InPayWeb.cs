@@ -1,7 +1,7 @@
 namespace PaymentGateway {
   using System;
   
-  internal class GatewayProfile: PaymentGatewayBase {
+  internal partial class GatewayProfile: PaymentGatewayBase {
     
     protected internal CsvBuilder RequestFields = new CsvBuilder();
     
