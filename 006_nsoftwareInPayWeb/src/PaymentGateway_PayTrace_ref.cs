@@ -8,8 +8,8 @@ namespace PaymentGateway {
                 this.OnFieldParsed(10, "The response from the PayTrace API was null.");
                 return 0;
             }
-            StringList names = new StringList();
-            StringList values = new StringList();
+            CsvBuilder names = new CsvBuilder();
+            CsvBuilder values = new CsvBuilder();
             int start;
             int end = -1;
             int separator;
@@ -143,7 +143,7 @@ namespace PaymentGateway {
                 this.AppendField(request, "FREQUENCY_DAY", this.Memo());
             }
             for (int i = 0; i < base.GetFieldCount(); i++) {
-                this.AppendField(request, this.GetRequestKey(i), this.GetRequestValue(i));
+                this.AppendField(request, ((PaymentGatewayBase)this).GetRequestKey(i), this.GetRequestValue(i));
             }
             request.Append("</FIELDS>\r\n");
             request.Append("</TRANSACTION>\r\n");
@@ -183,7 +183,7 @@ namespace PaymentGateway {
         }
         private int BuildCustomerRequest() {
             if (this.LengthOf(box.GetId()) == 0) throw new EngineException(593, "The CustomerId property is required for this gateway.");
-            StringList timestamp = new StringList();
+            CsvBuilder timestamp = new CsvBuilder();
             TextBuilder dateTime = new TextBuilder();
             this.WriteTimestamp(timestamp, true, true);
             dateTime.Append(timestamp.Get(0));
@@ -569,7 +569,7 @@ namespace PaymentGateway {
             return 0;
         }
         public void UseCardReader(CardEntry reader) {
-            CardData = new CardData(reader);
+            CardData = (CardEntry)reader.Clone();
         }
         public void GetGatewayCode() {
             base.ResetState();

@@ -92,6 +92,15 @@ namespace PaymentGateway {
 		public bool bM() { return GetSagePayRequestToken(); }
 		public string bG() { return GetLitleCustomBillingAggregate(); }
 		public string bn() { return terminalType; }
+		// settings of the retail (card-present) builder
+		private string debitKsn = "", debitPin = "", litleCardholderId = "";
+		public string GetDebitKsn() { return debitKsn; } public int SetDebitKsn(string value) { debitKsn = value ?? ""; return 0; }
+		public string GetDebitPin() { return debitPin; } public int SetDebitPin(string value) { debitPin = value ?? ""; return 0; }
+		public string GetTerminalType() { return terminalType; } public int SetTerminalType(string value) { terminalType = value ?? ""; return 0; }
+		public int SetTerminalCapability(string value) { return SetCardholderPresentCode(value); }
+		public string GetLitleCardholderId() { return litleCardholderId; } public int SetLitleCardholderId(string value) { litleCardholderId = value ?? ""; return 0; }
+		/// <summary>Records a response header (the retail engine's hook hands headers here).</summary>
+		public int SendRequest(string name, string value) { return u(name, value); }
 		public string GetRequestToken() { return GetCyberSourceAuthToken(); }
 		public string GetSubscriptionId() { return GetCyberSourceProfileId(); }
 		public bool UseEscaping() { return GetCyberSourceXmlEscape(); }

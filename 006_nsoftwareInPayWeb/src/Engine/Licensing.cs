@@ -56,6 +56,9 @@ namespace PaymentGateway {
 			return new PropertyReader().ParseInt(value == null ? null : value.Trim());
 		}
 
+		/// <summary>The leading number of a text (e.g. the house number of an address), 0 when none.</summary>
+		public int ParseNumber(string value) { return de(value); }
+
 		/// <summary>Case-sensitive comparison; 0 when equal.</summary>
 		public int t(string left, string right) {
 			return string.CompareOrdinal(left ?? "", right ?? "");

@@ -98,6 +98,15 @@ namespace PaymentGateway {
 		/// <summary>Upper-cases the text.</summary>
 		public int f() { p(text.ToString().ToUpperInvariant()); return 0; }
 		public int RemoveLeading(int count) { return lv(count); }
+		public int RemoveUpTo(int count) { return lv(count); }
+		public int CutBefore(int count) { return lv(count); }
+		public int RemoveAll(char value) { return lq(value); }
+		/// <summary>The last <paramref name="count"/> characters.</summary>
+		public string Right(int count) { return text.ToString(Math.Max(0, text.Length - count), Math.Min(count, text.Length)); }
+		/// <summary>Number of lines of the text (0 when empty).</summary>
+		public int LineCount() { return text.Length == 0 ? 0 : text.ToString().TrimEnd('\r', '\n').Split('\n').Length; }
+		/// <summary>Trims and lower-cases the text (for comparing hashes and codes).</summary>
+		public int NormalizeText() { p(text.ToString().Trim().ToLowerInvariant()); return 0; }
 		/// <summary>Appends a value URL-encoded (form encoding).</summary>
 		public int lt(string value) { text.Append(System.Web.HttpUtility.UrlEncode(value ?? "")); return 0; }
 		public int u() { return Trim(); }

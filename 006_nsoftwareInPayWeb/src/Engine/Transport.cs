@@ -137,6 +137,19 @@ namespace PaymentGateway {
 			return 0;
 		}
 
+		// the same raw exchange under the readable names some fragments use
+		protected internal int connectionMode { get { return akb; } set { akb = value; } }
+		public int SetProtocol(int value) { return lj(value); }
+		/// <summary>Firewall type of the raw connection: 0 (none) is the only one this transport has.</summary>
+		public int SetFirewallType(int value) {
+			if (value != 0) throw new EngineException(158, "Firewall type " + value + " is not supported; connect directly or through the HTTP proxy.");
+			return 0;
+		}
+		public int Connect(string host, int port) { return b(host, port); }
+		public int SendData(byte[] data) { return dA(data); }
+		public int ReadResponse() { return dK(); }
+		public int SetConnected(bool connected) { return connected ? 0 : Mq(true); }
+
 		public override void Dispose() {
 			Mq(false);
 			base.Dispose();
@@ -200,10 +213,14 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Reports the response status line; the default keeps it as the last status.</summary>
-		public virtual void OnStatusChanged(string status, bool[] flags) { lastStatus = status; }
+		public virtual void OnStatusChanged(string status, bool[] flags) { AddParameter(status, flags); }
+		/// <summary>The same status report under the name the recurring engine overrides; the default keeps it.</summary>
+		public virtual void AddParameter(string status, bool[] flags) { lastStatus = status; }
 		private string lastStatus = "";
 		/// <summary>Reports one response header; the default adds it to the header list.</summary>
-		public virtual void OnGatewayResponse(string name, string value, string field3, string field4, string field5, bool flag) { u(name, value); }
+		public virtual void OnGatewayResponse(string name, string value, string field3, string field4, string field5, bool flag) { ProcessRequest(name, value, field3, field4, field5, flag); }
+		/// <summary>The same header report under the name the recurring engine overrides; the default lists the header.</summary>
+		public virtual void ProcessRequest(string name, string value, string field3, string field4, string field5, bool flag) { u(name, value); }
 		/// <summary>Adds a response header to the header list.</summary>
 		public int u(string name, string value) { headers.j(new HttpHeader(name, value)); return 0; }
 		private BundleList headers = new BundleList();
@@ -215,6 +232,7 @@ namespace PaymentGateway {
 		public int hd(string value) { url = value ?? ""; return 0; }
 		public int hG(byte[] value) { postData = value ?? new byte[0]; return 0; }
 		public int SetPostData(byte[] value) { return hG(value); }
+		public int SetPostData(string value) { return hG(Encoding.UTF8.GetBytes(value ?? "")); }
 		public int hn(string value) { contentType = value ?? ""; return 0; }
 		public int SetContentType(string value) { return hn(value); }
 		/// <summary>The caller's extra header lines ("Name: value", one a line).</summary>
@@ -259,6 +277,20 @@ namespace PaymentGateway {
 			Array.Copy(postData, 0, all, head.Length, postData.Length);
 			return all;
 		}
+
+		// readable names some fragments use
+		protected internal int transferState { get { return d; } set { d = value; } }
+		public byte[] GetRequestData() { return @do(); }
+		public int SetTargetUrl(string value) { return hd(value); }
+		public int PostRequest(int requestMethod) { return hM(requestMethod); }
+		public int GetRequest() { return hM(0); }
+		public int SetRequestBody(byte[] value) { return hG(value); }
+		public int SetRequestParameter(string name, string value) { return AddFormVar(name, value); }
+		public int AddHeader(string value) { return hf(value); }
+		public int SetFollowRedirects(int value) { return hy(value); }
+		public string GetContentType() { return contentType; }
+		public int SetOriginalContentType(string value) { return hn(value); }
+		public int SetRequestMode(int value) { return dy(value); }
 
 		/// <summary>Stops the request in progress.</summary>
 		public void Interrupt() {

@@ -2,7 +2,7 @@ using System;
 
 namespace PaymentGateway
 {
-	internal class GatewayAdapter : PaymentGatewayBase
+	internal partial class GatewayAdapter : PaymentGatewayBase
 	{
 		protected internal CsvBuilder RequestFields = new CsvBuilder();
 

@@ -25,7 +25,7 @@ private int payTraceTransactionType = 0;
 private int qbmsTransactionType = 0;
 private int transactionType = 0;
 private BankAccount bankAccount = new BankAccount();
-private CardData cardData = new CardData();
+private CardEntry cardData = new CardEntry();
 private Customer customer = new Customer();
 private TextBuilder customerProfile = new TextBuilder();
 private TextBuilder apiLogin = new TextBuilder();
@@ -442,7 +442,7 @@ return this.nameBuffer.SetValue(value);
 }
 public void SetConnection(CardEntry value)
 {
-cardData = new CardData(value);
+cardData = (CardEntry)value.Clone();
 }
 public void SetBillingInfo(Customer value)
 {

@@ -97,5 +97,13 @@ namespace PaymentGateway {
 			this.SetSecond(0);
 			return result;
 		}
-	}
+	
+		// payment schedule roles (EPPaymentSchedule): start/end date, frequency and its unit, amount, trial amount; payment counts in the ints
+		public string GetStartDate() { return GetStreet(); } public int SetStartDate(string v) { return SetStreet(v); }
+		public string GetEndDate() { return GetStreet2(); } public int SetEndDate(string v) { return SetStreet2(v); }
+		public string GetFrequency() { return GetCity(); } public int SetFrequency(string v) { return SetCity(v); }
+		public string GetFrequencyUnit() { return GetState(); } public int SetFrequencyUnit(string v) { return SetState(v); }
+		public string GetAmount() { return GetZip(); } public int SetAmount(string v) { return SetZip(v); }
+		public string GetTrialAmount() { return GetCountry(); } public int SetTrialAmount(string v) { return SetCountry(v); }
+}
 }

@@ -117,6 +117,8 @@ namespace PaymentGateway {
 	
 		// shipping fields as the card builders read them (request fields 25..34)
 		public string hC() { return GetName(); } public string hu() { return GetCompany(); } public string hv() { return GetAddress(); } public string hf() { return GetAddress2(); } public string ht() { return GetCity(); }
+		public int he(string v) { return SetName(v); } public int hW(string v) { return SetCompany(v); } public int hy(string v) { return SetAddress(v); } public int hR(string v) { return SetAddress2(v); } public int hp(string v) { return SetCity(v); } public int hZ(string v) { return SetState(v); }
+		public int hI(string v) { return SetZip(v); } public int hj(string v) { return SetCountry(v); } public int Gl(string v) { return SetPhone(v); } public string GetFirstName() { return GetName(); } public string GetLastName() { return GetCompany(); }
 		public string he() { return GetState(); } public string hW() { return GetZip(); } public string hy() { return GetCountry(); } public string hR() { return GetPhone(); } public string hp() { return GetEmail(); }
 }
 }

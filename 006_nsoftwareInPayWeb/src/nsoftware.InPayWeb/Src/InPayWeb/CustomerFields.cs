@@ -173,5 +173,28 @@ namespace PaymentGateway {
 			formatter.ApplyEncoding(this.phone);
 			return result;
 		}
-	}
+	
+		// Recurring-billing response roles (EPRecurringResponse): content = address2, code = city, text = state, AVS = firstName,
+		// approval code = lastName, transaction id = address, invoice = zip, CVV = country, approved amount = fullName,
+		// error code = fax, error text = phone, body lines = email; the subscription ids have their own fields
+		private TextBuilder subscriptionId = new TextBuilder(), scheduledBillingId = new TextBuilder(), walletEntryId = new TextBuilder();
+		public int SetContent(string v) { return address2.p(v); } public string GetContent() { return address2.q(); } public string he() { return address2.q(); }
+		public int SetRawResponse(string v) { return address2.p(v); } public string GetRawResponse() { return address2.q(); }
+		public int SetCode(string v) { return city.p(v); } public string GetCode() { return city.q(); } public int hR(string v) { return city.p(v); } public int SetResponseCode(string v) { return city.p(v); } public int SetResultCode(string v) { return city.p(v); } public string GetStatus() { return city.q(); }
+		public int SetText(string v) { return state.p(v); } public string GetText() { return state.q(); } public int GM(string v) { return state.p(v); } public int SetResponseMessage(string v) { return state.p(v); }
+		public string GetResponseText() { return state.q(); } public string GetResultText() { return state.q(); } public string GetHeaderText() { return state.q(); }
+		public int SetAvsResult(string v) { return firstName.p(v); } public string GetAvsResult() { return firstName.q(); } public string GetStatusText() { return firstName.q(); } public string hv() { return firstName.q(); } public int hy(string v) { return firstName.p(v); }
+		public int SetApprovalCode(string v) { return lastName.p(v); } public string GetApprovalCode() { return lastName.q(); }
+		public int SetTransactionId(string v) { return address.p(v); } public string GetTransactionId() { return address.q(); }
+		public int SetInvoiceNumber(string v) { return zip.p(v); } public string GetInvoiceNumber() { return zip.q(); }
+		public int SetCvvResult(string v) { return country.p(v); } public string GetCvvResult() { return country.q(); }
+		public int SetApprovedAmount(string v) { return fullName.p(v); } public string GetApprovedAmount() { return fullName.q(); }
+		public int SetErrorCode(string v) { return fax.p(v); } public string GetErrorCode() { return fax.q(); } public int hI(string v) { return fax.p(v); }
+		public int SetErrorText(string v) { return phone.p(v); } public string GetErrorText() { return phone.q(); } public int hZ(string v) { return phone.p(v); }
+		public int SetRawResponseField(string v) { return email.p(v); } public string GetBody() { return email.q(); }
+		public int SetSubscriptionId(string v) { return subscriptionId.p(v); } public int Gh(string v) { return subscriptionId.p(v); } public string GetSubscriptionId() { return subscriptionId.q(); } public string GetRecordId() { return subscriptionId.q(); }
+		public int SetScheduledBillingId(string v) { return scheduledBillingId.p(v); } public string GetScheduledBillingId() { return scheduledBillingId.q(); }
+		public int SetWalletEntryId(string v) { return walletEntryId.p(v); } public string GetWalletEntryId() { return walletEntryId.q(); }
+		public bool IsApproved() { return flag; }
+}
 }

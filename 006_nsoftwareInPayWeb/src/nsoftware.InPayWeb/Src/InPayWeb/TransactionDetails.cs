@@ -196,5 +196,25 @@ namespace PaymentGateway {
 			this.SetCountryCode(0);
 			return result;
 		}
-	}
+	
+		// subscription-details roles (EPSubscriptionDetails), read from the gateway's status answer
+		private readonly System.Collections.Generic.Dictionary<string, string> roles = new System.Collections.Generic.Dictionary<string, string>();
+		private string Role(string name) { string v; return roles.TryGetValue(name, out v) ? v : ""; }
+		private int Role(string name, string value) { roles[name] = value ?? ""; return 0; }
+		public string GetSubscriptionId() { return Role("SubscriptionId"); } public int SetSubscriptionId(string v) { return Role("SubscriptionId", v); }
+		public string GetStatus() { return Role("Status"); } public int SetStatus(string v) { return Role("Status", v); }
+		public string GetCustomerId() { return Role("CustomerId"); } public int SetCustomerId(string v) { return Role("CustomerId", v); }
+		public string GetDescription() { return Role("Description"); } public int SetDescription(string v) { return Role("Description", v); }
+		public string GetPaymentMethod() { return Role("PaymentMethod"); } public int SetPaymentMethod(string v) { return Role("PaymentMethod", v); }
+		public string GetStartDate() { return Role("StartDate"); } public int SetStartDate(string v) { return Role("StartDate", v); }
+		public string GetEndDate() { return Role("EndDate"); } public int SetEndDate(string v) { return Role("EndDate", v); }
+		public string GetFrequency() { return Role("Frequency"); } public int SetFrequency(string v) { return Role("Frequency", v); }
+		public string GetFrequencyUnit() { return Role("FrequencyUnit"); } public int SetFrequencyUnit(string v) { return Role("FrequencyUnit", v); }
+		public string GetAmount() { return Role("Amount"); } public int SetAmount(string v) { return Role("Amount", v); }
+		public string GetTrialAmount() { return Role("TrialAmount"); } public int SetTrialAmount(string v) { return Role("TrialAmount", v); }
+		public string GetTotalPayments() { return Role("TotalPayments"); } public int SetTotalPayments(string v) { return Role("TotalPayments", v); }
+		public int GetPaymentCount() { return new PropertyReader().ParseInt(Role("PaymentCount")); } public int SetPaymentCount(string v) { return Role("PaymentCount", v); }
+		public string GetNextPaymentDate() { return Role("NextPaymentDate"); } public int SetNextPaymentDate(string v) { return Role("NextPaymentDate", v); }
+		public string GetLastPaymentDate() { return Role("LastPaymentDate"); } public int SetLastPaymentDate(string v) { return Role("LastPaymentDate", v); }
+}
 }

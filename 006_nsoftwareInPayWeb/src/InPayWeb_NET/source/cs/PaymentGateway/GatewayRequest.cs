@@ -7,7 +7,7 @@ namespace PaymentGateway
 		protected internal string GetFieldValue(int index)
 		{
 			base.outputBuffer.Clear();
-			if (cardData == null) cardData = new CardData("", -1, -1);
+			if (cardData == null) cardData = new CardEntry("", -1, -1);
 			if (customer == null) customer = new Customer();
 			if (shippingAddress == null) shippingAddress = new ContactInfo();
 			switch (index)

@@ -527,7 +527,10 @@ namespace PaymentGateway
 	
 		// roles the card builders call under other names: brand, number, track data, CVV indicator, validation flag, reset
 		private bool validationDisabled;
-		public int GetCardType() { return new FieldFormatter().GetNumberLength(this); } public int hv() { return GetCardType(); }
+		private int explicitCardType;
+		public int GetCardType() { return explicitCardType > 0 ? explicitCardType : new FieldFormatter().GetNumberLength(this); } public int hv() { return GetCardType(); }
+		public int SetCardType(int value) { explicitCardType = value; return 0; } public int c(int value) { return SetCardType(value); } public int GetCardTypeIndex() { return GetCardType(); }
+		public bool hy() { return validationDisabled; } public void GM(bool value) { validationDisabled = value; } public int Prepare() { return HasTrackData() ? ParseTrackData() : 0; }
 		public string GetCardNumber() { return GetAccountNumber(); } public string he() { return GetAccountNumber(); } public string hW() { return GetTrackData(); }
 		public bool hR() { return IsKeyedEntry(); } public bool hp() { return HasTrackData() && GetTrackData().IndexOf('^') >= 0; } public bool hj() { return HasTrackData() && GetTrackData().IndexOf('^') < 0; }
 		public int hp(int value) { return SetCvvPresence(value); } public int hf() { return ParseTrackData(); }

@@ -192,6 +192,16 @@ namespace PaymentGateway
         public int j(TextBuilder builder, string name, int value) { return this.AppendIntElement(builder, name, value); }
         public int y(RecordBuffer buffer, string value, int width) { return this.WriteFixedString(buffer, value, width); }
         public int hj(CardEntry card) { return this.GetNumberLength(card); }
+        public int DetectCardType(CardEntry card) { return this.GetNumberLength(card); }
+        public int Write(TextBuilder builder, string name, string value) { return this.AppendElement(builder, name, value); }
+        public int SetValue(TextBuilder builder, string name, string value) { return this.AppendElement(builder, name, value); }
+        public int WriteEscaped(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, System.Security.SecurityElement.Escape(value ?? ""), force); }
+        public bool IsNumeric(string value) { return this.IsNumericString(value); }
+        public bool IsInteger(string value) { return this.GetStringLength(value ?? "") > 0 && this.IsNumericString(value); }
+        public string Unescape(string value) { return System.Net.WebUtility.HtmlDecode(value ?? ""); }
+        public int Unescape(TextBuilder text) { return this.DecodeEntities(text); }
+        public int AppendElement(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
+        public int DecodeEntities(TextBuilder text) { return text.p(System.Net.WebUtility.HtmlDecode(text.q())); }
         public int Gn(TextBuilder text) { return text.u(); }
 
         public int AppendIntElement(TextBuilder builder, string name, int value)
