@@ -50,7 +50,8 @@ namespace PaymentGateway {
 		public int R(long value) { text.Append(value); return 0; }
 
 		// characters and searching
-		public char lC(int index) { return text[index]; }
+		/// <summary>The character at <paramref name="index"/>; '\0' past either end (the formatters look one ahead).</summary>
+		public char lC(int index) { return index < 0 || index >= text.Length ? '\0' : text[index]; }
 		public char CharAt(int index) { return lC(index); }
 		public int lG(string value) { return text.ToString().IndexOf(value, StringComparison.Ordinal); }
 		public int IndexOf(string value) { return lG(value); }

@@ -4380,7 +4380,7 @@ namespace PaymentGateway
 			RebuildRequestPairs();
 			if (gatewayId < 91)
 			{
-				return SetGatewayCode(gatewayId);
+				return base.SetGatewayCode(gatewayId);
 			}
 			return 0;
 		}

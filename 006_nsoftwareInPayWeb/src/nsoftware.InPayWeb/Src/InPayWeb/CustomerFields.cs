@@ -182,7 +182,7 @@ namespace PaymentGateway {
 		public int SetRawResponse(string v) { return address2.p(v); } public string GetRawResponse() { return address2.q(); }
 		public int SetCode(string v) { return city.p(v); } public string GetCode() { return city.q(); } public int hR(string v) { return city.p(v); } public int SetResponseCode(string v) { return city.p(v); } public int SetResultCode(string v) { return city.p(v); } public string GetStatus() { return city.q(); }
 		public int SetText(string v) { return state.p(v); } public string GetText() { return state.q(); } public int GM(string v) { return state.p(v); } public int SetResponseMessage(string v) { return state.p(v); }
-		public string GetResponseText() { return state.q(); } public string GetResultText() { return state.q(); } public string GetHeaderText() { return state.q(); }
+		public string GetResponseText() { return address2.q(); } public string GetResultText() { return state.q(); } public string GetHeaderText() { return state.q(); }
 		public int SetAvsResult(string v) { return firstName.p(v); } public string GetAvsResult() { return firstName.q(); } public string GetStatusText() { return firstName.q(); } public string hv() { return firstName.q(); } public int hy(string v) { return firstName.p(v); }
 		public int SetApprovalCode(string v) { return lastName.p(v); } public string GetApprovalCode() { return lastName.q(); }
 		public int SetTransactionId(string v) { return address.p(v); } public string GetTransactionId() { return address.q(); }

@@ -533,7 +533,7 @@ namespace PaymentGateway
 		public bool hy() { return validationDisabled; } public void GM(bool value) { validationDisabled = value; } public int Prepare() { return HasTrackData() ? ParseTrackData() : 0; }
 		public string GetCardNumber() { return GetAccountNumber(); } public string he() { return GetAccountNumber(); } public string hW() { return GetTrackData(); }
 		public bool hR() { return IsKeyedEntry(); } public bool hp() { return HasTrackData() && GetTrackData().IndexOf('^') >= 0; } public bool hj() { return HasTrackData() && GetTrackData().IndexOf('^') < 0; }
-		public int hp(int value) { return SetCvvPresence(value); } public int hf() { return ParseTrackData(); }
+		public int hp(int value) { return SetCvvPresence(value); } public int hf() { return Reset(); }
 		public bool IsValidationDisabled() { return validationDisabled; } public void SetValidationDisabled(bool value) { validationDisabled = value; }
 		public int ClearAccountData() { AccountNumber.X(); trackData.X(); RawAccountData.X(); CvvPresence = 0; return 0; }
 		public int Reset() { ClearAccountData(); ExpirationMonth = 1; ExpirationYear = 0; EntryDataSource = 1; return 0; } public int Clear() { return Reset(); }
