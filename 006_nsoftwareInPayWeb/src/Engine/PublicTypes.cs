@@ -62,3 +62,31 @@ namespace PaymentGateway {
 		}
 	}
 }
+
+namespace nsoftware.InPay {
+	/// <summary>How strictly Achconverter checks the control records: 0 validates the totals, 1 does not.</summary>
+	public enum AchconverterVerifyModes {
+		vmValidateTotals = 0,
+		vmNone = 1
+	}
+
+	/// <summary>The event arguments of Achconverter's Error event.</summary>
+	public class AchconverterErrorEventArgs : EventArgs {
+		internal string Charset = null;
+		internal int _ErrorCode = 0;
+		internal string _Description = null;
+
+		public int ErrorCode { get { return _ErrorCode; } }
+		public string Description { get { return _Description; } }
+	}
+
+	/// <summary>The exception the Achconverter component throws.</summary>
+	[Serializable]
+	public class InPayAchconverterException : InPayException {
+		public InPayAchconverterException() : base() { }
+		public InPayAchconverterException(string msg) : base(msg) { }
+		public InPayAchconverterException(string msg, Exception e) : base(msg, e) { }
+		protected InPayAchconverterException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+		internal InPayAchconverterException(PaymentGateway.EngineException e) : base(e) { }
+	}
+}
