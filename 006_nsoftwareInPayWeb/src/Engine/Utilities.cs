@@ -8,6 +8,13 @@ namespace PaymentGateway {
 
 		/// <summary>Bytes as text, one character per byte.</summary>
 		public static string lC(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
+		/// <summary>A copy of <paramref name="count"/> bytes from <paramref name="offset"/>.</summary>
+		public static byte[] M(byte[] data, int offset, int count) {
+			byte[] part = new byte[count];
+			Array.Copy(data, offset, part, 0, count);
+			return part;
+		}
+
 		/// <summary>Base64 encoding of bytes, as bytes.</summary>
 		public static byte[] lM(byte[] data) { return Latin1.GetBytes(Convert.ToBase64String(data ?? new byte[0])); }
 		/// <summary>Response bytes as text (UTF-8).</summary>
