@@ -98,5 +98,24 @@ namespace Tests.InPay {
 				Assert.Equal(declinedId, engine.GetEncodedResponse().GetTransactionId());
 			}
 		}
+
+		[Fact]
+		public void A_level2_aggregate_goes_into_the_card_request() {
+			Level2Data level2 = new Level2Data(null, new object());
+			level2.SetPONumber("PO-77");
+			level2.SetTaxAmount("0.80");
+			level2.SetDutyAmount("1.25");
+			level2.SetTaxExempt(2);
+			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
+				ErrorForwardingWriter engine = Engine(1, gateway.Url);
+				engine.FindNameOnCard(level2.ToXml());
+				engine.FindCurrencyCode("10.80");
+				engine.Sale();
+				Assert.Equal("PO-77", gateway.LastRequest["x_po_num"]);
+				Assert.Equal("0.80", gateway.LastRequest["x_tax"]);
+				Assert.Equal("1.25", gateway.LastRequest["x_duty"]);
+				Assert.Equal("FALSE", gateway.LastRequest["x_tax_exempt"]);
+			}
+		}
 }
 }

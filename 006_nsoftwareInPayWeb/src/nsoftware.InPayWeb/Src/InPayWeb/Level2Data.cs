@@ -215,9 +215,9 @@ namespace PaymentGateway {
 			}
 		}
 	
-		// Level 2 fields as the card builders read them (field order of the aggregate) and the special fields by index
-		public string hf() { return GetDutyAmount(); } public string hW() { return GetFreightAmount(); } public int hv() { return GetTaxExempt(); } public int GetTaxStatus() { return GetTaxExempt(); }
-		public string ht() { return GetPONumber(); } public string he() { return GetShipFromZip(); } public string hC() { return GetShipToZip(); } public string hu() { return GetTaxAmount(); }
+		// Level 2 fields as the card builders read them (gateway table order: PO number, tax, tax exempt, ship-from zip, ship-to zip, duty, freight) and the special fields by index
+		public string hf() { return GetPONumber(); } public string hW() { return GetTaxAmount(); } public int hv() { return GetTaxExempt(); } public int GetTaxStatus() { return GetTaxExempt(); }
+		public string ht() { return GetShipFromZip(); } public string he() { return GetShipToZip(); } public string hC() { return GetDutyAmount(); } public string hu() { return GetFreightAmount(); }
 		public int hy() { return GetSpecialFieldCount(); } public int FieldCount() { return GetSpecialFieldCount(); } public int SpecialFieldCount() { return GetSpecialFieldCount(); }
 		public string he(int index) { return GetSpecialFieldName(index); } public string hW(int index) { return GetSpecialFieldValue(index); } public string hy(string name) { return FindSpecialFieldValue(name); }
 		public string GetFieldName(int index) { return GetSpecialFieldName(index); } public string GetFieldValue(int index) { return GetSpecialFieldValue(index); }
