@@ -10,7 +10,7 @@ using System.Net;
 using System.Collections.Specialized;
 using Newtonsoft.Json;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 
 namespace ELVODEX.Controllers
 {
@@ -74,7 +74,7 @@ namespace ELVODEX.Controllers
 
 
             return notification != null ? (ActionResult)PartialView("~/Views/notification/Index.cshtml", new NotificationModel { Notice = notification })
-                : RedirectToAction("Index", "admin");
+                : RedirectToAction("Index", "companypref");
         }
 
         public ActionResult Disconnect()
@@ -93,7 +93,7 @@ namespace ELVODEX.Controllers
             }
 
             return notification != null ? (ActionResult)PartialView("~/Views/notification/Index.cshtml", new NotificationModel { Notice = notification })
-                       : RedirectToAction("Index", "admin");
+                       : RedirectToAction("Index", "companypref");
         }
 
         public void GetAccessToken(int type, string code, string key)
@@ -102,20 +102,20 @@ namespace ELVODEX.Controllers
             EmailIntUtil util = new EmailIntUtil(SessionHelper.GetSessionInfo());
             using (WebClient client = new WebClient())
             {
-                if (type == (int)EmailIntTypeEnum.Outlook)
+                if (type == (int)EmailIntTypeEnum.Outlook365)
                 {
                     client.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
                 }
 
                 try
                 {
-                    byte[] result = client.UploadValues(new Uri(util.GetInfo(InfoFromXMLEnum.AccessTokenUrl, key, EnumHelper<EmailIntTypeEnum>.GetType(type))), "POST", new NameValueCollection()
+                    byte[] result = client.UploadValues(new Uri(util.GetInfo(InfoFromXMLEnum.getAccessTokenUrl, key, EnumHelper<EmailIntTypeEnum>.GetType(type))), "POST", new NameValueCollection()
                 {
-                    { "grant_type", util.GetInfo(InfoFromXMLEnum.AccessTokenGrantType, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "grant_type", util.GetInfo(InfoFromXMLEnum.authorization_code, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
                     { "code", code },
-                    { "client_id", util.GetInfo(InfoFromXMLEnum.AppId, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
-                    { "client_secret",  util.GetInfo(InfoFromXMLEnum.PWD, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
-                    { "redirect_uri",  util.GetInfo(InfoFromXMLEnum.RedirectUri, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) }
+                    { "client_id", util.GetInfo(InfoFromXMLEnum.client_id, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "client_secret",  util.GetInfo(InfoFromXMLEnum.client_secret, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) },
+                    { "redirect_uri",  util.GetInfo(InfoFromXMLEnum.redirect_uri, key, EnumHelper<EmailIntTypeEnum>.GetType(type)) }
                 });
 
                     dynamic accessToekn = System.Text.Encoding.ASCII.GetString(result);

@@ -101,7 +101,7 @@ namespace ELVODEX.Controllers
                         {
                             switch (st.Type)
                             {
-                                case FormSubSectionEnum.Details:
+                                case FormSubSectionEnum.DocDetail:
                                     st.datarow = 1;
                                     st.datacolumn = 1;
                                     break;
@@ -222,7 +222,7 @@ namespace ELVODEX.Controllers
 
 
             modelEdit.DetailsOption.DisplayUnits = displayUnits.OfType<DisplayProperty>().ToList();
-            modelEdit.DetailsOption.IsNotStyle = (DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]))) != DisplayDetailsLineItemsEnum.StyleLineItemsDetails;
+            modelEdit.DetailsOption.IsNotStyle = (DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]))) != DisplayDetailsLineItemsEnum.Style;
             modelEdit.DetailsOption.Type = (int)DataServiceHelper.GetDisplayDetailsLineItemsEnum(Convert.ToInt32(form["detailType"]));
 
             return Json(new { propertiesView = responseFromServerToProperties, htmlView = responseFromServer, dOp = modelEdit.DetailsOption }, JsonRequestBehavior.AllowGet);
@@ -635,12 +635,12 @@ namespace ELVODEX.Controllers
                 return RedirectToAction("Index", "notification", new { notificationId = SessionHelper.SaveNotificationInSession(notification) });
             }
 
-            return RedirectToAction("Edit", "templates", new { type = type, id = id });
+            return RedirectToAction("Index", "formTemplate", new { type = type, id = id });
         }
 
         public ActionResult resetFormEdit(int id, int type)
         {
-            return RedirectToAction("Edit", "templates", new { type = type, id = id });
+            return RedirectToAction("Index", "formTemplate", new { type = type, id = id });
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using FenneNix;
-using FenneNix.EDI825;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
-using ELVODEX.Converter;
 using RazorEngine;
 using RazorEngine.Configuration;
 using System;
@@ -42,7 +40,7 @@ namespace ELVODEX.Controllers
                     }
                 );
                 model.LoadQuickLinks();
-                model.LoadPropertyUnits(LayoutTypeEnum.Add);
+                model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.Data = new RepairOrder();
             }
             catch (Exception exc)

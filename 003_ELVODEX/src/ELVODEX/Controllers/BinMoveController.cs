@@ -1,5 +1,5 @@
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,7 +114,7 @@ namespace  ELVODEX.Controllers
 			};
 		}
 		if (notification != null) return Json(notification, JsonRequestBehavior.AllowGet);
-		if (record.LayoutType == LayoutTypeEnum.Card)
+		if (record.LayoutType == LayoutTypeEnum.CardList)
 		{
 			record.HTML = RenderPartialViewToString("~/Views/Shared/_cardListData.cshtml", record);
 		}

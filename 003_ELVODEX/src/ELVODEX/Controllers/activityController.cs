@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ELVODEX.Resources;
@@ -230,7 +230,7 @@ namespace ELVODEX.Controllers
                 model.HideSideMenu = true;
                 dynamic actService = DataServiceHelper.GetService(RecordTypeEnum.Activity, SessionHelper.GetSessionInfo()) as dynamic;
                 var listModel = new NCListModel<Activity>(RecordTypeEnum.Activity);
-                listModel.LayoutType = LayoutTypeEnum.Full;
+                listModel.LayoutType = LayoutTypeEnum.FullList;
                 listModel.LoadListParameters();
                 var result = actService.GetOpenActivityCount(listModel.AppSession.AOId);
                 if (result == 0)
@@ -329,7 +329,7 @@ namespace ELVODEX.Controllers
             {
                 chartWidget = new DisplayWidgetChart();
                 chartWidget.ChartType = ChartTypeEnum.Doughnut;
-                chartWidget.DateFilter = DateMacroEnum.AllPeriods;
+                chartWidget.DateFilter = DateMacroEnum.all;
                 chartWidget.GroupBy = ChartGroupByEnum.ActivityType;
                 chartWidget.Source = ChartSourceEnum.Activity;
                 chartWidget.Unit = ChartUnitEnum.Count;
@@ -518,7 +518,7 @@ namespace ELVODEX.Controllers
         {
             ActivityService actService = new ActivityService(SessionHelper.GetSessionInfo());
             List<FilterField> filter = new List<FilterField>();
-            filter.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Appointment).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.Equal, FieldType = DataTypeEnum.Text });
+            filter.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Event).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncString });
             var resourceList = actService.List(filter).Where(x => (x.InviteeMasterId == activityId) || ((x as Activity).Id == activityId)).Select(r => new { r.AssignedToRef.Id, r.AssignedToRef.Name }).ToArray();
             return Json(resourceList, JsonRequestBehavior.AllowGet);
         }

@@ -1,9 +1,8 @@
 using System;
 using System.Web.Mvc;
 using FenneNix;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
-using ELVODEX.Services;
 
 namespace ELVODEX.Controllers
 {
@@ -263,7 +262,7 @@ namespace ELVODEX.Controllers
             {
                 return RedirectToAction("Index", "notification", new {y = SessionHelper.SaveNotificationInSession(objNotification)});
             }
-            return RedirectToAction("Index", "admin");
+            return RedirectToAction("Index", "companypref");
         }
     }
 }

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Configuration;
-using System.Web.Http;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web.Security;
@@ -18,7 +17,6 @@ using FenneNix.Synchronization;
 using FenneNix.Resources;
 using Resources;
 using System.Xml.Serialization;
-using System.Web.Http.Results;
 
 namespace ELVODEX
 {
@@ -56,16 +54,16 @@ namespace ELVODEX
                         {
                             FilterValueArray = "AccountsPayable,AccountsReceivable",
                             PropertyName = "AccountType",
-                            Operator = FilterOpEnum.In,
-                            FieldType = DataTypeEnum.String
+                            Operator = FilterOpEnum.ncIn,
+                            FieldType = DataTypeEnum.ncString
 
                         },
                         new FilterField()
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
                     var arAccounts = acSrv.List(arApplicableAccts2);
@@ -95,7 +93,7 @@ namespace ELVODEX
                 #endregion
 
                 #region UomSet
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     PageTitle = ClassNames.UOMSet;
                     MenuId = (int)EditNavTypeEnum.UOMSets;
                     break;
@@ -110,8 +108,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var Users = new UserService(AppSession).List(userlist);
                     var UserList = Users.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name }).ToList();
@@ -127,7 +125,7 @@ namespace ELVODEX
                 #endregion
 
                 #region Uom
-                case RecordTypeEnum.Uom:
+                case RecordTypeEnum.UOM:
                     PageTitle = ClassNames.UOM;
                     MenuId = (int)EditNavTypeEnum.UOMs;
                     break;
@@ -166,16 +164,16 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                   
                     fltrs.Add(new FilterField()
                     {
                         FilterValueArray = Convert.ToString(Convert.ToInt32(ItemTypeEnum.Assembly)),
                         PropertyName = "Type",
-                        Operator = FilterOpEnum.In,
-                        FieldType = DataTypeEnum.String
+                        Operator = FilterOpEnum.ncIn,
+                        FieldType = DataTypeEnum.ncString
                     });
                     var items = new ItemService(AppSession).List(fltrs);
                     var ItemAssemblies = items.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name });
@@ -219,8 +217,8 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
                     var Acconts = new AccountService(AppSession).List(arAcc);
@@ -251,15 +249,15 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         },
                         new FilterField()
                         {
                             FilterValueArray = Convert.ToString(Convert.ToInt32(ItemTypeEnum.Service)),
                             PropertyName = "Type",
-                            Operator = FilterOpEnum.In,
-                            FieldType = DataTypeEnum.String
+                            Operator = FilterOpEnum.ncIn,
+                            FieldType = DataTypeEnum.ncString
                         }
 
                     };
@@ -272,8 +270,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var sehaha = SE.List();
                     var services = sehaha.Select(a => new SelectListItem() { Value = a.ID.ToString(), Text = a.ServiceName });
@@ -314,7 +312,7 @@ namespace ELVODEX
                     LookupLists.Add("RepairTypeID", repairTypes.Select(r => new SelectListItem() { Text = r.Name, Value = r.ID.ToString() }));
                     break;
                 #endregion
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     MenuId = (int)EditNavTypeEnum.Attributes;
                     PageTitle = ClassNames.Attribute;
                     break;
@@ -335,8 +333,8 @@ namespace ELVODEX
                     {
                         FilterValueArray = "1",
                         PropertyName = "IsActive",
-                        Operator = FilterOpEnum.Equal,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var currs = cs.List(currFilters);
                     var currss = currs.Select(a => new SelectListItem() { Value = a.Id.ToString(), Text = a.Name }).ToList();
@@ -349,8 +347,8 @@ namespace ELVODEX
                         FilterValueArray = "1",
                         FieldName = "IsVendorPrice",
                         PropertyName = "IsVendorPrice",
-                        Operator = FilterOpEnum.NotEqual,
-                        FieldType = DataTypeEnum.Boolean
+                        Operator = FilterOpEnum.ncNotEqualTo,
+                        FieldType = DataTypeEnum.ncYesNo
                     });
                     var ptys = plts.List(currFilters).Select(a => new SelectListItem() { Text = string.Format("{0} - {1}", a.PriceLevelTypeName, a.Description), Value = a.PriceLevelTypeID.ToString() });
                     LookupLists.Add("Types", ptys);
@@ -407,8 +405,8 @@ namespace ELVODEX
                         {
                             FilterValueArray = "1",
                             PropertyName = "IsActive",
-                            Operator = FilterOpEnum.Equal,
-                            FieldType = DataTypeEnum.Boolean
+                            Operator = FilterOpEnum.ncEqualTo,
+                            FieldType = DataTypeEnum.ncYesNo
                         }
                     };
 
@@ -477,7 +475,7 @@ namespace ELVODEX
                     var sellerVendors = vendors.OrderBy(v => v.Name).Where(v=> v.IsActive).Select(v => new SelectListItem() { Text = v.Name, Value = v.Id.ToString() });
                     LookupLists.Add("VendorsRef", sellerVendors);
                     var currFilter = new List<FilterField>();
-                    currFilter.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean});
+                    currFilter.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo});
                     currFilter.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ItemSalesTaxTypeEnum.Group).ToString() });
                     var item = new ItemSalesTaxService(AppSession);
                     var member = item.List(currFilter);
@@ -564,7 +562,7 @@ namespace ELVODEX
                         new SelectListItem() { Text = ClassNames.SalesOrder, Value = ((int)RecordTypeEnum.SalesOrder).ToString() },
                         new SelectListItem() { Text = ClassNames.Quote, Value = ((int)RecordTypeEnum.Quote).ToString() },
 
-                        new SelectListItem() { Text = ClassNames.SalesOrderLineItem, Value = ((int)RecordTypeEnum.SalesOrderLine).ToString() },
+                        new SelectListItem() { Text = ClassNames.SalesOrderLineItem, Value = ((int)RecordTypeEnum.SalesOrderLineItem).ToString() },
                         new SelectListItem() { Text = ClassNames.CountItem, Value = ((int)RecordTypeEnum.CountItem).ToString() },
                     };
                     var checkRole = SessionHelper.GetRole(AppSession.RoleId, AppSession);
@@ -604,14 +602,14 @@ namespace ELVODEX
 
                     var activityTypesS = new ActivityTypeService(AppSession);
                     var activities = new List<FilterField>();
-                    activities.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+                    activities.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
 
-                    activities.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ActivityTypePostToEnum.Contact).ToString(), Operator=FilterOpEnum.In });
+                    activities.Add(new FilterField() { PropertyName = "Type", FilterValueArray = ((int)ActivityTypePostToEnum.Contact).ToString(), Operator=FilterOpEnum.ncIn });
                     var ats = activityTypesS.List(activities);
                     LookupLists.Add("ActivityTypeRef", ats.Select(r => new SelectListItem() { Text = r.Name, Value = r.Id.ToString() }));
 
                     var activities2 = new List<FilterField>();
-                    activities2.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.Boolean });
+                    activities2.Add(new FilterField() { PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
                     var ugService = new UserGroupService(AppSession);
                     var userGroups = ugService.List(activities2).OrderBy(x=> x.Id);
                     LookupLists.Add("UserGroupRef", userGroups.Select(r => new SelectListItem() { Text = r.Name, Value = r.Id.ToString() }));
@@ -742,7 +740,7 @@ namespace ELVODEX
                     }
                     service = new EmployeeOrOtherNameService(AppSession);
                     break;
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     service = new StyleAttributeService(AppSession);
                     if (formCollection.AllKeys.Contains("SelectionsJson"))
                     {
@@ -763,7 +761,7 @@ namespace ELVODEX
                         (Data as ItemSalesTax).Members = JsonConvert.DeserializeObject<List<ItemSalesTaxGroupMember>>(formCollection["SelectionsJson"]);
                     }
                     break;
-                case RecordTypeEnum.UomSet:
+                case RecordTypeEnum.UOMSet:
                     service = new UomSetService(AppSession);
                     if (formCollection.AllKeys.Contains("SelectionsJson"))
                     {

@@ -1,6 +1,4 @@
 using FenneNix;
-using FenneNix.AuditCode;
-using FenneNix.AuditCode.Typed;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -96,7 +94,6 @@ namespace ELVODEX
                 .ToArray());
         }
 
-        private static Random random = new Random();
 
         private bool IsNotDoc(object obj)
         {

@@ -1,11 +1,7 @@
 using FenneNix;
-using FenneNix.Drawing;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using FenneNix.Resources;
 using FenneNix.Services;
-using ELVODEX.Models;
-using ELVODEX.Models.Shared;
-using ELVODEX.Properties;
 using ELVODEX.Resources;
 using System;
 using System.Collections.Generic;
@@ -13,7 +9,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
-using ELVODEX.Models.Reports;
 using System.Web.Script.Serialization;
 
 
@@ -108,7 +103,7 @@ namespace ELVODEX.Controllers
                             EntityToEdit = new ReceiverLineItemEditModel(parentRecordType, docNum, lineItemID, false);
                             EntityToEdit.IsInlineEdit = true;
                             break;
-                        case RecordTypeEnum.Shipment:
+                        case RecordTypeEnum.ShipDoc:
                             EntityToEdit = new ShipDocLineItemEditModel(parentRecordType, docNum, lineItemID, false);
                             EntityToEdit.IsInlineEdit = true;
                             break;

@@ -1,11 +1,10 @@
 using FenneNix;
-using AppSettingsModel7;
 using System;
 using System.Data.SqlClient;
 using System.Dynamic;
 using System.Web;
 using System.Xml.Serialization;
-using static FenneNix.TemplateHelper;
+using static ELVODEX.TemplateHelper;
 
 
 namespace ELVODEX

@@ -36,7 +36,7 @@ namespace ELVODEX
         {
             DisplayContainers = new List<DisplayContainer>();
             LayoutEditorModel layoutEditor = new LayoutEditorModel();
-            DisplayContainers = layoutEditor.GetDisplayContainer(Type, LayoutTypeEnum.SalesOrderLineItemEdit,
+            DisplayContainers = layoutEditor.GetDisplayContainer(Type, LayoutTypeEnum.Editor,
                                                                  PropertyUnits, Data, false, false, false,
                                                                  new SalesOrderLineItemStruct
                                                                      {
@@ -53,7 +53,7 @@ namespace ELVODEX
             object service = null;
 
             List<FilterField> filterFields = new List<FilterField>();
-            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Equals, FieldType = DataTypeEnum.Bool});
+            filterFields.Add(new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo});
             
             service = new UomService(AppSession);
             options = ((List<Uom>)((dynamic)service).List(filterFields)).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Abbreviation });
@@ -232,7 +232,7 @@ namespace ELVODEX
         {
             LoadData(id);
 
-            LoadPropertyUnits(LayoutTypeEnum.SalesOrderLineItemEdit);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadLookupLists();
             PageTitle = String.Format(MiscLabels.LineItemEditFor, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type), EnumHelper<RecordTypeEnum>.GetDisplayValue(TranType) + " " + ParentId.ToString());

@@ -2,11 +2,9 @@ using System;
 using System.Web.Mvc;
 using FenneNix;
 using FenneNix.Resources;
-using FenneNix.Loggers;
+using static FenneNix.Loggers;
 using System.IO;
-using FenneNix.Cache;
 using System.Web;
-using FenneNix.Integration.Webhooks;
 
 namespace ELVODEX.Controllers
 {

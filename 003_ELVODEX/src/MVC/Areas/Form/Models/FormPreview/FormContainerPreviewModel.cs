@@ -23,44 +23,44 @@ namespace ELVODEX
                 {
                     switch (custFieldDef.DataType)
                     {
-                        case DataTypeEnum.CurrencyValue:
-                        case DataTypeEnum.FloatValue:
-                        case DataTypeEnum.DecimalValue:
+                        case DataTypeEnum.ncAmount:
+                        case DataTypeEnum.ncQuantity:
+                        case DataTypeEnum.ncQuantity:
                             x.Value = "$10";
                             break;
-                        case DataTypeEnum.DateValue:
+                        case DataTypeEnum.ncDate:
                             x.Value = "1/1/2000";
                             break;
-                        case DataTypeEnum.DateTimeValue:
+                        case DataTypeEnum.ncDatetime:
                             x.Value = "1/1/2000 12:00:00";
                             break;
-                        case DataTypeEnum.EmailValue:
+                        case DataTypeEnum.ncEmail:
                             x.Value = "support@vendor.example";
                             break;
-                        case DataTypeEnum.ImageValue:
+                        case DataTypeEnum.ncImage:
                             x.Value = "[IMAGE]";
                             break;
-                        case DataTypeEnum.IntegerValue:
-                        case DataTypeEnum.IntegerHugeValue:
+                        case DataTypeEnum.ncInt:
+                        case DataTypeEnum.ncInt:
                             x.Value = "5";
                             break;
-                        case DataTypeEnum.MultiSelectListValue:
+                        case DataTypeEnum.ncSelect:
                             x.Value = "[SELECTED DEFAULT]";
                             break;
-                        case DataTypeEnum.NameValue:
-                        case DataTypeEnum.TextValue:
+                        case DataTypeEnum.ncString:
+                        case DataTypeEnum.ncString:
                             x.Value = "Default";
                             break;
-                        case DataTypeEnum.PasswordValue:
+                        case DataTypeEnum.ncPassword:
                             x.Value = "********";
                             break;
-                        case DataTypeEnum.PercentValue:
+                        case DataTypeEnum.ncPercent:
                             x.Value = "5%";
                             break;
-                        case DataTypeEnum.UrlValue:
+                        case DataTypeEnum.ncUrl:
                             x.Value = "https://www.vendor.example";
                             break;
-                        case DataTypeEnum.YesNoValue:
+                        case DataTypeEnum.ncYesNo:
                             x.Value = "Yes";
                             break;
                         default:
@@ -86,16 +86,16 @@ namespace ELVODEX
             string classNmae = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.BillAddress:
+                case FormSubSectionEnum.Address1:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.Adjustment_Info;
                             break;
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                             classNmae = MiscLabels.Bill_Info;
                             break;
@@ -105,22 +105,22 @@ namespace ELVODEX
                             classNmae = MiscLabels.Bill_Info;
                             break;
 
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.From_Info;
                             break;
                     }
                     break;
-                case FormSubSectionEnum.ShipAddress:
+                case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                             classNmae = MiscLabels.Ship_Info;
                             break;
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.To_Info;
                             break;
 
@@ -141,16 +141,16 @@ namespace ELVODEX
             string addressName = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.BillAddress:
+                case FormSubSectionEnum.Address1:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
                             addressName = FenneNix.Resources.PropertyNames.Address;
                             break;
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                             addressName = MiscLabels.BILLTO;
                             break;
@@ -160,23 +160,23 @@ namespace ELVODEX
                             addressName = MiscLabels.BILLTO;
                             break;
 
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = MiscLabels.FROM_;
                             break;
                     }
                     break;
-                case FormSubSectionEnum.ShipAddress:
+                case FormSubSectionEnum.Address2:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.Order:
-                        case RecordTypeEnum.Ordershipment:
+                        case RecordTypeEnum.SalesOrder:
+                        case RecordTypeEnum.ShipDoc:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchasingOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                         case RecordTypeEnum.ShippingOnline:
                             addressName = MiscLabels.SHIPTO;
                             break;
-                        case RecordTypeEnum.ItemAdjustment:
+                        case RecordTypeEnum.Adjustment:
                             addressName = MiscLabels.TO_;
                             break;
 
