@@ -29,12 +29,13 @@ namespace PaymentGateway {
 			return count;
 		}
 
-		/// <summary>Flushes pending output.</summary>
+		/// <summary>Flushes pending output; this base holds none, so it only checks the stream is still open.</summary>
 		public virtual void e() {
+			if (closed) throw new System.IO.IOException("The stream is closed.");
 		}
 
 		/// <summary>Closes the stream; reads and writes fail afterwards.</summary>
-		public virtual void f() { e(); closed = true; }
+		public virtual void f() { if (!closed) e(); closed = true; }
 		public void CloseStream() { f(); }
 		public bool IsClosed() { return closed; }
 

@@ -66,8 +66,10 @@ namespace PaymentGateway {
 			syncRoot = context;
 		}
 
-		/// <summary>Error event of the owning component; engines that have one override it.</summary>
+		/// <summary>Error event of the owning component; engines that have one override it. Without an owner the
+		/// error goes to the diagnostics trace.</summary>
 		public virtual void FireError(int code, string description) {
+			System.Diagnostics.Trace.WriteLine("InPay engine error " + code + ": " + description);
 		}
 
 		public object GetSyncRoot() { return syncRoot; }
@@ -113,7 +115,9 @@ namespace PaymentGateway {
 			throw new EngineException(508, "Unknown configuration setting: " + request.GetName());
 		}
 
+		/// <summary>Releases the owner's synchronization object.</summary>
 		public virtual void Dispose() {
+			syncRoot = null;
 		}
 	}
 }
