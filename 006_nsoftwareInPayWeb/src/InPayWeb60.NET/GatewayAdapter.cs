@@ -2,7 +2,7 @@ using System;
 
 namespace PaymentGateway
 {
-	internal class GatewayAdapter : PaymentGatewayBase
+	internal partial class GatewayAdapter : PaymentGatewayBase
 	{
 		protected internal CsvBuilder RequestFields = new CsvBuilder();
 
@@ -4380,7 +4380,7 @@ namespace PaymentGateway
 			RebuildRequestPairs();
 			if (gatewayId < 91)
 			{
-				return SetGatewayCode(gatewayId);
+				return base.SetGatewayCode(gatewayId);
 			}
 			return 0;
 		}
