@@ -77,7 +77,14 @@ namespace SqlServerStandIn
         void ExecStatement(TSqlStatement st, TokenWriter w)
         {
             if (Interrupted) throw new AbortBatch();
-            try { Exec(st, w); }
+            try
+            {
+                try { Exec(st, w); }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                {
+                    throw new SqlError(245, 16, "Conversion failed: " + e.Message);
+                }
+            }
             catch (SqlError e)
             {
                 if (Interrupted) throw new AbortBatch();
@@ -326,9 +333,8 @@ namespace SqlServerStandIn
             }
             if (s.Into != null)
             {
-                string sql0 = SelectSql(s.QueryExpression == null ? s : s);
                 var into = s.Into.BaseIdentifier.Value; s.Into = null;
-                var r0 = Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
+                Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }

@@ -174,10 +174,19 @@ namespace SqlServerStandIn
 
         static decimal Pow10(int n) { decimal r = 1; while (n-- > 0) r *= 10; return r; }
 
+        /// <summary>COLMETADATA and the ROWs; every value is converted first, so a value that does not convert
+        /// raises its error before any token of the result set is written.</summary>
         public void ResultSet(IList<Column> cols, IList<object[]> rows)
         {
+            var wire = new List<object[]>(rows.Count);
+            foreach (var r in rows)
+            {
+                var x = new object[cols.Count];
+                for (int i = 0; i < cols.Count; i++) x[i] = cols[i].Type.ToWire(r[i]);
+                wire.Add(x);
+            }
             ColMetadata(cols);
-            foreach (var r in rows) Row(cols, r);
+            foreach (var r in wire) Row(cols, r);
         }
     }
 

@@ -155,7 +155,7 @@ namespace SqlServerStandIn
                         string s = v is double dd ? dd.ToString("0.############", CultureInfo.InvariantCulture)
                                  : v is byte[] bb ? System.Text.Encoding.Unicode.GetString(bb)
                                  : Convert.ToString(v, CultureInfo.InvariantCulture);
-                        return Size > 0 && s.Length > Size && ReferenceEquals(this, NVarCharMax) == false ? s.Substring(0, Size) : s;
+                        return Size > 0 && s.Length > Size ? s.Substring(0, Size) : s;
                     }
             }
         }
