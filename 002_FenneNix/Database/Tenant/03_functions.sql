@@ -5,7 +5,7 @@ CREATE FUNCTION [dbo].[fn_EndOfMonth] (@Date datetime)
 RETURNS datetime
 AS
 BEGIN
-    RETURN DATEADD(day, -1, DATEADD(month, DATEDIFF(month, 0, @Date) + 1, 0));
+    RETURN EOMONTH(@Date);
 END
 GO
 
@@ -16,22 +16,22 @@ RETURNS decimal(18,4)
 AS
 BEGIN
     DECLARE @Rate decimal(18,4);
+    -- the fill-bin references (FillBinService.PopulateStructure): shipping documents and receivers give the linked order in Ref1/Ref2
+    -- and their own line number in Ref3; work-order components give the step in Ref1 and the component in Ref2; orders give none
     IF @TranType IN (7, 13)
         SELECT TOP 1 @Rate = [SOIConversionRate] FROM [tblSalesOrderItem]
-        WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [SOIDisplayOrder] = @Ref1;
+        WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType AND [SOIItemID] = @ItemID ORDER BY [SOIDisplayOrder];
     ELSE IF @TranType IN (4, 10)
         SELECT TOP 1 @Rate = [SDIConversionRate] FROM [tblShipDocItem]
-        WHERE [SDISDID] = @DocNo AND [SDISDTranTypeID] = @TranType AND [SDIDisplayOrder] = @Ref1;
+        WHERE [SDISDID] = @DocNo AND [SDISDTranTypeID] = @TranType AND [SDIDisplayOrder] = @Ref3;
     ELSE IF @TranType = 6
         SELECT TOP 1 @Rate = [POIConversionRate] FROM [tblPOItem]
-        WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POISeqNo] = @Ref1;
+        WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType AND [POIItemID] = @ItemID ORDER BY [POISeqNo];
     ELSE IF @TranType IN (2, 8)
         SELECT TOP 1 @Rate = [BItemConversionRate] FROM [tblBillItem]
-        WHERE [BItemBillID] = @DocNo AND [BItemBillTranID] = @TranType AND [BItemSeqNo] = @Ref1;
-    ELSE IF @TranType IN (3, 9)
-        SELECT TOP 1 @Rate = C.[WOCConvRate] FROM [tblWOComponent] C INNER JOIN [tblWOProcess] P ON P.[WOPID] = C.[WOPID]
-        INNER JOIN [tblWorkOrder] W ON W.[WOID] = P.[WOID]
-        WHERE W.[WODocNo] = @DocNo AND W.[WOTranType] = @TranType AND C.[WOCItemID] = @ItemID AND C.[WOCDisplayOrder] = @Ref1;
+        WHERE [BItemBillID] = @DocNo AND [BItemBillTranID] = @TranType AND [BItemSeqNo] = @Ref3;
+    ELSE IF @TranType IN (3, 9) AND ISNULL(@Ref2, 0) <> 0
+        SELECT TOP 1 @Rate = [WOCConvRate] FROM [tblWOComponent] WHERE [WOCID] = @Ref2;
     RETURN CASE WHEN ISNULL(@Rate, 0) = 0 THEN 1 ELSE @Rate END;
 END
 GO
@@ -74,6 +74,20 @@ BEGIN
         SET @LastID = @ID;
     END
     RETURN ISNULL(@Result, '');
+END
+GO
+
+-- the day number of a date (days since a fixed origin, from its year, month and day), for whole-day comparisons and differences
+CREATE FUNCTION [dbo].[fn_DayNumber_ELVODEX] (@Date datetime)
+RETURNS int
+AS
+BEGIN
+    DECLARE @Y int, @M int, @D int, @A int;
+    SET @Y = YEAR(@Date);
+    SET @M = MONTH(@Date);
+    SET @D = DAY(@Date);
+    SET @A = (@M - 14) / 12;
+    RETURN (1461 * (@Y + 4800 + @A)) / 4 + (367 * (@M - 2 - 12 * @A)) / 12 - (3 * ((@Y + 4900 + @A) / 100)) / 4 + @D - 32075;
 END
 GO
 -- helper of sp_GetItemPrices_AOW / sp_GetPrice: one price level's price for an item and quantity,

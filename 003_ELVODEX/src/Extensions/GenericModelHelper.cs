@@ -25,8 +25,8 @@ namespace ELVODEX
                 case RecordTypeEnum.DocStatus:
                     return new GenericEditorModel<DocStatus>(RecordTypeEnum.DocStatus);
 
-                case RecordTypeEnum.Uom:
-                    return new GenericEditorModel<UomSet>(RecordTypeEnum.Uom);
+                case RecordTypeEnum.UOM:
+                    return new GenericEditorModel<UomSet>(RecordTypeEnum.UOM);
 
                 case RecordTypeEnum.Bin:
                     return new GenericEditorModel<Bin>(RecordTypeEnum.Bin);
@@ -46,8 +46,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ItemImage:
                     return new GenericEditorModel<ItemImage>(RecordTypeEnum.ItemImage);
 
-                case RecordTypeEnum.Bom:
-                    return new GenericEditorModel<BOM>(RecordTypeEnum.Bom);
+                case RecordTypeEnum.BOM:
+                    return new GenericEditorModel<BOM>(RecordTypeEnum.BOM);
 
                 case RecordTypeEnum.ShipDocLineItem:
                     return new GenericEditorModel<ShipDocLineItem>(RecordTypeEnum.ShipDocLineItem);
@@ -88,8 +88,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Task:
                     return new GenericEditorModel<Task>(RecordTypeEnum.Task);
 
-                case RecordTypeEnum.LogEntry:
-                    return new GenericEditorModel<Log>(RecordTypeEnum.LogEntry);
+                case RecordTypeEnum.Log:
+                    return new GenericEditorModel<Log>(RecordTypeEnum.Log);
 
                 case RecordTypeEnum.Event:
                     return new GenericEditorModel<Event>(RecordTypeEnum.Event);
@@ -106,8 +106,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Manufacturer:
                     return new GenericEditorModel<Manufacturer>(RecordTypeEnum.Manufacturer);
 
-                case RecordTypeEnum.Uom2:
-                    return new GenericEditorModel<Uom>(RecordTypeEnum.Uom2);
+                case RecordTypeEnum.UOM:
+                    return new GenericEditorModel<Uom>(RecordTypeEnum.UOM);
 
                 case RecordTypeEnum.Account:
                     return new GenericEditorModel<Account>(RecordTypeEnum.Account);
@@ -145,8 +145,8 @@ namespace ELVODEX
                 case RecordTypeEnum.RMAType:
                     return new GenericEditorModel<RMAType>(RecordTypeEnum.RMAType);
 
-                case RecordTypeEnum.StyleAttribute:
-                    return new GenericEditorModel<StyleAttribute>(RecordTypeEnum.StyleAttribute);
+                case RecordTypeEnum.ItemStyleAttribute:
+                    return new GenericEditorModel<StyleAttribute>(RecordTypeEnum.ItemStyleAttribute);
 
                 case RecordTypeEnum.SalesRep:
                     return new GenericEditorModel<SalesRep>(RecordTypeEnum.SalesRep);
@@ -181,8 +181,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new GenericEditorModel<ShippingCarrierAccount>(RecordTypeEnum.ShippingCarrierAccount);
 
-                case RecordTypeEnum.CustomFieldDefinition:
-                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomFieldDefinition);
+                case RecordTypeEnum.CustomField:
+                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomField);
 
                 case RecordTypeEnum.CustomMessage:
                     return new GenericEditorModel<CustomMessage>(RecordTypeEnum.CustomMessage);
@@ -307,8 +307,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustment:
                     return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.ValueAdjustment);
 
-                case RecordTypeEnum.QuotePurchase:
-                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuotePurchase);
+                case RecordTypeEnum.QuoteRFQ:
+                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuoteRFQ);
 
                 case RecordTypeEnum.ValueAdjustmentFillBinTarget:
                     return new GenericEditorModel<ValueAdjustmentFillBinTarget>(RecordTypeEnum.ValueAdjustmentFillBinTarget);
@@ -319,7 +319,7 @@ namespace ELVODEX
                 case RecordTypeEnum.BOMComponent:
                     return new GenericEditorModel<BOMComponent>(RecordTypeEnum.BOMComponent);
 
-                case RecordTypeEnum.RepairOrderItem:
+                case RecordTypeEnum.RepairOrderLineItem:
                     return new RepairOrderItemEditModel();
 
                 case RecordTypeEnum.RepairOrder:
@@ -331,8 +331,8 @@ namespace ELVODEX
                 case RecordTypeEnum.KitSelection:
                     return new GenericEditorModel<KitSelection>(RecordTypeEnum.KitSelection);
 
-                case RecordTypeEnum.ReorderPointByLocation:
-                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPointByLocation);
+                case RecordTypeEnum.ReorderPoint:
+                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPoint);
 
                 case RecordTypeEnum.ReorderAnalysis:
                 case RecordTypeEnum.ReorderAnalysisResultItem:
@@ -368,7 +368,7 @@ namespace ELVODEX
                     dynamic propRestrictions = accounting.GetPropertyRestrictions(service.RecordType);
                     if (propRestrictions.Count > 0)
                     {
-                        List<PropertyUnit> propUnits = (List<PropertyUnit>)SessionHelper.GetPropertyUnits(service.RecordType, LayoutTypeEnum.FormEdit, null);
+                        List<PropertyUnit> propUnits = (List<PropertyUnit>)SessionHelper.GetPropertyUnits(service.RecordType, LayoutTypeEnum.Editor, null);
                         excludedDueToAccounting.AddRange(propRestrictions);
                         foreach (dynamic entry in propRestrictions)
                         {
@@ -1068,7 +1068,7 @@ namespace ELVODEX
                 };
                 salesOrder.StatusType = StatusTypeEnum.Open;
                 salesOrder.TotalAmount = Convert.ToDecimal(10);
-                salesOrder.TranType = RecordTypeEnum.QuotePurchase;
+                salesOrder.TranType = RecordTypeEnum.QuoteRFQ;
                 salesOrder.VendorRef = new EntityRef
                 {
                     Id = 1,
@@ -1289,7 +1289,7 @@ namespace ELVODEX
                     Name = "T-shirt",
                     Description = "T-shirt"
                 };
-                worderbase.ItemType = ItemTypeEnum.AssemblyItem;
+                worderbase.ItemType = ItemTypeEnum.Assembly;
                 worderbase.LineNo = 1;
                 worderbase.LocationRef = new EntityRef
                 {
@@ -1608,7 +1608,7 @@ namespace ELVODEX
                     Name = "T-shirt",
                     Description = "T-shirt"
                 };
-                discWOPrev.ItemType = ItemTypeEnum.AssemblyItem;
+                discWOPrev.ItemType = ItemTypeEnum.Assembly;
                 discWOPrev.LineNo = 1;
                 discWOPrev.LocationRef = new EntityRef
                 {
@@ -1769,7 +1769,7 @@ namespace ELVODEX
                     saleLinItem.MarginPercent = 1.00M;
                     saleLinItem.MarkupPercent = 1.00M;
                     saleLinItem.DiscountPercent = 1.00M;
-                    saleLinItem.ItemType = ItemTypeEnum.PartItem;
+                    saleLinItem.ItemType = ItemTypeEnum.Part;
 
                     saleLinItem.ItemRef = new EntityRef
                     {
@@ -1799,7 +1799,7 @@ namespace ELVODEX
                     purLinitem.LineInstructions = "Some instruction";
                     purLinitem.ImageFile = "Image File";
                     purLinitem.Quantity = 1.00M;
-                    purLinitem.ItemType = ItemTypeEnum.PartItem;
+                    purLinitem.ItemType = ItemTypeEnum.Part;
 
                     purLinitem.ItemRef = new EntityRef
                     {
@@ -1838,7 +1838,7 @@ namespace ELVODEX
                         ShipToId = 1,
                         TranType = RecordTypeEnum.ReceiverLineItem
                     };
-                    rcvLineItem.ItemType = ItemTypeEnum.PartItem;
+                    rcvLineItem.ItemType = ItemTypeEnum.Part;
 
                     rcvLineItem.ItemRef = new EntityRef
                     {
@@ -1890,7 +1890,7 @@ namespace ELVODEX
                         ShipToId = 1,
                         TranType = RecordTypeEnum.ReceiverLineItem
                     };
-                    shpDocLineItem.ItemType = ItemTypeEnum.PartItem;
+                    shpDocLineItem.ItemType = ItemTypeEnum.Part;
 
                     shpDocLineItem.ItemRef = new EntityRef
                     {
@@ -1935,7 +1935,7 @@ namespace ELVODEX
                     };
                     wkOrderComponent.ImageFile = "Image File";
                     wkOrderComponent.Quantity = 1.00M;
-                    wkOrderComponent.ItemType = ItemTypeEnum.PartItem;
+                    wkOrderComponent.ItemType = ItemTypeEnum.Part;
 
                     wkOrderComponent.ItemRef = new EntityRef
                     {
@@ -1993,7 +1993,7 @@ namespace ELVODEX
                     adjItem.UomConversionRate = 1.00M;
                     adjItem.ImageFile = "Image File";
                     adjItem.Quantity = 1.00M;
-                    adjItem.ItemType = ItemTypeEnum.PartItem;
+                    adjItem.ItemType = ItemTypeEnum.Part;
 
                     adjItem.ItemRef = new EntityRef
                     {
@@ -2058,7 +2058,7 @@ namespace ELVODEX
                     lItem.UomConversionRate = 1.00M;
                     lItem.ImageFile = "Image File";
                     lItem.Quantity = 1.00M;
-                    lItem.ItemType = ItemTypeEnum.PartItem;
+                    lItem.ItemType = ItemTypeEnum.Part;
 
                     lItem.ItemRef = new EntityRef
                     {
@@ -2122,7 +2122,7 @@ namespace ELVODEX
                     transferLineItm.UomConversionRate = 1.00M;
                     transferLineItm.ImageFile = "Image File";
                     transferLineItm.Quantity = 1.00M;
-                    transferLineItm.ItemType = ItemTypeEnum.PartItem;
+                    transferLineItm.ItemType = ItemTypeEnum.Part;
 
                     transferLineItm.ItemRef = new EntityRef
                     {
@@ -2210,7 +2210,7 @@ namespace ELVODEX
                     };
                     var fils = new List<FilterField>();
                     fils.Add(new FilterField { PropertyName = "TableName", FilterValueArray = "tblSalesOrderItemRFQ" });
-                    fils.Add(new FilterField { PropertyName = "Caption", Operator = FilterOpEnum.IsNotBlank });
+                    fils.Add(new FilterField { PropertyName = "Caption", Operator = FilterOpEnum.ncNotIsNull });
                     List<CustomFieldDefinition> custFieldDefs = new CustomFieldDataService(AppSession).List(fils, null, "").OrderBy((CustomFieldDefinition o) => o.Id).ToList();
                     quote.CustomFields = new List<CustomFieldData>();
                     if (custFieldDefs != null)
@@ -2337,7 +2337,7 @@ namespace ELVODEX
                         }
                         break;
                     }
-                case DisplayDetailsLineItemsEnum.KitSelection:
+                case DisplayDetailsLineItemsEnum.Kit_Config:
                     dispProperties = GetNonPrimaryDisplayUnits(RecordTypeEnum.KitSelection, false);
                     break;
                 case DisplayDetailsLineItemsEnum.SoToFilFoToFilFoToFilWoToFillFill:
@@ -2355,7 +2355,7 @@ namespace ELVODEX
         {
             int displayOrder = 1;
 
-            return SessionHelper.GetPropertyUnits(recordType, LayoutTypeEnum.RecordView)
+            return SessionHelper.GetPropertyUnits(recordType, LayoutTypeEnum.Details)
                 .OrderBy(c => c.Caption)
                 .Where(d => d.Key != "NCCompanyID")
                 .Where(d => d.Key != "SyncQB")

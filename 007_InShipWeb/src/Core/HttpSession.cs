@@ -135,6 +135,8 @@ namespace MimeCore {
     public string GetSelectedSource() { return LM(); }
     // the whole document as text
     public string Lu() { return doc == null ? "" : doc.OuterXml; }
+    // "/root" of the loaded document ("" when none)
+    public string GetRootPath() { return doc == null || doc.DocumentElement == null ? "" : "/" + doc.DocumentElement.LocalName; }
     public string GetCurrentPath() {
       if (current == null) return "";
       string p = ""; XmlNode n = current;
@@ -144,6 +146,7 @@ namespace MimeCore {
     // attributes of the element at the cursor
     public string AttributeName(int i) { return Cur().Attributes[i].LocalName; }
     public string AttributeValue(int i) { return Cur().Attributes[i].Value; }
+    public string Lq(string attribute) { return GetAttributeValue(attribute); }
     public string GetAttributeValue(string name) { XmlAttribute a = Cur().Attributes[name]; return a == null ? "" : a.Value; }
     public void Dispose() { EZ(); }
   }

@@ -66,18 +66,18 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.RecPayDocument:
                     Links.Add(new LinkInfo() {
-                        Uri = "~/payment/Edit?doc=" + ParentId + "&trantype=" + (int)ParentType + "&PaymentId=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.PaymentRefund,
+                        Uri = "~/payment/Edit?doc=" + ParentId + "&trantype=" + (int)ParentType + "&PaymentId=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.Refund,
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
-                        LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PaymentRefund))
+                        LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.Refund))
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/payment/delete?type=" + (int)Type + "&id=#Id#&pmtid=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.PaymentRefund + "&docNo=" + ParentId + "&trantype=" + (int)ParentType,
+                        Uri = "~/payment/delete?type=" + (int)Type + "&id=#Id#&pmtid=#RefundRef.Id#&pmtType=" + (int)RecordTypeEnum.Refund + "&docNo=" + ParentId + "&trantype=" + (int)ParentType,
                         Type = LinkInfoTypeEnum.Delete,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
-                        LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PaymentRefund))
+                        LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.Refund))
                     });
                     Links.Add(new LinkInfo() {
                         Placement = LinkInfoPlacementEnum.None,
@@ -85,7 +85,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "payment",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.PaymentRefund }
+                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Refund }
                         }
                     });
                     break;
@@ -124,7 +124,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     };
                     Links.Add(li2);
-                    if (LayoutSubType == LayoutSubTypeEnum.BillOfMaterial) {
+                    if (LayoutSubType == LayoutSubTypeEnum.BomConfiguration) {
                         li2.ShowConditions = new List<LinkInfoShowCondition>();
                         li2.ShowConditions.Add(new LinkInfoShowCondition() {
                             PropertyName = "IsDefault",
@@ -150,7 +150,7 @@ namespace ELVODEX
                         }
                     });
                     break;
-                case RecordTypeEnum.Attribute:
+                case RecordTypeEnum.Attributes:
                     if (ParentType == RecordTypeEnum.LabelItem) {
                         Links.Add(new LinkInfo() {
                             Placement = LinkInfoPlacementEnum.Both,
@@ -160,7 +160,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.Task:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/lists/deleteRecord?type=" + (int)Type + "&id=#Id#",
                             Type = LinkInfoTypeEnum.Delete,
@@ -178,7 +178,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.LotOrSerial:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/lists/deleteRecord?type=" + (int)Type + "&id=#Id#",
                             Type = LinkInfoTypeEnum.Delete,
@@ -239,7 +239,7 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.Contact:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Edit",
                             Type = LinkInfoTypeEnum.Add,
@@ -743,7 +743,7 @@ namespace ELVODEX
                     });
                     LinkInfo li18 = new LinkInfo() {
                         Uri = "~/ecommerceintegration/deactivate/#Id#",
-                        Type = LinkInfoTypeEnum.EcDeactivate,
+                        Type = LinkInfoTypeEnum.Deactivate,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -753,7 +753,7 @@ namespace ELVODEX
                     Links.Add(li18);
                     LinkInfo li20 = new LinkInfo() {
                         Uri = "~/ecommerceintegration/activate/#Id#",
-                        Type = LinkInfoTypeEnum.EcActivate,
+                        Type = LinkInfoTypeEnum.Activate,
                         DisplayOrder = 2,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -763,7 +763,7 @@ namespace ELVODEX
                     Links.Add(li20);
                     Links.Add(new LinkInfo() {
                         Uri = "~/ecommerceintegration/startjob/#Id#",
-                        Type = LinkInfoTypeEnum.RunTask,
+                        Type = LinkInfoTypeEnum.StartJob,
                         DisplayOrder = 3,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
@@ -969,7 +969,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "CustomerRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -1023,7 +1023,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "VendorRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -1051,7 +1051,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.JournalEntry:
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/valueadjustment/Edit",
                             Type = LinkInfoTypeEnum.Add,
@@ -1179,7 +1179,7 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.Activity:
-                    if ((LayoutType == LayoutTypeEnum.List) || (LayoutType == LayoutTypeEnum.Calendar)) {
+                    if ((LayoutType == LayoutTypeEnum.FullList) || (LayoutType == LayoutTypeEnum.Calendar)) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/utils/redirectThroughLink?type=#RelatedToDocType#&id=#RelatedToDocNo#",
                             Type = LinkInfoTypeEnum.InternalLink,
@@ -1232,7 +1232,7 @@ namespace ELVODEX
                             }
                         });
                     }
-                    if (LayoutType == LayoutTypeEnum.RelationalList) {
+                    if (LayoutType == LayoutTypeEnum.ChildList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/activity/childEdit?nameId=#RelatedToEntityRef.Id#&id=#Id#&tranType=#RelatedToEntityType#&actType=#BaseType#&modelType=" + ((int)Type).ToString(),
                             Type = LinkInfoTypeEnum.Edit,
@@ -1260,7 +1260,7 @@ namespace ELVODEX
                         });
                     }
                     break;
-                case RecordTypeEnum.Note:
+                case RecordTypeEnum.Log:
                     Links.Add(new LinkInfo() {
                         Uri = "~/activity/childEdit?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)ParentType + "&actType=#BaseType#&modelType=" + ((int)Type).ToString(),
                         Type = LinkInfoTypeEnum.Edit,
@@ -1409,7 +1409,7 @@ namespace ELVODEX
                             break;
                         }
                     }
-                    if (LayoutType == LayoutTypeEnum.List && Type == RecordTypeEnum.ShipDoc) {
+                    if (LayoutType == LayoutTypeEnum.FullList && Type == RecordTypeEnum.ShipDoc) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -1732,7 +1732,7 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.PromiseDateHistory:
                     Links.Add(new LinkInfo() {
-                        Uri = "~/orderlineitemdate/EditPromiseDate?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)RecordTypeEnum.OrderLine,
+                        Uri = "~/orderlineitemdate/EditPromiseDate?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)RecordTypeEnum.SalesOrderLineItem,
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
@@ -1744,7 +1744,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "orderlineitemdate",
                             Action = "EditPromiseDate",
-                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.OrderLine, lineType = (int)LayoutSubType }
+                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.SalesOrderLineItem, lineType = (int)LayoutSubType }
                         },
                         PreventRenderAction = true
                     });
@@ -1761,7 +1761,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "orderlineitemdate",
                             Action = "EditPromiseDate",
-                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.OrderLine, lineType = (int)LayoutSubType }
+                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)RecordTypeEnum.SalesOrderLineItem, lineType = (int)LayoutSubType }
                         },
                         PreventRenderAction = true
                     });
@@ -2001,7 +2001,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "CustomerRef.Name"
                     });
-                    if (LayoutType == LayoutTypeEnum.List) {
+                    if (LayoutType == LayoutTypeEnum.FullList) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/" + Type.ToString().ToLower() + "/Add",
                             Type = LinkInfoTypeEnum.Add,
@@ -2018,7 +2018,7 @@ namespace ELVODEX
                         });
                     }
                     break;
-                case RecordTypeEnum.RepairOrderItem:
+                case RecordTypeEnum.RepairOrderLineItem:
                     Links.Add(new LinkInfo() {
                         Uri = " ",
                         Type = LinkInfoTypeEnum.Count,
@@ -2120,8 +2120,8 @@ namespace ELVODEX
                     });
                     break;
 
-                case RecordTypeEnum.OrderLine:
-                case RecordTypeEnum.PurchaseOrderLine:
+                case RecordTypeEnum.SalesOrderLineItem:
+                case RecordTypeEnum.PurchaseOrderLineItem:
                 case RecordTypeEnum.ReceiverLine:
                 case RecordTypeEnum.ReturnLine:
                 case RecordTypeEnum.ShipAssembly:
@@ -2145,7 +2145,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "ItemRef.Name"
                     });
-                    if (Type == RecordTypeEnum.ReceiverLine || Type == RecordTypeEnum.PurchaseOrderLine) {
+                    if (Type == RecordTypeEnum.ReceiverLine || Type == RecordTypeEnum.PurchaseOrderLineItem) {
                         Links.Add(new LinkInfo() {
                             Uri = "~/utils/redirectThroughLink?type=#LinkedInfo.TranType#&id=#LinkedInfo.DocNo#",
                             Type = LinkInfoTypeEnum.InternalLink,
@@ -2153,7 +2153,7 @@ namespace ELVODEX
                             PropertyName = "LinkedInfo.DocNo"
                         });
                     }
-                    if (Type == RecordTypeEnum.OrderLine && ParentType == RecordTypeEnum.Quote) {
+                    if (Type == RecordTypeEnum.SalesOrderLineItem && ParentType == RecordTypeEnum.Quote) {
                         dynamic sorfqEnabled = SessionHelper.GetPrefValue("SORFQEnabled", typeof(bool), false);
                         if (sorfqEnabled) {
                             Links.Add(new LinkInfo() {
@@ -2313,7 +2313,7 @@ namespace ELVODEX
                     Links.Add(new LinkInfo() {
                         DisplayOrder = 3,
                         Uri = "~/reorderanalysis/Re_Run/?id=#Id#",
-                        Type = LinkInfoTypeEnum.ReRun,
+                        Type = LinkInfoTypeEnum.Re_Run,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(Resources.UIMsgs.ReRun, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });

@@ -51,7 +51,7 @@ namespace ELVODEX
             DisplayContainers = new List<DisplayContainer>();
 
             var mytypes = new LayoutEditorModel();
-            DisplayContainers = mytypes.GetDisplayContainer(Type, LayoutTypeEnum.Detail, PropertyUnits, Data, false, false, DisableQuantity);
+            DisplayContainers = mytypes.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data, false, false, DisableQuantity);
             LayoutEditor layouteditor = new LayoutEditor(DisplayContainers);
             layouteditor.AddFillBinStructure(Data, 0, false);
         }
@@ -91,7 +91,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             var adjustmentfilter = new List<FilterField>();
-            adjustmentfilter.Add(new FilterField { FieldType = DataTypeEnum.Bool, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.IsNotEqualTo });
+            adjustmentfilter.Add(new FilterField { FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "0", Operator = FilterOpEnum.ncNotEqualTo });
 
             IEnumerable<SelectListItem> _uoms = (new UomService(AppSession)).List(adjustmentfilter).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Abbreviation });
             LookupLists.Add("UomRef", _uoms);
@@ -100,7 +100,7 @@ namespace ELVODEX
         public void LoadAll(int adjustmentlineitemid)
         {
             this.LoadData(adjustmentlineitemid);
-            this.LoadPropertyUnits(LayoutTypeEnum.Detail);
+            this.LoadPropertyUnits(LayoutTypeEnum.Details);
             LoadDisplayContainers();
             this.PageTitle = string.Format(Resources.MiscLabels.LineItemEditFor, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type),EnumHelper<RecordTypeEnum>.GetDisplayValue(this.TransactionType)+ " " + this.ParentId.ToString());
         }
@@ -138,7 +138,7 @@ namespace ELVODEX
 
             filters.Add(new FilterField { PropertyName = "DocNo", FilterValueArray = adjustment.DocNo.ToString(), IsHidden = true });
             filters.Add(new FilterField { PropertyName = "TranType", FilterValueArray = ((int)adjustment.TranType).ToString(), IsHidden = true });
-            filters.Add(new FilterField { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.IsEqualTo, IsHidden = true });
+            filters.Add(new FilterField { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.ncEqualTo, IsHidden = true });
 
             ((FillLineItem)Data).Bins = _service.List(filters);
             if (((FillLineItem)Data).TrackLotOrSerial)

@@ -20,9 +20,9 @@ namespace ELVODEX
             int displayOrder = 1;
             switch (type)
             {
-                case FormSubSectionEnum.SalesTotals:
+                case FormSubSectionEnum.Summary:
                     new LayoutHelper(this.AppSession);
-                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Company, LayoutTypeEnum.Detail, new List<CustomFieldDefinition>(), false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Company, LayoutTypeEnum.Details, new List<CustomFieldDefinition>(), false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
                         return d.Key != "NCCompanyID";
                     }).Where<PropertyUnit>(delegate (PropertyUnit d)
@@ -44,15 +44,15 @@ namespace ELVODEX
                         select d).OfType<DisplayProperty>().ToList<DisplayProperty>();
                     return list;
 
-                case FormSubSectionEnum.ItemGrid:
+                case FormSubSectionEnum.ItemSubSection:
                     return null;
 
                 case FormSubSectionEnum.ShipWhere:
-                case FormSubSectionEnum.Shipto:
+                case FormSubSectionEnum.Address2:
                     if (this.PrimaryRecordType == RecordTypeEnum.Customer)
                     {
                         CustomerAddress customeraddress = new CustomerAddress();
-                        list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerAddress, LayoutTypeEnum.Detail, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                        list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerAddress, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                         {
                             return !d.IsExcludeFromSave;
                         })
@@ -78,7 +78,7 @@ namespace ELVODEX
 
                 case FormSubSectionEnum.SalesDetails:
                     new LayoutHelper(this.AppSession);
-                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.CustomerContact, LayoutTypeEnum.Detail, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
+                    list = (from d in SessionHelper.GetPropertyUnits(RecordTypeEnum.Contact, LayoutTypeEnum.Details, null, false, true).Where<PropertyUnit>(delegate (PropertyUnit d)
                     {
                         return d.Key != "RecordInfo";
                     })

@@ -43,10 +43,10 @@ namespace ELVODEX
             var fs = new List<FilterField>();
             fs.Add(new FilterField() { 
                 IsHidden = true, 
-                FieldType = DataTypeEnum.Boolean,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "0",
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
             AvailableAttributes = ssrv.List(fs);
             //get the uoms for us
@@ -73,23 +73,23 @@ namespace ELVODEX
                 PropertyName = "ItemType",
                 FilterValueArray = string.Format("{0},{1},{2},{3}", 
                     (int)ItemTypeEnum.GoodsItemMatrix,
-                    (int)ItemTypeEnum.BillOfMaterial,
+                    (int)ItemTypeEnum.Assembly,
                     (int)ItemTypeEnum.Service,
                     (int)ItemTypeEnum.GoodsItem
                 ),
-                Operator = FilterOpEnum.IsIn
+                Operator = FilterOpEnum.ncIn
             });
             igs = new ItemGroupService(this.AppSession);
             fs.Add(new FilterField() { 
                 IsHidden = true, 
                 PropertyName = "Id",
                 FilterValueArray = SystemConsts.StyleItemGroupId.ToString(),
-                Operator = FilterOpEnum.NotEqual
+                Operator = FilterOpEnum.ncNotEqualTo
             });
 
             GroupsList = new List<ItemGroup>();
             GroupsList.Add(new ItemGroup());
-            GroupsList.AddRange(igs.List(fs).Where(z => (SessionHelper.IsProductionEnabled() || (z.ItemType != ItemTypeEnum.BillOfMaterial && z.ItemType != ItemTypeEnum.KitItem))));
+            GroupsList.AddRange(igs.List(fs).Where(z => (SessionHelper.IsProductionEnabled() || (z.ItemType != ItemTypeEnum.Assembly && z.ItemType != ItemTypeEnum.Kit))));
         }
 
         public void PrepareForEditItems(int itemId)
@@ -119,7 +119,7 @@ namespace ELVODEX
             fs.Add(new FilterField() { 
                 IsHidden = true,
                 PropertyName="StyleAttributeRef.Id", 
-                Operator = FilterOpEnum.IsIn,
+                Operator = FilterOpEnum.ncIn,
                 FilterValueArray=ids
             });
             AvailableSelections = sts.List(fs);
@@ -157,7 +157,7 @@ namespace ELVODEX
             {
                 ColumnDefinitions.Add(new ListColumn() { 
                     IsEditable=false, 
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = att.Name
                 });
             }
@@ -168,13 +168,13 @@ namespace ELVODEX
                 ColumnDefinitions.Add(new ListColumn()
                 {
                     IsEditable = true,
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = "Sku"
                 });
                 ColumnDefinitions.Add(new ListColumn()
                 {
                     IsEditable = true,
-                    EditableContentType = UIElementsEnum.TextField,
+                    EditableContentType = UIElementsEnum.Input,
                     PropertyName = "UPC"
                 });
             }
@@ -183,13 +183,13 @@ namespace ELVODEX
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "PriceDif"
             });
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "CostDif"
             });
 
@@ -197,13 +197,13 @@ namespace ELVODEX
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = true,
-                EditableContentType = UIElementsEnum.CheckBox,
+                EditableContentType = UIElementsEnum.Checkbox,
                 PropertyName = "IsActive"
             });
             ColumnDefinitions.Add(new ListColumn()
             {
                 IsEditable = false,
-                EditableContentType = UIElementsEnum.TextField,
+                EditableContentType = UIElementsEnum.Input,
                 PropertyName = "Actions"
             });
         }
@@ -467,7 +467,7 @@ namespace ELVODEX
                 case ItemTypeEnum.Service:
                     recordtype = RecordTypeEnum.StyleService;
                     break;
-                case ItemTypeEnum.BillOfMaterial:
+                case ItemTypeEnum.Assembly:
                     recordtype = RecordTypeEnum.StyleBill;
                     break;
             }

@@ -17,7 +17,7 @@ namespace ELVODEX
         {
             #region Improve load time
             //Load property units 
-            PropertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ItemVariant, LayoutTypeEnum.Create, null, false, false);
+            PropertyUnits = SessionHelper.GetPropertyUnits(RecordTypeEnum.ItemVariant, LayoutTypeEnum.Editor, null, false, false);
             #endregion
             DocNo = docNo;
             TranType = tranType;
@@ -55,17 +55,17 @@ namespace ELVODEX
             {
                 switch (LineItemType)
                 {
-                    case LineItemTypeEnum.Adjustment:
+                    case LineItemTypeEnum.AdjustmentLineItem:
                         return RecordTypeEnum.AdjustmentLineItem;
-                    case LineItemTypeEnum.PurchaseOrder:
+                    case LineItemTypeEnum.PurchaseOrderLineItem:
                         return RecordTypeEnum.PurchaseOrderLineItem;
-                    case LineItemTypeEnum.PurchaseReceiving:
+                    case LineItemTypeEnum.ReceiverLineItem:
                         return RecordTypeEnum.PurchaseReceivingLineItem;
                     case LineItemTypeEnum.RepairOrderItemComponent:
                         return RecordTypeEnum.RepairOrderItemComponent;
                     case LineItemTypeEnum.Item:
                         return RecordTypeEnum.ShipDocLineItem;
-                    case LineItemTypeEnum.Transfer:
+                    case LineItemTypeEnum.TransferLineItem:
                         return RecordTypeEnum.TransferLineItem;
                     case LineItemTypeEnum.ItemionizeOperation:
                         return RecordTypeEnum.ItemionizerLi;
@@ -118,12 +118,12 @@ namespace ELVODEX
                         ReflectionHelper.CopyCommonProperties(Item, Data);
                         FillLotOrSerialIsRequired = false;
                         break;
-                    case RecordTypeEnum.QtyAdjustment:
+                    case RecordTypeEnum.Adjustment:
                     case RecordTypeEnum.WorkOrderPlus:
                     case RecordTypeEnum.ValueAdjustmentPlus:
                     case RecordTypeEnum.Transfer:
                     case RecordTypeEnum.WorkOrder:
-                        if (TranType == RecordTypeEnum.QtyAdjustment)
+                        if (TranType == RecordTypeEnum.Adjustment)
                             Data.MinQuantity = -1 * Double.MaxValue;
                         var itemHasQty = new ItemHasQuantity();
                         itemHasQty.AppSession = AppSession;
@@ -136,7 +136,7 @@ namespace ELVODEX
                         ReflectionHelper.CopyCommonProperties(itemHasQty, Data);
                         FillLotOrSerialIsRequired = itemHasQty.TrackLotOrSerial;
                         break;
-                    case RecordTypeEnum.Shipment:
+                    case RecordTypeEnum.ShipDoc:
                     case RecordTypeEnum.CustomerReturn:
                     case RecordTypeEnum.SalesOrder:
                     case RecordTypeEnum.QtySalesOrder:
@@ -158,7 +158,7 @@ namespace ELVODEX
                             item.Quantity = (decimal)qty;
                         else
                             item.Quantity = 1;
-                        if (TranType == RecordTypeEnum.Shipment || TranType == RecordTypeEnum.CustomerReturn)
+                        if (TranType == RecordTypeEnum.ShipDoc || TranType == RecordTypeEnum.CustomerReturn)
                             FillLotOrSerialIsRequired = item.TrackLotOrSerial;
                         Data.UomConversionRate = (item.SaleUomConversionRate == null ? 1 : (decimal)item.SaleUomConversionRate);
 
@@ -194,7 +194,7 @@ namespace ELVODEX
 
             switch (TranType)
             {
-                case RecordTypeEnum.Shipment:
+                case RecordTypeEnum.ShipDoc:
                 case RecordTypeEnum.CustomerReturn:
                     ShipDocBase SOdoc = (ShipDocBase)doc;
                     SOdoc.AppSession = AppSession;
@@ -204,7 +204,7 @@ namespace ELVODEX
                     LineItemType = LineItemTypeEnum.Item;
                     dynamic shipDocService = DataServiceHelper.GetService(SOdoc.TranType, AppSession);
                     ErrorCode = SOdoc.AttemptFill(sosdli, Data.Quantity);
-                    if (SOdoc.TranType == RecordTypeEnum.Shipment)
+                    if (SOdoc.TranType == RecordTypeEnum.ShipDoc)
                     {
                         shipDocService.Save((ShipDoc)doc);
                     }
@@ -235,7 +235,7 @@ namespace ELVODEX
                     doc.AppSession = AppSession;
                     li = doc.AddPurchaseOrderLineItem(Data.Id, Data.Quantity, Data.Cost);
                     doc.SavePurchaseOrderLineItem((PurchaseOrderLineItem)li);
-                    LineItemType = LineItemTypeEnum.PurchaseOrder;
+                    LineItemType = LineItemTypeEnum.PurchaseOrderLineItem;
                     dynamic purchaseOrderSvc = DataServiceHelper.GetService(doc.TranType, AppSession);
                     purchaseOrderSvc.Save((PurchaseOrder)doc);
                     break;
@@ -246,7 +246,7 @@ namespace ELVODEX
                     doc.SaveReceiverLineItem((ReceiverLineItem)li);
                     ReceiverBase RBdoc = (ReceiverBase)doc;
                     ErrorCode = RBdoc.AttemptFill((ReceiverLineItem)li, Data.Quantity);
-                    LineItemType = LineItemTypeEnum.PurchaseReceiving;
+                    LineItemType = LineItemTypeEnum.ReceiverLineItem;
                     dynamic receiverSvc = DataServiceHelper.GetService(RBdoc.TranType, AppSession);
                     if (RBdoc.TranType == RecordTypeEnum.Receiver)
                     {
@@ -257,7 +257,7 @@ namespace ELVODEX
                         receiverSvc.Save((VendorReturn)doc);
                     }
                     break;
-                case RecordTypeEnum.QtyAdjustment:
+                case RecordTypeEnum.Adjustment:
                     doc.AppSession = AppSession;
                     Adjustment adj = (Adjustment)doc;
                     li = adj.AddAdjustmentLineItem(Data.Id);
@@ -269,14 +269,14 @@ namespace ELVODEX
                     {
                         ErrorCode = adj.AttemptFill((AdjustmentLineItem)li, Data.Quantity);
                     }
-                    LineItemType = LineItemTypeEnum.Adjustment;
+                    LineItemType = LineItemTypeEnum.AdjustmentLineItem;
                     break;
                 case RecordTypeEnum.Transfer:
                     Transfer tr = (Transfer)doc;
                     tr.AppSession = AppSession;
                     li = tr.AddTransferLineItem(Data.Id);
                     tr.SaveTransferLineItem((TransferLineItem)li, Data.Quantity);
-                    LineItemType = LineItemTypeEnum.Transfer;
+                    LineItemType = LineItemTypeEnum.TransferLineItem;
                     break;
                 case RecordTypeEnum.WorkOrder:
                 case RecordTypeEnum.WorkOrderPlus:

@@ -113,8 +113,8 @@ namespace ELVODEX
         public void FixColumDefinitions(StyleModel model)
         {
             List<ListColumn> cd = model.ColumnDefinitions.Where(col => IsInAttribute(col.PropertyName, model)).ToList();
-            cd.Add(new ListColumn { IsEditable = true, IfChanges= false, LabelTag= TagEnum.Account, PropertyName= "AlternateQuantityPer", DisplayOrder= 0, ShowLabel= true, RecordType= RecordTypeEnum.Adjustment, EditableContentType= FenneNix.UIElementsEnum.TextField  });
-            cd.Add(new ListColumn { IsEditable = true, IfChanges = false, LabelTag = TagEnum.Account, PropertyName = "AlternateItemRef.Name", DisplayOrder = 0, ShowLabel = true, RecordType = RecordTypeEnum.Adjustment, EditableContentType = FenneNix.UIElementsEnum.ComboBox });
+            cd.Add(new ListColumn { IsEditable = true, IfChanges= false, LabelTag= TagEnum.Account, PropertyName= "AlternateQuantityPer", DisplayOrder= 0, ShowLabel= true, RecordType= RecordTypeEnum.Adjustment, EditableContentType= FenneNix.UIElementsEnum.Input  });
+            cd.Add(new ListColumn { IsEditable = true, IfChanges = false, LabelTag = TagEnum.Account, PropertyName = "AlternateItemRef.Name", DisplayOrder = 0, ShowLabel = true, RecordType = RecordTypeEnum.Adjustment, EditableContentType = FenneNix.UIElementsEnum.DropDown });
                     
             model.ColumnDefinitions = cd;
         }
@@ -135,9 +135,9 @@ namespace ELVODEX
         {
             var serv = new ItemService(AppSession);
             var itemquery = serv.Load(itemid);
-            List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { FieldType = DataTypeEnum.Boolean, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" },
-                                                                        new FilterField { IsHidden = true, PropertyName = "Type", Operator= FilterOpEnum.In, FilterValueArray= String.Format("{0},{1}", (int)ItemTypeEnum.Item, (int)ItemTypeEnum.Style) },
-                                                                        new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator= FilterOpEnum.Equal, FilterValueArray= itemquery.ItemGroupRef.Id.ToString() }
+            List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { FieldType = DataTypeEnum.ncYesNo, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" },
+                                                                        new FilterField { IsHidden = true, PropertyName = "Type", Operator= FilterOpEnum.ncIn, FilterValueArray= String.Format("{0},{1}", (int)ItemTypeEnum.Item, (int)ItemTypeEnum.Style) },
+                                                                        new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator= FilterOpEnum.ncEqualTo, FilterValueArray= itemquery.ItemGroupRef.Id.ToString() }
                                                                       };
 
             List<Item> items = serv.List(recordsFilter);
