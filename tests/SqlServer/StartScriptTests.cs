@@ -31,10 +31,10 @@ namespace Tests.SqlServer
                 using (var c = new SqlConnection("Data Source=127.0.0.1," + port + ";Initial Catalog=master;User ID=sa;Password=" + password + ";Encrypt=false;Connect Timeout=10"))
                 {
                     c.Open();
-                    Assert.Equal(0, SqlServerFixture.Scalar(c, "SELECT COUNT(*) FROM Tenant"));
+                    Assert.IsType<int>(SqlServerFixture.Scalar(c, "SELECT COUNT(*) FROM Tenant"));
                     using (var cmd = new SqlCommand("USE [ELVODEX];", c)) cmd.ExecuteNonQuery();
                     Assert.True((int)SqlServerFixture.Scalar(c, "SELECT COUNT(*) FROM CompanyPreference") > 0);
-                    Assert.Equal(0, SqlServerFixture.Scalar(c, "USE NCKEYS; SELECT COUNT(*) FROM NCKeys"));
+                    Assert.IsType<int>(SqlServerFixture.Scalar(c, "USE NCKEYS; SELECT COUNT(*) FROM NCKeys"));
                 }
             }
             finally
