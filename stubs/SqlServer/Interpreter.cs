@@ -273,7 +273,18 @@ namespace SqlServerStandIn
             throw new SqlError(137, 15, "Must declare the scalar variable \"" + name + "\".");
         }
 
-        Dictionary<string, object> Params() => F.Vars.ToDictionary(kv => kv.Key.ToLowerInvariant(), kv => kv.Value.Value);
+        Dictionary<string, object> Params()
+        {
+            var d = F.Vars.ToDictionary(kv => kv.Key.ToLowerInvariant(), kv => kv.Value.Value);
+            d["@__rowcount"] = LastRowCount; d["@__trancount"] = (long)TranCount; d["@__error"] = (long)LastError;
+            return d;
+        }
+
+        // what a statement's first run found, for statements run again (WHILE bodies): the tree is rewritten in place
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<QuerySpecification, List<SelectSetVariable>> AssignTargets =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<QuerySpecification, List<SelectSetVariable>>();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<SelectStatement, List<Tuple<string, ColType>>> Descriptions =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<SelectStatement, List<Tuple<string, ColType>>>();
 
         static ScalarExpression Compound(ScalarExpression target, AssignmentKind kind, ScalarExpression value)
         {
@@ -318,9 +329,11 @@ namespace SqlServerStandIn
 
         void Select(SelectStatement s, TokenWriter w)
         {
-            if (s.QueryExpression is QuerySpecification qs && qs.SelectElements.Any(e => e is SelectSetVariable))
+            var qs = s.QueryExpression as QuerySpecification;
+            if (qs != null && !AssignTargets.TryGetValue(qs, out _) && qs.SelectElements.Any(e => e is SelectSetVariable))
+                AssignTargets.Add(qs, qs.SelectElements.Select(e => e as SelectSetVariable).ToList());
+            if (qs != null && AssignTargets.TryGetValue(qs, out var targets))
             {
-                var targets = qs.SelectElements.Select(e => e as SelectSetVariable).ToList();
                 for (int i = 0; i < qs.SelectElements.Count; i++)
                     if (targets[i] != null)
                         qs.SelectElements[i] = new SelectScalarExpression { Expression = targets[i].AssignmentKind == AssignmentKind.Equals ? targets[i].Expression : Compound(targets[i].Variable, targets[i].AssignmentKind, targets[i].Expression) };
@@ -338,7 +351,7 @@ namespace SqlServerStandIn
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }
-            var desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces);
+            if (!Descriptions.TryGetValue(s, out var desc)) Descriptions.Add(s, desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces));
             var r = Run(Db(), SelectSql(s), Params());
             var cols = Columns(r, desc);
             w?.ResultSet(cols, r.Rows);

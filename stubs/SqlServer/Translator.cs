@@ -95,7 +95,7 @@ namespace SqlServerStandIn
             switch (n)
             {
                 case VariableReference v:
-                    if (!F.TableVars.Contains(TableVarName(v.Name))) GetVar(v.Name);
+                    if (!v.Name.StartsWith("@__") && !F.TableVars.Contains(TableVarName(v.Name))) GetVar(v.Name);
                     v.Name = v.Name.ToLowerInvariant();
                     return v;
                 case VariableTableReference vt:
@@ -111,11 +111,13 @@ namespace SqlServerStandIn
                     qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
                     return qj;
                 case SchemaObjectName so:
-                    while (so.Identifiers.Count > 1) so.Identifiers.RemoveAt(0);
+                    while (so.Identifiers.Count > 1 && so.Identifiers[0].Value != "main") so.Identifiers.RemoveAt(0);
                     return so;
                 case ColumnReferenceExpression cr:
                     if (cr.MultiPartIdentifier != null) while (cr.MultiPartIdentifier.Identifiers.Count > 2) cr.MultiPartIdentifier.Identifiers.RemoveAt(0);
                     return cr;
+                case BinaryLiteral bl when bl.Value.StartsWith("0x", StringComparison.OrdinalIgnoreCase):
+                    return Call("unhex", new StringLiteral { Value = bl.Value.Substring(2) });
                 case StringLiteral s:
                     s.IsNational = false;
                     var norm = ColType.NormalizeDateLiteral(s.Value);
@@ -141,9 +143,9 @@ namespace SqlServerStandIn
                     switch (g.Name.ToUpperInvariant())
                     {
                         case "@@IDENTITY": return Call("last_insert_rowid");
-                        case "@@ROWCOUNT": return new IntegerLiteral { Value = LastRowCount.ToString(CultureInfo.InvariantCulture) };
-                        case "@@TRANCOUNT": return new IntegerLiteral { Value = TranCount.ToString(CultureInfo.InvariantCulture) };
-                        case "@@ERROR": return new IntegerLiteral { Value = LastError.ToString(CultureInfo.InvariantCulture) };
+                        case "@@ROWCOUNT": return new VariableReference { Name = "@__rowcount" };     // bound by Params() at each run
+                        case "@@TRANCOUNT": return new VariableReference { Name = "@__trancount" };
+                        case "@@ERROR": return new VariableReference { Name = "@__error" };
                         case "@@VERSION": return new StringLiteral { Value = "Microsoft SQL Server 2019 (stand-in over SQLite)" };
                         case "@@SERVERNAME": return new StringLiteral { Value = "SQLSTANDIN" };
                         case "@@SPID": return new IntegerLiteral { Value = "51" };
