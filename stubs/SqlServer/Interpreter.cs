@@ -158,7 +158,7 @@ namespace SqlServerStandIn
                 case CreateTableStatement ct:
                     {
                         string name = ct.SchemaObjectName.BaseIdentifier.Value;
-                        Exec(Db(null, true), TableSql(name, ct.Definition, false));
+                        Exec(Db(null, !name.StartsWith("#")), TableSql(name, ct.Definition, name.StartsWith("#")));   // #t: the session's own
                         var idCol = ct.Definition.ColumnDefinitions.FirstOrDefault(c => c.IdentityOptions != null);
                         if (idCol?.IdentityOptions.IdentitySeed != null)
                         {
@@ -202,9 +202,9 @@ namespace SqlServerStandIn
                             string name = o.BaseIdentifier.Value;
                             if (kind == "TABLE" || kind == "VIEW")
                             {
-                                if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM sqlite_master WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
+                                if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM " + (name.StartsWith("#") ? "sqlite_temp_master" : "sqlite_master") + " WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
                                     throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
-                                Exec(Db(null, true), "DROP " + kind + " IF EXISTS [" + name + "]");
+                                Exec(Db(null, !name.StartsWith("#")), "DROP " + kind + " IF EXISTS [" + name + "]");
                             }
                             else
                             {

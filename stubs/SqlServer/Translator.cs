@@ -107,11 +107,16 @@ namespace SqlServerStandIn
                 case NamedTableReference nt:
                     nt.TableHints.Clear();
                     return nt;
+                case BooleanComparisonExpression bc:   // SQL Server's default collation is case-insensitive, for every operand
+                    if (bc.FirstExpression is PrimaryExpression pe) { if (pe.Collation == null) pe.Collation = new Identifier { Value = "NOCASE" }; }
+                    else bc.FirstExpression = new ParenthesisExpression { Expression = bc.FirstExpression, Collation = new Identifier { Value = "NOCASE" } };
+                    return bc;
                 case QualifiedJoin qj when qj.SecondTableReference is JoinTableReference inner:
                     qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
                     return qj;
                 case SchemaObjectName so:
                     while (so.Identifiers.Count > 1 && so.Identifiers[0].Value != "main") so.Identifiers.RemoveAt(0);
+                    if (so.BaseIdentifier.Value.StartsWith("#")) so.BaseIdentifier.QuoteType = QuoteType.SquareBracket;
                     return so;
                 case ColumnReferenceExpression cr:
                     if (cr.MultiPartIdentifier != null) while (cr.MultiPartIdentifier.Identifiers.Count > 2) cr.MultiPartIdentifier.Identifiers.RemoveAt(0);
