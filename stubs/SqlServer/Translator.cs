@@ -17,12 +17,13 @@ namespace SqlServerStandIn
 {
     public sealed partial class Session
     {
-        static readonly Sql160ScriptGenerator Generator = new Sql160ScriptGenerator(new SqlScriptGeneratorOptions { KeywordCasing = KeywordCasing.Uppercase });
+        static readonly System.Threading.ThreadLocal<Sql160ScriptGenerator> Generator = new System.Threading.ThreadLocal<Sql160ScriptGenerator>(
+            () => new Sql160ScriptGenerator(new SqlScriptGeneratorOptions { KeywordCasing = KeywordCasing.Uppercase }));   // one per connection thread
         static readonly Regex OffsetRx = new Regex(@"OFFSET\s+0\s+ROWS\s+FETCH\s+NEXT\s+(.+?)\s+ROWS\s+ONLY", RegexOptions.Singleline);
 
         static string Gen(TSqlFragment f)
         {
-            Generator.GenerateScript(f, out string s);
+            Generator.Value.GenerateScript(f, out string s);
             s = OffsetRx.Replace(s, "LIMIT $1").Trim();
             return s.EndsWith(";") ? s.Substring(0, s.Length - 1) : s;
         }
