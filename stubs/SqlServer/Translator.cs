@@ -17,12 +17,13 @@ namespace SqlServerStandIn
 {
     public sealed partial class Session
     {
-        static readonly Sql160ScriptGenerator Generator = new Sql160ScriptGenerator(new SqlScriptGeneratorOptions { KeywordCasing = KeywordCasing.Uppercase });
+        static readonly System.Threading.ThreadLocal<Sql160ScriptGenerator> Generator = new System.Threading.ThreadLocal<Sql160ScriptGenerator>(
+            () => new Sql160ScriptGenerator(new SqlScriptGeneratorOptions { KeywordCasing = KeywordCasing.Uppercase }));   // one per connection thread
         static readonly Regex OffsetRx = new Regex(@"OFFSET\s+0\s+ROWS\s+FETCH\s+NEXT\s+(.+?)\s+ROWS\s+ONLY", RegexOptions.Singleline);
 
         static string Gen(TSqlFragment f)
         {
-            Generator.GenerateScript(f, out string s);
+            Generator.Value.GenerateScript(f, out string s);
             s = OffsetRx.Replace(s, "LIMIT $1").Trim();
             return s.EndsWith(";") ? s.Substring(0, s.Length - 1) : s;
         }
@@ -95,7 +96,7 @@ namespace SqlServerStandIn
             switch (n)
             {
                 case VariableReference v:
-                    if (!F.TableVars.Contains(TableVarName(v.Name))) GetVar(v.Name);
+                    if (!v.Name.StartsWith("@__") && !F.TableVars.Contains(TableVarName(v.Name))) GetVar(v.Name);
                     v.Name = v.Name.ToLowerInvariant();
                     return v;
                 case VariableTableReference vt:
@@ -107,15 +108,22 @@ namespace SqlServerStandIn
                 case NamedTableReference nt:
                     nt.TableHints.Clear();
                     return nt;
+                case BooleanComparisonExpression bc:   // SQL Server's default collation is case-insensitive, for every operand
+                    if (bc.FirstExpression is PrimaryExpression pe) { if (pe.Collation == null) pe.Collation = new Identifier { Value = "NOCASE" }; }
+                    else bc.FirstExpression = new ParenthesisExpression { Expression = bc.FirstExpression, Collation = new Identifier { Value = "NOCASE" } };
+                    return bc;
                 case QualifiedJoin qj when qj.SecondTableReference is JoinTableReference inner:
                     qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
                     return qj;
                 case SchemaObjectName so:
-                    while (so.Identifiers.Count > 1) so.Identifiers.RemoveAt(0);
+                    while (so.Identifiers.Count > 1 && so.Identifiers[0].Value != "main") so.Identifiers.RemoveAt(0);
+                    if (so.BaseIdentifier.Value.StartsWith("#")) so.BaseIdentifier.QuoteType = QuoteType.SquareBracket;
                     return so;
                 case ColumnReferenceExpression cr:
                     if (cr.MultiPartIdentifier != null) while (cr.MultiPartIdentifier.Identifiers.Count > 2) cr.MultiPartIdentifier.Identifiers.RemoveAt(0);
                     return cr;
+                case BinaryLiteral bl when bl.Value.StartsWith("0x", StringComparison.OrdinalIgnoreCase):
+                    return Call("unhex", new StringLiteral { Value = bl.Value.Substring(2) });
                 case StringLiteral s:
                     s.IsNational = false;
                     var norm = ColType.NormalizeDateLiteral(s.Value);
@@ -141,9 +149,9 @@ namespace SqlServerStandIn
                     switch (g.Name.ToUpperInvariant())
                     {
                         case "@@IDENTITY": return Call("last_insert_rowid");
-                        case "@@ROWCOUNT": return new IntegerLiteral { Value = LastRowCount.ToString(CultureInfo.InvariantCulture) };
-                        case "@@TRANCOUNT": return new IntegerLiteral { Value = TranCount.ToString(CultureInfo.InvariantCulture) };
-                        case "@@ERROR": return new IntegerLiteral { Value = LastError.ToString(CultureInfo.InvariantCulture) };
+                        case "@@ROWCOUNT": return new VariableReference { Name = "@__rowcount" };     // bound by Params() at each run
+                        case "@@TRANCOUNT": return new VariableReference { Name = "@__trancount" };
+                        case "@@ERROR": return new VariableReference { Name = "@__error" };
                         case "@@VERSION": return new StringLiteral { Value = "Microsoft SQL Server 2019 (stand-in over SQLite)" };
                         case "@@SERVERNAME": return new StringLiteral { Value = "SQLSTANDIN" };
                         case "@@SPID": return new IntegerLiteral { Value = "51" };
