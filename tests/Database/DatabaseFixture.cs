@@ -8,8 +8,8 @@ using FenneNix;
 
 namespace Tests.Database
 {
-    /// <summary>Starts the SQL Server stand-in (stubs/SqlServer) on a free 127.0.0.1 port with a new data folder and the
-    /// database that ships with FenneNix (002_FenneNix/Database) loaded: ELVODEX (tenant), ELVODEX_Master and NCKEYS.
+    /// <summary>Starts the SQL Server stand-in with stubs/SqlServer/start.sh on a free 127.0.0.1 port and a new data folder,
+    /// so the database that ships with FenneNix (002_FenneNix/Database) is loaded: ELVODEX (tenant), master and NCKEYS.
     /// Stops it and removes the folder at the end.</summary>
     public sealed class DatabaseFixture : IDisposable
     {
@@ -21,21 +21,16 @@ namespace Tests.Database
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "ELVODEX.sln"))) dir = dir.Parent;
-            string root = dir.FullName, db = Path.Combine(root, "002_FenneNix", "Database");
-            string exe = Path.Combine(root, "stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll");
-            if (!File.Exists(exe))
-                using (var b = Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(root, "stubs/SqlServer/SqlServer.csproj") + "\" -nologo -v:q") { UseShellExecute = false }))
-                    b.WaitForExit();
+            string root = dir.FullName;
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start(); Port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
             dataDir = Path.Combine(Path.GetTempPath(), "elvodexdb-" + Guid.NewGuid().ToString("N"));
-            string loads = "";
-            foreach (var f in new[] { "Tenant/01_tables.sql", "Tenant/02_seed.sql", "Tenant/03_functions.sql", "Tenant/04_views.sql", "Tenant/05_procedures.sql" })
-                loads += " --load ELVODEX=\"" + Path.Combine(db, f) + "\"";
-            loads += " --load ELVODEX_Master=\"" + Path.Combine(db, "Master/01_tables.sql") + "\" --load ELVODEX_Master=\"" + Path.Combine(db, "Master/02_seed.sql") + "\"";
-            loads += " --load NCKEYS=\"" + Path.Combine(db, "NCKEYS/01_tables.sql") + "\"";
-            process = Process.Start(new ProcessStartInfo("dotnet", "\"" + exe + "\" --port " + Port + " --data \"" + dataDir + "\" --password secret" + loads)
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            // the README's start command: every script of 002_FenneNix/Database into the tenant database, master and NCKEYS
+            var psi = new ProcessStartInfo("bash", "\"" + Path.Combine(root, "stubs/SqlServer/start.sh") + "\" " + Port + " \"" + dataDir + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.EnvironmentVariables["SQL_PASSWORD"] = "secret";
+            psi.EnvironmentVariables["SQL_TENANT"] = "ELVODEX";
+            process = Process.Start(psi);
             var errors = new System.Text.StringBuilder();
             new System.Threading.Thread(() => { string e; while ((e = process.StandardError.ReadLine()) != null) lock (errors) errors.AppendLine(e); }) { IsBackground = true }.Start();
             string line;

@@ -41,7 +41,7 @@ namespace Tests.Database
                 Assert.Equal("admin", db.ExecScalar("SELECT u.Username FROM [User] u INNER JOIN Login l ON l.UnqiueId = u.NCUserID AND l.UserTypeId = 470 INNER JOIN refRole r ON r.Id = u.RoleId WHERE l.Email = 'admin@elvodex.local'"));
                 Assert.Equal(1, Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM tblRMAStatus WHERE TranTypeId = 7 AND IsActive = 1 and DisplayOrder = 1")));
             }
-            using (var master = fx.Connect("ELVODEX_Master"))
+            using (var master = fx.Connect("master"))
                 Assert.Equal("ELVODEX Sample Company", master.ExecScalar("SELECT Tenant.CompanyName FROM Tenant INNER JOIN TenantLogin ON Tenant.Id = TenantLogin.TenantId INNER JOIN [Login] ON TenantLogin.LoginId = Login.Id WHERE Login.Email = 'admin@elvodex.local' AND TenantLogin.IsActive = 1"));
             using (var keys = fx.Connect("NCKEYS"))
                 Assert.Equal(0, Convert.ToInt32(keys.ExecScalar("SELECT COUNT(*) FROM NCKeys")));

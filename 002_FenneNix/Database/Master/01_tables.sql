@@ -133,12 +133,21 @@ GO
 CREATE TABLE [TenantContract] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [TenantId] int NULL,
-    [AppId] int NULL,
     [StartDate] datetime NULL,
     [EndDate] datetime NULL,
     [CancelDate] datetime NULL,
     [IsConfirmed] bit NULL DEFAULT 0,
+    [ConfirmedAmount] decimal(18,4) NULL,
     [GatewayId] nvarchar(255) NULL,
+    [Email] nvarchar(255) NULL,
+    [CardFirstName] nvarchar(255) NULL,
+    [CardLastName] nvarchar(255) NULL,
+    [CardAddress] nvarchar(255) NULL,
+    [CardZip] nvarchar(255) NULL,
+    [CardXXXX] nvarchar(255) NULL,
+    [CardExpMonth] smallint NULL,
+    [CardExpYear] smallint NULL,
+    [AppId] int NULL,
     [Amount] decimal(18,4) NULL,
     [BillingCycle] int NULL,
     [Users] int NULL,
@@ -150,10 +159,12 @@ GO
 CREATE TABLE [TenantContractItem] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ContractId] int NULL,
-    [AppId] int NULL,
-    [Description] nvarchar(max) NULL,
+    [ItemId] int NULL,
     [Quantity] decimal(18,4) NULL,
     [Price] decimal(18,4) NULL,
+    [TaxRate] decimal(18,4) NULL,
+    [AppId] int NULL,
+    [Description] nvarchar(max) NULL,
     [Amount] decimal(18,4) NULL,
     CONSTRAINT [PK_TenantContractItem] PRIMARY KEY ([Id])
 );
@@ -164,9 +175,11 @@ CREATE TABLE [TenantInvoice] (
     [TenantId] int NULL,
     [ContractId] int NULL,
     [Date] datetime NULL,
+    [TaxAmount] decimal(18,4) NULL,
+    [TotalAmount] decimal(18,4) NULL,
+    [PaidAmount] decimal(18,4) NULL,
     [DueDate] datetime NULL,
     [Amount] decimal(18,4) NULL,
-    [PaidAmount] decimal(18,4) NULL,
     [Description] nvarchar(max) NULL,
     CONSTRAINT [PK_TenantInvoice] PRIMARY KEY ([Id])
 );
@@ -175,9 +188,11 @@ GO
 CREATE TABLE [TenantInvoiceItem] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [InvoiceId] int NULL,
-    [Description] nvarchar(max) NULL,
+    [ItemId] int NULL,
     [Quantity] decimal(18,4) NULL,
     [Price] decimal(18,4) NULL,
+    [TaxRate] decimal(18,4) NULL,
+    [Description] nvarchar(max) NULL,
     [Amount] decimal(18,4) NULL,
     CONSTRAINT [PK_TenantInvoiceItem] PRIMARY KEY ([Id])
 );
@@ -251,5 +266,24 @@ CREATE TABLE [TenantApp] (
     [InstalledDateTime] datetime NULL,
     [Settings] nvarchar(max) NULL,
     CONSTRAINT [PK_TenantApp] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [ContractItem] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(255) NULL,
+    [AppId] int NULL,
+    [BillType] int NULL,
+    [Price] decimal(18,4) NULL,
+    CONSTRAINT [PK_ContractItem] PRIMARY KEY ([Id])
+);
+GO
+
+CREATE TABLE [StorageServer] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [Name] nvarchar(255) NULL,
+    [Url] nvarchar(255) NULL,
+    [IsActive] bit NULL DEFAULT 1,
+    CONSTRAINT [PK_StorageServer] PRIMARY KEY ([Id])
 );
 GO

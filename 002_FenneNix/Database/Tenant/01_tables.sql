@@ -55,8 +55,12 @@ CREATE TABLE [Activity] (
     [Priority] int NULL,
     [IsAllDay] bit NULL DEFAULT 0,
     [EndDateTime] datetime NULL,
+    [IsRecurring] bit NULL DEFAULT 0,
+    [RecurrenceSettingsJson] nvarchar(max) NULL,
     [RecurrenceMasterId] int NULL,
     [InviteeMasterId] int NULL,
+    [AlertId] int NULL,
+    [BaseType] int NULL,
     CONSTRAINT [PK_Activity] PRIMARY KEY ([Id])
 );
 GO
@@ -1008,16 +1012,19 @@ CREATE TABLE [Payment] (
     [ID] int IDENTITY(1,1) NOT NULL,
     [PaymentTranType] int NULL,
     [CustomerID] int NULL,
-    [VendorID] int NULL,
     [PaymentDate] datetime NULL,
     [Amount] decimal(18,4) NULL,
-    [AmountApplied] decimal(18,4) NULL,
     [PaymentMethodID] int NULL,
     [RefNo] nvarchar(255) NULL,
     [Memo] nvarchar(max) NULL,
     [DepositToAccountID] int NULL,
     [CurrencyID] int NULL,
     [ExchangeRate] decimal(18,4) NULL,
+    [DocNo] int NULL,
+    [TranType] int NULL,
+    [OrderNo] int NULL,
+    [VendorID] int NULL,
+    [AmountApplied] decimal(18,4) NULL,
     [ListID] nvarchar(50) NULL,
     [EditSequence] nvarchar(50) NULL,
     [SyncQB] bit NULL DEFAULT 1,
@@ -3437,8 +3444,6 @@ GO
 
 CREATE TABLE [tblSalesOrderShipDate] (
     [SOIDQuantity] decimal(18,4) NULL,
-    [SOILCustomerID] int NULL,
-    [SOILKitQuantity] int NULL,
     [SOIDShipDate] datetime NULL,
     [SOIDCntr] int IDENTITY(1,1) NOT NULL,
     [SOIDSOID] int NULL,
