@@ -245,6 +245,7 @@ CREATE TABLE [Cart] (
     [ItemsCount] int NULL,
     [SOID] int NULL,
     [SOTranTypeId] int NULL,
+    [ExchangeRate] decimal(18,4) NULL,
     CONSTRAINT [PK_Cart] PRIMARY KEY ([CartId])
 );
 GO
@@ -259,6 +260,7 @@ CREATE TABLE [CartItem] (
     [Description] nvarchar(max) NULL,
     [DateTimeCreated] datetime NULL,
     [DataTimeModified] datetime NULL,
+    [ConversionRate] decimal(18,4) NULL,
     CONSTRAINT [PK_CartItem] PRIMARY KEY ([CartItemId])
 );
 GO
@@ -270,6 +272,7 @@ CREATE TABLE [CartItemKit] (
     [KitCompId] int NULL,
     [Quantity] decimal(18,4) NULL,
     [Price] decimal(18,4) NULL,
+    [KitSelectionId] int NULL,
     CONSTRAINT [PK_CartItemKit] PRIMARY KEY ([CartitemKitId])
 );
 GO
@@ -1413,6 +1416,15 @@ CREATE TABLE [ReorderAnalysis] (
     [ItemGroupID] int NULL,
     [DefaultLeadTime] int NULL,
     [ShowReorderPointOnlyItems] bit NULL DEFAULT 0,
+    [LocationFilterJson] nvarchar(max) NULL,
+    [IntervalType] int NULL,
+    [NumberOfPeriods] int NULL,
+    [LeadTimeOption] int NULL,
+    [HistoricalOption] int NULL,
+    [ShowItemWhenOption] int NULL,
+    [StartedDateTime] datetime NULL,
+    [FinishedDateTime] datetime NULL,
+    [LastResultsDateTime] datetime NULL,
     CONSTRAINT [PK_ReorderAnalysis] PRIMARY KEY ([Id])
 );
 GO
@@ -1634,6 +1646,10 @@ CREATE TABLE [SyncJob] (
     [EndDateTime] datetime NULL,
     [UserCreated] nvarchar(255) NULL,
     [DateTimeCreated] datetime NULL,
+    [Date] datetime NULL,
+    [IsInitialSync] bit NULL DEFAULT 0,
+    [CreateRequestsStartDateTime] datetime NULL,
+    [IsFinished] bit NULL DEFAULT 0,
     CONSTRAINT [PK_SyncJob] PRIMARY KEY ([Id])
 );
 GO
