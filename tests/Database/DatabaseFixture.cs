@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Configuration;
 using System.Data.SqlClient;
+using System.Reflection;
 using FenneNix;
 
 namespace Tests.Database
@@ -43,6 +45,23 @@ namespace Tests.Database
         public DBConn Connect(string database = "ELVODEX")
         {
             return new DBConn("Data Source=127.0.0.1," + Port + ";Initial Catalog=" + database + ";User ID=sa;Password=secret;Encrypt=false;Connect Timeout=10");
+        }
+
+        /// <summary>A session whose GetDBContext reaches the tenant database: the DatabaseConnection connection string
+        /// (read from the configuration as the web application reads it from Web.config) is pointed at this server.</summary>
+        public SessionInfo Session()
+        {
+            var all = ConfigurationManager.ConnectionStrings;
+            foreach (var field in new[] { "bReadOnly", "_bReadOnly", "readOnly" })
+            {
+                var f = typeof(ConfigurationElementCollection).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)
+                        ?? typeof(ConfigurationElement).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+                if (f != null) f.SetValue(all, false);
+            }
+            all.Remove("DatabaseConnection");
+            all.Add(new ConnectionStringSettings("DatabaseConnection",
+                "Data Source=127.0.0.1," + Port + ";Initial Catalog=ELVODEX;User ID=sa;Password=secret;Encrypt=false;Connect Timeout=10", "System.Data.SqlClient"));
+            return new SessionInfo("admin@elvodex.local");
         }
 
         public void Dispose()

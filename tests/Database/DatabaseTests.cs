@@ -135,6 +135,23 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void TimeBasedItemsComeFromListService()
+        {
+            int hours, service, part;
+            using (var db = fx.Connect())
+            {
+                hours = Id(db, "INSERT INTO tblUnitOfMeasure (UOMMeasure, UOMShort, UOMActive, UOMIsDateTime, IsActive) VALUES ('Hour','hr',1,1,1)", "tblUnitOfMeasure");
+                service = Id(db, "INSERT INTO ItemInventory (FullName, Name, NCItemTypeID, NCUnitOfMeasureID, IsActive, SyncQB) VALUES ('Labour','Labour',105," + hours + ",1,1)", "ItemInventory");
+                part = NewItem(db, "Timeless widget", 10);
+            }
+            var names = new Dictionary<int, string>();
+            using (var r = new ListService(fx.Session()).GetList("listfortimebaseditems"))
+                while (r.Read()) names[Convert.ToInt32(r["Name"])] = Convert.ToString(r["Desc"]);
+            Assert.Equal("Labour", names[service]);
+            Assert.False(names.ContainsKey(part));
+        }
+
+        [Fact]
         public void InventoryStatusViewReadsAsAPagedList()
         {
             using (var db = fx.Connect())

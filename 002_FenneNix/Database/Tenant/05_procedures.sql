@@ -916,12 +916,13 @@ BEGIN
 END
 GO
 
--- items for the time-entry combo: service items (NCItemTypeID 105) whose unit is a time unit; Id / Desc pairs
+-- items for the time-entry combo (ListService: two fields, Name = the numerical index, Desc = its text):
+-- service items (NCItemTypeID 105) and items whose unit is a time unit
 CREATE PROCEDURE [dbo].[sp_ComboListForTimeBasedItems]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT I.[NCItemInventoryID] AS [Id], I.[FullName] AS [Desc]
+    SELECT I.[NCItemInventoryID] AS [Name], I.[FullName] AS [Desc]
     FROM [ItemInventory] I LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
     WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) = 1 OR I.[NCItemTypeID] = 105)
     ORDER BY I.[FullName];
