@@ -41,7 +41,7 @@ namespace Tests.Database
                 Assert.Equal("admin", db.ExecScalar("SELECT u.Username FROM [User] u INNER JOIN Login l ON l.UnqiueId = u.NCUserID AND l.UserTypeId = 470 INNER JOIN refRole r ON r.Id = u.RoleId WHERE l.Email = 'admin@elvodex.local'"));
                 Assert.Equal(1, Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM tblRMAStatus WHERE TranTypeId = 7 AND IsActive = 1 and DisplayOrder = 1")));
             }
-            using (var master = fx.Connect("ELVODEX_Master"))
+            using (var master = fx.Connect("master"))
                 Assert.Equal("ELVODEX Sample Company", master.ExecScalar("SELECT Tenant.CompanyName FROM Tenant INNER JOIN TenantLogin ON Tenant.Id = TenantLogin.TenantId INNER JOIN [Login] ON TenantLogin.LoginId = Login.Id WHERE Login.Email = 'admin@elvodex.local' AND TenantLogin.IsActive = 1"));
             using (var keys = fx.Connect("NCKEYS"))
                 Assert.Equal(0, Convert.ToInt32(keys.ExecScalar("SELECT COUNT(*) FROM NCKeys")));
@@ -132,6 +132,23 @@ namespace Tests.Database
                 Assert.Equal(2, Convert.ToInt32(db.ExecScalar(string.Format("EXEC sp_GetFilledStatus_AOW {0},{1}", so, 7))));
                 Assert.Equal(1, Convert.ToInt32(db.ExecScalar(string.Format(" sp_IsSalesOrderClosed_ELVODEX {0}, {1} ", so, 7))));
             }
+        }
+
+        [Fact]
+        public void TimeBasedItemsComeFromListService()
+        {
+            int hours, service, part;
+            using (var db = fx.Connect())
+            {
+                hours = Id(db, "INSERT INTO tblUnitOfMeasure (UOMMeasure, UOMShort, UOMActive, UOMIsDateTime, IsActive) VALUES ('Hour','hr',1,1,1)", "tblUnitOfMeasure");
+                service = Id(db, "INSERT INTO ItemInventory (FullName, Name, NCItemTypeID, NCUnitOfMeasureID, IsActive, SyncQB) VALUES ('Labour','Labour',105," + hours + ",1,1)", "ItemInventory");
+                part = NewItem(db, "Timeless widget", 10);
+            }
+            var names = new Dictionary<int, string>();
+            using (var r = new ListService(fx.Session()).GetList("listfortimebaseditems"))
+                while (r.Read()) names[Convert.ToInt32(r["Name"])] = Convert.ToString(r["Desc"]);
+            Assert.Equal("Labour", names[service]);
+            Assert.False(names.ContainsKey(part));
         }
 
         [Fact]
