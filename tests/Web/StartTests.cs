@@ -16,6 +16,12 @@ namespace Tests.Web
         {
             return Content("plain");
         }
+
+        public ActionResult Log(string marker)
+        {
+            FenneNix.Loggers.ApplicationLogger.Error(new InvalidOperationException("logged " + marker), marker);
+            return Content("logged");
+        }
     }
 
     /// <summary>Global.asax starts the application: its routes and global filters, as the running site uses them.</summary>
@@ -58,6 +64,31 @@ namespace Tests.Web
             Assert.Contains("<h1>Error</h1>", failed.Body);
             Assert.Contains("Lost &lt;connection&gt; to the service", failed.Body);
             Assert.Contains("webtest / Fail", failed.Body);
+        }
+    }
+
+    [Collection("site")]
+    public class LogTests
+    {
+        private readonly SiteFixture site;
+
+        public LogTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void TheApplicationLoggerWritesWhereWebConfigSays()
+        {
+            string marker = Guid.NewGuid().ToString("N");
+            Assert.Equal(200, site.Get("/webtest/Log", "marker=" + marker).Status);
+
+            string logs = System.IO.Path.Combine(site.Root, "Temp", "logs");
+            string text = "";
+            foreach (string file in System.IO.Directory.GetFiles(logs, "ELVODEX-*.log"))
+                text += System.IO.File.ReadAllText(file);
+            Assert.Contains("ERROR ApplicationLogger " + marker, text);
+            Assert.Contains("logged " + marker, text);
         }
     }
 
