@@ -17,6 +17,15 @@ namespace Tests.Web
             return Content("plain");
         }
 
+        public ActionResult Config()
+        {
+            using (var db = new FenneNix.DBConn())
+            {
+                return Content(string.Join("|", FenneNix.Properties.Settings.Default.CacheMinutes, FenneNix.Properties.Settings.Default.IsSaaS,
+                    new FenneNix.ConfigHelper().MaxUploadImageSizeInMb, db.ExecScalarString("SELECT CompanyName FROM Company")));
+            }
+        }
+
         public ActionResult Log(string marker)
         {
             FenneNix.Loggers.ApplicationLogger.Error(new InvalidOperationException("logged " + marker), marker);
@@ -89,6 +98,26 @@ namespace Tests.Web
                 text += System.IO.File.ReadAllText(file);
             Assert.Contains("ERROR ApplicationLogger " + marker, text);
             Assert.Contains("logged " + marker, text);
+        }
+    }
+
+    /// <summary>Web.config hands the library its settings, the upload limit and the database the pages read.</summary>
+    [Collection("site")]
+    public class ConfigTests
+    {
+        private readonly SiteFixture site;
+
+        public ConfigTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void WebConfigGivesTheLibraryItsSettingsAndTheDatabase()
+        {
+            SiteResponse config = site.Get("/webtest/Config");
+            Assert.Equal(200, config.Status);
+            Assert.Equal("5|False|5|ELVODEX Sample Company", config.Body);
         }
     }
 
