@@ -8,7 +8,7 @@ using System.Web.Hosting;
 namespace Tests.Web
 {
     /// <summary>Starts the web application in-process once for the tests of the collection "site": a copy of the web
-    /// root 003_ELVODEX (bin, Views, Content, Scripts, Global.asax, Web.config) in a temporary folder, with this test
+    /// root 003_ELVODEX (bin, Views, Content, Scripts, App_GlobalResources, Global.asax, Web.config) in a temporary folder, with this test
     /// assembly added to its bin so that the host object can live in the application's AppDomain; and the SQL Server
     /// stand-in on a free port with the schema and seed of 002_FenneNix/Database loaded, as deploy/start.sh does,
     /// the copy's Web.config pointing at it.</summary>
@@ -22,8 +22,8 @@ namespace Tests.Web
         {
             string web = FindWebRoot();
             Root = Path.Combine(Path.GetTempPath(), "elvodex-site-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            foreach (string dir in new[] { "bin", "Views", "Content", "Scripts" })
-                CopyDir(Path.Combine(web, dir), Path.Combine(Root, dir));
+            foreach (string dir in new[] { "bin", "Views", "Content", "Scripts", "App_GlobalResources" })
+                if (Directory.Exists(Path.Combine(web, dir))) CopyDir(Path.Combine(web, dir), Path.Combine(Root, dir));
             foreach (string dir in new[] { "Imports", "Temp", "Attachments", "ItemImage" })
                 Directory.CreateDirectory(Path.Combine(Root, dir));
             File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(Root, "Global.asax"));
