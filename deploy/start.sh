@@ -31,7 +31,11 @@ loads=()
 for f in "$REPO"/002_FenneNix/Database/Tenant/*.sql; do loads+=(--load "$SQL_DB=$f"); done
 for f in "$REPO"/002_FenneNix/Database/Master/*.sql; do loads+=(--load "master=$f"); done
 for f in "$REPO"/002_FenneNix/Database/NCKEYS/*.sql; do loads+=(--load "NCKEYS=$f"); done
-dotnet "$SQL_DLL" --port "$SQL_PORT" --data "$RUN/data" --password "$SQL_PASSWORD" "${loads[@]}" > "$RUN/logs/sqlserver.log" 2>&1 &
+if [ -x "$REPO/stubs/SqlServer/start.sh" ]; then
+  "$REPO/stubs/SqlServer/start.sh" "$SQL_PORT" "$RUN/data" > "$RUN/logs/sqlserver.log" 2>&1 &
+else
+  dotnet "$SQL_DLL" --port "$SQL_PORT" --data "$RUN/data" --password "$SQL_PASSWORD" "${loads[@]}" > "$RUN/logs/sqlserver.log" 2>&1 &
+fi
 echo $! > "$RUN/sqlserver.pid"
 wait_port "$SQL_PORT" 240
 
@@ -49,5 +53,5 @@ echo $! > "$RUN/nginx.pid.start"
 wait_port "$WEB_PORT"
 
 echo "ELVODEX runs at http://127.0.0.1:$WEB_PORT/  (log in at http://127.0.0.1:$WEB_PORT/account/Login)"
-echo "seeded login: admin@elvodex.local (password: see README)"
+echo "seeded login: admin@elvodex.local  password: Elvodex#2026"
 echo "stop with: bash deploy/stop.sh"
