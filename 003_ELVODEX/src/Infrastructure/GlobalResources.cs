@@ -2,13 +2,33 @@
 // (AppMenuLabels, EnumStrings): ASP.NET compiles App_GlobalResources into the assembly "App_GlobalResources".
 namespace Resources
 {
+    /// <summary>The assembly holding the resources: ASP.NET's compiled App_GlobalResources in the web host, else this
+    /// assembly, which embeds the same .resx files (for tests and other hosts).</summary>
+    internal static class ResourceAssembly
+    {
+        private static global::System.Reflection.Assembly value;
+
+        internal static global::System.Reflection.Assembly Value
+        {
+            get
+            {
+                if (value == null)
+                {
+                    try { value = global::System.Reflection.Assembly.Load("App_GlobalResources"); }
+                    catch (global::System.IO.IOException) { value = typeof(ResourceAssembly).Assembly; }
+                }
+                return value;
+            }
+        }
+    }
+
     internal class UIMsgs
     {
         private static global::System.Resources.ResourceManager resourceMan;
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.UIMsgs", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.UIMsgs", ResourceAssembly.Value)); }
         }
         internal static string AccountingIntegrationPropertiesRestriction { get { return ResourceManager.GetString("AccountingIntegrationPropertiesRestriction", Culture); } }
         internal static string ApplyMargin { get { return ResourceManager.GetString("ApplyMargin", Culture); } }
@@ -101,7 +121,7 @@ namespace Resources
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.MiscLabels", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.MiscLabels", ResourceAssembly.Value)); }
         }
         internal static string AIMHasSecret { get { return ResourceManager.GetString("AIMHasSecret", Culture); } }
         internal static string AccountID { get { return ResourceManager.GetString("AccountID", Culture); } }
@@ -237,7 +257,7 @@ namespace Resources
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.EmailMsgs", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.EmailMsgs", ResourceAssembly.Value)); }
         }
         internal static string ImportFinishedBody { get { return ResourceManager.GetString("ImportFinishedBody", Culture); } }
         internal static string ImportFinishedSubject { get { return ResourceManager.GetString("ImportFinishedSubject", Culture); } }
@@ -251,7 +271,7 @@ namespace Resources
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.ValidationErrors", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.ValidationErrors", ResourceAssembly.Value)); }
         }
         internal static string DocIsReadOnly { get { return ResourceManager.GetString("DocIsReadOnly", Culture); } }
         internal static string FileNotFound { get { return ResourceManager.GetString("FileNotFound", Culture); } }
