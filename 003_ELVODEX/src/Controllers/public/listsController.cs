@@ -71,6 +71,7 @@ namespace ELVODEX.Controllers
 
         public ActionResult fl(string id, int? savedId, string filter = "")
         {
+            id = id ?? new[] { "key", "listType", "lookupObjectType", "recType", "recordType", "type", "typeName", "y" }.Select(k => ValueProvider.GetValue(k)).Where(v => v != null).Select(v => v.AttemptedValue).FirstOrDefault();
             INCList model = null;
             RecordTypeEnum type;
             Notification notification = null;

@@ -10,7 +10,7 @@ namespace ELVODEX.Controllers
 
         public ActionResult Index()
         {
-            return RedirectToAction("SerialItems", "lists");
+            return RedirectToAction("fl", "lists", new { id = RecordTypeEnum.LotOrSerial.ToString() });
         }
     }
 }

@@ -21,7 +21,7 @@ namespace ELVODEX.Controllers
             if (ErrorCodeEnum.AccessDenied == notice.ErrorCode)
             {
                 SessionHelper.ClearSession();
-                return RedirectToAction("login", "account", new { returnUrl = notice.SourceUrl });
+                return RedirectToAction("login", "account", new { targetPath = notice.SourceUrl });
             }
 
             if (!SystemVariables.IsSaaS)

@@ -122,7 +122,7 @@ namespace ELVODEX.Controllers
             if (notice != null)
                 return PartialView("~/Views/notification/Index.cshtml", new NotificationModel {Notice = notice});
             
-            return RedirectToAction("Details", "purchaseorder", new { key = poNo });
+            return RedirectToAction("Details", "purchaseorder", new { id = poNo });
         }
 
         [HttpGet]
@@ -312,7 +312,7 @@ namespace ELVODEX.Controllers
 
             if (notice != null)
                 return PartialView("~/Views/notification/Index.cshtml", new NotificationModel { Notice = notice });
-            return RedirectToAction("Details", "purchaseorder", new { key = newSONo });
+            return RedirectToAction("Details", "purchaseorder", new { id = newSONo });
         }
     }
 }
