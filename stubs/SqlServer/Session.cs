@@ -33,7 +33,8 @@ namespace SqlServerStandIn
 
         public bool CheckLogin(string u, string p) => string.Equals(u, user, StringComparison.OrdinalIgnoreCase) && (password == null || p == password);
 
-        public string PathOf(string db) => Path.Combine(DataDir, db.ToLowerInvariant() + ".sqlite");
+        public string PathOf(string db) => PathOf(DataDir, db);
+        public static string PathOf(string dir, string db) => Path.Combine(Path.GetFullPath(dir), db.ToLowerInvariant() + ".sqlite");
         public bool Exists(string db) => db != "" && db.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(PathOf(db));
 
         public void Create(string db)
@@ -90,7 +91,9 @@ namespace SqlServerStandIn
 
         public Session(Server server, string db) { Server = server; loginDb = db; CurrentDb = db; }
 
-        public DbHandle Db(string name = null)
+        /// <summary>The SQLite connection of a database. Inside a transaction the write lock is taken at the first
+        /// statement that writes (write = true); reads before it see committed data, as under READ COMMITTED.</summary>
+        public DbHandle Db(string name = null, bool write = false)
         {
             name = name ?? CurrentDb;
             if (!dbs.TryGetValue(name, out var h))
@@ -100,14 +103,26 @@ namespace SqlServerStandIn
                 c.Open();
                 raw.sqlite3_busy_timeout(c.Handle, 30000);
                 h = new DbHandle { Name = name, Conn = c };
-                dbs[name] = h;
+                lock (dbs) dbs[name] = h;
                 Exec(h, "PRAGMA foreign_keys=ON");
                 Exec(h, "PRAGMA case_sensitive_like=OFF");
                 Functions.Register(this, c, name);
             }
-            if (inTran && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
+            if (inTran && write && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
             return h;
         }
+
+        volatile bool interrupted;
+        public bool Interrupted => interrupted;
+
+        /// <summary>Attention from the client: stops the running statement (called from the connection's reader thread).</summary>
+        public void Interrupt()
+        {
+            interrupted = true;
+            lock (dbs) foreach (var h in dbs.Values) raw.sqlite3_interrupt(h.Conn.Handle);
+        }
+
+        public void ClearInterrupt() { interrupted = false; }
 
         public void Close()
         {

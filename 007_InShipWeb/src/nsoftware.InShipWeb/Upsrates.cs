@@ -1,9 +1,8 @@
 using System.Drawing.Design;
 using MimeCore;
-using nsoftware.async;
 
 namespace nsoftware.InShip{
 public enum UpsratesCODTypes {codtsCash, codtsCheck};
-public enum UpsratesCustomerTypes {ccShipperNumber, ccDaily, ccRetail, ccStandard};
+public enum UpsratesCustomerTypes {ctShipperNumber, ctDaily, ctRetail, ctOccasional};
 public enum UpsratesPickupTypes {ptDailyPickup, ptCustomerCounter, ptOneTimePickup, ptOnCallAir, ptLetterCenter, ptAirServiceCenter};
 }
