@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FenneNix;
 using FenneNix.Resources;
 
@@ -29,6 +30,7 @@ namespace ELVODEX
             Layout = forJson ? LayoutEnum.None : LayoutEnum.App;
             QuickLinks = new List<LinkInfo>();
             Messages = new List<Notification>();
+            Preferences = new List<CompanyPref>();
         }
 
         public SessionInfo AppSession { get; set; }
@@ -43,20 +45,21 @@ namespace ELVODEX
         /// <summary>Named texts handed to the page's scripts (Title = name, Message = text).</summary>
         public List<Notification> Messages { get; set; }
 
+        /// <summary>Company preferences handed to the page's scripts (AddPreference).</summary>
+        public List<CompanyPref> Preferences { get; set; }
+
         public bool HideSideMenu { get; set; }
 
         public bool BypassMenuCheck { get; set; }
 
         public LayoutEnum Layout { get; set; }
 
-        /// <summary>Hands a company preference's value to the page's scripts under its name.</summary>
+        /// <summary>Hands a company preference to the page's scripts (an unset one with its name only).</summary>
         public void AddPreference(string prefName)
         {
-            Messages.Add(new Notification
-            {
-                Title = prefName,
-                Message = Convert.ToString(SessionHelper.GetPrefValue(prefName, typeof(string), string.Empty, AppSession))
-            });
+            CompanyPref pref = SessionHelper.GetPreferences(AppSession).FirstOrDefault(p => p.PreferenceName == prefName)
+                               ?? new CompanyPref { PreferenceName = prefName };
+            Preferences.Add(pref);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,ValidationErrors}.resx, in the form of the two designer classes present
+// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,ValidationErrors,CompanyPrefs}.resx, in the form of the two designer classes present
 // (AppMenuLabels, EnumStrings): ASP.NET compiles App_GlobalResources into the assembly "App_GlobalResources".
 namespace Resources
 {
@@ -278,6 +278,17 @@ namespace Resources
         internal static string FulfillmentBatchNoSalesOrders { get { return ResourceManager.GetString("FulfillmentBatchNoSalesOrders", Culture); } }
         internal static string InvalidRecordType { get { return ResourceManager.GetString("InvalidRecordType", Culture); } }
     }
+
+    internal class CompanyPrefs
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+        internal static global::System.Globalization.CultureInfo Culture { get; set; }
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.CompanyPrefs", ResourceAssembly.Value)); }
+        }
+        internal static string TurningOffCurrencies { get { return ResourceManager.GetString("TurningOffCurrencies", Culture); } }
+    }
 }
 
 namespace ELVODEX.Resources
@@ -289,4 +300,5 @@ namespace ELVODEX.Resources
     internal class EmailMsgs : global::Resources.EmailMsgs { }
     internal class AppMenuLabels : global::Resources.AppMenuLabels { }
     internal class EnumStrings : global::Resources.EnumStrings { }
+    internal class CompanyPrefs : global::Resources.CompanyPrefs { }
 }

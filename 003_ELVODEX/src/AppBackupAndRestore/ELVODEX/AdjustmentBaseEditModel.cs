@@ -101,7 +101,7 @@ namespace ELVODEX
             service.ShareConnection(null);
             service.Save(Data);
 
-            base.SessionHelper.SaveRecordHistory(this.AppSession, 
+            SessionHelper.SaveRecordHistory(this.AppSession, 
                                                  this.Type, 
                                                  this.Data.DocNo, 
                                                  String.Format("{0} - {1}", 
@@ -139,13 +139,13 @@ namespace ELVODEX
                     throw new UIException(FenneNix.Resources.ValidationErrors.DocIsReadOnly);
                 }
             }
-            base.SessionHelper.SaveRecordHistory(base.AppSession, 
+            SessionHelper.SaveRecordHistory(base.AppSession, 
                                                  base.Type, 
                                                  this.Data.DocNo, 
                                                  String.Format("{0} - {1}", 
                                                                EnumHelper<RecordTypeEnum>.GetDisplayValue(base.Type), 
                                                                                           this.Data.DocNo));
-            base.SessionHelper.SaveDocInSessionState(Data);
+            SessionHelper.SaveDocInSessionState(Data);
         }
 
         public void LoadAll(int docNo)

@@ -876,11 +876,11 @@ namespace ELVODEX.Controllers
                     throw new Exception(hasNoPrintRights);
                 model = ListModelHelper.GetListModel(type);
                 if (parentType != 0)
-                    ((AppPageModel)model).ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
+                    model.ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
                 if (layoutType != 0)
-                    ((AppPageModel)model).LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
+                    model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                 if (parentId != 0)
-                    ((AppPageModel)model).ParentId = parentId;
+                    model.ParentId = parentId;
                 model.LoadListParameters();
                 ((AppPageModel)model).Layout = LayoutEnum.Print;
                 model.LoadListData();
@@ -967,11 +967,11 @@ namespace ELVODEX.Controllers
                         throw new Exception(hasNoPrintRights);
                     model = ListModelHelper.GetListModel(type);
                     if (parentType != 0)
-                        ((AppPageModel)model).ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
+                        model.ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
                     if(layoutType != 0)
-                        ((AppPageModel)model).LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
+                        model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                     if(parentId!=0)
-                        ((AppPageModel)model).ParentId = parentId;
+                        model.ParentId = parentId;
                     model.LoadListParameters();
 
                     ((AppPageModel)model).Layout = LayoutEnum.Print;

@@ -9,7 +9,7 @@ namespace ELVODEX
             Data = new FenneNix.PriceLevelDetailPriceLevel();
             string strParentType = formCollection["ParentType"];
             int ParentId = Convert.ToInt32(formCollection["ParentId"]);
-            this.FormParsingHelper.ParseFormsCollection(this.Data, formCollection, null, null);
+            FormParsingHelper.ParseFormsCollection(this.Data, formCollection, null, null);
             FenneNix.PriceLevelTypeEnum pType = (FenneNix.PriceLevelTypeEnum)Enum.Parse(typeof(FenneNix.PriceLevelTypeEnum), strParentType);
             dynamic priceService = FenneNix.DataServiceHelper.GetService(FenneNix.RecordTypeEnum.PriceLevel, this.AppSession);
             FenneNix.PriceLevel pRef = priceService.Load(Data.PriceLevelRef.Id);
