@@ -4,6 +4,7 @@ using FenneNix.Resources;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Web;
 using System.Web.Mvc;
 

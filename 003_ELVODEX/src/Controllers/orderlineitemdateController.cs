@@ -52,7 +52,7 @@ namespace ELVODEX.Controllers
             catch (Exception ex)
             {
                 Loggers.ApplicationLogger.Error(ex, ex.Message);
-                notification = SessionHelper.GetNotification(new Exception(global::Resources.ValidationErrors.InvalidRecordType), LayoutEnum.Public);
+                notification = SessionHelper.GetNotification(new Exception(FenneNix.Resources.ValidationErrors.InvalidRecordType), LayoutEnum.Public);
                 notification.Layout = LayoutEnum.None;
             }
 

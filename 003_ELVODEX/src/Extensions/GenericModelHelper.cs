@@ -25,8 +25,8 @@ namespace ELVODEX
                 case RecordTypeEnum.DocStatus:
                     return new GenericEditorModel<DocStatus>(RecordTypeEnum.DocStatus);
 
-                case RecordTypeEnum.UOM:
-                    return new GenericEditorModel<UomSet>(RecordTypeEnum.UOM);
+                case RecordTypeEnum.Uom:
+                    return new GenericEditorModel<UomSet>(RecordTypeEnum.Uom);
 
                 case RecordTypeEnum.Bin:
                     return new GenericEditorModel<Bin>(RecordTypeEnum.Bin);
@@ -46,8 +46,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ItemImage:
                     return new GenericEditorModel<ItemImage>(RecordTypeEnum.ItemImage);
 
-                case RecordTypeEnum.BOM:
-                    return new GenericEditorModel<BOM>(RecordTypeEnum.BOM);
+                case RecordTypeEnum.Bom:
+                    return new GenericEditorModel<BOM>(RecordTypeEnum.Bom);
 
                 case RecordTypeEnum.ShipDocLineItem:
                     return new GenericEditorModel<ShipDocLineItem>(RecordTypeEnum.ShipDocLineItem);
@@ -88,8 +88,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Task:
                     return new GenericEditorModel<Task>(RecordTypeEnum.Task);
 
-                case RecordTypeEnum.Log:
-                    return new GenericEditorModel<Log>(RecordTypeEnum.Log);
+                case RecordTypeEnum.LogEntry:
+                    return new GenericEditorModel<Log>(RecordTypeEnum.LogEntry);
 
                 case RecordTypeEnum.Event:
                     return new GenericEditorModel<Event>(RecordTypeEnum.Event);
@@ -106,8 +106,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Manufacturer:
                     return new GenericEditorModel<Manufacturer>(RecordTypeEnum.Manufacturer);
 
-                case RecordTypeEnum.UOM:
-                    return new GenericEditorModel<Uom>(RecordTypeEnum.UOM);
+                case RecordTypeEnum.Uom2:
+                    return new GenericEditorModel<Uom>(RecordTypeEnum.Uom2);
 
                 case RecordTypeEnum.Account:
                     return new GenericEditorModel<Account>(RecordTypeEnum.Account);
@@ -181,8 +181,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new GenericEditorModel<ShippingCarrierAccount>(RecordTypeEnum.ShippingCarrierAccount);
 
-                case RecordTypeEnum.CustomField:
-                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomField);
+                case RecordTypeEnum.CustomFieldDefinition:
+                    return new GenericEditorModel<CustomFieldDefinition>(RecordTypeEnum.CustomFieldDefinition);
 
                 case RecordTypeEnum.CustomMessage:
                     return new GenericEditorModel<CustomMessage>(RecordTypeEnum.CustomMessage);
@@ -307,8 +307,8 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustment:
                     return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.ValueAdjustment);
 
-                case RecordTypeEnum.QuoteRFQ:
-                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuoteRFQ);
+                case RecordTypeEnum.QuotePurchase:
+                    return new GenericEditorModel<ValueAdjustment>(RecordTypeEnum.QuotePurchase);
 
                 case RecordTypeEnum.ValueAdjustmentFillBinTarget:
                     return new GenericEditorModel<ValueAdjustmentFillBinTarget>(RecordTypeEnum.ValueAdjustmentFillBinTarget);
@@ -331,8 +331,8 @@ namespace ELVODEX
                 case RecordTypeEnum.KitSelection:
                     return new GenericEditorModel<KitSelection>(RecordTypeEnum.KitSelection);
 
-                case RecordTypeEnum.ReorderPoint:
-                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPoint);
+                case RecordTypeEnum.ReorderPointByLocation:
+                    return new GenericEditorModel<ReorderPointByLocation>(RecordTypeEnum.ReorderPointByLocation);
 
                 case RecordTypeEnum.ReorderAnalysis:
                 case RecordTypeEnum.ReorderAnalysisResultItem:
@@ -1068,7 +1068,7 @@ namespace ELVODEX
                 };
                 salesOrder.StatusType = StatusTypeEnum.Open;
                 salesOrder.TotalAmount = Convert.ToDecimal(10);
-                salesOrder.TranType = RecordTypeEnum.QuoteRFQ;
+                salesOrder.TranType = RecordTypeEnum.QuotePurchase;
                 salesOrder.VendorRef = new EntityRef
                 {
                     Id = 1,

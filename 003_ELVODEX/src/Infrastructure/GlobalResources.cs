@@ -1,4 +1,4 @@
-// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,ValidationErrors,CompanyPrefs}.resx, in the form of the two designer classes present
+// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,CompanyPrefs}.resx, in the form of the two designer classes present
 // (AppMenuLabels, EnumStrings): ASP.NET compiles App_GlobalResources into the assembly "App_GlobalResources".
 namespace Resources
 {
@@ -265,20 +265,6 @@ namespace Resources
         internal static string ResetPasswordSubject { get { return ResourceManager.GetString("ResetPasswordSubject", Culture); } }
     }
 
-    internal class ValidationErrors
-    {
-        private static global::System.Resources.ResourceManager resourceMan;
-        internal static global::System.Globalization.CultureInfo Culture { get; set; }
-        internal static global::System.Resources.ResourceManager ResourceManager
-        {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.ValidationErrors", ResourceAssembly.Value)); }
-        }
-        internal static string DocIsReadOnly { get { return ResourceManager.GetString("DocIsReadOnly", Culture); } }
-        internal static string FileNotFound { get { return ResourceManager.GetString("FileNotFound", Culture); } }
-        internal static string FulfillmentBatchNoSalesOrders { get { return ResourceManager.GetString("FulfillmentBatchNoSalesOrders", Culture); } }
-        internal static string InvalidRecordType { get { return ResourceManager.GetString("InvalidRecordType", Culture); } }
-    }
-
     internal class CompanyPrefs
     {
         private static global::System.Resources.ResourceManager resourceMan;
@@ -294,7 +280,6 @@ namespace Resources
 namespace ELVODEX.Resources
 {
     // Inside namespace ELVODEX, "Resources.X" binds here: the same classes under the second spelling the code uses.
-    // (ValidationErrors has no second spelling: bare ValidationErrors is FenneNix.Resources'; the web app's own is global::Resources.ValidationErrors.)
     internal class UIMsgs : global::Resources.UIMsgs { }
     internal class MiscLabels : global::Resources.MiscLabels { }
     internal class EmailMsgs : global::Resources.EmailMsgs { }

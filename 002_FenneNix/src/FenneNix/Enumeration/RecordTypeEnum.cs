@@ -6,6 +6,17 @@ namespace FenneNix
 	public enum RecordTypeEnum
 	{
 		// Record types the web application (003_ELVODEX) names and no table holds yet: numbers above 002's own.
+		Uom = 5549,
+		Uom2 = 5550,
+		Bom = 5551,
+		CustomFieldDefinition = 5552,
+		LogEntry = 5553,
+		QuotePurchase = 5554,
+		ReorderPointByLocation = 5555,
+		ItemAdjustment = 5556,
+		Order = 5557,
+		Ordershipment = 5558,
+		PurchasingOrder = 5559,
 		ARCustomer = 5000,
 		ATax = 5001,
 		AccountAddress = 5002,

@@ -48,6 +48,14 @@ namespace FenneNix
         Tax = 36,
         Transaction = 37,
         Transfer = 38,
-        UserDefinedHeader = 39
+        UserDefinedHeader = 39,
+        BillAddress = 40,
+        BillTo = 41,
+        ShipAddress = 42,
+        ShipTo = 43,
+        Shipto = 44,
+        ItemList = 45,
+        ItemGrid = 46,
+        LineItems = 47
     }
 }

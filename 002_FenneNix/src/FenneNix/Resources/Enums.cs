@@ -242,6 +242,22 @@ namespace FenneNix
         ncEmail,
         ncPercent,
         ncUrl,
+        CurrencyValue,
+        DateTimeValue,
+        DateValue,
+        DecimalValue,
+        EmailValue,
+        FloatValue,
+        ImageValue,
+        IntegerHugeValue,
+        IntegerValue,
+        MultiSelectListValue,
+        NameValue,
+        PasswordValue,
+        PercentValue,
+        TextValue,
+        UrlValue,
+        YesNoValue
     }
 
     public enum DateMacroEnum

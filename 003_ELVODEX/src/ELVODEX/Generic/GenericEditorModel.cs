@@ -125,7 +125,7 @@ namespace ELVODEX
                 #endregion
 
                 #region Uom
-                case RecordTypeEnum.UOM:
+                case RecordTypeEnum.Uom:
                     PageTitle = ClassNames.UOM;
                     MenuId = (int)EditNavTypeEnum.UOMs;
                     break;

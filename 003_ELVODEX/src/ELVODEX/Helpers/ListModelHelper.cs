@@ -72,7 +72,7 @@ namespace ELVODEX
                     return new NCListModel<ActivityStatus>(type);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(type);
-                case RecordTypeEnum.UOM:
+                case RecordTypeEnum.Uom:
                     return new NCListModel<Uom>(type);
                 case RecordTypeEnum.Account:
                     return new NCListModel<Account>(type);
@@ -126,7 +126,7 @@ namespace ELVODEX
                     return new NCListModel<ProductionCenter>(type);
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new NCListModel<ShippingCarrierAccount>(type);
-                case RecordTypeEnum.CustomField:
+                case RecordTypeEnum.CustomFieldDefinition:
                     return new NCListModel<CustomFieldDefinition>(type);
                 case RecordTypeEnum.Customer:
                     return new NCListModel<Customer>(type);
@@ -284,7 +284,7 @@ namespace ELVODEX
                     return new NCListModel<Synchronization.SyncQueue>(type);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(type);
-                case RecordTypeEnum.ReorderPoint:
+                case RecordTypeEnum.ReorderPointByLocation:
                     return new NCListModel<ReorderPointByLocation>(type);
                 case RecordTypeEnum.Doc:
                     return new NCListModel<Doc>(type);
@@ -376,7 +376,7 @@ namespace ELVODEX
                     return new NCListModel<ItemBuyOrSell>(info);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(info);
-                case RecordTypeEnum.UOM:
+                case RecordTypeEnum.Uom:
                     return new NCListModel<Uom>(info);
                 case RecordTypeEnum.Account:
                     return new NCListModel<Account>(info);
@@ -428,7 +428,7 @@ namespace ELVODEX
                     return new NCListModel<ProductionCenter>(info);
                 case RecordTypeEnum.ShippingCarrierAccount:
                     return new NCListModel<ShippingCarrierAccount>(info);
-                case RecordTypeEnum.CustomField:
+                case RecordTypeEnum.CustomFieldDefinition:
                     return new NCListModel<CustomFieldDefinition>(info);
                 case RecordTypeEnum.Customer:
                     return new NCListModel<Customer>(info);
@@ -587,7 +587,7 @@ namespace ELVODEX
                     return new NCListModel<Synchronization.SyncQueue>(info);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(info);
-                case RecordTypeEnum.ReorderPoint:
+                case RecordTypeEnum.ReorderPointByLocation:
                     return new NCListModel<ReorderPointByLocation>(info);
                 case RecordTypeEnum.Doc:
                     return new NCListModel<Doc>(info);

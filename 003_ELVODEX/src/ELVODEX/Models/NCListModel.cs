@@ -31,7 +31,7 @@ namespace ELVODEX
 
 		public void PrepareListForDisplay()
 		{
-			if (this.Type == RecordTypeEnum.SalesOrder || this.Type == RecordTypeEnum.Quote)
+			if (this.Type == RecordTypeEnum.Order || this.Type == RecordTypeEnum.Quote)
 			{
 				dynamic svc = DataServiceHelper.GetService(this.Type, this.AppSession);
 				svc.PrepareListForDisplay(this.List);

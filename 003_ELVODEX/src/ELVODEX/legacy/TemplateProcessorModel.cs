@@ -130,8 +130,8 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.Address1:
-                case FormSubSectionEnum.Address2: {
+                case FormSubSectionEnum.BillTo:
+                case FormSubSectionEnum.ShipTo: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
                         properties = subSect.DisplayUnitsList.OfType<DisplayProperty>().Where(p => p.IsUsed).OrderBy(o => o.DisplayOrderToFormEdit).ToList();
@@ -205,7 +205,7 @@ namespace ELVODEX {
                         }
                         break;
                     }
-                case FormSubSectionEnum.Address2: {
+                case FormSubSectionEnum.ShipAddress: {
                         subSect = container.Sections.Where(s => s.Type == sect).First().SubSections.Where(sub => sub.Type == subsection).First();
                         element.Add(new XElement("h3", new XAttribute("class", "editable_color editable_font"), subSect.Caption));
 
@@ -288,7 +288,7 @@ namespace ELVODEX {
                         element.Add(new XElement("h6", new XAttribute("class", "editable_font"), string.IsNullOrEmpty(messageFromSetup) ? " " : messageFromSetup));
                         break;
                     }
-                case FormSubSectionEnum.ItemSubSection: {
+                case FormSubSectionEnum.LineItems: {
                         element.Add(new XElement("table", new XElement("thead"), new XElement("tbody")));
                         row = element.Descendants("table").FirstOrDefault().Descendants("thead").FirstOrDefault();
                         row.Add(new XElement("tr", new XAttribute("class", "editable_color")));

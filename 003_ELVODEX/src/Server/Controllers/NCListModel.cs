@@ -393,7 +393,7 @@ namespace ELVODEX
                 case RecordTypeEnum.BinMoveLine:
                     SetDefaultBinMoveParameters();
                     break;
-                case RecordTypeEnum.ReorderPoint:
+                case RecordTypeEnum.ReorderPointByLocation:
                     SetDefaultReorderPointByLocation();
                     break;
                 case RecordTypeEnum.FulfillmentOrderBatchShipment:

@@ -64,7 +64,7 @@ namespace ELVODEX
 
 
                         }
-                        else if (nclistInfo.ParentType == RecordTypeEnum.Adjustment || nclistInfo.ParentType == RecordTypeEnum.InventoryCount)
+                        else if (nclistInfo.ParentType == RecordTypeEnum.ItemAdjustment || nclistInfo.ParentType == RecordTypeEnum.InventoryCount)
                         {
 
                             //Filter by TranType

@@ -472,7 +472,7 @@ namespace ELVODEX
 					query.Columns.Add( new ListColumn() { DisplayOrder = 7, PropertyName = "SalesTaxCodeRef.Name" } );
 					query.Sorts.Fields.Add( new SortField() { PropertyName = "ItemRef.Name", Direction = SortDirEnum.Asc } );
 					break;
-				case RecordTypeEnum.SalesOrder:
+				case RecordTypeEnum.Order:
 				case RecordTypeEnum.Sale:
 				case RecordTypeEnum.ReOrderSO:
 					if ( query.LayoutType == LayoutTypeEnum.TreeViewFromLineSales )
@@ -495,7 +495,7 @@ namespace ELVODEX
 					}
 					query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "CustomerPO" } );
 					query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "TotalAmount" } );
-					if ( query.Type == RecordTypeEnum.SalesOrder )
+					if ( query.Type == RecordTypeEnum.Order )
 						query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "IsShipped" } );
 					else if ( query.Type == RecordTypeEnum.Sale )
 						query.Columns.Add( new ListColumn() { DisplayOrder = c2++, PropertyName = "IsReturned" } );

@@ -1,6 +1,7 @@
 #region Using directives
 
 using FenneNix;
+using TimeZone = FenneNix.TimeZone;
 using FenneNix.Services;
 using FenneNix.Resources;
 using System;

@@ -87,8 +87,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Check:
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Price", "PriceExt", "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ShipAddress");
 
                     if (PrimaryRecordType == RecordTypeEnum.Bill)
                     {
@@ -124,8 +124,8 @@ namespace ELVODEX
                 case RecordTypeEnum.Prepaid:
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Cost", "CostExt", "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ShipAddress");
 
                     columnsToCenter = new string[] { "TotalAmount" }.ToList();
                     if (PrimaryRecordType == RecordTypeEnum.PurchaseOrder)
@@ -138,7 +138,7 @@ namespace ELVODEX
                     transactionLineItemProperties = new string[] {
                         "LineNo", "ItemRef.Name", "Description", "Quantity", "Cost", "CostExt", "UomRef.Name"}.ToList();
 
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "BillAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "BillAddress");
 
                     if (PrimaryRecordType == RecordTypeEnum.CreditPurchase)
                     {
@@ -166,7 +166,7 @@ namespace ELVODEX
                         "LineNo", "ItemRef.Name", "Description",
                         "Quantity", "Cost", "CostExt",
                         "UomRef.Name"}.ToList();
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "Address");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "Address");
                     lineItemType = RecordTypeEnum.LocationDetail;
                     columnsToCenter = new string[] { "TotalAmount" }.ToList();
                     break;
@@ -182,8 +182,8 @@ namespace ELVODEX
                         "LineNo", "ItemRef.Name", "Description",
                         "Quantity","UomRef.Name"}.ToList();
 
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "FromAddress");
-                    addInfoProperties.Add(FormSubSectionEnum.Address2, "ToAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "FromAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.ShipAddress, "ToAddress");
 
                     lineItemType = RecordTypeEnum.TransferDetail;
                     break;
@@ -194,7 +194,7 @@ namespace ELVODEX
                     nonTransactionProperties = new string[] { "DocNo", "OrderDate" }.ToList();
                     footerProperties = new List<string>();
 
-                    addInfoProperties.Add(FormSubSectionEnum.Address1, "ShipAddress");
+                    addInfoProperties.Add(FormSubSectionEnum.BillAddress, "ShipAddress");
                     lineItemType = RecordTypeEnum.SalesOrderDetail;
                     break;
                 default:
@@ -379,7 +379,7 @@ namespace ELVODEX
             LineItemSubsection detailsSubSection = new LineItemSubsection
             {
                 DisplayOrder = subCounter++,
-                Type = FormSubSectionEnum.ItemSubSection,
+                Type = FormSubSectionEnum.ItemList,
                 LineItemType = lineItemType,
                 DisplayUnitsList = new List<DisplayUnit>
                     {
@@ -396,7 +396,7 @@ namespace ELVODEX
             defaultAddressProps = transactionLineItemProperties.ToArray();
             if (savedContainer != null)
             {
-                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Items, FormSubSectionEnum.ItemSubSection);
+                var bodySubSection = getSubSection(savedContainer, FormSectionEnum.Items, FormSubSectionEnum.ItemList);
                 defaultAddressProps = getUsedSubSection(bodySubSection);
             }
 

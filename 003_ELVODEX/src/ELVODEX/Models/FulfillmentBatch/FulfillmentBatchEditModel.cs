@@ -135,7 +135,7 @@ namespace ELVODEX
 		this.Data.FinishedDateTime = null;
 		if (service.GetSalesOrders(this.Data).Count == 0)
 		{
-			throw new UIException(global::Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
+			throw new UIException(FenneNix.Resources.ValidationErrors.FulfillmentBatchNoSalesOrders);
 		}
 		this.Data = service.Save(Data);
 

@@ -129,7 +129,7 @@ namespace ELVODEX
                 Data = service.Load(docNo);
                 if (Data.IsReadOnly)
                 {
-                    throw new UIException(global::Resources.ValidationErrors.DocIsReadOnly);
+                    throw new UIException(FenneNix.Resources.ValidationErrors.DocIsReadOnly);
                 }
             }
             SessionHelper.SaveRecordHistory(this.AppSession, this.Type, this.Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(this.Type) + " - " + this.Data.DocNo);

@@ -44,11 +44,11 @@ namespace ELVODEX
                         select d).OfType<DisplayProperty>().ToList<DisplayProperty>();
                     return list;
 
-                case FormSubSectionEnum.ItemSubSection:
+                case FormSubSectionEnum.ItemGrid:
                     return null;
 
                 case FormSubSectionEnum.ShipWhere:
-                case FormSubSectionEnum.Address2:
+                case FormSubSectionEnum.Shipto:
                     if (this.PrimaryRecordType == RecordTypeEnum.Customer)
                     {
                         CustomerAddress customeraddress = new CustomerAddress();

@@ -114,7 +114,7 @@ namespace ELVODEX
             fullPath = fullPath.Replace("/", ""); // hack to remove / Temp
             if (!fileManagement.FileExists(tempStoragePath, fullPath))
             {
-                throw new Exception(global::Resources.ValidationErrors.FileNotFound);
+                throw new Exception(FenneNix.Resources.ValidationErrors.FileNotFound);
             }
             AttachmentService service = new AttachmentService(SessionHelper.GetSessionInfo());
             var template = DataServiceHelper.GetService(RecordTypeEnum.Template, AppSession).Load(templateId);
@@ -130,7 +130,7 @@ namespace ELVODEX
                 throw new Exception("Upload rejected");
             if(!fileManagement.FileExists(serverMapPath, fileName))
             {
-                throw new Exception(global::Resources.ValidationErrors.FileNotFound);
+                throw new Exception(FenneNix.Resources.ValidationErrors.FileNotFound);
             }
             Attachment attachment = new Attachment
             {

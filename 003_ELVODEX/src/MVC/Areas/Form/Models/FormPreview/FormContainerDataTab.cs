@@ -17,16 +17,16 @@ namespace ELVODEX
             string addressName = EnumHelper<FormSubSectionEnum>.GetDisplayValue(type);
             switch (type)
             {
-                case FormSubSectionEnum.Address1:
+                case FormSubSectionEnum.BillAddress:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
                             addressName = String.Format(addressName, "Adjustment Address");
                             break;
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                             addressName = String.Format(addressName, "Bill Address");
                             break;
@@ -36,23 +36,23 @@ namespace ELVODEX
                             addressName = String.Format(addressName, "Bill Address");
                             break;
 
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             addressName = String.Format(addressName, "From Address");
                             break;
                     }
                     break;
-                case FormSubSectionEnum.Address2:
+                case FormSubSectionEnum.ShipAddress:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                         case RecordTypeEnum.ShippingOnline:
                             addressName = String.Format(addressName, "Ship Address");
                             break;
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             addressName = String.Format(addressName, "To Address");
                             break;
                     }

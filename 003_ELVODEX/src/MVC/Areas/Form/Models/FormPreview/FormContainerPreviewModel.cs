@@ -23,44 +23,44 @@ namespace ELVODEX
                 {
                     switch (custFieldDef.DataType)
                     {
-                        case DataTypeEnum.ncAmount:
-                        case DataTypeEnum.ncQuantity:
-                        case DataTypeEnum.ncQuantity:
+                        case DataTypeEnum.CurrencyValue:
+                        case DataTypeEnum.FloatValue:
+                        case DataTypeEnum.DecimalValue:
                             x.Value = "$10";
                             break;
-                        case DataTypeEnum.ncDate:
+                        case DataTypeEnum.DateValue:
                             x.Value = "1/1/2000";
                             break;
-                        case DataTypeEnum.ncDatetime:
+                        case DataTypeEnum.DateTimeValue:
                             x.Value = "1/1/2000 12:00:00";
                             break;
-                        case DataTypeEnum.ncEmail:
+                        case DataTypeEnum.EmailValue:
                             x.Value = "support@vendor.example";
                             break;
-                        case DataTypeEnum.ncImage:
+                        case DataTypeEnum.ImageValue:
                             x.Value = "[IMAGE]";
                             break;
-                        case DataTypeEnum.ncInt:
-                        case DataTypeEnum.ncInt:
+                        case DataTypeEnum.IntegerValue:
+                        case DataTypeEnum.IntegerHugeValue:
                             x.Value = "5";
                             break;
-                        case DataTypeEnum.ncSelect:
+                        case DataTypeEnum.MultiSelectListValue:
                             x.Value = "[SELECTED DEFAULT]";
                             break;
-                        case DataTypeEnum.ncString:
-                        case DataTypeEnum.ncString:
+                        case DataTypeEnum.NameValue:
+                        case DataTypeEnum.TextValue:
                             x.Value = "Default";
                             break;
-                        case DataTypeEnum.ncPassword:
+                        case DataTypeEnum.PasswordValue:
                             x.Value = "********";
                             break;
-                        case DataTypeEnum.ncPercent:
+                        case DataTypeEnum.PercentValue:
                             x.Value = "5%";
                             break;
-                        case DataTypeEnum.ncUrl:
+                        case DataTypeEnum.UrlValue:
                             x.Value = "https://www.vendor.example";
                             break;
-                        case DataTypeEnum.ncYesNo:
+                        case DataTypeEnum.YesNoValue:
                             x.Value = "Yes";
                             break;
                         default:
@@ -86,16 +86,16 @@ namespace ELVODEX
             string classNmae = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.Address1:
+                case FormSubSectionEnum.BillAddress:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
                             classNmae = MiscLabels.Adjustment_Info;
                             break;
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                             classNmae = MiscLabels.Bill_Info;
                             break;
@@ -105,22 +105,22 @@ namespace ELVODEX
                             classNmae = MiscLabels.Bill_Info;
                             break;
 
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             classNmae = MiscLabels.From_Info;
                             break;
                     }
                     break;
-                case FormSubSectionEnum.Address2:
+                case FormSubSectionEnum.ShipAddress:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                             classNmae = MiscLabels.Ship_Info;
                             break;
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             classNmae = MiscLabels.To_Info;
                             break;
 
@@ -141,16 +141,16 @@ namespace ELVODEX
             string addressName = String.Empty;
             switch (type)
             {
-                case FormSubSectionEnum.Address1:
+                case FormSubSectionEnum.BillAddress:
                     switch (modelType)
                     {
                         case RecordTypeEnum.Adjustment:
                             addressName = FenneNix.Resources.PropertyNames.Address;
                             break;
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                             addressName = MiscLabels.BILLTO;
                             break;
@@ -160,23 +160,23 @@ namespace ELVODEX
                             addressName = MiscLabels.BILLTO;
                             break;
 
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             addressName = MiscLabels.FROM_;
                             break;
                     }
                     break;
-                case FormSubSectionEnum.Address2:
+                case FormSubSectionEnum.ShipAddress:
                     switch (modelType)
                     {
-                        case RecordTypeEnum.SalesOrder:
-                        case RecordTypeEnum.ShipDoc:
+                        case RecordTypeEnum.Order:
+                        case RecordTypeEnum.Ordershipment:
                         case RecordTypeEnum.PickTicket:
                         case RecordTypeEnum.Invoice:
-                        case RecordTypeEnum.PurchaseOrder:
+                        case RecordTypeEnum.PurchasingOrder:
                         case RecordTypeEnum.ShippingOnline:
                             addressName = MiscLabels.SHIPTO;
                             break;
-                        case RecordTypeEnum.Adjustment:
+                        case RecordTypeEnum.ItemAdjustment:
                             addressName = MiscLabels.TO_;
                             break;
 

@@ -13,9 +13,9 @@ namespace ELVODEX
             LineId = lineId;
             ItemId = itemId;
             IsPublic = false;
-            if (TranType == RecordTypeEnum.SalesOrder) this.MenuId = 155;
+            if (TranType == RecordTypeEnum.Order) this.MenuId = 155;
             if (TranType == RecordTypeEnum.Invoice) this.MenuId = 158;
-            if (TranType == RecordTypeEnum.PurchaseOrder) this.MenuId = 156;
+            if (TranType == RecordTypeEnum.PurchasingOrder) this.MenuId = 156;
         }
 
         public KitItemForSale Data

@@ -407,7 +407,7 @@ namespace ELVODEX
                             }
 
 
-                            else if (subSec.Type == FormSubSectionEnum.Address2)
+                            else if (subSec.Type == FormSubSectionEnum.ShipTo)
                             {
                                 if (Data.RecordType == RecordTypeEnum.SalesOrder)
                                 {
