@@ -11,6 +11,7 @@ namespace FenneNix
 		SaveAs = 6,
 		UpdateInventory = 7,
 		UpdateOnly = 8,
-		UseNewConnection = 9
+		UseNewConnection = 9,
+		SaveWithChildren = 10
 	}
 }

@@ -6,6 +6,7 @@ namespace FenneNix
 		Chart,
 		ItemStats,
 		OrderVsFilled,
-        ItemPrices
+        ItemPrices,
+        Editor
 	}
 }

@@ -17,5 +17,6 @@ namespace FenneNix
         quarter = 3,
         [Display(ResourceType = typeof(FenneNix.Resources.EnumNames))]
         year = 4,
+        ThisMonthEnd = 5
     }
 }

@@ -6,6 +6,7 @@ namespace FenneNix
     {
         All = 0,
         Selected = 1,
-        Type = 2
+        Type = 2,
+        VendorList = 3
     }
 }

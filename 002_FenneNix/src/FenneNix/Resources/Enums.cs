@@ -257,7 +257,29 @@ namespace FenneNix
         PercentValue,
         TextValue,
         UrlValue,
-        YesNoValue
+        YesNoValue,
+        EntityRef = 2,
+        Money = 3,
+        PriceLevel = 4,
+        Special = 5,
+        Time = 6,
+        Uint = 7,
+        VariableCosting = 8,
+        VariableCurrency = 9,
+        VariableDate = 10,
+        VariableDateTime = 11,
+        VariableEmail = 12,
+        VariableImage = 13,
+        VariableInteger = 14,
+        VariableMultilineString = 15,
+        VariableNumber = 16,
+        VariablePopList = 17,
+        VariablePriceLevel = 18,
+        VariableString = 19,
+        VariableTaxRate = 20,
+        VariableTel = 21,
+        VariableUrl = 22,
+        VariableYesNo = 23
     }
 
     public enum DateMacroEnum

@@ -14,7 +14,7 @@ namespace ELVODEX
         {
 
             times_to_repeat = GetRepetitions(labelmodel, model);
-            var label_uom = labelmodel.Container.UnitOfMeasurement == UnitOfMeasurementEnum.Centimeter ? "cm" : "in";
+            var label_uom = labelmodel.Container.UnitOfMeasurement == UnitOfMeasurementEnum.CM ? "cm" : "in";
             var leftmargin = labelmodel.Container.LeftMargin;
             var topmargin = labelmodel.Container.TopMargin;
             var LabelWidth = labelmodel.Container.LabelWidth;
@@ -32,7 +32,7 @@ namespace ELVODEX
             short nooflabelsperpageheight;
             short nooflabelsperpagewidth;
 
-            if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.Down)
+            if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.DownThenAccross)
             {
                 nooflabelsperpageheight = Rows;
                 nooflabelsperpagewidth = Column;
@@ -61,7 +61,7 @@ namespace ELVODEX
                     row = 0;
                     for (; row < nooflabelsperpageheight; row++)
                     {
-                        if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.Down)
+                        if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.DownThenAccross)
                         {
                             left = 0;
                             top = (row * (LabelHeight + Vertical));
@@ -75,7 +75,7 @@ namespace ELVODEX
 
                         for (; col < nooflabelsperpagewidth; col++)
                         {
-                            if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.Down)
+                            if (labelmodel.Container.ColumnDirection == ColumnDirectionEnum.DownThenAccross)
                             {
                                 left = (col * (LabelWidth + Horizontal));
                             }
