@@ -418,7 +418,7 @@ namespace ELVODEX.Controllers
                 else
                     doc.DeleteLine(lineId);
 
-                SessionHelper.SaveDocInSessionState(typeof(SessionHelper), doc);
+                SessionHelper.SaveDocInSessionState(doc);
 
                 //manipulate with the navigation Object
                 paging.TotalRecords -= 1;

@@ -15,7 +15,7 @@ namespace ELVODEX.Controllers
 
         public ActionResult Index()
         {
-            return RedirectToAction(ActionDispatcher.List, AppControllerDispatcher.ListController, new { id = RecordTypeEnum.RepairOrder.ToString() });
+            return RedirectToAction("fl", "lists", new { id = RecordTypeEnum.RepairOrder.ToString() });
         }
 
         [HttpGet]

@@ -161,7 +161,7 @@ namespace ELVODEX
 
             foreach (var parent in parents)
             {
-                var types = UIHelper.GetMenu(session).Where(sm => sm.ParentId == parent.Id && sm.RecordTypeId != 0).Select(sm => sm.RecordTypeId).ToList();
+                var types = UIHelper.GetMenu(session).Where(sm => sm.ParentId == parent.Id && sm.RecordTypeId != 0).Select(sm => (int)sm.RecordTypeId).ToList();
                 if (CheckSubmenuTypeRights(types, session.RoleId))
                 {
                     TagBuilder tag = AppMenuRecursion(html, parent, fullMenu, addChildren);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FenneNix;
 using FenneNix.Resources;
+using ELVODEX.Resources;
 using System.Web.Mvc;
 
 namespace ELVODEX

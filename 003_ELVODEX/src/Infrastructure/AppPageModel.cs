@@ -52,7 +52,7 @@ namespace ELVODEX
 
         public bool BypassMenuCheck { get; set; }
 
-        public LayoutEnum Layout { get; set; }
+        public virtual LayoutEnum Layout { get; set; }
 
         /// <summary>Hands a company preference to the page's scripts (an unset one with its name only).</summary>
         public void AddPreference(string prefName)

@@ -38,8 +38,6 @@ namespace ELVODEX
 
     public enum MenuTypeEnum { SalesOrder, Quote }
 
-    public enum OrderStatusTypeEnum { Aborted, Closed }
-
     public enum BatchActionEnum { ChangeSatus }
 
     public enum FillBinSubLayoutEnum { WorkOrderLineOperation }

@@ -31,6 +31,7 @@ namespace FenneNix
 		Quantity = 1020,
 		Quote = 1030,
 		Deleted = 1040,
-		Installed = 1050
+		Installed = 1050,
+		Aborted = 1060
 	}
 }

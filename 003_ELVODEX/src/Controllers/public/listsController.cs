@@ -1128,7 +1128,7 @@ namespace ELVODEX.Controllers
                 dynamic swservice = DataServiceHelper.GetService(rec, doc.AppSession);
 
                 swservice.Save(doc,true);
-                SessionHelper.SaveDocInSessionState(rec, doc);
+                SessionHelper.SaveDocInSessionState(doc);
             }
             catch (Exception ex)
             {

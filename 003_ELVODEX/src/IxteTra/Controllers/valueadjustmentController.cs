@@ -6,6 +6,8 @@ using System.Web.Mvc;
 
 using RazorEngine;
 using FenneNix;
+using static FenneNix.Loggers;
+using FenneNix.Resources;
 
 
 namespace ELVODEX.Controllers

@@ -2,6 +2,8 @@ using System;
 using System.Web.Mvc;
 
 using FenneNix;
+using static FenneNix.Loggers;
+using FenneNix.Resources;
 
 namespace ELVODEX.Controllers
 {

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Mvc;
 
 using FenneNix;
+using static FenneNix.Loggers;
 
 
 namespace ELVODEX.Controllers

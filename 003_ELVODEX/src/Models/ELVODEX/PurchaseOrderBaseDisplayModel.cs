@@ -74,7 +74,7 @@ namespace ELVODEX
                         {
                             status.IsDisabled = true;
                         }
-                        else if (status.StatusType == OrderStatusTypeEnum.Aborted || status.StatusType == OrderStatusTypeEnum.Closed)            // these are the statuses that need the right
+                        else if (status.StatusType == StatusTypeEnum.Aborted || status.StatusType == StatusTypeEnum.Closed)            // these are the statuses that need the right
                         {
                             status.IsDisabled = true;
                         }

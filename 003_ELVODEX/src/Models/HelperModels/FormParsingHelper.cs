@@ -20,7 +20,7 @@ namespace ELVODEX
         /// <param name="formValues"></param>
         /// <param name="customFieldDefinitions">List of custom field definitions pertinent to record</param>
         /// /// <param name="boolPropertiesToCheck">if you want to pass in bools to explicitly check</param>
-        public static void ParseFormsCollection(object obj, FormCollection formValues, List<CustomFieldDefinition> customFieldDefinitions, string[] boolPropertiesToCheck = null)
+        public static void ParseFormsCollection(object obj, FormCollection formValues, List<CustomFieldDefinition> customFieldDefinitions = null, string[] boolPropertiesToCheck = null)
         {
             // get list of bool properties, then override with forms value
             foreach (var prop in obj.GetType().GetProperties(ReflectionHelper.GetFlags(true))

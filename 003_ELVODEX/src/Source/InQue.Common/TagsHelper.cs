@@ -499,7 +499,7 @@ namespace ELVODEX
                     AddRequiredAttribute(builder, label);
                  }
             }
-            string fieldData = FenneNix.DataServiceHelper.GetNestedPropertyValue(data, propertyName,null,false); 
+            string fieldData = Convert.ToString(FenneNix.DataServiceHelper.GetNestedPropertyValue(data, propertyName,null,false)); 
             builder.Attributes.Add(new KeyValuePair<string, string>("value", fieldData));
             if (!IsProperty)
             {
