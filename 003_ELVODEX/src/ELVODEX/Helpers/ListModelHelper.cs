@@ -281,7 +281,7 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustmentLineItem:
                     return new NCListModel<object>(type);
                 case RecordTypeEnum.SyncQueue:
-                    return new NCListModel<Synchronization.SyncQueue>(type);
+                    return new NCListModel<FenneNix.Synchronization.SyncQueue>(type);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(type);
                 case RecordTypeEnum.ReorderPointByLocation:
@@ -584,7 +584,7 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustmentLineItem:
                     return new NCListModel<ValueAdjustmentLineItem>(info);
                 case RecordTypeEnum.SyncQueue:
-                    return new NCListModel<Synchronization.SyncQueue>(info);
+                    return new NCListModel<FenneNix.Synchronization.SyncQueue>(info);
                 case RecordTypeEnum.BinMoveDetail:
                     return new NCListModel<BinMoveDetail>(info);
                 case RecordTypeEnum.ReorderPointByLocation:

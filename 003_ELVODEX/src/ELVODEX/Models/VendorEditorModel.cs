@@ -115,7 +115,7 @@ namespace ELVODEX
 
             if (!this.Data.HasProxy)
             {
-                Synchronization.SyncQueueService syncQsvc = new Synchronization.SyncQueueService(this.AppSession);
+                FenneNix.Synchronization.SyncQueueService syncQsvc = new FenneNix.Synchronization.SyncQueueService(this.AppSession);
                 syncQsvc.AddToSyncQ(RecordTypeEnum.Vendor, this.Data.Id, this.Data);
             }
 

@@ -117,9 +117,9 @@ namespace ELVODEX
             //Process Custom Data
             GetCustomFieldSchema();
 
-            ((BaseObject)Data).IsLoaded = true;
+            ((FillLineItem)Data).IsLoaded = true;
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions, null);
-            ((BaseObject)Data).IsLoaded = false;
+            ((FillLineItem)Data).IsLoaded = false;
 
             ((FillLineItem)Data).DocNo = adjustment.DocNo;
             decimal quantity = Convert.ToDecimal(formCollection["Quantity"]);
