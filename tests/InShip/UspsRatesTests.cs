@@ -50,8 +50,11 @@ namespace Tests.InShip
                     "<Postage CLASSID=\"3\"><MailService>Priority Mail Express 1-Day</MailService><Rate>44.50</Rate></Postage>" +
                     "</Package></RateV4Response>";
                 var engine = NewEngine(server);
+                engine.Config("SSLEnabledProtocols=4032");
                 engine.SubmitRateRequest();
 
+                Assert.Equal("4032", engine.Config("SSLEnabledProtocols"));
+                Assert.Contains("<RateV4Response>", engine.Config("RawResponse"));
                 Assert.Equal("RateV4", server.FormField("API"));
                 string xml = server.FormField("XML");
                 Assert.Contains("<RateV4Request USERID=\"USER1\"", xml);
@@ -66,6 +69,24 @@ namespace Tests.InShip
                 Assert.Equal("12.40", services[0].ListNetCharge);
                 Assert.Equal("Priority Mail Express 1-Day", services[1].ServiceTypeDescription);
                 Assert.Equal("44.50", services[1].ListNetCharge);
+            }
+        }
+
+        [Fact]
+        public void PriorityMailDeliveryTime_RequestedAndDaysRead()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<?xml version=\"1.0\"?><PriorityMailResponse><OriginZip>20770</OriginZip>" +
+                                   "<DestinationZip>90210</DestinationZip><Days>3</Days></PriorityMailResponse>";
+                var engine = NewEngine(server);
+                engine.SetServiceType(72);
+                engine.BuildDomesticCommitmentRequest();
+
+                Assert.Equal("PriorityMail", server.FormField("API"));
+                Assert.Contains("<OriginZip>20770</OriginZip>", server.FormField("XML"));
+                Assert.Contains("<DestinationZip>90210</DestinationZip>", server.FormField("XML"));
+                Assert.Equal("3", engine.HasFlagAud());
             }
         }
 
