@@ -1,14 +1,34 @@
-// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,ValidationErrors}.resx, in the form of the two designer classes present
+// Strongly typed access to App_GlobalResources/{UIMsgs,MiscLabels,EmailMsgs,CompanyPrefs}.resx, in the form of the two designer classes present
 // (AppMenuLabels, EnumStrings): ASP.NET compiles App_GlobalResources into the assembly "App_GlobalResources".
 namespace Resources
 {
+    /// <summary>The assembly holding the resources: ASP.NET's compiled App_GlobalResources in the web host, else this
+    /// assembly, which embeds the same .resx files (for tests and other hosts).</summary>
+    internal static class ResourceAssembly
+    {
+        private static global::System.Reflection.Assembly value;
+
+        internal static global::System.Reflection.Assembly Value
+        {
+            get
+            {
+                if (value == null)
+                {
+                    try { value = global::System.Reflection.Assembly.Load("App_GlobalResources"); }
+                    catch (global::System.IO.IOException) { value = typeof(ResourceAssembly).Assembly; }
+                }
+                return value;
+            }
+        }
+    }
+
     internal class UIMsgs
     {
         private static global::System.Resources.ResourceManager resourceMan;
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.UIMsgs", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.UIMsgs", ResourceAssembly.Value)); }
         }
         internal static string AccountingIntegrationPropertiesRestriction { get { return ResourceManager.GetString("AccountingIntegrationPropertiesRestriction", Culture); } }
         internal static string ApplyMargin { get { return ResourceManager.GetString("ApplyMargin", Culture); } }
@@ -101,7 +121,7 @@ namespace Resources
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.MiscLabels", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.MiscLabels", ResourceAssembly.Value)); }
         }
         internal static string AIMHasSecret { get { return ResourceManager.GetString("AIMHasSecret", Culture); } }
         internal static string AccountID { get { return ResourceManager.GetString("AccountID", Culture); } }
@@ -237,7 +257,7 @@ namespace Resources
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.EmailMsgs", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.EmailMsgs", ResourceAssembly.Value)); }
         }
         internal static string ImportFinishedBody { get { return ResourceManager.GetString("ImportFinishedBody", Culture); } }
         internal static string ImportFinishedSubject { get { return ResourceManager.GetString("ImportFinishedSubject", Culture); } }
@@ -245,28 +265,25 @@ namespace Resources
         internal static string ResetPasswordSubject { get { return ResourceManager.GetString("ResetPasswordSubject", Culture); } }
     }
 
-    internal class ValidationErrors
+    internal class CompanyPrefs
     {
         private static global::System.Resources.ResourceManager resourceMan;
         internal static global::System.Globalization.CultureInfo Culture { get; set; }
         internal static global::System.Resources.ResourceManager ResourceManager
         {
-            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.ValidationErrors", global::System.Reflection.Assembly.Load("App_GlobalResources"))); }
+            get { return resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Resources.CompanyPrefs", ResourceAssembly.Value)); }
         }
-        internal static string DocIsReadOnly { get { return ResourceManager.GetString("DocIsReadOnly", Culture); } }
-        internal static string FileNotFound { get { return ResourceManager.GetString("FileNotFound", Culture); } }
-        internal static string FulfillmentBatchNoSalesOrders { get { return ResourceManager.GetString("FulfillmentBatchNoSalesOrders", Culture); } }
-        internal static string InvalidRecordType { get { return ResourceManager.GetString("InvalidRecordType", Culture); } }
+        internal static string TurningOffCurrencies { get { return ResourceManager.GetString("TurningOffCurrencies", Culture); } }
     }
 }
 
 namespace ELVODEX.Resources
 {
     // Inside namespace ELVODEX, "Resources.X" binds here: the same classes under the second spelling the code uses.
-    // (ValidationErrors has no second spelling: bare ValidationErrors is FenneNix.Resources'; the web app's own is global::Resources.ValidationErrors.)
     internal class UIMsgs : global::Resources.UIMsgs { }
     internal class MiscLabels : global::Resources.MiscLabels { }
     internal class EmailMsgs : global::Resources.EmailMsgs { }
     internal class AppMenuLabels : global::Resources.AppMenuLabels { }
     internal class EnumStrings : global::Resources.EnumStrings { }
+    internal class CompanyPrefs : global::Resources.CompanyPrefs { }
 }
