@@ -30,6 +30,7 @@ namespace SqlServerStandIn
         string SelectSql(SelectStatement s)
         {
             s.OptimizerHints.Clear();
+            while (s.QueryExpression is QueryParenthesisExpression qp && qp.OrderByClause == null && qp.OffsetClause == null) s.QueryExpression = qp.QueryExpression;
             return Gen(Rewrite(s));
         }
 
@@ -106,6 +107,9 @@ namespace SqlServerStandIn
                 case NamedTableReference nt:
                     nt.TableHints.Clear();
                     return nt;
+                case QualifiedJoin qj when qj.SecondTableReference is JoinTableReference inner:
+                    qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
+                    return qj;
                 case SchemaObjectName so:
                     while (so.Identifiers.Count > 1) so.Identifiers.RemoveAt(0);
                     return so;
@@ -155,9 +159,11 @@ namespace SqlServerStandIn
                             case "LEN": fc.FunctionName.Value = "tsql_len"; break;
                             case "SCOPE_IDENTITY": fc.FunctionName.Value = "last_insert_rowid"; break;
                             case "IDENT_CURRENT":
-                                return ParseExpr("(SELECT seq FROM sqlite_sequence WHERE lower(name) = lower(" + Gen(fc.Parameters[0]) + "))");
+                                return ParseExpr("(SELECT seq FROM main.sqlite_sequence WHERE lower(name) = lower(" + Gen(fc.Parameters[0]) + "))");
                             case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
-                                if (fc.Parameters.Count > 0 && fc.Parameters[0] is ColumnReferenceExpression part && part.MultiPartIdentifier?.Identifiers.Count == 1
+                                if (fc.Parameters.Count > 0 && fc.Parameters[0] is IdentifierLiteral il && DateParts.Contains(il.Value))
+                                    fc.Parameters[0] = new StringLiteral { Value = il.Value };
+                                else if (fc.Parameters.Count > 0 && fc.Parameters[0] is ColumnReferenceExpression part && part.MultiPartIdentifier?.Identifiers.Count == 1
                                     && DateParts.Contains(part.MultiPartIdentifier.Identifiers[0].Value))
                                     fc.Parameters[0] = new StringLiteral { Value = part.MultiPartIdentifier.Identifiers[0].Value };
                                 break;
@@ -186,7 +192,7 @@ namespace SqlServerStandIn
             }
         }
 
-        string ColumnSql(ColumnDefinition col, List<string> identity)
+        string ColumnSql(ColumnDefinition col, List<string> identity, bool temp = false)
         {
             string n = col.ColumnIdentifier.Value;
             if (col.ComputedColumnExpression != null) return "[" + n + "] AS (" + Gen(Rewrite(col.ComputedColumnExpression)) + ")";
@@ -194,7 +200,7 @@ namespace SqlServerStandIn
             var ct = ColType.Parse(type);
             var sb = new StringBuilder("[" + n + "] ");
             bool isIdentity = col.IdentityOptions != null && identity != null && identity.Count == 0;
-            if (isIdentity) { identity.Add(n); sb.Append("INTEGER PRIMARY KEY AUTOINCREMENT"); }
+            if (isIdentity) { identity.Add(n); sb.Append(temp ? "INTEGER PRIMARY KEY" : "INTEGER PRIMARY KEY AUTOINCREMENT"); }
             else sb.Append(type);
             foreach (var c in col.Constraints) sb.Append(ConstraintSql(c, isIdentity, true));
             if (col.DefaultConstraint != null) sb.Append(" DEFAULT (" + Gen(Rewrite(col.DefaultConstraint.Expression)) + ")");
@@ -231,7 +237,7 @@ namespace SqlServerStandIn
         string TableSql(string name, TableDefinition def, bool temp)
         {
             var identity = new List<string>();
-            var parts = def.ColumnDefinitions.Select(c => ColumnSql(c, identity)).ToList();
+            var parts = def.ColumnDefinitions.Select(c => ColumnSql(c, identity, temp)).ToList();
             foreach (var tc in def.TableConstraints)
             {
                 if (tc is UniqueConstraintDefinition u && u.IsPrimaryKey && identity.Count > 0)
@@ -249,10 +255,20 @@ namespace SqlServerStandIn
 
         // ---------- result column types
 
-        List<Tuple<string, ColType>> Describe(QueryExpression q)
+        List<Tuple<string, ColType>> Describe(QueryExpression q, WithCtesAndXmlNamespaces with = null)
         {
             while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
             while (q is QueryParenthesisExpression qp) q = qp.QueryExpression;
+            // SELECT * FROM cte: the columns the common table expression declares
+            if (with != null && q is QuerySpecification star && star.SelectElements.Count == 1 && star.SelectElements[0] is SelectStarExpression se && se.Qualifier == null
+                && star.FromClause?.TableReferences.Count == 1 && star.FromClause.TableReferences[0] is NamedTableReference from)
+            {
+                var cte = with.CommonTableExpressions.FirstOrDefault(c => string.Equals(c.ExpressionName.Value, from.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
+                var inner = cte == null ? null : Describe(cte.QueryExpression);
+                if (inner != null && cte.Columns.Count == inner.Count)
+                    return inner.Select((d, i) => Tuple.Create(cte.Columns[i].Value, d.Item2)).ToList();
+                return inner;
+            }
             if (!(q is QuerySpecification qs) || qs.SelectElements.Any(e => !(e is SelectScalarExpression))) return null;
             return qs.SelectElements.Select(Describe).ToList();
         }

@@ -8,8 +8,6 @@ using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using System.Web.UI;
 using FenneNix;
-using FenneNix.Config;
-using FenneNix.Linq;
 
 namespace ELVODEX.Controllers
 {
@@ -25,7 +23,7 @@ namespace ELVODEX.Controllers
                 IDoc document = SessionHelper.GetDocFromSessionState(docNo, type);
                 if (type == RecordTypeEnum.SalesOrder || type == RecordTypeEnum.QuoteSales)
                 {
-                    model = new NCListModel<FenneNix.SalesOrderLineItemDate>(RecordTypeEnum.SalesOrderLineItemDate);
+                    model = new NCListModel<FenneNix.SalesOrderLineItemDate>(RecordTypeEnum.SalesOrderLineItemShipDate);
                     model.ParentType = RecordTypeEnum.SalesOrderLineItem;
                     
                 }
@@ -38,7 +36,7 @@ namespace ELVODEX.Controllers
                 try
                 {
                     model.ParentId = lineId;
-                    model.LayoutType = LayoutTypeEnum.ChildTransaction;
+                    model.LayoutType = LayoutTypeEnum.ChildList;
                    
                     model.LoadListParameters(false);
                     LoadListOfPromiseDates(type, document, lineId, model);
@@ -54,7 +52,7 @@ namespace ELVODEX.Controllers
             catch (Exception ex)
             {
                 Loggers.ApplicationLogger.Error(ex, ex.Message);
-                notification = SessionHelper.GetNotification(new Exception(Resources.ValidationErrors.InvalidRecordType), LayoutEnum.Public);
+                notification = SessionHelper.GetNotification(new Exception(global::Resources.ValidationErrors.InvalidRecordType), LayoutEnum.Public);
                 notification.Layout = LayoutEnum.None;
             }
 
@@ -81,8 +79,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    type = RecordTypeEnum.SalesOrderLineItemDate;
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    type = RecordTypeEnum.SalesOrderLineItemShipDate;
                 }
 
            
@@ -119,8 +117,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemDate);
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemShipDate);
                 }
             }
             catch (Exception ex)
@@ -155,8 +153,8 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemDate);
-                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemDate);
+                    dateModel = new OrderLineItemDateModel(RecordTypeEnum.SalesOrderLineItemShipDate);
+                    dateModel.LoadData(id, model, RecordTypeEnum.SalesOrderLineItemShipDate);
                 }
             }
             catch (Exception ex)
@@ -180,7 +178,7 @@ namespace ELVODEX.Controllers
             try
             {
                 model = ListModelHelper.GetListModel(info.Type, info);
-                model.LayoutType = LayoutTypeEnum.ChildTransaction;
+                model.LayoutType = LayoutTypeEnum.ChildList;
                 model.LoadListParameters(false);
 
                 if (info.ParentType == RecordTypeEnum.PurchaseOrderLineItem)

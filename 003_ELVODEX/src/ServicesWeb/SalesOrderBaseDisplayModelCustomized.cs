@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 
 using FenneNix;
-using FenneNix.DataServices;
 using FenneNix.Resources;
 
 namespace ELVODEX
@@ -55,7 +54,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutModel = new LayoutEditorModel();
-            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.DisplayLayout, PropertyUnits, Data);
+            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
 
             if ((((SalesDoc)Data).TranType == RecordTypeEnum.Lead) || ((SalesDoc)Data).TermType == TermPayTypeEnum.Undefined)
             {
@@ -148,7 +147,7 @@ namespace ELVODEX
 
             if (Type == RecordTypeEnum.SalesOrder)
             {
-                bool isSupervisor = SessionHelper.GetRole(AppSession.RoleId).GetHasRight(Type, RoleRightsEnum.Write, "IsApproved");
+                bool isSupervisor = SessionHelper.GetRole(AppSession.RoleId).GetHasRight(Type, RoleRightsEnum.Edit, "IsApproved");
                 var salesOrder = (SalesOrder)Data;
                 if (!isSupervisor)
                 {
@@ -173,7 +172,7 @@ namespace ELVODEX
             filters.Add(new FilterField
             {
                 IsHidden = true,
-                FieldType = DataTypeEnum.Bool,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1",
             });
@@ -197,7 +196,7 @@ namespace ELVODEX
             filters.Add(new FilterField
             {
                 IsHidden = true,
-                FieldType = DataTypeEnum.Bool,
+                FieldType = DataTypeEnum.ncYesNo,
                 PropertyName = "IsActive",
                 FilterValueArray = "1"
             });

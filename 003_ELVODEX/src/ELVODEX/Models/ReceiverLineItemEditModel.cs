@@ -1,12 +1,10 @@
 using FenneNix;
-using FenneNix.Base;
 using re = FenneNix.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
-using System.Web.Http;
 
 namespace ELVODEX
 {
@@ -49,7 +47,7 @@ namespace ELVODEX
         {
             DisplayContainers = new List<DisplayContainer>();
             var layoutModel = new LayoutEditorModel();
-            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.EditorLayout, PropertyUnits,
+            DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits,
                 Data, false, false, DisableQuantity);
             var layoutHelper = new LayoutEditor(DisplayContainers);
             layoutHelper.AddFillBinStructure(Data, 0, false);
@@ -65,8 +63,8 @@ namespace ELVODEX
                 {
                     FilterValueArray = "1",
                     PropertyName = "IsActive",
-                    Operator = FilterOpEnum.Equals,
-                    FieldType = DataTypeEnum.Boolean
+                    Operator = FilterOpEnum.ncEqualTo,
+                    FieldType = DataTypeEnum.ncYesNo
                 }
             };
 
@@ -123,7 +121,7 @@ namespace ELVODEX
         public void LoadAll(int id)
         {
             LoadData(id);
-            LoadPropertyUnits(LayoutTypeEnum.EditorLayout);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
             LoadLookupLists();
             PageTitle = string.Format(Resources.MiscLabels.LineItemEditFor, Resources.MiscLabels.LineItem,

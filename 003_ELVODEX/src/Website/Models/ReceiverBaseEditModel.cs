@@ -12,7 +12,7 @@ namespace ELVODEX
     {
         public ReceiverBaseEditModel(RecordTypeEnum type) : base(type, false)
         {
-            if (type == RecordTypeEnum.Recv)
+            if (type == RecordTypeEnum.Receiver)
                 MenuId = 97;
             else
                 MenuId = 100;
@@ -37,14 +37,14 @@ namespace ELVODEX
         {
 
 
-            if (Type != RecordTypeEnum.Recv)
+            if (Type != RecordTypeEnum.Receiver)
                 PageTitle = FenneNix.Resources.ClassNames.VendorReturn;
             else
                 PageTitle = FenneNix.Resources.ClassNames.Receiver;
 
             var filters = new List<FilterField>
             {
-                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.Eq, FieldType = DataTypeEnum.Bool }
+                new FilterField { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo }
             };
 
             dynamic service;
@@ -74,7 +74,7 @@ namespace ELVODEX
             this.LookupLists.Add("CurrencyRef", displayValues);
 
             service = new VendorAddressService(AppSession);
-            filters.Add(new FilterField { FilterValueArray = ParentId.ToString(), PropertyName = "VendorRef.Id", Operator = FilterOpEnum.Eq });
+            filters.Add(new FilterField { FilterValueArray = ParentId.ToString(), PropertyName = "VendorRef.Id", Operator = FilterOpEnum.ncEqualTo });
             displayValues = ((List<VendorAddress>)service.List(filters)).Select(a => new SelectListItem { Value = a.Id.ToString(), Text = a.Name });
             this.LookupLists.Add("BillAddressRef", displayValues);
         }
@@ -115,7 +115,7 @@ namespace ELVODEX
             CheckRole(docNo == 0);
 
             object dataService = DataServiceHelper.GetType(Type);
-            if (Type == RecordTypeEnum.Recv)
+            if (Type == RecordTypeEnum.Receiver)
                 Data = (Receiver)Activator.CreateInstance(dataService as Type);
             else
                 Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
@@ -138,7 +138,7 @@ namespace ELVODEX
                 CustomFieldDataService customFieldDataService = new CustomFieldDataService(AppSession);
                 ((PurchaseDoc)Data).CustomFields = customFieldDataService.SetupCustomFields(((PurchaseDoc)Data).CustomFieldTable, this.CustomFieldDefinitions);
 
-                var excluded = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.Read);
+                var excluded = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.View);
 
                 if (excluded == null)
                     this.RoleHidenProperties = new List<string>();
@@ -167,7 +167,7 @@ namespace ELVODEX
             if (isNew)
             {
                 dynamic dataService = DataServiceHelper.GetType(Type);
-                if (Type == RecordTypeEnum.Recv)
+                if (Type == RecordTypeEnum.Receiver)
                     Data = (Receiver)Activator.CreateInstance(dataService as Type);
                 else
                     Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
@@ -197,7 +197,7 @@ namespace ELVODEX
 
             service.ShareConnection(null);
 
-            if (Type == RecordTypeEnum.Recv)
+            if (Type == RecordTypeEnum.Receiver)
                 service.Save((Receiver)Data);
             else
                 service.Save((VendorReturn)Data);
