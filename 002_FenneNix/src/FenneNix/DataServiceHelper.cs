@@ -348,7 +348,7 @@ namespace FenneNix
                 case RecordTypeEnum.EcomIntgrJob:
                     return new EcommerceIntegration.EcomIntgrJobService(session);
                 case RecordTypeEnum.ShipDocBase:
-                    return new DataServiceAttributes<Base.ShipDocBase>(session, "tblShipDoc", "SDID", RecordTypeEnum.ShipDocBase, false);
+                    return new DataServiceAttributes<ShipDocBase>(session, "tblShipDoc", "SDID", RecordTypeEnum.ShipDocBase, false);
                 case RecordTypeEnum.InventoryLedger:
                     return new InventoryLedgerService(session);
                 case RecordTypeEnum.Alert:

@@ -1,0 +1,24 @@
+namespace FenneNix
+{
+    /// <summary>An account of the chart of accounts synced from the accounting application (table Account).</summary>
+    [NCDisplayHint(ValueProperty = "Id", TextProperty = "FullName")]
+    public class Account : AOComplexSyncedEntity
+    {
+        [NCColumn(Name = "NCAccountID")]
+        public override int Id { get => base.Id; set => base.Id = value; }
+
+        [NCColumn(Name = "FullName")]
+        public override string FullName { get => base.FullName; set => base.FullName = value; }
+
+        public string AccountType { get; set; }
+    }
+
+    /// <summary>The chart of accounts.</summary>
+    public class AccountService : DataServiceAttributes<Account>
+    {
+        public AccountService(SessionInfo session)
+            : base(session, "Account", "NCAccountID", RecordTypeEnum.Account, true)
+        {
+        }
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+
+namespace FenneNix
+{
+    /// <summary>
+    /// Sales orders (table tblSalesOrder, tran type 7): load with lines, save with the sub-steps the quote
+    /// and purchase order services take, the closed/reopened status from the lines' shipped quantities, the
+    /// ship docs made from an order and the promise dates still to fill.
+    /// </summary>
+    public class SalesOrderService : DataServiceAttributes<SalesOrder>
+    {
+        public SalesOrderService(SessionInfo session)
+            : base(session, "tblSalesOrder", "SOID", RecordTypeEnum.SalesOrder)
+        {
+            if (DefaultFilters == null)
+            {
+                DefaultFilters = new List<FilterField>();
+            }
+            DefaultFilters.Add(new FilterField { IsHidden = true, Operator = FilterOpEnum.ncEqualTo, PropertyName = "TranType", FilterValueArray = ((int)RecordTypeEnum.SalesOrder).ToString(), FieldType = DataTypeEnum.ncInt });
+        }
+
+        /// <summary>The order with its lines.</summary>
+        public SalesOrder LoadAll(int docNo)
+        {
+            var order = Load(docNo);
+            order.IsNew = false;
+            order.AppSession = AppSession;
+            order.LoadItems();
+            return order;
+        }
+
+        public override SalesOrder Save(SalesOrder data)
+        {
+            var isNew = data.IsNew;
+            var isBatchProcess = false;
+            if (DB == null)
+                DB = AppSession.GetDBContext();
+            else
+                isBatchProcess = true;
+
+            data.AppSession = AppSession;
+            if (data._shipToHasChanged)
+            {
+                data.LoadItems();
+                SaveMode = SaveModeEnum.Normal;
+                data.RecalcItemSalesTaxCodeIfNecessary();
+            }
+
+            if (RunSaveSubFunc())
+            {
+                data.Calculate(DB);
+            }
+
+            try
+            {
+                ConversionsHelper.PrepareDocForSave(data);
+                data = base.Save(data);
+
+                if (data._shipToHasChanged)
+                {
+                    data.UpdateItemSalesTaxCodeIfNecessary(DB);
+                    data._shipToHasChanged = false;
+                }
+
+                data.UpdateExhcnageRateIfNecessary(DB);
+                data.UpdatePromiseDateOrShipToIfNecessary(DB);
+                data.UpdateItemsIsClearedIfNecessary(DB);
+
+                if (RunSaveSubFunc())
+                {
+                    DB.ExecNonQuery(string.Format("EXEC sp_UpdateSOKitGroups {0},{1}", data.DocNo, (int)data.TranType));
+                    DB.ExecNonQuery(string.Format("EXEC sp_UpdateSOVariables {0},{1}", data.DocNo, (int)data.TranType));
+                    UpdateStatus(data);
+                }
+
+                if (!isBatchProcess)
+                {
+                    data.RunAfterSaveProcs(isNew);
+                }
+            }
+            finally
+            {
+                DBFunc.HandleCloseConnection(DB);
+                ConversionsHelper.PrepareDocForDisplay(data);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// Closes the order once every line is shipped or cleared (unless it was just reopened by hand), and
+        /// puts a closed order whose lines are open again (a ship doc deleted or voided) back to its first
+        /// status. Without a status yet the order gets the first status. Other statuses are the user's.
+        /// </summary>
+        public void UpdateStatus(SalesOrder data, bool updateAfterLinkedDocSaveOrDelete = false)
+        {
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                var svc = new DocStatusService(AppSession) { DB = DB };
+                var isClosed = false;
+                var r = DB.ExecScalar(string.Format(" sp_IsSalesOrderClosed_ELVODEX {0}, {1} ", data.DocNo, (int)data.TranType));
+                if (r != null && r != DBNull.Value)
+                    isClosed = Convert.ToInt32(r) != 0;
+
+                DocStatus status = null;
+                if (isClosed && !data._ForceReopen)
+                {
+                    if (data.StatusType != StatusTypeEnum.Closed && data.StatusType != StatusTypeEnum.Voided)
+                        status = svc.LoadDefault(RecordTypeEnum.SalesOrder, StatusTypeEnum.Closed);
+                    data.IsClosed = true;
+                }
+                else if (data.StatusRef.IsNullOrZero()
+                         || (data.StatusType == StatusTypeEnum.Closed && (updateAfterLinkedDocSaveOrDelete || data._ForceReopen)))
+                {
+                    status = svc.LoadDefault(RecordTypeEnum.SalesOrder);
+                    data.IsClosed = false;
+                }
+                data._ForceReopen = false;
+
+                if (status != null && status.Id != 0)
+                {
+                    data._statusRef = new EntityRef { Id = status.Id, Name = status.Name };
+                    data.StatusType = status.StatusType;
+                    UpdateSingle(data.DocNo, status.Id, "StatusRef");
+                }
+                UpdateSingle(data.DocNo, data.IsClosed, "IsClosed");
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
+        /// <summary>The ship docs that fill lines of the order (their lines link to it), with their lines.</summary>
+        public List<ShipDoc> GetSDs(int docNo)
+        {
+            var ids = new List<int>();
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                using (SqlDataReader rdr = DB.ExecReader(string.Format(
+                    "SELECT SDISDID FROM tblShipDocItem WHERE SDISOILSOID = {0} AND SDISOILSOTranTypeID = {1} AND SDISDTranTypeID = {2} GROUP BY SDISDID ORDER BY SDISDID",
+                    docNo, (int)RecordTypeEnum.SalesOrder, (int)RecordTypeEnum.ShipDoc)))
+                {
+                    while (rdr.Read())
+                        ids.Add(DBFunc.DBInt32Value(rdr, "SDISDID", 0));
+                }
+                var sdService = new ShipDocService(AppSession) { DB = DB };
+                return ids.Select(id => sdService.LoadAll(id)).ToList();
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
+        /// <summary>
+        /// For the given orders, one entry per order and promise date that still has lines to ship (not
+        /// cleared, shipped less than ordered), earliest promise date first; filters narrow the orders further.
+        /// </summary>
+        public List<OrderToFill> GetSOsToFill(List<FilterField> filters, int[] docNos)
+        {
+            var result = new List<OrderToFill>();
+            if (docNos == null || docNos.Length == 0)
+                return result;
+
+            var orders = docNos.Distinct().ToList();
+            if (filters != null && filters.Count > 0)
+            {
+                var allowed = new HashSet<int>(List(filters).Select(o => o.DocNo));
+                orders = orders.Where(allowed.Contains).ToList();
+                if (orders.Count == 0)
+                    return result;
+            }
+
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                string sql = string.Format(
+                    " SELECT tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, ISNULL(tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate) AS PromiseDate " +
+                    " FROM tblSalesOrder INNER JOIN tblSalesOrderItem ON tblSalesOrderItem.SOISOID = tblSalesOrder.SOID AND tblSalesOrderItem.SOISOTranTypeID = tblSalesOrder.SOTranTypeID " +
+                    " WHERE tblSalesOrder.SOTranTypeID = {0} AND tblSalesOrder.SOID IN ({1}) AND ISNULL(tblSalesOrder.SOIsClosed, 0) = 0 " +
+                    " AND ISNULL(tblSalesOrderItem.SOIIsCleared, 0) = 0 AND ISNULL(tblSalesOrderItem.SOIIsManuallyCleared, 0) = 0 " +
+                    " AND ABS(ISNULL(tblSalesOrderItem.SOIQtyShipped, 0)) < ABS(ISNULL(tblSalesOrderItem.SOIQuantity, 0)) " +
+                    " GROUP BY tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, ISNULL(tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate) " +
+                    " ORDER BY PromiseDate, tblSalesOrder.SOID",
+                    (int)RecordTypeEnum.SalesOrder, string.Join(",", orders));
+                using (SqlDataReader rdr = DB.ExecReader(sql))
+                {
+                    while (rdr.Read())
+                    {
+                        result.Add(new OrderToFill
+                        {
+                            DocNo = DBFunc.DBInt32Value(rdr, "SOID", 0),
+                            TranType = RecordTypeEnum.SalesOrder,
+                            Date = DBFunc.DBDateValue(rdr, "SOOrderDate", DateTime.MinValue),
+                            PromiseDate = DBFunc.DBDateValue(rdr, "PromiseDate", DateTime.MinValue)
+                        });
+                    }
+                }
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+            return result;
+        }
+    }
+}
