@@ -90,12 +90,12 @@ namespace FenneNix
 
         /// <summary>
         /// The card transaction that holds the money now: the last approved authorize, sale, capture or force
-        /// that no later approved void or credit points back to; null when there is none.
+        /// that no later approved void or credit points back to; an unsaved empty one (Id 0) when there is none.
         /// </summary>
         public GatewayTransaction GetActiveGatewayTransaction()
         {
             if (GatewayTransactions == null)
-                return null;
+                return new GatewayTransaction();
             var approved = GatewayTransactions.Where(t => t.ResponseApproved).ToList();
             var reversed = new HashSet<string>(approved
                 .Where(t => t.RequestType == GatewayTranTypeEnum.Void || t.RequestType == GatewayTranTypeEnum.Credit)
@@ -105,7 +105,7 @@ namespace FenneNix
                 .Where(t => t.RequestType == GatewayTranTypeEnum.Authorize || t.RequestType == GatewayTranTypeEnum.Sale
                             || t.RequestType == GatewayTranTypeEnum.Capture || t.RequestType == GatewayTranTypeEnum.Force)
                 .Where(t => !reversed.Contains(t.ResponseTransactionId))
-                .LastOrDefault();
+                .LastOrDefault() ?? new GatewayTransaction();
         }
     }
 }

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace FenneNix
+{
+    /// <summary>Work orders and disassemblies share table tblWorkOrder (key WOID, document number WODocNo, tran type
+    /// WOTranType); the services differ in the document type they load.</summary>
+    public abstract class WorkOrderBaseService<T> : DataServiceAttributes<T> where T : WorkOrderBase, new()
+    {
+        protected WorkOrderBaseService(SessionInfo session, RecordTypeEnum tranType)
+            : base(session, "tblWorkOrder", "WOID", tranType, true)
+        {
+            if (DefaultFilters == null)
+                DefaultFilters = new List<FilterField>();
+            DefaultFilters.Add(new FilterField { IsHidden = true, Operator = FilterOpEnum.ncEqualTo, PropertyName = "TranType", FilterValueArray = ((int)tranType).ToString(), FieldType = DataTypeEnum.ncInt });
+        }
+
+        /// <summary>The document with a document number, with its steps and components (and their fills) when asked.</summary>
+        public T LoadByDocNo(int docNo, bool withStepsAndComponents = true, bool withFillBins = false)
+        {
+            var filters = new List<FilterField>
+            {
+                new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = docNo.ToString(), FieldType = DataTypeEnum.ncInt }
+            };
+            T doc;
+            try
+            {
+                doc = Load(filters);
+            }
+            finally
+            {
+                DBFunc.HandleCloseConnection(DB);
+            }
+            if (doc == null || doc.Id == 0)
+                return doc;
+            doc.IsNew = false;
+            doc.AppSession = AppSession;
+            if (withStepsAndComponents)
+                doc.LoadStepsAndComponents(withFillBins);
+            return doc;
+        }
+    }
+
+    public class WorkOrderService : WorkOrderBaseService<WorkOrder>
+    {
+        public WorkOrderService(SessionInfo session) : base(session, RecordTypeEnum.WorkOrder) { }
+    }
+
+    public class DisassemblyService : WorkOrderBaseService<Disassembly>
+    {
+        public DisassemblyService(SessionInfo session) : base(session, RecordTypeEnum.Disassembly) { }
+    }
+
+    /// <summary>The steps of work orders (table tblWOProcess).</summary>
+    public class WorkOrderStepService : DataServiceAttributes<WorkOrderStep>
+    {
+        public WorkOrderStepService(SessionInfo session)
+            : base(session, "tblWOProcess", "WOPID", RecordTypeEnum.WorkOrderStep, true)
+        {
+        }
+    }
+}
