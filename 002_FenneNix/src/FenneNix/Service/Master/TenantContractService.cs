@@ -846,7 +846,7 @@ namespace FenneNix.Master
                             var transRequest = new getTransactionListRequest
                             {
                                 batchId = batchId,
-                                paging = new Paging
+                                paging = new AuthorizeNet.Api.Contracts.V1.Paging
                                 {
                                     limit = 100,  //we are limited to 100 :(
                                     offset = pageNum
