@@ -16,6 +16,9 @@ namespace MimeCore {
     public void RemoveAll() { items.Clear(); }
     public void Append(string value) { items.Add(value ?? ""); }
     public void AddCode(string value) { Append(value); }
+    public void Lv(string value) { Append(value); }
+    // position of value in the list (-1 when absent)
+    public int Lb(string value) { return items.IndexOf(value ?? ""); }
     public void AppendInt(int value) { Append(value.ToString(CultureInfo.InvariantCulture)); }
     // grows (with empty texts) or shrinks to count items
     public void Resize(int count) {

@@ -8,6 +8,10 @@ namespace MimeCore {
 
   internal class LicenseChecker {
     internal static readonly byte[] mj = new byte[0];
+    internal static readonly byte[] mm = new byte[] { 13, 10 };     // CRLF
+    internal static readonly byte[] DefaultPostData = mj;
+    // an error that was dealt with and is only recorded (trace)
+    public void Lq(EngineException error) { if (error != null) System.Diagnostics.Trace.WriteLine("[" + error.v() + "] " + error.y()); }
 
     // "is the licence check skipped / already satisfied?" - never, in this build
     public static bool v() { return false; }
@@ -50,7 +54,7 @@ namespace MimeCore {
     public string QueryConfig(string configuration) { return Config(configuration); }
     protected internal virtual string GetOptionValue(FieldReader option) {
       if (option.y()) return "";
-      throw new EngineException(589, "Unknown configuration setting: " + option.n());
+      throw new EngineException(589, "Unknown configuration setting: " + option.Name());
     }
   }
 
@@ -85,6 +89,7 @@ namespace MimeCore {
     public string b() { return charset; }
     public string GetCharset() { return charset; }
     public void SetCharset(string value) { charset = string.IsNullOrEmpty(value) ? "UTF-8" : value; }
+    public void P(string value) { SetCharset(value); }
 
     // an exception thrown by the component's own event handler: reported back through the component's OnError
     public void w(EngineException e) { ReportError(e); }
@@ -105,6 +110,10 @@ namespace MimeCore {
     }
 
     public virtual void Release(bool disposing) { }
+    // lets pending work (the connection's data, the UI) run
+    public virtual void MA() { System.Threading.Thread.Sleep(1); }
+    // ends the connection, if any
+    public void MI() { Release(false); }
     public void Dispose() { Release(true); }
   }
 

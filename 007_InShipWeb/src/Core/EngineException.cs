@@ -11,6 +11,7 @@ namespace MimeCore {
     public EngineException(Exception inner, int code, string message) : base(message, inner) { this.code = code; this.text = message ?? ""; }
     public EngineException(string message) : this(-1, message) { }
     public EngineException(EngineException other) : this(other, other.code, other.text) { }
+    public EngineException(Exception inner) : this(inner, inner is EngineException ? ((EngineException)inner).code : -1, inner.Message) { }
 
     public int v() { return code; }
     public int GetCode() { return code; }

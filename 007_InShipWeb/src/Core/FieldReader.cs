@@ -28,7 +28,9 @@ namespace MimeCore {
     public bool Is(string optionName) { return A(optionName); }
     public bool IsNamed(string optionName) { return A(optionName); }
     public bool Matches(string optionName) { return A(optionName); }
-    public string n() { return name; }
+    public string Name() { return name; }
+    // the value as a long number
+    public long n() { long r; long.TryParse((value ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r); return r; }
     // a query when no value was given
     public bool y() { return !hasValue; }
     public bool IsGet() { return y(); }

@@ -61,6 +61,7 @@ namespace MimeCore {
     // ---- request ----
     public void Fr(TextBuffer body) { postData = Encoding.UTF8.GetBytes(body == null ? "" : body.q()); }
     public void Fr(string body) { postData = Encoding.UTF8.GetBytes(body ?? ""); }
+    public void Fr(byte[] body) { postData = body ?? new byte[0]; }
     public void SetContentType(string value) { Fq(value); }
     public void SetAccept(string value) { accept = value ?? ""; }
     public void Fn(string value) { SetAccept(value); }
@@ -188,7 +189,7 @@ namespace MimeCore {
       string p = Join(basePath, "[" + (index + 1) + "]");
       if (index < 0 || !avi.LK(p)) return;
       avi.LT(p);
-      target.n(avi.LM());
+      target.n(avi.GetSelectedSource());
     }
     // number of children called name below basePath
     public int MM(string basePath, string name) { return Count(avi, basePath, name); }

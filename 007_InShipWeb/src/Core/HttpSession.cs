@@ -20,6 +20,32 @@ namespace MimeCore {
     public void EZ() { doc = null; current = null; }
     public void LO() { EZ(); }
     public void Reset() { EZ(); }
+    // the document loaded from a reply text
+    public void WriteString(string xml) { LI(xml); }
+    // keep the text of the document (for GetSelectedSource)
+    private bool cacheContent = true;
+    public bool GetCacheContent() { return cacheContent; }
+    public void SetCacheContent(bool value) { cacheContent = value; }
+    // the namespaces declared on the element at the cursor
+    public ObjectList GetNamespaceList() {
+      ObjectList list = new ObjectList();
+      foreach (XmlAttribute a in Cur().Attributes)
+        if (a.Prefix == "xmlns" || a.Name == "xmlns") list.Add(new MarkupAttribute(a.Prefix == "xmlns" ? a.LocalName : "", a.Value, a.Prefix, a.Value));
+      return list;
+    }
+    public ObjectList GetAttributeList() { return LM(); }
+    // the child elements of the element at the cursor
+    public ObjectList GetChildNodes() {
+      ObjectList list = new ObjectList();
+      foreach (XmlNode c in Cur().ChildNodes) {
+        XmlElement e = c as XmlElement;
+        if (e == null) continue;
+        XmlElementNode node = new XmlElementNode(null, e.NamespaceURI, e.LocalName, e.Prefix, "", new ObjectList(), new ObjectList(), 0, 0);
+        node.SetText(e.InnerText);
+        list.Add(node);
+      }
+      return list;
+    }
     public void Ld(bool value) { buildDom = value; }
     public void SetBuildDom(bool value) { buildDom = value; }
     public bool GetBuildDom() { return buildDom; }
@@ -131,8 +157,13 @@ namespace MimeCore {
     public int LH() { int k = 0; foreach (XmlNode c in Cur().ChildNodes) if (c.NodeType == XmlNodeType.Element) k++; return k; }
     public int GetChildCount() { return LH(); }
     // the element at the cursor as XML text
-    public string LM() { return Cur().OuterXml; }
-    public string GetSelectedSource() { return LM(); }
+    public string GetSelectedSource() { return Cur().OuterXml; }
+    // the attributes of the element at the cursor
+    public ObjectList LM() {
+      ObjectList list = new ObjectList();
+      foreach (XmlAttribute a in Cur().Attributes) list.Add(new MarkupAttribute(a.LocalName, a.NamespaceURI, a.Prefix, a.Value));
+      return list;
+    }
     // the whole document as text
     public string Lu() { return doc == null ? "" : doc.OuterXml; }
     // "/root" of the loaded document ("" when none)

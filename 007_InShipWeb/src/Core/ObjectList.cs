@@ -7,6 +7,7 @@ namespace MimeCore {
     private ArrayList items = new ArrayList();
 
     public ObjectList() { }
+    public ObjectList(int capacity) { items = new ArrayList(capacity); }
 
     public object Z(int i) { return items[i]; }
     public object Get(int i) { return items[i]; }
@@ -17,6 +18,13 @@ namespace MimeCore {
     public int GetCount() { return items.Count; }
     public int Add(object o) { return items.Add(o); }
     public void w(object o) { items.Add(o); }
+    public object w(int i) { return i >= 0 && i < items.Count ? items[i] : null; }
+    public void S(object o) { items.Add(o); }
+    // replaces item i
+    public void C(object o, int i) { items[i] = o; }
+    // the last item (null when empty)
+    public object d() { return items.Count == 0 ? null : items[items.Count - 1]; }
+    public void MM(int i) { items.RemoveAt(i); }
     public void A(object o) { items.Add(o); }
     public void Clear() { items.Clear(); }
     // keeps the first count items

@@ -15,7 +15,22 @@ namespace MimeCore {
     public string User = "";
     public string Password = "";
     public bool AutoDetect;
+    public string TunnelPath = "";
+    public bool Connecting;                      // the tunnel is being opened
     public object Clone() { return MemberwiseClone(); }
+    public int Z() { return FirewallType; }
+    public void Mx(int type) { FirewallType = type; }
+    public string S() { return Host; }
+    public void ME(string host) { Host = host ?? ""; }
+    public bool ME() { return AutoDetect; }
+    public int w() { return Port; }
+    public void MF(int port) { Port = port; }
+    public string MG() { return User; }
+    public void MC(string user) { User = user ?? ""; }
+    public string P() { return Password; }
+    public void ML(string password) { Password = password ?? ""; }
+    public void Mu(string path) { TunnelPath = path ?? ""; }
+    public bool MM() { return Connecting; }
   }
 
   // a certificate as the engine keeps it: encoded form, subject, and where it came from

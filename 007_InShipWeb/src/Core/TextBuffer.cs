@@ -22,11 +22,17 @@ namespace MimeCore {
     // write
     public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
     // set from bytes (a reply body, UTF-8)
-    public void S(byte[] data) { T(data); }
-    public string v() { return q(); }
+    public void S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
+    // the text as bytes (the bytes it was set from, if any)
+    public byte[] v() { return raw ?? Encoding.UTF8.GetBytes(q()); }
     // appends count copies of c
     public void r(int count, char c) { raw = null; if (count > 0) sb.Append(c, count); }
-    public void T(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
+    // appends bytes
+    public void T(byte[] data) {
+      byte[] before = v(), more = data ?? new byte[0], all = new byte[before.Length + more.Length];
+      Array.Copy(before, all, before.Length); Array.Copy(more, 0, all, before.Length, more.Length);
+      A(Encoding.UTF8.GetString(all)); raw = all;
+    }
     // base64-decodes the text in place (labels and documents arrive base64-encoded)
     public void Decode() {
       byte[] b;

@@ -59,7 +59,7 @@ namespace nsoftware.InShip {
 ///</remarks>
 [LicenseProviderAttribute(typeof(InShip.UpsratesExtraValues))]
 [DefaultEvent("OnSSLStatus")]
-public class Upsrates : System.Web.UI.Control, MimeCore.IUpsratesEvents, MimeCore.IComponentEvents {
+public class Upsrates : System.Web.UI.Control, MimeCore.IRateErrorNotifier, MimeCore.IComponentEvents {
 /// <summary>Create a new instance of the Upsrates class.</summary>
  public Upsrates() : this(null, null) { }
 /// <summary>Create a new instance of the Upsrates class.</summary>

@@ -142,8 +142,8 @@ namespace MimeCore
 		{
 			FilingNote param = new FilingNote();
 
-			param.Fu(name);
-			param.Fr(value);
+			param.SetKey(name);
+			param.SetText(value);
 			httpParamCol.Add(param);
 		}
 		
