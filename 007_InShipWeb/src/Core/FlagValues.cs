@@ -191,6 +191,34 @@ namespace MimeCore {
       avi.LT(p);
       target.n(avi.GetSelectedSource());
     }
+    // appends the XML of child (detail) of child (index) of basePath (1-based positions)
+    public void I(string basePath, TextBuffer target, int index, int detail) {
+      string p = Join(Join(basePath, "[" + index + "]"), "[" + detail + "]");
+      if (index <= 0 || detail <= 0 || !avi.LK(p)) return;
+      avi.LT(p);
+      target.n(avi.GetSelectedSource());
+    }
+    // the Candidate elements below basePath, one a line, each as its values joined with ", "
+    public void MF(string basePath, TextBuffer target) {
+      string listPath = basePath.TrimEnd('/');
+      int count = Count(avi, listPath, "Candidate");
+      for (int i = 1; i <= count; i++) {
+        avi.LT(Join(listPath, "Candidate[" + i + "]"));
+        System.Xml.XmlNode node = avi.GetSelectedNode();
+        List<string> values = new List<string>();
+        foreach (System.Xml.XmlNode leaf in node.SelectNodes(".//*[not(*)]")) if (leaf.InnerText.Trim().Length > 0) values.Add(leaf.InnerText.Trim());
+        if (i > 1) target.n("\r\n");
+        target.n(string.Join(", ", values.ToArray()));
+      }
+    }
+    // the number in a text, rounded to decimals places (0 when it is none)
+    public double Z(string value, int decimals) {
+      double d;
+      if (!double.TryParse((value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return 0d;
+      return Math.Round(d, decimals);
+    }
+    // sets a text field
+    public void w(TextBuffer field, string value) { field.A(value); }
     // number of children called name below basePath
     public int MM(string basePath, string name) { return Count(avi, basePath, name); }
     // position among all children of basePath of the k-th child called name (0 when there is none)

@@ -158,6 +158,7 @@ namespace MimeCore {
     public int GetChildCount() { return LH(); }
     // the element at the cursor as XML text
     public string GetSelectedSource() { return Cur().OuterXml; }
+    public XmlElement GetSelectedNode() { return Cur(); }
     // the attributes of the element at the cursor
     public ObjectList LM() {
       ObjectList list = new ObjectList();

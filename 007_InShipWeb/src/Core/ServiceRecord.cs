@@ -124,6 +124,17 @@ namespace MimeCore {
     public void FT(string v) { deliveryDay = v ?? ""; }
     public void xI(string v) { transitTime = v ?? ""; }
     public void Fy(string v) { aggregate = v ?? ""; }
+    // UPS rate and time-in-transit replies (ShipmentQuery)
+    public int xF() { return serviceType; }
+    public void Fj(string v) { deliveryTime = v ?? ""; }
+    public void FS(string v) { guaranteed = v ?? ""; guaranteedDescription = guaranteed; }
+    public void FI(string v) { customerCenterCutoff = v ?? ""; }
+    public void FH(int v) { businessDays = v; }
+    public void xq(int v) { restDays = v; }
+    public void FP(int v) { holidays = v; }
+    public void FK(int v) { delayDays = v; }
+    public void xH(string v) { shipDate = v ?? ""; }
+    public void xd(string v) { shipTime = v ?? ""; }
     // Config("AccountFromCurrency[i]") ... reads
     public string xv() { return accountFromCurrency; }
     public string xy() { return accountIntoCurrency; }

@@ -98,6 +98,9 @@ namespace MimeCore {
     public void Slice(int start, int count) { x(start, count); }
     // trims white space at both ends
     public void d() { A(q().Trim()); }
+    public void T() { d(); }
+    // contains value (case-insensitive)
+    public bool MO(string value) { return q().IndexOf(value ?? "", StringComparison.OrdinalIgnoreCase) >= 0; }
     public void I() { d(); }
     // numbers
     public int K() { return ToInt(); }

@@ -1,5 +1,6 @@
 // Upsrates satellites missing from the tree, on the pattern of the other components (Uspsrates): the UPSAccount wrapper
-// over the engine's credential record, the licence provider (id 31; no key is made or accepted) and the four event args.
+// over the engine's credential record, the licence provider (id 31; no key is made or accepted), the exception and the
+// four event args.
 namespace nsoftware.InShip {
   using System;
   using System.ComponentModel;
@@ -37,6 +38,15 @@ namespace nsoftware.InShip {
       if (null != licenseKey) context.SetSavedLicenseKey(type, licenseKey);
       return new LicenseBlob(null);
     }
+  }
+
+  [Serializable]
+  public class InShipUpsratesException : InShipException {
+    public InShipUpsratesException() : base() { }
+    public InShipUpsratesException(string msg) : base(msg) { }
+    public InShipUpsratesException(string msg, Exception e) : base(msg, e) { }
+    protected InShipUpsratesException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+    internal InShipUpsratesException(EngineException e) : base(e) { }
   }
 
   public class UpsratesErrorEventArgs : EventArgs {

@@ -46,6 +46,7 @@ namespace MimeCore {
     // element left out when optional and the value is empty
     public void K(string name, string value, bool optional) { if (optional && string.IsNullOrEmpty(value)) return; Ev(name, value); }
     public void K(string name, string value) { K(name, value, true); }
+    public void n(string name, TextBuffer value, bool optional) { K(name, value == null ? "" : value.q(), optional); }
     public void WriteElement(string name, string value, bool optional) { K(name, value, optional); }
     public void AddElement(string name, string value, bool optional) { K(name, value, optional); }
     public void WriteOptionalElement(string name, string value, bool optional) { K(name, value, optional); }

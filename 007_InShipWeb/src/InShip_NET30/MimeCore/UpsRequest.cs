@@ -1151,7 +1151,7 @@ namespace MimeCore
 	      writer.n("<CommercialInvoiceRemovalIndicator/>\r\n");
 	   }
 
-           if ((SpecialServices & FlagValues.MT) != 0) 
+           if ((SpecialServices & FlagValues.CarbonNeutral) != 0) 
 	   { 
 	      writer.n("<UPScarbonneutralIndicator/>\r\n");
 	   }
@@ -1166,7 +1166,7 @@ namespace MimeCore
 	      writer.n("<HoldForPickupIndicator/>\r\n");
 	   }
 
-           if ((SpecialServices & FlagValues.Mj) != 0) 
+           if ((SpecialServices & FlagValues.DropoffAtFacility) != 0) 
 	   { 
 	      writer.n("<DropoffAtUPSFacilityIndicator/>\r\n");
 	   }

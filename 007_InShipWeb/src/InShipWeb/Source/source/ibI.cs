@@ -4,7 +4,7 @@ using System.Text;
 namespace MimeCore
 {
 	//not intended for direct use
-	internal class ExportRecord : ICloneable
+	internal partial class ExportRecord : ICloneable
 	{
 		private int recordId;
 		private int sequenceNumber;

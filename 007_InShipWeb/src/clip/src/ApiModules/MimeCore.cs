@@ -362,7 +362,7 @@ namespace MimeCore
 
 			WriteRequestFooter(writer, "TimeInTransitRequest");
 			TextBuffer serverUrl = new TextBuffer();
-			serverUrl.A(Credentials.Fx());
+			serverUrl.A(Credentials.GetCookiePath());
 			if (!serverUrl.MO("TimeInTransit"))
 				throw new EngineException(102, "Invalid server URL.");
 
@@ -620,7 +620,7 @@ namespace MimeCore
 			writer.xI("CustomerClassification");
 			writer.xb("Shipment");
 			writer.xb("Shipper");
-			writer.Ev("ShipperNumber", Credentials.FL());
+			writer.Ev("ShipperNumber", Credentials.GetValue());
 			WriteAddress(writer, BillToAddress);
 			writer.xI("Shipper");
 			writer.xb("ShipTo");
