@@ -68,5 +68,28 @@ namespace Tests.InPay {
 				Assert.Equal(0, gateway.Requests);
 			}
 		}
-	}
+	
+		[Theory]
+		[InlineData(6, CardGatewayStandIn.Format.PayflowPro, "V5000")]
+		[InlineData(7, CardGatewayStandIn.Format.USAePay, "5000")]
+		[InlineData(67, CardGatewayStandIn.Format.BluePay, "5000")]
+		public void Other_program_gateways_debit_and_decline(int code, CardGatewayStandIn.Format format, string approvedId) {
+			using (CardGatewayStandIn gateway = new CardGatewayStandIn(format)) {
+				PaymentGatewayClient client = new PaymentGatewayClient(null, new object());
+				client.SetGatewayCode(code);
+				((PaymentGatewayBase)client).FindNameOnCard(gateway.Url);
+				((PaymentGatewayBase)client).FindAuthCode("merchant");
+				((PaymentGatewayBase)client).FindCardType("secret");
+				client.SetAccountInfo(new BankAccount("011000015", "000123456789", 0, 0, "First Bank", "Jane Doe"));
+				client.FindTerminalId("25.00");
+				client.SubmitSale();
+				Assert.Contains("011000015", gateway.LastBody);
+				Assert.True(client.GetResponseValues().IsApproved());
+				Assert.Equal(approvedId, client.GetResponseValues().GetTransactionId());
+				client.FindTerminalId("2500.00");
+				client.SubmitSale();
+				Assert.False(client.GetResponseValues().IsApproved());
+			}
+		}
+}
 }
