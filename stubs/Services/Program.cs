@@ -1,0 +1,31 @@
+// Runs the outside-service stand-ins of this folder on 127.0.0.1 until Enter or the process is stopped.
+// Usage: mono ServicesStandIn.exe [s3=PORT] [smtp=PORT] [mail=FOLDER]
+//   S3:   point AWSSDK.S3 at it with AWS_ENDPOINT_URL_S3=http://127.0.0.1:PORT (plus any AWS_ACCESS_KEY_ID/AWS_SECRET_ACCESS_KEY)
+//   SMTP: set the company's EmailSetting SmtpHost=127.0.0.1, SmtpPort=PORT, SSL off; messages land in FOLDER as .eml files
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace Stubs.Services
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var opt = args.Where(a => a.Contains("=")).ToDictionary(a => a.Substring(0, a.IndexOf('=')), a => a.Substring(a.IndexOf('=') + 1));
+            var running = new List<IDisposable>();
+            string v;
+            if (opt.TryGetValue("s3", out v)) { var s = new S3StandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("S3 stand-in on " + s.Endpoint); }
+            if (opt.TryGetValue("smtp", out v))
+            {
+                string folder;
+                var s = new SmtpStandIn(int.Parse(v), opt.TryGetValue("mail", out folder) ? folder : "mail");
+                s.Start(); running.Add(s); Console.WriteLine("SMTP stand-in on 127.0.0.1:" + s.Port + ", messages in " + s.Folder);
+            }
+            if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);
+            Console.ReadLine();
+            running.ForEach(r => r.Dispose());
+        }
+    }
+}
