@@ -14,7 +14,9 @@ namespace SqlServerStandIn
     public sealed class SqlError : Exception
     {
         public readonly int Number; public readonly byte Class;
-        public SqlError(int number, byte cls, string message) : base(message) { Number = number; Class = cls; }
+        public SqlError(int number, byte cls, string message) : base(message) { Number = number; Class = cls; Last = this; }
+        /// <summary>The thread's newest error: one raised inside a function SQLite called comes back as SQLite's message.</summary>
+        [ThreadStatic] public static SqlError Last;
         /// <summary>Errors SQL Server raises at compile time end the batch; the others end only the statement.</summary>
         public bool AbortsBatch => Number == 102 || Number == 208 || Number == 207 || Number == 137 || Number == 195 || Number == 2812 || Number == 911 || Number == 156;
     }
@@ -250,6 +252,7 @@ namespace SqlServerStandIn
         {
             int ext = raw.sqlite3_extended_errcode(db);
             string msg = raw.sqlite3_errmsg(db).utf8_to_string() ?? ("SQLite error " + rc);
+            if (SqlError.Last != null && msg == SqlError.Last.Message) return SqlError.Last;
             string obj = msg.Contains(':') ? msg.Substring(msg.IndexOf(':') + 1).Trim() : "";
             switch (ext)
             {
