@@ -137,6 +137,9 @@ namespace SqlServerStandIn
         {
             if (rollback && inTran) RollbackAll();
             CurrentDb = loginDb; NoCount = false;
+            foreach (var h in dbs.Values)   // the session's #temp tables go with it
+                foreach (var row in Run(h, "SELECT name FROM sqlite_temp_master WHERE type = 'table'", null).Rows)
+                    Exec(h, "DROP TABLE IF EXISTS temp.[" + ((string)row[0]).Replace("]", "]]") + "]");
         }
 
         byte[] TranBytes() => BitConverter.GetBytes(tranId);
