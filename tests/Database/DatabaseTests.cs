@@ -57,20 +57,20 @@ namespace Tests.Database
                 db.ExecNonQuery("INSERT INTO tblAdj (AdjID, AdjTranID, AdjLocationID, AdjDate) VALUES (" + adj + ",1,1,GETDATE())");
                 db.ExecNonQuery("INSERT INTO tblAdjItem (AdjItemAdjID, AdjItemAdjTranID, AdjItemDisplayOrder, AdjItemItemID, AdjItemQuantity) VALUES (" + adj + ",1,1," + item + ",12)");
                 Move(db, 1, adj, 1, item, 12);
-                db.ExecNonQuery(" EXEC sp_RecalcAvail ");
+                InventoryThreadHelper.RecalcAvail(fx.Session());
                 string status = "SELECT {0} FROM elvodex_qryInventoryStatusByItem WHERE ItemId = " + item;
                 Assert.Equal(12m, Dec(db, string.Format(status, "Available")));
 
                 // a sales order commits 5: no longer available, still on hand
                 Move(db, 7, NextDocNo(db, "tblSalesOrder", "SOID"), 1, item, -5);
-                db.ExecNonQuery(" EXEC sp_RecalcAvailWithParam '" + item + "'");
+                InventoryThreadHelper.RecalcAvailWithParam(item, fx.Session());
                 Assert.Equal(7m, Dec(db, string.Format(status, "Available")));
                 Assert.Equal(5m, Dec(db, string.Format(status, "Committed")));
                 Assert.Equal(12m, Dec(db, string.Format(status, "OnHand")));
 
                 // a second adjustment takes 2 out
                 Move(db, 1, adj + 1, 1, item, -2);
-                db.ExecNonQuery(" EXEC sp_RecalcAvailWithParam '" + item + "'");
+                InventoryThreadHelper.RecalcAvailWithParam(item, fx.Session());
                 Assert.Equal(5m, Dec(db, string.Format(status, "Available")));
                 Assert.Equal(10m, Dec(db, "SELECT Quantity FROM ItemInventory WHERE NCItemInventoryID = " + item));
             }
@@ -85,18 +85,17 @@ namespace Tests.Database
                 int level = Id(db, "INSERT INTO tblPriceLevel (Name, PriceLevelTypeID, Rate, IsActive, SyncQB) VALUES ('Wholesale', 40, 0, 1, 1)", "tblPriceLevel");
                 db.ExecNonQuery("INSERT INTO tblPriceLevelDetail (PriceLevelID, DetailID, Rate) VALUES (" + level + "," + item + ", 7.5)");
 
-                var prices = new Dictionary<int, decimal>();
-                using (var r = db.ExecReader("exec sp_GetItemPrices_AOW " + item + "," + 1m + " ," + "null" + "," + 1m + "," + level))
-                    while (r.Read()) prices[Convert.ToInt32(r["PriceID"])] = Convert.ToDecimal(r["Price"]);
-                Assert.Equal(2, prices.Count);
-                Assert.Equal(10m, prices[0]);
-                Assert.Equal(7.5m, prices[level]);
-
-                // a customer on that level pays its price; one without a level pays the standard price
                 int onLevel = Id(db, "INSERT INTO Customer (FullName, Name, PriceNameID, IsActive, SyncQB) VALUES ('Level customer','Level customer'," + level + ",1,1)", "Customer");
                 int plain = Id(db, "INSERT INTO Customer (FullName, Name, IsActive, SyncQB) VALUES ('Plain customer','Plain customer',1,1)", "Customer");
-                Assert.Equal(7.5m, Dec(db, "exec sp_GetPrice " + item + "," + 1m + " ," + onLevel + "," + 0 + "," + 1m));
-                Assert.Equal(10m, Dec(db, "exec sp_GetPrice " + item + "," + 1m + " ," + plain + "," + 0 + "," + 1m));
+
+                var prices = new PriceLevelHelper(fx.Session());
+                Assert.Equal(7.5m, prices.GetPrice(level, item, 1m, 1m));                    // sp_GetItemPrices_AOW for the level
+                Assert.Equal(15m, prices.GetPrice(level, item, 1m, 2m));                     // a unit of two: the price per base unit times two
+                Assert.Equal(7.5m, prices.GetPrice(item, 1m, onLevel));                      // sp_GetPrice: the customer's level
+                Assert.Equal(10m, prices.GetPrice(item, 1m, plain));                         // no level: the standard price
+                var list = prices.GetItemPrices(item, 1m, 1m, 0, 1m, onLevel);
+                Assert.Equal(new[] { 0, level }, list.ConvertAll(p => p.Id).ToArray());
+                Assert.Equal(new[] { 10m, 7.5m }, list.ConvertAll(p => p.Rate).ToArray());
             }
         }
 
