@@ -1,6 +1,8 @@
 // Runs the outside-service stand-ins of this folder on 127.0.0.1 until Enter or the process is stopped.
-// Usage: mono ServicesStandIn.exe [s3=PORT] [smtp=PORT] [mail=FOLDER]
+// Usage: mono ServicesStandIn.exe [s3=PORT] [smtp=PORT] [web=PORT] [mail=FOLDER] [printers=NAME,NAME]
 //   S3:   point AWSSDK.S3 at it with AWS_ENDPOINT_URL_S3=http://127.0.0.1:PORT (plus any AWS_ACCESS_KEY_ID/AWS_SECRET_ACCESS_KEY)
+//   web:  PrintNode, OAuth token, Gmail, Outlook REST, Authorize.Net XML API (tenant billing), Growsumo, at http://127.0.0.1:PORT
+//         (appSettings PrintNodeApiUrl, GmailApiBaseUri, AuthorizeNetSandboxUrl / AuthorizeNetProductionUrl point at it)
 //   SMTP: set the company's EmailSetting SmtpHost=127.0.0.1, SmtpPort=PORT, SSL off; messages land in FOLDER as .eml files
 using System;
 using System.Collections.Generic;
@@ -22,6 +24,13 @@ namespace Stubs.Services
                 string folder;
                 var s = new SmtpStandIn(int.Parse(v), opt.TryGetValue("mail", out folder) ? folder : "mail");
                 s.Start(); running.Add(s); Console.WriteLine("SMTP stand-in on 127.0.0.1:" + s.Port + ", messages in " + s.Folder);
+            }
+            if (opt.TryGetValue("web", out v))
+            {
+                string folder, printers;
+                var s = new WebStandIn(int.Parse(v), opt.TryGetValue("mail", out folder) ? folder : "mail",
+                    (opt.TryGetValue("printers", out printers) ? printers : "PDF").Split(','));
+                s.Start(); running.Add(s); Console.WriteLine("PrintNode/OAuth/Gmail/Outlook/Authorize.Net/Growsumo stand-in on " + s.Endpoint);
             }
             if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);
             Console.ReadLine();

@@ -140,7 +140,7 @@ namespace FenneNix
         /// <returns></returns>
         private Uri BuilUrl(String endpoint)
         {
-            return new Uri(string.Format("https://api.printnode.com/{0}", endpoint));
+            return new Uri(string.Format((System.Configuration.ConfigurationManager.AppSettings["PrintNodeApiUrl"] ?? "https://api.printnode.com") + "/{0}", endpoint));
         }
 
 
