@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Mvc;
 using FenneNix.Resources;
-using static FenneNix.DocumentPrinter;
 
 namespace FenneNix
 {

@@ -5,7 +5,7 @@ using System.Linq;
 namespace FenneNix {
 public partial class FillLineItem : LineItem {
 
-	internal decimal VerifyQuantity(bool tochangeSig, SessionInfo session, IDoc doc, dynamic fb, decimal prevQty, string prevLotSer, int prevBinid, DBConn db = null, int qtyTypeOverride = -1) {
+	internal decimal VerifyQuantity(SessionInfo session, IDoc doc, dynamic fb, decimal prevQty, string prevLotSer, int prevBinid, DBConn db = null, int qtyTypeOverride = -1) {
 
 
 		//PERFORM QUANTITY CHECK

@@ -71,6 +71,12 @@ namespace FenneNix
             return new DBConn(connectionString);
         }
 
+        /// <summary>The accounting integration's settings; null when the tenant has none.</summary>
+        public AccountingIntegrationContainer GetAccountingSettings()
+        {
+            return HasAccountingIntegration ? new AccountingIntegrationContainer(this) : null;
+        }
+
         /// <summary>Reads the database server's offset from UTC.</summary>
         public void ReloadServerUtcOffset()
         {

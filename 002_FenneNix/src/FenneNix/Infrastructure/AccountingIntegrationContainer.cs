@@ -1,0 +1,55 @@
+using System;
+using System.Globalization;
+
+namespace FenneNix
+{
+    /// <summary>
+    /// The tenant's link to an accounting application (QuickBooks, Xero): its company preferences and which record
+    /// types it synchronises (QBXMLInfo rows, TranTypeId and Active).
+    /// </summary>
+    public class AccountingIntegrationContainer
+    {
+        private readonly SessionInfo _session;
+
+        public AccountingIntegrationContainer(SessionInfo session)
+        {
+            _session = session;
+        }
+
+        /// <summary>A company preference converted to the type; the default when it is not set.</summary>
+        public dynamic GetPrefValue(string prefName, Type returnType, dynamic defaultValue)
+        {
+            DBConn db = _session.GetDBContext();
+            try
+            {
+                object v = db.ExecScalar("SELECT PreferenceValue FROM CompanyPreference WHERE PreferenceName = " + DBFunc.FixString(prefName, false));
+                string s = v == null || v is DBNull ? null : Convert.ToString(v, CultureInfo.InvariantCulture);
+                return string.IsNullOrEmpty(s) ? defaultValue : ReflectionHelper.GetPropertyValueFromString(s, returnType);
+            }
+            finally
+            {
+                db.HandleCloseConnection();
+            }
+        }
+
+        /// <summary>Whether records of the type are synchronised with the accounting application.</summary>
+        public bool IsSynced(RecordTypeEnum recordType)
+        {
+            DBConn db = _session.GetDBContext();
+            try
+            {
+                return Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM QBXMLInfo WHERE Active = 1 AND TranTypeId = " + (int)recordType)) > 0;
+            }
+            finally
+            {
+                db.HandleCloseConnection();
+            }
+        }
+
+        /// <summary>A synced record may be deleted only when its type is no longer synchronised (the accounting copy would be orphaned).</summary>
+        public bool CanDelete(RecordTypeEnum recordType)
+        {
+            return !IsSynced(recordType);
+        }
+    }
+}
