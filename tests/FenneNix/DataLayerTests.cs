@@ -10,7 +10,7 @@ using FenneNix.Resources;
 using Tests.Database;
 using Xunit;
 
-namespace Tests.FenneNix
+namespace Tests.DataLayer
 {
     /// <summary>The data layer's core as the services use it: SQL literals written by DBFunc and read back through the
     /// program's DBConn from the SQL Server stand-in, session cloning, resources behind [Display] and validation
