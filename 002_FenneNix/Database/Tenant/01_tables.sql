@@ -55,8 +55,12 @@ CREATE TABLE [Activity] (
     [Priority] int NULL,
     [IsAllDay] bit NULL DEFAULT 0,
     [EndDateTime] datetime NULL,
+    [IsRecurring] bit NULL DEFAULT 0,
+    [RecurrenceSettingsJson] nvarchar(max) NULL,
     [RecurrenceMasterId] int NULL,
     [InviteeMasterId] int NULL,
+    [AlertId] int NULL,
+    [BaseType] int NULL,
     CONSTRAINT [PK_Activity] PRIMARY KEY ([Id])
 );
 GO
@@ -241,6 +245,7 @@ CREATE TABLE [Cart] (
     [ItemsCount] int NULL,
     [SOID] int NULL,
     [SOTranTypeId] int NULL,
+    [ExchangeRate] decimal(18,4) NULL,
     CONSTRAINT [PK_Cart] PRIMARY KEY ([CartId])
 );
 GO
@@ -255,6 +260,7 @@ CREATE TABLE [CartItem] (
     [Description] nvarchar(max) NULL,
     [DateTimeCreated] datetime NULL,
     [DataTimeModified] datetime NULL,
+    [ConversionRate] decimal(18,4) NULL,
     CONSTRAINT [PK_CartItem] PRIMARY KEY ([CartItemId])
 );
 GO
@@ -266,6 +272,7 @@ CREATE TABLE [CartItemKit] (
     [KitCompId] int NULL,
     [Quantity] decimal(18,4) NULL,
     [Price] decimal(18,4) NULL,
+    [KitSelectionId] int NULL,
     CONSTRAINT [PK_CartItemKit] PRIMARY KEY ([CartitemKitId])
 );
 GO
@@ -1008,16 +1015,19 @@ CREATE TABLE [Payment] (
     [ID] int IDENTITY(1,1) NOT NULL,
     [PaymentTranType] int NULL,
     [CustomerID] int NULL,
-    [VendorID] int NULL,
     [PaymentDate] datetime NULL,
     [Amount] decimal(18,4) NULL,
-    [AmountApplied] decimal(18,4) NULL,
     [PaymentMethodID] int NULL,
     [RefNo] nvarchar(255) NULL,
     [Memo] nvarchar(max) NULL,
     [DepositToAccountID] int NULL,
     [CurrencyID] int NULL,
     [ExchangeRate] decimal(18,4) NULL,
+    [DocNo] int NULL,
+    [TranType] int NULL,
+    [OrderNo] int NULL,
+    [VendorID] int NULL,
+    [AmountApplied] decimal(18,4) NULL,
     [ListID] nvarchar(50) NULL,
     [EditSequence] nvarchar(50) NULL,
     [SyncQB] bit NULL DEFAULT 1,
@@ -1406,6 +1416,15 @@ CREATE TABLE [ReorderAnalysis] (
     [ItemGroupID] int NULL,
     [DefaultLeadTime] int NULL,
     [ShowReorderPointOnlyItems] bit NULL DEFAULT 0,
+    [LocationFilterJson] nvarchar(max) NULL,
+    [IntervalType] int NULL,
+    [NumberOfPeriods] int NULL,
+    [LeadTimeOption] int NULL,
+    [HistoricalOption] int NULL,
+    [ShowItemWhenOption] int NULL,
+    [StartedDateTime] datetime NULL,
+    [FinishedDateTime] datetime NULL,
+    [LastResultsDateTime] datetime NULL,
     CONSTRAINT [PK_ReorderAnalysis] PRIMARY KEY ([Id])
 );
 GO
@@ -1627,6 +1646,10 @@ CREATE TABLE [SyncJob] (
     [EndDateTime] datetime NULL,
     [UserCreated] nvarchar(255) NULL,
     [DateTimeCreated] datetime NULL,
+    [Date] datetime NULL,
+    [IsInitialSync] bit NULL DEFAULT 0,
+    [CreateRequestsStartDateTime] datetime NULL,
+    [IsFinished] bit NULL DEFAULT 0,
     CONSTRAINT [PK_SyncJob] PRIMARY KEY ([Id])
 );
 GO
@@ -3437,8 +3460,6 @@ GO
 
 CREATE TABLE [tblSalesOrderShipDate] (
     [SOIDQuantity] decimal(18,4) NULL,
-    [SOILCustomerID] int NULL,
-    [SOILKitQuantity] int NULL,
     [SOIDShipDate] datetime NULL,
     [SOIDCntr] int IDENTITY(1,1) NOT NULL,
     [SOIDSOID] int NULL,

@@ -32,6 +32,7 @@ namespace FenneNix
 		Quote = 1030,
 		Deleted = 1040,
 		Installed = 1050,
-		Default = 0, OpenRecurring = 10, PartiallyReceived = 545
+		Default = 0, OpenRecurring = 10, PartiallyReceived = 545,
+		Aborted = 1060
 	}
 }

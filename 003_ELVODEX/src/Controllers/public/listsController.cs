@@ -71,6 +71,7 @@ namespace ELVODEX.Controllers
 
         public ActionResult fl(string id, int? savedId, string filter = "")
         {
+            id = id ?? new[] { "key", "listType", "lookupObjectType", "recType", "recordType", "type", "typeName", "y" }.Select(k => ValueProvider.GetValue(k)).Where(v => v != null).Select(v => v.AttemptedValue).FirstOrDefault();
             INCList model = null;
             RecordTypeEnum type;
             Notification notification = null;
@@ -875,11 +876,11 @@ namespace ELVODEX.Controllers
                     throw new Exception(hasNoPrintRights);
                 model = ListModelHelper.GetListModel(type);
                 if (parentType != 0)
-                    ((AppPageModel)model).ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
+                    model.ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
                 if (layoutType != 0)
-                    ((AppPageModel)model).LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
+                    model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                 if (parentId != 0)
-                    ((AppPageModel)model).ParentId = parentId;
+                    model.ParentId = parentId;
                 model.LoadListParameters();
                 ((AppPageModel)model).Layout = LayoutEnum.Print;
                 model.LoadListData();
@@ -966,11 +967,11 @@ namespace ELVODEX.Controllers
                         throw new Exception(hasNoPrintRights);
                     model = ListModelHelper.GetListModel(type);
                     if (parentType != 0)
-                        ((AppPageModel)model).ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
+                        model.ParentType = EnumHelper<RecordTypeEnum>.ParseInt(parentType);
                     if(layoutType != 0)
-                        ((AppPageModel)model).LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
+                        model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                     if(parentId!=0)
-                        ((AppPageModel)model).ParentId = parentId;
+                        model.ParentId = parentId;
                     model.LoadListParameters();
 
                     ((AppPageModel)model).Layout = LayoutEnum.Print;
@@ -1127,7 +1128,7 @@ namespace ELVODEX.Controllers
                 dynamic swservice = DataServiceHelper.GetService(rec, doc.AppSession);
 
                 swservice.Save(doc,true);
-                SessionHelper.SaveDocInSessionState(rec, doc);
+                SessionHelper.SaveDocInSessionState(doc);
             }
             catch (Exception ex)
             {
