@@ -19,16 +19,16 @@ namespace Tests.Web
 
         public ActionResult Config()
         {
-            using (var db = new FenneNix.DBConn())
+            using (var db = new global::FenneNix.DBConn())
             {
-                return Content(string.Join("|", FenneNix.Properties.Settings.Default.CacheMinutes, FenneNix.Properties.Settings.Default.IsSaaS,
-                    new FenneNix.ConfigHelper().MaxUploadImageSizeInMb, db.ExecScalarString("SELECT CompanyName FROM Company")));
+                return Content(string.Join("|", global::FenneNix.Properties.Settings.Default.CacheMinutes, global::FenneNix.Properties.Settings.Default.IsSaaS,
+                    new global::FenneNix.ConfigHelper().MaxUploadImageSizeInMb, db.ExecScalarString("SELECT CompanyName FROM Company")));
             }
         }
 
         public ActionResult Log(string marker)
         {
-            FenneNix.Loggers.ApplicationLogger.Error(new InvalidOperationException("logged " + marker), marker);
+            global::FenneNix.Loggers.ApplicationLogger.Error(new InvalidOperationException("logged " + marker), marker);
             return Content("logged");
         }
     }
