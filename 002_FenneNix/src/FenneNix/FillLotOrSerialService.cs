@@ -85,7 +85,7 @@ namespace FenneNix
         /// <summary>
         /// Returns the fill lot or serial(s) that match the Fill Bin.
         /// </summary>
-        public List<FillLotOrSerial> List(RecordTypeEnum tranType, int docNo, int? itemId, int? ref1, int? ref2, int? ref3,int? binId, string lotNo)
+        public List<FillLotOrSerial> List(RecordTypeEnum tranType, int docNo, int? itemId = null, int? ref1 = null, int? ref2 = null, int? ref3 = null, int? binId = null, string lotNo = null)
         {
             List<FilterField> filterList = new List<FilterField>();
             filterList.Add(new FilterField() { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)tranType).ToString() });

@@ -20,7 +20,7 @@ namespace FenneNix
             if (cart.CurrencyId != null)
                 currencyId = cart.CurrencyId.Value;
 
-            int? customerId = cart.CustomerId;
+            int customerId = cart.CustomerId;
 
             try
             {

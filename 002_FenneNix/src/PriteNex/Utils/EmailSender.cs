@@ -62,7 +62,7 @@ namespace FenneNix
 		/// Composes the message and sends it asynchronously.
 		/// </summary>
 		/// <param name="emailsSentTo">addresses keyed by kind: 0 To, 1 Bcc, 2 CC, 3 To; separated by ';'</param>
-		public void SendEmailToMultiple(Dictionary<int, string> emailsSentTo, string subject, string body, IEnumerable<HttpPostedFileBase> files, IEnumerable<Attachment> attachments)
+		public void SendEmailToMultiple(Dictionary<int, string> emailsSentTo, string subject, string body, IEnumerable<HttpPostedFileBase> files, IEnumerable<System.Net.Mail.Attachment> attachments)
 		{
 			
 
@@ -128,7 +128,7 @@ namespace FenneNix
             foreach (var fileToAttach in attachmentFilePaths)
             {
                 FileStream ms = new FileStream(fileToAttach, FileMode.Open, FileAccess.Read);
-                message.Attachments.Add(new Attachment(ms, System.IO.Path.GetFileName("LogFile.txt")));
+                message.Attachments.Add(new System.Net.Mail.Attachment(ms, System.IO.Path.GetFileName("LogFile.txt")));
                 fileSteamList.Add(ms);
             }  
 
@@ -175,7 +175,7 @@ namespace FenneNix
 
             client.SendCompleted += SendCompletedCallback;
             System.Net.Mime.ContentType ct = new System.Net.Mime.ContentType("text/plain");
-            Attachment att = new Attachment(attachStream, ct);
+            System.Net.Mail.Attachment att = new System.Net.Mail.Attachment(attachStream, ct);
             message.Attachments.Add(att);
 
             client.SendAsync(message, null);
@@ -222,7 +222,7 @@ namespace FenneNix
             }
         }
 
-		private MailMessage ComposeMailMessage(Dictionary<int, string> emailsSentTo, string subject, string body, IEnumerable<HttpPostedFileBase> files, IEnumerable<Attachment> attachments)
+		private MailMessage ComposeMailMessage(Dictionary<int, string> emailsSentTo, string subject, string body, IEnumerable<HttpPostedFileBase> files, IEnumerable<System.Net.Mail.Attachment> attachments)
 		{
 			
 
@@ -277,7 +277,7 @@ namespace FenneNix
             {
                 foreach (var myFile in files)
                 {
-                    mailMessage.Attachments.Add(new Attachment(myFile.InputStream, myFile.FileName));
+                    mailMessage.Attachments.Add(new System.Net.Mail.Attachment(myFile.InputStream, myFile.FileName));
                 }
             }
 

@@ -39,7 +39,7 @@ namespace FenneNix
 
         public string CustomerName { get; set; }
         public string CurrencyCode { get; set; }
-        public CustomerAddress BillAddress { get; set; }
+        public Address BillAddress { get; set; }
         public CustomerAddress ShipAddress { get; set; }
         public int? ShipMethodId { get; set; }
         public string ShipMethodName { get; set; }

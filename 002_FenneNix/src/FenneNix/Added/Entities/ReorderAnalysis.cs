@@ -59,7 +59,7 @@ namespace FenneNix
 
         /// <summary>Lead time in days for items that have none.</summary>
         [Display(ResourceType = typeof(PropertyNames))]
-        public int DefaultLeadTime { get; set; }
+        public short DefaultLeadTime { get; set; }
 
         [Display(ResourceType = typeof(PropertyNames))]
         public HistoricalOptionEnum HistoricalOption { get; set; }
