@@ -181,7 +181,7 @@ namespace FenneNix
             }
         }
 
-        internal void GetAndPopulateFillBin(IDoc doc, int ref1, int ref2, int ref3, SessionInfo session, DBConn db)
+        internal void GetAndPopulateFillBin(IDoc doc, int ref1, int ref2, int ref3, SessionInfo session, DBConn db = null)
         {
             if (db == null)
             {

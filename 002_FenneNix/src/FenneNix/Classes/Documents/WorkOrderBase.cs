@@ -639,7 +639,7 @@ namespace FenneNix
             }
         }
 
-        internal void UpdateWOStepStatusInDB(WorkOrderStep step, DocStatus status, DBConn db=null)
+        internal void UpdateWOStepStatusInDB(WorkOrderStep step, DocStatus status = null, DBConn db=null)
         {
             WorkOrderStepService woStepService = new WorkOrderStepService(AppSession);
             if (db != null)

@@ -188,7 +188,7 @@ namespace FenneNix
         /// <param name="ref2"></param>
         /// <param name="ref3"></param>
         /// <param name="binId"></param>
-        internal bool Delete(int itemId, RecordTypeEnum tranType, int docNo, int ref1, int ref2, int ref3, int? binId)
+        internal bool Delete(int itemId, RecordTypeEnum tranType, int docNo, int ref1, int ref2, int ref3, int? binId = null)
         {
             try
             {

@@ -1380,7 +1380,7 @@ namespace FenneNix
             }
         }
 
-        internal void HandleQuantityFilledChanged(Dependency sourceOrTarget, RecordTypeEnum rType, int fillLineId, bool isSource)
+        internal void HandleQuantityFilledChanged(Dependency sourceOrTarget, RecordTypeEnum rType, int fillLineId, bool isSource = false)
         {
             if (this.DB == null)
             {
