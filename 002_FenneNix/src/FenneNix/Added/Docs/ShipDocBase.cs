@@ -436,7 +436,7 @@ namespace FenneNix
             return LineItems.OfType<ShipDocLineItem>().ToList();
         }
 
-        /// <summary>Loads the lines (stored quantity signs undone), with their fill bins and lots when asked.</summary>
+        /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>
         internal void LoadItems(bool withFillBins = false)
         {
             var service = new ShipDocLineItemService(AppSession);
@@ -449,12 +449,10 @@ namespace FenneNix
             LineItems.AddRange(service.List(filters).OrderBy(l => l.LineNo));
 
             var invService = new ItemHasQuantityService(AppSession);
-            decimal factor = ConversionsHelper.GetFillItemLineFactor(TranType);
             foreach (var line in GetShipDocLineItems())
             {
                 if (ConversionsHelper.IsTrackQuantityType(line.ItemType) && LocationRef != null)
                     line.DefaultBinId = invService.GetDefaultBinId(line.ItemRef.Id, LocationRef.Id);
-                line.Quantity = line.Quantity * factor;
             }
 
             if (withFillBins)
@@ -563,10 +561,7 @@ namespace FenneNix
                     line.Quantity = generalQuantity.Value;
                 }
 
-                decimal shown = line.Quantity;
-                line.Quantity = shown * ConversionsHelper.GetFillItemLineFactor(TranType);
                 line = lineService.Save(line);
-                line.Quantity = shown;
                 if (!LineItems.Contains(line) && !LineItems.Any(l => l.Id == line.Id))
                     LineItems.Add(line);
 
@@ -737,7 +732,6 @@ namespace FenneNix
             Calculate(db);
             dynamic service = DataServiceHelper.GetService(TranType, AppSession);
             service.DB = db;
-            service.SaveMode = SaveModeEnum.HeaderOnly;
             service.Save((dynamic)this);
         }
 
