@@ -62,5 +62,55 @@ namespace FenneNix
 
         [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromImport]
         public List<Invitee> Invitees { get; set; }
+
+        [Display(ResourceType = typeof(PropertyNames))]
+        public bool IsAllDay { get; set; }
+
+        /// <summary>The record a link from the activity opens: the related document, else the related name.</summary>
+        [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromImport, NCExcludeFromLayout]
+        public RecordTypeEnum RelatedToTypeDisplay
+        {
+            get
+            {
+                if (RelatedToDocNo.HasValue && RelatedToDocType != RecordTypeEnum.None)
+                    return RelatedToDocType;
+                return RelatedToEntityRef != null && RelatedToEntityRef.Id != 0 ? RelatedToEntityType : RecordTypeEnum.None;
+            }
+        }
+
+        /// <summary>Id of the record RelatedToTypeDisplay names.</summary>
+        [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromImport, NCExcludeFromLayout]
+        public int? RelatedToIdDisplay
+        {
+            get
+            {
+                if (RelatedToDocNo.HasValue && RelatedToDocType != RecordTypeEnum.None)
+                    return RelatedToDocNo;
+                return RelatedToEntityRef == null ? (int?)null : RelatedToEntityRef.Id;
+            }
+        }
+
+        /// <summary>The related document as its type and number ("Sales Order 1024").</summary>
+        [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromImport]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public string RelatedToTranTypeAndDocNo
+        {
+            get
+            {
+                if (!RelatedToDocNo.HasValue) return string.Empty;
+                return ReflectionHelper.GetResourceString(RelatedToDocType.ToString(), typeof(EnumNames)) + " " + RelatedToDocNo.Value;
+            }
+        }
+
+        /// <summary>The related name with its type ("Customer: Acme").</summary>
+        [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromImport]
+        public string RelatedToTypeAndEntityDisplay
+        {
+            get
+            {
+                if (RelatedToEntityRef == null || RelatedToEntityRef.Id == 0) return string.Empty;
+                return ReflectionHelper.GetResourceString(RelatedToEntityType.ToString(), typeof(EnumNames)) + ": " + RelatedToEntityRef.Name;
+            }
+        }
     }
 }

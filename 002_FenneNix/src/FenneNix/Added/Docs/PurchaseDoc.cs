@@ -138,6 +138,13 @@ namespace FenneNix
         [Display(ResourceType = typeof(FenneNix.Resources.PropertyNames))]
         public virtual short Revision { get; set; }
 
+        /// <summary>A new rate chosen for a loaded document (null: unchanged); the stored amounts follow on the save.</summary>
+        public void SetExchangeRateChanged(decimal? exchangeRate)
+        {
+            if (exchangeRate.HasValue)
+                ExchangeRate = exchangeRate.Value;
+        }
+
         /// <summary>The header amounts from the document's currency to home currency, before a save.</summary>
         public void PrepareDocForSave()
         {

@@ -102,6 +102,13 @@ namespace FenneNix
             SourceForeignKey = "BillVendorID", SourcePrimaryKey = "VendorID", RecordType = RecordTypeEnum.VendorAddress)]
         public override EntityRef BillAddressRef { get => base.BillAddressRef; set => base.BillAddressRef = value; }
 
+        /// <summary>The vendor address the bill is paid to, read with the document.</summary>
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCExcludeFromSave]
+        [NCReadOnly]
+        [NCJoinAddressExt(PropertyName = "BillAddressRef", ObjectType = typeof(VendorAddress))]
+        public Address BillAddress { get; set; }
+
         [Display(ResourceType = typeof(PropertyNames))]
         [NCJoinField(TableName = "Term", ForeignKey = "BillTermID", PrimaryKey = "NCTermID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.Term)]
         public override EntityRef TermRef { get => base.TermRef; set => base.TermRef = value; }
@@ -202,6 +209,15 @@ namespace FenneNix
         public List<ReceiverLineItem> GetReceiverLineItems()
         {
             return LineItems.OfType<ReceiverLineItem>().ToList();
+        }
+
+        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        public ReceiverLineItem GetReceiverLineItemByLineId(int lineId)
+        {
+            var line = GetReceiverLineItems().FirstOrDefault(l => l.Id == lineId);
+            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
+                line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
+            return line;
         }
 
         /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using FenneNix.Resources;
 
@@ -22,6 +23,19 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public bool IsShipped { get; set; }
 
+        [NCColumn("SDNumOfPackages")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public int TotalPackages { get; set; }
+
+        [NCColumn("SDShipDocRef")]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public string TrackingNo { get; set; }
+
+        /// <summary>How the customer pays for the shipment (kept by the payment, not saved with the ship doc).</summary>
+        [NCJoinField(TableName = "PaymentMethod", ForeignKey = "SDPaymentMethodID", PrimaryKey = "NCPaymentMethodID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.PaymentMethod)]
+        [Display(ResourceType = typeof(PropertyNames))]
+        public EntityRef PaymentMethodRef { get; set; }
+
         [NCColumn("SDAmountPaid")]
         [NCReadOnly]
         [NCExcludeFromImport]
@@ -36,6 +50,25 @@ namespace FenneNix
         public decimal BalanceAmount
         {
             get { return TotalAmount - PaidAmount; }
+        }
+
+        /// <summary>The style of a sales order style line, with the quantities and prices of its selections, for the style wizard.</summary>
+        public StyleDoc GetStyle(StyleSalesOrderLineItem line)
+        {
+            var style = new StyleDocService(AppSession).Load(line.ItemRef.Id, line.Quantity, CustomerRef.Id, RecordTypeEnum.ShipDoc,
+                CurrencyRef == null ? 0 : CurrencyRef.Id, ExchangeRate);
+            style.LineId = line.Id;
+            style.IsSingle = line.IsSingle;
+            foreach (StyleSalesOrderSelection sel in line.Selections)
+            {
+                var item = style.Items.FirstOrDefault(s => s.Id == sel.StyleMatrixId);
+                if (item != null)
+                {
+                    item.Price = sel.Price;
+                    item.Quantity = sel.Quantity;
+                }
+            }
+            return style;
         }
 
         /// <summary>Terms that want the order paid by the time it ships, and it is not paid in full.</summary>

@@ -436,6 +436,15 @@ namespace FenneNix
             return LineItems.OfType<ShipDocLineItem>().ToList();
         }
 
+        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        public ShipDocLineItem GetEditableLineById(int lineId)
+        {
+            var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
+            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
+                line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
+            return line;
+        }
+
         /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>
         internal void LoadItems(bool withFillBins = false)
         {

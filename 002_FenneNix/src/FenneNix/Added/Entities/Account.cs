@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace FenneNix
 {
     /// <summary>An account of the chart of accounts synced from the accounting application (table Account).</summary>
@@ -11,6 +14,8 @@ namespace FenneNix
         public override string FullName { get => base.FullName; set => base.FullName = value; }
 
         public string AccountType { get; set; }
+
+        public string AccountNumber { get; set; }
     }
 
     /// <summary>The chart of accounts.</summary>
@@ -19,6 +24,17 @@ namespace FenneNix
         public AccountService(SessionInfo session)
             : base(session, "Account", "NCAccountID", RecordTypeEnum.Account, true)
         {
+        }
+
+        /// <summary>The active accounts of an account type (as the accounting application names it).</summary>
+        public List<Account> GetAccountsByType(string accountType)
+        {
+            var filters = new List<FilterField>
+            {
+                new FilterField { IsHidden = true, PropertyName = "AccountType", FilterValueArray = accountType, FieldType = DataTypeEnum.ncString },
+                new FilterField { IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo }
+            };
+            return List(filters).OrderBy(a => a.FullName).ToList();
         }
     }
 }

@@ -4,20 +4,24 @@ namespace FenneNix
     public enum UnitOfMeasurementEnum
     {
         Inch = 0,
-        CM = 1
+        CM = 1,
+        Centimeter = CM
     }
 
     /// <summary>Order labels are filled on a sheet.</summary>
     public enum ColumnDirectionEnum
     {
         AccrossThenDown = 0,
-        DownThenAccross = 1
+        DownThenAccross = 1,
+        Down = DownThenAccross
     }
 
     /// <summary>Document status values as stored in the status columns; the same numbers as StatusTypeEnum (tblRMAStatus.StatusTypeId).</summary>
     public enum DocStatusTypeEnum
     {
+        WaitingForApproval = StatusTypeEnum.Processing,
         Open = StatusTypeEnum.Presented,
+        Shipped = StatusTypeEnum.Shipped,
         Returned = StatusTypeEnum.Returned,
         Closed = StatusTypeEnum.Closed
     }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace FenneNix
 {
@@ -13,6 +15,21 @@ namespace FenneNix
         }
 
         public List<DisplayUnit> DisplayUnits { get; set; }
+
+        /// <summary>Number of columns the container lays its units out in.</summary>
+        public int Columns { get; set; }
+
+        /// <summary>The unit showing a property; null when the container does not show it.</summary>
+        public DisplayProperty GetPropertyUnit(string propertyName)
+        {
+            return DisplayUnits.OfType<DisplayProperty>().FirstOrDefault(u => u.PropertyName == propertyName);
+        }
+
+        /// <summary>The columns in use: the set number, or the highest column a unit stands in.</summary>
+        public int GetTotalCols()
+        {
+            return DisplayUnits.Count == 0 ? Columns : Math.Max(Columns, DisplayUnits.Max(u => u.Column));
+        }
     }
 
     /// <summary>A widget on a layout; WidgetType says which.</summary>
@@ -24,6 +41,9 @@ namespace FenneNix
         }
 
         public WidgetTypeEnum WidgetType { get; set; }
+
+        /// <summary>The property the widget shows (invitees, recurrence).</summary>
+        public string PropertyName { get; set; }
     }
 
     /// <summary>A layout a company saved for one record type and layout type (table SavedLayout); the
@@ -33,6 +53,15 @@ namespace FenneNix
         public int Id { get; set; }
         public RecordTypeEnum RecordType { get; set; }
         public LayoutTypeEnum LayoutType { get; set; }
+        /// <summary>The record type of the parent a child list layout belongs to.</summary>
+        public RecordTypeEnum ParentType { get; set; }
+        public string Name { get; set; }
+        /// <summary>The user the layout belongs to (none: the company's).</summary>
+        [NCJoinField(TableName = "User", ForeignKey = "UserId", PrimaryKey = "NCUserID", PrimaryName = "Username", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.User)]
+        public EntityRef UserRef { get; set; }
+        /// <summary>The layout the user looked at last among his layouts of the kind.</summary>
+        public bool IsLastViewed { get; set; }
+        public bool IsActive { get; set; }
         public string LayoutJson { get; set; }
     }
 

@@ -135,6 +135,29 @@ namespace FenneNix
             }
         }
 
+        /// <summary>
+        /// Whether a customer PO number is already on another sales order of the customer: -1 when no number is
+        /// given, the number of the first other order that has it, else 0.
+        /// </summary>
+        public int CheckUniquenessOfCustomerPO(int docNo, int customerId, string customerPo)
+        {
+            if (string.IsNullOrWhiteSpace(customerPo))
+                return -1;
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                var found = DB.ExecScalar(string.Format(
+                    "SELECT TOP 1 SOID FROM tblSalesOrder WHERE SOTranTypeID = {0} AND SOCustomerID = {1} AND SOCustomerPO = {2} AND SOID <> {3} ORDER BY SOID",
+                    (int)RecordTypeEnum.SalesOrder, customerId, DBFunc.FixString(customerPo.Trim(), false), docNo));
+                return found == null || found == DBNull.Value ? 0 : Convert.ToInt32(found);
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
         /// <summary>The ship docs that fill lines of the order (their lines link to it), with their lines.</summary>
         public List<ShipDoc> GetSDs(int docNo)
         {

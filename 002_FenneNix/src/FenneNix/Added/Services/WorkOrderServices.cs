@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -44,6 +45,36 @@ namespace FenneNix
     public class WorkOrderService : WorkOrderBaseService<WorkOrder>
     {
         public WorkOrderService(SessionInfo session) : base(session, RecordTypeEnum.WorkOrder) { }
+
+        /// <summary>The stocked components of the work order that are not filled in full, by name; empty when all are.</summary>
+        public string WarnComponentsNotAllocated(WorkOrder wo)
+        {
+            if (wo.Steps == null || wo.Steps.Count == 0)
+                wo.LoadStepsAndComponents();
+            var names = wo.Steps.SelectMany(s => s.Components)
+                          .Where(c => ConversionsHelper.IsTrackQuantityType(c.ItemType) && c.QuantityRemaining > 0)
+                          .Select(c => c.ItemRef.Name)
+                          .Distinct()
+                          .ToList();
+            return string.Join(", ", names);
+        }
+
+        /// <summary>How many bins the finished item of a work order is put into.</summary>
+        public int GetLineItemBinCount(int id)
+        {
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                return Convert.ToInt32(DB.ExecScalar(
+                    "SELECT COUNT(L.ItemLotID) FROM tblWorkOrder W INNER JOIN tblItemLot L ON L.ItemLotSourceID = W.WODocNo AND L.ItemLotTxnTypeID = W.WOTranType " +
+                    "AND L.ItemLotItemID = W.WOItemID WHERE W.WOID = " + id));
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
     }
 
     public class DisassemblyService : WorkOrderBaseService<Disassembly>
