@@ -77,7 +77,14 @@ namespace SqlServerStandIn
         void ExecStatement(TSqlStatement st, TokenWriter w)
         {
             if (Interrupted) throw new AbortBatch();
-            try { Exec(st, w); }
+            try
+            {
+                try { Exec(st, w); }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                {
+                    throw new SqlError(245, 16, "Conversion failed: " + e.Message);
+                }
+            }
             catch (SqlError e)
             {
                 if (Interrupted) throw new AbortBatch();
@@ -151,7 +158,7 @@ namespace SqlServerStandIn
                 case CreateTableStatement ct:
                     {
                         string name = ct.SchemaObjectName.BaseIdentifier.Value;
-                        Exec(Db(null, true), TableSql(name, ct.Definition, false));
+                        Exec(Db(null, !name.StartsWith("#")), TableSql(name, ct.Definition, name.StartsWith("#")));   // #t: the session's own
                         var idCol = ct.Definition.ColumnDefinitions.FirstOrDefault(c => c.IdentityOptions != null);
                         if (idCol?.IdentityOptions.IdentitySeed != null)
                         {
@@ -195,9 +202,9 @@ namespace SqlServerStandIn
                             string name = o.BaseIdentifier.Value;
                             if (kind == "TABLE" || kind == "VIEW")
                             {
-                                if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM sqlite_master WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
+                                if (!dr.IsIfExists && Run(Db(), "SELECT 1 FROM " + (name.StartsWith("#") ? "sqlite_temp_master" : "sqlite_master") + " WHERE type = @t AND name = @n COLLATE NOCASE", new Dictionary<string, object> { ["@t"] = kind.ToLowerInvariant(), ["@n"] = name }).Rows.Count == 0)
                                     throw new SqlError(3701, 11, "Cannot drop the " + kind.ToLowerInvariant() + " '" + name + "', because it does not exist or you do not have permission.");
-                                Exec(Db(null, true), "DROP " + kind + " IF EXISTS [" + name + "]");
+                                Exec(Db(null, !name.StartsWith("#")), "DROP " + kind + " IF EXISTS [" + name + "]");
                             }
                             else
                             {
@@ -266,7 +273,18 @@ namespace SqlServerStandIn
             throw new SqlError(137, 15, "Must declare the scalar variable \"" + name + "\".");
         }
 
-        Dictionary<string, object> Params() => F.Vars.ToDictionary(kv => kv.Key.ToLowerInvariant(), kv => kv.Value.Value);
+        Dictionary<string, object> Params()
+        {
+            var d = F.Vars.ToDictionary(kv => kv.Key.ToLowerInvariant(), kv => kv.Value.Value);
+            d["@__rowcount"] = LastRowCount; d["@__trancount"] = (long)TranCount; d["@__error"] = (long)LastError;
+            return d;
+        }
+
+        // what a statement's first run found, for statements run again (WHILE bodies): the tree is rewritten in place
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<QuerySpecification, List<SelectSetVariable>> AssignTargets =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<QuerySpecification, List<SelectSetVariable>>();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<SelectStatement, List<Tuple<string, ColType>>> Descriptions =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<SelectStatement, List<Tuple<string, ColType>>>();
 
         static ScalarExpression Compound(ScalarExpression target, AssignmentKind kind, ScalarExpression value)
         {
@@ -311,9 +329,11 @@ namespace SqlServerStandIn
 
         void Select(SelectStatement s, TokenWriter w)
         {
-            if (s.QueryExpression is QuerySpecification qs && qs.SelectElements.Any(e => e is SelectSetVariable))
+            var qs = s.QueryExpression as QuerySpecification;
+            if (qs != null && !AssignTargets.TryGetValue(qs, out _) && qs.SelectElements.Any(e => e is SelectSetVariable))
+                AssignTargets.Add(qs, qs.SelectElements.Select(e => e as SelectSetVariable).ToList());
+            if (qs != null && AssignTargets.TryGetValue(qs, out var targets))
             {
-                var targets = qs.SelectElements.Select(e => e as SelectSetVariable).ToList();
                 for (int i = 0; i < qs.SelectElements.Count; i++)
                     if (targets[i] != null)
                         qs.SelectElements[i] = new SelectScalarExpression { Expression = targets[i].AssignmentKind == AssignmentKind.Equals ? targets[i].Expression : Compound(targets[i].Variable, targets[i].AssignmentKind, targets[i].Expression) };
@@ -326,13 +346,12 @@ namespace SqlServerStandIn
             }
             if (s.Into != null)
             {
-                string sql0 = SelectSql(s.QueryExpression == null ? s : s);
                 var into = s.Into.BaseIdentifier.Value; s.Into = null;
-                var r0 = Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
+                Run(Db(null, true), "CREATE TABLE [" + into + "] AS " + SelectSql(s), Params());
                 Done(w, 0xC1, Run(Db(), "SELECT count(*) FROM [" + into + "]", null).Rows[0][0] is long n ? n : 0);
                 return;
             }
-            var desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces);
+            if (!Descriptions.TryGetValue(s, out var desc)) Descriptions.Add(s, desc = Describe(s.QueryExpression, s.WithCtesAndXmlNamespaces));
             var r = Run(Db(), SelectSql(s), Params());
             var cols = Columns(r, desc);
             w?.ResultSet(cols, r.Rows);

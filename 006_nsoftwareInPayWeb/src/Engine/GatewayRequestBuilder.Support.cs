@@ -9,14 +9,13 @@ namespace PaymentGateway {
 		/// <summary>The configured FieldFormatter, reached under the name some builders use.</summary>
 		protected internal static readonly FieldFormatter XmlFieldWriter = new FieldFormatter();
 
-		private string transactionId = "";
 		private string terminalType = "";
 		private string dataCash3DSCardholderRegistered = "";
 
 		// transaction type and request values
 		public int bo() { return GetTransactionType(); }
 		/// <summary>The original transaction id for captures, refunds and voids (request field 42).</summary>
-		public int SetTransactionId(string value) { transactionId = value ?? ""; return FindNameOnCard(transactionId); }
+		public int SetTransactionId(string value) { return SetUserId(value ?? ""); }
 		public int GetLength(string value) { return dt(value); }
 		/// <summary>The authorization code of a forced sale (request field 41).</summary>
 		public int he(string value) { return Description.p(value); }
@@ -25,7 +24,8 @@ namespace PaymentGateway {
 		public int CompareText(string left, string right) { return e(left, right); }
 		public int CompareNoCase(string left, string right) { return e(left, right); }
 
-		// name/value request fields (form variables)
+		// name/value request fields (form variables); t is declared here, below PaymentGatewayBase, whose own t compares
+		public new int t(string name, string value) { return AddFormVar(name, value); }
 		public int AddField(string name, string value) { return t(name, value); }
 		public int SetConfigValue(string name, string value) { return t(name, value); }
 		public int RequestFieldCount() { return dX(); }
@@ -92,6 +92,15 @@ namespace PaymentGateway {
 		public bool bM() { return GetSagePayRequestToken(); }
 		public string bG() { return GetLitleCustomBillingAggregate(); }
 		public string bn() { return terminalType; }
+		// settings of the retail (card-present) builder
+		private string debitKsn = "", debitPin = "", litleCardholderId = "";
+		public string GetDebitKsn() { return debitKsn; } public int SetDebitKsn(string value) { debitKsn = value ?? ""; return 0; }
+		public string GetDebitPin() { return debitPin; } public int SetDebitPin(string value) { debitPin = value ?? ""; return 0; }
+		public string GetTerminalType() { return terminalType; } public int SetTerminalType(string value) { terminalType = value ?? ""; return 0; }
+		public int SetTerminalCapability(string value) { return SetCardholderPresentCode(value); }
+		public string GetLitleCardholderId() { return litleCardholderId; } public int SetLitleCardholderId(string value) { litleCardholderId = value ?? ""; return 0; }
+		/// <summary>Records a response header (the retail engine's hook hands headers here).</summary>
+		public int SendRequest(string name, string value) { return u(name, value); }
 		public string GetRequestToken() { return GetCyberSourceAuthToken(); }
 		public string GetSubscriptionId() { return GetCyberSourceProfileId(); }
 		public bool UseEscaping() { return GetCyberSourceXmlEscape(); }

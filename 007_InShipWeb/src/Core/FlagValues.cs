@@ -61,6 +61,7 @@ namespace MimeCore {
     // ---- request ----
     public void Fr(TextBuffer body) { postData = Encoding.UTF8.GetBytes(body == null ? "" : body.q()); }
     public void Fr(string body) { postData = Encoding.UTF8.GetBytes(body ?? ""); }
+    public void Fr(byte[] body) { postData = body ?? new byte[0]; }
     public void SetContentType(string value) { Fq(value); }
     public void SetAccept(string value) { accept = value ?? ""; }
     public void Fn(string value) { SetAccept(value); }
@@ -176,12 +177,7 @@ namespace MimeCore {
     // value at path, moving the cursor there ("" and the cursor unchanged when the path is not in the reply)
     public string Fv(string path) { if (!avi.LK(path)) return ""; avi.LT(path); return avi.Lb(); }
     // value at basePath + path, "" when it is not there
-    public string MO(string basePath, string path) {
-      string full = Join(basePath, path);
-      if (!avi.LK(full)) return "";
-      avi.LT(full);
-      return avi.Lb();
-    }
+    public string MO(string basePath, string path) { return Value(avi, Join(basePath, path)); }
     // value of path below the (index+1)-th child of basePath
     public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
     // value of path below child (detail+1) of child (index+1) of basePath
@@ -193,27 +189,74 @@ namespace MimeCore {
       string p = Join(basePath, "[" + (index + 1) + "]");
       if (index < 0 || !avi.LK(p)) return;
       avi.LT(p);
-      target.n(avi.LM());
+      target.n(avi.GetSelectedSource());
     }
+    // appends the XML of child (detail) of child (index) of basePath (1-based positions)
+    public void I(string basePath, TextBuffer target, int index, int detail) {
+      string p = Join(Join(basePath, "[" + index + "]"), "[" + detail + "]");
+      if (index <= 0 || detail <= 0 || !avi.LK(p)) return;
+      avi.LT(p);
+      target.n(avi.GetSelectedSource());
+    }
+    // the Candidate elements below basePath, one a line, each as its values joined with ", "
+    public void MF(string basePath, TextBuffer target) {
+      string listPath = basePath.TrimEnd('/');
+      int count = Count(avi, listPath, "Candidate");
+      for (int i = 1; i <= count; i++) {
+        avi.LT(Join(listPath, "Candidate[" + i + "]"));
+        System.Xml.XmlNode node = avi.GetSelectedNode();
+        List<string> values = new List<string>();
+        foreach (System.Xml.XmlNode leaf in node.SelectNodes(".//*[not(*)]")) if (leaf.InnerText.Trim().Length > 0) values.Add(leaf.InnerText.Trim());
+        if (i > 1) target.n("\r\n");
+        target.n(string.Join(", ", values.ToArray()));
+      }
+    }
+    // the number in a text, rounded to decimals places (0 when it is none)
+    public double Z(string value, int decimals) {
+      double d;
+      if (!double.TryParse((value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return 0d;
+      return Math.Round(d, decimals);
+    }
+    // sets a text field
+    public void w(TextBuffer field, string value) { field.A(value); }
     // number of children called name below basePath
-    public int MM(string basePath, string name) {
+    public int MM(string basePath, string name) { return Count(avi, basePath, name); }
+    // position among all children of basePath of the k-th child called name (0 when there is none)
+    public int T(string basePath, string name, int k) { return Position(avi, basePath, name, k); }
+    // the same below the parentPosition-th child of basePath
+    public int d(string basePath, int parentPosition, string name, int k) { return Position(avi, Join(basePath, "[" + parentPosition + "]"), name, k); }
+
+    // the same helpers on another parsed document
+    public int n(HttpSession doc, string basePath, string name) { return Count(doc, basePath, name); }
+    public int H(HttpSession doc, string basePath, string name, int k) { return Position(doc, basePath, name, k); }
+    // the number at path below the (index+1)-th child of basePath
+    public int v(HttpSession doc, string basePath, int index, string path) { return FF(Value(doc, Join(Join(basePath, "[" + (index + 1) + "]"), path))); }
+    public int y(HttpSession doc, string basePath, string name, int parentPosition) { return Count(doc, Join(basePath, "[" + parentPosition + "]"), name); }
+    public int q(HttpSession doc, string basePath, int parentPosition, string name, int k) { return Position(doc, Join(basePath, "[" + parentPosition + "]"), name, k); }
+    public string q(HttpSession doc, string basePath, int index, int detail) {
+      return Value(doc, Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"));
+    }
+
+    private static string Value(HttpSession doc, string path) {
+      if (!doc.LK(path)) return "";
+      doc.LT(path);
+      return doc.Lb();
+    }
+
+    private static int Count(HttpSession doc, string basePath, string name) {
       int n = 0;
-      while (avi.LK(Join(basePath, name + "[" + (n + 1) + "]"))) n++;
+      while (doc.LK(Join(basePath, name + "[" + (n + 1) + "]"))) n++;
       return n;
     }
-    // position among all children of basePath of the k-th child called name (0 when there is none)
-    public int T(string basePath, string name, int k) { return Position(basePath, name, k); }
-    // the same below the parentPosition-th child of basePath
-    public int d(string basePath, int parentPosition, string name, int k) { return Position(Join(basePath, "[" + parentPosition + "]"), name, k); }
 
-    private int Position(string basePath, string name, int k) {
-      if (k <= 0 || !avi.LK(basePath)) return 0;
-      avi.LT(basePath);
-      int count = avi.LH();
+    private static int Position(HttpSession doc, string basePath, string name, int k) {
+      if (k <= 0 || !doc.LK(basePath)) return 0;
+      doc.LT(basePath);
+      int count = doc.LH();
       int seen = 0;
       for (int i = 1; i <= count; i++) {
-        avi.LT(Join(basePath, "[" + i + "]"));
-        if (avi.Lr() == name || avi.Lq() == name) {
+        doc.LT(Join(basePath, "[" + i + "]"));
+        if (doc.Lr() == name || doc.Lq() == name) {
           seen++;
           if (seen == k) return i;
         }
