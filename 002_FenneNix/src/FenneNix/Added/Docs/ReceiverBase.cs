@@ -102,6 +102,13 @@ namespace FenneNix
             SourceForeignKey = "BillVendorID", SourcePrimaryKey = "VendorID", RecordType = RecordTypeEnum.VendorAddress)]
         public override EntityRef BillAddressRef { get => base.BillAddressRef; set => base.BillAddressRef = value; }
 
+        /// <summary>The vendor address the bill is paid to, read with the document.</summary>
+        [Display(ResourceType = typeof(PropertyNames))]
+        [NCExcludeFromSave]
+        [NCReadOnly]
+        [NCJoinAddressExt(PropertyName = "BillAddressRef", ObjectType = typeof(VendorAddress))]
+        public Address BillAddress { get; set; }
+
         [Display(ResourceType = typeof(PropertyNames))]
         [NCJoinField(TableName = "Term", ForeignKey = "BillTermID", PrimaryKey = "NCTermID", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.Term)]
         public override EntityRef TermRef { get => base.TermRef; set => base.TermRef = value; }
@@ -204,7 +211,16 @@ namespace FenneNix
             return LineItems.OfType<ReceiverLineItem>().ToList();
         }
 
-        /// <summary>Loads the lines (stored quantity signs undone), with their fill bins and lots when asked.</summary>
+        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        public ReceiverLineItem GetReceiverLineItemByLineId(int lineId)
+        {
+            var line = GetReceiverLineItems().FirstOrDefault(l => l.Id == lineId);
+            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
+                line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
+            return line;
+        }
+
+        /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>
         internal void LoadItems(bool withFillBins = false)
         {
             var service = new ReceiverLineItemService(AppSession);
@@ -217,12 +233,10 @@ namespace FenneNix
             LineItems.AddRange(service.List(filters).OrderBy(l => l.LineNo));
 
             var invService = new ItemHasQuantityService(AppSession);
-            decimal factor = ConversionsHelper.GetFillItemLineFactor(TranType);
             foreach (var line in GetReceiverLineItems())
             {
                 if (ConversionsHelper.IsTrackQuantityType(line.ItemType) && LocationRef != null)
                     line.DefaultBinId = invService.GetDefaultBinId(line.ItemRef.Id, LocationRef.Id);
-                line.Quantity = line.Quantity * factor;
             }
 
             if (withFillBins)
@@ -324,10 +338,7 @@ namespace FenneNix
                     line.Quantity = generalQuantity.Value;
                 }
 
-                decimal shown = line.Quantity;
-                line.Quantity = shown * ConversionsHelper.GetFillItemLineFactor(TranType);
                 line = lineService.Save(line);
-                line.Quantity = shown;
                 if (!LineItems.Any(l => l.Id == line.Id))
                     LineItems.Add(line);
 
@@ -407,7 +418,6 @@ namespace FenneNix
             Calculate();
             dynamic service = DataServiceHelper.GetService(TranType, AppSession);
             service.DB = db;
-            service.SaveMode = SaveModeEnum.HeaderOnly;
             service.Save((dynamic)this);
         }
 
