@@ -1091,7 +1091,7 @@ namespace MimeCore
 	      writer.n("<soap:Body>\r\n");
 	      writer.n("<");
 	      writer.n(elementName);
-	      writer.n("");
+	      writer.n(" xmlns=\"");
 	      writer.n(namespaceUri);
 	      writer.n("\">\r\n");
 	      writer.n("<Request xmlns=\"http://www.ups.com/XMLSchema/XOLTWS/Common/v1.0\">\r\n");

@@ -528,7 +528,7 @@ namespace MimeCore
 					TextBuffer indicatorPath = new TextBuffer();
 					indicatorPath.A(summaryPath.q());
 					indicatorPath.n("[");
-					indicatorPath.j(T(summaryPath.q(), "ServiceSummary", i + 1) - 1);
+					indicatorPath.j(T(summaryPath.q(), "ServiceSummary", i + 1));
 					indicatorPath.n("]/GuaranteedIndicator");
 					if (TraceLog.LK(indicatorPath.q()))
 					{
