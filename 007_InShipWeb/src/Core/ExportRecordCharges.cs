@@ -1,5 +1,6 @@
 // The package record (MimeCore.ExportRecord, the public PackageDetail wraps it) under the names the rate and label
-// engines use: the COD amount they read, and the charges and rate details they store from a reply. Each name goes to
+// engines use: the COD amount they read, the charges and rate details they store from a reply, and what the FedEx
+// engine sets on a package. Each name goes to
 // the field PackageDetail shows it in (CODAmount, NetCharge, BaseCharge, TotalSurcharges, RatingAggregate).
 namespace MimeCore {
   internal partial class ExportRecord {
@@ -9,5 +10,10 @@ namespace MimeCore {
     public void xd(string value) { SetContactPhone(value); }
     public void xM(string value) { SetReference(value); }
     public void Fn(int value) { SetSubmitCount(value); }
+    // FedEx: packaging type, weight, special-service flags, dry ice weight
+    public void xG(int value) { SetFilingType(value); }
+    public void xI(string value) { SetDefaultFormat(value); }
+    public void xy(long value) { SetValueAmount(value); }
+    public void xK(string value) { SetReportHash(value); }
   }
 }

@@ -67,6 +67,7 @@ namespace MimeCore {
     public void Fn(string value) { SetAccept(value); }
     // HTTP authentication: scheme (0 = Basic), user, password
     public void FK(int scheme) { authScheme = scheme; }
+    public void FE(int scheme) { FK(scheme); }
     public void Fd(string value) { user = value ?? ""; }
     public void Fb(string value) { password = value ?? ""; }
     public string LK() { return user; }
@@ -217,6 +218,9 @@ namespace MimeCore {
       if (!double.TryParse((value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return 0d;
       return Math.Round(d, decimals);
     }
+    // a decimal number in thousandths ("2.5" -> 2500), and back into text
+    public int Fq(TextBuffer number) { double d; double.TryParse(number.q().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); return (int)Math.Round(d * 1000); }
+    public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
     // sets a text field
     public void w(TextBuffer field, string value) { field.A(value); }
     // number of children called name below basePath

@@ -22,7 +22,7 @@ namespace MimeCore {
     // write
     public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
     // set from bytes (a reply body, UTF-8)
-    public void S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
+    public int S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; return raw == null ? 0 : raw.Length; }
     // the text as bytes (the bytes it was set from, if any)
     public byte[] v() { return raw ?? Encoding.UTF8.GetBytes(q()); }
     // appends count copies of c

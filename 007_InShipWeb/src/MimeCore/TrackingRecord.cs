@@ -1,7 +1,7 @@
 using System;
 namespace MimeCore
 {
-    internal sealed class TrackingRecord : System.ICloneable
+    internal sealed partial class TrackingRecord : System.ICloneable
     {
   private int recordId;
   private int priority;

@@ -5,12 +5,12 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     //This instance variable will hold a reference to the 
     // Notification Event (if a component is passed in).
 
-   internal Notifier notifier;
+   internal IRateErrorNotifier notifier;
 
    protected internal ObjectList freightItems=new ObjectList();
     public RateRequestBuilder2(object component,object context):base(component,context) {
-        if(component is Notifier) {
-          notifier=(Notifier)component;
+        if(component is IRateErrorNotifier) {
+          notifier=(IRateErrorNotifier)component;
         }
         try{
           this.ResetRequest();

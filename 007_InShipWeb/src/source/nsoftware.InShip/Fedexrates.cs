@@ -10,7 +10,7 @@ namespace nsoftware.InShip {
   [System.ComponentModel.LicenseProviderAttribute(typeof(FedexratesExtraValues))] 
   [System.ComponentModel.DefaultEvent("OnSSLStatus")]
   public class Fedexrates : System.Web.UI.Control 
-, MimeCore.Notifier
+, MimeCore.IRateErrorNotifier
 , MimeCore.IComponentEvents
 {
     private static readonly Object licenseManagerLock = new Object(); 

@@ -1,0 +1,131 @@
+using System;
+
+// ShipmentRecord, split out of IBX_V50gen.cs (whose Ez routers stay out of the build) so that FedExAccount and the FedEx
+// engines that hold it compile.
+namespace MimeCore
+{
+  internal class ShipmentRecord : System.ICloneable
+	{
+		private TextBuffer name = new TextBuffer();
+		private TextBuffer company = new TextBuffer();
+		private TextBuffer phone = new TextBuffer();
+		private TextBuffer email = new TextBuffer();
+		private TextBuffer address1 = new TextBuffer();
+		private TextBuffer address2 = new TextBuffer();
+		private TextBuffer city = new TextBuffer();
+		private TextBuffer postalCode = new TextBuffer();
+		private TextBuffer state = new TextBuffer();
+
+		public ShipmentRecord()
+		{
+		}
+
+		public string GetName()
+		{
+			return name.q();
+		}
+
+		public string GetCompany()
+		{
+			return company.q();
+		}
+
+		public string GetPhone()
+		{
+			return phone.q();
+		}
+
+		public string GetEmail()
+		{
+			return email.q();
+		}
+
+		public string GetAddress1()
+		{
+			return address1.q();
+		}
+
+		public string GetAddress2()
+		{
+			return address2.q();
+		}
+
+		public string GetCity()
+		{
+			return city.q();
+		}
+
+		public string GetPostalCode()
+		{
+			return postalCode.q();
+		}
+
+		public string GetState()
+		{
+			return state.q();
+		}
+
+		public void SetName(string value)
+		{
+			this.name.A(value);
+		}
+
+		public void SetCompany(string value)
+		{
+			this.company.A(value);
+		}
+
+		public void SetPhone(string value)
+		{
+			this.phone.A(value);
+		}
+
+		public void SetEmail(string value)
+		{
+			this.email.A(value);
+		}
+
+		public void SetAddress1(string value)
+		{
+			this.address1.A(value);
+		}
+
+		public void SetAddress2(string value)
+		{
+			this.address2.A(value);
+		}
+
+		public void SetCity(string value)
+		{
+			this.city.A(value);
+		}
+
+		public void SetPostalCode(string value)
+		{
+			this.postalCode.A(value);
+		}
+
+		public void SetState(string value)
+		{
+			this.state.A(value);
+		}
+
+		public void Clear()
+		{
+			this.name.y();
+			this.company.y();
+			this.phone.y();
+			this.email.y();
+			this.address1.y();
+			this.address2.y();
+			this.city.y();
+			this.postalCode.y();
+			this.state.y();
+		}
+
+		public object Clone()
+		{
+			return this.MemberwiseClone();
+		}
+	}
+}

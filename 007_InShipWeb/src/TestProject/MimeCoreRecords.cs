@@ -1,0 +1,370 @@
+using System;
+// Address2, ParcelOptions and FormData, split out of TestProject/MimeCore.cs (whose Ez routers stay out of the build) so
+// that the records the carrier engines hold compile.
+namespace MimeCore
+{
+	internal sealed class Address2 : System.ICloneable
+	{
+		private TextBuffer phone = new TextBuffer();
+		private TextBuffer email = new TextBuffer();
+		private TextBuffer reference = new TextBuffer();
+		private TextBuffer firstName = new TextBuffer();
+		private TextBuffer lastName = new TextBuffer();
+		private TextBuffer middleName = new TextBuffer();
+		private TextBuffer fullName = new TextBuffer();
+		private TextBuffer company = new TextBuffer();
+
+		public Address2() : base() {}
+		public Address2(String firstName, String lastName, String company) : this(firstName, lastName, company, "", "") {}
+		public Address2(String firstName, String lastName, String company, String email) : this(firstName, lastName, company, email, "") {}
+		public Address2(String firstName, String lastName, String company, String email, String phone)
+		{
+			this.firstName.A(firstName);
+			this.lastName.A(lastName);
+			this.company.A(company);
+			this.email.A(email);
+			this.phone.A(phone);
+		}
+
+		public String GetPhone()
+		{
+			return this.phone.q();
+		}
+
+		public String GetEmail()
+		{
+			return this.email.q();
+		}
+
+		public String GetReference()
+		{
+			return this.reference.q();
+		}
+
+		public String GetFirstName()
+		{
+			return this.firstName.q();
+		}
+
+		public String GetLastName()
+		{
+			return this.lastName.q();
+		}
+
+		public String GetMiddleName()
+		{
+			return this.middleName.q();
+		}
+
+		public String GetCompany()
+		{
+			return this.company.q();
+		}
+
+		public String GetFullName()
+		{
+			this.fullName.A(this.firstName.q());
+			if (this.middleName.H() > 0)
+			{
+				this.fullName.n(" ");
+				this.fullName.n(this.middleName.q());
+			}
+			if (this.lastName.H() > 0)
+			{
+				this.fullName.n(" ");
+				this.fullName.n(this.lastName.q());
+			}
+			return this.fullName.q();
+		}
+
+		public void SetPhone(String value)
+		{
+			this.phone.A(value);
+		}
+
+		public void SetEmail(String value)
+		{
+			this.email.A(value);
+		}
+
+		public void SetReference(String value)
+		{
+			this.reference.A(value);
+		}
+
+		public void SetFirstName(String value)
+		{
+			this.firstName.A(value);
+		}
+
+		public void SetLastName(String value)
+		{
+			this.lastName.A(value);
+		}
+
+		public void SetMiddleName(String value)
+		{
+			this.middleName.A(value);
+		}
+
+		public void SetCompany(String value)
+		{
+			this.company.A(value);
+		}
+
+		public void ClearAll()
+		{
+			this.phone.y();
+			this.email.y();
+			this.reference.y();
+			this.firstName.y();
+			this.lastName.y();
+			this.middleName.y();
+			this.company.y();
+		}
+
+        /// <summary>
+        /// Returns a copy of this object.
+        /// </summary>
+        /// <returns>A copy of this object.</returns>
+        public Object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+	}
+
+	internal sealed class ParcelOptions : System.ICloneable
+	{
+		private int width;
+		private int height;
+		private int serviceType;
+		private int packageType;
+		private TextBuffer label = new TextBuffer();
+		private TextBuffer memo = new TextBuffer();
+
+		public ParcelOptions()
+		{
+			packageType = 0;
+			serviceType = 0;
+		}
+
+		public byte[] GetLabel()
+		{
+			return this.label.v();
+		}
+
+		public String GetMemo()
+		{
+			return this.memo.q();
+		}
+
+		public int GetWidth()
+		{
+			return width;
+		}
+
+		public int GetHeight()
+		{
+			return height;
+		}
+
+		public int GetServiceType()
+		{
+			return serviceType;
+		}
+
+		public int GetPackageType()
+		{
+			return packageType;
+		}
+
+		public int WriteLabel(byte[] value)
+		{
+			return this.label.S(value);
+		}
+
+		public void SetMemo(String value)
+		{
+			this.memo.A(value);
+		}
+
+		public void SetWidth(int value)
+		{
+			width = value;
+		}
+
+		public void SetHeight(int value)
+		{
+			height = value;
+		}
+
+		public void SetServiceType(int value)
+		{
+			serviceType = value;
+		}
+
+		public void SetPackageType(int value)
+		{
+			packageType = value;
+		}
+
+		public string GetCarrierCode()
+		{
+			return null;
+		}
+
+		public bool IsStandard()
+		{
+			return serviceType == 0;
+		}
+
+		public bool IsExpress()
+		{
+			return serviceType == 4;
+		}
+
+		public String GetServiceCode()
+		{
+			switch (serviceType)
+			{
+				case 1:
+					return "10";
+				case 2:
+					return "20";
+				case 3:
+					return "21";
+				case 0:
+					return "30";
+				default:
+					return "30";
+			}
+		}
+
+		public String GetPackageCode()
+		{
+			switch (packageType)
+			{
+				case 0:
+					return "1";
+				case 1:
+					return "2";
+				case 2:
+					return "4";
+				default:
+					return "4";
+			}
+		}
+
+        /// <summary>
+        /// Returns a copy of this object.
+        /// </summary>
+        /// <returns>A copy of this object.</returns>
+        public Object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+	}
+
+	internal sealed class FormData : System.ICloneable
+	{
+		private TextBuffer contactName = new TextBuffer();
+		private TextBuffer street = new TextBuffer();
+		private TextBuffer city = new TextBuffer();
+		private TextBuffer state = new TextBuffer();
+		private TextBuffer postalCode = new TextBuffer();
+		private TextBuffer country = new TextBuffer();
+		private TextBuffer phoneNumber = new TextBuffer();
+
+		public FormData() : base() {}
+
+		public String GetContactName()
+		{
+			return this.contactName.q();
+		}
+
+		public String GetStreet()
+		{
+			return this.street.q();
+		}
+
+		public String GetCity()
+		{
+			return this.city.q();
+		}
+
+		public String GetState()
+		{
+			return this.state.q();
+		}
+
+		public String GetPostalCode()
+		{
+			return this.postalCode.q();
+		}
+
+		public String GetCountry()
+		{
+			return this.country.q();
+		}
+
+		public String GetPhoneNumber()
+		{
+			return this.phoneNumber.q();
+		}
+
+		public void SetContactName(String v)
+		{
+			this.contactName.A(v);
+		}
+
+		public void SetStreet(String value)
+		{
+			this.street.A(value);
+		}
+
+		public void SetCity(String value)
+		{
+			this.city.A(value);
+		}
+
+		public void SetState(String value)
+		{
+			this.state.A(value);
+		}
+
+		public void SetPostalCode(String value)
+		{
+			this.postalCode.A(value);
+		}
+
+		public void SetCountry(String value)
+		{
+			this.country.A(value);
+		}
+
+		public void SetPhoneNumber(String value)
+		{
+			this.phoneNumber.A(value);
+		}
+
+		public void Reset()
+		{
+			this.contactName.y();
+			this.street.y();
+			this.city.y();
+			this.state.y();
+			this.postalCode.y();
+			this.country.y();
+			this.phoneNumber.y();
+		}
+
+        /// <summary>
+        /// Returns a copy of this object.
+        /// </summary>
+        /// <returns>A copy of this object.</returns>
+        public Object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+	}
+}
