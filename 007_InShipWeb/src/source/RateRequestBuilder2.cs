@@ -132,7 +132,7 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     }
     this.SendRequest(request.q());
     this.ThrowIfFault(((FedExShipRequest)this).useSoap?"/Envelope/Body/Fault/":"/soapenv:Fault/");
-    if(TraceLog.LK(this.GetPackageCount())==false) {
+    if(TraceLog.LK(this.GetPackageCount())) {
       this.ParseNotifications(this.GetPackageCount());
       this.ValidateRequest();
     }
