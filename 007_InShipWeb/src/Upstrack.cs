@@ -17,7 +17,7 @@ namespace nsoftware.InShip
 	/// </remarks>
 	[System.ComponentModel.DefaultEvent("OnSSLStatus")]
 	[System.ComponentModel.LicenseProvider(typeof(UpstrackExtraValues))]
-	public class Upstrack : System.Web.UI.Control, MimeCore.IComponentBase, MimeCore.IComponentEvents
+	public class Upstrack : System.Web.UI.Control, MimeCore.ITrackErrorNotifier, MimeCore.IComponentEvents
 	{
 		MimeCore.TrackingService obj
 ;

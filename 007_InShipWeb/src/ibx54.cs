@@ -1,7 +1,7 @@
 namespace MimeCore {
     using System;
 
-    internal sealed class AddressRecord : ICloneable {
+    internal class AddressRecord : ICloneable {
         private TextBuffer line1 = new TextBuffer();
         private TextBuffer line2 = new TextBuffer();
         private TextBuffer line3 = new TextBuffer();

@@ -17,6 +17,10 @@ namespace MimeCore {
     public void Append(string value) { items.Add(value ?? ""); }
     public void AddCode(string value) { Append(value); }
     public void Lv(string value) { Append(value); }
+    public string Lr(int index) { return GetText(index); }
+    public void I(int index, string value) { SetText(index, value); }
+    public void Ly(int count) { Resize(count); }
+    public void ES() { Clear(); }
     // position of value in the list (-1 when absent)
     public int Lb(string value) { return items.IndexOf(value ?? ""); }
     public void AppendInt(int value) { Append(value.ToString(CultureInfo.InvariantCulture)); }

@@ -44,6 +44,7 @@ namespace MimeCore {
       return 0;
     }
     public int ParseInt(string s) { return FF(s); }
+    public static string Fr(int value) { return value.ToString(CultureInfo.InvariantCulture); }
     // a flag set as Config() reports it
     public static string FormatFlags(int flags) { return flags.ToString(CultureInfo.InvariantCulture); }
 

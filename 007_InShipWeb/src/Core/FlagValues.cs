@@ -223,6 +223,14 @@ namespace MimeCore {
     public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
     // sets a text field
     public void w(TextBuffer field, string value) { field.A(value); }
+    // value of path below child (detail+1) of child (index+1) of basePath (as j)
+    public string K(string basePath, int index, int detail, string path) { return j(basePath, index, detail, path); }
+    // value of path below child (item+1) of child (detail+1) of child (index+1) of basePath
+    public string r(string basePath, int index, int detail, int item, string path) {
+      return MO(Join(Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"), "[" + (item + 1) + "]"), path);
+    }
+    // number of children called name below the parentPosition-th child of basePath
+    public int K(string basePath, string name, int parentPosition) { return Count(avi, Join(basePath, "[" + parentPosition + "]"), name); }
     // number of children called name below basePath
     public int MM(string basePath, string name) { return Count(avi, basePath, name); }
     // position among all children of basePath of the k-th child called name (0 when there is none)

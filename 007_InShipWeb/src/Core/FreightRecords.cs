@@ -1,31 +1,36 @@
 // The FedEx freight settings the rate engine keeps in its records, under the names RateRequestBuilder2 and the FedEx
-// request writer use (Config "Payor*" on the payor address, "Freight*" on the freight account record).
+// request writer use (Config "Payor*" on the payor address, "Freight*" on the freight account record), and the get_/set_
+// names the public PayorDetail uses.
 namespace MimeCore {
-  internal sealed partial class PostalAddress {
-    private string payorAccountNumber = "";
-    public string FM() { return payorAccountNumber; }
-    public void Fu(string value) { payorAccountNumber = value ?? ""; }
-    private string payorName = "";
-    public string Fr() { return payorName; }
-    public void FI(string value) { payorName = value ?? ""; }
-    private string payorAddress1 = "";
-    public string Fx() { return payorAddress1; }
-    public void Fy(string value) { payorAddress1 = value ?? ""; }
-    private string payorAddress2 = "";
-    public string FC() { return payorAddress2; }
-    public void FH(string value) { payorAddress2 = value ?? ""; }
-    private string payorCity = "";
-    public string FO() { return payorCity; }
-    public void Fd(string value) { payorCity = value ?? ""; }
-    private string payorState = "";
-    public string Fu() { return payorState; }
-    public void Fb(string value) { payorState = value ?? ""; }
-    private string payorZipCode = "";
-    public string FF() { return payorZipCode; }
-    public void Fv(string value) { payorZipCode = value ?? ""; }
-    private string payorCountryCode = "";
-    public string FE() { return payorCountryCode; }
-    public void Fr(string value) { payorCountryCode = value ?? ""; }
+  // the payor: the FedEx engine's names and PayorDetail's get_/set_ names, on the fields PayorDetail reads
+  internal partial class PostalAddress {
+    public string FM() { return TaxId(); }
+    public void Fu(string value) { SetTaxId(value); }
+    public string get_AccountNumber() { return TaxId(); }
+    public void set_AccountNumber(string value) { SetTaxId(value); }
+    public string Fr() { return Company(); }
+    public void FI(string value) { SetCompany(value); }
+    public string get_Name() { return Company(); }
+    public void set_Name(string value) { SetCompany(value); }
+    public string Fx() { return City(); }
+    public void Fy(string value) { SetCity(value); }
+    public void set_Address1(string value) { SetCity(value); }
+    public string FC() { return State(); }
+    public void FH(string value) { SetState(value); }
+    public void set_Address2(string value) { SetState(value); }
+    public string FO() { return PostalCode(); }
+    public void Fd(string value) { SetPostalCode(value); }
+    public void set_City(string value) { SetPostalCode(value); }
+    public string Fu() { return Name(); }
+    public void Fb(string value) { SetName(value); }
+    public void set_State(string value) { SetName(value); }
+    public string FF() { return Street(); }
+    public void Fv(string value) { SetStreet(value); }
+    public void set_ZipCode(string value) { SetStreet(value); }
+    public string FE() { return Country(); }
+    public void Fr(string value) { SetCountry(value); }
+    public void set_CountryCode(string value) { SetCountry(value); }
+    public void set_PayorType(int value) { SetCode(value); }
   }
 
   internal sealed partial class TrackingRecord {

@@ -50,6 +50,7 @@ namespace nsoftware.InShip {
   public enum TFreightClass { fc50 = 0, fc55, fc60, fc65, fc70, fc77_5, fc85, fc92_5, fc100, fc110 }
   public enum TFreightGuaranteeTypes { fgtGuaranteedDate = 0, fgtGuaranteedMorning = 1 }
   public enum TExportTypes { etDomestic = 0, etInternational = 1 }
+  public enum TPayorTypes { ptSender = 0, ptRecipient = 1, ptThirdParty = 2, ptCollect = 3 }
   public enum TRecipientTypes { rtUnspecified = 0, rtRecipient = 1, rtShipper = 2, rtBroker = 3, rtOther = 4, rtThirdParty = 5 }
   public enum TExceptionCodes { ecUnspecified = 0 }
   public enum TInBondCodes { ibcNotInBond = 0 }

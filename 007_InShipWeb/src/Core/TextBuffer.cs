@@ -99,6 +99,7 @@ namespace MimeCore {
     // trims white space at both ends
     public void d() { A(q().Trim()); }
     public void T() { d(); }
+    public void b() { d(); }
     // contains value (case-insensitive)
     public bool MO(string value) { return q().IndexOf(value ?? "", StringComparison.OrdinalIgnoreCase) >= 0; }
     public void I() { d(); }

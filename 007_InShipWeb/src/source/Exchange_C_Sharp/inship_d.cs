@@ -240,7 +240,7 @@ namespace MimeCore
 
 	#region Class_Utility_Data
 
-	internal sealed class RequestRecord : System.ICloneable
+	internal class RequestRecord : System.ICloneable
 	{
 		TextBuffer username = new TextBuffer();
 		TextBuffer password = new TextBuffer();

@@ -544,7 +544,7 @@ namespace MimeCore
 	}
 
 	//not intended for direct use
-	internal sealed partial class PostalAddress : ICloneable
+	internal partial class PostalAddress : ICloneable
 	{
 		private int code;
 		private TextBuffer company = new TextBuffer();
