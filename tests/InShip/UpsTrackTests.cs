@@ -1,0 +1,58 @@
+using System;
+using MimeCore;
+using nsoftware.InShip;
+using Xunit;
+
+namespace Tests.InShip
+{
+    // UPS tracking (Upstrack): behind the licence gate, the TrackingService engine posts the SOAP TrackRequest and turns
+    // every activity of the package into a track event.
+    public class UpsTrackTests
+    {
+        private static string Activity(string city, string code, string status, string date, string time)
+        {
+            return "<trk:Activity><trk:ActivityLocation><trk:Address><trk:City>" + city + "</trk:City><trk:CountryCode>US</trk:CountryCode>" +
+                "</trk:Address></trk:ActivityLocation><trk:Status><trk:Type>I</trk:Type><trk:Description>" + status + "</trk:Description>" +
+                "<trk:Code>" + code + "</trk:Code></trk:Status><trk:Date>" + date + "</trk:Date><trk:Time>" + time + "</trk:Time></trk:Activity>";
+        }
+
+        [Fact]
+        public void Track_RequestBuiltAndEveryActivityParsed()
+        {
+            Assert.Throws<InShipUpstrackException>(() => new Upstrack().TrackShipment("1Z12345E0205271688"));
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<trk:TrackResponse xmlns:trk=\"http://www.ups.com/XMLSchema/XOLTWS/Track/v2.0\">" +
+                    "<common:Response xmlns:common=\"http://www.ups.com/XMLSchema/XOLTWS/Common/v1.0\"><common:ResponseStatus>" +
+                    "<common:Code>1</common:Code><common:Description>Success</common:Description></common:ResponseStatus></common:Response>" +
+                    "<trk:Shipment><trk:InquiryNumber><trk:Value>1Z12345E0205271688</trk:Value></trk:InquiryNumber>" +
+                    "<trk:Service><trk:Description>UPS GROUND</trk:Description></trk:Service>" +
+                    "<trk:Package><trk:TrackingNumber>1Z12345E0205271688</trk:TrackingNumber>" +
+                    Activity("ATLANTA", "KB", "DELIVERED", "20261209", "141500") +
+                    Activity("DORAVILLE", "OT", "OUT FOR DELIVERY", "20261209", "081000") +
+                    Activity("CHICAGO", "OR", "ORIGIN SCAN", "20261207", "193000") +
+                    "</trk:Package></trk:Shipment></trk:TrackResponse></soapenv:Body></soapenv:Envelope>";
+                var engine = new TrackingService(null, new object());
+                var account = new CookieEntry();
+                account.SetName("ACCESSKEY1");
+                account.SetExpires("upsuser");
+                account.SetDomain("secret");
+                account.SetCookiePath(server.Url + "Track");
+                engine.SetCredentials(account);
+
+                engine.GetServiceCode("1Z12345E0205271688");
+
+                Assert.Contains("<InquiryNumber>1Z12345E0205271688</InquiryNumber>", server.LastBody);
+                Assert.Contains("<TrackRequest xmlns=\"http://www.ups.com/XMLSchema/XOLTWS/Track/v2.0\">", server.LastBody);
+                var events = new TrackDetailList(engine.GetPackages(), true);
+                Assert.Equal(3, events.Count);
+                Assert.Equal("DELIVERED", events[0].Status);
+                Assert.Equal("ATLANTA", events[0].City);
+                Assert.Equal("ORIGIN SCAN", events[2].Status);
+                Assert.Equal("CHICAGO", events[2].City);
+                Assert.Equal("UPS GROUND", engine.GetShipFromCity());
+            }
+        }
+    }
+}
