@@ -22,7 +22,7 @@ namespace MimeCore {
     // write
     public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
     // set from bytes (a reply body, UTF-8)
-    public void S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; }
+    public int S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; return raw == null ? 0 : raw.Length; }
     // the text as bytes (the bytes it was set from, if any)
     public byte[] v() { return raw ?? Encoding.UTF8.GetBytes(q()); }
     // appends count copies of c
@@ -99,6 +99,7 @@ namespace MimeCore {
     // trims white space at both ends
     public void d() { A(q().Trim()); }
     public void T() { d(); }
+    public void b() { d(); }
     // contains value (case-insensitive)
     public bool MO(string value) { return q().IndexOf(value ?? "", StringComparison.OrdinalIgnoreCase) >= 0; }
     public void I() { d(); }
