@@ -20,6 +20,7 @@ namespace Tests.Services
             _started = true;
             var until = DateTime.UtcNow.AddSeconds(90);
             while (!Listening() && DateTime.UtcNow < until) System.Threading.Thread.Sleep(500);
+            if (!Listening()) throw new InvalidOperationException("rabbitmq-server did not start on 127.0.0.1:5672 (apt-get install rabbitmq-server; run as root)");
             Run("rabbitmqctl", "await_startup");
         }
 
