@@ -264,7 +264,7 @@ namespace FenneNix
                 case RecordTypeEnum.Doc:
                     return new DocService(session);
                 case RecordTypeEnum.Role:
-                    return new RoleService(session);
+                    return new Services.RoleService(session);
                 case RecordTypeEnum.KitComponent:
                     return new KitComponentService(session);
                 case RecordTypeEnum.KitSelection:

@@ -326,7 +326,7 @@ namespace FenneNix
             Task.Factory.StartNew(() =>
             {
                 AlertService service = new AlertService(cloneSession);
-                RunAlertAfterEnum runAlert = isNew ? RunAlertAfterEnum.RecordAdd : RunAlertAfterEnum.RecordUpdate;
+                RunAlertAfterEnum runAlert = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
 
                 service.ProcessAlert<PurchaseOrder>(this, TranType, runAlert);
             });
