@@ -47,6 +47,9 @@ namespace MimeCore {
     public void Fy(string v) { SetZipCode(v); }
     public void FC(string v) { SetAddress1(v); }
     public void FO(string v) { SetAddress2(v); }
+    // ZIP+4 parts as the UPS address validation request sends them
+    public string Fx() { return GetZip5(); }
+    public string FC() { return GetZip4(); }
     // a country code is set
     public bool Fr() { return countryCode.Length > 0; }
     // clears the address (country back to US)

@@ -3,7 +3,7 @@ namespace MimeCore
     internal sealed class AddressValidator : UpsRequest
     {
         private int requestType;
-        internal ISyncedComponent context;
+        internal IAddressErrorNotifier context;
         private static string GetRequestOption(int requestType)
         {
             switch (requestType)
@@ -18,7 +18,7 @@ namespace MimeCore
         }
         public AddressValidator(object owner, object state) : base(owner, state)
         {
-            if (owner is ISyncedComponent) context = (ISyncedComponent)owner;
+            if (owner is IAddressErrorNotifier) context = (IAddressErrorNotifier)owner;
             try
             {
                 this.Reset();
@@ -152,7 +152,7 @@ namespace MimeCore
                 return this.GetMatchValue("/PostalCodeHighEnd", index);
             }
         }
-        public override void BuildMatches()
+        public void BuildMatches()
         {
             matches.Clear();
             int count = this.IsCertified();
@@ -216,8 +216,8 @@ namespace MimeCore
             XmlRequestWriter request = new XmlRequestWriter();
             if (!UseSoap && ((LicenseChecker)this).Lv(address.Lw()) > 0)
             {
-                if (this.I(base.Credentials.Fx(), "https://wwwcie.ups.com/ups.app/xml/AV") == 0) base.Credentials.Fv("https://wwwcie.ups.com/ups.app/xml/XAV");
-                else if (this.I(base.Credentials.Fx(), "https://onlinetools.ups.com/ups.app/xml/AV") == 0) base.Credentials.Fv("https://onlinetools.ups.com/ups.app/xml/XAV");
+                if (this.I(base.Credentials.GetCookiePath(), "https://wwwcie.ups.com/ups.app/xml/AV") == 0) base.Credentials.SetCookiePath("https://wwwcie.ups.com/ups.app/xml/XAV");
+                else if (this.I(base.Credentials.GetCookiePath(), "https://onlinetools.ups.com/ups.app/xml/AV") == 0) base.Credentials.SetCookiePath("https://onlinetools.ups.com/ups.app/xml/XAV");
             }
             this.WriteRequestHeader(request, UseSoap ? "XAVRequest" : "AddressValidationRequest", "http://www.ups.com/XMLSchema/XOLTWS/xav/v1.0");
             if (((LicenseChecker)this).Lv(address.Lw()) != 0 || UseSoap)

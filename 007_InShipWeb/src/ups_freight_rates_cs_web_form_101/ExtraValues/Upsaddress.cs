@@ -13,7 +13,7 @@ using System.Web.UI;
 namespace nsoftware.InShip {
 internal sealed class UpsaddressExtraValues : LicenseProvider {
   public override License GetLicense(LicenseContext context, Type type, Object instance, bool allowExceptions) {
-    int r;
+    int r = 0;
     MimeCore.LicenseBlob licFile = null;
     if (null == context) return null;
     if (context.UsageMode == LicenseUsageMode.Runtime) {
@@ -29,7 +29,7 @@ internal sealed class UpsaddressExtraValues : LicenseProvider {
     }
     if (licFile == null) {
       String key = null;
-      try { key = MimeCore.LicenseHelper.E(30, type, out r); }
+      try { key = MimeCore.LicenseHelper.E(30, type, ref r); }
       catch (Exception) { }
       if (key != null) context.SetSavedLicenseKey(type, key);
     }
@@ -107,7 +107,7 @@ public class UpsaddressSSLStatusEventArgs : EventArgs {
 /// <summary>A web (ASPX) component that can perform address validations via UPS.</summary>
 [LicenseProvider(typeof(UpsaddressExtraValues))]
 [DefaultEvent("OnSSLStatus")]
-public class Upsaddress : Control, MimeCore.ISyncedComponent, MimeCore.IComponentEvents {
+public class Upsaddress : Control, MimeCore.IAddressErrorNotifier, MimeCore.IComponentEvents {
   private MimeCore.AddressValidator obj;
   private Object syncObj;
   private static readonly Object licenseManagerLock = new Object();
@@ -179,7 +179,7 @@ public class Upsaddress : Control, MimeCore.ISyncedComponent, MimeCore.IComponen
   [Browsable(false),Category("UPSAddress"),DefaultValue(""),DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
   [Description("Runtime license key (derived automatically from the development license).")]
   public string RuntimeLicense { 
-    get { if (!(this.rtk == null || this.rtk.Length <= 0)) return this.rtk; try { int r; this.rtk = MimeCore.LicenseHelper.E(30, typeof(Upsaddress), out r); } catch (Exception) {} return this.rtk == null ? "" : this.rtk; }
+    get { if (!(this.rtk == null || this.rtk.Length <= 0)) return this.rtk; try { int r = 0; this.rtk = MimeCore.LicenseHelper.E(30, typeof(Upsaddress), ref r); } catch (Exception) {} return this.rtk == null ? "" : this.rtk; }
     set { if (value != null && value.Length > 0) this.rtk = value; if (value == "-") this.rtk = null; }
   }
   /// <summary>Releases all unmanaged resources.</summary>
