@@ -15,7 +15,7 @@ namespace nsoftware.InShip
 	[DefaultEvent("OnSSLStatus")]
 	[LicenseProvider(typeof(UpsshipExtraValues))]
 	public class Upsship
-		: Control, IShippingComponent2, IComponentEvents
+		: Control, IShipErrorNotifier, IComponentEvents
 	{
 		#region Constructors
 
@@ -44,7 +44,7 @@ namespace nsoftware.InShip
 			try {
 
 				syncObj = new object();
-				 obj = new LabelHandler(this, syncObj);
+				 obj = new ShipmentClient(this, syncObj);
 				obj.Fb(0);
 				obj.FK(0);
 				obj.SetReadyTime("");
@@ -1227,7 +1227,7 @@ namespace nsoftware.InShip
 
 		static string aspxRenderTemplate = 
 							@"<div style='display:inline-block;padding:4px;font:messagebox;color:buttontext;background-color:buttonface;border:solid 1px;border-color:buttonhighlight buttonshadow buttonshadow buttonhighlight;white-space:nowrap;'><b>{0}</b> - {1}<br>{2}</div>";
-		LabelHandler obj;
+		ShipmentClient obj;
         private object syncObj;
 		
 		string rtk;
