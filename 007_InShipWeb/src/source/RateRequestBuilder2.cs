@@ -5,12 +5,12 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     //This instance variable will hold a reference to the 
     // Notification Event (if a component is passed in).
 
-   internal Notifier notifier;
+   internal IRateErrorNotifier notifier;
 
    protected internal ObjectList freightItems=new ObjectList();
     public RateRequestBuilder2(object component,object context):base(component,context) {
-        if(component is Notifier) {
-          notifier=(Notifier)component;
+        if(component is IRateErrorNotifier) {
+          notifier=(IRateErrorNotifier)component;
         }
         try{
           this.ResetRequest();
@@ -132,7 +132,7 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     }
     this.SendRequest(request.q());
     this.ThrowIfFault(((FedExShipRequest)this).useSoap?"/Envelope/Body/Fault/":"/soapenv:Fault/");
-    if(TraceLog.LK(this.GetPackageCount())==false) {
+    if(TraceLog.LK(this.GetPackageCount())) {
       this.ParseNotifications(this.GetPackageCount());
       this.ValidateRequest();
     }
