@@ -2,7 +2,7 @@ using System;
 
 namespace PaymentGateway
 {
-    internal sealed class CashLetterWriter : PairWrapper
+    internal sealed partial class CashLetterWriter : PairWrapper
     {
         private bool includeAddenda;
 
@@ -444,11 +444,11 @@ namespace PaymentGateway
                     {
                         if (index < credits.Count())
                         {
-                            RequestTemplate credit = (RequestTemplate)bundle.Session.GetItem(credits.GetItem(index));
+                            RequestTemplate credit = (RequestTemplate)bundle.Session.GetItem(credits.dZ(index));
                             if (credit == null) throw NullCheckError(index);
                             this.BuildCreditRecord(credit);
                         }
-                        RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(checks.GetItem(index));
+                        RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(checks.dZ(index));
                         if (check == null) throw NullCheckError(index);
                         this.BuildDetailRecord(check);
                         if (includeAddenda)

@@ -75,6 +75,10 @@ namespace nsoftware.InPay {
 		public string User { get { return options.GetUser(); } set { options.SetUser(value); } }
 		public string Password { get { return options.GetPassword(); } set { options.SetPassword(value); } }
 		public int Timeout { get { return options.GetTimeout(); } set { options.SetTimeout(value); } }
+		/// <summary>Name the file takes on the server.</summary>
+		public string RemoteFile { get { return options.GetRemoteFile(); } set { options.SetProxyHost(value); } }
+		/// <summary>Folder on the server the file goes to.</summary>
+		public string RemotePath { get { return options.GetRemotePath(); } set { options.SetProxyUser(value); } }
 	}
 
 	/// <summary>One check (or credit) of a bundle: the fields of its X9.37 detail, addendum A and image view records.</summary>

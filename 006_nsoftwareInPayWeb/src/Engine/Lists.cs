@@ -11,6 +11,7 @@ namespace PaymentGateway {
 		public int dp(string value) { items.Add(value ?? ""); return items.Count - 1; }
 		public int Add(string value) { return dp(value); }
 		public int dR(int value) { return dp(value.ToString()); }
+		public int Add(int value) { return dR(value); }
 		/// <summary>The item at <paramref name="index"/> read as an integer.</summary>
 		public int dZ(int index) { return new PropertyReader().ParseInt(dy(index).Trim()); }
 		public int db() { return items.Count; }

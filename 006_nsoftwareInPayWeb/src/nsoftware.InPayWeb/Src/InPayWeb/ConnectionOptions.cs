@@ -88,5 +88,9 @@ namespace PaymentGateway {
 		public int GetTimeout() {
 			return timeout;
 		}
+		public string GetRemoteHost() { return GetHost(); }
+		public int GetRemotePort() { return GetTimeoutMode(); }
+		public string GetRemoteFile() { return GetProxyHost(); }
+		public string GetRemotePath() { return GetProxyUser(); }
 	}
 }
