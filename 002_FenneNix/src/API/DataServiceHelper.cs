@@ -44,13 +44,13 @@ namespace FenneNix
                     o.Load(docNo);
                 }
 
-                CacheManager.SetCache(typeof(CacheManager), cacheKey, o, 10);
+                CacheManager.SetCache(cacheKey, o, 10);
             }
 
             return o;
         }
 
-        public static List<PropertyUnit> GetPropertyUnits(SessionInfo session, RecordTypeEnum type, LayoutTypeEnum layout, List<CustomFieldDefinition> customFieldSchema,
+        public static List<PropertyUnit> GetPropertyUnits(SessionInfo session, RecordTypeEnum type, LayoutTypeEnum layout, List<CustomFieldDefinition> customFieldSchema = null,
             bool isForPageLayout = false, bool ignoreCache = false)
         {
 

@@ -100,7 +100,7 @@ namespace FenneNix
         [NCExcludeFromLayout]
         public override bool IsReadOnly
         {
-            get { return StatusType >= RecordStatusEnum.Completed; }
+            get { return StatusType >= (StatusTypeEnum)RecordStatusEnum.Completed; }
             set { }
         }
 
@@ -111,7 +111,7 @@ namespace FenneNix
         {
             get
             {
-                return StatusType >= RecordStatusEnum.Completed && LineItems.Count > 0;
+                return StatusType >= (StatusTypeEnum)RecordStatusEnum.Completed && LineItems.Count > 0;
             }
         }
 

@@ -101,7 +101,7 @@ namespace FenneNix
             return existingFilter + sql;
         }
 
-        internal List<CustomFieldDefinition> GetCustomFieldDefinitions(T data, PropertyInfo p, List<string> cfTables)
+        internal List<CustomFieldDefinition> GetCustomFieldDefinitions(T data, PropertyInfo p, List<string> cfTables = null)
         {
             if (_custFieldSchema == null)
             {

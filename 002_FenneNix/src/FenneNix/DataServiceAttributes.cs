@@ -50,7 +50,7 @@ namespace FenneNix
                     attr = theProp.GetCustomAttributes(typeof(NCJoinField), true);
                     if (attr != null && attr.Count() > 0)
                     {
-                        DataAnnotations.NCJoinField f = (DataAnnotations.NCJoinField)attr.First<object>();
+                        NCJoinField f = (NCJoinField)attr.First<object>();
                         name = f.ForeignKey;
 
                         if (t == typeof(LineItemSaleTaxCodeRef))
@@ -277,7 +277,7 @@ namespace FenneNix
                     bool setEnumToNullIfZero = false;
                     if (attr != null && attr.Count() > 0)
                     {
-                        DataAnnotations.NCColumn c = (DataAnnotations.NCColumn)attr.First<object>();
+                        NCColumn c = (NCColumn)attr.First<object>();
                         name = c.Name;
                         allowEmptyString = c.AllowEmptyString;
                         setEnumToNullIfZero = c.SetEnumToNullIfZero;

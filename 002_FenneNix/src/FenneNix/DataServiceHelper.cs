@@ -1,10 +1,11 @@
 using System;
+using FenneNix.Services;
 
 namespace FenneNix
 {
     public partial class DataServiceHelper
     {
-        public static object GetService(RecordTypeEnum type, SessionInfo session)
+        public static dynamic GetService(RecordTypeEnum type, SessionInfo session)
         {
             switch (type)
             {

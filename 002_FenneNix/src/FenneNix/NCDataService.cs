@@ -207,6 +207,7 @@ namespace FenneNix
                     DBFunc.HandleCloseConnection(DB);
                     SetRecordInfoDisplay(data);
                 }
+                if (ProcessAlerts) new AlertService(AppSession).ProcessAlert(data, RecordType, RunAlertAfterEnum.Modify);
             }
             return data;
         }
@@ -249,7 +250,7 @@ namespace FenneNix
                 DBFunc.HandleCloseConnection(DB);
                 SetRecordInfoDisplay(data);
             }
-
+            if (ProcessAlerts) new AlertService(AppSession).ProcessAlert(data, RecordType, RunAlertAfterEnum.Create);
             return data;
         }
 

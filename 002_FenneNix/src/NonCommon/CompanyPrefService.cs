@@ -43,7 +43,7 @@ namespace FenneNix
             }
             return cachedPrefs;
         }
-        public object GetPrefValue(List<CompanyPref> prefs, string prefName, Type returnType)
+        public dynamic GetPrefValue(List<CompanyPref> prefs, string prefName, Type returnType)
         {
 
             var list = prefs.Where(p => p.PreferenceName == prefName);
@@ -56,7 +56,7 @@ namespace FenneNix
                 return ReflectionHelper.GetPropertyValueFromString(list.FirstOrDefault().PreferenceValue, returnType);
             }
         }
-        public object GetPrefValue(CompanyPref pref, Type returnType)
+        public dynamic GetPrefValue(CompanyPref pref, Type returnType)
         {
             if (pref.NCPreferenceID == 0)
             {
@@ -67,7 +67,7 @@ namespace FenneNix
                 return ReflectionHelper.GetPropertyValueFromString(pref.PreferenceValue, returnType);
             }
         }
-        public object GetPrefValue(List<CompanyPref> prefs, string prefName, Type returnType, object defaultValue)
+        public dynamic GetPrefValue(List<CompanyPref> prefs, string prefName, Type returnType, object defaultValue)
         {
             var list = prefs.Where(p => p.PreferenceName.ToLower() == prefName.ToLower());
             if (list.Count() == 0)

@@ -171,7 +171,7 @@ namespace FenneNix
                 {
                     filterBuilder.AppendLine(" AND ");
                 }
-                filterBuilder.AppendLine(filter.BuildFilter(withTableName: false, pSession: AppSession));
+                filterBuilder.AppendLine(filter.BuildFilter(false, AppSession));
             }
 
             sb.AppendLine(filterBuilder.ToString());

@@ -1129,7 +1129,7 @@ namespace FenneNix
 
                 if (!fbLot.IsFrom)
                 {
-                    var movedQty = tli.VerifyQuantity(true, AppSession, this, lastFB, oppositeQty,lastFB.LotOrSerialNo, lastFB.BinRef.Id, db);
+                    var movedQty = tli.VerifyQuantity(AppSession, this, lastFB, oppositeQty,lastFB.LotOrSerialNo, lastFB.BinRef.Id, db);
                     if (movedQty > 0)
                     {
 
@@ -1234,7 +1234,7 @@ namespace FenneNix
 
                 if (!fb.IsFrom)
                 {
-                    var movedQty = tli.VerifyQuantity(true,AppSession, this, lastFB, oppositeQty, "", lastFB.BinRef.Id, db);
+                    var movedQty = tli.VerifyQuantity(AppSession, this, lastFB, oppositeQty, "", lastFB.BinRef.Id, db);
                     if (movedQty > 0)
                     {
 

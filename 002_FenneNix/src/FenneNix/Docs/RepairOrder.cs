@@ -750,7 +750,7 @@ namespace FenneNix
                 return ErrorCodeEnum.None;
             }
 
-            ErrorCodeEnum error = roicomp.AttemptToFill(AppSession, this, locationId, quantity, todate: true);
+            ErrorCodeEnum error = roicomp.AttemptToFill(AppSession, this, locationId, quantity, true);
 
             if (roicomp.Bins != null && roicomp.Bins.Count > 0)
             {

@@ -6,7 +6,9 @@ namespace FenneNix
 		Modify = 2,
 		Delete = 3,
 		ChangeStatus = 4,
-		Execute = 5
+		Execute = 5,
+		RecordAdd = Create,
+		RecordUpdate = Modify
 
 	}
 }

@@ -51,5 +51,27 @@ namespace FenneNix
         {
             return !IsSynced(recordType);
         }
+
+        /// <summary>
+        /// The fields of the record type's active sync object (QBXMLTag of QBXMLInfo) that carry an exception condition
+        /// (ExceptionSQL): an edit of such a record is not sent to the accounting application as a plain update.
+        /// </summary>
+        public System.Collections.Generic.List<string> GetPropertyRestrictions(RecordTypeEnum recordType)
+        {
+            var list = new System.Collections.Generic.List<string>();
+            DBConn db = _session.GetDBContext();
+            try
+            {
+                using (var dr = db.ExecReader("SELECT t.FieldName FROM QBXMLTag t INNER JOIN QBXMLInfo i ON i.RunOrder = t.RunOrder WHERE i.Active = 1 AND i.TranTypeId = " + (int)recordType + " AND ISNULL(t.ExceptionSQL, '') <> ''"))
+                {
+                    while (dr.Read()) { list.Add(Convert.ToString(dr[0], CultureInfo.InvariantCulture)); }
+                }
+            }
+            finally
+            {
+                db.HandleCloseConnection();
+            }
+            return list;
+        }
     }
 }

@@ -7,8 +7,8 @@ namespace FenneNix
     [Serializable]
     public class RecordInfoDetail
     {
-        public DateTime CreatedDate { get; set; }
-        public DateTime ModifiedDate { get; set; }
+        public DateTime? CreatedDate { get; set; }
+        public DateTime? ModifiedDate { get; set; }
         public string CreatedBy { get; set; }
         public string ModifiedBy { get; set; }
     }
@@ -29,9 +29,9 @@ namespace FenneNix
         public virtual RecordInfoDetail RecordInfo { get; set; }
 
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
-        public DateTime CreatedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.CreatedDate; } }
+        public DateTime CreatedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.CreatedDate.GetValueOrDefault(); } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
-        public DateTime ModifiedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.ModifiedDate; } }
+        public DateTime ModifiedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.ModifiedDate.GetValueOrDefault(); } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
         public string CreatedBy { get { return RecordInfo == null ? null : RecordInfo.CreatedBy; } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]

@@ -22,14 +22,14 @@ namespace FenneNix
             return ignoreCase ? flags | BindingFlags.IgnoreCase : flags;
         }
 
-        /// <summary>Copies every readable property of source to the writable property of the same name and a compatible type on target.</summary>
-        public static B CopyCommonProperties<A, B>(this A source, B target)
+        /// <summary>Copies every readable property of source to the writable property of the same name and a compatible type on target (but those named in excludeProperties).</summary>
+        public static B CopyCommonProperties<A, B>(this A source, B target, string[] excludeProperties = null)
         {
             if (source == null || target == null)
                 return target;
             foreach (PropertyInfo sp in source.GetType().GetProperties(GetFlags()))
             {
-                if (!sp.CanRead || sp.GetIndexParameters().Length > 0)
+                if (!sp.CanRead || sp.GetIndexParameters().Length > 0 || (excludeProperties != null && Array.IndexOf(excludeProperties, sp.Name) >= 0))
                     continue;
                 PropertyInfo tp = target.GetType().GetProperty(sp.Name, GetFlags());
                 if (tp == null || !tp.CanWrite || tp.GetSetMethod() == null || tp.GetIndexParameters().Length > 0)

@@ -36,7 +36,7 @@ namespace FenneNix
             get { return _order; }
             set { _order = value; }
         }
-		internal void GetSelectionPrices(bool isLoaded)
+		internal void GetSelectionPrices(bool isLoaded = false)
 		{
             CompanyPrefService cps = new CompanyPrefService(AppSession);
             CalculatePriceOnQuantityChange = (bool)cps.GetPrefValue(Prefs, "KitPricing", typeof(bool));
@@ -113,7 +113,7 @@ namespace FenneNix
         [NCExcludeFromSave, NCExcludeFromLoad]
 		public bool	CalculatePriceOnQuantityChange { get; set; }
 		
-		internal void SetRulesInclude(double greaterThanDisplayOrder)
+		internal void SetRulesInclude(double greaterThanDisplayOrder = 0.1)
 		{
 			bool isSelected = (greaterThanDisplayOrder == 0) ? true : false;
 			foreach(KitComponent comp in Components.Where(c=>c.DisplayOrder > greaterThanDisplayOrder))

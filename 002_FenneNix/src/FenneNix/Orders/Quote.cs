@@ -63,7 +63,7 @@ namespace FenneNix
 		{
 			get
 			{
-				return this.StatusType > QuoteStatusTypeEnum.Expired;
+				return this.StatusType > (StatusTypeEnum)QuoteStatusTypeEnum.Expired;
 			}
 			set
 			{
@@ -78,7 +78,7 @@ namespace FenneNix
 		{
 			get
 			{
-				return (this.StatusType >= QuoteStatusTypeEnum.Expired) && LineItems.Count > 0;
+				return (this.StatusType >= (StatusTypeEnum)QuoteStatusTypeEnum.Expired) && LineItems.Count > 0;
 			}
 		}
 

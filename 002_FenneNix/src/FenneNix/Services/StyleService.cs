@@ -157,7 +157,7 @@ namespace FenneNix
                 //load attributes
                 StyleAttributeService sasrv = new StyleAttributeService(AppSession);
                 sasrv.DB = DB;
-                s.Attributes = sasrv.LoadByStyleId(s.Id,loadselections:true);        
+                s.Attributes = sasrv.LoadByStyleId(s.Id,loadSelections:true);        
 
                 foreach (var si in s.Items)
                 {                    

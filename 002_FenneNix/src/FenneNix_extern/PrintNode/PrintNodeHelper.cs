@@ -532,7 +532,7 @@ namespace FenneNix
 
 
 
-            return CryptoHelper.DecryptData(cached.ToString());
+            return CryptoHelper.DecryptData(cached.ToString(), "YOUR_PRINTNODE_API_KEY");
         }
 
         private string GetKeyFromPrintNodeAPI(string email)

@@ -550,7 +550,7 @@ namespace FenneNix
 
         private bool PreLinkedDocValidation(RecordTypeEnum trantype, RepairOrder RO, RepairOrderLineItem roi)
         {
-            if (RO.StatusType < RepairOrderStatusEnum.Approved)
+            if (RO.StatusType < StatusTypeEnum.Approved)
                 throw new Exception(Resources.ValidationErrors.OrderNotApproved);
 
             if(((roi.RepairType == RepairTypeEnum.ReturnAndRepairForCustomer || RO.IsInternal) && 

@@ -20,7 +20,7 @@ namespace FenneNix
 
             SessionInfo newSessionClone = FenneNix.ReflectionHelper.CopyCommonProperties<FenneNix.SessionInfo, FenneNix.SessionInfo>(this.AppSession, new SessionInfo());
 
-            Task t = Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task t = Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(newSessionClone);
                 alertService.ProcessAlert<Vendor>(vendor, RecordType, RunAlertAfterEnum.Delete);
@@ -82,7 +82,7 @@ namespace FenneNix
 
             SessionInfo newSessionClone = FenneNix.ReflectionHelper.CopyCommonProperties<FenneNix.SessionInfo, FenneNix.SessionInfo>(this.AppSession, new SessionInfo());
 
-            Task t = Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task t = Task.Factory.StartNew(() =>
             {
                 AlertService alertService = new AlertService(newSessionClone);
                 RunAlertAfterEnum action = isCreate ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;

@@ -83,7 +83,7 @@ namespace FenneNix
 
                 case RecordTypeEnum.WorkOrderComponent:
                     var ds = new CompanyPrefService(this.AppSession);
-                    dynamic cp = ds.GetPrefValue("CheckAvailableOnWOPick", typeof(bool));
+                    dynamic cp = ds.GetPrefValue(ds.List(), "CheckAvailableOnWOPick", typeof(bool));
 
                     if (cp)
                     {

@@ -10,7 +10,7 @@ namespace FenneNix
 {
     public partial class FillLineItem : LineItem
     {
-        internal void PopulateLineItemFillBin(List<FillBin> fblist, List<FillLotOrSerial> fblotlist, decimal factor, dynamic secondaryParent = null)
+        internal void PopulateLineItemFillBin(List<FillBin> fblist, List<FillLotOrSerial> fblotlist, decimal factor = 1, dynamic secondaryParent = null)
         {
             if (ConversionsHelper.IsTrackQuantityType(ItemType))
             {

@@ -17,9 +17,10 @@ namespace FenneNix
 		[System.Web.Script.Serialization.ScriptIgnore]
 		public SessionInfo AppSession { get; set; }
 		bool _isAutoNumber = true;
-		public DataServiceAttributes(SessionInfo session, string tableName, string idCol, RecordTypeEnum recordType, bool isAutoNumber = true)
+		public DataServiceAttributes(SessionInfo session, string tableName, string idCol, RecordTypeEnum recordType, bool isAutoNumber = true, bool processAlerts = false)
 		{
 			_tablename = tableName;
+			ProcessAlerts = processAlerts;
 			_IdCol = idCol;
 			AppSession = session;
 			_isAutoNumber = isAutoNumber;
@@ -34,6 +35,8 @@ namespace FenneNix
 
 		public List<FenneNix.FilterField> DefaultFilters { get; set; }
 		public bool IgnoreDataConversion { get; set; }
+		/// <summary>Run the user's alerts (AlertService) after each insert and update of this service.</summary>
+		public bool ProcessAlerts { get; set; }
 
 		List<SQLParameterInfo> SqlParameters { get; set; }
 

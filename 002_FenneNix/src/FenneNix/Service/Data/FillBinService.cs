@@ -210,11 +210,11 @@ namespace FenneNix
         }
 
 
-        internal bool Delete(int itemId, RecordTypeEnum tranType, int docNo, int binId)
+        internal bool Delete(int itemId, RecordTypeEnum tranType, int docNo, int? binId = null)
         {
             try
             {
-                string cmd = string.Format("Delete from {0}  WHERE ItemLotItemID = {1} AND ItemLotTxnTypeID = {2} AND ItemLotSourceID = {3}  AND ItemLotBinID = {4}",
+                string cmd = string.Format("Delete from {0}  WHERE ItemLotItemID = {1} AND ItemLotTxnTypeID = {2} AND ItemLotSourceID = {3}" + (binId == null ? "" : "  AND ItemLotBinID = {4}"),
                     TableName, itemId, (int)tranType, docNo, binId);
                 DB.ExecNonQuery(cmd);
             }

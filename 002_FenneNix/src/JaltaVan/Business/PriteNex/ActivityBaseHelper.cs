@@ -338,7 +338,7 @@ namespace FenneNix
 
                 if (activity.RecurrenceSettings != null)
                 {
-                    activity.RecurrenceSettingsJson = activity.RecurrenceSettings.ToJSONAuto();
+                    activity.RecurrenceSettingsJson = JsonHelper.ToJSONAuto(activity.RecurrenceSettings);
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace FenneNix
             item.Details = ds.List(filters, null);
             return item;
         }
-        public bool Delete(int docNo, RecordTypeEnum tranType, int? lineorstepid)
+        public bool Delete(int docNo, RecordTypeEnum tranType, int? lineorstepid = null)
         {
             if (this.DB == null)
                 this.DB = this.AppSession.GetDBContext();

@@ -12,7 +12,7 @@ namespace FenneNix
     {
 
 
-        public static object GetNestedPropertyValue(dynamic record, string nestedProperty, dynamic ctfd = null, bool enumAsInt = false)
+        public static dynamic GetNestedPropertyValue(dynamic record, string nestedProperty, dynamic ctfd = null, bool enumAsInt = false)
         {
             string[] arrNestedProperty = nestedProperty.Split('.');
 
