@@ -67,6 +67,7 @@ namespace MimeCore {
     public void Fn(string value) { SetAccept(value); }
     // HTTP authentication: scheme (0 = Basic), user, password
     public void FK(int scheme) { authScheme = scheme; }
+    public void FE(int scheme) { FK(scheme); }
     public void Fd(string value) { user = value ?? ""; }
     public void Fb(string value) { password = value ?? ""; }
     public string LK() { return user; }
@@ -217,8 +218,19 @@ namespace MimeCore {
       if (!double.TryParse((value ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return 0d;
       return Math.Round(d, decimals);
     }
+    // a decimal number in thousandths ("2.5" -> 2500), and back into text
+    public int Fq(TextBuffer number) { double d; double.TryParse(number.q().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); return (int)Math.Round(d * 1000); }
+    public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
     // sets a text field
     public void w(TextBuffer field, string value) { field.A(value); }
+    // value of path below child (detail+1) of child (index+1) of basePath (as j)
+    public string K(string basePath, int index, int detail, string path) { return j(basePath, index, detail, path); }
+    // value of path below child (item+1) of child (detail+1) of child (index+1) of basePath
+    public string r(string basePath, int index, int detail, int item, string path) {
+      return MO(Join(Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"), "[" + (item + 1) + "]"), path);
+    }
+    // number of children called name below the parentPosition-th child of basePath
+    public int K(string basePath, string name, int parentPosition) { return Count(avi, Join(basePath, "[" + parentPosition + "]"), name); }
     // number of children called name below basePath
     public int MM(string basePath, string name) { return Count(avi, basePath, name); }
     // position among all children of basePath of the k-th child called name (0 when there is none)

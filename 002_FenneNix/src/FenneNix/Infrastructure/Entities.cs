@@ -29,9 +29,9 @@ namespace FenneNix
         public virtual RecordInfoDetail RecordInfo { get; set; }
 
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
-        public DateTime CreatedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.CreatedDate.GetValueOrDefault(); } }
+        public DateTime? CreatedDate { get { return RecordInfo == null ? null : RecordInfo.CreatedDate; } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
-        public DateTime ModifiedDate { get { return RecordInfo == null ? default(DateTime) : RecordInfo.ModifiedDate.GetValueOrDefault(); } }
+        public DateTime? ModifiedDate { get { return RecordInfo == null ? null : RecordInfo.ModifiedDate; } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
         public string CreatedBy { get { return RecordInfo == null ? null : RecordInfo.CreatedBy; } }
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]
