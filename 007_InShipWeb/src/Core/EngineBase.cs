@@ -93,8 +93,11 @@ namespace MimeCore {
     public void P(string value) { SetCharset(value); }
 
     // an exception thrown by the component's own event handler: reported back through the component's OnError
-    public void w(EngineException e) { ReportError(e); }
+    public void w(EngineException e) { if (e != null) ReportError(e); }  // null: nothing pending (reset)
     public void ReportException(EngineException e) { ReportError(e); }
+    public void ReportEventError(EngineException e) { ReportError(e); }
+    // lets the threads that raise events (transfers running elsewhere) take their turn
+    public void DoEvents() { System.Threading.Thread.Sleep(0); }
     public void ReportError(EngineException e) { ReportError(e.v(), e.y()); }
     public void RaiseException(EngineException e) { ReportError(e.v(), e.y()); }
     public virtual void ReportError(int code, string description) {

@@ -88,6 +88,21 @@ namespace MimeCore {
     public void EI(int size) { inBufferSize = size; }
     public void EK(int size) { outBufferSize = size; }
     public void EF(bool connected) { if (connected) { if (client == null) EP(); } else Close(); }
+    public bool GetConnected() { return EC(); }
+    public void SetConnected(bool value) { EF(value); }
+    public string GetLocalHost() { return localHost; }
+    public void SetLocalHost(string host) { localHost = host ?? ""; }
+    public string GetLocalFile() { return Ej(); }
+    public void SetLocalFile(string file) { Lq(file); }
+    public FirewallData GetFirewall() { return pr; }
+    public void SetFirewall(FirewallData value) { pr = value ?? new FirewallData(); }
+    // TLS: the server certificate to accept whatever its chain, the client certificate, the certificate the server showed
+    private CertificateData sslAcceptServerCert = new CertificateData(), sslCert = new CertificateData(), sslServerCert = new CertificateData();
+    public CertificateData GetSslAcceptServerCert() { return sslAcceptServerCert; }
+    public void SetSslAcceptServerCert(CertificateData value) { sslAcceptServerCert = value ?? new CertificateData(); }
+    public CertificateData GetSslCert() { return sslCert; }
+    public void SetSslCert(CertificateData value) { sslCert = value ?? new CertificateData(); }
+    public CertificateData GetSslServerCert() { return sslServerCert; }
 
     // connect to the remote host (through the firewall tunnel when one is set), TLS when asked
     public void EP() {
@@ -102,6 +117,7 @@ namespace MimeCore {
       int timeoutMs = Math.Max(1, GetTimeout()) * oi;
       try {
         client = new TcpClient(preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork);
+        if (localHost.Length > 0) client.Client.Bind(new System.Net.IPEndPoint(System.Net.Dns.GetHostAddresses(localHost)[0], 0));
         IAsyncResult pending = client.BeginConnect(host, port, null, null);
         if (!pending.AsyncWaitHandle.WaitOne(timeoutMs)) { Close(); throw new EngineException(301, "Timeout while connecting to " + host + "."); }
         client.EndConnect(pending);
@@ -138,7 +154,8 @@ namespace MimeCore {
     private void StartTls() {
       SslStream tls = new SslStream(stream, false, ValidateServerCertificate);
       try {
-        tls.AuthenticateAsClient(remoteHost, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+        X509CertificateCollection own = sslCert.Encoded.Length == 0 ? null : new X509CertificateCollection(new X509Certificate[] { new X509Certificate2(sslCert.Encoded) });
+        tls.AuthenticateAsClient(remoteHost, own, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
       }
       catch (AuthenticationException ex) { Close(); throw new EngineException(ex, 270, "SSL handshake failed: " + ex.Message); }
       stream = tls;
@@ -148,6 +165,8 @@ namespace MimeCore {
     private bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) {
       bool[] accept = new bool[] { errors == SslPolicyErrors.None };
       if (certificate != null) {
+        sslServerCert = new CertificateData(certificate.GetRawCertData());
+        if (sslAcceptServerCert.Encoded.Length > 0) accept[0] = accept[0] || System.Linq.Enumerable.SequenceEqual(sslAcceptServerCert.Encoded, sslServerCert.Encoded);
         FireSSLServerAuthentication(certificate.GetRawCertData(), certificate.Subject, certificate.Issuer,
           errors == SslPolicyErrors.None ? "OK" : errors.ToString(), accept);
       }

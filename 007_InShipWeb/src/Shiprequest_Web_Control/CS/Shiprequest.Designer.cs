@@ -67,8 +67,8 @@ namespace nsoftware.InShip {
         obj.SetTimeout(60);
         obj.SetTransferredDataLimit(0);
         obj.SetValidate(true);
-        obj.SetErrorPath("");
-        obj.SetXPath("");
+        obj.SetPendingToken("");
+        obj.SetCurrentPath("");
       } catch (MimeCore.EngineException) {
       }
       if (MimeCore.LicenseChecker.IsRuntimeLicensed()) {
@@ -750,7 +750,7 @@ namespace nsoftware.InShip {
     public XMLNamespaceList Namespaces {
       get {
         try {
-          return new XMLNamespaceList(obj.GetNamespaces(), true);
+          return new XMLNamespaceList(obj.GetHttpVersion(), true);
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipException(ex);
@@ -895,7 +895,7 @@ namespace nsoftware.InShip {
     public XMLAttributeList XAttributes {
       get {
         try {
-          return new XMLAttributeList(obj.GetAttributes(), true);
+          return new XMLAttributeList(obj.GetAttributeList(), true);
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipException(ex);
@@ -909,7 +909,7 @@ namespace nsoftware.InShip {
     public XMLElementList XChildren {
       get {
         try {
-          return new XMLElementList(obj.GetChildren(), true);
+          return new XMLElementList(obj.GetFollowRedirects(), true);
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipException(ex);
@@ -923,7 +923,7 @@ namespace nsoftware.InShip {
     public bool BuildDOM {
       get {
         try {
-          return obj.GetBuildDom();
+          return obj.GetUsePlatformClient();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1160,7 +1160,7 @@ namespace nsoftware.InShip {
     }
     public void SetPostData(byte[] value, int offset, int length) {
       try {
-        obj.SetPostData(MimeCore.TextHelper.CopyRange(value, offset, length));
+        obj.SetPostData(MimeCore.TextHelper.E(value, offset, length));
       }
       catch (MimeCore.EngineException ex) {
         throw new InShipShiprequestException(ex);
@@ -1303,7 +1303,7 @@ namespace nsoftware.InShip {
     public string XElement {
       get {
         try {
-          return obj.GetElementName();
+          return obj.GetTransferredDataLimit();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1325,7 +1325,7 @@ namespace nsoftware.InShip {
       }
       set {
         try {
-          obj.SetErrorPath(value);
+          obj.SetPendingToken(value);
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1341,7 +1341,7 @@ namespace nsoftware.InShip {
     public string XNamespace {
       get {
         try {
-          return obj.GetElementNamespace();
+          return obj.GetResponseHeaders();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1357,7 +1357,7 @@ namespace nsoftware.InShip {
     public string XParent {
       get {
         try {
-          return obj.GetElementParent();
+          return obj.GetOverrideUrl();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1371,7 +1371,7 @@ namespace nsoftware.InShip {
     public string XPath {
       get {
         try {
-          return obj.GetXPath();
+          return obj.GetTransferredData();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1379,7 +1379,7 @@ namespace nsoftware.InShip {
       }
       set {
         try {
-          obj.SetXPath(value);
+          obj.SetCurrentPath(value);
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1395,7 +1395,7 @@ namespace nsoftware.InShip {
     public string XPrefix {
       get {
         try {
-          return obj.GetElementPrefix();
+          return obj.GetTransferredHeaders();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1411,7 +1411,7 @@ namespace nsoftware.InShip {
     public string XSubTree {
       get {
         try {
-          return obj.GetSubTree();
+          return obj.ClearUploadLog();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);
@@ -1427,7 +1427,7 @@ namespace nsoftware.InShip {
     public string XText {
       get {
         try {
-          return obj.GetElementText();
+          return obj.GetSelectedText();
         }
         catch (MimeCore.EngineException ex) {
           throw new InShipShiprequestException(ex);

@@ -11,7 +11,7 @@ using System.Web.UI;
 namespace nsoftware.InShip {
 internal sealed class ShiprequestExtraValues : LicenseProvider {
   public override License GetLicense(LicenseContext context, Type type, Object instance, bool allowExceptions) {
-    int r;
+    int r = 0;
     MimeCore.LicenseBlob licFile = null;
     if (null == context) return null;
     if (context.UsageMode == LicenseUsageMode.Runtime) {
@@ -27,7 +27,7 @@ internal sealed class ShiprequestExtraValues : LicenseProvider {
     }
     if (licFile == null) {
       String key = null;
-      try { key = MimeCore.LicenseHelper.E(50, type, out r); }
+      try { key = MimeCore.LicenseHelper.E(50, type, ref r); }
       catch (Exception) { }
       if (key != null) context.SetSavedLicenseKey(type, key);
     }
