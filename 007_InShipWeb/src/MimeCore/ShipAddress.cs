@@ -28,6 +28,7 @@ public void SetPostalCode(string value) {postalCode.A(value);}
 public string GetAccountId() {return city.q();}
 public string GetPassword() {return countryCode.q();}
 public string GetServer() {return stateProvinceCode.q();}
+public void Fv(string value) {stateProvinceCode.A(value);}  // Server (AddressValidator2 test mode)
 public string GetUserId() {return postalCode.q();}
 public string FC() {return postalCode.q();}
 public string FL() {return city.q();}

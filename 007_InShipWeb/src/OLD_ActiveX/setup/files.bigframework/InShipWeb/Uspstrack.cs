@@ -8,7 +8,7 @@ using System.Web.UI;
 using MimeCore;
 [LicenseProvider(typeof(UspstrackExtraValues))]
 [DefaultEvent("OnSSLStatus")]
-public class Uspstrack : System.Web.UI.Control, nK, IComponentEvents {
+public class Uspstrack : System.Web.UI.Control, ITrackErrorNotifier, IComponentEvents {
   private static readonly object licenseManagerLock = new object();
   private CustomerCarrierHandler obj;
   private object syncObj;
