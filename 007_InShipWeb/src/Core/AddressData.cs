@@ -38,6 +38,7 @@ namespace MimeCore {
     public string FF() { return zipCode; }
     public string FE() { return countryCode; }
     public bool Fu() { return IsResidential(); }
+    public void FH(bool residential) { addressFlags = residential ? addressFlags | ResidentialFlag : addressFlags & ~ResidentialFlag; }
     public string ZipCode() { return zipCode; }
     public string PostalCode() { return zipCode; }
     public string CountryCode() { return countryCode; }

@@ -33,7 +33,7 @@ namespace MimeCore
   private CodeList signatureNames = new CodeList();
   private CodeList trackingNumbers = new CodeList();
   private CodeList packageWeights = new CodeList();
-  private nL listener;
+  private IComponentHost listener;
 
 
   public TrackingClient(object owner, object context) : base(owner, context)
@@ -41,7 +41,7 @@ namespace MimeCore
     try
     {
       this.ResetRequest();
-      listener = null;
+      listener = owner as IComponentHost;
     }
     catch (EngineException) { }
   }
@@ -268,7 +268,7 @@ namespace MimeCore
     }
   }
 
-  public override void ProcessReply()
+  public void ProcessReply()
   {
 		TextBuffer carrierCode = new TextBuffer();
 		TextBuffer scratch = new TextBuffer();
