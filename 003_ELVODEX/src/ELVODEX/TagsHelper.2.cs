@@ -11,7 +11,6 @@ using System.Web.Security;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.ComponentModel.DataAnnotations;
-using AC = FenneNix.AppConstants;
 using FenneNix;
 
 namespace ELVODEX

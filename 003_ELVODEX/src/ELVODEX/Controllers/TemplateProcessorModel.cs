@@ -18,7 +18,7 @@ namespace ELVODEX
     }
 
     [RazorEngine.Templating.RequireNamespaces("System.Web.Mvc.Html")]
-    public class TemplateProcessorExtension<t> : RazorEngine.Templating.TemplateBase<t>, System.Web.Mvc.IViewDataContainer
+    public abstract class TemplateProcessorExtension<t> : RazorEngine.Templating.TemplateBase<t>, System.Web.Mvc.IViewDataContainer
     {
 
         private System.Web.Mvc.HtmlHelper<t> helper;

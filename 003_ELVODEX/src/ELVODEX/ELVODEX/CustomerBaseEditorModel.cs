@@ -288,7 +288,7 @@ namespace ELVODEX
         }
 
         public List<DisplayContainer> DisplayContainers { get; set; }
-        private FenneNix.Synchronization.AccountingIntegrationContainer AccountingSettings { get; set; }
+        private FenneNix.AccountingIntegrationContainer AccountingSettings { get; set; }
 
         public void LoadDisplayContainers()
         {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Web;
-using static FenneNix.EntityDataUnit;
 using static ELVODEX.SessionHelper;
 
 namespace ELVODEX

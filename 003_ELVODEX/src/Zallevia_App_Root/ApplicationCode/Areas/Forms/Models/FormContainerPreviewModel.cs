@@ -9,7 +9,6 @@ using System.Linq;
 using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
-using static FenneNix.FormDesignerHelper;
 
 namespace ELVODEX
 {
