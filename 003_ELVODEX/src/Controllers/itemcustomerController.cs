@@ -18,7 +18,7 @@ namespace ELVODEX.Controllers
                 oListModel = ListModelHelper.GetListModel(RecordTypeId);
                 oListModel.ParentId = nameId;
                 oListModel.LayoutType = LayoutTypeEnum.ChildList;
-                oListModel.LoadListParameters();
+                oListModel.LoadListParameters(false);
                 oListModel.LoadListData();
             }
             catch (Exception exp)

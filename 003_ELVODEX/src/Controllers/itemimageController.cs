@@ -20,7 +20,7 @@ namespace ELVODEX.Controllers
                 oListModel = ListModelHelper.GetListModel(RecordTypeEnum.ItemImage);
                 oListModel.ParentId = nameId;
                 oListModel.LayoutType = LayoutTypeEnum.ChildList;
-                oListModel.LoadListParameters();
+                oListModel.LoadListParameters(false);
                 oListModel.LoadListData();
             }
             catch (Exception exp)

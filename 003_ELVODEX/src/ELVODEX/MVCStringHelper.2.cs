@@ -156,8 +156,8 @@ namespace ELVODEX
             }
             TagBuilder container = null;
             container = new TagBuilder("ul");
-            var fullMenu = UIHelper.GetMenu(session).Where(m => !m.InActive && !m.IsPublic && m.Id != (int)FenneNix.MenuEnum.MYACCOUNT);
-            var parents = fullMenu.Where(m => !m.ParentId.HasValue || m.Id == (int)FenneNix.MenuEnum.PROJECTS ).OrderBy(o => o.DisplayOrder);
+            var fullMenu = UIHelper.GetMenu(session).Where(m => !m.InActive && !m.IsPublic && m.Id != (int)MenuEnum.MYACCOUNT);
+            var parents = fullMenu.Where(m => !m.ParentId.HasValue || m.Id == (int)MenuEnum.PROJECTS ).OrderBy(o => o.DisplayOrder);
 
             foreach (var parent in parents)
             {

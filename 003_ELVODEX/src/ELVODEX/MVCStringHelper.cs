@@ -187,7 +187,7 @@ namespace ELVODEX
             else if (data is FulfillmentBatch)
             {
                    
-                    DateTime createdDateTime = ((FulfillmentBatch)data).RecordInfo.CreatedDate;
+                    DateTime createdDateTime = ((FulfillmentBatch)data).RecordInfo.CreatedDate.GetValueOrDefault();
                     bool isRunning = ((FulfillmentBatch)data).IsRunning;
                     if (isRunning)
                     {                    

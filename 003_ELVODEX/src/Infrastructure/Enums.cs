@@ -22,7 +22,7 @@ namespace ELVODEX
         ItemGroups, LeadStatuses, ItemSalesTaxes, Alerts
     }
 
-    public enum MenuEnum { NONE, SELECTCOMPANY, PROJECTS, Receivers, WorkOrderBase, Vendor_Returns }
+    public enum MenuEnum { NONE, SELECTCOMPANY, PROJECTS, Receivers, WorkOrderBase, Vendor_Returns, MYACCOUNT }
 
     public enum MenuIdEnum { RunReport, Reports, WorkOrderComponent, ValueAdjustment, Users }
 

@@ -193,7 +193,7 @@ namespace ELVODEX.Controllers
                     listModel.ParentId = id;
                     listModel.LayoutType = LayoutTypeEnum.LookUp;
 
-                    listModel.LoadListParameters();
+                    listModel.LoadListParameters(false);
 
                     listModel.List = GetAvailableForDisplay((dynamic)doc, id, rt);
                 }

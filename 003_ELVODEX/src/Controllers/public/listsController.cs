@@ -84,7 +84,7 @@ namespace ELVODEX.Controllers
                     if (savedId.HasValue && savedId != 0)
                         model.LoadSavedLayout(savedId.Value);
                     else
-                        model.LoadListParameters();
+                        model.LoadListParameters(false);
                     if (filter.Length > 0)
                         model.ParsePassedFilter(filter);
                     model.LoadListData();
@@ -881,7 +881,7 @@ namespace ELVODEX.Controllers
                     model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                 if (parentId != 0)
                     model.ParentId = parentId;
-                model.LoadListParameters();
+                model.LoadListParameters(false);
                 ((AppPageModel)model).Layout = LayoutEnum.Print;
                 model.LoadListData();
                 var ignoreSecurityEscape = SessionHelper.GetPrefValue("IgnoreSecurityEscapeString", typeof(bool), false);
@@ -972,7 +972,7 @@ namespace ELVODEX.Controllers
                         model.LayoutType = EnumHelper<LayoutTypeEnum>.ParseInt(layoutType);
                     if(parentId!=0)
                         model.ParentId = parentId;
-                    model.LoadListParameters();
+                    model.LoadListParameters(false);
 
                     ((AppPageModel)model).Layout = LayoutEnum.Print;
                     model.LoadListData();
@@ -1018,7 +1018,7 @@ namespace ELVODEX.Controllers
                     {
                         model.ParentType = DataServiceHelper.GetRecordType(parentType);
                     }
-                    model.LoadListParameters();
+                    model.LoadListParameters(false);
                     model.LoadListData();
                     model.PrepareListForDisplay();
                 }

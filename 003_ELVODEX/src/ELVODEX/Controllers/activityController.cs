@@ -28,7 +28,7 @@ namespace ELVODEX.Controllers
                 pass.ParentId = nameId;
                 pass.ParentType = DataServiceHelper.GetRecordType(parentType);
                 pass.LayoutType = LayoutTypeEnum.Small;
-                pass.LoadListParameters();
+                pass.LoadListParameters(false);
                 pass.LoadListData();
             }
             catch (Exception ex)
@@ -231,7 +231,7 @@ namespace ELVODEX.Controllers
                 dynamic actService = DataServiceHelper.GetService(RecordTypeEnum.Activity, SessionHelper.GetSessionInfo()) as dynamic;
                 var listModel = new NCListModel<Activity>(RecordTypeEnum.Activity);
                 listModel.LayoutType = LayoutTypeEnum.FullList;
-                listModel.LoadListParameters();
+                listModel.LoadListParameters(false);
                 var result = actService.GetOpenActivityCount(listModel.AppSession.AOId);
                 if (result == 0)
                 {
@@ -602,10 +602,10 @@ namespace ELVODEX.Controllers
                 pass.ParentId = nameId;
                 pass.ParentType = DataServiceHelper.GetRecordType(parentType);
                 pass.LayoutType = LayoutTypeEnum.Small;
-                pass.LoadListParameters();
+                pass.LoadListParameters(false);
                 pass.LoadListData();
                 NCListModel<ActivityAttachment> airModel = new NCListModel<ActivityAttachment>(RecordTypeEnum.ActivityAttachment);
-                airModel.LoadListParameters();
+                airModel.LoadListParameters(false);
                 airModel.List = pass.List;
                 result = RenderPartialViewToString("~/Views/Shared/_listColumns.cshtml", airModel);
             }

@@ -97,13 +97,13 @@ namespace ELVODEX.Controllers
 
                 //generate - html code to display table genericpackageitem
                 var unpackagedpckModel = new NCListModel<PackageItem>(RecordTypeEnum.Unpackaged);
-                unpackagedpckModel.LoadListParameters();
+                unpackagedpckModel.LoadListParameters(false);
                 unpackagedpckModel.Links = new List<LinkInfo>();
                 unpackagedpckModel.List = m.UnpackagedItems;
                 m.UnpackagedHTML = RenderPartialViewToString("~/Views/Shared/_listColumns.cshtml", unpackagedpckModel);
 
                 var packagedpckModel = new NCListModel<PackageItem>(RecordTypeEnum.Package);
-                packagedpckModel.LoadListParameters();
+                packagedpckModel.LoadListParameters(false);
                 packagedpckModel.Links = new List<LinkInfo>();
                 packagedpckModel.List = m.Data.Details;
                 m.PackagedHTML = RenderPartialViewToString("~/Views/Shared/_listColumns.cshtml", packagedpckModel);
@@ -132,7 +132,7 @@ namespace ELVODEX.Controllers
 
             //generate - html code to display table genericpackageitem
             var pckModel = new NCListModel<PackageItem>(RecordTypeEnum.Package);
-            pckModel.LoadListParameters();
+            pckModel.LoadListParameters(false);
             pckModel.Links = new List<LinkInfo>();
             pckModel.List = new List<PackageItem>();
             newlist.ForEach(x => pckModel.List.Add(x));
@@ -149,7 +149,7 @@ namespace ELVODEX.Controllers
 
             //generate - html code to display table genericpackageitem
             var pckModel = new NCListModel<PackageItem>(RecordTypeEnum.Unpackaged);
-            pckModel.LoadListParameters();
+            pckModel.LoadListParameters(false);
             pckModel.Links = new List<LinkInfo>();
             pckModel.List = new List<PackageItem>();
             newlist.ForEach(x => pckModel.List.Add(x));
@@ -172,7 +172,7 @@ namespace ELVODEX.Controllers
             PackageModel model = new PackageModel();
             List<PackageItem> newlist = JsonHelper.ToObject<List<PackageItem>>(list);
             var genericpackageitemModel = new NCListModel<PackageItem>(packagedORunpackaged ? RecordTypeEnum.Package : RecordTypeEnum.Unpackaged);
-            genericpackageitemModel.LoadListParameters();
+            genericpackageitemModel.LoadListParameters(false);
             genericpackageitemModel.Links = new List<LinkInfo>();
             genericpackageitemModel.List = new List<PackageItem>();
             newlist.ForEach(x => genericpackageitemModel.List.Add(x));
