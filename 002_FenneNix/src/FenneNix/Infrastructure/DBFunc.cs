@@ -177,7 +177,12 @@ namespace FenneNix
         /// <summary>The column named like the property, converted to the property's type (enums, nullables); the property's current value when the column is absent or NULL.</summary>
         public static object GetPropertyValueFromDataReader<T>(T data, PropertyInfo p, SqlDataReader dr)
         {
-            object v = ColumnValue(dr, p.Name);
+            object[] joins = p.GetCustomAttributes(typeof(NCJoinField), true), cols = p.GetCustomAttributes(typeof(NCColumn), true);
+            var join = joins.Length > 0 ? (NCJoinField)joins[0] : null;
+            if (join != null && p.PropertyType == typeof(EntityRef))
+                return DBEntityRefValue(dr, join.AsOrdinalPrimary, join.AsOrdinalName, join.AsOrdinalDesc, join.AsOrdinalExternalId) ?? (p.CanRead ? p.GetValue(data, null) : null);
+            var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
+            object v = ColumnValue(dr, col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
             if (v == null)
                 return p.CanRead ? p.GetValue(data, null) : null;
             Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
