@@ -79,7 +79,7 @@ namespace Stubs.Services
         private void PrintNode(HttpListenerContext ctx, string path, string body)
         {
             string apiKey = BasicUser(ctx.Request);
-            if (apiKey == null) { Json(ctx, 401, new JObject { ["code"] = "Unauthorized", ["message"] = "API Key not found" }); return; }
+            if (apiKey == null) { ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"PrintNode\""); Json(ctx, 401, new JObject { ["code"] = "Unauthorized", ["message"] = "API Key not found" }); return; }
             string[] parts = path.Trim('/').Split('/');
             if (parts[0] == "download") { Json(ctx, 200, new JObject { ["url"] = "http://127.0.0.1:" + Port + "/download/PrintNode-" + parts.Last() + ".zip" }); return; }
             if (path == "/account" && ctx.Request.HttpMethod == "POST")

@@ -35,5 +35,28 @@ namespace Tests.Services
             }
             Directory.Delete(folder, true);
         }
+
+        /// <summary>Sets an appSetting as the application's config file would: Mono builds AppSettings anew from the loaded
+        /// configuration's section at each read, so the entry goes into that section.</summary>
+        internal static void SetAppSetting(string name, string value)
+        {
+            const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", Any).GetValue(null);
+            var config = (System.Configuration.Configuration)system.GetType().GetProperty("Configuration", Any).GetValue(system);
+            config.AppSettings.Settings.Remove(name);
+            config.AppSettings.Settings.Add(name, value);
+        }
+
+        [Fact]
+        public void PrinterList_ComesFromPrintNode_ForThisMachinesComputer()
+        {
+            using (var web = new WebStandIn(HttpStandIn.FreePort(), Path.GetTempPath(), new[] { "Zebra ZP450", "HP LaserJet" }))
+            {
+                web.Start();
+                SetAppSetting("PrintNodeApiUrl", web.Endpoint);
+                var printers = new PrintNodeHelper { api_key_production = "tenant-17-key" }.GetPrintersList();
+                Assert.Equal(new[] { "Zebra ZP450", "HP LaserJet" }, printers.Select(p => p.Value).ToArray());
+            }
+        }
     }
 }
