@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FenneNix;
+using Stubs.Services;
+using Xunit;
+
+namespace Tests.Services
+{
+    // The mail, printing and billing jobs of 002 FenneNix, each through its stand-in on a free 127.0.0.1 port.
+    public class MailPrintBillingTests
+    {
+        [Fact]
+        public void Email_SentThroughEmailSender_IsReadBackFromTheSmtpStandIn()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "smtp-" + Guid.NewGuid().ToString("N"));
+            using (var smtp = new SmtpStandIn(HttpStandIn.FreePort(), folder))
+            {
+                smtp.Start();
+                // (Mono's SmtpClient refuses default credentials, so the settings give a user the stand-in accepts)
+                // the system mail settings (the EmailForwarder setting of Web.config) name the stand-in as SMTP host and port
+                FenneNix.Properties.Settings.Default["EmailForwarder"] = "SMTPserver=127.0.0.1;SMTPPort=" + smtp.Port + ";SMTPEnableSsl=false;SMPTUserName=orders;SMPTPassword=secret;DefaultFromEmail=orders@example.com;DefaultFromDisplay=Orders";
+                System.Web.HttpRuntime.Cache.Remove("SystemEmailInfo");
+                new EmailSender().Send("buyer@example.com", "Order SO-1001 shipped", "Your order has shipped.");
+
+                string eml = null;
+                for (int i = 0; i < 100 && eml == null; i++) { Thread.Sleep(100); eml = Directory.GetFiles(folder, "*.eml").FirstOrDefault(); }
+                Assert.NotNull(eml);
+                string text = File.ReadAllText(eml);
+                Assert.Contains("X-Envelope-From: orders@example.com", text);
+                Assert.Contains("X-Envelope-To: buyer@example.com", text);
+                Assert.Contains("Subject: Order SO-1001 shipped", text);
+                Assert.Contains("Your order has shipped.", text);
+            }
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>Sets an appSetting as the application's config file would: Mono builds AppSettings anew from the loaded
+        /// configuration's section at each read, so the entry goes into that section.</summary>
+        internal static void SetAppSetting(string name, string value)
+        {
+            const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", Any).GetValue(null);
+            var config = (System.Configuration.Configuration)system.GetType().GetProperty("Configuration", Any).GetValue(system);
+            config.AppSettings.Settings.Remove(name);
+            config.AppSettings.Settings.Add(name, value);
+        }
+
+        [Fact]
+        public void PrinterList_ComesFromPrintNode_ForThisMachinesComputer()
+        {
+            using (var web = new WebStandIn(HttpStandIn.FreePort(), Path.GetTempPath(), new[] { "Zebra ZP450", "HP LaserJet" }))
+            {
+                web.Start();
+                SetAppSetting("PrintNodeApiUrl", web.Endpoint);
+                var printers = new PrintNodeHelper { api_key_production = "tenant-17-key" }.GetPrintersList();
+                Assert.Equal(new[] { "Zebra ZP450", "HP LaserJet" }, printers.Select(p => p.Value).ToArray());
+            }
+        }
+    }
+}
