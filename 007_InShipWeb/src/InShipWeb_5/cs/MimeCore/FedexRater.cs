@@ -167,7 +167,7 @@ namespace MimeCore
 			}
 			this.SendRequest(request.q());
 			this.ThrowIfFault((((MimeCore.FedExShipRequest)this).useSoap ? "/Envelope/Body/Fault/" : "/soapenv:Fault/"));
-			if (MimeCore.TraceLog.LK(this.GetPackageCount()))
+			if (this.TraceLog.LK(this.GetPackageCount()))
 			{
 				this.ParseNotifications(this.GetPackageCount());
 				this.ValidateRequest();

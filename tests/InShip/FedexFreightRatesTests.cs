@@ -1,0 +1,49 @@
+using System;
+using MimeCore;
+using nsoftware.InShip;
+using Xunit;
+
+namespace Tests.InShip
+{
+    // FedEx freight rates (Fedexfreightrates): the licence gate, and behind it the RateRequestHandler engine refusing a
+    // non-freight service before any request, then posting the freight RateRequest and reading the rated service.
+    public class FedexFreightRatesTests
+    {
+        [Fact]
+        public void FreightRate_ServiceCheckedRequestBuiltAndReplyParsed()
+        {
+            Assert.Throws<InShipFedexfreightratesException>(() => new Fedexfreightrates().GetRates());
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v10:RateReply xmlns:v10=\"http://fedex.com/ws/rate/v10\"><v10:HighestSeverity>SUCCESS</v10:HighestSeverity>" +
+                    "<v10:Notifications><v10:Severity>SUCCESS</v10:Severity><v10:Code>0</v10:Code><v10:Message>OK</v10:Message></v10:Notifications>" +
+                    "<v10:RateReplyDetails><v10:ServiceType>FEDEX_1_DAY_FREIGHT</v10:ServiceType><v10:RatedShipmentDetails><v10:ShipmentRateDetail>" +
+                    "<v10:RateType>PAYOR_ACCOUNT_SHIPMENT</v10:RateType><v10:TotalNetCharge><v10:Currency>USD</v10:Currency>" +
+                    "<v10:Amount>412.75</v10:Amount></v10:TotalNetCharge></v10:ShipmentRateDetail></v10:RatedShipmentDetails></v10:RateReplyDetails>" +
+                    "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new RateRequestHandler(null, new object());
+                var account = new ShipmentRecord();
+                account.SetAddress1(server.Url + "web-services");
+                account.SetCompany("DEVKEY1");
+                account.SetEmail("secret");
+                account.SetName("510087000");
+                account.SetPhone("118000000");
+                engine.SetClientAccount(account);
+                engine.packages.Add(new ExportRecord());
+
+                Assert.Equal(528, Assert.Throws<EngineException>(() => engine.GetAlternateKey()).GetCode());
+                Assert.Equal("", server.LastMethod);
+
+                engine.ShipmentMode = 17;
+                engine.GetAlternateKey();
+
+                Assert.Contains("<ServiceType>FEDEX_1_DAY_FREIGHT</ServiceType>", server.LastBody);
+                Assert.Contains("RateRequest", server.LastBody);
+                var services = new ServiceDetailList(engine.RateReplies, true);
+                Assert.Equal(1, services.Count);
+                Assert.Equal("412.75", services[0].AccountNetCharge);
+            }
+        }
+    }
+}
