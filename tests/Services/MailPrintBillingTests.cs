@@ -58,5 +58,25 @@ namespace Tests.Services
                 Assert.Equal(new[] { "Zebra ZP450", "HP LaserJet" }, printers.Select(p => p.Value).ToArray());
             }
         }
+
+        [Fact]
+        public void RateEstimate_ForUpsFedExAndUsps_StopsAtTheCarrierComponentsLicenceCheck()
+        {
+            // no runtime licence key is set (NsoftRTL) and none may be made: each carrier's rate component refuses before any request
+            var components = new System.Collections.Generic.Dictionary<ShippingCarrierType, string> { { ShippingCarrierType.AO_UPS, "Upsrates" }, { ShippingCarrierType.AO_Fedex, "Fedexrates" }, { ShippingCarrierType.AO_USPS, "Uspsrates" } };
+            foreach (var carrier in components.Keys)
+            {
+                var estimator = new ShippingRateEstimator
+                {
+                    FromZip = "10001", FromState = "NY", FromCountry = "US", ToZip = "94105", ToState = "CA", ToCountry = "US",
+                    Weight = 5, Length = 10, Width = 8, Height = 6, NumPackages = 1, WeightMeasure = "LBS",
+                    shippingCarrierAccount = new ShippingCarrierAccount { Name = carrier.ToString(), DeliveryServices = "", ShippingCarrierRef = new EntityRef { Id = (int)carrier, Name = carrier.ToString() } }
+                };
+                var e = Assert.Throws<Exception>(() => estimator.CalculateRate(null));
+                Assert.StartsWith(FenneNix.Resources.ValidationErrors.ErrorGetting + " " + carrier + " : ", e.Message);
+                Assert.Equal("nsoftware.InShip", e.InnerException.GetType().Namespace);
+                Assert.StartsWith("No valid runtime license for " + components[carrier], e.InnerException.Message);
+            }
+        }
     }
 }
