@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FenneNix;
+using FenneNix.Master;
 using Stubs.Services;
 using Xunit;
 
@@ -76,6 +77,22 @@ namespace Tests.Services
                 Assert.StartsWith(FenneNix.Resources.ValidationErrors.ErrorGetting + " " + carrier + " : ", e.Message);
                 Assert.Equal("nsoftware.InShip", e.InnerException.GetType().Namespace);
                 Assert.StartsWith("No valid runtime license for " + components[carrier], e.InnerException.Message);
+            }
+        }
+
+        [Fact]
+        public void TenantBilling_ChargeThroughAuthorizeNet_IsAnsweredUnpaid()
+        {
+            using (var web = new WebStandIn(HttpStandIn.FreePort(), Path.GetTempPath(), new string[0]))
+            {
+                web.Start();
+                SetAppSetting("AuthorizeNetProductionUrl", web.Endpoint);
+                SetAppSetting("AuthorizeNetSandboxUrl", web.Endpoint);
+                var contract = new TenantContract { TenantId = 17, CardXXXX = "4111111111111111", CardExpMonth = 12, CardExpYear = 2030, CVVData = "123", CardFirstName = "Ann", CardLastName = "Lee", CardAddress = "1 Main St", CardZip = "10001" };
+                // the charge CreateStubPayment makes when a tenant subscribes (InitiateRecurringBilling); no test here marks it paid
+                var charge = typeof(TenantContractService).GetMethod("ProcessPayment", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => charge.Invoke(new TenantContractService(), new object[] { contract, 49.95m }));
+                Assert.Equal("Error: E00027  The transaction was unsuccessful.", e.InnerException.Message);
             }
         }
     }

@@ -278,7 +278,7 @@ namespace FenneNix.Master
                 valueDic.Add("currency", "USD");
                 string json = JsonHelper.SerializeDictionary(valueDic);
                 string email = pendingSignup.Email.Replace('@', '_').Replace('.', '_');
-                var createReq = HttpWebRequestHelper.CreatRequest("https://api.growsumo.com/v1/customers/" + email + "/transactions", "POST", "application/json", "application/json");
+                var createReq = HttpWebRequestHelper.CreatRequest((System.Configuration.ConfigurationManager.AppSettings["GrowsumoApiUrl"] ?? "https://api.growsumo.com") + "/v1/customers/" + email + "/transactions", "POST", "application/json", "application/json");
 
                 string name = @"GROWSUMO_PUBLIC_KEY";
                 string key = @"GROWSUMO_SECRET_KEY";
