@@ -322,7 +322,7 @@ namespace FenneNix
                 try
                 {
 
-                    var res = client.UploadData(new Uri("https://outlook.office.com/api/v2.0/me/MailFolders/drafts/messages"), "POST",
+                    var res = client.UploadData(new Uri((System.Configuration.ConfigurationManager.AppSettings["OutlookApiUrl"] ?? "https://outlook.office.com") + "/api/v2.0/me/MailFolders/drafts/messages"), "POST",
                         Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)));
 
                     dynamic details = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(res));
@@ -338,11 +338,11 @@ namespace FenneNix
                     foreach (var attach in listAttachments)
                     {
                         client.Headers.Add("Content-Type", "application/json");
-                        res = client.UploadData(new Uri("https://outlook.office.com/api/v2.0/me/messages/" + id + "/attachments"), "POST",
+                        res = client.UploadData(new Uri((System.Configuration.ConfigurationManager.AppSettings["OutlookApiUrl"] ?? "https://outlook.office.com") + "/api/v2.0/me/messages/" + id + "/attachments"), "POST",
                         Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(attach)));
                     }
                     //Send message
-                    res = client.UploadData(new Uri("https://outlook.office.com/api/v2.0/me/messages/" + id + "/send"), "POST", new byte[0]);
+                    res = client.UploadData(new Uri((System.Configuration.ConfigurationManager.AppSettings["OutlookApiUrl"] ?? "https://outlook.office.com") + "/api/v2.0/me/messages/" + id + "/send"), "POST", new byte[0]);
                 }
                 catch (Exception excep)
                 {
