@@ -9,7 +9,12 @@ using Xunit;
 
 namespace Tests.Services
 {
-    // The mail, printing and billing jobs of 002 FenneNix, each through its stand-in on a free 127.0.0.1 port.
+    [CollectionDefinition("AppSettings", DisableParallelization = true)]
+    public class AppSettingsCollection { }
+
+    // The mail, printing and billing jobs of 002 FenneNix, each through its stand-in on a free 127.0.0.1 port
+    // (alone, as they set appSettings).
+    [Collection("AppSettings")]
     public class MailPrintBillingTests
     {
         [Fact]
@@ -37,15 +42,24 @@ namespace Tests.Services
             Directory.Delete(folder, true);
         }
 
-        /// <summary>Sets an appSetting as the application's config file would: Mono builds AppSettings anew from the loaded
-        /// configuration's section at each read, so the entry goes into that section.</summary>
+        /// <summary>Sets an appSetting as the application's config file would: Mono's client configuration builds AppSettings
+        /// anew from the loaded section at each read, so the entry goes into that section; a configuration system that keeps
+        /// one collection gets it there.</summary>
         internal static void SetAppSetting(string name, string value)
         {
-            const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
             var system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", Any).GetValue(null);
-            var config = (System.Configuration.Configuration)system.GetType().GetProperty("Configuration", Any).GetValue(system);
-            config.AppSettings.Settings.Remove(name);
-            config.AppSettings.Settings.Add(name, value);
+            var property = system.GetType().GetProperty("Configuration", Any);
+            var config = property == null ? null : (System.Configuration.Configuration)property.GetValue(system);
+            if (config != null)
+            {
+                config.AppSettings.Settings.Remove(name);
+                config.AppSettings.Settings.Add(name, value);
+            }
+            var all = System.Configuration.ConfigurationManager.AppSettings;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetField("_readOnly", Any).SetValue(all, false);
+            all[name] = value;
+            Assert.True(value == System.Configuration.ConfigurationManager.AppSettings[name], system.GetType() + " does not keep " + name);
         }
 
         [Fact]
