@@ -229,6 +229,8 @@ namespace FenneNix
 
                         aoId.Id = Convert.ToInt64(scalar);
                     }
+                    else if (data is IDoc)
+                        ((IDoc)(object)data).DocNo = Convert.ToInt32(scalar);
                     else
                     {
                         dynamic aoId = (IAORecord)(object)data;
