@@ -682,6 +682,46 @@ CREATE TABLE [Gateway] (
 );
 GO
 
+CREATE TABLE [GatewayTransaction] (
+    [ID] int IDENTITY(1,1) NOT NULL,
+    [PaymentID] int NULL,
+    [Gateway] int NULL,
+    [RequestType] int NULL,
+    [CardNumber] nvarchar(255) NULL,
+    [CardNumberMasked] nvarchar(50) NULL,
+    [ExpYear] nvarchar(4) NULL,
+    [ExpMonth] nvarchar(4) NULL,
+    [FirstName] nvarchar(100) NULL,
+    [LastName] nvarchar(100) NULL,
+    [StreedAddress] nvarchar(255) NULL,
+    [Zip] nvarchar(20) NULL,
+    [Email] nvarchar(255) NULL,
+    [Amount] decimal(18,4) NULL,
+    [Description] nvarchar(255) NULL,
+    [InvoiceNo] nvarchar(50) NULL,
+    [TransactionID] nvarchar(100) NULL,
+    [InternalGUID] nvarchar(100) NULL,
+    [RawRequest] nvarchar(max) NULL,
+    [ResponseApproved] bit NULL DEFAULT 0,
+    [ResponseApprovalCode] nvarchar(100) NULL,
+    [ResponseAVSResult] nvarchar(100) NULL,
+    [ResponseCode] nvarchar(100) NULL,
+    [ResponseCVVResult] nvarchar(100) NULL,
+    [ResponseData] nvarchar(max) NULL,
+    [ResponseErrorCode] nvarchar(100) NULL,
+    [ResponseErrorText] nvarchar(max) NULL,
+    [ResponseInternalErrorCode] nvarchar(100) NULL,
+    [ResponseInternalErrorText] nvarchar(max) NULL,
+    [ResponseInvoiceNo] nvarchar(100) NULL,
+    [ResponsePorcessorCode] nvarchar(100) NULL,
+    [ResponseTransactionID] nvarchar(100) NULL,
+    [ResponseText] nvarchar(max) NULL,
+    [CreatedOn] datetime NULL,
+    [CreatedBy] nvarchar(255) NULL,
+    CONSTRAINT [PK_GatewayTransaction] PRIMARY KEY ([ID])
+);
+GO
+
 CREATE TABLE [Gateways] (
     [ID] int IDENTITY(1,1) NOT NULL,
     [Nickname] nvarchar(255) NULL,
