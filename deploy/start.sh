@@ -39,6 +39,16 @@ fi
 echo $! > "$RUN/sqlserver.pid"
 wait_port "$SQL_PORT" 240
 
+# 1b. the outside-service stand-ins (stubs/Services: S3, SMTP, PrintNode, Gmail/Outlook, Authorize.Net, Growsumo);
+#     Web.config's service URL settings name port 19580, S3 is reached through AWS_ENDPOINT_URL_S3
+SVC_EXE=$REPO/stubs/Services/bin/Debug/net48/ServicesStandIn.exe
+[ -f "$SVC_EXE" ] || dotnet build "$REPO/stubs/Services/Services.csproj" -nologo -v:q
+mono "$SVC_EXE" s3=19500 smtp=19525 web=19580 mail="$RUN/mail" < /dev/null > "$RUN/logs/services.log" 2>&1 &
+echo $! > "$RUN/services.pid"
+wait_port 19580
+export AWS_ENDPOINT_URL_S3=http://127.0.0.1:19500 AWS_ACCESS_KEY_ID=${AWS_ACCESS_KEY_ID:-local} \
+  AWS_SECRET_ACCESS_KEY=${AWS_SECRET_ACCESS_KEY:-local} AWS_EC2_METADATA_DISABLED=true
+
 # 2. the web application (xsp4 from Debian dies under Mono 6.8; fastcgi-mono-server4 works)
 MONO_ENV_OPTIONS=--debug fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:$FCGI_PORT \
   /logfile="$RUN/logs/fastcgi.log" > "$RUN/logs/fastcgi.out" 2>&1 &

@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
-# Stops what deploy/start.sh started (nginx, fastcgi-mono-server4, the SQL Server stand-in), each by its own PID.
+# Stops what deploy/start.sh started (nginx, fastcgi-mono-server4, the service and SQL Server stand-ins), each by its own PID.
 cd "$(dirname "$0")/.."
 RUN=${ELVODEX_RUN:-$PWD/deploy/run}
-for name in nginx.pid.start fastcgi.pid sqlserver.pid; do
+for name in nginx.pid.start fastcgi.pid services.pid sqlserver.pid; do
   f="$RUN/$name"
   [ -f "$f" ] || continue
   pid=$(cat "$f")
