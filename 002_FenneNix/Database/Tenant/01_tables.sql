@@ -1858,6 +1858,10 @@ GO
 
 CREATE TABLE [tblBill] (
     [BillIsShipped] bit NULL DEFAULT 0,
+    [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
+    [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
+    [ChargesInsuranceAmount] decimal(18,4) NULL DEFAULT 0,
+    [ChargesOtherAmount] decimal(18,4) NULL DEFAULT 0,
     [BillVendorRef] nvarchar(50) NULL,
     [BillID] int NOT NULL,
     [BillTranID] int NOT NULL,
@@ -2175,9 +2179,19 @@ CREATE TABLE [tblItemLotValuation] (
     [OldValue] decimal(18,4) NULL,
     [Amount] decimal(18,4) NULL,
     [SourceUseId] int NULL,
-    [Id] int NOT NULL,
+    [Id] int IDENTITY(1,1) NOT NULL,
     [Quantity] decimal(18,4) NULL,
     [ValueAmount] decimal(18,4) NULL,
+    [MovementStartDate] datetime NULL,
+    [MovementEndDate] datetime NULL,
+    [PostingDate] datetime NULL,
+    [AgingDate] datetime NULL,
+    [InProductionDate] datetime NULL,
+    [IsSource] bit NULL DEFAULT 0,
+    [IsConsumed] bit NULL DEFAULT 0,
+    [IsCosted] bit NULL DEFAULT 0,
+    [IsValueAdj] bit NULL DEFAULT 0,
+    [IsBinOrLocMove] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblItemLotValuation] PRIMARY KEY ([Id])
 );
 GO
@@ -2812,6 +2826,7 @@ GO
 
 CREATE TABLE [tblShipDoc] (
     [SDID] int NOT NULL,
+    [SDIsShipped] bit NULL DEFAULT 0,
     [SDTranType] int NOT NULL,
     [SDCustomerID] int NULL,
     [SDDate] datetime NULL,
@@ -3629,5 +3644,20 @@ CREATE TABLE [refChartAppMenu] (
     [AppMenuId] int NULL,
     [DisplayOrder] int NULL,
     CONSTRAINT [PK_refChartAppMenu] PRIMARY KEY ([Id])
+);
+GO
+
+-- the saved list and form layouts (FenneNix SavedLayoutService)
+CREATE TABLE [SavedLayout] (
+    [Id] int IDENTITY(1,1) NOT NULL,
+    [RecordType] int NULL,
+    [LayoutType] int NULL,
+    [ParentType] int NULL,
+    [Name] nvarchar(255) NULL,
+    [UserId] int NULL,
+    [IsLastViewed] bit NULL DEFAULT 0,
+    [IsActive] bit NULL DEFAULT 1,
+    [LayoutJson] nvarchar(max) NULL,
+    CONSTRAINT [PK_SavedLayout] PRIMARY KEY ([Id])
 );
 GO
