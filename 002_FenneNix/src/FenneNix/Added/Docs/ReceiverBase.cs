@@ -232,29 +232,7 @@ namespace FenneNix
             LineItems.Clear();
             LineItems.AddRange(service.List(filters).OrderBy(l => l.LineNo));
 
-            var invService = new ItemHasQuantityService(AppSession);
-            foreach (var line in GetReceiverLineItems())
-            {
-                if (ConversionsHelper.IsTrackQuantityType(line.ItemType) && LocationRef != null)
-                    line.DefaultBinId = invService.GetDefaultBinId(line.ItemRef.Id, LocationRef.Id);
-            }
-
-            if (withFillBins)
-            {
-                DBConn db = AppSession.GetDBContext();
-                try
-                {
-                    var bins = new FillBinService(AppSession) { DB = db }.List(TranType, DocNo, null, null, null, null, null);
-                    var lots = new FillLotOrSerialService(AppSession) { DB = db }.List(TranType, DocNo, null, null, null, null, null, null);
-                    decimal binFactor = ConversionsHelper.GetFillBinFactor(TranType);
-                    foreach (var line in GetReceiverLineItems())
-                        line.PopulateLineItemFillBin(bins, lots, binFactor);
-                }
-                finally
-                {
-                    DBFunc.HandleCloseConnection(db);
-                }
-            }
+            DocLines.PopulateBins(AppSession, TranType, DocNo, LocationRef, GetReceiverLineItems(), withFillBins);
         }
 
         /// <summary>Adds a line for an item at the given cost (else the item's standard cost).</summary>
