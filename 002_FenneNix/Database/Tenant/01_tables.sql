@@ -1858,6 +1858,7 @@ GO
 
 CREATE TABLE [tblBill] (
     [BillIsShipped] bit NULL DEFAULT 0,
+    [Revision] smallint NULL,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesInsuranceAmount] decimal(18,4) NULL DEFAULT 0,
@@ -2147,6 +2148,7 @@ CREATE TABLE [tblItemLot] (
     [ItemLotBinID] int NULL,
     [ItemLotQty] decimal(18,4) NULL,
     [ItemLotCreateDate] datetime NULL,
+    [ValueAmount] decimal(18,5) NULL,
     CONSTRAINT [PK_tblItemLot] PRIMARY KEY ([ItemLotID])
 );
 GO
@@ -2169,6 +2171,7 @@ CREATE TABLE [tblItemLotNumbers] (
     [ILNoWarrantyDays] int NULL,
     [ILNoCreateTime] datetime NULL,
     [ItemLotSerId] int NULL,
+    [ValueAmount] decimal(18,5) NULL,
     CONSTRAINT [PK_tblItemLotNumbers] PRIMARY KEY ([ILNoID])
 );
 GO
@@ -2340,6 +2343,7 @@ GO
 
 CREATE TABLE [tblPO] (
     [POID] int NOT NULL,
+    [Revision] smallint NULL,
     [POTranID] int NOT NULL,
     [POIsClosed] bit NULL DEFAULT 0,
     [POVendorID] int NULL,

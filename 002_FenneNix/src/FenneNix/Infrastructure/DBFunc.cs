@@ -182,7 +182,8 @@ namespace FenneNix
             if (join != null && p.PropertyType == typeof(EntityRef))
                 return DBEntityRefValue(dr, join.AsOrdinalPrimary, join.AsOrdinalName, join.AsOrdinalDesc, join.AsOrdinalExternalId) ?? (p.CanRead ? p.GetValue(data, null) : null);
             var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
-            object v = ColumnValue(dr, col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
+            var exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true); var ext = exts.Length > 0 ? (NCJoinFieldExtension)exts[0] : null;
+            object v = ColumnValue(dr, ext != null ? p.Name + "_" + ext.FieldName : col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
             if (v == null)
                 return p.CanRead ? p.GetValue(data, null) : null;
             Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;

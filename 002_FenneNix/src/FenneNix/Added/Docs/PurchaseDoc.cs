@@ -85,6 +85,7 @@ namespace FenneNix
 
         public virtual string InternalNotes { get; set; }
 
+        [NCExcludeFromSave]
         [NCExcludeFromLoad]
         [NCExcludeFromLayout]
         [NCExcludeFromRole]

@@ -180,6 +180,7 @@ namespace FenneNix
         [NCExcludeFromLayout, NCExcludeFromSave, NCJoinFieldExtension(PropertyName = "StatusRef", FieldName = "StatusTypeId")]
         public override StatusTypeEnum StatusType { get; set; }
 
+        [NCExcludeFromSave, NCExcludeFromLoad]
         public override string CustomFieldTable { get { return "tblBill"; } }
 
         [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromLayout]
@@ -306,7 +307,7 @@ namespace FenneNix
                     {
                         FillBin fill = existing.FirstOrDefault() ?? new FillBin { BinRef = new EntityRef { Id = line.DefaultBinId }, ItemRef = line.ItemRef };
                         fill.Quantity = generalQuantity.Value;
-                        fill = line.SaveFillBin(AppSession, db, this, fill);
+                        fill = line.SaveFillBin(AppSession, db, this, fill, null, true);
                         posted.Add(fill);
                     }
                     line.Quantity = generalQuantity.Value;

@@ -538,7 +538,7 @@ namespace FenneNix
                     {
                         FillBin fill = existing.FirstOrDefault() ?? new FillBin { BinRef = new EntityRef { Id = line.DefaultBinId }, ItemRef = line.ItemRef };
                         fill.Quantity = generalQuantity.Value;
-                        fill = line.SaveFillBin(AppSession, db, this, fill);
+                        fill = line.SaveFillBin(AppSession, db, this, fill, null, true);
                         posted.Add(fill);
                     }
                     line.Quantity = generalQuantity.Value;
