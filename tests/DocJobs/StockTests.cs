@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FenneNix;
 using Tests.Database;
@@ -45,9 +46,57 @@ namespace Tests.DocJobs
             rd = service.Save(rd);
             rd = service.LoadAll(rd.DocNo);
             rd.SaveReceiverLineItem(rd.AddReceiverLineItem(itemId, qty, cost), qty);
+            InventoryThreadHelper.RecalcAvailWithParam(itemId, session);   // what the save's thread does, here before the next step
             rd = service.LoadAll(rd.DocNo, true);
             new InventoryLedgerService(session).RecordAll(rd);
             return rd;
+        }
+
+        /// <summary>A saved sales order of one line for a new customer, as the order page makes it.</summary>
+        internal static SalesOrder Order(DatabaseFixture fx, SessionInfo session, int itemId, decimal qty, decimal price)
+        {
+            int customer, shipTo;
+            using (var db = fx.Connect())
+            {
+                customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Buyer', 'Buyer') SELECT IDENT_CURRENT('Customer')"));
+                shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity) VALUES ('Ship to', " + customer + ", '1 Main St', 'Springfield') SELECT IDENT_CURRENT('tblAddresses')"));
+            }
+            var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo },
+                Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+            order = new SalesOrderService(session).LoadAll(order.DocNo);
+            order.SaveRegularSalesOrderLineItem(order.AddRegularSalesOrderLineItem(itemId, qty, price));
+            return new SalesOrderService(session).LoadAll(order.DocNo);
+        }
+
+        [Fact]
+        public void ShipDocIsCreatedFromTheSalesOrderAndFilledFirstInFirstOut()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Valve-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 10, 2m, DateTime.Today.AddDays(-2));
+            Receive(fx, session, item, 5, 3m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 12, 9m);
+
+            var result = new ShipDocService(session).CreateFromSO(new List<OrderToFill> { new OrderToFill { DocNo = order.DocNo, TranType = RecordTypeEnum.SalesOrder, PromiseDate = order.PromiseDate } }).Single();
+            Assert.True(string.IsNullOrEmpty(result.Message), result.Message);
+            Assert.Equal(RecordTypeEnum.ShipDoc, result.ResultTranType);
+
+            var sd = new ShipDocService(session).LoadAll(result.ResultDocNo, true);
+            Assert.Equal(order.CustomerRef.Id, sd.CustomerRef.Id);
+            var line = sd.GetShipDocLineItems().Single();
+            Assert.Equal(12m, line.Quantity);
+            Assert.Equal(order.DocNo, line.LinkedInfo.DocNo);
+            Assert.Equal(12m, line.Bins.Sum(b => b.Quantity));
+            Assert.Equal(108m, sd.SubTotalAmount);
+
+            // the shipment's use takes the older receipt first: 10 at 2 and 2 at 3
+            new InventoryLedgerService(session).RecordAll(sd);
+            var use = new InventoryLedgerService(session).GetStack(item, "", null, sd.DocNo, RecordTypeEnum.ShipDoc).Single();
+            Assert.Equal(-12m, use.Quantity);
+            Assert.Equal(-26m, use.ValueAmount);
+            Assert.True(use.IsCosted);
+            var sources = new InventoryLedgerService(session).GetStack(item, "", null, null, RecordTypeEnum.Receiver, loadUses: true);
+            Assert.Equal(new[] { -10m, -2m }, sources.Select(s => s.Uses.Sum(u => u.Quantity)).ToArray());
         }
 
         [Fact]

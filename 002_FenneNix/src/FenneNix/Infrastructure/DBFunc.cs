@@ -181,6 +181,9 @@ namespace FenneNix
             var join = joins.Length > 0 ? (NCJoinField)joins[0] : null;
             if (join != null && p.PropertyType == typeof(EntityRef))
                 return DBEntityRefValue(dr, join.AsOrdinalPrimary, join.AsOrdinalName, join.AsOrdinalDesc, join.AsOrdinalExternalId) ?? (p.CanRead ? p.GetValue(data, null) : null);
+            object[] docRefs = p.GetCustomAttributes(typeof(NCDocRef), true);
+            if (docRefs.Length > 0 && typeof(LinkedDocInfo).IsAssignableFrom(p.PropertyType))
+                return DocRefValue(dr, (NCDocRef)docRefs[0], p.PropertyType);
             var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
             var exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true); var ext = exts.Length > 0 ? (NCJoinFieldExtension)exts[0] : null;
             object v = ColumnValue(dr, ext != null ? p.Name + "_" + ext.FieldName : col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
@@ -196,6 +199,23 @@ namespace FenneNix
             if (v is IConvertible && typeof(IConvertible).IsAssignableFrom(t))
                 return Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
             return p.CanRead ? p.GetValue(data, null) : null;
+        }
+
+        /// <summary>A linked document (or document line) from the columns its NCDocRef / NCDocLineItemRef names.</summary>
+        private static object DocRefValue(SqlDataReader dr, NCDocRef cols, Type type)
+        {
+            var info = (LinkedDocInfo)Activator.CreateInstance(type);
+            info.DocNo = DBInt32Value(dr, cols.DocNo ?? "", 0);
+            info.TranType = (RecordTypeEnum)DBInt32Value(dr, cols.TranType ?? "", 0);
+            var lineCols = cols as NCDocLineItemRef;
+            var line = info as LinkedLineItemInfo;
+            if (lineCols != null && line != null)
+            {
+                line.LineNo = DBInt16Value(dr, lineCols.LineNo ?? "");
+                line.PromiseDate = DBDateValue(dr, lineCols.PromiseDate ?? "", DateTime.MinValue);
+                line.ShipToId = DBInt32Value(dr, lineCols.ShipToId ?? "", 0);
+            }
+            return info;
         }
 
         /// <summary>Sets every writable simple property of data from the column of its name.</summary>

@@ -349,7 +349,7 @@ namespace FenneNix
                 try
                 {
                     foreach (FillBin fb in line.Bins)
-                        posted.Add(line.SaveFillBin(AppSession, db, this, fb));
+                        posted.Add(line.SaveFillBin(AppSession, db, this, fb, null, true));
                 }
                 finally
                 {

@@ -21,10 +21,8 @@ namespace FenneNix
         private DateTime? _oldDate;
         private DateTime _date;
 
-        public ShipDocBase()
+        public ShipDocBase() : this(null, RecordTypeEnum.ShipDoc)
         {
-            LineItems = new List<LineItem>();
-            IntegrationRef = new DocExternalRef();
         }
 
         public ShipDocBase(SessionInfo session, RecordTypeEnum tranType) : base(session, tranType)
@@ -35,6 +33,7 @@ namespace FenneNix
 
         #region header columns
 
+        [NCExcludeFromSave, NCExcludeFromLoad]
         public override string CustomFieldTable { get { return "tblShipDoc"; } }
 
         [NCColumn(Name = "SDDate")]
@@ -456,6 +455,7 @@ namespace FenneNix
             };
             LineItems.Clear();
             LineItems.AddRange(service.List(filters).OrderBy(l => l.LineNo));
+            GetShipDocLineItems().ForEach(l => l.Quantity = Math.Abs(l.Quantity));   // a fill stores the line's quantity signed (out: negative)
 
             DocLines.PopulateBins(AppSession, TranType, DocNo, LocationRef, GetShipDocLineItems(), withFillBins);
         }
@@ -580,7 +580,7 @@ namespace FenneNix
                 try
                 {
                     foreach (FillBin fb in line.Bins)
-                        posted.Add(line.SaveFillBin(AppSession, db, this, fb));
+                        posted.Add(line.SaveFillBin(AppSession, db, this, fb, null, true));
                 }
                 finally
                 {
