@@ -68,6 +68,46 @@ namespace Tests.DocJobs
             return new SalesOrderService(session).LoadAll(order.DocNo);
         }
 
+        static ShipDoc ShipFromOrder(SessionInfo session, SalesOrder order)
+        {
+            var result = new ShipDocService(session).CreateFromSO(new List<OrderToFill> { new OrderToFill { DocNo = order.DocNo, TranType = RecordTypeEnum.SalesOrder, PromiseDate = order.PromiseDate } }).Single();
+            Assert.True(string.IsNullOrEmpty(result.Message), result.Message);
+            return new ShipDocService(session).LoadAll(result.ResultDocNo, true);
+        }
+
+        [Fact]
+        public void FillBeyondTheStockIsRefused()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Hose-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 5, 2m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 8, 9m);
+
+            var sd = ShipFromOrder(session, order);
+            var line = sd.GetShipDocLineItems().Single();
+            Assert.Equal(5m, line.Quantity);                       // what the bins hold, not what was ordered
+            InventoryThreadHelper.RecalcAvailWithParam(item, session);
+            Assert.Equal(ErrorCodeEnum.ZeroInventory, sd.AttemptFill(line, 3));
+            Assert.Equal(5m, new ShipDocService(session).LoadAll(sd.DocNo, true).GetShipDocLineItems().Single().Bins.Sum(b => b.Quantity));
+            Assert.False(new SalesOrderService(session).LoadAll(order.DocNo).IsReadOnly);
+        }
+
+        [Fact]
+        public void AFullyShippedOrderIsClosedAndNoLongerEditable()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Pump-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 5, 2m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 5, 9m);
+            ShipFromOrder(session, order);
+
+            order = new SalesOrderService(session).LoadAll(order.DocNo);
+            Assert.True(order.IsClosed);
+            Assert.True(order.IsReadOnly);
+            var e = Assert.ThrowsAny<Exception>(() => order.DeleteLine(order.LineItems[0].Id));
+            Assert.Equal(FenneNix.Resources.ValidationErrors.SOIsReadOnly, e.Message);
+        }
+
         [Fact]
         public void ShipDocIsCreatedFromTheSalesOrderAndFilledFirstInFirstOut()
         {

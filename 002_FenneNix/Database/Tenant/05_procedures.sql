@@ -262,6 +262,11 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @Lines decimal(18,4), @Taxable decimal(18,4), @FedTax decimal(18,4), @StateTax decimal(18,4);
+    -- a line's quantity is the sum of its ship-to / promise-date splits (the line itself does not save it)
+    UPDATE [tblSalesOrderItem]
+    SET [SOIQuantity] = ISNULL((SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L WHERE L.[SOILSOID] = [tblSalesOrderItem].[SOISOID]
+                                AND L.[SOILSOTranTypeID] = [tblSalesOrderItem].[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = [tblSalesOrderItem].[SOIDisplayOrder]), [SOIQuantity])
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
     SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
            @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
            @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
