@@ -980,7 +980,7 @@ CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[ExchangeRate], 1) AS [ExchangeRate],
+    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
            -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
              + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
     FROM [CustomerLedger] CL

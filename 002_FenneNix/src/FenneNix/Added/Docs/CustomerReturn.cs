@@ -21,7 +21,7 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public bool IsReturned { get; set; }
 
-        [NCColumn("SDAmountPaid")]
+        [NCColumn("SDPaymentAmount")]
         [NCReadOnly]
         [NCExcludeFromImport]
         [UIHint("Amount")]

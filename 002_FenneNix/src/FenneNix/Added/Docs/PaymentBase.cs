@@ -22,6 +22,10 @@ namespace FenneNix
         [NCColumn(Name = "ID")]
         public override int Id { get => base.Id; set => base.Id = value; }
 
+        [NCRecordInfoColumns(CreatedDate = "DateTimeCreated", ModifiedDate = "DateTimeModified", CreatedBy = "UserCreated", ModifiedBy = "UserLastModified")]
+        [NCReadOnly]
+        public override RecordInfoDetail RecordInfo { get => base.RecordInfo; set => base.RecordInfo = value; }
+
         [NCColumn(Name = "PaymentTranType")]
         [NCReadOnly]
         public RecordTypeEnum RecordType { get; set; }
@@ -45,7 +49,7 @@ namespace FenneNix
         public EntityRef PaymentMethodRef { get; set; }
 
         /// <summary>Card or cash/check: the payment type of the payment method.</summary>
-        [NCExcludeFromSave, NCExcludeFromLoad]
+        [NCColumn(Name = "PaymentType")]
         public TenderTypeEnum TenderType { get; set; }
 
         [NCColumn(Name = "RefNo")]
@@ -65,6 +69,7 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public EntityRef CurrencyRef { get; set; }
 
+        [NCColumn(Name = "FXRate")]
         [Display(ResourceType = typeof(PropertyNames))]
         public decimal ExchangeRate { get; set; }
 

@@ -36,7 +36,7 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public EntityRef PaymentMethodRef { get; set; }
 
-        [NCColumn("SDAmountPaid")]
+        [NCColumn("SDPaymentAmount")]
         [NCReadOnly]
         [NCExcludeFromImport]
         [UIHint("NegativeAmount")]

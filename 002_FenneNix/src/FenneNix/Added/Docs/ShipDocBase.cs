@@ -775,7 +775,7 @@ namespace FenneNix
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDFedTaxAmount", old, ExchangeRate),
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDStateTaxableAmount", old, ExchangeRate),
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDStateTaxAmount", old, ExchangeRate),
-                ConversionsHelper.ChangeExhangeRateSQLSnippet("SDAmountPaid", old, ExchangeRate),
+                ConversionsHelper.ChangeExhangeRateSQLSnippet("SDPaymentAmount", old, ExchangeRate),
                 DocNo, (int)TranType));
             db.ExecNonQuery(string.Format(" UPDATE tblShipDocItem SET {0},{1},{2} WHERE SDISDID = {3} AND SDISDTranTypeID = {4}",
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDIPrice", old, ExchangeRate),
