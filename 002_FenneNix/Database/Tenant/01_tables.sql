@@ -1470,6 +1470,7 @@ CREATE TABLE [ReorderAnalysis] (
     [StartedDateTime] datetime NULL,
     [FinishedDateTime] datetime NULL,
     [LastResultsDateTime] datetime NULL,
+    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_ReorderAnalysis] PRIMARY KEY ([Id])
 );
 GO

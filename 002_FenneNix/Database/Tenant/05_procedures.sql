@@ -15,6 +15,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @List nvarchar(max);
     SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+    BEGIN TRAN;   -- saves start this from their own threads: one recalculation at a time, or the rows come twice
 
     DELETE FROM [tblItemAvailable]
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
@@ -70,6 +71,7 @@ BEGIN
     SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
                              FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+    COMMIT TRAN;
 END
 GO
 
@@ -1340,7 +1342,7 @@ BEGIN
     SELECT I.[NCItemInventoryID]
     FROM [ItemInventory] I
     WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0
-      AND I.[NCItemTypeID] IN (101, 102, 107, 110)
+      AND I.[NCItemTypeID] IN (10, 45)
       AND (@RecordType NOT BETWEEN 101 AND 109 OR I.[NCItemTypeID] = @RecordType)
       AND (@ItemGroupID IS NULL OR I.[MakeUseTypeID] = @ItemGroupID)
       AND (@ClassID IS NULL OR I.[DefaultClassId] = @ClassID)

@@ -24,6 +24,10 @@ namespace FenneNix
         [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(ValidationErrors))]
         public string Name { get; set; }
 
+        [NCRecordInfoColumns(CreatedDate = "DateTimeCreated", CreatedBy = "UserCreated")]
+        [NCReadOnly]
+        public override RecordInfoDetail RecordInfo { get => base.RecordInfo; set => base.RecordInfo = value; }
+
         /// <summary>The documents the analysis suggests: purchase orders or work orders.</summary>
         [Display(ResourceType = typeof(PropertyNames))]
         public RecordTypeEnum RecordType { get; set; }
