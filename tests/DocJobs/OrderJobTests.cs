@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Tests.DocJobs
 {
-    /// <summary>Money and web-store jobs on a sales order: a payment taken for the order's open amount and applied to it.</summary>
+    /// <summary>Money and web-store jobs: a payment taken for a sales order's open amount and applied to it; a web-store cart
+    /// started for a customer and finalized to its total.</summary>
     public class OrderJobTests : IClassFixture<DatabaseFixture>
     {
         readonly DatabaseFixture fx;
@@ -34,6 +35,35 @@ namespace Tests.DocJobs
             Assert.Equal(0m, new SalesDocPayments(session, order).OpenAmount);
             var link = new PaymentService(session).Load(payment.Id).OrderLinks.Single();
             Assert.Equal(order.DocNo, link.DocNo);
+        }
+        [Fact]
+        public void CartIsStartedForTheCustomerAndFinalizedToItsTotal()
+        {
+            var session = StockTests.Session(fx);
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int bulb = StockTests.NewPart(fx, session, "Bulb-" + tag, 2.5m), cord = StockTests.NewPart(fx, session, "Cord-" + tag, 7m);
+            int customer;
+            using (var db = fx.Connect())
+                customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Shopper " + tag + "', 'Shopper') SELECT IDENT_CURRENT('Customer')"));
+
+            var service = new CartService(session);
+            var cart = service.StartCart(customer);
+            Assert.True(cart.CartId > 0);
+            Assert.Equal("Shopper " + tag, cart.CustomerName);
+            Assert.Contains(service.GetActiveCarts(), c => c.CartId == cart.CartId && c.CustomerId == customer);
+
+            // the store adds the lines at the customer's prices, lists them, and finalizes the cart
+            cart = new CartItemService(session).AddRegularItemsToCart(cart, new System.Collections.Generic.List<CartItem>
+            {
+                new CartItem { ItemId = bulb, Quantity = 4 },
+                new CartItem { ItemId = cord, Quantity = 1 }
+            });
+            var items = new CartItemService(session).GetItemsForDisplay(cart.CartId);
+            Assert.Equal(new[] { 10m, 7m }, items.OrderBy(i => i.ItemId).Select(i => i.PriceExt).ToArray());
+            cart = service.FinalizeCart(cart, items);
+            Assert.Equal(0m, cart.DiscountAmount);
+            Assert.Equal(0m, cart.EstimatedSalesTax);
+            Assert.Equal(17m, cart.Amount);
         }
     }
 }
