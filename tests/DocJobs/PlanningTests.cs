@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Tests.DocJobs
 {
-    /// <summary>Planning jobs: reorder analysis over a small set of stocked items.</summary>
+    /// <summary>Planning and production jobs: reorder analysis over a small set of stocked items; a work order's components
+    /// consumed from stock.</summary>
     public class PlanningTests : IClassFixture<DatabaseFixture>
     {
         readonly DatabaseFixture fx;
@@ -40,6 +41,40 @@ namespace Tests.DocJobs
             Assert.True(row.IsBelowReorderPoint);
             Assert.Equal(20m, row.SuggestedOrderQuantity);
             Assert.NotNull(service.Load(roa.Id).FinishedDateTime);
+        }
+
+        [Fact]
+        public void WorkOrderComponentsAreConsumedFromStock()
+        {
+            var session = StockTests.Session(fx);
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int product = StockTests.NewPart(fx, session, "Fan-" + tag), motor = StockTests.NewPart(fx, session, "Motor-" + tag);
+            StockTests.Receive(fx, session, motor, 10, 4m, DateTime.Today.AddDays(-1));
+            int process;
+            using (var db = fx.Connect())
+            {
+                process = Convert.ToInt32(db.ExecScalar("SELECT ISNULL(MAX(ProcessID), 0) + 1 FROM tblProcess"));
+                db.ExecNonQuery("INSERT INTO tblProcess (ProcessID, ProcessName, LocationID) VALUES (" + process + ", 'Assemble " + tag + "', 1)");
+            }
+
+            // a work order for 3 fans, one step, 2 motors a fan
+            var wo = new WorkOrder { AppSession = session, IsNew = true, DocNo = new DocNoHelper(session).GetDocNo(true, 0, RecordTypeEnum.WorkOrder),
+                ItemRef = new EntityRef { Id = product }, QuantityOrdered = 3, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(3), LocationRef = new EntityRef { Id = 1 } };
+            wo.SaveWorkOrder(wo);
+            wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo);
+            var step = wo.SaveStep(new WorkOrderStep { WOID = wo.Id, StepRef = new EntityRef { Id = process }, LocationRef = new EntityRef { Id = 1 }, UomRef = new EntityRef { Id = 1 }, StepNo = 1 });
+            wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo);
+            var component = wo.SaveWorkOrderComponent(wo.AddWorkOrderComponent(motor, step.Id, 6));
+            InventoryThreadHelper.RecalcAvailWithParam(motor, session);
+            Assert.Equal(ErrorCodeEnum.None, wo.AttemptToFill(component, 1, 6));
+
+            wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo, true, true);
+            var consumed = wo.Steps.Single().Components.Single();
+            Assert.Equal(motor, consumed.ItemRef.Id);
+            Assert.Equal(6m, consumed.Quantity);
+            Assert.Equal(0m, consumed.QuantityRemaining);
+            InventoryThreadHelper.RecalcAvailWithParam(motor, session);
+            Assert.Equal(4m, new InventoryService(session).List(new[] { motor }, 1).Sum(i => i.Available));
         }
     }
 }
