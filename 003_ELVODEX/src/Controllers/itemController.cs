@@ -12,7 +12,7 @@ namespace ELVODEX.Controllers
 {
     public class itemController : Controller
     {
-        private readonly HttpContext ctx = HttpContext.Current;
+        private readonly HttpContext ctx = System.Web.HttpContext.Current;
 
         public ActionResult Index()
         {
@@ -26,7 +26,7 @@ namespace ELVODEX.Controllers
             AppPageModel oData = null; ;
             try
             {
-                oData = new AppPageModel(RecordTypeEnum.Item);
+                oData = new AppPageModel();
                 string strErrorMsg = SessionHelper.GetCheckRoleAddOrEditMsg(oData.AppSession.RoleId, true, RecordTypeEnum.Item);
                 if (strErrorMsg.Length > 0) throw new Exception(strErrorMsg);
                 oData.QuickLinks = new List<LinkInfo> {new LinkInfo {
@@ -84,7 +84,7 @@ namespace ELVODEX.Controllers
             {
                 var lSession = SessionHelper.GetSessionInfo();
                 var itemService = new ItemService(lSession);
-                int itemType = itemService.GetItemType(id);
+                var itemType = itemService.GetItemType(id);
 
                 oModel = new ItemEditModel(itemType);
                 oModel.LoadAll(id);
@@ -149,7 +149,7 @@ namespace ELVODEX.Controllers
 
                 if (itemService.ExistsRecord(id))
                 {
-                    int itemType = itemService.GetItemType(id);
+                    var itemType = itemService.GetItemType(id);
                     oModel = new ItemDisplayModel(itemType);
                     oModel.LoadAll(id);
 
@@ -294,7 +294,7 @@ namespace ELVODEX.Controllers
             try
             {
                 var itemService = new ItemService(SessionHelper.GetSessionInfo());
-                int itemType = itemService.GetItemType(id);
+                var itemType = itemService.GetItemType(id);
 
                 oModel = new ItemEditModel(itemType);
                 oModel.LoadAll(id);

@@ -225,7 +225,7 @@ namespace ELVODEX
 			ToggleMenus(active, session, MenuIds);
 		}
 
-		public static void ToggleMenus(Boolean active, SessionInfo session, int[] menuIds)
+		public static void ToggleMenus(Boolean active, SessionInfo session, params int[] menuIds)
 		{
 			if (new AppMenuService(session).ToggleMenu(menuIds, active))
 			{

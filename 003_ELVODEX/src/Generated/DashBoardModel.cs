@@ -166,7 +166,7 @@ namespace ELVODEX
 						Uri = "~/lists/fl?id=ShipDoc&filter=" + FilterConstEnum.UninvoicedShipDocs.ToString (),
 						LinkText = UIMsgs.UninvoicedShipDocs
 					});
-					if (UIHelper.IsMenuActive (ApplicationMenuIdEnum.FulfillmentBatch, false))
+					if (UIHelper.IsMenuActive ((int)ApplicationMenuIdEnum.FulfillmentBatch, false))
 					{
 						QuickLinks.Add(new LinkInfo()
 						{
@@ -229,7 +229,7 @@ namespace ELVODEX
 						HRAfter = true
 					});
 
-					if (UIHelper.IsMenuActive (ApplicationMenuIdEnum.ReorderAnalysis, false))
+					if (UIHelper.IsMenuActive ((int)ApplicationMenuIdEnum.ReorderAnalysis, false))
 					{
 						QuickLinks.Add(new LinkInfo()
 						{
@@ -292,7 +292,7 @@ namespace ELVODEX
 						HRAfter = true
 					});
 
-					if (UIHelper.IsMenuActive (ApplicationMenuIdEnum.ReorderAnalysis, false))
+					if (UIHelper.IsMenuActive ((int)ApplicationMenuIdEnum.ReorderAnalysis, false))
 					{
 						QuickLinks.Add(new LinkInfo()
 						{

@@ -28,6 +28,12 @@ namespace ELVODEX
             return ParseInt(Convert.ToInt32(value));
         }
 
+        /// <summary>The member of a stored number (as ParseInt).</summary>
+        public static T GetType(int value)
+        {
+            return ParseInt(value);
+        }
+
         public static T Parse(string value)
         {
             return (T)Enum.Parse(typeof(T), value, true);

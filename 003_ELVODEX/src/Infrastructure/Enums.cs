@@ -28,7 +28,7 @@ namespace ELVODEX
 
     public enum SendEmailEmailFieldTypeEnum { Contact, CC, BCC, AdditionalTo }
 
-    public enum ApplicationMenuIdEnum { ReorderAnalysis, FulfillmentBatch }
+    public enum ApplicationMenuIdEnum { ReorderAnalysis = 215, FulfillmentBatch = 221 } // the menu ids (MenuConst.REORDERANALYSIS, FULFILLMENTBATCH)
 
     public enum AccountTypesEnum { AccountsReceivable, AccountsPayable }
 

@@ -160,7 +160,7 @@ namespace ELVODEX
                                 status.IsDisabled = true;
                                 continue;
                             }
-                            if (status.StatusType == DocStatusTypeEnum.WaitingForApproval)
+                            if ((DocStatusTypeEnum)status.StatusType == DocStatusTypeEnum.WaitingForApproval)
                                 status.IsDisabled = true;
                         }
                     }

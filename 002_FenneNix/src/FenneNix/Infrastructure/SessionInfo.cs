@@ -28,6 +28,12 @@ namespace FenneNix
             UserEmail = userEmail;
         }
 
+        /// <summary>The session of a password reset link: the user whose reset token it is (unknown token: ResetGuidNotFound).</summary>
+        public SessionInfo(Guid resetPasswordGuid) : this()
+        {
+            UserEmail = new LoginService(this).Load(resetPasswordGuid).Email;
+        }
+
         public int TenantId { get; set; }
         /// <summary>Tenant database (Initial Catalog); empty uses the catalog of the DatabaseConnection connection string.</summary>
         public string DatabaseName { get; set; }

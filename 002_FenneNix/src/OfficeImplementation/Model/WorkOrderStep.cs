@@ -94,9 +94,9 @@ namespace FenneNix
 
         internal int? _oldLocId;
 
-        public void SetPreviousStatusId(int oldStatusId)
+        public void SetPreviousStatusId(int oldStatusId, bool beforeStatusChange = false)
         {
-            if (this.StatusRef != null && this.StatusRef.Id != oldStatusId && oldStatusId != 0 && this.Id != 0)
+            if (this.StatusRef != null && (this.StatusRef.Id != oldStatusId || beforeStatusChange) && oldStatusId != 0 && this.Id != 0)
                 _oldStatusId = oldStatusId;
             else
                 _oldStatusId = null;

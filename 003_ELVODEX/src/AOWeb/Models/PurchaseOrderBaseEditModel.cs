@@ -275,7 +275,7 @@ namespace ELVODEX
 
             ((PurchaseOrder)this.Data).SetHasChanged(promiseDate);
             this.Data.SetExchangeRateChanged(exchangeRate);
-            service.ShareConnection();
+            service.ShareConnection(null);
             service.Save((PurchaseOrder)this.Data);
             SessionHelper.SaveRecordHistory(this.AppSession, this.Type, this.Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PurchaseOrder) + " - " + this.Data.DocNo);
             return this.Data.DocNo;

@@ -23,7 +23,7 @@ namespace ELVODEX.Controllers
             try
             {
                 m = new WorkOrderBaseEditModel(RecordTypeEnum.WorkOrder);
-                m.CheckRole();
+                m.CheckRole(true);
 
                 m.DisplayContainers = new List<DisplayContainer>();
                 m.LoadQuickLinks();

@@ -82,7 +82,7 @@ namespace ELVODEX.Controllers
                 {
                     model = ListModelHelper.GetListModel(type);
                     if (savedId.HasValue && savedId != 0)
-                        model.LoadSavedLayout(savedId.Value);
+                        model.LoadSavedLayout(savedId.Value, false);
                     else
                         model.LoadListParameters(false);
                     if (filter.Length > 0)

@@ -40,7 +40,7 @@ namespace ELVODEX
             var service = new ItemService(AppSession);
             var itemService = new DataServiceAttributes<ItemBuyOrSell>
             (AppSession, service.TableName, service.IdCol,
-                RecordTypeEnum.BuyOrSellItem, lookUp: true);
+                RecordTypeEnum.BuyOrSellItem);
             var buyOrSellItem = itemService.Load(id);
 
             Data = new ItemToAdd

@@ -21,11 +21,11 @@ namespace ELVODEX
         #endregion
         #region Constructor
 
-        public LabelContainerPreviewModel(RecordTypeEnum type, bool Isdefault, bool forJason = false ) : base(RecordTypeEnum.SavedLabelSize, forJason)
+        public LabelContainerPreviewModel(RecordTypeEnum type = RecordTypeEnum.LabelContainer, bool Isdefault = false, bool forJason = false, bool onlyCustom = false) : base(RecordTypeEnum.SavedLabelSize, forJason)
         {
             this.HideSideMenu = true;
             this.MenuId = 225;
-            this.IsDefault = Isdefault;
+            this.IsDefault = Isdefault && !onlyCustom;
             this.PrimaryRecordType = type;
             this.ParentType = this.PrimaryRecordType;
             this.IsforChildListLayoutEditor_LabelEditor = true;         

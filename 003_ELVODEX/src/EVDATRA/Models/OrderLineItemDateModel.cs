@@ -6,7 +6,7 @@ using System.Web.Mvc;
 using FenneNix;
 
 namespace ELVODEX {
-    public class OrderLineItemDateModel : GenericEditorModel<object> {
+    public class OrderLineItemDateModel : GenericEditorModel<dynamic> {
 
         public OrderLineItemDateModel(RecordTypeEnum type)
             : base(type, false) {

@@ -104,7 +104,7 @@ namespace ELVODEX
                             {
                                 o.IsDisabled = true;
                             }
-                            else if (o.StatusType == DocStatusTypeEnum.Shipped)
+                            else if ((DocStatusTypeEnum)o.StatusType == DocStatusTypeEnum.Shipped)
                             {
                                 o.IsDisabled = true;
                             }

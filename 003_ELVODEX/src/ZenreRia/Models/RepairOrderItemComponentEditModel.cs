@@ -151,7 +151,7 @@ namespace ELVODEX
             Data.CustomFields = service.SetupCustomFields(Data.CustomFieldTable, this.CustomFieldDefinitions);
 
 
-            FormParsingHelper.ParseFormsCollection(Data, formCollection, perCallCFDs: CustomFieldDefinitions);
+            FormParsingHelper.ParseFormsCollection(Data, formCollection, customFieldDefinitions: CustomFieldDefinitions);
             if (Data.UomRef == null) Data.UomRef = new EntityRef { Id = SystemConsts.DefaultUom };
             var uomFactor = Convert.ToDecimal(formCollection["Quantity"]);
             Data = repairOrder.SaveRepairOrderItemComponent(Data, null, uomFactor);

@@ -393,7 +393,7 @@ namespace ELVODEX
         }
 
         //Helper function to get the UI property list from cache if it exists or request through each service and call get UI properties
-        public static List<PropertyUnit> GetPropertyUnits(RecordTypeEnum type, LayoutTypeEnum layout, List<CustomFieldDefinition> customFieldSchema = null, bool isForPageLayout = false, bool ignoreCache = false)
+        public static List<PropertyUnit> GetPropertyUnits(RecordTypeEnum type, LayoutTypeEnum layout = LayoutTypeEnum.FullList, List<CustomFieldDefinition> customFieldSchema = null, bool isForPageLayout = false, bool ignoreCache = false)
         {
             var session = SessionHelper.GetSessionInfo();
 

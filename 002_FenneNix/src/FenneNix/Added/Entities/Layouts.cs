@@ -90,5 +90,27 @@ namespace FenneNix
                 DBFunc.HandleCloseConnection(DB);
             }
         }
+
+        /// <summary>The layouts a user saved for a record type and layout type (for a child list: of that parent type).</summary>
+        public List<SavedLayout> List(int userId, RecordTypeEnum recordType, LayoutTypeEnum layoutType, RecordTypeEnum parentType = 0)
+        {
+            var filters = new List<FilterField>
+            {
+                new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)recordType).ToString(), FieldType = DataTypeEnum.ncInt },
+                new FilterField { IsHidden = true, PropertyName = "LayoutType", FilterValueArray = ((int)layoutType).ToString(), FieldType = DataTypeEnum.ncInt },
+                new FilterField { IsHidden = true, PropertyName = "UserRef.Id", FilterValueArray = userId.ToString(), FieldType = DataTypeEnum.ncInt }
+            };
+            if (parentType != 0)
+                filters.Add(new FilterField { IsHidden = true, PropertyName = "ParentType", FilterValueArray = ((int)parentType).ToString(), FieldType = DataTypeEnum.ncInt });
+            return List(filters);
+        }
+
+        /// <summary>Deletes a saved layout; answers the Id of the user's layout of that kind shown next (0: the default).</summary>
+        public int Delete(int id, int recordType, int layoutType)
+        {
+            Delete(id);
+            var left = List(AppSession.AOId, (RecordTypeEnum)recordType, (LayoutTypeEnum)layoutType);
+            return left.Select(l => l.Id).FirstOrDefault();
+        }
     }
 }

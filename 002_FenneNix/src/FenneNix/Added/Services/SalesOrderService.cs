@@ -184,22 +184,21 @@ namespace FenneNix
 
         /// <summary>
         /// For the given orders, one entry per order and promise date that still has lines to ship (not
-        /// cleared, shipped less than ordered), earliest promise date first; filters narrow the orders further.
+        /// cleared, shipped less than ordered), earliest promise date first; a customer narrows the orders
+        /// further (without orders given: all of the customer's orders).
         /// </summary>
-        public List<OrderToFill> GetSOsToFill(List<FilterField> filters, int[] docNos)
+        public List<OrderToFill> GetSOsToFill(int? customerId, int[] docNos)
         {
             var result = new List<OrderToFill>();
-            if (docNos == null || docNos.Length == 0)
-                return result;
-
-            var orders = docNos.Distinct().ToList();
-            if (filters != null && filters.Count > 0)
+            var orders = (docNos ?? new int[0]).Distinct().ToList();
+            if (customerId.HasValue)
             {
-                var allowed = new HashSet<int>(List(filters).Select(o => o.DocNo));
-                orders = orders.Where(allowed.Contains).ToList();
-                if (orders.Count == 0)
-                    return result;
+                var filters = new List<FilterField> { new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = customerId.Value.ToString() } };
+                var ofCustomer = List(filters).Select(o => o.DocNo).ToList();
+                orders = orders.Count == 0 ? ofCustomer : orders.Intersect(ofCustomer).ToList();
             }
+            if (orders.Count == 0)
+                return result;
 
             var ownDb = DB == null;
             if (ownDb) DB = AppSession.GetDBContext();

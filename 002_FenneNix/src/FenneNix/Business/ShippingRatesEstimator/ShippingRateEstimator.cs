@@ -156,7 +156,7 @@ namespace FenneNix
         #endregion
 
         #region Reload from UI
-        public void CalculateRate(object objPackages)
+        public void CalculateRate(object objPackages = null)
         {
             if (!string.IsNullOrEmpty(shippingCarrierAccount.DeliveryServices))
             {

@@ -61,7 +61,7 @@ namespace ELVODEX
 
                 if(!_isInternal)
                 { 
-                    object prefBinValue = new CompanyPrefService(AppSession).GetPrefValue("RODefBin", typeof(string));
+                    object prefBinValue = new CompanyPrefService(AppSession).GetPrefValue("RODefBin", typeof(string), null);
                     int binId=0;
                     if (prefBinValue != null && int.TryParse(prefBinValue.ToString(), out binId))
                     {

@@ -449,7 +449,7 @@ namespace ELVODEX
                 subSection,
                 totalPropUnit,
                 defaultAddressProps,
-                FormSectionEnum.Footer);
+                (int)FormSectionEnum.Footer);
             footerSection.SubSections.Add(subSection);
 
             defaultAddressProps = footerProperties.ToArray();

@@ -199,7 +199,7 @@ namespace ELVODEX.Controllers
 
                 dynamic service = DataServiceHelper.GetService(rType, model.AppSession);
                 dynamic doc = service.LoadAll(purchaseDocNo);
-                SessionHelper.SaveDocInSessionState(typeof(SessionHelper), doc);
+                SessionHelper.SaveDocInSessionState(doc);
                 notice = new Notification { Message = UIMsgs.RecordDeleted, Type = NotificationTypeEnum.SaveResult, Layout = LayoutEnum.None };
             }
             catch (Exception ex)
@@ -284,7 +284,7 @@ namespace ELVODEX.Controllers
                 ReflectionHelper.CopyCommonProperties(srcSO, newSO);
 
                 model.GetCustomFieldSchema();
-                var hasCustomFields = FormParsingHelper.ParseFormsCollection(newSO, formCollection,
+                FormParsingHelper.ParseFormsCollection(newSO, formCollection,
                     model.CustomFieldDefinitions, null);
                 newSO.IsNew = true;
                 var originalItems = new System.Collections.Generic.List<LineItem>();

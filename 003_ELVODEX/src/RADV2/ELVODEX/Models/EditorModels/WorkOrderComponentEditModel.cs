@@ -91,7 +91,7 @@ namespace ELVODEX
                 if (!Data.TrackLotOrSerial)
                 {
                     FillBinService binService = new FillBinService(AppSession);
-                    DisableQuantity = binService.GetListCount(wo, Data, 1) > 0;
+                    DisableQuantity = binService.GetListCount(wo, Data) > 0;
                 }
                 else
                     DisableQuantity = true; // Disable quantity. Quantity will be set when in the Lot/Serial screen

@@ -88,7 +88,7 @@ namespace ELVODEX
             get { return _errorCode; }
             set { _errorCode = value; }
         }
-        public void Add(int id, decimal? qty)
+        public void Add(int id, decimal? qty = null)
         {
             if (id != 0)
             {

@@ -280,7 +280,7 @@ namespace ELVODEX
 
             ItemStruct itemParams = new ItemStruct() { acctgSettings = acctgSettings, allowEditToGroupDefaults = allowEditToGroupDefaults, useUOMSets = useUOMSets, _itemType = this._itemType };
 
-            DisplayContainers = le.GetDisplayContainer(DataServiceHelper.GetRecordTypeEnumForRole(Type), LayoutTypeEnum.Input, PropertyUnits, Data, false, includeAccounts: false, includeCustomFields: false, extraViewBagParams: itemParams);
+            DisplayContainers = le.GetDisplayContainer(DataServiceHelper.GetRecordTypeEnumForRole(Type), LayoutTypeEnum.Input, PropertyUnits, Data, false, helperObject: itemParams);
 
             LayoutEditor lEdit = new LayoutEditor(DisplayContainers);
 

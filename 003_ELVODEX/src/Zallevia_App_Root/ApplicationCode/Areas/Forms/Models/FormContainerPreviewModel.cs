@@ -21,7 +21,7 @@ namespace ELVODEX
         {
             var service = DataServiceHelper.GetService(this.PrimaryRecordType, this.AppSession);
             CustomFieldDataService customFieldDataService = new CustomFieldDataService(AppSession);
-            dynamic customFields = customFieldDataService.LoadCustomFieldSchema(service.TableName, false);
+            dynamic customFields = customFieldDataService.LoadCustomFieldSchema(false, service.TableName);
 
             dynamic customFieldSchema = customFieldDataService.SetupCustomFields(service.TableName, customFields);
             foreach (CustomFieldData customField in customFieldSchema)
