@@ -133,7 +133,7 @@ namespace ELVODEX.Controllers
 
                 foreach (EmployeeOrVendor empRecord in res)
                 {
-                    if ((int)empRecord.RecordType == (int)RecordType.cvEmployee)
+                    if ((int)empRecord.RecordType == (int)RecordTypeEnum.EmployeeOrOtherName)
                     {
                         entityReference = currEntryModel.GetCosting(res.FirstOrDefault().EntityId);
                     }

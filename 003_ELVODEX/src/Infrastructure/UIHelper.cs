@@ -75,6 +75,19 @@ namespace ELVODEX
             return entries.Count == 0 || entries.Any(m => !m.InActive);
         }
 
+        /// <summary>Label design is on when its menu entry (label templates) is switched on.</summary>
+        public static bool CheckIfIsLabelActivate()
+        {
+            return IsMenuActive(MenuConst.LABELTEMPLATE, false);
+        }
+
+        /// <summary>A record type is view only (its lists offer no add, edit or delete) when every menu entry of that type
+        /// is switched off.</summary>
+        public static bool IsViewOnlyEnabled(RecordTypeEnum type)
+        {
+            return !IsModuleActive(type);
+        }
+
         #endregion
 
         #region Transaction types
@@ -127,6 +140,137 @@ namespace ELVODEX
             return (IEnumerable<SelectListItem>)helper.GetMethod("GetSelectList").Invoke(null, new object[] { null });
         }
 
+        /// <summary>The quick (inline) editor of a grid's record type, with its property units loaded.</summary>
+        public static IGenericEditor GetLineEditor(RecordTypeEnum type)
+        {
+            IGenericEditor editor = GenericModelHelper.GetEditorModel(type);
+            if (editor == null)
+                throw new ArgumentException("No line editor for " + type, "type");
+            editor.LoadPropertyUnits(LayoutTypeEnum.Editor);
+            return editor;
+        }
+
+        /// <summary>Restricts a dependent drop-down's records to the chosen parent (typeId): a document type's statuses,
+        /// a location's bins, a base type's activity types.</summary>
+        public static void AddParentFiltersForDynamicDropDownList(RecordTypeEnum recordType, int typeId, List<FilterField> filters)
+        {
+            if (typeId == 0)
+                return;
+            string parentProperty;
+            switch (recordType)
+            {
+                case RecordTypeEnum.DocStatus:
+                    parentProperty = "RecordType";
+                    break;
+                case RecordTypeEnum.Bin:
+                    parentProperty = "LocationRef.Id";
+                    break;
+                case RecordTypeEnum.ActivityType:
+                    parentProperty = "Type";
+                    break;
+                default:
+                    return;
+            }
+            filters.RemoveAll(f => f.PropertyName == parentProperty);
+            filters.Add(new FilterField
+            {
+                IsHidden = true,
+                PropertyName = parentProperty,
+                FilterValueArray = typeId.ToString(),
+                Operator = FilterOpEnum.ncEqualTo,
+                FieldType = DataTypeEnum.ncInt
+            });
+        }
+
+        /// <summary>The filter operators that fit a data type (id: its number or name): text compares and matches, numbers
+        /// and dates compare and range, yes/no only equals, look-ups equal or list.</summary>
+        public static List<SelectListItem> GetFilterOpGrouping(string id)
+        {
+            int number;
+            DataTypeEnum dataType = int.TryParse(id, out number) ? (DataTypeEnum)number : EnumHelper<DataTypeEnum>.Parse(id);
+            FilterOpEnum[] ops;
+            switch (dataType)
+            {
+                case DataTypeEnum.ncYesNo:
+                case DataTypeEnum.YesNoValue:
+                    ops = new[] { FilterOpEnum.ncEqualTo, FilterOpEnum.ncNotEqualTo };
+                    break;
+                case DataTypeEnum.ncSelect:
+                case DataTypeEnum.MultiSelectListValue:
+                    ops = new[] { FilterOpEnum.ncEqualTo, FilterOpEnum.ncNotEqualTo, FilterOpEnum.ncIn, FilterOpEnum.ncNotIn, FilterOpEnum.ncIsNull, FilterOpEnum.ncNotIsNull };
+                    break;
+                case DataTypeEnum.ncDate:
+                case DataTypeEnum.ncDatetime:
+                case DataTypeEnum.ncInt:
+                case DataTypeEnum.ncCost:
+                case DataTypeEnum.ncQuantity:
+                case DataTypeEnum.ncPrice:
+                case DataTypeEnum.ncAmount:
+                case DataTypeEnum.ncPercent:
+                case DataTypeEnum.CurrencyValue:
+                case DataTypeEnum.DateTimeValue:
+                case DataTypeEnum.DateValue:
+                case DataTypeEnum.DecimalValue:
+                case DataTypeEnum.FloatValue:
+                case DataTypeEnum.IntegerHugeValue:
+                case DataTypeEnum.IntegerValue:
+                case DataTypeEnum.PercentValue:
+                    ops = new[] { FilterOpEnum.ncEqualTo, FilterOpEnum.ncNotEqualTo, FilterOpEnum.ncGreaterThan, FilterOpEnum.ncGreaterThanOrEqualTo,
+                                  FilterOpEnum.ncLessThan, FilterOpEnum.ncLessThanOrEqualTo, FilterOpEnum.ncBetween, FilterOpEnum.ncIsNull, FilterOpEnum.ncNotIsNull };
+                    break;
+                default:
+                    ops = new[] { FilterOpEnum.ncEqualTo, FilterOpEnum.ncNotEqualTo, FilterOpEnum.ncLike, FilterOpEnum.ncNotLike, FilterOpEnum.ncIn,
+                                  FilterOpEnum.ncNotIn, FilterOpEnum.ncIsNull, FilterOpEnum.ncNotIsNull };
+                    break;
+            }
+            return ops.Select(o => new SelectListItem { Value = ((int)o).ToString(), Text = EnumHelper<FilterOpEnum>.GetDisplayValue(o) }).ToList();
+        }
+
+        /// <summary>The layout editor's options of the columns a list can still show (its property units not among its columns).</summary>
+        public static MvcHtmlString BuildListAvailableColumnsSelectOptions(INCList list)
+        {
+            var shown = new HashSet<string>((list.Columns ?? new List<ListColumn>()).Select(c => c.PropertyName));
+            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => !shown.Contains(u.Key)).OrderBy(u => u.DisplayName)
+                .Select(u => BuildOption(u.Key, u.DisplayName, null, false)));
+        }
+
+        /// <summary>The layout editor's options of the columns a list shows, in their order.</summary>
+        public static MvcHtmlString BuildSelectedColumnsSelectOptions(INCList list)
+        {
+            var units = list.PropertyUnits ?? new List<PropertyUnit>();
+            return BuildOptions((list.Columns ?? new List<ListColumn>()).OrderBy(c => c.DisplayOrder).Select(c =>
+            {
+                PropertyUnit unit = units.FirstOrDefault(u => u.Key == c.PropertyName);
+                return BuildOption(c.PropertyName, unit == null ? c.PropertyName : unit.DisplayName, null, false);
+            }));
+        }
+
+        /// <summary>The layout editor's options of the properties a list can be filtered on (with their data type, which
+        /// selects the operators), the ones filtered on selected.</summary>
+        public static MvcHtmlString BuildListFilterSelectOptions(INCList list)
+        {
+            var filtered = new HashSet<string>(list.Filters == null ? new List<string>() : list.Filters.Fields.Select(f => f.PropertyName));
+            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => !u.IsHiddenFilter).OrderBy(u => u.DisplayName)
+                .Select(u => BuildOption(u.Key, u.DisplayName, ((int)u.DateType).ToString(), filtered.Contains(u.Key))));
+        }
+
+        private static string BuildOption(string value, string text, string dataType, bool selected)
+        {
+            var option = new TagBuilder("option");
+            option.MergeAttribute("value", value);
+            if (dataType != null)
+                option.MergeAttribute("data-type", dataType);
+            if (selected)
+                option.MergeAttribute("selected", "selected");
+            option.SetInnerText(text ?? value);
+            return option.ToString();
+        }
+
+        private static MvcHtmlString BuildOptions(IEnumerable<string> options)
+        {
+            return MvcHtmlString.Create(string.Concat(options));
+        }
+
         /// <summary>The text of a resource key in a resource class (its static property or ResourceManager), else defaultValue, else the key.</summary>
         public static string GetResourceString(string key, Type resourceType, string defaultValue = null)
         {
@@ -174,6 +318,12 @@ namespace ELVODEX
         public static ReportGrouping GetGrouping(SessionInfo session, int groupId)
         {
             return new ReportGroupingService(session).Load(groupId);
+        }
+
+        /// <summary>The last end date a recurrence starting on a date may have (the span ScheduleRecurrence allows per frequency).</summary>
+        public static DateTime GetMaxRecurrenceEndDate(ScheduleFrequencyTypeEnum frequencyType, DateTime startDate)
+        {
+            return new ScheduleRecurrence { FrequencyType = frequencyType, StartDate = startDate }.GetMaxEndDate();
         }
 
         /// <summary>How a recurrence reads: "Every 2 days", "Every week on Monday, Friday", "Every month on day 5" …, with its end date.</summary>

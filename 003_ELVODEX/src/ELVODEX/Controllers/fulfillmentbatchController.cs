@@ -67,7 +67,7 @@ namespace ELVODEX.Controllers
             Notification noty = null;
             try
             {
-                RecordType recordType = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"]));
+                RecordTypeEnum recordType = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"]));
 
                 FulfillmentBatchEditModel model;
                 model = new FulfillmentBatchEditModel();

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
+using MENU = ELVODEX.MenuConst;
 
 namespace ELVODEX
 {

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using FenneNix;
+using FenneNix.Resources;
+using FenneNix.Synchronization;
+
+namespace ELVODEX
+{
+    /// <summary>An activity (event, task, email, log, note, call) edited on its own page or from the record it relates to
+    /// (activityController Edit/childEdit/g/s, appquariRoler sendEmail/UpdateEvent).</summary>
+    public class ActivityEditModel : GenericEditorModel<Activity>, IEditModelExtention
+    {
+        public ActivityEditModel(RecordTypeEnum modelType, ActivityTypeEnum actType) : base(modelType)
+        {
+            ActivityType = actType;
+            IsForPageLoad = true;
+        }
+
+        /// <summary>Kind of activity a new record gets.</summary>
+        public ActivityTypeEnum ActivityType { get; set; }
+
+        /// <summary>Id of the record (or doc no of the document) the activity relates to.</summary>
+        public int RelatedTo { get; set; }
+
+        /// <summary>Same as RelatedTo, under the name the quick-add form posts.</summary>
+        public int ParentId
+        {
+            get { return RelatedTo; }
+            set { RelatedTo = value; }
+        }
+
+        /// <summary>Record type of what the activity relates to.</summary>
+        public RecordTypeEnum ParentType { get; set; }
+
+        /// <summary>The page is being shown (a new activity then copies the related record's custom fields).</summary>
+        public bool IsForPageLoad { get; set; }
+
+        /// <summary>The page the editor was opened from, to return to after saving.</summary>
+        public string UrlCallingPage { get; set; }
+
+        /// <summary>The company wants assignees emailed (preference ActivitySendEmailOnCreate) and the activity is
+        /// assigned to someone other than the current user.</summary>
+        public bool CanSendEmailToAssignTo
+        {
+            get
+            {
+                return Data != null && Data.AssignedToRef != null && Data.AssignedToRef.Id != 0
+                       && Data.AssignedToRef.Id != AppSession.AOId && new ActivityService(AppSession).CheckIfSendEmail();
+            }
+        }
+
+        public void LoadAll(int id)
+        {
+            CheckRole(id == 0);
+            LoadLookupLists();
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
+            LoadData(id);
+        }
+
+        public override void LoadData(int id)
+        {
+            CheckRole(id == 0);
+            var service = new ActivityService(AppSession);
+            if (id == 0)
+            {
+                Data = new Activity(ActivityType);
+                Data.ApplyTypeRef(service.GetActivityType(ActivityType));
+                service.ApplyRules(Data);
+                if (RelatedTo > 0)
+                {
+                    service.ApplyRelatedRecords(Data, RelatedTo, ParentType, IsForPageLoad);
+                }
+            }
+            else
+            {
+                // recurrence and invitee copies are edited through their master record
+                Data = service.Load(service.GetEditableActivity(id));
+                ActivityType = Data.BaseType;
+            }
+        }
+
+        public override int SaveData(FormCollection formCollection)
+        {
+            var service = new ActivityService(AppSession);
+            Data = new Activity(ActivityType);
+            GetCustomFieldSchema();
+            FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions);
+            CheckRole(Data.Id == 0);
+            if (RelatedTo > 0)
+            {
+                service.ApplyRelatedRecords(Data, RelatedTo, ParentType, false);
+            }
+            if (Data.RelatedToEntityRef == null)
+            {
+                Data.RelatedToEntityRef = new EntityRef();
+            }
+
+            bool newEntity = Data.Id == 0;
+            Data = Data.BaseType == ActivityTypeEnum.Event ? service.SaveEvent(Data) : service.Save(Data);
+            new SyncQueueService(AppSession).HandleAddToSyncQueue(Data, service.RecordType, newEntity);
+            return Data.Id;
+        }
+
+        /// <summary>Emails the assignee that the activity is theirs, with a link to its details page.</summary>
+        public void SendEmailToAssignedTo(string detailUrl)
+        {
+            string assignedToEmail = new UserService(AppSession).GetEmail(Data.AssignedToRef.Id);
+            if (!string.IsNullOrEmpty(assignedToEmail))
+            {
+                new EmailSender(AppSession).Send(assignedToEmail, string.Format(EmailMsgs.AssignedActivitySubject, Data.Subject),
+                    string.Format(EmailMsgs.AssignedActivityBody, Data.Subject, detailUrl));
+            }
+        }
+
+        /// <summary>Ids of the activity types (user-named kinds) of one base type.</summary>
+        public List<int> GetActivityTypeIds(int activityType)
+        {
+            var filters = new List<FilterField>
+            {
+                new FilterField { IsHidden = true, PropertyName = "Type", FilterValueArray = activityType.ToString(), FieldType = DataTypeEnum.ncInt }
+            };
+            return new ActivityTypeService(AppSession).List(filters).Select(t => t.Id).ToList();
+        }
+
+        /// <summary>Sends the email composed in the send-email dialog (with uploaded files and chosen stored attachments)
+        /// and records it as an Email activity on the record it was sent from; returns that activity's id.</summary>
+        public int SendEmail(SendEmailModel model, List<HttpPostedFileBase> files)
+        {
+            model.AppSession = AppSession;
+            Contact contact = model.GetContactRecord();
+            Dictionary<int, string> emails = model.GetEmailDictionary(contact);
+
+            var attachments = new List<System.Net.Mail.Attachment>();
+            var attachmentService = new AttachmentService(AppSession);
+            foreach (int fileId in model.SystemFileIds ?? new List<int>())
+            {
+                Attachment stored = attachmentService.Load(fileId);
+                if (stored != null && File.Exists(stored.Path))
+                {
+                    attachments.Add(new System.Net.Mail.Attachment(stored.Path) { Name = stored.Name });
+                }
+            }
+            new EmailSender(AppSession).SendEmailToMultiple(emails, model.Subject, model.Body,
+                (files ?? new List<HttpPostedFileBase>()).Where(f => f != null), attachments);
+
+            var service = new ActivityService(AppSession);
+            Data = new Activity(ActivityTypeEnum.Email);
+            Data.ApplyTypeRef(service.GetActivityType(ActivityTypeEnum.Email));
+            service.ApplyRules(Data);
+            Data.Subject = model.Subject;
+            Data.Description = model.Body;
+            Data.RelatedToEntityRef = new EntityRef();
+            if (model.ParentId > 0)
+            {
+                service.ApplyRelatedRecords(Data, model.ParentId, DataServiceHelper.GetRecordType(model.ParentType), false);
+            }
+            if (contact != null && contact.Id > 0)
+            {
+                Data.ContactRef = new EntityRef { Id = contact.Id, Name = contact.Name };
+            }
+            Data = service.Save(Data);
+            return Data.Id;
+        }
+
+        /// <summary>Moves or resizes an event dragged in the calendar (dates as the calendar sends them).</summary>
+        public void UpdateEvent(int id, string start, string end, bool isAllDay)
+        {
+            CheckRole(false);
+            DateTime startDate = DateTime.Parse(start);
+            DateTime endDate = string.IsNullOrEmpty(end) ? startDate : DateTime.Parse(end);
+            new ActivityService(AppSession).UpdateEvent(id, startDate, endDate, isAllDay);
+        }
+    }
+}
