@@ -173,7 +173,7 @@ namespace ELVODEX
                     return new GenericEditorModel<ItemSalesTax>(RecordTypeEnum.ItemSalesTax);
 
                 case RecordTypeEnum.PaymentGateway:
-                    return new GenericEditorModel<PaymentGateway>(RecordTypeEnum.PaymentGateway);
+                    return new GenericEditorModel<FenneNix.PaymentGateway>(RecordTypeEnum.PaymentGateway);
 
                 case RecordTypeEnum.ProductionCenter:
                     return new GenericEditorModel<ProductionCenter>(RecordTypeEnum.ProductionCenter);

@@ -22,27 +22,33 @@ namespace ELVODEX
         ItemGroups, LeadStatuses, ItemSalesTaxes, Alerts
     }
 
-    public enum MenuEnum { NONE, SELECTCOMPANY, PROJECTS, Receivers, WorkOrderBase, Vendor_Returns, MYACCOUNT }
+    // Menu ids are refAppMenu ids (ELVODEX.MenuConst); SELECTCOMPANY, PROJECTS and MYACCOUNT have no entry there.
+    public enum MenuEnum { NONE = 0, SELECTCOMPANY = -1, PROJECTS = -2, Receivers = 96, WorkOrderBase = 82, Vendor_Returns = 99, MYACCOUNT = -3 }
 
-    public enum MenuIdEnum { RunReport, Reports, WorkOrderComponent, ValueAdjustment, Users }
+    public enum MenuIdEnum { RunReport = 165, Reports = 7, WorkOrderComponent = 161, ValueAdjustment = 199, Users = 89 }
 
     public enum SendEmailEmailFieldTypeEnum { Contact, CC, BCC, AdditionalTo }
 
-    public enum ApplicationMenuIdEnum { ReorderAnalysis, FulfillmentBatch }
+    /// <summary>Menu ids passed as int (UIHelper.IsMenuActive).</summary>
+    public static class ApplicationMenuIdEnum
+    {
+        public const int ReorderAnalysis = 215;
+        public const int FulfillmentBatch = 221;
+    }
 
     public enum AccountTypesEnum { AccountsReceivable, AccountsPayable }
 
-    public enum AppMenuEnum { Role }
+    public enum AppMenuEnum { Role = 71 }
 
-    public enum AppPageEnum { Quotes, CompaniesPersons }
+    public enum AppPageEnum { Quotes = 67, CompaniesPersons = 51 }
 
-    public enum MenuTypeEnum { SalesOrder, Quote }
+    public enum MenuTypeEnum { SalesOrder = 74, Quote = 69 }
 
     public enum BatchActionEnum { ChangeSatus }
 
     public enum FillBinSubLayoutEnum { WorkOrderLineOperation }
 
-    public enum MenusEnum { FullItem }
+    public enum MenusEnum { FullItem = 58 }
 
     public enum FormTemplateTypeEnum { CustomerAdvice }
 

@@ -275,7 +275,7 @@ namespace ELVODEX.Controllers
                 RecordTypeEnum rt = EnumHelper<RecordTypeEnum>.ParseInt(trantype);
 
                 //check to see if we are deleting an order link
-                if (pmtType == FenneNix.Constants.RecordType.CustomerLedger)
+                if (pmtType == Constants.RecordType.CustomerLedger)
                 {
                     dynamic service = DataServiceHelper.GetService(rt == RecordTypeEnum.OnAccountPayment ? RecordTypeEnum.CustomerLedgerOrderLinkPayment : RecordTypeEnum.CustomerLedgerAppliedPayment, pm.AppSession);
                     service.Delete(id);
@@ -445,7 +445,7 @@ namespace ELVODEX.Controllers
             try
             {
                 AppPageModel pm = new AppPageModel();
-                PaymentGateway e = new PaymentGatewayService(pm.AppSession).Load(id);
+                FenneNix.PaymentGateway e = new PaymentGatewayService(pm.AppSession).Load(id);
 
                 transType = (int)e.DefaultTranType;
 

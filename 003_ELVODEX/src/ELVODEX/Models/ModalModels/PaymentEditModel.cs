@@ -57,7 +57,7 @@ namespace ELVODEX
             LookupLists.Add("AccountRef", acctList);
 
             svc = new PaymentGatewayService(AppSession);
-            acctList = ((List<PaymentGateway>)svc.List(DefaultFilter)).Select(a => new System.Web.Mvc.SelectListItem
+            acctList = ((List<FenneNix.PaymentGateway>)svc.List(DefaultFilter)).Select(a => new System.Web.Mvc.SelectListItem
             {
                 Value = a.Id.ToString(),
                 Text = a.Name
