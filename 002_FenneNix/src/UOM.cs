@@ -42,6 +42,12 @@ namespace FenneNix
         [NCColumn(Name = "UOMActive")]
         [Display(ResourceType = typeof(PropertyNames))]
         public override bool IsActive { get; set; }
+
+        /// <summary>The properties callers name in code (PropertyMetaData.X.PropertyName).</summary>
+        public static class PropertyMetaData
+        {
+            public static readonly EntityPropertyMetaData IsActive = new EntityPropertyMetaData(nameof(Uom.IsActive));
+        }
     }
 
     public class UomService : DataServiceAttributes<Uom>

@@ -39,7 +39,7 @@ namespace FenneNix
         #region Clone Service
 
         // AppSession used for KIT and BTO Only !HACKY!
-        public static void CloneService(IDoc doc, List<LineItem> LineItems, SessionInfo AppSession)
+        public static void CloneService(this IDoc doc, List<LineItem> LineItems, SessionInfo AppSession)
         {
             dynamic newDocRef = null;
             dynamic data = null;

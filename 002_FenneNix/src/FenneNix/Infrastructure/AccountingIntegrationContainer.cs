@@ -52,6 +52,18 @@ namespace FenneNix
             return !IsSynced(recordType);
         }
 
+        /// <summary>A list shared with the accounting application (its type synchronised) is kept there: edited here only when not synced.</summary>
+        public bool CanEditSharedList(RecordTypeEnum recordType)
+        {
+            return !IsSynced(recordType);
+        }
+
+        /// <summary>How new customers get their invoices (SendMethodEnum), company preference InvoiceSendMethod; None when not set.</summary>
+        public int InvoiceSendMethod
+        {
+            get { return (int)GetPrefValue("InvoiceSendMethod", typeof(int), (int)SendMethodEnum.None); }
+        }
+
         /// <summary>
         /// The fields of the record type's active sync object (QBXMLTag of QBXMLInfo) that carry an exception condition
         /// (ExceptionSQL): an edit of such a record is not sent to the accounting application as a plain update.

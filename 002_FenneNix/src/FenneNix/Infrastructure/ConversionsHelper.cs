@@ -156,6 +156,13 @@ namespace FenneNix
             ConvertProperties(line, UnitAmountProperties, a => GetDisplayAmount(uom, a, fx));
         }
 
+        /// <summary>A ship date loaded for an order line: its quantity from the stored form to the line's unit.</summary>
+        public static void PrepareOrderLineItemDateForDisplay(object line, object lineDate)
+        {
+            decimal uom = GetDecimal(line, "UomConversionRate", 1);
+            ConvertProperties(lineDate, QuantityProperties, q => GetDisplayQty(uom, q));
+        }
+
         private static void ConvertDocAmounts(object doc, Func<decimal, decimal> f)
         {
             decimal fx = GetDecimal(doc, "ExchangeRate", 1);

@@ -13,6 +13,17 @@ namespace FenneNix
         public string ModifiedBy { get; set; }
     }
 
+    /// <summary>A property of an entity as code names it (Count.PropertyMetaData.DocNo.PropertyName).</summary>
+    public class EntityPropertyMetaData
+    {
+        public EntityPropertyMetaData(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        public string PropertyName { get; }
+    }
+
     /// <summary>Base of the stored entities: id, active flag and record info.</summary>
     public abstract class AOEntity : IAORecord
     {

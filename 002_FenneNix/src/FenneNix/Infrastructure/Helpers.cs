@@ -296,6 +296,27 @@ namespace FenneNix
             return new DateTime(d.Year, 12, 31).AddDays(1).AddTicks(-1);
         }
 
+        /// <summary>The first day of the interval (day, week, month, quarter, year) d falls in; ThisMonthEnd: the end of d's month.</summary>
+        public static DateTime GetBeginingOfPeriod(DateTime d, DisplayDateIntervalEnum interval)
+        {
+            switch (interval)
+            {
+                case DisplayDateIntervalEnum.week: return BeginningOfWeek(d);
+                case DisplayDateIntervalEnum.month: return BeginningOfMonth(d);
+                case DisplayDateIntervalEnum.quarter: return BeginningOfQuarter(d);
+                case DisplayDateIntervalEnum.year: return BeginningOfYear(d);
+                case DisplayDateIntervalEnum.ThisMonthEnd: return EndOfMonth(d);
+                default: return d.Date;
+            }
+        }
+
+        /// <summary>The time rounded up to the next whole interval (a time on a whole interval stays); null stays null.</summary>
+        public static DateTime? RoundUp(DateTime? dt, TimeSpan interval)
+        {
+            if (dt == null) return null;
+            return new DateTime((dt.Value.Ticks + interval.Ticks - 1) / interval.Ticks * interval.Ticks, dt.Value.Kind);
+        }
+
         /// <summary>The first date from d on (d itself included) that falls on the weekday.</summary>
         public static DateTime GetNextWeekday(DateTime d, DayOfWeek day)
         {

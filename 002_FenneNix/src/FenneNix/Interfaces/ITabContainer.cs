@@ -19,5 +19,11 @@ namespace FenneNix
         /// </summary>
         [DefaultValue(false)]
         bool IsTabRequired { get; set; }
+
+        /// <summary>Resource class (type name) that holds the text of Caption as a key; empty when Caption is the text.</summary>
+        string CaptionResourceName { get; set; }
+
+        /// <summary>Caption the user gave the tab in the layout editor.</summary>
+        string CustomCaption { get; set; }
     }
 }

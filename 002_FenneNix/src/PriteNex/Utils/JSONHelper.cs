@@ -52,6 +52,12 @@ namespace FenneNix
 			return JsonConvert.DeserializeObject<T>(str, sets);
 		}
 
+		/// <summary>A dictionary as a JSON object (keys of any type written as property names).</summary>
+		public static string DictionaryToJson<T>(T dictionary) where T : System.Collections.IDictionary
+		{
+			return JsonConvert.SerializeObject(dictionary);
+		}
+
 		public static string CleanJavaScriptString(string stringToClean)
 		{
 			JavaScriptSerializer js = new JavaScriptSerializer();
@@ -150,5 +156,24 @@ namespace FenneNix
 			return JsonConvert.SerializeObject(dict, Newtonsoft.Json.Formatting.Indented);
 		}
 
+	}
+
+	/// <summary>JsonHelper's conversions called on the value itself (obj.ToJSON(), json.ToObject&lt;T&gt;()).</summary>
+	public static class JsonHelperExtensions
+	{
+		public static string ToJSON<T>(this T obj)
+		{
+			return JsonHelper.ToJSON(obj);
+		}
+
+		public static string ToJSONAuto<T>(this T obj)
+		{
+			return JsonHelper.ToJSONAuto(obj);
+		}
+
+		public static T ToObject<T>(this string str)
+		{
+			return JsonHelper.ToObject<T>(str);
+		}
 	}
 }

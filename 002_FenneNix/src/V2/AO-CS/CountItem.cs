@@ -100,5 +100,16 @@ namespace FenneNix
         [NCExcludeFromImport]
         [NCExcludeFromSave]
         public bool IsCounted {get {return this.QuantityCounted.HasValue;}  }
+
+        /// <summary>The properties callers name in code (PropertyMetaData.X.PropertyName).</summary>
+        public static class PropertyMetaData
+        {
+            public static readonly EntityPropertyMetaData ItemRef = new EntityPropertyMetaData(nameof(CountItem.ItemRef));
+            public static readonly EntityPropertyMetaData BinRef = new EntityPropertyMetaData(nameof(CountItem.BinRef));
+            public static readonly EntityPropertyMetaData LotOrSerialNo = new EntityPropertyMetaData(nameof(CountItem.LotOrSerialNo));
+            public static readonly EntityPropertyMetaData QuantityCounted = new EntityPropertyMetaData(nameof(CountItem.QuantityCounted));
+            public static readonly EntityPropertyMetaData QuantityInSystem = new EntityPropertyMetaData(nameof(CountItem.QuantityInSystem));
+            public static readonly EntityPropertyMetaData UomRef = new EntityPropertyMetaData(nameof(CountItem.UomRef));
+        }
     }
 }

@@ -16,6 +16,12 @@ namespace FenneNix
         public string AccountType { get; set; }
 
         public string AccountNumber { get; set; }
+
+        /// <summary>The properties callers name in code (PropertyMetaData.X.PropertyName).</summary>
+        public static class PropertyMetaData
+        {
+            public static readonly EntityPropertyMetaData IsActive = new EntityPropertyMetaData(nameof(Account.IsActive));
+        }
     }
 
     /// <summary>The chart of accounts.</summary>

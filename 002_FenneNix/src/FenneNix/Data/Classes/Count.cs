@@ -192,5 +192,15 @@ namespace FenneNix
             get { return StatusType != StatusTypeEnum.Closed; }
         }
         #endregion
+
+        /// <summary>The properties callers name in code (PropertyMetaData.X.PropertyName).</summary>
+        public static class PropertyMetaData
+        {
+            public static readonly EntityPropertyMetaData DocNo = new EntityPropertyMetaData(nameof(Count.DocNo));
+            public static readonly EntityPropertyMetaData Date = new EntityPropertyMetaData(nameof(Count.Date));
+            public static readonly EntityPropertyMetaData LocationRef = new EntityPropertyMetaData(nameof(Count.LocationRef));
+            public static readonly EntityPropertyMetaData AccountRef = new EntityPropertyMetaData(nameof(Count.AccountRef));
+            public static readonly EntityPropertyMetaData ClassRef = new EntityPropertyMetaData(nameof(Count.ClassRef));
+        }
     }
 }

@@ -22,6 +22,8 @@ namespace FenneNix
         public bool IsCustom { get; set; }
         public bool IsNotADefaultTab { get; set; }
         public bool IsTabRequired { get; set; }
+        public string CaptionResourceName { get; set; }
+        public string CustomCaption { get; set; }
     }
     public class DisplayContainer : IDisplayContainer
     {
@@ -59,6 +61,8 @@ namespace FenneNix
         public bool IsNotADefaultTab { get; set; }
         public bool IsTabRequired { get; set; }
         public ListLayourEditorEnums CombinedTabTypes { get; set; }
+        public string CaptionResourceName { get; set; }
+        public string CustomCaption { get; set; }
     }
     public class TabsContainer : DisplayContainer
     {

@@ -125,6 +125,23 @@ namespace FenneNix
             }
             return false;
         }
+
+        /// <summary>The properties of the record type on which the role lacks the right (its property exceptions without it).</summary>
+        public List<string> GetRoleRecordTypeExcludedProperties(RecordTypeEnum rType, RoleRightsEnum right)
+        {
+            // setting all item groups as Item
+            var itype = (int) rType;
+            if (itype >= 101 && itype <= 110)
+            {
+                rType = RecordTypeEnum.Item;
+            }
+            var rte = RecordTypeExceptions == null ? null : RecordTypeExceptions.FirstOrDefault(r => r.RecordType == rType);
+            if (rte == null || rte.PropertyExceptions == null)
+            {
+                return new List<string>();
+            }
+            return rte.PropertyExceptions.Where(p => !RoleHelper.HasRight(p.Factor, right)).Select(p => p.PropertyName).ToList();
+        }
     }
 
     public class RecordTypeException
