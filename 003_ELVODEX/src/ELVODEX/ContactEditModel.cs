@@ -76,7 +76,7 @@ namespace ELVODEX
             DisplayContainers = lm.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data, false);
             if (!IsChildForm)
             {
-                DisplayContainers.First().DisplayUnits.Add(new DisplayProperty
+                DisplayContainers.OfType<PropertiesContainer>().First().DisplayUnits.Add(new DisplayProperty
                 {
                     Column = 1,
                     Row = 2,

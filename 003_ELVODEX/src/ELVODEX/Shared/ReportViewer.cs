@@ -453,7 +453,7 @@ namespace ELVODEX
                     where source.Key == sourceRef.SourceKey
                     from dCol in source.Columns
                     where dCol.Key == col.PropertyName
-                    select new { col, sourceRef, dCol };
+                    select new { col, sourceRef, dCol, source };
                 var controls = from m in merge select new ReportDataControl
                 {
                     Alias = m.col.Alias,
@@ -465,7 +465,7 @@ namespace ELVODEX
                     IsEnum = m.dCol.IsEnum,
                     PropertyName = m.col.PropertyName,
                     Key = m.col.Key,
-                    Types=m.sourceRef.Types
+                    Types=m.source.Types
 
                 };
                 Controls.AddRange(controls);
@@ -482,7 +482,7 @@ namespace ELVODEX
                   where source.Key == sourceRef.SourceKey
                   from dCol in source.Columns
                   where dCol.Key == col.PropertyName
-                  select new { col, sourceRef, dCol };
+                  select new { col, sourceRef, dCol, source };
                 var controls = from m in merge
                                select new ReportDataControl
                                {
@@ -495,7 +495,7 @@ namespace ELVODEX
                                    IsEnum = m.dCol.IsEnum,
                                    PropertyName = m.col.PropertyName,
                                    Key = m.col.Key,
-                                   Types = m.sourceRef.Types
+                                   Types = m.source.Types
 
                                };
                 Controls.AddRange(controls);
@@ -517,7 +517,7 @@ namespace ELVODEX
                       IsEnum = dCol.IsEnum,
                       PropertyName = col.PropertyName,
                       Key = col.Key,
-                      Types = sourceRef.Types
+                      Types = source.Types
                   }).FirstOrDefault();
                 foreach(var s in reportEngine.PivotCols)
                 {

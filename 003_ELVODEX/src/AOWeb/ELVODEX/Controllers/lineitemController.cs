@@ -77,7 +77,7 @@ namespace ELVODEX.Controllers
                 string str = formCollection["RecordType"];
                 if (str != null && str.ToString().Length > 0)
                 {
-                    RecordTypeEnum lineRecordType = Convert.ToInt32(formCollection["RecordType"]).GetRecordType();
+                    RecordTypeEnum lineRecordType = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["RecordType"]));
 
 
                     var dt = formCollection["doctran"].Split('-');

@@ -13,7 +13,7 @@ namespace FenneNix
         public List<PriceLevelDetailPriceLevel> GetPriceLevelsDetailsWithParent(int id)
         {
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField { PropertyName = "PriceRef.Id", IsHidden = true, FieldType = DataTypeEnum.ncInt, FilterValueArray = id.ToString() });
+            filters.Add(new FilterField { PropertyName = "PriceLevelRef.Id", IsHidden = true, FieldType = DataTypeEnum.ncInt, FilterValueArray = id.ToString() });
             return List(filters);
         }
 

@@ -9,6 +9,6 @@ namespace FenneNix
 
         [Display(ResourceType = typeof(Resources.PropertyNames))]
         [NCJoinField(TableName = "tblPriceLevel", ForeignKey = "PriceLevelID", PrimaryKey = "PriceLevelID", PrimaryName = "Name", Type = JoinTypeEnum.Inner)]
-        public EntityRef PriceRef { get; set; }
+        public EntityRef PriceLevelRef { get; set; }
     }
 }

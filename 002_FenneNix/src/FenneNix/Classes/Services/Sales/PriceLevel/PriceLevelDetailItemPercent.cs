@@ -13,7 +13,7 @@ namespace FenneNix
         public decimal Rate { get; set; }
 
         [NCExcludeFromSave]
-        [NCJoinFieldExtension(PropertyName = "PriceRef", FieldName = "UseCostForBase")]
+        [NCJoinFieldExtension(PropertyName = "PriceLevelRef", FieldName = "UseCostForBase")]
         public bool UseCostForBase { get; set; }
 
         [NCExcludeFromSave]

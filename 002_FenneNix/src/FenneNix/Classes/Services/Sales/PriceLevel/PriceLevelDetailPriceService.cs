@@ -15,7 +15,7 @@ namespace FenneNix
         public List<PriceLevelDetailItemPrice> List(int priceLevelId)
         {
             List<FilterField> filters = new List<FilterField>();
-            filters.Add(new FilterField { IsHidden = true, PropertyName = "PriceRef.Id", FilterValueArray = priceLevelId.ToString() });
+            filters.Add(new FilterField { IsHidden = true, PropertyName = "PriceLevelRef.Id", FilterValueArray = priceLevelId.ToString() });
             return List(filters);
         }
 
@@ -60,7 +60,7 @@ namespace FenneNix
                     if (!detailService.IsItemUsed(itemId, priceLevelId))
                     {
                         savedIds.Add(itemId);
-                        var detail = new PriceLevelDetailItemPrice { ItemRef = new EntityRef { Id = itemId }, PriceRef = new EntityRef { Id = priceLevelId} };
+                        var detail = new PriceLevelDetailItemPrice { ItemRef = new EntityRef { Id = itemId }, PriceLevelRef = new EntityRef { Id = priceLevelId} };
                         Save(detail);
                     }
                     if (savedIds.Count > 0 && priceType != PriceLevelTypeEnum.CustomerItemByPercentage)

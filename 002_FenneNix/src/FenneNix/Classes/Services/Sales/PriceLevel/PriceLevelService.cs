@@ -103,12 +103,12 @@ namespace FenneNix
                             data.PriceLevelDetailVolume = data.PriceLevelDetailVolume.GroupBy(x => x.FromQuantity).Select(g => g.First()).ToList();
                             var savedExistingDetailsIds = data.PriceLevelDetailVolume.Where(i => i.Id != 0 && i.Id > 0).Select(i => i.Id).ToList();
                             var volumeDetailsService = new PriceLevelDetailVolumeService(AppSession);
-                            volumeDetailsService.List(new List<FilterField> { new FilterField { FilterValueArray = data.Id.ToString(), PropertyName = "PriceRef.Id", Operator = FilterOpEnum.ncEqualTo , FieldType = DataTypeEnum.ncInt } })
+                            volumeDetailsService.List(new List<FilterField> { new FilterField { FilterValueArray = data.Id.ToString(), PropertyName = "PriceLevelRef.Id", Operator = FilterOpEnum.ncEqualTo , FieldType = DataTypeEnum.ncInt } })
                                 .Where(i => !savedExistingDetailsIds.Contains(i.Id)).ToList()
                                 .ForEach(i => volumeDetailsService.Delete(i.Id));
                             data.PriceLevelDetailVolume.ForEach(i =>
                             {
-                                i.PriceRef = new EntityRef { Id = data.Id };
+                                i.PriceLevelRef = new EntityRef { Id = data.Id };
                                 if (data.TypeRef.Id == 60)
                                 {
                                     i.Rate = i.Rate / 100;
