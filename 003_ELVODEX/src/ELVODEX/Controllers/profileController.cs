@@ -301,7 +301,7 @@ namespace ELVODEX.Controllers
                     var modifiedTime = DateTimeHelper.RoundUp(editorModel.Data.RecordInfo.ModifiedDate, TimeSpan.FromMinutes(1));
                     notification.AdditionalMessage = GlobalizeHelper.GetInternationFormatN(modifiedTime);
                 }
-                notification.SourcePath = editorModel.Data.SpecialMessage;
+                notification.SourcePath = editorModel.SpecialMessage;
             }
 
             return Json(notification, JsonRequestBehavior.AllowGet);

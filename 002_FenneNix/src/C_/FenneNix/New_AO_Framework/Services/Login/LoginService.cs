@@ -67,8 +67,26 @@ namespace FenneNix
             var pass = new Password();
             string hashedPass = pass.ComputeSaltedHash(password, login.PasswordSalt);
             if (login.PasswordEncrypted == hashedPass)
+            {
+                SetSessionUser(login);
                 return true;
+            }
             return false;
+        }
+
+        /// <summary>Once the password is checked the service's session is the user's: login, user record, type, name, role.</summary>
+        private void SetSessionUser(Login login)
+        {
+            AppSession.LoginId = login.Id;
+            AppSession.AOId = login.UnqiueId;
+            AppSession.UserType = login.UserTypeId;
+            AppSession.UserName = login.FullName;
+            AppSession.UserEmail = login.Email;
+            if (login.UserTypeId == RecordTypeEnum.User)
+            {
+                var role = new UserService(AppSession).Load(login.UnqiueId).RoleRef;
+                AppSession.RoleId = role == null ? 0 : role.Id;
+            }
         }
 
         public bool ResetPassword(string newpassword, System.Guid resetGuid)
