@@ -50,7 +50,7 @@ namespace FenneNix
             return o;
         }
 
-        public static List<PropertyUnit> GetPropertyUnits(SessionInfo session, RecordTypeEnum type, LayoutTypeEnum layout, List<CustomFieldDefinition> customFieldSchema = null,
+        public static List<PropertyUnit> GetPropertyUnits(SessionInfo session, RecordTypeEnum type, LayoutTypeEnum layout = LayoutTypeEnum.FullList, List<CustomFieldDefinition> customFieldSchema = null,
             bool isForPageLayout = false, bool ignoreCache = false)
         {
 

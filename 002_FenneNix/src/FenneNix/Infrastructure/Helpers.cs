@@ -191,11 +191,11 @@ namespace FenneNix
             return s.Substring(s.Length - length);
         }
 
-        /// <summary>All but the last visible characters replaced by X (card numbers).</summary>
-        public static string MaskInput(this string s, int visible)
+        /// <summary>All but the last visible characters replaced by the mask character (card numbers).</summary>
+        public static string MaskInput(this string s, int visible, char mask = 'X')
         {
             if (string.IsNullOrEmpty(s) || s.Length <= visible) return s;
-            return new string('X', s.Length - visible) + s.Substring(s.Length - visible);
+            return new string(mask, s.Length - visible) + s.Substring(s.Length - visible);
         }
 
         public static int Asc(char c)

@@ -271,15 +271,16 @@ namespace FenneNix
         /// <summary>
         /// Saves a line. With a general quantity, an item kept in stock gets that quantity put into (receiver) or
         /// taken from (vendor return) its default bin (one bin only; zero removes the fills), a line without
-        /// stock takes it as its quantity. The fills are posted to the inventory ledger after the save.
+        /// stock takes it as its quantity. The fills are posted to the inventory ledger after the save. The excluded
+        /// properties (those the user's role may not edit) keep their stored values.
         /// </summary>
-        public ReceiverLineItem SaveReceiverLineItem(ReceiverLineItem line, decimal? generalQuantity = null, DBConn db = null)
+        public ReceiverLineItem SaveReceiverLineItem(ReceiverLineItem line, decimal? generalQuantity = null, DBConn db = null, string[] excludeProperties = null)
         {
             if (IsReadOnly)
                 throw new UIException(ValidationErrors.DocIsReadOnly);
             bool ownDb = db == null;
             if (ownDb) db = AppSession.GetDBContext();
-            var lineService = new ReceiverLineItemService(AppSession) { DB = db };
+            var lineService = new ReceiverLineItemService(AppSession) { DB = db, ExcludeProperties = excludeProperties };
             var binService = new FillBinService(AppSession) { DB = db };
             var posted = new List<FillBinBase>();
             var removed = new List<FillBinBase>();
