@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FenneNix;
 using Tests.Database;
 using Xunit;
@@ -7,7 +8,7 @@ using Xunit;
 namespace Tests.DataLayer
 {
     /// <summary>FenneNix members the web application calls: a work order's component line and document number resolved
-    /// in the database, report periods and modified-time rounding, the properties a role may not edit.</summary>
+    /// in the database, the session a password reset link opens, the saved layouts a list loads, a customer's orders to fill, report periods and modified-time rounding, the properties a role may not edit.</summary>
     public class ElvodexCallsTests : IClassFixture<DatabaseFixture>
     {
         readonly DatabaseFixture fx;
@@ -33,6 +34,73 @@ namespace Tests.DataLayer
 
             Assert.Equal(woid, WorkOrderHelper.GetDocId(session, docNo, RecordTypeEnum.Disassembly));
             Assert.Equal(docNo, WorkOrderHelper.GetDocId(session, docNo, RecordTypeEnum.WorkOrder)); // the other type's numbers are its own
+        }
+
+        [Fact]
+        public void APasswordResetLinkOpensTheSessionOfItsLogin()
+        {
+            fx.Session(); // points the DatabaseConnection at the stand-in
+            var guid = Guid.NewGuid();
+            string email = "reset" + guid.ToString("N").Substring(0, 8) + "@elvodex.local";
+            using (var db = fx.Connect())
+                db.ExecNonQuery("INSERT INTO [Login] (Email, IsActive, ResetPasswordGuid) VALUES (" + DBFunc.FixString(email) + ", 1, '" + guid + "')");
+
+            Assert.Equal(email, new SessionInfo(guid).UserEmail);
+            var ex = Assert.Throws<Exception>(() => new SessionInfo(Guid.NewGuid()));
+            Assert.Equal(FenneNix.Resources.ValidationErrors.ResetGuidNotFound, ex.Message);
+        }
+
+        [Fact]
+        public void AListShowsTheUsersAndTheCompanysSavedLayoutsAndDeletesOnlyOfItsKind()
+        {
+            var session = fx.Session();
+            int me, other, mine, company, child;
+            var type = RecordTypeEnum.Vendor; var list = LayoutTypeEnum.CardList;
+            using (var db = fx.Connect())
+            {
+                db.ExecNonQuery("DELETE FROM SavedLayout WHERE RecordType = " + (int)type);
+                me = Convert.ToInt32(db.ExecScalar("INSERT INTO [User] (Username) VALUES ('me') SELECT IDENT_CURRENT('User')"));
+                other = Convert.ToInt32(db.ExecScalar("INSERT INTO [User] (Username) VALUES ('other') SELECT IDENT_CURRENT('User')"));
+                Func<int?, RecordTypeEnum, int> add = (user, parent) => Convert.ToInt32(db.ExecScalar("INSERT INTO SavedLayout (RecordType, LayoutType, ParentType, UserId, LayoutJson) VALUES ("
+                    + (int)type + ", " + (int)list + ", " + (int)parent + ", " + DBFunc.FixNonString(user) + ", '{}') SELECT IDENT_CURRENT('SavedLayout')"));
+                mine = add(me, RecordTypeEnum.None);
+                add(other, RecordTypeEnum.None);
+                company = add(null, RecordTypeEnum.None);
+                child = add(me, RecordTypeEnum.Item);
+            }
+            var service = new SavedLayoutService(session);
+
+            Assert.Equal(new[] { mine, company, child }, service.List(me, type, list).Select(l => l.Id).OrderBy(i => i));
+            Assert.Equal(new[] { mine, company }, service.List(me, type, list, RecordTypeEnum.None).Select(l => l.Id).OrderBy(i => i));
+            Assert.Equal(new[] { child }, service.List(me, type, list, RecordTypeEnum.Item).Select(l => l.Id));
+
+            Assert.Equal(0, service.Delete(mine, (int)type, (int)LayoutTypeEnum.Editor)); // not of that layout type
+            Assert.Equal(1, service.Delete(mine, (int)type, (int)list));
+            Assert.DoesNotContain(mine, service.List(me, type, list).Select(l => l.Id));
+        }
+
+        [Fact]
+        public void TheOrdersToFillOfACustomerAreItsOrdersWithLinesToShip()
+        {
+            var session = fx.Session();
+            int so = (int)RecordTypeEnum.SalesOrder, customer = new Random().Next(100000, 900000);
+            Func<DBConn, int, decimal, int> order = (db, cust, qtyShipped) =>
+            {
+                int id = Convert.ToInt32(db.ExecScalar("INSERT INTO tblSalesOrder (SOTranTypeID, SOCustomerID, SOOrderDate, SODueDate) VALUES (" + so + ", " + cust + ", '2026-05-01', '2026-05-10') SELECT IDENT_CURRENT('tblSalesOrder')"));
+                db.ExecNonQuery("INSERT INTO tblSalesOrderItem (SOISOID, SOISOTranTypeID, SOIQuantity, SOIQtyShipped) VALUES (" + id + ", " + so + ", 5, " + DBFunc.FixNonString(qtyShipped) + ")");
+                return id;
+            };
+            int open, shipped, others;
+            using (var db = fx.Connect())
+            {
+                open = order(db, customer, 2);
+                shipped = order(db, customer, 5);
+                others = order(db, customer + 1, 0);
+            }
+            var service = new SalesOrderService(session);
+
+            Assert.Equal(new[] { open }, service.GetSOsToFill(customer, null).Select(o => o.DocNo));
+            Assert.Empty(service.GetSOsToFill(customer, new[] { shipped, others }));
         }
 
         [Fact]

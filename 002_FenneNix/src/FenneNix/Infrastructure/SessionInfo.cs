@@ -28,6 +28,14 @@ namespace FenneNix
             UserEmail = userEmail;
         }
 
+        /// <summary>The session of the login that was sent the password reset link with this id; ResetGuidNotFound when none was.</summary>
+        public SessionInfo(Guid resetPasswordGuid) : this()
+        {
+            Login login = new LoginService(this).Load(resetPasswordGuid);
+            LoginId = login.Id;
+            UserEmail = login.Email;
+        }
+
         public int TenantId { get; set; }
         /// <summary>Tenant database (Initial Catalog); empty uses the catalog of the DatabaseConnection connection string.</summary>
         public string DatabaseName { get; set; }

@@ -90,5 +90,34 @@ namespace FenneNix
                 DBFunc.HandleCloseConnection(DB);
             }
         }
+
+        /// <summary>The saved layouts of a record type and layout type the user sees (his own and the company's, which
+        /// belong to no user); of one parent type when it is given.</summary>
+        public List<SavedLayout> List(int userId, RecordTypeEnum recordType, LayoutTypeEnum layoutType, RecordTypeEnum? parentType = null)
+        {
+            var filters = new List<FilterField>
+            {
+                new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)recordType).ToString(), FieldType = DataTypeEnum.ncInt },
+                new FilterField { IsHidden = true, PropertyName = "LayoutType", FilterValueArray = ((int)layoutType).ToString(), FieldType = DataTypeEnum.ncInt }
+            };
+            try
+            {
+                return List(filters).Where(l => (l.UserRef == null || l.UserRef.Id == 0 || l.UserRef.Id == userId)
+                    && (parentType == null || l.ParentType == parentType.Value)).ToList();
+            }
+            finally
+            {
+                DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
+        /// <summary>Deletes the saved layout when it is one of the record type and layout type: 1 when deleted, else 0.</summary>
+        public int Delete(int id, int recordType, int layoutType)
+        {
+            SavedLayout layout = Load(id);
+            if (layout == null || layout.Id == 0 || (int)layout.RecordType != recordType || (int)layout.LayoutType != layoutType)
+                return 0;
+            return Delete(id) ? 1 : 0;
+        }
     }
 }

@@ -182,6 +182,26 @@ namespace FenneNix
             }
         }
 
+        /// <summary>The customer's orders that still have lines to ship (as GetSOsToFill of their numbers); only the given ones when docNos is set.</summary>
+        public List<OrderToFill> GetSOsToFill(int customerId, int[] docNos)
+        {
+            var ids = new List<int>();
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                using (SqlDataReader rdr = DB.ExecReader("SELECT SOID FROM tblSalesOrder WHERE SOTranTypeID = " + (int)RecordTypeEnum.SalesOrder + " AND SOCustomerID = " + customerId))
+                {
+                    while (rdr.Read()) ids.Add(DBFunc.DBInt32Value(rdr, "SOID", 0));
+                }
+                return GetSOsToFill(null, docNos == null ? ids.ToArray() : ids.Intersect(docNos).ToArray());
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
         /// <summary>
         /// For the given orders, one entry per order and promise date that still has lines to ship (not
         /// cleared, shipped less than ordered), earliest promise date first; filters narrow the orders further.
