@@ -76,13 +76,6 @@ namespace FenneNix
             return GetPropertyValueFromString(value, type);
         }
 
-        /// <summary>Sets a property of the object from a posted string, converted to the property's type (the callers' spelling).</summary>
-        public static void PopluateObjectValue(object obj, string propertyName, string value)
-        {
-            PropertyInfo p = obj.GetType().GetProperty(propertyName, GetFlags());
-            p.SetValue(obj, (object)GetPropertyValueFromString(value, p.PropertyType), null);
-        }
-
         public static bool IsProperty(object obj, string propertyName)
         {
             return obj != null && obj.GetType().GetProperty(propertyName, GetFlags()) != null;
@@ -198,7 +191,7 @@ namespace FenneNix
             return s.Substring(s.Length - length);
         }
 
-        /// <summary>All but the last visible characters replaced by the mask character, X by default (card numbers).</summary>
+        /// <summary>All but the last visible characters replaced by the mask character (card numbers).</summary>
         public static string MaskInput(this string s, int visible, char mask = 'X')
         {
             if (string.IsNullOrEmpty(s) || s.Length <= visible) return s;

@@ -28,10 +28,12 @@ namespace FenneNix
             UserEmail = userEmail;
         }
 
-        /// <summary>The session of a password reset link: the user whose reset token it is (unknown token: ResetGuidNotFound).</summary>
+        /// <summary>The session of the login that was sent the password reset link with this id; ResetGuidNotFound when none was.</summary>
         public SessionInfo(Guid resetPasswordGuid) : this()
         {
-            UserEmail = new LoginService(this).Load(resetPasswordGuid).Email;
+            Login login = new LoginService(this).Load(resetPasswordGuid);
+            LoginId = login.Id;
+            UserEmail = login.Email;
         }
 
         public int TenantId { get; set; }

@@ -91,26 +91,33 @@ namespace FenneNix
             }
         }
 
-        /// <summary>The layouts a user saved for a record type and layout type (for a child list: of that parent type).</summary>
-        public List<SavedLayout> List(int userId, RecordTypeEnum recordType, LayoutTypeEnum layoutType, RecordTypeEnum parentType = 0)
+        /// <summary>The saved layouts of a record type and layout type the user sees (his own and the company's, which
+        /// belong to no user); of one parent type when it is given.</summary>
+        public List<SavedLayout> List(int userId, RecordTypeEnum recordType, LayoutTypeEnum layoutType, RecordTypeEnum? parentType = null)
         {
             var filters = new List<FilterField>
             {
                 new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)recordType).ToString(), FieldType = DataTypeEnum.ncInt },
-                new FilterField { IsHidden = true, PropertyName = "LayoutType", FilterValueArray = ((int)layoutType).ToString(), FieldType = DataTypeEnum.ncInt },
-                new FilterField { IsHidden = true, PropertyName = "UserRef.Id", FilterValueArray = userId.ToString(), FieldType = DataTypeEnum.ncInt }
+                new FilterField { IsHidden = true, PropertyName = "LayoutType", FilterValueArray = ((int)layoutType).ToString(), FieldType = DataTypeEnum.ncInt }
             };
-            if (parentType != 0)
-                filters.Add(new FilterField { IsHidden = true, PropertyName = "ParentType", FilterValueArray = ((int)parentType).ToString(), FieldType = DataTypeEnum.ncInt });
-            return List(filters);
+            try
+            {
+                return List(filters).Where(l => (l.UserRef == null || l.UserRef.Id == 0 || l.UserRef.Id == userId)
+                    && (parentType == null || l.ParentType == parentType.Value)).ToList();
+            }
+            finally
+            {
+                DBFunc.HandleCloseConnection(DB);
+            }
         }
 
-        /// <summary>Deletes a saved layout; answers the Id of the user's layout of that kind shown next (0: the default).</summary>
+        /// <summary>Deletes the saved layout when it is one of the record type and layout type: 1 when deleted, else 0.</summary>
         public int Delete(int id, int recordType, int layoutType)
         {
-            Delete(id);
-            var left = List(AppSession.AOId, (RecordTypeEnum)recordType, (LayoutTypeEnum)layoutType);
-            return left.Select(l => l.Id).FirstOrDefault();
+            SavedLayout layout = Load(id);
+            if (layout == null || layout.Id == 0 || (int)layout.RecordType != recordType || (int)layout.LayoutType != layoutType)
+                return 0;
+            return Delete(id) ? 1 : 0;
         }
     }
 }

@@ -182,23 +182,44 @@ namespace FenneNix
             }
         }
 
+        /// <summary>The customer's orders that still have lines to ship (as GetSOsToFill of their numbers); only the given ones when docNos is set.</summary>
+        public List<OrderToFill> GetSOsToFill(int customerId, int[] docNos)
+        {
+            var ids = new List<int>();
+            var ownDb = DB == null;
+            if (ownDb) DB = AppSession.GetDBContext();
+            try
+            {
+                using (SqlDataReader rdr = DB.ExecReader("SELECT SOID FROM tblSalesOrder WHERE SOTranTypeID = " + (int)RecordTypeEnum.SalesOrder + " AND SOCustomerID = " + customerId))
+                {
+                    while (rdr.Read()) ids.Add(DBFunc.DBInt32Value(rdr, "SOID", 0));
+                }
+                return GetSOsToFill(null, docNos == null ? ids.ToArray() : ids.Intersect(docNos).ToArray());
+            }
+            finally
+            {
+                if (ownDb) DBFunc.HandleCloseConnection(DB);
+            }
+        }
+
         /// <summary>
         /// For the given orders, one entry per order and promise date that still has lines to ship (not
-        /// cleared, shipped less than ordered), earliest promise date first; a customer narrows the orders
-        /// further (without orders given: all of the customer's orders).
+        /// cleared, shipped less than ordered), earliest promise date first; filters narrow the orders further.
         /// </summary>
-        public List<OrderToFill> GetSOsToFill(int? customerId, int[] docNos)
+        public List<OrderToFill> GetSOsToFill(List<FilterField> filters, int[] docNos)
         {
             var result = new List<OrderToFill>();
-            var orders = (docNos ?? new int[0]).Distinct().ToList();
-            if (customerId.HasValue)
-            {
-                var filters = new List<FilterField> { new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = customerId.Value.ToString() } };
-                var ofCustomer = List(filters).Select(o => o.DocNo).ToList();
-                orders = orders.Count == 0 ? ofCustomer : orders.Intersect(ofCustomer).ToList();
-            }
-            if (orders.Count == 0)
+            if (docNos == null || docNos.Length == 0)
                 return result;
+
+            var orders = docNos.Distinct().ToList();
+            if (filters != null && filters.Count > 0)
+            {
+                var allowed = new HashSet<int>(List(filters).Select(o => o.DocNo));
+                orders = orders.Where(allowed.Contains).ToList();
+                if (orders.Count == 0)
+                    return result;
+            }
 
             var ownDb = DB == null;
             if (ownDb) DB = AppSession.GetDBContext();
