@@ -68,7 +68,7 @@ namespace ELVODEX
             if (id == 0)
             {
                 Data = new Activity(ActivityType);
-                Data.ApplyTypeRef(service.GetActivityType(ActivityType));
+                ApplySystemType(service, ActivityType);
                 service.ApplyRules(Data);
                 if (RelatedTo > 0)
                 {
@@ -149,7 +149,7 @@ namespace ELVODEX
 
             var service = new ActivityService(AppSession);
             Data = new Activity(ActivityTypeEnum.Email);
-            Data.ApplyTypeRef(service.GetActivityType(ActivityTypeEnum.Email));
+            ApplySystemType(service, ActivityTypeEnum.Email);
             service.ApplyRules(Data);
             Data.Subject = model.Subject;
             Data.Description = model.Body;
@@ -164,6 +164,16 @@ namespace ELVODEX
             }
             Data = service.Save(Data);
             return Data.Id;
+        }
+
+        /// <summary>Gives a new activity the system-defined activity type of its base type (name and default subject).</summary>
+        private void ApplySystemType(ActivityService service, ActivityTypeEnum baseType)
+        {
+            ActivityType type = service.GetActivityType(baseType);
+            if (type != null && type.Id != 0)
+            {
+                Data.ApplyTypeRef(type);
+            }
         }
 
         /// <summary>Moves or resizes an event dragged in the calendar (dates as the calendar sends them).</summary>
