@@ -39,11 +39,13 @@ fi
 echo $! > "$RUN/sqlserver.pid"
 wait_port "$SQL_PORT" 240
 
-# 1b. the outside-service stand-ins (stubs/Services: S3, SMTP, PrintNode, Gmail/Outlook, Authorize.Net, Growsumo);
-#     Web.config's service URL settings name port 19580, S3 is reached through AWS_ENDPOINT_URL_S3
+# 1b. the outside-service stand-ins (stubs/Services: S3, SMTP, PrintNode, Gmail/Outlook, Authorize.Net, Growsumo, the card
+#     gateways and the carriers); Web.config's service URL settings name port 19580, S3 is reached through AWS_ENDPOINT_URL_S3,
+#     the seeded carrier preferences (FedExAPIServer, UPSAPIServer, ...) port 19596, the seeded card gateway port 19590
 SVC_EXE=$REPO/stubs/Services/bin/Debug/net48/ServicesStandIn.exe
 [ -f "$SVC_EXE" ] || dotnet build "$REPO/stubs/Services/Services.csproj" -nologo -v:q
-mono "$SVC_EXE" s3=19500 smtp=19525 web=19580 mail="$RUN/mail" < /dev/null > "$RUN/logs/services.log" 2>&1 &
+mono "$SVC_EXE" s3=19500 smtp=19525 web=19580 mail="$RUN/mail" \
+  aim=19590 arb=19591 cards=19592 carriers=19596 < /dev/null > "$RUN/logs/services.log" 2>&1 &
 echo $! > "$RUN/services.pid"
 wait_port 19580
 export AWS_ENDPOINT_URL_S3=http://127.0.0.1:19500 AWS_ACCESS_KEY_ID=${AWS_ACCESS_KEY_ID:-local} \

@@ -1,8 +1,14 @@
 // Runs the outside-service stand-ins of this folder on 127.0.0.1 until Enter or the process is stopped.
 // Usage: mono ServicesStandIn.exe [s3=PORT] [smtp=PORT] [web=PORT] [mail=FOLDER] [printers=NAME,NAME]
+//                                 [aim=PORT] [arb=PORT] [cards=PORT] [carriers=PORT]
 //   S3:   point AWSSDK.S3 at it with AWS_ENDPOINT_URL_S3=http://127.0.0.1:PORT (plus any AWS_ACCESS_KEY_ID/AWS_SECRET_ACCESS_KEY)
 //   web:  PrintNode, OAuth token, Gmail, Outlook REST, Authorize.Net XML API (tenant billing), Growsumo, at http://127.0.0.1:PORT
 //         (appSettings PrintNodeApiUrl, GmailApiBaseUri, AuthorizeNetSandboxUrl / AuthorizeNetProductionUrl point at it)
+//   card gateways (006 Icharge/Echeck/Recurringbilling): aim = Authorize.Net AIM at /gateway/transact.dll, arb = Authorize.Net
+//         ARB at /xml/v1/request.api, cards = PayflowPro / USAePay / QBMS / BluePay at /payflowpro, /usaepay, /qbms, /bluepay
+//         (a payment gateway's Emulator URL points at it); merchant login "merchant", key "secret"
+//   carriers: FedEx rate, UPS Rate + TimeInTransit, USPS RateV4 / IntlRateV2 (company preferences FedExAPIServer, UPSAPIServer,
+//         UPSAPITimeServer, USPSAPIServer point at it)
 //   SMTP: set the company's EmailSetting SmtpHost=127.0.0.1, SmtpPort=PORT, SSL off; messages land in FOLDER as .eml files
 using System;
 using System.Collections.Generic;
@@ -32,6 +38,10 @@ namespace Stubs.Services
                     (opt.TryGetValue("printers", out printers) ? printers : "PDF").Split(','));
                 s.Start(); running.Add(s); Console.WriteLine("PrintNode/OAuth/Gmail/Outlook/Authorize.Net/Growsumo stand-in on " + s.Endpoint);
             }
+            if (opt.TryGetValue("aim", out v)) { var s = new AimGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("Authorize.Net AIM stand-in at " + s.Url); }
+            if (opt.TryGetValue("arb", out v)) { var s = new ArbGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("Authorize.Net ARB stand-in at " + s.Url); }
+            if (opt.TryGetValue("cards", out v)) { var s = new CardGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("PayflowPro/USAePay/QBMS/BluePay stand-in on " + s.Endpoint); }
+            if (opt.TryGetValue("carriers", out v)) { var s = new CarrierStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("FedEx/UPS/USPS rate stand-in on " + s.Endpoint); }
             if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);
             Console.ReadLine();
             running.ForEach(r => r.Dispose());

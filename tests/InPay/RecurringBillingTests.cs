@@ -1,5 +1,6 @@
 using nsoftware.InPay;
 using PaymentGateway;
+using Stubs.Services;
 using Xunit;
 
 namespace Tests.InPay {
