@@ -145,7 +145,20 @@ INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog]
 ('RMA_In_Avail','1',0,GETDATE(),NULL),
 ('InTran_In_Avail','1',0,GETDATE(),NULL),
 ('MonthEndYear','12',0,GETDATE(),NULL),
-('DisableProductionMenu','0',0,GETDATE(),NULL);
+('DisableProductionMenu','0',0,GETDATE(),NULL),
+-- the carrier servers ShippingRateEstimator reads (UPS/FedEx/USPS), pointed at the carrier stand-in deploy/start.sh runs
+('UPSAPIServer','http://127.0.0.1:19596/ups/Rate',0,GETDATE(),NULL),
+('UPSAPITimeServer','http://127.0.0.1:19596/ups/TimeInTransit',0,GETDATE(),NULL),
+('FedExAPIServer','http://127.0.0.1:19596/fedex/web-services',0,GETDATE(),NULL),
+('USPSAPIServer','http://127.0.0.1:19596/usps/ShippingAPI.dll',0,GETDATE(),NULL);
+GO
+
+-- the card gateway types PaymentGatewayTypeEnum names (the gateway page's list), and one gateway whose Emulator URL is the
+-- Authorize.Net stand-in deploy/start.sh runs (merchant login / key the stand-in accepts)
+INSERT INTO [Gateway] ([ID],[Gateway]) VALUES (1,'Authorize.Net'),(6,'PayflowPro'),(7,'USAePay'),(61,'QuickBooks Merchant Services'),(67,'BluePay');
+GO
+INSERT INTO [Gateways] ([Nickname],[GatewayID],[APIKey],[Username],[Password],[EmulatorURL],[EmailReceipts],[IsDefault],[UseForeignCurrencyAmount],[DefaultTranType],[IsActive])
+VALUES ('Cards (local stand-in)',1,'secret','merchant','secret','http://127.0.0.1:19590/gateway/transact.dll',0,0,0,3,1);
 GO
 
 -- the company, its home currency, base unit of measure, one location with its default bin
@@ -479,4 +492,23 @@ VALUES ('admin','System',GETDATE(),'System',GETDATE(),1,NULL,'Admin','User','adm
 GO
 INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[ResetPasswordGuid],[ResetPassTimeStamp],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
 VALUES (470,1,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
+GO
+
+-- the report designer's definitions (ReportGroupingService.BuildDataSources, NCReport): the groupings the reports page lists
+-- (RoleGroup as the roles name them: General, Sales, Purchasing, Production, Warehouse), the data sources (IncludedTypes =
+-- RecordTypeEnum values whose services give table and columns) and, per grouping, its sources in run order, each later one
+-- joined to an earlier one ({TA} = the joined table, {FT} = the table it joins to)
+INSERT INTO [refReportGrouping] ([Name],[DisplayOrder],[RoleGroup],[IsActive]) VALUES  -- Id 1..6 in this order
+('Sales Orders',1,'Sales',1),('Purchase Orders',2,'Purchasing',1),('Shipments',3,'Warehouse',1),
+('Items',4,'General',1),('Customers',5,'Sales',1),('Vendors',6,'Purchasing',1);
+GO
+INSERT INTO [refReportSource] ([Id],[Name],[IncludedTypes],[PointerSQL]) VALUES
+(1,'Sales Orders','7',''),(2,'Sales Order Lines','1000',''),(3,'Purchase Orders','6',''),(4,'Purchase Order Lines','1040',''),
+(5,'Shipments','4',''),(6,'Shipment Lines','1070',''),(7,'Items','100',''),(8,'Customers','120',''),(9,'Vendors','130','');
+GO
+INSERT INTO [refReportSourceGrouping] ([ReportGroupingId],[ReportSourceId],[JoinToSourceId],[CustomJoin],[RunOrder],[JoinType]) VALUES
+(1,1,0,NULL,1,0),(1,2,1,'{TA}.[SOISOID] = {FT}.[SOID] AND {TA}.[SOISOTranTypeID] = {FT}.[SOTranTypeID]',2,1),
+(2,3,0,NULL,1,0),(2,4,3,'{TA}.[POIPOID] = {FT}.[POID] AND {TA}.[POITranID] = {FT}.[POTranID]',2,1),
+(3,5,0,NULL,1,0),(3,6,5,'{TA}.[SDISDID] = {FT}.[SDID] AND {TA}.[SDISDTranTypeID] = {FT}.[SDTranType]',2,1),
+(4,7,0,NULL,1,0),(5,8,0,NULL,1,0),(6,9,0,NULL,1,0);
 GO

@@ -77,7 +77,7 @@ namespace FenneNix
 
         #region Select Statements
 
-        public static string INSELECT_SHIPDOCS_SALESORDER { get { return " SELECT SDISDID FROM tblShipDocItem  WHERE SDTranType=4 AND SDISOILSOTranTypeID = 7 AND SDISOILSOID = {!DocNo} GROUP BY SDISDID "; } }
+        public static string INSELECT_SHIPDOCS_SALESORDER { get { return " SELECT SDISDID FROM tblShipDocItem  WHERE SDISDTranTypeID=4 AND SDISOILSOTranTypeID = 7 AND SDISOILSOID = {!DocNo} GROUP BY SDISDID "; } }
 
         public static string INSELECT_QUOTE_RFQ { get { return "select poid  from tblSaleOrderItemRFQ   WHERE RFQSOTranID = 13 AND RFQSOID = {!DocNo} GROUP BY poid  "; } }
 

@@ -602,7 +602,7 @@ namespace FenneNix
             string locIDs = "null";
             if (ROA.LocationFilter.Count > 0)
             {
-                locIDs = String.Join(",", ROA.LocationFilter);
+                locIDs = DBFunc.FixString(String.Join(",", ROA.LocationFilter), false);
             }
 
             var db = AppSession.GetDBContext();

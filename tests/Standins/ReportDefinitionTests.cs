@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Linq;
+using FenneNix;
+using Tests.Database;
+using Xunit;
+
+namespace Tests.Standins
+{
+    // The report designer's seeded definitions (refReportGrouping / refReportSource / refReportSourceGrouping): the
+    // Sales Orders grouping gives its two data sources, and a report over orders joined to their lines runs.
+    public class ReportDefinitionTests : IClassFixture<DatabaseFixture>
+    {
+        readonly DatabaseFixture fx;
+        public ReportDefinitionTests(DatabaseFixture fx) { this.fx = fx; }
+
+        [Fact]
+        public void SalesOrdersGrouping_ReportOverOrdersAndTheirLines_Runs()
+        {
+            using (var db = fx.Connect())
+            {
+                int so = System.Convert.ToInt32(db.ExecScalar("INSERT INTO tblSalesOrder (SOTranTypeID, SOOrderDate) VALUES (7, GETDATE()) SELECT IDENT_CURRENT('tblSalesOrder')"));
+                db.ExecNonQuery("INSERT INTO tblSalesOrderItem (SOISOTranTypeID, SOISOID, SOIDisplayOrder, SOIDescription) VALUES (7, " + so + ", 1, 'Widget'), (7, " + so + ", 2, 'Gadget')");
+
+                // the first CacheManager use reloads the configuration under Mono, dropping the fixture's DatabaseConnection: take it first
+                try { new CompanyPrefService(fx.Session()).GetPrefValue("QtyDecimal", typeof(int), 2); } catch (System.NullReferenceException) { }
+                var session = fx.Session();
+                var grouping = new ReportGroupingService(session).BuildDataSources(1);
+                Assert.Equal("Sales Orders", grouping.Name);
+                var orders = grouping.DataSources.First(d => d.SourceId == 1);
+                var lines = grouping.DataSources.First(d => d.SourceId == 2);
+                Assert.Equal("tblSalesOrder", orders.TableName);
+                Assert.Equal("tblSalesOrderItem", lines.TableName);
+
+                var report = new NCReport(session, grouping);
+                report.DataSources.Add(new ReportDataSourceRef { SourceKey = orders.Key });
+                report.DataSources.Add(new ReportDataSourceRef { SourceKey = lines.Key, JoinKey = lines.Joins.Keys.First() });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID" });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = lines.Key + "?" + lines.Joins.Keys.First(), PropertyName = "SOIDescription" });
+                report.Filters.Fields.Add(new FilterField { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID", FilterValueArray = so.ToString() });
+
+                var found = new List<string>();
+                using (var reader = report.RunReport(db))
+                    while (reader.Read()) found.Add(reader.GetValue(1).ToString());
+                Assert.Equal(new[] { "Gadget", "Widget" }, found.OrderBy(s => s).ToArray());
+            }
+        }
+    }
+}
