@@ -5,7 +5,8 @@
 // destination postal codes and the packages' weights from the request and answers in the carrier's reply format with
 // rates computed per service: base + per-pound charge on the billable weight (whole pounds), raised by the zone the
 // postal codes give (2..8); transit days by service and zone. Reached through the company preferences FedExAPIServer,
-// UPSAPIServer, UPSAPITimeServer and USPSAPIServer (seeded to http://127.0.0.1:19596/...).
+// UPSAPIServer, UPSAPITimeServer and USPSAPIServer (seeded to http://127.0.0.1:19596/...). Tracking (UPS Track, FedEx
+// TrackRequest, USPS TrackV2) and address validation (UPS XAV, USPS Verify) are answered in CarrierStandIn.Track.cs.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -17,7 +18,7 @@ using System.Xml.Linq;
 
 namespace Stubs.Services
 {
-    public sealed class CarrierStandIn : HttpStandIn
+    public sealed partial class CarrierStandIn : HttpStandIn
     {
         private const string Soap = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>";
         private const string SoapEnd = "</soapenv:Body></soapenv:Envelope>";
@@ -72,8 +73,11 @@ namespace Stubs.Services
             catch (System.Xml.XmlException) { SendText(ctx, 400, "text/plain", "The request is no XML document"); return; }
             string ns = Descendant(request, "Body") != null && Descendant(request, "Body").Elements().Any()
                 ? Descendant(request, "Body").Elements().First().Name.NamespaceName : request.Root.Name.NamespaceName;
-            if (ns.Contains("fedex.com")) SendText(ctx, 200, "text/xml", FedexAnswer(request, ns));
+            if (ns.Contains("fedex.com") && ns.Contains("/track/")) SendText(ctx, 200, "text/xml", FedexTrackAnswer(request, ns));
+            else if (ns.Contains("fedex.com")) SendText(ctx, 200, "text/xml", FedexAnswer(request, ns));
             else if (ns.Contains("ups.com") && ns.Contains("/tnt/")) SendText(ctx, 200, "text/xml", UpsTransitAnswer(request));
+            else if (ns.Contains("ups.com") && ns.Contains("/Track/")) SendText(ctx, 200, "text/xml", UpsTrackAnswer(request));
+            else if (ns.Contains("ups.com") && ns.Contains("/xav/")) SendText(ctx, 200, "text/xml", UpsXavAnswer(request));
             else if (ns.Contains("ups.com")) SendText(ctx, 200, "text/xml", UpsRateAnswer(request));
             else SendText(ctx, 404, "text/plain", "No carrier service for " + ns);
         }
@@ -224,6 +228,8 @@ namespace Stubs.Services
             XDocument request;
             try { request = XDocument.Parse(xml); } catch (System.Xml.XmlException) { return UspsError("Invalid XML document."); }
             if (string.IsNullOrEmpty((string)request.Root.Attribute("USERID"))) return UspsError("Authorization failure.  Perhaps username and/or password is incorrect.");
+            if (api == "TrackV2") return UspsTrackAnswer(request);
+            if (api == "Verify") return UspsVerifyAnswer(request);
             bool intl = api == "IntlRateV2";
             if (api != "RateV4" && !intl) return UspsError("API " + api + " is not served here.");
             var reply = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?><" + api + "Response>");

@@ -7,7 +7,7 @@
 //   card gateways (006 Icharge/Echeck/Recurringbilling): aim = Authorize.Net AIM at /gateway/transact.dll, arb = Authorize.Net
 //         ARB at /xml/v1/request.api, cards = PayflowPro / USAePay / QBMS / BluePay at /payflowpro, /usaepay, /qbms, /bluepay
 //         (a payment gateway's Emulator URL points at it); merchant login "merchant", key "secret"
-//   carriers: FedEx rate, UPS Rate + TimeInTransit, USPS RateV4 / IntlRateV2 (company preferences FedExAPIServer, UPSAPIServer,
+//   carriers: FedEx rate + track, UPS Rate + TimeInTransit + Track + XAV, USPS RateV4 / IntlRateV2 / TrackV2 / Verify (company preferences FedExAPIServer, UPSAPIServer,
 //         UPSAPITimeServer, USPSAPIServer point at it)
 //   SMTP: set the company's EmailSetting SmtpHost=127.0.0.1, SmtpPort=PORT, SSL off; messages land in FOLDER as .eml files
 using System;
@@ -41,7 +41,7 @@ namespace Stubs.Services
             if (opt.TryGetValue("aim", out v)) { var s = new AimGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("Authorize.Net AIM stand-in at " + s.Url); }
             if (opt.TryGetValue("arb", out v)) { var s = new ArbGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("Authorize.Net ARB stand-in at " + s.Url); }
             if (opt.TryGetValue("cards", out v)) { var s = new CardGatewayStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("PayflowPro/USAePay/QBMS/BluePay stand-in on " + s.Endpoint); }
-            if (opt.TryGetValue("carriers", out v)) { var s = new CarrierStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("FedEx/UPS/USPS rate stand-in on " + s.Endpoint); }
+            if (opt.TryGetValue("carriers", out v)) { var s = new CarrierStandIn(int.Parse(v)); s.Start(); running.Add(s); Console.WriteLine("FedEx/UPS/USPS rate, tracking and address stand-in on " + s.Endpoint); }
             if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);
             Console.ReadLine();
             running.ForEach(r => r.Dispose());
