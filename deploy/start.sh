@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts ELVODEX on this machine: the SQL Server stand-in (stubs/SqlServer) with the schema and seed loaded,
+# Starts ELVODEX on this machine: the SQL Server stand-in (stubs/SqlServer) with the schema and seed loaded, the service
+# and SQS stand-ins, RabbitMQ (if installed),
 # fastcgi-mono-server4 (the web application under Mono) and nginx, all bound to 127.0.0.1.
 # Stop with deploy/stop.sh. Ports: WEB_PORT (8080), FCGI_PORT (9000); the SQL port is the one in 003_ELVODEX/Web.config.
 set -euo pipefail
@@ -50,6 +51,25 @@ echo $! > "$RUN/services.pid"
 wait_port 19580
 export AWS_ENDPOINT_URL_S3=http://127.0.0.1:19500 AWS_ACCESS_KEY_ID=${AWS_ACCESS_KEY_ID:-local} \
   AWS_SECRET_ACCESS_KEY=${AWS_SECRET_ACCESS_KEY:-local} AWS_EC2_METADATA_DISABLED=true
+
+# 1c. the Amazon SQS stand-in (stubs/Sqs; 005 SqSHandler, the job queue when IsAWS && IsSaaS), through AWS_ENDPOINT_URL_SQS
+SQS_PORT=${SQS_PORT:-19324}
+SQS_EXE=$REPO/stubs/Sqs/bin/Debug/net48/SqsStandIn.exe
+[ -f "$SQS_EXE" ] || dotnet build "$REPO/stubs/Sqs/Sqs.csproj" -nologo -v:q
+mono "$SQS_EXE" "$SQS_PORT" < /dev/null > "$RUN/logs/sqs.log" 2>&1 &
+echo $! > "$RUN/sqs.pid"
+wait_port "$SQS_PORT"
+export AWS_ENDPOINT_URL_SQS=http://127.0.0.1:$SQS_PORT
+
+# 1d. RabbitMQ for MSMQ (005 MSMQHandler: Mono's System.Messaging hands on to Mono.Messaging.RabbitMQ, AMQP on 127.0.0.1:5672),
+#     when Debian's rabbitmq-server is installed and none listens yet; deploy/stop.sh stops it only if it was started here
+RABBIT_ENV=(ERL_EPMD_ADDRESS=127.0.0.1 RABBITMQ_NODE_IP_ADDRESS=127.0.0.1
+  "RABBITMQ_SERVER_ADDITIONAL_ERL_ARGS=-kernel inet_dist_use_interface {127,0,0,1}")
+if command -v rabbitmq-server > /dev/null && ! (echo > /dev/tcp/127.0.0.1/5672) 2>/dev/null; then
+  env "${RABBIT_ENV[@]}" rabbitmq-server -detached > "$RUN/logs/rabbitmq.out" 2>&1 && touch "$RUN/rabbitmq.started"
+  if wait_port 5672 180; then env "${RABBIT_ENV[@]}" rabbitmqctl await_startup >> "$RUN/logs/rabbitmq.out" 2>&1 || true
+  else echo "rabbitmq-server did not start (run as root); MSMQ jobs will fail"; fi
+fi
 
 # 2. the web application (xsp4 from Debian dies under Mono 6.8; fastcgi-mono-server4 works)
 MONO_ENV_OPTIONS=--debug fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:$FCGI_PORT \

@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Stops what deploy/start.sh started (nginx, fastcgi-mono-server4, the service and SQL Server stand-ins), each by its own PID.
+# Stops what deploy/start.sh started (nginx, fastcgi-mono-server4, the service, SQS and SQL Server stand-ins), each by its own
+# PID, and the RabbitMQ node if start.sh started it.
 cd "$(dirname "$0")/.."
 RUN=${ELVODEX_RUN:-$PWD/deploy/run}
-for name in nginx.pid.start fastcgi.pid services.pid sqlserver.pid; do
+for name in nginx.pid.start fastcgi.pid services.pid sqs.pid sqlserver.pid; do
   f="$RUN/$name"
   [ -f "$f" ] || continue
   pid=$(cat "$f")
@@ -13,4 +14,10 @@ for name in nginx.pid.start fastcgi.pid services.pid sqlserver.pid; do
   fi
   rm -f "$f"
 done
+if [ -f "$RUN/rabbitmq.started" ]; then
+  RABBIT_ENV=(ERL_EPMD_ADDRESS=127.0.0.1 RABBITMQ_NODE_IP_ADDRESS=127.0.0.1)
+  env "${RABBIT_ENV[@]}" rabbitmqctl stop > /dev/null 2>&1
+  env "${RABBIT_ENV[@]}" epmd -kill > /dev/null 2>&1
+  rm -f "$RUN/rabbitmq.started"
+fi
 echo "ELVODEX stopped"
