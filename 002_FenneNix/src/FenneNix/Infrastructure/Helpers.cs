@@ -76,6 +76,13 @@ namespace FenneNix
             return GetPropertyValueFromString(value, type);
         }
 
+        /// <summary>Sets a property of the object from a posted string, converted to the property's type (the callers' spelling).</summary>
+        public static void PopluateObjectValue(object obj, string propertyName, string value)
+        {
+            PropertyInfo p = obj.GetType().GetProperty(propertyName, GetFlags());
+            p.SetValue(obj, (object)GetPropertyValueFromString(value, p.PropertyType), null);
+        }
+
         public static bool IsProperty(object obj, string propertyName)
         {
             return obj != null && obj.GetType().GetProperty(propertyName, GetFlags()) != null;
