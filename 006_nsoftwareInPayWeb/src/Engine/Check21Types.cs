@@ -130,7 +130,7 @@ namespace PaymentGateway {
 
 	/// <summary>The owner of an FtpConnection that takes its transfer events.</summary>
 	internal interface IFtpEventSink {
-		void OnLog(int level, string message, string type);
+		void OnLog(string message, int level, string source);
 		void OnStartTransfer(int direction);
 		void OnTransfer(int direction, long bytes, int percentDone, byte[] text);
 		void OnEndTransfer(int direction);
@@ -247,7 +247,7 @@ namespace PaymentGateway {
 			this.match = match;
 		}
 
-		public bool Success { get { return match.Success; } }
+		public bool Success() { return match.Success; }
 
 		/// <summary>The text of group <paramref name="index"/>, or "" when it did not take part.</summary>
 		public string Group(int index) { return match.Groups[index].Success ? match.Groups[index].Value : ""; }

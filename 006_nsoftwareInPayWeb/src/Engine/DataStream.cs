@@ -39,6 +39,16 @@ namespace PaymentGateway {
 		public void CloseStream() { f(); }
 		public bool IsClosed() { return closed; }
 
+		/// <summary>Length of the whole stream, where it is known.</summary>
+		public virtual long GetLength() { throw new System.IO.IOException("The stream's length is not known."); }
+
+		/// <summary>Reads and drops bytes up to the given count; returns how many were skipped.</summary>
+		public long SkipTo(long count) {
+			long skipped = 0;
+			while (skipped < count && t() != -1) skipped++;
+			return skipped;
+		}
+
 		/// <summary>Reads and drops bytes up to the given count; returns how many were skipped.</summary>
 		public int SkipTo(int count) {
 			int skipped = 0;

@@ -29,13 +29,17 @@ namespace PaymentGateway {
 		public string GetDescription() { return Message; }
 		public string getMessage() { return Message; }
 
-		/// <summary>Wraps any exception as an engine error (keeps engine errors as they are).</summary>
-		public static EngineException p(Exception error) {
-			return error as EngineException ?? new EngineException(error);
+		/// <summary>The message of any error, as error texts quote it.</summary>
+		public static string p(Exception error) {
+			return error.Message;
 		}
 
-		public static EngineException j(Exception error) {
-			return p(error);
+		/// <summary>The numeric code of any error: the engine code, the socket error code, else 0.</summary>
+		public static int j(Exception error) {
+			EngineException engine = error as EngineException;
+			if (engine != null) return engine.code;
+			System.Net.Sockets.SocketException socket = error as System.Net.Sockets.SocketException;
+			return socket != null ? socket.ErrorCode : 0;
 		}
 
 		/// <summary>"code: message" text of an error.</summary>

@@ -37,7 +37,7 @@ namespace PaymentGateway {
 		public CertificateData ld() { return GetSSLCert(); }
 		public void lb(CertificateData value) { SetSSLCert(value); }
 		public CertificateData Ml() { return GetSSLServerCert(); }
-		public int lK(int seconds) { return SetTimeout(seconds); }
+		public int lK(int seconds) { SetTimeout(seconds); return 0; }
 		public string Z(string request) { return Config(request); }
 
 		/// <summary>Records a response header (the engine's ProcessRequest hook hands headers here).</summary>

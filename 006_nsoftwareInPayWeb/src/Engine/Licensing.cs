@@ -11,8 +11,8 @@ namespace PaymentGateway {
 	internal class LicenseChecker {
 		/// <summary>Empty byte array shared by the engine.</summary>
 		internal static readonly byte[] yu = new byte[0];
-		/// <summary>Single zero byte (an empty C string).</summary>
-		internal static readonly byte[] d = new byte[] { 0 };
+		/// <summary>Line end of text protocols (CR LF): the FTP data channel splits listings at it.</summary>
+		internal static readonly byte[] d = new byte[] { 13, 10 };
 		/// <summary>FIPS-compliant mode: off unless the framework enforces it.</summary>
 		internal static bool za = IsFipsEnforced();
 		internal static int DefaultMode = 0;

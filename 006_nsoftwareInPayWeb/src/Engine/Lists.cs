@@ -85,7 +85,7 @@ namespace PaymentGateway {
 	}
 
 	internal abstract class CloneableBase : ICloneable {
-		public object Clone() {
+		public virtual object Clone() {
 			return MemberwiseClone();
 		}
 

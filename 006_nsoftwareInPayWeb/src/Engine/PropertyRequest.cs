@@ -78,10 +78,17 @@ namespace PaymentGateway {
 		public int GetTimeout() { return timeout; }
 		public int getTimeout() { return timeout; }
 		public int lv() { return timeout; }
-		public int SetTimeout(int value) {
+		public virtual void SetTimeout(int value) {
 			if (value < 0) throw new EngineException(505, "Timeout must be a positive number of seconds.");
 			timeout = value;
-			return 0;
+		}
+
+		/// <summary>Waits a moment for other threads (a data connection, a listener) to go on; releases the engine's
+		/// sync object meanwhile when this thread holds it.</summary>
+		public void lp() {
+			object sync = GetSyncRoot();
+			if (sync != null && System.Threading.Monitor.IsEntered(sync)) System.Threading.Monitor.Wait(sync, 10);
+			else System.Threading.Thread.Sleep(1);
 		}
 
 		/// <summary>Reports an error through the owner's error event.</summary>

@@ -13,7 +13,7 @@ namespace PaymentGateway {
 		int dK();
 	}
 
-	internal class ResponseBase : ITimeoutSettings, ConnectionHandler {
+	internal partial class ResponseBase : ITimeoutSettings, ConnectionHandler {
 		protected internal object owner;
 		private CertificateData acceptServerCert;
 		private CertificateData clientCert;
@@ -50,7 +50,7 @@ namespace PaymentGateway {
 		public string getCharset() { return GetCharset(); }
 		public object getSyncObject() { return GetSyncRoot(); }
 		public void setSyncObject(object value) { SetSyncRoot(value); }
-		public int setTimeout(int value) { return SetTimeout(value); }
+		public int setTimeout(int value) { SetTimeout(value); return 0; }
 		public string config(string request) { return Config(request); }
 		public string ApplyConfig(string request) { return Config(request); }
 		/// <summary>An error raised by the owner's event handler; it is thrown when the engine call returns.</summary>
@@ -78,9 +78,14 @@ namespace PaymentGateway {
 		// raw TCP/SSL exchange (LinkPoint): connect, send, read until the server closes, disconnect
 		/// <summary>Line end appended to data sent on the raw connection.</summary>
 		public int MC(byte[] value) { endOfLine = value ?? new byte[0]; return 0; }
-		/// <summary>Number of connection attempts (at least one).</summary>
-		public int lj(int value) { attempts = Math.Max(1, value); return 0; }
-		private int attempts = 1;
+		/// <summary>SSL start mode: 0 automatic, 1 implicit, 2 explicit (AUTH TLS), 3 none (Check21's SSLStartMode).</summary>
+		public int lj(int value) {
+			if (value < 0 || value > 3) throw new EngineException(158, "Invalid SSL start mode " + value + ".");
+			sslStartMode = value;
+			return 0;
+		}
+		private int sslStartMode;
+		private const int attempts = 1;
 
 		/// <summary>Connects to host:port, with SSL when akb is 2.</summary>
 		public int b(string host, int port) {
@@ -151,7 +156,7 @@ namespace PaymentGateway {
 		public int SetConnected(bool connected) { return connected ? 0 : Mq(true); }
 
 		public override void Dispose() {
-			Mq(false);
+			Dispose(true);
 			base.Dispose();
 		}
 	}

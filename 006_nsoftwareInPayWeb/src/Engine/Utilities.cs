@@ -33,6 +33,34 @@ namespace PaymentGateway {
 
 		/// <summary>The characters of <paramref name="text"/> from start up to (not including) end.</summary>
 		public static string X(string text, int start, int end) { return text.Substring(start, Math.Min(end, text.Length) - start); }
+
+		// string helpers of the FTP engine
+		public static string Slice(string text, int start, int end) { return X(text, start, end); }
+		public static string SliceFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
+		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
+		public static bool lI(string text) { return IsNullOrEmpty(text); }
+		/// <summary>Text as ASCII bytes.</summary>
+		public static byte[] j(string text) { return Encoding.ASCII.GetBytes(text ?? ""); }
+		public static string Join(string[] parts, string separator) { return string.Join(separator, parts); }
+		public static string JoinWith(string separator, string[] parts) { return string.Join(separator, parts); }
+		public static string JoinRange(string separator, string[] parts, int start, int count) { return string.Join(separator, parts, start, count); }
+		public static bool Contains(string[] items, string value) { return Array.IndexOf(items, value) >= 0; }
+		/// <summary>Splits at a separator; empty input gives no parts.</summary>
+		public static string[] Split(string text, string separator) { return SplitEx(text, separator, true, false); }
+		/// <summary>Splits at a separator, trimming the parts when asked and keeping empty ones when asked.</summary>
+		public static string[] SplitEx(string text, string separator, bool trim, bool keepEmpty) {
+			if (string.IsNullOrEmpty(text)) return new string[0];
+			System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+			foreach (string part in text.Split(new string[] { separator }, StringSplitOptions.None)) {
+				string value = trim ? part.Trim() : part;
+				if (keepEmpty || value.Length > 0) parts.Add(value);
+			}
+			return parts.ToArray();
+		}
+		/// <summary>Splits at a separator, keeping empty parts.</summary>
+		public static string[] Tokenize(string text, string separator, bool trim) { return SplitEx(text, separator, trim, true); }
+		public static string[] o(string text, string separator, bool trim) { return Tokenize(text, separator, trim); }
+		public static string[] t(string text, string separator) { return (text ?? "").Split(new string[] { separator }, StringSplitOptions.None); }
 	}
 
 	/// <summary>A moment in local time (and, made with new, a source of random session ids) with its parts, and its "yyyyMMddHHmmss" stamp.</summary>
@@ -62,6 +90,14 @@ namespace PaymentGateway {
 
 		/// <summary>Now.</summary>
 		public static SessionIdGenerator hl() { return new SessionIdGenerator(DateTime.Now); }
+		public static SessionIdGenerator Now() { return hl(); }
+		/// <summary>A deadline <paramref name="milliseconds"/> after this moment.</summary>
+		public SessionIdGenerator SetDeadline(int milliseconds) { return new SessionIdGenerator(moment.AddMilliseconds(milliseconds)); }
+		/// <summary>A deadline <paramref name="seconds"/> after this moment.</summary>
+		public SessionIdGenerator hM(int seconds) { return SetDeadline(seconds * 1000); }
+		/// <summary>Milliseconds from <paramref name="now"/> to this moment (negative once passed).</summary>
+		public long Remaining(SessionIdGenerator now) { return (long)(moment - now.moment).TotalMilliseconds; }
+		public int hd(SessionIdGenerator now) { return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Remaining(now))); }
 
 		public int hb() { return moment.Year; }
 		public int hn() { return moment.Month; }

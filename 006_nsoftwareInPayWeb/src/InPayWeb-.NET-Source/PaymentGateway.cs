@@ -1519,7 +1519,7 @@ namespace PaymentGateway
                   this.SendCommand("REST", startByte);
                 }
                 this.SendCommand("RETR", this.remoteFile);
-                while (dataChannel.GetBindList() == 0)
+                while (dataChannel.GetBindList() != 0)
                 {
                   ((ITimeoutSettings)this).DoEvents();
                 }
@@ -1587,7 +1587,7 @@ namespace PaymentGateway
                     this.SendCommand("STOU", remoteFile);
                     break;
                 }
-                while (this.dataChannel.GetBindList() == 0)
+                while (this.dataChannel.GetBindList() != 0)
                 {
                   ((ITimeoutSettings)this).DoEvents();
                 }
@@ -1620,7 +1620,7 @@ namespace PaymentGateway
                   this.dataChannel.SetTransferState(useMlsd ? 6 : 4);
                   this.PrepareDataChannel();
                   this.SendCommand(useMlsd ? "MLSD" : "NLST", remoteFile);
-                  while (dataChannel.GetBindList() == 0)
+                  while (dataChannel.GetBindList() != 0)
                   {
                     ((ITimeoutSettings)this).DoEvents();
                   }
@@ -1643,7 +1643,7 @@ namespace PaymentGateway
                   this.dataChannel.SetTransferState(useMlsd ? 6 : 5);
                   this.PrepareDataChannel();
                   this.SendCommand(useMlsd ? "MLSD" : "LIST", remoteFile);
-                  while (dataChannel.GetBindList() == 0)
+                  while (dataChannel.GetBindList() != 0)
                   {
                     ((ITimeoutSettings)this).DoEvents();
                   }
@@ -1754,7 +1754,7 @@ namespace PaymentGateway
           }
           dataChannel.CloseConnection(false, false);
           ((ListenerBase)dataChannel).Stop();
-          while (dataChannel.GetBindList() == 0)
+          while (dataChannel.GetBindList() != 0)
           {
             ((ITimeoutSettings)this).DoEvents();
           }
