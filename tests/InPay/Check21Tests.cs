@@ -113,6 +113,23 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void The_upload_goes_over_explicit_tls_in_passive_mode() {
+			CashLetterWriter reference = NewWriter();
+			reference.BuildFile();
+			using (FtpStandIn server = new FtpStandIn(FtpStandIn.TestCertificate())) {
+				CashLetterWriter writer = NewWriter();
+				writer.SetOptions(Server(server).Unwrap());
+				writer.lj((int)Check21SSLStartModes.sslExplicit);
+				writer.MM(new Certificate("*").Unwrap());
+				writer.SetPassiveMode(true);
+				writer.WriteFile();
+				Assert.Equal(reference.GetOutputBytes(), server.Files["/incoming/cash.x937"]);
+				Assert.Equal(new[] { "AUTH TLS", "USER check21", "PASS ****", "PBSZ 0", "PROT P" }, server.Commands.Take(5));
+				Assert.Contains("PASV", server.Commands);
+			}
+		}
+
+		[Fact]
 		public void A_file_already_on_the_server_is_kept_unless_overwriting_is_allowed() {
 			using (FtpStandIn server = new FtpStandIn()) {
 				server.Files["/incoming/cash.x937"] = new byte[] { 1, 2, 3 };

@@ -29,11 +29,44 @@ namespace Tests.InPay {
 
 		public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
+		// a self-signed certificate for CN=127.0.0.1 (made for these tests with openssl, valid to 2126), PKCS#12, password "standin"
+		public static X509Certificate2 TestCertificate() {
+			return new X509Certificate2(Convert.FromBase64String(
+			"MIIJSQIBAzCCCQ8GCSqGSIb3DQEHAaCCCQAEggj8MIII+DCCA68GCSqGSIb3DQEHBqCCA6AwggOcAgEAMIIDlQYJKoZIhvcNAQcBMBwGCiqGSIb3DQEM"
+			+ "AQMwDgQI51GoTldvzokCAggAgIIDaG9Yvz4goyHP+or1WGI8Z6ZFX4bG3P75ocN0OYVOhEChyNj452KgC+p2A8iOuZdE3KPGlNN1D2jWKOleMoUQx6y4"
+			+ "emQ6ggfR/GYgSUeQUGO0cGZpJ94UShaJ9ksRUeyHO9bh6ncwXGmyx0IRN+AW8C/W/pCtJDh1C8k33yx4dOqPPBL3xPdKaL9PdTe+d2xIT2vHo29O09yJ"
+			+ "3trdRsQnhpqLspQPfKVREKqNbfz2osjDTagDOSBpXyG2WmUWrNF+fr+mcYu066I8US3oJEJhZ5nTaZKsacmqOxK56FUIbLypB1Y68VZ83BbeIRZEvJYY"
+			+ "aHokCG4Jg2P6MyEfaHdxpVy5XJWaiC4WV4xEyUnQdyuaD1mxtXfJp21lHmRbpg/WoG/CGodVC1l/wJQ4/tPnNvX8BOoC4t7GRUgp22Bf3W95VvgjsRBz"
+			+ "AYajlkSBOe/YoY2ePoRfc4fNACYXGT7jF2UzmmTyjj3+wZvgOh0/4SjofqaDDB/ynSs4+dqZ9HgXWl7Mp9Srm2WNc5N4PZ5FzghYtEJT/qjGJP6BR2n1"
+			+ "5hJKxuRQ9fTmROa5mMXeDPdoh91XbsYmISobZqbbl3K01qLej9j7cR67JnoA7dak/3Rkl+5xz17KyuzNlrKjfpPhSKq1S73Y12B9ShG96k4ZIO9Sr8ER"
+			+ "+HEu9uZAJSJzw8K8u35X67UPC3mPfL9hNuXiXoU41bloDHbJfSwyNXgEXIV42OnPZEWr/F/ZxOEMPFdeaQgSQcXwXBmW7jXd3mJxaecRALilfG993Rb9"
+			+ "+8yZkCi97ZtXh8qeyQTvx9u9TqjeeQqo98s4G9CSC5v2v5+3VigWmmYMPeCPUJm2XPAKtlxYDeStUvIcpnFuu5BQXLBuicNqHGqgwvoXgFXnpuwh4p9k"
+			+ "TmFhiK/70x9lIlAnf3huKNvXKb6T/aavzGS66vd7+4zP3pslAz6dSdh91u/jyHaCjm6+aB+t+o4vd73qSqOkTBvgbJaL2Aakll5xNMCe7uqDcUrGexGa"
+			+ "nUHofIUQ9KJNF5+ISS2MmrVLVCIl3oaUNl8XQJOUoxq0kkgaF08V157Fo2eDD6P0ofOwvd9/zZX7HPjZ1mebdl2vv+7jWy4408uefc25GbW/yOHFg7p/"
+			+ "JkoNX6uUOeOOL2Ou4oOi9E/kVp304BWeMIIFQQYJKoZIhvcNAQcBoIIFMgSCBS4wggUqMIIFJgYLKoZIhvcNAQwKAQKgggTuMIIE6jAcBgoqhkiG9w0B"
+			+ "DAEDMA4ECFNIG8uzW11TAgIIAASCBMgVn08Fevg06D1ZsCwuvQ4VfwO/JUwfU/bc46HHRu+fkPyKbpr5hPYqG8NbX3XZB9rio6iRtT+JOlgn/Wl8b9g3"
+			+ "il3nDVJFnELA5kjz7AmkUWPhKrWry/nBxxBla51EpQ9tik/60rp/jrMehePyZnlWgTovJt34N8L8lGubirfIIJkYElFIyzMHrLUTkRjxP/TR+mX/a5AH"
+			+ "JdqaoISMdKd9c+yvf3SPD4kkdVkLmI0bKw0k4l72anyDesE0L+3jYx5Iw/6OQauupJm3tbquZdmqJh/ceNYArcfneICQh+B7I3fzfgPfaKDy8ulgB9ZO"
+			+ "R3hIASZkXFfbm7NOKd2Aa8LhKpVydr+QGFDiyIbQQxbv7KzNKF+6l5rVm2aYlQi8qp3S7ayM6LibK/BeYRxWLGbmUAYGvOZstybpNiWkY9syqJyiwuz+"
+			+ "kJGYihSSzDBnTI0q+EI8SQUjP8HejDCt7AorYRitAquD3YTleo4m+7HMr0YqaEzy8i4FeXRmLAbjlP2ik0SztNNYED9V8rNgx5CgiC73pDYE8u3uTQR9"
+			+ "uRePItB93KVkWhdexQ6+Zab1Q9BHUIJ5j1OS3a0S08KxnFXkML1Y23fVRt14o1jQI0Fd7YtFDNAcF8zffNo4B1kKpAO7h2Atq61Fsa5DjTB+K6oZTZZt"
+			+ "OlpFVJ07/fXX3tI29SjHyA7xv1wbNFx+DC3cT+7AIXYCX3zagyHXmnj3L+Mcy5DIU4BU+E4ZPXfCIWdLKUxI447WkNiXwZh6cyd2fc8uhlbOMgobwTxO"
+			+ "gU+6qmC27v0ddSd6aWyHtrBifyLtUaA8r/UARFUjIMbDflzIOlbJ4CjCVfsdZavI1uSFWMZlfCBddEzSGgZkIZyLLP11gDEiPJRwYKNNx35VC4o9YWu6"
+			+ "Te+oBNnN7bqh7gJEDRoxI57xGiReKGZ6RwmfOhrwp527D9/n/ydZwPJA7fvNlA7N+zMbeNt6G5ViPoF9iLjn6/lnE+G7Je1umm9bO7jXtUR7KL4B+/gU"
+			+ "Dwn9J/82ad3hfH5oBCe6d98XFsUmklZhzrohBNpqUonisPT6I7Gzb4Q18sxtGk7rUwsCsxKfOtzkwcFEyPXVEsMeCIkOZOTPAt4zI7TdVQpqcdDZ8nzS"
+			+ "QAp27msJxqoR6sObh8xPpObQBr+6acRcLhXYqp1Y9RrtmM6C00TDXpBGdthSx/xfylh1Il6dr3raYsQJqeGAJ1XUpLAuloaQnQPRjAQ+J5bjD53Wkgvn"
+			+ "30wxh5uZpzD6TCiflRuy15aDEkvbEX5kJXuBfGqKkiF/G3n3WWcsz1sjOFeh8wXMyJxmwwe5P/Ww6uy+kJa/atfAk5HmLSbrXQjIYvnyjDph3FqT9gwS"
+			+ "Uhihzka3I9CJ1rtocARhyzY2uPQ0jg4OdmfIVHmXW5c5nNZ8i7kJx08Trv0kskvWeWf2CvMbhHB+mP4FMfEU1a5+gR9JcN9yqVYW/DGKEBBBs6+s963I"
+			+ "03RZeNjBSgRdSABsz+1agI9FEQcV5o436fXUkG23LNc5IxONlv6TJRIpqzDECdALWLguEWKu2b8x/2IwLLU8vdbn+3hg+Btyr9D3XsG6NR2mRbwbR53Y"
+			+ "agKCknkUql4IaVhyOkVe7DCAn4IAUyA296hQmd0xJTAjBgkqhkiG9w0BCRUxFgQUOkhmJtdgU3nl01DwzeJNGfc5ji0wMTAhMAkGBSsOAwIaBQAEFAG6"
+			+ "2weO3uh1RafptUjzMGoZyYMLBAjxAoo3RD6WLgICCAA="), "standin");
+		}
+
 		private void Serve() {
 			try {
 				for (;;) {
 					using (TcpClient client = listener.AcceptTcpClient()) {
-						try { Session(client); } catch (IOException) { } catch (SocketException) { } catch (ObjectDisposedException) { }
+						try { Session(client); } catch (IOException) { } catch (SocketException) { } catch (ObjectDisposedException) { } catch (System.Security.Authentication.AuthenticationException) { }
 					}
 				}
 			}

@@ -538,6 +538,7 @@ namespace PaymentGateway {
 			socket.SendBufferSize = sendBufferSize;
 			socket.LingerState = new LingerOption(linger && lingerTime > 0, lingerTime);
 			stream = new NetworkStream(socket, true);
+			lh();
 			Volatile.Write(ref open, 1);
 			worker = new Thread(Run);
 			worker.IsBackground = true;
