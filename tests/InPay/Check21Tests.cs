@@ -130,6 +130,21 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void The_upload_can_be_compressed_with_mode_z() {
+			CashLetterWriter reference = NewWriter();
+			reference.BuildFile();
+			using (FtpStandIn server = new FtpStandIn()) {
+				CashLetterWriter writer = NewWriter();
+				writer.SetOptions(Server(server).Unwrap());
+				writer.lj((int)Check21SSLStartModes.sslNone);
+				writer.Z("UseModeZ=true");
+				writer.WriteFile();
+				Assert.Contains("MODE Z", server.Commands);
+				Assert.Equal(reference.GetOutputBytes(), server.Files["/incoming/cash.x937"]);
+			}
+		}
+
+		[Fact]
 		public void A_file_already_on_the_server_is_kept_unless_overwriting_is_allowed() {
 			using (FtpStandIn server = new FtpStandIn()) {
 				server.Files["/incoming/cash.x937"] = new byte[] { 1, 2, 3 };

@@ -80,7 +80,7 @@ namespace Tests.InPay {
 			Action<string> reply = text => { byte[] bytes = Encoding.ASCII.GetBytes(text + "\r\n"); control.Write(bytes, 0, bytes.Length); control.Flush(); };
 			reply("220 stand-in ready");
 			string dir = "/", user = null;
-			bool loggedIn = false, protect = false;
+			bool loggedIn = false, protect = false, modeZ = false;
 			TcpListener passive = null;
 			IPEndPoint active = null;
 			Func<Stream> openData = () => {
@@ -117,7 +117,8 @@ namespace Tests.InPay {
 						break;
 					case "PBSZ": reply("200 PBSZ=0"); break;
 					case "PROT": protect = argument == "P"; reply("200 Protection level set."); break;
-					case "TYPE": case "MODE": reply("200 OK."); break;
+					case "TYPE": case "OPTS": reply("200 OK."); break;
+					case "MODE": modeZ = argument == "Z"; reply("200 Mode set."); break;
 					case "CWD": dir = path; reply("250 Directory changed."); break;
 					case "PWD": reply("257 \"" + dir + "\""); break;
 					case "PASV":
@@ -146,7 +147,7 @@ namespace Tests.InPay {
 						using (Stream data = openData())
 						using (MemoryStream content = new MemoryStream()) {
 							data.CopyTo(content);
-							lock (Files) Files[path] = content.ToArray();
+							lock (Files) Files[path] = modeZ ? Inflate(content.ToArray()) : content.ToArray();
 						}
 						reply("226 Transfer complete.");
 						break;
@@ -161,6 +162,15 @@ namespace Tests.InPay {
 					case "QUIT": reply("221 Bye."); return;
 					default: reply("502 Command not implemented."); break;
 				}
+			}
+		}
+
+		// MODE Z data: a zlib header, then deflate blocks (sync-flushed, so all of it inflates without the final block)
+		private static byte[] Inflate(byte[] zlib) {
+			using (System.IO.Compression.DeflateStream inflater = new System.IO.Compression.DeflateStream(new MemoryStream(zlib, 2, zlib.Length - 2), System.IO.Compression.CompressionMode.Decompress))
+			using (MemoryStream plain = new MemoryStream()) {
+				inflater.CopyTo(plain);
+				return plain.ToArray();
 			}
 		}
 

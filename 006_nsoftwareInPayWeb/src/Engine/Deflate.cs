@@ -1,16 +1,20 @@
-// The deflater and inflater streams DeflateHelper (wp.cs) uses for FTP MODE Z, written from its calls: qf compresses
-// what is written into an output stream, qv inflates what arrives in an input buffer. Both hand on to
-// System.IO.Compression.DeflateStream; with the zlib flag they add and skip the zlib header and Adler-32 trailer
-// (RFC 1950) that MODE Z carries.
+// The deflater and inflater streams DeflateHelper (wp.cs) uses for FTP MODE Z, written from its calls: qf deflates
+// what is written into an output stream, flushing it per chunk; qv inflates what arrives in an input buffer, handing
+// on to System.IO.Compression.DeflateStream. With the zlib flag they add and skip the zlib header and Adler-32
+// trailer (RFC 1950) that MODE Z carries.
 using System;
 using System.IO;
 using System.IO.Compression;
 
 namespace PaymentGateway {
+	/// <summary>Deflates what is written; each W() flushes it all into the output, as a zlib sync flush does. The
+	/// framework's DeflateStream cannot flush mid-stream (its Flush writes nothing until Close), so the flushed data
+	/// goes out as deflate stored blocks, which every inflater reads.</summary>
 	internal sealed class qf : DataStream {
 		private readonly Stream output;
-		private DeflateStream deflater;
+		private readonly MemoryStream pending = new MemoryStream();
 		private bool zlib;
+		private bool started;
 		private int level = 6;
 		private uint adlerA = 1, adlerB;
 
@@ -20,19 +24,11 @@ namespace PaymentGateway {
 
 		/// <summary>Writes the zlib header and trailer around the deflate data.</summary>
 		public void df(bool value) { zlib = value; }
-		/// <summary>Compression level 0 (store) to 9 (smallest).</summary>
+		/// <summary>Compression level 0 to 9, recorded in the zlib header as zlib does.</summary>
 		public void dt(int value) { level = value; }
 
-		private DeflateStream Start() {
-			if (deflater != null) return deflater;
-			if (zlib) { output.WriteByte(0x78); output.WriteByte(level == 0 ? (byte)0x01 : level < 4 ? (byte)0x5E : (byte)0x9C); }
-			CompressionLevel mode = level == 0 ? CompressionLevel.NoCompression : level < 4 ? CompressionLevel.Fastest : CompressionLevel.Optimal;
-			deflater = new DeflateStream(output, mode, true);
-			return deflater;
-		}
-
 		public override void h(byte[] data, int offset, int length) {
-			Start().Write(data, offset, length);
+			pending.Write(data, offset, length);
 			for (int index = offset; index < offset + length; index++) {
 				adlerA = (adlerA + data[index]) % 65521;
 				adlerB = (adlerB + adlerA) % 65521;
@@ -41,14 +37,29 @@ namespace PaymentGateway {
 
 		public override int t() { throw new IOException("The deflater is written, not read."); }
 
-		/// <summary>Flushes what was written so far into the output (a sync flush).</summary>
-		public void W() { Start().Flush(); }
+		/// <summary>Writes what was written so far into the output.</summary>
+		public void W() { Blocks(false); }
+
+		private void Blocks(bool last) {
+			if (!started && zlib) { output.WriteByte(0x78); output.WriteByte(level == 0 ? (byte)0x01 : level < 4 ? (byte)0x5E : level < 7 ? (byte)0x9C : (byte)0xDA); }
+			started = true;
+			byte[] data = pending.ToArray();
+			pending.SetLength(0);
+			int at = 0;
+			do {
+				int length = Math.Min(65535, data.Length - at);
+				bool final = last && at + length == data.Length;
+				output.WriteByte(final ? (byte)1 : (byte)0);
+				output.Write(new byte[] { (byte)length, (byte)(length >> 8), (byte)~length, (byte)(~length >> 8) }, 0, 4);
+				output.Write(data, at, length);
+				at += length;
+			} while (at < data.Length);
+		}
 
 		/// <summary>Ends the deflate data (and writes the zlib trailer).</summary>
 		public override void e() {
-			if (deflater == null) return;
-			deflater.Close();
-			deflater = null;
+			if (!started && pending.Length == 0 && !zlib) return;
+			Blocks(true);
 			if (zlib) {
 				uint adler = (adlerB << 16) | adlerA;
 				output.Write(new byte[] { (byte)(adler >> 24), (byte)(adler >> 16), (byte)(adler >> 8), (byte)adler }, 0, 4);
