@@ -251,12 +251,6 @@ namespace PaymentGateway {
 				if (store) sslCertStore = request.RawValue(); else sslCertSubject = request.RawValue();
 				return "";
 			}
-			if (request.Is("LocalHost")) {
-				if (request.IsGet()) return GetLocalHost();
-				localHost = request.RawValue();
-				return "";
-			}
-			if (request.Is("TCPKeepAlive") || request.Is("Linger")) throw new EngineException(508, request.GetName() + " is not supported by this connection.");
 			return base.RenderField(request);
 		}
 

@@ -1,3 +1,5 @@
+// Split from ListenerBase.cs (the FTP data channel stays there): the 3-D Secure response parsers CardRangeResponseParser,
+// CardRange and SignedInfoWriter. Out of the build with ThreeDSecureClient, the engine they serve, which nothing calls.
 using System;
 using System.IO;
 using System.Net;
