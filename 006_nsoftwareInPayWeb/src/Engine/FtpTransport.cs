@@ -29,7 +29,6 @@ namespace PaymentGateway {
 		private readonly byte[] readChunk = new byte[4096];
 		private readonly MemoryStream replyBytes = new MemoryStream();
 		private readonly System.Collections.Generic.Dictionary<string, string> sslSettings = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		private int percentDone;
 
 		/// <summary>The last reply line read on the control connection.</summary>
 		protected internal string lastReply = "";
@@ -96,9 +95,8 @@ namespace PaymentGateway {
 		/// <summary>The TLS session of the control connection, named by the host it was made with (data connections
 		/// made with the same name resume it).</summary>
 		public string lo() { return remoteHost; }
-		/// <summary>Percent done of the running transfer, as the data connection reports it.</summary>
-		public void ll(int value) { percentDone = value; }
-		public int GetPercentDone() { return percentDone; }
+		/// <summary>Reports the percent done of the running transfer, as the data connection gives it.</summary>
+		public void ll(int value) { Trace(2, "Transfer " + value + "% done."); }
 
 		// pending errors: one raised on another thread or by an event handler is thrown when the action ends
 		public new void ReportError(EngineException error) { setLastError(error); }
@@ -263,7 +261,6 @@ namespace PaymentGateway {
 
 		public void h(byte[] data, int offset, int length) { bytes.Write(data, offset, length); }
 		public byte[] X() { return bytes.ToArray(); }
-		public int Length() { return (int)bytes.Length; }
 	}
 
 	/// <summary>Bytes done and to do of one transfer direction.</summary>
@@ -285,10 +282,8 @@ namespace PaymentGateway {
 
 		/// <summary>Bytes as UTF-8 text.</summary>
 		public static string Decode(byte[] buffer, int offset, int length) { return Utf8.GetString(buffer, offset, length); }
-		public void SetCharset(string charset) { encoding = Encoding.GetEncoding(charset); }
 		public string DecodeText(byte[] buffer, int offset, int length) { return encoding.GetString(buffer, offset, length); }
 		public string ld(byte[] data) { return DecodeText(data, 0, data.Length); }
-		public byte[] Encode(string text) { return encoding.GetBytes(text ?? ""); }
 	}
 
 	/// <summary>A firewall (proxy) a connection goes through: type, host, port and credentials.</summary>
@@ -322,8 +317,8 @@ namespace PaymentGateway {
 	}
 
 	internal static class AddressHelper {
-		/// <summary>The any-address to listen on when the preferred family fails: IPv4's.</summary>
-		public static IPAddress v() { return IPAddress.Any; }
+		/// <summary>The any-address to listen on when the preferred family fails: IPv4's where the system has IPv4.</summary>
+		public static IPAddress v() { return Socket.OSSupportsIPv4 ? IPAddress.Any : IPAddress.IPv6Any; }
 	}
 
 	/// <summary>The local interface a listener binds to, as bytes.</summary>
@@ -331,7 +326,7 @@ namespace PaymentGateway {
 		private byte[] address = new byte[0];
 
 		public void MC(byte[] value) { address = value ?? new byte[0]; }
-		public string GetText() { return Encoding.ASCII.GetString(address); }
+		public byte[] GetBytes() { return address; }
 	}
 
 	/// <summary>A file read through a buffer, as the engine's byte stream.</summary>
@@ -517,7 +512,8 @@ namespace PaymentGateway {
 				if (firewall != null && firewall.Type != 0) throw new EngineException(158, "Firewall type " + firewall.Type + " is not supported by the data connection.");
 				Socket made = new Socket(ipv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				try {
-					if (abe.Length > 0 || localPort != 0) made.Bind(new IPEndPoint(abe.Length > 0 ? IPAddress.Parse(abe) : (ipv6 ? IPAddress.IPv6Any : IPAddress.Any), localPort));
+					string bindHost = Encoding.ASCII.GetString(abg.GetBytes());
+					if (bindHost.Length > 0 || localPort != 0) made.Bind(new IPEndPoint(bindHost.Length > 0 ? IPAddress.Parse(bindHost) : (ipv6 ? IPAddress.IPv6Any : IPAddress.Any), localPort));
 					IAsyncResult pending = made.BeginConnect(remoteHost, remotePort, null, null);
 					if (!pending.AsyncWaitHandle.WaitOne(GetTimeout() > 0 ? GetTimeout() * 1000 : -1)) throw new TimeoutException("Timeout connecting to " + remoteHost + ":" + remotePort + ".");
 					made.EndConnect(pending);
