@@ -28,7 +28,7 @@ namespace FenneNix
         void LoadProfileListParameters();
         void ReloadListParameters();
         void LoadListData();
-        void LoadSavedLayout(int id, bool modelOnly);
+        void LoadSavedLayout(int id, bool modelOnly = false);
         void ParsePassedFilter(string filter);
         void PrepareListForDisplay();
     }
