@@ -56,6 +56,10 @@ namespace Tests.ELVODEX
             SiteResponse accepted = SignIn("Elvodex#2026", out cookies);
             Assert.Equal(302, accepted.Status);
             Assert.Equal("/apphome", accepted.Location);
+            SiteResponse home = site.Get("/apphome", "", cookies);
+            Assert.Equal(200, home.Status);
+            Assert.Contains("<span class=\"user\">Admin User</span>", home.Body);
+            Assert.Contains("<div id=\"mainmenu\"><ul><li menuId=", home.Body);
             string editor = site.Get("/profile/g", "type=" + (int)global::FenneNix.RecordTypeEnum.Term + "&id=0", cookies).Body;
             Assert.Contains("\"PayType\":", editor);
             Assert.DoesNotContain("ErrorCode", editor);
