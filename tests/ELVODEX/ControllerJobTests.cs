@@ -6,7 +6,8 @@ using Xunit;
 namespace Tests.ELVODEX
 {
     /// <summary>The controllers as the running site joins them (Global.asax, session, model binding, the SQL Server
-    /// stand-in with the shipped schema and seed): the sign-in, the notification page, a profile list's editor saved,
+    /// stand-in with the shipped schema and seed): the sign-in, the notification page, a location saved by its edit form
+    /// and shown by its details page, a profile list's editor saved,
     /// loaded again and listed by lists/getData.</summary>
     [Collection("site")]
     public class ControllerJobTests
@@ -74,6 +75,25 @@ namespace Tests.ELVODEX
             SiteResponse notice = site.Get(Path(page.Location), Query(page.Location), page.Cookies);
             Assert.Equal(302, notice.Status);
             Assert.StartsWith("/account/Login", notice.Location, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void LocationEditFormSavesAndTheDetailsPageShowsIt()
+        {
+            string cookies;
+            SignIn("Elvodex#2026", out cookies);
+            Assert.Contains("<title>Location - Main Warehouse - ELVODEX</title>", site.Get("/location/Details/1", "", cookies).Body);
+
+            string form = site.Get("/location/Edit/0", "", cookies).Body;
+            Assert.Contains("<input type=\"text\" name=\"Name\" id=\"Name\" value=\"\" />", form);
+            string name = "Dock " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            SiteResponse saved = site.Post("/location/Edit/0", "recordTypeId=150&nccheckboxprops=IsActive%2CIsAvailable&Id=0&ParentId=0&Name="
+                + Uri.EscapeDataString(name) + "&City=Springfield&IsActive=true&IsAvailable=true", cookies);
+            string details = Regex.Match(saved.Body, "^\"(/location/Details/\\d+)\"$").Groups[1].Value;
+            Assert.NotEqual("", details);
+            string page = site.Get(details, "", cookies).Body;
+            Assert.Contains("<title>Location - " + name + " - ELVODEX</title>", page);
+            Assert.Contains("Springfield", page);
         }
 
         [Fact]
