@@ -68,6 +68,7 @@ namespace Tests.InShip
                 var package = new ExportRecord();
                 package.SetDefaultFormat("4.5");
                 engine.Packages.Add(package);
+                engine.GetDestinationLabel((int)UpsratesCustomerTypes.ctOccasional);   // as 002's estimator sets it
 
                 engine.GetShipToCountry();
 
@@ -78,6 +79,7 @@ namespace Tests.InShip
                 Assert.Contains("<Username>upsuser</Username>", request);
                 Assert.Contains("<AccessLicenseNumber>ACCESSKEY1</AccessLicenseNumber>", request);
                 Assert.Contains("<RequestOption>Shop</RequestOption>", request);
+                Assert.Contains("<CustomerClassification>\r\n<Code>53</Code>", request);
                 Assert.Contains("<ShipperNumber>A1B2C3</ShipperNumber>", request);
                 Assert.Contains("<PostalCode>90210</PostalCode>", request);
                 Assert.Contains("<Weight>4.5</Weight>", request);

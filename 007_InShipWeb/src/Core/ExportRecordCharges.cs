@@ -15,5 +15,20 @@ namespace MimeCore {
     public void xI(string value) { SetDefaultFormat(value); }
     public void xy(long value) { SetValueAmount(value); }
     public void xK(string value) { SetReportHash(value); }
+    // UPS label engine: COD amount, tracking number, options charge, the label / HTML page / return receipt images
+    // (base64 in the reply; ShippingLabel, ReturnReceipt) and their files (ShippingLabelFile, ReturnReceiptFile),
+    // declared value type
+    public string CodAmount() { return ExporterCode(); }
+    public void SetTrackingNumber(string value) { SetContactEmail(value); }
+    public void SetOptionsCharge(string value) { SetContactPhone(value); }
+    public void SetLabelImage(string value) { SetAttachment(value); }
+    public TextBuffer LabelData { get { return AttachmentBuffer; } }
+    public void SetHtmlImage(string value) { SetNotes(value); }
+    public TextBuffer HtmlData { get { return NotesBuffer; } }
+    public void SetReceiptImage(string value) { SetReport(value); }
+    public TextBuffer ReceiptData { get { return ReportBuffer; } }
+    public void SetLabelFileName(string value) { SetInstructions(value); }
+    public void SetHtmlFileName(string value) { SetRemarks(value); }
+    public void SetDeclaredValueType(int value) { SetSubmitCount(value); }
   }
 }

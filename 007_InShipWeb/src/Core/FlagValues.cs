@@ -23,6 +23,9 @@ namespace MimeCore {
       Mb = 1L << 41, MI = 1L << 42, MK = 1L << 43, CarbonNeutral = 1L << 44, Mn = 1L << 45, DropoffAtFacility = 1L << 46,
       // Canada Post options
       CollectOnDelivery = 1L << 47, ReturnShipment = 1L << 48, HoldForPickup = 1L << 49, DoNotSafeDrop = 1L << 50;
+    // the UPS label engine's names of two of them: print return label (auw, as the international engine tests it) and
+    // exchange forward (Mn, written as ExchangeForwardIndicator)
+    public const long PrintReturnLabel = auw, ExchangeForward = Mn;
 
     protected internal HttpSession avi;          // the reply document
     protected internal bool avk = true;          // Overwrite files
@@ -288,6 +291,17 @@ namespace MimeCore {
       catch (UnauthorizedAccessException ex) { throw new EngineException(ex, 302, "Cannot write " + fileName + ": " + ex.Message); }
     }
     public int Len(string s) { return s == null ? 0 : s.Length; }
+    // the UPS label engine's names of the helpers above
+    public int GetLength(string s) { return Lv(s); }
+    public double ParseDouble(string value, int decimals) { return Z(value, decimals); }
+    public string ReadValue(string path) { return GetXmlValue(path); }
+    public string ReadPathValue(string basePath, string path) { return MO(basePath, path); }
+    public string ReadIndexedValue(string basePath, int index, string path) { return S(basePath, index, path); }
+    public int FindElementIndex(string basePath, string name, int k) { return T(basePath, name, k); }
+    public void SaveToFile(string fileName, TextBuffer content) { Mv(fileName, content); }
+    public bool Overwrite { get { return avk; } set { avk = value; } }
+    // the package tracking number(s) a void request names, as given (trimmed)
+    public void BuildTrackingNumbers(TextBuffer target, string trackingNumbers) { target.A((trackingNumbers ?? "").Trim()); }
     // value at path ("" when it is not there)
     public string GetXmlValue(string path) { return MO(path, ""); }
     // value at a path whose "%i" is the (0-based) index written 1-based

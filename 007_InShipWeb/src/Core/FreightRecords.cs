@@ -31,6 +31,10 @@ namespace MimeCore {
     public void Fr(string value) { SetCountry(value); }
     public void set_CountryCode(string value) { SetCountry(value); }
     public void set_PayorType(int value) { SetCode(value); }
+    // the UPS label engine's names (the payor's account number, cleared on Reset)
+    public string AccountNumber() { return TaxId(); }
+    public void SetAccountNumber(string value) { SetTaxId(value); }
+    public void Clear() { Reset(); }
   }
 
   internal sealed partial class TrackingRecord {

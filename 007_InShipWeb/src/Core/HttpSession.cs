@@ -130,6 +130,7 @@ namespace MimeCore {
       current = n;
     }
     public void SelectPath(string path) { LT(path); }
+    public void Write(string path) { LT(path); }
     public void SelectOrThrow(string path) { LT(path); }
     // path exists
     public bool LK(string path) { return Resolve(path) != null; }

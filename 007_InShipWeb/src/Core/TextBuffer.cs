@@ -114,7 +114,8 @@ namespace MimeCore {
     public void Replace(string oldValue, string newValue) { raw = null; sb.Replace(oldValue, newValue ?? ""); }
     public void SetChar(char c) { A(c.ToString()); }
     public void Load(string value) { A(value); }
-    public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); }
+    public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); if (other != null) raw = other.raw; }
+    public int Find(string value) { return ML(value); }
     public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
     public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }

@@ -1005,7 +1005,76 @@ internal class ShipmentClient : UpsRequest {
 	}
 
 	protected internal virtual void WriteAccessHeader(XmlRequestWriter writer) {
-		
+		// the domestic shipment request (Ship v1.0, or ShipConfirm without SOAP); the international engine writes its own
+		TextBuffer savedWeightUnit = new TextBuffer();
+		savedWeightUnit.SetText(this.WeightUnit.GetText());
+		if (base.ServiceOption == 62) {
+			this.WeightUnit.SetText("OZS");
+		}
+		this.WriteRequestHeader(writer, base.UseSoap ? "ShipmentRequest" : "ShipmentConfirmRequest", "http://www.ups.com/XMLSchema/XOLTWS/Ship/v1.0");
+		writer.AddElement("RequestAction", "ShipConfirm");
+		writer.AddElement("RequestOption", this.GetShipFromCountry());
+		writer.OpenElement("TransactionReference");
+		writer.AddElement("CustomerContext", base.UseSoap ? "Shipment Request" : "Ship Confirm Request");
+		writer.CloseElement("TransactionReference");
+		writer.CloseElement("Request");
+		writer.OpenElement("Shipment");
+		if (this.ReturnPrintAndMail || this.ReturnServiceFirstAttempt || this.ReturnServiceThirdAttempt || this.ElectronicReturnLabel
+		 || (base.SpecialServices & FlagValues.PrintReturnLabel) != 0) {
+			this.WriteReturnService(writer);
+		}
+		if ((GetLength(this.ShipperContact.GetPhone()) == 0) && (GetLength(this.ShipperContact.GetFullName()) == 0)
+		 && (GetLength(this.ShipperContact.GetCompany()) == 0) && (GetLength(this.ShipperContact.GetEmail()) == 0)) {
+			this.ShipperContact = this.FromContact;
+		}
+		if ((GetLength(this.BillToAddress.GetAddress1()) == 0) && (GetLength(this.BillToAddress.GetCity()) == 0)
+		 && (GetLength(this.BillToAddress.GetState()) == 0) && (GetLength(this.BillToAddress.GetZipCode()) == 0)) {
+			this.BillToAddress = base.ShipFromAddress;
+		}
+		writer.OpenElement("Shipper");
+		this.WriteContactDetails(writer, this.ShipperContact, true);
+		this.WriteAddress(writer, this.BillToAddress, this.AccountAddress.GetText());
+		writer.CloseElement("Shipper");
+		writer.OpenElement("ShipTo");
+		this.WriteContact(writer, this.ToContact);
+		this.WriteAddressBody(writer, base.ShipToAddress, true, this.RecipientAddress3.GetText());
+		writer.CloseElement("ShipTo");
+		writer.OpenElement("ShipFrom");
+		this.WriteContact(writer, this.FromContact);
+		this.WriteAddress(writer, base.ShipFromAddress, this.SenderAddress3.GetText());
+		writer.CloseElement("ShipFrom");
+		if (base.UseSoap && this.ReturnFreightPrices) {
+			this.WriteFrsPayment(writer);
+		}
+		else {
+			writer.OpenElement("PaymentInformation");
+			this.WriteShipmentCharge(writer, this.Charge, "01");
+			writer.CloseElement("PaymentInformation");
+		}
+		writer.OpenElement(base.UseSoap ? "ShipmentRatingOptions" : "RateInformation");
+		writer.AddEmptyElement("NegotiatedRatesIndicator");
+		if (base.UseSoap && this.ReturnFreightPrices) {
+			writer.AddEmptyElement("FRSShipmentIndicator");
+		}
+		writer.CloseElement(base.UseSoap ? "ShipmentRatingOptions" : "RateInformation");
+		writer.OpenElement("Service");
+		this.WriteServiceCode(writer);
+		writer.CloseElement("Service");
+		writer.OpenElement("ShipmentServiceOptions");
+		base.WriteSpecialServices(writer);
+		this.WriteNotifications(writer);
+		this.WriteElectronicReturnLabel(writer);
+		writer.CloseElement("ShipmentServiceOptions");
+		this.WritePackages(writer);
+		this.WriteSurePost(writer);
+		writer.CloseElement("Shipment");
+		this.WriteLabelSpecification(writer);
+		this.WriteRequestFooter(writer, base.UseSoap ? "ShipmentRequest" : "ShipmentConfirmRequest");
+		this.WeightUnit.SetText(savedWeightUnit.GetText());
+	}
+
+	public void SetServiceType(int value) {
+		base.ServiceOption = value;
 	}
 
 	public void VoidPackage(string shipmentId, string trackingNumbers) {

@@ -45,11 +45,11 @@ namespace nsoftware.InShip
 
 				syncObj = new object();
 				 obj = new ShipmentClient(this, syncObj);
-				obj.Fb(0);
-				obj.FK(0);
+				obj.GetTypeLabel(0);
+				obj.GetStatusLabel(0);
 				obj.SetReadyTime("");
 				obj.SetCloseTime("");
-				obj.Fj(1);
+				obj.GetPickupLabel(1);
 				obj.SetPickupDate("");
 				obj.AddSpecialService(0 );
 				obj.Z(60);
@@ -360,7 +360,7 @@ namespace nsoftware.InShip
 		public ContactDetail AccountContact {
 			get {
 				try {
-					 Address2 val = obj.FF();
+					 Address2 val = obj.GetBillToAddress();
 					return (val != null ? new ContactDetail(val) : (ContactDetail)null);
 				}
 				catch (EngineException e) {
@@ -458,7 +458,7 @@ namespace nsoftware.InShip
 		public PayorDetail Payor {
 			get {
 				try {
-					 PostalAddress val = obj.FO();
+					 PostalAddress val = obj.GetCredentials();
 					return (val != null ? new PayorDetail(val) : (PayorDetail)null);
 				}
 				catch (EngineException e) {
@@ -551,7 +551,7 @@ namespace nsoftware.InShip
 		public ContactDetail RecipientContact {
 			get {
 				try {
-					 Address2 val = obj.FC();
+					 Address2 val = obj.GetShipToAddress();
 					return (val != null ? new ContactDetail(val) : (ContactDetail)null);
 				}
 				catch (EngineException e) {
@@ -613,7 +613,7 @@ namespace nsoftware.InShip
 		public ContactDetail SenderContact {
 			get {
 				try {
-					 Address2 val = obj.Fx();
+					 Address2 val = obj.GetShipFromAddress();
 					return (val != null ? new ContactDetail(val) : (ContactDetail)null);
 				}
 				catch (EngineException e) {
@@ -764,7 +764,7 @@ namespace nsoftware.InShip
 		public UpsshipLabelImageTypes LabelImageType {
 			get {
 				try {
-					return (UpsshipLabelImageTypes)obj.Fv();
+					return (UpsshipLabelImageTypes)obj.GetCodAmount();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -772,7 +772,7 @@ namespace nsoftware.InShip
 			}
 			set {
 				try {
-					obj.Fb((int)value);
+					obj.GetTypeLabel((int)value);
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -792,7 +792,7 @@ namespace nsoftware.InShip
 		public string MasterTrackingNumber {
 			get {
 				try {
-					return obj.FS();
+					return obj.GetShipToCountry();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -810,7 +810,7 @@ namespace nsoftware.InShip
 		public UpsshipPickupContainerTypes PickupContainerType {
 			get {
 				try {
-					return (UpsshipPickupContainerTypes)obj.Fy();
+					return (UpsshipPickupContainerTypes)obj.GetCodFundsCode();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -818,7 +818,7 @@ namespace nsoftware.InShip
 			}
 			set {
 				try {
-					obj.FK((int)value);
+					obj.GetStatusLabel((int)value);
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -836,7 +836,7 @@ namespace nsoftware.InShip
 		public string PickupEarliestTime {
 			get {
 				try {
-					return obj.FH();
+					return obj.GetCurrencyCode();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -862,7 +862,7 @@ namespace nsoftware.InShip
 		public string PickupLatestTime {
 			get {
 				try {
-					return obj.Fd();
+					return obj.ShouldIncludeDetails();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -888,7 +888,7 @@ namespace nsoftware.InShip
 		public UpsshipPickupPaymentMethods PickupPaymentMethod {
 			get {
 				try {
-					return (UpsshipPickupPaymentMethods)obj.Fb();
+					return (UpsshipPickupPaymentMethods)obj.GetResponseXml();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -896,7 +896,7 @@ namespace nsoftware.InShip
 			}
 			set {
 				try {
-					obj.Fj((int)value);
+					obj.GetPickupLabel((int)value);
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -923,7 +923,7 @@ namespace nsoftware.InShip
 			}
 			set {
 				try {
-					obj.Fr((int)value);
+					obj.SetServiceType((int)value);
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -941,7 +941,7 @@ namespace nsoftware.InShip
 		public string ShipDate {
 			get {
 				try {
-					return obj.Fj();
+					return obj.GetShipToState();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -995,7 +995,7 @@ namespace nsoftware.InShip
 		public string ShipmentVoidStatus {
 			get {
 				try {
-					return obj.FP();
+					return obj.GetShipToPhone();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -1041,7 +1041,7 @@ namespace nsoftware.InShip
 		public string TotalBaseCharge {
 			get {
 				try {
-					return obj.Fw();
+					return obj.GetShipFromName();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -1061,7 +1061,7 @@ namespace nsoftware.InShip
 		public string TotalNetCharge {
 			get {
 				try {
-					return obj.FZ();
+					return obj.GetShipFromCity();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -1081,7 +1081,7 @@ namespace nsoftware.InShip
 		public string TotalSurcharges {
 			get {
 				try {
-					return obj.xG();
+					return obj.GetShipFromState();
 				}
 				catch (EngineException e) {
 					throw new InShipUpsshipException(e);
@@ -1161,7 +1161,7 @@ namespace nsoftware.InShip
 					rtk_pass=true;
 				}
 			try {
-				obj.FL();
+				obj.GetShipFromPhone(); obj.GetSpecialServices();
 			}
 			catch (EngineException e) {
 				throw new InShipUpsshipException(e);
@@ -1189,7 +1189,7 @@ namespace nsoftware.InShip
 					rtk_pass=true;
 				}
 			try {
-				return obj.xC();
+				return obj.GetAccessLicenseNumber();
 			}
 			catch (EngineException e) {
 				throw new InShipUpsshipException(e);

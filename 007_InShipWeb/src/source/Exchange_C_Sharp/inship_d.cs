@@ -483,7 +483,7 @@ namespace MimeCore
 		}
 	}
 
-	internal sealed class CookieEntry : System.ICloneable
+	internal sealed partial class CookieEntry : System.ICloneable
 	{
 		TextBuffer name = new TextBuffer();
 		TextBuffer value = new TextBuffer();
