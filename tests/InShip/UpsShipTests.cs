@@ -12,7 +12,7 @@ namespace Tests.InShip
     public class UpsShipTests
     {
         [Fact]
-        public void GetShipmentLabels_WithoutLicense_IsRefusedBeforeAnyRequest()
+        public void GetShipmentLabels_WithoutLicense_IsRefusedBeforeAnyRequest()   // Upsship and Upsshipintl
         {
             using (var server = new CarrierServer())
             {
@@ -20,6 +20,9 @@ namespace Tests.InShip
                 ship.UPSAccount.Server = server.Url + "Ship";
                 Assert.Equal(LicenseHelper.NoLicenseCode, Assert.Throws<InShipUpsshipException>(() => ship.GetShipmentLabels()).Code);
                 Assert.Throws<InShipUpsshipException>(() => ship.CancelShipment("1Z999AA10123456784"));
+                var intl = new Upsshipintl();
+                intl.UPSAccount.Server = server.Url + "Ship";
+                Assert.Equal(LicenseHelper.NoLicenseCode, Assert.Throws<InShipUpsshipintlException>(() => intl.GetShipmentLabels()).Code);
                 Assert.Equal("", server.LastMethod);
             }
         }

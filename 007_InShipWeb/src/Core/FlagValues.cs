@@ -224,6 +224,7 @@ namespace MimeCore {
     // a decimal number in thousandths ("2.5" -> 2500), and back into text
     public int Fq(TextBuffer number) { double d; double.TryParse(number.q().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); return (int)Math.Round(d * 1000); }
     public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
+    public void ME(int thousandths, TextBuffer target) { ML(thousandths, target); }
     // sets a text field
     public void w(TextBuffer field, string value) { field.A(value); }
     // value of path below child (detail+1) of child (index+1) of basePath (as j)

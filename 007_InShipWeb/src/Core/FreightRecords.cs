@@ -35,6 +35,7 @@ namespace MimeCore {
     public string AccountNumber() { return TaxId(); }
     public void SetAccountNumber(string value) { SetTaxId(value); }
     public void Clear() { Reset(); }
+    public void Fv() { Reset(); }
   }
 
   internal sealed partial class TrackingRecord {

@@ -69,13 +69,15 @@ namespace nsoftware.InShip {
   }
 }
 
-// The UPS credential record under the names the label engine (ShipmentClient) uses, on the fields UPSAccount shows.
+// The UPS credential record under the names the label engines (ShipmentClient, ShipmentRequestWriter) use, on the
+// fields UPSAccount shows.
 namespace MimeCore {
   internal sealed partial class CookieEntry {
     public string GetAccessKey() { return GetName(); }
     public string GetUserId() { return GetExpires(); }
     public string GetPassword() { return GetDomain(); }
     public string GetAccountNumber() { return GetValue(); }
+    public string FL() { return GetValue(); }
     public string GetServerUrl() { return GetCookiePath(); }
     public void SetServerUrl(string value) { SetCookiePath(value); }
   }

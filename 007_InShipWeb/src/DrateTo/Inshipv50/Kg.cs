@@ -82,11 +82,11 @@ private TextBuffer cn22CountryOfOrigin = new TextBuffer();
 
 private TextBuffer cn22TariffNumber = new TextBuffer();
 
-internal IShipComponent3 ShipmentContext;
+internal IShipErrorNotifier ShipmentContext;
 
 public ShipmentRequestWriter(object owner, object context) : base(owner, context) {
-	if (owner is IShipComponent3) {
-		this.ShipmentContext = (IShipComponent3) owner;
+	if (owner is IShipErrorNotifier) {
+		this.ShipmentContext = (IShipErrorNotifier) owner;
 	}
 	try {
 		this.Reset();
@@ -730,7 +730,7 @@ private void WriteCn22Form(XmlRequestWriter writer, string formNamespace) {
 		}
 	}
 	writer.Ev("PrintsPerPage", "1");
-	writer.Ev("LabelPrintType", base.GetStatusLabel(this.LabelImageFormat));
+	writer.Ev("LabelPrintType", ((UpsRequest)this).GetStatusLabel(this.LabelImageFormat));
 	writer.EH("CN22Type", cn22Type);
 	if (cn22Type == 4) {
 		writer.Ev("CN22OtherDescription", this.cn22OtherDescription.q());
@@ -887,7 +887,7 @@ protected internal override void WriteAccessHeader(XmlRequestWriter writer) {
 	if (this.ReturnPrintAndMail || this.ReturnServiceFirstAttempt || this.ReturnServiceThirdAttempt || this.ElectronicReturnLabel || (this.SpecialServices & FlagValues.auw) != 0L) {
 		this.WriteReturnService(writer);
 	}
-	if (base.ShouldIncludeDetails()) {
+	if (((UpsRequest)this).ShouldIncludeDetails()) {
 		writer.xK(this.UseSoap ? "DocumentsOnlyIndicator" : "DocumentsOnly");
 	}
 	writer.xb("Shipper");

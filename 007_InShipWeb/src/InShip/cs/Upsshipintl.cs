@@ -12,7 +12,7 @@ using Microsoft.Win32;
 namespace nsoftware.InShip{
 	[LicenseProvider(typeof(UpsshipintlExtraValues))]
 	[DefaultEvent("OnSSLStatus")]
-	public class Upsshipintl : System.Web.UI.Control, MimeCore.IShipComponent3, MimeCore.IComponentEvents {
+	public class Upsshipintl : System.Web.UI.Control, MimeCore.IShipErrorNotifier, MimeCore.IComponentEvents {
 		private MimeCore.ShipmentRequestWriter obj;
 		private Object syncObj;
 		private static Object GetHttpContextBase()

@@ -745,7 +745,7 @@ namespace MimeCore
 	}
 
 	//not intended for direct use
-	internal sealed class LicenseDetails : ICloneable
+	internal sealed partial class LicenseDetails : ICloneable
 	{
 		private bool isLicensed;
 		private int exceptionCode;
