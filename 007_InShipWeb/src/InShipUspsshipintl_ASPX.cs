@@ -11,7 +11,7 @@ namespace nsoftware.InShip{
     /// </summary>
 	[DefaultEvent("OnSSLStatus")]
     [System.ComponentModel.LicenseProvider(typeof(UspsshipintlExtraValues))]
-	public class Uspsshipintl : System.Web.UI.Control, MimeCore.IShippingComponent, MimeCore.IComponentEvents
+	public class Uspsshipintl : System.Web.UI.Control, MimeCore.ILabelErrorNotifier, MimeCore.IComponentEvents
 	{
 		// Event handlers
 

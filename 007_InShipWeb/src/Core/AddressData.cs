@@ -26,6 +26,9 @@ namespace MimeCore {
     public int GetAddressFlags() { return addressFlags; }
     public void SetAddressFlags(int v) { addressFlags = v; }
     public bool IsResidential() { return (addressFlags & ResidentialFlag) != 0; }
+    // a PO box address (the USPS label's ToPOBoxFlag)
+    public const int PoBoxFlag = 8;
+    public bool FO() { return (addressFlags & PoBoxFlag) != 0; }
     // ZIP+4 parts of a US zip code ("12345-6789")
     public string GetZip5() { return zipCode.Length > 5 ? zipCode.Substring(0, 5) : zipCode; }
     public string GetZip4() { int i = zipCode.IndexOf('-'); return i >= 0 ? zipCode.Substring(i + 1) : (zipCode.Length == 9 ? zipCode.Substring(5) : ""); }

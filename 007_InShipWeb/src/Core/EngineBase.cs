@@ -37,6 +37,8 @@ namespace MimeCore {
     public int CompareNoCase(string a, string b) { return I(a, b); }
     // case-sensitive compare (0 = equal)
     public int K(string a, string b) { return string.CompareOrdinal(a ?? "", b ?? ""); }
+    // case-insensitive compare of the first count characters (0 = equal)
+    public int E(string a, string b, int count) { return string.Compare(a ?? "", 0, b ?? "", 0, count, StringComparison.OrdinalIgnoreCase); }
     // integer value of a text (0 when it is none)
     public int FF(string s) {
       long r; if (long.TryParse((s ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r)) return (int)r;
@@ -54,6 +56,7 @@ namespace MimeCore {
     public string Lr(string configuration) { return Config(configuration); }
     public string ProcessConfig(string configuration) { return Config(configuration); }
     public string QueryConfig(string configuration) { return Config(configuration); }
+    public string GetConfig(string configuration) { return Config(configuration); }
     protected internal virtual string GetOptionValue(FieldReader option) {
       if (option.y()) return "";
       throw new EngineException(589, "Unknown configuration setting: " + option.Name());

@@ -20,6 +20,7 @@ namespace MimeCore {
     // declared value type
     public string CodAmount() { return ExporterCode(); }
     public void SetTrackingNumber(string value) { SetContactEmail(value); }
+    public void xb(string value) { SetContactEmail(value); }
     public void SetOptionsCharge(string value) { SetContactPhone(value); }
     public void SetLabelImage(string value) { SetAttachment(value); }
     public TextBuffer LabelData { get { return AttachmentBuffer; } }

@@ -220,6 +220,7 @@ namespace MimeCore {
     public ByteSource(Stream inner) { this.inner = inner; }
     public int L(byte[] buffer, int offset, int count) { return inner.Read(buffer, offset, count); }
     public void n() { inner.Close(); }
+    public void w(byte[] data) { if (data != null) inner.Write(data, 0, data.Length); }
     public override bool CanRead { get { return inner.CanRead; } }
     public override bool CanSeek { get { return inner.CanSeek; } }
     public override bool CanWrite { get { return inner.CanWrite; } }
@@ -238,6 +239,15 @@ namespace MimeCore {
   // a file opened for reading
   internal sealed class MemorySource : ByteSource {
     public MemorySource(string path) : base(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)) { }
+  }
+  // a file to write: opened (created or replaced) for writing; FileContent(path).d() tells whether it exists
+  internal sealed class FileWriter : ByteSource {
+    public FileWriter(string path) : base(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None)) { }
+  }
+  internal sealed class FileContent {
+    private readonly string path;
+    public FileContent(string path) { this.path = path; }
+    public bool d() { return File.Exists(path); }
   }
   internal sealed class ReadBufferedStream : ByteSource {
     public ReadBufferedStream(Stream source) : base(new BufferedStream(source, 65536)) { }

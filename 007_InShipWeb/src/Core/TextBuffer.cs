@@ -116,6 +116,8 @@ namespace MimeCore {
     public void Load(string value) { A(value); }
     public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); if (other != null) raw = other.raw; }
     public int Find(string value) { return ML(value); }
+    // keeps the first count characters
+    public void My(int count) { x(0, count); }
     public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
     public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }

@@ -33,6 +33,7 @@ public string GetUserId() {return postalCode.q();}
 public string FC() {return postalCode.q();}
 public string FL() {return city.q();}
 public string FF() {return countryCode.q();}
+public string Fx() {return stateProvinceCode.q();}  // Server (a URL, or a DAZzle file for Endicia's desktop client)
 
 public void Reset() {city.y(); countryCode.y(); stateProvinceCode.y(); postalCode.y();}
 

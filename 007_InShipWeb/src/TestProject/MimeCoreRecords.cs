@@ -3,7 +3,7 @@ using System;
 // that the records the carrier engines hold compile.
 namespace MimeCore
 {
-	internal class Address2 : System.ICloneable
+	internal partial class Address2 : System.ICloneable
 	{
 		private TextBuffer phone = new TextBuffer();
 		private TextBuffer email = new TextBuffer();

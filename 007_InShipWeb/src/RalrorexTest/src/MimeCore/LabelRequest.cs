@@ -573,6 +573,9 @@ namespace MimeCore
             }
         }
 
+        // a request document written to a file (the DAZzle file Endicia's desktop client reads)
+        public void SaveFile(string fileName, XmlRequestWriter text) { SaveFile(fileName, new TextBuffer(text.q())); }
+
         public void SaveFile(string fileName, TextBuffer data)
         {
 	        if (fileName.Length == 0 || data == null)
