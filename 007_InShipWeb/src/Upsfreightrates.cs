@@ -12,7 +12,7 @@ namespace nsoftware.InShip {
 
     [System.ComponentModel.LicenseProvider(typeof(UpsfreightratesExtraValues))]
     [System.ComponentModel.DefaultEvent("OnSSLStatus")]
-    public class Upsfreightrates : System.Web.UI.Control, IEventHost, IComponentEvents {
+    public class Upsfreightrates : System.Web.UI.Control, IRateErrorNotifier, IComponentEvents {
 
       private static object GetHttpContextBase() {
         return System.Web.HttpContext.Current;

@@ -1,5 +1,5 @@
 namespace MimeCore {
-    internal sealed class NoteRecord {
+    internal class NoteRecord {
         private int count;
         private int offset;
         private int priority;

@@ -11,6 +11,7 @@ namespace MimeCore {
 
     public int Count() { return items.Count; }
     public int Size() { return items.Count; }
+    public int EA() { return items.Count; }
     public void Clear() { items.Clear(); }
     public void Reset() { items.Clear(); }
     public void RemoveAll() { items.Clear(); }

@@ -90,6 +90,13 @@ namespace MimeCore {
     public void SetTimeout(int seconds) { timeout = seconds; }
     public int GetTimeout() { return timeout; }
     public int My() { return timeout; }
+    // the accessor names the freight rate and Canada Post components call
+    public int get_Timeout() { return timeout; }
+    public void set_Timeout(int seconds) { Z(seconds); }
+    public object get_SyncRoot() { return y(); }
+    public void set_SyncRoot(object value) { A(value); }
+    public string get_Charsetl() { return b(); }
+    public void FireErrorInfo(EngineException e) { w(e); }
 
     public string b() { return charset; }
     public string GetCharset() { return charset; }

@@ -346,6 +346,23 @@ namespace MimeCore {
     public CertificateData MA() { return sslServerCert; }
     public CertificateData GetSSLServerCert() { return MA(); }
     public CertificateData GetSslServerCert() { return MA(); }
+    // the accessor names the freight rate and Canada Post components call
+    public FirewallData get_FirewallPdk() { return Mw(); }
+    public void set_FirewallPdk(FirewallData value) { Mw(value); }
+    public FirewallData get_Firewall() { return Mw(); }
+    public void set_Firewall(FirewallData value) { Mw(value); }
+    public ProxyEntry get_ProxyPdk() { return LO(); }
+    public void set_ProxyPdk(ProxyEntry value) { Fx(value); }
+    public ProxyEntry get_Proxy() { return LO(); }
+    public void set_Proxy(ProxyEntry value) { Fx(value); }
+    public CertificateData get_SSLAcceptServerCertM() { return MT(); }
+    public void set_SSLAcceptServerCertM(CertificateData value) { Mj(value); }
+    public CertificateData get_SSLAcceptServerCert() { return MT(); }
+    public void set_SSLAcceptServerCert(CertificateData value) { Mj(value); }
+    public CertificateData get_SSLCert() { return ME(); }
+    public void set_SSLCert(CertificateData value) { MC(value); }
+    public CertificateData get_SSLServerCertM() { return MA(); }
+    public CertificateData get_SSLServerCert() { return MA(); }
 
     // ---- Config ----
     protected internal override string GetOptionValue(FieldReader option) { return ProcessRequest(option); }

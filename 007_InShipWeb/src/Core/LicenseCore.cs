@@ -71,5 +71,6 @@ namespace MimeCore {
     }
     public static string GetNodeID() { return GetNodeId(); }
     public static string G() { return GetNodeId(); }
+    public static string GetDllKey() { return GetNodeId(); }
   }
 }

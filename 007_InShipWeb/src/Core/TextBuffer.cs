@@ -118,6 +118,8 @@ namespace MimeCore {
     public int Find(string value) { return ML(value); }
     // keeps the first count characters
     public void My(int count) { x(0, count); }
+    // the character at index
+    public char Mv(int index) { return sb[index]; }
     public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
     public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }

@@ -6,13 +6,13 @@ namespace MimeCore
 	{
 		private int serviceType;
 
-		internal ClientSettings2 clientConfig;
+		internal IRateErrorNotifier clientConfig;
 
 		public FreightRateClient(object config, object context) : base(config, context)
 		{
-			if(config is ClientSettings2)
+			if(config is IRateErrorNotifier)
 			{
-				this.clientConfig = (ClientSettings2)config;
+				this.clientConfig = (IRateErrorNotifier)config;
 			}
 
 			try
