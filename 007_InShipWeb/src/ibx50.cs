@@ -1,7 +1,7 @@
 namespace MimeCore {
     using System;
 
-    internal sealed class CarrierInfo : ICloneable {
+    internal class CarrierInfo : ICloneable {
         private int rank;
         private int seqNumber;
         private int depth;

@@ -1,7 +1,7 @@
 namespace MimeCore {
     using System;
 
-    internal sealed class WorkSchedule : ICloneable {
+    internal class WorkSchedule : ICloneable {
         private int flags;
         private int cursor;
         private int periodIndex;

@@ -29,6 +29,17 @@ namespace MimeCore {
     // a PO box address (the USPS label's ToPOBoxFlag)
     public const int PoBoxFlag = 8;
     public bool FO() { return (addressFlags & PoBoxFlag) != 0; }
+    // a FedEx location's address (LocationDetail: street, city, state, country, ZIP)
+    public string GetCode() { return address1; }
+    public void SetCode(string v) { SetAddress1(v); }
+    public string GetPartOne() { return city; }
+    public void SetPartOne(string v) { SetCity(v); }
+    public string GetPartTwo() { return state; }
+    public void SetPartTwo(string v) { SetState(v); }
+    public string GetPartThree() { return countryCode; }
+    public void SetPartThree(string v) { SetCountryCode(v); }
+    public string GetPartFour() { return zipCode; }
+    public void SetPartFour(string v) { SetZipCode(v); }
     // ZIP+4 parts of a US zip code ("12345-6789")
     public string GetZip5() { return zipCode.Length > 5 ? zipCode.Substring(0, 5) : zipCode; }
     public string GetZip4() { int i = zipCode.IndexOf('-'); return i >= 0 ? zipCode.Substring(i + 1) : (zipCode.Length == 9 ? zipCode.Substring(5) : ""); }

@@ -184,6 +184,12 @@ namespace MimeCore {
     public string MO(string basePath, string path) { return Value(avi, Join(basePath, path)); }
     // value of path below the (index+1)-th child of basePath
     public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
+    // the number there
+    public int b(string basePath, int index, string path) { return FF(S(basePath, index, path)); }
+    // value of child (detail+1) of path below the (index+1)-th child of basePath
+    public string T(string basePath, int index, string path, int detail) {
+      return MO(Join(Join(Join(basePath, "[" + (index + 1) + "]"), path), "[" + (detail + 1) + "]"), "");
+    }
     // value of path below child (detail+1) of child (index+1) of basePath
     public string j(string basePath, int index, int detail, string path) {
       return MO(Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"), path);

@@ -120,6 +120,7 @@ namespace MimeCore {
     public void My(int count) { x(0, count); }
     // the character at index
     public char Mv(int index) { return sb[index]; }
+    public bool ME(string prefix) { return StartsWith(prefix); }
     public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
     public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }

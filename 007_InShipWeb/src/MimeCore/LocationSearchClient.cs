@@ -538,7 +538,7 @@ namespace MimeCore {
       }
     }
 
-    public override void LoadAddressMatches() {
+    public void LoadAddressMatches() {
       this.addressMatches.Clear();
       int count = this.MM(this.AddressResultsPath(), "ProposedAddressDetails");
       for (int i = 0; i < count; i++) {
