@@ -186,6 +186,8 @@ namespace MimeCore {
     public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
     // the number there
     public int b(string basePath, int index, string path) { return FF(S(basePath, index, path)); }
+    // value of the position-th (1-based) child of basePath
+    public string MG(string basePath, int position) { return MO(Join(basePath, "[" + position + "]"), ""); }
     // value of child (detail+1) of path below the (index+1)-th child of basePath
     public string T(string basePath, int index, string path, int detail) {
       return MO(Join(Join(Join(basePath, "[" + (index + 1) + "]"), path), "[" + (detail + 1) + "]"), "");

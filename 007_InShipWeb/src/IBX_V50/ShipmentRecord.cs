@@ -4,7 +4,7 @@ using System;
 // engines that hold it compile.
 namespace MimeCore
 {
-  internal class ShipmentRecord : System.ICloneable
+  internal partial class ShipmentRecord : System.ICloneable
 	{
 		private TextBuffer name = new TextBuffer();
 		private TextBuffer company = new TextBuffer();

@@ -54,7 +54,7 @@ namespace nsoftware.InShip {
 
 
 
-  public class FedexratesErrorEventArgs : EventArgs {
+  public class FedexmgrErrorEventArgs : EventArgs {
     internal String Charset = null;
 
     public int ErrorCode {
@@ -71,11 +71,11 @@ namespace nsoftware.InShip {
     }
     internal string _Description = null;
 
-    public FedexratesErrorEventArgs() {
+    public FedexmgrErrorEventArgs() {
     }
   }
 
-  public class FedexratesNotificationEventArgs : EventArgs {
+  public class FedexmgrNotificationEventArgs : EventArgs {
     internal String Charset = null;
 
     public string Message {
@@ -85,13 +85,13 @@ namespace nsoftware.InShip {
     }
     internal string _Message = null;
 
-    public FedexratesNotificationEventArgs() {
+    public FedexmgrNotificationEventArgs() {
     }
   }
 
   
 
-  public class FedexratesSSLServerAuthenticationEventArgs : EventArgs {
+  public class FedexmgrSSLServerAuthenticationEventArgs : EventArgs {
     internal String Charset = null;
 
     public byte[] CertEncodedB {
@@ -138,11 +138,11 @@ namespace nsoftware.InShip {
     }
     internal bool _Accept = false;
 
-    public FedexratesSSLServerAuthenticationEventArgs() {
+    public FedexmgrSSLServerAuthenticationEventArgs() {
     }
   }
 
-  public class FedexratesSSLStatusEventArgs : EventArgs {
+  public class FedexmgrSSLStatusEventArgs : EventArgs {
     internal String Charset = null;
 
     public string Message {
@@ -152,7 +152,7 @@ namespace nsoftware.InShip {
     }
     internal string _Message = null;
 
-    public FedexratesSSLStatusEventArgs() {
+    public FedexmgrSSLStatusEventArgs() {
     }
   }
 

@@ -116,9 +116,9 @@ namespace MimeCore
 			writer.xb("Subscriber");
 			writer.Ev("AccountNumber", clientAccount.FG());
 			WriteContact(writer, contact, "Contact");
-			WriteContact(writer, address, "Address");
+			WriteAddress(writer, address, "Address");
 			writer.xI("Subscriber");
-			WriteContact(writer, address, "AccountShippingAddress");
+			WriteAddress(writer, address, "AccountShippingAddress");
 			WriteSoapEnvelopeEnd(writer, "SubscriptionRequest");
 			SendRequest(writer.q());
 			// First look for a SOAP Fault
@@ -148,10 +148,10 @@ namespace MimeCore
 			// Create the XML body for the registration request
 			WriteSoapEnvelopeStart(writer, "RegisterWebCspUserRequest", "http://fedex.com/ws/registration/v2");
 			WriteRequestHeader(writer);
-			WriteContact(writer, address, "BillingAddress");
+			WriteAddress(writer, address, "BillingAddress");
 			writer.xb("UserContactAndAddress");
 			WriteContact(writer, contact, "Contact");
-			WriteContact(writer, address, "Address");
+			WriteAddress(writer, address, "Address");
 			writer.xI("UserContactAndAddress");
 			WriteSoapEnvelopeEnd(writer, "RegisterWebCspUserRequest");
 
