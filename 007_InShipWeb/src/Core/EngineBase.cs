@@ -48,6 +48,7 @@ namespace MimeCore {
     public int ParseInt(string s) { return FF(s); }
     public static string Fr(int value) { return value.ToString(CultureInfo.InvariantCulture); }
     public static string ToText(int value) { return Fr(value); }
+    public static string Fx(bool value) { return value ? "True" : "False"; }
     // a flag set as Config() reports it
     public static string FormatFlags(int flags) { return flags.ToString(CultureInfo.InvariantCulture); }
 

@@ -13,7 +13,7 @@ namespace nsoftware.InShip {
 	/// </summary>
 	[LicenseProvider(typeof(nsoftware.InShip.UpsfreightshipExtraValues))]
 	[DefaultEvent("OnSSLStatus")]
-	public class Upsfreightship : Control, ApiContext, IComponentEvents {
+	public class Upsfreightship : Control, IShipErrorNotifier, IComponentEvents {
 		private FreightShipment	obj;
 		private object			syncObj;
 		private string			rtk;

@@ -133,7 +133,7 @@ namespace MimeCore
         }
 	}
 
-	internal sealed class ParcelOptions : System.ICloneable
+	internal class ParcelOptions : System.ICloneable
 	{
 		private int width;
 		private int height;

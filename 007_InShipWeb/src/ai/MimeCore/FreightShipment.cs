@@ -6,7 +6,7 @@ namespace MimeCore
 	{
 		bool barCodeReference;
 		
-		internal ApiContext apiContext;
+		internal IShipErrorNotifier apiContext;
         
 		TextBuffer bolNumber = new TextBuffer();
 		TextBuffer shipmentNumber = new TextBuffer();
@@ -23,9 +23,9 @@ namespace MimeCore
         
 		public FreightShipment(object owner, object context) : base(owner, context)
 		{
-			if (owner is ApiContext)
+			if (owner is IShipErrorNotifier)
 			{
-				apiContext = (ApiContext)owner;
+				apiContext = (IShipErrorNotifier)owner;
 			}
 			
 			try
