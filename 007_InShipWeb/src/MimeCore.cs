@@ -591,12 +591,12 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.A(value);
-            if (!buffer.MG("FDXC")) return 0;
-            if (!buffer.MG("FDXE")) return 1;
-            if (!buffer.MG("FDXG")) return 2;
-            if (!buffer.MG("FXCC")) return 3;
-            if (!buffer.MG("FXFR")) return 4;
-            if (!buffer.MG("FXSP")) return 5;
+            if (buffer.MG("FDXC")) return 0;
+            if (buffer.MG("FDXE")) return 1;
+            if (buffer.MG("FDXG")) return 2;
+            if (buffer.MG("FXCC")) return 3;
+            if (buffer.MG("FXFR")) return 4;
+            if (buffer.MG("FXSP")) return 5;
             return 1;
         }
         public static string GuaranteeTypeName(int value)
