@@ -182,8 +182,9 @@ namespace MimeCore {
     public string Fv(string path) { if (!avi.LK(path)) return ""; avi.LT(path); return avi.Lb(); }
     // value at basePath + path, "" when it is not there
     public string MO(string basePath, string path) { return Value(avi, Join(basePath, path)); }
-    // value of path below the (index+1)-th child of basePath
-    public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
+    // value of path below basePath indexed (index+1): the (index+1)-th child when basePath ends in "/", else the
+    // (index+1)-th element of that name ("…/Rate" -> "…/Rate[2]")
+    public string S(string basePath, int index, string path) { return MO((basePath ?? "") + "[" + (index + 1) + "]", path); }
     // the number there
     public int b(string basePath, int index, string path) { return FF(S(basePath, index, path)); }
     // value of the position-th (1-based) child of basePath
