@@ -41,10 +41,6 @@ namespace Tests.Standins
                 carriers.Start();
                 var ups = new TrackingService(null, new object());
                 ups.SetCredentials(UpsAccount(carriers, "Track"));
-                // 007 slip (left to its owner): TrackingService starts with bookmarkIndex 0, so its first request carries
-                // "<<CandidateBookMark>></<CandidateBookMark>>", which no XML server reads; -1 is the "no bookmark" value the
-                // engine itself sets after each answer (setting it also reloads the empty shipment, which fails here).
-                try { ups.Lr("ShipmentBookmarkIndex=-1"); } catch (EngineException) { }
 
                 // 1Z, shipper 999AA1, service 01 (Next Day Air), check digit 4: picked up in Chicago, delivered next day in Newark
                 ups.GetServiceCode("1Z999AA10123456784");

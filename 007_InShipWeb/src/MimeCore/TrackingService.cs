@@ -47,7 +47,7 @@ private int packageCount = 0;
 private int packageIndex = 0;
 private int shipmentCount = 0;
 private int shipmentIndex = 0;
-private int bookmarkIndex = 0;
+private int bookmarkIndex = -1;
 private int shipmentType = 0;
 
 internal TextBuffer signatureBuffer = new TextBuffer();
@@ -507,7 +507,7 @@ private void WriteInquiry(XmlRequestWriter request, string inquiry) {
       request.Ev("TrackingOption", GetServiceLabel(GetBillToAddress()));
     }
     if (bookmarkIndex >= 0) {
-      request.Ev("<CandidateBookMark>", bookmarks.Lr(bookmarkIndex));
+      request.Ev("CandidateBookMark", bookmarks.Lr(bookmarkIndex));
     }
     if (GetBillToAddress() == 2) {
       request.n("<ReferenceNumber>\r\n");
@@ -548,7 +548,7 @@ private void WriteInquiry(XmlRequestWriter request, string inquiry) {
       request.K("ShipmentIdentificationNumber", inquiry, true);
     }
     if (bookmarkIndex >= 0) {
-      request.Ev("<CandidateBookMark>", bookmarks.Lr(bookmarkIndex));
+      request.Ev("CandidateBookMark", bookmarks.Lr(bookmarkIndex));
     }
     if (GetBillToAddress() == 2) {
       request.n("<ReferenceNumber>\r\n");
