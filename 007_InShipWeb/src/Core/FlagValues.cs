@@ -23,6 +23,9 @@ namespace MimeCore {
       Mb = 1L << 41, MI = 1L << 42, MK = 1L << 43, CarbonNeutral = 1L << 44, Mn = 1L << 45, DropoffAtFacility = 1L << 46,
       // Canada Post options
       CollectOnDelivery = 1L << 47, ReturnShipment = 1L << 48, HoldForPickup = 1L << 49, DoNotSafeDrop = 1L << 50;
+    // the UPS label engine's names of two of them: print return label (auw, as the international engine tests it) and
+    // exchange forward (Mn, written as ExchangeForwardIndicator)
+    public const long PrintReturnLabel = auw, ExchangeForward = Mn;
 
     protected internal HttpSession avi;          // the reply document
     protected internal bool avk = true;          // Overwrite files
@@ -179,8 +182,17 @@ namespace MimeCore {
     public string Fv(string path) { if (!avi.LK(path)) return ""; avi.LT(path); return avi.Lb(); }
     // value at basePath + path, "" when it is not there
     public string MO(string basePath, string path) { return Value(avi, Join(basePath, path)); }
-    // value of path below the (index+1)-th child of basePath
-    public string S(string basePath, int index, string path) { return MO(Join(basePath, "[" + (index + 1) + "]"), path); }
+    // value of path below basePath indexed (index+1): the (index+1)-th child when basePath ends in "/", else the
+    // (index+1)-th element of that name ("…/Rate" -> "…/Rate[2]")
+    public string S(string basePath, int index, string path) { return MO((basePath ?? "") + "[" + (index + 1) + "]", path); }
+    // the number there
+    public int b(string basePath, int index, string path) { return FF(S(basePath, index, path)); }
+    // value of the position-th (1-based) child of basePath
+    public string MG(string basePath, int position) { return MO(Join(basePath, "[" + position + "]"), ""); }
+    // value of child (detail+1) of path below the (index+1)-th child of basePath
+    public string T(string basePath, int index, string path, int detail) {
+      return MO(Join(Join(Join(basePath, "[" + (index + 1) + "]"), path), "[" + (detail + 1) + "]"), "");
+    }
     // value of path below child (detail+1) of child (index+1) of basePath
     public string j(string basePath, int index, int detail, string path) {
       return MO(Join(Join(basePath, "[" + (index + 1) + "]"), "[" + (detail + 1) + "]"), path);
@@ -221,6 +233,7 @@ namespace MimeCore {
     // a decimal number in thousandths ("2.5" -> 2500), and back into text
     public int Fq(TextBuffer number) { double d; double.TryParse(number.q().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); return (int)Math.Round(d * 1000); }
     public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
+    public void ME(int thousandths, TextBuffer target) { ML(thousandths, target); }
     // sets a text field
     public void w(TextBuffer field, string value) { field.A(value); }
     // value of path below child (detail+1) of child (index+1) of basePath (as j)
@@ -288,6 +301,17 @@ namespace MimeCore {
       catch (UnauthorizedAccessException ex) { throw new EngineException(ex, 302, "Cannot write " + fileName + ": " + ex.Message); }
     }
     public int Len(string s) { return s == null ? 0 : s.Length; }
+    // the UPS label engine's names of the helpers above
+    public int GetLength(string s) { return Lv(s); }
+    public double ParseDouble(string value, int decimals) { return Z(value, decimals); }
+    public string ReadValue(string path) { return GetXmlValue(path); }
+    public string ReadPathValue(string basePath, string path) { return MO(basePath, path); }
+    public string ReadIndexedValue(string basePath, int index, string path) { return S(basePath, index, path); }
+    public int FindElementIndex(string basePath, string name, int k) { return T(basePath, name, k); }
+    public void SaveToFile(string fileName, TextBuffer content) { Mv(fileName, content); }
+    public bool Overwrite { get { return avk; } set { avk = value; } }
+    // the package tracking number(s) a void request names, as given (trimmed)
+    public void BuildTrackingNumbers(TextBuffer target, string trackingNumbers) { target.A((trackingNumbers ?? "").Trim()); }
     // value at path ("" when it is not there)
     public string GetXmlValue(string path) { return MO(path, ""); }
     // value at a path whose "%i" is the (0-based) index written 1-based
@@ -331,6 +355,23 @@ namespace MimeCore {
     public CertificateData MA() { return sslServerCert; }
     public CertificateData GetSSLServerCert() { return MA(); }
     public CertificateData GetSslServerCert() { return MA(); }
+    // the accessor names the freight rate and Canada Post components call
+    public FirewallData get_FirewallPdk() { return Mw(); }
+    public void set_FirewallPdk(FirewallData value) { Mw(value); }
+    public FirewallData get_Firewall() { return Mw(); }
+    public void set_Firewall(FirewallData value) { Mw(value); }
+    public ProxyEntry get_ProxyPdk() { return LO(); }
+    public void set_ProxyPdk(ProxyEntry value) { Fx(value); }
+    public ProxyEntry get_Proxy() { return LO(); }
+    public void set_Proxy(ProxyEntry value) { Fx(value); }
+    public CertificateData get_SSLAcceptServerCertM() { return MT(); }
+    public void set_SSLAcceptServerCertM(CertificateData value) { Mj(value); }
+    public CertificateData get_SSLAcceptServerCert() { return MT(); }
+    public void set_SSLAcceptServerCert(CertificateData value) { Mj(value); }
+    public CertificateData get_SSLCert() { return ME(); }
+    public void set_SSLCert(CertificateData value) { MC(value); }
+    public CertificateData get_SSLServerCertM() { return MA(); }
+    public CertificateData get_SSLServerCert() { return MA(); }
 
     // ---- Config ----
     protected internal override string GetOptionValue(FieldReader option) { return ProcessRequest(option); }
