@@ -381,7 +381,7 @@ namespace SqlServerStandIn
             if (spec.InsertSource is ExecuteInsertSource) throw new SqlError(50000, 16, "INSERT ... EXEC is not supported by the SQL Server stand-in.");
             string ret = Returning(spec.OutputClause, out var desc);
             var sb = new StringBuilder(With(ins) + "INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
-            if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value + "]"))).Append(")");
+            if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value.TrimEnd(' ') + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
             Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference)), sb.Append(ret).ToString(), Params()), desc, 0xC3);
@@ -421,7 +421,7 @@ namespace SqlServerStandIn
             {
                 if (!(sc is AssignmentSetClause a) || a.Column == null) throw new SqlError(50000, 16, "Only column assignments are supported in UPDATE by the SQL Server stand-in.");
                 var e = a.AssignmentKind == AssignmentKind.Equals ? a.NewValue : Compound(a.Column, a.AssignmentKind, a.NewValue);
-                sets.Add(Tuple.Create(a.Column.MultiPartIdentifier.Identifiers.Last().Value, e));
+                sets.Add(Tuple.Create(a.Column.MultiPartIdentifier.Identifiers.Last().Value.TrimEnd(' '), e));
             }
             string where = spec.WhereClause != null ? " " + Gen(Rewrite(spec.WhereClause)) : "";
             string sql;

@@ -121,6 +121,7 @@ namespace SqlServerStandIn
                     return so;
                 case ColumnReferenceExpression cr:
                     if (cr.MultiPartIdentifier != null) while (cr.MultiPartIdentifier.Identifiers.Count > 2) cr.MultiPartIdentifier.Identifiers.RemoveAt(0);
+                    if (cr.MultiPartIdentifier != null) foreach (var part in cr.MultiPartIdentifier.Identifiers) part.Value = part.Value.TrimEnd(' ');   // names match without trailing spaces
                     return cr;
                 case BinaryLiteral bl when bl.Value.StartsWith("0x", StringComparison.OrdinalIgnoreCase):
                     return Call("unhex", new StringLiteral { Value = bl.Value.Substring(2) });

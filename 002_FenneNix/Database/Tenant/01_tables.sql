@@ -18,6 +18,15 @@ CREATE TABLE [Account] (
     [ListID] nvarchar(255) NULL,
     [AccountType] nvarchar(255) NULL,
     [Name] nvarchar(255) NULL,
+    [SyncQB] bit NULL DEFAULT 1,
+    [AccountNumber] nvarchar(255) NULL,
+    [Description] nvarchar(max) NULL,
+    [IsActive] bit NULL DEFAULT 1,
+    [EditSequence] nvarchar(50) NULL,
+    [SubLevel] int NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_Account] PRIMARY KEY ([NCAccountID])
 );
 GO
@@ -1082,6 +1091,9 @@ CREATE TABLE [Payment] (
     [IsActive] bit NULL DEFAULT 1,
     [DocStatusId] int NULL,
     [LocID] int NULL,
+    [PaymentType] int NULL,
+    [QBTxnID] nvarchar(50) NULL,
+    [FXRate] decimal(18,4) NULL,
     CONSTRAINT [PK_Payment] PRIMARY KEY ([ID])
 );
 GO
@@ -1332,6 +1344,7 @@ CREATE TABLE [refPriceLevelType] (
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
     [IsVendorPrice] bit NULL DEFAULT 0,
+    [EntityPriceType] int NULL DEFAULT 0,
     CONSTRAINT [PK_refPriceLevelType] PRIMARY KEY ([PriceLevelTypeID])
 );
 GO
@@ -1468,6 +1481,7 @@ CREATE TABLE [ReorderAnalysis] (
     [StartedDateTime] datetime NULL,
     [FinishedDateTime] datetime NULL,
     [LastResultsDateTime] datetime NULL,
+    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_ReorderAnalysis] PRIMARY KEY ([Id])
 );
 GO
@@ -1619,6 +1633,7 @@ CREATE TABLE [SavedTemplate] (
     [IsLocked] bit NULL DEFAULT 0,
     [Subject] nvarchar(255) NULL,
     [IsActive] bit NULL DEFAULT 1,
+    [FormatType] int NULL,
     CONSTRAINT [PK_SavedTemplate] PRIMARY KEY ([Id])
 );
 GO
@@ -1747,6 +1762,7 @@ CREATE TABLE [tblAddresses] (
     [AddSalesTaxCodeRef] int NULL,
     [SeqNo] int NULL,
     [VendorID] int NULL,
+    [AddCntr] AS ([AddSeqNo]),
     CONSTRAINT [PK_tblAddresses] PRIMARY KEY ([AddSeqNo])
 );
 GO
@@ -1923,6 +1939,8 @@ CREATE TABLE [tblBill] (
     [NCCustom5] nvarchar(255) NULL,
     [BillSourceID] int NULL,
     [BillSourceTranTypeID] int NULL,
+    [Revision] smallint NULL,
+    [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblBill] PRIMARY KEY ([BillID], [BillTranID])
 );
 GO
@@ -2147,6 +2165,7 @@ CREATE TABLE [tblItemLot] (
     [ItemLotBinID] int NULL,
     [ItemLotQty] decimal(18,4) NULL,
     [ItemLotCreateDate] datetime NULL,
+    [ValueAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblItemLot] PRIMARY KEY ([ItemLotID])
 );
 GO
@@ -2169,6 +2188,7 @@ CREATE TABLE [tblItemLotNumbers] (
     [ILNoWarrantyDays] int NULL,
     [ILNoCreateTime] datetime NULL,
     [ItemLotSerId] int NULL,
+    [ValueAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblItemLotNumbers] PRIMARY KEY ([ILNoID])
 );
 GO
@@ -2388,6 +2408,8 @@ CREATE TABLE [tblPO] (
     [NCCustom5] nvarchar(255) NULL,
     [POClosedDate] datetime NULL,
     [StatusType] int NULL,
+    [Revision] smallint NULL,
+    [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2920,6 +2942,7 @@ CREATE TABLE [tblShipDoc] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [SDPaymentAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblShipDoc] PRIMARY KEY ([SDID], [SDTranType])
 );
 GO
@@ -3141,6 +3164,7 @@ CREATE TABLE [tblUOMSet] (
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
     [UomId] int NULL,
+    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3231,6 +3255,7 @@ CREATE TABLE [tblVendorAddresses] (
     [AddDefault] bit NULL DEFAULT 0,
     [AddIsActive] bit NULL DEFAULT 0,
     [VendorID] int NULL,
+    [AddCntr] AS ([SeqNo]),
     CONSTRAINT [PK_tblVendorAddresses] PRIMARY KEY ([SeqNo])
 );
 GO
@@ -3331,6 +3356,10 @@ CREATE TABLE [tblWorkOrder] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
+    [WOQBTxnID] nvarchar(50) NULL,
+    [WOSyncQB] bit NULL DEFAULT 1,
+    [ActgSyncDateTime] datetime NULL,
+    [ValueAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblWorkOrder] PRIMARY KEY ([WOID])
 );
 GO
@@ -3395,6 +3424,8 @@ CREATE TABLE [User] (
     [IsActive] bit NULL DEFAULT 1,
     [Prefs] nvarchar(max) NULL,
     [Password] nvarchar(255) NULL,
+    [EmailStartSyncDateTime] datetime NULL,
+    [LastEmailSyncDateTime] datetime NULL,
     CONSTRAINT [PK_User] PRIMARY KEY ([NCUserID])
 );
 GO

@@ -104,6 +104,7 @@ INSERT INTO [refPriceLevelType] ([PriceLevelTypeID],[PriceLevelTypeName],[Descri
 (120,'Customer Stacked Percentages','Percentages applied in turn',0),
 (130,'Volume Discount By Price','A price by quantity breaks',0),
 (140,'Vendor Discount','Vendor cost per item',1);
+UPDATE [refPriceLevelType] SET [EntityPriceType] = CASE WHEN [IsVendorPrice] = 1 THEN 2 ELSE 0 END;   -- PriceLevelEntityTypeEnum: Customer, Item, Vendor
 GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO

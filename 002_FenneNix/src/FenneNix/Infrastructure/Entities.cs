@@ -26,6 +26,8 @@ namespace FenneNix
 
         public virtual bool IsActive { get; set; }
 
+        /// <summary>Mapped by the entities that override it with [NCRecordInfoColumns]; no table has a RecordInfo column.</summary>
+        [NCExcludeFromLoad, NCExcludeFromSave]
         public virtual RecordInfoDetail RecordInfo { get; set; }
 
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]

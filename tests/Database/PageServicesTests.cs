@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using FenneNix;
+using Xunit;
+
+namespace Tests.Database
+{
+    /// <summary>Every FenneNix data service the web application's pages use (a DataServiceAttributes&lt;T&gt; service that
+    /// 003_ELVODEX names, or whose entity is the type argument of its NCListModel / GenericEditorModel) lists its entity on
+    /// the shipped schema the way the list pages do (PagedList, page 1), and loads what it listed.</summary>
+    public class PageServicesTests : IClassFixture<DatabaseFixture>
+    {
+        readonly DatabaseFixture fx;
+        public PageServicesTests(DatabaseFixture fx) { this.fx = fx; }
+
+        static Type EntityOf(Type service)
+        {
+            for (var b = service.BaseType; b != null; b = b.BaseType)
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(DataServiceAttributes<>)) return b.GetGenericArguments()[0];
+            return null;
+        }
+
+        static List<Type> ServicesOfThePages()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "ELVODEX.sln"))) dir = dir.Parent;
+            var names = new HashSet<string>();
+            foreach (var f in Directory.EnumerateFiles(Path.Combine(dir.FullName, "003_ELVODEX", "src"), "*.*", SearchOption.AllDirectories)
+                                       .Where(f => f.EndsWith(".cs") || f.EndsWith(".cshtml")))
+            {
+                string text = File.ReadAllText(f);
+                foreach (Match m in Regex.Matches(text, @"\b[A-Z]\w*Service\b")) names.Add(m.Value);
+                foreach (Match m in Regex.Matches(text, @"\b(?:GenericEditorModel|NCListModel)<(\w+)>")) names.Add("<" + m.Groups[1].Value + ">");
+            }
+            Type[] all;
+            try { all = typeof(SessionInfo).Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
+            return all.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && EntityOf(t) != null
+                                  && t.GetConstructor(new[] { typeof(SessionInfo) }) != null
+                                  && (names.Contains(t.Name) || names.Contains("<" + EntityOf(t).Name + ">")))
+                      .OrderBy(t => t.Name).ToList();
+        }
+
+        [Fact]
+        public void EachServiceOfThePagesListsAndLoadsItsEntity()
+        {
+            // the first CacheManager use reloads the configuration under Mono, dropping the fixture's DatabaseConnection: take it first
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            var services = ServicesOfThePages();
+            Assert.True(services.Count > 150, services.Count + " services found");
+            var failures = new List<string>();
+            int loaded = 0;
+            foreach (var type in services)
+            {
+                string step = "list";
+                try
+                {
+                    dynamic svc = Activator.CreateInstance(type, fx.Session());
+                    var list = (IList)svc.PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 });
+                    var idProperty = EntityOf(type).GetProperty("Id");
+                    if (list.Count == 0 || idProperty == null) continue;
+                    step = "load";
+                    int id = Convert.ToInt32(idProperty.GetValue(list[0]));
+                    object record = ((dynamic)Activator.CreateInstance(type, fx.Session())).Load(id);
+                    Assert.NotNull(record);
+                    Assert.Equal(id, Convert.ToInt32(idProperty.GetValue(record)));
+                    loaded++;
+                }
+                catch (Exception e)
+                {
+                    while (e.InnerException != null && e is TargetInvocationException) e = e.InnerException;
+                    failures.Add(type.Name + " " + step + ": " + e.GetType().Name + ": " + e.Message);
+                }
+            }
+            Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+            Assert.True(loaded >= 10, loaded + " loaded");
+        }
+    }
+}
