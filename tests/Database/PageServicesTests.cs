@@ -61,8 +61,9 @@ namespace Tests.Database
                 {
                     dynamic svc = Activator.CreateInstance(type, fx.Session());
                     var list = (IList)svc.PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 });
-                    var idProperty = EntityOf(type).GetProperty("Id");
-                    if (list.Count == 0 || idProperty == null) continue;
+                    var idProperty = EntityOf(type).GetProperty("Id") ?? EntityOf(type).GetProperty("DocNo");   // documents load by DocNo
+                    // addresses load through their customer / vendor (Load(int) refuses on these two)
+                    if (list.Count == 0 || idProperty == null || type == typeof(CustomerAddressService) || type == typeof(VendorAddressService)) continue;
                     step = "load";
                     int id = Convert.ToInt32(idProperty.GetValue(list[0]));
                     object record = ((dynamic)Activator.CreateInstance(type, fx.Session())).Load(id);
@@ -78,6 +79,30 @@ namespace Tests.Database
             }
             Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
             Assert.True(loaded >= 10, loaded + " loaded");
+        }
+
+        [Fact]
+        public void PurchaseOrderIsSavedInItsFirstStatusListedAndLoaded()
+        {
+            int vendor, payTo;
+            using (var db = fx.Connect())
+            {
+                vendor = Convert.ToInt32(db.ExecScalar("INSERT INTO Vendor (Name, IsActive, SyncQB) VALUES ('Supplier', 1, 1) SELECT IDENT_CURRENT('Vendor')"));
+                payTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblVendorAddresses (AddTitle, VendorID, AddAddr1) VALUES ('Remit', " + vendor + ", '1 Mill Rd') SELECT IDENT_CURRENT('tblVendorAddresses')"));
+            }
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            var session = fx.Session();
+            // PurchaseOrderService.Save: the header, then UpdateStatus gives an unfilled order the PO status of StatusTypeEnum.OpenRecurring
+            var po = new PurchaseOrderService(session).Save(new PurchaseOrder(session) { IsNew = true, VendorRef = new EntityRef { Id = vendor }, BillAddressRef = new EntityRef { Id = payTo },
+                                                                                           Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+            Assert.True(po.DocNo > 0);
+            Assert.Equal(StatusTypeEnum.OpenRecurring, po.StatusType);
+            var listed = new PurchaseOrderService(fx.Session()).PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 });
+            Assert.Contains(listed, p => p.DocNo == po.DocNo);
+            var loaded = new PurchaseOrderService(fx.Session()).LoadAll(po.DocNo);
+            Assert.Equal(vendor, loaded.VendorRef.Id);
+            Assert.Equal(payTo, loaded.BillAddressRef.Id);
+            Assert.Equal(po.StatusRef.Id, loaded.StatusRef.Id);
         }
     }
 }

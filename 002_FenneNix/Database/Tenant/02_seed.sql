@@ -59,7 +59,7 @@ GO
 -- document statuses: refDocStatusType (FenneNix.StatusTypeEnum), what each applies to, and the editable
 -- status list per document type (tblRMAStatus; DisplayOrder 1 = the status a new document starts in)
 INSERT INTO [refDocStatusType] ([Id],[Name],[Description],[CanReplicate],[IsClosed],[IsSystem],[DisplayOrder],[IsActive]) VALUES
-(4,'Waiting',NULL,1,0,1,1,1),(5,'Ready',NULL,1,0,1,2,1),(6,'In Production',NULL,0,0,1,3,1),(7,'Finished',NULL,0,1,1,4,1),(8,'History',NULL,0,1,1,5,1),
+(10,'Open',NULL,1,0,1,0,1),(4,'Waiting',NULL,1,0,1,1,1),(5,'Ready',NULL,1,0,1,2,1),(6,'In Production',NULL,0,0,1,3,1),(7,'Finished',NULL,0,1,1,4,1),(8,'History',NULL,0,1,1,5,1),
 (100,'Processing',NULL,1,0,1,10,1),(200,'Credit Hold',NULL,1,0,1,20,1),(300,'Payment Pending',NULL,1,0,1,30,1),(310,'Released',NULL,1,0,1,31,1),
 (400,'Approved',NULL,1,0,1,40,1),(410,'Picked',NULL,0,0,1,41,1),(450,'Presented',NULL,1,0,1,45,1),(460,'Pending Return',NULL,1,0,1,46,1),
 (480,'Sent',NULL,1,0,1,48,1),(490,'In Transit',NULL,0,0,1,49,1),(530,'Shipped',NULL,0,1,1,53,1),(540,'Returned',NULL,0,1,1,54,1),
@@ -68,7 +68,7 @@ GO
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES
 (100,7),(200,7),(300,7),(400,7),(410,7),(595,7),(600,7),
 (100,13),(600,13),
-(100,6),(310,6),(480,6),(490,6),(595,6),(600,6),
+(10,6),(100,6),(310,6),(480,6),(490,6),(550,6),(595,6),(600,6),
 (100,4),(530,4),(595,4),
 (450,10),(460,10),(540,10),(595,10),
 (100,2),(550,2),(595,2),
