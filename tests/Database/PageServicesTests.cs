@@ -82,7 +82,7 @@ namespace Tests.Database
         }
 
         [Fact]
-        public void PurchaseOrderIsSavedInItsFirstStatusListedAndLoaded()
+        public void PurchaseOrderIsSavedInItsFirstStatusWithALineListedAndLoaded()
         {
             int vendor, payTo;
             using (var db = fx.Connect())
@@ -97,12 +97,22 @@ namespace Tests.Database
                                                                                            Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
             Assert.True(po.DocNo > 0);
             Assert.Equal(StatusTypeEnum.OpenRecurring, po.StatusType);
+            // a line as the PO page adds it, for a part of the default Parts group the item page starts from
+            var part = new PartItem(session) { FullName = "Bought widget", Description = "Bought widget", UomRef = new EntityRef { Id = 1 },
+                                               ItemGroupRef = new EntityRef { Id = new ItemGroupService(session).GetIdByItemType((int)ItemTypeEnum.Part) } };
+            part.Save(ItemTypeEnum.Part);
+            po = new PurchaseOrderService(session).LoadAll(po.DocNo);
+            po.SavePurchaseOrderLineItem(po.AddPurchaseOrderLineItem(part.Id, 3, 2.5m));
             var listed = new PurchaseOrderService(fx.Session()).PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 });
             Assert.Contains(listed, p => p.DocNo == po.DocNo);
             var loaded = new PurchaseOrderService(fx.Session()).LoadAll(po.DocNo);
             Assert.Equal(vendor, loaded.VendorRef.Id);
             Assert.Equal(payTo, loaded.BillAddressRef.Id);
             Assert.Equal(po.StatusRef.Id, loaded.StatusRef.Id);
+            var line = Assert.Single(loaded.GetPurchaseOrderLineItems());
+            Assert.Equal(part.Id, line.ItemRef.Id);
+            Assert.Equal(3m, line.Quantity);
+            Assert.Equal(2.5m, line.Cost);
         }
     }
 }

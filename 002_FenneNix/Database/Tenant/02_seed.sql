@@ -176,6 +176,18 @@ VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL',
 GO
 INSERT INTO [tblBin] ([BinName],[LocID],[IsActive],[IsDefault],[IsAvailable]) VALUES ('Default',1,1,1,1);
 GO
+-- item groups (tblMakeUseType; ItemType = FenneNix.ItemTypeEnum): group 1 is the style-matrix group (SystemConsts.StyleItemGroupId,
+-- hidden), then the default group of each item type: the item page adds an item from its group, ItemGroupService keeps one default a type
+INSERT INTO [tblMakeUseType] ([MakeUseTypeName],[FullName],[MakeUseTypeShort],[ItemType],[IsDefault],[UnitOfMeasureID],[SaleUOMID],[SaleFactor],[PurchasesUOMID],[PurchaseFactor],[UseUOMID],[UseFactor],[IsSold],[IsPurchased],[IsUsed],[IsUIHidden],[IsActive],[CreatedBy],[CreatedDateTime]) VALUES
+('Style','Style','STY',10,0,1,1,1,1,1,1,1,1,1,1,1,1,'System',GETDATE()),
+('Parts','Parts','PRT',10,1,1,1,1,1,1,1,1,1,1,1,0,1,'System',GETDATE()),
+('Services','Services','SRV',20,1,1,1,1,1,1,1,1,1,1,0,0,1,'System',GETDATE()),
+('Jobs','Jobs','JOB',25,1,1,1,1,1,1,1,1,1,0,0,0,1,'System',GETDATE()),
+('Non-inventory parts','Non-inventory parts','NIP',30,1,1,1,1,1,1,1,1,1,1,1,0,1,'System',GETDATE()),
+('Other charges','Other charges','OTH',40,1,1,1,1,1,1,1,1,1,1,0,0,1,'System',GETDATE()),
+('Assemblies','Assemblies','ASM',45,1,1,1,1,1,1,1,1,1,0,1,0,1,'System',GETDATE()),
+('Kits','Kits','KIT',70,1,1,1,1,1,1,1,1,1,0,0,0,1,'System',GETDATE());
+GO
 
 -- custom-field slots: columns NCCustom1..5 of each table; QBField NULL = free slot
 INSERT INTO [refCustomFieldTables] ([TableId],[TableName],[TableDisplay],[IsActive],[AutoFillFrom],[FillType],[CanCopyFrom],[CanBeQBMapped],[CustomFields],[CanShowCustomFields]) VALUES
