@@ -114,5 +114,26 @@ namespace Tests.Database
             Assert.Equal(3m, line.Quantity);
             Assert.Equal(2.5m, line.Cost);
         }
+
+        [Fact]
+        public void ShipDocIsSavedListedAndLoaded()
+        {
+            int customer, shipTo;
+            using (var db = fx.Connect())
+            {
+                customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Shipped to', 'Shipped to') SELECT IDENT_CURRENT('Customer')"));
+                shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity) VALUES ('Dock', " + customer + ", '2 Quay St', 'Springfield') SELECT IDENT_CURRENT('tblAddresses')"));
+            }
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            var session = fx.Session();
+            var sd = new ShipDocService(session).Save(new ShipDoc(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo },
+                                                                            Date = DateTime.Today, LocationRef = new EntityRef { Id = 1 } });
+            Assert.True(sd.DocNo > 0);
+            // the list and the loader build the ship doc with its parameterless constructor and fill its tax amounts
+            Assert.Contains(new ShipDocService(fx.Session()).PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 }), d => d.DocNo == sd.DocNo);
+            var loaded = new ShipDocService(fx.Session()).LoadAll(sd.DocNo);
+            Assert.Equal(customer, loaded.CustomerRef.Id);
+            Assert.Equal(shipTo, loaded.ShipToRef.Id);
+        }
     }
 }

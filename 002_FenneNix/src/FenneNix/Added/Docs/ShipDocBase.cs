@@ -21,10 +21,8 @@ namespace FenneNix
         private DateTime? _oldDate;
         private DateTime _date;
 
-        public ShipDocBase()
+        public ShipDocBase() : this(null, RecordTypeEnum.ShipDoc)   // as SalesOrder() / Quote(): Initialize gives the loader the tax infos it fills
         {
-            LineItems = new List<LineItem>();
-            IntegrationRef = new DocExternalRef();
         }
 
         public ShipDocBase(SessionInfo session, RecordTypeEnum tranType) : base(session, tranType)
