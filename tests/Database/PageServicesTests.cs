@@ -10,9 +10,9 @@ using Xunit;
 
 namespace Tests.Database
 {
-    /// <summary>Every FenneNix data service the web application's pages use (a DataServiceAttributes&lt;T&gt; service that
-    /// 003_ELVODEX names, or whose entity is the type argument of its NCListModel / GenericEditorModel) lists its entity on
-    /// the shipped schema the way the list pages do (PagedList, page 1), and loads what it listed.</summary>
+    /// <summary>Every FenneNix data service the web application's pages use (a DataServiceAttributes&lt;T&gt; or DataServiceNonFields&lt;T&gt;
+    /// service that 003_ELVODEX names, or whose entity is the type argument of its NCListModel / GenericEditorModel) lists its entity
+    /// on the shipped schema the way the list pages do (PagedList, page 1; List for the reference lists), and loads what it listed.</summary>
     public class PageServicesTests : IClassFixture<DatabaseFixture>
     {
         readonly DatabaseFixture fx;
@@ -21,7 +21,8 @@ namespace Tests.Database
         static Type EntityOf(Type service)
         {
             for (var b = service.BaseType; b != null; b = b.BaseType)
-                if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(DataServiceAttributes<>)) return b.GetGenericArguments()[0];
+                if (b.IsGenericType && (b.GetGenericTypeDefinition() == typeof(DataServiceAttributes<>) || b.GetGenericTypeDefinition() == typeof(DataServiceNonFields<>)))
+                    return b.GetGenericArguments()[0];
             return null;
         }
 
@@ -60,8 +61,9 @@ namespace Tests.Database
                 try
                 {
                     dynamic svc = Activator.CreateInstance(type, fx.Session());
-                    var list = (IList)svc.PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 });
-                    var idProperty = EntityOf(type).GetProperty("Id") ?? EntityOf(type).GetProperty("DocNo");   // documents load by DocNo
+                    bool paged = type.GetMethod("PagedList", new[] { typeof(Filter), typeof(Sort), typeof(Paging) }) != null;   // reference lists (DataServiceNonFields) list whole
+                    var list = paged ? (IList)svc.PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 }) : (IList)svc.List();
+                    var idProperty = EntityOf(type).GetProperty("Id") ?? EntityOf(type).GetProperty("DocNo") ?? EntityOf(type).GetProperty("ID");   // documents load by DocNo
                     // addresses load through their customer / vendor (Load(int) refuses on these two)
                     if (list.Count == 0 || idProperty == null || type == typeof(CustomerAddressService) || type == typeof(VendorAddressService)) continue;
                     step = "load";

@@ -106,6 +106,14 @@ INSERT INTO [refPriceLevelType] ([PriceLevelTypeID],[PriceLevelTypeName],[Descri
 (140,'Vendor Discount','Vendor cost per item',1);
 UPDATE [refPriceLevelType] SET [EntityPriceType] = CASE WHEN [IsVendorPrice] = 1 THEN 2 ELSE 0 END;   -- PriceLevelEntityTypeEnum: Customer, Item, Vendor
 GO
+-- the repair types of the RMA type page (FenneNix.RepairTypeEnum) and the carriers of the carrier-account page (ShippingCarrierType)
+INSERT INTO [refRepairType] ([ID],[Name]) VALUES (1,'Repair'),(2,'Return and repair for customer'),(3,'Return and repair for stock'),(4,'Return and replace'),(5,'Internal');
+GO
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('FedEx');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('UPS');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('USPS');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('Canada Post');
+GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
 INSERT INTO [refTimeZone] ([Id],[Name],[UseDaylightTime],[GmtAdjustment]) VALUES
