@@ -3,7 +3,7 @@ using System;
 // that the records the carrier engines hold compile.
 namespace MimeCore
 {
-	internal class Address2 : System.ICloneable
+	internal partial class Address2 : System.ICloneable
 	{
 		private TextBuffer phone = new TextBuffer();
 		private TextBuffer email = new TextBuffer();
@@ -133,7 +133,7 @@ namespace MimeCore
         }
 	}
 
-	internal sealed class ParcelOptions : System.ICloneable
+	internal class ParcelOptions : System.ICloneable
 	{
 		private int width;
 		private int height;

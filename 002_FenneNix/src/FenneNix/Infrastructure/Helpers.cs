@@ -76,6 +76,13 @@ namespace FenneNix
             return GetPropertyValueFromString(value, type);
         }
 
+        /// <summary>Sets a property of the object from a posted string, converted to the property's type (the callers' spelling).</summary>
+        public static void PopluateObjectValue(object obj, string propertyName, string value)
+        {
+            PropertyInfo p = obj.GetType().GetProperty(propertyName, GetFlags());
+            p.SetValue(obj, (object)GetPropertyValueFromString(value, p.PropertyType), null);
+        }
+
         public static bool IsProperty(object obj, string propertyName)
         {
             return obj != null && obj.GetType().GetProperty(propertyName, GetFlags()) != null;
@@ -191,11 +198,11 @@ namespace FenneNix
             return s.Substring(s.Length - length);
         }
 
-        /// <summary>All but the last visible characters replaced by X (card numbers).</summary>
-        public static string MaskInput(this string s, int visible)
+        /// <summary>All but the last visible characters replaced by the mask character (card numbers).</summary>
+        public static string MaskInput(this string s, int visible, char mask = 'X')
         {
             if (string.IsNullOrEmpty(s) || s.Length <= visible) return s;
-            return new string('X', s.Length - visible) + s.Substring(s.Length - visible);
+            return new string(mask, s.Length - visible) + s.Substring(s.Length - visible);
         }
 
         public static int Asc(char c)
@@ -294,6 +301,27 @@ namespace FenneNix
         public static DateTime EndOfYear(DateTime d)
         {
             return new DateTime(d.Year, 12, 31).AddDays(1).AddTicks(-1);
+        }
+
+        /// <summary>The first day of the interval (day, week, month, quarter, year) d falls in; ThisMonthEnd: the end of d's month.</summary>
+        public static DateTime GetBeginingOfPeriod(DateTime d, DisplayDateIntervalEnum interval)
+        {
+            switch (interval)
+            {
+                case DisplayDateIntervalEnum.week: return BeginningOfWeek(d);
+                case DisplayDateIntervalEnum.month: return BeginningOfMonth(d);
+                case DisplayDateIntervalEnum.quarter: return BeginningOfQuarter(d);
+                case DisplayDateIntervalEnum.year: return BeginningOfYear(d);
+                case DisplayDateIntervalEnum.ThisMonthEnd: return EndOfMonth(d);
+                default: return d.Date;
+            }
+        }
+
+        /// <summary>The time rounded up to the next whole interval (a time on a whole interval stays); null stays null.</summary>
+        public static DateTime? RoundUp(DateTime? dt, TimeSpan interval)
+        {
+            if (dt == null) return null;
+            return new DateTime((dt.Value.Ticks + interval.Ticks - 1) / interval.Ticks * interval.Ticks, dt.Value.Kind);
         }
 
         /// <summary>The first date from d on (d itself included) that falls on the weekday.</summary>
