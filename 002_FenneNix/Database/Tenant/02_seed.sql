@@ -59,7 +59,7 @@ GO
 -- document statuses: refDocStatusType (FenneNix.StatusTypeEnum), what each applies to, and the editable
 -- status list per document type (tblRMAStatus; DisplayOrder 1 = the status a new document starts in)
 INSERT INTO [refDocStatusType] ([Id],[Name],[Description],[CanReplicate],[IsClosed],[IsSystem],[DisplayOrder],[IsActive]) VALUES
-(4,'Waiting',NULL,1,0,1,1,1),(5,'Ready',NULL,1,0,1,2,1),(6,'In Production',NULL,0,0,1,3,1),(7,'Finished',NULL,0,1,1,4,1),(8,'History',NULL,0,1,1,5,1),
+(10,'Open',NULL,1,0,1,0,1),(4,'Waiting',NULL,1,0,1,1,1),(5,'Ready',NULL,1,0,1,2,1),(6,'In Production',NULL,0,0,1,3,1),(7,'Finished',NULL,0,1,1,4,1),(8,'History',NULL,0,1,1,5,1),
 (100,'Processing',NULL,1,0,1,10,1),(200,'Credit Hold',NULL,1,0,1,20,1),(300,'Payment Pending',NULL,1,0,1,30,1),(310,'Released',NULL,1,0,1,31,1),
 (400,'Approved',NULL,1,0,1,40,1),(410,'Picked',NULL,0,0,1,41,1),(450,'Presented',NULL,1,0,1,45,1),(460,'Pending Return',NULL,1,0,1,46,1),
 (480,'Sent',NULL,1,0,1,48,1),(490,'In Transit',NULL,0,0,1,49,1),(530,'Shipped',NULL,0,1,1,53,1),(540,'Returned',NULL,0,1,1,54,1),
@@ -68,7 +68,7 @@ GO
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES
 (100,7),(200,7),(300,7),(400,7),(410,7),(595,7),(600,7),
 (100,13),(600,13),
-(100,6),(310,6),(480,6),(490,6),(595,6),(600,6),
+(10,6),(100,6),(310,6),(480,6),(490,6),(550,6),(595,6),(600,6),
 (100,4),(530,4),(595,4),
 (450,10),(460,10),(540,10),(595,10),
 (100,2),(550,2),(595,2),
@@ -104,6 +104,15 @@ INSERT INTO [refPriceLevelType] ([PriceLevelTypeID],[PriceLevelTypeName],[Descri
 (120,'Customer Stacked Percentages','Percentages applied in turn',0),
 (130,'Volume Discount By Price','A price by quantity breaks',0),
 (140,'Vendor Discount','Vendor cost per item',1);
+UPDATE [refPriceLevelType] SET [EntityPriceType] = CASE WHEN [IsVendorPrice] = 1 THEN 2 ELSE 0 END;   -- PriceLevelEntityTypeEnum: Customer, Item, Vendor
+GO
+-- the repair types of the RMA type page (FenneNix.RepairTypeEnum) and the carriers of the carrier-account page (ShippingCarrierType)
+INSERT INTO [refRepairType] ([ID],[Name]) VALUES (1,'Repair'),(2,'Return and repair for customer'),(3,'Return and repair for stock'),(4,'Return and replace'),(5,'Internal');
+GO
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('FedEx');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('UPS');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('USPS');
+INSERT INTO [ShippingCarrier] ([Name]) VALUES ('Canada Post');
 GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
@@ -174,6 +183,18 @@ INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[Loc
 VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
 GO
 INSERT INTO [tblBin] ([BinName],[LocID],[IsActive],[IsDefault],[IsAvailable]) VALUES ('Default',1,1,1,1);
+GO
+-- item groups (tblMakeUseType; ItemType = FenneNix.ItemTypeEnum): group 1 is the style-matrix group (SystemConsts.StyleItemGroupId,
+-- hidden), then the default group of each item type: the item page adds an item from its group, ItemGroupService keeps one default a type
+INSERT INTO [tblMakeUseType] ([MakeUseTypeName],[FullName],[MakeUseTypeShort],[ItemType],[IsDefault],[UnitOfMeasureID],[SaleUOMID],[SaleFactor],[PurchasesUOMID],[PurchaseFactor],[UseUOMID],[UseFactor],[IsSold],[IsPurchased],[IsUsed],[IsUIHidden],[IsActive],[CreatedBy],[CreatedDateTime]) VALUES
+('Style','Style','STY',10,0,1,1,1,1,1,1,1,1,1,1,1,1,'System',GETDATE()),
+('Parts','Parts','PRT',10,1,1,1,1,1,1,1,1,1,1,1,0,1,'System',GETDATE()),
+('Services','Services','SRV',20,1,1,1,1,1,1,1,1,1,1,0,0,1,'System',GETDATE()),
+('Jobs','Jobs','JOB',25,1,1,1,1,1,1,1,1,1,0,0,0,1,'System',GETDATE()),
+('Non-inventory parts','Non-inventory parts','NIP',30,1,1,1,1,1,1,1,1,1,1,1,0,1,'System',GETDATE()),
+('Other charges','Other charges','OTH',40,1,1,1,1,1,1,1,1,1,1,0,0,1,'System',GETDATE()),
+('Assemblies','Assemblies','ASM',45,1,1,1,1,1,1,1,1,1,0,1,0,1,'System',GETDATE()),
+('Kits','Kits','KIT',70,1,1,1,1,1,1,1,1,1,0,0,0,1,'System',GETDATE());
 GO
 
 -- custom-field slots: columns NCCustom1..5 of each table; QBField NULL = free slot
