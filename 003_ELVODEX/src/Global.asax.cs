@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 
@@ -12,12 +16,57 @@ namespace ELVODEX
         protected void Application_Start()
         {
             RegisterAll(RouteTable.Routes, GlobalFilters.Filters);
+            ViewEngines.Engines.Clear();
+            ViewEngines.Engines.Add(new CaseInsensitiveRazorViewEngine());
         }
 
         public static void RegisterAll(RouteCollection routes, GlobalFilterCollection filters)
         {
             FilterConfig.RegisterGlobalFilters(filters);
             RouteConfig.RegisterRoutes(routes);
+        }
+    }
+
+    /// <summary>
+    /// Razor views found whatever the case of the controller or view name (on Windows "~/Views/Notification/Index.cshtml"
+    /// opens ~/Views/notification/Index.cshtml; Linux file names are case-sensitive): each path is matched to the files' own case.
+    /// </summary>
+    public class CaseInsensitiveRazorViewEngine : RazorViewEngine
+    {
+        protected override bool FileExists(ControllerContext controllerContext, string virtualPath)
+        {
+            return ActualPath(virtualPath) != null;
+        }
+
+        protected override IView CreateView(ControllerContext controllerContext, string viewPath, string masterPath)
+        {
+            return base.CreateView(controllerContext, ActualPath(viewPath) ?? viewPath, masterPath);
+        }
+
+        protected override IView CreatePartialView(ControllerContext controllerContext, string partialPath)
+        {
+            return base.CreatePartialView(controllerContext, ActualPath(partialPath) ?? partialPath);
+        }
+
+        /// <summary>The virtual path as the file is named on disk, null when there is no such file.</summary>
+        public static string ActualPath(string virtualPath)
+        {
+            if (string.IsNullOrEmpty(virtualPath) || !virtualPath.StartsWith("~/"))
+                return null;
+            string dir = HostingEnvironment.MapPath("~/");
+            if (File.Exists(Path.Combine(dir, virtualPath.Substring(2))))
+                return virtualPath;
+            string path = "~";
+            foreach (string part in virtualPath.Substring(2).Split('/'))
+            {
+                string entry = Directory.Exists(dir) ? Directory.GetFileSystemEntries(dir)
+                    .FirstOrDefault(e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase)) : null;
+                if (entry == null)
+                    return null;
+                dir = entry;
+                path += "/" + Path.GetFileName(entry);
+            }
+            return File.Exists(dir) ? path : null;
         }
     }
 }

@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Walks the running site (deploy/start.sh): logs in with the seeded login, opens every link of the rendered app menu,
+# each list's lists/getData JSON and the pages given as arguments; prints "status URL" per page, "ERR" where the page
+# shows the error page (Views/Shared/Error.cshtml) or a server error. Usage: bash deploy/check-pages.sh [/extra/url ...]
+BASE=${BASE:-http://127.0.0.1:${WEB_PORT:-8080}}
+JAR=$(mktemp); OUT=$(mktemp); trap 'rm -f "$JAR" "$OUT"' EXIT
+get() { curl -s -L -b "$JAR" -c "$JAR" -o "$OUT" -w '%{http_code} %{url_effective}' "$@"; }
+tok=$(curl -s -b "$JAR" -c "$JAR" "$BASE/account/Login" | sed -n 's/.*name="__RequestVerificationToken" type="hidden" value="\([^"]*\)".*/\1/p')
+echo "login: $(get --data-urlencode "__RequestVerificationToken=$tok" --data-urlencode "Email=${EMAIL:-admin@elvodex.local}" \
+  --data-urlencode "Password=${PASSWORD:-Elvodex#2026}" --data-urlencode TargetUrl= "$BASE/account/Login")"
+urls=$(get "$BASE/apphome" > /dev/null; sed -n '/<ul/,$p' "$OUT" | grep -o 'href="/[^"#]*"' | sed 's/href="//;s/"$//' | grep -v '^/\(Content\|Scripts\)/' | sort -u)
+fails=0
+for u in $urls "$@"; do
+  r=$(get "$BASE$u"); code=${r%% *}
+  if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in' "$OUT"; then
+    fails=$((fails+1)); echo "ERR $u -> $r  $(grep -o '<p class="error-message">[^<]*' "$OUT" | sed 's/.*>//' | head -1)"
+  else echo "$u -> $r  $(case "$r" in *otification*) sed -n 's/.*class="message">\([^<]*\).*/\1/p' "$OUT" | head -1;; esac)"; fi
+  t=$(echo "$u" | sed -n 's#^/lists/fl\(/\|?[a-zA-Z]*=\)\([A-Za-z0-9]*\).*#\2#p')
+  [ -n "$t" ] && echo "  getData: $(get "$BASE/lists/getData?Type=$t") $(head -c 150 "$OUT")"
+done
+echo "$fails page(s) failed"; [ "$fails" = 0 ]
