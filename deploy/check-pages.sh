@@ -11,8 +11,9 @@ echo "login: $(get --data-urlencode "__RequestVerificationToken=$tok" --data-url
 urls=$(get "$BASE/apphome" > /dev/null; sed -n '/<ul/,$p' "$OUT" | grep -o 'href="/[^"#]*"' | sed 's/href="//;s/"$//' | grep -v '^/\(Content\|Scripts\)/' | sort -u)
 fails=0
 for u in $urls "$@"; do
+  case "$u" in */Details|*/Detail) u="$u/${ID:-1}";; esac  # a details page opens one record
   r=$(get "$BASE$u"); code=${r%% *}
-  if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in' "$OUT"; then
+  if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in\|class="message">Critical error' "$OUT"; then
     fails=$((fails+1)); echo "ERR $u -> $r  $(grep -o '<p class="error-message">[^<]*' "$OUT" | sed 's/.*>//' | head -1)"
   else echo "$u -> $r  $(case "$r" in *otification*) sed -n 's/.*class="message">\([^<]*\).*/\1/p' "$OUT" | head -1;; esac)"; fi
   t=$(echo "$u" | sed -n 's#^/lists/fl\(/\|?[a-zA-Z]*=\)\([A-Za-z0-9]*\).*#\2#p')

@@ -18,6 +18,8 @@ CREATE TABLE [Account] (
     [ListID] nvarchar(255) NULL,
     [AccountType] nvarchar(255) NULL,
     [Name] nvarchar(255) NULL,
+    [AccountNumber] nvarchar(99) NULL, [SubLevel] int NULL, [Description] nvarchar(max) NULL, [ProxyRef] int NULL, [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL, [EditSequence] nvarchar(50) NULL, [SyncQB] bit NULL DEFAULT 1, [IsActive] bit NULL DEFAULT 1, [RecordInfo] nvarchar(max) NULL,
     CONSTRAINT [PK_Account] PRIMARY KEY ([NCAccountID])
 );
 GO
@@ -1328,6 +1330,7 @@ CREATE TABLE [refPaymentType] (
 GO
 
 CREATE TABLE [refPriceLevelType] (
+    [EntityPriceType] int NULL,
     [PriceLevelTypeID] int NOT NULL,
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
@@ -1447,6 +1450,7 @@ CREATE TABLE [refTranType] (
 GO
 
 CREATE TABLE [ReorderAnalysis] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [RecordType] int NULL,
@@ -1598,6 +1602,7 @@ CREATE TABLE [SavedReport] (
 GO
 
 CREATE TABLE [SavedTemplate] (
+    [FormatType] int NULL,
     [TemplateType] int NULL,
     [Name] nvarchar(50) NULL,
     [Description] nvarchar(255) NULL,
@@ -2339,6 +2344,7 @@ CREATE TABLE [tblNote] (
 GO
 
 CREATE TABLE [tblPO] (
+    [Revision] smallint NULL,
     [POID] int NOT NULL,
     [POTranID] int NOT NULL,
     [POIsClosed] bit NULL DEFAULT 0,
@@ -3305,6 +3311,7 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,
     [WOID] int IDENTITY(1,1) NOT NULL,
@@ -3641,7 +3648,7 @@ GO
 CREATE TABLE [refChartAppMenu] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ChartId] int NULL,
-    [AppMenuId] int NULL,
+    [MenuId] int NULL,
     [DisplayOrder] int NULL,
     CONSTRAINT [PK_refChartAppMenu] PRIMARY KEY ([Id])
 );
