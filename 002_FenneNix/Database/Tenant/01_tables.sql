@@ -1342,6 +1342,7 @@ CREATE TABLE [refPaymentType] (
 GO
 
 CREATE TABLE [refPriceLevelType] (
+    [EntityPriceType] int NULL,
     [PriceLevelTypeID] int NOT NULL,
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
@@ -1462,6 +1463,7 @@ CREATE TABLE [refTranType] (
 GO
 
 CREATE TABLE [ReorderAnalysis] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [RecordType] int NULL,
@@ -1614,6 +1616,7 @@ CREATE TABLE [SavedReport] (
 GO
 
 CREATE TABLE [SavedTemplate] (
+    [FormatType] int NULL,
     [TemplateType] int NULL,
     [Name] nvarchar(50) NULL,
     [Description] nvarchar(255) NULL,
@@ -3334,6 +3337,7 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,
     [WOID] int IDENTITY(1,1) NOT NULL,
@@ -3680,7 +3684,7 @@ GO
 CREATE TABLE [refChartAppMenu] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ChartId] int NULL,
-    [AppMenuId] int NULL,
+    [MenuId] int NULL,
     [DisplayOrder] int NULL,
     CONSTRAINT [PK_refChartAppMenu] PRIMARY KEY ([Id])
 );
