@@ -1093,9 +1093,6 @@ CREATE TABLE [Payment] (
     [IsActive] bit NULL DEFAULT 1,
     [DocStatusId] int NULL,
     [LocID] int NULL,
-    [PaymentType] int NULL,
-    [QBTxnID] nvarchar(50) NULL,
-    [FXRate] decimal(18,4) NULL,
     CONSTRAINT [PK_Payment] PRIMARY KEY ([ID])
 );
 GO
@@ -1342,12 +1339,11 @@ CREATE TABLE [refPaymentType] (
 GO
 
 CREATE TABLE [refPriceLevelType] (
-    [EntityPriceType] int NULL,
+    [EntityPriceType] int NULL DEFAULT 0,
     [PriceLevelTypeID] int NOT NULL,
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
     [IsVendorPrice] bit NULL DEFAULT 0,
-    [EntityPriceType] int NULL DEFAULT 0,
     CONSTRAINT [PK_refPriceLevelType] PRIMARY KEY ([PriceLevelTypeID])
 );
 GO
@@ -1485,7 +1481,6 @@ CREATE TABLE [ReorderAnalysis] (
     [StartedDateTime] datetime NULL,
     [FinishedDateTime] datetime NULL,
     [LastResultsDateTime] datetime NULL,
-    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_ReorderAnalysis] PRIMARY KEY ([Id])
 );
 GO
@@ -1638,7 +1633,6 @@ CREATE TABLE [SavedTemplate] (
     [IsLocked] bit NULL DEFAULT 0,
     [Subject] nvarchar(255) NULL,
     [IsActive] bit NULL DEFAULT 1,
-    [FormatType] int NULL,
     CONSTRAINT [PK_SavedTemplate] PRIMARY KEY ([Id])
 );
 GO
@@ -1945,7 +1939,6 @@ CREATE TABLE [tblBill] (
     [NCCustom5] nvarchar(255) NULL,
     [BillSourceID] int NULL,
     [BillSourceTranTypeID] int NULL,
-    [Revision] smallint NULL,
     [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblBill] PRIMARY KEY ([BillID], [BillTranID])
 );
@@ -2415,7 +2408,6 @@ CREATE TABLE [tblPO] (
     [NCCustom5] nvarchar(255) NULL,
     [POClosedDate] datetime NULL,
     [StatusType] int NULL,
-    [Revision] smallint NULL,
     [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
@@ -2949,7 +2941,6 @@ CREATE TABLE [tblShipDoc] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    [SDPaymentAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblShipDoc] PRIMARY KEY ([SDID], [SDTranType])
 );
 GO
@@ -3358,7 +3349,6 @@ CREATE TABLE [tblWorkOrder] (
     [WOClass] int NULL,
     [DocStatusId] int NULL,
     [WOLastStepId] int NULL,
-    [WOQBTxnID] nvarchar(50) NULL,
     [WOSyncQB] bit NULL DEFAULT 0,
     [ActgSyncDateTime] datetime NULL,
     [ValueAmount] decimal(18,5) NULL,
@@ -3368,10 +3358,6 @@ CREATE TABLE [tblWorkOrder] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    [WOQBTxnID] nvarchar(50) NULL,
-    [WOSyncQB] bit NULL DEFAULT 1,
-    [ActgSyncDateTime] datetime NULL,
-    [ValueAmount] decimal(18,4) NULL,
     CONSTRAINT [PK_tblWorkOrder] PRIMARY KEY ([WOID])
 );
 GO
