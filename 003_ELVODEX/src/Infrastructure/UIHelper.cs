@@ -14,7 +14,7 @@ namespace ELVODEX
     /// <summary>Menus, transaction types, static lookup lists and resource texts for the pages.</summary>
     public static class UIHelper
     {
-        private const string MenuSessionKey = "AppMenu";
+        private const string MenuSessionKey = "AppMenuEntries"; // "AppMenu" holds the rendered menu (MVCStringHelper.MainAppMenu)
         private static readonly ConcurrentDictionary<int, List<TranType>> TranTypesByTenant = new ConcurrentDictionary<int, List<TranType>>();
 
         #region Menus

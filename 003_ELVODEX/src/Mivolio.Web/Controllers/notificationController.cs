@@ -47,7 +47,7 @@ namespace ELVODEX.Controllers
             {
             }
 
-            return View(noticeModel);
+            return View("~/Views/notification/Index.cshtml", noticeModel); // reached as "Notification" too: view folders are case-sensitive under Mono
         }
     }
 }

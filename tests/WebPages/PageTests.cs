@@ -1,0 +1,113 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Web.Mvc;
+using Tests.Web;
+using Xunit;
+
+namespace Tests.WebPages
+{
+    /// <summary>Reads and writes the site's database from inside the running site (only in the tests' copy of the site).</summary>
+    public class webdbController : Controller
+    {
+        public ActionResult Scalar(string sql)
+        {
+            using (var db = new global::FenneNix.DBConn())
+                return Content(db.ExecScalarString(sql));
+        }
+    }
+
+    /// <summary>Pages as the running site serves them to a signed-in user: the controller the routes name, its page
+    /// model loaded from the SQL Server stand-in, the view rendered by Razor inside the App layout; a form posted to an
+    /// edit action and the record it saved; a notice passed on under another name than id.</summary>
+    [Collection("site")]
+    public class PageTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public PageTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        private static string Token(string page)
+        {
+            return Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        private SiteResponse Get(string path, string query = "")
+        {
+            return site.Get(path, query, cookies);
+        }
+
+        private string Scalar(string sql)
+        {
+            return Get("/webdb/Scalar", "sql=" + Uri.EscapeDataString(sql)).Body;
+        }
+
+        /// <summary>Follows a redirect to the notification page and gives the page.</summary>
+        private string Notice(SiteResponse redirect)
+        {
+            Assert.Equal(302, redirect.Status);
+            string[] to = redirect.Location.Split('?');
+            Assert.Equal("/notification", to[0], StringComparer.OrdinalIgnoreCase);
+            SiteResponse page = Get(to[0], to.Length > 1 ? to[1] : "");
+            Assert.Equal(200, page.Status);
+            return page.Body;
+        }
+
+        [Fact]
+        public void ListPageShowsTheRowsOfItsTypeInTheAppLayout()
+        {
+            SiteResponse page = Get("/lists/fl/Location");
+            Assert.Equal(200, page.Status);
+            Assert.Contains("<span class=\"user\">Admin User</span>", page.Body);
+            Assert.Matches("<div id=\"mainmenu\"><ul><li menuId=", page.Body);
+            Assert.Contains("<table class=\"list-table\">", page.Body);
+            Assert.Contains("Main Warehouse", page.Body);
+            Assert.Contains("href=\"/lists/exportListToCSV/Location\"", page.Body);
+        }
+
+        [Fact]
+        public void DetailsPageShowsTheLoadedRecord()
+        {
+            SiteResponse page = Get("/location/Details/1");
+            Assert.Equal(200, page.Status);
+            Assert.Contains("<h1>Location - Main Warehouse</h1>", page.Body);
+            Assert.Contains("<tr><th>City</th><td>Springfield</td></tr>", page.Body);
+            Assert.Contains("<a href=\"/location/Edit/1\" class=\"edit\">Edit</a>", page.Body);
+        }
+
+        [Fact]
+        public void EditFormPostedSavesTheRecordItsFieldsName()
+        {
+            SiteResponse edit = Get("/location/Edit/0");
+            Assert.Equal(200, edit.Status);
+            Assert.Contains("<form action=\"/location/Edit/0\"", edit.Body);
+            Assert.Contains("name=\"Name\"", edit.Body);
+            Assert.Contains("name=\"City\"", edit.Body);
+            string name = "Dock " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            SiteResponse saved = site.Post("/location/Edit/0", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(edit.Body))
+                + "&recordTypeId=150&nccheckboxprops=IsActive%2CIsAvailable&Id=0&ParentId=0&Name=" + Uri.EscapeDataString(name)
+                + "&City=Peoria&State=IL&IsActive=true", cookies);
+            Assert.Equal(200, saved.Status);
+            string id = Regex.Match(saved.Body, "^\"/location/Details/(\\d+)\"$").Groups[1].Value;
+            Assert.NotEqual("", id);
+            Assert.Equal(name + "|Peoria|1|0", Scalar("SELECT LocLocation + '|' + LocCity + '|' + CAST(LocActive AS nvarchar) + '|' + CAST(LocAvailable AS nvarchar) FROM tblLocations WHERE LocID = " + id));
+        }
+
+        [Fact]
+        public void ANoticePassedUnderAnotherNameReachesTheNotificationPage()
+        {
+            SiteResponse unknown = Get("/lists/fl/NoSuchList");
+            Assert.Contains("key=", unknown.Location);
+            Assert.Contains(global::FenneNix.Resources.ValidationErrors.InvalidRecordType, Notice(unknown));
+        }
+    }
+}
