@@ -84,6 +84,29 @@ namespace Tests.WebPages
             Assert.Contains("<a href=\"/location/Edit/1\" class=\"edit\">Edit</a>", page.Body);
         }
 
+        /// <summary>A sales order of a new customer shipping to one of its addresses (the order's load joins both).</summary>
+        private string NewSalesOrder(string customerPO)
+        {
+            string customer = Scalar("INSERT INTO Customer (FullName, Name, CompanyName) VALUES ('Acme Tools', 'Acme Tools', 'Acme Tools') SELECT IDENT_CURRENT('Customer')");
+            string address = Scalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity, AddIsActive) VALUES ('Dock', " + customer + ", '9 Quay Road', 'Peoria', 1) SELECT IDENT_CURRENT('tblAddresses')");
+            return Scalar("INSERT INTO tblSalesOrder (SOTranTypeID, SOCustomerID, SOShipToID, SOCustomerPO, SOOrderDate, SODueDate) VALUES ("
+                + (int)global::FenneNix.RecordTypeEnum.SalesOrder + ", " + customer + ", " + address + ", '" + customerPO + "', '2026-05-01', '2026-05-10') SELECT IDENT_CURRENT('tblSalesOrder')");
+        }
+
+        [Fact]
+        public void DocumentEditPageShowsTheOrderInTheFieldsItsSavePostReads()
+        {
+            string so = NewSalesOrder("PO-77");
+            SiteResponse page = Get("/salesorder/Edit/" + so);
+            Assert.Equal(200, page.Status);
+            Assert.Contains("<h1>Sales order - " + so + "</h1>", page.Body);
+            Assert.Contains("<form action=\"/salesorder/Edit/" + so + "\"", page.Body);
+            Assert.Contains("<input type=\"hidden\" name=\"recordTypeId\" value=\"" + (int)global::FenneNix.RecordTypeEnum.SalesOrder + "\" />", page.Body);
+            Assert.Contains("name=\"CustomerPO\" id=\"CustomerPO\" value=\"PO-77\"", page.Body);
+            Assert.Contains("name=\"Date\" id=\"Date\" value=\"5/1/2026\"", page.Body);
+            Assert.Contains("<option value=\"1\">Main Warehouse</option>", page.Body);
+        }
+
         [Fact]
         public void EditFormPostedSavesTheRecordItsFieldsName()
         {
