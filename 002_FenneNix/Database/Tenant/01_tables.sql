@@ -1332,7 +1332,6 @@ CREATE TABLE [refPriceLevelType] (
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
     [IsVendorPrice] bit NULL DEFAULT 0,
-    [EntityPriceType] int NULL DEFAULT 0,
     CONSTRAINT [PK_refPriceLevelType] PRIMARY KEY ([PriceLevelTypeID])
 );
 GO
