@@ -94,7 +94,7 @@ namespace Tests.WebPages
         }
 
         [Fact]
-        public void DocumentEditPageShowsTheOrderInTheFieldsItsSavePostReads()
+        public void DocumentEditPageShowsTheOrderAndSavesTheFieldsItPostsBack()
         {
             string so = NewSalesOrder("PO-77");
             SiteResponse page = Get("/salesorder/Edit/" + so);
@@ -105,6 +105,20 @@ namespace Tests.WebPages
             Assert.Contains("name=\"CustomerPO\" id=\"CustomerPO\" value=\"PO-77\"", page.Body);
             Assert.Contains("name=\"Date\" id=\"Date\" value=\"5/1/2026\"", page.Body);
             Assert.Contains("<option value=\"1\">Main Warehouse</option>", page.Body);
+
+            // the form as a browser posts it: its text and hidden fields, two of them changed
+            var form = new System.Text.StringBuilder("__RequestVerificationToken=" + Uri.EscapeDataString(Token(page.Body)));
+            foreach (Match field in Regex.Matches(page.Body, "<input type=\"(?:text|hidden)\" name=\"([^\"]+)\" (?:id=\"[^\"]*\" )?value=\"([^\"]*)\""))
+            {
+                string name = field.Groups[1].Value, value = field.Groups[2].Value;
+                if (name == "CustomerPO") value = "PO-88";
+                if (name == "InternalNotes") value = "Rush";
+                form.Append('&').Append(name).Append('=').Append(Uri.EscapeDataString(value));
+            }
+            SiteResponse saved = site.Post("/salesorder/Edit/" + so, form.ToString(), cookies);
+            Assert.Equal(302, saved.Status);
+            Assert.Equal("/salesorder/Details/" + so, saved.Location);
+            Assert.Equal("PO-88|Rush|Peoria", Scalar("SELECT ISNULL(SOCustomerPO, '-') + '|' + ISNULL(SOInternalNotes, '-') + '|' + ISNULL(SOShipAddCity, '-') FROM tblSalesOrder WHERE SOID = " + so));
         }
 
         [Fact]
