@@ -41,6 +41,7 @@ namespace SqlServerStandIn
         /// <summary>Runs a SQL batch; tokens go to w (null: none, errors are thrown).</summary>
         public void ExecuteBatch(string sql, TokenWriter w)
         {
+            if (Trace) Console.Error.WriteLine("-- batch: " + sql);
             var script = Parse(sql, out var errors);
             if (errors.Count > 0)
             {
@@ -88,6 +89,7 @@ namespace SqlServerStandIn
             catch (SqlError e)
             {
                 if (Interrupted) throw new AbortBatch();
+                if (Trace) Console.Error.WriteLine("-- error " + e.Number + ": " + e.Message);
                 LastError = e.Number;
                 if (tryDepth > 0 || w == null) { if (w == null) lastThrown = e; throw; }
                 w.Message(true, e.Number, e.Class, e.Message, "", st.StartLine);

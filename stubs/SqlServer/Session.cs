@@ -18,7 +18,7 @@ namespace SqlServerStandIn
         /// <summary>The thread's newest error: one raised inside a function SQLite called comes back as SQLite's message.</summary>
         [ThreadStatic] public static SqlError Last;
         /// <summary>Errors SQL Server raises at compile time end the batch; the others end only the statement.</summary>
-        public bool AbortsBatch => Number == 102 || Number == 208 || Number == 207 || Number == 137 || Number == 195 || Number == 2812 || Number == 911 || Number == 156;
+        public bool AbortsBatch => Number == 102 || Number == 208 || Number == 207 || Number == 209 || Number == 137 || Number == 195 || Number == 2812 || Number == 911 || Number == 156;
     }
 
     public sealed class Server
@@ -276,7 +276,8 @@ namespace SqlServerStandIn
             }
             if (rc == raw.SQLITE_BUSY || rc == raw.SQLITE_LOCKED) return new SqlError(1222, 16, "Lock request time out period exceeded.");
             if (msg.StartsWith("no such table:")) return new SqlError(208, 16, "Invalid object name '" + obj + "'.");
-            if (msg.StartsWith("no such column:")) return new SqlError(207, 16, "Invalid column name '" + obj + "'.");
+            if (msg.StartsWith("no such column:")) return new SqlError(207, 16, "Invalid column name '" + obj.Substring(obj.LastIndexOf('.') + 1) + "'.");   // SQL Server names the column alone
+            if (msg.StartsWith("ambiguous column name:")) return new SqlError(209, 16, "Ambiguous column name '" + obj.Substring(obj.LastIndexOf('.') + 1) + "'.");
             if (msg.StartsWith("no such function:")) return new SqlError(195, 15, "'" + obj + "' is not a recognized built-in function name.");
             if (msg.Contains("already exists")) return new SqlError(2714, 16, "There is already an object named '" + msg + "' in the database.");
             if (msg.Contains("syntax error")) return new SqlError(102, 15, "Incorrect syntax: " + msg + " [" + sql + "]");
