@@ -38,6 +38,15 @@ namespace SqlServerStandIn
             return Convert.ToDouble(a, CultureInfo.InvariantCulture) + Convert.ToDouble(b, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A string compared with a column's value of another type, converted as SQL Server converts it (the string
+        /// becomes a number or a datetime), where SQLite's affinity would not (expressions of views and subqueries).</summary>
+        public static object As(object v, object like)
+        {
+            if (v is string s && IsNum(like)) return Num(s) ?? s;
+            if (v is string d && like is string t && Canonical.IsMatch(t)) return ColType.NormalizeDateLiteral(d) ?? d;
+            return v;
+        }
+
         static DateTime D(object v) => ColType.ToDateTime(v);
 
         static string Part(object p)
@@ -126,6 +135,7 @@ namespace SqlServerStandIn
             c.CreateFunction("sysutcdatetime", () => Fmt(DateTime.UtcNow));
             c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
             c.CreateFunction("tsql_add", (object a, object b) => Add(a, b), true);
+            c.CreateFunction("tsql_as", (object v, object like) => As(N(v), N(like)), true);
             c.CreateFunction("tsql_cast", (object v, string type) => (ColType.Parse(type) ?? ColType.NVarCharMax).ToStorage(N(v)), true);
             c.CreateFunction("year", (object d) => N(d) == null ? null : (object)(long)D(d).Year, true);
             c.CreateFunction("month", (object d) => N(d) == null ? null : (object)(long)D(d).Month, true);

@@ -88,6 +88,9 @@ namespace SqlServerStandIn
             "yy", "yyyy", "year", "qq", "q", "quarter", "mm", "m", "month", "dy", "y", "dayofyear", "dd", "d", "day", "wk", "ww", "week",
             "dw", "weekday", "hh", "hour", "mi", "n", "minute", "ss", "s", "second", "ms", "millisecond" };
 
+        /// <summary>A string literal or string variable: compared with a value of another type, SQL Server converts it to that type.</summary>
+        bool IsText(ScalarExpression e) => e is StringLiteral || (e is VariableReference v && !v.Name.StartsWith("@__") && GetVar(v.Name).Type.Kind == Kind.NVarChar);
+
         /// <summary>Rewrites a tree in place into what SQLite understands; returns the (possibly new) root.</summary>
         T Rewrite<T>(T root) where T : TSqlFragment => (T)Walk(root, RewriteNode);
 
@@ -109,6 +112,8 @@ namespace SqlServerStandIn
                     nt.TableHints.Clear();
                     return nt;
                 case BooleanComparisonExpression bc:   // SQL Server's default collation is case-insensitive, for every operand
+                    if (IsText(bc.SecondExpression) && !IsText(bc.FirstExpression) && !(bc.FirstExpression is ScalarSubquery)) bc.SecondExpression = Call("tsql_as", bc.SecondExpression, bc.FirstExpression);
+                    else if (IsText(bc.FirstExpression) && !IsText(bc.SecondExpression) && !(bc.SecondExpression is ScalarSubquery)) bc.FirstExpression = Call("tsql_as", bc.FirstExpression, bc.SecondExpression);
                     if (bc.FirstExpression is PrimaryExpression pe) { if (pe.Collation == null) pe.Collation = new Identifier { Value = "NOCASE" }; }
                     else bc.FirstExpression = new ParenthesisExpression { Expression = bc.FirstExpression, Collation = new Identifier { Value = "NOCASE" } };
                     return bc;
