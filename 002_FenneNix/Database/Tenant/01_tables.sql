@@ -1344,6 +1344,7 @@ CREATE TABLE [refPriceLevelType] (
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
     [IsVendorPrice] bit NULL DEFAULT 0,
+    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_refPriceLevelType] PRIMARY KEY ([PriceLevelTypeID])
 );
 GO

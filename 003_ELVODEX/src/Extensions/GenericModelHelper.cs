@@ -271,6 +271,18 @@ namespace ELVODEX
                 case RecordTypeEnum.UserGroup:
                     return new GenericEditorModel<UserGroup>(RecordTypeEnum.UserGroup);
 
+                case RecordTypeEnum.UOM:
+                    return new GenericEditorModel<Uom>(RecordTypeEnum.UOM);
+
+                case RecordTypeEnum.UOMSet:
+                    return new GenericEditorModel<UomSet>(RecordTypeEnum.UOMSet);
+
+                case RecordTypeEnum.Attributes:
+                    return new GenericEditorModel<StyleAttribute>(RecordTypeEnum.Attributes);
+
+                case RecordTypeEnum.Alert:
+                    return new GenericEditorModel<Alert>(RecordTypeEnum.Alert);
+
                 case RecordTypeEnum.PriceLevelDetailPriceLevel:
                     return new GenericEditorModel<PriceLevelDetailPriceLevel>(RecordTypeEnum.PriceLevelDetailPriceLevel);
 

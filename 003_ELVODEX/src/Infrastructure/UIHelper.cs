@@ -130,10 +130,16 @@ namespace ELVODEX
                 case "LocationList":
                     return new LocationService(session).List().OrderBy(l => l.Name)
                         .Select(l => new SelectListItem { Value = l.Id.ToString(), Text = l.Name }).ToList();
+                case "TermType": // Term.PayType, stored in column TermType
+                    return EnumHelper<TermPayTypeEnum>.GetSelectList(null);
+                case "TermDayFromEnum": // due days counted from the invoice date (Standard) or a day of the month (DateDriven)
+                    return EnumHelper<TermTypeEnum>.GetSelectList(null);
             }
 
             Assembly fenneNix = typeof(RecordTypeEnum).Assembly;
-            Type enumType = fenneNix.GetType("FenneNix." + listName) ?? fenneNix.GetType("FenneNix." + listName + "Enum");
+            Type enumType = fenneNix.GetType("FenneNix." + listName);
+            if (enumType == null || !enumType.IsEnum) // ActivityType, TenderType: classes of that name, the list is their enum's
+                enumType = fenneNix.GetType("FenneNix." + listName + "Enum");
             if (enumType == null || !enumType.IsEnum)
                 throw new ArgumentException("Unknown list: " + listName, "listName");
             var helper = typeof(EnumHelper<>).MakeGenericType(enumType);

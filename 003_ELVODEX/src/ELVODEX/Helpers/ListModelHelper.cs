@@ -72,6 +72,7 @@ namespace ELVODEX
                     return new NCListModel<ActivityStatus>(type);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(type);
+                case RecordTypeEnum.UOM: // the units of measure (002's services name them UOM)
                 case RecordTypeEnum.Uom:
                     return new NCListModel<Uom>(type);
                 case RecordTypeEnum.Account:
@@ -102,6 +103,7 @@ namespace ELVODEX
                     return new NCListModel<WarrantyType>(type);
                 case RecordTypeEnum.RMAType:
                     return new NCListModel<RMAType>(type);
+                case RecordTypeEnum.Attributes: // the style attributes (002's services name them Attributes)
                 case RecordTypeEnum.ItemStyleAttribute:
                     return new NCListModel<StyleAttribute>(type);
                 case RecordTypeEnum.SalesRep:
@@ -376,6 +378,7 @@ namespace ELVODEX
                     return new NCListModel<ItemBuyOrSell>(info);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(info);
+                case RecordTypeEnum.UOM: // the units of measure (002's services name them UOM)
                 case RecordTypeEnum.Uom:
                     return new NCListModel<Uom>(info);
                 case RecordTypeEnum.Account:
@@ -404,6 +407,7 @@ namespace ELVODEX
                     return new NCListModel<WarrantyType>(info);
                 case RecordTypeEnum.RMAType:
                     return new NCListModel<RMAType>(info);
+                case RecordTypeEnum.Attributes: // the style attributes (002's services name them Attributes)
                 case RecordTypeEnum.ItemStyleAttribute:
                     return new NCListModel<StyleAttribute>(info);
                 case RecordTypeEnum.SalesRep:
