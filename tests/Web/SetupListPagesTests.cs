@@ -52,7 +52,7 @@ namespace Tests.Web
                 "Discount", "FOB", "PaymentMethod", "SalesTaxCode", "ShipMethod", "PackageType", "ProblemCode", "WarrantyType", "RMAType",
                 "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemGroup", "LeadStatus", "ItemSalesTax", "Alert" };
             string problems = "";
-            int listed = 0;
+            var unlisted = new List<string>();
             foreach (string type in types)
             {
                 int recordType = (int)Enum.Parse(typeof(global::FenneNix.RecordTypeEnum), type);
@@ -69,15 +69,20 @@ namespace Tests.Web
                 problems += Check("lists/getData " + type, data, "\"List\":[");
 
                 // a listed record opens in its editor with its fields filled in
-                Match row = Regex.Match(data.Body ?? "", "\"List\":\\[\\{\"Id\":(\\d+)");
+                Match row = Regex.Match(list.Body ?? "", "<tr class=\"list-row\" data-id=\"(\\d+)\"");
                 if (!row.Success)
+                    row = Regex.Match(data.Body ?? "", "\"List\":\\[\\{[^\\]]*?\"Id\":(\\d+)");
+                if (!row.Success)
+                {
+                    unlisted.Add(type);
                     continue;
-                listed++;
+                }
                 problems += Check("profile/e/" + type + "/" + row.Groups[1].Value, site.Get("/profile/e/" + type + "/" + row.Groups[1].Value, "", cookies),
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            Assert.True(listed >= 2, "the seeded currency and item group are listed");
+            // the seed holds no account, discount, style attribute, sales rep, price level, vendor/customer type, class or item sales tax
+            Assert.Equal(new[] { "Account", "Discount", "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemSalesTax" }, unlisted);
         }
     }
 }

@@ -179,6 +179,23 @@ VALUES (GETDATE(),GETDATE(),'US Dollar',1,'$','USD',1,NULL,NULL,1);
 GO
 INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Each',GETDATE(),'ea',1,0,1);
 GO
+-- one record of each setup list (profile/e edits them): a term, a manufacturer, a user group, a production step, an FOB,
+-- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee
+INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
+INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
+INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
+INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[IsActive]) VALUES (1,'Assembly',1);
+INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
+INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
+INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
+INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
+INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
+INSERT INTO [tblProblemCode] ([Name],[IsActive]) VALUES ('Damaged',1);
+INSERT INTO [tblWarrantyType] ([Name],[IsActive]) VALUES ('Standard',1);
+INSERT INTO [tblRMAType] ([Name],[IsActive]) VALUES ('Return',1);
+INSERT INTO [LeadStatus] ([Name],[IsActive]) VALUES ('New',1);
+INSERT INTO [Employee] ([Name],[FirstName],[LastName],[IsActive],[SyncQB]) VALUES ('Pat Smith','Pat','Smith',1,1);
+GO
 INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
 VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
 GO
