@@ -22,6 +22,9 @@ namespace FenneNix
         [NCColumn(Name = "ID")]
         public override int Id { get => base.Id; set => base.Id = value; }
 
+        [NCRecordInfoColumns(CreatedBy = "UserCreated", CreatedDate = "DateTimeCreated", ModifiedBy = "UserLastModified", ModifiedDate = "DateTimeModified")]
+        public override RecordInfoDetail RecordInfo { get => base.RecordInfo; set => base.RecordInfo = value; }
+
         [NCColumn(Name = "PaymentTranType")]
         [NCReadOnly]
         public RecordTypeEnum RecordType { get; set; }
