@@ -74,20 +74,27 @@ namespace Tests.WebPages
             Assert.Contains("href=\"/lists/exportListToCSV/Location\"", page.Body);
         }
 
+        private string NewCustomer(string name)
+        {
+            return Scalar("INSERT INTO Customer (FullName, Name, CompanyName) VALUES ('" + name + "', '" + name + "', '" + name + "') SELECT IDENT_CURRENT('Customer')");
+        }
+
         [Fact]
         public void DetailsPageShowsTheLoadedRecord()
         {
-            SiteResponse page = Get("/location/Details/1");
+            string name = "Acme " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string id = NewCustomer(name);
+            SiteResponse page = Get("/customer/Details/" + id);
             Assert.Equal(200, page.Status);
-            Assert.Contains("<h1>Location - Main Warehouse</h1>", page.Body);
-            Assert.Contains("<tr><th>City</th><td>Springfield</td></tr>", page.Body);
-            Assert.Contains("<a href=\"/location/Edit/1\" class=\"edit\">Edit</a>", page.Body);
+            Assert.Contains("<h1>Customer - " + name + "</h1>", page.Body);
+            Assert.Contains("<tr><th>CompanyName</th><td>" + name + "</td></tr>", page.Body);
+            Assert.Contains("<a href=\"/customer/Edit/" + id + "\" class=\"edit\">Edit</a>", page.Body);
         }
 
         /// <summary>A sales order of a new customer shipping to one of its addresses (the order's load joins both).</summary>
         private string NewSalesOrder(string customerPO)
         {
-            string customer = Scalar("INSERT INTO Customer (FullName, Name, CompanyName) VALUES ('Acme Tools', 'Acme Tools', 'Acme Tools') SELECT IDENT_CURRENT('Customer')");
+            string customer = NewCustomer("Acme Tools");
             string address = Scalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity, AddIsActive) VALUES ('Dock', " + customer + ", '9 Quay Road', 'Peoria', 1) SELECT IDENT_CURRENT('tblAddresses')");
             return Scalar("INSERT INTO tblSalesOrder (SOTranTypeID, SOCustomerID, SOShipToID, SOCustomerPO, SOOrderDate, SODueDate) VALUES ("
                 + (int)global::FenneNix.RecordTypeEnum.SalesOrder + ", " + customer + ", " + address + ", '" + customerPO + "', '2026-05-01', '2026-05-10') SELECT IDENT_CURRENT('tblSalesOrder')");

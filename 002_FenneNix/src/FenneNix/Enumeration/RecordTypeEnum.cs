@@ -102,7 +102,7 @@ namespace FenneNix
 		CustomerRefund = 5082,
 		CustomerReturnApplied = 5083,
 		CustomerTransactionHeader = 5084,
-		CustomerWithInvoice = 5085,
+		CustomerWithInvoice = Customer, // customerController names the customer so (its models test Type == Customer)
 		CycleCount = 5086,
 		DebitMemo = 5087,
 		DepositLine = 5088,
