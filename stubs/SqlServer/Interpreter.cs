@@ -41,6 +41,7 @@ namespace SqlServerStandIn
         /// <summary>Runs a SQL batch; tokens go to w (null: none, errors are thrown).</summary>
         public void ExecuteBatch(string sql, TokenWriter w)
         {
+            if (Trace) Console.Error.WriteLine("-- batch: " + sql);
             var script = Parse(sql, out var errors);
             if (errors.Count > 0)
             {
@@ -88,6 +89,7 @@ namespace SqlServerStandIn
             catch (SqlError e)
             {
                 if (Interrupted) throw new AbortBatch();
+                if (Trace) Console.Error.WriteLine("-- error " + e.Number + ": " + e.Message);
                 LastError = e.Number;
                 if (tryDepth > 0 || w == null) { if (w == null) lastThrown = e; throw; }
                 w.Message(true, e.Number, e.Class, e.Message, "", st.StartLine);
@@ -381,7 +383,7 @@ namespace SqlServerStandIn
             if (spec.InsertSource is ExecuteInsertSource) throw new SqlError(50000, 16, "INSERT ... EXEC is not supported by the SQL Server stand-in.");
             string ret = Returning(spec.OutputClause, out var desc);
             var sb = new StringBuilder(With(ins) + "INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
-            if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value + "]"))).Append(")");
+            if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value.TrimEnd(' ') + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
             Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference)), sb.Append(ret).ToString(), Params()), desc, 0xC3);
@@ -421,7 +423,7 @@ namespace SqlServerStandIn
             {
                 if (!(sc is AssignmentSetClause a) || a.Column == null) throw new SqlError(50000, 16, "Only column assignments are supported in UPDATE by the SQL Server stand-in.");
                 var e = a.AssignmentKind == AssignmentKind.Equals ? a.NewValue : Compound(a.Column, a.AssignmentKind, a.NewValue);
-                sets.Add(Tuple.Create(a.Column.MultiPartIdentifier.Identifiers.Last().Value, e));
+                sets.Add(Tuple.Create(a.Column.MultiPartIdentifier.Identifiers.Last().Value.TrimEnd(' '), e));
             }
             string where = spec.WhereClause != null ? " " + Gen(Rewrite(spec.WhereClause)) : "";
             string sql;

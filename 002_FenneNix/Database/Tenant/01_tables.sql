@@ -18,6 +18,15 @@ CREATE TABLE [Account] (
     [ListID] nvarchar(255) NULL,
     [AccountType] nvarchar(255) NULL,
     [Name] nvarchar(255) NULL,
+    [SyncQB] bit NULL DEFAULT 1,
+    [AccountNumber] nvarchar(255) NULL,
+    [Description] nvarchar(max) NULL,
+    [IsActive] bit NULL DEFAULT 1,
+    [EditSequence] nvarchar(50) NULL,
+    [SubLevel] int NULL,
+    [ProxyRef] int NULL,
+    [PrefVendorRef] int NULL,
+    [Price] decimal(18,4) NULL,
     CONSTRAINT [PK_Account] PRIMARY KEY ([NCAccountID])
 );
 GO
@@ -1065,7 +1074,9 @@ CREATE TABLE [Payment] (
     [Memo] nvarchar(max) NULL,
     [DepositToAccountID] int NULL,
     [CurrencyID] int NULL,
-    [ExchangeRate] decimal(18,4) NULL,
+    [FXRate] decimal(18,4) NULL,
+    [PaymentType] int NULL,
+    [QBTxnID] nvarchar(50) NULL,
     [DocNo] int NULL,
     [TranType] int NULL,
     [OrderNo] int NULL,
@@ -1328,6 +1339,7 @@ CREATE TABLE [refPaymentType] (
 GO
 
 CREATE TABLE [refPriceLevelType] (
+    [EntityPriceType] int NULL DEFAULT 0,
     [PriceLevelTypeID] int NOT NULL,
     [PriceLevelTypeName] nvarchar(255) NULL,
     [Description] nvarchar(max) NULL,
@@ -1447,6 +1459,7 @@ CREATE TABLE [refTranType] (
 GO
 
 CREATE TABLE [ReorderAnalysis] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [RecordType] int NULL,
@@ -1598,6 +1611,7 @@ CREATE TABLE [SavedReport] (
 GO
 
 CREATE TABLE [SavedTemplate] (
+    [FormatType] int NULL,
     [TemplateType] int NULL,
     [Name] nvarchar(50) NULL,
     [Description] nvarchar(255) NULL,
@@ -1747,6 +1761,7 @@ CREATE TABLE [tblAddresses] (
     [AddSalesTaxCodeRef] int NULL,
     [SeqNo] int NULL,
     [VendorID] int NULL,
+    [AddCntr] AS ([AddSeqNo]),
     CONSTRAINT [PK_tblAddresses] PRIMARY KEY ([AddSeqNo])
 );
 GO
@@ -1858,6 +1873,7 @@ GO
 
 CREATE TABLE [tblBill] (
     [BillIsShipped] bit NULL DEFAULT 0,
+    [Revision] smallint NULL,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesInsuranceAmount] decimal(18,4) NULL DEFAULT 0,
@@ -1923,6 +1939,7 @@ CREATE TABLE [tblBill] (
     [NCCustom5] nvarchar(255) NULL,
     [BillSourceID] int NULL,
     [BillSourceTranTypeID] int NULL,
+    [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblBill] PRIMARY KEY ([BillID], [BillTranID])
 );
 GO
@@ -2147,6 +2164,7 @@ CREATE TABLE [tblItemLot] (
     [ItemLotBinID] int NULL,
     [ItemLotQty] decimal(18,4) NULL,
     [ItemLotCreateDate] datetime NULL,
+    [ValueAmount] decimal(18,5) NULL,
     CONSTRAINT [PK_tblItemLot] PRIMARY KEY ([ItemLotID])
 );
 GO
@@ -2169,6 +2187,7 @@ CREATE TABLE [tblItemLotNumbers] (
     [ILNoWarrantyDays] int NULL,
     [ILNoCreateTime] datetime NULL,
     [ItemLotSerId] int NULL,
+    [ValueAmount] decimal(18,5) NULL,
     CONSTRAINT [PK_tblItemLotNumbers] PRIMARY KEY ([ILNoID])
 );
 GO
@@ -2340,6 +2359,7 @@ GO
 
 CREATE TABLE [tblPO] (
     [POID] int NOT NULL,
+    [Revision] smallint NULL,
     [POTranID] int NOT NULL,
     [POIsClosed] bit NULL DEFAULT 0,
     [POVendorID] int NULL,
@@ -2388,6 +2408,7 @@ CREATE TABLE [tblPO] (
     [NCCustom5] nvarchar(255) NULL,
     [POClosedDate] datetime NULL,
     [StatusType] int NULL,
+    [IsNew] bit NULL DEFAULT 0,
     CONSTRAINT [PK_tblPO] PRIMARY KEY ([POID], [POTranID])
 );
 GO
@@ -2905,7 +2926,7 @@ CREATE TABLE [tblShipDoc] (
     [SDPaymentMethodID] int NULL,
     [SDLocationID] int NULL,
     [SDShipDate] datetime NULL,
-    [SDAmountPaid] decimal(18,4) NULL,
+    [SDPaymentAmount] decimal(18,4) NULL,
     [SDQBTxnID] nvarchar(50) NULL,
     [SDQBDocNo] nvarchar(50) NULL,
     [SDSyncQB] bit NULL DEFAULT 0,
@@ -3141,6 +3162,7 @@ CREATE TABLE [tblUOMSet] (
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
     [UomId] int NULL,
+    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3231,6 +3253,7 @@ CREATE TABLE [tblVendorAddresses] (
     [AddDefault] bit NULL DEFAULT 0,
     [AddIsActive] bit NULL DEFAULT 0,
     [VendorID] int NULL,
+    [AddCntr] AS ([SeqNo]),
     CONSTRAINT [PK_tblVendorAddresses] PRIMARY KEY ([SeqNo])
 );
 GO
@@ -3305,6 +3328,7 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,
     [WOID] int IDENTITY(1,1) NOT NULL,
@@ -3325,6 +3349,9 @@ CREATE TABLE [tblWorkOrder] (
     [WOClass] int NULL,
     [DocStatusId] int NULL,
     [WOLastStepId] int NULL,
+    [WOSyncQB] bit NULL DEFAULT 0,
+    [ActgSyncDateTime] datetime NULL,
+    [ValueAmount] decimal(18,5) NULL,
     [Revision] smallint NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
@@ -3395,6 +3422,8 @@ CREATE TABLE [User] (
     [IsActive] bit NULL DEFAULT 1,
     [Prefs] nvarchar(max) NULL,
     [Password] nvarchar(255) NULL,
+    [EmailStartSyncDateTime] datetime NULL,
+    [LastEmailSyncDateTime] datetime NULL,
     CONSTRAINT [PK_User] PRIMARY KEY ([NCUserID])
 );
 GO
@@ -3641,7 +3670,7 @@ GO
 CREATE TABLE [refChartAppMenu] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [ChartId] int NULL,
-    [AppMenuId] int NULL,
+    [MenuId] int NULL,
     [DisplayOrder] int NULL,
     CONSTRAINT [PK_refChartAppMenu] PRIMARY KEY ([Id])
 );

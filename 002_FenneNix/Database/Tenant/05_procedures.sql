@@ -15,6 +15,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @List nvarchar(max);
     SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+    BEGIN TRAN;   -- saves start this from their own threads: one recalculation at a time, or the rows come twice
 
     DELETE FROM [tblItemAvailable]
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
@@ -70,6 +71,7 @@ BEGIN
     SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
                              FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+    COMMIT TRAN;
 END
 GO
 
@@ -262,6 +264,11 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @Lines decimal(18,4), @Taxable decimal(18,4), @FedTax decimal(18,4), @StateTax decimal(18,4);
+    -- a line's quantity is the sum of its ship-to / promise-date splits (the line itself does not save it)
+    UPDATE [tblSalesOrderItem]
+    SET [SOIQuantity] = ISNULL((SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L WHERE L.[SOILSOID] = [tblSalesOrderItem].[SOISOID]
+                                AND L.[SOILSOTranTypeID] = [tblSalesOrderItem].[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = [tblSalesOrderItem].[SOIDisplayOrder]), [SOIQuantity])
+    WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
     SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
            @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
            @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
@@ -975,7 +982,7 @@ CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[ExchangeRate], 1) AS [ExchangeRate],
+    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
            -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
              + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
     FROM [CustomerLedger] CL
@@ -1335,7 +1342,7 @@ BEGIN
     SELECT I.[NCItemInventoryID]
     FROM [ItemInventory] I
     WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0
-      AND I.[NCItemTypeID] IN (101, 102, 107, 110)
+      AND I.[NCItemTypeID] IN (10, 45)
       AND (@RecordType NOT BETWEEN 101 AND 109 OR I.[NCItemTypeID] = @RecordType)
       AND (@ItemGroupID IS NULL OR I.[MakeUseTypeID] = @ItemGroupID)
       AND (@ClassID IS NULL OR I.[DefaultClassId] = @ClassID)

@@ -37,6 +37,8 @@ namespace MimeCore {
     public int CompareNoCase(string a, string b) { return I(a, b); }
     // case-sensitive compare (0 = equal)
     public int K(string a, string b) { return string.CompareOrdinal(a ?? "", b ?? ""); }
+    // case-insensitive compare of the first count characters (0 = equal)
+    public int E(string a, string b, int count) { return string.Compare(a ?? "", 0, b ?? "", 0, count, StringComparison.OrdinalIgnoreCase); }
     // integer value of a text (0 when it is none)
     public int FF(string s) {
       long r; if (long.TryParse((s ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r)) return (int)r;
@@ -45,6 +47,8 @@ namespace MimeCore {
     }
     public int ParseInt(string s) { return FF(s); }
     public static string Fr(int value) { return value.ToString(CultureInfo.InvariantCulture); }
+    public static string ToText(int value) { return Fr(value); }
+    public static string Fx(bool value) { return value ? "True" : "False"; }
     // a flag set as Config() reports it
     public static string FormatFlags(int flags) { return flags.ToString(CultureInfo.InvariantCulture); }
 
@@ -53,6 +57,7 @@ namespace MimeCore {
     public string Lr(string configuration) { return Config(configuration); }
     public string ProcessConfig(string configuration) { return Config(configuration); }
     public string QueryConfig(string configuration) { return Config(configuration); }
+    public string GetConfig(string configuration) { return Config(configuration); }
     protected internal virtual string GetOptionValue(FieldReader option) {
       if (option.y()) return "";
       throw new EngineException(589, "Unknown configuration setting: " + option.Name());
@@ -86,6 +91,13 @@ namespace MimeCore {
     public void SetTimeout(int seconds) { timeout = seconds; }
     public int GetTimeout() { return timeout; }
     public int My() { return timeout; }
+    // the accessor names the freight rate and Canada Post components call
+    public int get_Timeout() { return timeout; }
+    public void set_Timeout(int seconds) { Z(seconds); }
+    public object get_SyncRoot() { return y(); }
+    public void set_SyncRoot(object value) { A(value); }
+    public string get_Charsetl() { return b(); }
+    public void FireErrorInfo(EngineException e) { w(e); }
 
     public string b() { return charset; }
     public string GetCharset() { return charset; }

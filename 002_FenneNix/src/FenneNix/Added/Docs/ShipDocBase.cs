@@ -21,10 +21,8 @@ namespace FenneNix
         private DateTime? _oldDate;
         private DateTime _date;
 
-        public ShipDocBase()
+        public ShipDocBase() : this(null, RecordTypeEnum.ShipDoc)
         {
-            LineItems = new List<LineItem>();
-            IntegrationRef = new DocExternalRef();
         }
 
         public ShipDocBase(SessionInfo session, RecordTypeEnum tranType) : base(session, tranType)
@@ -35,6 +33,7 @@ namespace FenneNix
 
         #region header columns
 
+        [NCExcludeFromSave, NCExcludeFromLoad]
         public override string CustomFieldTable { get { return "tblShipDoc"; } }
 
         [NCColumn(Name = "SDDate")]
@@ -456,6 +455,7 @@ namespace FenneNix
             };
             LineItems.Clear();
             LineItems.AddRange(service.List(filters).OrderBy(l => l.LineNo));
+            GetShipDocLineItems().ForEach(l => l.Quantity = Math.Abs(l.Quantity));   // a fill stores the line's quantity signed (out: negative)
 
             DocLines.PopulateBins(AppSession, TranType, DocNo, LocationRef, GetShipDocLineItems(), withFillBins);
         }
@@ -538,7 +538,7 @@ namespace FenneNix
                     {
                         FillBin fill = existing.FirstOrDefault() ?? new FillBin { BinRef = new EntityRef { Id = line.DefaultBinId }, ItemRef = line.ItemRef };
                         fill.Quantity = generalQuantity.Value;
-                        fill = line.SaveFillBin(AppSession, db, this, fill);
+                        fill = line.SaveFillBin(AppSession, db, this, fill, null, true);
                         posted.Add(fill);
                     }
                     line.Quantity = generalQuantity.Value;
@@ -580,7 +580,7 @@ namespace FenneNix
                 try
                 {
                     foreach (FillBin fb in line.Bins)
-                        posted.Add(line.SaveFillBin(AppSession, db, this, fb));
+                        posted.Add(line.SaveFillBin(AppSession, db, this, fb, null, true));
                 }
                 finally
                 {
@@ -775,7 +775,7 @@ namespace FenneNix
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDFedTaxAmount", old, ExchangeRate),
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDStateTaxableAmount", old, ExchangeRate),
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDStateTaxAmount", old, ExchangeRate),
-                ConversionsHelper.ChangeExhangeRateSQLSnippet("SDAmountPaid", old, ExchangeRate),
+                ConversionsHelper.ChangeExhangeRateSQLSnippet("SDPaymentAmount", old, ExchangeRate),
                 DocNo, (int)TranType));
             db.ExecNonQuery(string.Format(" UPDATE tblShipDocItem SET {0},{1},{2} WHERE SDISDID = {3} AND SDISDTranTypeID = {4}",
                 ConversionsHelper.ChangeExhangeRateSQLSnippet("SDIPrice", old, ExchangeRate),

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FenneNix;
+using Tests.Database;
+using Xunit;
+
+namespace Tests.DocJobs
+{
+    /// <summary>Stock in and out through the program's documents on the shipped schema: receivers put stock into the
+    /// default bin and post it to the inventory ledger (FIFO cost stack), a ship doc is created from a sales order and
+    /// filled from that stock; the rules they rest on (no over-fill, a closed document stays as it is).</summary>
+    public class StockTests : IClassFixture<DatabaseFixture>
+    {
+        readonly DatabaseFixture fx;
+        public StockTests(DatabaseFixture fx) { this.fx = fx; }
+
+        /// <summary>A new stocked part item (tracked by quantity) and the session that made it.</summary>
+        internal static int NewPart(DatabaseFixture fx, SessionInfo session, string name, decimal price = 5m)
+        {
+            int group;
+            using (var db = fx.Connect())
+                group = Convert.ToInt32(db.ExecScalar("INSERT INTO tblMakeUseType (MakeUseTypeName, ItemType) VALUES ('G " + name + "', " + (int)ItemTypeEnum.Part + ") SELECT IDENT_CURRENT('tblMakeUseType')"));
+            var item = new PartItem(session) { FullName = name, Description = name, UomRef = new EntityRef { Id = 1 }, ItemGroupRef = new EntityRef { Id = group }, Price = price };
+            item.Save(ItemTypeEnum.Part);
+            return item.Id;
+        }
+
+        internal static SessionInfo Session(DatabaseFixture fx)
+        {
+            // the first CacheManager use reloads the configuration under Mono, dropping the fixture's DatabaseConnection: take it first
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            return fx.Session();
+        }
+
+        /// <summary>A receiver of the given quantity at the given cost, saved the way the receiver page saves it and
+        /// posted to the ledger as the SaaS thread posts it.</summary>
+        internal static Receiver Receive(DatabaseFixture fx, SessionInfo session, int itemId, decimal qty, decimal cost, DateTime date)
+        {
+            int vendor;
+            using (var db = fx.Connect())
+                vendor = Convert.ToInt32(db.ExecScalar("INSERT INTO Vendor (Name) VALUES ('Supplier') SELECT IDENT_CURRENT('Vendor')"));
+            var service = new ReceiverService(session);
+            var rd = new Receiver { AppSession = session, IsNew = true, DocNo = new DocNoHelper(session).GetDocNo(true, 0, RecordTypeEnum.Receiver),
+                                    Date = date, LocationRef = new EntityRef { Id = 1 }, VendorRef = new EntityRef { Id = vendor } };
+            rd = service.Save(rd);
+            rd = service.LoadAll(rd.DocNo);
+            rd.SaveReceiverLineItem(rd.AddReceiverLineItem(itemId, qty, cost), qty);
+            InventoryThreadHelper.RecalcAvailWithParam(itemId, session);   // what the save's thread does, here before the next step
+            rd = service.LoadAll(rd.DocNo, true);
+            new InventoryLedgerService(session).RecordAll(rd);
+            return rd;
+        }
+
+        /// <summary>A saved sales order of one line for a new customer, as the order page makes it.</summary>
+        internal static SalesOrder Order(DatabaseFixture fx, SessionInfo session, int itemId, decimal qty, decimal price)
+        {
+            int customer, shipTo;
+            using (var db = fx.Connect())
+            {
+                customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Buyer', 'Buyer') SELECT IDENT_CURRENT('Customer')"));
+                shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity) VALUES ('Ship to', " + customer + ", '1 Main St', 'Springfield') SELECT IDENT_CURRENT('tblAddresses')"));
+            }
+            var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo },
+                Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+            order = new SalesOrderService(session).LoadAll(order.DocNo);
+            order.SaveRegularSalesOrderLineItem(order.AddRegularSalesOrderLineItem(itemId, qty, price));
+            return new SalesOrderService(session).LoadAll(order.DocNo);
+        }
+
+        static ShipDoc ShipFromOrder(SessionInfo session, SalesOrder order)
+        {
+            var result = new ShipDocService(session).CreateFromSO(new List<OrderToFill> { new OrderToFill { DocNo = order.DocNo, TranType = RecordTypeEnum.SalesOrder, PromiseDate = order.PromiseDate } }).Single();
+            Assert.True(string.IsNullOrEmpty(result.Message), result.Message);
+            return new ShipDocService(session).LoadAll(result.ResultDocNo, true);
+        }
+
+        [Fact]
+        public void FillBeyondTheStockIsRefused()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Hose-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 5, 2m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 8, 9m);
+
+            var sd = ShipFromOrder(session, order);
+            var line = sd.GetShipDocLineItems().Single();
+            Assert.Equal(5m, line.Quantity);                       // what the bins hold, not what was ordered
+            InventoryThreadHelper.RecalcAvailWithParam(item, session);
+            Assert.Equal(ErrorCodeEnum.ZeroInventory, sd.AttemptFill(line, 3));
+            Assert.Equal(5m, new ShipDocService(session).LoadAll(sd.DocNo, true).GetShipDocLineItems().Single().Bins.Sum(b => b.Quantity));
+            Assert.False(new SalesOrderService(session).LoadAll(order.DocNo).IsReadOnly);
+        }
+
+        [Fact]
+        public void AFullyShippedOrderIsClosedAndNoLongerEditable()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Pump-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 5, 2m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 5, 9m);
+            ShipFromOrder(session, order);
+
+            order = new SalesOrderService(session).LoadAll(order.DocNo);
+            Assert.True(order.IsClosed);
+            Assert.True(order.IsReadOnly);
+            var e = Assert.ThrowsAny<Exception>(() => order.DeleteLine(order.LineItems[0].Id));
+            Assert.Equal(FenneNix.Resources.ValidationErrors.SOIsReadOnly, e.Message);
+        }
+
+        [Fact]
+        public void ShipDocIsCreatedFromTheSalesOrderAndFilledFirstInFirstOut()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Valve-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 10, 2m, DateTime.Today.AddDays(-2));
+            Receive(fx, session, item, 5, 3m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, item, 12, 9m);
+
+            var result = new ShipDocService(session).CreateFromSO(new List<OrderToFill> { new OrderToFill { DocNo = order.DocNo, TranType = RecordTypeEnum.SalesOrder, PromiseDate = order.PromiseDate } }).Single();
+            Assert.True(string.IsNullOrEmpty(result.Message), result.Message);
+            Assert.Equal(RecordTypeEnum.ShipDoc, result.ResultTranType);
+
+            var sd = new ShipDocService(session).LoadAll(result.ResultDocNo, true);
+            Assert.Equal(order.CustomerRef.Id, sd.CustomerRef.Id);
+            var line = sd.GetShipDocLineItems().Single();
+            Assert.Equal(12m, line.Quantity);
+            Assert.Equal(order.DocNo, line.LinkedInfo.DocNo);
+            Assert.Equal(12m, line.Bins.Sum(b => b.Quantity));
+            Assert.Equal(108m, sd.SubTotalAmount);
+
+            // the shipment's use takes the older receipt first: 10 at 2 and 2 at 3
+            new InventoryLedgerService(session).RecordAll(sd);
+            var use = new InventoryLedgerService(session).GetStack(item, "", null, sd.DocNo, RecordTypeEnum.ShipDoc).Single();
+            Assert.Equal(-12m, use.Quantity);
+            Assert.Equal(-26m, use.ValueAmount);
+            Assert.True(use.IsCosted);
+            var sources = new InventoryLedgerService(session).GetStack(item, "", null, null, RecordTypeEnum.Receiver, loadUses: true);
+            Assert.Equal(new[] { -10m, -2m }, sources.Select(s => s.Uses.Sum(u => u.Quantity)).ToArray());
+        }
+
+        [Fact]
+        public void ReceiversPostTheirCostsToTheFifoStack()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Spring-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var first = Receive(fx, session, item, 10, 2m, DateTime.Today.AddDays(-2));
+            Receive(fx, session, item, 5, 3m, DateTime.Today.AddDays(-1));
+
+            var line = first.GetReceiverLineItems().Single();
+            Assert.Equal(10m, line.Quantity);
+            Assert.Equal(20m, new ReceiverService(session).Load(first.DocNo).TotalAmount);
+
+            var stack = new InventoryLedgerService(session).GetStack(item, "", null);
+            Assert.Equal(new[] { 10m, 5m }, stack.Select(s => s.Quantity).ToArray());
+            Assert.Equal(new[] { 20m, 15m }, stack.Select(s => s.ValueAmount).ToArray());
+            Assert.All(stack, s => Assert.Equal(RecordTypeEnum.Receiver, s.TranType));
+            Assert.Equal(first.DocNo, stack[0].DocNo);
+        }
+    }
+}
