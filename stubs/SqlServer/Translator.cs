@@ -117,6 +117,9 @@ namespace SqlServerStandIn
                     if (bc.FirstExpression is PrimaryExpression pe) { if (pe.Collation == null) pe.Collation = new Identifier { Value = "NOCASE" }; }
                     else bc.FirstExpression = new ParenthesisExpression { Expression = bc.FirstExpression, Collation = new Identifier { Value = "NOCASE" } };
                     return bc;
+                case InPredicate ip when ip.Subquery == null && !IsText(ip.Expression) && !(ip.Expression is ScalarSubquery):   // IN ('1', '2') on a number
+                    for (int i = 0; i < ip.Values.Count; i++) if (IsText(ip.Values[i])) ip.Values[i] = Call("tsql_as", ip.Values[i], ip.Expression);
+                    return ip;
                 case QualifiedJoin qj when qj.SecondTableReference is JoinTableReference inner:
                     qj.SecondTableReference = new JoinParenthesisTableReference { Join = inner };   // A JOIN B JOIN C ON .. ON ..
                     return qj;

@@ -62,12 +62,13 @@ namespace Tests.SqlServer
             Assert.Equal(new[] { alpha, beta }, list.Select(i => i.ItemGroupRef.Id).ToArray());
 
             // a view's computed column (qryNames.TranTypeID, a constant of each UNION ALL branch) against the filter's nvarchar
-            // parameter: SQL Server converts the parameter to the column's int
+            // parameter and quoted IN values: SQL Server converts them to the column's int
             using (var db = fx.Connect())
                 db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Buyer " + tag + "', 'Buyer " + tag + "') INSERT INTO Vendor (Name) VALUES ('Buyer " + tag + " Supply')");
             var names = new CustomerOrVendorService(fx.Session()).List(new List<FilterField>
             {
                 new FilterField { PropertyName = "RecordType", FilterValueArray = ((int)RecordTypeEnum.Customer).ToString() },
+                new FilterField { PropertyName = "RecordType", FilterValueArray = "120,999", Operator = FilterOpEnum.ncIn },   // IN ('120','999')
                 new FilterField { PropertyName = "Name", FilterValueArray = "buyer " + tag, Operator = FilterOpEnum.ncLike },
             });
             Assert.Equal(new[] { "Buyer " + tag }, names.Select(n => n.Name).ToArray());
