@@ -13,10 +13,16 @@ fails=0
 for u in $urls "$@"; do
   case "$u" in */Details|*/Detail) u="$u/${ID:-1}";; esac  # a details page opens one record
   r=$(get "$BASE$u"); code=${r%% *}
-  if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in\|class="message">Critical error' "$OUT"; then
-    fails=$((fails+1)); echo "ERR $u -> $r  $(grep -o '<p class="error-message">[^<]*' "$OUT" | sed 's/.*>//' | head -1)"
+  if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in' "$OUT" \
+     || grep -Eq 'class="message">(Critical error|Invalid column|Incorrect syntax|Object reference|Cannot implicitly|Error getting value|[A-Za-z]+<)' "$OUT"; then
+    fails=$((fails+1)); echo "ERR $u -> $r  $(grep -o 'class="\(error-\)\?message">[^<]*' "$OUT" | sed 's/.*>//' | head -1)"
   else echo "$u -> $r  $(case "$r" in *otification*) sed -n 's/.*class="message">\([^<]*\).*/\1/p' "$OUT" | head -1;; esac)"; fi
-  t=$(echo "$u" | sed -n 's#^/lists/fl\(/\|?[a-zA-Z]*=\)\([A-Za-z0-9]*\).*#\2#p')
-  [ -n "$t" ] && echo "  getData: $(get "$BASE/lists/getData?Type=$t") $(head -c 150 "$OUT")"
+  t=$(echo "${r#* }" | sed -n 's#.*/lists/fl\(/\|?[a-zA-Z]*=\)\([A-Za-z0-9]*\).*#\2#p')
+  [ -n "$t" ] || continue
+  for c in Id DocNo Name; do  # the list's data as its page posts it (JSON), sorted by the first column the type has
+    r=$(get -H 'Content-Type: application/json' "$BASE/lists/getData" -d '{"Type":"'"$t"'","LayoutType":"Default","Columns":[{"DisplayOrder":1,"PropertyName":"'$c'"}],"Sorts":{"Fields":[{"PropertyName":"'$c'","Direction":"Asc"}]},"Filters":{"FilterLogic":""},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}')
+    grep -q '"Title":"Error"' "$OUT" || break
+  done
+  if grep -q '"Title":"Error"' "$OUT"; then fails=$((fails+1)); echo "ERR   getData $t: $(head -c 150 "$OUT")"; else echo "  getData $t: $(head -c 60 "$OUT")"; fi
 done
 echo "$fails page(s) failed"; [ "$fails" = 0 ]

@@ -1862,6 +1862,7 @@ CREATE TABLE [tblAttributeSelection] (
 GO
 
 CREATE TABLE [tblBill] (
+    [Revision] smallint NULL,
     [BillIsShipped] bit NULL DEFAULT 0,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
@@ -3140,6 +3141,7 @@ CREATE TABLE [tblUnitOfMeasure] (
 GO
 
 CREATE TABLE [tblUOMSet] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [UserCreated] nvarchar(255) NULL,
@@ -3311,6 +3313,8 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [ActgSyncDateTime] datetime NULL,
+    [WOSyncQB] bit NULL DEFAULT 1,
     [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,

@@ -514,7 +514,8 @@ INSERT INTO [refReportSourceGrouping] ([ReportGroupingId],[ReportSourceId],[Join
 GO
 
 -- the company's default full-list layout (SavedLayout, UserId 0, last viewed) of the document lists whose record type
--- LayoutEditorModel.GetDefaultListLayout leaves to its Name/IsActive default (the documents have DocNo, activities Subject)
+-- LayoutEditorModel.GetDefaultListLayout / NCListModel.SetListType leave to their Name or FullName/IsActive default (the documents
+-- have DocNo, activities Subject)
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (7,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (13,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
@@ -528,5 +529,9 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (640,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (5,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
-(1050,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Subject"}],"Sorts":{"Fields":[{"PropertyName":"Subject","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+(1050,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Subject"}],"Sorts":{"Fields":[{"PropertyName":"Subject","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(162,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(495,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1100,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"LotOrSerialNo"}],"Sorts":{"Fields":[{"PropertyName":"LotOrSerialNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(20,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO

@@ -180,6 +180,7 @@ namespace FenneNix
         [NCExcludeFromLayout, NCExcludeFromSave, NCJoinFieldExtension(PropertyName = "StatusRef", FieldName = "StatusTypeId")]
         public override StatusTypeEnum StatusType { get; set; }
 
+        [NCExcludeFromSave, NCExcludeFromLoad]
         public override string CustomFieldTable { get { return "tblBill"; } }
 
         [NCExcludeFromSave, NCExcludeFromLoad, NCExcludeFromLayout]

@@ -35,6 +35,7 @@ namespace FenneNix
 
         #region header columns
 
+        [NCExcludeFromSave, NCExcludeFromLoad]
         public override string CustomFieldTable { get { return "tblShipDoc"; } }
 
         [NCColumn(Name = "SDDate")]
