@@ -3313,6 +3313,7 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [ValueAmount] decimal(18,4) NULL,
     [ActgSyncDateTime] datetime NULL,
     [WOSyncQB] bit NULL DEFAULT 1,
     [WOQBTxnID] nvarchar(255) NULL,

@@ -422,7 +422,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (109,'/contact','Contact',NULL,3,0,NULL,20,122,NULL,0,0,0,2),
 (123,'/contact/edit','Contact Edit',NULL,3,0,NULL,21,122,NULL,0,0,1,3),
 (124,'/contact/Details','Contact Details',NULL,3,0,NULL,22,122,NULL,0,0,1,3),
-(125,'/lists/fl/Kit','Kit Edit',NULL,5,0,NULL,8,0,NULL,0,0,1,3),
+(125,'/bom','Kit Edit',NULL,5,0,NULL,8,0,NULL,0,0,1,3),
 (126,'/bom','Bom',NULL,5,0,NULL,9,140,NULL,0,0,0,2),
 (127,'/bom','Bom Edit',NULL,5,0,NULL,10,140,NULL,0,0,1,3),
 (140,'/bom/Detail','Bom Detail',NULL,5,0,NULL,11,140,NULL,0,0,1,3),
@@ -465,11 +465,11 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (199,'/valueadjustment/Details','Valueadjustment Details',NULL,6,0,NULL,23,21,NULL,0,0,1,3),
 (200,'/lists/fl/ValueAdjustmentLineItem','Valueadjustmentitemline',NULL,6,0,NULL,24,0,NULL,0,0,1,3),
 (201,'/companypref/shipping','Shippingintegration',NULL,9,0,NULL,22,0,NULL,0,0,0,2),
-(202,'/lists/fl/Alerts','Alert',NULL,9,0,NULL,23,0,NULL,0,0,0,2),
-(203,'/lists/fl/Alerts','Alert Edit Add',NULL,9,0,NULL,24,0,NULL,0,0,1,3),
+(202,'/lists/fl/Alert','Alert',NULL,9,0,NULL,23,0,NULL,0,0,0,2),
+(203,'/lists/fl/Alert','Alert Edit Add',NULL,9,0,NULL,24,0,NULL,0,0,1,3),
 (206,'/companypref/accounting','Accountingintegration',NULL,9,0,NULL,25,0,NULL,0,0,0,2),
 (208,'/lists/fl/SyncJob','Syncjob',NULL,9,0,NULL,26,0,NULL,0,0,0,2),
-(209,'/lists/fl/SyncJobQueue','Syncqueue',NULL,9,0,NULL,27,0,NULL,0,0,0,2),
+(209,'/lists/fl/SyncQueue','Syncqueue',NULL,9,0,NULL,27,0,NULL,0,0,0,2),
 (210,'/companypref/accounting','Accountingintegration Edit',NULL,9,0,NULL,28,0,NULL,0,0,1,3),
 (212,'/companypref/ecommerce','Ecommerceintegration Jobs',NULL,9,0,NULL,29,0,NULL,0,0,0,2),
 (215,'/reorderanalysis','Reorderanalysis',NULL,4,0,NULL,14,495,NULL,0,0,0,2),
@@ -533,5 +533,8 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (162,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (495,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (1100,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"LotOrSerialNo"}],"Sorts":{"Fields":[{"PropertyName":"LotOrSerialNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
-(20,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+(20,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(140,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2480,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2400,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO

@@ -13,7 +13,7 @@ namespace ELVODEX.Controllers
         [HttpGet]
         public ActionResult Index()
         {
-            return RedirectToAction("fl", "lists", new { recordType = RecordTypeEnum.CustomerWithInvoice.ToString() });
+            return RedirectToAction("fl", "lists", new { recordType = RecordTypeEnum.Customer.ToString() });
         }
         // Display Details
         [HttpGet]

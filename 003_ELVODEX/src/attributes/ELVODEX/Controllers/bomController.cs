@@ -17,7 +17,7 @@ namespace ELVODEX.Controllers
         [HttpGet]
         public ActionResult Index()
         {
-            return RedirectToAction("fl", "lists", new { id = RecordTypeEnum.BillOfMaterial.ToString() });
+            return RedirectToAction("fl", "lists", new { id = RecordTypeEnum.BOM.ToString() });
         }
         #endregion
 
