@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Walks the running site (deploy/start.sh): logs in with the seeded login, opens every link of the rendered app menu,
-# each list's lists/getData JSON and the pages given as arguments; prints "status URL" per page, "ERR" where the page
-# shows the error page (Views/Shared/Error.cshtml) or a server error. Usage: bash deploy/check-pages.sh [/extra/url ...]
+# each list's lists/getData JSON and the pages given as arguments; prints "URL -> status final URL [notice]" per page,
+# "ERR" where the page is the error page (Views/Shared/Error.cshtml), a server error or a notice carrying a database or
+# program error. Exits 1 when a page failed. Usage: bash deploy/check-pages.sh [/extra/url ...] (ID=record id of details pages)
 BASE=${BASE:-http://127.0.0.1:${WEB_PORT:-8080}}
 JAR=$(mktemp); OUT=$(mktemp); trap 'rm -f "$JAR" "$OUT"' EXIT
 get() { curl -s -L -b "$JAR" -c "$JAR" -o "$OUT" -w '%{http_code} %{url_effective}' "$@"; }
