@@ -1872,6 +1872,7 @@ CREATE TABLE [tblAttributeSelection] (
 GO
 
 CREATE TABLE [tblBill] (
+    [Revision] smallint NULL,
     [BillIsShipped] bit NULL DEFAULT 0,
     [Revision] smallint NULL,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
@@ -3155,6 +3156,7 @@ CREATE TABLE [tblUnitOfMeasure] (
 GO
 
 CREATE TABLE [tblUOMSet] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [UserCreated] nvarchar(255) NULL,
@@ -3328,6 +3330,9 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [ValueAmount] decimal(18,4) NULL,
+    [ActgSyncDateTime] datetime NULL,
+    [WOSyncQB] bit NULL DEFAULT 1,
     [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,
