@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.DocJobs
 {
     /// <summary>Money and web-store jobs: a payment taken for a sales order's open amount and applied to it; a web-store cart
-    /// started for a customer and finalized to its total.</summary>
+    /// started for a customer, finalized to its total and checked out to a sales order.</summary>
     public class OrderJobTests : IClassFixture<DatabaseFixture>
     {
         readonly DatabaseFixture fx;
@@ -37,14 +37,17 @@ namespace Tests.DocJobs
             Assert.Equal(order.DocNo, link.DocNo);
         }
         [Fact]
-        public void CartIsStartedForTheCustomerAndFinalizedToItsTotal()
+        public void CartIsStartedForTheCustomerFinalizedToItsTotalAndCheckedOutToASalesOrder()
         {
             var session = StockTests.Session(fx);
             string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
             int bulb = StockTests.NewPart(fx, session, "Bulb-" + tag, 2.5m), cord = StockTests.NewPart(fx, session, "Cord-" + tag, 7m);
             int customer;
             using (var db = fx.Connect())
+            {
                 customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Shopper " + tag + "', 'Shopper') SELECT IDENT_CURRENT('Customer')"));
+                db.ExecNonQuery("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity, AddIsActive, AddDefault) VALUES ('Home', " + customer + ", '1 Elm St', 'Peoria', 1, 1)");
+            }
 
             var service = new CartService(session);
             var cart = service.StartCart(customer);
@@ -64,6 +67,14 @@ namespace Tests.DocJobs
             Assert.Equal(0m, cart.DiscountAmount);
             Assert.Equal(0m, cart.EstimatedSalesTax);
             Assert.Equal(17m, cart.Amount);
+
+            // checkout: the cart becomes a sales order with its lines, and the cart is no longer active
+            var order = (SalesOrder)new SalesOrder(session) { Date = DateTime.Today, PromiseDate = DateTime.Today }.CreateSalesOrderFromCart(cart);
+            order = new SalesOrderService(session).LoadAll(order.DocNo);
+            Assert.Equal(customer, order.CustomerRef.Id);
+            Assert.Equal(new[] { 4m, 1m }, order.LineItems.OrderBy(l => l.ItemRef.Id).Select(l => l.Quantity).ToArray());
+            Assert.Equal(new[] { 2.5m, 7m }, order.LineItems.Cast<SalesOrderLineItem>().OrderBy(l => l.ItemRef.Id).Select(l => l.Price).ToArray());
+            Assert.DoesNotContain(service.GetActiveCarts(), c => c.CartId == cart.CartId);
         }
     }
 }

@@ -1874,7 +1874,6 @@ GO
 CREATE TABLE [tblBill] (
     [Revision] smallint NULL,
     [BillIsShipped] bit NULL DEFAULT 0,
-    [Revision] smallint NULL,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesInsuranceAmount] decimal(18,4) NULL DEFAULT 0,
@@ -3164,7 +3163,6 @@ CREATE TABLE [tblUOMSet] (
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
     [UomId] int NULL,
-    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3354,9 +3352,6 @@ CREATE TABLE [tblWorkOrder] (
     [WOClass] int NULL,
     [DocStatusId] int NULL,
     [WOLastStepId] int NULL,
-    [WOSyncQB] bit NULL DEFAULT 0,
-    [ActgSyncDateTime] datetime NULL,
-    [ValueAmount] decimal(18,5) NULL,
     [Revision] smallint NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,

@@ -108,7 +108,6 @@ namespace FenneNix
                     return new CustomFieldDataService(session);
                 case RecordTypeEnum.Lead:
                     return new LeadService(session);
-                case RecordTypeEnum.CustomerWithInvoice:
                 case RecordTypeEnum.Customer:
                     return new CustomerService(session);
                 case RecordTypeEnum.CustomMessage:

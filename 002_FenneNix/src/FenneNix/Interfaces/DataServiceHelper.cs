@@ -71,7 +71,6 @@ namespace FenneNix
                     return typeof(Account);
                 case RecordTypeEnum.Currency:
                     return typeof(Currency);
-                case RecordTypeEnum.CustomerWithInvoice:
                 case RecordTypeEnum.Customer:
                     return typeof(Customer);
                 case RecordTypeEnum.Lead:

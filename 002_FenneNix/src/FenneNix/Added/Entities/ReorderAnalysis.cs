@@ -20,9 +20,6 @@ namespace FenneNix
             NumberOfPeriods = 1;
         }
 
-        [NCRecordInfoColumns(CreatedDate = "DateTimeCreated", ModifiedDate = "Tdate", CreatedBy = "UserCreated", ModifiedBy = "UserCreated")]
-        public override RecordInfoDetail RecordInfo { get => base.RecordInfo; set => base.RecordInfo = value; }
-
         [Display(ResourceType = typeof(PropertyNames))]
         [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(ValidationErrors))]
         public string Name { get; set; }
