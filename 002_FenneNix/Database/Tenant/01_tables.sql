@@ -1873,8 +1873,8 @@ CREATE TABLE [tblAttributeSelection] (
 GO
 
 CREATE TABLE [tblBill] (
-    [BillIsShipped] bit NULL DEFAULT 0,
     [Revision] smallint NULL,
+    [BillIsShipped] bit NULL DEFAULT 0,
     [ChargesShippingAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesDutyAmount] decimal(18,4) NULL DEFAULT 0,
     [ChargesInsuranceAmount] decimal(18,4) NULL DEFAULT 0,
@@ -3156,6 +3156,7 @@ CREATE TABLE [tblUnitOfMeasure] (
 GO
 
 CREATE TABLE [tblUOMSet] (
+    [IsActive] bit NULL DEFAULT 1,
     [Id] int IDENTITY(1,1) NOT NULL,
     [Name] nvarchar(255) NULL,
     [UserCreated] nvarchar(255) NULL,
@@ -3163,7 +3164,6 @@ CREATE TABLE [tblUOMSet] (
     [UserLastModified] nvarchar(255) NULL,
     [ModifiedDateTime] datetime NULL,
     [UomId] int NULL,
-    [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUOMSet] PRIMARY KEY ([Id])
 );
 GO
@@ -3329,6 +3329,9 @@ CREATE TABLE [tblWOProcess] (
 GO
 
 CREATE TABLE [tblWorkOrder] (
+    [ValueAmount] decimal(18,4) NULL,
+    [ActgSyncDateTime] datetime NULL,
+    [WOSyncQB] bit NULL DEFAULT 1,
     [WOQBTxnID] nvarchar(255) NULL,
     [WODocNo] int NULL,
     [WOTranType] int NULL,
@@ -3350,9 +3353,6 @@ CREATE TABLE [tblWorkOrder] (
     [WOClass] int NULL,
     [DocStatusId] int NULL,
     [WOLastStepId] int NULL,
-    [WOSyncQB] bit NULL DEFAULT 0,
-    [ActgSyncDateTime] datetime NULL,
-    [ValueAmount] decimal(18,5) NULL,
     [Revision] smallint NULL,
     [NCCustom1] nvarchar(255) NULL,
     [NCCustom2] nvarchar(255) NULL,
