@@ -46,8 +46,7 @@ namespace Tests.Web
         public void EachSetupListAndItsEditorOpen()
         {
             // record types as the list and editor helpers name them (UOM: units of measure, EmployeeOrOtherName: employees,
-            // Attributes: style attributes); the lists of UOM sets and alerts are not opened here (their default layouts and
-            // columns come with the menu pages' branch)
+            // Attributes: style attributes)
             var types = new[] { "Term", "Manufacturer", "UOMSet", "UserGroup", "Currency", "UOM", "Account", "Step", "EmployeeOrOtherName",
                 "Discount", "FOB", "PaymentMethod", "SalesTaxCode", "ShipMethod", "PackageType", "ProblemCode", "WarrantyType", "RMAType",
                 "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemGroup", "LeadStatus", "ItemSalesTax", "Alert" };
@@ -58,9 +57,6 @@ namespace Tests.Web
                 int recordType = (int)Enum.Parse(typeof(global::FenneNix.RecordTypeEnum), type);
                 string editorOf = "name=\"recordTypeId\" value=\"" + recordType + "\"";
                 problems += Check("profile/e/" + type, site.Get("/profile/e/" + type, "", cookies), editorOf);
-                if (type == "UOMSet" || type == "Alert")
-                    continue;
-
                 SiteResponse list = site.Get("/lists/fl/" + type, "", cookies);
                 problems += Check("lists/fl/" + type, list, "<table class=\"list-table\">");
                 string column = Regex.Match(list.Body ?? "", "<th data-property=\"([^\"]*)\"").Groups[1].Value;
@@ -81,8 +77,9 @@ namespace Tests.Web
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            // the seed holds no account, discount, style attribute, sales rep, price level, vendor/customer type, class or item sales tax
-            Assert.Equal(new[] { "Account", "Discount", "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemSalesTax" }, unlisted);
+            // the seed holds no UOM set, account, discount, style attribute, sales rep, price level, vendor/customer type, class,
+            // item sales tax or alert
+            Assert.Equal(new[] { "UOMSet", "Account", "Discount", "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemSalesTax", "Alert" }, unlisted);
         }
     }
 }
