@@ -67,8 +67,6 @@ namespace Tests.Web
                 // a listed record opens in its editor with its fields filled in
                 Match row = Regex.Match(list.Body ?? "", "<tr class=\"list-row\" data-id=\"(\\d+)\"");
                 if (!row.Success)
-                    row = Regex.Match(data.Body ?? "", "\"List\":\\[\\{[^\\]]*?\"Id\":(\\d+)");
-                if (!row.Success)
                 {
                     unlisted.Add(type);
                     continue;
