@@ -6,8 +6,9 @@ using Xunit;
 namespace Tests.Web
 {
     /// <summary>The setup lists (EditNavTypeEnum: terms, manufacturers, UOM sets … alerts) as a signed-in user opens them in the
-    /// running site: the full list (lists/fl), its rows as the list page asks lists/getData for them, and the generic editor
-    /// (profile/e) of a new record and of a listed one, each without an error notice or a server error.</summary>
+    /// running site: the full list (lists/fl) and the profile list (lists/ProfileList), the rows as the list page asks
+    /// lists/getData for them, and the generic editor (profile/e, its JSON profile/g) of a new record and of a listed one,
+    /// each without an error notice or a server error.</summary>
     [Collection("site")]
     public class SetupListPagesTests
     {
@@ -57,6 +58,8 @@ namespace Tests.Web
                 int recordType = (int)Enum.Parse(typeof(global::FenneNix.RecordTypeEnum), type);
                 string editorOf = "name=\"recordTypeId\" value=\"" + recordType + "\"";
                 problems += Check("profile/e/" + type, site.Get("/profile/e/" + type, "", cookies), editorOf);
+                problems += Check("profile/g " + type, site.Get("/profile/g", "type=" + recordType + "&id=0", cookies), "\"Id\":0");
+                problems += Check("lists/ProfileList/" + type, site.Get("/lists/ProfileList/" + type, "", cookies), "<table class=\"list-table\">");
                 SiteResponse list = site.Get("/lists/fl/" + type, "", cookies);
                 problems += Check("lists/fl/" + type, list, "<table class=\"list-table\">");
                 string column = Regex.Match(list.Body ?? "", "<th data-property=\"([^\"]*)\"").Groups[1].Value;
