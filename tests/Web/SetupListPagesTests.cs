@@ -78,9 +78,8 @@ namespace Tests.Web
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            // the seed holds no UOM set, account, discount, style attribute, sales rep, price level, vendor/customer type, class,
-            // item sales tax or alert
-            Assert.Equal(new[] { "UOMSet", "Account", "Discount", "Attributes", "SalesRep", "PriceLevel", "VendorType", "Class", "CustomerType", "ItemSalesTax", "Alert" }, unlisted);
+            // the seed holds no account, discount, style attribute, price level or alert
+            Assert.Equal(new[] { "Account", "Discount", "Attributes", "PriceLevel", "Alert" }, unlisted);
         }
     }
 }
