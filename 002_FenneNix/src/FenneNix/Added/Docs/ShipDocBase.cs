@@ -729,13 +729,9 @@ namespace FenneNix
         /// <summary>Next document number for a new document; alerts for the create or change.</summary>
         internal void RunAfterSaveProcs(bool isNew)
         {
-            if (isNew)
-                new DocNoHelper(AppSession).SetNextDocNo(TranType, DocNo);
-            else
+            if (!isNew)
                 IsNew = false;
-            var sessionClone = ReflectionHelper.CopyCommonProperties<SessionInfo, SessionInfo>(AppSession, new SessionInfo());
-            var alertTime = isNew ? RunAlertAfterEnum.Create : RunAlertAfterEnum.Modify;
-            Task.Factory.StartNew(() => new AlertService(sessionClone).ProcessAlert((dynamic)this, TranType, alertTime));
+            DocLines.RunAfterSaveProcs(AppSession, this, isNew);
         }
 
         /// <summary>The document's movements start on its new date.</summary>
@@ -751,15 +747,8 @@ namespace FenneNix
         {
             if (!_oldLocId.HasValue)
                 return;
-            var binService = new BinService(AppSession) { DB = db };
-            var itemService = new ItemService(AppSession) { DB = db };
-            var filters = new List<FilterField> { new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = LocationRef.Id.ToString(), FieldType = DataTypeEnum.ncInt } };
-            List<Bin> bins = binService.List(filters);
-            foreach (var line in GetShipDocLineItems().Where(l => ConversionsHelper.IsTrackQuantityType(l.ItemType)))
-                line.ChangeLocation(db, AppSession, LocationRef.Id, this, binService, itemService, bins);
+            DocLines.ChangeLocation(AppSession, db, this, LocationRef.Id, GetShipDocLineItems());
             _oldLocId = null;
-            if (SystemVariables.IsSaaS || SystemVariables.IsDebug)
-                new InventoryLedgerService(AppSession) { DB = db }.UpdateStatus(this);
         }
 
         /// <summary>A changed exchange rate converts the stored header and line amounts.</summary>
