@@ -611,3 +611,37 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2480,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2400,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+
+-- dashboards (charts)
+-- The charts of the sales, purchasing and production dashboards (DashBoardModel.Load: ChartService.GetChartsForPage lists
+-- refChartAppMenu by menu id, then the refChart rows it names; with no link its "Id IN ()" filter is NULL and the page fails).
+-- Each chart is a bar chart (ChartType 1) resting on a saved report (SaveReportId): X_Key is the report's date column
+-- (grouped by month), Y_Key its summed value, Filter_Key its date filter (the chart's period); RptJson as NCReport reads it.
+-- Work orders get a report source and grouping (Production) of their own for the production dashboard's chart.
+INSERT INTO [refReportSource] ([Id],[Name],[IncludedTypes],[PointerSQL]) VALUES (10,'Work Orders','3','');
+GO
+INSERT INTO [refReportGrouping] ([Name],[DisplayOrder],[RoleGroup],[IsActive]) VALUES ('Work Orders',7,'Production',1);
+GO
+INSERT INTO [refReportSourceGrouping] ([ReportGroupingId],[ReportSourceId],[JoinToSourceId],[CustomJoin],[RunOrder],[JoinType])
+SELECT [Id],10,0,NULL,1,0 FROM [refReportGrouping] WHERE [Name] = 'Work Orders';
+GO
+INSERT INTO [SavedReport] ([Name],[GroupingId],[RenderType],[RptJson],[UserId],[CreatorOnly],[IsCustom],[IsActive])
+SELECT 'Sales Orders by Month',[Id],2,N'{"DataSources":[{"SourceKey":"7","JoinKey":""}],"Columns":[{"Key":"d45b0a7d-0000-4000-8000-000000000011","ReportDataSourceKey":"7?","PropertyName":"Date","Alias":"Month","DateDisplayInterval":"month"},{"Key":"d45b0a7d-0000-4000-8000-000000000012","ReportDataSourceKey":"7?","PropertyName":"TotalAmount","Alias":"Amount","SummaryType":"Sum"}],"Filters":{"Fields":[{"Key":"d45b0a7d-0000-4000-8000-000000000013","ReportDataSourceKey":"7?","PropertyName":"Date","FieldType":"ncDatetime","DateMacro":"year"},{"ReportDataSourceKey":"7?","PropertyName":"TranType","FieldType":"ncInt","FilterValueArray":"7"}]},"Sorts":{"Fields":[]}}',0,0,0,1 FROM [refReportGrouping] WHERE [Name] = 'Sales Orders';
+INSERT INTO [SavedReport] ([Name],[GroupingId],[RenderType],[RptJson],[UserId],[CreatorOnly],[IsCustom],[IsActive])
+SELECT 'Purchase Orders by Month',[Id],2,N'{"DataSources":[{"SourceKey":"6","JoinKey":""}],"Columns":[{"Key":"d45b0a7d-0000-4000-8000-000000000021","ReportDataSourceKey":"6?","PropertyName":"Date","Alias":"Month","DateDisplayInterval":"month"},{"Key":"d45b0a7d-0000-4000-8000-000000000022","ReportDataSourceKey":"6?","PropertyName":"TotalAmount","Alias":"Amount","SummaryType":"Sum"}],"Filters":{"Fields":[{"Key":"d45b0a7d-0000-4000-8000-000000000023","ReportDataSourceKey":"6?","PropertyName":"Date","FieldType":"ncDatetime","DateMacro":"year"},{"ReportDataSourceKey":"6?","PropertyName":"TranType","FieldType":"ncInt","FilterValueArray":"6"}]},"Sorts":{"Fields":[]}}',0,0,0,1 FROM [refReportGrouping] WHERE [Name] = 'Purchase Orders';
+INSERT INTO [SavedReport] ([Name],[GroupingId],[RenderType],[RptJson],[UserId],[CreatorOnly],[IsCustom],[IsActive])
+SELECT 'Work Orders by Month',[Id],2,N'{"DataSources":[{"SourceKey":"3","JoinKey":""}],"Columns":[{"Key":"d45b0a7d-0000-4000-8000-000000000031","ReportDataSourceKey":"3?","PropertyName":"Date","Alias":"Month","DateDisplayInterval":"month"},{"Key":"d45b0a7d-0000-4000-8000-000000000032","ReportDataSourceKey":"3?","PropertyName":"Id","Alias":"Orders","SummaryType":"Count"}],"Filters":{"Fields":[{"Key":"d45b0a7d-0000-4000-8000-000000000033","ReportDataSourceKey":"3?","PropertyName":"Date","FieldType":"ncDatetime","DateMacro":"year"}]},"Sorts":{"Fields":[]}}',0,0,0,1 FROM [refReportGrouping] WHERE [Name] = 'Work Orders';
+GO
+INSERT INTO [refChart] ([ChartType],[GroupByType],[UnitType],[SaveReportId],[X_Key],[Y_Key],[Filter_Key])
+SELECT 1,0,0,[Id],'d45b0a7d-0000-4000-8000-000000000011','d45b0a7d-0000-4000-8000-000000000012','d45b0a7d-0000-4000-8000-000000000013' FROM [SavedReport] WHERE [Name] = 'Sales Orders by Month';
+INSERT INTO [refChart] ([ChartType],[GroupByType],[UnitType],[SaveReportId],[X_Key],[Y_Key],[Filter_Key])
+SELECT 1,0,0,[Id],'d45b0a7d-0000-4000-8000-000000000021','d45b0a7d-0000-4000-8000-000000000022','d45b0a7d-0000-4000-8000-000000000023' FROM [SavedReport] WHERE [Name] = 'Purchase Orders by Month';
+INSERT INTO [refChart] ([ChartType],[GroupByType],[UnitType],[SaveReportId],[X_Key],[Y_Key],[Filter_Key])
+SELECT 1,0,2,[Id],'d45b0a7d-0000-4000-8000-000000000031','d45b0a7d-0000-4000-8000-000000000032','d45b0a7d-0000-4000-8000-000000000033' FROM [SavedReport] WHERE [Name] = 'Work Orders by Month';
+GO
+-- menu 3 /sales, 4 /purchasing, 5 /production (and its /production/IndexC)
+INSERT INTO [refChartAppMenu] ([ChartId],[MenuId],[DisplayOrder])
+SELECT c.[Id],CASE r.[Name] WHEN 'Sales Orders by Month' THEN 3 WHEN 'Purchase Orders by Month' THEN 4 ELSE 5 END,1
+FROM [refChart] c INNER JOIN [SavedReport] r ON c.[SaveReportId] = r.[Id]
+WHERE r.[Name] IN ('Sales Orders by Month','Purchase Orders by Month','Work Orders by Month');
+GO

@@ -22,7 +22,7 @@ namespace ELVODEX.Controllers
             String encData = string.Empty;
             try
             {
-                model = new DashBoardModel((int)RecordTypeEnum.Contact);
+                model = new DashBoardModel(MenuConst.SALES);
                 encData = CryptoHelper.EncryptData($"{model.AppSession.TenantId}-{model.AppSession.LoginId}-{model.AppSession.AOId}", "AES_KEY_PLACEHOLDER");
             }
             catch (Exception ex)
@@ -44,7 +44,7 @@ namespace ELVODEX.Controllers
             Notification notification = null;
             try
             {
-                model = new DashBoardModel((int)RecordTypeEnum.Contact);
+                model = new DashBoardModel(MenuConst.SALES);
                 model.Load();
             }
 			catch (Exception ex)
