@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
+using FenneNix;
+using Tests.Database;
 using Xunit;
 
 namespace Tests.Web
@@ -29,8 +32,11 @@ namespace Tests.Web
         public void EachDashboardOpensWithItsCharts()
         {
             string problems = "";
-            foreach (string path in new[] { "/sales", "/purchasing", "/production", "/production/IndexC" })
+            var charts = new[] { "/sales", "Sales Orders by Month", "/purchasing", "Purchase Orders by Month",
+                "/production", "Work Orders by Month", "/production/IndexC", "Work Orders by Month" };
+            for (int i = 0; i < charts.Length; i += 2)
             {
+                string path = charts[i];
                 SiteResponse page = site.Get(path, "", cookies);
                 // a dashboard hands on to its IndexC with a key
                 if (page.Status == 302 && page.Location != null && page.Location.IndexOf("/IndexC", StringComparison.OrdinalIgnoreCase) > 0)
@@ -47,10 +53,35 @@ namespace Tests.Web
                 }
                 else if (page.Status != 200 || body.Contains("<h1>Error</h1>"))
                     problems += path + ": " + page.Status + " " + body.Substring(0, Math.Min(300, body.Length)) + "\n";
-                else if (!body.Contains("<div class=\"chart\""))
-                    problems += path + ": no chart\n";
+                else if (!body.Contains("<h3>" + charts[i + 1] + "</h3>") || !body.Contains("<div class=\"chart\""))
+                    problems += path + ": no chart " + charts[i + 1] + "\n";
             }
             Assert.True(problems == "", problems);
+        }
+    }
+
+    /// <summary>A dashboard chart as DashBoardModel.Load gets it: the charts of the menu entry, each filled from its saved
+    /// report by month over the chart's period; an order of this month is that month's bar.</summary>
+    public class DashboardChartTests : IClassFixture<DatabaseFixture>
+    {
+        private readonly DatabaseFixture fx;
+        public DashboardChartTests(DatabaseFixture fx) { this.fx = fx; }
+
+        [Fact]
+        public void SalesChart_ThisMonthsOrder_IsThisMonthsBar()
+        {
+            using (var db = fx.Connect())
+                db.ExecNonQuery("INSERT INTO tblSalesOrder (SOTranTypeID, SOOrderDate, SOAmount) VALUES (7, GETDATE(), 1234), (6, GETDATE(), 99)");
+            // the first CacheManager use reloads the configuration under Mono, dropping the fixture's DatabaseConnection: take it first
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("QtyDecimal", typeof(int), 2); } catch (NullReferenceException) { }
+            var service = new ChartService(fx.Session());
+            var chart = service.GetChartsForPage(3).Single();
+            service.GetData(chart);
+
+            Assert.Equal("Sales Orders by Month", chart.Title);
+            Assert.Equal(12, chart.Data.Count);
+            Assert.Equal(1234m, chart.Data.Single(d => d.Date.Year == DateTime.Now.Year && d.Date.Month == DateTime.Now.Month).Value);
+            Assert.Equal(1234m, chart.Data.Sum(d => d.Value));
         }
     }
 }

@@ -270,7 +270,7 @@ namespace FenneNix
 
         public static DateTime EndOfWeek(DateTime d)
         {
-            return BeginningOfWeek(d).AddDays(7).AddTicks(-1);
+            return BeginningOfWeek(d).AddDays(6);
         }
 
         public static DateTime BeginningOfMonth(DateTime d)
@@ -280,7 +280,7 @@ namespace FenneNix
 
         public static DateTime EndOfMonth(DateTime d)
         {
-            return BeginningOfMonth(d).AddMonths(1).AddTicks(-1);
+            return BeginningOfMonth(d).AddMonths(1).AddDays(-1);
         }
 
         public static DateTime BeginningOfQuarter(DateTime d)
@@ -290,7 +290,7 @@ namespace FenneNix
 
         public static DateTime EndOfQuarter(DateTime d)
         {
-            return BeginningOfQuarter(d).AddMonths(3).AddTicks(-1);
+            return BeginningOfQuarter(d).AddMonths(3).AddDays(-1);
         }
 
         public static DateTime BeginningOfYear(DateTime d)
@@ -300,7 +300,7 @@ namespace FenneNix
 
         public static DateTime EndOfYear(DateTime d)
         {
-            return new DateTime(d.Year, 12, 31).AddDays(1).AddTicks(-1);
+            return new DateTime(d.Year, 12, 31);
         }
 
         /// <summary>The first day of the interval (day, week, month, quarter, year) d falls in; ThisMonthEnd: the end of d's month.</summary>
@@ -336,22 +336,22 @@ namespace FenneNix
             return Enumerable.Range(1, Math.Max(count, 0)).ToArray();
         }
 
-        public static int MonthDifference(DateTime from, DateTime to)
+        public static int MonthDifference(DateTime to, DateTime from)
         {
             return (to.Year - from.Year) * 12 + to.Month - from.Month;
         }
 
-        public static int QuarterDifference(DateTime from, DateTime to)
+        public static int QuarterDifference(DateTime to, DateTime from)
         {
             return (to.Year - from.Year) * 4 + (to.Month - 1) / 3 - (from.Month - 1) / 3;
         }
 
-        public static int YearDifference(DateTime from, DateTime to)
+        public static int YearDifference(DateTime to, DateTime from)
         {
             return to.Year - from.Year;
         }
 
-        public static int WeekDifference(DateTime from, DateTime to)
+        public static int WeekDifference(DateTime to, DateTime from)
         {
             return (int)Math.Floor((BeginningOfWeek(to) - BeginningOfWeek(from)).TotalDays / 7);
         }

@@ -222,7 +222,8 @@ namespace FenneNix
             string part = interval == DisplayDateIntervalEnum.week ? "week"
                         : interval == DisplayDateIntervalEnum.quarter ? "quarter"
                         : interval == DisplayDateIntervalEnum.year ? "year" : "month";
-            return "DATEADD(" + part + ", DATEDIFF(" + part + ", 0, " + expr + "), 0)";
+            // the period's last day, as charts (DateIntervalInfo) and the details drill-down (from its beginning to it) read it
+            return "DATEADD(day, -1, DATEADD(" + part + ", DATEDIFF(" + part + ", 0, " + expr + ") + 1, 0))";
         }
 
         private static string Aggregate(ColumnSummaryTypeEnum type, string expr)
