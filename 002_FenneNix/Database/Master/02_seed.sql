@@ -17,7 +17,7 @@ INSERT INTO [Tenant] ([CompanyName],[Zip],[DBName],[DBServerId],[StorageServerId
 VALUES ('ELVODEX Sample Company','62701','ELVODEX',1,1,1,GETDATE(),'admin@elvodex.local','555-0100','US','IL','Springfield','1 Main Street');
 GO
 INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
-VALUES (470,1,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),0,0,0);
+VALUES (470,38,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),0,0,0);
 GO
-INSERT INTO [TenantLogin] ([TenantId],[LoginId],[IsActive],[IsLoggedIn],[UserTypeId],[UniqueId]) VALUES (1,1,1,0,470,1);
+INSERT INTO [TenantLogin] ([TenantId],[LoginId],[IsActive],[IsLoggedIn],[UserTypeId],[UniqueId]) VALUES (1,1,1,0,470,38);
 GO

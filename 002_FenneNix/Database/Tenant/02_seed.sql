@@ -479,7 +479,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (153,'/formtemplate','Fromtemplate Edit',NULL,9,0,NULL,14,0,NULL,0,0,1,3),
 (155,'/lists/fl/SalesOrderLineItem','Salesorderitemline',NULL,3,0,NULL,23,0,NULL,0,0,1,3),
 (156,'/lists/fl/ShipDocLineItem','Shipdocitemline',NULL,3,0,NULL,24,0,NULL,0,0,1,3),
-(157,'/shippingrates','Shipping Estimator',NULL,3,0,NULL,25,0,NULL,0,0,0,2),
+(157,'/salesorder','Shipping Estimator',NULL,3,0,NULL,25,0,NULL,0,0,0,2), -- the estimator is no page: it estimates an order's shipping (shippingrates/GetRates takes the sales doc open in the session)
 (158,'/lists/fl/PurchaseOrderLineItem','Purchaseorderline',NULL,4,0,NULL,12,0,NULL,0,0,1,3),
 (159,'/lists/fl/ReceiverLineItem','Receiverline',NULL,4,0,NULL,13,0,NULL,0,0,1,3),
 (160,'/lists/fl/AdjustmentLineItem','Adjustmentitemline',NULL,6,0,NULL,14,0,NULL,0,0,1,3),
@@ -528,15 +528,19 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (228,'/companypref/printnode','Printnodeintegration',NULL,9,0,NULL,30,0,NULL,0,0,0,2);
 GO
 -- one administrator: role, user and the login the web application's sign-in page checks
--- (LoginService.Load(email) / IsPasswordValid: PasswordEncrypted = Password.ComputeSaltedHash(password, PasswordSalt))
+-- (LoginService.Load(email) / IsPasswordValid: PasswordEncrypted = Password.ComputeSaltedHash(password, PasswordSalt));
+-- the user is the company's administrator account, user id SystemConsts.AdminUserId (38), that the role, user, custom field
+-- and preference pages let in
 INSERT INTO [refRole] ([Name],[CreatedBy],[CreatedDate],[ModifiedBy],[ModifiedDate],[IsCustom],[Description],[JsonExceptions],[Type],[CanManageProfileLists],[CanEditActivityHistory],[IsActive])
 VALUES ('Administrator','System',GETDATE(),'System',GETDATE(),0,'Full access to every page',NULL,470,1,1,1);
 GO
-INSERT INTO [User] ([Username],[UserCreated],[DateTimeCreated],[UserLastModified],[DateTimeModified],[RoleId],[UserGroupId],[FirstName],[LastName],[Email],[TimeZoneId],[Position],[IsSyncing],[EmailIntType],[IsActive])
-VALUES ('admin','System',GETDATE(),'System',GETDATE(),1,NULL,'Admin','User','admin@elvodex.local',6,'Administrator',0,0,1);
+SET IDENTITY_INSERT [User] ON;
+INSERT INTO [User] ([NCUserID],[Username],[UserCreated],[DateTimeCreated],[UserLastModified],[DateTimeModified],[RoleId],[UserGroupId],[FirstName],[LastName],[Email],[TimeZoneId],[Position],[IsSyncing],[EmailIntType],[IsActive])
+VALUES (38,'admin','System',GETDATE(),'System',GETDATE(),1,NULL,'Admin','User','admin@elvodex.local',6,'Administrator',0,0,1);
+SET IDENTITY_INSERT [User] OFF;
 GO
 INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[ResetPasswordGuid],[ResetPassTimeStamp],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
-VALUES (470,1,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
+VALUES (470,38,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),NULL,NULL,0,0,0);
 GO
 
 -- the default full-list layout of the setup lists (profile lists) that have a Name and no FullName, which NCListModel.SetListType

@@ -74,7 +74,7 @@ namespace FenneNix
             return false;
         }
 
-        /// <summary>Once the password is checked the service's session is the user's: login, user record, type, name, role.</summary>
+        /// <summary>Once the password is checked the service's session is the user's: login, user record, type, name, role, master admin.</summary>
         private void SetSessionUser(Login login)
         {
             AppSession.LoginId = login.Id;
@@ -86,6 +86,7 @@ namespace FenneNix
             {
                 var role = new UserService(AppSession).Load(login.UnqiueId).RoleRef;
                 AppSession.RoleId = role == null ? 0 : role.Id;
+                AppSession.IsMasterAdmin = login.UnqiueId == SystemConsts.AdminUserId; // the company's administrator account (UserBaseEditModel.IsMasterAdmin)
             }
         }
 
