@@ -218,7 +218,7 @@ namespace FenneNix
         {
             data.DropShipAddress.CopyCommonProperties(data.ShipAddress);
         }
-        else
+        else if (data.LocationRef != null)
         {
             var locService = new LocationService(AppSession);
             var address = locService.List().Where(l => l.Id == data.LocationRef.Id).FirstOrDefault();

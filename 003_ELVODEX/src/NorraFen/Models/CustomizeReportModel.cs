@@ -34,6 +34,7 @@ namespace ELVODEX
             }
             else
             {
+                if (key.Length == 0) throw new Exception(FenneNix.Resources.ValidationErrors.IdCannotBeFound);
                 var json = System.Web.HttpContext.Current.Session[key].ToString();
                 Data = JsonHelper.ToObjectAuto<NCReport>(json);
                 var parts = key.Split('_');

@@ -655,7 +655,7 @@ namespace ELVODEX
                 nclistInfo.Filters.Fields.Add(new FilterField() { IsHidden = true, TableName = "ItemInventory", FieldName = "StyleMatrixId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });
             }
 
-            if ((nclistInfo.Type == RecordTypeEnum.Contact))
+            if ((nclistInfo.Type == RecordTypeEnum.ItemGroup))
             {
                 nclistInfo.Filters.Fields.Add(new FilterField() {IsHidden = true,TableName= "tblMakeUseType", FieldName = "IsUIHidden", FilterValueArray = "0",  FieldType = DataTypeEnum.ncYesNo });
             }

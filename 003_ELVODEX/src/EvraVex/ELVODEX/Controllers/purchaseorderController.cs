@@ -142,7 +142,7 @@ namespace ELVODEX.Controllers
                 displayModel.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PurchaseOrder) + " - " + displayModel.Data.DocNo;
                 if (displayModel.Data.DocNo == 0)
                 {
-                    throw new Exception(string.Format(UIMsgs.RecordHasBeenDeleted, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.SalesOrder), id));
+                    throw new Exception(string.Format(UIMsgs.RecordHasBeenDeleted, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.PurchaseOrder), id));
                 }
 
                 var menu = UIHelper.GetMenu(76);
