@@ -611,3 +611,15 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2480,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2400,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+
+-- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'
+-- columns), transfer lines (LayoutEditorModel.GetDefaultListLayout's), repair order components and sales order lines (as the
+-- purchase order lines' SetDefaultPurchaseOrderLineParameters), which NCListModel.SetListType leaves to its FullName/IsActive
+-- default; and of the document statuses (Name, no FullName)
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(1170,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"QuantityPer"},{"DisplayOrder":4,"PropertyName":"QuantityRequired"},{"DisplayOrder":5,"PropertyName":"Quantity"},{"DisplayOrder":6,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1095,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Quantity"},{"DisplayOrder":4,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2360,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"EstQuantity"},{"DisplayOrder":4,"PropertyName":"Quantity"},{"DisplayOrder":5,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1000,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Quantity"},{"DisplayOrder":4,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(630,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"RecordType"},{"DisplayOrder":3,"PropertyName":"StatusType"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO

@@ -70,6 +70,8 @@ namespace ELVODEX
                     return new NCListModel<Term>(type);
                 case RecordTypeEnum.ActivityStatus:
                     return new NCListModel<ActivityStatus>(type);
+                case RecordTypeEnum.DocStatus:
+                    return new NCListModel<DocStatus>(type);
                 case RecordTypeEnum.Manufacturer:
                     return new NCListModel<Manufacturer>(type);
                 case RecordTypeEnum.UOM: // the units of measure (002's services name them UOM)
@@ -184,7 +186,7 @@ namespace ELVODEX
                 case RecordTypeEnum.PurchaseOrderReceiving:
                     return new NCListModel<PurchaseOrder>(type);
                 case RecordTypeEnum.PurchaseOrderLineItem:
-                    return new NCListModel<object>(type);
+                    return new NCListModel<PurchaseOrderLineItem>(type);
                 case RecordTypeEnum.Attachment:
                     return new NCListModel<FenneNix.Attachment>(type);
                 case RecordTypeEnum.WorkOrder:
@@ -209,17 +211,17 @@ namespace ELVODEX
                 case RecordTypeEnum.CustomerReturn:
                     return new NCListModel<CustomerReturn>(type);
                 case RecordTypeEnum.ShipDocLineItem:
-                    return new NCListModel<object>(type);
+                    return new NCListModel<ShipDocLineItem>(type);
                 case RecordTypeEnum.Receiver:
                     return new NCListModel<Receiver>(type);
                 case RecordTypeEnum.VendorReturn:
                     return new NCListModel<VendorReturn>(type);
                 case RecordTypeEnum.ReceiverLineItem:
-                    return new NCListModel<object>(type);
+                    return new NCListModel<ReceiverLineItem>(type);
                 case RecordTypeEnum.Adjustment:
                     return new NCListModel<Adjustment>(type);
                 case RecordTypeEnum.AdjustmentLineItem:
-                    return new NCListModel<object>(type);
+                    return new NCListModel<AdjustmentLineItem>(type);
                 case RecordTypeEnum.Count:
                     return new NCListModel<FenneNix.Count>(type);
                 case RecordTypeEnum.CountItem:
@@ -244,6 +246,8 @@ namespace ELVODEX
                     return new NCListModel<PriceLevelDetailPriceLevel>(type);
                 case RecordTypeEnum.PriceLevelDetail:
                     return new NCListModel<PriceLevelDetail>(type);
+                case RecordTypeEnum.SalesOrderLineItem:
+                    return new NCListModel<SalesOrderLineItem>(type);
                 case RecordTypeEnum.SalesOrderLineItemShipTo:
                     return new NCListModel<SalesOrderLineItemShipTo>(type);
                 case RecordTypeEnum.SalesOrderLineItemShipDate:
@@ -281,7 +285,9 @@ namespace ELVODEX
                 case RecordTypeEnum.ValueAdjustment:
                     return new NCListModel<ValueAdjustment>(type);
                 case RecordTypeEnum.ValueAdjustmentLineItem:
-                    return new NCListModel<object>(type);
+                    return new NCListModel<ValueAdjustmentLineItem>(type);
+                case RecordTypeEnum.SyncJob:
+                    return new NCListModel<FenneNix.Synchronization.SyncJob>(type);
                 case RecordTypeEnum.SyncQueue:
                     return new NCListModel<FenneNix.Synchronization.SyncQueue>(type);
                 case RecordTypeEnum.BinMoveDetail:
@@ -538,6 +544,8 @@ namespace ELVODEX
                     return new NCListModel<PriceLevelDetailPriceLevel>(info);
                 case RecordTypeEnum.PriceLevelDetailVolume:
                     return new NCListModel<PriceLevelDetailVolume>(info);
+                case RecordTypeEnum.SalesOrderLineItem:
+                    return new NCListModel<SalesOrderLineItem>(info);
                 case RecordTypeEnum.SalesOrderLineItemShipTo:
                     return new NCListModel<SalesOrderLineItemShipTo>(info);
                 case RecordTypeEnum.SalesOrderLineItemShipDate:
@@ -577,6 +585,8 @@ namespace ELVODEX
                     return new NCListModel<ValueAdjustment>(info);
                 case RecordTypeEnum.ActivityStatus:
                     return new NCListModel<ActivityStatus>(info);
+                case RecordTypeEnum.DocStatus:
+                    return new NCListModel<DocStatus>(info);
                 case RecordTypeEnum.Currency:
                     return new NCListModel<Currency>(info);
                 case RecordTypeEnum.UserGroup:
@@ -587,6 +597,8 @@ namespace ELVODEX
                     return new NCListModel<ActivityType>(info);
                 case RecordTypeEnum.ValueAdjustmentLineItem:
                     return new NCListModel<ValueAdjustmentLineItem>(info);
+                case RecordTypeEnum.SyncJob:
+                    return new NCListModel<FenneNix.Synchronization.SyncJob>(info);
                 case RecordTypeEnum.SyncQueue:
                     return new NCListModel<FenneNix.Synchronization.SyncQueue>(info);
                 case RecordTypeEnum.BinMoveDetail:

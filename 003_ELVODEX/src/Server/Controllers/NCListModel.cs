@@ -136,7 +136,7 @@ namespace ELVODEX
             {
                 this.SearchBy = "ItemRef.Name";
             }
-            else if (this.Type == RecordTypeEnum.SalesOrder || this.Type == RecordTypeEnum.FulfillmentOrderSalesOrder)
+            else if (this.Type == RecordTypeEnum.SalesOrder || this.Type == RecordTypeEnum.FulfillmentSalesOrder)
             {
                 this.SearchBy = "DocNo";
             }
@@ -307,13 +307,13 @@ namespace ELVODEX
 
             switch (this.Type)
             {
-                case RecordTypeEnum.FulfillmentOrderSalesOrder:
+                case RecordTypeEnum.FulfillmentSalesOrder: // the fulfilment batch's sales orders, their lines and fills (002's record types)
                     SetDefaultFulfillmentSalesOrder();
                     break;
-                case RecordTypeEnum.FulfillmentOrderSalesOrderLine:
+                case RecordTypeEnum.FulfillmentSOLine:
                     SetDefaultFulfillmentSOLine();
                     break;
-                case RecordTypeEnum.SalesOrderLineItem:
+                case RecordTypeEnum.FulfillmentFillSOLine:
                     SetDefaultFulfillmentFillSOLine();
                     break;
                 case RecordTypeEnum.FulfillmentOrderSalesOrderLineFillSalesOrderLine:
