@@ -57,6 +57,8 @@ namespace Tests.Web
                     problems += "lists/fl/" + type + ": no list columns\n";
                     continue;
                 }
+                if (type == "DocStatus" && !list.Body.Contains("<tr class=\"list-row\" data-id=\""))
+                    problems += "lists/fl/DocStatus: no row of the seeded statuses\n";
                 // the rows as the list page asks for them, sorted by its first column
                 problems += Check("lists/getData " + type, site.Post("/lists/getData", "Type=" + type + "&LayoutType=Default&Filters.FilterLogic="
                     + "&Columns[0].DisplayOrder=1&Columns[0].PropertyName=" + column + "&Sorts.Fields[0].PropertyName=" + column
