@@ -15,7 +15,7 @@ for u in $urls "$@"; do
   case "$u" in */Details|*/Detail) u="$u/${ID:-1}";; esac  # a details page opens one record
   r=$(get "$BASE$u"); code=${r%% *}
   if [ "$code" != 200 ] || grep -q 'An error occurred while processing your request\|Server Error in' "$OUT" \
-     || grep -Eq 'class="message">(Critical error|Invalid column|Incorrect syntax|Object reference|Cannot implicitly|Error getting value|[A-Za-z]+<)' "$OUT"; then
+     || grep -Eq 'class="message">(Critical error|Invalid column|Incorrect syntax|Object reference|Cannot implicitly|Error getting value|'[A-Za-z.]+' does not contain|[A-Za-z]+<)' "$OUT"; then
     fails=$((fails+1)); echo "ERR $u -> $r  $(grep -o 'class="\(error-\)\?message">[^<]*' "$OUT" | sed 's/.*>//' | head -1)"
   else echo "$u -> $r  $(case "$r" in *otification*) sed -n 's/.*class="message">\([^<]*\).*/\1/p' "$OUT" | head -1;; esac)"; fi
   t=$(echo "${r#* }" | sed -n 's#.*/lists/fl\(/\|?[a-zA-Z]*=\)\([A-Za-z0-9]*\).*#\2#p')

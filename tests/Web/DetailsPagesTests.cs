@@ -6,7 +6,8 @@ namespace Tests.Web
 {
     /// <summary>Pages of the menu that open one record or a list whose system filter names another type: the contact list
     /// (its rows as the page asks lists/getData), details pages of a record that does not exist (a contact shows an empty page,
-    /// a purchase order the program's "has been deleted" notice) and the report designer opened without a report (the
+    /// a purchase order the program's "has been deleted" notice, a work order its page with the status
+    /// a new one starts in) and the report designer opened without a report (the
     /// program's "Id cannot be found" notice), each without a server error or an error notice; and the item group list,
     /// whose system filter hides the UI-hidden style group.</summary>
     [Collection("site")]
@@ -53,6 +54,7 @@ namespace Tests.Web
             string problems = Check("/contact", "<table class=\"list-table\">")
                 + Check("/contact/Details/1", "class=\"display-fields\"")
                 + Check("/purchaseorder/Details/1", "Purchase order 1 has been deleted.")
+                + Check("/workorder/Details/1", "class=\"display-fields\"")
                 + Check("/reports/CustomizeReport", "Id cannot be found");
             string contacts = Rows("Contact");
             if (!contacts.Contains("\"List\":[")) problems += "lists/getData Contact: " + contacts + "\n";

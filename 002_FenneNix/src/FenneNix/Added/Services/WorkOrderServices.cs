@@ -40,6 +40,19 @@ namespace FenneNix
                 doc.LoadStepsAndComponents(withFillBins);
             return doc;
         }
+
+        /// <summary>Gives a document that has no status yet the status a new one starts in (Waiting), as the other
+        /// documents' services do for their display pages.</summary>
+        public void UpdateStatus(T data)
+        {
+            if (data.StatusRef == null)
+            {
+                DocStatus status = new DocStatusService(AppSession).LoadDefault(data.TranType, StatusTypeEnum.Waiting);
+                data.StatusRef = new EntityRef { Id = status.Id, Name = status.Name };
+                data.StatusType = status.StatusType;
+                UpdateSingle(data.Id, status.Id, "StatusRef");
+            }
+        }
     }
 
     public class WorkOrderService : WorkOrderBaseService<WorkOrder>
