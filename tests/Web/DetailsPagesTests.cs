@@ -8,7 +8,7 @@ namespace Tests.Web
     /// (its rows as the page asks lists/getData), details pages of a record that does not exist (a contact shows an empty page,
     /// a purchase order the program's "has been deleted" notice, a work order its page with the status
     /// a new one starts in) and the report designer opened without a report (the
-    /// program's "Id cannot be found" notice), each without a server error or an error notice; and the item group list,
+    /// program's "Id cannot be found" notice) and with a saved report (its tables named by the grouping's data sources), each without a server error or an error notice; and the item group list,
     /// whose system filter hides the UI-hidden style group.</summary>
     [Collection("site")]
     public class DetailsPagesTests
@@ -31,7 +31,8 @@ namespace Tests.Web
         /// <summary>The page after its redirects, "" when it shows the expected text, else what it showed.</summary>
         private string Check(string path, string expected)
         {
-            SiteResponse page = site.Get(path, "", cookies);
+            string[] asked = path.Split('?');
+            SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
             for (int i = 0; i < 3 && page.Status == 302 && page.Location != null; i++)
             {
                 string[] to = page.Location.Split('?');
@@ -55,7 +56,8 @@ namespace Tests.Web
                 + Check("/contact/Details/1", "class=\"display-fields\"")
                 + Check("/purchaseorder/Details/1", "Purchase order 1 has been deleted.")
                 + Check("/workorder/Details/1", "class=\"display-fields\"")
-                + Check("/reports/CustomizeReport", "Id cannot be found");
+                + Check("/reports/CustomizeReport", "Id cannot be found")
+                + Check("/reports/CustomizeReport?reportId=1", "name=\"reportId\"");
             string contacts = Rows("Contact");
             if (!contacts.Contains("\"List\":[")) problems += "lists/getData Contact: " + contacts + "\n";
             Assert.True(problems == "", problems);

@@ -323,7 +323,8 @@ namespace ELVODEX
 
         public static ReportGrouping GetGrouping(SessionInfo session, int groupId)
         {
-            return new ReportGroupingService(session).Load(groupId);
+            // with its data sources, which the report designer names its tables by (as the report view builds it)
+            return new ReportGroupingService(session).BuildDataSources(groupId);
         }
 
         /// <summary>The last end date a recurrence starting on a date may have (the span ScheduleRecurrence allows per frequency).</summary>
