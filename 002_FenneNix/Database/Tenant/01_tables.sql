@@ -1708,6 +1708,7 @@ CREATE TABLE [SyncJob] (
     [IsInitialSync] bit NULL DEFAULT 0,
     [CreateRequestsStartDateTime] datetime NULL,
     [IsFinished] bit NULL DEFAULT 0,
+    [Errors] int NULL DEFAULT 0,
     CONSTRAINT [PK_SyncJob] PRIMARY KEY ([Id])
 );
 GO

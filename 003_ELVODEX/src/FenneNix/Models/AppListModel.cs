@@ -441,13 +441,13 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.Alert:
                     Links.Add(new LinkInfo() {
-                        Uri = "~/alert/Edit?id=#Id#",
+                        Uri = "~/profile/e/Alert/#Id#",
                         Type = LinkInfoTypeEnum.Edit,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
                         LinkText = string.Format(string.Format(Resources.UIMsgs.EditRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))),
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/alert/Edit/0",
+                        Uri = "~/profile/e/Alert/0",
                         Type = LinkInfoTypeEnum.Add,
                         Placement = LinkInfoPlacementEnum.None
                     });
@@ -855,7 +855,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/lists/config?id=#KitComponentRef.Id#",
+                        Uri = "~/bomcomponentstylealternate/config?id=#KitComponentRef.Id#",
                         Type = LinkInfoTypeEnum.Config,
                         DisplayOrder = 3,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
@@ -894,7 +894,7 @@ namespace ELVODEX
                         PropertyName = "StepRef.Name"
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/kit/EditBomStep?nameId=" + ParentId + "&id=#Id#",
+                        Uri = "~/bom/EditBOMStep?nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
@@ -1060,13 +1060,13 @@ namespace ELVODEX
                         });
                     }
                     Links.Add(new LinkInfo() {
-                        Uri = "~/" + Type.ToString().ToLower() + "/Details/#DocNo#",
+                        Uri = "~/valueadjustment/Details/#DocNo#",
                         Type = LinkInfoTypeEnum.InternalLink,
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "DocNo"
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/" + Type.ToString().ToLower() + "/Edit/#DocNo#",
+                        Uri = "~/valueadjustment/Edit/#DocNo#",
                         Type = LinkInfoTypeEnum.Edit,
                         DisplayOrder = 1,
                         Placement = LinkInfoPlacementEnum.DoNotUse,
@@ -1327,7 +1327,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });
                     Links.Add(new LinkInfo() {
-                        Uri = "~/" + Type.ToString().ToLower() + "/OpenFile?fileGuid=#FileGuid#",
+                        Uri = "~/itemimage/OpenFile?fileGuid=#FileGuid#",
                         Type = LinkInfoTypeEnum.InternalLink,
                         Placement = LinkInfoPlacementEnum.Only,
                         PropertyName = "Name"

@@ -18,6 +18,8 @@ namespace FenneNix.Synchronization
         public bool IsInitialSync { get; set; }
         public DateTime? CreateRequestsStartDateTime { get; set; }
         public bool IsFinished { get; set; }
+        /// <summary>How many errors the run met (shown in the sync job list, as ImportJob.Errors).</summary>
+        public int Errors { get; set; }
 
         [NCExcludeFromSave, NCExcludeFromLoad]
         public List<SyncJobDetail> Details { get; set; }
