@@ -11,9 +11,12 @@ namespace ELVODEX.Controllers
 {
     public class vendorreturnController : Controller
     {
+        /// <summary>The document type this controller's pages show (receivers share them: receiverController).</summary>
+        protected virtual RecordTypeEnum DocType { get { return RecordTypeEnum.VendorReturn; } }
+
         public ActionResult Index()
         {
-            return RedirectToAction("fl", "lists", new { id = RecordTypeEnum.VendorReturn.ToString() });
+            return RedirectToAction("fl", "lists", new { id = DocType.ToString() });
         }
 
         [HttpGet]
@@ -23,7 +26,7 @@ namespace ELVODEX.Controllers
             ReceiverBaseEditModel m = null;
             try
             {
-                m = new ReceiverBaseEditModel(RecordTypeEnum.VendorReturn);
+                m = new ReceiverBaseEditModel(DocType);
 
                 m.CheckRole(true);
 
@@ -36,7 +39,7 @@ namespace ELVODEX.Controllers
                 {
                     Column = 1,
                     Row = 1,
-                    Caption = Resources.UIMsgs.CreateVendorReturn
+                    Caption = DocType == RecordTypeEnum.VendorReturn ? Resources.UIMsgs.CreateVendorReturn : string.Format(Resources.MiscLabels.NewSomething, EnumHelper<RecordTypeEnum>.GetDisplayValue(DocType))
                 });
                 pc1.DisplayUnits.Add(new DisplayProperty()
                 {
@@ -48,7 +51,7 @@ namespace ELVODEX.Controllers
                 m.DisplayContainers.Add(pc1);
 
                 m.LoadPropertyUnits(LayoutTypeEnum.Editor);
-                m.Data = new VendorReturn();
+                m.Data = DocType == RecordTypeEnum.VendorReturn ? (ReceiverBase)new VendorReturn() : new Receiver();
             }
             catch (Exception e)
             {
@@ -70,7 +73,7 @@ namespace ELVODEX.Controllers
             ReceiverBaseEditModel m = null;
             try
             {
-                m = new ReceiverBaseEditModel(RecordTypeEnum.VendorReturn);
+                m = new ReceiverBaseEditModel(DocType);
 
                 int vendorId = Int32.Parse(Request.Form["VendorRef"]);
 
@@ -106,13 +109,13 @@ namespace ELVODEX.Controllers
             ReceiverBaseDisplayModel m = null;
             try
             {
-                m = new ReceiverBaseDisplayModel(RecordTypeEnum.VendorReturn);
+                m = new ReceiverBaseDisplayModel(DocType);
                 m.LoadAll(id);
-                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.VendorReturn) + " - " + m.Data.DocNo;
+                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(DocType) + " - " + m.Data.DocNo;
                 if (m.Data.DocNo == 0)
-                    throw new Exception(String.Format(Resources.UIMsgs.RecordHasBeenDeleted, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.VendorReturn), id));
+                    throw new Exception(String.Format(Resources.UIMsgs.RecordHasBeenDeleted, EnumHelper<RecordTypeEnum>.GetDisplayValue(DocType), id));
 
-                Menu menuItem = UIHelper.GetMenu(100);
+                Menu menuItem = UIHelper.GetMenu(DocType == RecordTypeEnum.VendorReturn ? 100 : 97);
                 m.SetShowEdit(menuItem, false);
             }
             catch (Exception e)
@@ -136,9 +139,9 @@ namespace ELVODEX.Controllers
 
             try
             {
-                m = new ReceiverBaseEditModel(RecordTypeEnum.VendorReturn);
+                m = new ReceiverBaseEditModel(DocType);
                 m.LoadAll(id);
-                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.VendorReturn) + " - " + m.Data.DocNo;
+                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(DocType) + " - " + m.Data.DocNo;
             }
             catch (Exception e)
             {
@@ -177,7 +180,7 @@ namespace ELVODEX.Controllers
                 return RedirectToAction("index", "notification", new { nid = noteId });
             }
 
-            return RedirectToAction("Details", "vendorreturn", new { id = docNo });
+            return RedirectToAction("Details", DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"])).ToString().ToLower(), new { id = docNo });
         }
     }
 }

@@ -83,7 +83,7 @@ namespace ELVODEX
         {
             this.DisplayContainers = new List<DisplayContainer>();
             var layoutEditorModel = new LayoutEditorModel();
-            this.DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Default, this.PropertyUnits, this.Data);
+            this.DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor, this.PropertyUnits, this.Data);
         }
         public int AddedVendorId
         {
