@@ -209,7 +209,7 @@ namespace FenneNix
 		ItemSubstitute = 5189,
 		ItemUom = 5190,
 		ItemValueLayers = 5191,
-		ItemVariant = 5192,
+		ItemVariant = ItemToAdd, // AddItemToDocModel names the line an item adds to a document so (its editor fields are ItemToAdd's)
 		Item_LotSer = 5193,
 		ItemionizerLi = 5194,
 		IwoPlan = 5195,

@@ -77,7 +77,10 @@ namespace FenneNix
 
         public virtual string Name { get; set; }
 
-        public virtual string FullName { get; set; }
+        private string fullName;
+
+        /// <summary>"Parent:Child"; a new record not yet given one (an editor posts only its Name) is its Name.</summary>
+        public virtual string FullName { get { return string.IsNullOrEmpty(fullName) ? Name : fullName; } set { fullName = value; } }
 
         public virtual int SubLevel { get; set; }
 

@@ -320,7 +320,7 @@ namespace ELVODEX
                 if (tranType == RecordTypeEnum.Quote || tranType == RecordTypeEnum.PurchaseOrder)
                 {
                     dynamic service = DataServiceHelper.GetService(tranType, session);
-                    doc = service.LoadByDocNo(docNo);
+                    doc = service.LoadAll(docNo); // QuoteService and PurchaseOrderService load a document with its lines so
                 }
                 else if (tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Invoice
                     || tranType == RecordTypeEnum.Payment || tranType == RecordTypeEnum.CreditMemo 
