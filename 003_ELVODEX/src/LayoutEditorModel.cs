@@ -172,7 +172,7 @@ namespace ELVODEX
             //Apply layout, if no SavedLayout json exists use the default layout
             
             SavedLayoutService s = new SavedLayoutService(AppSession);
-            List<SavedLayout> layouts = s.List(AppSession.AOId, type, layout);
+            List<SavedLayout> layouts = s.List(AppSession.AOId, type, layout).Where(l => (l.LayoutJson ?? "").TrimStart().StartsWith("[")).ToList(); // a list's saved columns (NCListJson) of the type share its Default layout
 
             if (layouts.Count == 0)
             {

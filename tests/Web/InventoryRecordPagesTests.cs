@@ -153,6 +153,15 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void VendorReturnSavedShowsAndReopens()
+        {
+            int vendor = NewVendor("Dock Returns Ltd");
+            string add = Open("/vendorreturn/Add", "name=\"VendorRef\"");
+            int doc = SaveDoc("vendorreturn", Open("/vendorreturn/Add", "name=\"IsNew\" value=\"true\"", Submit(add, "VendorRef", vendor.ToString())), "VendorReturn");
+            Assert.Contains("Dock Returns Ltd", Open("/vendorreturn/Details/" + doc));
+        }
+
+        [Fact]
         public void AdjustmentSavedWithALineShowsAndReopens()
         {
             int item = NewItem("Copper Wire", "Parts");
@@ -171,6 +180,15 @@ namespace Tests.Web
         public void ValueAdjustmentSavedShowsAndReopens()
         {
             SaveDoc("valueadjustment", Open("/valueadjustment/Edit/0", "name=\"IsNew\" value=\"true\""), "ValueAdjustment");
+        }
+
+        [Fact]
+        public void WorkOrderOfAnAssemblySavedShowsAndReopens()
+        {
+            int item = NewItem("Gate Assembly", "Assemblies");
+            string add = Open("/workorder/Add", "name=\"ItemRef\"");
+            int doc = SaveDoc("workorder", Open("/workorder/Add", "name=\"Id\"", Submit(add, "ItemRef", item.ToString())), "WorkOrder");
+            Assert.Contains("Gate Assembly", Open("/workorder/Details/" + doc));
         }
 
         [Fact]

@@ -8,7 +8,8 @@ namespace ELVODEX
     {
         /// <summary>
         /// The layout used when the user has saved none: customer and vendor addresses get their address layout
-        /// (GetDisplayContainerVA_CA); any other record one properties container holding its property units in order, two columns.
+        /// (GetDisplayContainerVA_CA); any other record one properties container holding its property units in order, two columns,
+        /// and the tabs container (no tab yet) that LayoutEditor adds a document's tabs to (AddFillBinStructure, HideTab).
         /// </summary>
         private List<DisplayContainer> GetDefaultDisplayContainer(RecordTypeEnum type, LayoutTypeEnum layout, List<PropertyUnit> propertyUnits,
             object data, bool isForCRMCenter, bool isOnlyForLayout, bool disableQty, object helperObject)
@@ -26,7 +27,7 @@ namespace ELVODEX
                 container.DisplayUnits.Add(new DisplayProperty { Column = i % 2 + 1, Row = i / 2 + 1, PropertyName = unit.Key });
                 i++;
             }
-            DisplayContainers = new List<DisplayContainer> { container };
+            DisplayContainers = new List<DisplayContainer> { container, new TabsContainer { DisplayOrder = 2, Tabs = new List<ITabContainer>() } };
             return DisplayContainers;
         }
     }
