@@ -207,6 +207,23 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void ReceiverOfThePurchaseOrderTakesItsLineAndReopens()
+        {
+            int vendor = NewVendor("Pier Fasteners");
+            int item = NewItem("Hex Bolt", "Parts");
+            string add = Open("/purchaseorder/Add", "name=\"VendorRef\"");
+            SiteResponse saved = Submit(Open("/purchaseorder/Add", null, Submit(add, "VendorRef", vendor.ToString())));
+            int po = IdIn(saved.Location);
+            AddLine(po, global::FenneNix.RecordTypeEnum.PurchaseOrder, item, "7");
+            Assert.Equal("/purchaseorder/Details/" + po, Submit(Open("/purchaseorder/Edit/" + po)).Location);
+
+            string receive = Open("/receiver/Add", "name=\"VendorRef\"");
+            string edit = Open("/receiver/Add", "name=\"DocNo\"", Submit(receive, "VendorRef", vendor.ToString(), "POs", po.ToString()));
+            int doc = SaveDoc("receiver", edit, "Receiver");
+            Assert.Contains("Hex Bolt", Open("/receiver/Details/" + doc, "Pier Fasteners"));
+        }
+
+        [Fact]
         public void VendorAndItemSavedShowAndReopen()
         {
             int vendor = NewVendor("Quay Supplies");

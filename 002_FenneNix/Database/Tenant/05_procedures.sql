@@ -294,6 +294,11 @@ CREATE PROCEDURE [dbo].[sp_UpdatePOVariables]
 AS
 BEGIN
     SET NOCOUNT ON;
+    -- a line's quantity is the sum of its ship-to / promise-date splits (the line itself does not save it), as sp_UpdateSOVariables
+    UPDATE [tblPOItem]
+    SET [POIQuantity] = ISNULL((SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L WHERE L.[SOILSOID] = [tblPOItem].[POIPOID]
+                                AND L.[SOILSOTranTypeID] = [tblPOItem].[POITranID] AND L.[SOILSOIDisplayOrder] = [tblPOItem].[POISeqNo]), [POIQuantity])
+    WHERE [POIPOID] = @DocNo AND [POITranID] = @TranType;
     UPDATE [tblPO]
     SET [POAmount] = ISNULL((SELECT SUM(P.[POIQuantity] * P.[POICostPer]) FROM [tblPOItem] P
                              WHERE P.[POIPOID] = @DocNo AND P.[POITranID] = @TranType), 0)
