@@ -67,7 +67,7 @@ namespace ELVODEX.Controllers
 
 
         [ValidateAntiForgeryToken]
-        public ActionResult Add(int docNo)
+        public virtual ActionResult Add(int docNo)
         {
             Notification note = null;
             ReceiverBaseEditModel m = null;
