@@ -2931,6 +2931,7 @@ CREATE TABLE [tblShipDoc] (
     [SDQBTxnID] nvarchar(50) NULL,
     [SDQBDocNo] nvarchar(50) NULL,
     [SDSyncQB] bit NULL DEFAULT 0,
+    [SDQBJETxnID] nvarchar(50) NULL,
     [ActgSyncDateTime] datetime NULL,
     [SDPosted] bit NULL DEFAULT 0,
     [SDPostingDate] datetime NULL,

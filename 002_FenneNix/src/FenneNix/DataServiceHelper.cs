@@ -114,6 +114,7 @@ namespace FenneNix
                     return new CustomMessageService(session);
                 case RecordTypeEnum.Item:
                 case RecordTypeEnum.ItemToAdd:
+                case RecordTypeEnum.ItemVariant:
                     return new ItemService(session);
                 case RecordTypeEnum.ItemBuyOrSell:
                     return new ItemBuyOrSellService(session);

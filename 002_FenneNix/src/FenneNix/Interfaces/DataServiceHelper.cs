@@ -39,6 +39,7 @@ namespace FenneNix
             switch (recordType)
             {
                 case RecordTypeEnum.ItemToAdd:
+                case RecordTypeEnum.ItemVariant:
                     return typeof(ItemToAdd);
                 case RecordTypeEnum.TimeZone:
                     return typeof(TimeZone);

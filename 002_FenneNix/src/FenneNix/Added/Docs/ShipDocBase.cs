@@ -362,7 +362,7 @@ namespace FenneNix
             set { base.LinkedDocRef = value; }
         }
 
-        [NCDocExternalRefColumns("SDQBTxnID", "SDQBDocNo", "SDSyncQB")]
+        [NCDocExternalRefColumns("SDQBTxnID", "SDQBDocNo", "SDSyncQB", "", "SDQBJETxnID")]
         [NCReadOnly]
         [Display(ResourceType = typeof(PropertyNames))]
         public DocExternalRef IntegrationRef { get; set; }

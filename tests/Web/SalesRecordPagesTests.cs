@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+using RecordType = FenneNix.RecordTypeEnum;
+
+namespace Tests.Web
+{
+    /// <summary>The sales side as a signed-in user works it: each record made through its edit form (the fields the page
+    /// shows, posted back as a browser does, some filled in), then its details and edit pages opened again without an
+    /// error notice, and its list (lists/getData) showing it.</summary>
+    [Collection("site")]
+    public class SalesRecordPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public SalesRecordPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        private static string Unique(string prefix)
+        {
+            return prefix + (prefix.EndsWith("-") ? "" : " ") + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+
+        /// <summary>The id in the details address a record's edit action answers with (JSON), else what it answered.</summary>
+        private static string SavedId(SiteResponse saved, string controller)
+        {
+            string id = Regex.Match(saved.Body ?? "", "^\"/" + controller + "/Details/(\\d+)\"$").Groups[1].Value;
+            Assert.True(saved.Status == 200 && id != "", saved.Status + " " + saved.Body);
+            return id;
+        }
+
+        private static string Token(string page)
+        {
+            return Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        /// <summary>The page after its redirects; fails on a server error or an error notice.</summary>
+        private string Open(string path)
+        {
+            string[] asked = path.Split('?');
+            SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+            for (int i = 0; i < 3 && page.Status == 302 && page.Location != null; i++)
+            {
+                string[] to = page.Location.Split('?');
+                page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("class=\"notification notification-error") && !body.Contains("An error occurred while processing your request"),
+                path + ": " + page.Status + " " + Regex.Replace(Regex.Match(body, "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim());
+            return body;
+        }
+
+        /// <summary>Opens the edit page, posts its form back as a browser does (text and hidden fields, checked boxes,
+        /// selected options) with the given fields changed, and gives the answer.</summary>
+        private SiteResponse Save(string editPath, params string[] changes)
+        {
+            return Submit(editPath, Open(editPath), changes);
+        }
+
+        private SiteResponse Submit(string editPath, string page, params string[] changes)
+        {
+            Match form = Regex.Match(page, "<form action=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</form>");
+            Assert.True(form.Success, editPath + ": no form");
+            var fields = new List<KeyValuePair<string, string>>();
+            string html = form.Groups[2].Value;
+            foreach (Match f in Regex.Matches(html, "<input name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"|<input type=\"(?:text|hidden)\" name=\"([^\"]+)\" (?:id=\"[^\"]*\" )?value=\"([^\"]*)\""
+                + "|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"true\" checked=\"checked\"|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                if (f.Groups[1].Success) fields.Add(new KeyValuePair<string, string>("__RequestVerificationToken", f.Groups[1].Value));
+                else if (f.Groups[2].Success) fields.Add(new KeyValuePair<string, string>(f.Groups[2].Value, System.Net.WebUtility.HtmlDecode(f.Groups[3].Value)));
+                else if (f.Groups[4].Success) fields.Add(new KeyValuePair<string, string>(f.Groups[4].Value, "true"));
+                else
+                {
+                    Match option = Regex.Match(f.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                    if (!option.Success) option = Regex.Match(f.Groups[6].Value, "<option value=\"([^\"]*)\"");
+                    fields.Add(new KeyValuePair<string, string>(f.Groups[5].Value, System.Net.WebUtility.HtmlDecode(option.Groups[1].Value)));
+                }
+            }
+            for (int i = 0; i < changes.Length; i += 2)
+            {
+                fields.RemoveAll(p => p.Key == changes[i]);
+                fields.Add(new KeyValuePair<string, string>(changes[i], changes[i + 1]));
+            }
+            var body = new StringBuilder();
+            foreach (var p in fields) body.Append(body.Length == 0 ? "" : "&").Append(Uri.EscapeDataString(p.Key)).Append('=').Append(Uri.EscapeDataString(p.Value));
+            return site.Post(form.Groups[1].Value, body.ToString(), cookies);
+        }
+
+        private string Rows(string type, string column)
+        {
+            return site.Post("/lists/getData", "Type=" + type + "&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=" + column
+                + "&Sorts.Fields[0].PropertyName=" + column + "&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
+        }
+
+        /// <summary>Where a document's edit form sent the browser: the details page it redirects to, else what it showed.</summary>
+        private string Saved(SiteResponse saved, string details)
+        {
+            Assert.True(saved.Status == 302 && saved.Location != null && saved.Location.StartsWith(details, StringComparison.OrdinalIgnoreCase),
+                saved.Status + " " + saved.Location + " " + Regex.Replace(saved.Body ?? "", "<[^>]*>|\\s+", " ").Trim());
+            return saved.Location.Substring(details.Length);
+        }
+
+        private string NewCustomer(string name)
+        {
+            return SavedId(Save("/customer/Edit/0", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria"), "customer");
+        }
+
+        private string NewSalesOrder(string customer, string po)
+        {
+            return Saved(Save("/salesorder/AddFromCustomer?custId=" + customer, "CustomerPO", po, "LocationRef", "1"), "/salesorder/Details/");
+        }
+
+        /// <summary>An item of the group Parts, as item/Add and its edit form make it.</summary>
+        private string NewItem(string name)
+        {
+            SiteResponse edit = site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/item/Add"))) + "&Type="
+                + Regex.Match(Open("/item/Add"), "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies);
+            // Type: the item type itemController.Edit reads (the item form posts it with helper invdocs' mend)
+            return SavedId(Submit("/item/Edit", edit.Body, "Type", ((int)FenneNix.ItemTypeEnum.Part).ToString(), "Name", name, "FullName", name, "Price", "12.5"), "item");
+        }
+
+        /// <summary>A line of the item added to a document as its details page does (lineitem/AddItemToDoc, then SaveItemToDoc).</summary>
+        private void AddLine(string controller, RecordType type, string docNo, string item, string quantity)
+        {
+            Open("/" + controller + "/Details/" + docNo);
+            string tran = ((int)type).ToString();
+            string added = site.Get("/lineitem/AddItemToDoc", "id=" + item + "&docNo=" + docNo + "&tranType=" + tran + "&parentId=0", cookies).Body;
+            Assert.DoesNotContain("\"Title\":\"Error\"", added);
+            string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + docNo + "&TranType=" + tran + "&Id=" + item + "&Quantity=" + quantity + "&Price=12.5", cookies).Body;
+            Assert.DoesNotContain("\"Title\":\"Error\"", line);
+        }
+
+        /// <summary>A new item on a new sales order of the customer, with stock of it at hand (an inventory adjustment).</summary>
+        private string OrderOfAStockedItem(string customer, string item)
+        {
+            string so = NewSalesOrder(customer, Unique("PO-"));
+            string id = NewItem(item);
+            AddLine("salesorder", RecordType.SalesOrder, so, id, "3");
+            string adjustment = Saved(Save("/adjustment/Edit/0", "LocationRef", "1"), "/adjustment/Details/");
+            AddLine("adjustment", RecordType.Adjustment, adjustment, id, "10");
+            return so;
+        }
+
+        [Fact]
+        public void CustomerSavedAndReopened()
+        {
+            string name = Unique("Acme");
+            string id = NewCustomer(name);
+            Assert.Contains(name, Open("/customer/Details/" + id));
+            Assert.Contains(name, Open("/customer/Edit/" + id));
+            Assert.Contains(name, Rows("Customer", "FullName"));
+        }
+
+        [Fact]
+        public void LeadAndContactOfACustomerSavedAndReopened()
+        {
+            string name = Unique("Lead");
+            string lead = SavedId(Save("/lead/Edit/0", "FullName", name, "Name", name, "CompanyName", name), "lead");
+            Assert.Contains(name, Open("/lead/Details/" + lead));
+            Assert.Contains(name, Open("/lead/Edit/" + lead));
+            Assert.Contains(name, Rows("Lead", "FullName"));
+
+            string customer = NewCustomer(Unique("Acme"));
+            string contact = Unique("Ann");
+            string id = Saved(Submit("/contact/childEdit", Open("/contact/childEdit?nameId=" + customer + "&id=0"), "Name", contact, "FirstName", "Ann"), "/contact/Details/");
+            Assert.Contains(contact, Open("/contact/Details/" + id));
+            Assert.Contains(contact, Open("/contact/Edit/" + id));
+            Assert.Contains(contact, Rows("Contact", "Name"));
+        }
+
+        [Fact]
+        public void SalesOrderFromACustomerSavedAndReopened()
+        {
+            string customer = NewCustomer(Unique("Acme"));
+            string po = Unique("PO-");
+            string so = NewSalesOrder(customer, po);
+            string item = Unique("Widget");
+            AddLine("salesorder", RecordType.SalesOrder, so, NewItem(item), "3");
+            Assert.Contains(item, Open("/salesorder/Details/" + so));
+            Assert.Contains(po, Open("/salesorder/Details/" + so));
+            Assert.Contains(po, Open("/salesorder/Edit/" + so));
+            Assert.Contains(po, Rows("SalesOrder", "CustomerPO"));
+        }
+
+        [Fact]
+        public void QuoteFromACustomerSavedAndReopened()
+        {
+            string customer = NewCustomer(Unique("Acme"));
+            string po = Unique("Q-");
+            string quote = Saved(Save("/quote/AddFromCustomer?custId=" + customer, "CustomerPO", po), "/quote/Details/");
+            Assert.Contains(po, Open("/quote/Details/" + quote));
+            Assert.Contains(po, Open("/quote/Edit/" + quote));
+            Assert.Contains(po, Rows("Quote", "CustomerPO"));
+        }
+
+        [Fact]
+        public void ShipDocFromASalesOrderSavedAndReopened()
+        {
+            string customer = NewCustomer(Unique("Acme"));
+            string item = Unique("Widget");
+            string so = OrderOfAStockedItem(customer, item);
+            SiteResponse made = site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies);
+            string sd = Saved(made, "/shipdoc/Details/");
+            Assert.Contains(item, Open("/shipdoc/Details/" + sd));
+            string note = Unique("Dock");
+            Assert.Equal(sd, Saved(Save("/shipdoc/Edit/" + sd, "InternalNotes", note), "/shipdoc/Details/"));
+            Assert.Contains(note, Open("/shipdoc/Details/" + sd));
+            Assert.Contains(note, Open("/shipdoc/Edit/" + sd));
+            Assert.Contains("\"DocNo\":" + sd, Rows("ShipDoc", "DocNo"));
+        }
+
+        [Fact]
+        public void CustomerReturnSavedAndReopened()
+        {
+            string customer = NewCustomer(Unique("Acme"));
+            string note = Unique("Back");
+            SiteResponse edit = site.Post("/customerreturn/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/customerreturn/Add"))) + "&docNo=0&CustomerRef=" + customer, cookies);
+            string cr = Saved(Submit("/customerreturn/Add", edit.Body, "InternalNotes", note, "LocationRef", "1"), "/customerreturn/Details/");
+            string item = Unique("Widget");
+            AddLine("customerreturn", RecordType.CustomerReturn, cr, NewItem(item), "1");
+            Assert.Contains(item, Open("/customerreturn/Details/" + cr));
+            Assert.Contains(note, Open("/customerreturn/Details/" + cr));
+            Assert.Contains(note, Open("/customerreturn/Edit/" + cr));
+            Assert.Contains("\"DocNo\":" + cr, Rows("CustomerReturn", "DocNo"));
+        }
+    }
+}
