@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 using RecordType = FenneNix.RecordTypeEnum;
@@ -72,29 +72,22 @@ namespace Tests.Web
         {
             Match form = Regex.Match(page, "<form action=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</form>");
             Assert.True(form.Success, editPath + ": no form");
-            var fields = new List<KeyValuePair<string, string>>();
-            string html = form.Groups[2].Value;
-            foreach (Match f in Regex.Matches(html, "<input name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"|<input type=\"(?:text|hidden)\" name=\"([^\"]+)\" (?:id=\"[^\"]*\" )?value=\"([^\"]*)\""
+            var fields = new List<string>();
+            foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input name=\"(__RequestVerificationToken)\" type=\"hidden\" value=\"([^\"]*)\"|<input type=\"(?:text|hidden)\" name=\"([^\"]+)\" (?:id=\"[^\"]*\" )?value=\"([^\"]*)\""
                 + "|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"true\" checked=\"checked\"|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
             {
-                if (f.Groups[1].Success) fields.Add(new KeyValuePair<string, string>("__RequestVerificationToken", f.Groups[1].Value));
-                else if (f.Groups[2].Success) fields.Add(new KeyValuePair<string, string>(f.Groups[2].Value, System.Net.WebUtility.HtmlDecode(f.Groups[3].Value)));
-                else if (f.Groups[4].Success) fields.Add(new KeyValuePair<string, string>(f.Groups[4].Value, "true"));
-                else
-                {
-                    Match option = Regex.Match(f.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
-                    if (!option.Success) option = Regex.Match(f.Groups[6].Value, "<option value=\"([^\"]*)\"");
-                    fields.Add(new KeyValuePair<string, string>(f.Groups[5].Value, System.Net.WebUtility.HtmlDecode(option.Groups[1].Value)));
-                }
+                // a select posts its selected option, else its first
+                Match option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (!option.Success) option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\"");
+                string name = f.Groups[1].Value + f.Groups[3].Value + f.Groups[5].Value + f.Groups[6].Value;
+                fields.Add(name + "=" + Uri.EscapeDataString(f.Groups[5].Success ? "true" : WebUtility.HtmlDecode(f.Groups[2].Value + f.Groups[4].Value + option.Groups[1].Value)));
             }
             for (int i = 0; i < changes.Length; i += 2)
             {
-                fields.RemoveAll(p => p.Key == changes[i]);
-                fields.Add(new KeyValuePair<string, string>(changes[i], changes[i + 1]));
+                fields.RemoveAll(p => p.StartsWith(changes[i] + "="));
+                fields.Add(changes[i] + "=" + Uri.EscapeDataString(changes[i + 1]));
             }
-            var body = new StringBuilder();
-            foreach (var p in fields) body.Append(body.Length == 0 ? "" : "&").Append(Uri.EscapeDataString(p.Key)).Append('=').Append(Uri.EscapeDataString(p.Value));
-            return site.Post(form.Groups[1].Value, body.ToString(), cookies);
+            return site.Post(form.Groups[1].Value, string.Join("&", fields), cookies);
         }
 
         private string Rows(string type, string column)
@@ -106,8 +99,9 @@ namespace Tests.Web
         /// <summary>Where a document's edit form sent the browser: the details page it redirects to, else what it showed.</summary>
         private string Saved(SiteResponse saved, string details)
         {
-            Assert.True(saved.Status == 302 && saved.Location != null && saved.Location.StartsWith(details, StringComparison.OrdinalIgnoreCase),
-                saved.Status + " " + saved.Location + " " + Regex.Replace(saved.Body ?? "", "<[^>]*>|\\s+", " ").Trim());
+            bool notice = saved.Status == 302 && saved.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase);
+            Assert.True(saved.Status == 302 && saved.Location.StartsWith(details, StringComparison.OrdinalIgnoreCase), saved.Status + " " + saved.Location + " "
+                + Regex.Replace(Regex.Match(notice ? Notice(saved) : saved.Body ?? "", "<(?:body|div)[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim());
             return saved.Location.Substring(details.Length);
         }
 
@@ -126,7 +120,7 @@ namespace Tests.Web
         {
             SiteResponse edit = site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/item/Add"))) + "&Type="
                 + Regex.Match(Open("/item/Add"), "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies);
-            // Type: the item type itemController.Edit reads (the item form posts it with helper invdocs' mend)
+            // Type: the item type itemController.Edit reads (posted by the item form with helper invdocs' mend)
             return SavedId(Submit("/item/Edit", edit.Body, "Type", ((int)FenneNix.ItemTypeEnum.Part).ToString(), "Name", name, "FullName", name, "Price", "12.5"), "item");
         }
 
@@ -141,15 +135,19 @@ namespace Tests.Web
             Assert.DoesNotContain("\"Title\":\"Error\"", line);
         }
 
-        /// <summary>A new item on a new sales order of the customer, with stock of it at hand (an inventory adjustment).</summary>
-        private string OrderOfAStockedItem(string customer, string item)
+        /// <summary>Stock of the item at hand: an inventory adjustment of the main warehouse.</summary>
+        private void Stock(string item, string quantity)
         {
-            string so = NewSalesOrder(customer, Unique("PO-"));
-            string id = NewItem(item);
-            AddLine("salesorder", RecordType.SalesOrder, so, id, "3");
             string adjustment = Saved(Save("/adjustment/Edit/0", "LocationRef", "1"), "/adjustment/Details/");
-            AddLine("adjustment", RecordType.Adjustment, adjustment, id, "10");
-            return so;
+            AddLine("adjustment", RecordType.Adjustment, adjustment, item, quantity);
+        }
+
+        /// <summary>The notice a redirect leads to.</summary>
+        private string Notice(SiteResponse redirect)
+        {
+            Assert.True(redirect.Status == 302 && redirect.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), redirect.Status + " " + redirect.Location);
+            string[] to = redirect.Location.Split('?');
+            return site.Get(to[0], to.Length > 1 ? to[1] : "", cookies).Body;
         }
 
         [Fact]
@@ -170,6 +168,10 @@ namespace Tests.Web
             Assert.Contains(name, Open("/lead/Details/" + lead));
             Assert.Contains(name, Open("/lead/Edit/" + lead));
             Assert.Contains(name, Rows("Lead", "FullName"));
+            Assert.DoesNotContain(name, Rows("Customer", "FullName"));
+            SiteResponse won = site.Post("/lead/ConvertToCustomer/" + lead, "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/lead/Edit/" + lead))), cookies);
+            Assert.Contains(name, Open("/customer/Details/" + SavedId(won, "customer")));
+            Assert.Contains(name, Rows("Customer", "FullName"));
 
             string customer = NewCustomer(Unique("Acme"));
             string contact = Unique("Ann");
@@ -202,22 +204,32 @@ namespace Tests.Web
             Assert.Contains(po, Open("/quote/Details/" + quote));
             Assert.Contains(po, Open("/quote/Edit/" + quote));
             Assert.Contains(po, Rows("Quote", "CustomerPO"));
+            // converted to a sales order from its details page
+            Open("/quote/Details/" + quote);
+            string so = Saved(site.Get("/quote/ConvertToSalesOrder", "id=" + quote, cookies), "/salesorder/details/");
+            Assert.Contains(po, Open("/salesorder/Details/" + so));
         }
 
         [Fact]
         public void ShipDocFromASalesOrderSavedAndReopened()
         {
             string customer = NewCustomer(Unique("Acme"));
-            string item = Unique("Widget");
-            string so = OrderOfAStockedItem(customer, item);
-            SiteResponse made = site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies);
-            string sd = Saved(made, "/shipdoc/Details/");
+            string so = NewSalesOrder(customer, Unique("PO-"));
+            string item = Unique("Widget"), id = NewItem(item);
+            AddLine("salesorder", RecordType.SalesOrder, so, id, "3");
+            // nothing at hand to fill the order: the ship doc made is deleted again and the program says so
+            Assert.Contains(FenneNix.Resources.ValidationErrors.SDCreateFromSONothing, Notice(site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies)));
+            Stock(id, "10");
+            string sd = Saved(site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies), "/shipdoc/Details/");
             Assert.Contains(item, Open("/shipdoc/Details/" + sd));
             string note = Unique("Dock");
             Assert.Equal(sd, Saved(Save("/shipdoc/Edit/" + sd, "InternalNotes", note), "/shipdoc/Details/"));
-            Assert.Contains(note, Open("/shipdoc/Details/" + sd));
             Assert.Contains(note, Open("/shipdoc/Edit/" + sd));
+            Assert.Contains(note, Open("/shipdoc/Details/" + sd));
             Assert.Contains("\"DocNo\":" + sd, Rows("ShipDoc", "DocNo"));
+            // returned from its details page (which holds the ship doc with its lines for the next action)
+            string cr = Saved(site.Get("/shipdoc/returnFromSD", "id=" + sd, cookies), "/customerreturn/Details/");
+            Assert.Contains(item, Open("/customerreturn/Details/" + cr));
         }
 
         [Fact]

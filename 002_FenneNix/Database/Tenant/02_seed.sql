@@ -85,6 +85,11 @@ SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1,
 FROM [refDocStatusAppliesTo] A INNER JOIN [refDocStatusType] S ON S.[Id] = A.[DocStatusTypeId]
 ORDER BY A.[AppliesToTranTypeId], S.[Id];
 GO
+-- a quote closes won (converted to a sales order, QuoteService/SalesOrderBase) or lost
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (610,13),(620,13);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 13, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] IN (610, 620) ORDER BY S.[Id];
+GO
 
 -- small fixed lists
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
