@@ -125,7 +125,7 @@ namespace Tests.Web
         }
 
         /// <summary>A line of the item added to a document as its details page does (lineitem/AddItemToDoc, then SaveItemToDoc).</summary>
-        private void AddLine(string controller, RecordType type, string docNo, string item, string quantity)
+        private string AddLine(string controller, RecordType type, string docNo, string item, string quantity)
         {
             Open("/" + controller + "/Details/" + docNo);
             string tran = ((int)type).ToString();
@@ -133,6 +133,7 @@ namespace Tests.Web
             Assert.DoesNotContain("\"Title\":\"Error\"", added);
             string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + docNo + "&TranType=" + tran + "&Id=" + item + "&Quantity=" + quantity + "&Price=12.5", cookies).Body;
             Assert.DoesNotContain("\"Title\":\"Error\"", line);
+            return Regex.Match(line, "\"Id\":(\\d+)").Groups[1].Value;
         }
 
         /// <summary>Stock of the item at hand: an inventory adjustment of the main warehouse.</summary>
@@ -188,7 +189,10 @@ namespace Tests.Web
             string po = Unique("PO-");
             string so = NewSalesOrder(customer, po);
             string item = Unique("Widget");
-            AddLine("salesorder", RecordType.SalesOrder, so, NewItem(item), "3");
+            string line = AddLine("salesorder", RecordType.SalesOrder, so, NewItem(item), "3");
+            // its quantity changed in the grid (lineitem/editRow): 5 at 12.50
+            Assert.Equal(line, site.Post("/lineitem/editRow", "RecordType=7&doctran=" + so + "-7&Id=" + line + "&Quantity=5&Price=12.5", cookies).Body);
+            Assert.Contains("<td>62.5000</td>", Open("/salesorder/Details/" + so));
             Assert.Contains(item, Open("/salesorder/Details/" + so));
             Assert.Contains(po, Open("/salesorder/Details/" + so));
             Assert.Contains(po, Open("/salesorder/Edit/" + so));
