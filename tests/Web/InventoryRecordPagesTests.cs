@@ -221,6 +221,8 @@ namespace Tests.Web
             string edit = Open("/receiver/Add", "name=\"DocNo\"", Submit(receive, "VendorRef", vendor.ToString(), "POs", po.ToString()));
             int doc = SaveDoc("receiver", edit, "Receiver");
             Assert.Contains("Hex Bolt", Open("/receiver/Details/" + doc, "Pier Fasteners"));
+            // a vendor's receivers-and-returns list starts either document of the vendor (receiver/AddFromVendor)
+            Open("/receiver/AddFromVendor?vendId=" + vendor + "&type=" + (int)global::FenneNix.RecordTypeEnum.VendorReturn, "name=\"IsNew\" value=\"true\"");
         }
 
         [Fact]
