@@ -5,7 +5,7 @@ namespace FenneNix
 {
     public partial class FillLineItem : LineItem
     {
-        internal ErrorCodeEnum VerifyQuantity(SessionInfo session, IDoc doc, dynamic fb, DBConn db = null)
+        internal decimal VerifyQuantity(SessionInfo session, IDoc doc, dynamic fb, DBConn db = null)
         {
             var fbType = fb is FillBin ? RecordTypeEnum.FillBin : RecordTypeEnum.TempFillBin;
             dynamic service = DataServiceHelper.GetService(fbType, session);

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+using RecordType = FenneNix.RecordTypeEnum;
+
+namespace Tests.Web
+{
+    /// <summary>Inventory documents with lines as a signed-in user works them in the site: a count of the stock at a
+    /// location, counted and finished (its adjustment made), and a value adjustment of an item in stock.</summary>
+    [Collection("site")]
+    public class InventoryLinesPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public InventoryLinesPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        private static string Token(string body)
+        {
+            return Regex.Match(body ?? "", "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        private static string Text(string body)
+        {
+            return Regex.Replace(Regex.Match(body ?? "", "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim();
+        }
+
+        /// <summary>The application log's lines about the error code a notice shows.</summary>
+        private string Log(string notice)
+        {
+            string code = Regex.Match(notice ?? "", "Critical error: (\\d+)").Groups[1].Value, text = "";
+            foreach (string file in System.IO.Directory.GetFiles(System.IO.Path.Combine(site.Root, "Temp", "logs"), "ELVODEX-*.log"))
+                text += System.IO.File.ReadAllText(file);
+            int at = code == "" ? -1 : text.IndexOf("Code: " + code, StringComparison.Ordinal);
+            return at < 0 ? "" : text.Substring(Math.Max(0, at - 1500), Math.Min(3000, text.Length - Math.Max(0, at - 1500)));
+        }
+
+        private SiteResponse Get(string path)
+        {
+            string[] asked = path.Split('?');
+            return site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+        }
+
+        /// <summary>A page after its redirects; fails on a notice, the error page or another status.</summary>
+        private string Open(string path, SiteResponse page = null)
+        {
+            page = page ?? Get(path);
+            for (int i = 0; i < 4 && page.Status == 302; i++)
+            {
+                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + page.Location + ": " + Text(Get(page.Location).Body) + Log("Critical error: 0"));
+                page = Get(path = page.Location);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("<h1>Error</h1>") && !body.Contains("notification-error"), path + ": " + page.Status + " " + Text(body));
+            return body;
+        }
+
+        /// <summary>The form of a page as a browser posts it (text and hidden fields, checked boxes, chosen options), with
+        /// the given fields set.</summary>
+        private SiteResponse Submit(string body, params string[] set)
+        {
+            var fields = new Dictionary<string, string> { { "__RequestVerificationToken", Token(body) } };
+            foreach (Match m in Regex.Matches(body, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>"))
+                if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked")) fields[m.Groups[2].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[3].Value);
+            foreach (Match m in Regex.Matches(body, "<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match chosen = Regex.Match(m.Groups[2].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                fields[m.Groups[1].Value] = chosen.Success ? chosen.Groups[1].Value : Regex.Match(m.Groups[2].Value, "<option value=\"([^\"]+)\"").Groups[1].Value;
+            }
+            for (int i = 0; i + 1 < set.Length; i += 2) fields[set[i]] = set[i + 1];
+            var form = new StringBuilder();
+            foreach (var f in fields) form.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value)).Append('&');
+            string action = System.Net.WebUtility.HtmlDecode(Regex.Match(body, "<form action=\"([^\"]*)\"").Groups[1].Value);
+            return site.Post(action, form.ToString(), cookies);
+        }
+
+        /// <summary>A document saved through its edit form: its number (from the details page it goes to).</summary>
+        private int SaveDoc(string controller, params string[] set)
+        {
+            SiteResponse saved = Submit(Open("/" + controller + "/Edit/0"), set);
+            Assert.True(saved.Status == 302 && saved.Location.StartsWith("/" + controller + "/Details/"), controller + " save: " + saved.Status + " " + saved.Location + " " + Text(saved.Body));
+            return int.Parse(saved.Location.Substring(controller.Length + 10));
+        }
+
+        /// <summary>An item of the group Parts (item/Add, then its edit form), with some stock at the main warehouse put
+        /// in by an adjustment with a line (lineitem/AddItemToDoc, then SaveItemToDoc).</summary>
+        private int StockedItem(string name, string quantity)
+        {
+            string add = Open("/item/Add");
+            SiteResponse saved = Submit(Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "Name", name);
+            int item = int.Parse(Regex.Match(saved.Body ?? "", "^\"/item/Details/(\\d+)\"$").Groups[1].Value);
+            int doc = SaveDoc("adjustment", "LocationRef", "1");
+            Open("/adjustment/Details/" + doc);
+            string tran = ((int)RecordType.Adjustment).ToString();
+            Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=0").Body);
+            string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Quantity=" + quantity, cookies).Body;
+            Assert.DoesNotContain("\"Title\":\"Error\"", line);
+            return item;
+        }
+
+        [Fact]
+        public void CountOfTheStockCountedAndFinishedMakesItsAdjustment()
+        {
+            string name = "Cable Reel " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            int item = StockedItem(name, "10");
+            int count = SaveDoc("count", "LocationRef", "1");
+            Open("/count/Details/" + count);
+            string lines = site.Post("/lists/getData", "Type=" + (int)RecordType.CountItem + "&ParentId=" + count + "&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=ItemRef.Name"
+                + "&Columns[1].DisplayOrder=2&Columns[1].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
+            Assert.True(lines.Contains(name), lines + Log(lines));
+            // counted: 7 of the 10 in the system (its editor loads the line (countitem/g) and posts it back (countitem/s))
+            string id = Regex.Match(lines, "\\{[^{}]*" + name + "[^{}]*\\}").Value;
+            id = Regex.Match(id, "\"Id\":(\\d+)").Groups[1].Value;
+            string line = Get("/countitem/g?nameId=" + count + "&id=" + id).Body ?? "";
+            var form = new StringBuilder("QuantityCounted=7&DocNo=" + count + "&Id=" + id);
+            foreach (string entity in new[] { "ItemRef", "BinRef", "UomRef" })
+                form.Append("&" + entity + "=" + Regex.Match(line, "\"" + entity + "\":\\{\"Id\":(\\d+)").Groups[1].Value);
+            string saved = site.Post("/countitem/s", form.ToString(), cookies).Body ?? "";
+            Assert.True(saved.Contains("\"NewId\":" + id), line + " -> " + saved + Log(saved));
+            Assert.Contains("\"QuantityCounted\":7", Get("/countitem/g?nameId=" + count + "&id=" + id).Body);
+            // finished from its page (count/Finalize): closed, with an adjustment of the 3 short
+            string finished = Open("/count/Details/" + count, Get("/count/Finalize?DocNo=" + count));
+            string adjustment = Regex.Match(finished, "<th>AdjustmentDocNo</th><td>(\\d+)</td>").Groups[1].Value;
+            Assert.True(adjustment != "", Text(finished));
+            string made = Open("/adjustment/Details/" + adjustment);
+            Assert.Contains(name, made);
+            Assert.Contains("-3", made);
+        }
+    }
+}
