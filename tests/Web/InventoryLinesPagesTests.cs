@@ -137,5 +137,24 @@ namespace Tests.Web
             Assert.Contains(name, made);
             Assert.Contains("-3", made);
         }
+
+        /// <summary>A line added to a value adjustment as its page does (lineitem/AddItemToDoc, SaveItemToDoc with the
+        /// amount): the item reaches the document's own line code (ValueAdjustment.AddLineItem), which looks for the
+        /// valuation layers of its stock; with the inventory ledger kept only in SaaS mode (IsSaaS False in Web.config)
+        /// the stock has none, and the program says so.</summary>
+        [Fact]
+        public void ValueAdjustmentLineOfAnItemInStockReachesItsValuationStack()
+        {
+            string name = "Pump Seal " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            int item = StockedItem(name, "4");
+            int doc = SaveDoc("valueadjustment", "LocationRef", "1");
+            Open("/valueadjustment/Details/" + doc);
+            string tran = ((int)RecordType.ValueAdjustment).ToString();
+            string added = Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=0").Body ?? "";
+            Assert.True(added.Contains("\"FullName\":\"" + name + "\"") && added.Contains("\"TransactionType\":" + tran), added);
+            string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=1", cookies).Body ?? "";
+            Assert.Contains(global::FenneNix.Resources.ValidationErrors.NoValueAdjTargets, line);
+            Open("/valueadjustment/Details/" + doc);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace ELVODEX
             TranType = tranType;
             FillLotOrSerialIsRequired = false;
             //for location ref for value adjustment
-            if (tranType == RecordTypeEnum.ValueAdjustmentPlus)
+            if (tranType == RecordTypeEnum.ValueAdjustment)
             {
                 LookupLists = new Dictionary<string, IEnumerable<SelectListItem>>();
                 List<FilterField> filterList = new List<FilterField>();
@@ -120,7 +120,7 @@ namespace ELVODEX
                         break;
                     case RecordTypeEnum.Adjustment:
                     case RecordTypeEnum.WorkOrderPlus:
-                    case RecordTypeEnum.ValueAdjustmentPlus:
+                    case RecordTypeEnum.ValueAdjustment:
                     case RecordTypeEnum.Transfer:
                     case RecordTypeEnum.WorkOrder:
                         if (TranType == RecordTypeEnum.Adjustment)
@@ -292,7 +292,7 @@ namespace ELVODEX
                         li = component;
                     }
                     break;
-                case RecordTypeEnum.ValueAdjustmentPlus:
+                case RecordTypeEnum.ValueAdjustment:
                     doc.AppSession = AppSession;
                     ValueAdjustment valueAdj = (ValueAdjustment)doc;
                     int? locationId = null;
