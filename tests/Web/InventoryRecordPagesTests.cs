@@ -159,6 +159,15 @@ namespace Tests.Web
             string add = Open("/vendorreturn/Add", "name=\"VendorRef\"");
             int doc = SaveDoc("vendorreturn", Open("/vendorreturn/Add", "name=\"IsNew\" value=\"true\"", Submit(add, "VendorRef", vendor.ToString())), "VendorReturn");
             Assert.Contains("Dock Returns Ltd", Open("/vendorreturn/Details/" + doc));
+            Delete(global::FenneNix.RecordTypeEnum.VendorReturn, doc, "VendorReturn");
+        }
+
+        /// <summary>A document deleted by its list's delete link (lists/deleteRecord); it is gone from its list's rows.</summary>
+        private void Delete(global::FenneNix.RecordTypeEnum type, int docNo, string listType)
+        {
+            string answer = site.Get("/lists/deleteRecord", "type=" + (int)type + "&id=" + docNo + "&Paging.PageNumber=1&Paging.RecordsPerPage=50&Paging.TotalRecords=1", cookies).Body ?? "";
+            Assert.True(answer.Contains("\"TotalRecords\":"), type + " delete: " + answer + Log());
+            Assert.DoesNotContain("\"DocNo\":" + docNo + ",", Rows(listType));
         }
 
         [Fact]
@@ -221,6 +230,7 @@ namespace Tests.Web
             string edit = Open("/receiver/Add", "name=\"DocNo\"", Submit(receive, "VendorRef", vendor.ToString(), "POs", po.ToString()));
             int doc = SaveDoc("receiver", edit, "Receiver");
             Assert.Contains("Hex Bolt", Open("/receiver/Details/" + doc, "Pier Fasteners"));
+            Delete(global::FenneNix.RecordTypeEnum.Receiver, doc, "Receiver");
             // a vendor's receivers-and-returns list starts either document of the vendor (receiver/AddFromVendor)
             Open("/receiver/AddFromVendor?vendId=" + vendor + "&type=" + (int)global::FenneNix.RecordTypeEnum.VendorReturn, "name=\"IsNew\" value=\"true\"");
         }

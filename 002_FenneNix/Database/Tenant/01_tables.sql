@@ -1929,6 +1929,7 @@ CREATE TABLE [tblBill] (
     [BillQBTxnID] nvarchar(50) NULL,
     [BillQBDocNo] nvarchar(50) NULL,
     [BillSyncQB] bit NULL DEFAULT 0,
+    [BillQBJETxnID] nvarchar(50) NULL,
     [ActgSyncDateTime] datetime NULL,
     [BillMemo] nvarchar(max) NULL,
     [BillAmountPaid] decimal(18,4) NULL,

@@ -154,7 +154,7 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public bool IsClosed { get; set; }
 
-        [NCDocExternalRefColumns("BillQBTxnID", "BillQBDocNo", "BillSyncQB")]
+        [NCDocExternalRefColumns("BillQBTxnID", "BillQBDocNo", "BillSyncQB", "", "BillQBJETxnID")]
         [NCReadOnly]
         [Display(ResourceType = typeof(PropertyNames))]
         public DocExternalRef IntegrationRef { get; set; }
