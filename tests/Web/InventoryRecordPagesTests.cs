@@ -100,6 +100,12 @@ namespace Tests.Web
             return rows;
         }
 
+        /// <summary>A purchase order's received state in its list's row (FilledStatus: 0 nothing, 1 part, 2 all received).</summary>
+        private string Filled(int po)
+        {
+            return Regex.Match(Rows("PurchaseOrder"), "\"FilledStatus\":(\\d)(?:(?!\"FilledStatus\").)*?\"DocNo\":" + po + ",").Groups[1].Value;
+        }
+
         private static int IdIn(string path)
         {
             return int.Parse(Regex.Match(path, "/(\\d+)$").Groups[1].Value);
@@ -230,7 +236,10 @@ namespace Tests.Web
             string edit = Open("/receiver/Add", "name=\"DocNo\"", Submit(receive, "VendorRef", vendor.ToString(), "POs", po.ToString()));
             int doc = SaveDoc("receiver", edit, "Receiver");
             Assert.Contains("Hex Bolt", Open("/receiver/Details/" + doc, "Pier Fasteners"));
+            Assert.Equal("2", Filled(po));
+            // deleted, the receiver's lines go with it: its purchase order counts nothing received again (sp_UpdatePOShipped)
             Delete(global::FenneNix.RecordTypeEnum.Receiver, doc, "Receiver");
+            Assert.Equal("0", Filled(po));
             // a vendor's receivers-and-returns list starts either document of the vendor (receiver/AddFromVendor)
             Open("/receiver/AddFromVendor?vendId=" + vendor + "&type=" + (int)global::FenneNix.RecordTypeEnum.VendorReturn, "name=\"IsNew\" value=\"true\"");
         }

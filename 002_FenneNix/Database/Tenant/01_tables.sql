@@ -1978,7 +1978,8 @@ CREATE TABLE [tblBillItem] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblBillItem] PRIMARY KEY ([BItemID])
+    CONSTRAINT [PK_tblBillItem] PRIMARY KEY ([BItemID]),
+    CONSTRAINT [FK_tblBillItem_tblBill] FOREIGN KEY ([BItemBillID], [BItemBillTranID]) REFERENCES [tblBill] ([BillID], [BillTranID]) ON DELETE CASCADE ON UPDATE CASCADE
 );
 GO
 
