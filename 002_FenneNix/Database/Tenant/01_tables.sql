@@ -1929,6 +1929,7 @@ CREATE TABLE [tblBill] (
     [BillQBTxnID] nvarchar(50) NULL,
     [BillQBDocNo] nvarchar(50) NULL,
     [BillSyncQB] bit NULL DEFAULT 0,
+    [BillQBJETxnID] nvarchar(50) NULL,
     [ActgSyncDateTime] datetime NULL,
     [BillMemo] nvarchar(max) NULL,
     [BillAmountPaid] decimal(18,4) NULL,
@@ -1977,7 +1978,8 @@ CREATE TABLE [tblBillItem] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblBillItem] PRIMARY KEY ([BItemID])
+    CONSTRAINT [PK_tblBillItem] PRIMARY KEY ([BItemID]),
+    CONSTRAINT [FK_tblBillItem_tblBill] FOREIGN KEY ([BItemBillID], [BItemBillTranID]) REFERENCES [tblBill] ([BillID], [BillTranID]) ON DELETE CASCADE ON UPDATE CASCADE
 );
 GO
 
