@@ -161,9 +161,10 @@ namespace ELVODEX.Controllers
         {
             Notification note = null;
             int docNo = 0;
+            RecordTypeEnum rec = DocType;
             try
             {
-                RecordTypeEnum rec = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"]));
+                rec = DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"]));
 
                 ReceiverBaseEditModel m = new ReceiverBaseEditModel(rec);
                 docNo = m.SaveData(formCollection);
@@ -180,7 +181,7 @@ namespace ELVODEX.Controllers
                 return RedirectToAction("index", "notification", new { nid = noteId });
             }
 
-            return RedirectToAction("Details", DataServiceHelper.GetRecordType(Convert.ToInt32(formCollection["recordTypeId"])).ToString().ToLower(), new { id = docNo });
+            return RedirectToAction("Details", rec.ToString().ToLower(), new { id = docNo });
         }
     }
 }

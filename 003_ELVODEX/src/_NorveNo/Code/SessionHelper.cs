@@ -317,12 +317,8 @@ namespace ELVODEX
             {
                 SessionInfo session = SessionHelper.GetSessionInfo();
 
-                if (tranType == RecordTypeEnum.Quote || tranType == RecordTypeEnum.PurchaseOrder)
-                {
-                    dynamic service = DataServiceHelper.GetService(tranType, session);
-                    doc = service.LoadAll(docNo); // QuoteService and PurchaseOrderService load a document with its lines so
-                }
-                else if (tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Invoice
+                if (tranType == RecordTypeEnum.Quote || tranType == RecordTypeEnum.PurchaseOrder // their services load with lines by LoadAll too
+                    || tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Invoice
                     || tranType == RecordTypeEnum.Payment || tranType == RecordTypeEnum.CreditMemo 
                     || tranType == RecordTypeEnum.PurchaseInvoice || tranType == RecordTypeEnum.PurchaseReceive
                     || tranType == RecordTypeEnum.Production || tranType == RecordTypeEnum.InventoryReturn
