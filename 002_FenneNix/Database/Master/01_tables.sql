@@ -126,6 +126,21 @@ CREATE TABLE [Tenant] (
     [State] nvarchar(100) NULL,
     [City] nvarchar(100) NULL,
     [Addr1] nvarchar(255) NULL,
+    [TenantGuid] uniqueidentifier NULL,
+    [Street] nvarchar(255) NULL,
+    [Floor] nvarchar(50) NULL,
+    [StateCode] nvarchar(10) NULL,
+    [CountryCode] nvarchar(10) NULL,
+    [TaxCountryCode] nvarchar(10) NULL,
+    [DateTimeCreated] datetime NULL,
+    [DateTimeModified] datetime NULL,
+    [TrialStartDate] datetime NULL,
+    [TimeZoneId] smallint NULL,
+    [OLD_CustomerID] int NULL,
+    [IsRecording] bit NULL DEFAULT 0,
+    [LastReRecord] datetime NULL,
+    [MarketingId] int NULL,
+    [InActivityNotified] datetime NULL,
     CONSTRAINT [PK_Tenant] PRIMARY KEY ([Id])
 );
 GO

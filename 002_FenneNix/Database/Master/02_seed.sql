@@ -13,8 +13,10 @@ INSERT INTO [refStates] ([StateID],[State],[StateCountryID],[Rate]) VALUES
 ('TX','Texas','US',0),('UT','Utah','US',0),('VT','Vermont','US',0),('VA','Virginia','US',0),('WA','Washington','US',0),('WV','West Virginia','US',0),
 ('WI','Wisconsin','US',0),('WY','Wyoming','US',0);
 GO
-INSERT INTO [Tenant] ([CompanyName],[Zip],[DBName],[DBServerId],[StorageServerId],[IsActive],[CreatedDateTime],[Email],[Phone],[Country],[State],[City],[Addr1])
-VALUES ('ELVODEX Sample Company','62701','ELVODEX',1,1,1,GETDATE(),'admin@elvodex.local','555-0100','US','IL','Springfield','1 Main Street');
+INSERT INTO [Tenant] ([CompanyName],[Zip],[DBName],[DBServerId],[StorageServerId],[IsActive],[CreatedDateTime],[Email],[Phone],[Country],[State],[City],[Addr1],
+    [TenantGuid],[Street],[StateCode],[CountryCode],[TaxCountryCode],[DateTimeCreated],[DateTimeModified],[TrialStartDate],[TimeZoneId],[IsRecording])
+VALUES ('ELVODEX Sample Company','62701','ELVODEX',1,1,1,GETDATE(),'admin@elvodex.local','555-0100','US','IL','Springfield','1 Main Street',
+    NEWID(),'1 Main Street','IL','US','US',GETDATE(),GETDATE(),GETDATE(),6,0);
 GO
 INSERT INTO [Login] ([UserTypeId],[UnqiueId],[Email],[PasswordEncrypted],[PasswordSalt],[FullName],[TimeZoneId],[IsActive],[CreatedDateTime],[LastModifiedDateTime],[IsLocked],[LoginAttemptsFailed],[IsLoggedIn])
 VALUES (470,38,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D4=',12345,'Admin User',6,1,GETDATE(),GETDATE(),0,0,0);

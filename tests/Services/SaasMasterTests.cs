@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using FenneNix.Master;
+using Newtonsoft.Json.Linq;
+using Stubs.Services;
+using Tests.Database;
+using Xunit;
+
+namespace Tests.Services
+{
+    // The SaaS master jobs of 002 FenneNix (Master, Service/Master) as library calls on the shipped master database.
+    [Collection("AppSettings")]
+    public class SaasMasterTests : IClassFixture<DatabaseFixture>
+    {
+        public SaasMasterTests(DatabaseFixture fx)
+        {
+            FenneNix.Properties.Settings.Default["MasterContr"] = "Data Source=127.0.0.1," + fx.Port + ";Initial Catalog=master;User ID=sa;Password=secret;Encrypt=false;Connect Timeout=10";
+        }
+
+        [Fact]
+        public void Tenant_SavedWithItsFields_LoadsBack()
+        {
+            var guid = Guid.NewGuid();
+            int id = new TenantService().Save(new Tenant { TenantGuid = guid, CompanyName = "Acme Tools", Street = "5 Elm St", Floor = "2", City = "Chicago",
+                StateCode = "IL", CountryCode = "US", TaxCountryCode = "US", Zip = "60601", IsActive = true, DateTimeCreated = DateTime.UtcNow,
+                DateTimeModified = DateTime.UtcNow, TrialStartDate = new DateTime(2026, 3, 2), TimeZoneId = 6, OLD_CustomerID = 77 }).Id;
+
+            var t = new TenantService().Load(id);
+            Assert.Equal(new object[] { guid, "Acme Tools", "5 Elm St", "IL", "US", new DateTime(2026, 3, 2), (short?)6, (int?)77 },
+                new object[] { t.TenantGuid, t.CompanyName, t.Street, t.StateCode, t.CountryCode, t.TrialStartDate, t.TimeZoneId, t.OLD_CustomerID });
+        }
+    }
+}
