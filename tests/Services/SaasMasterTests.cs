@@ -32,5 +32,24 @@ namespace Tests.Services
             Assert.Equal(new object[] { guid, "Acme Tools", "5 Elm St", "IL", "US", new DateTime(2026, 3, 2), (short?)6, (int?)77 },
                 new object[] { t.TenantGuid, t.CompanyName, t.Street, t.StateCode, t.CountryCode, t.TrialStartDate, t.TimeZoneId, t.OLD_CustomerID });
         }
+
+        [Fact]
+        public void GrowsumoReferral_PostsOneJsonBody()
+        {
+            using (var web = new WebStandIn(HttpStandIn.FreePort(), System.IO.Path.GetTempPath(), new string[0]))
+            {
+                web.Start();
+                MailPrintBillingTests.SetAppSetting("GrowsumoApiUrl", web.Endpoint);
+                new PendingSignupService().Save(new PendingSignup { SignupGuid = Guid.NewGuid(), Email = "ref@signup.test", TenantId = 1, Referrer = "growsumo", DatetimeSent = DateTime.UtcNow });
+
+                typeof(TenantContractService).GetMethod("GrowSumoTransaction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new TenantContractService(), new object[] { 1, 85m, 7 });
+                for (int i = 0; i < 100 && web.Referrals.Count == 0; i++) Thread.Sleep(100);
+
+                string referral = web.Referrals.Single();
+                Assert.StartsWith("ref_signup_test ", referral);
+                var body = JObject.Parse(referral.Substring(referral.IndexOf(' ') + 1));
+                Assert.Equal(8500, (int)body["amount"]);
+            }
+        }
     }
 }

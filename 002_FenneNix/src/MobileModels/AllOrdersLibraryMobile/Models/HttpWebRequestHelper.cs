@@ -13,7 +13,6 @@ namespace FenneNix
             string reqResult = string.Empty;
             using (var sw = objRequest.GetRequestStream())
             {
-                sw.Write(bytes, 0, bytes.Length);
                 using (var sr = getHttpResponse(objRequest, dataParm).GetResponseStream())
                 {
                     if (sr != null)
