@@ -381,12 +381,13 @@ namespace SqlServerStandIn
         {
             var spec = ins.InsertSpecification;
             if (spec.InsertSource is ExecuteInsertSource) throw new SqlError(50000, 16, "INSERT ... EXEC is not supported by the SQL Server stand-in.");
+            string table = TargetName(spec.Target);
             string ret = Returning(spec.OutputClause, out var desc);
             var sb = new StringBuilder(With(ins) + "INSERT INTO ").Append(Gen(Rewrite(spec.Target)));
             if (spec.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", spec.Columns.Select(c => "[" + c.MultiPartIdentifier.Identifiers.Last().Value.TrimEnd(' ') + "]"))).Append(")");
             if (spec.InsertSource is ValuesInsertSource vs && vs.IsDefaultValues) sb.Append(" DEFAULT VALUES");
             else sb.Append(" ").Append(Gen(Rewrite(spec.InsertSource)));
-            Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference)), sb.Append(ret).ToString(), Params()), desc, 0xC3);
+            Output(w, Run(Db(null, !(ins.InsertSpecification.Target is VariableTableReference), table), sb.Append(ret).ToString(), Params()), desc, 0xC3);
         }
 
         string With(DataModificationStatement st) => st.WithCtesAndXmlNamespaces == null ? "" : Gen(Rewrite(st.WithCtesAndXmlNamespaces)) + " ";
@@ -440,7 +441,7 @@ namespace SqlServerStandIn
                       " FROM (SELECT [" + refName + "].rowid AS __rid" + string.Concat(sets.Select((s, i) => ", " + Gen(Rewrite(s.Item2)) + " AS __v" + i)) +
                       " " + Gen(spec.FromClause) + where + ") AS __src WHERE [" + real + "].rowid = __src.__rid";
             }
-            Output(w, Run(Db(null, true), With(up) + sql + ret, Params()), desc, 0xC5);
+            Output(w, Run(Db(null, true, match?.SchemaObject.BaseIdentifier.Value ?? TargetName(target)), With(up) + sql + ret, Params()), desc, 0xC5);
         }
 
         void Delete(DeleteStatement del, TokenWriter w)
@@ -449,11 +450,12 @@ namespace SqlServerStandIn
             string ret = Returning(spec.OutputClause, out var desc);
             var target = (NamedTableReference)Rewrite(spec.Target);
             string where = spec.WhereClause != null ? " " + Gen(Rewrite(spec.WhereClause)) : "";
-            string sql;
+            string sql, table = TargetName(target);
             if (spec.FromClause == null) sql = "DELETE FROM " + Gen(target) + where;
             else
             {
                 var match = FindTarget(TargetName(target), spec.FromClause);
+                table = match?.SchemaObject.BaseIdentifier.Value ?? table;
                 Rewrite(spec.FromClause);
                 string from = Gen(spec.FromClause);
                 if (match != null)
@@ -461,7 +463,7 @@ namespace SqlServerStandIn
                 else
                     sql = "DELETE FROM " + Gen(target) + " WHERE rowid IN (SELECT " + Gen(target) + ".rowid FROM " + Gen(target) + ", " + from.Trim().Substring(4) + where + ")";
             }
-            Output(w, Run(Db(null, true), With(del) + sql + ret, Params()), desc, 0xC4);
+            Output(w, Run(Db(null, true, table), With(del) + sql + ret, Params()), desc, 0xC4);
         }
 
         // ---------- modules: procedures and scalar functions

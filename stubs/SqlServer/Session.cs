@@ -33,6 +33,10 @@ namespace SqlServerStandIn
             if (!Exists("master")) Create("master");
         }
 
+        /// <summary>Per database (lower-case name): the handles of the transactions that have written to it, holding
+        /// SQLite's write lock or parked (Locks.cs).</summary>
+        public readonly Dictionary<string, List<DbHandle>> Writers = new Dictionary<string, List<DbHandle>>();
+
         public bool CheckLogin(string u, string p) => string.Equals(u, user, StringComparison.OrdinalIgnoreCase) && (password == null || p == password);
 
         public string PathOf(string db) => PathOf(DataDir, db);
@@ -75,6 +79,12 @@ namespace SqlServerStandIn
         public string Name;
         public SqliteConnection Conn;
         public bool InTran;
+        public Session Owner;
+        public IntPtr Changes;                                   // sqlite3_session recording the transaction's rows
+        public List<byte[]> Parked, Applied = new List<byte[]>(); // its changesets while parked / applied again at resume
+        public long ParkedRowid;
+        public readonly HashSet<string> Tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);   // tables written
+        public bool Whole;                                       // a write of no known table (DDL): never parked
     }
 
     public sealed partial class Session
@@ -94,8 +104,10 @@ namespace SqlServerStandIn
         public Session(Server server, string db) { Server = server; loginDb = db; CurrentDb = db; }
 
         /// <summary>The SQLite connection of a database. Inside a transaction the write lock is taken at the first
-        /// statement that writes (write = true); reads before it see committed data, as under READ COMMITTED.</summary>
-        public DbHandle Db(string name = null, bool write = false)
+        /// statement that writes (write = true); reads before it see committed data, as under READ COMMITTED. A write
+        /// names its table where known: another transaction's lock on that table is waited for, one on other tables is
+        /// not (Locks.cs).</summary>
+        public DbHandle Db(string name = null, bool write = false, string table = null)
         {
             name = name ?? CurrentDb;
             if (!dbs.TryGetValue(name, out var h))
@@ -104,13 +116,20 @@ namespace SqlServerStandIn
                 var c = new SqliteConnection("Data Source=" + Server.PathOf(name) + ";Pooling=False");
                 c.Open();
                 raw.sqlite3_busy_timeout(c.Handle, 30000);
-                h = new DbHandle { Name = name, Conn = c };
+                h = new DbHandle { Name = name, Conn = c, Owner = this };
                 lock (dbs) dbs[name] = h;
                 Exec(h, "PRAGMA foreign_keys=ON");
                 Exec(h, "PRAGMA case_sensitive_like=OFF");
                 Functions.Register(this, c, name);
             }
-            if (inTran && write && !h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; }
+            if (h.Parked != null) Resume(h);
+            if (write)
+            {
+                if (table != null && table.StartsWith("#")) table = null;
+                if (table != null) { WaitForTable(h, table); MakeRoom(h.Name); }
+                if (inTran && !h.InTran) BeginWrite(h);
+                if (h.InTran) { if (table == null) h.Whole = true; else h.Tables.Add(table); }
+            }
             return h;
         }
 
@@ -128,6 +147,7 @@ namespace SqlServerStandIn
 
         public void Close()
         {
+            EndWrites();
             foreach (var h in dbs.Values) { try { h.Conn.Dispose(); } catch { } }
             dbs.Clear();
         }
@@ -158,7 +178,9 @@ namespace SqlServerStandIn
         {
             if (!inTran) throw new SqlError(3902, 16, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
             if (--tranCount > 0) return;
+            foreach (var h in dbs.Values.Where(x => x.Parked != null).ToList()) Resume(h);
             foreach (var h in dbs.Values.Where(x => x.InTran)) { Exec(h, "COMMIT"); h.InTran = false; }
+            EndWrites();
             inTran = false;
             w?.EnvChangeBytes(9, new byte[0], TranBytes());
         }
@@ -179,13 +201,14 @@ namespace SqlServerStandIn
         public void SaveTransaction(string name)
         {
             if (!inTran) throw new SqlError(628, 16, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
-            foreach (var h in dbs.Values) { if (!h.InTran) { Exec(h, "BEGIN IMMEDIATE"); h.InTran = true; } Exec(h, "SAVEPOINT \"" + name.Replace("\"", "") + "\""); }
+            foreach (var h in dbs.Values) { if (h.Parked != null) Resume(h); if (!h.InTran) BeginWrite(h); Exec(h, "SAVEPOINT \"" + name.Replace("\"", "") + "\""); }
             savepoints.Add(name);
         }
 
         void RollbackAll()
         {
             foreach (var h in dbs.Values.Where(x => x.InTran)) { try { Exec(h, "ROLLBACK"); } catch (SqlError) { } h.InTran = false; }
+            EndWrites();
             inTran = false; tranCount = 0; savepoints.Clear();
         }
 

@@ -269,6 +269,7 @@ namespace SqlServerStandIn
                         finally { queue.CompleteAdding(); }
                     }) { IsBackground = true }.Start();
                     foreach (var m in queue.GetConsumingEnumerable())
+                    lock (session?.Gate ?? queue)   // a session is parked (Locks.cs) only between its requests
                     {
                         switch (m.Item1)
                         {
@@ -290,7 +291,7 @@ namespace SqlServerStandIn
             catch (IOException) { }
             catch (ObjectDisposedException) { }
             catch (Exception e) { Console.Error.WriteLine("connection failed: " + e); }
-            finally { session?.Close(); }
+            finally { if (session != null) lock (session.Gate) session.Close(); }
         }
 
         void PreLogin()

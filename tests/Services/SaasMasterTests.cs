@@ -51,5 +51,18 @@ namespace Tests.Services
                 Assert.Equal(8500, (int)body["amount"]);
             }
         }
+
+        [Fact]
+        public void PaymentAppliedToOpenInvoices_MarksTheInvoicePaid()
+        {
+            var open = new TenantInvoiceService().Save(new TenantInvoice { TenantId = 1, Date = DateTime.UtcNow.Date, TotalAmount = 43.20m, TaxAmount = 3.20m,
+                Items = new List<TenantInvoiceItem> { new TenantInvoiceItem { ItemId = 1, Quantity = 2, Price = 20m, TaxRate = 0.08m } } });
+
+            decimal subtotal = new TenantPaymentService().ApplyPaymentToOpenInvoices(new TenantPayment { TenantId = 1, Date = DateTime.UtcNow.Date, Amount = 43.20m, CheckNo = "1001" });
+
+            Assert.Equal(40.00m, subtotal);
+            Assert.Equal(43.20m, new TenantInvoiceService().Load(open.Id).PaidAmount);
+            Assert.Empty(new TenantInvoiceService().GetOpenInvoice(1));
+        }
     }
 }
