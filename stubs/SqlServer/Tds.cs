@@ -100,6 +100,7 @@ namespace SqlServerStandIn
                     case Kind.Decimal: w.Write((byte)0x6A); w.Write((byte)17); w.Write(t.Precision); w.Write(t.Scale); break;
                     case Kind.Float: w.Write((byte)0x6D); w.Write((byte)t.Size); break;
                     case Kind.DateTime: w.Write((byte)0x6F); w.Write((byte)8); break;
+                    case Kind.DateTime2: w.Write((byte)0x2A); w.Write(t.Scale); break;
                     case Kind.Guid: w.Write((byte)0x24); w.Write((byte)16); break;
                     case Kind.NVarChar: w.Write((byte)0xE7); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size * 2)); w.Write(Collation); break;
                     case Kind.VarBinary: w.Write((byte)0xA5); w.Write((ushort)(t.Size < 0 ? 0xFFFF : t.Size)); break;
@@ -148,6 +149,19 @@ namespace SqlServerStandIn
                             long ticks = (long)Math.Round(dt.TimeOfDay.Ticks / (TimeSpan.TicksPerSecond / 300.0));
                             if (ticks >= 25920000) { days++; ticks = 0; }
                             w.Write((byte)8); w.Write(days); w.Write((uint)ticks); break;
+                        }
+                    case Kind.DateTime2:
+                        {
+                            // DATETIME2N: the time in units of 10^-scale s (3 to 5 bytes), then days since 0001-01-01 (3 bytes)
+                            if (v == null) { w.Write((byte)0); break; }
+                            var dt = (DateTime)v;
+                            int timeLen = t.Scale <= 2 ? 3 : t.Scale <= 4 ? 4 : 5;
+                            long units = dt.TimeOfDay.Ticks / (long)Pow10(7 - t.Scale);
+                            int days = (int)(dt.Date - DateTime.MinValue).TotalDays;
+                            w.Write((byte)(timeLen + 3));
+                            for (int b = 0; b < timeLen; b++) w.Write((byte)(units >> (8 * b)));
+                            for (int b = 0; b < 3; b++) w.Write((byte)(days >> (8 * b)));
+                            break;
                         }
                     case Kind.Guid:
                         if (v == null) { w.Write((byte)0); break; }

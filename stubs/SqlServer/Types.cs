@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
-    public enum Kind { Int, Bit, Decimal, Float, DateTime, NVarChar, Guid, VarBinary }
+    public enum Kind { Int, Bit, Decimal, Float, DateTime, DateTime2, NVarChar, Guid, VarBinary }
 
     public sealed class ColType
     {
@@ -50,7 +50,8 @@ namespace SqlServerStandIn
                 case "smallmoney": return new ColType { Kind = Kind.Decimal, Precision = 10, Scale = 4 };
                 case "float": case "double": return Float;
                 case "real": return new ColType { Kind = Kind.Float, Size = 4 };
-                case "datetime": case "smalldatetime": case "datetime2": case "date": case "time": case "datetimeoffset": return DateTime;
+                case "datetime": case "smalldatetime": case "date": case "time": case "datetimeoffset": return DateTime;
+                case "datetime2": return new ColType { Kind = Kind.DateTime2, Scale = (byte)(a1 == "" ? 7 : Math.Min(len, 7)) };   // 0001-01-01 to 9999-12-31
                 case "nvarchar": case "varchar": case "nchar": case "char": case "sysname": case "xml":
                     return new ColType { Kind = Kind.NVarChar, Size = len == 0 ? (b.EndsWith("char") && a1 == "" ? 1 : 4000) : len > 4000 ? -1 : len };
                 case "text": case "ntext": case "clob": return NVarCharMax;
@@ -142,6 +143,7 @@ namespace SqlServerStandIn
                 case Kind.Decimal: return (double)Math.Round(ToDecimal(v), Scale, MidpointRounding.AwayFromZero);
                 case Kind.Float: return v is string fs ? double.Parse(fs, CultureInfo.InvariantCulture) : Convert.ToDouble(v, CultureInfo.InvariantCulture);
                 case Kind.DateTime:
+                case Kind.DateTime2:
                     {
                         var d = ToDateTime(v);
                         return d.ToString(DateFormat, CultureInfo.InvariantCulture);
@@ -184,7 +186,7 @@ namespace SqlServerStandIn
                 case Kind.Bit: return (long)ToStorage(v) != 0;
                 case Kind.Decimal: return Math.Round(ToDecimal(v), Scale, MidpointRounding.AwayFromZero);
                 case Kind.Float: return v is string fs ? double.Parse(fs, CultureInfo.InvariantCulture) : Convert.ToDouble(v, CultureInfo.InvariantCulture);
-                case Kind.DateTime: return ToDateTime(v);
+                case Kind.DateTime: case Kind.DateTime2: return ToDateTime(v);
                 case Kind.Guid: return v is byte[] gb ? new System.Guid(gb) : System.Guid.Parse(Convert.ToString(v, CultureInfo.InvariantCulture));
                 case Kind.VarBinary: return v is byte[] ? v : ToStorage(v);
                 default: return ToStorage(v);

@@ -27,8 +27,8 @@ CREATE TABLE [JobSchedule] (
     [Id] int IDENTITY(1,1) NOT NULL,
     [DateCreated] datetime NULL,
     [TennantAppId] int NULL,
-    [StartedDateTime] datetime NULL,
-    [FinishedDateTime] datetime NULL,
+    [StartedDateTime] datetime2 NULL,
+    [FinishedDateTime] datetime2 NULL,
     [JobId] int NULL,
     [AdditionalInfo] nvarchar(255) NULL,
     CONSTRAINT [PK_JobSchedule] PRIMARY KEY ([Id])

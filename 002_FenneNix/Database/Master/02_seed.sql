@@ -23,3 +23,8 @@ VALUES (470,38,'admin@elvodex.local','PSdl6uxtIlj9fiztAymE1nppJhLYxZ4PN/RxPwLj5D
 GO
 INSERT INTO [TenantLogin] ([TenantId],[LoginId],[IsActive],[IsLoggedIn],[UserTypeId],[UniqueId]) VALUES (1,1,1,0,470,38);
 GO
+-- QuickBooks (app type Shipping, as the sync jobs' order source is) installed for tenant 1: its TenantApp 1 is the tenant's OrderSource AppTenantId
+INSERT INTO [App] ([Name],[AppType],[Publisher],[IsActive],[IsCommingSoon],[DisplayOrder],[CreatedDated],[IsSystem]) VALUES ('QuickBooks',3,'Intuit',1,0,1,GETDATE(),1);
+GO
+INSERT INTO [TenantApp] ([TenantId],[AppId],[IsActive],[InstalledDateTime]) VALUES (1,1,1,GETDATE());
+GO

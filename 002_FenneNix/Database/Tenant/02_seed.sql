@@ -179,6 +179,9 @@ GO
 INSERT INTO [Company] ([CompanyName],[SmtpPort],[SmtpHost],[SmtpUserName],[SmtpPassword],[SmtpUseSSL],[DefaultFromEmail],[Addr1],[Addr2],[Addr3],[City],[State],[PostalCode],[Country],[Phone],[Fax],[Email],[SyncQB],[CompanyLogo],[Website],[IsAwsHosted])
 VALUES ('ELVODEX Sample Company',25,'127.0.0.1',NULL,NULL,0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
 GO
+-- the company's QuickBooks connection (the tray connector): the order source sync jobs are queued for (master TenantApp 1)
+INSERT INTO [OrderSource] ([Name],[AppTypeId],[AppTenantId],[AppId],[IsDefault],[IsActive],[TimeCreated]) VALUES ('QuickBooks',3,1,1,0,1,GETDATE());
+GO
 INSERT INTO [Currency] ([TimeCreated],[TimeModified],[Name],[ExchangeRate],[Symbol],[Code],[IsActive],[ListID],[EditSequence],[SyncQB])
 VALUES (GETDATE(),GETDATE(),'US Dollar',1,'$','USD',1,NULL,NULL,1);
 GO
