@@ -39,6 +39,14 @@ namespace ZALVARIA
             }
         }
 
+        internal void ClearLog()
+        {
+            lock (lockObj)
+            {
+                File.WriteAllText(Path.Combine(m_Path, m_LogFileName), string.Empty);
+            }
+        }
+
         internal bool IsLogFileAvailable()
         {
             try

@@ -12,7 +12,7 @@ namespace ZALVARIA
     // The connector's window: the Config values, the log, and the sync. A sync runs the qbXML requests (the file at
     // LocalSyncRequestPath, else the default lists and documents, changed since LastRun) through QBDWrapper, pages
     // the queries named in ResponseSplitCSV (all when empty) by ResponseChunkSize into ResponseChunks/, zips them and
-    // uploads the zip through OTServices. A timer starts it every RunEveryInMinutes.
+    // hands the zip to OTServices (which reads it and sends nothing). A timer starts it every RunEveryInMinutes.
     internal class frmMain : Form
     {
         private static readonly string[] DefaultRequests = { "CustomerQueryRq", "ItemQueryRq", "VendorQueryRq", "SalesOrderQueryRq", "InvoiceQueryRq" };
@@ -128,6 +128,13 @@ namespace ZALVARIA
                 BeginInvoke((MethodInvoker)delegate { txtLog.AppendText(line); });
             else
                 txtLog.AppendText(line);
+        }
+
+        // the tray menu's Clear Log: LogFile.txt and the window's log emptied
+        internal void ClearLog()
+        {
+            _logger.ClearLog();
+            txtLog.Clear();
         }
 
         private void btnBrowse_Click(object sender, EventArgs e)
@@ -247,7 +254,7 @@ namespace ZALVARIA
                     File.Delete(zip);
                     ZipFile.CreateFromDirectory(Common.ResponseChunkFolder, zip);
                     ot.UploadZipFile(apiKey, zip);
-                    Log(string.Format("{0} response chunk(s) zipped to {1} and sent to Order Time", chunk, zip));
+                    Log(string.Format("{0} response chunk(s) zipped to {1}; not uploaded: OTServices names no Order Time service to send it to", chunk, zip));
                 }
                 finally
                 {

@@ -36,6 +36,7 @@ namespace ZALVARIA {
 		}
 
 		private void ClearLog_Click(object sender, EventArgs e) {
+			Common.MainForm.ClearLog();
 		}
 
 		private void Exit_Click(object sender, EventArgs e) {
