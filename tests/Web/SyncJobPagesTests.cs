@@ -30,6 +30,9 @@ namespace Tests.Web
         [Fact]
         public void NewSyncJob_IsScheduledAndQueued()
         {
+            string config = System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Web.config"));
+            using (var db = new FenneNix.DBConn(Regex.Match(config, "name=\"DatabaseConnection\" connectionString=\"([^\"]*)\"").Groups[1].Value))
+                db.ExecNonQuery("UPDATE SyncJob SET IsFinished = 1");   // a job of another test would refuse a new one
             IMessageHandler queue = MessageHandlerFactory.GetMessageHandler(false);
             while (queue.ReceiveMessage("jobqueue", TimeSpan.FromMilliseconds(300)) != null) { }
 
@@ -38,7 +41,7 @@ namespace Tests.Web
             MessageDto sent = queue.ReceiveMessage("jobqueue", TimeSpan.FromSeconds(10));
             Assert.NotNull(sent);
             int jobId = (int)((JObject)sent.Body)["JobId"];
-            FenneNix.Properties.Settings.Default["MasterContr"] = Regex.Match(System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Web.config")), "name=\"MasterContr\"[^<]*<value>([^<]*)<").Groups[1].Value;
+            FenneNix.Properties.Settings.Default["MasterContr"] = Regex.Match(config, "name=\"MasterContr\"[^<]*<value>([^<]*)<").Groups[1].Value;
             JobSchedule schedule = new JobScheduleService().List(" JobId = " + jobId).Single();
             Assert.Equal(1, schedule.TennantAppId);
             Assert.Equal(DateTime.MinValue, schedule.StartedDateTime);
