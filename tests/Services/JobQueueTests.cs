@@ -8,16 +8,17 @@ using Xunit;
 namespace Tests.Services
 {
     // MSMQ on Mono is System.Messaging over Mono.Messaging.RabbitMQ (the default provider), so it needs Debian's
-    // rabbitmq-server on 127.0.0.1:5672. Uses a running one, else starts one bound to 127.0.0.1 and stops it afterwards.
-    public sealed class RabbitMqFixture : IDisposable
+    // rabbitmq-server on 127.0.0.1:5672. Uses a running one, else starts one bound to 127.0.0.1 and stops it when the test
+    // run ends (the provider keeps its connection: a broker stopped after one test class breaks the next one's).
+    public sealed class RabbitMqFixture
     {
-        private readonly bool _started;
-
         public RabbitMqFixture()
         {
             if (Listening()) return;
             Run("rabbitmq-server", "-detached");
-            _started = true;
+            EventHandler stop = (s, e) => { Run("rabbitmqctl", "stop"); Run("epmd", "-kill"); };
+            AppDomain.CurrentDomain.DomainUnload += stop;   // the tests' domain (xunit's own on .NET Framework)
+            AppDomain.CurrentDomain.ProcessExit += stop;
             var until = DateTime.UtcNow.AddSeconds(90);
             while (!Listening() && DateTime.UtcNow < until) System.Threading.Thread.Sleep(500);
             if (!Listening()) throw new InvalidOperationException("rabbitmq-server did not start on 127.0.0.1:5672 (apt-get install rabbitmq-server; run as root)");
@@ -37,13 +38,6 @@ namespace Tests.Services
             psi.EnvironmentVariables["ERL_EPMD_ADDRESS"] = "127.0.0.1";
             psi.EnvironmentVariables["RABBITMQ_SERVER_ADDITIONAL_ERL_ARGS"] = "-kernel inet_dist_use_interface {127,0,0,1}";
             using (var p = Process.Start(psi)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(120000); }
-        }
-
-        public void Dispose()
-        {
-            if (!_started) return;
-            Run("rabbitmqctl", "stop");
-            Run("epmd", "-kill");
         }
     }
 
