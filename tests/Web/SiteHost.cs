@@ -119,7 +119,10 @@ namespace Tests.Web
             {
                 switch (index)
                 {
-                    case HeaderContentType: return body.Length > 0 ? "application/x-www-form-urlencoded" : null;
+                    case HeaderContentType:  // a multipart body (a form with a file) starts with its boundary line
+                        if (body.Length > 2 && body[0] == '-' && body[1] == '-')
+                            return "multipart/form-data; boundary=" + Encoding.UTF8.GetString(body, 2, Array.IndexOf(body, (byte)'\r') - 2);
+                        return body.Length > 0 ? "application/x-www-form-urlencoded" : null;
                     case HeaderContentLength: return body.Length.ToString();
                     case HeaderCookie: return cookies;
                     case HeaderHost: return "127.0.0.1";

@@ -183,7 +183,7 @@ namespace ELVODEX.Controllers {
             try {
                 model =  new AppPageModel(true, false);
                 dynamic service = FenneNix.DataServiceHelper.GetService(RecordTypeEnum.Contact, model.AppSession);
-                service.Delete(nameId, id);
+                service.Delete(id);
                 notice = SessionHelper.GetNotification(new Exception(Resources.UIMsgs.RecordDeleted), LayoutEnum.Public);
                 notice.Type = NotificationTypeEnum.SaveResult;
                 notice.Layout = LayoutEnum.None;
