@@ -169,6 +169,13 @@ namespace ELVODEX
         {
             LayoutEditorModel m = new LayoutEditorModel();
             m.ApplySystemFiltersToList(this, this.IsLoaded);
+
+            // a child list (ParentId) lists its parent's records: those whose property naming their parent (NCDisplayHint.ChildOfProperty) is it
+            NCDisplayHint hint = DataServiceHelper.GetNCDisplayHint(new T());
+            string parentProperty = hint == null || string.IsNullOrEmpty(hint.ChildOfProperty) ? null
+                : hint.ChildOfProperty + (typeof(T).GetProperty(hint.ChildOfProperty)?.PropertyType == typeof(EntityRef) ? ".Id" : "");
+            if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
+                Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
         }
 
         private void SetDefaultParameters()
