@@ -23,7 +23,7 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    type = RecordTypeEnum.NameAddress;
+                    type = parentRecordType == RecordTypeEnum.Vendor ? RecordTypeEnum.VendorAddress : RecordTypeEnum.CustomerAddress;
                 }
 
                 try
@@ -41,7 +41,7 @@ namespace ELVODEX.Controllers
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
                         link.Type = LinkInfoTypeEnum.Add;
-                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { type = (int)parentRecordType, nameId = nameId, id = 0 } };
+                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }
                     if (role.GetHasRight(type, RoleRightsEnum.Attach))
@@ -49,7 +49,7 @@ namespace ELVODEX.Controllers
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
                         link.Type = LinkInfoTypeEnum.Attach;
-                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { type = (int)parentRecordType, nameId = nameId, id = 0 } };
+                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }
                     model.LoadListData();
@@ -90,7 +90,7 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    type = RecordTypeEnum.NameAddress;
+                    type = DataServiceHelper.GetRecordType(parentType) == RecordTypeEnum.Vendor ? RecordTypeEnum.VendorAddress : RecordTypeEnum.CustomerAddress;
                 }
 
                 model = new SavedAddressEditModel(type);
@@ -150,7 +150,7 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    type = RecordTypeEnum.NameAddress;
+                    type = DataServiceHelper.GetRecordType(parentType) == RecordTypeEnum.Vendor ? RecordTypeEnum.VendorAddress : RecordTypeEnum.CustomerAddress;
                 }
 
                 model = new SavedAddressEditModel(type);
@@ -189,7 +189,7 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    type = RecordTypeEnum.NameAddress;
+                    type = DataServiceHelper.GetRecordType(parentType) == RecordTypeEnum.Vendor ? RecordTypeEnum.VendorAddress : RecordTypeEnum.CustomerAddress;
                 }
                 dynamic service = DataServiceHelper.GetService(type, appModel.AppSession);
                 service.Delete(nameId, id);

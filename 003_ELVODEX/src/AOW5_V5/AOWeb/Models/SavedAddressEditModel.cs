@@ -30,7 +30,7 @@ namespace ELVODEX
             }
 
             //we're not loading, we must be creating a new one
-            if (Type == RecordTypeEnum.Customer)
+            if (Type == RecordTypeEnum.CustomerAddress)
             {
                 //New Customer
                 Data = new CustomerAddress();
@@ -82,7 +82,7 @@ namespace ELVODEX
 
             GetCustomFieldSchema();
 
-            if (Type == RecordTypeEnum.Customer)
+            if (Type == RecordTypeEnum.CustomerAddress)
             {
                 Data = new CustomerAddress();
                 ds = new CustomerAddressService(AppSession);
@@ -127,7 +127,7 @@ namespace ELVODEX
             ds.ExcludeProperties = nonCheckProperties;
 
             //Save - dynamic object can keep the correct typing
-            if (Type == RecordTypeEnum.Customer)
+            if (Type == RecordTypeEnum.CustomerAddress)
                 Data = ds.Save((CustomerAddress)Data);
             else
                 Data = ds.Save((VendorAddress)Data);
@@ -138,7 +138,7 @@ namespace ELVODEX
 
         public override void LoadLookupLists()
         {
-            if (Type == RecordTypeEnum.Customer)
+            if (Type == RecordTypeEnum.CustomerAddress)
             {
                 #region Setup Locations
                 var locs = new FilterField();
@@ -191,7 +191,7 @@ namespace ELVODEX
 
         public void LoadDisplayContainers()
         {
-            if (Type == RecordTypeEnum.Customer || (int)Type == 131)
+            if (Type == RecordTypeEnum.CustomerAddress || (int)Type == 131)
             {
                 var les = new LayoutEditorModel();
                 DisplayContainers = les.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
@@ -259,7 +259,7 @@ namespace ELVODEX
             propertiesContainer2.DisplayUnits.Add(new DisplayProperty() { Column = 1, Row = 5, PropertyName = "Fax" });
             propertiesContainer2.DisplayUnits.Add(new DisplayProperty() { Column = 1, Row = 6, PropertyName = "Email" });
             
-            if(Type == RecordTypeEnum.Customer)
+            if(Type == RecordTypeEnum.CustomerAddress)
             {
                 propertiesContainer2.DisplayUnits.Add(new DisplayProperty() { Column = 1, Row = 7, PropertyName = "Website" });
                 propertiesContainer2.DisplayUnits.Add(new DisplayProperty() { Column = 1, Row = 8, PropertyName = "SalesTaxCodeRef" });
