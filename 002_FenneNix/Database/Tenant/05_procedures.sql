@@ -748,7 +748,8 @@ BEGIN
 END
 GO
 
--- a kit: its image, cost and price, then one row per component and selection (with the variable rules of each component)
+-- a kit: its image, cost and price, then one row per component and selection (none for a kit without components, whose
+-- reader (Item.LoadKit) starts a component at each new component id); then the variable rules of the components
 CREATE PROCEDURE [dbo].[sp_LoadKit]
     @ItemID int
 AS
@@ -761,22 +762,25 @@ BEGIN
            SI.[FullName], SI.[SalesDesc], CASE WHEN ISNULL(S.[Price], 0) <> 0 THEN S.[Price] ELSE SI.[Price] END AS [Price],
            S.[QtyPerUnit], S.[BOMCompID], S.[IsOptional],
            SIMG.[PicName] AS [SelPicName], SIMG.[PicPath] AS [SelPicPath], SIMG.[IsDoc] AS [SelIsDoc], SIMG.[IsFromWeb] AS [SelIsFromWeb],
-           SI.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], CAST(1 AS decimal(18,4)) AS [ConvRate], SI.[PurchaseCost] AS [StdCost], SI.[Price] AS [StdPrice],
-           R.[CntrID], R.[KitComponentItemID], RI.[FullName] AS [KitItemName], R.[PreComponentID], PC.[ComponentName] AS [PreComponentName],
-           R.[PreComponentItemID], PI.[FullName] AS [PreItemName]
+           SI.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], CAST(1 AS decimal(18,4)) AS [ConvRate], SI.[PurchaseCost] AS [StdCost], SI.[Price] AS [StdPrice]
     FROM [ItemInventory] K
     LEFT JOIN [ItemImage] IMG ON IMG.[ItemID] = K.[NCItemInventoryID] AND IMG.[IsDefault] = 1
-    LEFT JOIN [KitComponent] C ON C.[KitItemID] = K.[NCItemInventoryID]
+    INNER JOIN [KitComponent] C ON C.[KitItemID] = K.[NCItemInventoryID]
     LEFT JOIN [KitSelection] S ON S.[KitComponentID] = C.[KitComponentID]
     LEFT JOIN [ItemInventory] SI ON SI.[NCItemInventoryID] = S.[KitSelectionItemID]
     LEFT JOIN [ItemImage] SIMG ON SIMG.[ItemID] = S.[KitSelectionItemID] AND SIMG.[IsDefault] = 1
     LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = SI.[NCUnitOfMeasureID]
-    LEFT JOIN [KitVariableRule] R ON R.[KitComponentID] = C.[KitComponentID] AND R.[KitComponentItemID] = S.[KitSelectionItemID]
+    WHERE K.[NCItemInventoryID] = @ItemID
+    ORDER BY C.[DisplayOrder], C.[KitComponentID], S.[KitSelectionID];
+    SELECT R.[CntrID], R.[KitComponentID], R.[DisplayOrder], R.[KitComponentItemID], RI.[FullName] AS [KitItemName],
+           R.[PreComponentID], PC.[ComponentName] AS [PreComponentName], R.[PreComponentItemID], PI.[FullName] AS [PreItemName]
+    FROM [KitVariableRule] R
+    INNER JOIN [KitComponent] C ON C.[KitComponentID] = R.[KitComponentID]
     LEFT JOIN [ItemInventory] RI ON RI.[NCItemInventoryID] = R.[KitComponentItemID]
     LEFT JOIN [KitComponent] PC ON PC.[KitComponentID] = R.[PreComponentID]
     LEFT JOIN [ItemInventory] PI ON PI.[NCItemInventoryID] = R.[PreComponentItemID]
-    WHERE K.[NCItemInventoryID] = @ItemID
-    ORDER BY C.[DisplayOrder], C.[KitComponentID], S.[KitSelectionID], R.[CntrID];
+    WHERE C.[KitItemID] = @ItemID
+    ORDER BY R.[DisplayOrder], R.[CntrID];
 END
 GO
 

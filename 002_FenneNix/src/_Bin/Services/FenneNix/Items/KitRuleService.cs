@@ -79,7 +79,7 @@ namespace FenneNix
             List<int> kitComponentItemIds)
         {
             if (kitComponentId <= 0 || preComponentId <= 0 || preComponentItemId <= 0)
-                throw new Exception(Resources.ValidationErrors.RecordCannotBeFound);
+                throw new Exception(string.Format(Resources.ValidationErrors.RecordCannotBeFound, kitComponentId + "/" + preComponentId + "/" + preComponentItemId, TableName));
 
             if (kitComponentItemIds == null || kitComponentItemIds.Count == 0)
             {
