@@ -218,7 +218,7 @@ namespace ELVODEX
         {
             Pagings.RecordsPerPage = 10;
             Columns.Add(new ListColumn() { DisplayOrder = 1, PropertyName = "CustomerRef.Name" });
-            Columns.Add(new ListColumn() { DisplayOrder = 2, PropertyName = "CustomerNo" });
+            Columns.Add(new ListColumn() { DisplayOrder = 2, PropertyName = "CustomerPartNo" });
             Columns.Add(new ListColumn() { DisplayOrder = 3, PropertyName = "Note" });
 
 
