@@ -20,7 +20,7 @@ namespace FenneNix
 		ARCustomer = 5000,
 		ATax = 5001,
 		AccountAddress = 5002,
-		ActivityReminders = 5003,
+		ActivityReminders = Reminder, // the reminders list (apphome/reminderList) lists 002's Reminder activities
 		ActivityTaskGroup = 5004,
 		AddItemRequestApprove = 5005,
 		Address = 5006,
@@ -384,7 +384,7 @@ namespace FenneNix
 		RegularSalesOrder = 5364,
 		RegularSalesOrderLineItem = 5365,
 		RelatedDocument = 5366,
-		ReminderTask = 5367,
+		ReminderTask = Reminder, // the same list as ActivityReminders: its filters (LayoutEditorModel.ApplySystemFiltersToList)
 		ReminderTaskGroup = 5368,
 		Remote_shopping_cart_SAM = 5369,
 		ReorderAnalysisDetail = 5370,

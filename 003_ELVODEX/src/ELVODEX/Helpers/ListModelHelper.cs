@@ -199,6 +199,7 @@ namespace ELVODEX
                     return new NCListModel<WorkOrderComponent>(type);
                 case RecordTypeEnum.Activity:
                 case RecordTypeEnum.NoteActivity:
+                case RecordTypeEnum.Reminder: // the reminders (apphome/reminderList): activities due
                     return new NCListModel<Activity>(type);
                 case RecordTypeEnum.ClosedActivity:
                     return new NCListModel<Activity>(type) { HideSideMenu = true };
