@@ -311,8 +311,8 @@ namespace FenneNix
         [Display(ResourceType = typeof(Resources.EnumNames))]
         trailing12months,
         custom,
-        Between,
-        EarlierThan,
-        SpecificDate
+        Between = custom, // "start,end", ",end" or "start" (Filter.BuildFilter reads them for custom)
+        EarlierThan = 27,
+        SpecificDate = 28
     }
 }
