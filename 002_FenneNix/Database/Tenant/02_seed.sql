@@ -208,6 +208,12 @@ INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','G
 INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',6.25,1,1);
 INSERT INTO [tblUOMSet] ([Name],[UomId],[IsActive]) VALUES ('Each',1,1);
 GO
+-- the activity types: one system-defined type of each kind ActivityTypeEnum names (ActivityType.Type, column ActivityEnum),
+-- which activities (TypeRef) and alerts (ActivityTypeRef) are given
+INSERT INTO [ActivityType] ([ActivityEnum],[Name],[IsSystemDefined],[Subject],[IsActive],[UserCreated],[TimeCreated]) VALUES
+(1,'Event',1,NULL,1,'System',GETDATE()),(2,'Task',1,NULL,1,'System',GETDATE()),(3,'Email',1,NULL,1,'System',GETDATE()),
+(4,'Log',1,NULL,1,'System',GETDATE()),(5,'Note',1,NULL,1,'System',GETDATE()),(6,'Telephone',1,NULL,1,'System',GETDATE());
+GO
 INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
 VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
 GO

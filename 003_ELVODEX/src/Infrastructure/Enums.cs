@@ -58,5 +58,7 @@ namespace ELVODEX
 
     public enum EntityPriceTypeEnum { Customer }
 
-    public enum ActivityTypePostToEnum { Contact }
+    /// <summary>The kind of activity (ActivityTypeEnum) an alert posts on its record: a task (the alert editor offers the
+    /// activity types of this kind).</summary>
+    public enum ActivityTypePostToEnum { Contact = FenneNix.ActivityTypeEnum.Task }
 }
