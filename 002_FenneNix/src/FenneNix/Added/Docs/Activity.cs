@@ -16,6 +16,7 @@ namespace FenneNix
         public Activity()
         {
             Invitees = new List<Invitee>();
+            RecurrenceSettings = new ScheduleRecurrence(); // the edit form posts its fields (RecurrenceSettings.Frequency …)
         }
 
         public Activity(ActivityTypeEnum type) : this()
