@@ -29,7 +29,7 @@ namespace FenneNix
 
         public bool IsDefault { get; set; }
 
-        internal string MappingJson { get; set; }
+        public string MappingJson { get; set; }
 
 
         [NCExcludeFromLoad, NCExcludeFromSave]

@@ -143,7 +143,7 @@ namespace FenneNix
                         if (DataServiceHelper.GetRecordTypeEnumForRole(importJob.RecordType) == RecordTypeEnum.Item)
                         {
                             ((dynamic)newRecord).AppSession = AppSession;
-                            service.Save(newRecord, newRecord.Type, null);
+                            newRecord.Save(newRecord.Type, null);
                         }
                         else
                         {
