@@ -37,6 +37,7 @@ namespace ELVODEX.Controllers
                 }
 
                 pageModel.ToggleListMode(alm_local);
+                pageModel.TotalOpenActivities = new ActivityService(pageModel.AppSession).GetOpenActivityCount(pageModel.AppSession.AOId);
             }
             catch (Exception ex)
             {

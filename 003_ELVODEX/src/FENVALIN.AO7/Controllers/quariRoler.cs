@@ -92,7 +92,6 @@ namespace ELVODEX.Controllers {
             return Content("");
         }
 
-        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult TermsOfUse()
         {
             return Redirect("http://vendor.example/t-support-policy.aspx");
