@@ -211,6 +211,12 @@ INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','G
 INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',6.25,1,1);
 INSERT INTO [tblUOMSet] ([Name],[UomId],[IsActive]) VALUES ('Each',1,1);
 GO
+-- the activity types: one system-defined type of each kind ActivityTypeEnum names (ActivityType.Type, column ActivityEnum),
+-- which activities (TypeRef) and alerts (ActivityTypeRef) are given
+INSERT INTO [ActivityType] ([ActivityEnum],[Name],[IsSystemDefined],[Subject],[IsActive],[UserCreated],[TimeCreated]) VALUES
+(1,'Event',1,NULL,1,'System',GETDATE()),(2,'Task',1,NULL,1,'System',GETDATE()),(3,'Email',1,NULL,1,'System',GETDATE()),
+(4,'Log',1,NULL,1,'System',GETDATE()),(5,'Note',1,NULL,1,'System',GETDATE()),(6,'Telephone',1,NULL,1,'System',GETDATE());
+GO
 INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
 VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
 GO
@@ -634,6 +640,24 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2360,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"EstQuantity"},{"DisplayOrder":4,"PropertyName":"Quantity"},{"DisplayOrder":5,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (1000,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Quantity"},{"DisplayOrder":4,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (630,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"RecordType"},{"DisplayOrder":3,"PropertyName":"StatusType"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO
+
+-- default layouts of the lists the pages ask for by their own layout type and parent type (NCListModel.LoadListParameters,
+-- else SetListType's FullName default, a column they lack): a customer's, lead's or vendor's addresses (address/ChildList,
+-- Minimal), a kit's components (kit/ChildList, Default1), a location's bins (bins/ChildList, Embedded), an item's lots
+-- (lotorserial/ChildList), a customer's or lead's activities (activity/ChildList, Small), the CRM center's activities
+-- (FullList: the open ones related to a record, whose record it shows) and the activity types' full list
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(121,33,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Addr1"},{"DisplayOrder":3,"PropertyName":"City"},{"DisplayOrder":4,"PropertyName":"State"},{"DisplayOrder":5,"PropertyName":"Zip"},{"DisplayOrder":6,"PropertyName":"IsPrimary"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(121,33,500,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Addr1"},{"DisplayOrder":3,"PropertyName":"City"},{"DisplayOrder":4,"PropertyName":"State"},{"DisplayOrder":5,"PropertyName":"Zip"},{"DisplayOrder":6,"PropertyName":"IsPrimary"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(131,33,130,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Addr1"},{"DisplayOrder":3,"PropertyName":"City"},{"DisplayOrder":4,"PropertyName":"State"},{"DisplayOrder":5,"PropertyName":"Zip"},{"DisplayOrder":6,"PropertyName":"IsPrimary"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(850,16,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Type"},{"DisplayOrder":3,"PropertyName":"Description"},{"DisplayOrder":4,"PropertyName":"IsActive"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(151,18,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"IsDefault"},{"DisplayOrder":3,"PropertyName":"IsAvailable"},{"DisplayOrder":4,"PropertyName":"IsActive"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1100,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":2,"PropertyName":"ExpirationDate"},{"DisplayOrder":3,"PropertyName":"Description"}],"Sorts":{"Fields":[{"PropertyName":"LotOrSerialNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1050,46,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BaseType"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"DueDate"},{"DisplayOrder":4,"PropertyName":"Description"},{"DisplayOrder":5,"PropertyName":"AssignedToRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DueDate","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1050,46,500,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BaseType"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"DueDate"},{"DisplayOrder":4,"PropertyName":"Description"},{"DisplayOrder":5,"PropertyName":"AssignedToRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DueDate","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(1050,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BaseType"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"DueDate"},{"DisplayOrder":4,"PropertyName":"Description"},{"DisplayOrder":5,"PropertyName":"AssignedToRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DueDate","Direction":"Desc"}]},"Filters":{"Fields":[{"PropertyName":"IsClosed","Operator":"ncEqualTo","FilterValueArray":"0","FieldType":"ncYesNo","IsHidden":true},{"PropertyName":"RelatedToEntityRef.Id","Operator":"ncNotEqualTo","FilterValueArray":"0","FieldType":"ncInt","IsHidden":true}]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(775,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"IsActive"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
 
 -- dashboards (charts)
