@@ -3153,7 +3153,7 @@ CREATE TABLE [tblUnitOfMeasure] (
     [UOMDateModified] datetime NULL,
     [UOMShort] nvarchar(5) NULL,
     [UOMActive] bit NULL DEFAULT 0,
-    [UOMIsDateTime] datetime NULL,
+    [UOMIsDateTime] int NULL,
     [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUnitOfMeasure] PRIMARY KEY ([UOMID])
 );

@@ -160,6 +160,7 @@ INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog]
 ('InTran_In_Avail','1',0,GETDATE(),NULL),
 ('MonthEndYear','12',0,GETDATE(),NULL),
 ('DisableProductionMenu','0',0,GETDATE(),NULL),
+('BOMPrimaryUOMId','2',0,GETDATE(),NULL),
 -- the carrier servers ShippingRateEstimator reads (UPS/FedEx/USPS), pointed at the carrier stand-in deploy/start.sh runs
 ('UPSAPIServer','http://127.0.0.1:19596/ups/Rate',0,GETDATE(),NULL),
 ('UPSAPITimeServer','http://127.0.0.1:19596/ups/TimeInTransit',0,GETDATE(),NULL),
@@ -183,6 +184,9 @@ INSERT INTO [Currency] ([TimeCreated],[TimeModified],[Name],[ExchangeRate],[Symb
 VALUES (GETDATE(),GETDATE(),'US Dollar',1,'$','USD',1,NULL,NULL,1);
 GO
 INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Each',GETDATE(),'ea',1,0,1);
+-- the time unit of production steps (UOMIsDateTime: the unit's length in minutes, 0 for a unit that is no time; AssemblyItemService
+-- gives a new BOM's step the hour, the step editor offers the time units and preselects BOMPrimaryUOMId)
+INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Hour',GETDATE(),'hr',1,60,1);
 GO
 -- one record of each setup list (profile/e edits them): a term, a manufacturer, a user group, a production step, an FOB,
 -- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee,
@@ -190,7 +194,7 @@ GO
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
-INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[IsActive]) VALUES (1,'Assembly',1);
+INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',1,1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
 INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
@@ -631,6 +635,11 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2360,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"EstQuantity"},{"DisplayOrder":4,"PropertyName":"Quantity"},{"DisplayOrder":5,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (1000,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Quantity"},{"DisplayOrder":4,"PropertyName":"UomRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (630,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"RecordType"},{"DisplayOrder":3,"PropertyName":"StatusType"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO
+
+-- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
 
 -- dashboards (charts)

@@ -936,7 +936,7 @@ BEGIN
     SET NOCOUNT ON;
     SELECT I.[NCItemInventoryID] AS [Name], I.[FullName] AS [Desc]
     FROM [ItemInventory] I LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
-    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) = 1 OR I.[NCItemTypeID] = 105)
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) <> 0 OR I.[NCItemTypeID] = 105)
     ORDER BY I.[FullName];
 END
 GO

@@ -25,7 +25,7 @@ namespace FenneNix
         Default = 15,
         Default1 = 16,
         DocData = 17,
-        Embedded = 18,
+        Embedded = ChildList, // a record's child list embedded in its page (bom, bins ChildList): filtered by its parent as a child list
         EmbededForm = 19,
         FieldsA = 20,
         Form = 21,

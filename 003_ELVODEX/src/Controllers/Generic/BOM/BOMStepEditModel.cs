@@ -119,6 +119,7 @@ namespace ELVODEX
 
 
             FormParsingHelper.ParseFormsCollection(Data, formCollection, null, new[] { "IsActive" });
+            Data.BOMId = ParentId;
             if (Data.UomRef == null || Data.UomRef.Id == 0)
             {
                 throw new Exception(UIMsgs.GenericError);

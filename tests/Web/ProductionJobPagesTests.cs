@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>Production jobs as a signed-in user works them through the pages: an assembly's BOM steps and components,
+    /// a work order produced and a disassembly, each moving stock; a repair order approved, allocated and closed.</summary>
+    [Collection("site")]
+    public class ProductionJobPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public ProductionJobPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        private static string Token(string body)
+        {
+            return Regex.Match(body ?? "", "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        private static string Unique(string prefix)
+        {
+            return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+
+        private SiteResponse Get(string path)
+        {
+            string[] asked = path.Split('?');
+            return site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+        }
+
+        /// <summary>A page after its redirects (and the address an editor's save answers with); fails on a notice or an error.</summary>
+        private string Open(string path, SiteResponse page = null)
+        {
+            page = page ?? Get(path);
+            for (int i = 0; i < 4; i++)
+            {
+                string to = page.Status == 302 ? page.Location : page.Body != null && page.Body.StartsWith("\"/") ? page.Body.Trim('"') : null;
+                if (to == null) break;
+                Assert.False(to.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Text(Get(to).Body));
+                page = Get(path = to);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("<h1>Error</h1>"), path + ": " + page.Status + " " + Text(body));
+            return body;
+        }
+
+        private static string Text(string body)
+        {
+            return Regex.Replace(Regex.Match(body ?? "", "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim();
+        }
+
+        /// <summary>A JSON action's answer; fails on the program's error notice.</summary>
+        private JToken Json(string path, string form = null)
+        {
+            string[] asked = path.Split('?');
+            string body = (form == null ? site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies) : site.Post(path, form, cookies)).Body ?? "";
+            Assert.False(body.Contains("\"Title\":\"Error\""), path + ": " + body);
+            return JToken.Parse(body);
+        }
+
+        /// <summary>The page's form as a browser posts it, in its order (text and hidden fields, checked boxes, chosen options,
+        /// else a list's first), with the given fields set, posted to its action.</summary>
+        private SiteResponse Submit(string body, params string[] set)
+        {
+            var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Token(body)) };
+            foreach (Match m in Regex.Matches(body, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match chosen = Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (m.Groups[5].Success)
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[5].Value, chosen.Success ? chosen.Groups[1].Value : Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]+)\"").Groups[1].Value));
+                else if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked"))
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[2].Value, System.Net.WebUtility.HtmlDecode(m.Groups[3].Value)));
+            }
+            for (int i = 0; i + 1 < set.Length; i += 2)
+            {
+                int at = fields.FindIndex(f => f.Key == set[i]);
+                var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
+                if (at < 0) fields.Add(field); else fields[at] = field;
+            }
+            string form = string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)));
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(body, "<form action=\"([^\"]*)\"").Groups[1].Value), form, cookies);
+        }
+
+        private JArray Rows(string type, string column = "Id", string parent = "")
+        {
+            return (JArray)Json("/lists/getData", "Type=" + type + "&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=" + column
+                + "&Sorts.Fields[0].PropertyName=" + column + "&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=500" + parent)["List"];
+        }
+
+        private int Status(string name, int tranType)
+        {
+            return (int)Rows("DocStatus", "Name").First(r => (string)r["Name"] == name && (int)r["RecordType"] == tranType)["Id"];
+        }
+
+        private int NewItem(string name, string group = "Parts")
+        {
+            string add = Open("/item/Add");
+            string edit = Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">" + group + "<").Groups[1].Value));
+            return int.Parse(Regex.Match(Submit(edit, "Name", name).Body ?? "", "/item/Details/(\\d+)").Groups[1].Value);
+        }
+
+        private void AddLine(string controller, int tran, int doc, int item, string quantity, string parent = "0")
+        {
+            Open("/" + controller + "/Details/" + doc);
+            Json("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=" + parent);
+            Json("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Quantity=" + quantity + "&EstQuantity=" + quantity + "&Price=4&ParentId=" + parent);
+        }
+
+        private void Stock(int item, string quantity)
+        {
+            SiteResponse saved = Submit(Open("/adjustment/Edit/0"), "LocationRef", "1");
+            AddLine("adjustment", 1, int.Parse(Regex.Match(saved.Location ?? "", "(\\d+)$").Value), item, quantity);
+        }
+
+        /// <summary>The on-hand quantities of the items once the inventory's recalculation (run after the save) shows the ones expected.</summary>
+        private decimal[] OnHand(decimal[] expected, params int[] items)
+        {
+            decimal[] now = null;
+            for (int i = 0; i < 40 && (now == null || !now.SequenceEqual(expected)); i++)
+            {
+                if (now != null) System.Threading.Thread.Sleep(250);
+                JArray rows = Rows("Inventory");
+                now = items.Select(it => rows.Where(r => r["ItemRef"] != null && r["ItemRef"].Type != JTokenType.Null && (int)r["ItemRef"]["Id"] == it).Sum(r => (decimal)r["OnHand"])).ToArray();
+            }
+            return now;
+        }
+
+        /// <summary>A new assembly whose BOM's own step (Assembly, at the main warehouse, in hours) takes 2 of the first part and
+        /// 3 of the second, added through the step's component form; the parts in stock (10 and 20).</summary>
+        private int[] AssemblyOfTwoParts()
+        {
+            int assembly = NewItem(Unique("Gate"), "Assemblies"), part1 = NewItem(Unique("Hinge")), part2 = NewItem(Unique("Bolt"));
+            int bom = (int)Rows("BOM").First(r => (int)r["ItemRef"]["Id"] == assembly)["Id"];
+            string steps = Open("/bom/ChildList?parentType=5026&nameId=" + bom);
+            Assert.Single(Regex.Matches(steps, "data-id="));
+            Assert.Matches("<td>Assembly</td>\\s*<td>1.0000</td>\\s*<td>hr</td>\\s*<td>Main Warehouse</td>", steps);
+            int step = int.Parse(Regex.Match(steps, "data-id=\"(\\d+)\"").Groups[1].Value);
+            string component = Open("/bom/EditBOMComponent?id=0&nameId=" + step);
+            foreach (var c in new[] { new[] { part1, 2 }, new[] { part2, 3 } })
+                NewId(Submit(component, "ItemRef", c[0].ToString(), "QuantityPer", c[1].ToString()));
+            Stock(part1, "10");
+            Stock(part2, "20");
+            return new[] { assembly, part1, part2 };
+        }
+
+        /// <summary>The id of the record a form's save action answered with (a notice whose NewId is the record's).</summary>
+        private static int NewId(SiteResponse answer)
+        {
+            int id = (int)JToken.Parse(answer.Body)["NewId"];
+            Assert.True(id > 0, answer.Body);
+            return id;
+        }
+
+        /// <summary>A work order or disassembly saved through Add and its edit form, opened by its own number; its number.</summary>
+        private int NewWorkOrder(string controller, int item, string quantity)
+        {
+            string edit = Open("/" + controller + "/Add", Submit(Open("/" + controller + "/Add"), "ItemRef", item.ToString()));
+            SiteResponse saved = Submit(edit, "QuantityOrdered", quantity);
+            Assert.True(saved.Status == 302 && saved.Location.StartsWith("/" + controller + "/Details/"), controller + ": " + saved.Status + " " + Text(saved.Body));
+            Open(saved.Location);
+            return int.Parse(Regex.Match(saved.Location, "(\\d+)$").Value);
+        }
+
+        [Fact]
+        public void BomStepSavedThroughItsFormBelongsToTheBomAndIsListed()
+        {
+            int[] items = AssemblyOfTwoParts();
+            int bom = (int)Rows("BOM").First(r => (int)r["ItemRef"]["Id"] == items[0])["Id"];
+            string stepName = Unique("Paint");
+            int own = NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.Step + "&Id=0&Name=" + Uri.EscapeDataString(stepName) + "&LocationRef=1&IsActive=true", cookies));
+            string editor = Open("/bom/EditBOMStep?id=0&nameId=" + bom);
+            Assert.Matches("<select name=\"UomRef\"[^>]*>[\\s\\S]*<option value=\"\\d+\" selected=\"selected\">Hour</option>", editor);
+            int step = NewId(Submit(editor, "StepRef", own.ToString(), "TimeToComplete", "2"));
+            JToken read = Json("/bom/g?nameId=" + bom + "&id=" + step);
+            Assert.Equal(new object[] { step, bom, 2m, "Main Warehouse" }, new object[] { (int)read["Id"], (int)read["BOMId"], (decimal)read["TimeToComplete"], (string)read["LocationRef"]["Name"] });
+            Assert.Equal(2, Regex.Matches(Open("/bom/ChildList?parentType=5026&nameId=" + bom), "data-id=").Count);
+            Assert.Contains(stepName, Open("/bom/ChildList?parentType=5026&nameId=" + bom));
+        }
+    }
+}
