@@ -190,5 +190,29 @@ namespace Tests.Web
             Assert.Equal(2, Regex.Matches(Open("/bom/ChildList?parentType=5026&nameId=" + bom), "data-id=").Count);
             Assert.Contains(stepName, Open("/bom/ChildList?parentType=5026&nameId=" + bom));
         }
+
+        [Fact]
+        public void WorkOrderForThreeProducedConsumesItsComponentsAndRaisesTheAssembly()
+        {
+            int[] items = AssemblyOfTwoParts();
+            int wo = NewWorkOrder("workorder", items[0], "3");
+            Assert.Equal(2, Rows("WorkOrderComponent").Count(r => (int)r["ItemRef"]["Id"] == items[1] || (int)r["ItemRef"]["Id"] == items[2]));
+            int step = (int)Json("/workorder/allocate?docNo=" + wo + "&tranType=3&stepId=0")["currentStepId"];
+            Open("/workorder/Details/" + wo, Submit(Open("/workorder/Edit/" + wo), "Quantity", "3"));   // the quantity produced
+            Json("/workorder/changeStatus?docNo=" + wo + "&tranType=3&statusId=" + Status("Finished", 3) + "&stepId=" + step + "&statusTypeId=7");
+            Assert.Equal(new[] { 3m, 4m, 11m }, OnHand(new[] { 3m, 4m, 11m }, items));
+        }
+
+        [Fact]
+        public void DisassemblyOfOnePutsTheComponentsBack()
+        {
+            int[] items = AssemblyOfTwoParts();
+            Stock(items[0], "2");
+            int di = NewWorkOrder("disassembly", items[0], "1");
+            Open("/disassembly/Details/" + di, Submit(Open("/disassembly/Edit/" + di), "Quantity", "1"));   // the assembly taken apart
+            Json("/workorder/changeStatus?docNo=" + di + "&tranType=9&statusId=" + Status("Finished", 9) + "&stepId=0&statusTypeId=7");
+            Assert.Equal(new[] { 1m, 12m, 23m }, OnHand(new[] { 1m, 12m, 23m }, items));
+            Assert.Contains("name=\"QuantityOrdered\" id=\"QuantityOrdered\" value=\"1.0000\"", Open("/disassembly/Edit/" + di));   // as ordered, not with its direction
+        }
     }
 }

@@ -651,7 +651,7 @@ BEGIN
     SELECT B.[BOMID], B.[ItemID], FG.[FullName] AS [FGName], B.[BOMInstructions], B.[SumOfCosts], B.[IsPhantom], B.[QtyIsPercentage],
            FG.[SalesDesc], FG.[Price],
            P.[BOMProcessID], P.[ProcessID], PR.[ProcessDescription], PR.[ProcessName], P.[TimeToComplete], P.[TimeUOMID], TU.[UOMShort] AS [StepUOM],
-           P.[DisplayOrder], P.[LocationID], L.[LocLocation], P.[LocationID] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
+           P.[DisplayOrder], PR.[LocationID], L.[LocLocation], L.[LocLocation] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
            C.[BOMComponentID], C.[CompItemID], C.[CompDescription], CI.[FullName] AS [CompName], C.[CompDisplayOrder], C.[IsCosted], C.[IsOneTime],
            ISNULL(CI.[PurchaseCost], 0) AS [CostPer], C.[QuantityPer], CI.[PurchaseDesc] AS [CompPurchaseDesc], CI.[PurchaseDesc] AS [CompPurchaseDescription],
            CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], C.[KitComponentID], KC.[ComponentName],
@@ -662,7 +662,7 @@ BEGIN
     LEFT JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
     LEFT JOIN [tblProcess] PR ON PR.[ProcessID] = P.[ProcessID]
     LEFT JOIN [tblUnitOfMeasure] TU ON TU.[UOMID] = P.[TimeUOMID]
-    LEFT JOIN [tblLocations] L ON L.[LocID] = P.[LocationID]
+    LEFT JOIN [tblLocations] L ON L.[LocID] = PR.[LocationID]
     LEFT JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
     LEFT JOIN [ItemInventory] CI ON CI.[NCItemInventoryID] = C.[CompItemID]
     LEFT JOIN [tblUnitOfMeasure] CU ON CU.[UOMID] = CI.[NCUnitOfMeasureID]

@@ -26,7 +26,7 @@ namespace FenneNix
 		Closed = 600,
 		ClosedLost = 610,    // Leads only
 		ClosedWon = 620, // Leads only
-		Open = 1000,
+		Open = Finished,     // a work order's header: statuses from here on close it (workorderController.changeStatus finishes all steps, below it restarts)
 		Unspecified = 1010,
 		Quantity = 1020,
 		Quote = 1030,

@@ -457,7 +457,7 @@ namespace ELVODEX.Controllers
                 }
                 else
                 {
-                    WorkOrderStep step = wo.Steps.Where(s => s.Id == stepId).FirstOrDefault();
+                    WorkOrderStep step = wo.Steps.Where(s => s.Id == stepId).FirstOrDefault() ?? wo.GetCurrentStep(); // no step named (0): the current one, as allocate
                     WorkOrderHelper.UpdateStepStatusIfNecessary(step, model.AppSession, m_tranType);
                     step.SetPreviousStatusId(step.StatusRef.Id, true);
                     wo.ChangeStatus(step, statusId, true);

@@ -333,6 +333,11 @@ namespace ELVODEX
                     {
                         doc = new CountService(session).Load(docNo);
                     }
+                    else if (tranType == RecordTypeEnum.WorkOrder || tranType == RecordTypeEnum.Disassembly)
+                    {
+                        // two services on one table: by number and type, with steps and components (as DataServiceHelper.GetDocFromCache)
+                        doc = DataServiceHelper.GetService(tranType, session).LoadByDocNo(docNo);
+                    }
                     else
                     {
                         doc = Activator.CreateInstance(DataServiceHelper.GetType(tranType));

@@ -16,12 +16,25 @@ namespace FenneNix
             DefaultFilters.Add(new FilterField { IsHidden = true, Operator = FilterOpEnum.ncEqualTo, PropertyName = "TranType", FilterValueArray = ((int)tranType).ToString(), FieldType = DataTypeEnum.ncInt });
         }
 
-        /// <summary>The document with a document number, with its steps and components (and their fills) when asked.</summary>
+        /// <summary>A new document: its key (WOID) is the identity the insert gives, its document number the one it carries
+        /// (NCDataService.Insert gives a document's identity to its DocNo).</summary>
+        internal override T Insert(T data)
+        {
+            int docNo = data.DocNo;
+            data = base.Insert(data);
+            data.Id = data.DocNo;
+            data.DocNo = docNo;
+            return data;
+        }
+
+        /// <summary>The document of this type with a document number (work orders and disassemblies number apart), with its
+        /// steps and components (and their fills) when asked.</summary>
         public T LoadByDocNo(int docNo, bool withStepsAndComponents = true, bool withFillBins = false)
         {
             var filters = new List<FilterField>
             {
-                new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = docNo.ToString(), FieldType = DataTypeEnum.ncInt }
+                new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = docNo.ToString(), FieldType = DataTypeEnum.ncInt },
+                new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)RecordType).ToString(), FieldType = DataTypeEnum.ncInt }
             };
             T doc;
             try
@@ -36,6 +49,10 @@ namespace FenneNix
                 return doc;
             doc.IsNew = false;
             doc.AppSession = AppSession;
+            // kept with the document's direction (SaveWorkOrder: a disassembly's are negative), shown without it
+            decimal factor = ConversionsHelper.GetFillItemLineFactor(doc.TranType);
+            doc.QuantityOrdered = factor * doc.QuantityOrdered;
+            doc.Quantity = factor * doc.Quantity;
             if (withStepsAndComponents)
                 doc.LoadStepsAndComponents(withFillBins);
             return doc;
