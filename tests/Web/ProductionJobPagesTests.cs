@@ -214,5 +214,33 @@ namespace Tests.Web
             Assert.Equal(new[] { 1m, 12m, 23m }, OnHand(new[] { 1m, 12m, 23m }, items));
             Assert.Contains("name=\"QuantityOrdered\" id=\"QuantityOrdered\" value=\"1.0000\"", Open("/disassembly/Edit/" + di));   // as ordered, not with its direction
         }
+
+        [Fact]
+        public void RepairOrderApprovedAllocatedMakesItsReplacementOrderAndClosesOnceTheItemIsReceived()
+        {
+            string name = Unique("Repairs");
+            string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body ?? "", "/customer/Details/(\\d+)").Groups[1].Value;
+            string add = Open("/repairorder/Add");
+            string edit = Open("/repairorder/Add", site.Post("/repairorder/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(add)) + "&docNo=0&CustomerRef=" + customer, cookies));
+            SiteResponse saved = Submit(edit, "CustomerPO", Unique("RO"));   // its status as offered: the one a new order starts in
+            Assert.True(saved.Status == 302 && saved.Location.StartsWith("/repairorder/Details/"), saved.Status + " " + Text(saved.Body));
+            int ro = int.Parse(Regex.Match(saved.Location, "(\\d+)$").Value);
+            Open("/repairorder/Details/" + ro);
+            int line = NewId(Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro),
+                "ItemRef", NewItem(Unique("Pump")).ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1"));
+            int seal = NewItem(Unique("Seal")), gasket = NewItem(Unique("Gasket"));
+            Stock(seal, "5");
+            Stock(gasket, "5");
+            AddLine("repairorder", 640, ro, seal, "2", line.ToString());
+            AddLine("repairorder", 640, ro, gasket, "3", line.ToString());
+            Open("/repairorder/Details/" + ro, Submit(Open("/repairorder/Edit/" + ro), "StatusRef", Status("Approved", 640).ToString()));
+            Assert.Equal("true", Get("/repairorder/allocate?docNo=" + ro + "&tranType=640&roiId=" + line).Body);
+            Assert.Contains("has been created", (string)Json("/repairorder/createlinkedDoc?trantype=7&docNo=" + ro + "&roiId=" + line));
+            Assert.Contains("notification", Submit(Open("/repairorder/Edit/" + ro), "StatusRef", Status("Closed", 640).ToString()).Body);   // not received yet
+            Open("/repairorder/Details/" + ro);   // the customer's pump received, on its line
+            NewId(Submit(Open("/repairorder/EditRepairOrderItem?id=" + line + "&nameId=" + ro), "ReceivedDate", DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)));
+            Open("/repairorder/Details/" + ro, Submit(Open("/repairorder/Edit/" + ro), "StatusRef", Status("Closed", 640).ToString()));
+            Assert.Equal("Closed", (string)Rows("RepairOrder", "DocNo").First(r => (int)r["DocNo"] == ro)["StatusRef"]["Name"]);
+        }
     }
 }

@@ -90,6 +90,11 @@ INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VA
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 13, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] IN (610, 620) ORDER BY S.[Id];
 GO
+-- a repair order is approved before its components are allocated and its linked documents made (RepairOrder.CanProcess)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (400,640);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 640, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 400;
+GO
 
 -- small fixed lists
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
@@ -202,7 +207,7 @@ INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
 INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
 INSERT INTO [tblProblemCode] ([Name],[IsActive]) VALUES ('Damaged',1);
 INSERT INTO [tblWarrantyType] ([Name],[IsActive]) VALUES ('Standard',1);
-INSERT INTO [tblRMAType] ([Name],[IsActive]) VALUES ('Return',1);
+INSERT INTO [tblRMAType] ([Name],[RepairTypeID],[IsActive]) VALUES ('Return',4,1);   -- repair type 4, return and replace: a customer's repair order line
 INSERT INTO [LeadStatus] ([Name],[IsActive]) VALUES ('New',1);
 INSERT INTO [Employee] ([Name],[FirstName],[LastName],[IsActive],[SyncQB]) VALUES ('Pat Smith','Pat','Smith',1,1);
 INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith','PS',1,1);

@@ -42,6 +42,13 @@ namespace ELVODEX
             MenuId = 181;
         }
 
+        /// <summary>The repair order with its lines and their components (RepairOrderService.LoadAll), as the details
+        /// page keeps it for the line editors and actions that follow (GetRepairOrderItem, allocate, createlinkedDoc).</summary>
+        public override void LoadData(int docNo)
+        {
+            Data = new RepairOrderService(AppSession).LoadAll(docNo);
+        }
+
         public void LoadAll(int docNo)
         {
             LoadData(docNo);

@@ -89,9 +89,9 @@ namespace ELVODEX
 
             LookupLists.Add("DiscountRef", selectList);
 
-            service = new RMATypeService(AppSession);
+            service = new DocStatusService(AppSession);
             selectList =
-                from a in (List<RMAType>)service.List(filters)
+                from a in (List<DocStatus>)service.GetStatuses(Type)
                 select new SelectListItem { Value = a.Id.ToString(), Text = a.Name };
 
             LookupLists.Add("StatusRef", selectList);
@@ -247,6 +247,11 @@ namespace ELVODEX
         public override void LoadData(int id)
         {
             Data = new RepairOrder();
+            if (id == 0) // the status a new repair order starts in, offered selected in its editor (SaveData's default)
+            {
+                DocStatus status = new DocStatusService(AppSession).LoadDefault(Type);
+                Data.StatusRef = new EntityRef { Id = status.Id, Name = status.Name };
+            }
 
             Data.AppSession = AppSession;
 
@@ -326,7 +331,7 @@ namespace ELVODEX
                 if (docNo == 0)
                     docNo = Convert.ToInt32(formCollection["HiddenId"]);
 
-                Data = ds.Load(docNo);
+                Data = ds.LoadAll(docNo);
                 ds.ShareConnection(null);
             }
 

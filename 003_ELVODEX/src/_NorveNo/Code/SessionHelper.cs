@@ -338,6 +338,10 @@ namespace ELVODEX
                         // two services on one table: by number and type, with steps and components (as DataServiceHelper.GetDocFromCache)
                         doc = DataServiceHelper.GetService(tranType, session).LoadByDocNo(docNo);
                     }
+                    else if (tranType == RecordTypeEnum.RepairOrder)
+                    {
+                        doc = new RepairOrderService(session).LoadAll(docNo); // with its lines and components
+                    }
                     else
                     {
                         doc = Activator.CreateInstance(DataServiceHelper.GetType(tranType));
