@@ -63,12 +63,12 @@ namespace Tests.Web
             return Regex.Replace(Regex.Match(body ?? "", "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim();
         }
 
-        /// <summary>A JSON action's answer; fails on the program's error notice.</summary>
+        /// <summary>A JSON action's answer; fails on the program's notice of an error.</summary>
         private JToken Json(string path, string form = null)
         {
             string[] asked = path.Split('?');
             string body = (form == null ? site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies) : site.Post(path, form, cookies)).Body ?? "";
-            Assert.False(body.Contains("\"Title\":\"Error\""), path + ": " + body);
+            Assert.False(body.Contains("\"Title\":\"Error\"") && !body.Contains("\"Type\":1,"), path + ": " + body);   // a notice other than a save's result
             return JToken.Parse(body);
         }
 
@@ -241,6 +241,27 @@ namespace Tests.Web
             NewId(Submit(Open("/repairorder/EditRepairOrderItem?id=" + line + "&nameId=" + ro), "ReceivedDate", DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)));
             Open("/repairorder/Details/" + ro, Submit(Open("/repairorder/Edit/" + ro), "StatusRef", Status("Closed", 640).ToString()));
             Assert.Equal("Closed", (string)Rows("RepairOrder", "DocNo").First(r => (int)r["DocNo"] == ro)["StatusRef"]["Name"]);
+        }
+
+        [Fact]
+        public void StyleOfTwoAttributesMakesItsFourVariants()
+        {
+            Assert.Contains("<form", Open("/profile/e?rectype=StyleAttribute&id=0"));
+            var attributes = new List<int>();
+            foreach (var a in new[] { new[] { "Color", "Red", "R", "Blue", "B" }, new[] { "Size", "Small", "S", "Large", "L" } })
+                attributes.Add(NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.StyleAttribute + "&Id=0&IsActive=true&Name=" + Uri.EscapeDataString(Unique(a[0]))
+                    + "&SelectionsJson=" + Uri.EscapeDataString("[{\"Name\":\"" + a[1] + "\",\"Abbreviation\":\"" + a[2] + "\",\"IsActive\":true},{\"Name\":\"" + a[3] + "\",\"Abbreviation\":\"" + a[4] + "\",\"IsActive\":true}]"), cookies)));
+            // the attributes ticked, as the page's script writes them
+            SiteResponse saved = Submit(Open("/style/Add"), "Data.Name", Unique("Shirt"), "Data.Price", "20", "Data.Cost", "8", "Data.VariationWithOwnSKU", "true", "UsedAttributes", "[" + string.Join(",", attributes) + "]");
+            string item = Regex.Match(saved.Location ?? "", "^/item/Details/(\\d+)$").Groups[1].Value;
+            Assert.True(item != "", saved.Status + " " + saved.Location + " " + Text(saved.Body));
+            // the style's items page: every combination added, then saved with the style the page holds
+            JObject model = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(Open("/style/ChildList?id=" + item), "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
+            model["Data"]["Items"] = JArray.Parse((string)Json("/style/AddAllSelections", "id=" + item)["AdditionalMessage"]);
+            JArray variants = JArray.Parse((string)Json("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()))["AdditionalMessage"]);
+            Assert.Equal(4, variants.Count(v => (int)v["Id"] > 0));
+            Assert.Equal(4, variants.Select(v => (string)v["Sku"]).Distinct().Count());
+            Assert.Equal(4, JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(Open("/style/ChildList?id=" + item), "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value))["Data"]["Items"].Count());
         }
     }
 }

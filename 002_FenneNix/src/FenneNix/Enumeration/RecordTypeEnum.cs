@@ -673,6 +673,7 @@ namespace FenneNix
 		ProductionCenter = 400,
 		CustomMessage = 420,
 		Attributes = 430,
+		StyleAttribute = Attributes, // the style attributes under their class's name (StyleAttribute, StyleAttributeService)
 		ItemStyleAttribute = 431,
 		Style = 440,
 		StyleItem = 441,
