@@ -243,25 +243,93 @@ namespace Tests.Web
             Assert.Equal("Closed", (string)Rows("RepairOrder", "DocNo").First(r => (int)r["DocNo"] == ro)["StatusRef"]["Name"]);
         }
 
-        [Fact]
-        public void StyleOfTwoAttributesMakesItsFourVariants()
+        /// <summary>A style of two attributes of two selections each (Color: Red, Blue; Size: Small, Large), each variant its own SKU,
+        /// through style/Add (the attributes ticked, as the page's script writes them); its item.</summary>
+        private string NewStyle()
         {
-            Assert.Contains("<form", Open("/profile/e?rectype=StyleAttribute&id=0"));
             var attributes = new List<int>();
             foreach (var a in new[] { new[] { "Color", "Red", "R", "Blue", "B" }, new[] { "Size", "Small", "S", "Large", "L" } })
                 attributes.Add(NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.StyleAttribute + "&Id=0&IsActive=true&Name=" + Uri.EscapeDataString(Unique(a[0]))
                     + "&SelectionsJson=" + Uri.EscapeDataString("[{\"Name\":\"" + a[1] + "\",\"Abbreviation\":\"" + a[2] + "\",\"IsActive\":true},{\"Name\":\"" + a[3] + "\",\"Abbreviation\":\"" + a[4] + "\",\"IsActive\":true}]"), cookies)));
-            // the attributes ticked, as the page's script writes them
             SiteResponse saved = Submit(Open("/style/Add"), "Data.Name", Unique("Shirt"), "Data.Price", "20", "Data.Cost", "8", "Data.VariationWithOwnSKU", "true", "UsedAttributes", "[" + string.Join(",", attributes) + "]");
             string item = Regex.Match(saved.Location ?? "", "^/item/Details/(\\d+)$").Groups[1].Value;
             Assert.True(item != "", saved.Status + " " + saved.Location + " " + Text(saved.Body));
+            return item;
+        }
+
+        /// <summary>The JSON a page holds for its script in a hidden text area.</summary>
+        private static string HeldText(string page, string name)
+        {
+            return System.Net.WebUtility.HtmlDecode(Regex.Match(page, "<textarea name=\"" + name + "\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value);
+        }
+
+        private static JObject Held(string page, string name)
+        {
+            return JObject.Parse(HeldText(page, name));
+        }
+
+        [Fact]
+        public void StyleOfTwoAttributesMakesItsFourVariants()
+        {
+            Assert.Contains("<form", Open("/profile/e?rectype=StyleAttribute&id=0"));
+            string item = NewStyle();
             // the style's items page: every combination added, then saved with the style the page holds
-            JObject model = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(Open("/style/ChildList?id=" + item), "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
+            JObject model = Held(Open("/style/ChildList?id=" + item), "model");
             model["Data"]["Items"] = JArray.Parse((string)Json("/style/AddAllSelections", "id=" + item)["AdditionalMessage"]);
             JArray variants = JArray.Parse((string)Json("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()))["AdditionalMessage"]);
             Assert.Equal(4, variants.Count(v => (int)v["Id"] > 0));
             Assert.Equal(4, variants.Select(v => (string)v["Sku"]).Distinct().Count());
-            Assert.Equal(4, JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(Open("/style/ChildList?id=" + item), "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value))["Data"]["Items"].Count());
+            Assert.Equal(4, Held(Open("/style/ChildList?id=" + item), "model")["Data"]["Items"].Count());
+        }
+
+        /// <summary>A new sales order of a new customer; its number.</summary>
+        private string NewSalesOrder()
+        {
+            string name = Unique("Outfitters");
+            string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body ?? "", "/customer/Details/(\\d+)").Groups[1].Value;
+            string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "1").Location ?? "", "/salesorder/Details/(\\d+)$").Groups[1].Value;
+            Open("/salesorder/Details/" + so);
+            return so;
+        }
+
+        /// <summary>The wizard a line of the order leads to from its line editor (lineitem/Edit), opened: the order's one line.</summary>
+        private string WizardOfTheLine(string so, string lineType)
+        {
+            int line = Rows("SalesOrderLineItem").Where(r => (int)r["DocNo"] == int.Parse(so) && (int)r["TranType"] == 7).Min(r => (int)r["Id"]);
+            Open("/salesorder/Details/" + so);
+            SiteResponse edit = Get("/lineitem/Edit?docNo=" + so + "&tranType=7&lineId=" + line + "&lineType=" + lineType);
+            Assert.True(edit.Status == 302, lineType + ": " + edit.Status + " " + Text(edit.Body));
+            return Open(edit.Location);
+        }
+
+        [Fact]
+        public void StyleAndKitWizardsAddTheirLinesToAnOrderAndReopenFromThem()
+        {
+            string style = NewStyle();
+            JObject model = Held(Open("/style/ChildList?id=" + style), "model");
+            model["Data"]["Items"] = JArray.Parse((string)Json("/style/AddAllSelections", "id=" + style)["AdditionalMessage"]);
+            Json("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()));
+            string so = NewSalesOrder();
+            // a style added to the order opens its wizard: a quantity of each variant (the page's script writes them; the server lays out the matrix)
+            Assert.Equal("style", (string)JObject.Parse(Get("/lineitem/AddItemToDoc?id=" + style + "&docNo=" + so + "&tranType=7&parentId=0").Body)["Message"]);
+            string wizard = Open("/stylewizard/doc?tranType=7&docNo=" + so + "&lineId=0&itemId=" + style);
+            JObject picked = Held(wizard, "model");
+            foreach (JToken variant in picked["Data"]["Items"]) variant["Quantity"] = 2;
+            picked["Matrix"] = null;
+            Json("/stylewizard/save", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(wizard)) + "&model=" + Uri.EscapeDataString(picked.ToString()));
+            Assert.Equal(4, Regex.Matches(WizardOfTheLine(so, "StyleSalesOrderLineItem"), "class=\"style-quantity\" data-index=\"\\d\" value=\"2").Count);
+
+            string kit = NewItem(Unique("Bundle"), "Kits").ToString();
+            string component = NewId(Submit(Open("/kit/EditKitComponent?id=0&nameId=" + kit), "Name", "Color", "ItemRef", kit)).ToString();
+            foreach (string colour in new[] { "Red", "Blue" })
+                NewId(Submit(Open("/kit/EditKitSelection?id=0&nameId=" + component), "ItemRef", NewItem(Unique(colour)).ToString(), "QuantityPer", "1", "KitComponentRef", component));
+            so = NewSalesOrder();
+            // a kit added to the order opens its wizard: its selections, the kit saved as the page's script writes it
+            Assert.Equal("kit", (string)JObject.Parse(Get("/lineitem/AddItemToDoc?id=" + kit + "&docNo=" + so + "&tranType=7&parentId=0").Body)["Message"]);
+            string kitWizard = Open("/kitwizard/doc?tranType=7&docNo=" + so + "&lineId=0&itemId=" + kit);
+            string kitSaved = Submit(kitWizard, "json", HeldText(kitWizard, "json")).Body ?? "";
+            Assert.True(kitSaved.StartsWith("\"{"), kitSaved);   // the kit saved, as JSON
+            Assert.Equal(2, Regex.Matches(WizardOfTheLine(so, "KitSalesOrderLineItem"), "class=\"kit-selection\"").Count);
         }
     }
 }

@@ -553,7 +553,8 @@ BEGIN
     LEFT JOIN [ItemInventory] KI ON KI.[NCItemInventoryID] = KC.[KitItemID]
     LEFT JOIN [tblUnitOfMeasure] KU ON KU.[UOMID] = KI.[NCUnitOfMeasureID]
     LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = I.[KitComponentID] AND KS.[KitSelectionItemID] = I.[SOIItemID]
-    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = I.[StyleID]
+    LEFT JOIN [tblStyleMatrix] SM ON SM.[StyleMatrixID] = I.[SOIMatrixID]   -- a style line's selections: their style through its matrix
+    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = ISNULL(I.[StyleID], SM.[StyleID])
     LEFT JOIN [tblSalesOrderShipDate] D ON D.[SOIDSOID] = I.[SOISOID] AND D.[SOIDSOTranTypeID] = I.[SOISOTranTypeID] AND D.[SOIDSOIDisplayOrder] = I.[SOIDisplayOrder]
     LEFT JOIN [tblSalesOrderItemLoc] L ON L.[SOILSOID] = I.[SOISOID] AND L.[SOILSOTranTypeID] = I.[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = I.[SOIDisplayOrder]
                                        AND (D.[SOIDShipDate] IS NULL OR L.[SOILSOIDShipDate] = D.[SOIDShipDate])

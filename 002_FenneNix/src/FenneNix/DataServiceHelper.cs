@@ -113,6 +113,7 @@ namespace FenneNix
                 case RecordTypeEnum.CustomMessage:
                     return new CustomMessageService(session);
                 case RecordTypeEnum.Item:
+                case RecordTypeEnum.LayoutItem: // the item a kit wizard adds to a document (KitItemForSaleHelper), as AddItemToDoc
                 case RecordTypeEnum.ItemToAdd:
                     return new ItemService(session);
                 case RecordTypeEnum.ItemBuyOrSell:

@@ -38,6 +38,7 @@ namespace FenneNix
         {
             switch (recordType)
             {
+                case RecordTypeEnum.LayoutItem: // the item a kit wizard adds to a document (KitItemForSaleHelper), as AddItemToDoc
                 case RecordTypeEnum.ItemToAdd:
                     return typeof(ItemToAdd);
                 case RecordTypeEnum.TimeZone:

@@ -11,7 +11,7 @@ namespace ELVODEX.Controllers
 {
     public class stylewizardController : Controller
     {
-        public ActionResult doc(int tranType, int docNo,int lineId, int itemId)
+        public ActionResult doc(int tranType, int docNo,int lineId, int itemId = 0)
         {
             Notification notice = null;
             if (lineId == 0 && itemId == 0)

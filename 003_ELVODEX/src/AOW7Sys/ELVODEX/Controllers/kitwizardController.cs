@@ -8,7 +8,7 @@ namespace ELVODEX.Controllers
 
     public class kitwizardController : Controller
     {
-        public ActionResult doc(int tranType, int docNo, int lineId, int itemId)
+        public ActionResult doc(int tranType, int docNo, int lineId, int itemId = 0)
         {
             Notification notification = null;
             if (lineId==0 && itemId==0)
