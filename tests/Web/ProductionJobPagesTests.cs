@@ -192,6 +192,20 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void BomPricedByMarkupOnWhatItsComponentsCost()
+        {
+            int assembly = NewItem(Unique("Crate"), "Assemblies"), part = NewItem(Unique("Plank"));
+            Open("/item/Details/" + part, Submit(Open("/item/Edit/" + part), "StdCost", "2.5"));
+            int bom = (int)Rows("BOM").First(r => (int)r["ItemRef"]["Id"] == assembly)["Id"];
+            int step = int.Parse(Regex.Match(Open("/bom/ChildList?parentType=5026&nameId=" + bom), "data-id=\"(\\d+)\"").Groups[1].Value);
+            NewId(Submit(Open("/bom/EditBOMComponent?id=0&nameId=" + step), "ItemRef", part.ToString(), "QuantityPer", "2"));
+            JToken priced = Json("/bom/UpdateItemPricing?id=" + assembly + "&value=100&type=MarkupPercent");
+            Assert.Equal(new[] { 5m, 10m }, new[] { (decimal)priced["Cost"], (decimal)priced["Price"] });
+            JToken refreshed = Json("/bom/RefreshBOM?id=" + bom);
+            Assert.Equal(new[] { 5m, 10m, 1m }, new[] { (decimal)refreshed["Cost"], (decimal)refreshed["Price"], (decimal)refreshed["MarkupPercent"] });
+        }
+
+        [Fact]
         public void WorkOrderForThreeProducedConsumesItsComponentsAndRaisesTheAssembly()
         {
             int[] items = AssemblyOfTwoParts();

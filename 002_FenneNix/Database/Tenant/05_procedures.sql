@@ -693,6 +693,9 @@ BEGIN
     SET [SumOfCosts] = ISNULL((SELECT SUM(ISNULL(P.[PartsCost], 0) + ISNULL(P.[NonPartsCost], 0)) FROM [tblBOMProcess] P
                                WHERE P.[BOMID] = @BOMID AND ISNULL(P.[IsActive], 1) = 1), 0)
     WHERE [BOMID] = @BOMID;
+    -- the assembly costs what its BOM costs (its cost, PurchaseCost, is what BOM pricing marks up and a parent BOM adds up)
+    UPDATE [ItemInventory] SET [PurchaseCost] = (SELECT [SumOfCosts] FROM [tblBOM] WHERE [BOMID] = @BOMID)
+    WHERE [NCItemInventoryID] = (SELECT [ItemID] FROM [tblBOM] WHERE [BOMID] = @BOMID);
 END
 GO
 
