@@ -230,6 +230,17 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void DisassemblyLineDeletedFromItsList()
+        {
+            int[] items = AssemblyOfTwoParts();
+            int di = NewWorkOrder("disassembly", items[0], "1");
+            Func<int[]> lines = () => Rows("WorkOrderComponent").Where(r => (int)r["ItemRef"]["Id"] == items[1] || (int)r["ItemRef"]["Id"] == items[2]).Select(r => (int)r["Id"]).ToArray();
+            Assert.Equal(2, lines().Length);
+            Assert.Contains("\"TotalRecords\":1", Get("/lineitem/DeleteLine?docNo=" + di + "&tranType=9&lineId=" + lines().Min() + "&lineType=WorkOrderComponent&Paging.PageNumber=1&Paging.RecordsPerPage=10&Paging.TotalRecords=2").Body);
+            Assert.Single(lines());
+        }
+
+        [Fact]
         public void RepairOrderApprovedAllocatedMakesItsReplacementOrderAndClosesOnceTheItemIsReceived()
         {
             string name = Unique("Repairs");

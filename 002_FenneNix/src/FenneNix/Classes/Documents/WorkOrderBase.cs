@@ -1663,6 +1663,13 @@ namespace FenneNix
             return attempt;
         }
         
+        /// <summary>A component line deleted under the name the line list's delete calls on a document (lineitem/DeleteLine: a
+        /// disassembly's line).</summary>
+        public void DeleteLine(int lineId)
+        {
+            DeleteWorkOrderComponent(lineId);
+        }
+
         public void DeleteWorkOrderComponent(int lineId, DBConn dbPassed=null, List<WorkOrderComponent> deleteComps=null)
         {
             if (IsReadOnly)
