@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -78,8 +79,9 @@ namespace Tests.Web
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            // the seed holds no account, discount, style attribute, price level or alert
-            Assert.Equal(new[] { "Account", "Discount", "Attributes", "PriceLevel", "Alert" }, unlisted);
+            // the seed holds no account, discount, style attribute, price level or alert (style attributes: whether the
+            // production tests sharing the site made some already)
+            Assert.Equal(new[] { "Account", "Discount", "PriceLevel", "Alert" }, unlisted.Where(t => t != "Attributes"));
         }
     }
 }
