@@ -2816,8 +2816,11 @@ CREATE TABLE [tblSalesOrderItem] (
     [SOIMatrixID] int NULL,
     [StyleID] int NULL,
     [StyleSKU] nvarchar(255) NULL,
+    [IsPercentage] bit NULL DEFAULT 0,
     [KitGroupId] smallint NULL,
     [KitComponentID] int NULL,
+    [KitSelectionID] int NULL,
+    [KitItemID] int NULL,
     [SOIClass] int NULL,
     [SOIPromiseDate] datetime NULL,
     [SOIWeight] decimal(18,4) NULL,
@@ -3153,7 +3156,7 @@ CREATE TABLE [tblUnitOfMeasure] (
     [UOMDateModified] datetime NULL,
     [UOMShort] nvarchar(5) NULL,
     [UOMActive] bit NULL DEFAULT 0,
-    [UOMIsDateTime] datetime NULL,
+    [UOMIsDateTime] int NULL,
     [IsActive] bit NULL DEFAULT 1,
     CONSTRAINT [PK_tblUnitOfMeasure] PRIMARY KEY ([UOMID])
 );

@@ -90,6 +90,11 @@ INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VA
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 13, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] IN (610, 620) ORDER BY S.[Id];
 GO
+-- a repair order is approved before its components are allocated and its linked documents made (RepairOrder.CanProcess)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (400,640);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 640, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 400;
+GO
 
 -- small fixed lists
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
@@ -160,6 +165,7 @@ INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog]
 ('InTran_In_Avail','1',0,GETDATE(),NULL),
 ('MonthEndYear','12',0,GETDATE(),NULL),
 ('DisableProductionMenu','0',0,GETDATE(),NULL),
+('BOMPrimaryUOMId','2',0,GETDATE(),NULL),
 -- the carrier servers ShippingRateEstimator reads (UPS/FedEx/USPS), pointed at the carrier stand-in deploy/start.sh runs
 ('UPSAPIServer','http://127.0.0.1:19596/ups/Rate',0,GETDATE(),NULL),
 ('UPSAPITimeServer','http://127.0.0.1:19596/ups/TimeInTransit',0,GETDATE(),NULL),
@@ -186,6 +192,9 @@ INSERT INTO [Currency] ([TimeCreated],[TimeModified],[Name],[ExchangeRate],[Symb
 VALUES (GETDATE(),GETDATE(),'US Dollar',1,'$','USD',1,NULL,NULL,1);
 GO
 INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Each',GETDATE(),'ea',1,0,1);
+-- the time unit of production steps (UOMIsDateTime: the unit's length in minutes, 0 for a unit that is no time; AssemblyItemService
+-- gives a new BOM's step the hour, the step editor offers the time units and preselects BOMPrimaryUOMId)
+INSERT INTO [tblUnitOfMeasure] ([UOMMeasure],[UOMDateModified],[UOMShort],[UOMActive],[UOMIsDateTime],[IsActive]) VALUES ('Hour',GETDATE(),'hr',1,60,1);
 GO
 -- one record of each setup list (profile/e edits them): a term, a manufacturer, a user group, a production step, an FOB,
 -- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee,
@@ -193,7 +202,7 @@ GO
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
-INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[IsActive]) VALUES (1,'Assembly',1);
+INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',1,1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
 INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
@@ -201,7 +210,7 @@ INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
 INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
 INSERT INTO [tblProblemCode] ([Name],[IsActive]) VALUES ('Damaged',1);
 INSERT INTO [tblWarrantyType] ([Name],[IsActive]) VALUES ('Standard',1);
-INSERT INTO [tblRMAType] ([Name],[IsActive]) VALUES ('Return',1);
+INSERT INTO [tblRMAType] ([Name],[RepairTypeID],[IsActive]) VALUES ('Return',4,1);   -- repair type 4, return and replace: a customer's repair order line
 INSERT INTO [LeadStatus] ([Name],[IsActive]) VALUES ('New',1);
 INSERT INTO [Employee] ([Name],[FirstName],[LastName],[IsActive],[SyncQB]) VALUES ('Pat Smith','Pat','Smith',1,1);
 INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith','PS',1,1);
@@ -658,6 +667,9 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (1050,46,500,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BaseType"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"DueDate"},{"DisplayOrder":4,"PropertyName":"Description"},{"DisplayOrder":5,"PropertyName":"AssignedToRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DueDate","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (1050,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BaseType"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"DueDate"},{"DisplayOrder":4,"PropertyName":"Description"},{"DisplayOrder":5,"PropertyName":"AssignedToRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DueDate","Direction":"Desc"}]},"Filters":{"Fields":[{"PropertyName":"IsClosed","Operator":"ncEqualTo","FilterValueArray":"0","FieldType":"ncYesNo","IsHidden":true},{"PropertyName":"RelatedToEntityRef.Id","Operator":"ncNotEqualTo","FilterValueArray":"0","FieldType":"ncInt","IsHidden":true}]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (775,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"Subject"},{"DisplayOrder":3,"PropertyName":"IsActive"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+-- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
 
 -- dashboards (charts)

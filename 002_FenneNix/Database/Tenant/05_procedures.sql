@@ -553,7 +553,8 @@ BEGIN
     LEFT JOIN [ItemInventory] KI ON KI.[NCItemInventoryID] = KC.[KitItemID]
     LEFT JOIN [tblUnitOfMeasure] KU ON KU.[UOMID] = KI.[NCUnitOfMeasureID]
     LEFT JOIN [KitSelection] KS ON KS.[KitComponentID] = I.[KitComponentID] AND KS.[KitSelectionItemID] = I.[SOIItemID]
-    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = I.[StyleID]
+    LEFT JOIN [tblStyleMatrix] SM ON SM.[StyleMatrixID] = I.[SOIMatrixID]   -- a style line's selections: their style through its matrix
+    LEFT JOIN [tblStyle] ST ON ST.[StyleID] = ISNULL(I.[StyleID], SM.[StyleID])
     LEFT JOIN [tblSalesOrderShipDate] D ON D.[SOIDSOID] = I.[SOISOID] AND D.[SOIDSOTranTypeID] = I.[SOISOTranTypeID] AND D.[SOIDSOIDisplayOrder] = I.[SOIDisplayOrder]
     LEFT JOIN [tblSalesOrderItemLoc] L ON L.[SOILSOID] = I.[SOISOID] AND L.[SOILSOTranTypeID] = I.[SOISOTranTypeID] AND L.[SOILSOIDisplayOrder] = I.[SOIDisplayOrder]
                                        AND (D.[SOIDShipDate] IS NULL OR L.[SOILSOIDShipDate] = D.[SOIDShipDate])
@@ -651,7 +652,7 @@ BEGIN
     SELECT B.[BOMID], B.[ItemID], FG.[FullName] AS [FGName], B.[BOMInstructions], B.[SumOfCosts], B.[IsPhantom], B.[QtyIsPercentage],
            FG.[SalesDesc], FG.[Price],
            P.[BOMProcessID], P.[ProcessID], PR.[ProcessDescription], PR.[ProcessName], P.[TimeToComplete], P.[TimeUOMID], TU.[UOMShort] AS [StepUOM],
-           P.[DisplayOrder], P.[LocationID], L.[LocLocation], P.[LocationID] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
+           P.[DisplayOrder], PR.[LocationID], L.[LocLocation], L.[LocLocation] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
            C.[BOMComponentID], C.[CompItemID], C.[CompDescription], CI.[FullName] AS [CompName], C.[CompDisplayOrder], C.[IsCosted], C.[IsOneTime],
            ISNULL(CI.[PurchaseCost], 0) AS [CostPer], C.[QuantityPer], CI.[PurchaseDesc] AS [CompPurchaseDesc], CI.[PurchaseDesc] AS [CompPurchaseDescription],
            CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], C.[KitComponentID], KC.[ComponentName],
@@ -662,7 +663,7 @@ BEGIN
     LEFT JOIN [tblBOMProcess] P ON P.[BOMID] = B.[BOMID]
     LEFT JOIN [tblProcess] PR ON PR.[ProcessID] = P.[ProcessID]
     LEFT JOIN [tblUnitOfMeasure] TU ON TU.[UOMID] = P.[TimeUOMID]
-    LEFT JOIN [tblLocations] L ON L.[LocID] = P.[LocationID]
+    LEFT JOIN [tblLocations] L ON L.[LocID] = PR.[LocationID]
     LEFT JOIN [tblBOMComponents] C ON C.[BOMProcessID] = P.[BOMProcessID]
     LEFT JOIN [ItemInventory] CI ON CI.[NCItemInventoryID] = C.[CompItemID]
     LEFT JOIN [tblUnitOfMeasure] CU ON CU.[UOMID] = CI.[NCUnitOfMeasureID]
@@ -692,6 +693,9 @@ BEGIN
     SET [SumOfCosts] = ISNULL((SELECT SUM(ISNULL(P.[PartsCost], 0) + ISNULL(P.[NonPartsCost], 0)) FROM [tblBOMProcess] P
                                WHERE P.[BOMID] = @BOMID AND ISNULL(P.[IsActive], 1) = 1), 0)
     WHERE [BOMID] = @BOMID;
+    -- the assembly costs what its BOM costs (its cost, PurchaseCost, is what BOM pricing marks up and a parent BOM adds up)
+    UPDATE [ItemInventory] SET [PurchaseCost] = (SELECT [SumOfCosts] FROM [tblBOM] WHERE [BOMID] = @BOMID)
+    WHERE [NCItemInventoryID] = (SELECT [ItemID] FROM [tblBOM] WHERE [BOMID] = @BOMID);
 END
 GO
 
@@ -940,7 +944,7 @@ BEGIN
     SET NOCOUNT ON;
     SELECT I.[NCItemInventoryID] AS [Name], I.[FullName] AS [Desc]
     FROM [ItemInventory] I LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = I.[NCUnitOfMeasureID]
-    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) = 1 OR I.[NCItemTypeID] = 105)
+    WHERE ISNULL(I.[IsActive], 1) = 1 AND ISNULL(I.[SyncQB], 1) <> 0 AND (ISNULL(U.[UOMIsDateTime], 0) <> 0 OR I.[NCItemTypeID] = 105)
     ORDER BY I.[FullName];
 END
 GO
