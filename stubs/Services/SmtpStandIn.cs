@@ -79,6 +79,7 @@ namespace Stubs.Services
                         while ((line = reader.ReadLine()) != null && line != ".")
                             data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
                         int n = Interlocked.Increment(ref _count);
+                        while (File.Exists(Path.Combine(Folder, n.ToString("D4") + ".eml"))) n = Interlocked.Increment(ref _count); // kept from an earlier run
                         File.WriteAllText(Path.Combine(Folder, n.ToString("D4") + ".eml"),
                             "X-Envelope-From: " + from + "\r\nX-Envelope-To: " + string.Join(", ", to) + "\r\n" + data, Encoding.ASCII);
                         from = null; to.Clear();

@@ -181,9 +181,11 @@ INSERT INTO [Gateways] ([Nickname],[GatewayID],[APIKey],[Username],[Password],[E
 VALUES ('Cards (local stand-in)',1,'secret','merchant','secret','http://127.0.0.1:19590/gateway/transact.dll',0,0,0,3,1);
 GO
 
--- the company, its home currency, base unit of measure, one location with its default bin
+-- the company, its home currency, base unit of measure, one location with its default bin; its e-mail setting names the
+-- SMTP stand-in deploy/start.sh runs (port 19525) and a user (EmailSender sends from it; Mono's SmtpClient needs one), the
+-- password as EmailSender reads it (CryptoHelper.EncryptData of "smtp-stand-in" with EmailSender's key)
 INSERT INTO [Company] ([CompanyName],[SmtpPort],[SmtpHost],[SmtpUserName],[SmtpPassword],[SmtpUseSSL],[DefaultFromEmail],[Addr1],[Addr2],[Addr3],[City],[State],[PostalCode],[Country],[Phone],[Fax],[Email],[SyncQB],[CompanyLogo],[Website],[IsAwsHosted])
-VALUES ('ELVODEX Sample Company',25,'127.0.0.1',NULL,NULL,0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
+VALUES ('ELVODEX Sample Company',19525,'127.0.0.1','admin@elvodex.local','bUjUHHn3vR00rR4HLB9al8JQlJCR/z7Zxs223QP1zrg=',0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
 GO
 -- the company's QuickBooks connection (the tray connector): the order source sync jobs are queued for (master TenantApp 1)
 INSERT INTO [OrderSource] ([Name],[AppTypeId],[AppTenantId],[AppId],[IsDefault],[IsActive],[TimeCreated]) VALUES ('QuickBooks',3,1,1,0,1,GETDATE());

@@ -187,6 +187,9 @@ namespace ELVODEX
                 case RecordTypeEnum.CustomMessage:
                     return new GenericEditorModel<CustomMessage>(RecordTypeEnum.CustomMessage);
 
+                case RecordTypeEnum.EmailSettings:
+                    return new EmailSettingEditModel();
+
                 case RecordTypeEnum.Customer:
                     return new GenericEditorModel<Customer>(RecordTypeEnum.Customer);
 

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Stubs.Services;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>The e-mail jobs as a signed-in user does them: the company's e-mail setting changed on its page and used by
+    /// forgot password; each reaching a stand-in of stubs/Services on a free port.</summary>
+    [Collection("site")]
+    public class MailPagesTests
+    {
+        private const string SettingEditor = "/profile/e?rectype=EmailSettings&id=0";
+        private readonly SiteFixture site;
+        private readonly string cookies;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N"));
+
+        public MailPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        private static string Token(string page)
+        {
+            return Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
+        private string Open(string path)
+        {
+            string[] asked = path.Split('?');
+            SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+            Assert.True(page.Status == 200 && !(page.Body ?? "").Contains("notification-error"), path + ": " + page.Status + " " + page.Location);
+            return page.Body;
+        }
+
+        /// <summary>Posts the page's form as a browser does (its text and hidden fields, checked boxes, selected options), with
+        /// the given fields changed, to its action, or to the address given: a profile editor's own (profile/e reads rectype
+        /// and id from it; its form's action gets them with the generic editor's mend).</summary>
+        private SiteResponse Submit(string page, string to, params string[] changes)
+        {
+            var fields = new List<string>();
+            Match form = Regex.Match(page, "<form [^>]*?action=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</form>");
+            foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input name=\"(__RequestVerificationToken)\" type=\"hidden\" value=\"([^\"]*)\""
+                + "|<input type=\"(?:text|hidden)\" name=\"([^\"]+)\" (?:id=\"[^\"]*\" )?value=\"([^\"]*)\"|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"true\" checked=\"checked\""
+                + "|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (!option.Success) option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\"");
+                string name = f.Groups[1].Value + f.Groups[3].Value + f.Groups[5].Value + f.Groups[6].Value;
+                fields.Add(name + "=" + Uri.EscapeDataString(f.Groups[5].Success ? "true" : WebUtility.HtmlDecode(f.Groups[2].Value + f.Groups[4].Value + option.Groups[1].Value)));
+            }
+            for (int i = 0; i < changes.Length; i += 2)
+            {
+                fields.RemoveAll(p => p.StartsWith(changes[i] + "="));
+                fields.Add(changes[i] + "=" + Uri.EscapeDataString(changes[i + 1]));
+            }
+            string[] target = (to ?? WebUtility.HtmlDecode(form.Groups[1].Value)).Split('?');
+            return site.Host.Send("POST", target[0], target.Length > 1 ? target[1] : "", string.Join("&", fields), cookies);
+        }
+
+        /// <summary>An SMTP stand-in on a free port, which the company's e-mail setting names once changed on its page.</summary>
+        private SmtpStandIn Smtp()
+        {
+            var smtp = new SmtpStandIn(HttpStandIn.FreePort(), folder);
+            smtp.Start();
+            SiteResponse saved = Submit(Open(SettingEditor), SettingEditor, "SmtpHost", "127.0.0.1", "SmtpPort", smtp.Port.ToString(), "SmtpPassword", "secret");
+            Assert.True((saved.Location ?? "").StartsWith("/profile/e/EmailSettings/"), saved.Status + " " + saved.Location + " " + Regex.Replace(saved.Body ?? "", "<[^>]*>|\\s+", " "));
+            Assert.Contains("name=\"SmtpPort\" id=\"SmtpPort\" value=\"" + smtp.Port + "\"", Open(SettingEditor));
+            return smtp;
+        }
+
+        /// <summary>The text of the message of the stand-in's folder (a file name starting so) that holds the marker.</summary>
+        private string Mail(string prefix, string marker)
+        {
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                foreach (string file in Directory.GetFiles(folder, prefix + "*"))
+                    if (File.ReadAllText(file).Contains(marker)) return File.ReadAllText(file);
+            throw new Xunit.Sdk.XunitException("no message holding \"" + marker + "\" in " + folder + ": " + string.Join(", ", Directory.GetFiles(folder)));
+        }
+
+        [Fact]
+        public void ForgotPassword_MailsTheResetLinkThroughTheCompanysSetting()
+        {
+            using (Smtp())
+            {
+                SiteResponse form = site.Get("/account/ForgotPassword", "", cookies);
+                site.Post("/account/ForgotPassword", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body)) + "&Email=admin%40elvodex.local", cookies + "; " + form.Cookies);
+                string eml = Mail("", "/account/ResetPassword?id=");
+                Assert.Contains("X-Envelope-To: admin@elvodex.local", eml);
+            }
+        }
+    }
+}
