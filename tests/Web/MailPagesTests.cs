@@ -12,7 +12,8 @@ using Xunit;
 namespace Tests.Web
 {
     /// <summary>The e-mail jobs as a signed-in user does them: the company's e-mail setting changed on its page and used by
-    /// forgot password; each reaching a stand-in of stubs/Services on a free port.</summary>
+    /// forgot password, a sales order e-mailed with its stored PDF through an e-mail template; each reaching a stand-in of
+    /// stubs/Services on a free port.</summary>
     [Collection("site")]
     public class MailPagesTests
     {
@@ -99,6 +100,36 @@ namespace Tests.Web
                 site.Post("/account/ForgotPassword", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body)) + "&Email=admin%40elvodex.local", cookies + "; " + form.Cookies);
                 string eml = Mail("", "/account/ResetPassword?id=");
                 Assert.Contains("X-Envelope-To: admin@elvodex.local", eml);
+            }
+        }
+
+        [Fact]
+        public void SalesOrder_EmailedWithItsPdfThroughATemplate_LandsWithTheAttachment()
+        {
+            using (Smtp())
+            {
+                string name = "Cust " + Guid.NewGuid().ToString("N").Substring(0, 6), po = "PO-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                string customer = Regex.Match(Submit(Open("/customer/Edit/0"), null, "FullName", name, "Name", name, "CompanyName", name).Body, "/customer/Details/(\\d+)").Groups[1].Value;
+                string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "CustomerPO", po, "LocationRef", "1").Location, "/salesorder/Details/(\\d+)").Groups[1].Value;
+                // the e-mail template, made in its editor; merge fields name the order the template processor loads
+                string template = "Order mail " + po;
+                Submit(Open("/profile/e?rectype=MailTemplate&id=0"), "/profile/e?rectype=MailTemplate&id=0", "Name", template, "RecordType", "SalesOrder",
+                    "Subject", "Order [SalesOrder.DocNo]", "TemplateText", "Your order [SalesOrder.DocNo], PO [SalesOrder.CustomerPO].");
+                // the order's PDF kept as its attachment (attachment/Save, a file uploaded as the attachment form does)
+                string pdf = "%PDF-1.4\n1 0 obj<<>>endobj\n%%EOF\n", b = "----mail" + po;
+                string upload = string.Join("\r\n", "--" + b, "Content-Disposition: form-data; name=\"TranType\"", "", "7", "--" + b, "Content-Disposition: form-data; name=\"EntityId\"", "", so,
+                    "--" + b, "Content-Disposition: form-data; name=\"Id\"", "", "0", "--" + b, "Content-Disposition: form-data; name=\"file\"; filename=\"SO-" + so + ".pdf\"", "Content-Type: application/pdf", "", pdf, "--" + b + "--", "");
+                string attachment = (string)Newtonsoft.Json.Linq.JObject.Parse(site.Post("/attachment/Save", upload, cookies).Body)["NewId"];
+                // the order's send-e-mail dialog with that attachment, posted with the template chosen and subject and message left empty
+                string dialog = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(site.Get("/apphome/gSendEmail", "id=" + so + "&type=SalesOrder&defaultAttachments=" + attachment, cookies).Body);
+                Assert.Contains("name=\"SystemFileIds\" value=\"" + attachment + "\"", dialog);
+                string templateId = Regex.Match(dialog, "<option value=\"(\\d+)\">" + template + "<").Groups[1].Value;
+                SiteResponse sent = Submit(dialog, null, "Contact", "", "AdditionalTo", "buyer@example.com", "EmailTemplateId", templateId, "Subject", "", "Body", "");
+                Assert.NotEqual("0", (string)Newtonsoft.Json.Linq.JObject.Parse(sent.Body)["NewId"]);
+                string eml = Mail("", "Subject: Order " + so);
+                Assert.Contains("Your order " + so + ", PO " + po + ".", eml);
+                Assert.Contains("filename=SO-" + so + ".pdf", eml);
+                Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes(pdf)), eml);
             }
         }
     }

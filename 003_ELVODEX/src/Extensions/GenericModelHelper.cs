@@ -187,6 +187,9 @@ namespace ELVODEX
                 case RecordTypeEnum.CustomMessage:
                     return new GenericEditorModel<CustomMessage>(RecordTypeEnum.CustomMessage);
 
+                case RecordTypeEnum.EmailTemplate:
+                    return new GenericEditorModel<EmailTemplate>(RecordTypeEnum.EmailTemplate);
+
                 case RecordTypeEnum.EmailSettings:
                     return new EmailSettingEditModel();
 

@@ -242,7 +242,7 @@ namespace FenneNix
 		LogisticInfoDistributionOrderLines = 5222,
 		LogisticInfoDistributionOrders = 5223,
 		LogisticLocation = 5224,
-		MailTemplate = 5225,
+		MailTemplate = EmailTemplate, // TemplateProcessorModel loads an e-mail template so (EmailTemplateService's records)
 		MarketPlaceOrder = 5226,
 		MatTran = 5227,
 		MatTranDetail = 5228,

@@ -144,6 +144,10 @@ namespace ELVODEX
                     attachments.Add(new System.Net.Mail.Attachment(stored.Path) { Name = stored.Name });
                 }
             }
+            if (model.EmailTemplateId.HasValue && model.EmailTemplateId.Value > 0)
+            {
+                MergeTemplate(model);
+            }
             new EmailSender(AppSession).SendEmailToMultiple(emails, model.Subject, model.Body,
                 (files ?? new List<HttpPostedFileBase>()).Where(f => f != null), attachments);
 
@@ -164,6 +168,27 @@ namespace ELVODEX
             }
             Data = service.Save(Data);
             return Data.Id;
+        }
+
+        /// <summary>The e-mail template chosen in the dialog (SendEmailModel.EmailTemplateId) gives the subject and message left
+        /// empty: its merge fields ([SalesOrder.DocNo], in the template processor's form @Html.DATA("SalesOrder.DocNo")) filled
+        /// in from the record the e-mail is sent from, through TemplateProcessorModel.</summary>
+        private void MergeTemplate(SendEmailModel model)
+        {
+            var processor = new TemplateProcessorModel(TemplateTypeEnum.Email, model.EmailTemplateId.Value, DataServiceHelper.GetRecordType(model.ParentType), model.ParentId);
+            var template = (EmailTemplate)processor.Template;
+            var tokens = new SavedTemplateEditModel(TemplateTypeEnum.Email);
+            var fields = new SpecialNotification();
+            RazorEngine.Razor.Configuration.BaseTemplateType = typeof(TemplateProcessorExtension<>);
+            RazorEngine.Razor.Configuration.Namespaces.Add(typeof(TemplateHelper).Namespace);
+            if (string.IsNullOrWhiteSpace(model.Subject) && !string.IsNullOrEmpty(template.Subject))
+            {
+                model.Subject = HttpUtility.HtmlDecode(RazorEngine.Razor.Parse(tokens.ChangeMergeTokenFormat(template.Subject, true, ref fields), processor));
+            }
+            if (string.IsNullOrWhiteSpace(model.Body) && !string.IsNullOrEmpty(template.TemplateText))
+            {
+                model.Body = HttpUtility.HtmlDecode(RazorEngine.Razor.Parse(tokens.ChangeMergeTokenFormat(template.TemplateText, false, ref fields), processor));
+            }
         }
 
         /// <summary>Gives a new activity the system-defined activity type of its base type (name and default subject).</summary>
