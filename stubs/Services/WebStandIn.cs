@@ -64,7 +64,14 @@ namespace Stubs.Services
         protected override void Handle(HttpListenerContext ctx)
         {
             string path = ctx.Request.Url.AbsolutePath.TrimEnd('/');
-            string body = Encoding.UTF8.GetString(ReadBody(ctx.Request));
+            byte[] raw = ReadBody(ctx.Request);
+            if (ctx.Request.Headers["Content-Encoding"] == "gzip") // the Google API client sends its request bodies compressed
+                using (var unzipped = new MemoryStream())
+                {
+                    using (var gzip = new System.IO.Compression.GZipStream(new MemoryStream(raw), System.IO.Compression.CompressionMode.Decompress)) gzip.CopyTo(unzipped);
+                    raw = unzipped.ToArray();
+                }
+            string body = Encoding.UTF8.GetString(raw);
             lock (_lock)
             {
                 if (path == "/token") Token(ctx, body);

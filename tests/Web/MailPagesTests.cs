@@ -12,10 +12,10 @@ using Xunit;
 namespace Tests.Web
 {
     /// <summary>The e-mail jobs as a signed-in user does them: the company's e-mail setting changed on its page and used by
-    /// forgot password, a sales order e-mailed with its stored PDF through an e-mail template; each reaching a stand-in of
-    /// stubs/Services on a free port.</summary>
+    /// forgot password, a sales order e-mailed with its stored PDF through an e-mail template, a mail sent through a
+    /// connected Gmail or Outlook account; each reaching a stand-in of stubs/Services on a free port.</summary>
     [Collection("site")]
-    public class MailPagesTests
+    public class MailPagesTests : IDisposable
     {
         private const string SettingEditor = "/profile/e?rectype=EmailSettings&id=0";
         private readonly SiteFixture site;
@@ -31,6 +31,11 @@ namespace Tests.Web
                 + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
             Assert.Equal("/apphome", answer.Location);
             if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
 
         private static string Token(string page)
@@ -130,6 +135,33 @@ namespace Tests.Web
                 Assert.Contains("Your order " + so + ", PO " + po + ".", eml);
                 Assert.Contains("filename=SO-" + so + ".pdf", eml);
                 Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes(pdf)), eml);
+            }
+        }
+
+        [Theory]
+        [InlineData(FenneNix.EmailIntTypeEnum.Gmail, "gmail-")]
+        [InlineData(FenneNix.EmailIntTypeEnum.Outlook365, "outlook-")]
+        public void ConnectedAccount_GetsItsTokenAndSendsTheMail(FenneNix.EmailIntTypeEnum type, string stored)
+        {
+            using (var web = new WebStandIn(new Uri(site.WebEndpoint).Port, folder, new string[0]))
+            {
+                web.Start();
+                // the OAuth token URL of the integration's data file names the stand-in too
+                string data = Path.Combine(site.Root, "Content", "emailIntEncodedXml.txt");
+                File.WriteAllText(data, FenneNix.CryptoHelper.EncryptData(Regex.Replace(FenneNix.CryptoHelper.DecryptData(File.ReadAllText(data).Trim(), "<encryption-key>"),
+                    "http://127.0.0.1:\\d+", site.WebEndpoint), "<encryption-key>"));
+                try
+                {
+                    string state = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"type\":" + (int)type + "}"));
+                    Assert.Equal("/companypref", site.Get("/emailInt/ac", "code=consent-code&state=" + Uri.EscapeDataString(state), cookies).Location);
+                    string subject = "Connected " + type + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                    site.Post("/apphome/sendEmail", "ParentId=0&ParentType=0&Contact=&AdditionalTo=buyer%40example.com&CC=&BCC=&EmailTemplateId=&Subject=" + Uri.EscapeDataString(subject) + "&Body=Hello", cookies);
+                    Assert.Contains("buyer@example.com", Mail(stored, subject));
+                }
+                finally
+                {
+                    site.Get("/emailInt/Disconnect", "", cookies);
+                }
             }
         }
     }

@@ -16,6 +16,8 @@ namespace Tests.Web
     {
         public readonly string Root;
         public readonly SiteHost Host;
+        /// <summary>Where the copy's Web.config has the web-service stand-in (stubs/Services WebStandIn) that a test starts.</summary>
+        public readonly string WebEndpoint = "http://127.0.0.1:" + FreePort();
         private readonly Process database;
 
         public SiteFixture()
@@ -29,7 +31,7 @@ namespace Tests.Web
             File.Copy(Path.Combine(web, "Global.asax"), Path.Combine(Root, "Global.asax"));
             int port = FreePort();
             File.WriteAllText(Path.Combine(Root, "Web.config"), File.ReadAllText(Path.Combine(web, "Web.config"))
-                .Replace("Data Source=127.0.0.1,14330;", "Data Source=127.0.0.1," + port + ";"));
+                .Replace("Data Source=127.0.0.1,14330;", "Data Source=127.0.0.1," + port + ";").Replace("http://127.0.0.1:19580", WebEndpoint));
             database = StartDatabase(Path.GetDirectoryName(web), port, Path.Combine(Root, "data"));
             try
             {

@@ -260,7 +260,8 @@ namespace FenneNix
             string message = BuildMessage(_session, emailDictionary, subject, Body, files, attachements);
             Google.Apis.Gmail.v1.Data.Message email = null;
             var dicKeyAppSecret = GetKeyAndAppSecret(type, key);
-            GoogleAuthorizationCodeFlow.Initializer init = new GoogleAuthorizationCodeFlow.Initializer
+            // the flow refreshes the token where the program gets it (the token URL of the data file, as RefreshTokenGmail)
+            AuthorizationCodeFlow.Initializer init = new AuthorizationCodeFlow.Initializer(GoogleAuthConsts.OidcAuthorizationUrl, GetInfo(InfoFromXMLEnum.getAccessTokenUrl, key, type))
             {
                 ClientSecrets = new ClientSecrets
                 {
@@ -269,7 +270,7 @@ namespace FenneNix
                 }
             };
             UserCredential credential = new UserCredential(
-                                        new GoogleAuthorizationCodeFlow(init),
+                                        new AuthorizationCodeFlow(init),
                                         "All Orders",
                                          new TokenResponse
                                          {

@@ -148,8 +148,17 @@ namespace ELVODEX
             {
                 MergeTemplate(model);
             }
-            new EmailSender(AppSession).SendEmailToMultiple(emails, model.Subject, model.Body,
-                (files ?? new List<HttpPostedFileBase>()).Where(f => f != null), attachments);
+            List<HttpPostedFileBase> sentFiles = (files ?? new List<HttpPostedFileBase>()).Where(f => f != null).ToList();
+            string settingsJson;
+            var integration = new UserEmailIntegrationService(AppSession);
+            if (integration.HasIntegration(out settingsJson))
+            {
+                SendThroughIntegration(integration.GetTypeEmailIntg(), settingsJson, emails, model, sentFiles, attachments);
+            }
+            else
+            {
+                new EmailSender(AppSession).SendEmailToMultiple(emails, model.Subject, model.Body, sentFiles, attachments);
+            }
 
             var service = new ActivityService(AppSession);
             Data = new Activity(ActivityTypeEnum.Email);
@@ -188,6 +197,30 @@ namespace ELVODEX
             if (string.IsNullOrWhiteSpace(model.Body) && !string.IsNullOrEmpty(template.TemplateText))
             {
                 model.Body = HttpUtility.HtmlDecode(RazorEngine.Razor.Parse(tokens.ChangeMergeTokenFormat(template.TemplateText, false, ref fields), processor));
+            }
+        }
+
+        /// <summary>Sends through the user's connected Gmail or Outlook account (emailInt/ac stored its token, encrypted with
+        /// the key emailIntController uses), the addresses keyed as EmailIntUtil reads them: 0 To, 1 Cc, 2 Bcc (" " for none).</summary>
+        private void SendThroughIntegration(EmailIntTypeEnum type, string settingsJson, Dictionary<int, string> emails, SendEmailModel model, List<HttpPostedFileBase> files, List<System.Net.Mail.Attachment> attachments)
+        {
+            const string key = "<encryption-key>";
+            var util = new EmailIntUtil(AppSession);
+            Func<SendEmailEmailFieldTypeEnum, string> field = f => emails.ContainsKey((int)f) ? emails[(int)f] : " ";
+            var byKind = new Dictionary<int, string>
+            {
+                { 0, string.Join(";", new[] { SendEmailEmailFieldTypeEnum.Contact, SendEmailEmailFieldTypeEnum.AdditionalTo }.Where(f => emails.ContainsKey((int)f)).Select(f => emails[(int)f])) },
+                { 1, field(SendEmailEmailFieldTypeEnum.CC) },
+                { 2, field(SendEmailEmailFieldTypeEnum.BCC) }
+            };
+            EmailIntegrationSettingJson config = util.GetConfig(settingsJson, key);
+            if (type == EmailIntTypeEnum.Gmail)
+            {
+                util.SendGmailEmail(type, key, byKind, model.Subject, model.Body, files, attachments, config);
+            }
+            else
+            {
+                util.SendEamilOutlook(type, key, byKind, model.Subject, model.Body, files, attachments, config);
             }
         }
 
