@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>The designers as a signed-in administrator works them: the report designer and the layout editor, each form
+    /// posted as its page renders it, carrying the report or layout the page holds (and, as the page's script does, the one
+    /// the previous answer gave back); and a list layout saved for its list.</summary>
+    [Collection("site")]
+    public class DesignerPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public DesignerPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            SiteResponse form = site.Get("/account/Login");
+            cookies = form.Cookies;
+            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(form.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value)
+                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
+            Assert.Equal("/apphome", answer.Location);
+            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+        }
+
+        /// <summary>The page after its redirects; fails on a server error or an error notice.</summary>
+        private string Open(string path)
+        {
+            SiteResponse page = null;
+            for (int i = 0; i < 4; i++, path = page.Location)
+            {
+                string[] to = WebUtility.HtmlDecode(path).Split('?');
+                page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
+                Assert.False(to[0].StartsWith("/notification", StringComparison.OrdinalIgnoreCase), Regex.Replace(page.Body ?? "", "<[^>]*>|\\s+", " "));
+                if (page.Status != 302) break;
+            }
+            Assert.True(page.Status == 200 && !page.Body.Contains("<h1>Error</h1>"), path + ": " + page.Status + " " + page.Body);
+            return page.Body;
+        }
+
+        /// <summary>Each form of a page by its action: its hidden and text inputs and its selects' first options, as posted.</summary>
+        private static Dictionary<string, Dictionary<string, string>> Forms(string page)
+        {
+            var forms = new Dictionary<string, Dictionary<string, string>>();
+            foreach (Match form in Regex.Matches(page, "<form [^>]*action=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</form>"))
+            {
+                var fields = new Dictionary<string, string>();
+                foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\")(?: value=\"([^\"]*)\")?|<select name=\"([^\"]+)\"[^>]*>\\s*<option value=\"([^\"]*)\""))
+                    fields[f.Groups[1].Value + f.Groups[2].Value + f.Groups[4].Value] = WebUtility.HtmlDecode(f.Groups[3].Value + f.Groups[5].Value);
+                if (!forms.ContainsKey(form.Groups[1].Value)) forms[form.Groups[1].Value] = fields;
+            }
+            return forms;
+        }
+
+        /// <summary>Posts the page's form of the action with the given fields changed; fails on an error answer.</summary>
+        private string Post(Dictionary<string, Dictionary<string, string>> forms, string action, params string[] changes)
+        {
+            var fields = new Dictionary<string, string>(forms[action]);
+            for (int i = 0; i < changes.Length; i += 2) fields[changes[i]] = changes[i + 1];
+            string body = site.Post(action, string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Body;
+            Assert.DoesNotContain("\"Title\":\"Error\"", body);
+            return body;
+        }
+
+        [Fact]
+        public void ReportGroupingFilterAndColumnsChangedAndSavedThroughTheDesigner()
+        {
+            // the viewer's Customize link opens the designer of the report viewed
+            string designer = Open(Regex.Match(Open("/reports/ViewReport?id=1"), "<div class=\"report-actions\">\\s*<a href=\"([^\"]*)\"").Groups[1].Value);
+            var forms = Forms(designer);
+            string report = forms["/reports/addColumn"]["model"];
+            string amount = Regex.Match(designer, "data-key=\"([^\"]+)\">TotalAmount ").Groups[1].Value;
+
+            report = (string)JObject.Parse(Post(forms, "/reports/addColumn", "model", report, "propertyName", "DocNo", "datasource", "7?"))["Model"];
+            report = (string)JObject.Parse(Post(forms, "/reports/deleteColumn", "model", report, "datasource", amount))["Model"];
+            report = Post(forms, "/reports/addFilter", "model", report, "propertyName", "CustomerRef", "datasource", "7?");
+            report = Post(forms, "/reports/changeType", "model", report, "type", "1");
+            string name = "Designed " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string id = Post(forms, "/reports/saveReport", "model", report, "reportId", "0", "newReportName", name);
+
+            string viewed = Open("/reports/ViewReport?id=" + id);
+            Assert.Contains("<th>Doc no</th>", viewed);
+            Assert.DoesNotContain("<th>Total amount</th>", viewed);
+            Assert.Contains("Customer ref", Regex.Match(viewed, "<p class=\"report-filter\">[^<]*").Value);
+            Assert.Contains("<th>RenderType</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));
+        }
+    }
+}
