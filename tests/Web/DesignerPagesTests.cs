@@ -90,5 +90,32 @@ namespace Tests.Web
             Assert.Contains("Customer ref", Regex.Match(viewed, "<p class=\"report-filter\">[^<]*").Value);
             Assert.Contains("<th>RenderType</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));
         }
+
+        [Fact]
+        public void FormLayoutChangedInTheLayoutEditorShownByTheEditPage()
+        {
+            Assert.Contains("<label for=\"CreditLimit\">", Open("/customer/Edit/0"));
+            var index = Forms(Open("/layoutEditor"))["/layoutEditor/Edit"];
+            index["recordType"] = "120"; // the customer's form layout, the editor's first choice
+            string editor = Open("/layoutEditor/Edit?" + string.Join("&", index.Select(f => f.Key + "=" + f.Value)));
+            var forms = Forms(editor);
+            try
+            {
+                // the first field of the first container (the credit limit) taken off the form, the layout saved
+                string key = Regex.Match(editor, "data-key=\"([^\"]+)\"").Groups[1].Value;
+                string layout = JsonConvert.DeserializeObject<string>(Post(forms, "/layoutEditor/removeDisplayUnit", "row", "1", "col", "1", "key", key));
+                Assert.Matches("^\\d+$", Post(forms, "/layoutEditor/saveEditLayout", "model", layout));
+
+                string edit = Open("/customer/Edit/0");
+                Assert.DoesNotContain("<label for=\"CreditLimit\">", edit);
+                Assert.Contains("<input type=\"hidden\" name=\"CreditLimit\"", edit); // kept as the record holds it
+            }
+            finally
+            {
+                var revert = forms["/layoutEditor/revertDefault"];
+                site.Get("/layoutEditor/revertDefault", "recordType=" + revert["recordType"] + "&layoutType=" + revert["layoutType"], cookies);
+            }
+            Assert.Contains("<label for=\"CreditLimit\">", Open("/customer/Edit/0"));
+        }
     }
 }

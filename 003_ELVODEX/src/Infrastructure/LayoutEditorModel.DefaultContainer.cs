@@ -22,7 +22,7 @@ namespace ELVODEX
 
             var container = new PropertiesContainer { DisplayOrder = 1, DisplayUnits = new List<DisplayUnit>() };
             int i = 0;
-            foreach (PropertyUnit unit in (propertyUnits ?? new List<PropertyUnit>()).Where(u => !u.IsExcludedFromRole))
+            foreach (PropertyUnit unit in propertyUnits ?? new List<PropertyUnit>())
             {
                 container.DisplayUnits.Add(new DisplayProperty { Column = i % 2 + 1, Row = i / 2 + 1, PropertyName = unit.Key });
                 i++;
