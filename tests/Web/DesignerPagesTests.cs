@@ -117,5 +117,29 @@ namespace Tests.Web
             }
             Assert.Contains("<label for=\"CreditLimit\">", Open("/customer/Edit/0"));
         }
+
+        [Fact]
+        public void SavedListLayoutShowsItsColumns()
+        {
+            const string layout = "LayoutType=Default&SavedLayoutId=0&Columns[0].DisplayOrder=1&Columns[0].PropertyName=Name&Columns[1].DisplayOrder=2&Columns[1].PropertyName=IsActive"
+                + "&Sorts.Fields[0].PropertyName=Name&Sorts.Fields[0].Direction=Desc&Filters.FilterLogic=&Pagings.RecordsPerPage=10&Pagings.PageNumber=1";
+            Assert.DoesNotContain("data-property=\"IsActive\"", Open("/lists/fl/Manufacturer")); // the company's layout: the name
+            var saved = new List<string>();
+            try
+            {
+                // a list with the company's layout, and one with none seeded
+                foreach (string type in new[] { "Manufacturer", "Discount" })
+                {
+                    saved.Add((string)JObject.Parse(site.Post("/lists/saveLayout", "Type=" + type + "&" + layout, cookies).Body)["SavedLayoutId"]);
+                    Assert.Contains("data-property=\"IsActive\"", Open("/lists/fl/" + type));
+                }
+            }
+            finally
+            {
+                for (int i = 0; i < saved.Count; i++)
+                    site.Get("/lists/deleteLayout", "savedLayoutId=" + saved[i] + "&recordType=" + (i == 0 ? 220 : 270) + "&layoutType=15", cookies);
+            }
+            Assert.DoesNotContain("data-property=\"IsActive\"", Open("/lists/fl/Manufacturer"));
+        }
     }
 }

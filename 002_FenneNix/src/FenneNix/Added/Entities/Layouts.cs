@@ -102,13 +102,30 @@ namespace FenneNix
             };
             try
             {
+                // the user's own before the company's: the one a list takes is the last viewed among them
                 return List(filters).Where(l => (l.UserRef == null || l.UserRef.Id == 0 || l.UserRef.Id == userId)
-                    && (parentType == null || l.ParentType == parentType.Value)).ToList();
+                    && (parentType == null || l.ParentType == parentType.Value)).OrderBy(l => l.UserRef == null || l.UserRef.Id != userId).ToList();
             }
             finally
             {
                 DBFunc.HandleCloseConnection(DB);
             }
+        }
+
+        /// <summary>Saves the layout; a user's layout saved (a list layout saved from its list) is the one he last viewed of its
+        /// record type, layout type and parent type, and his others of the kind are not.</summary>
+        public override SavedLayout Save(SavedLayout data)
+        {
+            if (data.UserRef != null && data.UserRef.Id != 0)
+            {
+                foreach (SavedLayout other in List(data.UserRef.Id, data.RecordType, data.LayoutType, data.ParentType)
+                    .Where(l => l.Id != data.Id && l.IsLastViewed && l.UserRef != null && l.UserRef.Id == data.UserRef.Id))
+                {
+                    UpdateSingle(other.Id, false, "IsLastViewed");
+                }
+                data.IsLastViewed = true;
+            }
+            return base.Save(data);
         }
 
         /// <summary>Deletes the saved layout when it is one of the record type and layout type: 1 when deleted, else 0.</summary>
