@@ -44,15 +44,21 @@ namespace Tests.Web
             return page.Body;
         }
 
-        /// <summary>Each form of a page by its action: its hidden and text inputs and its selects' first options, as posted.</summary>
+        /// <summary>Each form of a page by its action, as a browser posts it: its hidden and text inputs, its checked boxes and
+        /// its selects' selected (else first) options.</summary>
         private static Dictionary<string, Dictionary<string, string>> Forms(string page)
         {
             var forms = new Dictionary<string, Dictionary<string, string>>();
             foreach (Match form in Regex.Matches(page, "<form [^>]*action=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</form>"))
             {
                 var fields = new Dictionary<string, string>();
-                foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\")(?: value=\"([^\"]*)\")?|<select name=\"([^\"]+)\"[^>]*>\\s*<option value=\"([^\"]*)\""))
-                    fields[f.Groups[1].Value + f.Groups[2].Value + f.Groups[4].Value] = WebUtility.HtmlDecode(f.Groups[3].Value + f.Groups[5].Value);
+                foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\")(?: id=\"[^\"]*\")?(?: value=\"([^\"]*)\")?"
+                    + "|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"(true)\" checked|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+                {
+                    Match option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\" selected");
+                    if (!option.Success) option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\"");
+                    fields[f.Groups[1].Value + f.Groups[2].Value + f.Groups[4].Value + f.Groups[6].Value] = WebUtility.HtmlDecode(f.Groups[3].Value + f.Groups[5].Value + option.Groups[1].Value);
+                }
                 if (!forms.ContainsKey(form.Groups[1].Value)) forms[form.Groups[1].Value] = fields;
             }
             return forms;
@@ -71,6 +77,15 @@ namespace Tests.Web
         [Fact]
         public void ReportGroupingFilterAndColumnsChangedAndSavedThroughTheDesigner()
         {
+            // a sales order of this year, a row of the sales order reports
+            string name = "Designed " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string customer = Regex.Match(Post(Forms(Open("/customer/Edit/0")), "/customer/Edit/0", "FullName", name, "Name", name, "CompanyName", name), "/customer/Details/(\\d+)").Groups[1].Value;
+            var fields = Forms(Open("/salesorder/AddFromCustomer?custId=" + customer))["/salesorder/Edit"];
+            fields["LocationRef"] = "1";
+            string order = Regex.Match(site.Post("/salesorder/Edit", string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Location ?? "",
+                "/salesorder/Details/(\\d+)").Groups[1].Value;
+            Assert.NotEqual("", order);
+
             // the viewer's Customize link opens the designer of the report viewed
             string designer = Open(Regex.Match(Open("/reports/ViewReport?id=1"), "<div class=\"report-actions\">\\s*<a href=\"([^\"]*)\"").Groups[1].Value);
             var forms = Forms(designer);
@@ -81,11 +96,11 @@ namespace Tests.Web
             report = (string)JObject.Parse(Post(forms, "/reports/deleteColumn", "model", report, "datasource", amount))["Model"];
             report = Post(forms, "/reports/addFilter", "model", report, "propertyName", "CustomerRef", "datasource", "7?");
             report = Post(forms, "/reports/changeType", "model", report, "type", "1");
-            string name = "Designed " + Guid.NewGuid().ToString("N").Substring(0, 6);
             string id = Post(forms, "/reports/saveReport", "model", report, "reportId", "0", "newReportName", name);
 
             string viewed = Open("/reports/ViewReport?id=" + id);
             Assert.Contains("<th>Doc no</th>", viewed);
+            Assert.Contains("<td>" + order + "</td>", viewed);
             Assert.DoesNotContain("<th>Total amount</th>", viewed);
             Assert.Contains("Customer ref", Regex.Match(viewed, "<p class=\"report-filter\">[^<]*").Value);
             Assert.Contains("<th>RenderType</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));

@@ -111,7 +111,10 @@ namespace FenneNix
                 string expr = ColumnExpression(q, col.ReportDataSourceKey, col.PropertyName, col.Formula);
                 if (col.DateDisplayInterval != DisplayDateIntervalEnum.day && IsDate(q, col))
                     expr = DateBucket(expr, col.DateDisplayInterval);
-                string alias = string.IsNullOrEmpty(col.Alias) ? "C" + i : col.Alias;
+                // a column added in the designer has no alias yet: it keeps the name its result column gets, which the viewer reads
+                if (string.IsNullOrEmpty(col.Alias))
+                    col.Alias = "C" + i;
+                string alias = col.Alias;
                 if (summarize && col.SummaryType != ColumnSummaryTypeEnum.None)
                     select.Add(Aggregate(col.SummaryType, expr) + " AS [" + alias + "]");
                 else
