@@ -37,7 +37,7 @@ namespace ELVODEX
                 LookupLists.Add("LocationRef", locationList);
             }
             else
-            if (tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.QtySalesOrder)
+            if (tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Quote)
             {
                 SalesOrderBase doc = SessionHelper.GetDocFromSessionState(DocNo, TranType);
                 ItemPricesWidget = new DisplayItemPrices();
@@ -139,7 +139,7 @@ namespace ELVODEX
                     case RecordTypeEnum.ShipDoc:
                     case RecordTypeEnum.CustomerReturn:
                     case RecordTypeEnum.SalesOrder:
-                    case RecordTypeEnum.QtySalesOrder:
+                    case RecordTypeEnum.Quote:
                     case RecordTypeEnum.RepairOrder:
                         SalesDoc salesdoc = (SalesDoc)SessionHelper.GetDocFromSessionState(DocNo, TranType);
                         int pricelistId = 0;
@@ -214,7 +214,7 @@ namespace ELVODEX
                     }
                     break;
                 case RecordTypeEnum.SalesOrder:
-                case RecordTypeEnum.QtySalesOrder:
+                case RecordTypeEnum.Quote:
                     doc.AppSession = AppSession;
                     li = doc.AddRegularSalesOrderLineItem(Data.Id, Data.Quantity, Data.Price);
                     doc.SaveRegularSalesOrderLineItem((RegularSalesOrderLineItem)li);
