@@ -90,6 +90,11 @@ INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VA
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 13, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] IN (610, 620) ORDER BY S.[Id];
 GO
+-- a ship doc a fulfilment batch fills starts picked (ShipDocService.CreateFromFulfillmentSO)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (410,4);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 4, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 410;
+GO
 
 -- small fixed lists
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');

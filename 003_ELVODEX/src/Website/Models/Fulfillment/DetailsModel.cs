@@ -8,7 +8,7 @@ namespace ELVODEX
 {
     public class FulfillmentSODetailsModel : NCDisplayModel<FulfillmentSalesOrder>
     {
-        public FulfillmentSODetailsModel(int id) : base(RecordTypeEnum.FullSO)
+        public FulfillmentSODetailsModel(int id) : base(RecordTypeEnum.FulfillmentSalesOrder)
         {
             SetModel(id);
         }

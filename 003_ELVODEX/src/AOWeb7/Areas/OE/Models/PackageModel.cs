@@ -194,7 +194,7 @@ namespace ELVODEX {
             int totalPackages = 0;
             string trackingNo = string.Empty;
             pakService.SaveAll(Data, ref totalPackages, ref trackingNo, deletedPckItems.Count > 0 ? deletedPckItems : null);
-            ShipDoc doc = (ShipDoc)SessionHelper.GetDocFromSessionState(ParentId, RecordTypeEnum.ShippingLog);
+            ShipDoc doc = (ShipDoc)SessionHelper.GetDocFromSessionState(Data.DocNo, RecordTypeEnum.ShipDoc);
             doc.TotalPackages = totalPackages;
             if(!string.IsNullOrEmpty(trackingNo))
                 doc.TrackingNo = trackingNo;

@@ -96,7 +96,7 @@ namespace ELVODEX.Controllers
                 }
 
                 //generate - html code to display table genericpackageitem
-                var unpackagedpckModel = new NCListModel<PackageItem>(RecordTypeEnum.Unpackaged);
+                var unpackagedpckModel = new NCListModel<PackageItem>(RecordTypeEnum.UnpackageItem);
                 unpackagedpckModel.LoadListParameters(false);
                 unpackagedpckModel.Links = new List<LinkInfo>();
                 unpackagedpckModel.List = m.UnpackagedItems;
@@ -148,7 +148,7 @@ namespace ELVODEX.Controllers
             List<PackageItem> newlist = JsonHelper.ToObject<List<PackageItem>>(list);
 
             //generate - html code to display table genericpackageitem
-            var pckModel = new NCListModel<PackageItem>(RecordTypeEnum.Unpackaged);
+            var pckModel = new NCListModel<PackageItem>(RecordTypeEnum.UnpackageItem);
             pckModel.LoadListParameters(false);
             pckModel.Links = new List<LinkInfo>();
             pckModel.List = new List<PackageItem>();
@@ -171,7 +171,7 @@ namespace ELVODEX.Controllers
         {
             PackageModel model = new PackageModel();
             List<PackageItem> newlist = JsonHelper.ToObject<List<PackageItem>>(list);
-            var genericpackageitemModel = new NCListModel<PackageItem>(packagedORunpackaged ? RecordTypeEnum.Package : RecordTypeEnum.Unpackaged);
+            var genericpackageitemModel = new NCListModel<PackageItem>(packagedORunpackaged ? RecordTypeEnum.Package : RecordTypeEnum.UnpackageItem);
             genericpackageitemModel.LoadListParameters(false);
             genericpackageitemModel.Links = new List<LinkInfo>();
             genericpackageitemModel.List = new List<PackageItem>();
