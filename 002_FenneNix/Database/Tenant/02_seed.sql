@@ -197,7 +197,7 @@ INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
 INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[IsActive]) VALUES (1,'Assembly',1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
-INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
+INSERT INTO [SalesTaxCode] ([Name],[IsTaxable],[IsActive],[SyncQB]) VALUES ('Tax',1,1,1); -- QuickBooks' taxable code: the order's item sales tax applies
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
 INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
 INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
@@ -210,7 +210,7 @@ INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith
 INSERT INTO [VendorType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Supplier','Supplier',1,1);
 INSERT INTO [CustomerType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Retail','Retail',1,1);
 INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','General',1,1);
-INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',6.25,1,1);
+INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',0.0625,1,1); -- 6.25%: percents are kept as fractions (FormParsingHelper, SalesTaxCode.CalcTargetSalesTax)
 INSERT INTO [tblUOMSet] ([Name],[UomId],[IsActive]) VALUES ('Each',1,1);
 GO
 INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])

@@ -272,9 +272,11 @@ BEGIN
     SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
            @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
            @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
-           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIStateTaxRate], 0) ELSE 0 END), 0)
+           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0)
     FROM [tblSalesOrderItem]
     WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+    -- the state tax of the taxable lines is the order's item sales tax rate (SOStateTaxRate, as SalesTaxCode.CalcTargetSalesTax)
+    SELECT @StateTax = @StateTax * ISNULL([SOStateTaxRate], 0) FROM [tblSalesOrder] WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 
     UPDATE [tblSalesOrder]
     SET [SOFedTaxableAmount] = @Taxable,
@@ -282,7 +284,7 @@ BEGIN
         [SOFedTaxAmount] = ROUND(@FedTax, 2),
         [SOStateTaxAmount] = ROUND(@StateTax, 2),
         [SOAmount] = @Lines + ISNULL([SOShipPrice], 0)
-                     - CASE WHEN [DiscountIsByAmount] = 1 THEN ISNULL([SODiscountAmount], 0) ELSE @Lines * ISNULL([SODiscountAmount], 0) END
+                     - ISNULL([SODiscountAmount], 0) -- the amount, by rate or not (SalesDoc.CalculateDiscount saves it)
                      + ROUND(@FedTax, 2) + ROUND(@StateTax, 2)
     WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 END
