@@ -277,7 +277,7 @@ namespace ELVODEX.Controllers
                 lis.AddRange(originalSO.LineItems);
                 dis.InitializeDates(newSO);
                 qs.SaveMode = FenneNix.SaveModeEnum.SaveWithChildren;
-                var defstatus = ds.LoadDefault(RecordTypeEnum.Quote, StatusTypeEnum.Quote);
+                var defstatus = ds.LoadDefault(RecordTypeEnum.Quote, StatusTypeEnum.Processing); // a new quote's first status
                 newSO.StatusRef = new EntityRef() { Id = defstatus.Id };
                 recId = qs.Save(newSO).DocNo;
                 newSO.IsNew = false;

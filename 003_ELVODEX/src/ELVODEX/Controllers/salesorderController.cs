@@ -598,7 +598,7 @@ namespace ELVODEX.Controllers
                 List<LineItem> clonedLineItems = new List<LineItem>();
                 clonedLineItems.AddRange(originalSo.LineItems);
 
-                DocStatus newDocStatus = docStatusService.LoadDefault(RecordTypeEnum.SalesOrder, StatusTypeEnum.Quantity);
+                DocStatus newDocStatus = docStatusService.LoadDefault(RecordTypeEnum.SalesOrder, StatusTypeEnum.Processing); // a new order's first status
                 so.StatusRef = new EntityRef { Id = newDocStatus.Id };
 
                 dateIntervalInfo.InitializeDates(so);
