@@ -44,7 +44,7 @@ namespace ELVODEX
 
     public enum MenuTypeEnum { SalesOrder = 74, Quote = 69 }
 
-    public enum BatchActionEnum { ChangeSatus }
+    public enum BatchActionEnum { ChangeSatus = 1 } // lists/performBatchAction's batchAction: 0, an action not given, changes nothing
 
     public enum FillBinSubLayoutEnum { WorkOrderLineOperation }
 

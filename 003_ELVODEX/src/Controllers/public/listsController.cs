@@ -1124,10 +1124,9 @@ namespace ELVODEX.Controllers
                 doc.AppSession = t;
                 if (action == BatchActionEnum.ChangeSatus)
                     doc.StatusRef = new EntityRef { Id = Convert.ToInt32(keyValues["StatusRef"]) };
-                doc.ReloadItems();
                 dynamic swservice = DataServiceHelper.GetService(rec, doc.AppSession);
 
-                swservice.Save(doc,true);
+                swservice.Save(doc);
                 SessionHelper.SaveDocInSessionState(doc);
             }
             catch (Exception ex)
@@ -1139,7 +1138,7 @@ namespace ELVODEX.Controllers
             if (notification != null)
                 return Json(new { id = ncid, Notice = notification }, JsonRequestBehavior.AllowGet);
             else
-                return Json(new { id = ncid, Message = doc.Name, Status = doc.StatusRef }, JsonRequestBehavior.AllowGet);
+                return Json(new { id = ncid, Message = UIMsgs.RecordUpdated, Status = doc.StatusRef }, JsonRequestBehavior.AllowGet); // no document has a Name
         }
     }
 }
