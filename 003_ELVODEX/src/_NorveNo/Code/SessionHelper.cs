@@ -319,6 +319,7 @@ namespace ELVODEX
 
                 if (tranType == RecordTypeEnum.Quote || tranType == RecordTypeEnum.PurchaseOrder // their services load with lines by LoadAll too
                     || tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Invoice
+                    || tranType == RecordTypeEnum.ShipDoc || tranType == RecordTypeEnum.CustomerReturn // no Load of their own either
                     || tranType == RecordTypeEnum.Payment || tranType == RecordTypeEnum.CreditMemo 
                     || tranType == RecordTypeEnum.PurchaseInvoice || tranType == RecordTypeEnum.PurchaseReceive
                     || tranType == RecordTypeEnum.Production || tranType == RecordTypeEnum.InventoryReturn
