@@ -124,6 +124,12 @@ INSERT INTO [ShippingCarrier] ([Name]) VALUES ('UPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('USPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('Canada Post');
 GO
+-- one account a carrier the estimator rates (ShippingRateEstimator: FedEx, UPS, USPS), for the carrier stand-in its servers point at
+INSERT INTO [ShippingCarrierAccount] ([Nickname],[ShippingCarrierID],[Username],[Password],[AccessKey],[DeveloperKey],[AccountNumber],[MeterNumber],[IsDefault],[IsResidential],[IsActive],[CreatedBy],[CreatedDate]) VALUES
+('FedEx',1,'elvodex','elvodex',NULL,'elvodex-key','510087000','118000000',0,0,1,'System',GETDATE()),
+('UPS',2,'elvodex','elvodex','elvodex-access','','A1B2C3','',1,0,1,'System',GETDATE()),
+('USPS',3,'ELVODEX01','',NULL,NULL,'',NULL,0,0,1,'System',GETDATE());
+GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
 INSERT INTO [refTimeZone] ([Id],[Name],[UseDaylightTime],[GmtAdjustment]) VALUES
