@@ -199,6 +199,7 @@ GO
 -- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee,
 -- a sales rep, a vendor type, a customer type, a class, an item sales tax, a UOM set
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
+INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Paid in Advance',0,2,1,1,1); -- paid up front: its documents carry their payments and refunds (TermPayTypeEnum)
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
 INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[IsActive]) VALUES (1,'Assembly',1);

@@ -989,7 +989,8 @@ CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
+    -- a customer return's ledger entry is offered as its credit (ReturnCredit, as ApplyExistingPaymentsModel applies it)
+    SELECT CL.[ID], CASE WHEN CL.[TranType] = 10 THEN 675 ELSE CL.[TranType] END AS [TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
            -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
              + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
     FROM [CustomerLedger] CL

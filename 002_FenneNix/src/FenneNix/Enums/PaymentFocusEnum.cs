@@ -4,10 +4,10 @@ namespace FenneNix
     {
         OrderLinks = 0,
         SalesDocs,
-        CreditMemo = 1,
+        CreditMemo = OrderLinks,   // a return's credit applied to orders (CustomerReturnAppliedEditContainerModel: its OrderLinks)
         Customer = 2,
-        SalesReturn = 3,
+        SalesReturn = SalesDocs,   // a return's credit applied to sales docs (its SalesDocLinks)
         Transaction = 4,
-        Payments = 5
+        Payments = OrderLinks      // the links kept as OrderLinks (Payment.AppliedAmount, ReturnCreditWrapper.Save)
     }
 }

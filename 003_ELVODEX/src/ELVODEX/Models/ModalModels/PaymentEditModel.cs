@@ -73,7 +73,7 @@ namespace ELVODEX
         {
             // get the type
             PaymentBaseService service = new PaymentBaseService(AppSession);
-            if (Type == RecordTypeEnum.SalesDocLink)
+            if (TranType == RecordTypeEnum.CustomerReturn) // a customer return's money is a refund (SaveData: ReturnCreditWrapper)
                 InternalRecordType = RecordTypeEnum.Refund;
             else
                 InternalRecordType = service.GetPaymentType(id);
@@ -152,7 +152,7 @@ namespace ELVODEX
             else
             {
                 var doc3 = PaymentModelHelper.UpdateDocInSessionState(doc.DocNo, doc.TranType, AppSession);
-                if (this._type == RecordTypeEnum.LedgerLink)
+                if (doc.TranType == RecordTypeEnum.SalesOrder) // SalesDocPayments keeps an order's links in OrderLinks
                 {
                     var link = doc3.OrderLinks.Where(p => p.PaymentRef.Id == Data.Id).FirstOrDefault();
                     if (link == null) // if we didn't happen to fully apply the document ... we don't have the ID
