@@ -119,7 +119,7 @@ namespace Tests.Web
             {
                 switch (index)
                 {
-                    case HeaderContentType: return body.Length > 0 ? "application/x-www-form-urlencoded" : null;
+                    case HeaderContentType: return body.Length == 0 ? null : body[0] == '{' ? "application/json" : "application/x-www-form-urlencoded"; // a JSON body as the pages' scripts post it
                     case HeaderContentLength: return body.Length.ToString();
                     case HeaderCookie: return cookies;
                     case HeaderHost: return "127.0.0.1";
