@@ -134,7 +134,7 @@ namespace ELVODEX.Controllers
         }
         private JsonResult GetRedirectUrl(int documentNumber, int transactionType, int lineitemid, string lineitemtype)
         {
-            return Json(new { Url = Url.Action("Edit", new { documentNumber, transactionType, lineitemid, lineitemtype }), IsRedirect = "isredirect" });
+            return Json(new { Url = Url.Action("Edit", new { docNo = documentNumber, tranType = transactionType, lineId = lineitemid, lineType = lineitemtype }), IsRedirect = "isredirect" }, JsonRequestBehavior.AllowGet); // the names lineitem/Edit reads; answered to AddItemToDoc's GET too
         }
 
         private object[] GetDocAndLineItem(int tranType, int docNo, int lineId)
