@@ -195,6 +195,7 @@ namespace Tests.Web
             }).ToList();
             Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
             var batch = Rows("FulfillmentBatch", "Memo").First(b => (string)b["Memo"] == memo);
+            for (int i = 0; i < 60 && Open("/fulfillmentbatch/IsAnyJobRunning") != "false"; i++) System.Threading.Thread.Sleep(500);  // as the page waits
             Open("/fulfillmentbatch/Details/" + batch["Id"]);
             var filled = Rows("FulfillmentSalesOrder", "BatchShipId").Where(o => (int)o["BatchShipId"] == (int)batch["Id"]).Select(o => (int)o["Id"]).ToList();
             Assert.Equal(2, filled.Count);

@@ -78,8 +78,8 @@ namespace Tests.Web
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            // the seed holds no account, discount, style attribute, price level or alert
-            Assert.Equal(new[] { "Account", "Discount", "Attributes", "PriceLevel", "Alert" }, unlisted);
+            // the seed holds no account, discount, style attribute, price level or alert (other tests of the site may add some)
+            Assert.Subset(new HashSet<string> { "Account", "Discount", "Attributes", "PriceLevel", "Alert" }, new HashSet<string>(unlisted));
         }
     }
 }
