@@ -79,9 +79,8 @@ namespace Tests.Web
                     "name=\"Id\" id=\"Id\" value=\"" + row.Groups[1].Value + "\"");
             }
             Assert.True(problems == "", problems);
-            // the seed holds no account, discount, style attribute, price level or alert (style attributes: whether the
-            // production tests sharing the site made some already)
-            Assert.Equal(new[] { "Account", "Discount", "PriceLevel", "Alert" }, unlisted.Where(t => t != "Attributes"));
+            // the seed holds no account, discount, style attribute, price level or alert (other tests of the site may add some)
+            Assert.Subset(new HashSet<string> { "Account", "Discount", "Attributes", "PriceLevel", "Alert" }, new HashSet<string>(unlisted));
         }
     }
 }

@@ -119,10 +119,10 @@ namespace Tests.Web
             {
                 switch (index)
                 {
-                    case HeaderContentType:  // a multipart body (a form with a file) starts with its boundary line
+                    case HeaderContentType:  // a multipart body (a form with a file) starts with its boundary line, a JSON one with {
                         if (body.Length > 2 && body[0] == '-' && body[1] == '-')
                             return "multipart/form-data; boundary=" + Encoding.UTF8.GetString(body, 2, Array.IndexOf(body, (byte)'\r') - 2);
-                        return body.Length > 0 ? "application/x-www-form-urlencoded" : null;
+                        return body.Length == 0 ? null : body[0] == '{' ? "application/json" : "application/x-www-form-urlencoded";
                     case HeaderContentLength: return body.Length.ToString();
                     case HeaderCookie: return cookies;
                     case HeaderHost: return "127.0.0.1";

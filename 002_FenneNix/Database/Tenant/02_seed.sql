@@ -94,6 +94,10 @@ GO
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (400,640);
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 640, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 400;
+-- a ship doc a fulfilment batch fills starts picked (ShipDocService.CreateFromFulfillmentSO)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (410,4);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 4, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 410;
 GO
 
 -- small fixed lists
@@ -123,6 +127,12 @@ INSERT INTO [ShippingCarrier] ([Name]) VALUES ('FedEx');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('UPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('USPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('Canada Post');
+GO
+-- one account a carrier the estimator rates (ShippingRateEstimator: FedEx, UPS, USPS), for the carrier stand-in its servers point at
+INSERT INTO [ShippingCarrierAccount] ([Nickname],[ShippingCarrierID],[Username],[Password],[AccessKey],[DeveloperKey],[AccountNumber],[MeterNumber],[IsDefault],[IsResidential],[IsActive],[CreatedBy],[CreatedDate]) VALUES
+('FedEx',1,'elvodex','elvodex',NULL,'elvodex-key','510087000','118000000',0,0,1,'System',GETDATE()),
+('UPS',2,'elvodex','elvodex','elvodex-access','','A1B2C3','',1,0,1,'System',GETDATE()),
+('USPS',3,'ELVODEX01','',NULL,NULL,'',NULL,0,0,1,'System',GETDATE());
 GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
@@ -200,11 +210,12 @@ GO
 -- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee,
 -- a sales rep, a vendor type, a customer type, a class, an item sales tax, a UOM set
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
+INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Paid in Advance',0,2,1,1,1); -- paid up front: its documents carry their payments and refunds (TermPayTypeEnum)
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
 INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',1,1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
-INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
+INSERT INTO [SalesTaxCode] ([Name],[IsTaxable],[IsActive],[SyncQB]) VALUES ('Tax',1,1,1); -- QuickBooks' taxable code: the order's item sales tax applies
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
 INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
 INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
@@ -217,7 +228,7 @@ INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith
 INSERT INTO [VendorType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Supplier','Supplier',1,1);
 INSERT INTO [CustomerType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Retail','Retail',1,1);
 INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','General',1,1);
-INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',6.25,1,1);
+INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',0.0625,1,1); -- 6.25%: percents are kept as fractions (FormParsingHelper, SalesTaxCode.CalcTargetSalesTax)
 INSERT INTO [tblUOMSet] ([Name],[UomId],[IsActive]) VALUES ('Each',1,1);
 GO
 -- the activity types: one system-defined type of each kind ActivityTypeEnum names (ActivityType.Type, column ActivityEnum),

@@ -272,9 +272,11 @@ BEGIN
     SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
            @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
            @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
-           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIStateTaxRate], 0) ELSE 0 END), 0)
+           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0)
     FROM [tblSalesOrderItem]
     WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+    -- the state tax of the taxable lines is the order's item sales tax rate (SOStateTaxRate, as SalesTaxCode.CalcTargetSalesTax)
+    SELECT @StateTax = @StateTax * ISNULL([SOStateTaxRate], 0) FROM [tblSalesOrder] WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 
     UPDATE [tblSalesOrder]
     SET [SOFedTaxableAmount] = @Taxable,
@@ -282,7 +284,7 @@ BEGIN
         [SOFedTaxAmount] = ROUND(@FedTax, 2),
         [SOStateTaxAmount] = ROUND(@StateTax, 2),
         [SOAmount] = @Lines + ISNULL([SOShipPrice], 0)
-                     - CASE WHEN [DiscountIsByAmount] = 1 THEN ISNULL([SODiscountAmount], 0) ELSE @Lines * ISNULL([SODiscountAmount], 0) END
+                     - ISNULL([SODiscountAmount], 0) -- the amount, by rate or not (SalesDoc.CalculateDiscount saves it)
                      + ROUND(@FedTax, 2) + ROUND(@StateTax, 2)
     WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 END
@@ -995,7 +997,8 @@ CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
+    -- a customer return's ledger entry is offered as its credit (ReturnCredit, as ApplyExistingPaymentsModel applies it)
+    SELECT CL.[ID], CASE WHEN CL.[TranType] = 10 THEN 675 ELSE CL.[TranType] END AS [TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
            -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
              + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
     FROM [CustomerLedger] CL
