@@ -16,6 +16,14 @@ namespace Tests.Database
         static int NextDocNo(DBConn db, string table, string col) => Convert.ToInt32(db.ExecScalar("SELECT ISNULL(Max(" + col + "),0) + 1 FROM " + table));
         static decimal Dec(DBConn db, string sql) => Convert.ToDecimal(db.ExecScalar(sql));
 
+        /// <summary>A new adjustment's header: the document its stock moves belong to (a deleted one's go with it).</summary>
+        static int NewAdjustment(DBConn db)
+        {
+            int adj = NextDocNo(db, "tblAdj", "AdjID");
+            db.ExecNonQuery("INSERT INTO tblAdj (AdjID, AdjTranID, AdjLocationID, AdjDate) VALUES (" + adj + ",1,1,GETDATE())");
+            return adj;
+        }
+
         static int NewItem(DBConn db, string name, decimal price) =>
             Id(db, "INSERT INTO [ItemInventory] ([FullName],[Name],[SalesDesc],[NCItemTypeID],[NCUnitOfMeasureID],[Price],[PurchaseCost],[IsActive],[SyncQB],[HasLotSer]) VALUES ('"
                    + name + "','" + name + "','" + name + "',101,1," + price + ",4,1,1,0)", "ItemInventory");
@@ -53,8 +61,7 @@ namespace Tests.Database
             using (var db = fx.Connect())
             {
                 int item = NewItem(db, "Recalc widget", 10);
-                int adj = NextDocNo(db, "tblAdj", "AdjID");
-                db.ExecNonQuery("INSERT INTO tblAdj (AdjID, AdjTranID, AdjLocationID, AdjDate) VALUES (" + adj + ",1,1,GETDATE())");
+                int adj = NewAdjustment(db);
                 db.ExecNonQuery("INSERT INTO tblAdjItem (AdjItemAdjID, AdjItemAdjTranID, AdjItemDisplayOrder, AdjItemItemID, AdjItemQuantity) VALUES (" + adj + ",1,1," + item + ",12)");
                 Move(db, 1, adj, 1, item, 12);
                 InventoryThreadHelper.RecalcAvail(fx.Session());
@@ -69,7 +76,7 @@ namespace Tests.Database
                 Assert.Equal(12m, Dec(db, string.Format(status, "OnHand")));
 
                 // a second adjustment takes 2 out
-                Move(db, 1, adj + 1, 1, item, -2);
+                Move(db, 1, NewAdjustment(db), 1, item, -2);
                 InventoryThreadHelper.RecalcAvailWithParam(item, fx.Session());
                 Assert.Equal(5m, Dec(db, string.Format(status, "Available")));
                 Assert.Equal(10m, Dec(db, "SELECT Quantity FROM ItemInventory WHERE NCItemInventoryID = " + item));
@@ -159,7 +166,7 @@ namespace Tests.Database
                 for (int i = 1; i <= 3; i++)
                 {
                     int item = NewItem(db, "Paged widget " + i, 10);
-                    Move(db, 1, NextDocNo(db, "tblAdj", "AdjID"), 1, item, i * 10);
+                    Move(db, 1, NewAdjustment(db), 1, item, i * 10);
                     items.Add(item);
                 }
                 db.ExecNonQuery(" EXEC sp_RecalcAvailWithParam '" + string.Join(",", items) + "'");

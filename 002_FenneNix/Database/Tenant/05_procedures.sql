@@ -17,6 +17,17 @@ BEGIN
     SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
     BEGIN TRAN;   -- saves start this from their own threads: one recalculation at a time, or the rows come twice
 
+    -- the fills of a deleted adjustment, receiver or vendor return go with it (their services delete the document and
+    -- its lines, then recalculate its items)
+    DELETE FROM [tblItemLotNumbers]
+    WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ILNoItemID] AS nvarchar(20)) + ',%')
+      AND (([ILNoTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLotNumbers].[ILNoSourceID] AND A.[AdjTranID] = 1))
+        OR ([ILNoTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLotNumbers].[ILNoSourceID] AND B.[BillTranID] = [tblItemLotNumbers].[ILNoTxnTypeID])));
+    DELETE FROM [tblItemLot]
+    WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemLotItemID] AS nvarchar(20)) + ',%')
+      AND (([ItemLotTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLot].[ItemLotSourceID] AND A.[AdjTranID] = 1))
+        OR ([ItemLotTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLot].[ItemLotSourceID] AND B.[BillTranID] = [tblItemLot].[ItemLotTxnTypeID])));
+
     DELETE FROM [tblItemAvailable]
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
 
@@ -471,7 +482,8 @@ BEGIN
 END
 GO
 
--- open PO ship-to splits to receive (vendor and / or a list of POs)
+-- open POs to receive (vendor and / or a list of POs): one row a PO and promise date, which ReceiverService.ReceiveFromPOs
+-- joins each PO line's dates to
 CREATE PROCEDURE [dbo].[sp_GetPurchaseOrderToReceive_ELVODEX]
     @VendorID int = NULL,
     @POs nvarchar(max) = NULL
@@ -480,8 +492,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @List nvarchar(max);
     SET @List = ',' + REPLACE(ISNULL(@POs, ''), ' ', '') + ',';
-    SELECT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILCntr], L.[SOILSOIDisplayOrder],
-           L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS [QuantityToReceive]
+    SELECT DISTINCT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate]
     FROM [tblSalesOrderItemLoc] L
     INNER JOIN [tblPO] P ON P.[POID] = L.[SOILSOID] AND P.[POTranID] = L.[SOILSOTranTypeID]
     INNER JOIN [tblPOItem] I ON I.[POIPOID] = L.[SOILSOID] AND I.[POITranID] = L.[SOILSOTranTypeID] AND I.[POISeqNo] = L.[SOILSOIDisplayOrder]
@@ -489,7 +500,7 @@ BEGIN
       AND ABS(ISNULL(L.[SOILShipped], 0)) < ABS(L.[SOILQuantity])
       AND (@VendorID IS NULL OR P.[POVendorID] = @VendorID)
       AND (@POs IS NULL OR @List LIKE '%,' + CAST(P.[POID] AS nvarchar(20)) + ',%')
-    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID], L.[SOILSOIDisplayOrder];
+    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID];
 END
 GO
 

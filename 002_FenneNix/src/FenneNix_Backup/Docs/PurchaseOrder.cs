@@ -639,7 +639,7 @@ namespace FenneNix
         {
             POI.LineNo = DBFunc.DBInt16Value(dr, "POISeqNo", 0);
             POI.LineInstructions = DBFunc.DBStringValue(dr, "POIComment", "");
-            POI.VendorPartNo = DBFunc.DBStringValue(dr, "POIPOID", "");
+            POI.VendorPartNo = DBFunc.DBStringValue(dr, "POIVendorPartNo", "");
             POI.Description = DBFunc.DBStringValue(dr, "POIDescription", "");
             POI.IsCleared = DBFunc.DBBoolValue(dr, "POIIsCleared", false);
             POI.Id = DBFunc.DBInt32Value(dr, "POICntr", 0);

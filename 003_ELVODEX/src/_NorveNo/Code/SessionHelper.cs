@@ -322,7 +322,9 @@ namespace ELVODEX
                     || tranType == RecordTypeEnum.Payment || tranType == RecordTypeEnum.CreditMemo 
                     || tranType == RecordTypeEnum.PurchaseInvoice || tranType == RecordTypeEnum.PurchaseReceive
                     || tranType == RecordTypeEnum.Production || tranType == RecordTypeEnum.InventoryReturn
-                    || tranType == RecordTypeEnum.Service)
+                    || tranType == RecordTypeEnum.Service
+                    || tranType == RecordTypeEnum.Receiver || tranType == RecordTypeEnum.VendorReturn // their documents have no Load of their own:
+                    || tranType == RecordTypeEnum.Adjustment || tranType == RecordTypeEnum.ValueAdjustment) // their services load them with lines
                 {
                     dynamic service = DataServiceHelper.GetService(tranType, session);
                     doc = service.LoadAll(docNo);

@@ -212,13 +212,11 @@ namespace FenneNix
             return LineItems.OfType<ReceiverLineItem>().ToList();
         }
 
-        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        /// <summary>A line for editing (a document held in session state has no session of its own: the editors
+        /// read its fill bins and lots through their own services).</summary>
         public ReceiverLineItem GetReceiverLineItemByLineId(int lineId)
         {
-            var line = GetReceiverLineItems().FirstOrDefault(l => l.Id == lineId);
-            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
-                line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
-            return line;
+            return GetReceiverLineItems().FirstOrDefault(l => l.Id == lineId);
         }
 
         /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>
@@ -331,6 +329,53 @@ namespace FenneNix
             }
             PostToLedger(line, posted, removed);
             return line;
+        }
+
+        /// <summary>Removes a line with its fills, renumbers the lines after it (and their fills), counts its purchase
+        /// order's received quantities again and takes the fills out of the ledger.</summary>
+        public bool DeleteLine(int lineId)
+        {
+            if (IsReadOnly)
+                throw new UIException(ValidationErrors.DocIsReadOnly);
+            var line = GetReceiverLineItems().FirstOrDefault(l => l.Id == lineId);
+            if (line == null)
+                return false;
+            DBConn db = AppSession.GetDBContext();
+            var removed = new List<FillBinBase>();
+            const string fills = "{0} WHERE ItemLotTxnTypeID = {1} AND ItemLotSourceID = {2} AND ItemLotItemID = {3} AND ItemLotRefNo3 = {4}";
+            const string lots = "{0} WHERE ILNoTxnTypeID = {1} AND ILNoSourceID = {2} AND ILNoItemID = {3} AND ILNoRefNo3 = {4}";
+            try
+            {
+                if (line.TrackLotOrSerial)
+                    removed.AddRange(new FillLotOrSerialService(AppSession) { DB = db }.List(TranType, DocNo, line.ItemRef.Id, null, null, line.LineNo));
+                else
+                    removed.AddRange(new FillBinService(AppSession) { DB = db }.List(TranType, DocNo, line.ItemRef.Id, null, null, line.LineNo));
+                db.ExecNonQuery(string.Format(lots, "DELETE FROM tblItemLotNumbers", (int)TranType, DocNo, line.ItemRef.Id, line.LineNo));
+                db.ExecNonQuery(string.Format(fills, "DELETE FROM tblItemLot", (int)TranType, DocNo, line.ItemRef.Id, line.LineNo));
+                new ReceiverLineItemService(AppSession) { DB = db }.Delete(lineId);
+                LineItems.Remove(line);
+                foreach (var other in GetReceiverLineItems().Where(l => l.LineNo > line.LineNo))
+                {
+                    short lineNo = Convert.ToInt16(other.LineNo - 1);
+                    db.ExecNonQuery(string.Format(lots, "UPDATE tblItemLotNumbers SET ILNoRefNo3 = " + lineNo, (int)TranType, DocNo, other.ItemRef.Id, other.LineNo));
+                    db.ExecNonQuery(string.Format(fills, "UPDATE tblItemLot SET ItemLotRefNo3 = " + lineNo, (int)TranType, DocNo, other.ItemRef.Id, other.LineNo));
+                    db.ExecNonQuery(string.Format("UPDATE tblBillItem SET BItemSeqNo = {0} WHERE BItemID = {1}", lineNo, other.Id));
+                    other.LineNo = lineNo;
+                }
+                if (line.LinkedInfo != null && line.LinkedInfo.DocNo != 0)
+                {
+                    db.ExecNonQuery(string.Format("exec sp_UpdatePOShipped {0}, {1}", DBFunc.FixString(line.LinkedInfo.DocNo.ToString()), (int)line.LinkedInfo.TranType));
+                    var poService = new PurchaseOrderService(AppSession) { DB = db };
+                    poService.UpdateStatus(poService.Load(line.LinkedInfo.DocNo), true);
+                }
+                CalculateAndSave(db);
+            }
+            finally
+            {
+                DBFunc.HandleCloseConnection(db);
+            }
+            PostToLedger(line, new List<FillBinBase>(), removed);
+            return true;
         }
 
         /// <summary>Fills a vendor return line from stock at the document's location and posts the fills. Lot and

@@ -134,7 +134,7 @@ namespace ELVODEX
                     res[1] = (SalesOrderLineItem)((SalesOrderBase)doc).LineItems.Where(i => i.Id == lineId).First();
                 }
             }
-            else if ((t == RecordTypeEnum.Receipt) || (t == RecordTypeEnum.PurchaseReturn))
+            else if ((t == RecordTypeEnum.Receipt) || (t == RecordTypeEnum.PurchaseReturn) || (t == RecordTypeEnum.Receiver) || (t == RecordTypeEnum.VendorReturn))
             {
                 ReceiverLineItem item = ((ReceiverBase)doc).GetReceiverLineItemByLineId(lineId);
                 res[1] = item;

@@ -197,7 +197,7 @@ namespace ELVODEX.Controllers
                 var rType = DataServiceHelper.GetRecordType(type);
                 ListModelHelper.DeleteRecord(rType, model.AppSession, id);
 
-                dynamic service = DataServiceHelper.GetService(rType, model.AppSession);
+                dynamic service = DataServiceHelper.GetService(RecordTypeEnum.PurchaseOrder, model.AppSession); // the order the receiver filled
                 dynamic doc = service.LoadAll(purchaseDocNo);
                 SessionHelper.SaveDocInSessionState(doc);
                 notice = new Notification { Message = UIMsgs.RecordDeleted, Type = NotificationTypeEnum.SaveResult, Layout = LayoutEnum.None };
