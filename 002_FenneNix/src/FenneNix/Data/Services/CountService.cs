@@ -220,6 +220,11 @@ namespace FenneNix
             }
             catch
             {
+                if (!adjustment.IsNew) // the adjustment made before the failure goes, or the count reads as finished by it
+                {
+                    adjSvc.ByPassCountCheck = true;
+                    adjSvc.Delete(adjustment.DocNo);
+                }
                 throw;
             }
             finally
