@@ -95,10 +95,10 @@ namespace Tests.Web
 
         /// <summary>An item of the group Parts (item/Add, then its edit form), with some stock at the main warehouse put
         /// in by an adjustment with a line (lineitem/AddItemToDoc, then SaveItemToDoc).</summary>
-        private int StockedItem(string name, string quantity)
+        private int StockedItem(string name, string quantity, string cost = "0")
         {
             string add = Open("/item/Add");
-            SiteResponse saved = Submit(Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "Name", name);
+            SiteResponse saved = Submit(Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "Name", name, "StdCost", cost);
             int item = int.Parse(Regex.Match(saved.Body ?? "", "^\"/item/Details/(\\d+)\"$").Groups[1].Value);
             int doc = SaveDoc("adjustment", "LocationRef", "1");
             Open("/adjustment/Details/" + doc);
@@ -120,8 +120,7 @@ namespace Tests.Web
                 + "&Columns[1].DisplayOrder=2&Columns[1].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
             Assert.True(lines.Contains(name), lines + Log(lines));
             // counted: 7 of the 10 in the system (its editor loads the line (countitem/g) and posts it back (countitem/s))
-            string id = Regex.Match(lines, "\\{[^{}]*" + name + "[^{}]*\\}").Value;
-            id = Regex.Match(id, "\"Id\":(\\d+)").Groups[1].Value;
+            string id = Regex.Match(lines, "\"Id\":(\\d+),\"DocNo\":" + count + ",\"ItemRef\":\\{\"Id\":\\d+,\"Name\":\"" + name + "\"").Groups[1].Value;   // the line's own, not its item's
             string line = Get("/countitem/g?nameId=" + count + "&id=" + id).Body ?? "";
             var form = new StringBuilder("QuantityCounted=7&DocNo=" + count + "&Id=" + id);
             foreach (string entity in new[] { "ItemRef", "BinRef", "UomRef" })
@@ -138,23 +137,27 @@ namespace Tests.Web
             Assert.Contains("-3", made);
         }
 
-        /// <summary>A line added to a value adjustment as its page does (lineitem/AddItemToDoc, SaveItemToDoc with the
-        /// amount): the item reaches the document's own line code (ValueAdjustment.AddLineItem), which looks for the
-        /// valuation layers of its stock; with the inventory ledger kept only in SaaS mode (IsSaaS False in Web.config)
-        /// the stock has none, and the program says so.</summary>
+        /// <summary>A line of +20.00 added to a value adjustment as its page does (lineitem/AddItemToDoc, SaveItemToDoc
+        /// with the amount), with IsSaaS off as shipped: the stock's valuation layer (its adjustment's 4 at the item's cost
+        /// 1.50, kept by sp_RecalcAvailWithParam) takes it; the document's line shows the item's value before and after,
+        /// and deleted (lineitem/DeleteLine) the line takes the change back.</summary>
         [Fact]
-        public void ValueAdjustmentLineOfAnItemInStockReachesItsValuationStack()
+        public void ValueAdjustmentLineOfAnItemInStockChangesItsValue()
         {
             string name = "Pump Seal " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            int item = StockedItem(name, "4");
+            int item = StockedItem(name, "4", "1.5");
             int doc = SaveDoc("valueadjustment", "LocationRef", "1");
             Open("/valueadjustment/Details/" + doc);
             string tran = ((int)RecordType.ValueAdjustment).ToString();
             string added = Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=0").Body ?? "";
             Assert.True(added.Contains("\"FullName\":\"" + name + "\"") && added.Contains("\"TransactionType\":" + tran), added);
             string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=1", cookies).Body ?? "";
-            Assert.Contains(global::FenneNix.Resources.ValidationErrors.NoValueAdjTargets, line);
-            Open("/valueadjustment/Details/" + doc);
+            Assert.True(line.Contains("\"Amount\":20") && !line.Contains("\"Title\":\"Error\""), line + Log(line));
+            string shown = Text(Open("/valueadjustment/Details/" + doc));
+            Assert.Matches(name + "\\s+1\\s+20\\.0000\\s.*\\s6\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
+            string id = Regex.Match(line, "^\\{\"Id\":(\\d+)").Groups[1].Value;
+            Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/DeleteLine?lineId=" + id + "&tranType=" + tran + "&docNo=" + doc).Body);
+            Assert.DoesNotContain(name, Open("/valueadjustment/Details/" + doc));
         }
     }
 }

@@ -157,7 +157,7 @@ CREATE VIEW [dbo].[elvodex_qryItemTransactionList]
 AS
 SELECT L.[ItemLotID] AS [Id], L.[ItemLotSourceID] AS [DocNo], L.[ItemLotTxnTypeID] AS [TranType], ISNULL(D.[Date], L.[ItemLotCreateDate]) AS [Date],
        L.[ItemLotCreateDate] AS [PromiseDate], L.[ItemLotItemID] AS [ItemID], B.[LocID],
-       CAST(ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
+       CAST(ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
        L.[ItemLotQty] AS [Quantity], D.[RelatedToTypeId], D.[RelatedToId], D.[SalesRepId],
        CAST(CASE WHEN L.[ItemLotTxnTypeID] IN (7, 640) THEN -L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [Committed],
        CAST(CASE WHEN L.[ItemLotTxnTypeID] IN (3, 9) AND L.[ItemLotQty] < 0 THEN -L.[ItemLotQty] ELSE 0 END AS decimal(18,4)) AS [Allocated],
@@ -177,7 +177,7 @@ SELECT L.[ItemLotID] * 2 AS [Id], L.[ItemLotTxnTypeID] AS [TranType], L.[ItemLot
        L.[ItemLotRefNo1] AS [Ref1], L.[ItemLotRefNo2] AS [Ref2], L.[ItemLotRefNo3] AS [Ref3], L.[ItemLotBinID] AS [BinRef_Id], L.[ItemLotQty] AS [Quantity],
        L.[ItemLotCreateDate] AS [ModifiedDate], B.[LocID] AS [LocRef_Id],
        [dbo].[fn_GetLineConversionForFillBin_ELVODEX](L.[ItemLotTxnTypeID], L.[ItemLotSourceID], L.[ItemLotItemID], L.[ItemLotRefNo1], L.[ItemLotRefNo2], L.[ItemLotRefNo3]) AS [UomConversionRate],
-       CAST(ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
+       CAST(ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0) AS decimal(18,4)) AS [ValueAmount],
        I.[SalesDesc] AS [Description], CAST(NULL AS nvarchar(255)) AS [LotOrSerialNo], CAST(NULL AS nvarchar(255)) AS [PartOf],
        CAST(NULL AS int) AS [WarrantyTypeRef_Id], CAST(NULL AS int) AS [WarrantyDays], CAST(NULL AS int) AS [LotOrSerialRef_Id], L.[ItemLotQty] AS [MovementQuantity]
 FROM [tblItemLot] L
@@ -188,7 +188,7 @@ UNION ALL
 SELECT N.[ILNoID] * 2 + 1, N.[ILNoTxnTypeID], N.[ILNoSourceID], N.[ILNoItemID], N.[ILNoRefNo1], N.[ILNoRefNo2], N.[ILNoRefNo3], N.[ILNoBinID], N.[ILNoQuantity],
        N.[ILNoCreateDate], B.[LocID],
        [dbo].[fn_GetLineConversionForFillBin_ELVODEX](N.[ILNoTxnTypeID], N.[ILNoSourceID], N.[ILNoItemID], N.[ILNoRefNo1], N.[ILNoRefNo2], N.[ILNoRefNo3]),
-       ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
+       ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
        ISNULL(N.[ILNoComment], I.[SalesDesc]), N.[ILNoNumber], N.[ILNoPartOf], N.[ILNoWarrantyTypeID], N.[ILNoWarrantyDays], S.[TableID], N.[ILNoQuantity]
 FROM [tblItemLotNumbers] N
 INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]

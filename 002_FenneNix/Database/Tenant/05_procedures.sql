@@ -82,6 +82,89 @@ BEGIN
     SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
                              FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+
+    -- the on-premises inventory ledger (with IsSaaS on, InventoryLedgerService writes it as the documents post their fills):
+    -- a tblItemLotValuation row for every fill (lot / serial fills of tracked items), sources (quantity in) valued at their
+    -- line's cost (receiver, adjustment; else the item's cost), and each use (quantity out) linked first in, first out to
+    -- the sources it takes from (tblItemLotValutionSourceUse, negative quantity and amount), as value adjustments read them
+    DELETE FROM [tblItemLotValutionSourceUse] WHERE [SourceId] IN (SELECT V.[Id] FROM [tblItemLotValuation] V
+            WHERE (V.[RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = V.[TableId]))
+               OR (V.[RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = V.[TableId])))
+        OR [UseId] IN (SELECT V.[Id] FROM [tblItemLotValuation] V
+            WHERE (V.[RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = V.[TableId]))
+               OR (V.[RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = V.[TableId])));
+    DELETE FROM [tblItemLotValuation]
+    WHERE ([RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = [tblItemLotValuation].[TableId]))
+       OR ([RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = [tblItemLotValuation].[TableId]));
+
+    INSERT INTO [tblItemLotValuation] ([RecordType], [TableId], [Quantity], [ValueAmount], [MovementStartDate], [IsSource], [IsConsumed], [IsCosted], [IsValueAdj], [IsBinOrLocMove])
+    SELECT 1120, L.[ItemLotID], L.[ItemLotQty], 0, L.[ItemLotCreateDate], 0, 0, 0, 0, 0
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    WHERE ISNULL(I.[HasLotSer], 0) = 0 AND L.[ItemLotTxnTypeID] <> 21 AND L.[ItemLotQty] <> 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%')
+      AND NOT EXISTS (SELECT 1 FROM [tblItemLotValuation] V WHERE V.[RecordType] = 1120 AND V.[TableId] = L.[ItemLotID]);
+    INSERT INTO [tblItemLotValuation] ([RecordType], [TableId], [Quantity], [ValueAmount], [MovementStartDate], [IsSource], [IsConsumed], [IsCosted], [IsValueAdj], [IsBinOrLocMove])
+    SELECT 1130, N.[ILNoID], N.[ILNoQuantity], 0, N.[ILNoCreateDate], 0, 0, 0, 0, 0
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    WHERE I.[HasLotSer] = 1 AND N.[ILNoTxnTypeID] <> 21 AND N.[ILNoQuantity] <> 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%')
+      AND NOT EXISTS (SELECT 1 FROM [tblItemLotValuation] V WHERE V.[RecordType] = 1130 AND V.[TableId] = N.[ILNoID]);
+
+    CREATE TABLE #Ledger ([Id] int, [ItemID] int, [Lot] nvarchar(255), [Qty] decimal(18,4), [Dt] datetime, [Cost] decimal(18,5), [Upto] decimal(18,4), [Unit] decimal(18,5));
+    INSERT INTO #Ledger ([Id], [ItemID], [Lot], [Qty], [Dt], [Cost])
+    SELECT V.[Id], L.[ItemLotItemID], '', L.[ItemLotQty], L.[ItemLotCreateDate],
+           COALESCE((SELECT TOP 1 B.[BItemCostPer] FROM [tblBillItem] B WHERE L.[ItemLotTxnTypeID] = 2 AND B.[BItemBillTranID] = 2
+                       AND B.[BItemBillID] = L.[ItemLotSourceID] AND B.[BitemItemID] = L.[ItemLotItemID] AND B.[BItemSeqNo] = L.[ItemLotRefNo3]),
+                    (SELECT TOP 1 A.[AdjItemCostPer] FROM [tblAdjItem] A WHERE L.[ItemLotTxnTypeID] = 1 AND A.[AdjItemAdjTranID] = 1
+                       AND A.[AdjItemAdjID] = L.[ItemLotSourceID] AND A.[AdjItemItemID] = L.[ItemLotItemID]),
+                    I.[AvgCost], I.[StdCost], 0)
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    WHERE ISNULL(V.[IsValueAdj], 0) = 0 AND ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%');
+    INSERT INTO #Ledger ([Id], [ItemID], [Lot], [Qty], [Dt], [Cost])
+    SELECT V.[Id], N.[ILNoItemID], N.[ILNoNumber], N.[ILNoQuantity], N.[ILNoCreateDate],
+           COALESCE((SELECT TOP 1 B.[BItemCostPer] FROM [tblBillItem] B WHERE N.[ILNoTxnTypeID] = 2 AND B.[BItemBillTranID] = 2
+                       AND B.[BItemBillID] = N.[ILNoSourceID] AND B.[BitemItemID] = N.[ILNoItemID] AND B.[BItemSeqNo] = N.[ILNoRefNo3]),
+                    (SELECT TOP 1 A.[AdjItemCostPer] FROM [tblAdjItem] A WHERE N.[ILNoTxnTypeID] = 1 AND A.[AdjItemAdjTranID] = 1
+                       AND A.[AdjItemAdjID] = N.[ILNoSourceID] AND A.[AdjItemItemID] = N.[ILNoItemID]),
+                    I.[AvgCost], I.[StdCost], 0)
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    WHERE ISNULL(V.[IsValueAdj], 0) = 0 AND I.[HasLotSer] = 1
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%');
+
+    UPDATE V SET [Quantity] = T.[Qty], [IsSource] = CASE WHEN T.[Qty] > 0 THEN 1 ELSE 0 END,
+                 [ValueAmount] = CASE WHEN T.[Qty] > 0 THEN ROUND(T.[Qty] * T.[Cost], 5) ELSE V.[ValueAmount] END
+    FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id];
+    DELETE FROM [tblItemLotValutionSourceUse] WHERE [Quantity] <> 0 AND ([SourceId] IN (SELECT [Id] FROM #Ledger) OR [UseId] IN (SELECT [Id] FROM #Ledger));
+
+    -- first in, first out: each source and use covers a stretch of its item's (and lot's) quantity in and out, oldest first;
+    -- a use takes from a source the stretch they share, at the source's unit cost with its value adjustments
+    UPDATE T SET [Upto] = (SELECT SUM(ABS(T2.[Qty])) FROM #Ledger T2 WHERE T2.[ItemID] = T.[ItemID] AND T2.[Lot] = T.[Lot]
+                             AND ((T2.[Qty] > 0 AND T.[Qty] > 0) OR (T2.[Qty] < 0 AND T.[Qty] < 0))
+                             AND (T2.[Dt] < T.[Dt] OR (T2.[Dt] = T.[Dt] AND T2.[Id] <= T.[Id]))),
+                 [Unit] = CASE WHEN T.[Qty] > 0 THEN (ROUND(T.[Qty] * T.[Cost], 5) + ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A
+                             WHERE A.[UseId] = T.[Id] AND A.[Quantity] = 0), 0)) / T.[Qty] ELSE 0 END
+    FROM #Ledger T;
+    INSERT INTO [tblItemLotValutionSourceUse] ([SourceId], [UseId], [Quantity], [Amount])
+    SELECT P.[SourceId], P.[UseId], -P.[Take], -ROUND(P.[Take] * P.[Unit], 5)
+    FROM (SELECT S.[Id] AS [SourceId], U.[Id] AS [UseId], S.[Unit],
+                 CASE WHEN S.[Upto] < U.[Upto] THEN S.[Upto] ELSE U.[Upto] END
+                 - CASE WHEN S.[Upto] - S.[Qty] > U.[Upto] + U.[Qty] THEN S.[Upto] - S.[Qty] ELSE U.[Upto] + U.[Qty] END AS [Take]
+          FROM #Ledger S INNER JOIN #Ledger U ON U.[ItemID] = S.[ItemID] AND U.[Lot] = S.[Lot] AND U.[Qty] < 0
+          WHERE S.[Qty] > 0) P
+    WHERE P.[Take] > 0;
+    UPDATE V SET [ValueAmount] = ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0),
+                 [IsCosted] = CASE WHEN ISNULL((SELECT SUM(A.[Quantity]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0) = V.[Quantity] THEN 1 ELSE 0 END
+    FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id]
+    WHERE T.[Qty] < 0;
+    UPDATE V SET [IsCosted] = 1 FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id] WHERE T.[Qty] > 0;
+    DROP TABLE #Ledger;
     COMMIT TRAN;
 END
 GO
@@ -117,7 +200,7 @@ BEGIN
 
     INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
     SELECT @TxnID, L.[ItemLotItemID], B.[LocID], L.[ItemLotBinID], NULL, L.[ItemLotQty],
-           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
+           ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
            @TxnDate
     FROM [tblItemLot] L
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
@@ -127,7 +210,7 @@ BEGIN
 
     INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
     SELECT @TxnID, N.[ILNoItemID], B.[LocID], N.[ILNoBinID], N.[ILNoNumber], N.[ILNoQuantity],
-           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
+           ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
            @TxnDate
     FROM [tblItemLotNumbers] N
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
@@ -1642,7 +1725,8 @@ END
 GO
 
 -- the valuation layers an item's value adjustment can change: receipts (and other incoming rows) up to the date, for a lot / location /
--- document when given, with the quantity and value not yet used
+-- document when given, with the quantity and value not yet used (uses are links of negative quantity and amount from the source,
+-- value adjustments links of quantity 0 to it)
 CREATE PROCEDURE [dbo].[sp_GetValuationStack_ELVODEX]
     @ItemID int,
     @Date datetime,
@@ -1656,8 +1740,8 @@ BEGIN
     SELECT V.[Id], V.[RecordType], V.[TableId], L.[ItemLotTxnTypeID] AS [TranType], L.[ItemLotSourceID] AS [DocNo], L.[ItemLotItemID] AS [ItemRef_Id],
            L.[ItemLotRefNo1] AS [Ref1], L.[ItemLotRefNo2] AS [Ref2], L.[ItemLotRefNo3] AS [Ref3], L.[ItemLotBinID] AS [BinRef_Id], B.[LocID] AS [LocationRef_Id],
            CAST(NULL AS nvarchar(255)) AS [LotOrSerialNo],
-           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [Quantity],
-           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [OldValue],
+           V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [Quantity],
+           V.[ValueAmount] + ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id] OR (U.[UseId] = V.[Id] AND U.[Quantity] = 0)), 0) AS [OldValue],
            CAST(0 AS decimal(18,4)) AS [Amount], V.[SourceUseId]
     FROM [tblItemLotValuation] V
     INNER JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
@@ -1665,12 +1749,12 @@ BEGIN
     WHERE L.[ItemLotItemID] = @ItemID AND L.[ItemLotQty] > 0 AND L.[ItemLotCreateDate] <= @Date
       AND (@LocID IS NULL OR B.[LocID] = @LocID)
       AND (@DocNo IS NULL OR (L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType))
-      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+      AND V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
     UNION ALL
     SELECT V.[Id], V.[RecordType], V.[TableId], N.[ILNoTxnTypeID], N.[ILNoSourceID], N.[ILNoItemID], N.[ILNoRefNo1], N.[ILNoRefNo2], N.[ILNoRefNo3],
            N.[ILNoBinID], B.[LocID], N.[ILNoNumber],
-           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
-           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           V.[ValueAmount] + ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id] OR (U.[UseId] = V.[Id] AND U.[Quantity] = 0)), 0),
            0, V.[SourceUseId]
     FROM [tblItemLotValuation] V
     INNER JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
@@ -1679,12 +1763,14 @@ BEGIN
       AND (@LotSer IS NULL OR N.[ILNoNumber] = @LotSer)
       AND (@LocID IS NULL OR B.[LocID] = @LocID)
       AND (@DocNo IS NULL OR (N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType))
-      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+      AND V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
     ORDER BY 5, 1;
 END
 GO
 
--- a value adjustment's lines with the valuation layers they change (SourceUseId of a layer row = the adjustment line)
+-- a value adjustment's lines with what they change: the adjustment's own fill of each line's item (a bin, or a lot / serial
+-- number) with its ledger row (IsValueAdj), linked to each valuation layer it adjusts by a row of tblItemLotValutionSourceUse
+-- of quantity 0 and the amount (ValueAdjustment.MakeLedgerEntries); a layer's old value leaves this adjustment out
 CREATE PROCEDURE [dbo].[sp_LoadValuationItems_ELVODEX]
     @DocNo int
 AS
@@ -1694,21 +1780,27 @@ BEGIN
            A.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], A.[VAIDescription] AS [Description], I.[NCItemTypeID] AS [NCItemTypeId], I.[HasLotSer],
            A.[AssetAccountRef] AS [AssetAccountId], AC.[FullName] AS [AssetAccountName], AC.[ListID] AS [AssetAccountExternalId],
            COALESCE(L.[ItemLotBinID], N.[ILNoBinID]) AS [BinRef_Id], N.[ILNoNumber] AS [LotOrSerialNo], V.[TableId], V.[RecordType],
-           BN.[BinName], BN.[LocID], LC.[LocLocation], V.[Amount] AS [ValueAmount], V.[OldValue] AS [SourceUseAmount],
-           V.[Amount] AS [TargetValueAmount], V.[Quantity] AS [TargetQuantity],
-           COALESCE(L.[ItemLotSourceID], N.[ILNoSourceID]) AS [TargetDocNo], COALESCE(L.[ItemLotTxnTypeID], N.[ILNoTxnTypeID]) AS [TargetTranType],
-           COALESCE(L.[ItemLotRefNo1], N.[ILNoRefNo1]) AS [TargetRef1], COALESCE(L.[ItemLotRefNo2], N.[ILNoRefNo2]) AS [TargetRef2],
-           COALESCE(L.[ItemLotRefNo3], N.[ILNoRefNo3]) AS [TargetRef3], V.[SourceUseId] AS [UseId], V.[TableId] AS [TargetTableId], V.[Id] AS [SourceUse_Id]
+           BN.[BinName], BN.[LocID], LC.[LocLocation], COALESCE(L.[ValueAmount], N.[ValueAmount]) AS [ValueAmount], S.[Amount] AS [SourceUseAmount],
+           T.[ValueAmount] + ISNULL((SELECT SUM(X.[Amount]) FROM [tblItemLotValutionSourceUse] X
+                                     WHERE X.[SourceId] = T.[Id] OR (X.[UseId] = T.[Id] AND X.[Quantity] = 0 AND X.[Id] <> S.[Id])), 0) AS [TargetValueAmount],
+           T.[Quantity] + ISNULL((SELECT SUM(X.[Quantity]) FROM [tblItemLotValutionSourceUse] X WHERE X.[SourceId] = T.[Id]), 0) AS [TargetQuantity],
+           COALESCE(TL.[ItemLotSourceID], TN.[ILNoSourceID]) AS [TargetDocNo], COALESCE(TL.[ItemLotTxnTypeID], TN.[ILNoTxnTypeID]) AS [TargetTranType],
+           COALESCE(TL.[ItemLotRefNo1], TN.[ILNoRefNo1]) AS [TargetRef1], COALESCE(TL.[ItemLotRefNo2], TN.[ILNoRefNo2]) AS [TargetRef2],
+           COALESCE(TL.[ItemLotRefNo3], TN.[ILNoRefNo3]) AS [TargetRef3], T.[Id] AS [UseId], T.[TableId] AS [TargetTableId], S.[Id] AS [SourceUse_Id]
     FROM [tblValAdjItem] A
     LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = A.[VAIItemID]
     LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = A.[NCUnitOfMeasureID]
     LEFT JOIN [Account] AC ON AC.[NCAccountID] = A.[AssetAccountRef]
-    LEFT JOIN [tblItemLotValuation] V ON V.[SourceUseId] = A.[VAICntr]
-    LEFT JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
-    LEFT JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    LEFT JOIN [tblItemLot] L ON L.[ItemLotTxnTypeID] = 21 AND L.[ItemLotSourceID] = A.[VAIValAdjID] AND L.[ItemLotItemID] = A.[VAIItemID] AND ISNULL(I.[HasLotSer], 0) = 0
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoTxnTypeID] = 21 AND N.[ILNoSourceID] = A.[VAIValAdjID] AND N.[ILNoItemID] = A.[VAIItemID] AND I.[HasLotSer] = 1
+    LEFT JOIN [tblItemLotValuation] V ON V.[IsValueAdj] = 1 AND ((V.[RecordType] = 1120 AND V.[TableId] = L.[ItemLotID]) OR (V.[RecordType] = 1130 AND V.[TableId] = N.[ILNoID]))
+    LEFT JOIN [tblItemLotValutionSourceUse] S ON S.[SourceId] = V.[Id] AND S.[Quantity] = 0
+    LEFT JOIN [tblItemLotValuation] T ON T.[Id] = S.[UseId]
+    LEFT JOIN [tblItemLot] TL ON T.[RecordType] = 1120 AND TL.[ItemLotID] = T.[TableId]
+    LEFT JOIN [tblItemLotNumbers] TN ON T.[RecordType] = 1130 AND TN.[ILNoID] = T.[TableId]
     LEFT JOIN [tblBin] BN ON BN.[BinID] = COALESCE(L.[ItemLotBinID], N.[ILNoBinID])
     LEFT JOIN [tblLocations] LC ON LC.[LocID] = BN.[LocID]
     WHERE A.[VAIValAdjID] = @DocNo
-    ORDER BY A.[VAIDisplayOrder], V.[Id];
+    ORDER BY A.[VAIDisplayOrder], V.[Id], S.[Id];
 END
 GO
