@@ -85,6 +85,12 @@ SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1,
 FROM [refDocStatusAppliesTo] A INNER JOIN [refDocStatusType] S ON S.[Id] = A.[DocStatusTypeId]
 ORDER BY A.[AppliesToTranTypeId], S.[Id];
 GO
+-- a purchase order cloned (purchaseorderController.saveclone) is saved in the status of type Unspecified (StatusTypeEnum)
+INSERT INTO [refDocStatusType] ([Id],[Name],[Description],[CanReplicate],[IsClosed],[IsSystem],[DisplayOrder],[IsActive]) VALUES (1010,'Unspecified',NULL,1,0,1,101,1);
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (1010,6);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 6, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 1010;
+GO
 -- a quote closes won (converted to a sales order, QuoteService/SalesOrderBase) or lost
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (610,13),(620,13);
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])

@@ -397,6 +397,11 @@ BEGIN
     SET [POAmount] = ISNULL((SELECT SUM(P.[POIQuantity] * P.[POICostPer]) FROM [tblPOItem] P
                              WHERE P.[POIPOID] = @DocNo AND P.[POITranID] = @TranType), 0)
     WHERE [POID] = @DocNo AND [POTranID] = @TranType;
+    -- an order made by the program (linked POs, reorder analysis) names only its vendor: it is paid to the vendor's first
+    -- address (the order is read joined to its pay-to address)
+    UPDATE [tblPO]
+    SET [POPayToId] = (SELECT MIN(A.[SeqNo]) FROM [tblVendorAddresses] A WHERE A.[VendorID] = [tblPO].[POVendorID])
+    WHERE [POID] = @DocNo AND [POTranID] = @TranType AND ISNULL([POPayToId], 0) = 0;
 END
 GO
 
@@ -561,6 +566,13 @@ BEGIN
             [SOILSOIDisplayOrder] = @LineNo, [SOILDisplayOrder] = @LineNo, [SOILSOIDShipDate] = @ShipDate, [SOILShipDate] = @ShipDate,
             [SOILAddSeqNo] = @AddSeqNo, [SOILQuantity] = @Quantity - ISNULL(@Canceled, 0), [SOILShipped] = @Shipped, [SOILCustomerID] = @CustomerID
         WHERE [SOILCntr] = @Id;
+    -- a purchase order line's quantity is the sum of its splits (the line does not save it), also for lines saved without
+    -- their order (a clone's, a linked PO's), as sp_UpdatePOVariables sets it when the order is saved
+    IF @TranType = 6
+        UPDATE [tblPOItem]
+        SET [POIQuantity] = (SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L
+                             WHERE L.[SOILSOID] = @DocNo AND L.[SOILSOTranTypeID] = 6 AND L.[SOILSOIDisplayOrder] = @LineNo)
+        WHERE [POIPOID] = @DocNo AND [POITranID] = 6 AND [POISeqNo] = @LineNo;
     SELECT @Id AS [Id];
 END
 GO

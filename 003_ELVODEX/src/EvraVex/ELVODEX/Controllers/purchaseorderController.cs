@@ -219,6 +219,24 @@ namespace ELVODEX.Controllers
             try
             {
                 model = new PurchaseOrderBaseEditModel(RecordTypeEnum.PurchaseOrder);
+                // the documents' purchased lines linked to POs (DependencyModel prepares the links, a new one ordering what
+                // its line still needs; DependencyService makes the POs); the first PO made opens in its editor
+                var dependencies = new DependencyModel();
+                var links = new System.Collections.Generic.List<LinkedPO>();
+                foreach (int docNo in docNos)
+                {
+                    dependencies.PrepareLinkedPOs(docNo, DataServiceHelper.GetRecordType(recordType));
+                    foreach (var link in dependencies.LinkedPOs)
+                    {
+                        if (link.IsNew)
+                            link.Quantity = link.QuantityRequired;
+                        links.Add(link);
+                    }
+                }
+                var made = new DependencyService(model.AppSession).CreateLinkedPOs(links);
+                if (made.Count == 0)
+                    throw new UIException(UIMsgs.CreateLinkedPO_NoItemsSelected);
+                model.LoadAll(made[0].DocNo);
             }
             catch (Exception ex)
             {
