@@ -37,17 +37,17 @@ namespace ELVODEX.Controllers
 
                 if (rType != 0)
                 {
-                    if (rType == (int)RecordTypeEnum.PuchasingROAResult)
+                    if (rType == (int)RecordTypeEnum.PurchaseOrder)
                     {
-                        model.Data.RecordType = RecordTypeEnum.PuchasingROAResult;
+                        model.Data.RecordType = RecordTypeEnum.PurchaseOrder;
                     }
                     else
                     {
-                        model.Data.RecordType = RecordTypeEnum.ProdROAResult;
+                        model.Data.RecordType = RecordTypeEnum.WorkOrder;
                     }
                 }
                 model.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ReorderAnalysis) + (model.Data.Id == 0 ? "" : " - " + model.Data.Name)
-                    + " " + (model.Data.RecordType == RecordTypeEnum.PuchasingROAResult ? global::Resources.MiscLabels.Purchasing : global::Resources.MiscLabels.Production);
+                    + " " + (model.Data.RecordType == RecordTypeEnum.PurchaseOrder ? global::Resources.MiscLabels.Purchasing : global::Resources.MiscLabels.Production);
             }
             catch (Exception ex)
             {
@@ -222,8 +222,8 @@ namespace ELVODEX.Controllers
                 var recordType = DataServiceHelper.GetRecordType(rType);
                 switch (recordType)
                 {
-                    case RecordTypeEnum.ProdROAResult: count = reorder.ProcessWorkOrders(id, list.ToArray(), useSuggestedQty, addToExistingDoc).Count; break;
-                    case RecordTypeEnum.PuchasingROAResult: count = reorder.ProcessPurchaseOrders(id, list.ToArray(), useSuggestedQty, addToExistingDoc, locId).Count; break;
+                    case RecordTypeEnum.WorkOrder: count = reorder.ProcessWorkOrders(id, list.ToArray(), useSuggestedQty, addToExistingDoc).Count; break;
+                    case RecordTypeEnum.PurchaseOrder: count = reorder.ProcessPurchaseOrders(id, list.ToArray(), useSuggestedQty, addToExistingDoc, locId).Count; break;
                 }
             }
             catch (Exception ex)
