@@ -82,11 +82,32 @@ BEGIN
     SET [Quantity] = ISNULL((SELECT SUM(A.[SumQty] + A.[Committed] + A.[Allocated] - A.[RMA] - A.[InTransit])
                              FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
+    COMMIT TRAN;
+    EXEC [dbo].[sp_RecalcValuationWithParam_ELVODEX] @ItemIDs;
+END
+GO
 
-    -- the on-premises inventory ledger (with IsSaaS on, InventoryLedgerService writes it as the documents post their fills):
-    -- a tblItemLotValuation row for every fill (lot / serial fills of tracked items), sources (quantity in) valued at their
-    -- line's cost (receiver, adjustment; else the item's cost), and each use (quantity out) linked first in, first out to
-    -- the sources it takes from (tblItemLotValutionSourceUse, negative quantity and amount), as value adjustments read them
+CREATE PROCEDURE [dbo].[sp_RecalcAvail]
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC [dbo].[sp_RecalcAvailWithParam] NULL;
+END
+GO
+
+-- the on-premises inventory ledger (with IsSaaS on, InventoryLedgerService writes it as the documents post their fills):
+-- a tblItemLotValuation row for every fill (lot / serial fills of tracked items), sources (quantity in) valued at their
+-- line's cost (receiver, adjustment; else the item's cost), and each use (quantity out) linked first in, first out to
+-- the sources it takes from (tblItemLotValutionSourceUse, negative quantity and amount), as value adjustments read them
+-- (sp_RecalcAvailWithParam runs it for the items it recalculated, once their availability is saved)
+CREATE PROCEDURE [dbo].[sp_RecalcValuationWithParam_ELVODEX]
+    @ItemIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+    BEGIN TRAN;
     DELETE FROM [tblItemLotValutionSourceUse] WHERE [SourceId] IN (SELECT V.[Id] FROM [tblItemLotValuation] V
             WHERE (V.[RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = V.[TableId]))
                OR (V.[RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = V.[TableId])))
@@ -166,14 +187,6 @@ BEGIN
     UPDATE V SET [IsCosted] = 1 FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id] WHERE T.[Qty] > 0;
     DROP TABLE #Ledger;
     COMMIT TRAN;
-END
-GO
-
-CREATE PROCEDURE [dbo].[sp_RecalcAvail]
-AS
-BEGIN
-    SET NOCOUNT ON;
-    EXEC [dbo].[sp_RecalcAvailWithParam] NULL;
 END
 GO
 
