@@ -197,7 +197,7 @@ namespace ELVODEX.Controllers
                 var rType = DataServiceHelper.GetRecordType(type);
                 ListModelHelper.DeleteRecord(rType, model.AppSession, id);
 
-                dynamic service = DataServiceHelper.GetService(rType, model.AppSession);
+                dynamic service = DataServiceHelper.GetService(RecordTypeEnum.PurchaseOrder, model.AppSession); // the order the receiver filled
                 dynamic doc = service.LoadAll(purchaseDocNo);
                 SessionHelper.SaveDocInSessionState(doc);
                 notice = new Notification { Message = UIMsgs.RecordDeleted, Type = NotificationTypeEnum.SaveResult, Layout = LayoutEnum.None };
@@ -219,6 +219,24 @@ namespace ELVODEX.Controllers
             try
             {
                 model = new PurchaseOrderBaseEditModel(RecordTypeEnum.PurchaseOrder);
+                // the documents' purchased lines linked to POs (DependencyModel prepares the links, a new one ordering what
+                // its line still needs; DependencyService makes the POs); the first PO made opens in its editor
+                var dependencies = new DependencyModel();
+                var links = new System.Collections.Generic.List<LinkedPO>();
+                foreach (int docNo in docNos)
+                {
+                    dependencies.PrepareLinkedPOs(docNo, DataServiceHelper.GetRecordType(recordType));
+                    foreach (var link in dependencies.LinkedPOs)
+                    {
+                        if (link.IsNew)
+                            link.Quantity = link.QuantityRequired;
+                        links.Add(link);
+                    }
+                }
+                var made = new DependencyService(model.AppSession).CreateLinkedPOs(links);
+                if (made.Count == 0)
+                    throw new UIException(UIMsgs.CreateLinkedPO_NoItemsSelected);
+                model.LoadAll(made[0].DocNo);
             }
             catch (Exception ex)
             {
