@@ -633,6 +633,120 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (630,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"},{"DisplayOrder":2,"PropertyName":"RecordType"},{"DisplayOrder":3,"PropertyName":"StatusType"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
 
+-- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
+-- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,
+-- LabelContainerPreviewModel's default) and an item label on it (SavedTemplate, TemplateType 3: the label designer's units,
+-- LabelDesign Type 100 = Item); the default form template of each document whose details page prints (TemplateType 1,
+-- IsDefault: FormTemplateService.GetTemplateDefaultId), Razor text run on TemplateProcessorModel (TemplateHelper's DATA/LINEITEM)
+INSERT INTO [CssTheme] ([Name],[StyleSheetText]) VALUES
+('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#2c5781} .editable_color{color:#2c5781} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{background:#2c5781;color:white}'),
+('No Style','body{font-family:Arial,sans-serif} .editable_logo{position:absolute} div.editable_margin{padding:10px}');
+INSERT INTO [SavedLabelSize] ([Name],[PageWidth],[PageHeight],[LeftMargin],[TopMargin],[Rows],[Columns],[LabelWidth],[LabelHeight],[HorizantalPitch],[VerticalPitch],[ColumnDirection],[IsSystem],[UnitOfMeasurement],[IsActive])
+VALUES ('Letter 2 x 4 in',8.5,11,0.16,0.5,5,2,4,2,0.19,0,1,1,0,1);
+INSERT INTO [SavedTemplate] ([FormatType],[TemplateType],[Name],[Description],[IsCustom],[RecordType],[IncludeLineItems],[IncludeLineItemDetails],[SavedLabelSizeId],[IsDefault],[IsActive],[FormContainerJson])
+VALUES (1,3,N'Item label',N'Name, description, price and barcode of an item',0,100,0,0,1,0,1,N'[{"Type":0,"PropertyName":"Name","Caption":"Name","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":5,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":0,"PropertyName":"Description","Caption":"Description","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":30,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":0,"PropertyName":"Price","Caption":"Price","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":55,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":8,"PropertyName":"Name","Caption":"Name","ShowLabel":true,"Symbology":"1","LabelDesign":{"Type":100,"Position":{"X":80,"Y":5},"Size":{"Width":180,"Height":40},"Font":{"font":"Arial","size":"12px"}}}]');
+GO
+INSERT INTO [SavedTemplate] ([FormatType],[TemplateType],[Name],[Description],[IsCustom],[TemplateText],[RecordType],[IsDefault],[IsRawHtmlMethod],[IsActive]) VALUES
+(1,1,N'Sales Order',N'The default sales order form',0,N'@using ELVODEX
+<html><head><title>Sales Order @Html.DATA("SalesOrder.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Sales Order @Html.DATA("SalesOrder.DocNo")</h2>
+<p>Date: @Html.DATA("SalesOrder.Date")</p>
+<p>Customer: @Html.DATA("SalesOrder.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["SalesOrder"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("SalesOrder.TotalAmount")</p>
+</body></html>',7,1,1,1),
+(1,1,N'Quote',N'The default quote form',0,N'@using ELVODEX
+<html><head><title>Quote @Html.DATA("Quote.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Quote @Html.DATA("Quote.DocNo")</h2>
+<p>Date: @Html.DATA("Quote.Date")</p>
+<p>Customer: @Html.DATA("Quote.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["Quote"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("Quote.TotalAmount")</p>
+</body></html>',13,1,1,1),
+(1,1,N'Ship Doc',N'The default ship doc form',0,N'@using ELVODEX
+<html><head><title>Ship Doc @Html.DATA("ShipDoc.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Ship Doc @Html.DATA("ShipDoc.DocNo")</h2>
+<p>Date: @Html.DATA("ShipDoc.Date")</p>
+<p>Customer: @Html.DATA("ShipDoc.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["ShipDoc"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("ShipDoc.TotalAmount")</p>
+</body></html>',4,1,1,1),
+(1,1,N'Customer Return',N'The default customer return form',0,N'@using ELVODEX
+<html><head><title>Customer Return @Html.DATA("CustomerReturn.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Customer Return @Html.DATA("CustomerReturn.DocNo")</h2>
+<p>Date: @Html.DATA("CustomerReturn.Date")</p>
+<p>Customer: @Html.DATA("CustomerReturn.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["CustomerReturn"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("CustomerReturn.TotalAmount")</p>
+</body></html>',10,1,1,1),
+(1,1,N'Purchase Order',N'The default purchase order form',0,N'@using ELVODEX
+<html><head><title>Purchase Order @Html.DATA("PurchaseOrder.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Purchase Order @Html.DATA("PurchaseOrder.DocNo")</h2>
+<p>Date: @Html.DATA("PurchaseOrder.Date")</p>
+<p>Vendor: @Html.DATA("PurchaseOrder.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["PurchaseOrder"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("PurchaseOrder.TotalAmount")</p>
+</body></html>',6,1,1,1),
+(1,1,N'Receiver',N'The default receiver form',0,N'@using ELVODEX
+<html><head><title>Receiver @Html.DATA("Receiver.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Receiver @Html.DATA("Receiver.DocNo")</h2>
+<p>Date: @Html.DATA("Receiver.Date")</p>
+<p>Vendor: @Html.DATA("Receiver.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["Receiver"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("Receiver.TotalAmount")</p>
+</body></html>',2,1,1,1),
+(1,1,N'Vendor Return',N'The default vendor return form',0,N'@using ELVODEX
+<html><head><title>Vendor Return @Html.DATA("VendorReturn.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Vendor Return @Html.DATA("VendorReturn.DocNo")</h2>
+<p>Date: @Html.DATA("VendorReturn.Date")</p>
+<p>Vendor: @Html.DATA("VendorReturn.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["VendorReturn"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("VendorReturn.TotalAmount")</p>
+</body></html>',8,1,1,1);
+GO
+
 -- dashboards (charts)
 -- The charts of the sales, purchasing and production dashboards (DashBoardModel.Load: ChartService.GetChartsForPage lists
 -- refChartAppMenu by menu id, then the refChart rows it names; with no link its "Id IN ()" filter is NULL and the page fails).

@@ -148,3 +148,81 @@ namespace ELVODEX
 
     }
 }
+
+namespace ELVODEX.Controllers
+{
+    /// <summary>Prints a record through a saved template (TemplateProcessorModel): through a form template as HTML (Index)
+    /// or as the PDF EvoPdf makes of it (Print), the type's default template when none is named; through a label template
+    /// as HTML (Label), sent as PDF to a PrintNode printer when one is named.</summary>
+    public class TemplateProcessorController : System.Web.Mvc.Controller
+    {
+        public System.Web.Mvc.ActionResult Index(int recordType, int recordId, int templateId = 0)
+        {
+            return Answer(() => Content(FormHtml(FormModel(recordType, recordId, templateId)), "text/html"));
+        }
+
+        public System.Web.Mvc.ActionResult Print(int recordType, int recordId, int templateId = 0)
+        {
+            return Answer(() =>
+            {
+                TemplateProcessorModel model = FormModel(recordType, recordId, templateId);
+                FormTemplate template = (FormTemplate)model.Template;
+                FormObjectModel form = string.IsNullOrEmpty(template.FormContainerJson)
+                    ? new FormObjectModel { FormContainer = new FormContainer() } : JsonHelper.ToObjectAuto<FormObjectModel>(template.FormContainerJson);
+                var converter = new EvoPdf.HtmlToPdfConverter();
+                model.DrawFooter(converter, form);
+                byte[] pdf = model.DrawWaterMark(converter, form, FormHtml(model), Request.Url.GetLeftPart(UriPartial.Authority), string.Empty);
+                return File(pdf, "application/pdf", template.Name + "_" + recordId + ".pdf");
+            });
+        }
+
+        public System.Web.Mvc.ActionResult Label(int templateId, int recordType, int recordId, int printerId = 0)
+        {
+            return Answer(() =>
+            {
+                RecordTypeEnum type = DataServiceHelper.GetRecordType(recordType);
+                var model = new TemplateProcessorModel(TemplateTypeEnum.label, templateId, type, recordId);
+                var preview = new LabelContainerPreviewModel(type);
+                preview.LoadData(new LabelTemplateService(model.AppSession).Load(templateId));
+                string html = model.GetHtmlFromObjectLabel(preview.Data, model, 0);
+                if (printerId == 0)
+                    return Content(html, "text/html");
+                byte[] pdf = new EvoPdf.HtmlToPdfConverter().ConvertHtmlToPdfDocumentObject(html, Request.Url.GetLeftPart(UriPartial.Authority)).Save();
+                FenneNix.User user = new UserService(model.AppSession).Load(model.AppSession.AOId);
+                dynamic record = new System.Dynamic.ExpandoObject();
+                record.DocNo = recordId;
+                int job = new PrintNodeHelper(model.AppSession.TenantId, model.AppSession.AOId, user.Email, user.Name, user.LastName)
+                    .PrintJobs(printerId, preview.Data.LabelTemplate.Name, new KeyValuePair<string, object>(type.ToString(), record), preview.Data, Convert.ToBase64String(pdf));
+                return Json(job, System.Web.Mvc.JsonRequestBehavior.AllowGet);
+            });
+        }
+
+        private static TemplateProcessorModel FormModel(int recordType, int recordId, int templateId)
+        {
+            if (templateId == 0)
+                templateId = new FormTemplateService(SessionHelper.GetSessionInfo()).GetTemplateDefaultId(recordType);
+            return new TemplateProcessorModel(TemplateTypeEnum.Form, templateId, DataServiceHelper.GetRecordType(recordType), recordId);
+        }
+
+        /// <summary>The form template's Razor text run on the model (@Html.DATA, @Html.LINEITEM of TemplateHelper).</summary>
+        private static string FormHtml(TemplateProcessorModel model)
+        {
+            RazorEngine.Razor.Configuration.BaseTemplateType = typeof(TemplateProcessorExtension<>);
+            return RazorEngine.Razor.Parse(model.Template.TemplateText, model);
+        }
+
+        private System.Web.Mvc.ActionResult Answer(Func<System.Web.Mvc.ActionResult> print)
+        {
+            try
+            {
+                return print();
+            }
+            catch (Exception ex)
+            {
+                Loggers.ApplicationLogger.Error(ex, ex.Message);
+                Notification notice = SessionHelper.GetNotification(ex, LayoutEnum.Public);
+                return RedirectToAction("Index", "notification", new { noticeToken = SessionHelper.SaveNotificationInSession(notice) });
+            }
+        }
+    }
+}

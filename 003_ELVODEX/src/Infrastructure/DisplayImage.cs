@@ -18,5 +18,11 @@ namespace ELVODEX
         {
             Type = DisplayUnitTypeEnum.Barcode;
         }
+
+        /// <summary>The property of the record whose value the barcode encodes.</summary>
+        public string PropertyName { get; set; }
+
+        /// <summary>The barcode kind JsBarcode draws, "1" (CODE128) to "16" (codabar) (TemplateProcessorModel.BuilBarcodeForNotDetail).</summary>
+        public string Symbology { get; set; }
     }
 }

@@ -34,7 +34,7 @@ namespace ELVODEX
                         Objects.Add(recordType.ToString(), serv.LoadAll(docId, true));
                         break;
                     case RecordTypeEnum.SalesOrder:
-                    case RecordTypeEnum.SalesQuote:
+                    case RecordTypeEnum.Quote:
                         serv = DataServiceHelper.GetService(recordType, AppSession);
                         entity = serv.LoadAll(recordId);
                         Objects.Add(recordType.ToString(), entity);

@@ -47,6 +47,9 @@ namespace FenneNix
         public string Caption { get; set; }
 
         public bool IsUsed { get; set; }
+
+        /// <summary>Where and how the unit stands on a label (the label designer's units; TemplateProcessorModel lays them out).</summary>
+        public LabelTemplateDesign LabelDesign { get; set; }
     }
 
     public class DisplayLabel : DisplayUnit
