@@ -2,7 +2,7 @@
 //  - PrintNode REST (api.printnode.com; PrintNodeHelper, its base URL from appSetting "PrintNodeApiUrl"): whoami, account
 //    (create/delete, with development + production API keys), computers, computers/{id}/printers, printers/{id},
 //    printjobs, download/client/{os}. An account is the API key of the request (HTTP Basic user name), or the child
-//    account named by X-Child-Account-By-Email; its one computer is this machine (host name, first IPv4 of its host entry)
+//    account (of the user) the integrator's key names by X-Child-Account-By-Email; its one computer is this machine (host name, first IPv4 of its host entry)
 //    with the printers given on the command line, as a PrintNode client running here would report them.
 //  - OAuth 2.0 token endpoint (Google / Microsoft sign-in): POST /token with a refresh_token or code issues a bearer token.
 //  - Gmail API send (POST /gmail/v1/users/{user}/messages/send, {"raw": base64url MIME}) and Outlook REST
@@ -120,13 +120,15 @@ namespace Stubs.Services
             return a;
         }
 
-        /// <summary>The account of an API key; the integrator's own key (any key no account holds) names its child accounts by e-mail.</summary>
+        /// <summary>The account of an API key; the integrator's own key (any key no account holds) names its child accounts by e-mail:
+        /// each user of the program has his child account there (PrintNodeHelper asks whoami for its keys), made here on first use as
+        /// an unknown API key's account is. A child account's own key names no children.</summary>
         private Account AccountOf(string apiKey, string childEmail)
         {
             var own = _accounts.Values.FirstOrDefault(a => a.Production == apiKey || a.Development == apiKey);
             if (childEmail == null) return own ?? (_accounts.ContainsKey(apiKey) ? _accounts[apiKey] : NewAccount(apiKey));
             Account child;
-            return _accounts.TryGetValue(childEmail, out child) ? child : null;
+            return own != null ? null : _accounts.TryGetValue(childEmail, out child) ? child : NewAccount(childEmail);
         }
 
         private static JObject AccountJson(Account a)
