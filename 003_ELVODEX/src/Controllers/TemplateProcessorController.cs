@@ -204,11 +204,28 @@ namespace ELVODEX.Controllers
             return new TemplateProcessorModel(TemplateTypeEnum.Form, templateId, DataServiceHelper.GetRecordType(recordType), recordId);
         }
 
-        /// <summary>The form template's Razor text run on the model (@Html.DATA, @Html.LINEITEM of TemplateHelper).</summary>
+        /// <summary>The form template's Razor text run on the model (@Html.DATA, @Html.LINEITEM of TemplateHelper); a layout saved in the
+        /// form designer: the values of each of its subsections (GetValueFromSubSection) under its styles (GenerateStylesCSS).</summary>
         private static string FormHtml(TemplateProcessorModel model)
         {
-            RazorEngine.Razor.Configuration.BaseTemplateType = typeof(TemplateProcessorExtension<>);
-            return RazorEngine.Razor.Parse(model.Template.TemplateText, model);
+            FormTemplate template = (FormTemplate)model.Template;
+            if (template.IsRawHtmlMethod || string.IsNullOrEmpty(template.FormContainerJson))
+            {
+                RazorEngine.Razor.Configuration.BaseTemplateType = typeof(TemplateProcessorExtension<>);
+                return RazorEngine.Razor.Parse(template.TemplateText, model);
+            }
+            FormObjectModel layout = JsonHelper.ToObjectAuto<FormObjectModel>(template.FormContainerJson);
+            var body = new XElement("body");
+            foreach (FormSection section in layout.Sections)
+            {
+                foreach (FormSubSection subSection in section.SubSections)
+                {
+                    var element = new XElement("div", new XAttribute("class", subSection.Type.ToString()));
+                    model.GetValueFromSubSection(section.Type, subSection.Type, layout, element, model, section.SubSections.Select(s => s.Type).ToList());
+                    body.Add(element);
+                }
+            }
+            return new XElement("html", new XElement("head", new XElement("style", model.GenerateStylesCSS(layout))), body).ToString();
         }
 
         private System.Web.Mvc.ActionResult Answer(Func<System.Web.Mvc.ActionResult> print)
