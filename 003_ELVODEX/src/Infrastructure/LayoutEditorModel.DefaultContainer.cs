@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using FenneNix;
@@ -9,7 +10,8 @@ namespace ELVODEX
         /// <summary>
         /// The layout used when the user has saved none: customer and vendor addresses get their address layout
         /// (GetDisplayContainerVA_CA); any other record one properties container holding its property units in order, two columns,
-        /// and the tabs container (no tab yet) that LayoutEditor adds a document's tabs to (AddFillBinStructure, HideTab).
+        /// and the tabs container that LayoutEditor adds a document's tabs to (AddFillBinStructure, HideTab), holding a details
+        /// page's related lists (DetailTabs).
         /// </summary>
         private List<DisplayContainer> GetDefaultDisplayContainer(RecordTypeEnum type, LayoutTypeEnum layout, List<PropertyUnit> propertyUnits,
             object data, bool isForCRMCenter, bool isOnlyForLayout, bool disableQty, object helperObject)
@@ -27,8 +29,79 @@ namespace ELVODEX
                 container.DisplayUnits.Add(new DisplayProperty { Column = i % 2 + 1, Row = i / 2 + 1, PropertyName = unit.Key });
                 i++;
             }
-            DisplayContainers = new List<DisplayContainer> { container, new TabsContainer { DisplayOrder = 2, Tabs = new List<ITabContainer>() } };
+            var tabs = new TabsContainer { DisplayOrder = 2, Tabs = new List<ITabContainer>() };
+            // the details pages' layouts (a vendor's, a purchase order's as their display models ask them)
+            if (layout == LayoutTypeEnum.Details || layout == LayoutTypeEnum.VendorNewDisplay || layout == LayoutTypeEnum.FullList)
+            {
+                foreach (var tab in DetailTabs(type, helperObject))
+                {
+                    var grid = new PropertiesContainer { DisplayUnits = new List<DisplayUnit> { new DisplayGrid { RecordType = tab.Value } } };
+                    tabs.Tabs.Add(new PropTabContainer { Id = type + tab.Key, Caption = tab.Key, DisplayOrder = tabs.Tabs.Count + 1, PropertiesContainers = new List<PropertiesContainer> { grid } });
+                }
+            }
+            DisplayContainers = new List<DisplayContainer> { container, tabs };
             return DisplayContainers;
+        }
+
+        /// <summary>
+        /// The related lists a record's details page shows, one tab each (id: the record type and the key, as the display models
+        /// hide them: ItemVendors, SalesOrderPayments, ShipDocPackage ...): the list's record type, whose controller's ChildList
+        /// the page opens for the record.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<string, RecordTypeEnum>> DetailTabs(RecordTypeEnum type, object helperObject)
+        {
+            var tabs = new List<KeyValuePair<string, RecordTypeEnum>>();
+            Action<string, RecordTypeEnum> add = (key, list) => tabs.Add(new KeyValuePair<string, RecordTypeEnum>(key, list));
+            switch (type)
+            {
+                case RecordTypeEnum.Customer:
+                case RecordTypeEnum.Lead:
+                    add("Contacts", RecordTypeEnum.Contact);
+                    add("Addresses", RecordTypeEnum.CustomerAddress);
+                    add("Activities", RecordTypeEnum.Activity);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.Vendor:
+                    add("Contacts", RecordTypeEnum.Contact);
+                    add("Addresses", RecordTypeEnum.VendorAddress);
+                    add("Items", RecordTypeEnum.ItemVendor);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.Item:
+                    if (helperObject is ItemStruct && ((ItemStruct)helperObject)._itemType == ItemTypeEnum.Kit)
+                        add("KitComponents", RecordTypeEnum.KitComponent);
+                    add("Vendors", RecordTypeEnum.ItemVendor);
+                    add("CustomerAliases", RecordTypeEnum.ItemCustomer);
+                    add("Images", RecordTypeEnum.ItemImage);
+                    add("RelatedItems", RecordTypeEnum.ItemRelation);
+                    add("LotOrSerials", RecordTypeEnum.LotOrSerial);
+                    break;
+                case RecordTypeEnum.Location:
+                    add("Bins", RecordTypeEnum.Bin);
+                    break;
+                case RecordTypeEnum.SalesOrder:
+                    add("Payments", RecordTypeEnum.Payment);
+                    add("Activities", RecordTypeEnum.Activity);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.Quote:
+                case RecordTypeEnum.PurchaseOrder:
+                case RecordTypeEnum.WorkOrder:
+                    add("Activities", RecordTypeEnum.Activity);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.ShipDoc:
+                    add("Package", RecordTypeEnum.Package);
+                    add("Payments", RecordTypeEnum.Payment);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.RepairOrder:
+                    add("Items", RecordTypeEnum.RepairOrderLineItemBaseList);
+                    add("ProblemCodes", RecordTypeEnum.RepairOrderItemProblemCodeBaseList);
+                    add("History", RecordTypeEnum.RepairOrderHistoryBaseList);
+                    break;
+            }
+            return tabs;
         }
     }
 }

@@ -175,6 +175,9 @@ namespace ELVODEX
             LoadData(id);
             PrepareModel();
             LoadDisplayContainers();
+            LabelTemplates = new LabelTemplateService(AppSession).List(new System.Collections.Generic.List<FilterField> {
+                new FilterField { IsHidden = true, FieldType = DataTypeEnum.ncYesNo, PropertyName = "IsActive", FilterValueArray = "1" },
+                new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)RecordTypeEnum.Item).ToString() } });
         }
     }
 }
