@@ -620,6 +620,14 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2480,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2400,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+-- the documents of a record as its details page lists them (lists/childList, layout type ChildList, parent type: LayoutEditorModel.
+-- ApplySystemFiltersToList): a customer's sales orders and ship docs, an order's ship docs, a purchase order's receivers
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(7,6,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(4,6,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(4,6,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2,6,6,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO
 
 -- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'
 -- columns), transfer lines (LayoutEditorModel.GetDefaultListLayout's), repair order components and sales order lines (as the

@@ -59,6 +59,11 @@ namespace ELVODEX
                     add("Contacts", RecordTypeEnum.Contact);
                     add("Addresses", RecordTypeEnum.CustomerAddress);
                     add("Activities", RecordTypeEnum.Activity);
+                    if (type == RecordTypeEnum.Customer)
+                    {
+                        add("SalesOrders", RecordTypeEnum.SalesOrder);
+                        add("ShipDoc", RecordTypeEnum.ShipDoc);
+                    }
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;
                 case RecordTypeEnum.Vendor:
@@ -80,12 +85,17 @@ namespace ELVODEX
                     add("Bins", RecordTypeEnum.Bin);
                     break;
                 case RecordTypeEnum.SalesOrder:
+                    add("ShipDocs", RecordTypeEnum.ShipDoc);
                     add("Payments", RecordTypeEnum.Payment);
                     add("Activities", RecordTypeEnum.Activity);
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;
-                case RecordTypeEnum.Quote:
                 case RecordTypeEnum.PurchaseOrder:
+                    add("Receivers", RecordTypeEnum.Receiver);
+                    add("Activities", RecordTypeEnum.Activity);
+                    add("Attachments", RecordTypeEnum.Attachment);
+                    break;
+                case RecordTypeEnum.Quote:
                 case RecordTypeEnum.WorkOrder:
                     add("Activities", RecordTypeEnum.Activity);
                     add("Attachments", RecordTypeEnum.Attachment);

@@ -324,19 +324,19 @@ namespace ELVODEX
                     f = ff;
                 }
 
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemShip && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ShipDoc && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_SHIPDOCS_SALESORDER };
                     f = ff;
                 }
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemReceipt && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.Receiver && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_RECEIVERS_PURCHASEORDER };
                     f = ff;
                 }
-                else if ((nclistInfo.Type == RecordTypeEnum.SalesOrder || nclistInfo.Type == RecordTypeEnum.Quote || nclistInfo.Type == RecordTypeEnum.ItemShip) || (nclistInfo.Type == RecordTypeEnum.BatchInvoice))
+                else if ((nclistInfo.Type == RecordTypeEnum.SalesOrder || nclistInfo.Type == RecordTypeEnum.Quote || nclistInfo.Type == RecordTypeEnum.ShipDoc) || (nclistInfo.Type == RecordTypeEnum.BatchInvoice))
                 {
                     if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList)
                     {
