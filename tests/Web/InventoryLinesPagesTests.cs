@@ -120,8 +120,7 @@ namespace Tests.Web
                 + "&Columns[1].DisplayOrder=2&Columns[1].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
             Assert.True(lines.Contains(name), lines + Log(lines));
             // counted: 7 of the 10 in the system (its editor loads the line (countitem/g) and posts it back (countitem/s))
-            string id = Regex.Match(lines, "\\{[^{}]*" + name + "[^{}]*\\}").Value;
-            id = Regex.Match(id, "\"Id\":(\\d+)").Groups[1].Value;
+            string id = Regex.Match(lines, "\\{\"Id\":(\\d+),[^{}]*\"ItemRef\":\\{[^{}]*" + name).Groups[1].Value;  // the line's Id, not its item's
             string line = Get("/countitem/g?nameId=" + count + "&id=" + id).Body ?? "";
             var form = new StringBuilder("QuantityCounted=7&DocNo=" + count + "&Id=" + id);
             foreach (string entity in new[] { "ItemRef", "BinRef", "UomRef" })
