@@ -274,7 +274,7 @@ namespace Tests.Web
         {
             var attributes = new List<int>();
             foreach (var a in new[] { new[] { "Color", "Red", "R", "Blue", "B" }, new[] { "Size", "Small", "S", "Large", "L" } })
-                attributes.Add(NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.StyleAttribute + "&Id=0&IsActive=true&Name=" + Uri.EscapeDataString(Unique(a[0]))
+                attributes.Add(NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.Attributes + "&Id=0&IsActive=true&Name=" + Uri.EscapeDataString(Unique(a[0]))
                     + "&SelectionsJson=" + Uri.EscapeDataString("[{\"Name\":\"" + a[1] + "\",\"Abbreviation\":\"" + a[2] + "\",\"IsActive\":true},{\"Name\":\"" + a[3] + "\",\"Abbreviation\":\"" + a[4] + "\",\"IsActive\":true}]"), cookies)));
             SiteResponse saved = Submit(Open("/style/Add"), "Data.Name", Unique("Shirt"), "Data.Price", "20", "Data.Cost", "8", "Data.VariationWithOwnSKU", "true", "UsedAttributes", "[" + string.Join(",", attributes) + "]");
             string item = Regex.Match(saved.Location ?? "", "^/item/Details/(\\d+)$").Groups[1].Value;
@@ -296,7 +296,7 @@ namespace Tests.Web
         [Fact]
         public void StyleOfTwoAttributesMakesItsFourVariants()
         {
-            Assert.Contains("<form", Open("/profile/e?rectype=StyleAttribute&id=0"));
+            Assert.Contains("<form", Open("/profile/e?rectype=Attributes&id=0"));
             string item = NewStyle();
             // the style's items page: every combination added, then saved with the style the page holds
             JObject model = Held(Open("/style/ChildList?id=" + item), "model");

@@ -20,7 +20,7 @@ namespace FenneNix
 		ARCustomer = 5000,
 		ATax = 5001,
 		AccountAddress = 5002,
-		ActivityReminders = Reminder, // the reminders list (apphome/reminderList) lists 002's Reminder activities
+		ActivityReminders = 5003,
 		ActivityTaskGroup = 5004,
 		AddItemRequestApprove = 5005,
 		Address = 5006,
@@ -384,7 +384,7 @@ namespace FenneNix
 		RegularSalesOrder = 5364,
 		RegularSalesOrderLineItem = 5365,
 		RelatedDocument = 5366,
-		ReminderTask = Reminder, // the same list as ActivityReminders: its filters (LayoutEditorModel.ApplySystemFiltersToList)
+		ReminderTask = 5367,
 		ReminderTaskGroup = 5368,
 		Remote_shopping_cart_SAM = 5369,
 		ReorderAnalysisDetail = 5370,
@@ -673,7 +673,6 @@ namespace FenneNix
 		ProductionCenter = 400,
 		CustomMessage = 420,
 		Attributes = 430,
-		StyleAttribute = Attributes, // the style attributes under their class's name (StyleAttribute, StyleAttributeService)
 		ItemStyleAttribute = 431,
 		Style = 440,
 		StyleItem = 441,

@@ -58,7 +58,7 @@ namespace ELVODEX.Controllers
         {
             INCList model = null;
             Notification note = null;
-            var listType = RecordTypeEnum.ActivityReminders;
+            var listType = RecordTypeEnum.Reminder; // 002 serves the reminders as Reminder (activities, ActivityService)
 
             try
             {

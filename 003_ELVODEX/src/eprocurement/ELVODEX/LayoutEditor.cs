@@ -627,7 +627,7 @@ namespace ELVODEX
                 nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "CreatedDateTime", Operator = FilterOpEnum.ncGreaterThanOrEqualTo, FieldType = DataTypeEnum.ncDatetime });
 
             }
-            else if (nclistInfo.Type == RecordTypeEnum.ReminderTask)
+            else if (nclistInfo.Type == RecordTypeEnum.Reminder) // the reminders list (apphome/reminderList)
             {
                 ActivityService service = new ActivityService(AppSession);
                 nclistInfo.Filters.Fields = service.GetDefaultReminderFilters();
