@@ -99,6 +99,7 @@ namespace Tests.Web
             private readonly string verb;
             private readonly byte[] body;
             private readonly string cookies;
+            private readonly string multipart;
             public readonly SiteResponse Response = new SiteResponse { Status = 200 };
             public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
 
@@ -106,7 +107,9 @@ namespace Tests.Web
                 : base(page, query, output)
             {
                 this.verb = verb;
-                this.body = form == null ? new byte[0] : Encoding.UTF8.GetBytes(form);
+                // a body starting with its boundary line is multipart/form-data (a file upload), its characters the bytes sent
+                multipart = form != null && form.StartsWith("--") ? form.Substring(2, form.IndexOf('\r') - 2) : null;
+                this.body = form == null ? new byte[0] : (multipart != null ? Encoding.GetEncoding(28591) : Encoding.UTF8).GetBytes(form);
                 this.cookies = cookies;
             }
 
@@ -119,7 +122,7 @@ namespace Tests.Web
             {
                 switch (index)
                 {
-                    case HeaderContentType: return body.Length > 0 ? "application/x-www-form-urlencoded" : null;
+                    case HeaderContentType: return body.Length == 0 ? null : multipart != null ? "multipart/form-data; boundary=" + multipart : "application/x-www-form-urlencoded";
                     case HeaderContentLength: return body.Length.ToString();
                     case HeaderCookie: return cookies;
                     case HeaderHost: return "127.0.0.1";

@@ -74,14 +74,6 @@ CREATE TABLE [Activity] (
 );
 GO
 
-CREATE TABLE [ActivityAttachment] (
-    [Id] int IDENTITY(1,1) NOT NULL,
-    [ActivityId] int NULL,
-    [AttachmentId] int NULL,
-    CONSTRAINT [PK_ActivityAttachment] PRIMARY KEY ([Id])
-);
-GO
-
 CREATE TABLE [ActivityStatus] (
     [UserCreated] nvarchar(255) NULL,
     [TimeCreated] datetime NULL,

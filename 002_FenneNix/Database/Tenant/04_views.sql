@@ -252,3 +252,12 @@ FROM [tblShipDocItem] D
 INNER JOIN [tblShipDoc] S ON S.[SDID] = D.[SDISDID] AND S.[SDTranType] = D.[SDISDTranTypeID]
 WHERE S.[SDTranType] = 4;
 GO
+
+-- an activity's files (ActivityAttachment: activity/GetActivityAttachmentPopHTML, the activity's attachment tab): the
+-- attachments saved to the activity (attachment/Save with TranType 1050, Activity; EntityID the activity's id)
+CREATE VIEW [dbo].[ActivityAttachment]
+AS
+SELECT [ID] AS [Id], [EntityID] AS [ActivityId], [ID] AS [AttachmentId]
+FROM [Attachment]
+WHERE [TranType] = 1050;
+GO

@@ -50,7 +50,7 @@ namespace FenneNix
             {
                 //Delete it and its folder
                 File.Delete(path);
-                var parentFolder = path.Substring(0, path.LastIndexOf("\\"));
+                var parentFolder = Path.GetDirectoryName(path);
                 if (!string.IsNullOrEmpty(parentFolder))
                 {
                     Directory.Delete(parentFolder);

@@ -621,6 +621,11 @@ namespace ELVODEX
                 }
             }
 
+            // an activity's files (its attachment tab, activity/GetActivityAttachmentPopHTML): those of the activity passed as parent
+            if (nclistInfo.Type == RecordTypeEnum.ActivityAttachment && nclistInfo.ParentId > 0)
+            {
+                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ActivityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
+            }
 
             if (nclistInfo.Type == RecordTypeEnum.AddItemRequestApprove)
             {
