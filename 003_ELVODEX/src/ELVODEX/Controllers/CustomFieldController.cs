@@ -49,7 +49,7 @@ namespace ELVODEX.Controllers
 
                 List<FilterField> filter = new List<FilterField>();
                 filter.Add(new FilterField { IsHidden = true, PropertyName = "TableName", FilterValueArray = tbl });
-                filter.Add(new FilterField { IsHidden = true, PropertyName = "Caption", Operator = FilterOpEnum.ncLike });
+                filter.Add(new FilterField { IsHidden = true, PropertyName = "Caption", Operator = FilterOpEnum.ncNotIsNull });
 
                 CustomFieldDataService custFieldService = new CustomFieldDataService(m.AppSession);
                 list = custFieldService.List(filter, null).OrderBy(o => o.Id).ToList();
