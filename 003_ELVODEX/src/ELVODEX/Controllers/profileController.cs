@@ -92,7 +92,7 @@ namespace ELVODEX.Controllers
                 var recordType = DataServiceHelper.GetRecordType(rectype);
                 try
                 {
-                    GenericModelHelper.GetEditorModel(recordType).SaveData(formCollection);
+                    id = GenericModelHelper.GetEditorModel(recordType).SaveData(formCollection);
                 }
                 catch (Exception ex)
                 {
