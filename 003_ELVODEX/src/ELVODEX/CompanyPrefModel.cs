@@ -284,6 +284,23 @@ namespace ELVODEX
             "EnableCalendarEvents"
         };
 
+        // the company-wide preferences the program reads that no other section shows (ItemStats, User)
+        private static readonly List<string> Company = new List<string>()
+        {
+            "MonthEndYear",
+            "UseEncryptedPasswords"
+        };
+
+        // the accounting application's preferences (SalesDoc, CartService, PaymentBaseService, SyncQueueService, AccountingIntegrationContainer)
+        private static readonly List<string> Accounting = new List<string>()
+        {
+            "QBVer",
+            "UseCustTaxCodes",
+            "BlockPaymentsFromQB",
+            "SaveRecAsReceipt",
+            "InvoiceSendMethod"
+        };
+
         private CompanyPrefService Service { get; set; }
 
         public string Section { get; set; }
@@ -378,6 +395,10 @@ namespace ELVODEX
                     return Activity;
                 case "aom":
                     return AOM;
+                case "company":
+                    return Company;
+                case "accounting":
+                    return Accounting;
             }
             Messages.Add(new Notification() { Message = String.Format("Please implement '{0}' component in CompanyPrefModel -> GetSectionKeys()", Section) });
             return new List<string>();
