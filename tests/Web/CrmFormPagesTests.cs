@@ -118,6 +118,16 @@ namespace Tests.Web
             return id;
         }
 
+        /// <summary>An item of the group Parts, as item/Add and its edit form make it.</summary>
+        private string NewItem(string name)
+        {
+            SiteResponse group = site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Fields(Open("/item/Add"), out _).First().Value)
+                + "&Type=" + Regex.Match(Open("/item/Add"), "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies);
+            string id = Regex.Match(Submit(group.Body, "Name", name, "FullName", name, "Price", "12.5").Body ?? "", "/item/Details/(\\d+)").Groups[1].Value;
+            Assert.True(id != "", name);
+            return id;
+        }
+
         [Fact]
         public void ActivitiesSavedThroughTheCustomersFormAndTheEditPageOnTheCustomer()
         {
@@ -229,16 +239,33 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void ItemCloneTakesTheVendorsAndAnImageItsItem()
+        {
+            string item = NewItem(Unique("Bolt")), vendor = Unique("Supplier"), partNo = Unique("VP");
+            SiteResponse saved = Submit(Open("/vendor/Edit/0"), "Name", vendor);
+            string vendorId = Regex.Match(saved.Body ?? "", "/vendor/Details/(\\d+)").Groups[1].Value;
+            Assert.True(vendorId != "", saved.Body);
+            NewId(Submit(Open("/itemvendor/Edit?parentType=101&nameId=" + item + "&id=0"), "VendorRef", vendorId, "VendorPartNo", partNo, "Cost", "1.15"));
+
+            // the clone page posts the item it copies (CopyFromId): the new item gets its vendors' part numbers and costs
+            string clone = Regex.Match(Submit(Open("/item/clone/" + item), "Name", Unique("Clone"), "FullName", Unique("Clone")).Body ?? "", "/item/Details/(\\d+)").Groups[1].Value;
+            Assert.True(clone != "" && clone != item);
+            Assert.Contains(partNo, site.Post("/lists/getData", "Type=ItemVendor&Filters.FilterLogic=&Filters.Fields[0].PropertyName=ItemRef.Id&Filters.Fields[0].FilterValueArray=" + clone
+                + "&Filters.Fields[0].FieldType=ncInt&Columns[0].DisplayOrder=1&Columns[0].PropertyName=VendorPartNo&Sorts.Fields[0].PropertyName=VendorPartNo&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body);
+
+            // an image uploaded on the item's image form is the item's (ItemRef.Id)
+            int image = NewId(Upload(Open("/itemimage/Edit?nameId=" + item + "&id=0"), "bolt.txt", "bolt " + Guid.NewGuid()));
+            Assert.Equal(item, (string)Json(Get("/itemimage/g?nameId=" + item + "&id=" + image))["ItemRef"]["Id"]);
+        }
+
+        [Fact]
         public void SalesOrderLineEditedOnItsPage()
         {
             // lineitem/Edit renders a line under its type's name: each line editor it asks for stands there
             foreach (string type in new[] { "SalesOrderLineItem", "PurchaseOrderLineItem", "ShipDocLineItem", "ReceiverLineItem", "TransferLineItem", "AdjustmentLineItem", "ValueAdjustmentLineItem" })
                 Assert.Null(site.Host.Compile("~/Views/lineitem/" + type.ToLower() + ".cshtml"));
 
-            string customer = NewCustomer(), item = Unique("Widget"), description = Unique("Blue");
-            SiteResponse group = site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Fields(Open("/item/Add"), out _).First().Value)
-                + "&Type=" + Regex.Match(Open("/item/Add"), "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies);
-            string itemId = Regex.Match(Submit(group.Body, "Name", item, "FullName", item, "Price", "12.5").Body ?? "", "/item/Details/(\\d+)").Groups[1].Value;
+            string customer = NewCustomer(), itemId = NewItem(Unique("Widget")), description = Unique("Blue");
             SiteResponse order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "1");
             string so = Regex.Match(order.Location ?? "", "/salesorder/Details/(\\d+)").Groups[1].Value;
             Open("/salesorder/Details/" + so);
