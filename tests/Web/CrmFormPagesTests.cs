@@ -144,6 +144,12 @@ namespace Tests.Web
             saved = Json(Get("/activity/g?nameId=0&modelType=1050&trantype=0&actType=5&id=" + noteId));
             Assert.Equal(note, (string)saved["Subject"]);
             Assert.Equal(customer, (string)saved["RelatedToEntityRef"]["Id"]);
+
+            // the record an activity relates to, made in its dialog: a lead is saved as a lead (lead/s)
+            string lead = Unique("Lead");
+            NewId(Submit(Open("/activity/CustomerLeadEditDialog?isLead=true"), "Name", lead, "FullName", lead, "CompanyName", lead));
+            Assert.Contains(lead, site.Post("/lists/getData", "Type=Lead&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=FullName"
+                + "&Sorts.Fields[0].PropertyName=FullName&Pagings.PageNumber=1&Pagings.RecordsPerPage=500", cookies).Body);
         }
 
         [Fact]
