@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -120,8 +121,8 @@ namespace Tests.Web
                 + "&Columns[1].DisplayOrder=2&Columns[1].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
             Assert.True(lines.Contains(name), lines + Log(lines));
             // counted: 7 of the 10 in the system (its editor loads the line (countitem/g) and posts it back (countitem/s))
-            string id = Regex.Match(lines, "\\{[^{}]*" + name + "[^{}]*\\}").Value;
-            id = Regex.Match(id, "\"Id\":(\\d+)").Groups[1].Value;
+            // the line's own Id (the innermost object holding the name is its ItemRef, whose Id is the item's)
+            string id = (string)Newtonsoft.Json.Linq.JObject.Parse(lines)["List"].First(r => (string)r["ItemRef"]["Name"] == name)["Id"];
             string line = Get("/countitem/g?nameId=" + count + "&id=" + id).Body ?? "";
             var form = new StringBuilder("QuantityCounted=7&DocNo=" + count + "&Id=" + id);
             foreach (string entity in new[] { "ItemRef", "BinRef", "UomRef" })
