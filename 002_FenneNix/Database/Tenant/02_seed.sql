@@ -85,6 +85,12 @@ SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1,
 FROM [refDocStatusAppliesTo] A INNER JOIN [refDocStatusType] S ON S.[Id] = A.[DocStatusTypeId]
 ORDER BY A.[AppliesToTranTypeId], S.[Id];
 GO
+-- a purchase order cloned (purchaseorderController.saveclone) is saved in the status of type Unspecified (StatusTypeEnum)
+INSERT INTO [refDocStatusType] ([Id],[Name],[Description],[CanReplicate],[IsClosed],[IsSystem],[DisplayOrder],[IsActive]) VALUES (1010,'Unspecified',NULL,1,0,1,101,1);
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (1010,6);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 6, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 1010;
+GO
 -- a quote closes won (converted to a sales order, QuoteService/SalesOrderBase) or lost
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (610,13),(620,13);
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
@@ -94,6 +100,10 @@ GO
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (400,640);
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 640, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 400;
+-- a ship doc a fulfilment batch fills starts picked (ShipDocService.CreateFromFulfillmentSO)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (410,4);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 4, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 410;
 GO
 
 -- small fixed lists
@@ -123,6 +133,12 @@ INSERT INTO [ShippingCarrier] ([Name]) VALUES ('FedEx');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('UPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('USPS');
 INSERT INTO [ShippingCarrier] ([Name]) VALUES ('Canada Post');
+GO
+-- one account a carrier the estimator rates (ShippingRateEstimator: FedEx, UPS, USPS), for the carrier stand-in its servers point at
+INSERT INTO [ShippingCarrierAccount] ([Nickname],[ShippingCarrierID],[Username],[Password],[AccessKey],[DeveloperKey],[AccountNumber],[MeterNumber],[IsDefault],[IsResidential],[IsActive],[CreatedBy],[CreatedDate]) VALUES
+('FedEx',1,'elvodex','elvodex',NULL,'elvodex-key','510087000','118000000',0,0,1,'System',GETDATE()),
+('UPS',2,'elvodex','elvodex','elvodex-access','','A1B2C3','',1,0,1,'System',GETDATE()),
+('USPS',3,'ELVODEX01','',NULL,NULL,'',NULL,0,0,1,'System',GETDATE());
 GO
 INSERT INTO [refTermType] ([ID],[Name],[Desc],[displayorder]) VALUES (1,'Standard','Due a number of days after the invoice',1),(2,'Date Driven','Due on a day of the month',2);
 GO
@@ -172,6 +188,110 @@ INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog]
 ('FedExAPIServer','http://127.0.0.1:19596/fedex/web-services',0,GETDATE(),NULL),
 ('USPSAPIServer','http://127.0.0.1:19596/usps/ShippingAPI.dll',0,GETDATE(),NULL);
 GO
+-- each preference the company preference pages show, with the value the program takes when it is not set (the pages
+-- show it instead of a blank, which SavePrefs cannot save); text preferences without a default stay unset
+INSERT INTO [CompanyPreference] ([PreferenceName],[PreferenceValue],[ShowDialog],[DateTimeModified],[PreferenceTextValue]) VALUES
+('StandardCostInHomeCurrency','0',0,GETDATE(),NULL),
+('IncludeCurrentMonthIn12MonthTrailing','0',0,GETDATE(),NULL),
+('ServerUtcOffset','0',0,GETDATE(),NULL),
+('IgnoreSecurityEscapeString','0',0,GETDATE(),NULL),
+('PrintSuiteOnSeperateLine','1',0,GETDATE(),NULL),
+('UpdateKitPrice','0',0,GETDATE(),NULL),
+('AllowEditGroup','0',0,GETDATE(),NULL),
+('CascadeAccounts','0',0,GETDATE(),NULL),
+('NewItemsTrackLots','0',0,GETDATE(),NULL),
+('AllowDuplicateUPCs','0',0,GETDATE(),NULL),
+('GetNextItemOrderByTableID','0',0,GETDATE(),NULL),
+('EnableKitRules','0',0,GETDATE(),NULL),
+('AllowPercentageForBOMComponents','0',0,GETDATE(),NULL),
+('ManageMultipleBarcodePerItemMeasureQty','0',0,GETDATE(),NULL),
+('EnableMultiplePromiseDatesPO','0',0,GETDATE(),NULL),
+('LimitItemsByVendor','0',0,GETDATE(),NULL),
+('CreateShipDocForDropShipPO','0',0,GETDATE(),NULL),
+('POAutoFillOnReceive','1',0,GETDATE(),NULL),
+('DenyReceivingMoreThanOrdered','0',0,GETDATE(),NULL),
+('UpdatePurchaseCost','0',0,GETDATE(),NULL),
+('WarnProcess','0',0,GETDATE(),NULL),
+('AVReq','0',0,GETDATE(),NULL),
+('CCXXXX','0',0,GETDATE(),NULL),
+('Gateway_TestMode','0',0,GETDATE(),NULL),
+('AOM_ScanGS1','0',0,GETDATE(),NULL),
+('AOM_RecognizeScan','0',0,GETDATE(),NULL),
+('AOM_ShipOrder_AutoScan','0',0,GETDATE(),NULL),
+('AOM_ShipOrder_AutoFill','0',0,GETDATE(),NULL),
+('AOM_ShipOrder_AutoFillItem','0',0,GETDATE(),NULL),
+('AOM_ShipOrder_HideAvailableButton','0',0,GETDATE(),NULL),
+('AOM_ReceiveOrder_AutoScann','0',0,GETDATE(),NULL),
+('AOM_ReceiveOrder_SeekItem','0',0,GETDATE(),NULL),
+('AOM_ReceiveOrder_ScanBin','0',0,GETDATE(),NULL),
+('AOM_Count_AutoScan','0',0,GETDATE(),NULL),
+('AOM_Count_AutoCheck','0',0,GETDATE(),NULL),
+('AOM_Count_HideCurrentQty','0',0,GETDATE(),NULL),
+('AOM_WHS_AutoScan','0',0,GETDATE(),NULL),
+('AOM_WHS_ClearCache','0',0,GETDATE(),NULL),
+('ROQBAssignInvNo','0',0,GETDATE(),NULL),
+('ROOnlyShowSoldSerials','0',0,GETDATE(),NULL),
+('UniqueCustPO','0',0,GETDATE(),NULL),
+('WarnCreditLimit','0',0,GETDATE(),NULL),
+('DoNotAllowBO','0',0,GETDATE(),NULL),
+('SOEnableMultipleShipDates','0',0,GETDATE(),NULL),
+('PreventDuplicateAccountNo','0',0,GETDATE(),NULL),
+('RoundingOption','0',0,GETDATE(),NULL),
+('RoundUpTo','0',0,GETDATE(),NULL),
+('RoundingAddDeduct','0',0,GETDATE(),NULL),
+('RoundingAddDeductDir','1',0,GETDATE(),NULL),
+('SORFQEnabled','0',0,GETDATE(),NULL),
+('LimitItemsByCustomerNo','0',0,GETDATE(),NULL),
+('UseLastCustomerPrice','0',0,GETDATE(),NULL),
+('UseMarkupAsStandard','0',0,GETDATE(),NULL),
+('KitPricing','0',0,GETDATE(),NULL),
+('MoveAttFromQOtoSO','0',0,GETDATE(),NULL),
+('EnforceShipMethod','0',0,GETDATE(),NULL),
+('AutoAllocateWOOnCreate','0',0,GETDATE(),NULL),
+('WarnFinishIfUnallocated','0',0,GETDATE(),NULL),
+('ChangeWOStatusToReadyWhenAllocated','1',0,GETDATE(),NULL),
+('AutoFillBOMInst','1',0,GETDATE(),NULL),
+('CheckAvailableOnWOPick','0',0,GETDATE(),NULL),
+('DenyMoreThanOrdered','0',0,GETDATE(),NULL),
+('DenyMoreThanOrderedAllowNewLines','0',0,GETDATE(),NULL),
+('ShipDocKitsDenyPartial','0',0,GETDATE(),NULL),
+('AutoFillBOShip','1',0,GETDATE(),NULL),
+('DontAddToExistingShipDocs','1',0,GETDATE(),NULL),
+('NextWO','1',0,GETDATE(),NULL),
+('NextPO','1',0,GETDATE(),NULL),
+('NextBill','1',0,GETDATE(),NULL),
+('NextAdj','1',0,GETDATE(),NULL),
+('NextDis','1',0,GETDATE(),NULL),
+('NextCM','1',0,GETDATE(),NULL),
+('NextTxf','1',0,GETDATE(),NULL),
+('NextSO','1',0,GETDATE(),NULL),
+('NextSD','1',0,GETDATE(),NULL),
+('NextCR','1',0,GETDATE(),NULL),
+('NextQuote','1',0,GETDATE(),NULL),
+('ShowLotSerExpiry','0',0,GETDATE(),NULL),
+('ShowLotSerPartOf','0',0,GETDATE(),NULL),
+('IncrementDupLotSer','0',0,GETDATE(),NULL),
+('UpdatePaymentDateOnCapture','0',0,GETDATE(),NULL),
+('DefaultExpiryDays','0',0,GETDATE(),NULL),
+('GetNextLotOrderByTableID','1',0,GETDATE(),NULL),
+('AllowDupLots','0',0,GETDATE(),NULL),
+('WarnLotSerDuplicated','0',0,GETDATE(),NULL),
+('BlockAdjLotDups','0',0,GETDATE(),NULL),
+('AllowIntraItemDupSer','1',0,GETDATE(),NULL),
+('IncrementByOne','2',0,GETDATE(),NULL),
+('ScanGS1Barcodes','0',0,GETDATE(),NULL),
+('ActivityDueDateDaysToAdd','0',0,GETDATE(),NULL),
+('ActivitySendEmailOnCreate','1',0,GETDATE(),NULL),
+('ActivitySetAlarmOnCreate','0',0,GETDATE(),NULL),
+('ActivityReminderMinsToAdd','15',0,GETDATE(),NULL),
+('EnableCalendarEvents','1',0,GETDATE(),NULL),
+('UseEncryptedPasswords','0',0,GETDATE(),NULL),
+('QBVer','US',0,GETDATE(),NULL),
+('UseCustTaxCodes','0',0,GETDATE(),NULL),
+('BlockPaymentsFromQB','0',0,GETDATE(),NULL),
+('SaveRecAsReceipt','0',0,GETDATE(),NULL),
+('InvoiceSendMethod','0',0,GETDATE(),NULL);
+GO
 
 -- the card gateway types PaymentGatewayTypeEnum names (the gateway page's list), and one gateway whose Emulator URL is the
 -- Authorize.Net stand-in deploy/start.sh runs (merchant login / key the stand-in accepts)
@@ -202,11 +322,12 @@ GO
 -- a sales tax code, a ship method, a payment method, a package type, a problem code, a warranty type, an RMA type, a lead status, an employee,
 -- a sales rep, a vendor type, a customer type, a class, an item sales tax, a UOM set
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Net 30',30,1,1,1,1);
+INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Paid in Advance',0,2,1,1,1); -- paid up front: its documents carry their payments and refunds (TermPayTypeEnum)
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
 INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',1,1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
-INSERT INTO [SalesTaxCode] ([Name],[IsActive],[SyncQB]) VALUES ('Tax',1,1);
+INSERT INTO [SalesTaxCode] ([Name],[IsTaxable],[IsActive],[SyncQB]) VALUES ('Tax',1,1,1); -- QuickBooks' taxable code: the order's item sales tax applies
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
 INSERT INTO [PaymentMethod] ([Name],[IsActive],[SyncQB]) VALUES ('Check',1,1);
 INSERT INTO [PackageType] ([Name],[IsActive]) VALUES ('Box',1);
@@ -219,7 +340,7 @@ INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith
 INSERT INTO [VendorType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Supplier','Supplier',1,1);
 INSERT INTO [CustomerType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Retail','Retail',1,1);
 INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','General',1,1);
-INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',6.25,1,1);
+INSERT INTO [ItemSalesTax] ([Name],[TaxRate],[IsActive],[SyncQB]) VALUES ('State Tax',0.0625,1,1); -- 6.25%: percents are kept as fractions (FormParsingHelper, SalesTaxCode.CalcTargetSalesTax)
 INSERT INTO [tblUOMSet] ([Name],[UomId],[IsActive]) VALUES ('Each',1,1);
 GO
 -- the activity types: one system-defined type of each kind ActivityTypeEnum names (ActivityType.Type, column ActivityEnum),
@@ -640,6 +761,14 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2480,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2400,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Id"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+-- the documents of a record as its details page lists them (lists/childList, layout type ChildList, parent type: LayoutEditorModel.
+-- ApplySystemFiltersToList): a customer's sales orders and ship docs, an order's ship docs, a purchase order's receivers
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(7,6,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(4,6,120,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(4,6,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2,6,6,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO
 
 -- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'
 -- columns), transfer lines (LayoutEditorModel.GetDefaultListLayout's), repair order components and sales order lines (as the
@@ -672,6 +801,118 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+-- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
+-- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,
+-- LabelContainerPreviewModel's default) and an item label on it (SavedTemplate, TemplateType 3: the label designer's units,
+-- LabelDesign Type 100 = Item); the default form template of each document whose details page prints (TemplateType 1,
+-- IsDefault: FormTemplateService.GetTemplateDefaultId), Razor text run on TemplateProcessorModel (TemplateHelper's DATA/LINEITEM)
+INSERT INTO [CssTheme] ([Name],[StyleSheetText]) VALUES
+('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#2c5781} .editable_color{color:#2c5781} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{background:#2c5781;color:white}'),
+('No Style','body{font-family:Arial,sans-serif} .editable_logo{position:absolute} div.editable_margin{padding:10px}');
+INSERT INTO [SavedLabelSize] ([Name],[PageWidth],[PageHeight],[LeftMargin],[TopMargin],[Rows],[Columns],[LabelWidth],[LabelHeight],[HorizantalPitch],[VerticalPitch],[ColumnDirection],[IsSystem],[UnitOfMeasurement],[IsActive])
+VALUES ('Letter 2 x 4 in',8.5,11,0.16,0.5,5,2,4,2,0.19,0,1,1,0,1);
+INSERT INTO [SavedTemplate] ([FormatType],[TemplateType],[Name],[Description],[IsCustom],[RecordType],[IncludeLineItems],[IncludeLineItemDetails],[SavedLabelSizeId],[IsDefault],[IsActive],[FormContainerJson])
+VALUES (1,3,N'Item label',N'Name, description, price and barcode of an item',0,100,0,0,1,0,1,N'[{"Type":0,"PropertyName":"Name","Caption":"Name","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":5,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":0,"PropertyName":"Description","Caption":"Description","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":30,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":0,"PropertyName":"Price","Caption":"Price","ShowLabel":true,"LabelDesign":{"Type":100,"Position":{"X":55,"Y":5},"Size":{"Width":180,"Height":20},"Font":{"font":"Arial","size":"12px"}}},{"Type":8,"PropertyName":"Name","Caption":"Name","ShowLabel":true,"Symbology":"1","LabelDesign":{"Type":100,"Position":{"X":80,"Y":5},"Size":{"Width":180,"Height":40},"Font":{"font":"Arial","size":"12px"}}}]');
+GO
+INSERT INTO [SavedTemplate] ([FormatType],[TemplateType],[Name],[Description],[IsCustom],[TemplateText],[RecordType],[IsDefault],[IsRawHtmlMethod],[IsActive]) VALUES
+(1,1,N'Sales Order',N'The default sales order form',0,N'@using ELVODEX
+<html><head><title>Sales Order @Html.DATA("SalesOrder.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Sales Order @Html.DATA("SalesOrder.DocNo")</h2>
+<p>Date: @Html.DATA("SalesOrder.Date")</p>
+<p>Customer: @Html.DATA("SalesOrder.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["SalesOrder"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("SalesOrder.TotalAmount")</p>
+</body></html>',7,1,1,1),
+(1,1,N'Quote',N'The default quote form',0,N'@using ELVODEX
+<html><head><title>Quote @Html.DATA("Quote.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Quote @Html.DATA("Quote.DocNo")</h2>
+<p>Date: @Html.DATA("Quote.Date")</p>
+<p>Customer: @Html.DATA("Quote.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["Quote"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("Quote.TotalAmount")</p>
+</body></html>',13,1,1,1),
+(1,1,N'Ship Doc',N'The default ship doc form',0,N'@using ELVODEX
+<html><head><title>Ship Doc @Html.DATA("ShipDoc.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Ship Doc @Html.DATA("ShipDoc.DocNo")</h2>
+<p>Date: @Html.DATA("ShipDoc.Date")</p>
+<p>Customer: @Html.DATA("ShipDoc.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["ShipDoc"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("ShipDoc.TotalAmount")</p>
+</body></html>',4,1,1,1),
+(1,1,N'Customer Return',N'The default customer return form',0,N'@using ELVODEX
+<html><head><title>Customer Return @Html.DATA("CustomerReturn.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Customer Return @Html.DATA("CustomerReturn.DocNo")</h2>
+<p>Date: @Html.DATA("CustomerReturn.Date")</p>
+<p>Customer: @Html.DATA("CustomerReturn.CustomerRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Price</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["CustomerReturn"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Price")</td><td>@Html.LINEITEM(line, "PriceExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("CustomerReturn.TotalAmount")</p>
+</body></html>',10,1,1,1),
+(1,1,N'Purchase Order',N'The default purchase order form',0,N'@using ELVODEX
+<html><head><title>Purchase Order @Html.DATA("PurchaseOrder.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Purchase Order @Html.DATA("PurchaseOrder.DocNo")</h2>
+<p>Date: @Html.DATA("PurchaseOrder.Date")</p>
+<p>Vendor: @Html.DATA("PurchaseOrder.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["PurchaseOrder"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("PurchaseOrder.TotalAmount")</p>
+</body></html>',6,1,1,1),
+(1,1,N'Receiver',N'The default receiver form',0,N'@using ELVODEX
+<html><head><title>Receiver @Html.DATA("Receiver.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Receiver @Html.DATA("Receiver.DocNo")</h2>
+<p>Date: @Html.DATA("Receiver.Date")</p>
+<p>Vendor: @Html.DATA("Receiver.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["Receiver"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("Receiver.TotalAmount")</p>
+</body></html>',2,1,1,1),
+(1,1,N'Vendor Return',N'The default vendor return form',0,N'@using ELVODEX
+<html><head><title>Vendor Return @Html.DATA("VendorReturn.DocNo")</title></head><body>
+<h1>@Html.DATA("Company.CompanyName")</h1>
+<h2>Vendor Return @Html.DATA("VendorReturn.DocNo")</h2>
+<p>Date: @Html.DATA("VendorReturn.Date")</p>
+<p>Vendor: @Html.DATA("VendorReturn.VendorRef")</p>
+<table><tr><th>Item</th><th>Description</th><th>Quantity</th><th>Cost</th><th>Amount</th></tr>
+@foreach (FenneNix.LineItem line in ((dynamic)Model.Objects["VendorReturn"]).LineItems)
+{
+<tr><td>@Html.LINEITEM(line, "ItemRef")</td><td>@Html.LINEITEM(line, "Description")</td><td>@Html.LINEITEM(line, "Quantity")</td><td>@Html.LINEITEM(line, "Cost")</td><td>@Html.LINEITEM(line, "CostExt")</td></tr>
+}
+</table>
+<p>Total: @Html.DATA("VendorReturn.TotalAmount")</p>
+</body></html>',8,1,1,1);
 GO
 
 -- dashboards (charts)

@@ -17,6 +17,17 @@ BEGIN
     SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
     BEGIN TRAN;   -- saves start this from their own threads: one recalculation at a time, or the rows come twice
 
+    -- the fills of a deleted adjustment, receiver or vendor return go with it (their services delete the document and
+    -- its lines, then recalculate its items)
+    DELETE FROM [tblItemLotNumbers]
+    WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ILNoItemID] AS nvarchar(20)) + ',%')
+      AND (([ILNoTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLotNumbers].[ILNoSourceID] AND A.[AdjTranID] = 1))
+        OR ([ILNoTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLotNumbers].[ILNoSourceID] AND B.[BillTranID] = [tblItemLotNumbers].[ILNoTxnTypeID])));
+    DELETE FROM [tblItemLot]
+    WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemLotItemID] AS nvarchar(20)) + ',%')
+      AND (([ItemLotTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLot].[ItemLotSourceID] AND A.[AdjTranID] = 1))
+        OR ([ItemLotTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLot].[ItemLotSourceID] AND B.[BillTranID] = [tblItemLot].[ItemLotTxnTypeID])));
+
     DELETE FROM [tblItemAvailable]
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
 
@@ -72,6 +83,7 @@ BEGIN
                              FROM [tblItemAvailable] A WHERE A.[ItemID] = [ItemInventory].[NCItemInventoryID]), 0)
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([NCItemInventoryID] AS nvarchar(20)) + ',%';
     COMMIT TRAN;
+    EXEC [dbo].[sp_RecalcValuationWithParam_ELVODEX] @ItemIDs;
 END
 GO
 
@@ -80,6 +92,101 @@ AS
 BEGIN
     SET NOCOUNT ON;
     EXEC [dbo].[sp_RecalcAvailWithParam] NULL;
+END
+GO
+
+-- the on-premises inventory ledger (with IsSaaS on, InventoryLedgerService writes it as the documents post their fills):
+-- a tblItemLotValuation row for every fill (lot / serial fills of tracked items), sources (quantity in) valued at their
+-- line's cost (receiver, adjustment; else the item's cost), and each use (quantity out) linked first in, first out to
+-- the sources it takes from (tblItemLotValutionSourceUse, negative quantity and amount), as value adjustments read them
+-- (sp_RecalcAvailWithParam runs it for the items it recalculated, once their availability is saved)
+CREATE PROCEDURE [dbo].[sp_RecalcValuationWithParam_ELVODEX]
+    @ItemIDs nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @List nvarchar(max);
+    SET @List = ',' + REPLACE(ISNULL(@ItemIDs, ''), ' ', '') + ',';
+    BEGIN TRAN;
+    DELETE FROM [tblItemLotValutionSourceUse] WHERE [SourceId] IN (SELECT V.[Id] FROM [tblItemLotValuation] V
+            WHERE (V.[RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = V.[TableId]))
+               OR (V.[RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = V.[TableId])))
+        OR [UseId] IN (SELECT V.[Id] FROM [tblItemLotValuation] V
+            WHERE (V.[RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = V.[TableId]))
+               OR (V.[RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = V.[TableId])));
+    DELETE FROM [tblItemLotValuation]
+    WHERE ([RecordType] = 1120 AND NOT EXISTS (SELECT 1 FROM [tblItemLot] L WHERE L.[ItemLotID] = [tblItemLotValuation].[TableId]))
+       OR ([RecordType] = 1130 AND NOT EXISTS (SELECT 1 FROM [tblItemLotNumbers] N WHERE N.[ILNoID] = [tblItemLotValuation].[TableId]));
+
+    INSERT INTO [tblItemLotValuation] ([RecordType], [TableId], [Quantity], [ValueAmount], [MovementStartDate], [IsSource], [IsConsumed], [IsCosted], [IsValueAdj], [IsBinOrLocMove])
+    SELECT 1120, L.[ItemLotID], L.[ItemLotQty], 0, L.[ItemLotCreateDate], 0, 0, 0, 0, 0
+    FROM [tblItemLot] L
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    WHERE ISNULL(I.[HasLotSer], 0) = 0 AND L.[ItemLotTxnTypeID] <> 21 AND L.[ItemLotQty] <> 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%')
+      AND NOT EXISTS (SELECT 1 FROM [tblItemLotValuation] V WHERE V.[RecordType] = 1120 AND V.[TableId] = L.[ItemLotID]);
+    INSERT INTO [tblItemLotValuation] ([RecordType], [TableId], [Quantity], [ValueAmount], [MovementStartDate], [IsSource], [IsConsumed], [IsCosted], [IsValueAdj], [IsBinOrLocMove])
+    SELECT 1130, N.[ILNoID], N.[ILNoQuantity], 0, N.[ILNoCreateDate], 0, 0, 0, 0, 0
+    FROM [tblItemLotNumbers] N
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    WHERE I.[HasLotSer] = 1 AND N.[ILNoTxnTypeID] <> 21 AND N.[ILNoQuantity] <> 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%')
+      AND NOT EXISTS (SELECT 1 FROM [tblItemLotValuation] V WHERE V.[RecordType] = 1130 AND V.[TableId] = N.[ILNoID]);
+
+    CREATE TABLE #Ledger ([Id] int, [ItemID] int, [Lot] nvarchar(255), [Qty] decimal(18,4), [Dt] datetime, [Cost] decimal(18,5), [Upto] decimal(18,4), [Unit] decimal(18,5));
+    INSERT INTO #Ledger ([Id], [ItemID], [Lot], [Qty], [Dt], [Cost])
+    SELECT V.[Id], L.[ItemLotItemID], '', L.[ItemLotQty], L.[ItemLotCreateDate],
+           COALESCE((SELECT TOP 1 B.[BItemCostPer] FROM [tblBillItem] B WHERE L.[ItemLotTxnTypeID] = 2 AND B.[BItemBillTranID] = 2
+                       AND B.[BItemBillID] = L.[ItemLotSourceID] AND B.[BitemItemID] = L.[ItemLotItemID] AND B.[BItemSeqNo] = L.[ItemLotRefNo3]),
+                    (SELECT TOP 1 A.[AdjItemCostPer] FROM [tblAdjItem] A WHERE L.[ItemLotTxnTypeID] = 1 AND A.[AdjItemAdjTranID] = 1
+                       AND A.[AdjItemAdjID] = L.[ItemLotSourceID] AND A.[AdjItemItemID] = L.[ItemLotItemID]),
+                    I.[AvgCost], I.[StdCost], 0)
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
+    WHERE ISNULL(V.[IsValueAdj], 0) = 0 AND ISNULL(I.[HasLotSer], 0) = 0
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(L.[ItemLotItemID] AS nvarchar(20)) + ',%');
+    INSERT INTO #Ledger ([Id], [ItemID], [Lot], [Qty], [Dt], [Cost])
+    SELECT V.[Id], N.[ILNoItemID], N.[ILNoNumber], N.[ILNoQuantity], N.[ILNoCreateDate],
+           COALESCE((SELECT TOP 1 B.[BItemCostPer] FROM [tblBillItem] B WHERE N.[ILNoTxnTypeID] = 2 AND B.[BItemBillTranID] = 2
+                       AND B.[BItemBillID] = N.[ILNoSourceID] AND B.[BitemItemID] = N.[ILNoItemID] AND B.[BItemSeqNo] = N.[ILNoRefNo3]),
+                    (SELECT TOP 1 A.[AdjItemCostPer] FROM [tblAdjItem] A WHERE N.[ILNoTxnTypeID] = 1 AND A.[AdjItemAdjTranID] = 1
+                       AND A.[AdjItemAdjID] = N.[ILNoSourceID] AND A.[AdjItemItemID] = N.[ILNoItemID]),
+                    I.[AvgCost], I.[StdCost], 0)
+    FROM [tblItemLotValuation] V
+    INNER JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
+    WHERE ISNULL(V.[IsValueAdj], 0) = 0 AND I.[HasLotSer] = 1
+      AND (@ItemIDs IS NULL OR @List LIKE '%,' + CAST(N.[ILNoItemID] AS nvarchar(20)) + ',%');
+
+    UPDATE V SET [Quantity] = T.[Qty], [IsSource] = CASE WHEN T.[Qty] > 0 THEN 1 ELSE 0 END,
+                 [ValueAmount] = CASE WHEN T.[Qty] > 0 THEN ROUND(T.[Qty] * T.[Cost], 5) ELSE V.[ValueAmount] END
+    FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id];
+    DELETE FROM [tblItemLotValutionSourceUse] WHERE [Quantity] <> 0 AND ([SourceId] IN (SELECT [Id] FROM #Ledger) OR [UseId] IN (SELECT [Id] FROM #Ledger));
+
+    -- first in, first out: each source and use covers a stretch of its item's (and lot's) quantity in and out, oldest first;
+    -- a use takes from a source the stretch they share, at the source's unit cost with its value adjustments
+    UPDATE T SET [Upto] = (SELECT SUM(ABS(T2.[Qty])) FROM #Ledger T2 WHERE T2.[ItemID] = T.[ItemID] AND T2.[Lot] = T.[Lot]
+                             AND ((T2.[Qty] > 0 AND T.[Qty] > 0) OR (T2.[Qty] < 0 AND T.[Qty] < 0))
+                             AND (T2.[Dt] < T.[Dt] OR (T2.[Dt] = T.[Dt] AND T2.[Id] <= T.[Id]))),
+                 [Unit] = CASE WHEN T.[Qty] > 0 THEN (ROUND(T.[Qty] * T.[Cost], 5) + ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A
+                             WHERE A.[UseId] = T.[Id] AND A.[Quantity] = 0), 0)) / T.[Qty] ELSE 0 END
+    FROM #Ledger T;
+    INSERT INTO [tblItemLotValutionSourceUse] ([SourceId], [UseId], [Quantity], [Amount])
+    SELECT P.[SourceId], P.[UseId], -P.[Take], -ROUND(P.[Take] * P.[Unit], 5)
+    FROM (SELECT S.[Id] AS [SourceId], U.[Id] AS [UseId], S.[Unit],
+                 CASE WHEN S.[Upto] < U.[Upto] THEN S.[Upto] ELSE U.[Upto] END
+                 - CASE WHEN S.[Upto] - S.[Qty] > U.[Upto] + U.[Qty] THEN S.[Upto] - S.[Qty] ELSE U.[Upto] + U.[Qty] END AS [Take]
+          FROM #Ledger S INNER JOIN #Ledger U ON U.[ItemID] = S.[ItemID] AND U.[Lot] = S.[Lot] AND U.[Qty] < 0
+          WHERE S.[Qty] > 0) P
+    WHERE P.[Take] > 0;
+    UPDATE V SET [ValueAmount] = ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0),
+                 [IsCosted] = CASE WHEN ISNULL((SELECT SUM(A.[Quantity]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0) = V.[Quantity] THEN 1 ELSE 0 END
+    FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id]
+    WHERE T.[Qty] < 0;
+    UPDATE V SET [IsCosted] = 1 FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id] WHERE T.[Qty] > 0;
+    DROP TABLE #Ledger;
+    COMMIT TRAN;
 END
 GO
 
@@ -106,7 +213,7 @@ BEGIN
 
     INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
     SELECT @TxnID, L.[ItemLotItemID], B.[LocID], L.[ItemLotBinID], NULL, L.[ItemLotQty],
-           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
+           ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = L.[ItemLotID] AND V.[RecordType] = 1120), 0),
            @TxnDate
     FROM [tblItemLot] L
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = L.[ItemLotItemID]
@@ -116,7 +223,7 @@ BEGIN
 
     INSERT INTO [tblNCLedger] ([TxnID], [ItemID], [LocID], [BinID], [LotSer], [Quantity], [ValueAmount], [TxnDate])
     SELECT @TxnID, N.[ILNoItemID], B.[LocID], N.[ILNoBinID], N.[ILNoNumber], N.[ILNoQuantity],
-           ISNULL((SELECT SUM(V.[Amount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
+           ISNULL((SELECT SUM(V.[ValueAmount]) FROM [tblItemLotValuation] V WHERE V.[TableId] = N.[ILNoID] AND V.[RecordType] = 1130), 0),
            @TxnDate
     FROM [tblItemLotNumbers] N
     INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = N.[ILNoItemID]
@@ -272,9 +379,11 @@ BEGIN
     SELECT @Lines = ISNULL(SUM([SOIQuantity] * [SOIPrice]), 0),
            @Taxable = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0),
            @FedTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIFedTaxRate], 0) ELSE 0 END), 0),
-           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] * ISNULL([SOIStateTaxRate], 0) ELSE 0 END), 0)
+           @StateTax = ISNULL(SUM(CASE WHEN [SOIIsTaxable] = 1 THEN [SOIQuantity] * [SOIPrice] ELSE 0 END), 0)
     FROM [tblSalesOrderItem]
     WHERE [SOISOID] = @DocNo AND [SOISOTranTypeID] = @TranType;
+    -- the state tax of the taxable lines is the order's item sales tax rate (SOStateTaxRate, as SalesTaxCode.CalcTargetSalesTax)
+    SELECT @StateTax = @StateTax * ISNULL([SOStateTaxRate], 0) FROM [tblSalesOrder] WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 
     UPDATE [tblSalesOrder]
     SET [SOFedTaxableAmount] = @Taxable,
@@ -282,7 +391,7 @@ BEGIN
         [SOFedTaxAmount] = ROUND(@FedTax, 2),
         [SOStateTaxAmount] = ROUND(@StateTax, 2),
         [SOAmount] = @Lines + ISNULL([SOShipPrice], 0)
-                     - CASE WHEN [DiscountIsByAmount] = 1 THEN ISNULL([SODiscountAmount], 0) ELSE @Lines * ISNULL([SODiscountAmount], 0) END
+                     - ISNULL([SODiscountAmount], 0) -- the amount, by rate or not (SalesDoc.CalculateDiscount saves it)
                      + ROUND(@FedTax, 2) + ROUND(@StateTax, 2)
     WHERE [SOID] = @DocNo AND [SOTranTypeID] = @TranType;
 END
@@ -303,6 +412,11 @@ BEGIN
     SET [POAmount] = ISNULL((SELECT SUM(P.[POIQuantity] * P.[POICostPer]) FROM [tblPOItem] P
                              WHERE P.[POIPOID] = @DocNo AND P.[POITranID] = @TranType), 0)
     WHERE [POID] = @DocNo AND [POTranID] = @TranType;
+    -- an order made by the program (linked POs, reorder analysis) names only its vendor: it is paid to the vendor's first
+    -- address (the order is read joined to its pay-to address)
+    UPDATE [tblPO]
+    SET [POPayToId] = (SELECT MIN(A.[SeqNo]) FROM [tblVendorAddresses] A WHERE A.[VendorID] = [tblPO].[POVendorID])
+    WHERE [POID] = @DocNo AND [POTranID] = @TranType AND ISNULL([POPayToId], 0) = 0;
 END
 GO
 
@@ -467,11 +581,19 @@ BEGIN
             [SOILSOIDisplayOrder] = @LineNo, [SOILDisplayOrder] = @LineNo, [SOILSOIDShipDate] = @ShipDate, [SOILShipDate] = @ShipDate,
             [SOILAddSeqNo] = @AddSeqNo, [SOILQuantity] = @Quantity - ISNULL(@Canceled, 0), [SOILShipped] = @Shipped, [SOILCustomerID] = @CustomerID
         WHERE [SOILCntr] = @Id;
+    -- a purchase order line's quantity is the sum of its splits (the line does not save it), also for lines saved without
+    -- their order (a clone's, a linked PO's), as sp_UpdatePOVariables sets it when the order is saved
+    IF @TranType = 6
+        UPDATE [tblPOItem]
+        SET [POIQuantity] = (SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L
+                             WHERE L.[SOILSOID] = @DocNo AND L.[SOILSOTranTypeID] = 6 AND L.[SOILSOIDisplayOrder] = @LineNo)
+        WHERE [POIPOID] = @DocNo AND [POITranID] = 6 AND [POISeqNo] = @LineNo;
     SELECT @Id AS [Id];
 END
 GO
 
--- open PO ship-to splits to receive (vendor and / or a list of POs)
+-- open POs to receive (vendor and / or a list of POs): one row a PO and promise date, which ReceiverService.ReceiveFromPOs
+-- joins each PO line's dates to
 CREATE PROCEDURE [dbo].[sp_GetPurchaseOrderToReceive_ELVODEX]
     @VendorID int = NULL,
     @POs nvarchar(max) = NULL
@@ -480,8 +602,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @List nvarchar(max);
     SET @List = ',' + REPLACE(ISNULL(@POs, ''), ' ', '') + ',';
-    SELECT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILCntr], L.[SOILSOIDisplayOrder],
-           L.[SOILQuantity] - ISNULL(L.[SOILShipped], 0) AS [QuantityToReceive]
+    SELECT DISTINCT L.[SOILSOID], L.[SOILSOTranTypeID], L.[SOILSOIDShipDate], P.[POOrderDate]
     FROM [tblSalesOrderItemLoc] L
     INNER JOIN [tblPO] P ON P.[POID] = L.[SOILSOID] AND P.[POTranID] = L.[SOILSOTranTypeID]
     INNER JOIN [tblPOItem] I ON I.[POIPOID] = L.[SOILSOID] AND I.[POITranID] = L.[SOILSOTranTypeID] AND I.[POISeqNo] = L.[SOILSOIDisplayOrder]
@@ -489,7 +610,7 @@ BEGIN
       AND ABS(ISNULL(L.[SOILShipped], 0)) < ABS(L.[SOILQuantity])
       AND (@VendorID IS NULL OR P.[POVendorID] = @VendorID)
       AND (@POs IS NULL OR @List LIKE '%,' + CAST(P.[POID] AS nvarchar(20)) + ',%')
-    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID], L.[SOILSOIDisplayOrder];
+    ORDER BY L.[SOILSOIDShipDate], P.[POOrderDate], L.[SOILSOID];
 END
 GO
 
@@ -995,7 +1116,8 @@ CREATE PROCEDURE [dbo].[sp_GetPaymentToLinkToDoc_ELVODEX]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT CL.[ID], CL.[TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
+    -- a customer return's ledger entry is offered as its credit (ReturnCredit, as ApplyExistingPaymentsModel applies it)
+    SELECT CL.[ID], CASE WHEN CL.[TranType] = 10 THEN 675 ELSE CL.[TranType] END AS [TranType], CL.[DocNo], CL.[EntryDate] AS [Date], CL.[Amount], ISNULL(P.[FXRate], 1) AS [ExchangeRate],
            -(ISNULL((SELECT SUM(A.[AmountApplied]) FROM [CustomerLedgerApplied] A WHERE A.[CustomerLedgerFromID] = CL.[ID]), 0)
              + ISNULL((SELECT SUM(O.[AmountApplied]) FROM [CustomerLedgerOrderLink] O WHERE O.[CustomerLedgerID] = CL.[ID]), 0)) AS [Applied]
     FROM [CustomerLedger] CL
@@ -1639,7 +1761,8 @@ END
 GO
 
 -- the valuation layers an item's value adjustment can change: receipts (and other incoming rows) up to the date, for a lot / location /
--- document when given, with the quantity and value not yet used
+-- document when given, with the quantity and value not yet used (uses are links of negative quantity and amount from the source,
+-- value adjustments links of quantity 0 to it)
 CREATE PROCEDURE [dbo].[sp_GetValuationStack_ELVODEX]
     @ItemID int,
     @Date datetime,
@@ -1653,8 +1776,8 @@ BEGIN
     SELECT V.[Id], V.[RecordType], V.[TableId], L.[ItemLotTxnTypeID] AS [TranType], L.[ItemLotSourceID] AS [DocNo], L.[ItemLotItemID] AS [ItemRef_Id],
            L.[ItemLotRefNo1] AS [Ref1], L.[ItemLotRefNo2] AS [Ref2], L.[ItemLotRefNo3] AS [Ref3], L.[ItemLotBinID] AS [BinRef_Id], B.[LocID] AS [LocationRef_Id],
            CAST(NULL AS nvarchar(255)) AS [LotOrSerialNo],
-           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [Quantity],
-           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [OldValue],
+           V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) AS [Quantity],
+           V.[ValueAmount] + ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id] OR (U.[UseId] = V.[Id] AND U.[Quantity] = 0)), 0) AS [OldValue],
            CAST(0 AS decimal(18,4)) AS [Amount], V.[SourceUseId]
     FROM [tblItemLotValuation] V
     INNER JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
@@ -1662,12 +1785,12 @@ BEGIN
     WHERE L.[ItemLotItemID] = @ItemID AND L.[ItemLotQty] > 0 AND L.[ItemLotCreateDate] <= @Date
       AND (@LocID IS NULL OR B.[LocID] = @LocID)
       AND (@DocNo IS NULL OR (L.[ItemLotSourceID] = @DocNo AND L.[ItemLotTxnTypeID] = @TranType))
-      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+      AND V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
     UNION ALL
     SELECT V.[Id], V.[RecordType], V.[TableId], N.[ILNoTxnTypeID], N.[ILNoSourceID], N.[ILNoItemID], N.[ILNoRefNo1], N.[ILNoRefNo2], N.[ILNoRefNo3],
            N.[ILNoBinID], B.[LocID], N.[ILNoNumber],
-           V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
-           V.[Amount] - ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0),
+           V.[ValueAmount] + ISNULL((SELECT SUM(U.[Amount]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id] OR (U.[UseId] = V.[Id] AND U.[Quantity] = 0)), 0),
            0, V.[SourceUseId]
     FROM [tblItemLotValuation] V
     INNER JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
@@ -1676,12 +1799,14 @@ BEGIN
       AND (@LotSer IS NULL OR N.[ILNoNumber] = @LotSer)
       AND (@LocID IS NULL OR B.[LocID] = @LocID)
       AND (@DocNo IS NULL OR (N.[ILNoSourceID] = @DocNo AND N.[ILNoTxnTypeID] = @TranType))
-      AND V.[Quantity] - ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
+      AND V.[Quantity] + ISNULL((SELECT SUM(U.[Quantity]) FROM [tblItemLotValutionSourceUse] U WHERE U.[SourceId] = V.[Id]), 0) > 0
     ORDER BY 5, 1;
 END
 GO
 
--- a value adjustment's lines with the valuation layers they change (SourceUseId of a layer row = the adjustment line)
+-- a value adjustment's lines with what they change: the adjustment's own fill of each line's item (a bin, or a lot / serial
+-- number) with its ledger row (IsValueAdj), linked to each valuation layer it adjusts by a row of tblItemLotValutionSourceUse
+-- of quantity 0 and the amount (ValueAdjustment.MakeLedgerEntries); a layer's old value leaves this adjustment out
 CREATE PROCEDURE [dbo].[sp_LoadValuationItems_ELVODEX]
     @DocNo int
 AS
@@ -1691,21 +1816,27 @@ BEGIN
            A.[NCUnitOfMeasureID] AS [UOMID], U.[UOMShort], A.[VAIDescription] AS [Description], I.[NCItemTypeID] AS [NCItemTypeId], I.[HasLotSer],
            A.[AssetAccountRef] AS [AssetAccountId], AC.[FullName] AS [AssetAccountName], AC.[ListID] AS [AssetAccountExternalId],
            COALESCE(L.[ItemLotBinID], N.[ILNoBinID]) AS [BinRef_Id], N.[ILNoNumber] AS [LotOrSerialNo], V.[TableId], V.[RecordType],
-           BN.[BinName], BN.[LocID], LC.[LocLocation], V.[Amount] AS [ValueAmount], V.[OldValue] AS [SourceUseAmount],
-           V.[Amount] AS [TargetValueAmount], V.[Quantity] AS [TargetQuantity],
-           COALESCE(L.[ItemLotSourceID], N.[ILNoSourceID]) AS [TargetDocNo], COALESCE(L.[ItemLotTxnTypeID], N.[ILNoTxnTypeID]) AS [TargetTranType],
-           COALESCE(L.[ItemLotRefNo1], N.[ILNoRefNo1]) AS [TargetRef1], COALESCE(L.[ItemLotRefNo2], N.[ILNoRefNo2]) AS [TargetRef2],
-           COALESCE(L.[ItemLotRefNo3], N.[ILNoRefNo3]) AS [TargetRef3], V.[SourceUseId] AS [UseId], V.[TableId] AS [TargetTableId], V.[Id] AS [SourceUse_Id]
+           BN.[BinName], BN.[LocID], LC.[LocLocation], COALESCE(L.[ValueAmount], N.[ValueAmount]) AS [ValueAmount], S.[Amount] AS [SourceUseAmount],
+           T.[ValueAmount] + ISNULL((SELECT SUM(X.[Amount]) FROM [tblItemLotValutionSourceUse] X
+                                     WHERE X.[SourceId] = T.[Id] OR (X.[UseId] = T.[Id] AND X.[Quantity] = 0 AND X.[Id] <> S.[Id])), 0) AS [TargetValueAmount],
+           T.[Quantity] + ISNULL((SELECT SUM(X.[Quantity]) FROM [tblItemLotValutionSourceUse] X WHERE X.[SourceId] = T.[Id]), 0) AS [TargetQuantity],
+           COALESCE(TL.[ItemLotSourceID], TN.[ILNoSourceID]) AS [TargetDocNo], COALESCE(TL.[ItemLotTxnTypeID], TN.[ILNoTxnTypeID]) AS [TargetTranType],
+           COALESCE(TL.[ItemLotRefNo1], TN.[ILNoRefNo1]) AS [TargetRef1], COALESCE(TL.[ItemLotRefNo2], TN.[ILNoRefNo2]) AS [TargetRef2],
+           COALESCE(TL.[ItemLotRefNo3], TN.[ILNoRefNo3]) AS [TargetRef3], T.[Id] AS [UseId], T.[TableId] AS [TargetTableId], S.[Id] AS [SourceUse_Id]
     FROM [tblValAdjItem] A
     LEFT JOIN [ItemInventory] I ON I.[NCItemInventoryID] = A.[VAIItemID]
     LEFT JOIN [tblUnitOfMeasure] U ON U.[UOMID] = A.[NCUnitOfMeasureID]
     LEFT JOIN [Account] AC ON AC.[NCAccountID] = A.[AssetAccountRef]
-    LEFT JOIN [tblItemLotValuation] V ON V.[SourceUseId] = A.[VAICntr]
-    LEFT JOIN [tblItemLot] L ON V.[RecordType] = 1120 AND L.[ItemLotID] = V.[TableId]
-    LEFT JOIN [tblItemLotNumbers] N ON V.[RecordType] = 1130 AND N.[ILNoID] = V.[TableId]
+    LEFT JOIN [tblItemLot] L ON L.[ItemLotTxnTypeID] = 21 AND L.[ItemLotSourceID] = A.[VAIValAdjID] AND L.[ItemLotItemID] = A.[VAIItemID] AND ISNULL(I.[HasLotSer], 0) = 0
+    LEFT JOIN [tblItemLotNumbers] N ON N.[ILNoTxnTypeID] = 21 AND N.[ILNoSourceID] = A.[VAIValAdjID] AND N.[ILNoItemID] = A.[VAIItemID] AND I.[HasLotSer] = 1
+    LEFT JOIN [tblItemLotValuation] V ON V.[IsValueAdj] = 1 AND ((V.[RecordType] = 1120 AND V.[TableId] = L.[ItemLotID]) OR (V.[RecordType] = 1130 AND V.[TableId] = N.[ILNoID]))
+    LEFT JOIN [tblItemLotValutionSourceUse] S ON S.[SourceId] = V.[Id] AND S.[Quantity] = 0
+    LEFT JOIN [tblItemLotValuation] T ON T.[Id] = S.[UseId]
+    LEFT JOIN [tblItemLot] TL ON T.[RecordType] = 1120 AND TL.[ItemLotID] = T.[TableId]
+    LEFT JOIN [tblItemLotNumbers] TN ON T.[RecordType] = 1130 AND TN.[ILNoID] = T.[TableId]
     LEFT JOIN [tblBin] BN ON BN.[BinID] = COALESCE(L.[ItemLotBinID], N.[ILNoBinID])
     LEFT JOIN [tblLocations] LC ON LC.[LocID] = BN.[LocID]
     WHERE A.[VAIValAdjID] = @DocNo
-    ORDER BY A.[VAIDisplayOrder], V.[Id];
+    ORDER BY A.[VAIDisplayOrder], V.[Id], S.[Id];
 END
 GO

@@ -319,10 +319,13 @@ namespace ELVODEX
 
                 if (tranType == RecordTypeEnum.Quote || tranType == RecordTypeEnum.PurchaseOrder // their services load with lines by LoadAll too
                     || tranType == RecordTypeEnum.SalesOrder || tranType == RecordTypeEnum.Invoice
+                    || tranType == RecordTypeEnum.ShipDoc || tranType == RecordTypeEnum.CustomerReturn // no Load of their own either
                     || tranType == RecordTypeEnum.Payment || tranType == RecordTypeEnum.CreditMemo 
                     || tranType == RecordTypeEnum.PurchaseInvoice || tranType == RecordTypeEnum.PurchaseReceive
                     || tranType == RecordTypeEnum.Production || tranType == RecordTypeEnum.InventoryReturn
-                    || tranType == RecordTypeEnum.Service)
+                    || tranType == RecordTypeEnum.Service
+                    || tranType == RecordTypeEnum.Receiver || tranType == RecordTypeEnum.VendorReturn // their documents have no Load of their own:
+                    || tranType == RecordTypeEnum.Adjustment || tranType == RecordTypeEnum.ValueAdjustment) // their services load them with lines
                 {
                     dynamic service = DataServiceHelper.GetService(tranType, session);
                     doc = service.LoadAll(docNo);

@@ -186,7 +186,7 @@ namespace ELVODEX
 
                     }
                 }
-                else if (nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultLocation || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultBuyerTotal)
+                else if (nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.ReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultLocation || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultBuyerTotal)
                 {
                     var service = new ReorderAnalysisResultItemService(AppSession);
                     int etROARunId = 0;
@@ -324,19 +324,19 @@ namespace ELVODEX
                     f = ff;
                 }
 
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemShip && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ShipDoc && nclistInfo.ParentType == RecordTypeEnum.SalesOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_SHIPDOCS_SALESORDER };
                     f = ff;
                 }
-                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.ItemReceipt && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
+                else if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList && nclistInfo.Type == RecordTypeEnum.Receiver && nclistInfo.ParentType == RecordTypeEnum.PurchaseOrder)
                 {
                     //Make filter for Inner joins
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = SystemConsts.INSELECT_RECEIVERS_PURCHASEORDER };
                     f = ff;
                 }
-                else if ((nclistInfo.Type == RecordTypeEnum.SalesOrder || nclistInfo.Type == RecordTypeEnum.Quote || nclistInfo.Type == RecordTypeEnum.ItemShip) || (nclistInfo.Type == RecordTypeEnum.BatchInvoice))
+                else if ((nclistInfo.Type == RecordTypeEnum.SalesOrder || nclistInfo.Type == RecordTypeEnum.Quote || nclistInfo.Type == RecordTypeEnum.ShipDoc) || (nclistInfo.Type == RecordTypeEnum.BatchInvoice))
                 {
                     if (nclistInfo.LayoutType == LayoutTypeEnum.ChildList)
                     {
@@ -621,13 +621,18 @@ namespace ELVODEX
                 }
             }
 
+            // an activity's files (its attachment tab, activity/GetActivityAttachmentPopHTML): those of the activity passed as parent
+            if (nclistInfo.Type == RecordTypeEnum.ActivityAttachment && nclistInfo.ParentId > 0)
+            {
+                nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ActivityRef.Id", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
+            }
 
             if (nclistInfo.Type == RecordTypeEnum.AddItemRequestApprove)
             {
                 nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "CreatedDateTime", Operator = FilterOpEnum.ncGreaterThanOrEqualTo, FieldType = DataTypeEnum.ncDatetime });
 
             }
-            else if (nclistInfo.Type == RecordTypeEnum.ReminderTask)
+            else if (nclistInfo.Type == RecordTypeEnum.Reminder) // the reminders list (apphome/reminderList)
             {
                 ActivityService service = new ActivityService(AppSession);
                 nclistInfo.Filters.Fields = service.GetDefaultReminderFilters();
