@@ -231,6 +231,21 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void RoleReopensWithItsRightsAndKeepsThemWhenSavedAsShown()
+        {
+            string name = Unique("Role");
+            Assert.Equal("\"\"", Submit(Open("/role/edit"), "Name", name, "IsCustom", "true", "RecordTypeExceptions[0].RecordType", "120",
+                "RecordTypeExceptions[0].Factor", "3", "RecordTypeExceptions[1].RecordType", "100", "RecordTypeExceptions[1].Factor", "1").Body);
+            string id = Regex.Match(Open("/role"), "redirectThroughLink/(\\d+)\\?type=800\">" + name + "<").Groups[1].Value;
+            string page = Open("/role/edit/" + id);
+            Assert.Contains("name=\"RecordTypeExceptions[1].Factor\" value=\"1\"", page);
+            Assert.Equal("\"\"", Submit(page, "Description", "edited", "RecordTypeExceptions[0].Factor", "31").Body);
+            page = Open("/role/edit/" + id);
+            Assert.Contains("name=\"RecordTypeExceptions[0].Factor\" value=\"31\"", page);
+            Assert.Contains("name=\"RecordTypeExceptions[1].RecordType\" value=\"100\"", page);
+        }
+
+        [Fact]
         public void CompanyPreferenceSectionsSavedAsShown()
         {
             string page = Submit(Open("/companypref/activity"), "EnableCalendarEvents", "0").Body;
