@@ -529,7 +529,7 @@ namespace ELVODEX
                 }
                 #endregion
                 ReflectionHelper.PopluateObjectValue(pref, "PreferenceValue", formValue);
-                if (pref.PreferenceValue.ToLower() == "true")
+                if (pref.PreferenceValue?.ToLower() == "true")
                 {
                     pref.PreferenceValue = "1";
                 }

@@ -76,12 +76,11 @@ namespace FenneNix
             return GetPropertyValueFromString(value, type);
         }
 
-        /// <summary>Sets a property of the object from a posted string, converted to the property's type (the callers' spelling);
-        /// a string property takes the posted text as it is, a field left blank as "" (CompanyPrefModel reads it on).</summary>
+        /// <summary>Sets a property of the object from a posted string, converted to the property's type (the callers' spelling).</summary>
         public static void PopluateObjectValue(object obj, string propertyName, string value)
         {
             PropertyInfo p = obj.GetType().GetProperty(propertyName, GetFlags());
-            p.SetValue(obj, p.PropertyType == typeof(string) ? value : (object)GetPropertyValueFromString(value, p.PropertyType), null);
+            p.SetValue(obj, (object)GetPropertyValueFromString(value, p.PropertyType), null);
         }
 
         public static bool IsProperty(object obj, string propertyName)
