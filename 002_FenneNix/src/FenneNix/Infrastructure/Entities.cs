@@ -86,8 +86,6 @@ namespace FenneNix
 
         public virtual string Description { get; set; }
 
-        public virtual EntityRef ProxyRef { get; set; }
-
         public virtual EntityRef PrefVendorRef { get; set; }
 
         public virtual decimal Price { get; set; }
