@@ -371,6 +371,13 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @Lines decimal(18,4), @Taxable decimal(18,4), @FedTax decimal(18,4), @StateTax decimal(18,4);
+    -- the promise dates and ship-to splits of a deleted line go with it (SalesOrderBase.DeleteLine deletes the line row)
+    DELETE FROM [tblSalesOrderItemLoc] WHERE [SOILSOID] = @DocNo AND [SOILSOTranTypeID] = @TranType
+      AND NOT EXISTS (SELECT 1 FROM [tblSalesOrderItem] I WHERE I.[SOISOID] = @DocNo AND I.[SOISOTranTypeID] = @TranType
+                      AND I.[SOIDisplayOrder] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder] AND I.[SOIItemID] = [tblSalesOrderItemLoc].[SOILSOIItemID]);
+    DELETE FROM [tblSalesOrderShipDate] WHERE [SOIDSOID] = @DocNo AND [SOIDSOTranTypeID] = @TranType
+      AND NOT EXISTS (SELECT 1 FROM [tblSalesOrderItem] I WHERE I.[SOISOID] = @DocNo AND I.[SOISOTranTypeID] = @TranType
+                      AND I.[SOIDisplayOrder] = [tblSalesOrderShipDate].[SOIDSOIDisplayOrder] AND I.[SOIItemID] = [tblSalesOrderShipDate].[SOIDSOIItemID]);
     -- a line's quantity is the sum of its ship-to / promise-date splits (the line itself does not save it)
     UPDATE [tblSalesOrderItem]
     SET [SOIQuantity] = ISNULL((SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L WHERE L.[SOILSOID] = [tblSalesOrderItem].[SOISOID]
