@@ -184,6 +184,9 @@ namespace FenneNix
             object[] docRefs = p.GetCustomAttributes(typeof(NCDocRef), true);
             if (docRefs.Length > 0 && typeof(LinkedDocInfo).IsAssignableFrom(p.PropertyType))
                 return DocRefValue(dr, (NCDocRef)docRefs[0], p.PropertyType);
+            object[] taxCols = p.GetCustomAttributes(typeof(NCSalesTaxInfoFields), true);
+            if (taxCols.Length > 0 && p.PropertyType == typeof(SalesTaxInfo))
+                return new SalesTaxInfo { TaxableAmount = DBDecimalValue(dr, ((NCSalesTaxInfoFields)taxCols[0]).TaxableAmountField), TaxAmount = DBDecimalValue(dr, ((NCSalesTaxInfoFields)taxCols[0]).TaxAmountField) };
             var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
             var exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true); var ext = exts.Length > 0 ? (NCJoinFieldExtension)exts[0] : null;
             object v = ColumnValue(dr, ext != null ? p.Name + "_" + ext.FieldName : col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
