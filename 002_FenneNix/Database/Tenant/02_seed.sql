@@ -304,8 +304,11 @@ GO
 -- the company, its home currency, base unit of measure, one location with its default bin; its e-mail setting names the
 -- SMTP stand-in deploy/start.sh runs (port 19525) and a user (EmailSender sends from it; Mono's SmtpClient needs one), the
 -- password as EmailSender reads it (CryptoHelper.EncryptData of "smtp-stand-in" with EmailSender's key)
-INSERT INTO [Company] ([CompanyName],[SmtpPort],[SmtpHost],[SmtpUserName],[SmtpPassword],[SmtpUseSSL],[DefaultFromEmail],[Addr1],[Addr2],[Addr3],[City],[State],[PostalCode],[Country],[Phone],[Fax],[Email],[SyncQB],[CompanyLogo],[Website],[IsAwsHosted])
-VALUES ('ELVODEX Sample Company',19525,'127.0.0.1','admin@elvodex.local','bUjUHHn3vR00rR4HLB9al8JQlJCR/z7Zxs223QP1zrg=',0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
+-- its id is SystemConsts.CompanyId (4), by which the form templates (TemplateProcessorModel) and the shipping estimator load it
+SET IDENTITY_INSERT [Company] ON;
+INSERT INTO [Company] ([NCCompanyID],[CompanyName],[SmtpPort],[SmtpHost],[SmtpUserName],[SmtpPassword],[SmtpUseSSL],[DefaultFromEmail],[Addr1],[Addr2],[Addr3],[City],[State],[PostalCode],[Country],[Phone],[Fax],[Email],[SyncQB],[CompanyLogo],[Website],[IsAwsHosted])
+VALUES (4,'ELVODEX Sample Company',19525,'127.0.0.1','admin@elvodex.local','bUjUHHn3vR00rR4HLB9al8JQlJCR/z7Zxs223QP1zrg=',0,'admin@elvodex.local','1 Main Street',NULL,NULL,'Springfield','IL','62701','US','555-0100',NULL,'admin@elvodex.local',1,NULL,NULL,0);
+SET IDENTITY_INSERT [Company] OFF;
 GO
 -- the company's QuickBooks connection (the tray connector): the order source sync jobs are queued for (master TenantApp 1)
 INSERT INTO [OrderSource] ([Name],[AppTypeId],[AppTenantId],[AppId],[IsDefault],[IsActive],[TimeCreated]) VALUES ('QuickBooks',3,1,1,0,1,GETDATE());
@@ -695,6 +698,7 @@ GO
 -- of measure, payment methods, item groups and sales reps, whose default (LayoutEditorModel.GetDefaultListLayout) gives no page size (no rows)
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (190,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(130,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),  -- vendors: NCListModel.SetAccountParameters sorts on FullName, which Vendor has not
 (220,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (471,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (240,15,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
