@@ -174,6 +174,9 @@ namespace ELVODEX
             NCDisplayHint hint = DataServiceHelper.GetNCDisplayHint(new T());
             string parentProperty = hint == null || string.IsNullOrEmpty(hint.ChildOfProperty) ? null
                 : hint.ChildOfProperty + (typeof(T).GetProperty(hint.ChildOfProperty)?.PropertyType == typeof(EntityRef) ? ".Id" : "");
+            // an item's vendors and a vendor's items share one list (itemvendor/ChildList, not of the child-list layout): by the parent it is given
+            if (parentProperty == null && typeof(T) == typeof(ItemVendor))
+                parentProperty = ParentType == RecordTypeEnum.VendorNameEntity ? "VendorRef.Id" : "ItemRef.Id";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
         }
