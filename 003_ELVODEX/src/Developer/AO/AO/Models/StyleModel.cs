@@ -72,7 +72,7 @@ namespace ELVODEX
                 IsHidden = true,
                 PropertyName = "ItemType",
                 FilterValueArray = string.Format("{0},{1},{2},{3}", 
-                    (int)ItemTypeEnum.GoodsItemMatrix,
+                    (int)ItemTypeEnum.Part,
                     (int)ItemTypeEnum.Assembly,
                     (int)ItemTypeEnum.Service,
                     (int)ItemTypeEnum.GoodsItem
