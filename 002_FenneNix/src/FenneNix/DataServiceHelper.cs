@@ -239,8 +239,11 @@ namespace FenneNix
                 case RecordTypeEnum.TransferLineItem:
                     return new TransferLineItemService(session);
                 case RecordTypeEnum.FillBin:
+                case RecordTypeEnum.LineItemBin: // a line's bin in its editor (lineitem/EditBin)
                     return new FillBinService(session);
                 case RecordTypeEnum.DocFillLotOrSerial:
+                case RecordTypeEnum.LineItemLot: // a line's lot or serial in its editor (lineitem/EditBin), saved as FillLot (lineitem/SaveBin)
+                case RecordTypeEnum.FillLot:
                     return new DocFillLotOrSerialService(session);
                 case RecordTypeEnum.CustomerLedgerOrderLinkSalesDoc:
                     return new CustomerLedgerOrderLinkSalesDocService(session);
@@ -373,6 +376,10 @@ namespace FenneNix
                 case RecordTypeEnum.KitSelectionShipDoc:
                     return new KitSelectionService(session);
                 case RecordTypeEnum.DocFillLotOrSerialCustom:
+                case RecordTypeEnum.DocFillLotOrSerialCustomSales: // the lot popup's lists by document (docfilllotorserialForQty)
+                case RecordTypeEnum.DocFillLotOrSerialCustomSalesOrder:
+                case RecordTypeEnum.StockMemoFillLotSerial:
+                case RecordTypeEnum.PurchCreditLotOrSerialCustom:
                     return new DocFillLotOrSerialCustomService(session);
             }
             throw new NotImplementedException(type.ToString());

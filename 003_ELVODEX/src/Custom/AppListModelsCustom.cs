@@ -103,6 +103,14 @@ namespace ELVODEX
             Columns.Add(new ListColumn { DisplayOrder = 4, PropertyName = "Available" });
         }
 
+        private void SetDefaultDocFillLotOrSerial()
+        {
+            Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
+            Columns.Add(new ListColumn { DisplayOrder = 1, PropertyName = "BinRef.Name" });
+            Columns.Add(new ListColumn { DisplayOrder = 2, PropertyName = "LotOrSerialNo" });
+            Columns.Add(new ListColumn { DisplayOrder = 3, PropertyName = "Quantity" });
+        }
+
         private void SetDefaultFulfillmentSOLineFillSOLine()
         {
             Sorts.Fields.Add(new SortField { PropertyName = "LineNo", Direction = SortDirEnum.Asc });

@@ -276,8 +276,11 @@ namespace FenneNix
                 case RecordTypeEnum.ReceiverBase:
                     return typeof(ReceiverBase);
                 case RecordTypeEnum.FillBin:
+                case RecordTypeEnum.LineItemBin: // a line's bin in its editor (lineitem/EditBin)
                     return typeof(FillBin);
                 case RecordTypeEnum.DocFillLotOrSerial:
+                case RecordTypeEnum.LineItemLot: // a line's lot or serial in its editor (lineitem/EditBin, SaveBin as FillLot)
+                case RecordTypeEnum.FillLot:
                     return typeof(DocFillLotOrSerial);
                 case RecordTypeEnum.CustomerLedgerOrderLink:
                     return typeof(CustomerLedgerOrderLink);
@@ -402,6 +405,10 @@ namespace FenneNix
                 case RecordTypeEnum.KitSelectionShipDoc:
                     return typeof(KitShipDocLineItemSelection);
                 case RecordTypeEnum.DocFillLotOrSerialCustom:
+                case RecordTypeEnum.DocFillLotOrSerialCustomSales: // the lot popup's lists by document (docfilllotorserialForQty)
+                case RecordTypeEnum.DocFillLotOrSerialCustomSalesOrder:
+                case RecordTypeEnum.StockMemoFillLotSerial:
+                case RecordTypeEnum.PurchCreditLotOrSerialCustom:
                     return typeof(DocFillLotOrSerialCustom);
                 default:
                     throw new NotImplementedException(recordType.ToString());

@@ -326,6 +326,13 @@ namespace ELVODEX
                 case RecordTypeEnum.FulfillmentOrderSalesOrderLineFillSalesOrderLine:
                     SetDefaultFulfillmentSOLineFillSOLine();
                     break;
+                case RecordTypeEnum.DocFillLotOrSerialCustom: // the lots or serials filled on a document line (docfilllotorserialForQty)
+                case RecordTypeEnum.DocFillLotOrSerialCustomSales:
+                case RecordTypeEnum.DocFillLotOrSerialCustomSalesOrder:
+                case RecordTypeEnum.StockMemoFillLotSerial:
+                case RecordTypeEnum.PurchCreditLotOrSerialCustom:
+                    SetDefaultDocFillLotOrSerial();
+                    break;
                 case RecordTypeEnum.User:
                     SetDefaultUserParameters();
                     break;

@@ -563,14 +563,12 @@ namespace FenneNix
             return line;
         }
 
-        /// <summary>Fills a line from stock at the document's location (the fill rules of the line), saves the
-        /// fills and posts them. Lot and serial items are filled by hand.</summary>
+        /// <summary>Fills a line from stock at the document's location (the fill rules of the line), a lot or serial
+        /// item from its lots first in first out as a fulfilment batch fills it, saves the fills and posts them.</summary>
         public ErrorCodeEnum AttemptFill(ShipDocLineItem line, decimal quantity)
         {
             if (IsReadOnly)
                 throw new UIException(ValidationErrors.DocIsReadOnly);
-            if (line.TrackLotOrSerial)
-                return ErrorCodeEnum.ManualEntryRequired;
 
             var result = line.AttemptToFill(AppSession, this, LocationRef.Id, quantity);
             if (line.Bins != null && line.Bins.Count > 0)
@@ -580,7 +578,19 @@ namespace FenneNix
                 try
                 {
                     foreach (FillBin fb in line.Bins)
-                        posted.Add(line.SaveFillBin(AppSession, db, this, fb, null, true));
+                    {
+                        FillBin saved = line.SaveFillBin(AppSession, db, this, fb, null, true);
+                        if (!line.TrackLotOrSerial || fb.LotOrSerials == null)
+                        {
+                            posted.Add(saved);
+                            continue;
+                        }
+                        foreach (FillLotOrSerial lot in fb.LotOrSerials)
+                        {
+                            var fill = ReflectionHelper.CopyCommonProperties(lot, new DocFillLotOrSerial());
+                            posted.Add(line.SaveFillLotOrSerial(AppSession, db, this, fill, null, true));
+                        }
+                    }
                 }
                 finally
                 {

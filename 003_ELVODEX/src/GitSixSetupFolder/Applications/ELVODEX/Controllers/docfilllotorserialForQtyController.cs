@@ -29,6 +29,7 @@ namespace ELVODEX.Controllers
             switch (transactiontype)
             {
                 case RecordTypeEnum.Invoice:
+                case RecordTypeEnum.ShipDoc: // the invoice a ship doc is
                     listtype = RecordTypeEnum.DocFillLotOrSerialCustomSales;
                     break;
                 case RecordTypeEnum.SalesOrder:
