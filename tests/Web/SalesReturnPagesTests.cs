@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A customer return's refund and credit as a user reaches them: from the return's details page, its forms
-    /// posted as rendered.</summary>
+    /// <summary>A customer return's refund and credit as a user reaches them: the refund from the return's details page, the
+    /// credit from the page of the invoice it is applied to, their forms posted as rendered.</summary>
     [Collection("site")]
     public class SalesReturnPagesTests
     {
@@ -83,31 +83,52 @@ namespace Tests.Web
             return site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tranType + "&Id=" + item + "&Quantity=" + quantity + "&Price=" + price, cookies).Body;
         }
 
-        [Fact]
-        public void ReturnDetailsLeadToItsRefundAndCredit()
+        private string Return(out string customer, out string item)
         {
             string name = "SR " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "TermRef", "2").Body, "(\\d+)").Value;  // Paid in Advance
+            customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "TermRef", "2").Body, "(\\d+)").Value;  // Paid in Advance
             string add = Open("/item/Add");
-            string item = Regex.Match(Submit(site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(add)) + "&Type=" + Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies).Body,
+            item = Regex.Match(Submit(site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(add)) + "&Type=" + Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies).Body,
                 "Type", ((int)FenneNix.ItemTypeEnum.Part).ToString(), "Name", name, "FullName", name, "Price", "12.5").Body, "(\\d+)").Value;
-            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "1"), "/salesorder/Details/");
-            AddLine("salesorder", 7, order, item, "3", "20");
             AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "1"), "/adjustment/Details/"), item, "5", "0");
-            string ship = Saved(site.Get("/shipdoc/createFromSO", "docNo=" + order, cookies), "/shipdoc/Details/");
-            string ret = Saved(site.Get("/shipdoc/returnFromSD", "id=" + ship, cookies), "/customerreturn/Details/");
-            string details = Open("/customerreturn/Details/" + ret);
+            return Saved(site.Get("/shipdoc/returnFromSD", "id=" + Shipped(customer, item, "3"), cookies), "/customerreturn/Details/");
+        }
 
-            var credit = Fields(Open(Link(details, "Apply credit")));  // scra reads the document credited from the form
-            Assert.Equal(ret, credit["TargetDocNo"]);
-            Assert.Equal("10", credit["TargetTranType"]);
+        private string Shipped(string customer, string item, string quantity)
+        {
+            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "1"), "/salesorder/Details/");
+            AddLine("salesorder", 7, order, item, quantity, "20");
+            return Saved(site.Get("/shipdoc/createFromSO", "docNo=" + order, cookies), "/shipdoc/Details/");
+        }
 
-            string refund = Open(Link(details, "Refund"));
+        private static string Text(string page)
+        {
+            return Regex.Replace(Regex.Replace(page, "<[^>]*>", " "), "\\s+", " ");
+        }
+
+        [Fact]
+        public void ReturnRefundedFromItsDetailsPage()
+        {
+            string ret = Return(out string customer, out string item);
+            string refund = Open(Link(Open("/customerreturn/Details/" + ret), "Refund"));
             Assert.Contains("Input string was not in a correct format.", Submit(refund, "TenderType", "2", "Amount", "abc").Body);
             var links = JArray.Parse(Fields(refund)["sopmtLinks"]);
             links[0]["AppliedToDoc"] = 5m;  // as the page's script applies the amount entered
             Assert.Contains("updated", Submit(refund, "TenderType", "2", "Amount", "5", "sopmtLinks", links.ToString()).Body);
-            Assert.Contains("RefundAmount 5.0000", Regex.Replace(Regex.Replace(Open("/customerreturn/Details/" + ret), "<[^>]*>", " "), "\\s+", " "));
+            Assert.Contains("RefundAmount 5.0000", Text(Open("/customerreturn/Details/" + ret)));
+        }
+
+        [Fact]
+        public void ReturnCreditAppliedToAnInvoiceLowersItsBalance()
+        {
+            string ret = Return(out string customer, out string item);
+            string invoice = Shipped(customer, item, "2");  // 40.00
+            string page = Open(Link(Open("/shipdoc/Details/" + invoice), "Apply a customer return credit"));
+            Assert.Equal(ret, Fields(page)["DocNo"]);  // the customer's return offered as the credit applied
+            Assert.Contains("updated", Submit(page, "AppliedAmount", "25").Body);
+            string paid = Text(Open("/shipdoc/Details/" + invoice));
+            Assert.Contains("PaidAmount 25.0000", paid);
+            Assert.Contains("BalanceAmount 15.0000", paid);
         }
     }
 }

@@ -117,6 +117,7 @@ namespace ELVODEX
                     link.PaymentRef = new EntityRef { Id = Data.DocNo };
                     link.DocNo = TargetDocNo;
                     link.TranType = TargetTranType;
+                    link.OriginatingTranType = TargetTranType; // the document credited, whose paid amount ProcessSalesDocLinks updates
                     link.PaymentExchangeRate = Data.PaymentExchangeRate;
                     link.SalesDocExchangeRate = Data.SalesDocExchangeRate;
                     wrapper.SalesDocLinks.Add(link);
