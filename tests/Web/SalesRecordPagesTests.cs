@@ -225,7 +225,7 @@ namespace Tests.Web
             Assert.Contains(FenneNix.Resources.ValidationErrors.SDCreateFromSONothing, Notice(site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies)));
             Stock(id, "10");
             string sd = Saved(site.Get("/shipdoc/createFromSO", "docNo=" + so, cookies), "/shipdoc/Details/");
-            Assert.Contains(item, Open("/shipdoc/Details/" + sd));
+            Assert.Equal(1, Regex.Matches(Open("/shipdoc/Details/" + sd), ">" + item + "<").Count); // its one line, none left by the first try
             string note = Unique("Dock");
             Assert.Equal(sd, Saved(Save("/shipdoc/Edit/" + sd, "InternalNotes", note), "/shipdoc/Details/"));
             Assert.Contains(note, Open("/shipdoc/Edit/" + sd));

@@ -2984,7 +2984,8 @@ CREATE TABLE [tblShipDocItem] (
     [NCCustom3] nvarchar(255) NULL,
     [NCCustom4] nvarchar(255) NULL,
     [NCCustom5] nvarchar(255) NULL,
-    CONSTRAINT [PK_tblShipDocItem] PRIMARY KEY ([SDICntr])
+    CONSTRAINT [PK_tblShipDocItem] PRIMARY KEY ([SDICntr]),
+    CONSTRAINT [FK_tblShipDocItem_tblShipDoc] FOREIGN KEY ([SDISDID], [SDISDTranTypeID]) REFERENCES [tblShipDoc] ([SDID], [SDTranType]) ON DELETE CASCADE ON UPDATE CASCADE
 );
 GO
 
