@@ -147,7 +147,7 @@ namespace Tests.Web
             {
                 web.Start();
                 // the OAuth token URL of the integration's data file names the stand-in too
-                string data = Path.Combine(site.Root, "Content", "emailIntEncodedXml.txt"), shipped = File.ReadAllText(data);
+                string data = Path.Combine(site.Root, "Content", "emailIntEncodedXml.txt");
                 File.WriteAllText(data, FenneNix.CryptoHelper.EncryptData(Regex.Replace(FenneNix.CryptoHelper.DecryptData(File.ReadAllText(data).Trim(), "<encryption-key>"),
                     "http://127.0.0.1:\\d+", site.WebEndpoint), "<encryption-key>"));
                 try
@@ -161,7 +161,6 @@ namespace Tests.Web
                 finally
                 {
                     site.Get("/emailInt/Disconnect", "", cookies);
-                    File.WriteAllText(data, shipped); // the shipped file, naming the site's own stand-in, as it was
                 }
             }
         }
