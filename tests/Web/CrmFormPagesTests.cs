@@ -22,12 +22,7 @@ namespace Tests.Web
         public CrmFormPagesTests(SiteFixture site)
         {
             this.site = site;
-            SiteResponse form = site.Get("/account/Login");
-            cookies = form.Cookies;
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(form.Body,
-                "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
-            Assert.Equal("/apphome", answer.Location);
-            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+            cookies = site.SignIn();
         }
 
         private static string Unique(string prefix)

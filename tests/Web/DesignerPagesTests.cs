@@ -21,12 +21,7 @@ namespace Tests.Web
         public DesignerPagesTests(SiteFixture site)
         {
             this.site = site;
-            SiteResponse form = site.Get("/account/Login");
-            cookies = form.Cookies;
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(form.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value)
-                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
-            Assert.Equal("/apphome", answer.Location);
-            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+            cookies = site.SignIn();
         }
 
         /// <summary>The page after its redirects; fails on a server error or an error notice.</summary>

@@ -16,13 +16,7 @@ namespace Tests.Web
         public LinkTargetsTests(SiteFixture site)
         {
             this.site = site;
-            SiteResponse form = site.Get("/account/Login");
-            cookies = form.Cookies;
-            string token = Regex.Match(form.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(token)
-                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
-            Assert.Equal("/apphome", answer.Location);
-            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+            cookies = site.SignIn();
         }
 
         /// <summary>The page a link leads to after its redirect; fails on a notice, another status or the error page.</summary>

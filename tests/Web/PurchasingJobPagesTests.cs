@@ -22,17 +22,9 @@ namespace Tests.Web
         public PurchasingJobPagesTests(SiteFixture site)
         {
             this.site = site;
-            cookies = Login();
+            cookies = site.SignIn();
         }
 
-        private string Login()
-        {
-            SiteResponse form = site.Get("/account/Login");
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
-                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", form.Cookies);
-            Assert.Equal("/apphome", answer.Location);
-            return form.Cookies + (answer.Cookies != null ? "; " + answer.Cookies : "");
-        }
 
         private static string Token(string body)
         {
@@ -217,7 +209,7 @@ namespace Tests.Web
             int bolt, nut;
             int[] docs = Received(out bolt, out nut);
             string receiver = Open("/receiver/Details/" + docs[1]);
-            cookies = Login();   // a new session: the receiver is loaded again, not found in the session
+            cookies = site.SignIn();   // a new session: the receiver is loaded again, not found in the session
             string answer = Get("/lineitem/DeleteLine?lineId=" + Cell(receiver, "Nut " + tag, "Id") + "&tranType=2&docNo=" + docs[1]).Body ?? "";
             Assert.True(answer.Contains("\"TotalRecords\"") && !answer.Contains("\"Message\""), answer);
             Assert.DoesNotContain("Nut " + tag, Open("/receiver/Details/" + docs[1]));

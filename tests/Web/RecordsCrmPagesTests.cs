@@ -21,12 +21,7 @@ namespace Tests.Web
         public RecordsCrmPagesTests(SiteFixture site)
         {
             this.site = site;
-            SiteResponse form = site.Get("/account/Login");
-            cookies = form.Cookies;
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Field(form.Body, "__RequestVerificationToken"))
-                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
-            Assert.Equal("/apphome", answer.Location);
-            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+            cookies = site.SignIn();
         }
 
         private static string Unique(string prefix)

@@ -19,12 +19,7 @@ namespace Tests.Web
         public SalesRecordPagesTests(SiteFixture site)
         {
             this.site = site;
-            SiteResponse form = site.Get("/account/Login");
-            cookies = form.Cookies;
-            SiteResponse answer = site.Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(form.Body))
-                + "&Email=admin%40elvodex.local&Password=Elvodex%232026", cookies);
-            Assert.Equal("/apphome", answer.Location);
-            if (answer.Cookies != null) cookies += "; " + answer.Cookies;
+            cookies = site.SignIn();
         }
 
         private static string Unique(string prefix)

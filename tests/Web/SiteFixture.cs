@@ -57,6 +57,16 @@ namespace Tests.Web
             return Host.Send("POST", path, "", form, cookies);
         }
 
+        /// <summary>Signs the seeded administrator in through the login form, as a browser does: the session's cookies.</summary>
+        public string SignIn()
+        {
+            SiteResponse form = Get("/account/Login");
+            SiteResponse answer = Post("/account/Login", "__RequestVerificationToken=" + Uri.EscapeDataString(System.Text.RegularExpressions.Regex.Match(form.Body,
+                "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&Email=admin%40elvodex.local&Password=Elvodex%232026", form.Cookies);
+            Xunit.Assert.Equal("/apphome", answer.Location);
+            return form.Cookies + (answer.Cookies != null ? "; " + answer.Cookies : "");
+        }
+
         public void Dispose()
         {
             try { database.Kill(); database.WaitForExit(10000); } catch (InvalidOperationException) { }
