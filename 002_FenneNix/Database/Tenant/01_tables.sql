@@ -1061,7 +1061,7 @@ CREATE TABLE [Payment] (
     [CustomerID] int NULL,
     [PaymentDate] datetime NULL,
     [Amount] decimal(18,4) NULL,
-    [PaymentMethodID] int NULL,
+    [PaymentMethod] int NULL,
     [RefNo] nvarchar(255) NULL,
     [Memo] nvarchar(max) NULL,
     [DepositToAccountID] int NULL,

@@ -214,7 +214,7 @@ GO
 CREATE VIEW [dbo].[elvodex_qryShipDocPaymentOrReturnRefund]
 AS
 SELECT P.[ID], A.[DocNo] AS [OrderNo], A.[TranType] AS [OrderTranType], A.[AmountApplied], A.[ExchangeGainOrLoss],
-       P.[PaymentTranType], P.[CustomerID], P.[PaymentDate], P.[Amount], P.[PaymentMethodID], P.[RefNo], P.[Memo], P.[CurrencyID], P.[FXRate] AS [ExchangeRate],
+       P.[PaymentTranType], P.[CustomerID], P.[PaymentDate], P.[Amount], P.[PaymentMethod], P.[RefNo], P.[Memo], P.[CurrencyID], P.[FXRate] AS [ExchangeRate],
        P.[DocStatusId], P.[IsActive]
 FROM [CustomerLedgerApplied] A
 INNER JOIN [CustomerLedger] F ON F.[ID] = A.[CustomerLedgerFromID]

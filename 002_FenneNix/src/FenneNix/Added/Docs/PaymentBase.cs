@@ -43,7 +43,7 @@ namespace FenneNix
         [UIHint("Amount")]
         public decimal Amount { get; set; }
 
-        [NCJoinField(TableName = "PaymentMethod", ForeignKey = "PaymentMethodID", PrimaryKey = "NCPaymentMethodID",
+        [NCJoinField(TableName = "PaymentMethod", ForeignKey = "PaymentMethod", PrimaryKey = "NCPaymentMethodID",
             PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.PaymentMethod)]
         [Display(ResourceType = typeof(PropertyNames))]
         public EntityRef PaymentMethodRef { get; set; }
