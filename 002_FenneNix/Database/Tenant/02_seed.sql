@@ -778,6 +778,11 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (4,6,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2,6,6,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+-- a ship doc's packages (its Package tab: lists/childList, layout type ChildList, parent type ShipDoc; Package has no Name,
+-- FullName or IsActive for SetListType's default): those of ship docs (TranType), of the ship doc's number (NCListModel's parent filter)
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(695,6,4,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"PackageNo"},{"DisplayOrder":2,"PropertyName":"PackageTypeRef.Name"},{"DisplayOrder":3,"PropertyName":"TrackingNo"},{"DisplayOrder":4,"PropertyName":"Weight"}],"Sorts":{"Fields":[{"PropertyName":"PackageNo","Direction":"Asc"}]},"Filters":{"Fields":[{"PropertyName":"TranType","Operator":"ncEqualTo","FilterValueArray":"4","FieldType":"ncInt","IsHidden":true}]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+GO
 
 -- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'
 -- columns), transfer lines (LayoutEditorModel.GetDefaultListLayout's), repair order components and sales order lines (as the

@@ -177,6 +177,9 @@ namespace ELVODEX
             // an item's vendors and a vendor's items share one list (itemvendor/ChildList, not of the child-list layout): by the parent it is given
             if (parentProperty == null && typeof(T) == typeof(ItemVendor))
                 parentProperty = ParentType == RecordTypeEnum.VendorNameEntity ? "VendorRef.Id" : "ItemRef.Id";
+            // a ship doc's packages (its Package tab) are those of its number (Package.DocNo, column SDID)
+            if (parentProperty == null && typeof(T) == typeof(Package))
+                parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
         }
