@@ -28,6 +28,10 @@ namespace FenneNix
             var order = Load(docNo);
             order.IsNew = false;
             order.AppSession = AppSession;
+            // the discount's rate is not saved: read back as DiscountAmount / SubTotalAmount (SalesDoc.SubTotalAmount), which an
+            // order saved before its lines has not; it keeps the rate of the discount it names (as SalesDoc.DiscountRef gave it)
+            if (order.SubTotalAmount == decimal.Zero && !order.DiscountIsByAmount && !order.DiscountRef.IsNullOrZero())
+                order.DiscountRate = new DiscountService(AppSession).GetRate(order.DiscountRef.Id);
             order.LoadItems();
             return order;
         }
