@@ -47,7 +47,7 @@ namespace FenneNix
                 else
                     total = -SalesDocLinks.Select(o => o).Sum(s => s.AppliedAmount + s.RefundAmount);
 
-                return -RefundLinks.Select(o => o).Sum(s => s.AppliedAmount);
+                return -total - RefundLinks.Select(o => o).Sum(s => s.AppliedAmount);
             }
         }
         public decimal OpenAmount { get { return Amount + PaidOrRefundAmount; } }
