@@ -37,8 +37,8 @@ namespace FenneNix
         #region Payment/CR
 
         [NCExcludeFromSave]
-        [NCJoinedJoinField(TableName = "Payment",
-            ForeignKey = "DocNo", PrimaryKey = "ID", PrimaryName = "ID",
+        [NCParedJoinedJoinField(TableName = "Payment",
+            ForeignKey = "DocNo", PrimaryKey = "ID", PrimaryName = "ID", SourceForeignKey = "TranType", SourcePrimaryKey = "PaymentTranType",
             Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.Payment,
             SourceProperty="CustomerLedgerRef")]
         public EntityRef PaymentRefRaw
