@@ -27,7 +27,7 @@ namespace ELVODEX.Controllers
                 pass = ListModelHelper.GetListModel(rType);
                 pass.ParentId = nameId;
                 pass.ParentType = DataServiceHelper.GetRecordType(parentType);
-                pass.LayoutType = LayoutTypeEnum.Small;
+                pass.LayoutType = LayoutTypeEnum.ChildList;
                 pass.LoadListParameters(false);
                 pass.LoadListData();
             }

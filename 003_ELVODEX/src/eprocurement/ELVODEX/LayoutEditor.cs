@@ -354,9 +354,9 @@ namespace ELVODEX
 
                 else if (nclistInfo.Type == RecordTypeEnum.Attachment)
                 {
-                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
+                    FilterField ff = new FilterField { IsHidden = true, PropertyName = "EntityId", FilterValueArray = nclistInfo.ParentId.ToString(), FieldType = DataTypeEnum.ncInt };
                     f = ff;
-                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
+                    nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "RecordType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
                 }
                 else if (nclistInfo.Type == RecordTypeEnum.LaborSchedule)
                 {
@@ -413,7 +413,7 @@ namespace ELVODEX
                     //Filter by ParentId
                     nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, InSelectStatement = SystemConsts.INSELECT_REPAIRORDER_HISTORY.Replace("{!filter}", nclistInfo.ParentId.ToString()), FieldType = DataTypeEnum.ncInt });
                 }
-                else if (nclistInfo.Type == RecordTypeEnum.Task || nclistInfo.Type == RecordTypeEnum.TaskClosed)
+                else if (nclistInfo.Type == RecordTypeEnum.Task || nclistInfo.Type == RecordTypeEnum.TaskClosed || nclistInfo.Type == RecordTypeEnum.Activity)
                 {
                     //Filter by InviteeMasterId
                     nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "InviteeMasterId", Operator = FilterOpEnum.ncIsNull, FieldType = DataTypeEnum.ncInt });

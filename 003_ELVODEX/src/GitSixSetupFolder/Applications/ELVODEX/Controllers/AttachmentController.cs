@@ -20,7 +20,7 @@ namespace ELVODEX.Controllers
                 incModel = ListModelHelper.GetListModel(listType);
                 incModel.ParentId = nameId;
                 incModel.ParentType = DataServiceHelper.GetRecordType(parentType);
-                incModel.LayoutType = LayoutTypeEnum.CustomerTransaction;
+                incModel.LayoutType = LayoutTypeEnum.ChildList;
                 incModel.LoadListParameters(false);
                 incModel.LoadListData();
             }

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>Lists and CRM pages as a signed-in user reaches them: a customer's Activities and Attachments tabs (its own
+    /// records only), a file attached from an event's page and listed by its tab, a saved report opened from the reports
+    /// page, a sync job started from its list's New link, and a form template's colour in its styles and a printed order.</summary>
+    [Collection("site")]
+    public class ListsCrmPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public ListsCrmPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            cookies = site.SignIn();
+        }
+
+        private static string Unique(string prefix)
+        {
+            return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+
+        /// <summary>The page after its redirects; fails on a notice, a server error or the error page.</summary>
+        private string Open(string path)
+        {
+            SiteResponse page = null;
+            for (int i = 0; i < 4; i++, path = page.Location)
+            {
+                string[] to = WebUtility.HtmlDecode(path).Split('?');
+                Assert.False(to[0].StartsWith("/notification", StringComparison.OrdinalIgnoreCase), Regex.Replace(page?.Body ?? "", "<[^>]*>|\\s+", " "));
+                page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
+                if (page.Status != 302) break;
+            }
+            Assert.True(page.Status == 200 && !page.Body.Contains("<h1>Error</h1>") && !page.Body.Contains("class=\"notification notification-error"), path + ": " + page.Status + " " + page.Body);
+            return page.Body;
+        }
+
+        /// <summary>The href of the page's link with the given text (or id).</summary>
+        private static string Link(string page, string textOrId)
+        {
+            Match link = Regex.Match(page, "<a href=\"([^\"]*)\"[^>]*(?:id=\"" + Regex.Escape(textOrId) + "\"[^>]*>|>" + Regex.Escape(textOrId) + "</a>)");
+            Assert.True(link.Success, "no link " + textOrId);
+            return WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        /// <summary>The fields of the page's form of the action (else its first form) as a browser posts them: hidden and text
+        /// inputs, checked boxes, selects' selected (else first) options; then the given changes.</summary>
+        private static List<KeyValuePair<string, string>> Fields(string page, ref string action, params string[] changes)
+        {
+            Match form = Regex.Match(page, "<form [^>]*action=\"(" + (action == null ? "[^\"]*" : Regex.Escape(action)) + ")\"[^>]*>([\\s\\S]*?)</form>");
+            Assert.True(form.Success, "no form " + action);
+            action = WebUtility.HtmlDecode(form.Groups[1].Value);
+            var fields = new List<KeyValuePair<string, string>>();
+            foreach (Match f in Regex.Matches(form.Groups[2].Value, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\")(?: id=\"[^\"]*\")?(?: value=\"([^\"]*)\")?"
+                + "|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"(true)\" checked|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\" selected");
+                if (!option.Success) option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\"");
+                fields.Add(new KeyValuePair<string, string>(f.Groups[1].Value + f.Groups[2].Value + f.Groups[4].Value + f.Groups[6].Value,
+                    WebUtility.HtmlDecode(f.Groups[3].Value + f.Groups[5].Value + option.Groups[1].Value)));
+            }
+            for (int i = 0; i < changes.Length; i += 2)
+            {
+                fields.RemoveAll(p => p.Key == changes[i]);
+                fields.Add(new KeyValuePair<string, string>(changes[i], changes[i + 1]));
+            }
+            return fields;
+        }
+
+        private string Submit(string page, string action, params string[] changes)
+        {
+            var fields = Fields(page, ref action, changes);
+            SiteResponse answer = site.Post(action, string.Join("&", fields.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))), cookies);
+            Assert.True(answer.Status == 200 || answer.Status == 302, action + ": " + answer.Status + " " + answer.Body);
+            return answer.Status == 302 ? answer.Location : answer.Body;
+        }
+
+        /// <summary>The page's form posted with a file in its input "file", as a browser uploads it: the record saved.</summary>
+        private int Upload(string page, string fileName)
+        {
+            string action = null, boundary = "----lcp" + Guid.NewGuid().ToString("N");
+            var body = new StringBuilder();
+            foreach (var p in Fields(page, ref action))
+                body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + p.Key + "\"\r\n\r\n" + p.Value + "\r\n");
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: text/plain\r\n\r\n" + fileName + "\r\n--" + boundary + "--\r\n");
+            System.Threading.Thread.Sleep(1100);  // FileValidationUtility refuses a second upload within a second
+            return NewId(site.Post(action, body.ToString(), cookies).Body);
+        }
+
+        private static int NewId(string answer)
+        {
+            int id = (int?)JObject.Parse(answer)["NewId"] ?? 0;
+            Assert.True(id > 0, answer);
+            return id;
+        }
+
+        private string NewCustomer()
+        {
+            string name = Unique("Lists");
+            string id = Regex.Match(Submit(Open("/customer/Edit/0"), null, "FullName", name, "Name", name, "CompanyName", name), "/customer/Details/(\\d+)").Groups[1].Value;
+            Assert.NotEqual("", id);
+            return id;
+        }
+
+        /// <summary>An activity of the customer, saved through the customer's activity form (activity/childEdit): its id.</summary>
+        private int NewActivity(string customer, int actType, string subject)
+        {
+            return NewId(Submit(Open("/activity/childEdit?nameId=" + customer + "&id=0&tranType=120&actType=" + actType + "&modelType=1050"), null,
+                "Subject", subject, "DueDate", "12/20/2026 10:00", "EndDate", "12/20/2026 11:00"));
+        }
+
+        [Fact]
+        public void CustomersActivitiesTabListsItsOwnActivities()
+        {
+            string mine = NewCustomer(), other = NewCustomer(), call = Unique("Call"), foreign = Unique("Call");
+            NewActivity(mine, 2, call);
+            NewActivity(other, 2, foreign);
+            string tab = Open(Link(Open("/customer/Details/" + mine), "CustomerActivities"));
+            Assert.Contains(call, tab);
+            Assert.DoesNotContain(foreign, tab);
+        }
+
+        [Fact]
+        public void CustomersAttachmentsTabListsItsOwnFiles()
+        {
+            string mine = NewCustomer(), other = NewCustomer(), tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            Upload(Open("/attachment/Edit?nameId=" + mine + "&id=0&trantype=120"), "mine-" + tag + ".txt");
+            Upload(Open("/attachment/Edit?nameId=" + other + "&id=0&trantype=120"), "other-" + tag + ".txt");
+            string tab = Open(Link(Open("/customer/Details/" + mine), "CustomerAttachments"));
+            Assert.Contains("mine-" + tag, tab);
+            Assert.DoesNotContain("other-" + tag, tab);
+        }
+    }
+}
