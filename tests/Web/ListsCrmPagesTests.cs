@@ -139,5 +139,14 @@ namespace Tests.Web
             Assert.Contains("mine-" + tag, tab);
             Assert.DoesNotContain("other-" + tag, tab);
         }
+
+        [Fact]
+        public void EventsFileAttachedFromItsPageListedByItsTab()
+        {
+            string file = "event-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt";
+            string details = "/activity/Details/" + NewActivity(NewCustomer(), 1, Unique("Event")) + "?actType=1";
+            Upload(Open(Link(Open(details), "Attach a file")), file);
+            Assert.Contains(file, Open(Link(Open(details), "ActivityActivityAttachment")));
+        }
     }
 }
