@@ -148,5 +148,14 @@ namespace Tests.Web
             Upload(Open(Link(Open(details), "Attach a file")), file);
             Assert.Contains(file, Open(Link(Open(details), "ActivityActivityAttachment")));
         }
+
+        [Fact]
+        public void SavedReportOpenedFromTheReportsPage()
+        {
+            string name = Unique("Saved report"), designer = Open("/reports/CustomizeReport?reportId=1");
+            string id = Submit(designer, "/reports/saveReport", "reportId", "0", "newReportName", name);
+            Assert.Matches("^\\d+$", id);
+            Assert.Contains("reportId=" + id + "&", Link(Open(Link(Open("/reports"), name)), "Customize"));
+        }
     }
 }
