@@ -157,5 +157,20 @@ namespace Tests.Web
             Assert.Matches("^\\d+$", id);
             Assert.Contains("reportId=" + id + "&", Link(Open(Link(Open("/reports"), name)), "Customize"));
         }
+
+        [Fact]
+        public void SyncJobStartedFromItsListsNewLink()
+        {
+            string config = System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Web.config"));
+            using (var db = new FenneNix.DBConn(Regex.Match(config, "name=\"DatabaseConnection\" connectionString=\"([^\"]*)\"").Groups[1].Value))
+            {
+                db.ExecNonQuery("UPDATE SyncJob SET IsFinished = 1");   // a job of another test would refuse a new one
+                int last = Convert.ToInt32(db.ExecScalar("SELECT ISNULL(MAX(Id), 0) FROM SyncJob"));
+                string link = Link(Open("/lists/fl/SyncJob"), "New");
+                Assert.Equal("/syncjob/createJob", link);
+                Assert.Equal("/lists/fl/SyncJob", site.Get(link, "", cookies).Location);
+                Assert.Equal(1, Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM SyncJob WHERE IsFinished = 0 AND Id > " + last)));
+            }
+        }
     }
 }
