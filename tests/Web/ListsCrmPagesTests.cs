@@ -172,5 +172,23 @@ namespace Tests.Web
                 Assert.Equal(1, Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM SyncJob WHERE IsFinished = 0 AND Id > " + last)));
             }
         }
+
+        [Fact]
+        public void FormTemplatesColourInItsStylesAndAPrintedOrder()
+        {
+            string designer = Open("/formTemplate?recordType=7"), action = "/formTemplate/saveFormConfig";
+            var fields = Fields(designer, ref action).ToDictionary(p => p.Key, p => p.Value);
+            JObject template = JObject.Parse(fields["formtemplate"]), layout = JObject.Parse(fields["modelEdit"]);
+            template["Name"] = Unique("Coloured");
+            layout["FormContainer"]["Color"] = "#1a2b3c";
+            string form = Regex.Match(Submit(designer, action, "formtemplate", template.ToString(), "modelEdit", layout.ToString()), "\"FormId\":(\\d+)").Groups[1].Value;
+            Assert.NotEqual("", form);
+            Assert.Contains("tr.editable_color{background : #1a2b3c}", Submit(Open("/formTemplate?id=" + form), "/formTemplate/getCss"));
+
+            string customer = NewCustomer();
+            string order = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "LocationRef", "1"), "/salesorder/Details/(\\d+)").Groups[1].Value;
+            Assert.NotEqual("", order);
+            Assert.Contains("tr.editable_color{background : #1a2b3c}", Open("/TemplateProcessor?templateId=" + form + "&recordType=7&recordId=" + order));
+        }
     }
 }

@@ -811,13 +811,14 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 -- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
--- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,
+-- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style, with the rules its EditColor and EditItemColor find and
+-- append to, the colours of StyleSheetClass.SetStyleSheet); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,
 -- LabelContainerPreviewModel's default) and an item label on it (SavedTemplate, TemplateType 3: the label designer's units,
 -- LabelDesign Type 100 = Item); the default form template of each document whose details page prints (TemplateType 1,
 -- IsDefault: FormTemplateService.GetTemplateDefaultId), Razor text run on TemplateProcessorModel (TemplateHelper's DATA/LINEITEM)
 INSERT INTO [CssTheme] ([Name],[StyleSheetText]) VALUES
-('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#2c5781} .editable_color{color:#2c5781} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{background:#2c5781;color:white}'),
-('No Style','body{font-family:Arial,sans-serif} .editable_logo{position:absolute} div.editable_margin{padding:10px}');
+('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#2c5781} div.editable_color_top{border-top:4px solid #2c5781} h1.editable_color{background:#2c5781} div.editable_color_bottom{border-bottom:4px solid #2c5781} tr.editable_color{background:#2c5781} h3.editable_color{color:#2c5781} label.editable_color{color:white;font-weight:bold} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{background:#2c5781;color:white}'),
+('No Style','body{font-family:Arial,sans-serif} h1.editable_color{color:#2c5781;font-weight:bold} h3.editable_color{color:#2c5781} label.editable_color{color:DarkGrey;font-weight:bold} .editable_logo{position:absolute} div.editable_margin{padding:10px}');
 INSERT INTO [SavedLabelSize] ([Name],[PageWidth],[PageHeight],[LeftMargin],[TopMargin],[Rows],[Columns],[LabelWidth],[LabelHeight],[HorizantalPitch],[VerticalPitch],[ColumnDirection],[IsSystem],[UnitOfMeasurement],[IsActive])
 VALUES ('Letter 2 x 4 in',8.5,11,0.16,0.5,5,2,4,2,0.19,0,1,1,0,1);
 INSERT INTO [SavedTemplate] ([FormatType],[TemplateType],[Name],[Description],[IsCustom],[RecordType],[IncludeLineItems],[IncludeLineItemDetails],[SavedLabelSizeId],[IsDefault],[IsActive],[FormContainerJson])
