@@ -243,7 +243,7 @@ namespace FenneNix
         [NCExcludeFromSave]
         [NCExcludeFromLoad]
         [NCExcludeFromLayout]
-        public bool CanProcess { get { return this.StatusType <= StatusTypeEnum.Ready; } }
+        public bool CanProcess { get { return this.StatusType <= StatusTypeEnum.InProduction; } }
 
         #endregion
 
@@ -871,7 +871,7 @@ namespace FenneNix
                     }
 
                     // If we attempt to finish the WO check we've produced something first
-                    if (Quantity == 0 && (int)newStatus.StatusType > (int)StatusTypeEnum.Ready && Steps.Where(s => s.FinishedDateTime == null && s.Id != step.Id).Count() == 0)
+                    if (Quantity == 0 && (int)newStatus.StatusType > (int)StatusTypeEnum.InProduction && Steps.Where(s => s.FinishedDateTime == null && s.Id != step.Id).Count() == 0)
                     {
                         throw new UIException(ValidationErrors.AttemptFinishWOWithNoQtyProduced);
                     }
@@ -886,7 +886,7 @@ namespace FenneNix
                             step.StartDateTime = dateIntInfo.GetInProductionDateAndTime(this);
                         }
 
-                        if ((int)newStatus.StatusType > (int)StatusTypeEnum.Ready)
+                        if ((int)newStatus.StatusType > (int)StatusTypeEnum.InProduction)
                         {
                             step.FinishedDateTime = dateIntInfo.GetInProductionDateAndTime(this);
                         }
