@@ -184,5 +184,21 @@ namespace Tests.Web
             Assert.Equal("True", Field(ChangeStatus(wo, "Finished"), "IsClosed"));
             Assert.Equal(new[] { 3m, 4m, 11m }, Stock("OnHand", new[] { 3m, 4m, 11m }, assembly, part1, part2));
         }
+
+        [Fact]
+        public void PurchaseOrderStartedFromItsVendorsPageOpensIsListedAndReceives()
+        {
+            int vendor = NewVendor("Harbor Supply " + tag), item = NewItem("Pin " + tag);
+            string editor = Open(Link(Open("/vendor/Details/" + vendor), "New purchase order"));
+            Assert.Matches("<select name=\"BillAddressRef\"[^>]*>\\s*<option value=\"\\d+\">", editor);   // the vendor's pay-to address
+            string details = Submit(editor, "LocationRef", "1").Location;
+            int po = IdIn(details);
+            Assert.Contains("Harbor Supply " + tag, Open(details));
+            Assert.Contains(Rows("PurchaseOrder", "DocNo"), r => (int)r["DocNo"] == po);
+            AddLine("purchaseorder", 6, po, item, "5", "2");
+            SiteResponse received = Submit(Open("/receiver/Add"), "VendorRef", vendor.ToString(), "POs", po.ToString());
+            Assert.Contains("Pin " + tag, Open("/receiver/Details/" + IdIn(received.Location)));
+            Assert.Equal("5", Cell(Open(details), "Pin " + tag, "QuantityFilled"));
+        }
     }
 }

@@ -170,7 +170,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new PurchaseOrderBaseEditModel(RecordTypeEnum.PurchaseOrder);
+                model = new PurchaseOrderBaseEditModel(RecordTypeEnum.PurchaseOrder) { AddedVendorId = vendId };   // the vendor named before LoadAll loads its pay-to addresses (BillAddressRef), as Add does
                 model.LoadAll(0);
                 model.Data.VendorRef = new EntityRef { Id = vendId };
             }
