@@ -200,5 +200,23 @@ namespace Tests.Web
             Assert.Contains("Pin " + tag, Open("/receiver/Details/" + IdIn(received.Location)));
             Assert.Equal("5", Cell(Open(details), "Pin " + tag, "QuantityFilled"));
         }
+
+        [Fact]
+        public void VendorAddedOnTheItemsPageIsUsedForASalesOrdersPurchaseOrders()
+        {
+            int vendor = NewVendor("Valley Parts " + tag), item = NewItem("Spring " + tag);
+            string added = Submit(Open(Link(Open("/item/Details/" + item), "Add vendor")), "VendorRef", vendor.ToString(), "VendorPartNo", "VP" + tag, "Cost", "4", "IsDefault", "true").Body;
+            Assert.Contains("updated", added);
+            string tab = WebUtility.HtmlDecode(Regex.Match(Open("/item/Details/" + item), "href=\"(/itemvendor/ChildList[^\"]*)\"").Groups[1].Value);
+            Assert.Contains("VP" + tag, Open(tab));
+            string name = "Valley Buyer " + tag;
+            int customer = IdIn(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body);
+            int so = IdIn(Submit(Open(Link(Open("/customer/Details/" + customer), "New sales order")), "CustomerPO", "V" + tag, "LocationRef", "1").Location);
+            AddLine("salesorder", 7, so, item, "3", "9");
+            string made = Open(Link(Open("/salesorder/Details/" + so), "Create purchase orders"));
+            Assert.Contains("<option value=\"" + vendor + "\" selected=\"selected\">", made);
+            string po = Open("/purchaseorder/Details/" + Regex.Match(made, "name=\"DocNo\" id=\"DocNo\" value=\"(\\d+)\"").Groups[1].Value);
+            Assert.Equal(new[] { "3", "4.0000" }, new[] { Cell(po, "Spring " + tag, "Quantity"), Cell(po, "Spring " + tag, "Cost") });
+        }
     }
 }
