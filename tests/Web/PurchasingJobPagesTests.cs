@@ -266,11 +266,11 @@ namespace Tests.Web
             JArray suggested = Rows("Type=ReorderAnalysisResultItem&LayoutType=ChildList&ParentType=ReorderAnalysis&ParentId=" + analysis);
             Assert.Single(suggested);   // its own run's items only
             JToken row = Of(suggested, item);
-            Assert.Equal(new[] { 4m, 10m, 6m }, new[] { (decimal)row["Available"], (decimal)row["ReorderPoint"], (decimal)row["OrderQuantity"] });
+            Assert.Equal(new[] { 4m, 10m, 5m }, new[] { (decimal)row["Available"], (decimal)row["ReorderPoint"], (decimal)row["OrderQuantity"] });   // the reorder amount (no maximum)
             Assert.Equal("true", Get("/reorderanalysis/CreateOrders?list=" + row["Id"] + "&id=" + analysis + "&rType=6&useSuggestedQty=false&addToExistingDoc=false&locId=1").Body);
             int made = (int)Rows("Type=PurchaseOrder", "DocNo").First(r => (int)r["VendorRef"]["Id"] == vendor)["DocNo"];
             string po = Open("/purchaseorder/Details/" + made);
-            Assert.Equal("6", Cell(po, "Gasket " + tag, "Quantity"));
+            Assert.Equal("5", Cell(po, "Gasket " + tag, "Quantity"));
             Assert.Equal("3.0000", Cell(po, "Gasket " + tag, "Cost"));
         }
 

@@ -1655,17 +1655,30 @@ BEGIN
     LEFT JOIN [ItemLocationReorderPoints] LR ON LR.[ItemID] = R.[ItemId] AND LR.[LocationID] = @LocationID
     WHERE R.[ROIRId] = @ROAId;
 
-    -- what to order: up to the maximum when one is set, else the shortfall below the reorder point / requirements, at least the reorder amount
+    -- what to order: ReorderAnalysisResultItem.SuggestedOrderQuantity, by the analysis's option each item carries
+    -- (ShowItemWhenOption): at its reorder point (1) the reorder amount without a maximum, else what fills up to the maximum,
+    -- at most the reorder amount when one is set; the requirement (2); the shortfall against it (3); else the reorder amount
     UPDATE [ReorderAnalysisResultItem]
-    SET [OrderQuantity] = CASE
-            WHEN ISNULL([MaxQty], 0) > 0 AND ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0) < ISNULL([MaxQty], 0)
-                THEN ISNULL([MaxQty], 0) - (ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0))
-            WHEN ISNULL([Available], 0) + ISNULL([OnOrder], 0) - ISNULL([Required], 0) - ISNULL([ReorderPoint], 0) < 0
-                THEN CASE WHEN ISNULL([ReorderPoint], 0) + ISNULL([Required], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0) > ISNULL([ReorderAmount], 0)
-                          THEN ISNULL([ReorderPoint], 0) + ISNULL([Required], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0)
-                          ELSE ISNULL([ReorderAmount], 0) END
-            ELSE 0 END
+    SET [OrderQuantity] = CASE ISNULL([ShowItemWhenOption], 0)
+            WHEN 1 THEN CASE WHEN ISNULL([MaxQty], 0) = 0 THEN ISNULL([ReorderAmount], 0)
+                             WHEN ISNULL([MaxQty], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0) > ISNULL([ReorderAmount], 0)
+                                  AND ISNULL([ReorderAmount], 0) > 0 THEN [ReorderAmount]
+                             ELSE ISNULL([MaxQty], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0) END
+            WHEN 2 THEN ISNULL([Required], 0)
+            WHEN 3 THEN ISNULL([Required], 0) - ISNULL([Available], 0) - ISNULL([OnOrder], 0)
+            ELSE ISNULL([ReorderAmount], 0) END
     WHERE [ROIRId] = @ROAId;
+    -- never below 0; a part's at least its vendor's minimum order, rounded up to its order increment (each 1 unless set),
+    -- in the purchase unit
+    UPDATE R
+    SET [OrderQuantity] = CASE WHEN R.[OrderQuantity] <= 0 THEN 0 WHEN I.[NCItemTypeID] <> 10 THEN R.[OrderQuantity]
+            ELSE CEILING(CASE WHEN R.[OrderQuantity] / R.[ConversionRate] < ISNULL(NULLIF(V.[MinOrder], 0), 1) THEN ISNULL(NULLIF(V.[MinOrder], 0), 1)
+                              ELSE R.[OrderQuantity] / R.[ConversionRate] END / ISNULL(NULLIF(V.[OrderIncrement], 0), 1))
+                 * ISNULL(NULLIF(V.[OrderIncrement], 0), 1) * R.[ConversionRate] END
+    FROM [ReorderAnalysisResultItem] R
+    INNER JOIN [ItemInventory] I ON I.[NCItemInventoryID] = R.[ItemId]
+    LEFT JOIN [ItemVendor] V ON V.[NCItemInventoryID] = R.[ItemId] AND V.[NCVendorID] = R.[VendorId]
+    WHERE R.[ROIRId] = @ROAId;
 END
 GO
 
