@@ -778,6 +778,12 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (4,6,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2,6,6,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
 GO
+-- a reorder analysis's suggestions as its details page lists them (lists/childList, parent ReorderAnalysis: its last run's items,
+-- LayoutEditorModel.ApplySystemFiltersToList): its Items and Start ordering tabs
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(497,6,495,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"Available"},{"DisplayOrder":4,"PropertyName":"OnOrder"},{"DisplayOrder":5,"PropertyName":"Required"},{"DisplayOrder":6,"PropertyName":"ReorderPoint"},{"DisplayOrder":7,"PropertyName":"ReorderAmount"},{"DisplayOrder":8,"PropertyName":"MaxQty"},{"DisplayOrder":9,"PropertyName":"SuggestedOrderQuantity"},{"DisplayOrder":10,"PropertyName":"OrderQuantity"},{"DisplayOrder":11,"PropertyName":"Cost"},{"DisplayOrder":12,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
+(494,6,495,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"Cost"},{"DisplayOrder":4,"PropertyName":"SuggestedOrderQuantity"},{"DisplayOrder":5,"PropertyName":"OrderQuantity"},{"DisplayOrder":6,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
+GO
 
 -- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'
 -- columns), transfer lines (LayoutEditorModel.GetDefaultListLayout's), repair order components and sales order lines (as the

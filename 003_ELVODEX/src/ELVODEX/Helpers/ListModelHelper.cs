@@ -302,6 +302,7 @@ namespace ELVODEX
                 case RecordTypeEnum.ReorderAnalysis:
                     return new NCListModel<ReorderAnalysis>(type);
                 case RecordTypeEnum.ReorderAnalysisResultItem:
+                case RecordTypeEnum.ReorderAnalysisResultItemOrderingMode:
                 case RecordTypeEnum.ReorderAnalysisDetailAssemblyComponent:
                 case RecordTypeEnum.ReorderAnalysisResultItemAssembly:
                     NCListModel<ReorderAnalysisResultItem> model = new NCListModel<ReorderAnalysisResultItem>(type);

@@ -186,7 +186,7 @@ namespace ELVODEX
 
                     }
                 }
-                else if (nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.ReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultLocation || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultBuyerTotal)
+                else if (nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.ReorderAnalysisResultItem || nclistInfo.Type == RecordTypeEnum.ReorderAnalysisResultItemOrderingMode || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultLocation || nclistInfo.Type == RecordTypeEnum.etReorderAnalysisResultBuyerTotal)
                 {
                     var service = new ReorderAnalysisResultItemService(AppSession);
                     int etROARunId = 0;
