@@ -119,5 +119,31 @@ namespace Tests.Web
             Dictionary<string, string> line = Row(Regex.Match(po, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, name);
             Assert.Equal(new[] { 5m, 3.5m }, new[] { decimal.Parse(line["Quantity"]), decimal.Parse(line["Cost"]) });
         }
+
+        /// <summary>A repair order for a new customer with one line (EditRepairOrderItem's form: a new item, quantity 1, the
+        /// seeded RMA type Return); its details page.</summary>
+        private string NewRepairOrder(out int ro, out string item)
+        {
+            string name = "Repair Client " + tag;
+            int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
+            string add = Open("/repairorder/Add");
+            string edit = Open("/repairorder/Add", site.Post("/repairorder/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&docNo=0&CustomerRef=" + customer, cookies));
+            ro = NewId(Submit(edit, "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
+            Open("/repairorder/Details/" + ro);
+            item = "Pump " + tag;
+            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", NewItem(item).ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1").Body);
+            return Open("/repairorder/Details/" + ro);
+        }
+
+        [Fact]
+        public void RepairOrderItemsTabListsItsLineWhoseEditorOpensFromTheDetailsPage()
+        {
+            int ro;
+            string item, details = NewRepairOrder(out ro, out item);
+            Assert.Equal("1.0000", Row(Open(Link(details, "/repairorder/ItemChildList?")), item)["Quantity"]);
+            string editor = Open(Link(details, "/repairorder/EditRepairOrderItem/"));
+            Assert.Contains("name=\"ReceivedDate\"", editor);
+            Assert.Contains("<form action=\"/repairorder/SaveRepairOrderItem\"", editor);
+        }
     }
 }

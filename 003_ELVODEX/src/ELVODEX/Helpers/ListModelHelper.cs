@@ -265,6 +265,8 @@ namespace ELVODEX
                     return new NCListModel<RepairOrder>(type);
                 case RecordTypeEnum.RepairOrderLineItem:
                     return new NCListModel<RepairOrderLineItem>(type);
+                case RecordTypeEnum.RepairOrderLineItemBaseList:   // a repair order's items (repairorder/ItemChildList): its lines
+                    return new NCListModel<RepairOrderLineItem>(RecordTypeEnum.RepairOrderLineItem);
                 case RecordTypeEnum.RepairOrderItemComponent:
                     return new NCListModel<RepairOrderItemComponent>(type);
                 case RecordTypeEnum.RepairOrderItemProblemCode:

@@ -177,6 +177,9 @@ namespace ELVODEX
             // an item's vendors and a vendor's items share one list (itemvendor/ChildList, not of the child-list layout): by the parent it is given
             if (parentProperty == null && typeof(T) == typeof(ItemVendor))
                 parentProperty = ParentType == RecordTypeEnum.VendorNameEntity ? "VendorRef.Id" : "ItemRef.Id";
+            // a repair order's lines (repairorder/ItemChildList, a pop-up list): by the order's DocNo
+            if (parentProperty == null && typeof(T) == typeof(RepairOrderLineItem))
+                parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
         }
