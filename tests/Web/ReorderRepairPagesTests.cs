@@ -145,5 +145,21 @@ namespace Tests.Web
             Assert.Contains("name=\"ReceivedDate\"", editor);
             Assert.Contains("<form action=\"/repairorder/SaveRepairOrderItem\"", editor);
         }
+
+        [Fact]
+        public void RepairOrderLinesCustomerReturnRecordsTheItemReceivedAndTheOrderCloses()
+        {
+            int ro;
+            string item, details = NewRepairOrder(out ro, out item);
+            Func<string, SiteResponse> status = name => { string edit = Open(Link(details, "/repairorder/Edit/")); return Submit(edit, "", "StatusRef", Regex.Match(edit, "<option value=\"(\\d+)\"[^>]*>" + name + "<").Groups[1].Value); };
+            details = Open("/repairorder/Details/" + ro, status("Approved"));
+            Assert.Contains("has been created", Get(Link(details, "/repairorder/createlinkedDoc?trantype=10")).Body);
+            details = Open("/repairorder/Details/" + ro);
+            Assert.NotEqual("", Row(Open(Link(details, "/repairorder/ItemChildList?")), item)["ReceivedDate"]);
+            string line = Regex.Match(Link(details, "/repairorder/EditRepairOrderItem/"), "(\\d+)\\?").Groups[1].Value;
+            Assert.Contains("\"RecordType\":10}", Get("/repairorder/GetRepairOrderItem?withLinks=true&nameId=" + ro + "&id=" + line).Body);   // the return linked to its line
+            Open("/repairorder/Details/" + ro, status("Closed"));
+            Assert.Contains("<tr><th>StatusRef</th><td>Closed</td></tr>", Open("/repairorder/Details/" + ro));
+        }
     }
 }
