@@ -124,13 +124,13 @@ namespace Tests.Web
         /// seeded RMA type Return); its details page.</summary>
         private string NewRepairOrder(out int ro, out string item)
         {
-            string name = "Repair Client " + tag;
+            string name = "Repair Client " + Guid.NewGuid().ToString("N").Substring(0, 6);
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
             string add = Open("/repairorder/Add");
             string edit = Open("/repairorder/Add", site.Post("/repairorder/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&docNo=0&CustomerRef=" + customer, cookies));
             ro = NewId(Submit(edit, "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
             Open("/repairorder/Details/" + ro);
-            item = "Pump " + tag;
+            item = "Pump " + name.Substring(14);
             Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", NewItem(item).ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1").Body);
             return Open("/repairorder/Details/" + ro);
         }
@@ -149,11 +149,15 @@ namespace Tests.Web
         [Fact]
         public void RepairOrderLinesCustomerReturnRecordsTheItemReceivedAndTheOrderCloses()
         {
-            int ro;
-            string item, details = NewRepairOrder(out ro, out item);
+            int ro = 0;
+            string item = null, details = null;
             Func<string, SiteResponse> status = name => { string edit = Open(Link(details, "/repairorder/Edit/")); return Submit(edit, "", "StatusRef", Regex.Match(edit, "<option value=\"(\\d+)\"[^>]*>" + name + "<").Groups[1].Value); };
-            details = Open("/repairorder/Details/" + ro, status("Approved"));
-            Assert.Contains("has been created", Get(Link(details, "/repairorder/createlinkedDoc?trantype=10")).Body);
+            for (int i = 0; i < 2; i++)   // the second return numbered among the returns, not as the next sales order (the first's number)
+            {
+                details = NewRepairOrder(out ro, out item);
+                details = Open("/repairorder/Details/" + ro, status("Approved"));
+                Assert.Contains("has been created", Get(Link(details, "/repairorder/createlinkedDoc?trantype=10")).Body);
+            }
             details = Open("/repairorder/Details/" + ro);
             Assert.NotEqual("", Row(Open(Link(details, "/repairorder/ItemChildList?")), item)["ReceivedDate"]);
             string line = Regex.Match(Link(details, "/repairorder/EditRepairOrderItem/"), "(\\d+)\\?").Groups[1].Value;

@@ -231,7 +231,7 @@ namespace FenneNix
                 doc.Date = AppSession.GetUserCurrentDateTime();
                 doc.Memo = String.Format(Resources.EmailMsgs.DocROMemo, Resources.ClassNames.CustomerReturn, RO.DocNo);
                 DocNoHelper helper = new DocNoHelper(AppSession);
-                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.SalesOrder);
+                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.CustomerReturn);
 
                 // save it. We need to save it before we can add child records. DocNo needs to be set before saving
                 CustomerReturnService srvc = new CustomerReturnService(AppSession);
