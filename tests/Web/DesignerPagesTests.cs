@@ -147,7 +147,7 @@ namespace Tests.Web
             finally
             {
                 for (int i = 0; i < saved.Count; i++)
-                    site.Get("/lists/deleteLayout", "savedLayoutId=" + saved[i] + "&recordType=" + (i == 0 ? 220 : 270) + "&layoutType=15", cookies);
+                    site.Get("/lists/deleteLayout", "savedLayoutId=" + saved[i] + "&recordType=" + (i == 0 ? 220 : 270) + "&layoutType=0", cookies);
             }
             Assert.DoesNotContain("data-property=\"IsActive\"", Open("/lists/fl/Manufacturer"));
         }

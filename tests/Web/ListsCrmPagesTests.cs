@@ -11,7 +11,8 @@ namespace Tests.Web
 {
     /// <summary>Lists and CRM pages as a signed-in user reaches them: a customer's Activities and Attachments tabs (its own
     /// records only), a file attached from an event's page and listed by its tab, a saved report opened from the reports
-    /// page, a sync job started from its list's New link, and a form template's colour in its styles and a printed order.</summary>
+    /// page, a sync job started from its list's New link, the sales order list's New link opening the new-order page, and a form
+    /// template's colour in its styles and a printed order.</summary>
     [Collection("site")]
     public class ListsCrmPagesTests
     {
@@ -171,6 +172,14 @@ namespace Tests.Web
                 Assert.Equal("/lists/fl/SyncJob", site.Get(link, "", cookies).Location);
                 Assert.Equal(1, Convert.ToInt32(db.ExecScalar("SELECT COUNT(*) FROM SyncJob WHERE IsFinished = 0 AND Id > " + last)));
             }
+        }
+
+        [Fact]
+        public void SalesOrdersListsNewLinkOpensTheNewOrderPage()
+        {
+            string link = Link(Open("/lists/fl/SalesOrder"), "New");   // the full list's link, not a customer's AddFromCustomer
+            Assert.Equal("/salesorder/Add", link);
+            Assert.Contains("<form action=\"/salesorder/Add\"", Open(link));
         }
 
         [Fact]

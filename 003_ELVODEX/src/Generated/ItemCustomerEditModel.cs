@@ -100,7 +100,7 @@ namespace ELVODEX
 
 			LoadLookupLists ();
 
-			LoadPropertyUnits (LayoutTypeEnum.Default);
+			LoadPropertyUnits (LayoutTypeEnum.Editor);
 
 			LoadDisplayContainers ();
 

@@ -22,7 +22,7 @@ namespace FenneNix
         BlockLayoutAddItemConfig = 12,
         Calendar = 13,
         CustomerTransaction = 14,
-        Default = 15,
+        Default = FullList, // the list page's own layout (NCListModel's default): the full list
         Default1 = 16,
         DocData = 17,
         Embedded = ChildList, // a record's child list embedded in its page (bom, bins ChildList): filtered by its parent as a child list

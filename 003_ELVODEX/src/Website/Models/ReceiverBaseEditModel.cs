@@ -97,7 +97,7 @@ namespace ELVODEX
 
             LoadData(docNo);
             LoadLookupLists();
-            LoadPropertyUnits(LayoutTypeEnum.Default);
+            LoadPropertyUnits(LayoutTypeEnum.Editor);
             LoadDisplayContainers();
 
             int locationId = 0;
@@ -217,7 +217,7 @@ namespace ELVODEX
         public void LoadModelForDetails(string propertyName)
         {
             if (this.PropertyUnits == null || this.PropertyUnits.Count == 0)
-                LoadPropertyUnits(LayoutTypeEnum.Default);
+                LoadPropertyUnits(LayoutTypeEnum.Editor);
 
             this.LookupLists.Clear();
 
