@@ -8,7 +8,8 @@ namespace Tests.Web
 {
     /// <summary>Reorder analyses and repair orders ended from their details pages: an analysis's suggestion at the first
     /// commit's quantity ordered through the page's own CreateOrders form; a repair order's Items tab and its lines' editor;
-    /// its line's customer return recording the item received, after which the order closes.</summary>
+    /// its line's customer return recording the item received, after which the order closes; its replacement sales order made
+    /// once.</summary>
     [Collection("site")]
     public class ReorderRepairPagesTests
     {
@@ -135,6 +136,13 @@ namespace Tests.Web
             return Open("/repairorder/Details/" + ro);
         }
 
+        /// <summary>The repair order approved through its editor's status (the details page's edit link); its details page.</summary>
+        private string Approved(string details, int ro)
+        {
+            string edit = Open(Link(details, "/repairorder/Edit/"));
+            return Open("/repairorder/Details/" + ro, Submit(edit, "", "StatusRef", Regex.Match(edit, "<option value=\"(\\d+)\"[^>]*>Approved<").Groups[1].Value));
+        }
+
         [Fact]
         public void RepairOrderItemsTabListsItsLineWhoseEditorOpensFromTheDetailsPage()
         {
@@ -164,6 +172,20 @@ namespace Tests.Web
             Assert.Contains("\"RecordType\":10}", Get("/repairorder/GetRepairOrderItem?withLinks=true&nameId=" + ro + "&id=" + line).Body);   // the return linked to its line
             Open("/repairorder/Details/" + ro, status("Closed"));
             Assert.Contains("<tr><th>StatusRef</th><td>Closed</td></tr>", Open("/repairorder/Details/" + ro));
+        }
+
+        [Fact]
+        public void RepairOrderLinesReplacementSalesOrderIsMadeOnce()
+        {
+            int ro;
+            string item, details = Approved(NewRepairOrder(out ro, out item), ro);
+            string made = Get(Link(details, "/repairorder/createlinkedDoc?trantype=7")).Body;
+            string order = Open("/salesorder/Details/" + Regex.Match(made, "Sales order (\\d+) has been created").Groups[1].Value);
+            Assert.Equal("1", Row(Regex.Match(order, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, item)["Quantity"]);
+            string memo = Regex.Match(order, "<tr><th>Memo</th><td>([^<]*)</td>").Groups[1].Value;
+            string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "SalesOrder", LayoutType = "Default", Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } },
+                Sorts = new { Fields = new[] { new { PropertyName = "DocNo", Direction = "Desc" } } }, Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 500, PageNumber = 1 } }), cookies).Body;
+            Assert.Single(Newtonsoft.Json.Linq.JObject.Parse(list)["List"], r => (string)r["Memo"] == memo);   // one order of the repair order
         }
     }
 }

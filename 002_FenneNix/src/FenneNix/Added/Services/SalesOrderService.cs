@@ -62,6 +62,7 @@ namespace FenneNix
             {
                 ConversionsHelper.PrepareDocForSave(data);
                 data = base.Save(data);
+                data.IsNew = false;   // saved: its lines saved next (SaveRegularSalesOrderLineItem's CalculateAndSave) update it
 
                 if (data._shipToHasChanged)
                 {
