@@ -9,7 +9,7 @@ namespace Tests.Web
     /// <summary>Reorder analyses and repair orders ended from their details pages: an analysis's suggestion at the first
     /// commit's quantity ordered through the page's own CreateOrders form; a repair order's Items tab and its lines' editor;
     /// its line's customer return recording the item received, after which the order closes; its replacement sales order made
-    /// once.</summary>
+    /// once; the received item returned to its vendor or written off.</summary>
     [Collection("site")]
     public class ReorderRepairPagesTests
     {
@@ -122,8 +122,8 @@ namespace Tests.Web
         }
 
         /// <summary>A repair order for a new customer with one line (EditRepairOrderItem's form: a new item, quantity 1, the
-        /// seeded RMA type Return); its details page.</summary>
-        private string NewRepairOrder(out int ro, out string item)
+        /// seeded RMA type Return, the lot or serial number given); its details page.</summary>
+        private string NewRepairOrder(out int ro, out string item, string serial = "", params string[] itemFields)
         {
             string name = "Repair Client " + Guid.NewGuid().ToString("N").Substring(0, 6);
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
@@ -132,9 +132,12 @@ namespace Tests.Web
             ro = NewId(Submit(edit, "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
             Open("/repairorder/Details/" + ro);
             item = "Pump " + name.Substring(14);
-            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", NewItem(item).ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1").Body);
+            itemId = NewItem(item, itemFields);
+            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", itemId.ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1", "svLotSer", serial).Body);
             return Open("/repairorder/Details/" + ro);
         }
+
+        private int itemId;   // the item of the last NewRepairOrder
 
         /// <summary>The repair order approved through its editor's status (the details page's edit link); its details page.</summary>
         private string Approved(string details, int ro)
@@ -186,6 +189,27 @@ namespace Tests.Web
             string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "SalesOrder", LayoutType = "Default", Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } },
                 Sorts = new { Fields = new[] { new { PropertyName = "DocNo", Direction = "Desc" } } }, Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 500, PageNumber = 1 } }), cookies).Body;
             Assert.Single(Newtonsoft.Json.Linq.JObject.Parse(list)["List"], r => (string)r["Memo"] == memo);   // one order of the repair order
+        }
+
+        [Fact]
+        public void RepairOrderLinesReceivedItemGoesBackToItsVendorOrIsWrittenOff()
+        {
+            string account = "RO COGS " + tag, vendor = "RO Vendor " + tag;
+            int cogs = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Location, "/profile/e/Account/");
+            int vendorId = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendor).Body, "/vendor/Details/");
+            // a vendor return, then two write-offs in turn (the second numbered among the adjustments, not as the next vendor return)
+            foreach (var made in new[] { new[] { "8", "Vendor return", "/vendorreturn/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" } })
+            {
+                int ro;
+                string item, details = NewRepairOrder(out ro, out item, "SN-" + Guid.NewGuid().ToString("N").Substring(0, 6), "TrackLotOrSerial", "true", "COGSAccountRef", cogs.ToString());
+                Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + itemId + "&id=0"), "", "VendorRef", vendorId.ToString(), "Cost", "7.25", "IsDefault", "true");
+                details = Approved(details, ro);
+                Assert.Contains("has been created", Get(Link(details, "/repairorder/createlinkedDoc?trantype=10")).Body);   // received
+                string message = Get(Link(details, "/repairorder/createlinkedDoc?trantype=" + made[0])).Body;
+                Assert.Matches(made[1] + " \\d+ has been created", message);
+                string doc = Open(made[2] + Regex.Match(message, made[1] + " (\\d+) has been created").Groups[1].Value);
+                Assert.Equal("-1.0000", Row(Regex.Match(doc, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, item)["Quantity"]);
+            }
         }
     }
 }

@@ -327,6 +327,7 @@ namespace FenneNix
                 case RecordTypeEnum.FormContainer:
                     return new FormTemplateService(session);
                 case RecordTypeEnum.FillLotOrSerial:
+                case RecordTypeEnum.TempFillBin: // a lot or serial fill checked against stock (FillLineItem.VerifyQuantity: a fill not a FillBin)
                     return new FillLotOrSerialService(session);
                 case RecordTypeEnum.RepairOrderLineItem:
                     return new RepairOrderLineItemService(session);

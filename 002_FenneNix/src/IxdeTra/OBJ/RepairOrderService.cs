@@ -478,7 +478,7 @@ namespace FenneNix
                 doc.Date = AppSession.GetUserCurrentDateTime();
                 doc.Memo = String.Format(Resources.EmailMsgs.DocROMemo, Resources.ClassNames.Adjustment, RO.DocNo);
                 DocNoHelper helper = new DocNoHelper(AppSession);
-                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.VendorReturn);
+                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.Adjustment);
 
                 // save it. We need to save it before we can add child records. DocNo needs to be set before saving
                 doc = srvc.Save(doc);

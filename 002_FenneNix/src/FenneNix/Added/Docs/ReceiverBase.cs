@@ -446,11 +446,11 @@ namespace FenneNix
             service.Save((dynamic)this);
         }
 
-        /// <summary>Next document number for a new document; alerts for the create or change.</summary>
+        /// <summary>Next document number for a new document; alerts for the create or change. The document, saved, is no
+        /// longer new: its lines saved next (SaveReceiverLineItem, CalculateAndSave) update it.</summary>
         internal void RunAfterSaveProcs(bool isNew)
         {
-            if (!isNew)
-                IsNew = false;
+            IsNew = false;
             DocLines.RunAfterSaveProcs(AppSession, this, isNew);
         }
 
