@@ -9,7 +9,7 @@ namespace Tests.Web
     /// <summary>Reorder analyses and repair orders ended from their details pages: an analysis's suggestion at the first
     /// commit's quantity ordered through the page's own CreateOrders form; a repair order's Items tab and its lines' editor;
     /// its line's customer return recording the item received, after which the order closes; its replacement sales order made
-    /// once; the received item returned to its vendor or written off.</summary>
+    /// once; the received item returned to its vendor or written off; its lines' problem codes on its tab.</summary>
     [Collection("site")]
     public class ReorderRepairPagesTests
     {
@@ -210,6 +210,17 @@ namespace Tests.Web
                 string doc = Open(made[2] + Regex.Match(message, made[1] + " (\\d+) has been created").Groups[1].Value);
                 Assert.Equal("-1.0000", Row(Regex.Match(doc, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, item)["Quantity"]);
             }
+        }
+
+        [Fact]
+        public void RepairOrderProblemCodesTabListsItsLinesCodes()
+        {
+            int ro;
+            string item, details = NewRepairOrder(out ro, out item);
+            string code = Open(Link(details, "/repairorder/EditRepairOrderItemProblemCode/"));
+            Assert.Contains("The record has been updated", Submit(code, "", "ProblemCodeRef", "1", "Description", "Seal cracked " + tag).Body);
+            Assert.Equal("Seal cracked " + tag, Row(Open(Link(details, "/repairorder/CodeChildList?")), "Seal cracked " + tag)["Description"]);
+            Assert.DoesNotContain(">Seal cracked " + tag + "<", Open(Link(NewRepairOrder(out ro, out item), "/repairorder/CodeChildList?")));   // another order's tab: not its codes
         }
     }
 }

@@ -271,6 +271,8 @@ namespace ELVODEX
                     return new NCListModel<RepairOrderItemComponent>(type);
                 case RecordTypeEnum.RepairOrderItemProblemCode:
                     return new NCListModel<RepairOrderItemProblemCode>(type);
+                case RecordTypeEnum.RepairOrderItemProblemCodeBaseList:   // a repair order's problem codes (repairorder/CodeChildList): its lines'
+                    return new NCListModel<RepairOrderItemProblemCode>(RecordTypeEnum.RepairOrderItemProblemCode);
                 case RecordTypeEnum.RepairOrderInvoice:
                     return new NCListModel<RepairOrder>(type);
                 case RecordTypeEnum.OrderSource:

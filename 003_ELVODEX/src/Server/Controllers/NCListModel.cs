@@ -182,6 +182,9 @@ namespace ELVODEX
                 parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
+            // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
+            if (ParentId != 0 && typeof(T) == typeof(RepairOrderItemProblemCode) && !Filters.Fields.Any(f => f.PropertyName == "ParentId"))
+                Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ParentId", Operator = FilterOpEnum.ncIn, InSelectStatement = "SELECT ROIID FROM tblRepairOrderItem WHERE ROIROID = " + ParentId });
         }
 
         private void SetDefaultParameters()
