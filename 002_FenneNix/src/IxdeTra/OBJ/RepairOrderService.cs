@@ -261,7 +261,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
@@ -395,7 +394,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
@@ -498,7 +496,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = -ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
