@@ -261,7 +261,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
@@ -395,7 +394,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
@@ -478,7 +476,7 @@ namespace FenneNix
                 doc.Date = AppSession.GetUserCurrentDateTime();
                 doc.Memo = String.Format(Resources.EmailMsgs.DocROMemo, Resources.ClassNames.Adjustment, RO.DocNo);
                 DocNoHelper helper = new DocNoHelper(AppSession);
-                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.VendorReturn);
+                doc.DocNo = helper.GetDocNo(true, 0, RecordTypeEnum.Adjustment);
 
                 // save it. We need to save it before we can add child records. DocNo needs to be set before saving
                 doc = srvc.Save(doc);
@@ -498,7 +496,6 @@ namespace FenneNix
                         ItemRef = lineItem.ItemRef,
                         LotOrSerialNo = roi.LotOrSerialNo,
                         BinRef = roi.BinRef,
-                        LotOrSerialRef = roi.LotOrSerialRef,
                         Quantity = -ConversionsHelper.GetDisplayQty(lineItem.UomConversionRate, roi.Quantity)
                     };
                     lineItem.SaveFillLotOrSerial(AppSession, doc, bin);
