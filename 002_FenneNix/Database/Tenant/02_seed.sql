@@ -828,6 +828,12 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+-- issue 35: the stock list (lists/fl/Inventory, the warehouse page's Inventory and the Search inventory quick links; Inventory has no
+-- Name, FullName or IsActive for SetListType's default): by item, bin and location; a repair order's History tab (repairorder/HistoryChildList,
+-- RepairHistory, PopUp): the other repair orders of its lines' items and lot or serial numbers (NCListModel's filter)
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(1110,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"BinRef.Name"},{"DisplayOrder":3,"PropertyName":"LocationRef.Name"},{"DisplayOrder":4,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":5,"PropertyName":"OnHand"},{"DisplayOrder":6,"PropertyName":"Available"}],"Sorts":{"Fields":[{"PropertyName":"ItemRef.Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(2380,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"CustomerRef.Name"},{"DisplayOrder":4,"PropertyName":"StatusRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 -- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
 -- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style, with the rules its EditColor and EditItemColor find and
 -- append to, the colours of StyleSheetClass.SetStyleSheet); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,

@@ -273,6 +273,8 @@ namespace ELVODEX
                     return new NCListModel<RepairOrderItemProblemCode>(type);
                 case RecordTypeEnum.RepairOrderItemProblemCodeBaseList:   // a repair order's problem codes (repairorder/CodeChildList): its lines'
                     return new NCListModel<RepairOrderItemProblemCode>(RecordTypeEnum.RepairOrderItemProblemCode);
+                case RecordTypeEnum.RepairOrderHistoryBaseList:   // a repair order's history (repairorder/HistoryChildList): the lot or serial history
+                    return new NCListModel<RepairOrder>(RecordTypeEnum.RepairHistory);
                 case RecordTypeEnum.RepairOrderInvoice:
                     return new NCListModel<RepairOrder>(type);
                 case RecordTypeEnum.OrderSource:

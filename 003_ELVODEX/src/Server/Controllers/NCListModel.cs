@@ -185,6 +185,11 @@ namespace ELVODEX
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
             if (ParentId != 0 && typeof(T) == typeof(RepairOrderItemProblemCode) && !Filters.Fields.Any(f => f.PropertyName == "ParentId"))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "ParentId", Operator = FilterOpEnum.ncIn, InSelectStatement = "SELECT ROIID FROM tblRepairOrderItem WHERE ROIROID = " + ParentId });
+            // a repair order's history (repairorder/HistoryChildList, a pop-up list): the other repair orders of its lines' items and lot or serial numbers
+            if (ParentId != 0 && Type == RecordTypeEnum.RepairHistory && !Filters.Fields.Any(f => f.PropertyName == "DocNo"))
+                Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "DocNo", Operator = FilterOpEnum.ncIn, InSelectStatement = string.Join(" UNION ", new RepairOrderLineItemService(AppSession)
+                    .List(new List<FilterField> { new FilterField { IsHidden = true, FieldName = "ROIROID", FilterValueArray = ParentId.ToString() } }).Select(l => l.Id).DefaultIfEmpty(0)
+                    .Select(line => SystemConsts.INSELECT_REPAIRORDER_HISTORY.Replace("{!filter}", line.ToString()))) });
         }
 
         private void SetDefaultParameters()
