@@ -146,5 +146,29 @@ namespace Tests.Web
             Assert.Null(Row(tab, later.ToString()));
             Assert.Null(Row(tab, other.ToString()));
         }
+
+        [Fact]
+        public void ListOpensWithTheSavedLayoutLeftWhenTheLastViewedIsDeleted()
+        {
+            const string layout = "Type=Discount&LayoutType=Default&SavedLayoutId=0&Columns[0].DisplayOrder=1&Columns[0].PropertyName=Name&Columns[1].DisplayOrder=2&Columns[1].PropertyName=";
+            const string rest = "&Sorts.Fields[0].PropertyName=Name&Sorts.Fields[0].Direction=Asc&Filters.FilterLogic=&Pagings.RecordsPerPage=10&Pagings.PageNumber=1";
+            var saved = new List<string>();
+            try
+            {
+                foreach (string column in new[] { "Rate", "Description" })
+                    saved.Add((string)JObject.Parse(site.Post("/lists/saveLayout", layout + column + rest, cookies).Body)["SavedLayoutId"]);
+                Assert.Contains("data-property=\"Description\"", Open("/lists/fl/Discount"));   // the last saved, last viewed
+                Assert.Equal("1", site.Get("/lists/deleteLayout", "savedLayoutId=" + saved[1] + "&recordType=270&layoutType=0", cookies).Body);
+                saved.RemoveAt(1);
+                string list = Open("/lists/fl/Discount");
+                Assert.Contains("data-property=\"Rate\"", list);
+                Assert.DoesNotContain("data-property=\"Description\"", list);
+            }
+            finally
+            {
+                foreach (string id in saved)
+                    site.Get("/lists/deleteLayout", "savedLayoutId=" + id + "&recordType=270&layoutType=0", cookies);
+            }
+        }
     }
 }

@@ -128,13 +128,23 @@ namespace FenneNix
             return base.Save(data);
         }
 
-        /// <summary>Deletes the saved layout when it is one of the record type and layout type: 1 when deleted, else 0.</summary>
+        /// <summary>Deletes the saved layout when it is one of the record type and layout type: 1 when deleted, else 0. A user's
+        /// last viewed layout deleted, his latest other one of the kind (if any) is his last viewed, as a list takes one.</summary>
         public int Delete(int id, int recordType, int layoutType)
         {
             SavedLayout layout = Load(id);
             if (layout == null || layout.Id == 0 || (int)layout.RecordType != recordType || (int)layout.LayoutType != layoutType)
                 return 0;
-            return Delete(id) ? 1 : 0;
+            if (!Delete(id))
+                return 0;
+            if (layout.IsLastViewed && layout.UserRef != null && layout.UserRef.Id != 0)
+            {
+                SavedLayout left = List(layout.UserRef.Id, layout.RecordType, layout.LayoutType, layout.ParentType)
+                    .Where(l => l.UserRef != null && l.UserRef.Id == layout.UserRef.Id).OrderByDescending(l => l.Id).FirstOrDefault();
+                if (left != null)
+                    UpdateSingle(left.Id, true, "IsLastViewed");
+            }
+            return 1;
         }
     }
 }
