@@ -21,7 +21,10 @@ namespace FenneNix
 
             if (bin.BinRef == null) bin.BinRef = new EntityRef();
 
-            return VerifyQuantity(session, doc, fb, bin.Quantity * fillBinFactor, bin is FillBin ? "" : bin.LotOrSerialNo, bin.BinRef.Id, db);
+            decimal shortfall = VerifyQuantity(session, doc, fb, bin.Quantity * fillBinFactor, bin is FillBin ? "" : bin.LotOrSerialNo, bin.BinRef.Id, db);
+            if (shortfall > 0)
+                throw new UIException(ErrorCodeEnum.InsufficientInventory);   // more than the bin holds, where the company allows no negative stock (AllowNegInv)
+            return shortfall;
         }
 
     }
