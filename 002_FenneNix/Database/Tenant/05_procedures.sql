@@ -18,15 +18,17 @@ BEGIN
     BEGIN TRAN;   -- saves start this from their own threads: one recalculation at a time, or the rows come twice
 
     -- the fills of a deleted adjustment, receiver or vendor return go with it (their services delete the document and
-    -- its lines, then recalculate its items)
+    -- its lines, then recalculate its items); a transfer's with its line of the item (Transfer.DeleteLine, TransferService.Delete)
     DELETE FROM [tblItemLotNumbers]
     WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ILNoItemID] AS nvarchar(20)) + ',%')
       AND (([ILNoTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLotNumbers].[ILNoSourceID] AND A.[AdjTranID] = 1))
-        OR ([ILNoTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLotNumbers].[ILNoSourceID] AND B.[BillTranID] = [tblItemLotNumbers].[ILNoTxnTypeID])));
+        OR ([ILNoTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLotNumbers].[ILNoSourceID] AND B.[BillTranID] = [tblItemLotNumbers].[ILNoTxnTypeID]))
+        OR ([ILNoTxnTypeID] = 5 AND NOT EXISTS (SELECT 1 FROM [tblTransferItem] T INNER JOIN [tblTransfer] H ON H.[TfrID] = T.[TfrItemTfrID] WHERE T.[TfrItemTfrID] = [tblItemLotNumbers].[ILNoSourceID] AND T.[TfrItemItemID] = [tblItemLotNumbers].[ILNoItemID])));
     DELETE FROM [tblItemLot]
     WHERE (@ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemLotItemID] AS nvarchar(20)) + ',%')
       AND (([ItemLotTxnTypeID] = 1 AND NOT EXISTS (SELECT 1 FROM [tblAdj] A WHERE A.[AdjID] = [tblItemLot].[ItemLotSourceID] AND A.[AdjTranID] = 1))
-        OR ([ItemLotTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLot].[ItemLotSourceID] AND B.[BillTranID] = [tblItemLot].[ItemLotTxnTypeID])));
+        OR ([ItemLotTxnTypeID] IN (2, 8) AND NOT EXISTS (SELECT 1 FROM [tblBill] B WHERE B.[BillID] = [tblItemLot].[ItemLotSourceID] AND B.[BillTranID] = [tblItemLot].[ItemLotTxnTypeID]))
+        OR ([ItemLotTxnTypeID] = 5 AND NOT EXISTS (SELECT 1 FROM [tblTransferItem] T INNER JOIN [tblTransfer] H ON H.[TfrID] = T.[TfrItemTfrID] WHERE T.[TfrItemTfrID] = [tblItemLot].[ItemLotSourceID] AND T.[TfrItemItemID] = [tblItemLot].[ItemLotItemID])));
 
     DELETE FROM [tblItemAvailable]
     WHERE @ItemIDs IS NULL OR @List LIKE '%,' + CAST([ItemID] AS nvarchar(20)) + ',%';
