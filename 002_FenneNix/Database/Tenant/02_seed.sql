@@ -642,7 +642,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (165,'/reports/ViewReport','Report View',NULL,7,0,NULL,1,0,NULL,0,0,0,2),
 (166,'/reports/CustomizeReport','Report Customize',NULL,7,0,NULL,2,0,NULL,0,0,0,2),
 (167,'/reports/NewReport','Report New',NULL,7,0,NULL,3,0,NULL,0,0,0,2),
-(171,'/lists/fl/Transfer','Transfer Edit',NULL,6,0,NULL,15,5,NULL,0,0,1,3),
+(171,'/transfer/edit','Transfer Edit',NULL,6,0,NULL,15,5,NULL,0,0,1,3),
 (172,'/lists/fl/Transfer','Transfer Details',NULL,6,0,NULL,16,5,NULL,0,0,1,3),
 (173,'/lists/fl/TransferLineItem','Transferitemline',NULL,6,0,NULL,17,0,NULL,0,0,1,3),
 (175,'/companypref/ecommerce','Ecommerceintegration',NULL,9,0,NULL,16,0,NULL,0,0,0,2),
