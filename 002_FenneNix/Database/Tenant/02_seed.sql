@@ -110,6 +110,12 @@ INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VA
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 4, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 410;
 GO
+-- issue 36: a request for quotes of a quote or sales order (QuoteRFQ, 25) starts Processing (QuoteRFQService.CreateFromSalesOrderBase:
+-- DocStatusService.LoadDefault, DisplayOrder 1), is sent, and closed (its editor's StatusRef: QuoteRFQEditModel.LoadLookupLists)
+INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (100,25),(480,25),(600,25);
+INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
+SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, CASE WHEN S.[Id] = 100 THEN 1 ELSE 2 END, 25, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] IN (100, 480, 600) ORDER BY S.[Id];
+GO
 
 -- small fixed lists
 INSERT INTO [refPaymentType] ([PaymentTypeID],[PaymentType]) VALUES (1,'Cash'),(2,'Check'),(3,'Credit Card'),(4,'Electronic Transfer'),(5,'Other');
@@ -790,6 +796,13 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (494,6,495,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"Cost"},{"DisplayOrder":4,"PropertyName":"SuggestedOrderQuantity"},{"DisplayOrder":5,"PropertyName":"OrderQuantity"},{"DisplayOrder":6,"PropertyName":"DocNo"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
 (2350,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":3,"PropertyName":"Quantity"},{"DisplayOrder":4,"PropertyName":"RMATypeRef.Name"},{"DisplayOrder":5,"PropertyName":"ReceivedDate"},{"DisplayOrder":6,"PropertyName":"ClosedDate"}],"Sorts":{"Fields":[{"PropertyName":"LineNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
 (2370,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ProblemCodeRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Comments"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
+GO
+
+-- issue 36: a quote's and a sales order's requests for quotes (their RFQ tab: lists/childList, parent Quote or SalesOrder,
+-- LayoutEditor's INSELECT_QUOTE_RFQ / INSELECT_SO_RFQ): number, vendor, status, total
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(25,6,13,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"StatusRef.Name"},{"DisplayOrder":4,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
+(25,6,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"StatusRef.Name"},{"DisplayOrder":4,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 GO
 
 -- default list layouts of line-item lists: work order components (NCListModel.SetDefaultWorkOrderComponentParameters'

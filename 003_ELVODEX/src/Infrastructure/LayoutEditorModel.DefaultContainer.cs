@@ -87,6 +87,7 @@ namespace ELVODEX
                 case RecordTypeEnum.SalesOrder:
                     add("ShipDocs", RecordTypeEnum.ShipDoc);
                     add("Payments", RecordTypeEnum.Payment);
+                    add("RFQ", RecordTypeEnum.QuoteRFQ);
                     add("Activities", RecordTypeEnum.Activity);
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;
@@ -97,6 +98,8 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.Quote:
                 case RecordTypeEnum.WorkOrder:
+                    if (type == RecordTypeEnum.Quote)
+                        add("RFQ", RecordTypeEnum.QuoteRFQ);
                     add("Activities", RecordTypeEnum.Activity);
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;

@@ -459,7 +459,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });
                     break;
-                case RecordTypeEnum.QuoteRfq:
+                case RecordTypeEnum.QuoteRFQ: // the requests for quotes (QuoteRfq, RFQItem: one list, QuoteRFQService's)
                     Links.Add(new LinkInfo() {
                         Uri = "~/quoterfq/Edit?docno=" + ParentId + "&id=#DocNo#&trantype=" + (int)ParentType,
                         Type = LinkInfoTypeEnum.Edit,

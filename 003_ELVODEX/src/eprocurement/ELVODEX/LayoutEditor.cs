@@ -382,7 +382,7 @@ namespace ELVODEX
                     nclistInfo.Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)nclistInfo.ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
 
                 }
-                else if(nclistInfo.Type == RecordTypeEnum.RFQItem)
+                else if(nclistInfo.Type == RecordTypeEnum.QuoteRFQ) // the requests for quotes (RFQItem, QuoteRfq: one list)
                 {                    
                     //Filter by ParentId
                     FilterField ff = new FilterField { IsHidden = true, PropertyName = "DocNo", FilterValueArray = nclistInfo.ParentId.ToString(), InSelectStatement = nclistInfo.ParentType == RecordTypeEnum.Quote ? SystemConsts.INSELECT_QUOTE_RFQ : SystemConsts.INSELECT_SO_RFQ };

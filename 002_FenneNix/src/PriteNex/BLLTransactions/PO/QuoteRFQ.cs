@@ -44,6 +44,15 @@ namespace FenneNix
                 PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.DocStatus)]
         public override EntityRef StatusRef { get => base.StatusRef; set => base.StatusRef = value; }
 
+        /// <summary>
+        /// BillAddressRef property: a request for quotes names no pay-to address (QuoteRFQService.CreateFromSalesOrderBase), so it is
+        /// listed and loaded without one
+        /// </summary>
+        [Display(ResourceType = (typeof(PropertyNames)))]
+        [NCParedJoinField(TableName = "tblVendorAddresses", ForeignKey = "POPayToId", PrimaryKey = "SeqNo", PrimaryName = "AddTitle", Type = JoinTypeEnum.Left,
+                SourceForeignKey = "POVendorID", SourcePrimaryKey = "VendorID", RecordType = RecordTypeEnum.VendorAddress)]
+        public override EntityRef BillAddressRef { get => base.BillAddressRef; set => base.BillAddressRef = value; }
+
         internal void LoadItems()
         {
             var service = new QuoteRFQItemService(AppSession);
