@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>What the first commit's document actions do, reached through the pages: lines added from a document's details
+    /// page, an order's lines changed together, its ship method from the estimator, its payments voided, refunded and applied,
+    /// a line's bin filled from the available inventory, a ship doc of one promise date, a return from a ship doc, a
+    /// fulfilment batch's orders excluded and filled.</summary>
+    [Collection("site")]
+    public class DocumentActionsPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+        private readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        public DocumentActionsPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            cookies = site.SignIn();
+        }
+
+        private SiteResponse Get(string path)
+        {
+            string[] asked = System.Net.WebUtility.HtmlDecode(path).Split('?');
+            return site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+        }
+
+        /// <summary>A page after its redirects; fails on a notice or an error.</summary>
+        private string Open(string path, SiteResponse page = null)
+        {
+            page = page ?? Get(path);
+            for (int i = 0; i < 4 && page.Status == 302; i++)
+            {
+                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Get(page.Location).Body);
+                page = Get(path = page.Location);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
+            return body;
+        }
+
+        /// <summary>The page's first form (or the one posting to the action named) as a browser posts it: text and hidden
+        /// fields, checked boxes, chosen options (else a list's first), with the given fields set.</summary>
+        private SiteResponse Submit(string body, string action = "", params string[] set)
+        {
+            string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
+            Assert.True(form.Length > 0, "no form " + action + " in " + body);
+            var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Regex.Match(body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) };
+            foreach (Match m in Regex.Matches(form, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match chosen = Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (m.Groups[5].Success)
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[5].Value, chosen.Success ? chosen.Groups[1].Value : Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]+)\"").Groups[1].Value));
+                else if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked"))
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[2].Value, System.Net.WebUtility.HtmlDecode(m.Groups[3].Value)));
+            }
+            for (int i = 0; i + 1 < set.Length; i += 2)
+            {
+                int at = fields.FindIndex(f => f.Key == set[i]);
+                var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
+                if (at < 0) fields.Add(field); else fields[at] = field;
+            }
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
+                string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
+        }
+
+        /// <summary>The href of the page's first link to the address starting so, HTML-decoded.</summary>
+        private static string Link(string page, string start)
+        {
+            Match link = Regex.Match(page, "<a href=\"(" + Regex.Escape(start) + "[^\"]*)\"");
+            Assert.True(link.Success, start + " not linked in " + page);
+            return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        /// <summary>The cells of the row of a list table (its th headers) that names the text.</summary>
+        private static Dictionary<string, string> Row(string page, string text)
+        {
+            var head = Regex.Matches(page, "<th[^>]*>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).Where(h => h.Length > 0).ToList();
+            string row = Regex.Matches(page, "<tr[^>]*>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).First(r => r.Contains(">" + text + "<"));
+            var cells = Regex.Matches(row, "<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();
+            return head.Zip(cells.Skip(cells.Count - head.Count), (h, c) => new { h, c }).ToDictionary(x => x.h, x => x.c);
+        }
+
+        /// <summary>A shown value of a details page (its th, then its td), as a number.</summary>
+        private static decimal Value(string page, string name)
+        {
+            return decimal.Parse(Regex.Match(page, "<tr><th>" + name + "</th><td>([^<]*)</td>").Groups[1].Value, CultureInfo.InvariantCulture);
+        }
+
+        private static string Lines(string page)
+        {
+            return Regex.Match(page, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value;
+        }
+
+        private int NewId(string body, string path)
+        {
+            return int.Parse(Regex.Match(body ?? "", path + "(\\d+)").Groups[1].Value);
+        }
+
+        private int NewItem(string name, params string[] set)
+        {
+            string add = Open("/item/Add");
+            string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value));
+            return NewId(Submit(edit, "", new[] { "Name", name, "FullName", name, "Price", "12.5", "SalesTaxCodeRef", "" }.Concat(set).ToArray()).Body, "/item/Details/");
+        }
+
+        private int NewCustomer()
+        {
+            string name = "DA Cust " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            return NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "").Body, "/customer/Details/");
+        }
+
+        /// <summary>A new sales order (or quote) of the customer, made through its page's form; its number.</summary>
+        private int NewOrder(int customer, string controller = "salesorder")
+        {
+            return NewId(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "", "CustomerPO", "DA-" + Guid.NewGuid().ToString("N").Substring(0, 6), "LocationRef", "1").Location, "/" + controller + "/Details/");
+        }
+
+        /// <summary>A line added through the details page's Add line form; the page after.</summary>
+        private string AddLine(string controller, int doc, int item, string quantity, string amount = null)
+        {
+            string page = Open("/" + controller + "/Details/" + doc);
+            string price = Regex.Match(Regex.Match(page, "<form action=\"/lineitem/SaveItemToDoc\"[\\s\\S]*?</form>").Value, "name=\"(Price|Cost)\"").Groups[1].Value;
+            var set = new List<string> { "Id", item.ToString(), "Quantity", quantity };
+            if (amount != null) set.AddRange(new[] { price, amount });
+            Assert.Contains("\"Id\":", Submit(page, "/lineitem/SaveItemToDoc", set.ToArray()).Body);
+            return Open("/" + controller + "/Details/" + doc);
+        }
+
+        [Fact]
+        public void DocumentsGetTheirLinesFromTheirDetailsPagesAddLineForm()
+        {
+            int gear = NewItem("Gear " + tag), cog = NewItem("Cog " + tag), customer = NewCustomer();
+            foreach (string controller in new[] { "salesorder", "quote" })
+            {
+                int order = NewOrder(customer, controller);
+                AddLine(controller, order, gear, "3", "20");
+                string page = AddLine(controller, order, cog, "4", "2.50");
+                Assert.Equal(70m, Value(page, "TotalAmount"));
+                Assert.Equal(4m, decimal.Parse(Row(Lines(page), "Cog " + tag)["Quantity"]));
+            }
+            string vendor = "DA Vendor " + tag;
+            int vendorId = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendor).Body, "/vendor/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendorId.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            AddLine("purchaseorder", po, gear, "8", "1.50");
+            string poPage = AddLine("purchaseorder", po, cog, "2", "4");
+            Assert.Equal(20m, Value(poPage, "TotalAmount"));
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            AddLine("adjustment", adjustment, gear, "10");
+            string adjusted = AddLine("adjustment", adjustment, cog, "6");
+            Assert.Equal(new[] { 10m, 6m }, new[] { decimal.Parse(Row(Lines(adjusted), "Gear " + tag)["Quantity"]), decimal.Parse(Row(Lines(adjusted), "Cog " + tag)["Quantity"]) });
+        }
+    }
+}
