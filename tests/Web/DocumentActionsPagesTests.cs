@@ -45,7 +45,8 @@ namespace Tests.Web
         }
 
         /// <summary>The page's first form (or the one posting to the action named) as a browser posts it: text and hidden
-        /// fields, checked boxes, chosen options (else a list's first), with the given fields set.</summary>
+        /// fields, checked boxes, chosen options (else a list's first), with the given fields set ("+name": one more, as a
+        /// further box ticked).</summary>
         private SiteResponse Submit(string body, string action = "", params string[] set)
         {
             string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
@@ -61,8 +62,8 @@ namespace Tests.Web
             }
             for (int i = 0; i + 1 < set.Length; i += 2)
             {
-                int at = fields.FindIndex(f => f.Key == set[i]);
-                var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
+                int at = set[i].StartsWith("+") ? -1 : fields.FindIndex(f => f.Key == set[i]);
+                var field = new KeyValuePair<string, string>(set[i].TrimStart('+'), set[i + 1]);
                 if (at < 0) fields.Add(field); else fields[at] = field;
             }
             return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
@@ -154,6 +155,21 @@ namespace Tests.Web
             AddLine("adjustment", adjustment, gear, "10");
             string adjusted = AddLine("adjustment", adjustment, cog, "6");
             Assert.Equal(new[] { 10m, 6m }, new[] { decimal.Parse(Row(Lines(adjusted), "Gear " + tag)["Quantity"]), decimal.Parse(Row(Lines(adjusted), "Cog " + tag)["Quantity"]) });
+        }
+
+        [Fact]
+        public void TwoLinesOfAnOrderGetOneDescriptionThroughTheBatchAction()
+        {
+            int order = NewOrder(NewCustomer());
+            var items = new[] { "Bolt ", "Nut ", "Washer " }.Select(n => n + tag).ToList();
+            string page = null;
+            foreach (string item in items) page = AddLine("salesorder", order, NewItem(item), "1", "5");
+            Func<string, string> line = item => Regex.Match(page, "<input type=\"checkbox\" name=\"lineIds\" value=\"(\\d+)\" /> \\d+ " + item + "<").Groups[1].Value;
+            Assert.Contains("<option value=\"Description\">", page);
+            Assert.Equal("true", Submit(page, "/salesorder/applyBatchActionsToItems", "+lineIds", line(items[0]), "+lineIds", line(items[2]), "propertyName", "Description", "value", "Boxed " + tag).Body);
+            string lines = Lines(Open("/salesorder/Details/" + order));
+            Assert.Equal(new[] { "Boxed " + tag, "Boxed " + tag }, new[] { Row(lines, items[0])["Description"], Row(lines, items[2])["Description"] });
+            Assert.NotEqual("Boxed " + tag, Row(lines, items[1])["Description"]);
         }
     }
 }
