@@ -171,5 +171,30 @@ namespace Tests.Web
             Assert.Equal(new[] { "Boxed " + tag, "Boxed " + tag }, new[] { Row(lines, items[0])["Description"], Row(lines, items[2])["Description"] });
             Assert.NotEqual("Boxed " + tag, Row(lines, items[1])["Description"]);
         }
+    
+        /// <summary>The ship method and amount chosen in the estimate of the document's page (its UpdateShipMethod form).</summary>
+        private string ShipBy(string details, string controller, int doc, string amount)
+        {
+            string form = Regex.Match(details, "<form action=\"/" + controller + "/UpdateShipMethod\"[\\s\\S]*?</form>").Value;
+            string ground = Regex.Match(form, "<option value=\"(\\d+)\"[^>]*>UPS Ground<").Groups[1].Value;
+            Assert.Equal("1", Submit(details, "/" + controller + "/UpdateShipMethod", "ShipMethodRef", ground, "ShipAmount", amount).Body);
+            return Open("/" + controller + "/Details/" + doc);
+        }
+
+        [Fact]
+        public void ShipMethodAndAmountChosenInTheEstimateLandOnTheOrderAndTheRepairOrder()
+        {
+            int customer = NewCustomer(), order = NewOrder(customer);
+            AddLine("salesorder", order, NewItem("Crate " + tag), "3", "20");
+            string details = ShipBy(AddLine("salesorder", order, NewItem("Strap " + tag), "4", "2.50"), "salesorder", order, "7.50");
+            Assert.Contains("<tr><th>ShipMethodRef</th><td>UPS Ground</td></tr>", details);
+            Assert.Equal(new[] { 7.5m, 77.5m }, new[] { Value(details, "ShipAmount"), Value(details, "TotalAmount") });
+            string add = Open("/repairorder/Add");
+            string edit = Open("/repairorder/Add", site.Post("/repairorder/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&docNo=0&CustomerRef=" + customer, cookies));
+            int ro = NewId(Submit(edit, "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
+            string repair = ShipBy(Open("/repairorder/Details/" + ro), "repairorder", ro, "12");
+            Assert.Contains("<tr><th>ShipMethodRef</th><td>UPS Ground</td></tr>", repair);
+            Assert.Equal(12m, Value(repair, "TotalAmount"));   // no lines: the shipping alone
+        }
     }
 }
