@@ -87,6 +87,15 @@ namespace Tests.Web
             return head.Zip(cells.Skip(cells.Count - head.Count), (h, c) => new { h, c }).ToDictionary(x => x.h, x => x.c);
         }
 
+        /// <summary>The rows of a list table, each by its th headers.</summary>
+        private static List<Dictionary<string, string>> Rows(string page)
+        {
+            var head = Regex.Matches(page, "<th[^>]*>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+            return Regex.Matches(page, "<tr class=\"list-row\"[^>]*>([\\s\\S]*?)</tr>").Cast<Match>()
+                .Select(r => Regex.Matches(r.Value, "<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList())
+                .Select(cells => head.Zip(cells, (h, c) => new { h, c }).ToDictionary(x => x.h, x => x.c)).ToList();
+        }
+
         /// <summary>A shown value of a details page (its th, then its td), as a number.</summary>
         private static decimal Value(string page, string name)
         {
@@ -195,6 +204,56 @@ namespace Tests.Web
             string repair = ShipBy(Open("/repairorder/Details/" + ro), "repairorder", ro, "12");
             Assert.Contains("<tr><th>ShipMethodRef</th><td>UPS Ground</td></tr>", repair);
             Assert.Equal(12m, Value(repair, "TotalAmount"));   // no lines: the shipping alone
+        }
+    
+        /// <summary>A check of the amount received through the order's Receive payment form, applied to the order's link as
+        /// the page's script does on submit (at most what is due).</summary>
+        private void Pay(int order, decimal amount)
+        {
+            string page = Open(Link(Open("/salesorder/Details/" + order), "/payment/Edit?"));
+            var links = Newtonsoft.Json.Linq.JArray.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "name=\"sopmtLinks\" value=\"([^\"]*)\"").Groups[1].Value));
+            decimal left = amount;
+            foreach (var link in links) { decimal applied = Math.Min(left, Math.Abs((decimal)link["AppliedAmount"])); link["AppliedAmount"] = -applied; left -= applied; }
+            Assert.Contains("updated", Submit(page, "/payment/s", "TenderType", "CashCheck", "Amount", amount.ToString(CultureInfo.InvariantCulture), "RefNumber", "CHK-" + tag, "sopmtLinks", links.ToString()).Body);
+        }
+
+        [Fact]
+        public void CheckPaymentListedOnTheOrdersPaymentsTabIsVoidedOrRefundedThere()
+        {
+            int order = NewOrder(NewCustomer());
+            AddLine("salesorder", order, NewItem("Hinge " + tag), "3", "20");
+            AddLine("salesorder", order, NewItem("Latch " + tag), "4", "2.50");
+            Pay(order, 30m);
+            string details = Open("/salesorder/Details/" + order);
+            Assert.Equal(40m, Value(details, "BalanceAmount"));
+            string tab = Open(Link(details, "/payment/ChildList?"));
+            Assert.Equal("-30", Rows(tab).Single(r => r["Amount"] == "30" && r["TenderType"] == "CashCheck")["AppliedAmount"]);
+            Func<string, string, SiteResponse> act = (page, t) => Submit(Regex.Matches(page, "<form action=\"/payment/voidPayment\"[\\s\\S]*?</form>").Cast<Match>().First(f => f.Value.Contains("name=\"t\" value=\"" + t + "\"")).Value, "/payment/voidPayment");
+            Assert.Equal("true", act(tab, "0").Body);
+            details = Open("/salesorder/Details/" + order);
+            Assert.Equal(new[] { 0m, 70m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
+            Assert.DoesNotContain("CashCheck", Open(Link(details, "/payment/ChildList?")));   // voided: applied to nothing
+            Pay(order, 70m);
+            Pay(order, 20m);   // paid over the total by 20
+            tab = Open(Link(Open("/salesorder/Details/" + order), "/payment/ChildList?"));
+            string over = Regex.Matches(tab, "<li>[\\s\\S]*?</li>").Cast<Match>().Select(m => m.Value).Single(li => li.Contains(" 20:"));
+            Assert.Equal("true", act(over, "1").Body);
+            details = Open("/salesorder/Details/" + order);
+            tab = Open(Link(details, "/payment/ChildList?"));
+            Assert.Equal(20m, Math.Abs(decimal.Parse(Rows(tab).Single(r => r["Amount"] == "20")["RefundAmount"], CultureInfo.InvariantCulture)));
+            Assert.Equal(new[] { 70m, 0m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
+        }
+    
+        [Fact]
+        public void OpenPaymentAppliedFromTheOrdersPage()
+        {
+            int customer = NewCustomer(), paid = NewOrder(customer), other = NewOrder(customer);
+            AddLine("salesorder", paid, NewItem("Pulley " + tag), "3", "20");
+            Pay(paid, 70m);   // 60 due: 10 left open
+            string details = AddLine("salesorder", other, NewItem("Belt " + tag), "2", "20");
+            Assert.Contains("updated", Submit(Open(Link(details, "/payment/applyExistingPayments?")), "/payment/saep").Body);
+            details = Open("/salesorder/Details/" + other);
+            Assert.Equal(new[] { 10m, 30m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
         }
     }
 }

@@ -828,6 +828,12 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+-- (issue 37) a document's Payments tab (payment/ChildList, FullList): an order's payment links (CustomerLedgerOrderLinkPayment,
+-- parent SalesOrder), a ship doc's (CustomerLedgerAppliedPayment, parent ShipDoc): the payment or credit, its date, tender, amount, applied,
+-- refunded
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(1193,0,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"PaymentRef.Name"},{"DisplayOrder":2,"PropertyName":"PaymentTranType"},{"DisplayOrder":3,"PropertyName":"Date"},{"DisplayOrder":4,"PropertyName":"TenderType"},{"DisplayOrder":5,"PropertyName":"Amount"},{"DisplayOrder":6,"PropertyName":"AppliedAmount"},{"DisplayOrder":7,"PropertyName":"RefundAmount"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
+(1196,0,4,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"PaymentRef.Name"},{"DisplayOrder":2,"PropertyName":"PaymentTranType"},{"DisplayOrder":3,"PropertyName":"Date"},{"DisplayOrder":4,"PropertyName":"TenderType"},{"DisplayOrder":5,"PropertyName":"Amount"},{"DisplayOrder":6,"PropertyName":"AppliedAmount"},{"DisplayOrder":7,"PropertyName":"RefundAmount"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 -- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
 -- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style, with the rules its EditColor and EditItemColor find and
 -- append to, the colours of StyleSheetClass.SetStyleSheet); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,

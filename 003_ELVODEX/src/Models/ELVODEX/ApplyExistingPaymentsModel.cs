@@ -69,7 +69,7 @@ namespace ELVODEX
             }
             else
             {
-                SalesDocPayments sdp = SessionHelper.GetSalesDocPaymentsFromSessionState(doc);
+                SalesDocPayments sdp = SessionHelper.GetSalesDocPaymentsFromSessionState(doc) ?? new SalesDocPayments(AppSession, doc);
                 this.Amount = sdp.OpenAmount;
             }
             this.Date = doc.Date;

@@ -43,19 +43,19 @@ namespace ELVODEX.Controllers
                         SalesDocPayments sdp = new SalesDocPayments(SessionHelper.GetSessionInfo(), (SalesDoc)doc);
 
                         //establish which list we need
-                        if (rt == RecordTypeEnum.CustomerLedgerOrderLink)
+                        if (rt == RecordTypeEnum.SalesOrder)
                             ctlList = ListModelHelper.GetListModel(RecordTypeEnum.CustomerLedgerOrderLinkPayment);
                         else
                             ctlList = ListModelHelper.GetListModel(RecordTypeEnum.CustomerLedgerAppliedPayment);
 
-                        ctlList.Type = (rt == RecordTypeEnum.CustomerLedgerOrderLink ? RecordTypeEnum.CustomerLedgerOrderLinkPayment : RecordTypeEnum.CustomerLedgerAppliedPayment);
+                        ctlList.Type = (rt == RecordTypeEnum.SalesOrder ? RecordTypeEnum.CustomerLedgerOrderLinkPayment : RecordTypeEnum.CustomerLedgerAppliedPayment);
                         ctlList.ParentId = docNo;
                         ctlList.ParentType = rt;
                         ctlList.LayoutType = LayoutTypeEnum.FullList;
                         ctlList.LoadListParameters(false);
 
                         //set the appropriate list to the ctlList
-                        if (rt == RecordTypeEnum.CustomerLedgerOrderLink)
+                        if (rt == RecordTypeEnum.SalesOrder)
                             ((NCListModel<CustomerLedgerOrderLinkPayment>)ctlList).List = sdp.OrderLinks;
                         else
                             ((NCListModel<CustomerLedgerAppliedPayment>)ctlList).List = sdp.SalesDocLinks;
