@@ -36,12 +36,20 @@ namespace Tests.Web
             page = page ?? Get(path);
             for (int i = 0; i < 4 && page.Status == 302; i++)
             {
-                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Get(page.Location).Body);
+                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Get(page.Location).Body + Log());
                 page = Get(path = page.Location);
             }
             string body = page.Body ?? "";
-            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
+            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body + Log());
             return body;
+        }
+
+        /// <summary>The end of the application's log, where the program writes the error behind a notice.</summary>
+        private string Log()
+        {
+            string text = string.Concat(System.IO.Directory.GetFiles(System.IO.Path.Combine(site.Root, "Temp", "logs"), "ELVODEX-*.log").Select(System.IO.File.ReadAllText));
+            int error = text.LastIndexOf(" ERROR ", StringComparison.Ordinal);
+            return "\n" + (error < 0 ? "" : text.Substring(error, Math.Min(2000, text.Length - error)));
         }
 
         /// <summary>The page's first form (or the one posting to the action named) as a browser posts it: text and hidden
@@ -254,6 +262,24 @@ namespace Tests.Web
             Assert.Contains("updated", Submit(Open(Link(details, "/payment/applyExistingPayments?")), "/payment/saep").Body);
             details = Open("/salesorder/Details/" + other);
             Assert.Equal(new[] { 10m, 30m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
+        }
+    
+        [Fact]
+        public void ShipDocLineFilledFromTheAvailableInventoryList()
+        {
+            int item = NewItem("Spool " + tag), order = NewOrder(NewCustomer());
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "3");
+            AddLine("salesorder", order, item, "3", "9");
+            int doc = NewId(Get("/shipdoc/createFromSO?docNo=" + order).Location, "/shipdoc/Details/");   // the 3 at hand shipped
+            // one more added on the ship doc's page, none at hand to fill it; then its editor (as the details page's lines lead to it)
+            string added = Submit(Open("/shipdoc/Details/" + doc), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "2", "Price", "9").Body;
+            string editor = "/lineitem/Edit?docNo=" + doc + "&tranType=4&lineId=" + Regex.Match(added, "^\\{\"DocNo\":\\d+,\"TranType\":4,\"Id\":(\\d+)").Groups[1].Value + "&lineType=ShipDocLineItem";
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "5");
+            string available = Open(Link(Open(editor), "/lineitem/GetAvailableInventory/"));
+            Assert.Equal("5", Row(available, "Default")["Available"]);
+            string answer = Submit(available, "/lineitem/SaveFromAvailableInventory").Body;
+            Assert.Contains("\"Type\":1", answer);
+            Assert.Equal("4", Row(Open(Link(Open(editor), "/lineitem/GetAvailableInventory/")), "Default")["Available"]);   // one filled from the bin (one at a time: IncrementByOne)
         }
     }
 }

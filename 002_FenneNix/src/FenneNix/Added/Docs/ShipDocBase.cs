@@ -439,7 +439,7 @@ namespace FenneNix
         public ShipDocLineItem GetEditableLineById(int lineId)
         {
             var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
-            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
+            if (line != null && AppSession != null && ConversionsHelper.IsTrackQuantityType(line.ItemType)) // a document from the session state has none: its line alone
                 line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
             return line;
         }

@@ -30,7 +30,7 @@ namespace ELVODEX.Controllers
             decimal uomConversionRate = 1;
             EntityRef uom = null;
 
-            if (doc.TranType == RecordTypeEnum.ShipMethod)
+            if (doc.TranType == RecordTypeEnum.ShipDoc)
             {
                 ShipDocBase sd = (ShipDocBase)doc;
                 FillLineItem knownfi = fi == null ? sd.GetEditableLineById(id) : fi;

@@ -123,10 +123,12 @@ namespace ELVODEX
             object[] res = new object[2];
             res[0] = doc;
 
-            if ((t == RecordTypeEnum.PackingSlip) || (t == RecordTypeEnum.ShipReceipt) || (t == RecordTypeEnum.TransferOrder) || (t == RecordTypeEnum.Invoice))
+            if ((t == RecordTypeEnum.PackingSlip) || (t == RecordTypeEnum.ShipReceipt) || (t == RecordTypeEnum.TransferOrder) || (t == RecordTypeEnum.Invoice)
+                || (t == RecordTypeEnum.ShipDoc) || (t == RecordTypeEnum.CustomerReturn) || (t == RecordTypeEnum.SalesOrder) || (t == RecordTypeEnum.Quote)) // 002's numbers of them
             {
                 if (doc is ShipDocBase)
                 {
+                    ((ShipDocBase)doc).AppSession = SessionHelper.GetSessionInfo(); // its line's fills are loaded with it
                     res[1] = ((ShipDocBase)doc).GetEditableLineById(lineId);
                 }
                 else
