@@ -188,7 +188,7 @@ namespace Tests.Web
             Assert.Equal(new[] { "Boxed " + tag, "Boxed " + tag }, new[] { Row(lines, items[0])["Description"], Row(lines, items[2])["Description"] });
             Assert.NotEqual("Boxed " + tag, Row(lines, items[1])["Description"]);
         }
-    
+
         /// <summary>The ship method and amount chosen in the estimate of the document's page (its UpdateShipMethod form).</summary>
         private string ShipBy(string details, string controller, int doc, string amount)
         {
@@ -213,7 +213,7 @@ namespace Tests.Web
             Assert.Contains("<tr><th>ShipMethodRef</th><td>UPS Ground</td></tr>", repair);
             Assert.Equal(12m, Value(repair, "TotalAmount"));   // no lines: the shipping alone
         }
-    
+
         /// <summary>A check of the amount received through the order's Receive payment form, applied to the order's link as
         /// the page's script does on submit (at most what is due).</summary>
         private void Pay(int order, decimal amount)
@@ -251,7 +251,7 @@ namespace Tests.Web
             Assert.Equal(20m, Math.Abs(decimal.Parse(Rows(tab).Single(r => r["Amount"] == "20")["RefundAmount"], CultureInfo.InvariantCulture)));
             Assert.Equal(new[] { 70m, 0m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
         }
-    
+
         [Fact]
         public void OpenPaymentAppliedFromTheOrdersPage()
         {
@@ -263,23 +263,42 @@ namespace Tests.Web
             details = Open("/salesorder/Details/" + other);
             Assert.Equal(new[] { 10m, 30m }, new[] { Value(details, "PaidAmount"), Value(details, "BalanceAmount") });
         }
-    
+
         [Fact]
         public void ShipDocLineFilledFromTheAvailableInventoryList()
         {
             int item = NewItem("Spool " + tag), order = NewOrder(NewCustomer());
-            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "3");
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "2");
             AddLine("salesorder", order, item, "3", "9");
-            int doc = NewId(Get("/shipdoc/createFromSO?docNo=" + order).Location, "/shipdoc/Details/");   // the 3 at hand shipped
-            // one more added on the ship doc's page, none at hand to fill it; then its editor (as the details page's lines lead to it)
-            string added = Submit(Open("/shipdoc/Details/" + doc), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "2", "Price", "9").Body;
-            string editor = "/lineitem/Edit?docNo=" + doc + "&tranType=4&lineId=" + Regex.Match(added, "^\\{\"DocNo\":\\d+,\"TranType\":4,\"Id\":(\\d+)").Groups[1].Value + "&lineType=ShipDocLineItem";
+            int doc = NewId(Get("/shipdoc/createFromSO?docNo=" + order).Location, "/shipdoc/Details/");   // 2 of the 3 ordered: what is at hand
             AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "5");
-            string available = Open(Link(Open(editor), "/lineitem/GetAvailableInventory/"));
+            string line = Row(Lines(Open("/shipdoc/Details/" + doc)), "Spool " + tag)["Id"];
+            string editor = Open("/lineitem/Edit?docNo=" + doc + "&tranType=4&lineId=" + line + "&lineType=ShipDocLineItem");   // the line's editor
+            string available = Open(Link(editor, "/lineitem/GetAvailableInventory/"));
             Assert.Equal("5", Row(available, "Default")["Available"]);
-            string answer = Submit(available, "/lineitem/SaveFromAvailableInventory").Body;
-            Assert.Contains("\"Type\":1", answer);
-            Assert.Equal("4", Row(Open(Link(Open(editor), "/lineitem/GetAvailableInventory/")), "Default")["Available"]);   // one filled from the bin (one at a time: IncrementByOne)
+            Assert.Contains("\"Type\":1", Submit(available, "/lineitem/SaveFromAvailableInventory").Body);
+            Assert.Equal(3m, decimal.Parse(Row(Lines(Open("/shipdoc/Details/" + doc)), "Spool " + tag)["Quantity"], CultureInfo.InvariantCulture));   // the order's third from the bin
+            Assert.Equal("4", Row(Open(Link(editor, "/lineitem/GetAvailableInventory/")), "Default")["Available"]);
+        }
+
+        [Fact]
+        public void ShipDocMadeForOneDateGroupOfATwoDateOrder()
+        {
+            int order = NewOrder(NewCustomer()), early = NewItem("Anchor " + tag), late = NewItem("Buoy " + tag);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            AddLine("adjustment", adjustment, early, "5");
+            AddLine("adjustment", adjustment, late, "5");
+            AddLine("salesorder", order, early, "3", "20");
+            string details = AddLine("salesorder", order, late, "4", "2.50");
+            // 2 more of the second line promised on a date of their own (the order's page: its line's promise dates)
+            Submit(Open(Regex.Match(details, "<a href=\"([^\"]*)\">Promise dates of line 2<").Groups[1].Value), "", "PromiseDate", "01/15/2031", "Quantity", "2");
+            string groups = Open(Link(Open("/salesorder/Details/" + order), "/shipdoc/createFromSO?"));
+            var offered = Regex.Matches(groups, "<input type=\"checkbox\" class=\"group\" value=\"([^\"]*)\" />\\s*Sales order \\d+, promised ([^<]*)<").Cast<Match>().ToList();
+            Assert.Equal(2, offered.Count);
+            string late2031 = System.Net.WebUtility.HtmlDecode(offered.Single(m => m.Groups[2].Value.EndsWith("2031")).Groups[1].Value);
+            string doc = Open("", Submit(groups, "/shipdoc/createShipDocFromSO", "json", "[" + late2031 + "]"));
+            Assert.Equal(5m, Value(doc, "TotalAmount"));   // 2 x 2.50: the line's 2 of that date alone
+            Assert.DoesNotContain("Anchor " + tag, Lines(doc));
         }
     }
 }

@@ -441,7 +441,34 @@ namespace FenneNix
             var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
             if (line != null && AppSession != null && ConversionsHelper.IsTrackQuantityType(line.ItemType)) // a document from the session state has none: its line alone
                 line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
+            if (line != null && AppSession != null && line.LinkedInfo != null && line.LinkedInfo.DocNo != 0)
+                LoadLinkedQuantities(line);
             return line;
+        }
+
+        /// <summary>What the order line a ship doc line fills (LinkedInfo) has ordered and shipped, on its date: its
+        /// tblSalesOrderItemLoc rows (sp_UpdateSOShipped counts them shipped), as a fill from the available stock asks
+        /// (FillLineItem.SaveBinOrLotFromAvailableInventory: what is unfilled); the line is loaded without them.</summary>
+        private void LoadLinkedQuantities(ShipDocLineItem line)
+        {
+            var linked = line.LinkedInfo;
+            DBConn db = AppSession.GetDBContext();
+            using (db.Connection)
+            {
+                string sql = string.Format("SELECT SUM(ABS(SOILQuantity)) AS Ordered, SUM(ABS(ISNULL(SOILShipped, 0))) AS Shipped FROM tblSalesOrderItemLoc " +
+                    "WHERE SOILSOID = {0} AND SOILSOTranTypeID = {1} AND SOILSOIDisplayOrder = {2}{3}", linked.DocNo, (int)linked.TranType, linked.LineNo,
+                    linked.PromiseDate > DateTime.MinValue ? " AND SOILSOIDShipDate = " + DBFunc.FixDate(linked.PromiseDate) : "");
+                using (var rdr = db.ExecReader(sql))
+                {
+                    if (rdr.Read())
+                    {
+                        linked.QuantityOrdered = ConversionsHelper.GetDisplayQty(line.UomConversionRate, DBFunc.DBDecimalValue(rdr, "Ordered"));
+                        linked.QuantityFilled = ConversionsHelper.GetDisplayQty(line.UomConversionRate, DBFunc.DBDecimalValue(rdr, "Shipped"));
+                        if (!linked.IsManuallyCleared)
+                            linked.IsCleared = linked.QuantityFilled >= linked.QuantityOrdered;   // as a fill's quantity sets it (Fill.Quantity)
+                    }
+                }
+            }
         }
 
         /// <summary>Loads the lines (quantities as stored, positive), with their fill bins and lots when asked.</summary>

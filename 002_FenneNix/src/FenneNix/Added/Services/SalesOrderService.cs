@@ -209,7 +209,7 @@ namespace FenneNix
 
         /// <summary>
         /// For the given orders, one entry per order and promise date that still has lines to ship (not
-        /// cleared, shipped less than ordered), earliest promise date first; filters narrow the orders further.
+        /// cleared, shipped less than ordered on that date), earliest promise date first; filters narrow the orders further.
         /// </summary>
         public List<OrderToFill> GetSOsToFill(List<FilterField> filters, int[] docNos)
         {
@@ -230,13 +230,18 @@ namespace FenneNix
             if (ownDb) DB = AppSession.GetDBContext();
             try
             {
+                // a line's quantities by promise date (and ship-to) are its tblSalesOrderItemLoc rows, which the orderlineitemdate
+                // dates add to and sp_UpdateSOShipped counts shipped; a line without them has the order's due date
+                string date = "COALESCE(tblSalesOrderItemLoc.SOILSOIDShipDate, tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate)";
                 string sql = string.Format(
-                    " SELECT tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, ISNULL(tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate) AS PromiseDate " +
+                    " SELECT tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, " + date + " AS PromiseDate " +
                     " FROM tblSalesOrder INNER JOIN tblSalesOrderItem ON tblSalesOrderItem.SOISOID = tblSalesOrder.SOID AND tblSalesOrderItem.SOISOTranTypeID = tblSalesOrder.SOTranTypeID " +
+                    " LEFT JOIN tblSalesOrderItemLoc ON tblSalesOrderItemLoc.SOILSOID = tblSalesOrder.SOID AND tblSalesOrderItemLoc.SOILSOTranTypeID = tblSalesOrder.SOTranTypeID AND tblSalesOrderItemLoc.SOILSOIDisplayOrder = tblSalesOrderItem.SOIDisplayOrder " +
                     " WHERE tblSalesOrder.SOTranTypeID = {0} AND tblSalesOrder.SOID IN ({1}) AND ISNULL(tblSalesOrder.SOIsClosed, 0) = 0 " +
                     " AND ISNULL(tblSalesOrderItem.SOIIsCleared, 0) = 0 AND ISNULL(tblSalesOrderItem.SOIIsManuallyCleared, 0) = 0 " +
                     " AND ABS(ISNULL(tblSalesOrderItem.SOIQtyShipped, 0)) < ABS(ISNULL(tblSalesOrderItem.SOIQuantity, 0)) " +
-                    " GROUP BY tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, ISNULL(tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate) " +
+                    " AND (tblSalesOrderItemLoc.SOILCntr IS NULL OR ABS(ISNULL(tblSalesOrderItemLoc.SOILShipped, 0)) < ABS(ISNULL(tblSalesOrderItemLoc.SOILQuantity, 0))) " +
+                    " GROUP BY tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, " + date +
                     " ORDER BY PromiseDate, tblSalesOrder.SOID",
                     (int)RecordTypeEnum.SalesOrder, string.Join(",", orders));
                 using (SqlDataReader rdr = DB.ExecReader(sql))
