@@ -300,5 +300,57 @@ namespace Tests.Web
             Assert.Equal(5m, Value(doc, "TotalAmount"));   // 2 x 2.50: the line's 2 of that date alone
             Assert.DoesNotContain("Anchor " + tag, Lines(doc));
         }
+    
+        [Fact]
+        public void CustomerReturnMadeFromAShipDoc()
+        {
+            int order = NewOrder(NewCustomer()), oar = NewItem("Oar " + tag), net = NewItem("Net " + tag);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            AddLine("adjustment", adjustment, oar, "5");
+            AddLine("adjustment", adjustment, net, "5");
+            AddLine("salesorder", order, oar, "3", "20");
+            AddLine("salesorder", order, net, "4", "2.50");
+            string shipped = Open(Link(Open("/salesorder/Details/" + order), "/shipdoc/createFromSO?"));
+            Submit(Open(Link(shipped, "/package/Edit/")), "", "Weight", "4.5", "TrackingNo", "TRK-" + tag);
+            shipped = Open(Regex.Match(Link(shipped, "/shipdoc/Edit/"), "^/shipdoc/Edit/\\d+").Value.Replace("Edit", "Details"));
+            string returned = Open(Link(shipped, "/shipdoc/returnFromSD/"));
+            Assert.Equal(new[] { 3m, 4m }, new[] { "Oar ", "Net " }.Select(n => decimal.Parse(Row(Lines(returned), n + tag)["Quantity"], CultureInfo.InvariantCulture)));
+            Assert.Equal(70m, Value(returned, "TotalAmount"));
+        }
+    
+        /// <summary>A fulfilment batch of the customer's approved orders made through its form, once its job has run; its id.</summary>
+        private int NewBatch(int customer)
+        {
+            string memo = "DA batch " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Submit(Open("/fulfillmentbatch/Edit/0"), "", "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
+            for (int i = 0; i < 60 && Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"; i++) System.Threading.Thread.Sleep(500);   // as the page waits
+            string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "FulfillmentBatch", LayoutType = "Default", Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } },
+                Sorts = new { Fields = new[] { new { PropertyName = "Id", Direction = "Desc" } } }, Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 50, PageNumber = 1 } }), cookies).Body;
+            return (int)Newtonsoft.Json.Linq.JObject.Parse(list)["List"].First(b => (string)b["Memo"] == memo)["Id"];
+        }
+
+        [Fact]
+        public void FulfilmentBatchListsItsOwnOrdersExcludesOneAndFillsTheRest()
+        {
+            int item = NewItem("Crank " + tag), customer = NewCustomer(), other = NewCustomer();
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "10");
+            var orders = new[] { customer, customer, other }.Select(c =>
+            {
+                int order = NewOrder(c);
+                AddLine("salesorder", order, item, "2", "20");
+                Open("/salesorder/Details/" + order, Submit(Open("/salesorder/Edit/" + order), "", "StatusRef", "28"));   // Approved
+                return order;
+            }).ToList();
+            NewBatch(other);
+            int batch = NewBatch(customer);
+            Func<string> details = () => Open("/fulfillmentbatch/Details/" + batch);
+            Func<int, string> listed = order => Regex.Match(details(), "<li>Sales order " + order + "( \\(excluded\\))?:[\\s\\S]*?</li>").Value;
+            Assert.Equal(new[] { orders[0], orders[1] }, Regex.Matches(details(), "<li>Sales order (\\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).OrderBy(o => o));
+            Assert.Contains("\"htmlres\"", Submit(listed(orders[0]), "/fulfillmentbatch/changeexcludedstatus").Body);
+            Assert.Contains("(excluded)", listed(orders[0]));
+            Assert.DoesNotContain("\"Title\"", Submit(details(), "/fulfillmentbatch/fillAll").Body);
+            Func<int, int> shipDocs = order => Regex.Matches(Open(Link(Open("/salesorder/Details/" + order), "/lists/childList/ShipDoc?")), "<tr class=\"list-row\"").Count;
+            Assert.Equal(new[] { 0, 1, 0 }, orders.Select(shipDocs));   // the excluded order and the other batch's left unfilled
+        }
     }
 }

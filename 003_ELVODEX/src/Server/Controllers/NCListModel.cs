@@ -180,6 +180,9 @@ namespace ELVODEX
             // a ship doc's packages (its Package tab) and a repair order's lines (repairorder/ItemChildList, a pop-up list): by the document's number (DocNo)
             if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem)))
                 parentProperty = "DocNo";
+            // a fulfilment batch's orders (its details page): by the batch (BatchShipId)
+            if (parentProperty == null && typeof(T) == typeof(FulfillmentSalesOrder))
+                parentProperty = "BatchShipId";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
