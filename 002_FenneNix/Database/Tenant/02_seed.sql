@@ -828,6 +828,10 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
+-- (issue 40) a count's lines as its page's Items tab lists them (countitem/ChildList, a child list filtered by the count; without a
+-- layout SetListType's IsActive/FullName default made "WHERE =@IsActive ... ORDER BY Asc"): item, bin, lot, in system, counted
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(23,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"BinRef.Name"},{"DisplayOrder":3,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":4,"PropertyName":"QuantityInSystem"},{"DisplayOrder":5,"PropertyName":"QuantityCounted"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 -- printing (TemplateProcessorController, utils/GetTemplateId, formTemplate, label): the form designer's themes (CssTheme,
 -- FormContainerPreviewModel.ProcessStyleCSS: 1 Modern, 2 No Style, with the rules its EditColor and EditItemColor find and
 -- append to, the colours of StyleSheetClass.SetStyleSheet); a letter sheet of 2 x 4 in labels (SavedLabelSize 1,

@@ -105,6 +105,9 @@ namespace ELVODEX
                     add("Payments", RecordTypeEnum.Payment);
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;
+                case RecordTypeEnum.Count:
+                    add("Items", RecordTypeEnum.CountItem);
+                    break;
                 case RecordTypeEnum.RepairOrder:
                     add("Items", RecordTypeEnum.RepairOrderLineItemBaseList);
                     add("ProblemCodes", RecordTypeEnum.RepairOrderItemProblemCodeBaseList);

@@ -381,7 +381,7 @@ namespace ELVODEX
                         }
                     });
                     break;
-                case RecordTypeEnum.PartRelation:
+                case RecordTypeEnum.ItemRelation:
                     Links.Add(new LinkInfo() {
                         Uri = "~/itemrelation/Edit?nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
@@ -497,7 +497,7 @@ namespace ELVODEX
                     });
                     break;
 
-                case RecordTypeEnum.Address:
+                case RecordTypeEnum.CustomerAddress:
                     Links.Add(new LinkInfo() {
                         Uri = "~/address/Edit?parentType=120&nameId=#CustomerRef.Id#&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
@@ -1080,7 +1080,7 @@ namespace ELVODEX
                         LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                     });
                     break;
-                case RecordTypeEnum.ProgEntry:
+                case RecordTypeEnum.CountItem:
                     Links.Add(new LinkInfo() {
                         Uri = "~/countitem/Edit?nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
@@ -1311,7 +1311,7 @@ namespace ELVODEX
                         PropertyName = "Subject"
                     });
                     break;
-                case RecordTypeEnum.QtyDiscount:
+                case RecordTypeEnum.ItemImage:
                     Links.Add(new LinkInfo() {
                         Uri = "~/itemimage/Edit?nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
@@ -1730,7 +1730,7 @@ namespace ELVODEX
                         Placement = LinkInfoPlacementEnum.None
                     });
                     break;
-                case RecordTypeEnum.PromiseDateHistory:
+                case RecordTypeEnum.SalesOrderLineItemShipDate:
                     Links.Add(new LinkInfo() {
                         Uri = "~/orderlineitemdate/EditPromiseDate?nameId=" + ParentId + "&id=#Id#&tranType=" + (int)RecordTypeEnum.SalesOrderLineItem,
                         Type = LinkInfoTypeEnum.Edit,

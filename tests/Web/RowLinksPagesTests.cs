@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>List rows, child lists and document lines as a user works them: each row's links as its list model gives them
+    /// (edit, delete, run again ...), each child list's New, a document line's editor, bins and delete, a record's e-mail.</summary>
+    [Collection("site")]
+    public class RowLinksPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+        private readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        public RowLinksPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            cookies = site.SignIn();
+        }
+
+        private SiteResponse Get(string path)
+        {
+            string[] asked = System.Net.WebUtility.HtmlDecode(path).Split('?');
+            return site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+        }
+
+        /// <summary>A page after its redirects; fails on a notice or an error.</summary>
+        private string Open(string path, SiteResponse page = null)
+        {
+            page = page ?? Get(path);
+            for (int i = 0; i < 4 && page.Status == 302; i++)
+            {
+                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Get(page.Location).Body);
+                page = Get(path = page.Location);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
+            return body;
+        }
+
+        /// <summary>The page's first form (or the one posting to the action named) as a browser posts it: text and hidden
+        /// fields, checked boxes, chosen options (else a list's first), with the given fields set.</summary>
+        private SiteResponse Submit(string body, string action = "", params string[] set)
+        {
+            string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
+            var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Regex.Match(body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) };
+            foreach (Match m in Regex.Matches(form, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match chosen = Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (m.Groups[5].Success)
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[5].Value, chosen.Success ? chosen.Groups[1].Value : Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]+)\"").Groups[1].Value));
+                else if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked"))
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[2].Value, System.Net.WebUtility.HtmlDecode(m.Groups[3].Value)));
+            }
+            for (int i = 0; i + 1 < set.Length; i += 2)
+            {
+                int at = fields.FindIndex(f => f.Key == set[i]);
+                var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
+                if (at < 0) fields.Add(field); else fields[at] = field;
+            }
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
+                string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
+        }
+
+        /// <summary>The href of the page's first link to the address starting so, HTML-decoded.</summary>
+        private static string Link(string page, string start)
+        {
+            Match link = Regex.Match(page, "<a href=\"(" + Regex.Escape(start) + "[^\"]*)\"");
+            Assert.True(link.Success, start + " not linked in " + page);
+            return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        /// <summary>The cells of the row of a list table (its th headers) that names the text.</summary>
+        private static Dictionary<string, string> Row(string page, string text)
+        {
+            var head = Regex.Matches(page, "<th[^>]*>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).Where(h => h.Length > 0).ToList();
+            string row = Regex.Matches(page, "<tr[^>]*>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).First(r => r.Contains(">" + text + "<"));
+            var cells = Regex.Matches(row, "<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();
+            return head.Zip(cells.Skip(cells.Count - head.Count), (h, c) => new { h, c }).ToDictionary(x => x.h, x => x.c);
+        }
+
+        private int NewId(string body, string path)
+        {
+            return int.Parse(Regex.Match(body ?? "", path + "(\\d+)").Groups[1].Value);
+        }
+
+        private int NewItem(string name, params string[] set)
+        {
+            string add = Open("/item/Add");
+            string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value));
+            return NewId(Submit(edit, "", new[] { "Name", name }.Concat(set).ToArray()).Body, "/item/Details/");
+        }
+
+
+        /// <summary>The href of the details page's tab (its id).</summary>
+        private static string Tab(string page, string id)
+        {
+            Match tab = Regex.Match(page, "<a href=\"([^\"]*)\" class=\"child-list\" id=\"" + id + "\"");
+            Assert.True(tab.Success, id + " not a tab of " + page);
+            return System.Net.WebUtility.HtmlDecode(tab.Groups[1].Value);
+        }
+
+        /// <summary>The href of the row link (its class: edit, delete, re_run ...) of the list row that names the text.</summary>
+        private static string RowLink(string list, string text, string kind)
+        {
+            string row = Regex.Matches(list, "<tr[^>]*>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).FirstOrDefault(r => r.Contains(text));
+            Assert.True(row != null, text + " not listed in " + list);
+            Match link = Regex.Match(row, "<a href=\"([^\"]*)\" class=\"row-link " + kind + "\"");
+            Assert.True(link.Success, kind + " not offered by " + row);
+            return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        /// <summary>The href of the child list's New link.</summary>
+        private static string AddLink(string list)
+        {
+            Match link = Regex.Match(list, "<a href=\"([^\"]*)\" class=\"add\">New");
+            Assert.True(link.Success, "no New link in " + list);
+            return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        private int NewItem(string name)
+        {
+            return NewItem(name, new string[0]);
+        }
+
+        private int NewCustomer(string name)
+        {
+            return NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
+        }
+
+        [Fact]
+        public void CustomersContactAndAddressEditedAndAddedFromItsPage()
+        {
+            int customer = NewCustomer("Row Client " + tag);
+            string details = Open("/customer/Details/" + customer);
+            // a contact added from the Contacts tab's New, then edited from its row
+            string contacts = Tab(details, "CustomerContacts");
+            Open("/contact/Details/", Submit(Open(AddLink(Open(contacts))), "", "Name", "Ann " + tag, "FirstName", "Ann"));
+            Open("/contact/Details/", Submit(Open(RowLink(Open(contacts), "Ann " + tag, "edit")), "", "Name", "Anna " + tag, "Email", "anna@example.test"));
+            Assert.Contains("anna@example.test", Open(contacts));
+            // an address added from the Addresses tab's New, then edited from its row
+            string addresses = Tab(details, "CustomerAddresses");
+            Assert.Contains("updated", Submit(Open(AddLink(Open(addresses))), "", "Name", "Dock " + tag, "City", "Dallas").Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(addresses), "Dock " + tag, "edit")), "", "City", "Austin").Body);
+            Assert.Equal("Austin", Row(Open(addresses), "Dock " + tag)["City"]);
+        }
+
+        [Fact]
+        public void ActivityEditedFromTheCustomersActivitiesTab()
+        {
+            int customer = NewCustomer("Act Client " + tag);
+            string activities = Tab(Open("/customer/Details/" + customer), "CustomerActivities");
+            Assert.Contains("updated", Submit(Open(AddLink(Open(activities))), "", "Subject", "Call " + tag, "DueDate", DateTime.Now.AddDays(2).ToString("MM/dd/yyyy HH:mm")).Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(activities), "Call " + tag, "edit")), "", "Subject", "Called " + tag).Body);
+            Assert.Contains("Called " + tag, Open(activities));
+        }
+
+        /// <summary>The multipart post of the page's form as rendered (its fields, set ones changed) with a file.</summary>
+        private SiteResponse Upload(string page, string fileName, string content, params string[] set)
+        {
+            string form = Regex.Match(page, "<form action=\"[^\"]*\"[\\s\\S]*?</form>").Value, boundary = "----rl" + Guid.NewGuid().ToString("N");
+            var body = new System.Text.StringBuilder();
+            var fields = Regex.Matches(form, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\"[^>]*?) value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value + m.Groups[2].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[3].Value));
+            for (int i = 0; i + 1 < set.Length; i += 2) fields[set[i]] = set[i + 1];
+            foreach (var f in fields) body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n");
+            System.Threading.Thread.Sleep(1100);  // FileValidationUtility refuses a second upload within a second
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value), body.ToString(), cookies);
+        }
+
+        [Fact]
+        public void BinItemCustomerImageAndRelationEditedFromTheirTabs()
+        {
+            // a location's bin, added and renamed from the location's Bins tab
+            string bins = Tab(Open("/location/Details/1"), "LocationBins");
+            Assert.Contains("updated", Submit(Open(AddLink(Open(bins))), "", "Name", "Shelf " + tag).Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(bins), "Shelf " + tag, "edit")), "", "Name", "Rack " + tag).Body);
+            Assert.Contains(">Rack " + tag + "<", Open(bins));
+            // an item's customer part number, image and related item, each added from its tab and edited from its row
+            int item = NewItem("Sprocket " + tag), other = NewItem("Chain " + tag), customer = NewCustomer("Part Client " + tag);
+            string details = Open("/item/Details/" + item);
+            string customers = Tab(details, "ItemCustomerAliases");
+            Assert.Contains("updated", Submit(Open(AddLink(Open(customers))), "", "CustomerRef", customer.ToString(), "CustomerPartNo", "CPN-" + tag).Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(customers), "CPN-" + tag, "edit")), "", "CustomerPartNo", "CPN2-" + tag).Body);
+            Assert.Contains(">CPN2-" + tag + "<", Open(customers));
+            string images = Tab(details, "ItemImages"), file = "sprocket-" + tag + ".txt";
+            Assert.Contains("updated", Upload(Open(AddLink(Open(images))), file, "sprocket " + tag).Body);
+            Assert.Equal("sprocket " + tag, Get(Link(Open(images), "/itemimage/OpenFile?")).Body);   // its name opens the file
+            Assert.Contains("updated", Submit(Open(RowLink(Open(images), file, "edit")), "", "Name", "front-" + file).Body);
+            Assert.Contains(">front-" + file + "<", Open(images));
+            string relations = Tab(details, "ItemRelatedItems");
+            Assert.Contains("updated", Submit(Open(AddLink(Open(relations))), "", "RelatedItemRef", other.ToString()).Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(relations), "Chain " + tag, "edit")), "", "Description", "fits " + tag).Body);
+            Assert.Equal("fits " + tag, Row(Open(relations), "Chain " + tag)["Description"]);
+        }
+
+        /// <summary>A new item with the given quantity put in at the main warehouse by an adjustment's line.</summary>
+        private int StockedItem(string name, string quantity)
+        {
+            int item = NewItem(name);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Open("/adjustment/Details/" + adjustment);
+            Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
+            site.Post("/lineitem/SaveItemToDoc", "DocNo=" + adjustment + "&TranType=1&Id=" + item + "&Quantity=" + quantity + "&Cost=0&Price=0", cookies);
+            return item;
+        }
+
+        [Fact]
+        public void CountLineQuantityChangedFromTheCountsPage()
+        {
+            string name = "Gasket " + tag;
+            StockedItem(name, "10");
+            int count = NewId(Submit(Open("/count/Edit/0"), "", "LocationRef", "1").Location, "/count/Details/");
+            string items = Tab(Open("/count/Details/" + count), "CountItems");
+            Assert.Contains("updated", Submit(Open(RowLink(Open(items), name, "edit")), "", "QuantityCounted", "7").Body);
+            Assert.Equal(new[] { "10.0000", "7.0000" }, new[] { Row(Open(items), name)["QuantityInSystem"], Row(Open(items), name)["QuantityCounted"] });
+        }
+    }
+}
