@@ -95,6 +95,7 @@ namespace Tests.Web
         }
 
 
+
         /// <summary>The href of the details page's tab (its id).</summary>
         private static string Tab(string page, string id)
         {
@@ -103,12 +104,12 @@ namespace Tests.Web
             return System.Net.WebUtility.HtmlDecode(tab.Groups[1].Value);
         }
 
-        /// <summary>The href of the row link (its class: edit, delete, re_run ...) of the list row that names the text.</summary>
+        /// <summary>The href of the row link (its kind: edit, delete, re_run ...) of the list row (or document line) that names the text.</summary>
         private static string RowLink(string list, string text, string kind)
         {
             string row = Regex.Matches(list, "<tr[^>]*>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).FirstOrDefault(r => r.Contains(text));
             Assert.True(row != null, text + " not listed in " + list);
-            Match link = Regex.Match(row, "<a href=\"([^\"]*)\" class=\"row-link " + kind + "\"");
+            Match link = Regex.Match(row, "<a href=\"([^\"]*)\" class=\"(?:row|line)-link " + kind + "\"");
             Assert.True(link.Success, kind + " not offered by " + row);
             return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
         }
@@ -218,6 +219,75 @@ namespace Tests.Web
             string items = Tab(Open("/count/Details/" + count), "CountItems");
             Assert.Contains("updated", Submit(Open(RowLink(Open(items), name, "edit")), "", "QuantityCounted", "7").Body);
             Assert.Equal(new[] { "10.0000", "7.0000" }, new[] { Row(Open(items), name)["QuantityInSystem"], Row(Open(items), name)["QuantityCounted"] });
+        }
+
+        [Fact]
+        public void KitComponentAndSelectionEditedFromItsPage()
+        {
+            string add = Open("/item/Add");
+            int kit = NewId(Submit(Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Kits<").Groups[1].Value)), "", "Name", "Bike " + tag).Body, "/item/Details/");
+            int bolt = NewItem("Bolt " + tag);
+            string item = Open("/item/Details/" + kit), components = Tab(item, "ItemKitComponents");
+            int component = NewId(Submit(Open(AddLink(Open(components))), "", "Name", "Frame " + tag, "Type", "1").Body, "\"NewId\":");
+            Assert.Contains("updated", Submit(Open("/kit/EditKitSelection?id=0&nameId=" + component), "", "ItemRef", bolt.ToString(), "QuantityPer", "2").Body);
+            // the kit's page: its component renamed and its selection's quantity changed through the editors its lines lead to
+            string page = Open(Link(item, "/kit/Detail/"));
+            Assert.Contains("updated", Submit(Open(Link(page, "/kit/EditKitComponent/" + component + "?nameId=" + kit)), "", "Name", "Big frame " + tag).Body);
+            Assert.Contains("updated", Submit(Open(Link(page, "/kit/EditKitSelection/")), "", "QuantityPer", "3").Body);
+            page = Open("/kit/Detail/" + kit);
+            Assert.Contains("<td>Big frame " + tag + "</td>", page);
+            Assert.Equal("3.0000", Row(Regex.Match(page, "<h3>Selections</h3>[\\s\\S]*?</table>").Value, "Bolt " + tag)["QuantityPer"]);
+            // its Edit opens the kit's item editor
+            Assert.Contains("value=\"Bike " + tag + "\"", Open(Link(page, "/item/Edit/" + kit)));
+        }
+
+        /// <summary>The first lines table of a details page.</summary>
+        private static string Lines(string page)
+        {
+            return Regex.Match(page, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value;
+        }
+
+        /// <summary>A line of the item added to the document as its details page adds one (lineitem/AddItemToDoc, then SaveItemToDoc).</summary>
+        private void AddLine(int doc, int tranType, int item, string quantity)
+        {
+            Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tranType + "&parentId=0");
+            Assert.DoesNotContain("\"Title\":\"Error\"", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tranType + "&Id=" + item + "&Quantity=" + quantity + "&Price=12.5", cookies).Body);
+        }
+
+        [Fact]
+        public void SalesOrderLineEditedFilledAndDeletedFromTheOrdersPage()
+        {
+            int customer = NewCustomer("Line Client " + tag), widget = NewItem("Widget " + tag), spare = NewItem("Spare " + tag);
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            Open("/salesorder/Details/" + so);
+            AddLine(so, 7, widget, "3");
+            AddLine(so, 7, spare, "1");
+            Func<string> lines = () => Lines(Open("/salesorder/Details/" + so));
+            // the widget's line: its editor, quantity 3 -> 5
+            Open("/salesorder/Details/", Submit(Open(RowLink(lines(), "Widget " + tag, "edit")), "", "Quantity", "5"));
+            Assert.Equal("5", Row(lines(), "Widget " + tag)["Quantity"]);
+            // a promise date of the line, listed by its Promise dates and deleted from its row
+            string page = Open("/salesorder/Details/" + so), date = DateTime.Today.AddDays(9).ToString("MM/dd/yyyy");
+            Assert.Equal(1, (int)Newtonsoft.Json.Linq.JObject.Parse(Submit(Open(Link(page, "/orderlineitemdate/EditPromiseDate/")), "", "PromiseDate", date, "Quantity", "2").Body)["Type"]);
+            string dates = Link(lines(), "/orderlineitemdate/ChildList?docNo=" + so);
+            Assert.Contains(DateTime.Today.AddDays(9).ToShortDateString(), Open(dates));
+            Assert.Contains("\"Type\":1", Get(RowLink(Open(dates), DateTime.Today.AddDays(9).ToShortDateString(), "delete")).Body);   // a save result
+            Assert.DoesNotContain(DateTime.Today.AddDays(9).ToShortDateString(), Open(dates));
+            // the spare's line deleted
+            Assert.Contains("\"TotalRecords\":", Get(RowLink(lines(), "Spare " + tag, "delete")).Body);
+            Assert.DoesNotContain("Spare " + tag, lines());
+            // the widget's bin filled: an adjustment's line of it, its Add bin (lineitem/EditBin) posted with a new shelf and 10,
+            // from which the order's ship doc (its Create ship doc) then ships the 5
+            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", "Shelf " + tag).Body);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Open("/adjustment/Details/" + adjustment);
+            AddLine(adjustment, 1, widget, "0");
+            string bin = Open(RowLink(Open("/adjustment/Details/" + adjustment), "Widget " + tag, "edit-bin"));
+            string shelf = Regex.Match(Open("/bins/ChildList?nameId=1"), "data-id=\"(\\d+)\">\\s*<td>Shelf " + tag + "<").Groups[1].Value;
+            Assert.Contains("countedQunatity\\\":\\\"10\\\"", Submit(bin, "", "BinRef", shelf, "Quantity", "10").Body);
+            Assert.Equal("10.0000", Row(Lines(Open("/adjustment/Details/" + adjustment)), "Widget " + tag)["Quantity"]);
+            string ship = Open("/shipdoc/Details/", Get(Link(Open("/salesorder/Details/" + so), "/shipdoc/createFromSO?")));
+            Assert.Equal("5.0000", Row(Lines(ship), "Widget " + tag)["Quantity"]);
         }
     }
 }

@@ -435,11 +435,12 @@ namespace FenneNix
             return LineItems.OfType<ShipDocLineItem>().ToList();
         }
 
-        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        /// <summary>A line for editing, with its fill bins and lots (a document held in session state has no session of its
+        /// own: its lines keep the bins they were loaded with).</summary>
         public ShipDocLineItem GetEditableLineById(int lineId)
         {
             var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
-            if (line != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
+            if (line != null && AppSession != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
                 line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
             return line;
         }

@@ -123,7 +123,7 @@ namespace ELVODEX
             object[] res = new object[2];
             res[0] = doc;
 
-            if ((t == RecordTypeEnum.PackingSlip) || (t == RecordTypeEnum.ShipReceipt) || (t == RecordTypeEnum.TransferOrder) || (t == RecordTypeEnum.Invoice))
+            if ((t == RecordTypeEnum.PackingSlip) || (t == RecordTypeEnum.ShipReceipt) || (t == RecordTypeEnum.TransferOrder) || (t == RecordTypeEnum.Invoice) || (t == RecordTypeEnum.ShipDoc) || (t == RecordTypeEnum.CustomerReturn))
             {
                 if (doc is ShipDocBase)
                 {
