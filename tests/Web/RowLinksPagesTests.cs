@@ -45,7 +45,7 @@ namespace Tests.Web
         /// fields, checked boxes, chosen options (else a list's first), with the given fields set.</summary>
         private SiteResponse Submit(string body, string action = "", params string[] set)
         {
-            string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
+            string form = Regex.Match(body, "<form [^>]*?action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
             var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Regex.Match(body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) };
             foreach (Match m in Regex.Matches(form, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
             {
@@ -61,7 +61,7 @@ namespace Tests.Web
                 var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
                 if (at < 0) fields.Add(field); else fields[at] = field;
             }
-            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form [^>]*?action=\"([^\"]*)\"").Groups[1].Value),
                 string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
         }
 
@@ -93,6 +93,7 @@ namespace Tests.Web
             string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value));
             return NewId(Submit(edit, "", new[] { "Name", name }.Concat(set).ToArray()).Body, "/item/Details/");
         }
+
 
 
 
@@ -288,6 +289,86 @@ namespace Tests.Web
             Assert.Equal("10.0000", Row(Lines(Open("/adjustment/Details/" + adjustment)), "Widget " + tag)["Quantity"]);
             string ship = Open("/shipdoc/Details/", Get(Link(Open("/salesorder/Details/" + so), "/shipdoc/createFromSO?")));
             Assert.Equal("5.0000", Row(Lines(ship), "Widget " + tag)["Quantity"]);
+        }
+
+        [Fact]
+        public void AttachmentDeletedFromItsRow()
+        {
+            // a file attached from the customer's Attachments tab's New, deleted from its row
+            string attachments = Tab(Open("/customer/Details/" + NewCustomer("File Client " + tag)), "CustomerAttachments"), file = "terms-" + tag + ".txt";
+            Assert.Contains("updated", Upload(Open(AddLink(Open(attachments))), file, "terms " + tag).Body);
+            Assert.Contains("The record has been deleted.", Get(RowLink(Open(attachments), file, "delete")).Body);
+            Assert.DoesNotContain(file, Open(attachments));
+        }
+
+        [Fact]
+        public void ReorderAnalysisRunAgainFromItsRow()
+        {
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Rerun Depot " + tag).Body, "/vendor/Details/");
+            string name = "Filter " + tag;
+            int item = NewItem(name, "ReorderPoint", "12", "ReorderAmount", "5");
+            Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "", "VendorRef", vendor.ToString(), "Cost", "2", "IsDefault", "true");
+            Func<string, int> stock = quantity =>
+            {
+                int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+                Open("/adjustment/Details/" + adjustment);
+                AddLine(adjustment, 1, item, quantity);
+                return adjustment;
+            };
+            stock("3");
+            Open("/reorderanalysis", Submit(Open("/reorderanalysis/Edit/?id=0&rType=6"), "", "Name", "Rerun " + tag, "VendorRef", vendor.ToString(), "ItemGroupRef", "", "ClassRef", ""));
+            Func<string, string> available = expected =>   // the analysis's suggestion of the item once its run (in the background) shows it
+            {
+                string shown = null;
+                for (int i = 0; i < 40 && shown != expected; i++, System.Threading.Thread.Sleep(250))
+                {
+                    string analysis = "/reorderanalysis/Details/" + Regex.Match(Open("/reorderanalysis"), "/reorderanalysis/Details/(\\d+)\">Rerun " + tag + "<").Groups[1].Value;
+                    if (Get(analysis).Status != 200) continue;
+                    string items = Open(Link(Open(analysis), "/lists/childList/ReorderAnalysisResultItem?"));
+                    shown = items.Contains(">" + name + "<") ? Row(items, name)["Available"] : "";
+                }
+                return shown;
+            };
+            Assert.Equal("3", available("3"));
+            stock("4");
+            Assert.Equal("/reorderanalysis", Get(RowLink(Open("/reorderanalysis"), "Rerun " + tag, "re_run")).Location);
+            Assert.Equal("7", available("7"));   // run again, it reads the 4 put in since
+        }
+
+        [Fact]
+        public void DisassemblysRowOpensItsPage()
+        {
+            string add = Open("/item/Add");
+            int assembly = NewId(Submit(Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Assemblies<").Groups[1].Value)), "", "Name", "Gate " + tag).Body, "/item/Details/");
+            SiteResponse saved = Submit(Open("/disassembly/Add", Submit(Open("/disassembly/Add"), "", "ItemRef", assembly.ToString())), "", "QuantityOrdered", "1", "Memo", "Apart " + tag);
+            int di = NewId(saved.Location, "/disassembly/Details/");
+            string list = Open("/disassembly");
+            string row = Regex.Matches(list, "<tr class=\"list-row\" data-id=\"" + di + "\">[\\s\\S]*?</tr>").Cast<Match>().Select(m => m.Value).First();
+            SiteResponse opened = Get(Regex.Match(row, "<a href=\"([^\"]*)\"").Groups[1].Value);
+            Assert.StartsWith("/disassembly/Details", opened.Location);
+            Assert.Contains("<tr><th>DocNo</th><td>" + di + "</td></tr>", Open(opened.Location));
+        }
+
+        [Fact]
+        public void EmailSentFromTheCustomersPage()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rowmail-" + tag);
+            using (var smtp = new Stubs.Services.SmtpStandIn(Stubs.Services.HttpStandIn.FreePort(), folder))
+            {
+                smtp.Start();
+                const string setting = "/profile/e?rectype=EmailSettings&id=0";   // the company's e-mail setting names the stand-in
+                Assert.StartsWith("/profile/e/EmailSettings/", Submit(Open(setting), "", "SmtpHost", "127.0.0.1", "SmtpPort", smtp.Port.ToString(), "SmtpPassword", "secret").Location);
+                string page = Open("/customer/Details/" + NewCustomer("Mail Client " + tag));
+                string dialog = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(Get(Link(page, "/apphome/gSendEmail/")).Body);
+                string sent = Submit(dialog, "", "AdditionalTo", "buyer@example.com", "Subject", "Hello " + tag, "Body", "Your terms " + tag).Body;
+                Assert.NotEqual("0", (string)Newtonsoft.Json.Linq.JObject.Parse(sent)["NewId"]);
+                string eml = null;
+                for (int i = 0; i < 100 && eml == null; i++, System.Threading.Thread.Sleep(100))
+                    eml = System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder).Select(System.IO.File.ReadAllText).FirstOrDefault(t => t.Contains("Subject: Hello " + tag)) : null;
+                Assert.True(eml != null, "no message at the stand-in: " + sent);
+                Assert.Contains("Your terms " + tag, eml);
+            }
+            if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
         }
     }
 }

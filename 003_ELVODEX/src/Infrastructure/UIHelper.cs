@@ -62,10 +62,12 @@ namespace ELVODEX
             return menu == null ? whenMissing : !menu.InActive;
         }
 
-        /// <summary>The details page (menu entry) of a record type.</summary>
+        /// <summary>The details page (menu entry) of a record type: its Details entry, else (a type with an editor only) its
+        /// editor; both are marked as detail pages, the editor first in menu order.</summary>
         public static Menu GetDetailsPage(RecordTypeEnum type, SessionInfo session)
         {
-            return GetMenu(session).FirstOrDefault(m => m.IsDetailPage && m.RecordTypeId == (short)type);
+            return GetMenu(session).Where(m => m.IsDetailPage && m.RecordTypeId == (short)type)
+                .OrderBy(m => (m.Uri ?? "").IndexOf("/Detail", StringComparison.OrdinalIgnoreCase) < 0).FirstOrDefault();
         }
 
         /// <summary>A record type's module is active unless every menu entry of that type is switched off.</summary>

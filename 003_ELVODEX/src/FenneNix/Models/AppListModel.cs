@@ -39,7 +39,8 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.VendPayDocument:
-                case RecordTypeEnum.PmtDocument:
+                case RecordTypeEnum.CustomerLedgerAppliedPayment:
+                case RecordTypeEnum.CustomerLedgerOrderLinkPayment:
                     Links.Add(new LinkInfo() {
                         Uri = "~/payment/Edit?doc=" + ParentId + "&trantype=" + (int)ParentType + "&PaymentId=#PaymentRef.Id#&pmtType=#PaymentTranType#",
                         Type = LinkInfoTypeEnum.Edit,
@@ -60,7 +61,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "payment",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Payment }
+                            RouteValues = new { doc = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Payment }
                         }
                     });
                     break;
@@ -85,7 +86,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "payment",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Refund }
+                            RouteValues = new { doc = ParentId, tranType = (int)ParentType, paymentId = 0, pmtType = (int)RecordTypeEnum.Refund }
                         }
                     });
                     break;
@@ -426,7 +427,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "package",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, pkgId = 0, tranType = (int)ParentType }
+                            RouteValues = new { docno = ParentId, id = 0, trantype = (int)ParentType }
                         }
                     });
                     break;
@@ -1174,7 +1175,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "workorder",
                             Action = "EditWorkOrderStep",
-                            RouteValues = new { transId = ParentId, id = 0, tranType = (int)ParentType }
+                            RouteValues = new { nameId = ParentId, id = 0, tranType = (int)ParentType }
                         }
                     });
                     break;
@@ -1674,7 +1675,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "attachment",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, attachId = 0, tranType = (int)ParentType }
+                            RouteValues = new { nameId = ParentId, id = 0, trantype = (int)ParentType }
                         }
                     });
                     Links.Add(new LinkInfo() {
@@ -1948,7 +1949,7 @@ namespace ELVODEX
                         Routing = new RouteInfo() {
                             Controller = "timeentry",
                             Action = "Edit",
-                            RouteValues = new { transId = ParentId, timeEntryId = 0, tranType = (int)ParentType }
+                            RouteValues = new { docNo = ParentId, id = 0, trantype = (int)ParentType }
                         }
                     });
                     break;
