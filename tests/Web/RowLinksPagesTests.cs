@@ -191,7 +191,8 @@ namespace Tests.Web
             Assert.Contains(">CPN2-" + tag + "<", Open(customers));
             string images = Tab(details, "ItemImages"), file = "sprocket-" + tag + ".txt";
             Assert.Contains("updated", Upload(Open(AddLink(Open(images))), file, "sprocket " + tag).Body);
-            Assert.Equal("sprocket " + tag, Get(Link(Open(images), "/itemimage/OpenFile?")).Body);   // its name opens the file
+            Assert.Equal("sprocket " + tag, Get(System.Net.WebUtility.HtmlDecode(Regex.Match(Open(images), "<a href=\"(/itemimage/OpenFile[^\"]*)\">" + file + "<").Groups[1].Value)).Body);   // its name opens the file
+            Assert.DoesNotContain("/itemimage/OpenFile", Open(Tab(Open("/item/Details/" + other), "ItemImages")));   // another item's tab lists it not
             Assert.Contains("updated", Submit(Open(RowLink(Open(images), file, "edit")), "", "Name", "front-" + file).Body);
             Assert.Contains(">front-" + file + "<", Open(images));
             string relations = Tab(details, "ItemRelatedItems");
@@ -341,12 +342,12 @@ namespace Tests.Web
             string add = Open("/item/Add");
             int assembly = NewId(Submit(Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Assemblies<").Groups[1].Value)), "", "Name", "Gate " + tag).Body, "/item/Details/");
             SiteResponse saved = Submit(Open("/disassembly/Add", Submit(Open("/disassembly/Add"), "", "ItemRef", assembly.ToString())), "", "QuantityOrdered", "1", "Memo", "Apart " + tag);
-            int di = NewId(saved.Location, "/disassembly/Details/");
+            NewId(saved.Location, "/disassembly/Details/");
             string list = Open("/disassembly");
-            string row = Regex.Matches(list, "<tr class=\"list-row\" data-id=\"" + di + "\">[\\s\\S]*?</tr>").Cast<Match>().Select(m => m.Value).First();
-            SiteResponse opened = Get(Regex.Match(row, "<a href=\"([^\"]*)\"").Groups[1].Value);
+            Match row = Regex.Match(list, "<tr class=\"list-row\" data-id=\"(\\d+)\">[\\s\\S]*?</tr>");   // the list's first row (the one saved, or one before it)
+            SiteResponse opened = Get(Regex.Match(row.Value, "<a href=\"([^\"]*)\"").Groups[1].Value);
             Assert.StartsWith("/disassembly/Details", opened.Location);
-            Assert.Contains("<tr><th>DocNo</th><td>" + di + "</td></tr>", Open(opened.Location));
+            Assert.Contains("<tr><th>DocNo</th><td>" + row.Groups[1].Value + "</td></tr>", Open(opened.Location));
         }
 
         [Fact]

@@ -180,6 +180,13 @@ namespace ELVODEX
             // a ship doc's packages (its Package tab) and a repair order's lines (repairorder/ItemChildList, a pop-up list): by the document's number (DocNo)
             if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem)))
                 parentProperty = "DocNo";
+            // an item's images, customers' part numbers and related items, a count's lines (their ChildList): by the item or the count
+            if (parentProperty == null && (typeof(T) == typeof(ItemImage) || typeof(T) == typeof(ItemCustomer)))
+                parentProperty = "ItemRef.Id";
+            if (parentProperty == null && typeof(T) == typeof(ItemRelation))
+                parentProperty = "PrimaryItemRef.Id";
+            if (parentProperty == null && typeof(T) == typeof(CountItem))
+                parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
