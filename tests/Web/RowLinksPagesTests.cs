@@ -344,10 +344,10 @@ namespace Tests.Web
             SiteResponse saved = Submit(Open("/disassembly/Add", Submit(Open("/disassembly/Add"), "", "ItemRef", assembly.ToString())), "", "QuantityOrdered", "1", "Memo", "Apart " + tag);
             NewId(saved.Location, "/disassembly/Details/");
             string list = Open("/disassembly");
-            Match row = Regex.Match(list, "<tr class=\"list-row\" data-id=\"(\\d+)\">[\\s\\S]*?</tr>");   // the list's first row (the one saved, or one before it)
-            SiteResponse opened = Get(Regex.Match(row.Value, "<a href=\"([^\"]*)\"").Groups[1].Value);
+            Match row = Regex.Match(list, "<tr class=\"list-row\"[^>]*>\\s*<td><a href=\"([^\"]*)\">(\\d+)</a>");   // the list's first row (its number)
+            SiteResponse opened = Get(row.Groups[1].Value);
             Assert.StartsWith("/disassembly/Details", opened.Location);
-            Assert.Contains("<tr><th>DocNo</th><td>" + row.Groups[1].Value + "</td></tr>", Open(opened.Location));
+            Assert.Contains("<tr><th>DocNo</th><td>" + row.Groups[2].Value + "</td></tr>", Open(opened.Location));
         }
 
         [Fact]
