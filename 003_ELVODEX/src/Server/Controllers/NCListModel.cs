@@ -183,6 +183,13 @@ namespace ELVODEX
             // a fulfilment batch's orders (its details page): by the batch (BatchShipId)
             if (parentProperty == null && typeof(T) == typeof(FulfillmentSalesOrder))
                 parentProperty = "BatchShipId";
+            // an item's images, customers' part numbers and related items, a count's lines (their ChildList): by the item or the count
+            if (parentProperty == null && (typeof(T) == typeof(ItemImage) || typeof(T) == typeof(ItemCustomer)))
+                parentProperty = "ItemRef.Id";
+            if (parentProperty == null && typeof(T) == typeof(ItemRelation))
+                parentProperty = "PrimaryItemRef.Id";
+            if (parentProperty == null && typeof(T) == typeof(CountItem))
+                parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)

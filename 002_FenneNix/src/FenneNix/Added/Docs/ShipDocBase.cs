@@ -435,7 +435,8 @@ namespace FenneNix
             return LineItems.OfType<ShipDocLineItem>().ToList();
         }
 
-        /// <summary>A line for editing, with its fill bins and lots.</summary>
+        /// <summary>A line for editing, with its fill bins and lots (a document held in session state has no session of its
+        /// own: its lines keep the bins they were loaded with).</summary>
         public ShipDocLineItem GetEditableLineById(int lineId)
         {
             var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
