@@ -623,7 +623,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (124,'/contact/Details','Contact Details',NULL,3,0,NULL,22,122,NULL,0,0,1,3),
 (125,'/bom','Kit Edit',NULL,5,0,NULL,8,0,NULL,0,0,1,3),
 (126,'/bom','Bom',NULL,5,0,NULL,9,140,NULL,0,0,0,2),
-(127,'/bom','Bom Edit',NULL,5,0,NULL,10,140,NULL,0,0,1,3),
+(127,'/bom/Detail','Bom Edit',NULL,5,0,NULL,10,140,NULL,0,0,1,3),
 (140,'/bom/Detail','Bom Detail',NULL,5,0,NULL,11,140,NULL,0,0,1,3),
 (142,'/lists/fl/UOMSet','Unit of Measure Sets',NULL,6,0,NULL,13,162,NULL,0,0,0,2),
 (143,'/import','Create Import',NULL,9,0,NULL,10,0,NULL,0,0,0,2),

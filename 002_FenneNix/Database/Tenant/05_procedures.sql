@@ -783,7 +783,7 @@ BEGIN
            P.[DisplayOrder], PR.[LocationID], L.[LocLocation], L.[LocLocation] AS [StepLoc], ISNULL(P.[IsActive], 1) AS [ProcIsActive],
            C.[BOMComponentID], C.[CompItemID], C.[CompDescription], CI.[FullName] AS [CompName], C.[CompDisplayOrder], C.[IsCosted], C.[IsOneTime],
            ISNULL(CI.[PurchaseCost], 0) AS [CostPer], C.[QuantityPer], CI.[PurchaseDesc] AS [CompPurchaseDesc], CI.[PurchaseDesc] AS [CompPurchaseDescription],
-           CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], C.[KitComponentID], KC.[ComponentName],
+           CU.[UOMShort] AS [DefUOM], CI.[NCUnitOfMeasureID] AS [CompDefaultUOMID], CI.[NCItemTypeID], KS.[KitComponentID], KC.[ComponentName],
            KS.[KitSelectionID], KC.[ComponentType], ISNULL(C.[IsActive], 1) AS [CompIsActive],
            C.[UseUOMID], ISNULL(UD.[Conversion], 1) AS [UseFactor], UU.[UOMShort] AS [UseUOM], CI.[DefaultBinId] AS [DefaultBin]
     FROM [tblBOM] B
@@ -797,8 +797,8 @@ BEGIN
     LEFT JOIN [tblUnitOfMeasure] CU ON CU.[UOMID] = CI.[NCUnitOfMeasureID]
     LEFT JOIN [tblUnitOfMeasure] UU ON UU.[UOMID] = C.[UseUOMID]
     LEFT JOIN [tblUomSetDetail] UD ON UD.[UomSetId] = CI.[UomSetId] AND UD.[UomId] = C.[UseUOMID]
-    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = C.[KitComponentID]
     LEFT JOIN [KitSelection] KS ON KS.[BOMCompID] = C.[BOMComponentID]
+    LEFT JOIN [KitComponent] KC ON KC.[KitComponentID] = KS.[KitComponentID]
     WHERE B.[ItemID] = @ItemID
     ORDER BY P.[DisplayOrder], P.[BOMProcessID], C.[CompDisplayOrder];
 END

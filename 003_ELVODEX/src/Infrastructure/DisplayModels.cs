@@ -70,6 +70,9 @@ namespace ELVODEX
             PrepareModel();
             DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
             PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + Data.Id;
+            // its steps with their components (the page offers their editors); a BOM has no editor page of its own
+            Data.Steps = new BOMService(AppSession).LoadAll(Data.ItemRef.Id).Steps;
+            ShowEdit = false;
         }
     }
 }
