@@ -123,5 +123,93 @@ namespace Tests.Web
             JToken read = JToken.Parse(Get(Link(Open(bomPage), "/bom/RefreshBOM/")).Body);
             Assert.Equal(new object[] { true, 12m }, new object[] { (bool)read["IsPhantom"], (decimal)read["Price"] });
         }
+
+        /// <summary>A kit of two components picked one way each (Variable): Frame (Walnut, the default, or Oak), then Finish
+        /// (Gloss or Matte), through the component and selection editors; its id and its selections' items.</summary>
+        private int NewKit(out Dictionary<string, int> items)
+        {
+            int kit = NewItem("Desk " + tag, "Kits");
+            items = new Dictionary<string, int>();
+            foreach (string[] component in new[] { new[] { "Frame", "Walnut", "Oak" }, new[] { "Finish", "Gloss", "Matte" } })
+            {
+                int id = Saved(Submit(Open("/kit/EditKitComponent?id=0&nameId=" + kit), "", "Name", component[0], "Type", "2", "ItemRef", kit.ToString()));
+                for (int i = 1; i < 3; i++)
+                {
+                    items[component[i]] = NewItem(component[i] + " " + tag);
+                    Saved(Submit(Open("/kit/EditKitSelection?id=0&nameId=" + id), "", "ItemRef", items[component[i]].ToString(), "QuantityPer", "1", "KitComponentRef", id.ToString(), "IsDefault", i == 1 ? "true" : "false"));
+                }
+            }
+            return kit;
+        }
+
+        /// <summary>The kit page's rule form for what Finish offers once the Frame's item is the one named.</summary>
+        private static string RuleForm(string page, string frame)
+        {
+            return Regex.Match(page, "<form action=\"/kit/SaveRules\"(?:(?!</form>)[\\s\\S])*?When Frame is " + frame + "[\\s\\S]*?</form>").Value;
+        }
+
+        /// <summary>The kit's rules saved from its page: Walnut offers both finishes, Oak only Matte.</summary>
+        private string SaveRules(int kit, Dictionary<string, int> items)
+        {
+            string page = Open("/kit/Detail/" + kit);
+            Assert.Equal(items["Matte"], (int)JArray.Parse(Submit(RuleForm(page, "Oak " + tag), "", "compItemIds", items["Matte"].ToString()).Body).Single()["ComponentItemEntityRef"]["Id"]);
+            string both = RuleForm(page, "Walnut " + tag).Replace("name=\"compItemIds\" value=\"" + items["Gloss"] + "\"", "name=\"compItemIds\" value=\"" + items["Gloss"] + "\" checked=\"checked\"")
+                .Replace("name=\"compItemIds\" value=\"" + items["Matte"] + "\"", "name=\"compItemIds\" value=\"" + items["Matte"] + "\" checked=\"checked\"");
+            Assert.Equal(2, JArray.Parse(Submit(both).Body).Count);   // both boxes ticked
+            return Open("/kit/Detail/" + kit);
+        }
+
+        [Fact]
+        public void KitRuleSavedAndDeletedFromTheKitPage()
+        {
+            Dictionary<string, int> items;
+            int kit = NewKit(out items);
+            string page = SaveRules(kit, items);
+            string oak = RuleForm(page, "Oak " + tag);
+            Assert.Matches("value=\"" + items["Matte"] + "\" checked=\"checked\"", oak);
+            Assert.DoesNotMatch("value=\"" + items["Gloss"] + "\" checked=\"checked\"", oak);
+            Assert.Contains("\"Type\":", Get(Link(oak, "/kit/DeleteRules")).Body);
+            oak = RuleForm(Open("/kit/Detail/" + kit), "Oak " + tag);
+            Assert.DoesNotContain("checked", oak);
+            Assert.DoesNotContain("/kit/DeleteRules", oak);
+            Assert.Contains("/kit/DeleteRules", RuleForm(Open("/kit/Detail/" + kit), "Walnut " + tag));
+        }
+
+        /// <summary>A new sales order of a new customer (customer/Edit, salesorder/AddFromCustomer); its details page.</summary>
+        private string NewSalesOrder(out int so)
+        {
+            string name = "Studio " + tag;
+            int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
+            so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            return Open("/salesorder/Details/" + so);
+        }
+
+        /// <summary>The wizard's form as its script posts it to an action: its fields, the kit's JSON given.</summary>
+        private SiteResponse WizardPost(string wizard, string action, string json)
+        {
+            return Submit(wizard.Replace(Regex.Match(wizard, "<form action=\"[^\"]*\" class=\"kit-wizard\"").Value, "<form action=\"" + action + "\" class=\"kit-wizard\""), "", "json", json);
+        }
+
+        [Fact]
+        public void KitWizardReachedFromASalesOrderAppliesTheKitsRule()
+        {
+            Dictionary<string, int> items;
+            int kit = NewKit(out items), so;
+            SaveRules(kit, items);
+            string wizard = Open("/kitwizard/doc", Submit(NewSalesOrder(out so), "kitwizard/doc", "itemId", kit.ToString()));
+            // Oak picked, as the page's script does: the kit's JSON naming the component and selection ticked, to makeSelection
+            Match oak = Regex.Match(wizard, "data-component-id=\"(\\d+)\" data-selection-id=\"(\\d+)\"[^>]*/> Oak " + tag);
+            JObject picked = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(wizard, "<textarea name=\"json\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
+            picked["ActiveKitComponentId"] = int.Parse(oak.Groups[1].Value);
+            picked["ActiveKitSelectionId"] = int.Parse(oak.Groups[2].Value);
+            string kitJson = JToken.Parse(WizardPost(wizard, Regex.Match(wizard, "data-select=\"([^\"]*)\"").Groups[1].Value, picked.ToString()).Body).ToString();
+            Func<string, JToken> selection = item => JObject.Parse(kitJson)["Components"].SelectMany(c => c["Selections"]).First(x => (int)x["ItemRef"]["Id"] == items[item]);
+            Assert.Equal(new[] { true, false, false, true, true }, new[] { (bool)selection("Oak")["IsSelected"], (bool)selection("Walnut")["IsSelected"], (bool)selection("Gloss")["IsVisible"], (bool)selection("Matte")["IsVisible"], (bool)selection("Matte")["IsSelected"] });
+            Assert.StartsWith("\"{", WizardPost(wizard, "/kitwizard/save", kitJson).Body);
+            // the order's kit line reopened (its line editor leads to the wizard): Oak and Matte, not Gloss
+            string line = Regex.Match(Open("/salesorder/Details/" + so), "<td>(\\d+)</td>\\s*<td>\\d+</td>\\s*<td>Desk " + tag + "</td>").Groups[1].Value;
+            string reopened = Open(Get("/lineitem/Edit?docNo=" + so + "&tranType=7&lineId=" + line + "&lineType=KitSalesOrderLineItem").Location);
+            Assert.Equal(new[] { "Oak " + tag, "Matte " + tag }, Regex.Matches(reopened, "checked=\"checked\" /> ([^<]*)</label>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToArray());
+        }
     }
 }
