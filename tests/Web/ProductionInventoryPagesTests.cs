@@ -211,5 +211,41 @@ namespace Tests.Web
             string reopened = Open(Get("/lineitem/Edit?docNo=" + so + "&tranType=7&lineId=" + line + "&lineType=KitSalesOrderLineItem").Location);
             Assert.Equal(new[] { "Oak " + tag, "Matte " + tag }, Regex.Matches(reopened, "checked=\"checked\" /> ([^<]*)</label>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToArray());
         }
+
+        /// <summary>A line of the item added to the document (lineitem/AddItemToDoc, SaveItemToDoc, as its details page's script
+        /// posts them); the document's details page.</summary>
+        private string AddLine(int tranType, int doc, int item, string quantity, string cost = "0")
+        {
+            string controller = ((global::FenneNix.RecordTypeEnum)tranType).ToString().ToLower();
+            Open("/" + controller + "/Details/" + doc);
+            Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tranType + "&parentId=0");
+            Assert.Contains("\"Id\":", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tranType + "&Id=" + item + "&Quantity=" + quantity + "&Cost=" + cost + "&Price=0", cookies).Body);
+            return Open("/" + controller + "/Details/" + doc);
+        }
+
+        private static string Field(string page, string name)
+        {
+            return Regex.Match(page, "<tr><th>" + name + "</th><td>([^<]*)</td></tr>").Groups[1].Value;
+        }
+
+        [Fact]
+        public void CountAndAdjustmentChangeStatusAndAPurchaseOrderItsRevisionFromTheirPages()
+        {
+            foreach (string doc in new[] { "count", "adjustment" })
+            {
+                int no = NewId(Submit(Open("/" + doc + "/Edit/0"), "", "LocationRef", "1").Location, "/" + doc + "/Details/");
+                string page = Open("/" + doc + "/Details/" + no);
+                if (doc == "adjustment") page = AddLine(1, no, NewItem("Shim " + tag), "3");   // an adjustment closes with its lines
+                Assert.Equal("Processing", Field(page, "StatusRef"));
+                Assert.DoesNotContain("\"Title\":\"Error\"", Get(Link(page, "/" + (doc == "count" ? "count" : "utils") + "/changeStutus", "Closed")).Body);
+                Assert.Equal("Closed", Field(Open("/" + doc + "/Details/" + no), "StatusRef"));
+            }
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Revisions " + tag).Body, "/vendor/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            string order = Open("/purchaseorder/Details/" + po);
+            Assert.Equal("1", Field(order, "Revision"));
+            Get(Link(order, "/utils/ChangeRevision", "New revision (now 1)"));
+            Assert.Equal("2", Field(Open("/purchaseorder/Details/" + po), "Revision"));
+        }
     }
 }

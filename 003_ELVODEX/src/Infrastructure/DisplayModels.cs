@@ -17,7 +17,11 @@ namespace ELVODEX
             LoadData(id);
             PrepareModel();
             DisplayContainers = new LayoutEditorModel().GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
+            Statuses = new DocStatusService(AppSession).GetStatuses(Type);
         }
+
+        /// <summary>The statuses a count may be given (count/changeStutus), as the other documents' models hold them.</summary>
+        public System.Collections.Generic.List<DocStatus> Statuses { get; set; }
     }
 
     public class ContactDisplayModel : NCDisplayModel<Contact>
