@@ -247,5 +247,40 @@ namespace Tests.Web
             Get(Link(order, "/utils/ChangeRevision", "New revision (now 1)"));
             Assert.Equal("2", Field(Open("/purchaseorder/Details/" + po), "Revision"));
         }
+
+        /// <summary>The cells of the row of an item in a details page's line table, by column.</summary>
+        private static Dictionary<string, string> Line(string page, string item)
+        {
+            string table = Regex.Match(page, "<table class=\"list-table line-items\">([\\s\\S]*?)</table>").Groups[1].Value;
+            var head = Regex.Matches(table, "<th>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+            string row = Regex.Matches(table, "<tr>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).First(r => r.Contains(">" + item + "<"));
+            return head.Zip(Regex.Matches(row, "<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value), (h, c) => new { h, c }).ToDictionary(x => x.h, x => x.c);
+        }
+
+        /// <summary>A receiver of a new vendor's purchase order of 4 of the first item and 6 of the second (receiver/Add of the PO).</summary>
+        private int NewReceiver(out string first, out string second)
+        {
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Freight Co " + tag).Body, "/vendor/Details/");
+            first = "Crate " + tag;
+            second = "Pallet " + tag;
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            AddLine(6, po, NewItem(first), "4", "2");
+            AddLine(6, po, NewItem(second), "6", "3");
+            return NewId(Submit(Open("/receiver/Add"), "", "VendorRef", vendor.ToString(), "POs", po.ToString()).Location, "/receiver/Edit/");
+        }
+
+        [Fact]
+        public void CostAddedToAReceiverByQuantityIsSharedByItsLines()
+        {
+            string first, second;
+            int receiver = NewReceiver(out first, out second);
+            string account = "Freight In " + tag;
+            int freight = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Location, "/profile/e/Account/");
+            string page = Open("/receiver/Details/" + receiver);
+            Assert.Contains("<option value=\"2\">Allocate to quantity</option>", page);
+            string answer = Submit(page, "AddCost", "amount", "10", "account", freight.ToString(), "allocateRef", "2").Body;
+            string adjustment = Open((string)JObject.Parse(answer)["AdditionalMessage"]);   // the value adjustment made
+            Assert.Equal(new[] { 4m, 6m }, new[] { decimal.Parse(Line(adjustment, first)["Amount"]), decimal.Parse(Line(adjustment, second)["Amount"]) });
+        }
     }
 }

@@ -31,10 +31,8 @@ namespace FenneNix
         Volume,
         Weight,
         Quantity,
-        AddOnly,
-        AllocateToDirectCost,
-        AllocateToQuantity,
-        AllocateToValue
+        // utilsController.AddCost's choice 0 (and its default): no allocation named, ValueAdjustmentService's default (Weight)
+        AddOnly
     }
 
     public enum AddressTypeEnum

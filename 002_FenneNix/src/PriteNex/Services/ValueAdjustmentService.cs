@@ -137,10 +137,10 @@ namespace FenneNix
 					totAddCostBase = fillLineItems.Sum(f => f.Quantity);
 					break;
 				case AddCostTypeEnum.Volume:
-					totAddCostBase = fillLineItems.Where(z=>z.Volume.HasValue).Sum(f => f.Volume.Value);
+					totAddCostBase = fillLineItems.Where(z=>z.Volume.HasValue).Sum(f => f.Quantity * f.Volume.Value);
 					break;
 				default: // AddCostTypeEnum.Weight:
-					totAddCostBase = fillLineItems.Where(z => z.Weight!=0).Sum(f => f.Weight);
+					totAddCostBase = fillLineItems.Where(z => z.Weight!=0).Sum(f => f.Quantity * f.Weight);
 					break;
 			}
 

@@ -802,13 +802,13 @@ namespace ELVODEX.Controllers
                     addCostType = AddCostTypeEnum.AddOnly;
                     break;
                 case 3:
-                    addCostType = AddCostTypeEnum.AllocateToDirectCost;
+                    addCostType = AddCostTypeEnum.Cost;
                     break;
                 case 1:
-                    addCostType = AddCostTypeEnum.AllocateToValue;
+                    addCostType = AddCostTypeEnum.Cost;
                     break;
                 case 2:
-                    addCostType = AddCostTypeEnum.AllocateToQuantity;
+                    addCostType = AddCostTypeEnum.Quantity;
                     break;
                 default:
                     addCostType = AddCostTypeEnum.AddOnly;
