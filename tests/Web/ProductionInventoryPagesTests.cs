@@ -282,5 +282,35 @@ namespace Tests.Web
             string adjustment = Open((string)JObject.Parse(answer)["AdditionalMessage"]);   // the value adjustment made
             Assert.Equal(new[] { 4m, 6m }, new[] { decimal.Parse(Line(adjustment, first)["Amount"]), decimal.Parse(Line(adjustment, second)["Amount"]) });
         }
+
+        [Fact]
+        public void ValueAdjustmentEntrySavedAndEditedFromItsPageLeavesItsLineTheAmount()
+        {
+            string name = "Valve Body " + tag;
+            int item = NewItem(name, "Parts", "StdCost", "1.5");
+            foreach (string quantity in new[] { "4", "6" })   // two stock sources
+                AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, quantity, "1.5");
+            int doc = NewId(Submit(Open("/valueadjustment/Edit/0"), "", "LocationRef", "1").Location, "/valueadjustment/Details/");
+            Open("/valueadjustment/Details/" + doc);
+            Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=21&parentId=0");
+            Assert.Contains("\"Amount\":0", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=21&Id=" + item + "&Amount=0&LocationRef=1", cookies).Body);
+            // an entry of 5 through the editor its page leads to (the script keeps NewValue = OldValue + Amount): shared by the two sources
+            string editor = Open(Link(Open("/valueadjustment/Details/" + doc), "/lineitem/EditValueAdjustmetFillBin", "Add entry"));
+            Assert.Contains("\"Type\":1,", Submit(editor, "", "Amount", "5", "NewValue", "5").Body);
+            string page = Open("/valueadjustment/Details/" + doc);
+            Assert.Equal("5.0000", Line(page, name)["Amount"]);
+            // each share edited through its editor (the first 2 -> 3, the second 3 -> 2; NewValue kept with it): the line stays 5
+            string[] edits = Regex.Matches(page, "<span>[^<]*</span>\\s*<a href=\"([^\"]*)\">Edit entry<").Cast<Match>().Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
+            Assert.Equal(2, edits.Length);
+            for (int e = 0; e < 2; e++)
+            {
+                string entry = Open(edits[e]), amount = e == 0 ? "3" : "2";
+                decimal old = decimal.Parse(Regex.Match(entry, "name=\"OldValue\" id=\"OldValue\" value=\"([^\"]*)\"").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+                Assert.DoesNotContain("\"Title\":\"Error\",\"Message\":\"", Submit(entry, "", "Amount", amount, "NewValue", (old + decimal.Parse(amount)).ToString(System.Globalization.CultureInfo.InvariantCulture)).Body);
+            }
+            page = Open("/valueadjustment/Details/" + doc);
+            Assert.Equal("5.0000", Line(page, name)["Amount"]);
+            Assert.Matches("<span>3.0000</span>[\\s\\S]*<span>2.0000</span>", page);
+        }
     }
 }

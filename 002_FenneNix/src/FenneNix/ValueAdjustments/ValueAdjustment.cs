@@ -1124,13 +1124,13 @@ namespace FenneNix
                 {
                     fillBin.ValueAdjustmentTargets = new List<ValueAdjustmentFillBinTarget>();
                 }
+            }
 
                 if (fillBin.ValueAdjustmentTargets.Where(f => f.Id == target.Id && f.RecordType == target.RecordType).Count() == 0)
                 {
                     fillBin.ValueAdjustmentTargets.Add(target);
                 }
 
-            }
 
             return fillBin;
         }

@@ -137,11 +137,11 @@ namespace ELVODEX
             {
                 if (TrackLotOrSerial)
                 {
-                    this.Data.RecordType = RecordTypeEnum.ValueAdjustmentTargetLot;
+                    this.Data.RecordType = RecordTypeEnum.FillLotOrSerial;
                 }
                 else
                 {
-                    this.Data.RecordType = RecordTypeEnum.ValueAdjustmentTarget;
+                    this.Data.RecordType = RecordTypeEnum.FillBin;
                 }
                 this.Data = this._doc.SaveEntry(_vai, this.Data);
             }
