@@ -312,5 +312,23 @@ namespace Tests.Web
             Assert.Equal("5.0000", Line(page, name)["Amount"]);
             Assert.Matches("<span>3.0000</span>[\\s\\S]*<span>2.0000</span>", page);
         }
+
+        [Fact]
+        public void ReorderAnalysisWritesItsReorderPointsToItsItems()
+        {
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Gasket Supply " + tag).Body, "/vendor/Details/");
+            string name = "Gasket " + tag;
+            int item = NewItem(name, "Parts", "ReorderPoint", "12", "ReorderAmount", "5");
+            Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "", "VendorRef", vendor.ToString(), "Cost", "2", "IsDefault", "true");
+            AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "3");
+            SiteResponse saved = Submit(Open("/reorderanalysis/Edit/?id=0&rType=6"), "", "Name", "Points " + tag, "VendorRef", vendor.ToString(), "ItemGroupRef", "", "ClassRef", "");
+            int analysis = NewId(Regex.Match(Open("/reorderanalysis", saved), "/reorderanalysis/Details/\\d+\">Points " + tag + "<").Value, "/reorderanalysis/Details/");
+            for (int i = 0; i < 40 && Get("/reorderanalysis/Details/" + analysis).Status != 200; i++) System.Threading.Thread.Sleep(250);   // run in the background
+            string form = Regex.Match(Open("/reorderanalysis/Details/" + analysis), "<form action=\"/reorderanalysis/UpdateProperties\"[\\s\\S]*?</form>").Value;
+            string computed = Regex.Match(form, "<td>" + name + "</td>\\s*<td>[^<]*</td><td>([^<]*)</td>").Groups[1].Value;
+            Assert.NotEqual("12", computed);   // no usage yet: the point its usage implies
+            Assert.Equal("true", Submit(form, "", "properties", "1").Body);   // the reorder point ticked
+            Assert.Equal(decimal.Parse(computed), decimal.Parse(Field(Open("/item/Details/" + item), "ReorderPoint")));
+        }
     }
 }
