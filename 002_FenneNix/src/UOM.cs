@@ -99,6 +99,8 @@ namespace FenneNix
         public override Uom Save(Uom data)
         {
             bool isValid = true;
+            if (data != null && string.IsNullOrEmpty(data.Abbreviation))   // required (Uom.Abbreviation): its uniqueness query has no value to ask for
+                throw new Exception(string.Format(Resources.ValidationErrors.Required, Resources.PropertyNames.Abbreviation));
             if (data != null)
             {
                 List<FilterField> fltrs = new List<FilterField>();

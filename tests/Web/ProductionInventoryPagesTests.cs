@@ -330,5 +330,19 @@ namespace Tests.Web
             Assert.Equal("true", Submit(form, "", "properties", "1").Body);   // the reorder point ticked
             Assert.Equal(decimal.Parse(computed), decimal.Parse(Field(Open("/item/Details/" + item), "ReorderPoint")));
         }
+
+        [Fact]
+        public void UnitOfMeasureMadeFromTheItemPageAndOneWithoutAbbreviationToldSo()
+        {
+            string unit = Link(Open("/item/Details/" + NewItem("Rope " + tag)), "/profile/UOM", "New unit of measure");
+            string abbreviation = "c" + tag.Substring(0, 4);
+            Saved(Submit(Open(unit), "", "Name", "Coil " + tag, "Abbreviation", abbreviation));
+            string list = Open("/lists/fl/UOM");
+            Assert.Contains("<td>Coil " + tag + "</td>", list);
+            Assert.Equal(unit, Link(list, "/profile/UOM", "New"));   // the list's New link leads to the same editor
+            JObject refused = JObject.Parse(Submit(Open(unit), "", "Name", "Spool " + tag).Body);   // no abbreviation
+            Assert.Equal(new object[] { 0, "Abbreviation is required." }, new object[] { (int)refused["NewId"], (string)refused["Message"] });
+            Assert.DoesNotContain("<td>Spool " + tag + "</td>", Open("/lists/fl/UOM"));
+        }
     }
 }
