@@ -231,14 +231,18 @@ namespace Tests.Web
         [Fact]
         public void CountAndAdjustmentChangeStatusAndAPurchaseOrderItsRevisionFromTheirPages()
         {
-            foreach (string doc in new[] { "count", "adjustment" })
+            // a count's Closed is the program's (its finishing): a status of the company's own for counts, made through its editor
+            string recount = "Recount " + tag, editor = Open("/profile/e?rectype=DocStatus&id=0");
+            Func<string, string, string> option = (select, text) => Regex.Match(Regex.Match(editor, "<select name=\"" + select + "\"[\\s\\S]*?</select>").Value, "<option value=\"([^\"]*)\"[^>]*>" + text + "<").Groups[1].Value;
+            Open("/profile/e?rectype=DocStatus&id=0", Submit(editor, "", "Name", recount, "RecordType", option("RecordType", "Count"), "StatusType", option("StatusType", "Processing"), "DisplayOrder", "3"));
+            foreach (string[] doc in new[] { new[] { "count", recount }, new[] { "adjustment", "Closed" } })
             {
-                int no = NewId(Submit(Open("/" + doc + "/Edit/0"), "", "LocationRef", "1").Location, "/" + doc + "/Details/");
-                string page = Open("/" + doc + "/Details/" + no);
-                if (doc == "adjustment") page = AddLine(1, no, NewItem("Shim " + tag), "3");   // an adjustment closes with its lines
+                int no = NewId(Submit(Open("/" + doc[0] + "/Edit/0"), "", "LocationRef", "1").Location, "/" + doc[0] + "/Details/");
+                string page = Open("/" + doc[0] + "/Details/" + no);
+                if (doc[0] == "adjustment") page = AddLine(1, no, NewItem("Shim " + tag), "3");   // an adjustment closes with its lines
                 Assert.Equal("Processing", Field(page, "StatusRef"));
-                Assert.DoesNotContain("\"Title\":\"Error\"", Get(Link(page, "/" + (doc == "count" ? "count" : "utils") + "/changeStutus", "Closed")).Body);
-                Assert.Equal("Closed", Field(Open("/" + doc + "/Details/" + no), "StatusRef"));
+                Assert.DoesNotContain("\"Title\":\"Error\"", Get(Link(page, "/" + (doc[0] == "count" ? "count" : "utils") + "/changeStutus", doc[1])).Body);
+                Assert.Equal(doc[1], Field(Open("/" + doc[0] + "/Details/" + no), "StatusRef"));
             }
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Revisions " + tag).Body, "/vendor/Details/");
             int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
