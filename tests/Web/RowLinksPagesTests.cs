@@ -344,10 +344,10 @@ namespace Tests.Web
             SiteResponse saved = Submit(Open("/disassembly/Add", Submit(Open("/disassembly/Add"), "", "ItemRef", assembly.ToString())), "", "QuantityOrdered", "1", "Memo", "Apart " + tag);
             NewId(saved.Location, "/disassembly/Details/");
             string list = Open("/disassembly");
-            Match row = Regex.Match(list, "<tr class=\"list-row\"[^>]*>\\s*<td><a href=\"([^\"]*)\">(\\d+)</a>");   // the list's first row (its number)
-            SiteResponse opened = Get(row.Groups[1].Value);
+            Match row = Regex.Match(list, "<tr class=\"list-row\"[^>]*>\\s*(<td><input type=\"checkbox\"[^>]*></td>\\s*)?<td><a href=\"([^\"]*)\">(\\d+)</a>");   // the list's first row (its number, after its selection box)
+            SiteResponse opened = Get(row.Groups[2].Value);
             Assert.StartsWith("/disassembly/Details", opened.Location);
-            Assert.Contains("<tr><th>DocNo</th><td>" + row.Groups[2].Value + "</td></tr>", Open(opened.Location));
+            Assert.Contains("<tr><th>DocNo</th><td>" + row.Groups[3].Value + "</td></tr>", Open(opened.Location));
         }
 
         [Fact]

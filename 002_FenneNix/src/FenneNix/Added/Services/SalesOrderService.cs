@@ -231,12 +231,15 @@ namespace FenneNix
             try
             {
                 // a line's quantities by promise date (and ship-to) are its tblSalesOrderItemLoc rows, which the orderlineitemdate
-                // dates add to and sp_UpdateSOShipped counts shipped; a line without them has the order's due date
+                // dates add to and sp_UpdateSOShipped counts shipped, those of a date still standing (DeletePromiseDate deletes the
+                // date, tblSalesOrderShipDate, and leaves its rows); a line without them has the order's due date
                 string date = "COALESCE(tblSalesOrderItemLoc.SOILSOIDShipDate, tblSalesOrderItem.SOIPromiseDate, tblSalesOrder.SODueDate)";
                 string sql = string.Format(
                     " SELECT tblSalesOrder.SOID, tblSalesOrder.SOOrderDate, " + date + " AS PromiseDate " +
                     " FROM tblSalesOrder INNER JOIN tblSalesOrderItem ON tblSalesOrderItem.SOISOID = tblSalesOrder.SOID AND tblSalesOrderItem.SOISOTranTypeID = tblSalesOrder.SOTranTypeID " +
                     " LEFT JOIN tblSalesOrderItemLoc ON tblSalesOrderItemLoc.SOILSOID = tblSalesOrder.SOID AND tblSalesOrderItemLoc.SOILSOTranTypeID = tblSalesOrder.SOTranTypeID AND tblSalesOrderItemLoc.SOILSOIDisplayOrder = tblSalesOrderItem.SOIDisplayOrder " +
+                    " AND EXISTS (SELECT 1 FROM tblSalesOrderShipDate D WHERE D.SOIDSOID = tblSalesOrderItemLoc.SOILSOID AND D.SOIDSOTranTypeID = tblSalesOrderItemLoc.SOILSOTranTypeID " +
+                    " AND D.SOIDSOIDisplayOrder = tblSalesOrderItemLoc.SOILSOIDisplayOrder AND D.SOIDShipDate = tblSalesOrderItemLoc.SOILSOIDShipDate) " +
                     " WHERE tblSalesOrder.SOTranTypeID = {0} AND tblSalesOrder.SOID IN ({1}) AND ISNULL(tblSalesOrder.SOIsClosed, 0) = 0 " +
                     " AND ISNULL(tblSalesOrderItem.SOIIsCleared, 0) = 0 AND ISNULL(tblSalesOrderItem.SOIIsManuallyCleared, 0) = 0 " +
                     " AND ABS(ISNULL(tblSalesOrderItem.SOIQtyShipped, 0)) < ABS(ISNULL(tblSalesOrderItem.SOIQuantity, 0)) " +
