@@ -303,6 +303,24 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void PaymentDeletedFromItsRow()
+        {
+            // a check of 30 on an order of 3 x 12.50, received through the order's payment form, deleted from its Payments tab's row
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer("Pay Client " + tag)), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            Open("/salesorder/Details/" + so);
+            AddLine(so, 7, NewItem("Crank " + tag), "3");
+            string form = Open(Link(Open("/salesorder/Details/" + so), "/payment/Edit?"));
+            var links = Newtonsoft.Json.Linq.JArray.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "name=\"sopmtLinks\" value=\"([^\"]*)\"").Groups[1].Value));
+            foreach (var orderLink in links) orderLink["AppliedAmount"] = -30;
+            Assert.Contains("updated", Submit(form, "/payment/s", "TenderType", "CashCheck", "Amount", "30", "RefNumber", "CHK-" + tag, "sopmtLinks", links.ToString()).Body);
+            Func<string> tab = () => Open(Link(Open("/salesorder/Details/" + so), "/payment/ChildList?"));
+            Assert.Contains("The record has been deleted.", Get(RowLink(tab(), "CashCheck", "delete")).Body);
+            Assert.DoesNotContain("CashCheck", tab());
+            string details = Open("/salesorder/Details/" + so);   // the order due in full again
+            Assert.Equal(Regex.Match(details, "<tr><th>TotalAmount</th><td>([^<]*)</td>").Groups[1].Value, Regex.Match(details, "<tr><th>BalanceAmount</th><td>([^<]*)</td>").Groups[1].Value);
+        }
+
+        [Fact]
         public void ReorderAnalysisRunAgainFromItsRow()
         {
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Rerun Depot " + tag).Body, "/vendor/Details/");
