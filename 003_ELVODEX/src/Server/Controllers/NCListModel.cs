@@ -177,19 +177,18 @@ namespace ELVODEX
             // an item's vendors and a vendor's items share one list (itemvendor/ChildList, not of the child-list layout): by the parent it is given
             if (parentProperty == null && typeof(T) == typeof(ItemVendor))
                 parentProperty = ParentType == RecordTypeEnum.VendorNameEntity ? "VendorRef.Id" : "ItemRef.Id";
-            // a ship doc's packages (its Package tab) and a repair order's lines (repairorder/ItemChildList, a pop-up list): by the document's number (DocNo)
-            if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem)))
+            // a ship doc's packages (its Package tab), a repair order's lines (repairorder/ItemChildList, a pop-up list) and a count's lines
+            // (countitem/ChildList): by the document's number (DocNo)
+            if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem) || typeof(T) == typeof(CountItem)))
                 parentProperty = "DocNo";
             // a fulfilment batch's orders (its details page): by the batch (BatchShipId)
             if (parentProperty == null && typeof(T) == typeof(FulfillmentSalesOrder))
                 parentProperty = "BatchShipId";
-            // an item's images, customers' part numbers and related items, a count's lines (their ChildList): by the item or the count
+            // an item's images, customers' part numbers and related items (their ChildList): by the item
             if (parentProperty == null && (typeof(T) == typeof(ItemImage) || typeof(T) == typeof(ItemCustomer)))
                 parentProperty = "ItemRef.Id";
             if (parentProperty == null && typeof(T) == typeof(ItemRelation))
                 parentProperty = "PrimaryItemRef.Id";
-            if (parentProperty == null && typeof(T) == typeof(CountItem))
-                parentProperty = "DocNo";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)

@@ -440,7 +440,7 @@ namespace FenneNix
         public ShipDocLineItem GetEditableLineById(int lineId)
         {
             var line = GetShipDocLineItems().FirstOrDefault(l => l.Id == lineId);
-            if (line != null && AppSession != null && ConversionsHelper.IsTrackQuantityType(line.ItemType)) // a document from the session state has none: its line alone
+            if (line != null && AppSession != null && ConversionsHelper.IsTrackQuantityType(line.ItemType))
                 line.GetAndPopulateFillBin(this, 0, 0, 0, AppSession);
             if (line != null && AppSession != null && line.LinkedInfo != null && line.LinkedInfo.DocNo != 0)
                 LoadLinkedQuantities(line);
