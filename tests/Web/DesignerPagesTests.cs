@@ -62,7 +62,13 @@ namespace Tests.Web
         /// <summary>Posts the page's form of the action with the given fields changed; fails on an error answer.</summary>
         private string Post(Dictionary<string, Dictionary<string, string>> forms, string action, params string[] changes)
         {
-            var fields = new Dictionary<string, string>(forms[action]);
+            return PostTo(forms, action, action, changes);
+        }
+
+        /// <summary>Posts a page's fields (forms[fieldsOf]) to an action, as the page's script does.</summary>
+        private string PostTo(Dictionary<string, Dictionary<string, string>> forms, string fieldsOf, string action, params string[] changes)
+        {
+            var fields = new Dictionary<string, string>(forms[fieldsOf]);
             for (int i = 0; i < changes.Length; i += 2) fields[changes[i]] = changes[i + 1];
             string body = site.Post(action, string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Body;
             Assert.DoesNotContain("\"Title\":\"Error\"", body);
@@ -108,13 +114,16 @@ namespace Tests.Web
             var index = Forms(Open("/layoutEditor"))["/layoutEditor/Edit"];
             index["recordType"] = "120"; // the customer's form layout, the editor's first choice
             string editor = Open("/layoutEditor/Edit?" + string.Join("&", index.Select(f => f.Key + "=" + f.Value)));
-            var forms = Forms(editor);
+            // the page's script posts the layout it holds (the hidden model) to the actions the page names (data-*)
+            Func<string, string> action = name => WebUtility.HtmlDecode(Regex.Match(editor, " data-" + name + "=\"([^\"]*)\"").Groups[1].Value);
+            var forms = new Dictionary<string, Dictionary<string, string>> { { "editor", new Dictionary<string, string> {
+                { "model", WebUtility.HtmlDecode(Regex.Match(editor, "id=\"layout-model\" name=\"model\" value=\"([^\"]*)\"").Groups[1].Value) } } } };
             try
             {
                 // the first field of the first container (the credit limit) taken off the form, the layout saved
-                string key = Regex.Match(editor, "data-key=\"([^\"]+)\"").Groups[1].Value;
-                string layout = JsonConvert.DeserializeObject<string>(Post(forms, "/layoutEditor/removeDisplayUnit", "row", "1", "col", "1", "key", key));
-                Assert.Matches("^\\d+$", Post(forms, "/layoutEditor/saveEditLayout", "model", layout));
+                string key = (string)JObject.Parse(forms["editor"]["model"])["DisplayContainers"][0]["Key"];
+                string layout = JsonConvert.DeserializeObject<string>(PostTo(forms, "editor", action("remove-unit"), "row", "1", "col", "1", "key", key));
+                Assert.Matches("^\\d+$", PostTo(forms, "editor", action("save"), "model", layout));
 
                 string edit = Open("/customer/Edit/0");
                 Assert.DoesNotContain("<label for=\"CreditLimit\">", edit);
@@ -122,8 +131,7 @@ namespace Tests.Web
             }
             finally
             {
-                var revert = forms["/layoutEditor/revertDefault"];
-                site.Get("/layoutEditor/revertDefault", "recordType=" + revert["recordType"] + "&layoutType=" + revert["layoutType"], cookies);
+                Open(Regex.Match(editor, "<a class=\"layout-revert\" href=\"([^\"]*)\"").Groups[1].Value);
             }
             Assert.Contains("<label for=\"CreditLimit\">", Open("/customer/Edit/0"));
         }

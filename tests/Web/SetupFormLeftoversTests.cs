@@ -91,18 +91,19 @@ namespace Tests.Web
         public void LayoutEditorTabAddedSavedShownAndGivenAContainer()
         {
             string page = Open("/layoutEditor/Edit?recordType=120&layoutType=4"), caption = "Tab" + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Func<string, string, string, string> post = (action, layout, more) => site.Post("/layoutEditor/" + action, "__RequestVerificationToken="
-                + Uri.EscapeDataString(Token(page)) + "&model=" + WebUtility.UrlEncode(layout) + more, cookies).Body;
+            // the page's script posts the layout it holds (the hidden model) to the actions the page names (data-*)
+            Func<string, string, string, string> post = (action, layout, more) => site.Post(Regex.Match(page, " data-" + action + "=\"([^\"]*)\"").Groups[1].Value,
+                "model=" + WebUtility.UrlEncode(layout) + more, cookies).Body;
             Func<string> model = () => WebUtility.HtmlDecode(Regex.Match(page, "name=\"model\" value=\"([^\"]*)\"").Groups[1].Value);
-            string tabs = Regex.Match(page, "data-key=\"([^\"]+)\" data-type=\"Tabs\"").Groups[1].Value;
-            JObject added = JObject.Parse(post("addTabs", model(), "&isvisible=true&customcaption=" + caption + "&key=" + tabs));
+            string tabs = (string)JObject.Parse(model())["DisplayContainers"].First(c => c["Tabs"] != null)["Key"];
+            JObject added = JObject.Parse(post("add-tab", model(), "&isvisible=true&customcaption=" + caption + "&key=" + tabs));
             Assert.True(added["editor"] != null, added.ToString());
-            Assert.Matches("^\\d+$", post("saveEditLayout", (string)added["editor"], ""));
+            Assert.Matches("^\\d+$", post("save", (string)added["editor"], ""));
 
             page = Open("/layoutEditor/Edit?recordType=120&layoutType=4");
-            string tab = Regex.Match(page, "<div class=\"display-tab\" data-key=\"([^\"]+)\"[^>]*>\\s*<h5>Tab " + caption + " ").Groups[1].Value;
-            Assert.NotEqual("", tab);
-            JObject container = JObject.Parse(post("addDisplayContainer", model(), "&col=2&key=" + tab));
+            var tab = JObject.Parse(model())["DisplayContainers"].First(c => c["Tabs"] != null)["Tabs"].FirstOrDefault(t => (string)t["Caption"] == caption);
+            Assert.NotNull(tab);
+            JObject container = JObject.Parse(post("add-container", model(), "&col=2&key=" + tab["Key"]));
             Assert.True(container["container"] != null, container.ToString());
             site.Get("/layoutEditor/revertDefault", "recordType=120&layoutType=4", cookies);
         }

@@ -98,6 +98,10 @@ namespace ELVODEX
 					if (type == 0)
 						type = RecordType;
 
+					//an item's layout holds the properties of each kind of item too (LayoutHelper.LoadCustomLayoutProperties: JobItem, AssemblyItem, ...)
+					if (!dataModel.ContainsKey(type.ToString()))
+						dataModel.Add(type.ToString(), Activator.CreateInstance(FenneNix.DataServiceHelper.GetType(type)));
+
 					var obj = dataModel[type.ToString()];
 					var dp = new DisplayProperty { PropertyName = prop.Key, Required = prop.IsRequired };
 

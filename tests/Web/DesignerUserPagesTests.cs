@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>The layout editor, the form template designer and the label designer as their pages offer them: the record picked
+    /// by name from the menu's page, the layout or template the page holds posted to the action its script calls for a change
+    /// (the action's address as the page names it), the answer kept and posted with the next change, then saved.</summary>
+    [Collection("site")]
+    public class DesignerUserPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+
+        public DesignerUserPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            cookies = site.SignIn();
+        }
+
+        /// <summary>The page after its redirects; fails on a server error or an error notice.</summary>
+        private string Open(string path)
+        {
+            SiteResponse page = null;
+            for (int i = 0; i < 4; i++, path = page.Location)
+            {
+                string[] to = WebUtility.HtmlDecode(path).Split('?');
+                page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
+                Assert.False(to[0].StartsWith("/notification", StringComparison.OrdinalIgnoreCase), Regex.Replace(page.Body ?? "", "<[^>]*>|\\s+", " "));
+                if (page.Status != 302) break;
+            }
+            Assert.True(page.Status == 200 && !page.Body.Contains("<h1>Error</h1>"), path + ": " + page.Status + " " + page.Body);
+            return page.Body;
+        }
+
+        /// <summary>The fields of a page's form of the action, as a browser posts them: its hidden and text inputs, its checked
+        /// boxes and its selects' selected (else first) options.</summary>
+        private static Dictionary<string, string> Form(string page, string action)
+        {
+            var fields = new Dictionary<string, string>();
+            string form = Regex.Match(page, "<form [^>]*action=\"" + Regex.Escape(action) + "\"[^>]*>([\\s\\S]*?)</form>").Groups[1].Value;
+            foreach (Match f in Regex.Matches(form, "<input (?:name=\"([^\"]+)\" type=\"hidden\"|type=\"(?:text|hidden)\" name=\"([^\"]+)\")(?: id=\"[^\"]*\")?(?: value=\"([^\"]*)\")?"
+                + "|<input type=\"checkbox\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"(true)\" checked|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\" selected");
+                if (!option.Success) option = Regex.Match(f.Groups[7].Value, "<option value=\"([^\"]*)\"");
+                fields[f.Groups[1].Value + f.Groups[2].Value + f.Groups[4].Value + f.Groups[6].Value] = WebUtility.HtmlDecode(f.Groups[3].Value + f.Groups[5].Value + option.Groups[1].Value);
+            }
+            return fields;
+        }
+
+        /// <summary>Posts the fields (name, value, ...) to an address, over the given ones; fails on an error notice.</summary>
+        private string Post(string path, Dictionary<string, string> form, params string[] fields)
+        {
+            form = new Dictionary<string, string>(form ?? new Dictionary<string, string>());
+            for (int i = 0; i < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+            string body = site.Post(WebUtility.HtmlDecode(path), string.Join("&", form.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Body;
+            Assert.DoesNotContain("\"Title\":\"Error\"", body);
+            return body;
+        }
+
+        /// <summary>An attribute of the page's first element carrying it.</summary>
+        private static string Attr(string page, string name)
+        {
+            return WebUtility.HtmlDecode(Regex.Match(page, " " + name + "=\"([^\"]*)\"").Groups[1].Value);
+        }
+
+        /// <summary>The value of a select's option named by its text.</summary>
+        private static string Option(string page, string select, string text)
+        {
+            string options = Regex.Match(page, "<select name=\"" + select + "\"[^>]*>([\\s\\S]*?)</select>").Groups[1].Value;
+            return Regex.Match(options, "<option value=\"([^\"]*)\">" + Regex.Escape(text) + "</option>").Groups[1].Value;
+        }
+
+        private string NewCustomer(string name, params string[] fields)
+        {
+            var form = new List<string> { "FullName", name, "Name", name, "CompanyName", name };
+            form.AddRange(fields);
+            return Regex.Match(Post("/customer/Edit/0", Form(Open("/customer/Edit/0"), "/customer/Edit/0"), form.ToArray()), "/customer/Details/(\\d+)").Groups[1].Value;
+        }
+
+        [Fact]
+        public void CustomerDetailsLayoutGetsAPropertyAddedAndATabMovedSavedAndReverted()
+        {
+            string customer = NewCustomer("Laid out " + Guid.NewGuid().ToString("N").Substring(0, 6), "Website", "www.laidout.test");
+            // as laid out by default: the website before the full name, the Ship Doc tab before the Attachments tab
+            Func<string, bool> byDefault = page => page.IndexOf("<th>Website</th>") < page.IndexOf("<th>FullName</th>"),
+                tabsByDefault = page => page.IndexOf("id=\"CustomerShipDoc\"") < page.IndexOf("id=\"CustomerAttachments\"");
+            string details = Open("/customer/Details/" + customer);
+            Assert.True(byDefault(details) && tabsByDefault(details));
+
+            // the menu's page: the customer picked by name, its details page's layout
+            string index = Open("/layouteditor");
+            string editor = Open("/layoutEditor/Edit?recordType=" + Option(index, "recordType", "Customer") + "&layoutType=" + Option(index, "layoutType", "Details page"));
+            string model = Attr(editor, "id=\"layout-model\" name=\"model\" value");
+            var layout = JObject.Parse(model);
+            var container = layout["DisplayContainers"].First(c => c["Tabs"] == null);
+            var website = container["DisplayUnits"].First(u => (string)u["PropertyName"] == "Website");
+            try
+            {
+                // the website taken off its container and added to it again (at its end), the Attachments tab moved before Ship Doc
+                model = JsonConvert.DeserializeObject<string>(Post(Attr(editor, "data-remove-unit"), null, "model", model, "key", (string)container["Key"], "col", (string)website["Column"], "row", (string)website["Row"]));
+                model = JsonConvert.DeserializeObject<string>(Post(Attr(editor, "data-add-unit"), null, "model", model, "key", (string)container["Key"], "col", "1", "propertyName", "Website", "type", "0"));
+                var tabs = JObject.Parse(model)["DisplayContainers"].First(c => c["Tabs"] != null);
+                var order = tabs["Tabs"].OrderBy(t => (int)t["DisplayOrder"]).Select(t => (string)t["Id"]).ToList();
+                int at = order.IndexOf("CustomerAttachments");
+                order.Insert(at - 1, "CustomerAttachments");
+                order.RemoveAt(at + 1);
+                model = JsonConvert.DeserializeObject<string>(Post(Attr(editor, "data-reorder-tab"), null, "model", model, "key", (string)tabs["Key"],
+                    "order", JsonConvert.SerializeObject(order.Select((id, i) => new { id = id, order = i + 1 }))));
+                Assert.Matches("^\\d+$", Post(Attr(editor, "data-save"), null, "model", model));
+
+                details = Open("/customer/Details/" + customer);
+                Assert.False(byDefault(details));
+                Assert.False(tabsByDefault(details));
+            }
+            finally
+            {
+                Open(Regex.Match(editor, "<a class=\"layout-revert\" href=\"([^\"]*)\"").Groups[1].Value);
+            }
+            details = Open("/customer/Details/" + customer);
+            Assert.True(byDefault(details) && tabsByDefault(details));
+
+            // an item's details layout opens
+            Assert.Contains("data-save=", Open("/layoutEditor/Edit?recordType=" + Option(index, "recordType", "Item") + "&layoutType=" + Option(index, "layoutType", "Details page")));
+        }
+    }
+}
