@@ -130,5 +130,44 @@ namespace Tests.Web
             // an item's details layout opens
             Assert.Contains("data-save=", Open("/layoutEditor/Edit?recordType=" + Option(index, "recordType", "Item") + "&layoutType=" + Option(index, "layoutType", "Details page")));
         }
+
+        [Fact]
+        public void SalesOrderFormTemplateGetsAFontAColourAndAFieldRemovedSavedAndPrinted()
+        {
+            // the menu's page: a new template for sales orders, picked by name
+            string index = Open("/formtemplate");
+            string designer = Open("/formTemplate?recordType=" + Option(index, "recordType", "Sales order"));
+            Func<string, string> field = input => Attr(designer, "name=\"" + input + "\" value");
+            var layout = JObject.Parse(field("modelEdit"));
+            var template = JObject.Parse(field("formtemplate"));
+            string name = "Printed " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            template["Name"] = name;
+
+            // the item list's description taken off (editProperty answers the changed layout); another font and colour set in it
+            var items = layout["Sections"].SelectMany(s => s["SubSections"].Select(u => new { section = s, sub = u }))
+                .First(x => x.sub["DisplayUnitsList"].Any(u => (string)u["PropertyName"] == "Description" && (bool)u["IsUsed"]));
+            string answer = Post(Attr(designer, "data-edit-property"), null, "modelEdit", layout.ToString(), "propertyUnits", Attr(designer, "class=\"property-units\" value"),
+                "sectionType", (string)items.section["Type"], "subsectionType", (string)items.sub["Type"], "recordType", Attr(designer, "data-record-type"),
+                "propertyName", "Description", "isChecked", "false");
+            layout = JObject.Parse((string)JObject.Parse(answer)["modelEdit"]);
+            layout["FormContainer"]["Font"]["Font"] = "Courier New";
+            layout["FormContainer"]["Color"] = "#aa3300";
+            Assert.Contains("#aa3300", Post(Attr(designer, "data-color"), null, "modelEdit", layout.ToString(), "propertyName", "Color", "css", "tr.editable_color{}", "value", "#aa3300"));
+            string save = Regex.Match(designer, "<form id=\"form-designer\" method=\"post\" action=\"([^\"]*)\"").Groups[1].Value;
+            Assert.Matches("\"FormId\":[1-9]", Post(save, Form(designer, save), "formtemplate", template.ToString(), "modelEdit", layout.ToString()));
+
+            // a sales order printed through it from its page
+            string customer = NewCustomer("Form " + name);
+            var form = Form(Open("/salesorder/AddFromCustomer?custId=" + customer), "/salesorder/Edit");
+            form["LocationRef"] = "1";
+            string order = Regex.Match(site.Post("/salesorder/Edit", string.Join("&", form.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Location ?? "",
+                "/salesorder/Details/(\\d+)").Groups[1].Value;
+            string details = Open("/salesorder/Details/" + order);
+            string printed = Open(Regex.Match(details, "<li>" + name + ":\\s*<a href=\"([^\"]*)\" class=\"print-html\"").Groups[1].Value);
+            Assert.Contains(".editable_font{font-family : Courier New}", printed);
+            Assert.Contains("tr.editable_color{background : #aa3300}", printed);
+            Assert.Contains("<th>Item ref</th>", printed);
+            Assert.DoesNotContain("<th>Description</th>", printed);
+        }
     }
 }

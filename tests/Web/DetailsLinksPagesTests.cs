@@ -77,12 +77,12 @@ namespace Tests.Web
                 // a select posts its selected option, else its first
                 Match option = Regex.Match(f.Groups[5].Value, "<option value=\"([^\"]*)\" selected");
                 if (!option.Success) option = Regex.Match(f.Groups[5].Value, "<option value=\"([^\"]*)\"");
-                fields.Add(f.Groups[1].Value + f.Groups[3].Value + f.Groups[4].Value + "=" + Uri.EscapeDataString(f.Groups[3].Success ? "true" : WebUtility.HtmlDecode(f.Groups[2].Value + option.Groups[1].Value)));
+                fields.Add(f.Groups[1].Value + f.Groups[3].Value + f.Groups[4].Value + "=" + WebUtility.UrlEncode(f.Groups[3].Success ? "true" : WebUtility.HtmlDecode(f.Groups[2].Value + option.Groups[1].Value)));
             }
             for (int i = 0; i < changes.Length; i += 2)
             {
                 fields.RemoveAll(p => p.StartsWith(changes[i] + "="));
-                fields.Add(changes[i] + "=" + Uri.EscapeDataString(changes[i + 1]));
+                fields.Add(changes[i] + "=" + WebUtility.UrlEncode(changes[i + 1]));
             }
             return site.Post(WebUtility.HtmlDecode(action), string.Join("&", fields), cookies);
         }
@@ -196,12 +196,16 @@ namespace Tests.Web
         [Fact]
         public void FormTemplateAndLabelSavedFromTheirDesignerPagesAsRendered()
         {
-            // a new ship doc form template: the page's JSON fields (the template, its layout) saved and the template reopened
-            string saved = Submit(Open("/formTemplate?recordType=4"), "/formTemplate/saveFormConfig").Body;
+            // a new purchase order form template: the page's JSON fields (the template, its layout) saved and the template reopened
+            string saved = Submit(Open("/formTemplate?recordType=6"), "/formTemplate/saveFormConfig").Body;
             string form = Regex.Match(saved, "\"FormId\":(\\d+)").Groups[1].Value;
             Assert.True(form != "" && form != "0", saved);
-            Assert.Contains("name=\"Id\" value=\"" + form + "\"", Open("/formTemplate?id=" + form));
-            Assert.DoesNotContain("\"Title\":\"Error\"", Submit(Open("/formTemplate?id=" + form), "/formTemplate/getCss").Body);
+            string designer = Open("/formTemplate?id=" + form);
+            Assert.Contains("name=\"Id\" value=\"" + form + "\"", designer);
+            // the styles of the layout it holds, as the page's script asks them (getCss: the layout's FormContainer)
+            string layout = WebUtility.HtmlDecode(Regex.Match(designer, "name=\"modelEdit\" value=\"([^\"]*)\"").Groups[1].Value);
+            Assert.DoesNotContain("\"Title\":\"Error\"", site.Post(Regex.Match(designer, "data-css=\"([^\"]*)\"").Groups[1].Value,
+                "formContainer=" + Uri.EscapeDataString(Newtonsoft.Json.Linq.JObject.Parse(layout)["FormContainer"].ToString()), cookies).Body);
             // a new item label on a copy of its sheet, previewed for two items
             saved = Submit(Open("/label"), "/label/saveLabelConfig").Body;
             string label = Regex.Match(saved, "\"Id\":(\\d+)").Groups[1].Value;

@@ -80,7 +80,7 @@ namespace Tests.Web
         private string Submit(string page, string action, params string[] changes)
         {
             var fields = Fields(page, ref action, changes);
-            SiteResponse answer = site.Post(action, string.Join("&", fields.Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))), cookies);
+            SiteResponse answer = site.Post(action, string.Join("&", fields.Select(p => p.Key + "=" + WebUtility.UrlEncode(p.Value))), cookies);
             Assert.True(answer.Status == 200 || answer.Status == 302, action + ": " + answer.Status + " " + answer.Body);
             return answer.Status == 302 ? answer.Location : answer.Body;
         }
@@ -192,7 +192,11 @@ namespace Tests.Web
             layout["FormContainer"]["Color"] = "#1a2b3c";
             string form = Regex.Match(Submit(designer, action, "formtemplate", template.ToString(), "modelEdit", layout.ToString()), "\"FormId\":(\\d+)").Groups[1].Value;
             Assert.NotEqual("", form);
-            Assert.Contains("tr.editable_color{background : #1a2b3c}", Submit(Open("/formTemplate?id=" + form), "/formTemplate/getCss"));
+            // the styles of the reopened layout, as the page's script asks them (getCss: the layout's FormContainer)
+            designer = Open("/formTemplate?id=" + form);
+            string saved = WebUtility.HtmlDecode(Regex.Match(designer, "name=\"modelEdit\" value=\"([^\"]*)\"").Groups[1].Value);
+            Assert.Contains("tr.editable_color{background : #1a2b3c}", site.Post(Regex.Match(designer, "data-css=\"([^\"]*)\"").Groups[1].Value,
+                "formContainer=" + Uri.EscapeDataString(JObject.Parse(saved)["FormContainer"].ToString()), cookies).Body);
 
             string customer = NewCustomer();
             string order = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "LocationRef", "1"), "/salesorder/Details/(\\d+)").Groups[1].Value;

@@ -222,10 +222,32 @@ namespace ELVODEX.Controllers
                 {
                     var element = new XElement("div", new XAttribute("class", subSection.Type.ToString()));
                     model.GetValueFromSubSection(section.Type, subSection.Type, layout, element, model, section.SubSections.Select(s => s.Type).ToList());
+                    if (!element.HasElements)
+                        PrintSubSection(model, layout, subSection, element);
                     body.Add(element);
                 }
             }
             return new XElement("html", new XElement("head", new XElement("style", model.GenerateStylesCSS(layout))), body).ToString();
+        }
+
+        /// <summary>A subsection as the designer lays it out where GetValueFromSubSection has no case for it (CompanyInfo,
+        /// PropertyHeader, ItemList ...): each property it uses with its caption and value; a line item list's for each line.</summary>
+        private static void PrintSubSection(TemplateProcessorModel model, FormObjectModel layout, FormSubSection subSection, XElement element)
+        {
+            var used = subSection.DisplayUnitsList.OfType<DisplayProperty>().Where(p => p.IsUsed).OrderBy(p => p.DisplayOrderToFormEdit).ToList();
+            string type = layout.FormContainer.RecordType.ToString();
+            Func<System.Web.Mvc.MvcHtmlString, string> text = v => v == null ? "" : v.ToHtmlString();
+            if (!subSection.DisplayUnitsList.OfType<DisplayItemsGrid>().Any())
+            {
+                foreach (DisplayProperty p in used)
+                    element.Add(new XElement("p", new XElement("b", p.Caption), " ",
+                        text(TemplateHelper.DATA(model, model.Objects.ContainsKey(p.PropertyName.Split('.')[0]) ? p.PropertyName : type + "." + p.PropertyName))));
+                return;
+            }
+            var table = new XElement("table", new XElement("tr", new XAttribute("class", "editable_color"), used.Select(p => new XElement("th", p.Caption))));
+            foreach (object line in ((dynamic)model.Objects[type]).LineItems)
+                table.Add(new XElement("tr", used.Select(p => new XElement("td", text(TemplateHelper.LINEITEM(model, line, p.PropertyName))))));
+            element.Add(table);
         }
 
         private System.Web.Mvc.ActionResult Answer(Func<System.Web.Mvc.ActionResult> print)

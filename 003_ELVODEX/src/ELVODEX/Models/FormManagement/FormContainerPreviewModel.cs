@@ -128,7 +128,7 @@ namespace ELVODEX
 
                     columnsToCenter = new string[] { "TotalAmount" }.ToList();
                     if (PrimaryRecordType == RecordTypeEnum.PurchaseOrder)
-                        lineItemType = RecordTypeEnum.PurchaseOrderDetail;
+                        lineItemType = RecordTypeEnum.PurchaseOrderLineItem;
                     else
                         lineItemType = RecordTypeEnum.PrepaidDetail;
                     break;
@@ -194,7 +194,7 @@ namespace ELVODEX
                     footerProperties = new List<string>();
 
                     addInfoProperties.Add(FormSubSectionEnum.BillAddress, "ShipAddress");
-                    lineItemType = RecordTypeEnum.SalesOrderDetail;
+                    lineItemType = RecordTypeEnum.SalesOrderLineItem;
                     break;
                 default:
                     throw new NotImplementedException();
