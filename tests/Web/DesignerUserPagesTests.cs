@@ -169,5 +169,36 @@ namespace Tests.Web
             Assert.Contains("<th>Item ref</th>", printed);
             Assert.DoesNotContain("<th>Description</th>", printed);
         }
+
+        [Fact]
+        public void ItemLabelMadeWithTwoFieldsSavedAndPrinted()
+        {
+            // the menu's page: a new label for items, picked by name, given the item's name and price as its script adds them
+            string designer = Open("/label?recordType=" + Option(Open("/label"), "recordType", "Item"));
+            string save = Regex.Match(designer, "<form id=\"label-designer\" method=\"post\" action=\"([^\"]*)\"").Groups[1].Value;
+            var fields = Form(designer, save);
+            string name = "Two fields " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var template = JObject.Parse(fields["labeltemplate"]);
+            var sheet = JObject.Parse(fields["savedlabelsize"]);
+            template["Name"] = sheet["Name"] = name;
+            var units = new JArray(new[] { "Name", "Price" }.Where(p => designer.Contains("<option value=\"" + p + "\">")).Select((p, i) => JObject.FromObject(new
+            {
+                Type = 0, PropertyName = p, Caption = p, ShowLabel = true,
+                LabelDesign = new { Type = 100, Position = new { X = 5 + 25 * i, Y = 5 }, Size = new { Width = 180, Height = 20 }, Font = new { font = "Arial", size = "12px" } }
+            })));
+            Assert.Equal(2, units.Count);
+            string label = Regex.Match(Post(save, fields, "labeltemplate", template.ToString(), "savedlabelsize", sheet.ToString(), "modelEdit", units.ToString()), "\"Id\":(\\d+)").Groups[1].Value;
+            Assert.Contains("name=\"Id\" value=\"" + label + "\"", Open("/label?id=" + label));
+
+            // an item's label printed through it from the item's page: its name and its price
+            string add = Open("/item/Add"), item = "Labelled " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var type = Form(add, "/item/Add");
+            type["Type"] = Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value;
+            string edit = site.Post("/item/Add", string.Join("&", type.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Body;
+            string id = Regex.Match(Post("/item/Edit", Form(edit, "/item/Edit"), "Name", item, "FullName", item, "Price", "12.5"), "/item/Details/(\\d+)").Groups[1].Value;
+            string printed = Open(Regex.Match(Open("/item/Details/" + id), "<li>" + name + ":\\s*<a href=\"([^\"]*)\" class=\"label-preview\"").Groups[1].Value);
+            Assert.Contains(">" + item.ToUpperInvariant() + "</p>", printed);
+            Assert.Contains(">12.5000</p>", printed);
+        }
     }
 }

@@ -207,7 +207,7 @@ namespace Tests.Web
             Assert.DoesNotContain("\"Title\":\"Error\"", site.Post(Regex.Match(designer, "data-css=\"([^\"]*)\"").Groups[1].Value,
                 "formContainer=" + Uri.EscapeDataString(Newtonsoft.Json.Linq.JObject.Parse(layout)["FormContainer"].ToString()), cookies).Body);
             // a new item label on a copy of its sheet, previewed for two items
-            saved = Submit(Open("/label"), "/label/saveLabelConfig").Body;
+            saved = Submit(Open("/label?recordType=100"), "/label/saveLabelConfig").Body;
             string label = Regex.Match(saved, "\"Id\":(\\d+)").Groups[1].Value;
             Assert.True(label != "" && label != "0", saved);
             foreach (string item in new[] { NewItem(Unique("Widget")), NewItem(Unique("Widget")) })

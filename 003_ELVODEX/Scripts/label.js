@@ -1,0 +1,48 @@
+// The label designer (Views/label/Index): keeps the label's units (its fields and barcodes, with their place on the label:
+// LabelDesign) as saveLabelConfig stores them, adds, moves and removes them by name, and saves the label (the form's action).
+$(function () {
+    var page = $('#label-designer');
+    if (!page.length) { return; }
+    function field(name) { return page.find('input[name="' + name + '"]'); }
+    var units = JSON.parse(field('modelEdit').val()), barcode = page.find('.label-kind option:last').val();
+
+    function say(text) { page.find('.label-notice').text(text || ''); }
+    function button(text, f) { return $('<button type="button"/>').text(text).click(f); }
+
+    // each unit a row of its own: 25 points below the one before it
+    function render() {
+        var list = page.find('.label-fields').empty();
+        $.each(units, function (i, u) {
+            u.LabelDesign.Position.X = 5 + 25 * i;
+            var li = $('<li/>').attr('data-property', u.PropertyName).text(u.Caption + (String(u.Type) === barcode ? ' (barcode) ' : ' ')).appendTo(list);
+            if (i > 0) { li.append(button('Up', function () { units.splice(i - 1, 0, units.splice(i, 1)[0]); render(); }), ' '); }
+            li.append(button('Remove', function () { units.splice(i, 1); render(); }));
+        });
+    }
+
+    page.find('.label-add').click(function () {
+        var option = page.find('.label-property option:selected'), type = Number(page.find('.label-kind').val());
+        units.push({
+            Type: type, PropertyName: option.val(), Caption: option.text(), ShowLabel: true, Symbology: type === Number(barcode) ? '1' : undefined,
+            LabelDesign: { Type: page.data('record-type'), Position: { X: 0, Y: 5 }, Size: { Width: 180, Height: type === Number(barcode) ? 40 : 20 }, Font: { font: 'Arial', size: '12px' } }
+        });
+        render();
+    });
+
+    page.submit(function (e) {
+        e.preventDefault();
+        var template = JSON.parse(field('labeltemplate').val());
+        template.Name = page.find('.label-name').val();
+        var sheet = JSON.parse(field('savedlabelsize').val());
+        if (!sheet.Id) { sheet.Name = template.Name; }
+        $.post(page.attr('action'), { Id: field('Id').val(), labeltemplate: JSON.stringify(template), ModifiedDate: field('ModifiedDate').val(), modelEdit: JSON.stringify(units), savedlabelsize: JSON.stringify(sheet) })
+            .done(function (data) {
+                if (!data || !data.Id) { say(data && data.Message); return; }
+                // a new label is designed further as saved (its own sheet added)
+                if (String(field('Id').val()) === '0') { window.location = page.attr('action').replace(/saveLabelConfig$/, '') + '?id=' + data.Id; return; }
+                field('ModifiedDate').val(data.ModifiedDate);
+                say('The label is saved.');
+            });
+    });
+    render();
+});
