@@ -87,7 +87,7 @@ namespace FenneNix
       {
         if (FieldType == DataTypeEnum.ncDate || (FieldType == DataTypeEnum.ncDatetime && Operator != FilterOpEnum.ncIsNull && Operator != FilterOpEnum.ncNotIsNull))
         {
-          if (DateMacro == DateMacroEnum.custom)
+          if (DateMacro == DateMacroEnum.custom || DateMacro == DateMacroEnum.SpecificDate)
           {
             string[] v = FilterValueArray.Split(',');
             if (v.Length == 1)
