@@ -85,7 +85,7 @@ namespace Tests.Web
             string designer = Open(Regex.Match(Open("/reports/ViewReport?id=1"), "<div class=\"report-actions\">\\s*<a href=\"([^\"]*)\"").Groups[1].Value);
             var forms = Forms(designer);
             string report = forms["/reports/addColumn"]["model"];
-            string amount = Regex.Match(designer, "data-key=\"([^\"]+)\">TotalAmount ").Groups[1].Value;
+            string amount = (string)JObject.Parse(report)["Columns"].First(c => (string)c["PropertyName"] == "TotalAmount")["Key"];
 
             report = (string)JObject.Parse(Post(forms, "/reports/addColumn", "model", report, "propertyName", "DocNo", "datasource", "7?"))["Model"];
             report = (string)JObject.Parse(Post(forms, "/reports/deleteColumn", "model", report, "datasource", amount))["Model"];
@@ -98,7 +98,7 @@ namespace Tests.Web
             Assert.Contains("<td>" + order + "</td>", viewed);
             Assert.DoesNotContain("<th>Total amount</th>", viewed);
             Assert.Contains("Customer ref", Regex.Match(viewed, "<p class=\"report-filter\">[^<]*").Value);
-            Assert.Contains("<th>RenderType</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));
+            Assert.Contains("<option value=\"1\" selected>Tabular</option>", Open("/reports/CustomizeReport?reportId=" + id));
         }
 
         [Fact]
