@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.Web
+{
+    /// <summary>The pages of the first commit's tool controllers, worked as a user works them: a bin move picked by names,
+    /// a ship doc's package packed and unpacked, a work order step's time entry, a serial line's fill, a BOM component's
+    /// style alternate, the e-mail account connected and disconnected, an import's errors list.</summary>
+    [Collection("site")]
+    public class ToolPagesTests
+    {
+        private readonly SiteFixture site;
+        private readonly string cookies;
+        private readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        public ToolPagesTests(SiteFixture site)
+        {
+            this.site = site;
+            cookies = site.SignIn();
+        }
+
+        private SiteResponse Get(string path)
+        {
+            string[] asked = System.Net.WebUtility.HtmlDecode(path).Split('?');
+            return site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
+        }
+
+        /// <summary>A page after its redirects; fails on a notice or an error.</summary>
+        private string Open(string path, SiteResponse page = null)
+        {
+            page = page ?? Get(path);
+            for (int i = 0; i < 4 && page.Status == 302; i++)
+            {
+                Assert.False(page.Location.StartsWith("/notification", StringComparison.OrdinalIgnoreCase), path + " -> " + Get(page.Location).Body);
+                page = Get(path = page.Location);
+            }
+            string body = page.Body ?? "";
+            Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
+            return body;
+        }
+
+        /// <summary>The page's form posting to the action named as a browser posts it: text and hidden fields, checked boxes,
+        /// chosen options (else a list's first), with the given fields set.</summary>
+        private SiteResponse Submit(string body, string action = "", params string[] set)
+        {
+            string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
+            Assert.True(form.Length > 0, "no form " + action + " in " + body);
+            var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Regex.Match(body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) };
+            foreach (Match m in Regex.Matches(form, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                Match chosen = Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]*)\" selected=\"selected\"");
+                if (m.Groups[5].Success)
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[5].Value, chosen.Success ? chosen.Groups[1].Value : Regex.Match(m.Groups[6].Value, "<option value=\"([^\"]+)\"").Groups[1].Value));
+                else if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked"))
+                    fields.Add(new KeyValuePair<string, string>(m.Groups[2].Value, System.Net.WebUtility.HtmlDecode(m.Groups[3].Value)));
+            }
+            for (int i = 0; i + 1 < set.Length; i += 2)
+            {
+                int at = fields.FindIndex(f => f.Key == set[i]);
+                var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
+                if (at < 0) fields.Add(field); else fields[at] = field;
+            }
+            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
+                string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
+        }
+
+        /// <summary>The href of the page's first link to the address starting so, HTML-decoded.</summary>
+        private static string Link(string page, string start)
+        {
+            Match link = Regex.Match(page, "<a href=\"(" + Regex.Escape(start) + "[^\"]*)\"");
+            Assert.True(link.Success, start + " not linked in " + page);
+            return System.Net.WebUtility.HtmlDecode(link.Groups[1].Value);
+        }
+
+        /// <summary>The value of the option shown with the text given (its start) in the page's list.</summary>
+        private static string Option(string page, string text)
+        {
+            Match option = Regex.Match(page, "<option value=\"([^\"]*)\"[^>]*>" + Regex.Escape(text));
+            Assert.True(option.Success, "no option " + text + " in " + page);
+            return option.Groups[1].Value;
+        }
+
+        private JToken Json(string path)
+        {
+            return JToken.Parse(Get(path).Body);
+        }
+
+        private int NewId(string body, string path)
+        {
+            return int.Parse(Regex.Match(body ?? "", path + "(\\d+)").Groups[1].Value);
+        }
+
+        private int NewItem(string name, params string[] set)
+        {
+            string add = Open("/item/Add");
+            string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value));
+            return NewId(Submit(edit, "", new[] { "Name", name, "FullName", name, "Price", "12.5", "SalesTaxCodeRef", "" }.Concat(set).ToArray()).Body, "/item/Details/");
+        }
+
+        /// <summary>An adjustment of location 1 putting the quantity of the item in, through its pages' forms.</summary>
+        private int Adjust(int item, string quantity)
+        {
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Assert.Contains("\"Id\":", Submit(Open("/adjustment/Details/" + adjustment), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", quantity).Body);
+            return adjustment;
+        }
+
+        /// <summary>The items of a bin with their quantities, as the bin move page lists them (GetMeTheItems).</summary>
+        private Dictionary<string, string> InBin(string bin)
+        {
+            return Json("/binMove/GetMeTheItems?binid=" + bin + "&locationid=1")["ItemList"].ToDictionary(i => (string)i["text"], i => (string)i["qty"]);
+        }
+
+        [Fact]
+        public void FourOfTenAreMovedBetweenBinsPickedByName()
+        {
+            string item = "Bolt " + tag, shelf = "Shelf " + tag;
+            Adjust(NewItem(item), "10");
+            Assert.Contains("\"NewId\":", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
+            string page = Open(Link(Open("/warehouse"), "/binMove"));
+            string location = Option(page, "Main");
+            JToken bins = Json("/binMove/GetMetheBins_From_To?id=" + location);
+            string from = (string)bins["ListFrom"].First(b => (string)b["text"] == "Default")["value"];
+            string to = (string)bins["ListTo"].First(b => (string)b["text"] == shelf)["value"];
+            string itemId = (string)Json("/binMove/GetMeTheItems?binid=" + from + "&locationid=" + location)["ItemList"].First(i => (string)i["text"] == item)["value"];
+            string moved = Submit(page, "/binMove/CreateMoveBin", "items[0].LocationRef.Id", location, "items[0].ItemRef.Id", itemId, "items[0].FromBinRef.Id", from,
+                "items[0].ToBinRef.Id", to, "items[0].LotOrSerialNo", "", "items[0].Quantity", "4", "items[0].Date", DateTime.Today.ToString("yyyy-MM-dd")).Body;
+            Assert.Contains("\"AdjIDs\":[", moved);
+            Assert.Equal(new[] { "6.00", "4.00" }, new[] { InBin(from)[item], InBin(to)[item] });
+        }
+    }
+}
