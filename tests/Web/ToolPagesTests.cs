@@ -43,12 +43,13 @@ namespace Tests.Web
             return body;
         }
 
-        /// <summary>The page's form posting to the action named as a browser posts it: text and hidden fields, checked boxes,
-        /// chosen options (else a list's first), with the given fields set.</summary>
-        private SiteResponse Submit(string body, string action = "", params string[] set)
+        /// <summary>The fields of the page's form posting to the action named as a browser posts them: text and hidden fields,
+        /// checked boxes, chosen options (else a list's first), with the given fields set; its address.</summary>
+        private List<KeyValuePair<string, string>> Fields(string body, string action, out string url, params string[] set)
         {
             string form = Regex.Match(body, "<form action=\"[^\"]*" + action + "\"[\\s\\S]*?</form>").Value;
             Assert.True(form.Length > 0, "no form " + action + " in " + body);
+            url = System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value);
             var fields = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("__RequestVerificationToken", Regex.Match(body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) };
             foreach (Match m in Regex.Matches(form, "<input type=\"(text|hidden|checkbox)\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"([^>]*)>|<select name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
             {
@@ -64,8 +65,15 @@ namespace Tests.Web
                 var field = new KeyValuePair<string, string>(set[i], set[i + 1]);
                 if (at < 0) fields.Add(field); else fields[at] = field;
             }
-            return site.Post(System.Net.WebUtility.HtmlDecode(Regex.Match(form, "<form action=\"([^\"]*)\"").Groups[1].Value),
-                string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
+            return fields;
+        }
+
+        /// <summary>The page's form posting to the action named, posted as a browser posts it with the given fields set.</summary>
+        private SiteResponse Submit(string body, string action = "", params string[] set)
+        {
+            string url;
+            var fields = Fields(body, action, out url, set);
+            return site.Post(url, string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
         }
 
         /// <summary>The href of the page's first link to the address starting so, HTML-decoded.</summary>
@@ -131,6 +139,21 @@ namespace Tests.Web
                 "items[0].ToBinRef.Id", to, "items[0].LotOrSerialNo", "", "items[0].Quantity", "4", "items[0].Date", DateTime.Today.ToString("yyyy-MM-dd")).Body;
             Assert.Contains("\"AdjIDs\":[", moved);
             Assert.Equal(new[] { "6.00", "4.00" }, new[] { InBin(from)[item], InBin(to)[item] });
+        }
+
+        [Fact]
+        public void AnImportWithNoErrorsShowsItsEmptyErrorsList()
+        {
+            string url, boundary = "----" + tag, csv = "Name,CompanyName\r\nImp " + tag + ",Imp " + tag + "\r\n";
+            var body = new System.Text.StringBuilder();
+            foreach (var field in Fields(Open("/import/createJob"), "createJob", out url, "RecordType", "Customer"))
+                body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"records.csv\"\r\nContent-Type: text/csv\r\n\r\n" + csv + "\r\n--" + boundary + "--\r\n");
+            string job = Regex.Match(site.Post(url, body.ToString(), cookies).Body ?? "", "^\"/import/startImport/(\\d+)\"$").Groups[1].Value;
+            Assert.NotEqual("", job);
+            string errors = Open("/import/ViewErrors/" + job);
+            Assert.Contains("Message", errors);
+            Assert.DoesNotContain("<td>", errors);
         }
     }
 }

@@ -657,7 +657,7 @@ namespace ELVODEX
             model.Columns.Add(new ListColumn { DisplayOrder = 6, PropertyName = "Severity" });
             model.Sorts.Fields.Add(new SortField { PropertyName = "RecordIndex", Direction = SortDirEnum.Asc });
             model.Links = new List<LinkInfo>();
-            if (importJob.Id > 0 && importJob.ValidationJson != "")
+            if (importJob.Id > 0 && !string.IsNullOrEmpty(importJob.ValidationJson))
             {
                 model.List = JsonHelper.ToObjectMax<List<ValidationResult>>(importJob.ValidationJson);
             }
