@@ -109,12 +109,30 @@ namespace Tests.Web
             return NewId(Submit(edit, "", new[] { "Name", name, "FullName", name, "Price", "12.5", "SalesTaxCodeRef", "" }.Concat(set).ToArray()).Body, "/item/Details/");
         }
 
-        /// <summary>An adjustment of location 1 putting the quantity of the item in, through its pages' forms.</summary>
-        private int Adjust(int item, string quantity)
+        /// <summary>A line added through the details page's Add line form.</summary>
+        private void AddLine(string controller, int doc, int item, string quantity, string amount = null)
         {
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
-            Assert.Contains("\"Id\":", Submit(Open("/adjustment/Details/" + adjustment), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", quantity).Body);
-            return adjustment;
+            string page = Open("/" + controller + "/Details/" + doc);
+            string price = Regex.Match(Regex.Match(page, "<form action=\"/lineitem/SaveItemToDoc\"[\\s\\S]*?</form>").Value, "name=\"(Price|Cost)\"").Groups[1].Value;
+            var set = new List<string> { "Id", item.ToString(), "Quantity", quantity };
+            if (amount != null) set.AddRange(new[] { price, amount });
+            Assert.Contains("\"Id\":", Submit(page, "/lineitem/SaveItemToDoc", set.ToArray()).Body);
+        }
+
+        /// <summary>An adjustment of location 1 putting the quantity of the item in, through its pages' forms.</summary>
+        private void Adjust(int item, string quantity)
+        {
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, quantity);
+        }
+
+        /// <summary>A sales order of a new customer with a line of 2 of each item, shipped: its ship doc's page.</summary>
+        private string Shipped(params int[] items)
+        {
+            string name = "TP Cust " + tag;
+            int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "").Body, "/customer/Details/");
+            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "TP-" + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            foreach (int item in items) AddLine("salesorder", order, item, "2", "5");
+            return Open(Link(Open("/salesorder/Details/" + order), "/shipdoc/createFromSO?"));
         }
 
         /// <summary>The items of a bin with their quantities, as the bin move page lists them (GetMeTheItems).</summary>
@@ -154,6 +172,29 @@ namespace Tests.Web
             string errors = Open("/import/ViewErrors/" + job);
             Assert.Contains("Message", errors);
             Assert.DoesNotContain("<td>", errors);
+        }
+
+        [Fact]
+        public void TwoOfAShipDocsThreeLinesArePackedThenOneTakenOut()
+        {
+            var names = new[] { "Oar ", "Net ", "Buoy " }.Select(n => n + tag).ToList();
+            var items = names.Select(n => NewItem(n)).ToList();
+            items.ForEach(i => Adjust(i, "10"));
+            string doc = Regex.Match(Link(Shipped(items.ToArray()), "/package/Edit/0?docno="), "docno=(\\d+)").Groups[1].Value;
+            string page = Open(Link(Open("/shipdoc/Details/" + doc), "/package/Edit/0?"));
+            var unpacked = JArray.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "id=\"package-unpacked\" value=\"([^\"]*)\"").Groups[1].Value));
+            Assert.Equal(names, unpacked.Select(i => (string)i["ItemRef"]["Name"]));
+            Assert.Contains("\"NewId\":", Submit(page, "/package/s", "Weight", "3", "Details", new JArray(unpacked.Take(2)).ToString()).Body);
+            Func<string> reopened = () => Open(Link(Open("/lists/childList/Package?parentType=4&nameId=" + doc), "/package/Edit?"));
+            Func<string, string, IEnumerable<string>> listed = (p, field) => JArray.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(p, field + "\" value=\"([^\"]*)\"").Groups[1].Value)).Select(i => (string)i["ItemRef"]["Name"]);
+            page = reopened();
+            Assert.Equal(names.Take(2), listed(page, "name=\"Details"));
+            Assert.Equal(names.Skip(2), listed(page, "id=\"package-unpacked"));
+            var packed = JArray.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "name=\"Details\" value=\"([^\"]*)\"").Groups[1].Value));
+            Assert.Contains("\"NewId\":", Submit(page, "/package/s", "Details", new JArray(packed[0]).ToString(), "Deleted", new JArray(packed[1]).ToString()).Body);
+            page = reopened();
+            Assert.Equal(names.Take(1), listed(page, "name=\"Details"));
+            Assert.Equal(new[] { names[1], names[2] }, listed(page, "id=\"package-unpacked").OrderBy(n => names.IndexOf(n)));
         }
     }
 }

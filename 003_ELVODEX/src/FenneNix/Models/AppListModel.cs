@@ -407,7 +407,7 @@ namespace ELVODEX
                         }
                     });
                     break;
-                case RecordTypeEnum.ShippingPackage:
+                case RecordTypeEnum.Package:
                     Links.Add(new LinkInfo() {
                         Uri = "~/package/Edit?docno=" + ParentId + "&id=#Id#&trantype=" + (int)ParentType,
                         Type = LinkInfoTypeEnum.Edit,
