@@ -104,8 +104,13 @@ namespace Tests.Web
 
         private int NewItem(string name, params string[] set)
         {
+            return NewItemOf("Parts", name, set);
+        }
+
+        private int NewItemOf(string type, string name, params string[] set)
+        {
             string add = Open("/item/Add");
-            string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value));
+            string edit = Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">" + type + "<").Groups[1].Value));
             return NewId(Submit(edit, "", new[] { "Name", name, "FullName", name, "Price", "12.5", "SalesTaxCodeRef", "" }.Concat(set).ToArray()).Body, "/item/Details/");
         }
 
@@ -195,6 +200,25 @@ namespace Tests.Web
             page = reopened();
             Assert.Equal(names.Take(1), listed(page, "name=\"Details"));
             Assert.Equal(new[] { names[1], names[2] }, listed(page, "id=\"package-unpacked").OrderBy(n => names.IndexOf(n)));
+        }
+
+        [Fact]
+        public void TimeEntryOfTwoAndAHalfHoursIsMadeForAWorkOrderStepAndListed()
+        {
+            int item = NewItemOf("Assemblies", "Crate " + tag);
+            string edit = Open("/workorder/Add", Submit(Open("/workorder/Add"), "", "ItemRef", item.ToString()));
+            string order = Open(Submit(edit, "", "QuantityOrdered", "2").Location);
+            string tab = Link(order, "/lists/childList/TimeEntry?");
+            string page = Open(Link(Open(tab), "/timeentry/Edit/0?"));
+            string who = Option(page, "Pat Smith");
+            JToken type = Json("/timeentry/getTheEmployeeOrVendorType?id=" + who + "&name=Pat%20Smith");
+            string step = Regex.Match(Regex.Match(page, "<select name=\"LineNoOrStepId\">[\\s\\S]*?</select>").Value, "<option value=\"(\\d+)\"[^>]*>1 Assembly<").Groups[1].Value;
+            Assert.Contains("\"NewId\":", Submit(page, "/timeentry/s", "EmployeeOrVendorRef", who, "EmployeeOrVendorType", (string)type["RecordType"], "LineNoOrStepId", step,
+                "StartDate", "12/11/2026 09:00", "EndDate", "12/11/2026 11:30", "Memo", "Cutting " + tag).Body);
+            string row = Regex.Match(Open(tab), "<tr[^>]*>(?:(?!</tr>)[\\s\\S])*Cutting " + tag + "[\\s\\S]*?</tr>").Value;
+            Assert.Contains(">Pat Smith<", row);
+            Assert.Contains(">2.5<", row);
+            Assert.Contains(">" + step + "<", row);
         }
     }
 }

@@ -798,6 +798,11 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2370,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ProblemCodeRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Comments"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 GO
 
+-- issue 51: a work order's time entries (its Time entries tab: lists/childList, parent WorkOrder): who, step, start, end, hours, memo
+INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
+(1025,6,3,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"EmployeeOrVendorRef.Name"},{"DisplayOrder":2,"PropertyName":"LineNoOrStepId"},{"DisplayOrder":3,"PropertyName":"StartDate"},{"DisplayOrder":4,"PropertyName":"EndDate"},{"DisplayOrder":5,"PropertyName":"Hours"},{"DisplayOrder":6,"PropertyName":"Memo"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
+GO
+
 -- issue 36: a quote's and a sales order's requests for quotes (their RFQ tab: lists/childList, parent Quote or SalesOrder,
 -- LayoutEditor's INSELECT_QUOTE_RFQ / INSELECT_SO_RFQ): number, vendor, status, total
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES

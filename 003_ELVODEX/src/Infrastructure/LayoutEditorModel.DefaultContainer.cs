@@ -100,6 +100,8 @@ namespace ELVODEX
                 case RecordTypeEnum.WorkOrder:
                     if (type == RecordTypeEnum.Quote)
                         add("RFQ", RecordTypeEnum.QuoteRFQ);
+                    else
+                        add("TimeEntries", RecordTypeEnum.TimeEntry);
                     add("Activities", RecordTypeEnum.Activity);
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;

@@ -1928,7 +1928,7 @@ namespace ELVODEX
                         PreventRenderAction = true
                     });
                     break;
-                case RecordTypeEnum.Timeentry:
+                case RecordTypeEnum.TimeEntry:
                     Links.Add(new LinkInfo() {
                         Uri = "~/timeentry/Edit?docNo=" + ParentId + "&id=#Id#&trantype=" + (int)ParentType,
                         Type = LinkInfoTypeEnum.Edit,
