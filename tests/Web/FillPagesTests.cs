@@ -106,7 +106,8 @@ namespace Tests.Web
             Assert.Contains("\"countedQunatity\\\":\\\"5\\\"", entered);
 
             string ship = Saved(site.Get("/shipdoc/createFromSO", "docNo=" + NewOrder(NewCustomer(), item, "2"), cookies), "/shipdoc/Details/");
-            var filled = JObject.Parse((string)JObject.Parse(Open(Link(Open("/shipdoc/Details/" + ship), "Lots of line 1")))["NCListmodelJson"])["List"];
+            string lots = Open(Link(Open("/shipdoc/Details/" + ship), "Lots of line 1"));   // the line's lots page, which lists what its docFillLotOrSerialCustom answers
+            var filled = JObject.Parse((string)JObject.Parse(Open(System.Net.WebUtility.HtmlDecode(Regex.Match(lots, "data-filled=\"([^\"]*)\"").Groups[1].Value)))["NCListmodelJson"])["List"];
             Assert.Equal(lot, (string)filled.Single()["LotOrSerialNo"]);
             Assert.Equal(2m, (decimal)filled.Single()["Quantity"]);
         }

@@ -220,5 +220,29 @@ namespace Tests.Web
             Assert.Contains(">2.5<", row);
             Assert.Contains(">" + step + "<", row);
         }
+
+        [Fact]
+        public void SerialLineIsFilledWithTwoSerialsPickedByNumber()
+        {
+            int item = NewItem("Radio " + tag);
+            Get("/item/StartTrackLotOrSerial?itemId=" + item + "&enabled=true");
+            for (int i = 0; i < 40 && !Get("/item/isTrackLotOrSerial?itemId=" + item).Body.Contains("true"); i++) System.Threading.Thread.Sleep(250);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Open("/adjustment/Details/" + adjustment);
+            string line = Open((string)Json("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0")["Url"]);
+            var serials = Enumerable.Range(1, 4).Select(n => "SN" + n + "-" + tag).ToList();
+            foreach (string serial in serials)
+                Assert.Contains("\"Type\":1", Submit(Open(Link(line, "/lineitem/EditBin/")), "", "Quantity", "1", "LotOrSerialNo", serial).Body);
+            string page = Open(Link(Shipped(item), "/docfilllotorserialForQty?"));
+            Func<IEnumerable<string>> filled = () => JObject.Parse((string)Json(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "data-filled=\"([^\"]*)\"").Groups[1].Value))["NCListmodelJson"])["List"].Select(l => (string)l["LotOrSerialNo"]);
+            Assert.Equal(serials.Take(2), filled());   // the two the ship doc took when it was made
+            foreach (string serial in serials.Skip(2))
+            {
+                string id = Get("/docfilllotorserialForQty/GetId?itemid=" + item + "&LotOrSerial=" + serial).Body;
+                Assert.NotEqual("0", id);
+                Assert.Contains("\"Type\":1", Submit(page, "/lineitem/SaveBin", "LotOrSerialNo", serial, "Quantity", "1", "LotOrSerialRef", id).Body);
+            }
+            Assert.Equal(serials, filled());
+        }
     }
 }
