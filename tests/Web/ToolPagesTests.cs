@@ -244,5 +244,28 @@ namespace Tests.Web
             }
             Assert.Equal(serials, filled());
         }
+
+        [Fact]
+        public void EmailAccountIsConnectedAndDisconnectedFromItsPage()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mail-" + tag);
+            using (var web = new Stubs.Services.WebStandIn(new Uri(site.WebEndpoint).Port, folder, new string[0]))
+            {
+                web.Start();
+                // the OAuth token URL of the integration's data file names the stand-in
+                string data = System.IO.Path.Combine(site.Root, "Content", "emailIntEncodedXml.txt");
+                System.IO.File.WriteAllText(data, FenneNix.CryptoHelper.EncryptData(Regex.Replace(FenneNix.CryptoHelper.DecryptData(System.IO.File.ReadAllText(data).Trim(), "<encryption-key>"),
+                    "http://127.0.0.1:\\d+", site.WebEndpoint), "<encryption-key>"));
+                string page = Open("/emailint");
+                Assert.Contains("No account is connected", page);
+                string url;
+                var fields = Fields(page, "/emailInt/ac", out url, "state", Option(page, "Gmail"), "code", "consent-" + tag).Skip(1);
+                Assert.Equal("/companypref", Get(url + "?" + string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))).Location);
+                page = Open("/emailint");
+                Assert.Contains("Your Gmail account is connected", page);
+                Assert.Equal("/companypref", Get(Link(page, "/emailInt/Disconnect")).Location);
+                Assert.Contains("No account is connected", Open("/emailint"));
+            }
+        }
     }
 }
