@@ -3,6 +3,8 @@
    getFilterText, saveLayout and deleteLayout. getHtml takes a saved layout's sort and columns, so a sort of a list shown from a
    saved layout is saved in it: the user's own, else a new one of his. */
 $(function () {
+    var bound = window.ncListBound;   // included again with a child list a page fetched: its handlers stand
+    window.ncListBound = true;
     function tableOf(pager) {   // the table before it, or in the form before it (lists.fl's batch status change)
         var before = pager.prevAll('table.list-table, form').first();
         return before.is('table') ? before : before.find('table.list-table').first();
@@ -43,8 +45,13 @@ $(function () {
         pager.find('.list-result').text('');
         return post(pager.data('get-html'), info).done(function (m) {
             if (failed(pager, m)) { return; }
+            if (save) {
+                own(pager);
+                pager.data('list').SavedLayoutId = m.SavedLayoutId;
+                // the layout saved leaves out the search (IsSaved false) and so does the list it answers: asked again with it
+                if ($.grep(info.Filters.Fields, function (f) { return f.IsSaved === false; }).length > 0) { load(pager, false); return; }
+            }
             show(pager, m);
-            if (save) { own(pager); }
         });
     }
     function own(pager) { pager.data('own-layout', true); pager.find('.layout-delete').prop('hidden', false); }
@@ -52,7 +59,7 @@ $(function () {
         var list = pager.data('list'), term = $.trim(pager.find('.list-search').val());
         list.Filters.Fields = $.grep(list.Filters.Fields, function (f) { return !f.IsSearchBy; });
         if (term.length > 0) {
-            list.Filters.Fields.push({ PropertyName: pager.data('search-by'), Operator: 12, FilterValueArray: term, IsSearchBy: true });   // FilterOpEnum.ncLike
+            list.Filters.Fields.push({ PropertyName: pager.data('search-by'), Operator: 12, FilterValueArray: term, IsSearchBy: true, IsSaved: false });   // ncLike, not kept in a layout
         }
         list.Pagings.PageNumber = 1;
         load(pager, false).done(function () {
@@ -61,6 +68,7 @@ $(function () {
     }
 
     $('.list-paging').each(function () { marks($(this)); });
+    if (bound) { return; }
     $(document).on('click', '.list-paging .page-previous, .list-paging .page-next', function (e) {
         e.preventDefault();
         var pager = $(this).closest('.list-paging'), pagings = pager.data('list').Pagings;

@@ -92,7 +92,7 @@ namespace Tests.Web
 
         private static JObject Search(string page, JObject state, string term)
         {
-            ((JArray)state["Filters"]["Fields"]).Add(new JObject { ["PropertyName"] = Pager(page, "data-search-by"), ["Operator"] = 12, ["FilterValueArray"] = term, ["IsSearchBy"] = true });
+            ((JArray)state["Filters"]["Fields"]).Add(new JObject { ["PropertyName"] = Pager(page, "data-search-by"), ["Operator"] = 12, ["FilterValueArray"] = term, ["IsSearchBy"] = true, ["IsSaved"] = false });
             return state;
         }
 
@@ -227,22 +227,29 @@ namespace Tests.Web
         public void AReminderPastTheFifthIsSnoozedFromTheHomePage()
         {
             var ids = new List<string>();
-            for (int i = 1; i <= 6; i++)   // the sixth due first: after the other five (the reminders' DueDate Desc)
-                ids.Add(NewEvent("Remind " + tag + " " + i, DateTime.Now.AddMinutes(60 * (7 - i) + 30), "IsAlarmed", "true", "ReminderDateTime", DateTime.Now.AddMinutes(-5).ToString("MM/dd/yyyy HH:mm")));
-            string home = Open("/apphome");
-            Assert.Contains("class=\"reminder-pages\"", home);
-            string answer = site.Get("/apphome/reminderList", "", cookies).Body;
-            Assert.True(answer.Contains("\"Pagings\""), answer);
-            JObject first = JObject.Parse(answer);
-            int pages = (int)first["Pagings"]["NumberOfPages"];
-            Assert.True(pages > 1 && (int)first["Pagings"]["RecordsPerPage"] == 5);
-            Assert.DoesNotContain("Remind " + tag + " 6", (string)first["HTML"]);
-            Assert.Contains(Enumerable.Range(2, pages - 1), page => site.Get("/apphome/reminderList", "paging.PageNumber=" + page + "&paging.RecordsPerPage=5&paging.TotalRecords="
-                + first["Pagings"]["TotalRecords"], cookies).Body.Contains("Remind " + tag + " 6"));
-            Assert.Contains("The record has been updated.", Submit(home, "ids", ids[5], "snooze", "true", "snoozeMinutes", "15").Body);
-            for (int page = 1; page <= pages; page++)
-                Assert.DoesNotContain("Remind " + tag + " 6", site.Get("/apphome/reminderList", "paging.PageNumber=" + page + "&paging.RecordsPerPage=5&paging.TotalRecords="
-                    + first["Pagings"]["TotalRecords"], cookies).Body);
+            try
+            {
+                for (int i = 1; i <= 6; i++)   // the sixth due first: after the other five (the reminders' DueDate Desc)
+                    ids.Add(NewEvent("Remind " + tag + " " + i, DateTime.Now.AddMinutes(60 * (7 - i) + 30), "IsAlarmed", "true", "ReminderDateTime", DateTime.Now.AddMinutes(-5).ToString("MM/dd/yyyy HH:mm")));
+                string home = Open("/apphome");
+                Assert.Contains("class=\"reminder-pages\"", home);
+                string answer = site.Get("/apphome/reminderList", "", cookies).Body;
+                Assert.True(answer.Contains("\"Pagings\""), answer);
+                JObject first = JObject.Parse(answer);
+                int pages = (int)first["Pagings"]["NumberOfPages"];
+                Assert.True(pages > 1 && (int)first["Pagings"]["RecordsPerPage"] == 5);
+                Assert.DoesNotContain("Remind " + tag + " 6", (string)first["HTML"]);
+                Assert.Contains(Enumerable.Range(2, pages - 1), page => site.Get("/apphome/reminderList", "paging.PageNumber=" + page + "&paging.RecordsPerPage=5&paging.TotalRecords="
+                    + first["Pagings"]["TotalRecords"], cookies).Body.Contains("Remind " + tag + " 6"));
+                Assert.Contains("The record has been updated.", Submit(home, "ids", ids[5], "snooze", "true", "snoozeMinutes", "15").Body);
+                for (int page = 1; page <= pages; page++)
+                    Assert.DoesNotContain("Remind " + tag + " 6", site.Get("/apphome/reminderList", "paging.PageNumber=" + page + "&paging.RecordsPerPage=5&paging.TotalRecords="
+                        + first["Pagings"]["TotalRecords"], cookies).Body);
+            }
+            finally
+            {
+                site.Post("/apphome/reminderAction", "dismisAll=false&snooze=false&snoozeMinutes=15&" + string.Join("&", ids.Select(id => "ids=" + id)), cookies);   // the others' reminders first again
+            }
         }
 
         private string NewEvent(string subject, DateTime due, params string[] more)
