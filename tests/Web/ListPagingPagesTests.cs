@@ -187,8 +187,11 @@ namespace Tests.Web
         {
             string list = "";
             for (int i = 1; i <= 11; i++)   // named to sort after the others (the list's Name Desc), the last past the first page
+            {
                 list = Open("/reorderanalysis", Submit(Open(Regex.Match(Open("/reorderanalysis"), "<a href=\"(/reorderanalysis/Edit/[^\"]*)\" class=\"add\"").Groups[1].Value),
                     "Name", "Aa " + tag + " " + i.ToString("00"), "ItemGroupRef", "", "ClassRef", ""));
+                for (int w = 0; w < 60 && Get("/reorderanalysis/IsAnyJobRunning").Body != "false"; w++) System.Threading.Thread.Sleep(500);   // run in the background
+            }
             string name = "Aa " + tag + " 01";
             Assert.DoesNotContain(">" + name + "<", list);
             JObject state = State(list);
