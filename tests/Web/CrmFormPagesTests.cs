@@ -218,11 +218,10 @@ namespace Tests.Web
         public void ProfileRecordSavedThroughItsEditorReopensSaved()
         {
             string name = Unique("Maker");
-            // opened as profile/e?rectype=…, its form posts to profile/e/{rectype}/{id}, and the new record's page follows
-            SiteResponse saved = Submit(Open("/profile/e?rectype=Manufacturer&id=0"), "Name", name);
-            Assert.Equal(302, saved.Status);
-            Assert.Matches("^/profile/e/Manufacturer/[1-9]\\d*$", saved.Location);
-            Assert.Contains("name=\"Name\" id=\"Name\" value=\"" + name + "\"", Open(saved.Location));
+            // opened as profile/e?rectype=…, its form posts to profile/s (a profile list's record), whose notice names the new record
+            int saved = (int)Json(Submit(Open("/profile/e?rectype=Manufacturer&id=0"), "Name", name))["NewId"];
+            Assert.True(saved > 0);
+            Assert.Contains("name=\"Name\" id=\"Name\" value=\"" + name + "\"", Open("/profile/e/Manufacturer/" + saved));
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace Tests.Web
             Assert.DoesNotContain("class=\"edit\"", page);
             // a step of its own (profile/e, rectype Step) added through the page's step editor, then a component through its
             string stepName = "Varnish " + tag;
-            Open("/profile/e?rectype=Step&id=0", Submit(Open("/profile/e?rectype=Step&id=0"), "", "Name", stepName, "LocationRef", "1"));
+            Saved(Submit(Open("/profile/e?rectype=Step&id=0"), "", "Name", stepName, "LocationRef", "1"));
             string stepEditor = Open(Link(page, "/bom/EditBOMStep/", "Add step"));
             Saved(Submit(stepEditor, "", "StepRef", Regex.Match(stepEditor, "<option value=\"(\\d+)\">" + stepName + "<").Groups[1].Value, "TimeToComplete", "2"));
             page = Open(bomPage);
@@ -234,7 +234,7 @@ namespace Tests.Web
             // a count's Closed is the program's (its finishing): a status of the company's own for counts, made through its editor
             string recount = "Recount " + tag, editor = Open("/profile/e?rectype=DocStatus&id=0");
             Func<string, string, string> option = (select, text) => Regex.Match(Regex.Match(editor, "<select name=\"" + select + "\"[\\s\\S]*?</select>").Value, "<option value=\"([^\"]*)\"[^>]*>" + text + "<").Groups[1].Value;
-            Open("/profile/e?rectype=DocStatus&id=0", Submit(editor, "", "Name", recount, "RecordType", option("RecordType", "Count"), "StatusType", option("StatusType", "Processing"), "DisplayOrder", "3"));
+            Saved(Submit(editor, "", "Name", recount, "RecordType", option("RecordType", "Count"), "StatusType", option("StatusType", "Processing"), "DisplayOrder", "3"));
             foreach (string[] doc in new[] { new[] { "count", recount }, new[] { "adjustment", "Closed" } })
             {
                 int no = NewId(Submit(Open("/" + doc[0] + "/Edit/0"), "", "LocationRef", "1").Location, "/" + doc[0] + "/Details/");
@@ -279,7 +279,7 @@ namespace Tests.Web
             string first, second;
             int receiver = NewReceiver(out first, out second);
             string account = "Freight In " + tag;
-            int freight = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Location, "/profile/e/Account/");
+            int freight = Saved(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold"));
             string page = Open("/receiver/Details/" + receiver);
             Assert.Contains("<option value=\"2\">Allocate to quantity</option>", page);
             string answer = Submit(page, "AddCost", "amount", "10", "account", freight.ToString(), "allocateRef", "2").Body;

@@ -195,7 +195,7 @@ namespace Tests.Web
         public void RepairOrderLinesReceivedItemGoesBackToItsVendorOrIsWrittenOff()
         {
             string account = "RO COGS " + tag, vendor = "RO Vendor " + tag;
-            int cogs = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Location, "/profile/e/Account/");
+            int cogs = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Body, "\"NewId\":");
             int vendorId = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendor).Body, "/vendor/Details/");
             // a vendor return, then two write-offs in turn (the second numbered among the adjustments, not as the next vendor return)
             foreach (var made in new[] { new[] { "8", "Vendor return", "/vendorreturn/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" } })

@@ -186,11 +186,11 @@ namespace FenneNix
                             break;
                     }
 
-                    if (locationId != 0 && p != ROPItemPropertiesEnum.Cost && item.ItemType == ItemTypeEnum.Part)
+                    if (locationId != 0 && p != ROPItemPropertiesEnum.Cost && p != ROPItemPropertiesEnum.Leadtime && item.ItemType == ItemTypeEnum.Part)
                     {
                         rpLocData.Add(propName, propValue);
                     }
-                    else if (item.ItemType == ItemTypeEnum.Part && p == ROPItemPropertiesEnum.Cost)
+                    else if (item.ItemType == ItemTypeEnum.Part && (p == ROPItemPropertiesEnum.Cost || p == ROPItemPropertiesEnum.Leadtime)) // a part's lead time is its vendor's (ItemVendor.Leadtime)
                     {
                         itemVendorData.Add(propName, propValue);
                     }
