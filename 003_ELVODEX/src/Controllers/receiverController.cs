@@ -19,12 +19,18 @@ namespace ELVODEX.Controllers
         [ValidateAntiForgeryToken]
         public override ActionResult Add(int docNo)
         {
+            int[] pos = string.IsNullOrEmpty(Request.Form["POs"]) ? null : Request.Form["POs"].Split(',').Select(p => Convert.ToInt32(p)).ToArray();
+            return Receive(Convert.ToInt32(Request.Form["VendorRef"]), pos);
+        }
+
+        /// <summary>A new receiver of the vendor's open purchase order lines (of the orders given, else all), opened in its editor.</summary>
+        private ActionResult Receive(int vendorId, int[] pos)
+        {
             Notification note = null;
             Receiver receiver = null;
             try
             {
-                var m = new ReceiverBaseEditModel(RecordTypeEnum.Receiver) { VendorId = Convert.ToInt32(Request.Form["VendorRef"]), receiverFromPO = true };
-                int[] pos = string.IsNullOrEmpty(Request.Form["POs"]) ? null : Request.Form["POs"].Split(',').Select(p => Convert.ToInt32(p)).ToArray();
+                var m = new ReceiverBaseEditModel(RecordTypeEnum.Receiver) { VendorId = vendorId, receiverFromPO = true };
                 receiver = m.ReceiveFromPOs(new PurchaseOrderService(m.AppSession).GetPOsToReceive(m.VendorId, pos));
             }
             catch (Exception e)
@@ -38,10 +44,13 @@ namespace ELVODEX.Controllers
             return RedirectToAction("Edit", new { id = receiver.DocNo });
         }
 
-        /// <summary>A new receiver or vendor return (type) of a vendor, from the vendor's ReceiverOrVendorReturn list.</summary>
+        /// <summary>A new receiver or vendor return (type) of a vendor, from the vendor's ReceiverOrVendorReturn list: a receiver
+        /// takes the vendor's open purchase order lines.</summary>
         [HttpGet]
         public ActionResult AddFromVendor(int vendId, int type)
         {
+            if (DataServiceHelper.GetRecordType(type) == RecordTypeEnum.Receiver)
+                return Receive(vendId, null);
             Notification note = null;
             ReceiverBaseEditModel m = null;
             try

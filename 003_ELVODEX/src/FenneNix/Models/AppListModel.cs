@@ -302,7 +302,7 @@ namespace ELVODEX
                         PropertyName = "Name"
                     });
                     break;
-                case RecordTypeEnum.VendorPart:
+                case RecordTypeEnum.ItemVendor: // the item vendors (ItemVendor) an item's Vendors tab lists
                     Links.Add(new LinkInfo() {
                         Uri = "~/itemvendor/Edit?parentType=" + (int)ParentType + "&nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,
