@@ -118,7 +118,7 @@ namespace Tests.Web
         }
 
         [Fact]
-        public void PurchaseOrderReceivedFromItsPageGivesAReceiverOfItsLines()
+        public void PurchaseOrderReceivedFromItsPageGivesAReceiverOfItsLinesAndTheVendorsNewReceiverTheRest()
         {
             int vendor = NewVendor("Dock Supply");
             int first = NewItem("Crate " + tag), second = NewItem("Pallet " + tag), other = NewItem("Strap " + tag);
@@ -135,6 +135,12 @@ namespace Tests.Web
             for (int i = 0; i < 40 && (now == null || now[0] != 4m || now[1] != 6m); i++, System.Threading.Thread.Sleep(250))   // recalculated after the save
                 now = new[] { OnHand(first), OnHand(second), OnHand(other) };
             Assert.Equal(new[] { 4m, 6m, 0m }, now);
+            // the vendor's New receiver takes the vendor's open lines: the other order's
+            SiteResponse made = Get(Link(Open("/vendor/Details/" + vendor), "/receiver/AddFromVendor", "New receiver"));
+            Assert.StartsWith("/receiver/Edit/", made.Location);
+            string fromVendor = Open("/receiver/Details/" + NewId(made.Location, "/receiver/Edit/"));
+            Assert.Contains("Strap " + tag, fromVendor);
+            Assert.DoesNotContain("Crate " + tag, fromVendor);
         }
 
         [Fact]
