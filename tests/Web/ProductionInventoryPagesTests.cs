@@ -125,7 +125,7 @@ namespace Tests.Web
         }
 
         /// <summary>A kit of two components picked one way each (Variable): Frame (Walnut, the default, or Oak), then Finish
-        /// (Gloss or Matte), through the component and selection editors; its id and its selections' items.</summary>
+        /// (Gloss or Matte), through the component and selection editors (a selection by its component's New on the kit page); its id and its selections' items.</summary>
         private int NewKit(out Dictionary<string, int> items)
         {
             int kit = NewItem("Desk " + tag, "Kits");
@@ -136,7 +136,8 @@ namespace Tests.Web
                 for (int i = 1; i < 3; i++)
                 {
                     items[component[i]] = NewItem(component[i] + " " + tag);
-                    Saved(Submit(Open("/kit/EditKitSelection?id=0&nameId=" + id), "", "ItemRef", items[component[i]].ToString(), "QuantityPer", "1", "KitComponentRef", id.ToString(), "IsDefault", i == 1 ? "true" : "false"));
+                    string selections = Regex.Match(Open("/kit/Detail/" + kit), "<h3>Selections of " + component[0] + "</h3>[\\s\\S]*?</div>").Value;   // the component's New on the kit page
+                    Saved(Submit(Open(Link(selections, "/kit/EditKitSelection/0?nameId=" + id)), "", "ItemRef", items[component[i]].ToString(), "QuantityPer", "1", "KitComponentRef", id.ToString(), "IsDefault", i == 1 ? "true" : "false"));
                 }
             }
             return kit;

@@ -412,6 +412,14 @@ CREATE PROCEDURE [dbo].[sp_UpdatePOVariables]
 AS
 BEGIN
     SET NOCOUNT ON;
+    -- the promise dates and ship-to splits of a deleted line go with it (PurchaseOrder.DeleteLine deletes the line row, then
+    -- saves the order), as sp_UpdateSOVariables; else a line added again under its number sums them too
+    DELETE FROM [tblSalesOrderItemLoc] WHERE [SOILSOID] = @DocNo AND [SOILSOTranTypeID] = @TranType
+      AND NOT EXISTS (SELECT 1 FROM [tblPOItem] I WHERE I.[POIPOID] = @DocNo AND I.[POITranID] = @TranType
+                      AND I.[POISeqNo] = [tblSalesOrderItemLoc].[SOILSOIDisplayOrder] AND I.[POIItemID] = [tblSalesOrderItemLoc].[SOILSOIItemID]);
+    DELETE FROM [tblSalesOrderShipDate] WHERE [SOIDSOID] = @DocNo AND [SOIDSOTranTypeID] = @TranType
+      AND NOT EXISTS (SELECT 1 FROM [tblPOItem] I WHERE I.[POIPOID] = @DocNo AND I.[POITranID] = @TranType
+                      AND I.[POISeqNo] = [tblSalesOrderShipDate].[SOIDSOIDisplayOrder] AND I.[POIItemID] = [tblSalesOrderShipDate].[SOIDSOIItemID]);
     -- a line's quantity is the sum of its ship-to / promise-date splits (the line itself does not save it), as sp_UpdateSOVariables
     UPDATE [tblPOItem]
     SET [POIQuantity] = ISNULL((SELECT SUM(L.[SOILQuantity]) FROM [tblSalesOrderItemLoc] L WHERE L.[SOILSOID] = [tblPOItem].[POIPOID]

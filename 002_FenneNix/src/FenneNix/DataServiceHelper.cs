@@ -332,6 +332,7 @@ namespace FenneNix
                 case RecordTypeEnum.RepairOrderLineItem:
                     return new RepairOrderLineItemService(session);
                 case RecordTypeEnum.RepairOrderItemComponent:
+                case RecordTypeEnum.ROMATERIAL: // the repair order component's editor (RepairOrderItemComponentEditModel)
                     return new RepairOrderItemComponentService(session);
                 case RecordTypeEnum.RepairOrderItemProblemCode:
                     return new RepairOrderItemProblemCodeService(session);

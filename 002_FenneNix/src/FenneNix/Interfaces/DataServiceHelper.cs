@@ -359,6 +359,7 @@ namespace FenneNix
                 case RecordTypeEnum.RepairOrderLineItem:
                     return typeof(RepairOrderLineItem);
                 case RecordTypeEnum.RepairOrderItemComponent:
+                case RecordTypeEnum.ROMATERIAL: // the repair order component's editor (RepairOrderItemComponentEditModel)
                     return typeof(RepairOrderItemComponent);
                 case RecordTypeEnum.RepairOrderItemProblemCode:
                     return typeof(RepairOrderItemProblemCode);

@@ -110,6 +110,7 @@ namespace ELVODEX
                     });
                     break;
                 case RecordTypeEnum.Kit:
+                case RecordTypeEnum.KitSelection: // a component's selections (kit/ChildList): the list these links edit
                     Links.Add(new LinkInfo() {
                         Uri = "~/kit/EditKitSelection?nameId=" + ParentId + "&id=#Id#",
                         Type = LinkInfoTypeEnum.Edit,

@@ -20,7 +20,7 @@ namespace ELVODEX
         public override void LoadData(int docNo)
         {
             var s = new AdjustmentService(AppSession);
-            Data = s.LoadAll(docNo);
+            Data = s.LoadAll(docNo, true); // with its lines' fill bins, which the page lists (Delete bin)
 
             var service = DataServiceHelper.GetService(Type, AppSession);
             ((dynamic)service).UpdateStatus(Data);
