@@ -154,7 +154,7 @@ namespace Tests.Web
             Assert.Matches(name + "\\s+1\\s+20\\.0000\\s.*\\s6\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
             string id = Regex.Match(line, "^\\{\"Id\":(\\d+)").Groups[1].Value;
             Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/DeleteLine?lineId=" + id + "&tranType=" + tran + "&docNo=" + doc).Body);
-            Assert.DoesNotContain(name, Open("/valueadjustment/Details/" + doc));
+            Assert.DoesNotContain(name, Regex.Match(Open("/valueadjustment/Details/" + doc), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);   // its lines (the Add line form lists the item)
         }
     }
 }
