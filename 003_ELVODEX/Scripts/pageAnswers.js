@@ -1,0 +1,105 @@
+/* The pages' answers (included by Views/Shared/_LayoutApp). The first commit's editor and action answers are JSON for a page
+   script: a string is the page to open; a Notification {Title, Message, Type, NewId ...} is a notice (Type 1, SaveResult, a
+   NewId or one of the program's saved messages, the script tag's data-saved, tell a save from a refusal); true, a number or
+   anything else is a done action.
+   - form.editor-form is posted by ajax (unless a page script of its own posted it): after a save the user goes to the form's
+     data-return page, else back to the page that opened the editor; a refusal is shown on the editor.
+   - the links and forms that act on a record and answer JSON (a document's status and revision links, a line's and a bin's
+     Delete, a row's Delete, form.json-action, reorderanalysis' update-properties) are called in place; the record's page is
+     reloaded to show the result, a refusal shown on it.
+   - a details page's related lists (ul.detail-tabs, _DetailTabs: their controllers' ChildList) are loaded into the page; the
+     tab open is kept in the address (#tab id) so that a reload or a return shows it again.
+   A notice to show after a move is kept in sessionStorage until the next page shows it. */
+(function ($) {
+    var saved = ($('script[data-saved]').data('saved') || '').split('|');
+    var actions = 'a.change-status, a.change-revision, a.line-link.delete, a.line-link.delete-bin, a.row-link.delete, a.json-action';
+    var actionForms = 'form.json-action, form.update-properties';
+
+    function isNotice(a) { return a !== null && typeof a === 'object' && 'Message' in a && 'Type' in a; }
+    function isSave(n) { return n.Type === 1 || n.NewId > 0 || $.inArray(n.Message, saved) >= 0; }
+
+    function show(n) {
+        var box = $('#page-notice');
+        if (!box.length) { box = $('<div id="page-notice"/>').prependTo($('#content').length ? '#content' : 'body'); }
+        box.attr('class', 'notification notification-' + (isSave(n) ? 'saveresult' : 'error')).empty()
+            .append($('<p class="message"/>').html(n.Message || ''));
+    }
+
+    function go(url, n) {
+        if (n) { sessionStorage.setItem('elvodex-notice', JSON.stringify(n)); }
+        if (url && url !== location.href) { location.href = url; } else { location.reload(); }
+    }
+
+    // the page that opened this one: the referrer, with the tab it had open
+    var last = sessionStorage.getItem('elvodex-page');
+    function opener() { return last && last.split('#')[0] === document.referrer ? last : document.referrer; }
+
+    // an answer: back is where a save or a done action lands (null: this page again)
+    function follow(answer, back, xhr, url) {
+        if (typeof answer === 'string' && /^\s*</.test(answer)) {
+            var landed = xhr && xhr.responseURL;
+            if (landed && landed.split('?')[0].toLowerCase() !== $('<a/>').attr('href', url)[0].href.split('?')[0].toLowerCase()) { go(landed); }
+            else if (/<html/i.test(answer)) { document.open(); document.write(answer); document.close(); }
+            else { show({ Message: answer }); }
+        } else if (typeof answer === 'string') {
+            go(answer || back);
+        } else if (isNotice(answer)) {
+            if (isSave(answer)) { go(back, answer); } else { show(answer); }
+        } else {
+            go(back);
+        }
+    }
+
+    function call(request, back) {
+        var native = null;
+        request.xhr = function () { return (native = $.ajaxSettings.xhr()); };
+        $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); })
+            .fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
+    }
+
+    $(document).on('click', 'form.editor-form [type=submit]', function () {
+        $(this.form).data('submitter', this.name ? this : null);
+    });
+
+    $(document).on('submit', 'form.editor-form', function (e) {
+        var form = $(this);
+        if (e.isDefaultPrevented() || form.is('.action-form[data-ajax]')) { return; }
+        e.preventDefault();
+        var data = new FormData(this), button = form.data('submitter');
+        if (button) { data.append(button.name, button.value); }
+        call({ url: form.attr('action'), type: form.attr('method') || 'post', data: data, processData: false, contentType: false },
+            form.data('return') || opener() || null);
+    });
+
+    $(document).on('click', actions, function (e) {
+        e.preventDefault();
+        call({ url: $(this).attr('href'), type: 'get' }, null);
+    });
+
+    $(document).on('submit', actionForms, function (e) {
+        if (e.isDefaultPrevented()) { return; }
+        e.preventDefault();
+        var form = $(this);
+        call({ url: form.attr('action'), type: form.attr('method') || 'post', data: form.serialize() }, null);
+    });
+
+    $(function () {
+        var kept = sessionStorage.getItem('elvodex-notice');
+        if (kept) { sessionStorage.removeItem('elvodex-notice'); show(JSON.parse(kept)); }
+        sessionStorage.setItem('elvodex-page', location.href);
+
+        var tabs = $('ul.detail-tabs');
+        if (tabs.length) {
+            var panel = $('<div class="detail-tab-panel"/>').insertAfter(tabs);
+            var open = function (a) {
+                tabs.find('a').removeClass('selected');
+                panel.load(a.addClass('selected').attr('href'));
+                history.replaceState(null, '', '#' + a.attr('id'));
+                sessionStorage.setItem('elvodex-page', location.href);
+            };
+            tabs.on('click', 'a.child-list', function (e) { e.preventDefault(); open($(this)); });
+            var chosen = location.hash ? tabs.find('a.child-list').filter(function () { return '#' + this.id === location.hash; }) : $();
+            if (chosen.length || tabs.find('a.child-list').length) { open(chosen.length ? chosen.first() : tabs.find('a.child-list').first()); }
+        }
+    });
+})(jQuery);
