@@ -30,14 +30,16 @@ namespace ELVODEX
 
     /// <summary>
     /// A partial view (a dialog's editor, a related list, a notice) answered to a request of its own that no page script made
-    /// (a link opened as a page) is rendered with the app layout, so that its page has the menu and jQuery for its scripts.
+    /// (a link opened as a page) is rendered with the app layout for a signed-in user, so that its page has the menu and jQuery
+    /// for its scripts.
     /// </summary>
     public class PartialAsPageFilter : ActionFilterAttribute
     {
         public override void OnActionExecuted(ActionExecutedContext filterContext)
         {
             var partial = filterContext.Result as PartialViewResult;
-            if (partial == null || filterContext.IsChildAction || filterContext.HttpContext.Request.IsAjaxRequest())
+            var session = filterContext.HttpContext.Session == null ? null : filterContext.HttpContext.Session["SessionInfo"] as FenneNix.SessionInfo;
+            if (partial == null || filterContext.IsChildAction || filterContext.HttpContext.Request.IsAjaxRequest() || session == null || session.LoginId == 0)
                 return;
             filterContext.Result = new ViewResult { ViewName = partial.ViewName, MasterName = "~/Views/Shared/_LayoutApp.cshtml", ViewData = partial.ViewData, TempData = partial.TempData, ViewEngineCollection = partial.ViewEngineCollection };
         }

@@ -135,7 +135,7 @@ namespace Tests.Web
         {
             string customer = NewCustomer(Unique("Acme"));
             string contact = Unique("Ann");
-            Saved(Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/Edit", "Name", contact, "FirstName", "Ann"), "contact");
+            Assert.Contains("\"NewId\":", Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/s", "Name", contact, "FirstName", "Ann").Body);
             string page = Open("/customer/Details/" + customer);
             Assert.Contains(contact, Open(Link(page, "CustomerContacts")));
             // the addresses: address/ChildList of the customer, as it reads its parent (the list's rows are h19's addresses job)

@@ -173,7 +173,7 @@ namespace Tests.Web
 
             SiteResponse saved = Submit(Open("/workorder/Add", Submit(Open("/workorder/Add"), "ItemRef", assembly.ToString())), "QuantityOrdered", "3");
             int wo = IdIn(saved.Location);
-            Assert.Contains("currentStepId", Get(Link(Open("/workorder/Details/" + wo), "Allocate")).Body);
+            Assert.Contains("currentStepId", Get(Link(Open("/workorder/Details/" + wo), "Allocate", " class=\"json-action\"")).Body);
             Assert.Equal("Ready", Field(ChangeStatus(wo, "Ready"), "StatusRef"));
             string inProduction = ChangeStatus(wo, "In Production");
             Assert.Equal(new[] { "In Production", "False" }, new[] { Field(inProduction, "StatusRef"), Field(inProduction, "IsClosed") });

@@ -128,7 +128,7 @@ namespace Tests.Web
             string customer = NewCustomer(Unique("Acme"));
             string name = Unique("Ann");
             SiteResponse saved = Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/", "Name", name, "FirstName", "Ann");
-            string id = Regex.Match(saved.Location ?? "", "/contact/Details/(\\d+)").Groups[1].Value;
+            string id = Regex.Match(saved.Body ?? "", "\"NewId\":(\\d+)").Groups[1].Value;   // contact/s: the saved notice and the new id
             Assert.Contains(name, Open("/contact/ChildList?nameId=" + customer));
             Assert.Equal("The record has been deleted.", Json(site.Get("/contact/deleteRecord", "nameId=" + customer + "&id=" + id, cookies), "Message"));
             Assert.DoesNotContain(name, Open("/contact/ChildList?nameId=" + customer));

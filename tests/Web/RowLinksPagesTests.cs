@@ -140,8 +140,8 @@ namespace Tests.Web
             string details = Open("/customer/Details/" + customer);
             // a contact added from the Contacts tab's New, then edited from its row
             string contacts = Tab(details, "CustomerContacts");
-            Open("/contact/Details/", Submit(Open(AddLink(Open(contacts))), "", "Name", "Ann " + tag, "FirstName", "Ann"));
-            Open("/contact/Details/", Submit(Open(RowLink(Open(contacts), "Ann " + tag, "edit")), "", "Name", "Anna " + tag, "Email", "anna@example.test"));
+            Assert.Contains("updated", Submit(Open(AddLink(Open(contacts))), "", "Name", "Ann " + tag, "FirstName", "Ann").Body);
+            Assert.Contains("updated", Submit(Open(RowLink(Open(contacts), "Ann " + tag, "edit")), "", "Name", "Anna " + tag, "Email", "anna@example.test").Body);
             Assert.Contains("anna@example.test", Open(contacts));
             // an address added from the Addresses tab's New, then edited from its row
             string addresses = Tab(details, "CustomerAddresses");

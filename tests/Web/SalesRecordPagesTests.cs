@@ -171,7 +171,9 @@ namespace Tests.Web
 
             string customer = NewCustomer(Unique("Acme"));
             string contact = Unique("Ann");
-            string id = Saved(Submit("/contact/childEdit", Open("/contact/childEdit?nameId=" + customer + "&id=0"), "Name", contact, "FirstName", "Ann"), "/contact/Details/");
+            SiteResponse saved = Submit("/contact/childEdit", Open("/contact/childEdit?nameId=" + customer + "&id=0"), "Name", contact, "FirstName", "Ann");
+            string id = Regex.Match(saved.Body ?? "", "\"NewId\":(\\d+)").Groups[1].Value;   // contact/s: the saved notice and the new id
+            Assert.True(id.Length > 0 && id != "0", saved.Status + " " + saved.Body);
             Assert.Contains(contact, Open("/contact/Details/" + id));
             Assert.Contains(contact, Open("/contact/Edit/" + id));
             Assert.Contains(contact, Rows("Contact", "Name"));
