@@ -52,6 +52,7 @@ namespace Tests.Web
                 page = Get(path = to);
             }
             string body = page.Body ?? "";
+            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !path.StartsWith("/notification") && !body.Contains("notification-error") && !body.StartsWith("{\"Title\""),
                 path + ": " + page.Status + " " + Regex.Replace(Regex.Match(body, "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim());
             return body;

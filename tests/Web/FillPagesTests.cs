@@ -33,7 +33,7 @@ namespace Tests.Web
             string[] asked = WebUtility.HtmlDecode(path).Split('?');
             SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
             Assert.True(page.Status == 200 && !page.Body.Contains("notification-error") && !page.Body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         private SiteResponse Submit(string page, params string[] changes)

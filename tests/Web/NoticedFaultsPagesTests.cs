@@ -37,7 +37,7 @@ namespace Tests.Web
             SiteResponse page = Get(path);
             for (int i = 0; i < 3 && page.Status == 302 && page.Location != null; i++) page = Get(page.Location);
             Assert.True(page.Status == 200 && !(page.Body ?? "").Contains("notification-error") && !(page.Body ?? "").Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's first form posted as a browser does (text and hidden fields, checked boxes, selected options), with the given fields changed.</summary>

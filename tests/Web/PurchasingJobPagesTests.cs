@@ -54,6 +54,7 @@ namespace Tests.Web
                 page = Get(path = to);
             }
             string body = page.Body ?? "";
+            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + Text(body) + body.Substring(0, Math.Min(300, body.Length)));
             return body;
         }

@@ -42,7 +42,7 @@ namespace Tests.Web
                 page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
             }
             Assert.True(page.Status == 200 && !(page.Body ?? "").Contains("notification-error") && !(page.Body ?? "").Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's form, posted as a browser does, with the given fields changed; its fields by name.</summary>

@@ -51,6 +51,7 @@ namespace Tests.Web
                 page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
             }
             string body = page.Body ?? "";
+            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !body.Contains("class=\"notification notification-error") && !body.Contains("An error occurred while processing your request"),
                 path + ": " + page.Status + " " + Regex.Replace(Regex.Match(body, "<body[\\s\\S]*").Value, "<[^>]*>|\\s+", " ").Trim());
             return body;

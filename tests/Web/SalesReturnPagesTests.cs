@@ -37,7 +37,7 @@ namespace Tests.Web
         {
             SiteResponse page = Get(path);
             Assert.True(page.Status == 200 && !page.Body.Contains("notification-error"), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         private static Dictionary<string, string> Fields(string page)

@@ -35,6 +35,7 @@ namespace Tests.Web
             SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
             for (int i = 0; i < 3 && page.Status == 302 && page.Location != null; i++) page = site.Get(page.Location, "", cookies);
             string body = page.Body ?? "";
+            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !body.Contains("class=\"notification notification-error") && !body.Contains("An error occurred while processing your request"),
                 path + ": " + page.Status + " " + Regex.Replace(body, "<[^>]*>|\\s+", " ").Trim());
             return body;

@@ -87,7 +87,7 @@ namespace Tests.WebPages
             SiteResponse page = Get("/customer/Details/" + id);
             Assert.Equal(200, page.Status);
             Assert.Contains("<h1>Customer - " + name + "</h1>", page.Body);
-            Assert.Contains("<tr><th>CompanyName</th><td>" + name + "</td></tr>", page.Body);
+            Assert.Contains("<tr><th data-property=\"CompanyName\">Company name</th><td>" + name + "</td></tr>", page.Body);
             Assert.Contains("<a href=\"/customer/Edit/" + id + "\" class=\"edit\">Edit</a>", page.Body);
         }
 
