@@ -273,7 +273,7 @@ namespace Tests.Web
             AddLine("salesorder", order, item, "3", "9");
             int doc = NewId(Get("/shipdoc/createFromSO?docNo=" + order).Location, "/shipdoc/Details/");   // 2 of the 3 ordered: what is at hand
             AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "5");
-            string line = Row(Lines(Open("/shipdoc/Details/" + doc)), "Spool " + tag)["Id"];
+            string line = Regex.Match(Regex.Matches(Lines(Open("/shipdoc/Details/" + doc)), "<tr>[\\s\\S]*?</tr>").Cast<Match>().First(r => r.Value.Contains(">Spool " + tag + "<")).Value, "lineId=(\\d+)").Groups[1].Value;  // the line's own links name it
             string editor = Open("/lineitem/Edit?docNo=" + doc + "&tranType=4&lineId=" + line + "&lineType=ShipDocLineItem");   // the line's editor
             string available = Open(Link(editor, "/lineitem/GetAvailableInventory/"));
             Assert.Equal("5", Row(available, "Default")["Available"]);

@@ -152,7 +152,7 @@ namespace Tests.Web
             string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=1", cookies).Body ?? "";
             Assert.True(line.Contains("\"Amount\":20") && !line.Contains("\"Title\":\"Error\""), line + Log(line));
             string shown = Text(Open("/valueadjustment/Details/" + doc));
-            Assert.Matches(name + "\\s+1\\s+20\\.0000\\s.*\\s6\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
+            Assert.Matches(name + "\\s.*?\\s6(\\.0+)?\\s+20\\.0000\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
             string id = Regex.Match(line, "^\\{\"Id\":(\\d+)").Groups[1].Value;
             Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/DeleteLine?lineId=" + id + "&tranType=" + tran + "&docNo=" + doc).Body);
             Assert.DoesNotContain(name, Open("/valueadjustment/Details/" + doc));

@@ -38,7 +38,6 @@ namespace Tests.Web
                 page = Get(path = page.Location);
             }
             string body = page.Body ?? "";
-            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
             return body;
         }
@@ -78,7 +77,7 @@ namespace Tests.Web
         /// <summary>The cells of the row of a list table (its th headers) that names the text; null when none does.</summary>
         private static Dictionary<string, string> Row(string page, string text)
         {
-            var head = Regex.Matches(page, "<th[^>]*>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).Where(h => h.Length > 0).ToList();
+            var head = Regex.Matches(page, "<th data-property=\"([^\"]*)\">[^<]*</th>").Cast<Match>().Select(m => m.Groups[1].Value).Where(h => h.Length > 0).ToList();  // columns by their property
             string row = Regex.Matches(page, "<tr[^>]*>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).FirstOrDefault(r => r.Contains(">" + text + "<"));
             if (row == null) return null;
             var cells = Regex.Matches(row, "<td>(?:<a [^>]*>)?([^<]*)(?:</a>)?</td>").Cast<Match>().Select(m => m.Groups[1].Value.Trim()).ToList();

@@ -130,12 +130,17 @@ namespace Tests.Web
         }
 
         /// <summary>The cell of a column in the row of an item in a details page's line table.</summary>
-        private static string Cell(string page, string item, string column)
+        private string Cell(string page, string item, string column)
         {
             string table = Regex.Match(page, "<table class=\"list-table line-items\">([\\s\\S]*?)</table>").Groups[1].Value;
             var head = Regex.Matches(table, "<th>([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
             string row = Regex.Matches(table, "<tr>([\\s\\S]*?)</tr>").Cast<Match>().Select(m => m.Value).FirstOrDefault(r => r.Contains(">" + item + "<"));
             Assert.True(row != null, item + " not in " + Text(table));
+            if (head.IndexOf(column) < 0)  // what the line's list leaves out (QuantityFilled): its own editor's
+            {
+                string editor = site.Get(WebUtility.HtmlDecode(Regex.Match(row, "href=\"([^\"?]*)").Groups[1].Value), WebUtility.HtmlDecode(Regex.Match(row, "href=\"[^\"?]*\\?([^\"]*)\"").Groups[1].Value), cookies).Body;
+                return Regex.Match(editor, "id=\"" + column + "\" value=\"(\\d*)").Groups[1].Value;
+            }
             return WebUtility.HtmlDecode(Regex.Matches(row, "<td>([^<]*)</td>")[head.IndexOf(column)].Groups[1].Value);
         }
 

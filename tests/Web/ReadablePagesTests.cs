@@ -111,9 +111,11 @@ namespace Tests.Web
         {
             string home = Open("/apphome");
             string menu = Regex.Match(home, "<div id=\"mainmenu\">[\\s\\S]*?</div>").Value;
-            var top = Regex.Matches(menu, "<ul><li[^>]*><a[^>]*>([^<]*)</a>|</ul></li><li[^>]*><a[^>]*>([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value + m.Groups[2].Value).ToList();
+            string entries = menu.Substring(menu.IndexOf("<ul>") + 4);
+            while (Regex.IsMatch(entries, "<ul>((?!<ul>)[\\s\\S])*?</ul>")) entries = Regex.Replace(entries, "<ul>((?!<ul>)[\\s\\S])*?</ul>", "");  // the entries' own lists
+            var top = Regex.Matches(entries, "<a[^>]*>([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(new[] { "Home", "Sales", "Purchasing", "Production", "Warehouse", "Reports", "Admin", "Profile" }, top);
-            foreach (string entry in new[] { ">Customer<", ">Salesorder<", ">Purchaseorder<", ">Item<" }) Assert.Contains(entry, menu);
+            foreach (string entry in new[] { "title=\"Customer\">Customer<", ">Salesorder<", ">Purchaseorder<", ">Item<" }) Assert.Contains(entry, menu);
             Assert.DoesNotContain("Loan", home);
             Assert.Contains("<title>Home - ELVODEX</title>", home);
             string customer = Open("/customer/Details/" + NewCustomer("RP Cust " + tag));
@@ -134,9 +136,8 @@ namespace Tests.Web
         [Fact]
         public void PurchaseOrderLinesShowTheirListsColumns()
         {
-            string vendor = Submit(Open("/vendor/Edit/0"), "", "Name", "RP Vendor " + tag).Body;
-            string add = Submit(Open("/purchaseorder/Add"), "", "VendorRef", NewId(vendor, "/vendor/Details/").ToString()).Location;
-            int po = NewId(Submit(Open(add), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "RP Vendor " + tag).Body, "/vendor/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
             string lines = Regex.Match(AddLine("purchaseorder", po, NewItem("RP Bolt " + tag), "10", "2.5"), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value;
             Assert.Equal(new[] { "Item ref", "Description", "Quantity", "Uom ref", "Cost", "Cost ext" }, Regex.Matches(lines, "<th data-property=\"[^\"]*\">([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Matches("<td>RP Bolt " + tag + "</td><td></td><td>10[.0]*</td><td>[^<]*</td><td>2.50*</td><td>25.0*</td>", lines);
@@ -151,7 +152,7 @@ namespace Tests.Web
             string list = Open(Regex.Match(Open("/apphome"), "href=\"/*(salesorder)\"[^>]*>Salesorder</a>").Groups[1].Value.Insert(0, "/"));
             Assert.Contains("<th data-property=\"CustomerRef.Name\">Customer ref</th>", list);
             string row = Regex.Matches(list, "<tr class=\"list-row\"[\\s\\S]*?</tr>").Cast<Match>().Select(m => m.Value).First(r => r.Contains(">" + order + "<"));
-            Assert.Matches(">" + order + "</a></td>\\s*<td>" + name + "</td>\\s*<td>\\d+/\\d+/\\d+</td>\\s*<td>[A-Za-z ]+</td>\\s*<td>40.0*</td>", row);
+            Assert.True(Regex.IsMatch(row, ">" + order + "</a></td>\\s*<td>" + name + "</td>\\s*<td>\\d+/\\d+/\\d+</td>\\s*<td>[A-Za-z ]+</td>\\s*<td>40.0*</td>"), row);
         }
 
         [Fact]
@@ -164,8 +165,8 @@ namespace Tests.Web
             string editor = Open(Regex.Match(itemPage, "<a href=\"(/itemvendor/Edit[^\"]*)\">Add vendor</a>").Groups[1].Value);
             string picked = Pick(editor, "VendorRef", name);
             Assert.Equal(vendor.ToString(), picked);
-            Assert.Contains("\"NewId\":", Submit(editor, "", "VendorRef", picked, "Cost", "1.15").Body);
-            Assert.Contains(name, Open(Regex.Match(Open("/item/Details/" + item), "href=\"(/itemvendor/ChildList[^\"]*)\"").Groups[1].Value));
+            Assert.Contains("\"NewId\":", Submit(editor, "", "VendorRef", picked, "VendorPartNo", "RP-" + tag, "Cost", "1.15").Body);
+            Assert.Contains("RP-" + tag, Open(Regex.Match(Open("/item/Details/" + item), "href=\"(/itemvendor/ChildList[^\"]*)\"").Groups[1].Value));
             Assert.Equal(vendor.ToString(), Pick(Open("/receiver/Add"), "VendorRef", name));
         }
     }

@@ -196,7 +196,7 @@ namespace Tests.Web
             Assert.Equal(2, filled.Count);
             Json("/fulfillmentbatch/fillAll", new { list = filled });
             foreach (string order in orders)
-                Assert.Matches("LineItems Quantity QuantityFilled [^0-9]*(\\d+) \\1 False", Text(Open("/salesorder/Details/" + order)));  // quantity, filled
+                Assert.Matches("<th>Quantity</th><th>QuantityFilled</th>[\\s\\S]*<td>(\\d+)[.0]*</td><td>\\1[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
         }
 
         [Fact]
