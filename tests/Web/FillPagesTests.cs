@@ -129,7 +129,7 @@ namespace Tests.Web
 
             var marked = JObject.Parse(Open(Link(Open("/fulfillmentbatch/Details/" + batch["Id"]), "Mark order " + order + " as filled")));
             Assert.True((int)marked["batchresultid"] > 0, marked.ToString());
-            Assert.Matches("<th>Quantity</th><th>QuantityFilled</th>[\\s\\S]*<td>2[.0]*</td><td>2[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
+            Assert.Matches("<th>Quantity</th>\\s*<th>QuantityFilled</th>[\\s\\S]*<td>2[.0]*</td>\\s*<td>2[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
         }
     }
 }

@@ -139,8 +139,8 @@ namespace Tests.Web
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "RP Vendor " + tag).Body, "/vendor/Details/");
             int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
             string lines = Regex.Match(AddLine("purchaseorder", po, NewItem("RP Bolt " + tag), "10", "2.5"), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value;
-            Assert.Equal(new[] { "Item ref", "Description", "Quantity", "Uom ref", "Cost", "Cost ext" }, Regex.Matches(lines, "<th data-property=\"[^\"]*\">([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value));
-            Assert.Matches("<td>RP Bolt " + tag + "</td><td></td><td>10[.0]*</td><td>[^<]*</td><td>2.50*</td><td>25.0*</td>", lines);
+            Assert.Equal(new[] { "Item ref", "Description", "Quantity", "Quantity filled", "Uom ref", "Cost", "Cost ext" }, Regex.Matches(lines, "<th data-property=\"[^\"]*\">([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Matches("<td>RP Bolt " + tag + "</td>\\s*<td></td>\\s*<td>10[.0]*</td>\\s*<td>0[.0]*</td>\\s*<td>[^<]*</td>\\s*<td>2.50*</td>\\s*<td>25.0*</td>", lines);
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace Tests.Web
             string list = Open(Regex.Match(Open("/apphome"), "href=\"/*(salesorder)\"[^>]*>Salesorder</a>").Groups[1].Value.Insert(0, "/"));
             Assert.Contains("<th data-property=\"CustomerRef.Name\">Customer ref</th>", list);
             string row = Regex.Matches(list, "<tr class=\"list-row\"[\\s\\S]*?</tr>").Cast<Match>().Select(m => m.Value).First(r => r.Contains(">" + order + "<"));
-            Assert.True(Regex.IsMatch(row, ">" + order + "</a></td>\\s*<td>" + name + "</td>\\s*<td>\\d+/\\d+/\\d+</td>\\s*<td>[A-Za-z ]+</td>\\s*<td>40.0*</td>"), row);
+            Assert.True(Regex.IsMatch(row, ">" + order + "</a></td>\\s*<td><a [^>]*>" + name + "</a></td>\\s*<td>\\d+/\\d+/\\d+</td>\\s*<td>[A-Za-z ]+</td>\\s*<td>40.0*</td>"), row);
         }
 
         [Fact]

@@ -196,7 +196,7 @@ namespace Tests.Web
             Assert.Equal(2, filled.Count);
             Json("/fulfillmentbatch/fillAll", new { list = filled });
             foreach (string order in orders)
-                Assert.Matches("<th>Quantity</th><th>QuantityFilled</th>[\\s\\S]*<td>(\\d+)[.0]*</td><td>\\1[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
+                Assert.Matches("<th>Quantity</th>\\s*<th>QuantityFilled</th>[\\s\\S]*<td>(\\d+)[.0]*</td>\\s*<td>\\1[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
         }
 
         [Fact]

@@ -206,7 +206,7 @@ namespace Tests.Web
             Submit(page, null, "PromiseDate", "12/20/2030", "Quantity", "4");
             Assert.Equal(9m, decimal.Parse((string)JObject.Parse(Submit(page, null, "PromiseDate", "01/15/2031", "Quantity", "2").Body)["Message"], CultureInfo.InvariantCulture));  // the line's quantity: its 3 on the order's date, 4 and 2
             Assert.Contains(FenneNix.Resources.ValidationErrors.DuplicatePromiseDate, Submit(page, null, "PromiseDate", "12/20/2030", "Quantity", "1").Body);
-            Assert.Equal("9", Regex.Match(Open("/salesorder/Details/" + order), "class=\"list-table line-items\">[\\s\\S]*?<tr><td>[^<]*</td><td>[^<]*</td><td>([^<]*)</td>").Groups[1].Value);  // its quantity (after item and description)
+            Assert.Equal("9", Regex.Match(Open("/salesorder/Details/" + order), "class=\"list-table line-items\">[\\s\\S]*?<tr>\\s*<td>[^<]*</td>\\s*<td>[^<]*</td>\\s*<td>([^<]*)</td>").Groups[1].Value);  // its quantity (after item and description)
         }
 
         [Fact]
