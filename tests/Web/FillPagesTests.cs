@@ -33,7 +33,7 @@ namespace Tests.Web
             string[] asked = WebUtility.HtmlDecode(path).Split('?');
             SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
             Assert.True(page.Status == 200 && !page.Body.Contains("notification-error") && !page.Body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         private SiteResponse Submit(string page, params string[] changes)
@@ -130,7 +130,7 @@ namespace Tests.Web
 
             var marked = JObject.Parse(Open(Link(Open("/fulfillmentbatch/Details/" + batch["Id"]), "Mark order " + order + " as filled")));
             Assert.True((int)marked["batchresultid"] > 0, marked.ToString());
-            Assert.Matches("LineItems Quantity QuantityFilled [^0-9]*2 2 False", Regex.Replace(Regex.Replace(Open("/salesorder/Details/" + order), "<[^>]*>", " "), "\\s+", " "));
+            Assert.Matches("<th>Quantity</th>\\s*<th>QuantityFilled</th>[\\s\\S]*<td>2[.0]*</td>\\s*<td>2[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
         }
     }
 }

@@ -58,6 +58,7 @@ namespace Tests.Web
                 page = Get(path = page.Location);
             }
             string body = page.Body ?? "";
+            body = System.Text.RegularExpressions.Regex.Replace(body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
             Assert.True(page.Status == 200 && !body.Contains("<h1>Error</h1>") && !body.Contains("notification-error"), path + ": " + page.Status + " " + Text(body));
             return body;
         }
@@ -151,7 +152,7 @@ namespace Tests.Web
             string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=1", cookies).Body ?? "";
             Assert.True(line.Contains("\"Amount\":20") && !line.Contains("\"Title\":\"Error\""), line + Log(line));
             string shown = Text(Open("/valueadjustment/Details/" + doc));
-            Assert.Matches(name + "\\s+1\\s+20\\.0000\\s.*\\s6\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
+            Assert.Matches(name + "\\s.*?\\s6(\\.0+)?\\s+20\\.0000\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after
             string id = Regex.Match(line, "^\\{\"Id\":(\\d+)").Groups[1].Value;
             Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/DeleteLine?lineId=" + id + "&tranType=" + tran + "&docNo=" + doc).Body);
             Assert.DoesNotContain(name, Regex.Match(Open("/valueadjustment/Details/" + doc), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);   // its lines (the Add line form lists the item)

@@ -42,7 +42,7 @@ namespace Tests.Web
                 page = site.Get(to[0], to.Length > 1 ? to[1] : "", cookies);
             }
             Assert.True(page.Status == 200 && !(page.Body ?? "").Contains("notification-error") && !(page.Body ?? "").Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's form, posted as a browser does, with the given fields changed; its fields by name.</summary>
@@ -196,7 +196,7 @@ namespace Tests.Web
             Assert.Equal(2, filled.Count);
             Json("/fulfillmentbatch/fillAll", new { list = filled });
             foreach (string order in orders)
-                Assert.Matches("LineItems Quantity QuantityFilled [^0-9]*(\\d+) \\1 False", Text(Open("/salesorder/Details/" + order)));  // quantity, filled
+                Assert.Matches("<th>Quantity</th>\\s*<th>QuantityFilled</th>[\\s\\S]*<td>(\\d+)[.0]*</td>\\s*<td>\\1[.0]*</td>", Regex.Match(Open("/salesorder/Details/" + order), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value);  // quantity, filled
         }
 
         [Fact]

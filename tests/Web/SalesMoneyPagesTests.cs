@@ -31,7 +31,7 @@ namespace Tests.Web
             string[] asked = WebUtility.HtmlDecode(path).Split('?');
             SiteResponse page = site.Get(asked[0], asked.Length > 1 ? asked[1] : "", cookies);
             Assert.True(page.Status == 200 && !page.Body.Contains("notification-error") && !page.Body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's form (the first, or the one of the given class), posted as a browser does with the given fields changed.</summary>
@@ -206,7 +206,7 @@ namespace Tests.Web
             Submit(page, null, "PromiseDate", "12/20/2030", "Quantity", "4");
             Assert.Equal(9m, decimal.Parse((string)JObject.Parse(Submit(page, null, "PromiseDate", "01/15/2031", "Quantity", "2").Body)["Message"], CultureInfo.InvariantCulture));  // the line's quantity: its 3 on the order's date, 4 and 2
             Assert.Contains(FenneNix.Resources.ValidationErrors.DuplicatePromiseDate, Submit(page, null, "PromiseDate", "12/20/2030", "Quantity", "1").Body);
-            Assert.Equal("9", Regex.Match(Open("/salesorder/Details/" + order), "class=\"list-table line-items\">[\\s\\S]*?<td>([^<]*)</td>").Groups[1].Value);  // its quantity
+            Assert.Equal("9", Regex.Match(Open("/salesorder/Details/" + order), "class=\"list-table line-items\">[\\s\\S]*?<tr>\\s*<td>[^<]*</td>\\s*<td>[^<]*</td>\\s*<td>([^<]*)</td>").Groups[1].Value);  // its quantity (after item and description)
         }
 
         [Fact]
