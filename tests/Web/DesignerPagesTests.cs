@@ -36,7 +36,7 @@ namespace Tests.Web
                 if (page.Status != 302) break;
             }
             Assert.True(page.Status == 200 && !page.Body.Contains("<h1>Error</h1>"), path + ": " + page.Status + " " + page.Body);
-            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
+            return page.Body;
         }
 
         /// <summary>Each form of a page by its action, as a browser posts it: its hidden and text inputs, its checked boxes and
@@ -98,7 +98,7 @@ namespace Tests.Web
             Assert.Contains("<td>" + order + "</td>", viewed);
             Assert.DoesNotContain("<th>Total amount</th>", viewed);
             Assert.Contains("Customer ref", Regex.Match(viewed, "<p class=\"report-filter\">[^<]*").Value);
-            Assert.Contains("<th>RenderType</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));
+            Assert.Matches("<th data-property=\"RenderType\">[^<]*</th><td>Tabular</td>", Open("/reports/CustomizeReport?reportId=" + id));
         }
 
         [Fact]
