@@ -176,6 +176,25 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void OrderWithARegularLineAndAKitFromTheWizardOpens()
+        {
+            string name = "Kit Client " + tag, widget = "Widget " + tag, chair = "Chair " + tag;
+            int kit = NewItem(chair, "Kits");
+            Assert.Contains("updated", Submit(Open(Link(Open(Link(Open("/item/Details/" + kit), "/kit/ChildList?parentType=210")), "/kit/EditKitComponent/")), "", "Name", "Seat", "Type", "2").Body);
+            string list = Regex.Match(Open("/kit/Detail/" + kit), "<h3>Selections of Seat</h3>[\\s\\S]*?</div>").Value;
+            Assert.Contains("updated", Submit(Open(Link(list, "/kit/EditKitSelection/0?", "New")), "", "ItemRef", NewItem("Cushion " + tag).ToString(), "QuantityPer", "1", "IsDefault", "true").Body);
+            int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            AddLine(Open("/salesorder/Details/" + so), "Id", NewItem(widget).ToString(), "Quantity", "2", "Price", "3");
+            string wizard = Open("/kitwizard/doc", Submit(Open("/salesorder/Details/" + so), "kitwizard/doc", "itemId", kit.ToString()));
+            string json = System.Net.WebUtility.HtmlDecode(Regex.Match(wizard, "<textarea name=\"json\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value);
+            Assert.StartsWith("\"{", Submit(wizard, "/kitwizard/save", "json", json).Body);
+            string lines = Lines(Open("/salesorder/Details/" + so));
+            Assert.Contains("<td>" + widget + "</td>", lines);
+            Assert.Contains("<td>" + chair + "</td>", lines);
+        }
+
+        [Fact]
         public void AdjustmentLinesBinListedAndDeletedFromItsPage()
         {
             string widget = "Widget " + tag, shelf = "Shelf " + tag;
