@@ -267,5 +267,35 @@ namespace Tests.Web
                 Assert.Contains("No account is connected", Open("/emailint"));
             }
         }
+
+        [Fact]
+        public void BomComponentsStyleAlternateIsConfiguredFromItsPage()
+        {
+            // a style of assemblies with its four variants (as ProductionJobPagesTests makes one), its BOM a component of lining
+            var attributes = new[] { new[] { "Color", "Red", "Blue" }, new[] { "Size", "Small", "Large" } }.Select(a => (string)JToken.Parse(site.Post("/profile/s", "recordTypeId=" + (int)FenneNix.RecordTypeEnum.Attributes
+                + "&Id=0&IsActive=true&Name=" + a[0] + "%20" + tag + "&SelectionsJson=" + Uri.EscapeDataString(new JArray(a.Skip(1).Select(n => new JObject { { "Name", n }, { "Abbreviation", n.Substring(0, 1) }, { "IsActive", true } })).ToString()), cookies).Body)["NewId"]);
+            string add = Open("/style/Add"), style = "Coat " + tag;
+            int item = NewId(Submit(add, "", "Data.Name", style, "Data.Price", "20", "Data.Cost", "8", "Data.VariationWithOwnSKU", "true", "Data.ItemGroupRef.Id", Option(add, "Assemblies"), "UsedAttributes", "[" + string.Join(",", attributes) + "]").Location, "/item/Details/");
+            var model = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(Open("/style/ChildList?id=" + item), "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
+            model["Data"]["Items"] = JArray.Parse((string)JToken.Parse(site.Post("/style/AddAllSelections", "id=" + item, cookies).Body)["AdditionalMessage"]);
+            site.Post("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()), cookies);
+            int lining = NewItem("Lining " + tag), silk = NewItem("Silk " + tag);
+            var boms = (JArray)JToken.Parse(site.Post("/lists/getData", "Type=BOM&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=500", cookies).Body)["List"];
+            string bom = Link(Open("/lists/fl/BOM"), "/utils/redirectThroughLink/" + boms.First(b => (int)b["ItemRef"]["Id"] == item)["Id"] + "?"), detail = Open(bom);
+            Assert.Contains("\"NewId\":", Submit(Open(Link(detail, "/bom/EditBOMComponent/0?")), "", "ItemRef", lining.ToString(), "QuantityPer", "2").Body);
+            // its Config link: the style's items, each given Silk at 3 a coat for the first (Red / Small), as the page's script saves them
+            string page = Open(Link(Open(bom), "/bomcomponentstylealternate/config/"));
+            Assert.Contains(style, page);
+            string ask = Regex.Match(page, "data-style=\"(\\d+)\" data-bomcomp=\"(\\d+)\"").Result("ncid=$1&bomcomp=$2&itemid=$1");
+            Assert.Equal("true", Get("/bomcomponentstylealternate/CheckIfItemIsStyleGroup?id=" + item).Body);
+            Func<string> items = () => (string)Json("/bomcomponentstylealternate/GetHtml?" + ask)["return1"];
+            Match row = Regex.Match(items(), "<tr data-matrix=\"(\\d+)\" data-id=\"0\">\\s*<td>Red / Small</td>");
+            Assert.True(row.Success, items());
+            string saved = new JArray(new JObject { { "Id", 0 }, { "BomCompId", int.Parse(Regex.Match(ask, "bomcomp=(\\d+)").Groups[1].Value) }, { "StyleMatrixId", int.Parse(row.Groups[1].Value) },
+                { "AlternateItemRef", new JObject { { "Id", int.Parse(Option(items(), "Silk " + tag)) } } }, { "AlternateQuantityPer", 3 } }).ToString();
+            Assert.DoesNotContain("\"Title\"", site.Post("/bomcomponentstylealternate/s", "jsontoSave=" + Uri.EscapeDataString(saved), cookies).Body);
+            Assert.Matches("<td>Red / Small</td>\\s*<td><select name=\"AlternateItemRef\">.*<option value=\"" + silk + "\" selected=\"selected\">Silk " + tag + "</option>.*</select></td>\\s*<td><input type=\"text\" name=\"AlternateQuantityPer\" value=\"3", items());
+            Assert.Equal(1, Regex.Matches(items(), "selected=\"selected\"").Count);
+        }
     }
 }

@@ -136,7 +136,7 @@ namespace ELVODEX
             var serv = new ItemService(AppSession);
             var itemquery = serv.Load(itemid);
             List<FilterField> recordsFilter = new List<FilterField>() { new FilterField { FieldType = DataTypeEnum.ncYesNo, IsHidden = true, PropertyName = "IsActive", FilterValueArray = "1" },
-                                                                        new FilterField { IsHidden = true, PropertyName = "Type", Operator= FilterOpEnum.ncIn, FilterValueArray= String.Format("{0},{1}", (int)ItemTypeEnum.Item, (int)ItemTypeEnum.Style) },
+                                                                        new FilterField { IsHidden = true, PropertyName = "Type", Operator= FilterOpEnum.ncIn, FilterValueArray= String.Format("{0},{1}", (int)ItemTypeEnum.Part, (int)ItemTypeEnum.Assembly) },
                                                                         new FilterField { IsHidden = true, PropertyName = "ItemGroupRef.Id", Operator= FilterOpEnum.ncEqualTo, FilterValueArray= itemquery.ItemGroupRef.Id.ToString() }
                                                                       };
 
