@@ -36,7 +36,7 @@ namespace Tests.Web
             SiteResponse page = Get(path);
             for (int i = 0; i < 4 && page.Status == 302; i++) page = Get(path = page.Location);
             Assert.True(page.Status == 200 && !(page.Body ?? "").Contains("notification-error"), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's first form.editor-form as a browser posts it: its text and hidden fields, checked boxes, chosen

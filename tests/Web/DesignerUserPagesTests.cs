@@ -36,7 +36,7 @@ namespace Tests.Web
                 if (page.Status != 302) break;
             }
             Assert.True(page.Status == 200 && !page.Body.Contains("<h1>Error</h1>"), path + ": " + page.Status + " " + page.Body);
-            return page.Body;
+            return System.Text.RegularExpressions.Regex.Replace(page.Body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The fields of a page's form of the action, as a browser posts them: its hidden and text inputs, its checked

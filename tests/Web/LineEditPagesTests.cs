@@ -41,7 +41,7 @@ namespace Tests.Web
             }
             string body = page.Body ?? "";
             Assert.True(page.Status == 200 && !body.Contains("notification-error") && !body.Contains("\"Title\":\"Error\""), path + ": " + page.Status + " " + body);
-            return body;
+            return System.Text.RegularExpressions.Regex.Replace(body ?? "", "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");  // fields and columns read by their property, not their caption
         }
 
         /// <summary>The page's first form (or the one posting to the action named) as a browser posts it: text and hidden
