@@ -324,10 +324,15 @@ namespace Tests.Web
         {
             string memo = "DA batch " + Guid.NewGuid().ToString("N").Substring(0, 6);
             Submit(Open("/fulfillmentbatch/Edit/0"), "", "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
-            for (int i = 0; i < 60 && Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"; i++) System.Threading.Thread.Sleep(500);   // as the page waits
-            string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "FulfillmentBatch", LayoutType = "Default", Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } },
-                Sorts = new { Fields = new[] { new { PropertyName = "Id", Direction = "Desc" } } }, Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 50, PageNumber = 1 } }), cookies).Body;
-            return (int)Newtonsoft.Json.Linq.JObject.Parse(list)["List"].First(b => (string)b["Memo"] == memo)["Id"];
+            Newtonsoft.Json.Linq.JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
+            for (int i = 0; i < 60 && (batch == null || Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"); i++)
+            {
+                if (i > 0) System.Threading.Thread.Sleep(500);
+                string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "FulfillmentBatch", LayoutType = "Default", Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } },
+                    Sorts = new { Fields = new[] { new { PropertyName = "Id", Direction = "Desc" } } }, Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 50, PageNumber = 1 } }), cookies).Body;
+                batch = Newtonsoft.Json.Linq.JObject.Parse(list)["List"].FirstOrDefault(b => (string)b["Memo"] == memo);
+            }
+            return (int)batch["Id"];
         }
 
         [Fact]

@@ -122,11 +122,16 @@ namespace Tests.Web
             Saved(Submit(Open("/salesorder/Edit/" + order), "StatusRef", "28"), "/salesorder/Details/");  // Approved
             string memo = "Fill batch " + tag;
             Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
-            for (int i = 0; i < 60 && Open("/fulfillmentbatch/IsAnyJobRunning") != "false"; i++) System.Threading.Thread.Sleep(500);
-            string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "FulfillmentBatch", LayoutType = "Default",
-                Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } }, Sorts = new { Fields = new[] { new { PropertyName = "Id", Direction = "Desc" } } },
-                Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 50, PageNumber = 1 } }), cookies).Body;
-            var batch = JObject.Parse(list)["List"].First(b => (string)b["Memo"] == memo);
+            JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
+            for (int i = 0; i < 60 && (batch == null || Open("/fulfillmentbatch/IsAnyJobRunning") != "false"); i++)
+            {
+                if (i > 0) System.Threading.Thread.Sleep(500);
+                string list = site.Post("/lists/getData", Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "FulfillmentBatch", LayoutType = "Default",
+                    Columns = new[] { new { DisplayOrder = 1, PropertyName = "Memo" } }, Sorts = new { Fields = new[] { new { PropertyName = "Id", Direction = "Desc" } } },
+                    Filters = new { FilterLogic = "" }, Pagings = new { RecordsPerPage = 50, PageNumber = 1 } }), cookies).Body;
+                batch = JObject.Parse(list)["List"].FirstOrDefault(b => (string)b["Memo"] == memo);
+            }
+            Assert.NotNull(batch);
 
             var marked = JObject.Parse(Open(Link(Open("/fulfillmentbatch/Details/" + batch["Id"]), "Mark order " + order + " as filled")));
             Assert.True((int)marked["batchresultid"] > 0, marked.ToString());

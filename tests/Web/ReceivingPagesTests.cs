@@ -179,8 +179,13 @@ namespace Tests.Web
                 "<option value=\"(\\d+)\">Batch Cust A " + tag + "<").Groups[1].Value;
             Assert.Contains("<input type=\"hidden\" name=\"CustomersFilters\" value=\"\" />", editor);
             Submit(editor, "", "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + chosen + "]");   // as the page's script writes it
-            int batch = (int)Rows("FulfillmentBatch", "Memo").First(b => (string)b["Memo"] == memo)["Id"];
-            for (int i = 0; i < 60 && Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"; i++) System.Threading.Thread.Sleep(500);   // as the page waits
+            JToken saved = null;   // the batch's job runs in the background and saves the batch with its orders at its end
+            for (int i = 0; i < 60 && (saved == null || Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"); i++)
+            {
+                if (i > 0) System.Threading.Thread.Sleep(500);
+                saved = Rows("FulfillmentBatch", "Memo").FirstOrDefault(b => (string)b["Memo"] == memo);
+            }
+            int batch = (int)saved["Id"];
             Open("/fulfillmentbatch/Details/" + batch);
             var listed = Rows("FulfillmentSalesOrder", "BatchShipId").Where(o => (int)o["BatchShipId"] == batch).Select(o => (int)o["DocNo"]).ToList();
             Assert.Equal(new[] { orders.Values.First() }, listed);

@@ -189,8 +189,12 @@ namespace Tests.Web
                 return order;
             }).ToList();
             Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
-            var batch = Rows("FulfillmentBatch", "Memo").First(b => (string)b["Memo"] == memo);
-            for (int i = 0; i < 60 && Open("/fulfillmentbatch/IsAnyJobRunning") != "false"; i++) System.Threading.Thread.Sleep(500);  // as the page waits
+            JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
+            for (int i = 0; i < 60 && (batch == null || Open("/fulfillmentbatch/IsAnyJobRunning") != "false"); i++)
+            {
+                if (i > 0) System.Threading.Thread.Sleep(500);
+                batch = Rows("FulfillmentBatch", "Memo").FirstOrDefault(b => (string)b["Memo"] == memo);
+            }
             Open("/fulfillmentbatch/Details/" + batch["Id"]);
             var filled = Rows("FulfillmentSalesOrder", "BatchShipId").Where(o => (int)o["BatchShipId"] == (int)batch["Id"]).Select(o => (int)o["Id"]).ToList();
             Assert.Equal(2, filled.Count);
