@@ -120,6 +120,7 @@ namespace Tests.Web
             Assert.Contains("<title>Home - ELVODEX</title>", home);
             string customer = Open("/customer/Details/" + NewCustomer("RP Cust " + tag));
             Assert.Matches("<div id=\"breadcrumb\">[\\s\\S]*?>Sales</a>[\\s\\S]*?Customer Detail", customer);
+            Assert.Matches("<title>Salesorder - ELVODEX</title>[\\s\\S]*<div id=\"breadcrumb\">[\\s\\S]*?>Sales</a>[\\s\\S]*?Salesorder", Open("/lists/fl/SalesOrder"));  // a list page
         }
 
         [Fact]
