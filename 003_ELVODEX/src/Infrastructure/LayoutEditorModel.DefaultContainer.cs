@@ -67,7 +67,7 @@ namespace ELVODEX
                     add("Attachments", RecordTypeEnum.Attachment);
                     break;
                 case RecordTypeEnum.Vendor:
-                    add("Contacts", RecordTypeEnum.Contact);
+                    // no Contacts: a contact is a customer's (Contact.CustomerRef), contact/ChildList lists a customer's
                     add("Addresses", RecordTypeEnum.VendorAddress);
                     add("Items", RecordTypeEnum.ItemVendor);
                     add("Attachments", RecordTypeEnum.Attachment);
