@@ -6,7 +6,7 @@ namespace ELVODEX
     public class CustomFieldModel : GenericEditorModel<CustomFieldDefinition> 
     {
         public CustomFieldModel()
-            : base(RecordTypeEnum.CustomField, false)
+            : base(RecordTypeEnum.CustomField_Def, false)
         {
             MenuId = 45;
             Messages.Add(new Notification()
