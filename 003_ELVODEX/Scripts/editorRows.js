@@ -29,7 +29,7 @@ $(function () {
                 input.val(String(value || 0)).change(function () { row[col.property] = Number(this.value); keep(); });
             } else if (col.kind === 'ref') {
                 var list = $('<datalist/>').attr('id', 'rows-' + col.property + '-' + Math.random().toString(36).slice(2));
-                input = $('<input type="text" autocomplete="off"/>').attr('list', list.attr('id')).val(value ? value.Name : '').on('input', function () {
+                input = $('<input type="text" autocomplete="off" size="20"/>').attr('list', list.attr('id')).val(value ? value.Name : '').on('input', function () {
                     var box2 = this, picked = list.find('option').filter(function () { return this.value === box2.value; }).first();
                     row[col.property] = picked.length ? { Id: Number(picked.data('id')), Name: picked.val() } : null;
                     keep();
@@ -43,7 +43,7 @@ $(function () {
             } else if (col.kind === 'shown') {
                 return $('<td/>').append($('<span/>').text(value == null ? '' : value));
             } else {
-                input = $('<input type="text"/>').val(value == null ? '' : value).on('input', function () {
+                input = $('<input type="text"/>').attr('size', col.kind === 'number' ? 8 : 20).val(value == null ? '' : value).on('input', function () {
                     row[col.property] = col.kind === 'number' ? (Number(this.value) || 0) : this.value;
                     keep();
                 });
