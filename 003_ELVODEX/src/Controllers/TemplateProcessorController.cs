@@ -205,7 +205,9 @@ namespace ELVODEX.Controllers
         }
 
         /// <summary>The form template's Razor text run on the model (@Html.DATA, @Html.LINEITEM of TemplateHelper); a layout saved in the
-        /// form designer: the values of each of its subsections (GetValueFromSubSection) under its styles (GenerateStylesCSS).</summary>
+        /// form designer: its title and the values of each of its subsections (GetValueFromSubSection) under its styles (GenerateStylesCSS),
+        /// set on the classes they name (editable_font, editable_color); an empty subsection is written open and closed (not as a
+        /// self-closing div, which HTML reads as opening one).</summary>
         private static string FormHtml(TemplateProcessorModel model)
         {
             FormTemplate template = (FormTemplate)model.Template;
@@ -215,12 +217,13 @@ namespace ELVODEX.Controllers
                 return RazorEngine.Razor.Parse(template.TemplateText, model);
             }
             FormObjectModel layout = JsonHelper.ToObjectAuto<FormObjectModel>(template.FormContainerJson);
-            var body = new XElement("body");
+            var body = new XElement("body", new XAttribute("class", "editable_font"),
+                new XElement("h1", new XAttribute("class", "formEdit_Title editable_color editable_font"), layout.FormContainer.Title ?? string.Empty));
             foreach (FormSection section in layout.Sections)
             {
                 foreach (FormSubSection subSection in section.SubSections)
                 {
-                    var element = new XElement("div", new XAttribute("class", subSection.Type.ToString()));
+                    var element = new XElement("div", new XAttribute("class", subSection.Type.ToString()), string.Empty);
                     model.GetValueFromSubSection(section.Type, subSection.Type, layout, element, model, section.SubSections.Select(s => s.Type).ToList());
                     if (!element.HasElements)
                         PrintSubSection(model, layout, subSection, element);
