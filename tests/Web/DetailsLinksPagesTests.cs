@@ -189,7 +189,7 @@ namespace Tests.Web
                 // the printers the label page lists (the user's PrintNode account, the integrator key naming it by e-mail)
                 string printer = Regex.Match(Get("/label/getPrintersFromPrintNode").Body, "Key\\\\\":\\\\\"(\\d+)").Groups[1].Value;
                 string job = Submit(page, "/TemplateProcessor/Label", "printerId", printer).Body;
-                Assert.True(Regex.IsMatch(job, "^\\d+$"), job);
+                Assert.Matches("has been created.*\"NewId\":\\d+", job);   // the program's notice, which the page shows
                 Assert.Contains(printNode.PrintJobs, j => (string)j["printerId"] == printer && ((string)j["title"]).StartsWith("Item_") && (string)j["contentType"] == "pdf_base64");
             }
         }

@@ -153,7 +153,8 @@ namespace ELVODEX.Controllers
 {
     /// <summary>Prints a record through a saved template (TemplateProcessorModel): through a form template as HTML (Index)
     /// or as the PDF EvoPdf makes of it (Print), the type's default template when none is named; through a label template
-    /// as HTML (Label), sent as PDF to a PrintNode printer when one is named.</summary>
+    /// as HTML (Label), sent as PDF to a PrintNode printer when one is named: the page's notice names the job PrintNode made
+    /// (its number) or the reason it made none.</summary>
     public class TemplateProcessorController : System.Web.Mvc.Controller
     {
         public System.Web.Mvc.ActionResult Index(int recordType, int recordId, int templateId = 0)
@@ -178,23 +179,42 @@ namespace ELVODEX.Controllers
 
         public System.Web.Mvc.ActionResult Label(int templateId, int recordType, int recordId, int printerId = 0)
         {
-            return Answer(() =>
+            if (printerId == 0)
             {
-                RecordTypeEnum type = DataServiceHelper.GetRecordType(recordType);
-                var model = new TemplateProcessorModel(TemplateTypeEnum.label, templateId, type, recordId);
-                var preview = new LabelContainerPreviewModel(type);
-                preview.LoadData(new LabelTemplateService(model.AppSession).Load(templateId));
-                string html = model.GetHtmlFromObjectLabel(preview.Data, model, 0);
-                if (printerId == 0)
-                    return Content(html, "text/html");
-                byte[] pdf = new EvoPdf.HtmlToPdfConverter().ConvertHtmlToPdfDocumentObject(html, Request.Url.GetLeftPart(UriPartial.Authority)).Save();
-                FenneNix.User user = new UserService(model.AppSession).Load(model.AppSession.AOId);
+                LabelEditModel shown;
+                return Answer(() => Content(LabelHtml(templateId, recordType, recordId, out shown), "text/html"));
+            }
+            Notification notice;
+            try
+            {
+                LabelEditModel label;
+                byte[] pdf = new EvoPdf.HtmlToPdfConverter().ConvertHtmlToPdfDocumentObject(LabelHtml(templateId, recordType, recordId, out label), Request.Url.GetLeftPart(UriPartial.Authority)).Save();
+                SessionInfo session = SessionHelper.GetSessionInfo();
+                FenneNix.User user = new UserService(session).Load(session.AOId);
                 dynamic record = new System.Dynamic.ExpandoObject();
                 record.DocNo = recordId;
-                int job = new PrintNodeHelper(model.AppSession.TenantId, model.AppSession.AOId, user.Email, user.Name, user.LastName)
-                    .PrintJobs(printerId, preview.Data.LabelTemplate.Name, new KeyValuePair<string, object>(type.ToString(), record), preview.Data, Convert.ToBase64String(pdf));
-                return Json(job, System.Web.Mvc.JsonRequestBehavior.AllowGet);
-            });
+                int job = new PrintNodeHelper(session.TenantId, session.AOId, user.Email, user.Name, user.LastName)
+                    .PrintJobs(printerId, label.LabelTemplate.Name, new KeyValuePair<string, object>(DataServiceHelper.GetRecordType(recordType).ToString(), record), label, Convert.ToBase64String(pdf));
+                notice = new Notification { Message = string.Format(Resources.UIMsgs.RecordHasBeenCreated, label.LabelTemplate.Name, job), NewId = job, Type = NotificationTypeEnum.SaveResult, Layout = LayoutEnum.None };
+            }
+            catch (Exception ex)
+            {
+                Loggers.ApplicationLogger.Error(ex, ex.Message);
+                notice = SessionHelper.GetNotification(ex, LayoutEnum.Public);
+                notice.Layout = LayoutEnum.None;
+            }
+            return Json(notice, System.Web.Mvc.JsonRequestBehavior.AllowGet);
+        }
+
+        /// <summary>The record's label laid out through the label template (GetHtmlFromObjectLabel), with the template it loaded.</summary>
+        private static string LabelHtml(int templateId, int recordType, int recordId, out LabelEditModel label)
+        {
+            RecordTypeEnum type = DataServiceHelper.GetRecordType(recordType);
+            var model = new TemplateProcessorModel(TemplateTypeEnum.label, templateId, type, recordId);
+            var preview = new LabelContainerPreviewModel(type);
+            preview.LoadData(new LabelTemplateService(model.AppSession).Load(templateId));
+            label = preview.Data;
+            return model.GetHtmlFromObjectLabel(preview.Data, model, 0);
         }
 
         private static TemplateProcessorModel FormModel(int recordType, int recordId, int templateId)

@@ -325,7 +325,7 @@ namespace FenneNix
                 }
             }
 
-            foreach(var pap in printer.FirstOrDefault().capabilities.papers)
+            foreach(var pap in printer.SelectMany(p => p.capabilities.papers))
             {
                
                 yield return new Papers()
@@ -412,7 +412,7 @@ namespace FenneNix
 
             }
 
-            return pFinal.Name;
+            return pFinal == null ? null : pFinal.Name;
 
         }
 
