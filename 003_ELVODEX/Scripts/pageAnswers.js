@@ -1,7 +1,8 @@
 /* The pages' answers (included by Views/Shared/_LayoutApp). The first commit's editor and action answers are JSON for a page
    script: a string is the page to open; a Notification {Title, Message, Type, NewId ...} is a notice (Type 1, SaveResult, a
-   NewId or one of the program's saved messages, the script tag's data-saved, tell a save from a refusal); true, a number or
-   anything else is a done action.
+   NewId or one of the program's saved messages, the script tag's data-saved, tell a save from a refusal; a save whose Message
+   is only the saved record's id, as SaveBin's, is told by the first saved message); true, a number or anything else is a
+   done action.
    - form.editor-form is posted by ajax (unless a page script of its own posted it): after a save the user goes to the form's
      data-return page, else back to the page that opened the editor; a refusal is shown on the editor.
    - the links and forms that act on a record and answer JSON (a document's status and revision links, a line's and a bin's
@@ -22,7 +23,7 @@
         var box = $('#page-notice');
         if (!box.length) { box = $('<div id="page-notice"/>').prependTo($('#content').length ? '#content' : 'body'); }
         box.attr('class', 'notification notification-' + (isSave(n) ? 'saveresult' : 'error')).empty()
-            .append($('<p class="message"/>').html(n.Message || ''));
+            .append($('<p class="message"/>').html(isSave(n) && /^\d+$/.test(n.Message) ? saved[0] : n.Message || ''));
     }
 
     function go(url, n) {
