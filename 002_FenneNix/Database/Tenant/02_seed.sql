@@ -578,7 +578,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (54,'/lead','Lead',NULL,3,0,NULL,4,500,'OpenList',0,0,0,2),
 (55,'/lead/edit','Lead Edit',NULL,3,0,NULL,5,500,NULL,0,0,1,3),
 (56,'/lead/Details','Lead Detail',NULL,3,0,NULL,6,500,NULL,0,0,1,3),
-(57,'/item','Item',NULL,6,0,NULL,1,100,NULL,0,0,1,3),
+(57,'/item','Item',NULL,6,0,NULL,1,100,'OpenList',0,0,1,3),
 (58,'/item/Add','Item Edit',NULL,6,0,NULL,2,100,NULL,0,0,1,3),
 (59,'/item/Details','Item Detail',NULL,6,0,NULL,3,100,NULL,0,0,1,3),
 (63,'/location','Location',NULL,6,0,NULL,4,150,'OpenList',0,0,0,2),
