@@ -578,7 +578,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (54,'/lead','Lead',NULL,3,0,NULL,4,500,'OpenList',0,0,0,2),
 (55,'/lead/edit','Lead Edit',NULL,3,0,NULL,5,500,NULL,0,0,1,3),
 (56,'/lead/Details','Lead Detail',NULL,3,0,NULL,6,500,NULL,0,0,1,3),
-(57,'/item','Item',NULL,6,0,NULL,1,100,NULL,0,0,1,3),
+(57,'/item','Item',NULL,6,0,NULL,1,100,'OpenList',0,0,1,3),
 (58,'/item/Add','Item Edit',NULL,6,0,NULL,2,100,NULL,0,0,1,3),
 (59,'/item/Details','Item Detail',NULL,6,0,NULL,3,100,NULL,0,0,1,3),
 (63,'/location','Location',NULL,6,0,NULL,4,150,'OpenList',0,0,0,2),
@@ -875,7 +875,7 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- LabelDesign Type 100 = Item); the default form template of each document whose details page prints (TemplateType 1,
 -- IsDefault: FormTemplateService.GetTemplateDefaultId), Razor text run on TemplateProcessorModel (TemplateHelper's DATA/LINEITEM)
 INSERT INTO [CssTheme] ([Name],[StyleSheetText]) VALUES
-('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#2c5781} div.editable_color_top{border-top:4px solid #2c5781} h1.editable_color{background:#2c5781} div.editable_color_bottom{border-bottom:4px solid #2c5781} tr.editable_color{background:#2c5781} h3.editable_color{color:#2c5781} label.editable_color{color:white;font-weight:bold} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{background:#2c5781;color:white}'),
+('Modern','body{font-family:Arial,sans-serif} h1.formEdit_Title{color:#fff} div.editable_color_top{border-top:4px solid #2c5781} h1.editable_color{background:#2c5781} div.editable_color_bottom{border-bottom:4px solid #2c5781} tr.editable_color{background:#2c5781} h3.editable_color{color:#2c5781} label.editable_color{color:white;font-weight:bold} .editable_font{font-family:Arial} .editable_logo{position:absolute} div.editable_margin{padding:10px} th{color:white}'),
 ('No Style','body{font-family:Arial,sans-serif} h1.editable_color{color:#2c5781;font-weight:bold} h3.editable_color{color:#2c5781} label.editable_color{color:DarkGrey;font-weight:bold} .editable_logo{position:absolute} div.editable_margin{padding:10px}');
 INSERT INTO [SavedLabelSize] ([Name],[PageWidth],[PageHeight],[LeftMargin],[TopMargin],[Rows],[Columns],[LabelWidth],[LabelHeight],[HorizantalPitch],[VerticalPitch],[ColumnDirection],[IsSystem],[UnitOfMeasurement],[IsActive])
 VALUES ('Letter 2 x 4 in',8.5,11,0.16,0.5,5,2,4,2,0.19,0,1,1,0,1);
