@@ -199,7 +199,7 @@ namespace ELVODEX
         private void SetDefaultItemVendorParameters()
         {
             Pagings.RecordsPerPage = 10;
-            if (ParentType == RecordTypeEnum.Item)
+            if (ParentType == RecordTypeEnum.VendorNameEntity)
             {
                 Columns.Add(new ListColumn() { DisplayOrder = 1, PropertyName = "ItemRef.Name" });
                 Columns.Add(new ListColumn() { DisplayOrder = 2, PropertyName = "VendorPartNo" });

@@ -29,6 +29,10 @@ namespace ELVODEX
                 container.DisplayUnits.Add(new DisplayProperty { Column = i % 2 + 1, Row = i / 2 + 1, PropertyName = unit.Key });
                 i++;
             }
+            // an item's page shows its stats (ItemStats) in a row of their own; ItemDisplayModel removes them for kits and styles (the
+            // layout editor, isOnlyForLayout, places the widgets of properties only: LayoutEditor.DetermineDisplayUnitsUsed)
+            if (type == RecordTypeEnum.Item && layout == LayoutTypeEnum.Details && !isOnlyForLayout)
+                container.DisplayUnits.Add(new DisplayWidgetItemStats { Column = 1, Row = (i + 1) / 2 + 1 });
             var tabs = new TabsContainer { DisplayOrder = 2, Tabs = new List<ITabContainer>() };
             // the details pages' layouts (a vendor's, a purchase order's as their display models ask them)
             if (layout == LayoutTypeEnum.Details || layout == LayoutTypeEnum.VendorNewDisplay || layout == LayoutTypeEnum.FullList)
@@ -75,6 +79,7 @@ namespace ELVODEX
                 case RecordTypeEnum.Item:
                     if (helperObject is ItemStruct && ((ItemStruct)helperObject)._itemType == ItemTypeEnum.Kit)
                         add("KitComponents", RecordTypeEnum.KitComponent);
+                    add("Inventory", RecordTypeEnum.Inventory);
                     add("Vendors", RecordTypeEnum.ItemVendor);
                     add("CustomerAliases", RecordTypeEnum.ItemCustomer);
                     add("Images", RecordTypeEnum.ItemImage);

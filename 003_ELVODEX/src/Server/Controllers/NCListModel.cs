@@ -189,6 +189,9 @@ namespace ELVODEX
                 parentProperty = "ItemRef.Id";
             if (parentProperty == null && typeof(T) == typeof(ItemRelation))
                 parentProperty = "PrimaryItemRef.Id";
+            // an item's stock by location and bin (its Inventory tab, parent Item): by the item
+            if (parentProperty == null && typeof(T) == typeof(Inventory) && ParentType == RecordTypeEnum.Item)
+                parentProperty = "ItemRef.Id";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
