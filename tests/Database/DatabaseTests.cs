@@ -141,6 +141,16 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void CustomFieldLoadsByItsIdWhenNoFieldIsCachedYet()
+        {
+            // the first CacheManager use reloads the configuration under Mono (PageServicesTests): take it first
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            SessionInfo session = fx.Session();
+            CacheManager.RemoveCache(CacheManager.ConstructKey(session.TenantId, RecordTypeEnum.None, "CustomFields"));
+            Assert.Equal("NCCustom1", new CustomFieldDataService(session).Load(16).Name);
+        }
+
+        [Fact]
         public void TimeBasedItemsComeFromListService()
         {
             int hours, service, part;

@@ -89,7 +89,7 @@ namespace Tests.Web
         private string Rows(string type, string column)
         {
             return site.Post("/lists/getData", "Type=" + type + "&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=" + column
-                + "&Sorts.Fields[0].PropertyName=" + column + "&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
+                + "&Sorts.Fields[0].PropertyName=" + column + "&Pagings.PageNumber=1&Pagings.RecordsPerPage=1000", cookies).Body ?? "";
         }
 
         /// <summary>Where a document's edit form sent the browser: the details page it redirects to, else what it showed.</summary>

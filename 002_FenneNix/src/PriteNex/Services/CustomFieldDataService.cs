@@ -658,7 +658,8 @@ namespace FenneNix
             var all = (List<CustomFieldDefinition>)CacheManager.GetCache(CacheManager.ConstructKey(AppSession.TenantId, RecordTypeEnum.None, "CustomFields"));
             if (all == null)
             {
-                all = LoadCustomFieldSchema();
+                LoadCustomFieldSchema();   // caches every field; it answers only those of the tables it is given
+                all = (List<CustomFieldDefinition>)CacheManager.GetCache(CacheManager.ConstructKey(AppSession.TenantId, RecordTypeEnum.None, "CustomFields"));
             }
 
             var ret = all.Where(x => x.Id == id).FirstOrDefault();
