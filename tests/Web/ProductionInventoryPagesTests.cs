@@ -117,6 +117,7 @@ namespace Tests.Web
             page = Open(bomPage);
             Assert.Matches("<td>Door " + tag + "</td><td>2[.0]*</td>", page);
             Assert.Contains("Edit component", page);
+            Assert.DoesNotContain("/bomcomponentstylealternate/config", page);   // an assembly's BOM: no style alternates to configure
             Assert.Contains("\"Type\":", Submit(page, "UpdatePhantom", "isPhantom", "true").Body);
             Assert.Contains("<tr><th>IsPhantom</th><td>True</td></tr>", Open(bomPage));
             JToken priced = JToken.Parse(Submit(Open(bomPage), "UpdateItemPricing", "value", "100", "type", "MarkupPercent").Body);
