@@ -60,7 +60,7 @@ namespace Tests.DataJobs
                 return item.Id;
             }).ToArray();
 
-            var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo }, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+            var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo }, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 10 } });
             Assert.True(order.DocNo > 0);
             order = new SalesOrderService(session).LoadAll(order.DocNo);   // the order page adds lines to the saved order
             order.SaveRegularSalesOrderLineItem(order.AddRegularSalesOrderLineItem(items[0], 2, 3m));

@@ -20,7 +20,7 @@ namespace Tests.Database
         static int NewAdjustment(DBConn db)
         {
             int adj = NextDocNo(db, "tblAdj", "AdjID");
-            db.ExecNonQuery("INSERT INTO tblAdj (AdjID, AdjTranID, AdjLocationID, AdjDate) VALUES (" + adj + ",1,1,GETDATE())");
+            db.ExecNonQuery("INSERT INTO tblAdj (AdjID, AdjTranID, AdjLocationID, AdjDate) VALUES (" + adj + ",1,10,GETDATE())");
             return adj;
         }
 
@@ -113,7 +113,7 @@ namespace Tests.Database
             {
                 int a = NewItem(db, "SO widget", 10), b = NewItem(db, "SO gadget", 20);
                 int so = NextDocNo(db, "tblSalesOrder", "SOID");
-                db.ExecNonQuery("INSERT INTO tblSalesOrder (SOID, SOTranTypeID, SOCustomerID, SOOrderDate, SOShipFromID) VALUES (" + so + ",7,1,GETDATE(),1)");
+                db.ExecNonQuery("INSERT INTO tblSalesOrder (SOID, SOTranTypeID, SOCustomerID, SOOrderDate, SOShipFromID) VALUES (" + so + ",7,1,GETDATE(),10)");
                 db.ExecNonQuery("INSERT INTO tblSalesOrderItem (SOISOID, SOISOTranTypeID, SOIDisplayOrder, SOIItemID, SOIQuantity, SOIPrice, SOIConversionRate, SOIIsTaxable) VALUES ("
                                 + so + ",7,1," + a + ",4,10,1,0)");
                 db.ExecNonQuery("INSERT INTO tblSalesOrderItem (SOISOID, SOISOTranTypeID, SOIDisplayOrder, SOIItemID, SOIQuantity, SOIPrice, SOIConversionRate, SOIIsTaxable) VALUES ("

@@ -96,7 +96,7 @@ namespace Tests.Database
             var session = fx.Session();
             // PurchaseOrderService.Save: the header, then UpdateStatus gives an unfilled order the PO status of StatusTypeEnum.OpenRecurring
             var po = new PurchaseOrderService(session).Save(new PurchaseOrder(session) { IsNew = true, VendorRef = new EntityRef { Id = vendor }, BillAddressRef = new EntityRef { Id = payTo },
-                                                                                           Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+                                                                                           Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 10 } });
             Assert.True(po.DocNo > 0);
             Assert.Equal(StatusTypeEnum.OpenRecurring, po.StatusType);
             // a line as the PO page adds it, for a part of the default Parts group the item page starts from
@@ -129,7 +129,7 @@ namespace Tests.Database
             try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
             var session = fx.Session();
             var sd = new ShipDocService(session).Save(new ShipDoc(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo },
-                                                                            Date = DateTime.Today, LocationRef = new EntityRef { Id = 1 } });
+                                                                            Date = DateTime.Today, LocationRef = new EntityRef { Id = 10 } });
             Assert.True(sd.DocNo > 0);
             // the list and the loader build the ship doc with its parameterless constructor and fill its tax amounts
             Assert.Contains(new ShipDocService(fx.Session()).PagedList(new Filter(), new Sort(), new Paging { PageNumber = 1, RecordsPerPage = 20 }), d => d.DocNo == sd.DocNo);

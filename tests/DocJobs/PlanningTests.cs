@@ -30,7 +30,7 @@ namespace Tests.DocJobs
 
             var service = new ReorderAnalysisService(session);
             var roa = service.Save(new ReorderAnalysis { Name = "Low stock " + tag, RecordType = RecordTypeEnum.PurchaseOrder, ShowItemWhenOption = ShowItemWhenOptionEnum.ReorderPoint,
-                LocationFilter = new List<int> { 1 } });
+                LocationFilter = new List<int> { 10 } });
             var result = service.Run(roa.Id);
 
             var rows = new ReorderAnalysisResultItemService(session).List(new List<FilterField> { new FilterField { IsHidden = true, PropertyName = "ROIRId", FilterValueArray = result.Id.ToString(), FieldType = DataTypeEnum.ncInt } });
@@ -54,19 +54,19 @@ namespace Tests.DocJobs
             using (var db = fx.Connect())
             {
                 process = Convert.ToInt32(db.ExecScalar("SELECT ISNULL(MAX(ProcessID), 0) + 1 FROM tblProcess"));
-                db.ExecNonQuery("INSERT INTO tblProcess (ProcessID, ProcessName, LocationID) VALUES (" + process + ", 'Assemble " + tag + "', 1)");
+                db.ExecNonQuery("INSERT INTO tblProcess (ProcessID, ProcessName, LocationID) VALUES (" + process + ", 'Assemble " + tag + "', 10)");
             }
 
             // a work order for 3 fans, one step, 2 motors a fan
             var wo = new WorkOrder { AppSession = session, IsNew = true, DocNo = new DocNoHelper(session).GetDocNo(true, 0, RecordTypeEnum.WorkOrder),
-                ItemRef = new EntityRef { Id = product }, QuantityOrdered = 3, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(3), LocationRef = new EntityRef { Id = 1 } };
+                ItemRef = new EntityRef { Id = product }, QuantityOrdered = 3, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(3), LocationRef = new EntityRef { Id = 10 } };
             wo.SaveWorkOrder(wo);
             wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo);
-            var step = wo.SaveStep(new WorkOrderStep { WOID = wo.Id, StepRef = new EntityRef { Id = process }, LocationRef = new EntityRef { Id = 1 }, UomRef = new EntityRef { Id = 1 }, StepNo = 1 });
+            var step = wo.SaveStep(new WorkOrderStep { WOID = wo.Id, StepRef = new EntityRef { Id = process }, LocationRef = new EntityRef { Id = 10 }, UomRef = new EntityRef { Id = 1 }, StepNo = 1 });
             wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo);
             var component = wo.SaveWorkOrderComponent(wo.AddWorkOrderComponent(motor, step.Id, 6));
             InventoryThreadHelper.RecalcAvailWithParam(motor, session);
-            Assert.Equal(ErrorCodeEnum.None, wo.AttemptToFill(component, 1, 6));
+            Assert.Equal(ErrorCodeEnum.None, wo.AttemptToFill(component, 10, 6));
 
             wo = new WorkOrderService(session).LoadByDocNo(wo.DocNo, true, true);
             var consumed = wo.Steps.Single().Components.Single();
@@ -74,7 +74,7 @@ namespace Tests.DocJobs
             Assert.Equal(6m, consumed.Quantity);
             Assert.Equal(0m, consumed.QuantityRemaining);
             InventoryThreadHelper.RecalcAvailWithParam(motor, session);
-            Assert.Equal(4m, new InventoryService(session).List(new[] { motor }, 1).Sum(i => i.Available));
+            Assert.Equal(4m, new InventoryService(session).List(new[] { motor }, 10).Sum(i => i.Available));
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Tests.DocJobs
                 vendor = Convert.ToInt32(db.ExecScalar("INSERT INTO Vendor (Name) VALUES ('Supplier') SELECT IDENT_CURRENT('Vendor')"));
             var service = new ReceiverService(session);
             var rd = new Receiver { AppSession = session, IsNew = true, DocNo = new DocNoHelper(session).GetDocNo(true, 0, RecordTypeEnum.Receiver),
-                                    Date = date, LocationRef = new EntityRef { Id = 1 }, VendorRef = new EntityRef { Id = vendor } };
+                                    Date = date, LocationRef = new EntityRef { Id = 10 }, VendorRef = new EntityRef { Id = vendor } };
             rd = service.Save(rd);
             rd = service.LoadAll(rd.DocNo);
             rd.SaveReceiverLineItem(rd.AddReceiverLineItem(itemId, qty, cost), qty);
@@ -62,7 +62,7 @@ namespace Tests.DocJobs
                 shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity) VALUES ('Ship to', " + customer + ", '1 Main St', 'Springfield') SELECT IDENT_CURRENT('tblAddresses')"));
             }
             var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo },
-                Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 1 } });
+                Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 10 } });
             order = new SalesOrderService(session).LoadAll(order.DocNo);
             order.SaveRegularSalesOrderLineItem(order.AddRegularSalesOrderLineItem(itemId, qty, price));
             return new SalesOrderService(session).LoadAll(order.DocNo);

@@ -82,7 +82,7 @@ namespace Tests.ELVODEX
         {
             string cookies;
             SignIn("Elvodex#2026", out cookies);
-            Assert.Contains("<title>Location - Main Warehouse - ELVODEX</title>", site.Get("/location/Details/1", "", cookies).Body);
+            Assert.Contains("<title>Location - Main Warehouse - ELVODEX</title>", site.Get("/location/Details/10", "", cookies).Body);
 
             string form = site.Get("/location/Edit/0", "", cookies).Body;
             Assert.Contains("<input type=\"text\" name=\"Name\" id=\"Name\" value=\"\" />", form);

@@ -106,7 +106,7 @@ namespace Tests.Web
         {
             string name = "Status Client " + tag;
             string customer = (string)JToken.Parse(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name).Body);
-            SiteResponse added = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer.Split('/').Last()), "CustomerPO", "PO " + tag, "LocationRef", "1");
+            SiteResponse added = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer.Split('/').Last()), "CustomerPO", "PO " + tag, "LocationRef", "10");
             string order = added.Location;
             Assert.StartsWith("/salesorder/Details/", order);
             // the status link carries the class the script calls in place (a.change-status), and answers JSON, no page

@@ -211,7 +211,7 @@ namespace Tests.Web
         {
             string name = "Batch " + tag;
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
-            var orders = Enumerable.Range(0, 2).Select(i => NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "B" + i + tag, "LocationRef", "1").Location, "/salesorder/Details/")).ToList();
+            var orders = Enumerable.Range(0, 2).Select(i => NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "B" + i + tag, "LocationRef", "10").Location, "/salesorder/Details/")).ToList();
             string list = Open("/salesorder");
             string url, approved = Regex.Match(list, "<option value=\"(\\d+)\">Approved<").Groups[1].Value;
             // the page's script: one JSON call a ticked row, its box's value the ncid, the key values' fields as keyValues

@@ -281,7 +281,7 @@ namespace Tests.Web
                 Assert.Null(site.Host.Compile("~/Views/lineitem/" + type.ToLower() + ".cshtml"));
 
             string customer = NewCustomer(), itemId = NewItem(Unique("Widget")), description = Unique("Blue");
-            SiteResponse order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "1");
+            SiteResponse order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "10");
             string so = Regex.Match(order.Location ?? "", "/salesorder/Details/(\\d+)").Groups[1].Value;
             Open("/salesorder/Details/" + so);
             Get("/lineitem/AddItemToDoc?id=" + itemId + "&docNo=" + so + "&tranType=7&parentId=0");

@@ -82,7 +82,7 @@ namespace Tests.Web
             string name = "Designed " + Guid.NewGuid().ToString("N").Substring(0, 6);
             string customer = Regex.Match(Post(Forms(Open("/customer/Edit/0")), "/customer/Edit/0", "FullName", name, "Name", name, "CompanyName", name), "/customer/Details/(\\d+)").Groups[1].Value;
             var fields = Forms(Open("/salesorder/AddFromCustomer?custId=" + customer))["/salesorder/Edit"];
-            fields["LocationRef"] = "1";
+            fields["LocationRef"] = "10";
             string order = Regex.Match(site.Post("/salesorder/Edit", string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Location ?? "",
                 "/salesorder/Details/(\\d+)").Groups[1].Value;
             Assert.NotEqual("", order);

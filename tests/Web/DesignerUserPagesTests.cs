@@ -159,7 +159,7 @@ namespace Tests.Web
             // a sales order printed through it from its page
             string customer = NewCustomer("Form " + name);
             var form = Form(Open("/salesorder/AddFromCustomer?custId=" + customer), "/salesorder/Edit");
-            form["LocationRef"] = "1";
+            form["LocationRef"] = "10";
             string order = Regex.Match(site.Post("/salesorder/Edit", string.Join("&", form.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Location ?? "",
                 "/salesorder/Details/(\\d+)").Groups[1].Value;
             string details = Open("/salesorder/Details/" + order);

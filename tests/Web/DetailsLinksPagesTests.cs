@@ -120,8 +120,8 @@ namespace Tests.Web
         /// <summary>An order of a new customer, its lines each a new item (quantity given), all items in stock.</summary>
         private string Order(string customer, params string[] lines)
         {
-            string adjustment = Saved(Submit(Open("/adjustment/Edit/0"), "/adjustment/Edit/0", "LocationRef", "1"), "adjustment");
-            string so = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer(customer)), "/salesorder/Edit", "CustomerPO", Unique("PO"), "LocationRef", "1"), "salesorder");
+            string adjustment = Saved(Submit(Open("/adjustment/Edit/0"), "/adjustment/Edit/0", "LocationRef", "10"), "adjustment");
+            string so = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer(customer)), "/salesorder/Edit", "CustomerPO", Unique("PO"), "LocationRef", "10"), "salesorder");
             for (int i = 0; i < lines.Length; i += 2)
             {
                 string item = NewItem(lines[i]);
@@ -143,7 +143,7 @@ namespace Tests.Web
             Assert.Equal("/address/ChildList?parentType=120&nameId=" + customer, Link(page, "CustomerAddresses"));
             Assert.Equal(200, Get(Link(page, "CustomerAddresses")).Status);
             // the customer's documents: a sales order started from the page is listed on it
-            string so = Saved(Submit(Open(Link(page, "New sales order")), "/salesorder/Edit", "LocationRef", "1"), "salesorder");
+            string so = Saved(Submit(Open(Link(page, "New sales order")), "/salesorder/Edit", "LocationRef", "10"), "salesorder");
             Assert.Contains("/salesorder/Details/" + so + "\"", Open(Link(page, "CustomerSalesOrders")));
         }
 

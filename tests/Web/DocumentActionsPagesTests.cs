@@ -137,7 +137,7 @@ namespace Tests.Web
         /// <summary>A new sales order (or quote) of the customer, made through its page's form; its number.</summary>
         private int NewOrder(int customer, string controller = "salesorder")
         {
-            return NewId(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "", "CustomerPO", "DA-" + Guid.NewGuid().ToString("N").Substring(0, 6), "LocationRef", "1").Location, "/" + controller + "/Details/");
+            return NewId(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "", "CustomerPO", "DA-" + Guid.NewGuid().ToString("N").Substring(0, 6), "LocationRef", "10").Location, "/" + controller + "/Details/");
         }
 
         /// <summary>A line added through the details page's Add line form; the page after.</summary>
@@ -165,11 +165,11 @@ namespace Tests.Web
             }
             string vendor = "DA Vendor " + tag;
             int vendorId = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendor).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendorId.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendorId.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             AddLine("purchaseorder", po, gear, "8", "1.50");
             string poPage = AddLine("purchaseorder", po, cog, "2", "4");
             Assert.Equal(20m, Value(poPage, "TotalAmount"));
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             AddLine("adjustment", adjustment, gear, "10");
             string adjusted = AddLine("adjustment", adjustment, cog, "6");
             Assert.Equal(new[] { 10m, 6m }, new[] { decimal.Parse(Row(Lines(adjusted), "Gear " + tag)["Quantity"]), decimal.Parse(Row(Lines(adjusted), "Cog " + tag)["Quantity"]) });
@@ -269,10 +269,10 @@ namespace Tests.Web
         public void ShipDocLineFilledFromTheAvailableInventoryList()
         {
             int item = NewItem("Spool " + tag), order = NewOrder(NewCustomer());
-            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "2");
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, "2");
             AddLine("salesorder", order, item, "3", "9");
             int doc = NewId(Get("/shipdoc/createFromSO?docNo=" + order).Location, "/shipdoc/Details/");   // 2 of the 3 ordered: what is at hand
-            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "5");
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, "5");
             string line = Regex.Match(Regex.Matches(Lines(Open("/shipdoc/Details/" + doc)), "<tr>[\\s\\S]*?</tr>").Cast<Match>().First(r => r.Value.Contains(">Spool " + tag + "<")).Value, "lineId=(\\d+)").Groups[1].Value;  // the line's own links name it
             string editor = Open("/lineitem/Edit?docNo=" + doc + "&tranType=4&lineId=" + line + "&lineType=ShipDocLineItem");   // the line's editor
             string available = Open(Link(editor, "/lineitem/GetAvailableInventory/"));
@@ -286,7 +286,7 @@ namespace Tests.Web
         public void ShipDocMadeForOneDateGroupOfATwoDateOrder()
         {
             int order = NewOrder(NewCustomer()), early = NewItem("Anchor " + tag), late = NewItem("Buoy " + tag);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             AddLine("adjustment", adjustment, early, "5");
             AddLine("adjustment", adjustment, late, "5");
             AddLine("salesorder", order, early, "3", "20");
@@ -306,7 +306,7 @@ namespace Tests.Web
         public void CustomerReturnMadeFromAShipDoc()
         {
             int order = NewOrder(NewCustomer()), oar = NewItem("Oar " + tag), net = NewItem("Net " + tag);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             AddLine("adjustment", adjustment, oar, "5");
             AddLine("adjustment", adjustment, net, "5");
             AddLine("salesorder", order, oar, "3", "20");
@@ -323,7 +323,7 @@ namespace Tests.Web
         private int NewBatch(int customer)
         {
             string memo = "DA batch " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Submit(Open("/fulfillmentbatch/Edit/0"), "", "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
+            Submit(Open("/fulfillmentbatch/Edit/0"), "", "LocationRef", "10", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
             Newtonsoft.Json.Linq.JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
             for (int i = 0; i < 60 && (batch == null || Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"); i++)
             {
@@ -339,7 +339,7 @@ namespace Tests.Web
         public void FulfilmentBatchListsItsOwnOrdersExcludesOneAndFillsTheRest()
         {
             int item = NewItem("Crank " + tag), customer = NewCustomer(), other = NewCustomer();
-            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "10");
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, "10");
             var orders = new[] { customer, customer, other }.Select(c =>
             {
                 int order = NewOrder(c);

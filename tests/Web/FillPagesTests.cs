@@ -71,7 +71,7 @@ namespace Tests.Web
 
         private string NewOrder(string customer, string item, string quantity)
         {
-            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "1"), "/salesorder/Details/");
+            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "10"), "/salesorder/Details/");
             Open("/salesorder/Details/" + order);
             Open("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + order + "&tranType=7&parentId=0");
             site.Post("/lineitem/SaveItemToDoc", "DocNo=" + order + "&TranType=7&Id=" + item + "&Quantity=" + quantity + "&Price=9", cookies);
@@ -87,7 +87,7 @@ namespace Tests.Web
         /// <summary>A line of the item on a new adjustment, opened in its editor as AddItemToDoc leads there.</summary>
         private string AdjustmentLine(string item, string quantity)
         {
-            string adjustment = Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "1"), "/adjustment/Details/");
+            string adjustment = Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "10"), "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             string added = Open("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
             if (quantity == null) return Open((string)JObject.Parse(added)["Url"]);
@@ -121,7 +121,7 @@ namespace Tests.Web
             string order = NewOrder(customer, item, "2");
             Saved(Submit(Open("/salesorder/Edit/" + order), "StatusRef", "28"), "/salesorder/Details/");  // Approved
             string memo = "Fill batch " + tag;
-            Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
+            Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "10", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
             JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
             for (int i = 0; i < 60 && (batch == null || Open("/fulfillmentbatch/IsAnyJobRunning") != "false"); i++)
             {

@@ -97,7 +97,7 @@ namespace Tests.Web
             string add = Open("/item/Add");
             SiteResponse saved = Submit(Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "Name", name, "StdCost", cost);
             int item = int.Parse(Regex.Match(saved.Body ?? "", "^\"/item/Details/(\\d+)\"$").Groups[1].Value);
-            int doc = SaveDoc("adjustment", "LocationRef", "1");
+            int doc = SaveDoc("adjustment", "LocationRef", "10");
             Open("/adjustment/Details/" + doc);
             string tran = ((int)RecordType.Adjustment).ToString();
             Assert.DoesNotContain("\"Title\":\"Error\"", Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=0").Body);
@@ -111,7 +111,7 @@ namespace Tests.Web
         {
             string name = "Cable Reel " + Guid.NewGuid().ToString("N").Substring(0, 6);
             int item = StockedItem(name, "10");
-            int count = SaveDoc("count", "LocationRef", "1");
+            int count = SaveDoc("count", "LocationRef", "10");
             Open("/count/Details/" + count);
             string lines = site.Post("/lists/getData", "Type=" + (int)RecordType.CountItem + "&ParentId=" + count + "&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=ItemRef.Name"
                 + "&Columns[1].DisplayOrder=2&Columns[1].PropertyName=Id&Sorts.Fields[0].PropertyName=Id&Sorts.Fields[0].Direction=Desc&Pagings.PageNumber=1&Pagings.RecordsPerPage=50", cookies).Body ?? "";
@@ -144,12 +144,12 @@ namespace Tests.Web
         {
             string name = "Pump Seal " + Guid.NewGuid().ToString("N").Substring(0, 6);
             int item = StockedItem(name, "4", "1.5");
-            int doc = SaveDoc("valueadjustment", "LocationRef", "1");
+            int doc = SaveDoc("valueadjustment", "LocationRef", "10");
             Open("/valueadjustment/Details/" + doc);
             string tran = ((int)RecordType.ValueAdjustment).ToString();
             string added = Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=" + tran + "&parentId=0").Body ?? "";
             Assert.True(added.Contains("\"FullName\":\"" + name + "\"") && added.Contains("\"TransactionType\":" + tran), added);
-            string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=1", cookies).Body ?? "";
+            string line = site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=" + tran + "&Id=" + item + "&Amount=20&LocationRef=10", cookies).Body ?? "";
             Assert.True(line.Contains("\"Amount\":20") && !line.Contains("\"Title\":\"Error\""), line + Log(line));
             string shown = Text(Open("/valueadjustment/Details/" + doc));
             Assert.Matches(name + "\\s.*?\\s6(\\.0+)?\\s+20\\.0000\\s+26\\.0000", shown);   // the line of 20.00: its value 6.00 before, 26.00 after   // the line of 20.00: its value 6.00 before, 26.00 after

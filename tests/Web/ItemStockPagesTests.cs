@@ -107,7 +107,7 @@ namespace Tests.Web
         public void PartReceivedFromItsPurchaseOrderShowsItsStatsAndItsStockOnItsInventoryTab()
         {
             int crate = NewItem("Crate " + tag), pallet = NewItem("Pallet " + tag);
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", NewVendor("Dock Supply").ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", NewVendor("Dock Supply").ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             AddLine(po, crate, "4");
             AddLine(po, pallet, "6");
             string before = Open("/item/Details/" + crate);

@@ -132,9 +132,9 @@ namespace Tests.Web
             string name = "Client " + tag, widget = "Widget " + tag;
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
             int item = NewItem(widget);
-            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Depot " + tag).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             foreach (var doc in new[] { new { page = "/salesorder/Details/" + so, amount = "Price" }, new { page = "/purchaseorder/Details/" + po, amount = "Cost" } })
             {
                 AddLine(Open(doc.page), "Id", item.ToString(), "Quantity", "3", doc.amount, "12.5");
@@ -184,7 +184,7 @@ namespace Tests.Web
             string list = Regex.Match(Open("/kit/Detail/" + kit), "<h3>Selections of Seat</h3>[\\s\\S]*?</div>").Value;
             Assert.Contains("updated", Submit(Open(Link(list, "/kit/EditKitSelection/0?", "New")), "", "ItemRef", NewItem("Cushion " + tag).ToString(), "QuantityPer", "1", "IsDefault", "true").Body);
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
-            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             AddLine(Open("/salesorder/Details/" + so), "Id", NewItem(widget).ToString(), "Quantity", "2", "Price", "3");
             string wizard = Open("/kitwizard/doc", Submit(Open("/salesorder/Details/" + so), "kitwizard/doc", "itemId", kit.ToString()));
             string json = System.Net.WebUtility.HtmlDecode(Regex.Match(wizard, "<textarea name=\"json\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value);
@@ -199,12 +199,12 @@ namespace Tests.Web
         {
             string widget = "Widget " + tag, shelf = "Shelf " + tag;
             int item = NewItem(widget);
-            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=10&id=0"), "", "Name", shelf).Body);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Func<string> lines = () => Lines(Open("/adjustment/Details/" + adjustment));
             AddLine(Open("/adjustment/Details/" + adjustment), "Id", item.ToString(), "Quantity", "0");
             string bin = Open(LineLink(lines(), widget, "edit-bin"));
-            string shelfId = Regex.Match(Open("/bins/ChildList?nameId=1"), "data-id=\"(\\d+)\">\\s*<td>" + shelf + "<").Groups[1].Value;
+            string shelfId = Regex.Match(Open("/bins/ChildList?nameId=10"), "data-id=\"(\\d+)\">\\s*<td>" + shelf + "<").Groups[1].Value;
             Assert.Contains("countedQunatity\\\":\\\"10\\\"", Submit(bin, "", "BinRef", shelfId, "Quantity", "10").Body);
             Assert.Contains("Delete bin " + shelf, lines());
             Assert.Contains("\"Type\":1", Get(LineLink(lines(), widget, "delete-bin")).Body);   // a save result
@@ -220,11 +220,11 @@ namespace Tests.Web
             string add = Open("/repairorder/Add");
             int ro = NewId(Submit(Open("/repairorder/Add", Submit(add, "", "CustomerRef", customer.ToString())), "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
             string items = Open(Link(Open("/repairorder/Details/" + ro), "/repairorder/ItemChildList?"));
-            Assert.Contains("\"NewId\":", Submit(Open(Link(items, "/repairorder/EditRepairOrderItem", "New")), "", "ItemRef", NewItem("Pump " + tag).ToString(), "Quantity", "1", "LocationRef", "1").Body);
+            Assert.Contains("\"NewId\":", Submit(Open(Link(items, "/repairorder/EditRepairOrderItem", "New")), "", "ItemRef", NewItem("Pump " + tag).ToString(), "Quantity", "1", "LocationRef", "10").Body);
             int line = NewId(Link(Open("/repairorder/Details/" + ro), "/repairorder/EditRepairOrderItem/"), "/repairorder/EditRepairOrderItem/");
             // a component of the line, an item in stock (lineitem/AddItemToDoc with the line as parent, SaveItemToDoc), as the tries add one
             int item = NewItem(seal);
-            int stock = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int stock = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             AddLine(Open("/adjustment/Details/" + stock), "Id", item.ToString(), "Quantity", "5");
             Open("/repairorder/Details/" + ro);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + ro + "&tranType=640&parentId=" + line);
@@ -240,11 +240,11 @@ namespace Tests.Web
         {
             string pump = "Pump Seal " + tag;
             int item = NewItem(pump);
-            int stock = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int stock = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             AddLine(Open("/adjustment/Details/" + stock), "Id", item.ToString(), "Quantity", "4");
             int doc = NewId(Submit(Open("/valueadjustment/Edit/0")).Location, "/valueadjustment/Details/");
             string page = Open("/valueadjustment/Details/" + doc);
-            AddLine(page, "Id", item.ToString(), "Amount", "20", "LocationRef", "1");
+            AddLine(page, "Id", item.ToString(), "Amount", "20", "LocationRef", "10");
             Assert.Equal(20m, decimal.Parse(Row(Lines(Open("/valueadjustment/Details/" + doc)), pump)["Amount"]));
         }
 
@@ -254,7 +254,7 @@ namespace Tests.Web
             string nut = "Nut " + tag;
             int item = NewItem(nut);
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Nut Depot " + tag).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             Func<string> page = () => Open("/purchaseorder/Details/" + po);
             AddLine(page(), "Id", item.ToString(), "Quantity", "6", "Cost", "2");
             Assert.Contains("\"TotalRecords\":", Get(LineLink(Lines(page()), nut, "delete")).Body);

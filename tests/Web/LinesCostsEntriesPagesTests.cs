@@ -103,7 +103,7 @@ namespace Tests.Web
 
         private int NewPurchaseOrder(int vendor)
         {
-            return NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            return NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace Tests.Web
             string name = "Gear " + tag, client = "Typed Client " + tag;
             int item = NewItem(name);
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", client, "Name", client).Body, "/customer/Details/");
-            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             int po = NewPurchaseOrder(NewVendor("Gear Depot " + tag));
             foreach (var doc in new[] { new { No = order, Page = "/salesorder/Details/", Type = 7, Amount = "Price" }, new { No = po, Page = "/purchaseorder/Details/", Type = 6, Amount = "Cost" } })
             {
@@ -153,7 +153,7 @@ namespace Tests.Web
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
             int ro = NewId(Submit(Open("/repairorder/Add", Submit(Open("/repairorder/Add"), "", "CustomerRef", customer.ToString())), "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
             string items = Open(Link(Open("/repairorder/Details/" + ro), "/repairorder/ItemChildList?"));
-            Assert.Contains("\"NewId\":", Submit(Open(Link(items, "/repairorder/EditRepairOrderItem", "New")), "", "ItemRef", NewItem("Pump " + tag).ToString(), "Quantity", "1", "LocationRef", "1").Body);
+            Assert.Contains("\"NewId\":", Submit(Open(Link(items, "/repairorder/EditRepairOrderItem", "New")), "", "ItemRef", NewItem("Pump " + tag).ToString(), "Quantity", "1", "LocationRef", "10").Body);
             string page = Open("/repairorder/Details/" + ro);
             int line = NewId(Link(page, "/repairorder/EditRepairOrderItem/"), "/repairorder/EditRepairOrderItem/");
             // the line's Add component form: the line as ParentId, the item's defaults asked with the line as parentId

@@ -101,7 +101,7 @@ namespace Tests.Web
         {
             string name = "Stocked " + tag;
             int item = NewItem(name);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
             site.Post("/lineitem/SaveItemToDoc", "DocNo=" + adjustment + "&TranType=1&Id=" + item + "&Quantity=12&Cost=0&Price=0", cookies);
@@ -128,7 +128,7 @@ namespace Tests.Web
             string edit = Open("/repairorder/Add", site.Post("/repairorder/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value) + "&docNo=0&CustomerRef=" + customer, cookies));
             ro = NewId(Submit(edit, "", "CustomerPO", "RO " + tag).Location, "/repairorder/Details/");
             Open("/repairorder/Details/" + ro);
-            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", item.ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1", "svLotSer", serial).Body);
+            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", item.ToString(), "Quantity", "1", "LocationRef", "10", "BinRef", "1", "svLotSer", serial).Body);
             return Open("/repairorder/Details/" + ro);
         }
 

@@ -199,7 +199,7 @@ namespace Tests.Web
                 "formContainer=" + Uri.EscapeDataString(JObject.Parse(saved)["FormContainer"].ToString()), cookies).Body);
 
             string customer = NewCustomer();
-            string order = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "LocationRef", "1"), "/salesorder/Details/(\\d+)").Groups[1].Value;
+            string order = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "LocationRef", "10"), "/salesorder/Details/(\\d+)").Groups[1].Value;
             Assert.NotEqual("", order);
             Assert.Contains("tr.editable_color{background : #1a2b3c}", Open("/TemplateProcessor?templateId=" + form + "&recordType=7&recordId=" + order));
         }

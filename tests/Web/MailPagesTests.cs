@@ -110,7 +110,7 @@ namespace Tests.Web
             {
                 string name = "Cust " + Guid.NewGuid().ToString("N").Substring(0, 6), po = "PO-" + Guid.NewGuid().ToString("N").Substring(0, 6);
                 string customer = Regex.Match(Submit(Open("/customer/Edit/0"), null, "FullName", name, "Name", name, "CompanyName", name).Body, "/customer/Details/(\\d+)").Groups[1].Value;
-                string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "CustomerPO", po, "LocationRef", "1").Location, "/salesorder/Details/(\\d+)").Groups[1].Value;
+                string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "CustomerPO", po, "LocationRef", "10").Location, "/salesorder/Details/(\\d+)").Groups[1].Value;
                 // the e-mail template, made in its editor; merge fields name the order the template processor loads
                 string template = "Order mail " + po;
                 Submit(Open("/profile/e?rectype=MailTemplate&id=0"), "/profile/e?rectype=MailTemplate&id=0", "Name", template, "RecordType", "SalesOrder",

@@ -85,7 +85,7 @@ namespace Tests.Web
             string name = Unique("NF Cust ");
             string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body ?? "",
                 "^\"/customer/Details/(\\d+)\"$").Groups[1].Value;
-            SiteResponse saved = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("NF-"), "LocationRef", "1");
+            SiteResponse saved = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("NF-"), "LocationRef", "10");
             Assert.True(saved.Status == 302 && saved.Location.StartsWith("/salesorder/Details/"), saved.Status + " " + saved.Body);
             return saved.Location.Substring("/salesorder/Details/".Length);
         }

@@ -124,7 +124,7 @@ namespace Tests.Web
             string name = "HE Cust " + tag;
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.Addr1", "12 Harbour Road",
                 "PrimaryShipAddress.Addr1", "12 Harbour Road", "ItemSalesTaxRef", "").Body, "/customer/Details/");
-            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "LocationRef", "1").Location, "/salesorder/Details/");
+            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "LocationRef", "10").Location, "/salesorder/Details/");
             string printed = Open(Regex.Match(Open("/salesorder/Details/" + order), "<li>HE " + tag + ":\\s*<a href=\"([^\"]*)\" class=\"print-html\"").Groups[1].Value);
             Assert.Contains("<body class=\"editable_font\">", printed);   // where .editable_font{font-family : Courier New} applies
             Assert.Contains(".editable_font{font-family : Courier New}", printed);
@@ -180,7 +180,7 @@ namespace Tests.Web
         public void LinesAddBinEditorShowsTheBinAndQuantityOnly()
         {
             int item = NewItem("Bin " + tag);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Assert.Contains("\"Id\":", Submit(Open("/adjustment/Details/" + adjustment), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "0").Body);
             string editor = Open(Link(Open("/adjustment/Details/" + adjustment), "/lineitem/EditBin/"));
             Assert.Equal(new[] { "BinRef", "Quantity" }, Regex.Matches(Regex.Match(editor, "<form action=\"/lineitem/SaveBin\"[\\s\\S]*?</form>").Value, "<label for=\"([^\"]+)\">").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());

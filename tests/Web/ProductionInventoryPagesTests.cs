@@ -108,7 +108,7 @@ namespace Tests.Web
             Assert.DoesNotContain("class=\"edit\"", page);
             // a step of its own (profile/e, rectype Step) added through the page's step editor, then a component through its
             string stepName = "Varnish " + tag;
-            Saved(Submit(Open("/profile/e?rectype=Step&id=0"), "", "Name", stepName, "LocationRef", "1"));
+            Saved(Submit(Open("/profile/e?rectype=Step&id=0"), "", "Name", stepName, "LocationRef", "10"));
             string stepEditor = Open(Link(page, "/bom/EditBOMStep/", "Add step"));
             Saved(Submit(stepEditor, "", "StepRef", Regex.Match(stepEditor, "<option value=\"(\\d+)\">" + stepName + "<").Groups[1].Value, "TimeToComplete", "2"));
             page = Open(bomPage);
@@ -183,7 +183,7 @@ namespace Tests.Web
         {
             string name = "Studio " + tag;
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
-            so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             return Open("/salesorder/Details/" + so);
         }
 
@@ -240,7 +240,7 @@ namespace Tests.Web
             Saved(Submit(editor, "", "Name", recount, "RecordType", option("RecordType", "Count"), "StatusType", option("StatusType", "Processing"), "DisplayOrder", "3"));
             foreach (string[] doc in new[] { new[] { "count", recount }, new[] { "adjustment", "Closed" } })
             {
-                int no = NewId(Submit(Open("/" + doc[0] + "/Edit/0"), "", "LocationRef", "1").Location, "/" + doc[0] + "/Details/");
+                int no = NewId(Submit(Open("/" + doc[0] + "/Edit/0"), "", "LocationRef", "10").Location, "/" + doc[0] + "/Details/");
                 string page = Open("/" + doc[0] + "/Details/" + no);
                 if (doc[0] == "adjustment") page = AddLine(1, no, NewItem("Shim " + tag), "3");   // an adjustment closes with its lines
                 Assert.Equal("Processing", Field(page, "StatusRef"));
@@ -248,7 +248,7 @@ namespace Tests.Web
                 Assert.Equal(doc[1], Field(Open("/" + doc[0] + "/Details/" + no), "StatusRef"));
             }
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Revisions " + tag).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             string order = Open("/purchaseorder/Details/" + po);
             Assert.Equal("1", Field(order, "Revision"));
             Get(Link(order, "/utils/ChangeRevision", "New revision (now 1)"));
@@ -270,7 +270,7 @@ namespace Tests.Web
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Freight Co " + tag).Body, "/vendor/Details/");
             first = "Crate " + tag;
             second = "Pallet " + tag;
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             AddLine(6, po, NewItem(first), "4", "2");
             AddLine(6, po, NewItem(second), "6", "3");
             return NewId(Submit(Open("/receiver/Add"), "", "VendorRef", vendor.ToString(), "POs", po.ToString()).Location, "/receiver/Edit/");
@@ -296,11 +296,11 @@ namespace Tests.Web
             string name = "Valve Body " + tag;
             int item = NewItem(name, "Parts", "StdCost", "1.5");
             foreach (string quantity in new[] { "4", "6" })   // two stock sources
-                AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, quantity, "1.5");
-            int doc = NewId(Submit(Open("/valueadjustment/Edit/0"), "", "LocationRef", "1").Location, "/valueadjustment/Details/");
+                AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, quantity, "1.5");
+            int doc = NewId(Submit(Open("/valueadjustment/Edit/0"), "", "LocationRef", "10").Location, "/valueadjustment/Details/");
             Open("/valueadjustment/Details/" + doc);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + doc + "&tranType=21&parentId=0");
-            Assert.Contains("\"Amount\":0", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=21&Id=" + item + "&Amount=0&LocationRef=1", cookies).Body);
+            Assert.Contains("\"Amount\":0", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + doc + "&TranType=21&Id=" + item + "&Amount=0&LocationRef=10", cookies).Body);
             // an entry of 5 through the editor its page leads to (the script keeps NewValue = OldValue + Amount): shared by the two sources
             string editor = Open(Link(Open("/valueadjustment/Details/" + doc), "/lineitem/EditValueAdjustmetFillBin", "Add entry"));
             Assert.Contains("\"Type\":1,", Submit(editor, "", "Amount", "5", "NewValue", "5").Body);
@@ -327,7 +327,7 @@ namespace Tests.Web
             string name = "Gasket " + tag;
             int item = NewItem(name, "Parts", "ReorderPoint", "12", "ReorderAmount", "5");
             Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "", "VendorRef", vendor.ToString(), "Cost", "2", "IsDefault", "true");
-            AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, "3");
+            AddLine(1, NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, "3");
             SiteResponse saved = Submit(Open("/reorderanalysis/Edit/?id=0&rType=6"), "", "Name", "Points " + tag, "VendorRef", vendor.ToString(), "ItemGroupRef", "", "ClassRef", "");
             int analysis = NewId(Regex.Match(Open("/reorderanalysis", saved), "/reorderanalysis/Details/\\d+\">Points " + tag + "<").Value, "/reorderanalysis/Details/");
             for (int i = 0; i < 40 && Get("/reorderanalysis/Details/" + analysis).Status != 200; i++) System.Threading.Thread.Sleep(250);   // run in the background

@@ -118,7 +118,7 @@ namespace Tests.Web
 
         private void Stock(int item, string quantity)
         {
-            SiteResponse saved = Submit(Open("/adjustment/Edit/0"), "LocationRef", "1");
+            SiteResponse saved = Submit(Open("/adjustment/Edit/0"), "LocationRef", "10");
             AddLine("adjustment", 1, int.Parse(Regex.Match(saved.Location ?? "", "(\\d+)$").Value), item, quantity);
         }
 
@@ -177,7 +177,7 @@ namespace Tests.Web
             int[] items = AssemblyOfTwoParts();
             int bom = (int)Rows("BOM").First(r => (int)r["ItemRef"]["Id"] == items[0])["Id"];
             string stepName = Unique("Paint");
-            int own = NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.Step + "&Id=0&Name=" + Uri.EscapeDataString(stepName) + "&LocationRef=1&IsActive=true", cookies));
+            int own = NewId(site.Post("/profile/s", "recordTypeId=" + (int)global::FenneNix.RecordTypeEnum.Step + "&Id=0&Name=" + Uri.EscapeDataString(stepName) + "&LocationRef=10&IsActive=true", cookies));
             string editor = Open("/bom/EditBOMStep?id=0&nameId=" + bom);
             Assert.Matches("<select name=\"UomRef\"[^>]*>[\\s\\S]*<option value=\"\\d+\" selected=\"selected\">Hour</option>", editor);
             int step = NewId(Submit(editor, "StepRef", own.ToString(), "TimeToComplete", "2"));
@@ -248,7 +248,7 @@ namespace Tests.Web
             int ro = int.Parse(Regex.Match(saved.Location, "(\\d+)$").Value);
             Open("/repairorder/Details/" + ro);
             int line = NewId(Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro),
-                "ItemRef", NewItem(Unique("Pump")).ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1"));
+                "ItemRef", NewItem(Unique("Pump")).ToString(), "Quantity", "1", "LocationRef", "10", "BinRef", "1"));
             int seal = NewItem(Unique("Seal")), gasket = NewItem(Unique("Gasket"));
             Stock(seal, "5");
             Stock(gasket, "5");
@@ -308,7 +308,7 @@ namespace Tests.Web
         {
             string name = Unique("Outfitters");
             string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body ?? "", "/customer/Details/(\\d+)").Groups[1].Value;
-            string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "1").Location ?? "", "/salesorder/Details/(\\d+)$").Groups[1].Value;
+            string so = Regex.Match(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("PO"), "LocationRef", "10").Location ?? "", "/salesorder/Details/(\\d+)$").Groups[1].Value;
             Open("/salesorder/Details/" + so);
             return so;
         }

@@ -165,14 +165,14 @@ namespace Tests.Web
         {
             int assembly = NewItem("Frame " + tag, "Assemblies"), part1 = NewItem("Rail " + tag), part2 = NewItem("Clip " + tag);
             int bom = (int)Rows("BOM").First(r => (int)r["ItemRef"]["Id"] == assembly)["Id"];
-            Submit(Open("/profile/e?rectype=Step&id=0"), "Name", "Weld " + tag, "LocationRef", "1");   // a second step, after Assembly
+            Submit(Open("/profile/e?rectype=Step&id=0"), "Name", "Weld " + tag, "LocationRef", "10");   // a second step, after Assembly
             string stepEditor = Open("/bom/EditBOMStep?id=0&nameId=" + bom);
             int step = NewId(Submit(stepEditor, "StepRef", Regex.Match(stepEditor, "<option value=\"(\\d+)\">Weld " + tag + "<").Groups[1].Value, "TimeToComplete", "1"));
             string component = Open("/bom/EditBOMComponent?id=0&nameId=" + step);
             NewId(Submit(component, "ItemRef", part1.ToString(), "QuantityPer", "2"));
             NewId(Submit(component, "ItemRef", part2.ToString(), "QuantityPer", "3"));
             Assert.Equal(2, Regex.Matches(Open("/bom/ChildList?parentType=5026&nameId=" + bom), "data-id=").Count);
-            int adjustment = IdIn(Submit(Open("/adjustment/Edit/0"), "LocationRef", "1").Location);
+            int adjustment = IdIn(Submit(Open("/adjustment/Edit/0"), "LocationRef", "10").Location);
             AddLine("adjustment", 1, adjustment, part1, "10");
             AddLine("adjustment", 1, adjustment, part2, "20");
             Assert.Equal(new[] { 0m, 10m, 20m }, Stock("OnHand", new[] { 0m, 10m, 20m }, assembly, part1, part2));
@@ -197,7 +197,7 @@ namespace Tests.Web
             int vendor = NewVendor("Harbor Supply " + tag), item = NewItem("Pin " + tag);
             string editor = Open(Link(Open("/vendor/Details/" + vendor), "New purchase order"));
             Assert.Matches("<select name=\"BillAddressRef\"[^>]*>\\s*<option value=\"\\d+\">", editor);   // the vendor's pay-to address
-            string details = Submit(editor, "LocationRef", "1").Location;
+            string details = Submit(editor, "LocationRef", "10").Location;
             int po = IdIn(details);
             Assert.Contains("Harbor Supply " + tag, Open(details));
             Assert.Contains(Rows("PurchaseOrder", "DocNo"), r => (int)r["DocNo"] == po);
@@ -217,7 +217,7 @@ namespace Tests.Web
             Assert.Contains("VP" + tag, Open(tab));
             string name = "Valley Buyer " + tag;
             int customer = IdIn(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body);
-            int so = IdIn(Submit(Open(Link(Open("/customer/Details/" + customer), "New sales order")), "CustomerPO", "V" + tag, "LocationRef", "1").Location);
+            int so = IdIn(Submit(Open(Link(Open("/customer/Details/" + customer), "New sales order")), "CustomerPO", "V" + tag, "LocationRef", "10").Location);
             AddLine("salesorder", 7, so, item, "3", "9");
             string made = Open(Link(Open("/salesorder/Details/" + so), "Create purchase orders"));
             Assert.Contains("<option value=\"" + vendor + "\" selected=\"selected\">", made);

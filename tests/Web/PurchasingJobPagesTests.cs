@@ -120,7 +120,7 @@ namespace Tests.Web
 
         private int Stock(int item, string quantity)
         {
-            int adjustment = SaveDoc("adjustment", "LocationRef", "1");
+            int adjustment = SaveDoc("adjustment", "LocationRef", "10");
             AddLine(adjustment, RecordType.Adjustment, item, quantity);
             return adjustment;
         }
@@ -129,7 +129,7 @@ namespace Tests.Web
         private int NewPO(int vendor, params object[] lines)
         {
             string add = Open("/purchaseorder/Add");
-            string details = Submit(Open("/purchaseorder/Add", Submit(add, "VendorRef", vendor.ToString())), "LocationRef", "1").Location;
+            string details = Submit(Open("/purchaseorder/Add", Submit(add, "VendorRef", vendor.ToString())), "LocationRef", "10").Location;
             int po = Opened(details);
             for (int i = 0; i + 2 < lines.Length; i += 3) AddLine(po, RecordType.PurchaseOrder, (int)lines[i], (string)lines[i + 1], (string)lines[i + 2]);
             return po;
@@ -235,7 +235,7 @@ namespace Tests.Web
         {
             int washer = NewItem("Washer " + tag, "StdCost", "2");
             Stock(washer, "12");
-            int count = SaveDoc("count", "LocationRef", "1");
+            int count = SaveDoc("count", "LocationRef", "10");
             Open("/count/Details/" + count);
             // finished with nothing counted: refused, and no adjustment is left behind
             Assert.StartsWith("/notification", Get("/count/Finalize?DocNo=" + count).Location);
@@ -273,7 +273,7 @@ namespace Tests.Web
             Assert.Single(suggested);   // its own run's items only
             JToken row = Of(suggested, item);
             Assert.Equal(new[] { 4m, 10m, 5m }, new[] { (decimal)row["Available"], (decimal)row["ReorderPoint"], (decimal)row["OrderQuantity"] });   // the reorder amount (no maximum)
-            Assert.Equal("true", Get("/reorderanalysis/CreateOrders?list=" + row["Id"] + "&id=" + analysis + "&rType=6&useSuggestedQty=false&addToExistingDoc=false&locId=1").Body);
+            Assert.Equal("true", Get("/reorderanalysis/CreateOrders?list=" + row["Id"] + "&id=" + analysis + "&rType=6&useSuggestedQty=false&addToExistingDoc=false&locId=10").Body);
             int made = (int)Rows("Type=PurchaseOrder", "DocNo").First(r => (int)r["VendorRef"]["Id"] == vendor)["DocNo"];
             string po = Open("/purchaseorder/Details/" + made);
             Assert.Equal("5", Cell(po, "Gasket " + tag, "Quantity"));
@@ -303,7 +303,7 @@ namespace Tests.Web
             Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "VendorRef", vendor.ToString(), "Cost", "4", "IsDefault", "true");
             string name = "Link Buyer " + tag;
             int customer = IdIn(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body);
-            string order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", "L" + tag, "LocationRef", "1").Location;
+            string order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "CustomerPO", "L" + tag, "LocationRef", "10").Location;
             int so = Opened(order);
             AddLine(so, RecordType.SalesOrder, item, "3", "9");
             string made = Open("/purchaseorder/CreateLinkedPOs?recordType=7&docNos=" + so);

@@ -138,7 +138,7 @@ namespace Tests.Web
         public void PurchaseOrderLinesShowTheirListsColumns()
         {
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "RP Vendor " + tag).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             string lines = Regex.Match(AddLine("purchaseorder", po, NewItem("RP Bolt " + tag), "10", "2.5"), "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value;
             Assert.Equal(new[] { "Item ref", "Description", "Quantity", "Quantity filled", "Uom ref", "Cost", "Cost ext" }, Regex.Matches(lines, "<th data-property=\"[^\"]*\">([^<]*)</th>").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Matches("<td>RP Bolt " + tag + "</td>\\s*<td></td>\\s*<td>10[.0]*</td>\\s*<td>0[.0]*</td>\\s*<td>[^<]*</td>\\s*<td>2.50*</td>\\s*<td>25.0*</td>", lines);
@@ -148,7 +148,7 @@ namespace Tests.Web
         public void SalesOrderListShowsNumberCustomerDateStatusAndTotal()
         {
             string name = "RP Cust " + tag;
-            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer(name)), "", "LocationRef", "1").Location, "/salesorder/Details/");
+            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer(name)), "", "LocationRef", "10").Location, "/salesorder/Details/");
             AddLine("salesorder", order, NewItem("RP Gear " + tag), "2", "20");
             string list = Open(Regex.Match(Open("/apphome"), "href=\"/*(salesorder)\"[^>]*>Salesorder</a>").Groups[1].Value.Insert(0, "/"));
             Assert.Contains("<th data-property=\"CustomerRef.Name\">Customer ref</th>", list);

@@ -107,7 +107,7 @@ namespace Tests.Web
 
         private int NewOrder(int vendor, params object[] lines)
         {
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             for (int i = 0; i + 1 < lines.Length; i += 2) AddLine("purchaseorder", 6, po, (int)lines[i], (string)lines[i + 1], "2");
             return po;
         }
@@ -169,7 +169,7 @@ namespace Tests.Web
             foreach (string name in new[] { "Batch Cust A " + tag, "Batch Cust B " + tag })
             {
                 string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name).Body, "/customer/Details/(\\d+)").Groups[1].Value;
-                int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "LocationRef", "1").Location, "/salesorder/Details/");
+                int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "LocationRef", "10").Location, "/salesorder/Details/");
                 AddLine("salesorder", 7, order, item, "1", "20");
                 Submit(Open("/salesorder/Edit/" + order), "", "StatusRef", "28");   // Approved
                 orders[customer] = order;
@@ -178,7 +178,7 @@ namespace Tests.Web
             string chosen = Regex.Match(Regex.Match(editor, "<select multiple=\"multiple\" data-filter=\"CustomersFilters\">[\\s\\S]*?</select>").Value,
                 "<option value=\"(\\d+)\">Batch Cust A " + tag + "<").Groups[1].Value;
             Assert.Contains("<input type=\"hidden\" name=\"CustomersFilters\" value=\"\" />", editor);
-            Submit(editor, "", "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + chosen + "]");   // as the page's script writes it
+            Submit(editor, "", "LocationRef", "10", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + chosen + "]");   // as the page's script writes it
             JToken saved = null;   // the batch's job runs in the background and saves the batch with its orders at its end
             for (int i = 0; i < 60 && (saved == null || Get("/fulfillmentbatch/IsAnyJobRunning").Body != "false"); i++)
             {

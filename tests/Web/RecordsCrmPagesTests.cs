@@ -182,8 +182,8 @@ namespace Tests.Web
         {
             string zeta = Unique("Z-bin"), alpha = Unique("A-bin");
             foreach (string bin in new[] { zeta, alpha })
-                Assert.Equal("The record has been updated.", Json(Submit(Open("/bins/Edit?nameId=1&id=0"), "/bins/", "Name", bin), "Message"));
-            string list = Text(Open("/bins/ChildList?nameId=1"));
+                Assert.Equal("The record has been updated.", Json(Submit(Open("/bins/Edit?nameId=10&id=0"), "/bins/", "Name", bin), "Message"));
+            string list = Text(Open("/bins/ChildList?nameId=10"));
             Assert.True(list.IndexOf(alpha, StringComparison.Ordinal) >= 0 && list.IndexOf(alpha, StringComparison.Ordinal) < list.IndexOf(zeta, StringComparison.Ordinal), list);
         }
 

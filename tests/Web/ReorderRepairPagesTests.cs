@@ -104,7 +104,7 @@ namespace Tests.Web
             string name = "Valve " + tag;
             int item = NewItem(name, "ReorderPoint", "12", "ReorderAmount", "5");
             Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "", "VendorRef", vendor.ToString(), "Cost", "3.50", "IsDefault", "true");
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
             site.Post("/lineitem/SaveItemToDoc", "DocNo=" + adjustment + "&TranType=1&Id=" + item + "&Quantity=3&Cost=0&Price=0", cookies);   // 3 on hand
@@ -134,7 +134,7 @@ namespace Tests.Web
             Open("/repairorder/Details/" + ro);
             item = "Pump " + name.Substring(14);
             itemId = NewItem(item, itemFields);
-            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", itemId.ToString(), "Quantity", "1", "LocationRef", "1", "BinRef", "1", "svLotSer", serial).Body);
+            Assert.Contains("\"NewId\":", Submit(Open("/repairorder/EditRepairOrderItem?id=0&nameId=" + ro), "", "ItemRef", itemId.ToString(), "Quantity", "1", "LocationRef", "10", "BinRef", "1", "svLotSer", serial).Body);
             return Open("/repairorder/Details/" + ro);
         }
 

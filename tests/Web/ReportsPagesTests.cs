@@ -101,7 +101,7 @@ namespace Tests.Web
             string customer = Regex.Match(site.Post("/customer/Edit/0", string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Body,
                 "/customer/Details/(\\d+)").Groups[1].Value;
             fields = Form(Open("/salesorder/AddFromCustomer?custId=" + customer), "/salesorder/Edit", "LocationRef");
-            fields["LocationRef"] = "1";
+            fields["LocationRef"] = "10";
             string order = Regex.Match(site.Post("/salesorder/Edit", string.Join("&", fields.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), cookies).Location ?? "",
                 "/salesorder/Details/(\\d+)").Groups[1].Value;
             Assert.NotEqual("", order);

@@ -153,7 +153,7 @@ namespace Tests.Web
             int v1 = NewVendor("Ace Supply " + tag, itemA, itemB), v2 = NewVendor("Best Supply " + tag, itemA);
             string name = "RFQ Buyer " + tag;
             int customer = IdIn(Submit(Open("/customer/Edit/0"), "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body);
-            int doc = IdIn(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "CustomerPO", "R" + tag, "LocationRef", "1").Location);
+            int doc = IdIn(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "CustomerPO", "R" + tag, "LocationRef", "10").Location);
             int lineOfA = AddLine(controller, tranType, doc, itemA, "5", "10");
             AddLine(controller, tranType, doc, itemB, "2", "20");
 

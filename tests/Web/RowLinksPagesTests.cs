@@ -179,7 +179,7 @@ namespace Tests.Web
         public void BinItemCustomerImageAndRelationEditedFromTheirTabs()
         {
             // a location's bin, added and renamed from the location's Bins tab
-            string bins = Tab(Open("/location/Details/1"), "LocationBins");
+            string bins = Tab(Open("/location/Details/10"), "LocationBins");
             Assert.Contains("updated", Submit(Open(AddLink(Open(bins))), "", "Name", "Shelf " + tag).Body);
             Assert.Contains("updated", Submit(Open(RowLink(Open(bins), "Shelf " + tag, "edit")), "", "Name", "Rack " + tag).Body);
             Assert.Contains(">Rack " + tag + "<", Open(bins));
@@ -206,7 +206,7 @@ namespace Tests.Web
         private int StockedItem(string name, string quantity)
         {
             int item = NewItem(name);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
             site.Post("/lineitem/SaveItemToDoc", "DocNo=" + adjustment + "&TranType=1&Id=" + item + "&Quantity=" + quantity + "&Cost=0&Price=0", cookies);
@@ -218,7 +218,7 @@ namespace Tests.Web
         {
             string name = "Gasket " + tag;
             StockedItem(name, "10");
-            int count = NewId(Submit(Open("/count/Edit/0"), "", "LocationRef", "1").Location, "/count/Details/");
+            int count = NewId(Submit(Open("/count/Edit/0"), "", "LocationRef", "10").Location, "/count/Details/");
             string items = Tab(Open("/count/Details/" + count), "CountItems");
             Assert.Contains("updated", Submit(Open(RowLink(Open(items), name, "edit")), "", "QuantityCounted", "7").Body);
             Assert.Equal(new[] { "10.0000", "7.0000" }, new[] { Row(Open(items), name)["QuantityInSystem"], Row(Open(items), name)["QuantityCounted"] });
@@ -261,7 +261,7 @@ namespace Tests.Web
         public void SalesOrderLineEditedFilledAndDeletedFromTheOrdersPage()
         {
             int customer = NewCustomer("Line Client " + tag), widget = NewItem("Widget " + tag), spare = NewItem("Spare " + tag);
-            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             Open("/salesorder/Details/" + so);
             AddLine(so, 7, widget, "3");
             AddLine(so, 7, spare, "1");
@@ -281,12 +281,12 @@ namespace Tests.Web
             Assert.DoesNotContain("Spare " + tag, lines());
             // the widget's bin filled: an adjustment's line of it, its Add bin (lineitem/EditBin) posted with a new shelf and 10,
             // from which the order's ship doc (its Create ship doc) then ships the 5
-            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", "Shelf " + tag).Body);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=10&id=0"), "", "Name", "Shelf " + tag).Body);
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             AddLine(adjustment, 1, widget, "0");
             string bin = Open(RowLink(Open("/adjustment/Details/" + adjustment), "Widget " + tag, "edit-bin"));
-            string shelf = Regex.Match(Open("/bins/ChildList?nameId=1"), "data-id=\"(\\d+)\">\\s*<td>Shelf " + tag + "<").Groups[1].Value;
+            string shelf = Regex.Match(Open("/bins/ChildList?nameId=10"), "data-id=\"(\\d+)\">\\s*<td>Shelf " + tag + "<").Groups[1].Value;
             Assert.Contains("countedQunatity\\\":\\\"10\\\"", Submit(bin, "", "BinRef", shelf, "Quantity", "10").Body);
             Assert.Equal("10.0000", Row(Lines(Open("/adjustment/Details/" + adjustment)), "Widget " + tag)["Quantity"]);
             string ship = Open("/shipdoc/Details/", Get(Link(Open("/salesorder/Details/" + so), "/shipdoc/createFromSO?")));
@@ -307,7 +307,7 @@ namespace Tests.Web
         public void PaymentDeletedFromItsRow()
         {
             // a check of 30 on an order of 3 x 12.50, received through the order's payment form, deleted from its Payments tab's row
-            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer("Pay Client " + tag)), "", "CustomerPO", "PO " + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + NewCustomer("Pay Client " + tag)), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             Open("/salesorder/Details/" + so);
             AddLine(so, 7, NewItem("Crank " + tag), "3");
             string form = Open(Link(Open("/salesorder/Details/" + so), "/payment/Edit?"));
@@ -330,7 +330,7 @@ namespace Tests.Web
             Submit(Open("/itemvendor/Edit?parentType=1&nameId=" + item + "&id=0"), "", "VendorRef", vendor.ToString(), "Cost", "2", "IsDefault", "true");
             Func<string, int> stock = quantity =>
             {
-                int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+                int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
                 Open("/adjustment/Details/" + adjustment);
                 AddLine(adjustment, 1, item, quantity);
                 return adjustment;

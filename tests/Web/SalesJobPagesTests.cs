@@ -111,7 +111,7 @@ namespace Tests.Web
 
         private string NewOrder(string customer, string controller = "salesorder")
         {
-            return Saved(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("SJ-"), "LocationRef", "1"), "/" + controller + "/Details/");
+            return Saved(Submit(Open("/" + controller + "/AddFromCustomer?custId=" + customer), "CustomerPO", Unique("SJ-"), "LocationRef", "10"), "/" + controller + "/Details/");
         }
 
         /// <summary>A line added from the document's details page (lineitem/AddItemToDoc, SaveItemToDoc); its id.</summary>
@@ -126,7 +126,7 @@ namespace Tests.Web
 
         private void Stock(string item, string quantity)
         {
-            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "1"), "/adjustment/Details/"), item, quantity, "0");
+            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "10"), "/adjustment/Details/"), item, quantity, "0");
         }
 
         private string ShipDoc(string order)
@@ -188,7 +188,7 @@ namespace Tests.Web
                 Saved(Submit(Open("/salesorder/Edit/" + order), "StatusRef", "28"), "/salesorder/Details/");  // Approved
                 return order;
             }).ToList();
-            Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "1", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
+            Submit(Open("/fulfillmentbatch/Edit/0"), "LocationRef", "10", "PromiseDate", "12/31/2030", "Memo", memo, "CustomersFilters", "[" + customer + "]");
             JToken batch = null;   // the batch's job runs in the background and saves the batch with its orders at its end
             for (int i = 0; i < 60 && (batch == null || Open("/fulfillmentbatch/IsAnyJobRunning") != "false"); i++)
             {

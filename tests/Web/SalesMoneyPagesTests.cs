@@ -95,7 +95,7 @@ namespace Tests.Web
 
         private string NewOrder(string customer)
         {
-            return Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "CustomerPO", Unique("SM-"), "LocationRef", "1"), "/salesorder/Details/");
+            return Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), null, "CustomerPO", Unique("SM-"), "LocationRef", "10"), "/salesorder/Details/");
         }
 
         /// <summary>A line added from the document's details page (lineitem/AddItemToDoc, SaveItemToDoc).</summary>
@@ -108,7 +108,7 @@ namespace Tests.Web
 
         private void Stock(string item, string quantity)
         {
-            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), null, "LocationRef", "1"), "/adjustment/Details/"), item, quantity, "0");
+            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), null, "LocationRef", "10"), "/adjustment/Details/"), item, quantity, "0");
         }
 
         private string ShipDoc(string order)

@@ -108,7 +108,7 @@ namespace Tests.Web
 
         private string NewSalesOrder(string customer, string po)
         {
-            return Saved(Save("/salesorder/AddFromCustomer?custId=" + customer, "CustomerPO", po, "LocationRef", "1"), "/salesorder/Details/");
+            return Saved(Save("/salesorder/AddFromCustomer?custId=" + customer, "CustomerPO", po, "LocationRef", "10"), "/salesorder/Details/");
         }
 
         /// <summary>An item of the group Parts, as item/Add and its edit form make it.</summary>
@@ -135,7 +135,7 @@ namespace Tests.Web
         /// <summary>Stock of the item at hand: an inventory adjustment of the main warehouse.</summary>
         private void Stock(string item, string quantity)
         {
-            string adjustment = Saved(Save("/adjustment/Edit/0", "LocationRef", "1"), "/adjustment/Details/");
+            string adjustment = Saved(Save("/adjustment/Edit/0", "LocationRef", "10"), "/adjustment/Details/");
             AddLine("adjustment", RecordType.Adjustment, adjustment, item, quantity);
         }
 
@@ -240,7 +240,7 @@ namespace Tests.Web
             string customer = NewCustomer(Unique("Acme"));
             string note = Unique("Back");
             SiteResponse edit = site.Post("/customerreturn/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/customerreturn/Add"))) + "&docNo=0&CustomerRef=" + customer, cookies);
-            string cr = Saved(Submit("/customerreturn/Add", edit.Body, "InternalNotes", note, "LocationRef", "1"), "/customerreturn/Details/");
+            string cr = Saved(Submit("/customerreturn/Add", edit.Body, "InternalNotes", note, "LocationRef", "10"), "/customerreturn/Details/");
             string item = Unique("Widget");
             AddLine("customerreturn", RecordType.CustomerReturn, cr, NewItem(item), "1");
             Assert.Contains(item, Open("/customerreturn/Details/" + cr));

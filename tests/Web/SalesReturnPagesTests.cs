@@ -85,13 +85,13 @@ namespace Tests.Web
             string add = Open("/item/Add");
             item = Regex.Match(Submit(site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(add)) + "&Type=" + Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies).Body,
                 "Type", ((int)FenneNix.ItemTypeEnum.Part).ToString(), "Name", name, "FullName", name, "Price", "12.5").Body, "(\\d+)").Value;
-            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "1"), "/adjustment/Details/"), item, "5", "0");
+            AddLine("adjustment", 1, Saved(Submit(Open("/adjustment/Edit/0"), "LocationRef", "10"), "/adjustment/Details/"), item, "5", "0");
             return Saved(site.Get("/shipdoc/returnFromSD", "id=" + Shipped(customer, item, "3"), cookies), "/customerreturn/Details/");
         }
 
         private string Shipped(string customer, string item, string quantity)
         {
-            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "1"), "/salesorder/Details/");
+            string order = Saved(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "LocationRef", "10"), "/salesorder/Details/");
             AddLine("salesorder", 7, order, item, quantity, "20");
             return Saved(site.Get("/shipdoc/createFromSO", "docNo=" + order, cookies), "/shipdoc/Details/");
         }

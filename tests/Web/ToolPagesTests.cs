@@ -124,10 +124,10 @@ namespace Tests.Web
             Assert.Contains("\"Id\":", Submit(page, "/lineitem/SaveItemToDoc", set.ToArray()).Body);
         }
 
-        /// <summary>An adjustment of location 1 putting the quantity of the item in, through its pages' forms.</summary>
+        /// <summary>An adjustment of location 10 (the main one) putting the quantity of the item in, through its pages' forms.</summary>
         private void Adjust(int item, string quantity)
         {
-            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/"), item, quantity);
+            AddLine("adjustment", NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/"), item, quantity);
         }
 
         /// <summary>A sales order of a new customer with a line of 2 of each item, shipped: its ship doc's page.</summary>
@@ -135,7 +135,7 @@ namespace Tests.Web
         {
             string name = "TP Cust " + tag;
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "").Body, "/customer/Details/");
-            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "TP-" + tag, "LocationRef", "1").Location, "/salesorder/Details/");
+            int order = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "TP-" + tag, "LocationRef", "10").Location, "/salesorder/Details/");
             foreach (int item in items) AddLine("salesorder", order, item, "2", "5");
             return Open(Link(Open("/salesorder/Details/" + order), "/shipdoc/createFromSO?"));
         }
@@ -143,7 +143,7 @@ namespace Tests.Web
         /// <summary>The items of a bin with their quantities, as the bin move page lists them (GetMeTheItems).</summary>
         private Dictionary<string, string> InBin(string bin)
         {
-            return Json("/binMove/GetMeTheItems?binid=" + bin + "&locationid=1")["ItemList"].ToDictionary(i => (string)i["text"], i => (string)i["qty"]);
+            return Json("/binMove/GetMeTheItems?binid=" + bin + "&locationid=10")["ItemList"].ToDictionary(i => (string)i["text"], i => (string)i["qty"]);
         }
 
         [Fact]
@@ -151,7 +151,7 @@ namespace Tests.Web
         {
             string item = "Bolt " + tag, shelf = "Shelf " + tag;
             Adjust(NewItem(item), "10");
-            Assert.Contains("\"NewId\":", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
+            Assert.Contains("\"NewId\":", Submit(Open("/bins/Edit?nameId=10&id=0"), "", "Name", shelf).Body);
             string page = Open(Link(Open("/warehouse"), "/binMove"));
             string location = Option(page, "Main");
             JToken bins = Json("/binMove/GetMetheBins_From_To?id=" + location);
@@ -227,7 +227,7 @@ namespace Tests.Web
             int item = NewItem("Radio " + tag);
             Get("/item/StartTrackLotOrSerial?itemId=" + item + "&enabled=true");
             for (int i = 0; i < 40 && !Get("/item/isTrackLotOrSerial?itemId=" + item).Body.Contains("true"); i++) System.Threading.Thread.Sleep(250);
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             string line = Open((string)Json("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0")["Url"]);
             var serials = Enumerable.Range(1, 4).Select(n => "SN" + n + "-" + tag).ToList();

@@ -104,34 +104,34 @@ namespace Tests.Web
             string add = Open("/item/Add");
             string name = "Crate " + tag;
             int item = NewId(Submit(Open("/item/Add", Submit(add, "", "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "", "Name", name).Body, "/item/Details/");
-            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location, "/adjustment/Details/");
+            int adjustment = NewId(Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location, "/adjustment/Details/");
             Open("/adjustment/Details/" + adjustment);
             Get("/lineitem/AddItemToDoc?id=" + item + "&docNo=" + adjustment + "&tranType=1&parentId=0");
             site.Post("/lineitem/SaveItemToDoc", "DocNo=" + adjustment + "&TranType=1&Id=" + item + "&Quantity=10&Price=0", cookies);   // 10 on hand at the main location
             int annex = NewId(Submit(Open("/location/Edit/0"), "", "Name", "Annex " + tag).Body, "/location/Details/");
-            Assert.Equal(new[] { 10m, 0m }, OnHand(item, new[] { 10m, 0m }, 1, annex));
+            Assert.Equal(new[] { 10m, 0m }, OnHand(item, new[] { 10m, 0m }, 10, annex));
 
             // a new transfer from the list's New link, main location to the annex, saved and reopened from its list row
             string edit = Open(Regex.Match(Open("/lists/fl/Transfer"), "<a href=\"([^\"]*)\" class=\"add\">New</a>").Groups[1].Value);
-            int transfer = NewId(Submit(edit, "", "FromLocationRef", "1", "ToLocationRef", annex.ToString(), "Memo", "Move " + tag).Location, "/transfer/Details/");
+            int transfer = NewId(Submit(edit, "", "FromLocationRef", "10", "ToLocationRef", annex.ToString(), "Memo", "Move " + tag).Location, "/transfer/Details/");
             string details = Open(Link(Open("/lists/fl/Transfer"), "/transfer/Details/" + transfer));
             Assert.Contains("<tr><th>ToLocationRef</th><td>Annex " + tag + "</td></tr>", details);
 
             // its details page's line form: more than on hand refused, then 4 moved
             Assert.Contains("\"Message\":\"Insufficient inventory.\"", Submit(details, "SaveItemToDoc", "Id", item.ToString(), "Quantity", "11").Body);
             Assert.Contains("\"Quantity\":4", Submit(details, "SaveItemToDoc", "Id", item.ToString(), "Quantity", "4").Body);
-            Assert.Equal(new[] { 6m, 4m }, OnHand(item, new[] { 6m, 4m }, 1, annex));
+            Assert.Equal(new[] { 6m, 4m }, OnHand(item, new[] { 6m, 4m }, 10, annex));
 
             // the line's editor, from the details page: more than the main location holds refused, the stock unchanged
             details = Open("/transfer/Details/" + transfer);
             SiteResponse refused = Submit(Open(Link(details, "/lineitem/Edit?")), "Transferlineitem", "Quantity", "11");
             Assert.Contains("<p class=\"message\">Insufficient inventory.</p>", Get(refused.Location).Body);
-            Assert.Equal(new[] { 6m, 4m }, OnHand(item, new[] { 6m, 4m }, 1, annex));
+            Assert.Equal(new[] { 6m, 4m }, OnHand(item, new[] { 6m, 4m }, 10, annex));
 
             // the line deleted (lineitem/DeleteLine, the first commit's; no page offers it yet): the 4 back at the main location
             Assert.DoesNotContain("\"Message\"", Get("/lineitem/DeleteLine?docNo=" + transfer + "&tranType=5&lineId=" + Regex.Match(details, "lineId=(\\d+)").Groups[1].Value
                 + "&lineType=TransferLineItem&PageNumber=1&RecordsPerPage=50&TotalRecords=1").Body);
-            Assert.Equal(new[] { 10m, 0m }, OnHand(item, new[] { 10m, 0m }, 1, annex));
+            Assert.Equal(new[] { 10m, 0m }, OnHand(item, new[] { 10m, 0m }, 10, annex));
         }
     }
 }

@@ -111,7 +111,7 @@ namespace Tests.WebPages
             Assert.Contains("<input type=\"hidden\" name=\"recordTypeId\" value=\"" + (int)global::FenneNix.RecordTypeEnum.SalesOrder + "\" />", page.Body);
             Assert.Contains("name=\"CustomerPO\" id=\"CustomerPO\" value=\"PO-77\"", page.Body);
             Assert.Contains("name=\"Date\" id=\"Date\" value=\"5/1/2026\"", page.Body);
-            Assert.Contains("<option value=\"1\">Main Warehouse</option>", page.Body);
+            Assert.Contains("<option value=\"10\">Main Warehouse</option>", page.Body);
 
             // the form as a browser posts it: its text and hidden fields, two of them changed
             var form = new System.Text.StringBuilder("__RequestVerificationToken=" + Uri.EscapeDataString(Token(page.Body)));

@@ -339,7 +339,7 @@ INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[Sync
 INSERT INTO [Term] ([Name],[StdDueDays],[TermType],[QBTermType],[IsActive],[SyncQB]) VALUES ('Paid in Advance',0,2,1,1,1); -- paid up front: its documents carry their payments and refunds (TermPayTypeEnum)
 INSERT INTO [Manufacturers] ([Manufacturer],[IsActive]) VALUES ('Acme Tools',1);
 INSERT INTO [UserGroup] ([Name],[IsActive]) VALUES ('Warehouse',1);
-INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',1,1);
+INSERT INTO [tblProcess] ([ProcessID],[ProcessName],[LocationID],[IsActive]) VALUES (1,'Assembly',10,1);
 INSERT INTO [FOB] ([FOB],[IsActive]) VALUES ('Origin',1);
 INSERT INTO [SalesTaxCode] ([Name],[IsTaxable],[IsActive],[SyncQB]) VALUES ('Tax',1,1,1); -- QuickBooks' taxable code: the order's item sales tax applies
 INSERT INTO [ShipMethod] ([Name],[IsActive],[SyncQB]) VALUES ('UPS Ground',1,1);
@@ -363,10 +363,14 @@ INSERT INTO [ActivityType] ([ActivityEnum],[Name],[IsSystemDefined],[Subject],[I
 (1,'Event',1,NULL,1,'System',GETDATE()),(2,'Task',1,NULL,1,'System',GETDATE()),(3,'Email',1,NULL,1,'System',GETDATE()),
 (4,'Log',1,NULL,1,'System',GETDATE()),(5,'Note',1,NULL,1,'System',GETDATE()),(6,'Telephone',1,NULL,1,'System',GETDATE());
 GO
-INSERT INTO [tblLocations] ([LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
-VALUES ('Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
+-- the main location is id SystemConsts.DefaultLocation (10): a new step's and count's location, a work order's, ship doc's
+-- or reorder's fallback, the one LocationService keeps from deletion
+SET IDENTITY_INSERT [tblLocations] ON;
+INSERT INTO [tblLocations] ([LocID],[LocLocation],[LocCreateDate],[LocModifiedDate],[LocAddr1],[LocCity],[LocState],[LocZip],[LocCountry],[LocActive],[LocAvailable],[Notes],[IsActive])
+VALUES (10,'Main Warehouse',GETDATE(),GETDATE(),'1 Main Street','Springfield','IL','62701','US',1,1,NULL,1);
+SET IDENTITY_INSERT [tblLocations] OFF;
 GO
-INSERT INTO [tblBin] ([BinName],[LocID],[IsActive],[IsDefault],[IsAvailable]) VALUES ('Default',1,1,1,1);
+INSERT INTO [tblBin] ([BinName],[LocID],[IsActive],[IsDefault],[IsAvailable]) VALUES ('Default',10,1,1,1);
 GO
 -- item groups (tblMakeUseType; ItemType = FenneNix.ItemTypeEnum): group 1 is the style-matrix group (SystemConsts.StyleItemGroupId,
 -- hidden), then the default group of each item type: the item page adds an item from its group, ItemGroupService keeps one default a type
