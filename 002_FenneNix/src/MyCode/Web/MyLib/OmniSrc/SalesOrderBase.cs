@@ -3357,6 +3357,7 @@ namespace FenneNix
                         SaveRegularSalesOrderLineItem((RegularSalesOrderLineItem)item, db, excludedProperties);
                     }
                 }
+                CalculateAndSave(db);   // the order again once its lines are saved (their quantities, its total and status), as a line added from its page
                 if (fromType == RecordTypeEnum.Quote)
                 {
                     DocStatusService dss = new DocStatusService(AppSession);
