@@ -177,10 +177,12 @@ namespace ELVODEX
             // an item's vendors and a vendor's items share one list (itemvendor/ChildList, not of the child-list layout): by the parent it is given
             if (parentProperty == null && typeof(T) == typeof(ItemVendor))
                 parentProperty = ParentType == RecordTypeEnum.VendorNameEntity ? "VendorRef.Id" : "ItemRef.Id";
-            // a ship doc's packages (its Package tab), a repair order's lines (repairorder/ItemChildList, a pop-up list) and a count's lines
-            // (countitem/ChildList): by the document's number (DocNo)
-            if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem) || typeof(T) == typeof(CountItem)))
+            // a ship doc's packages (its Package tab), a repair order's lines (repairorder/ItemChildList, a pop-up list), a count's lines
+            // (countitem/ChildList) and a document's time entries (a work order's Time entries tab, of its type): by the document's number (DocNo)
+            if (parentProperty == null && (typeof(T) == typeof(Package) || typeof(T) == typeof(RepairOrderLineItem) || typeof(T) == typeof(CountItem) || typeof(T) == typeof(TimeEntry)))
                 parentProperty = "DocNo";
+            if (ParentId != 0 && typeof(T) == typeof(TimeEntry) && !Filters.Fields.Any(f => f.PropertyName == "TranType"))
+                Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
             // a fulfilment batch's orders (its details page): by the batch (BatchShipId)
             if (parentProperty == null && typeof(T) == typeof(FulfillmentSalesOrder))
                 parentProperty = "BatchShipId";
