@@ -568,7 +568,7 @@ INSERT INTO [refAppMenu] ([Id],[Uri],[Caption],[Description],[ParentId],[IsCusto
 (10,'/profile','Profile',NULL,NULL,0,NULL,8,0,NULL,0,0,0,1),
 (19,'/vendor/edit','Vendor Edit',NULL,4,0,NULL,1,130,NULL,0,0,1,3),
 (50,'/vendor/Details','Vendor Detail',NULL,4,0,NULL,2,130,NULL,0,0,1,3),
-(41,'/production/IndexC','Production Center',NULL,5,0,NULL,1,400,NULL,0,0,0,2),
+(41,'/lists/fl/ProductionCenter','Production Center',NULL,5,0,NULL,1,400,'OpenList',0,0,0,2),
 (43,'/companypref/company','Companyinfo',NULL,9,0,NULL,1,0,NULL,0,0,0,2),
 (44,'/companypref','Preferences',NULL,9,0,NULL,2,0,NULL,0,0,0,2),
 (45,'/customfield','Custom Fields',NULL,9,0,NULL,3,701,NULL,0,0,0,2),
@@ -709,6 +709,7 @@ GO
 -- of measure, payment methods, item groups and sales reps, whose default (LayoutEditorModel.GetDefaultListLayout) gives no page size (no rows)
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (190,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
+(400,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (130,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),  -- vendors: NCListModel.SetAccountParameters sorts on FullName, which Vendor has not
 (220,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (471,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"Name"}],"Sorts":{"Fields":[{"PropertyName":"Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),

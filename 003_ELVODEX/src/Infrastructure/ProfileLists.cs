@@ -3,8 +3,9 @@ using FenneNix;
 
 namespace ELVODEX
 {
-    /// <summary>The profile lists: EditNavTypeEnum's, in its order, with the activity types and document statuses, as the record
-    /// types their lists (lists/fl, lists/ProfileList) and the generic editor (profile/e, saved through profile/s) take.</summary>
+    /// <summary>The profile lists: EditNavTypeEnum's, in its order, with the activity types, document statuses and production
+    /// centers (MenuConst.ShowProfileListMenu's PRODUCTION_CENTER), as the record types their lists (lists/fl, lists/ProfileList)
+    /// and the generic editor (profile/e, saved through profile/s) take.</summary>
     public static class ProfileLists
     {
         public static readonly RecordTypeEnum[] Types = { RecordTypeEnum.Term, RecordTypeEnum.Manufacturer, RecordTypeEnum.UOMSet,
@@ -14,7 +15,7 @@ namespace ELVODEX
             RecordTypeEnum.WarrantyType, RecordTypeEnum.RMAType, RecordTypeEnum.Attributes, RecordTypeEnum.SalesRep,
             RecordTypeEnum.PriceLevel, RecordTypeEnum.VendorType, RecordTypeEnum.Class, RecordTypeEnum.CustomerType,
             RecordTypeEnum.ItemGroup, RecordTypeEnum.LeadStatus, RecordTypeEnum.ItemSalesTax, RecordTypeEnum.Alert,
-            RecordTypeEnum.ActivityType, RecordTypeEnum.DocStatus };
+            RecordTypeEnum.ActivityType, RecordTypeEnum.DocStatus, RecordTypeEnum.ProductionCenter };
 
         public static bool Has(RecordTypeEnum type)
         {
