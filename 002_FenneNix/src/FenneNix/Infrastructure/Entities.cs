@@ -35,6 +35,7 @@ namespace FenneNix
 
         public virtual int Id { get; set; }
 
+        [Display(ResourceType = typeof(Resources.PropertyNames))]
         public virtual bool IsActive { get; set; }
 
         /// <summary>Mapped by the entities that override it with [NCRecordInfoColumns]; no table has a RecordInfo column.</summary>
@@ -75,20 +76,18 @@ namespace FenneNix
     {
         public const char Separator = ':';
 
+        [Display(ResourceType = typeof(Resources.PropertyNames))]
         public virtual string Name { get; set; }
 
         private string fullName;
 
         /// <summary>"Parent:Child"; a new record not yet given one (an editor posts only its Name) is its Name.</summary>
+        [Display(ResourceType = typeof(Resources.PropertyNames))]
         public virtual string FullName { get { return string.IsNullOrEmpty(fullName) ? Name : fullName; } set { fullName = value; } }
 
+        /// <summary>The depth in the hierarchy, kept with FullName; no field of a form.</summary>
+        [NCExcludeFromLayout]
         public virtual int SubLevel { get; set; }
-
-        public virtual string Description { get; set; }
-
-        public virtual EntityRef PrefVendorRef { get; set; }
-
-        public virtual decimal Price { get; set; }
 
         /// <summary>FullName of the parent (everything before the last separator); null at the top level.</summary>
         [NCExcludeFromLoad, NCExcludeFromSave, NCExcludeFromLayout]

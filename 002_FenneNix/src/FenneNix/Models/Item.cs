@@ -145,6 +145,11 @@ namespace FenneNix
         [Display(ResourceType = typeof(PropertyNames))]
         public virtual string Description { get; set; }
 
+        /// <summary>The price and preferred vendor the item's lists, imports and labels name (ItemBuyOrSell's and KitItem's own hide them)</summary>
+        public virtual decimal Price { get; set; }
+
+        public virtual EntityRef PrefVendorRef { get; set; }
+
         /// <summary>
         /// Gets and sets the unite of measurement
         /// </summary>
