@@ -930,6 +930,12 @@ namespace ELVODEX
                     break;
                 case RecordTypeEnum.ImportJob:
                     Links.Add(new LinkInfo() {
+                        Uri = "~/import/startImport/#Id#",
+                        Type = LinkInfoTypeEnum.InternalLink,
+                        Placement = LinkInfoPlacementEnum.Only,
+                        PropertyName = "FileName"
+                    });
+                    Links.Add(new LinkInfo() {
                         Uri = "~/import/ViewErrors/#Id#",
                         Type = LinkInfoTypeEnum.InternalLink,
                         Placement = LinkInfoPlacementEnum.Only,
