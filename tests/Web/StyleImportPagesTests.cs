@@ -8,8 +8,8 @@ using Xunit;
 namespace Tests.Web
 {
     /// <summary>Pages that showed what they hold (issue 61): a style's items page names each item by its selections under the
-    /// style's title (Views/style/_edit, _styleItems, as StyleModel.ColumnDefinitions lays them out); an import job reopens from
-    /// its row of the import list (AppListModel's ImportJob links).</summary>
+    /// style's title (Views/style/_edit, _styleItems, as StyleModel.ColumnDefinitions lays them out), a style of own SKUs its
+    /// variants' own items (StyleTypeEnum); an import job reopens from its row of the import list (AppListModel's ImportJob links).</summary>
     [Collection("site")]
     public class StyleImportPagesTests
     {
@@ -66,8 +66,9 @@ namespace Tests.Web
             return Regex.Matches(html, "<tr><td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
         }
 
-        [Fact]
-        public void StyleItemsPageNamesEachItemByItsSelectionsUnderTheStylesTitle()
+        /// <summary>A style of HB Colour (Red, Blue) and HB Size (S, M), its attributes made through their editor, made through
+        /// style/Add with the given fields; its items page, from its item's Style items link.</summary>
+        private string NewStyle(string style, params string[] set)
         {
             var attributes = new List<string>();
             foreach (var a in new[] { new[] { "HB Colour", "Red", "Blue" }, new[] { "HB Size", "S", "M" } })
@@ -75,21 +76,43 @@ namespace Tests.Web
                 string rows = new JArray(a.Skip(1).Select(n => new JObject { { "Name", n }, { "Abbreviation", n.Substring(0, 1) }, { "IsActive", true } })).ToString();
                 attributes.Add((string)JObject.Parse(Submit(Open("/profile/e?rectype=Attributes&id=0"), "profile/s", null, "Name", a[0] + " " + tag, "SelectionsJson", rows).Body)["NewId"]);
             }
-            string style = "Shirt " + tag;
-            SiteResponse saved = Submit(Open("/style/Add"), "style/Add", null, "Data.Name", style, "Data.Price", "20", "Data.Cost", "8", "UsedAttributes", "[" + string.Join(",", attributes) + "]");
-            string items = Regex.Match(Open(saved.Location ?? ""), "href=\"(/style/ChildList/\\d+)\">Style items<").Groups[1].Value;
+            SiteResponse saved = Submit(Open("/style/Add"), "style/Add", null, new[] { "Data.Name", style, "Data.Price", "20", "Data.Cost", "8", "UsedAttributes", "[" + string.Join(",", attributes) + "]" }.Concat(set).ToArray());
+            return Regex.Match(Open(saved.Location ?? ""), "href=\"(/style/ChildList/\\d+)\">Style items<").Groups[1].Value;
+        }
+
+        /// <summary>Every combination added (style/AddAllSelections), then saved with the style the page holds, as its script posts
+        /// them (style/Edit); the two answers' items.</summary>
+        private string[] AddAllAndSave(string items, string page)
+        {
+            JObject added = JObject.Parse(site.Post("/style/AddAllSelections", "id=" + items.Split('/').Last(), cookies).Body);
+            JObject model = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
+            model["Data"]["Items"] = JArray.Parse((string)added["AdditionalMessage"]);
+            return new[] { (string)added["Message"], (string)JObject.Parse(site.Post("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()), cookies).Body)["Message"] };
+        }
+
+        [Fact]
+        public void StyleItemsPageNamesEachItemByItsSelectionsUnderTheStylesTitle()
+        {
+            string style = "Shirt " + tag, items = NewStyle(style);
             string page = Open(items);
             Assert.Contains("<title>Style items - " + style + " - ELVODEX</title>", page);
             Assert.DoesNotContain("ItemLinkOption", Regex.Replace(page, "<textarea[\\s\\S]*?</textarea>", ""));
             Assert.DoesNotContain("ColumnDefinitions", Regex.Replace(page, "<textarea[\\s\\S]*?</textarea>", ""));
-            // every combination added, then saved with the style the page holds, as its script posts them
             string[] named = { "Red / S", "Red / M", "Blue / S", "Blue / M" };
-            JObject added = JObject.Parse(site.Post("/style/AddAllSelections", "id=" + items.Split('/').Last(), cookies).Body);
-            Assert.Equal(named, Items((string)added["Message"]));
-            JObject model = JObject.Parse(System.Net.WebUtility.HtmlDecode(Regex.Match(page, "<textarea name=\"model\"[^>]*>([\\s\\S]*?)</textarea>").Groups[1].Value));
-            model["Data"]["Items"] = JArray.Parse((string)added["AdditionalMessage"]);
-            Assert.Equal(named, Items((string)JObject.Parse(site.Post("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()), cookies).Body)["Message"]));
+            foreach (string answer in AddAllAndSave(items, page))
+                Assert.Equal(named, Items(answer));
             Assert.Equal(named, Items(Open(items)));
+        }
+
+        [Fact]
+        public void StyleOfEachVariantItsOwnSkuKeepsTheVariantsItemsOfTheirOwn()
+        {
+            // StyleModel saves such a style as VariationWithOwnSKU, which StyleService makes an item of each variant for (MultipleItem)
+            string style = "Coat " + tag, items = NewStyle(style, "Data.VariationWithOwnSKU", "true");
+            AddAllAndSave(items, Open(items));
+            string page = Open(items);   // the SKUs as read back: the names of the items the variants point at
+            Assert.Contains("<th data-property=\"Sku\">", page);
+            Assert.Equal(new[] { "R-S", "R-M", "B-S", "B-M" }.Select(s => style + "-" + s), Regex.Matches(page, "<tr><td>[^<]*</td>\\s*<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]

@@ -4,8 +4,8 @@ namespace FenneNix
 	{
 		SingleItem = 1,
 		MultipleItem = 2,
-		Multiply = 3,
-		VariationWithItemSku = 4,
-		VariationWithOwnSKU = 5
+		Multiply = MultipleItem,
+		VariationWithItemSku = SingleItem,
+		VariationWithOwnSKU = MultipleItem
 	}
 }
