@@ -142,7 +142,7 @@ namespace Tests.Web
         {
             string vendorName = "Dock " + tag;
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendorName).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             AddLine("/purchaseorder/Details/" + po, NewItem("Bolt " + tag), "3");
             int receiver = NewId(Submit(Open("/purchaseorder/Details/" + po), "/receiver/Add").Location, "/receiver/Edit/");
             Assert.Equal("True", Field(Open("/receiver/Details/" + receiver), "IsReceived"));
