@@ -38,6 +38,7 @@ namespace ELVODEX.Controllers
                     break;
                 case RecordTypeEnum.PurchQuote:
                 case RecordTypeEnum.PurchaseOrder:
+                case RecordTypeEnum.Receiver: // the purchase a receiver receives
                     listtype = RecordTypeEnum.DocFillLotOrSerialCustom;
                     break;
                 case RecordTypeEnum.StockMemo:
