@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests.Web
 {
     /// <summary>Issue 61 (3): a receiver line lists what it holds, its bins on the receiver's page (each with its Delete bin)
-    /// and its lots on its lots page (docfilllotorserialForQty), as an adjustment line does.</summary>
+    /// and its lots on its lots page (docfilllotorserialForQty), as an adjustment line does; a lot line's lots are deleted
+    /// from their links; a document's line links still work after its header editor was opened (and the user came back).</summary>
     [Collection("site")]
     public class ReceiverLineBinsPagesTests
     {
@@ -96,13 +97,38 @@ namespace Tests.Web
             return NewId(Submit(edit, "", "Name", name).Body, "/item/Details/");
         }
 
+        private int NewLotItem(string name)
+        {
+            int item = NewItem(name);
+            Get(Link(Open("/item/Details/" + item), "/item/StartTrackLotOrSerial"));
+            for (int i = 0; i < 40 && !Get("/item/isTrackLotOrSerial?itemId=" + item).Body.Contains("true"); i++) System.Threading.Thread.Sleep(250);
+            return item;
+        }
+
+        /// <summary>A lot added to the document's lot line from its editor (lineitem/EditBin), listed on the line's lots page.</summary>
+        private void AddLot(string doc, string item, string lot)
+        {
+            string editor = Open(Link(Line(doc, item), "/lineitem/Edit?"));
+            Assert.Contains("\"Type\":1", Submit(Open(Link(editor, "/lineitem/EditBin/")), "", "LotOrSerialNo", lot, "Quantity", "3").Body);
+            string filled = Get(Regex.Match(Open(Link(editor, "/docfilllotorserialForQty?")), "data-filled=\"([^\"]*)\"").Groups[1].Value).Body;
+            var lots = JObject.Parse((string)JObject.Parse(filled)["NCListmodelJson"] ?? "{}")["List"];
+            Assert.True(lots != null && lots.Any(l => (string)l["LotOrSerialNo"] == lot && (decimal)l["Quantity"] == 3m), filled);
+        }
+
+        /// <summary>The line's link (to the address starting so, showing the text) followed after the document's header editor
+        /// was opened (its page's links then read the document it kept); a save result.</summary>
+        private string AfterEditor(string doc, string item, string start, string text = "")
+        {
+            string link = Link(Line(doc, item), start, text);
+            Open(doc.Replace("/Details/", "/Edit/"));
+            return Get(link).Body;
+        }
+
         [Fact]
         public void ReceiverLinesBinAndLotListedOnTheLineAndItsLotsPageAndTheBinDeleted()
         {
             string bolt = "Bolt " + tag, resin = "Resin " + tag, shelf = "Shelf " + tag, lot = "L-" + tag;
-            int plain = NewItem(bolt), tracked = NewItem(resin);
-            Get(Link(Open("/item/Details/" + tracked), "/item/StartTrackLotOrSerial"));
-            for (int i = 0; i < 40 && !Get("/item/isTrackLotOrSerial?itemId=" + tracked).Body.Contains("true"); i++) System.Threading.Thread.Sleep(250);
+            int plain = NewItem(bolt), tracked = NewLotItem(resin);
             Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Depot " + tag).Body, "/vendor/Details/");
             int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
@@ -112,15 +138,38 @@ namespace Tests.Web
             Assert.StartsWith("/receiver/Details/", receiver);
             // a bin added to the plain line is listed on it with its Delete bin, which deletes it
             string shelfId = Regex.Match(Open("/bins/ChildList?nameId=1"), "data-id=\"(\\d+)\">\\s*<td>" + shelf + "<").Groups[1].Value;
-            Assert.Contains("countedQunatity\\\":\\\"7", Submit(Open(Link(Line(receiver, bolt), "/lineitem/EditBin/")), "", "BinRef", shelfId, "Quantity", "2").Body);
+            Assert.Contains("countedQunatity\\\":\\\"7", Submit(AfterEditor(receiver, bolt, "/lineitem/EditBin/"), "", "BinRef", shelfId, "Quantity", "2").Body);
             Assert.Contains("\"Type\":1", Get(Link(Line(receiver, bolt), "/lineitem/DeleteBin/", "Delete bin " + shelf)).Body);
             Assert.DoesNotContain("Delete bin " + shelf, Line(receiver, bolt));
-            // a lot added from the lot line's editor is listed on the line's lots page
-            string editor = Open(Link(Line(receiver, resin), "/lineitem/Edit?"));
-            Assert.Contains("\"Type\":1", Submit(Open(Link(editor, "/lineitem/EditBin/")), "", "LotOrSerialNo", lot, "Quantity", "3").Body);
-            string filled = Get(Regex.Match(Open(Link(editor, "/docfilllotorserialForQty?")), "data-filled=\"([^\"]*)\"").Groups[1].Value).Body;
-            var lots = JObject.Parse((string)JObject.Parse(filled)["NCListmodelJson"] ?? "{}")["List"];
-            Assert.True(lots != null && lots.Any(l => (string)l["LotOrSerialNo"] == lot && (decimal)l["Quantity"] == 3m), filled);
+            // a lot added from the lot line's editor is listed on the line's lots page, and on the line with its Delete lot, which deletes it
+            AddLot(receiver, resin, lot);
+            Assert.Contains("\"Type\":1", Get(Link(Line(receiver, resin), "/lineitem/DeleteBin/", "Delete lot " + lot)).Body);
+            Assert.DoesNotContain("Delete lot " + lot, Line(receiver, resin));
+        }
+
+        [Fact]
+        public void AdjustmentLotListedOnItsLotsPageAndDeletedFromItsLink()
+        {
+            string resin = "Resin " + tag, lot = "L-" + tag;
+            int tracked = NewLotItem(resin);
+            string adjustment = Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location;
+            Assert.Contains("\"Id\":", Submit(Open(adjustment), "/lineitem/SaveItemToDoc", "Id", tracked.ToString(), "Quantity", "0").Body);
+            AddLot(adjustment, resin, lot);
+            Assert.Contains("\"Type\":1", AfterEditor(adjustment, resin, "/lineitem/DeleteBin/", "Delete lot " + lot));
+            Assert.DoesNotContain("Delete lot " + lot, Line(adjustment, resin));
+        }
+
+        [Fact]
+        public void CustomerReturnLinesAddBinOpensAfterItsEditor()
+        {
+            string widget = "Widget " + tag, add = Open("/customerreturn/Add");
+            int item = NewItem(widget), customer = NewId(Submit(Open("/customer/Edit/0"), "", "Name", "Acme " + tag).Body, "/customer/Details/");
+            string token = Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            string ret = Submit(Open(null, site.Post("/customerreturn/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&docNo=0&CustomerRef=" + customer, cookies)), "", "LocationRef", "1").Location;
+            Assert.StartsWith("/customerreturn/Details/", ret);
+            Open(ret);
+            Assert.Contains("\"Id\":", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + ret.Substring(24) + "&TranType=10&Id=" + item + "&Quantity=1&Price=5", cookies).Body);
+            Assert.Contains("action=\"/lineitem/SaveBin\"", AfterEditor(ret, widget, "/lineitem/EditBin/"));   // the bin form, not 'Object reference not set'
         }
     }
 }

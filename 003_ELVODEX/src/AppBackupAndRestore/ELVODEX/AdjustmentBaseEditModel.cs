@@ -128,7 +128,7 @@ namespace ELVODEX
             else
             {
                 AdjustmentService service = new AdjustmentService(AppSession);
-                Data = service.Load(docNo);
+                Data = service.LoadAll(docNo, true); // as its page loads it: the doc kept in session is the one its line links read
                 if (Data.CountDocNo != null && Data.CountDocNo != 0)
                 {
                     throw new FenneNix.UIException(FenneNix.Resources.ValidationErrors.CannotEditAdjustmentFromCount);

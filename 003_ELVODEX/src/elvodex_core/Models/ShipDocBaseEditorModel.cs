@@ -87,7 +87,7 @@ namespace ELVODEX
             else
             {
                 dynamic service = DataServiceHelper.GetService(Type, AppSession);
-                this.Data = service.Load(docNo);
+                this.Data = service.LoadAll(docNo); // with its lines: the doc kept in session is the one its page's line links (lineitem/EditBin ...) read
             }
             
             SessionHelper.SaveDocInSessionState(Data);

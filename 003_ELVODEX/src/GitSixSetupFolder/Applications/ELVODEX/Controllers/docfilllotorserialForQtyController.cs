@@ -39,6 +39,7 @@ namespace ELVODEX.Controllers
                 case RecordTypeEnum.PurchQuote:
                 case RecordTypeEnum.PurchaseOrder:
                 case RecordTypeEnum.Receiver: // the purchase a receiver receives
+                case RecordTypeEnum.Adjustment: // the service's own list, whose PrepareListForDisplay serves inventory documents' lots
                     listtype = RecordTypeEnum.DocFillLotOrSerialCustom;
                     break;
                 case RecordTypeEnum.StockMemo:
