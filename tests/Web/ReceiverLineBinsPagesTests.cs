@@ -131,7 +131,7 @@ namespace Tests.Web
             int plain = NewItem(bolt), tracked = NewLotItem(resin);
             Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Depot " + tag).Body, "/vendor/Details/");
-            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "1").Location, "/purchaseorder/Details/");
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             foreach (int item in new[] { plain, tracked })
                 Assert.Contains("\"Id\":", Submit(Open("/purchaseorder/Details/" + po), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "5").Body);
             string receiver = Submit(Open(null, Submit(Open("/purchaseorder/Details/" + po), "/receiver/Add"))).Location;
@@ -152,7 +152,7 @@ namespace Tests.Web
         {
             string resin = "Resin " + tag, lot = "L-" + tag;
             int tracked = NewLotItem(resin);
-            string adjustment = Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "1").Location;
+            string adjustment = Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location;
             Assert.Contains("\"Id\":", Submit(Open(adjustment), "/lineitem/SaveItemToDoc", "Id", tracked.ToString(), "Quantity", "0").Body);
             AddLot(adjustment, resin, lot);
             Assert.Contains("\"Type\":1", AfterEditor(adjustment, resin, "/lineitem/DeleteBin/", "Delete lot " + lot));
@@ -165,7 +165,7 @@ namespace Tests.Web
             string widget = "Widget " + tag, add = Open("/customerreturn/Add");
             int item = NewItem(widget), customer = NewId(Submit(Open("/customer/Edit/0"), "", "Name", "Acme " + tag).Body, "/customer/Details/");
             string token = Regex.Match(add, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
-            string ret = Submit(Open(null, site.Post("/customerreturn/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&docNo=0&CustomerRef=" + customer, cookies)), "", "LocationRef", "1").Location;
+            string ret = Submit(Open(null, site.Post("/customerreturn/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&docNo=0&CustomerRef=" + customer, cookies)), "", "LocationRef", "10").Location;
             Assert.StartsWith("/customerreturn/Details/", ret);
             Open(ret);
             Assert.Contains("\"Id\":", site.Post("/lineitem/SaveItemToDoc", "DocNo=" + ret.Substring(24) + "&TranType=10&Id=" + item + "&Quantity=1&Price=5", cookies).Body);
