@@ -129,7 +129,7 @@ namespace Tests.Web
         {
             string bolt = "Bolt " + tag, resin = "Resin " + tag, shelf = "Shelf " + tag, lot = "L-" + tag;
             int plain = NewItem(bolt), tracked = NewLotItem(resin);
-            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=1&id=0"), "", "Name", shelf).Body);
+            Assert.Contains("updated", Submit(Open("/bins/Edit?nameId=10&id=0"), "", "Name", shelf).Body);
             int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Depot " + tag).Body, "/vendor/Details/");
             int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
             foreach (int item in new[] { plain, tracked })
@@ -137,7 +137,7 @@ namespace Tests.Web
             string receiver = Submit(Open(null, Submit(Open("/purchaseorder/Details/" + po), "/receiver/Add"))).Location;
             Assert.StartsWith("/receiver/Details/", receiver);
             // a bin added to the plain line is listed on it with its Delete bin, which deletes it
-            string shelfId = Regex.Match(Open("/bins/ChildList?nameId=1"), "data-id=\"(\\d+)\">\\s*<td>" + shelf + "<").Groups[1].Value;
+            string shelfId = Regex.Match(Open("/bins/ChildList?nameId=10"), "data-id=\"(\\d+)\">\\s*<td>" + shelf + "<").Groups[1].Value;
             Assert.Contains("countedQunatity\\\":\\\"7", Submit(AfterEditor(receiver, bolt, "/lineitem/EditBin/"), "", "BinRef", shelfId, "Quantity", "2").Body);
             Assert.Contains("\"Type\":1", Get(Link(Line(receiver, bolt), "/lineitem/DeleteBin/", "Delete bin " + shelf)).Body);
             Assert.DoesNotContain("Delete bin " + shelf, Line(receiver, bolt));
