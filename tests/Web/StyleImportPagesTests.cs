@@ -116,6 +116,19 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void StylesPriceEditedFromItsItemsEditorKeepsEachVariantsDifference()
+        {
+            // StyleService.UpdateStyle: SaveStyleItems adds each variant's difference to the style's new cost and price
+            string items = NewStyle("Vest " + tag, "Data.VariationWithOwnSKU", "true"), item = items.Split('/').Last();
+            AddAllAndSave(items, Open(items));
+            Assert.Equal("\"/item/Details/" + item + "\"", Submit(Open("/item/Edit/" + item), "item/Edit/" + item, null, "Price", "25", "StdCost", "10").Body);
+            Assert.Equal(Enumerable.Repeat("0.0000 0.0000", 4), Regex.Matches(Open(items), "<td>([^<]*)</td>\\s*<td>([^<]*)</td>\\s*<td>True</td>").Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));
+            string variant = Open("/item/Details/" + (int.Parse(item) + 1));   // the first variant's own item, made after the style's
+            Assert.Contains("<title>Item Detail - Vest " + tag + "-R-S - ELVODEX</title>", variant);
+            Assert.Contains("<th data-property=\"Price\">Price</th><td>25.0000</td>", variant);
+        }
+
+        [Fact]
         public void ImportJobLeftHalfDoneReopensFromItsRowOfTheImportList()
         {
             string answer = Submit(Open("/import/createJob"), "createJob", "Name,CompanyName\r\nHalf " + tag + ",H\r\n", "RecordType", "Customer").Body ?? "";

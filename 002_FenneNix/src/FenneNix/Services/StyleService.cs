@@ -165,6 +165,8 @@ namespace FenneNix
                     //and the style might have STyleAdjustments (not yet mplemented)
                     si.Cost += setCostDelta;
                     si.Price += setPriceDelta;                        
+                    si.StyleCost = s.Cost; // the differences SaveStyleItems adds to the style's cost and price stay the item's own
+                    si.StylePrice = s.Price;
                 }
 
                 
