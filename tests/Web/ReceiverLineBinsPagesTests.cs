@@ -160,6 +160,27 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void ShipDocAndItsReturnListTheirLinesBinsAndAnEditedQuantityReachesTheOrder()
+        {
+            string widget = "Widget " + tag;
+            int item = NewItem(widget), customer = NewId(Submit(Open("/customer/Edit/0"), "", "Name", "Acme " + tag).Body, "/customer/Details/");
+            string adjustment = Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location;
+            Assert.Contains("\"Id\":", Submit(Open(adjustment), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "10").Body);
+            string so = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location;
+            Assert.Contains("\"Id\":", Submit(Open(so), "/lineitem/SaveItemToDoc", "Id", item.ToString(), "Quantity", "3", "Price", "5").Body);
+            string shipDoc = Get(Link(Open(so), "/shipdoc/createFromSO")).Location;
+            Assert.StartsWith("/shipdoc/Details/", shipDoc);
+            // the line filled from the Default bin lists it; its quantity edited in its editor is the order's filled
+            Assert.Contains("Delete bin Default", Line(shipDoc, widget));
+            Open(null, Submit(Open(Link(Line(shipDoc, widget), "/lineitem/Edit?")), "", "Quantity", "2"));
+            Assert.Contains("<td>3</td>  <td>2</td>", Line(so, widget));
+            // the return made from the ship doc lists its line's bin, whose Delete bin deletes it
+            string ret = Get(Link(Open(shipDoc), "/shipdoc/returnFromSD")).Location;
+            Assert.Contains("\"Type\":1", Get(Link(Line(ret, widget), "/lineitem/DeleteBin/", "Delete bin Default")).Body);
+            Assert.DoesNotContain("Delete bin Default", Line(ret, widget));
+        }
+
+        [Fact]
         public void CustomerReturnLinesAddBinOpensAfterItsEditor()
         {
             string widget = "Widget " + tag, add = Open("/customerreturn/Add");

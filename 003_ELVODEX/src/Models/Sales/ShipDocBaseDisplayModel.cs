@@ -50,7 +50,7 @@ namespace ELVODEX
             else
             {
                 dynamic service = DataServiceHelper.GetService(Type, AppSession);
-                Data = service.LoadAll(docNo);
+                Data = service.LoadAll(docNo, true); // with its lines' fill bins and lots, which the page lists (Delete bin), as a receiver's
             }
             dynamic docService = DataServiceHelper.GetService(Type, AppSession);
             if (Type == RecordTypeEnum.ShipDoc)

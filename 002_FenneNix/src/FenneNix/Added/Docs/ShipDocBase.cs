@@ -576,6 +576,7 @@ namespace FenneNix
                     line.Quantity = generalQuantity.Value;
                 }
 
+                line.Bins = null;   // the fills loaded with the document (its page's) are stale: the line keeps its quantity, as a receiver's does
                 line = lineService.Save(line);
                 if (!LineItems.Contains(line) && !LineItems.Any(l => l.Id == line.Id))
                     LineItems.Add(line);
