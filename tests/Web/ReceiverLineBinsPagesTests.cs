@@ -148,13 +148,17 @@ namespace Tests.Web
         }
 
         [Fact]
-        public void AdjustmentLotListedOnItsLotsPageAndDeletedFromItsLink()
+        public void AdjustmentLotListedOnItsLotsPageAndDeletedFromItsLinkAndItsHeaderSaved()
         {
             string resin = "Resin " + tag, lot = "L-" + tag;
             int tracked = NewLotItem(resin);
             string adjustment = Submit(Open("/adjustment/Edit/0"), "", "LocationRef", "10").Location;
             Assert.Contains("\"Id\":", Submit(Open(adjustment), "/lineitem/SaveItemToDoc", "Id", tracked.ToString(), "Quantity", "0").Body);
             AddLot(adjustment, resin, lot);
+            // its header edited and saved lands on its page, the memo and the line's lot kept
+            Assert.Equal(adjustment, Submit(Open(adjustment.Replace("/Details/", "/Edit/")), "", "Memo", "Memo " + tag).Location);
+            Assert.Contains("Memo " + tag, Open(adjustment));
+            Assert.Contains("Delete lot " + lot, Line(adjustment, resin));
             Assert.Contains("\"Type\":1", AfterEditor(adjustment, resin, "/lineitem/DeleteBin/", "Delete lot " + lot));
             Assert.DoesNotContain("Delete lot " + lot, Line(adjustment, resin));
         }
