@@ -113,5 +113,18 @@ namespace Tests.Web
             string editor = Open(Regex.Match(page, "<a href=\"([^\"]*)\">New purchase order<").Groups[1].Value);
             Assert.Matches("<input type=\"text\" id=\"VendorRef\" class=\"ref-picker\"[^>]* value=\"" + vendor + "\"", editor);
         }
+
+        [Fact]
+        public void CountAndValueAdjustmentEditedFromTheirEditorsSaveOnTheirOwnPage()
+        {
+            // SaveData reads the document's number from the form's Id (and drops DocNo)
+            foreach (string[] doc in new[] { new[] { "count", "Date", "11/30/2026" }, new[] { "valueadjustment", "Memo", "Revalued " + tag } })
+            {
+                int no = IdIn(Submit(Open("/" + doc[0] + "/Edit/0")).Location, "/" + doc[0] + "/Details/");
+                SiteResponse edited = Submit(Open("/" + doc[0] + "/Edit/" + no), doc[1], doc[2]);
+                Assert.StartsWith("/" + doc[0] + "/Details/" + no, edited.Location);
+                Assert.Contains("<td>" + doc[2] + "</td>", Open(edited.Location));
+            }
+        }
     }
 }
