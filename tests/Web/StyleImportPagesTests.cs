@@ -112,7 +112,7 @@ namespace Tests.Web
             AddAllAndSave(items, Open(items));
             string page = Open(items);   // the SKUs as read back: the names of the items the variants point at
             Assert.Contains("<th data-property=\"Sku\">", page);
-            Assert.Equal(new[] { "R-S", "R-M", "B-S", "B-M" }.Select(s => style + "-" + s), Regex.Matches(page, "<tr><td>[^<]*</td>\\s*<td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Equal(new[] { "R-S", "R-M", "B-S", "B-M" }.Select(s => style + "-" + s), Regex.Matches(page, "data-property=\"Sku\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -122,7 +122,7 @@ namespace Tests.Web
             string items = NewStyle("Vest " + tag, "Data.VariationWithOwnSKU", "true"), item = items.Split('/').Last();
             AddAllAndSave(items, Open(items));
             Assert.Equal("\"/item/Details/" + item + "\"", Submit(Open("/item/Edit/" + item), "item/Edit/" + item, null, "Price", "25", "StdCost", "10").Body);
-            Assert.Equal(Enumerable.Repeat("0.0000 0.0000", 4), Regex.Matches(Open(items), "<td>([^<]*)</td>\\s*<td>([^<]*)</td>\\s*<td>True</td>").Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));
+            Assert.Equal(Enumerable.Repeat("0.0000 0.0000", 4), Regex.Matches(Open(items), "data-property=\"PriceDif\" value=\"([^\"]*)\"[^<]*</td>\\s*<td>\\s*<input type=\"number\" step=\"any\" data-property=\"CostDif\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));
             string variant = Open("/item/Details/" + (int.Parse(item) + 1));   // the first variant's own item, made after the style's
             Assert.Contains("<title>Item Detail - Vest " + tag + "-R-S - ELVODEX</title>", variant);
             Assert.Contains("<th data-property=\"Price\">Price</th><td>25.0000</td>", variant);
