@@ -198,8 +198,8 @@ namespace Tests.Web
             string account = "RO COGS " + tag, vendor = "RO Vendor " + tag;
             int cogs = NewId(Submit(Open("/profile/e/Account"), "", "Name", account, "FullName", account, "AccountType", "CostOfGoodsSold").Body, "\"NewId\":");
             int vendorId = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", vendor).Body, "/vendor/Details/");
-            // a vendor return, then two write-offs in turn (the second numbered among the adjustments, not as the next vendor return)
-            foreach (var made in new[] { new[] { "8", "Vendor return", "/vendorreturn/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" }, new[] { "5517", "WriteOff", "/adjustment/Details/" } })
+            // a vendor return (its line the unit returned, as its fills read), then two write-offs in turn (the unit out; the second numbered among the adjustments, not as the next vendor return)
+            foreach (var made in new[] { new[] { "8", "Vendor return", "/vendorreturn/Details/", "1.0000" }, new[] { "5517", "WriteOff", "/adjustment/Details/", "-1.0000" }, new[] { "5517", "WriteOff", "/adjustment/Details/", "-1.0000" } })
             {
                 int ro;
                 string item, details = NewRepairOrder(out ro, out item, "SN-" + Guid.NewGuid().ToString("N").Substring(0, 6), "TrackLotOrSerial", "true", "COGSAccountRef", cogs.ToString());
@@ -209,7 +209,7 @@ namespace Tests.Web
                 string message = Get(Link(details, "/repairorder/createlinkedDoc?trantype=" + made[0])).Body;
                 Assert.Matches(made[1] + " \\d+ has been created", message);
                 string doc = Open(made[2] + Regex.Match(message, made[1] + " (\\d+) has been created").Groups[1].Value);
-                Assert.Equal("-1.0000", Row(Regex.Match(doc, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, item)["Quantity"]);
+                Assert.Equal(made[3], Row(Regex.Match(doc, "<table class=\"list-table line-items\">[\\s\\S]*?</table>").Value, item)["Quantity"]);
             }
         }
 

@@ -149,7 +149,7 @@ namespace ELVODEX
             else
             {
                 dynamic service = DataServiceHelper.GetService(Type, AppSession);
-                Data = service.LoadAll(docNo, Type == RecordTypeEnum.Receiver); // as its page loads it: the doc kept in session is the one its line links read
+                Data = service.LoadAll(docNo, true); // as its page loads it: the doc kept in session is the one its line links read
 
                 if (((PurchaseDoc)Data).IsReadOnly)
                     throw new Exception(ValidationErrors.DocIsReadOnly);

@@ -45,7 +45,7 @@ namespace ELVODEX
             else
             {
                 dynamic dataService = DataServiceHelper.GetService(Type, AppSession);
-                Data = dataService.LoadAll(docNo, Type == RecordTypeEnum.Receiver); // a receiver with its lines' fill bins and lots, which the page lists (Delete bin)
+                Data = dataService.LoadAll(docNo, true); // a receiver or vendor return with its lines' fill bins and lots, which the page lists (Delete bin)
             }
             object statusService = DataServiceHelper.GetService(Type, AppSession);
             if (Type == RecordTypeEnum.Receiver)
