@@ -6,15 +6,17 @@
    - form.editor-form is posted by ajax (unless a page script of its own posted it): after a save the user goes to the form's
      data-return page, else back to the page that opened the editor; a refusal is shown on the editor.
    - the links and forms that act on a record and answer JSON (a document's status and revision links, a line's and a bin's
-     Delete, a row's Delete, form.json-action, reorderanalysis' update-properties) are called in place; the record's page is
-     reloaded to show the result, a refusal shown on it.
+     Delete, a row's Delete, form.json-action, reorderanalysis' update-properties, an order's discount and item sales tax
+     forms) are called in place; the record's page is reloaded to show the result, a refusal shown on it. Such a link with a
+     data-check address starts a job in the background and answers its key (item/StartTrackLotOrSerial): the data-check
+     action (item/CheckKey) answers true while the job runs, and the page is reloaded once it is done.
    - a details page's related lists (ul.detail-tabs, _DetailTabs: their controllers' ChildList) are loaded into the page; the
      tab open is kept in the address (#tab id) so that a reload or a return shows it again.
    A notice to show after a move is kept in sessionStorage until the next page shows it. */
 (function ($) {
     var saved = ($('script[data-saved]').data('saved') || '').split('|');
     var actions = 'a.change-status, a.change-revision, a.line-link.delete, a.line-link.delete-bin, a.row-link.delete, a.json-action';
-    var actionForms = 'form.json-action, form.update-properties';
+    var actionForms = 'form.json-action, form.update-properties, form.order-discount, form.order-sales-tax';
 
     function isNotice(a) { return a !== null && typeof a === 'object' && 'Message' in a && 'Type' in a; }
     function isSave(n) { return n.Type === 1 || n.NewId > 0 || $.inArray(n.Message, saved) >= 0; }
@@ -72,9 +74,19 @@
             form.data('return') || opener() || null);
     });
 
+    function wait(check, key) {
+        $.getJSON(check, { key: key }).done(function (running) {
+            if (isNotice(running)) { show(running); } else if (running === true) { setTimeout(function () { wait(check, key); }, 500); } else { go(null); }
+        }).fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
+    }
+
     $(document).on('click', actions, function (e) {
         e.preventDefault();
-        call({ url: $(this).attr('href'), type: 'get' }, null);
+        var check = $(this).data('check');
+        if (!check) { call({ url: $(this).attr('href'), type: 'get' }, null); return; }
+        $.getJSON($(this).attr('href')).done(function (key) {
+            if (isNotice(key)) { show(key); } else { setTimeout(function () { wait(check, key); }, 500); }
+        }).fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
     });
 
     $(document).on('submit', actionForms, function (e) {
