@@ -363,6 +363,11 @@ INSERT INTO [ActivityType] ([ActivityEnum],[Name],[IsSystemDefined],[Subject],[I
 (1,'Event',1,NULL,1,'System',GETDATE()),(2,'Task',1,NULL,1,'System',GETDATE()),(3,'Email',1,NULL,1,'System',GETDATE()),
 (4,'Log',1,NULL,1,'System',GETDATE()),(5,'Note',1,NULL,1,'System',GETDATE()),(6,'Telephone',1,NULL,1,'System',GETDATE());
 GO
+-- the activity statuses a new task (SystemConsts.ActivityOpen, 1) and a new event, log or note (ActivityClosed, 2) are given
+-- (ActivityBaseHelper.ApplyRules), which a task's save reads its IsClosed from
+INSERT INTO [ActivityStatus] ([IsClosed],[Name],[IsSystemDefined],[IsActive],[UserCreated],[TimeCreated]) VALUES
+(0,'Open',1,1,'System',GETDATE()),(1,'Closed',1,1,'System',GETDATE());
+GO
 -- the main location is id SystemConsts.DefaultLocation (10): a new step's and count's location, a work order's, ship doc's
 -- or reorder's fallback, the one LocationService keeps from deletion
 SET IDENTITY_INSERT [tblLocations] ON;
