@@ -167,21 +167,34 @@ BEGIN
     DELETE FROM [tblItemLotValutionSourceUse] WHERE [Quantity] <> 0 AND ([SourceId] IN (SELECT [Id] FROM #Ledger) OR [UseId] IN (SELECT [Id] FROM #Ledger));
 
     -- first in, first out: each source and use covers a stretch of its item's (and lot's) quantity in and out, oldest first;
-    -- a use takes from a source the stretch they share, at the source's unit cost with its value adjustments
+    -- a use takes from a source the stretch they share, at the source's unit cost then: its cost, and each value adjustment
+    -- made before the use (its own row's date, then id) over the quantity left of the source when it was made
     UPDATE T SET [Upto] = (SELECT SUM(ABS(T2.[Qty])) FROM #Ledger T2 WHERE T2.[ItemID] = T.[ItemID] AND T2.[Lot] = T.[Lot]
                              AND ((T2.[Qty] > 0 AND T.[Qty] > 0) OR (T2.[Qty] < 0 AND T.[Qty] < 0))
                              AND (T2.[Dt] < T.[Dt] OR (T2.[Dt] = T.[Dt] AND T2.[Id] <= T.[Id]))),
-                 [Unit] = CASE WHEN T.[Qty] > 0 THEN (ROUND(T.[Qty] * T.[Cost], 5) + ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A
-                             WHERE A.[UseId] = T.[Id] AND A.[Quantity] = 0), 0)) / T.[Qty] ELSE 0 END
+                 [Unit] = CASE WHEN T.[Qty] > 0 THEN ROUND(T.[Qty] * T.[Cost], 5) / T.[Qty] ELSE 0 END
     FROM #Ledger T;
     INSERT INTO [tblItemLotValutionSourceUse] ([SourceId], [UseId], [Quantity], [Amount])
-    SELECT P.[SourceId], P.[UseId], -P.[Take], -ROUND(P.[Take] * P.[Unit], 5)
-    FROM (SELECT S.[Id] AS [SourceId], U.[Id] AS [UseId], S.[Unit],
+    SELECT P.[SourceId], P.[UseId], -P.[Take], 0
+    FROM (SELECT S.[Id] AS [SourceId], U.[Id] AS [UseId],
                  CASE WHEN S.[Upto] < U.[Upto] THEN S.[Upto] ELSE U.[Upto] END
                  - CASE WHEN S.[Upto] - S.[Qty] > U.[Upto] + U.[Qty] THEN S.[Upto] - S.[Qty] ELSE U.[Upto] + U.[Qty] END AS [Take]
           FROM #Ledger S INNER JOIN #Ledger U ON U.[ItemID] = S.[ItemID] AND U.[Lot] = S.[Lot] AND U.[Qty] < 0
           WHERE S.[Qty] > 0) P
     WHERE P.[Take] > 0;
+    CREATE TABLE #Adj ([SourceId] int, [AdjId] int, [Dt] datetime, [Amount] decimal(18,5), [QtyLeft] decimal(18,4));
+    INSERT INTO #Adj ([SourceId], [AdjId], [Dt], [Amount], [QtyLeft])
+    SELECT S.[Id], V.[Id], V.[MovementStartDate], A.[Amount],
+           S.[Qty] + ISNULL((SELECT SUM(B.[Quantity]) FROM [tblItemLotValutionSourceUse] B INNER JOIN #Ledger BU ON BU.[Id] = B.[UseId]
+                             WHERE B.[SourceId] = S.[Id] AND B.[Quantity] < 0
+                               AND (BU.[Dt] < V.[MovementStartDate] OR (BU.[Dt] = V.[MovementStartDate] AND BU.[Id] < V.[Id]))), 0)
+    FROM [tblItemLotValutionSourceUse] A INNER JOIN #Ledger S ON S.[Id] = A.[UseId] INNER JOIN [tblItemLotValuation] V ON V.[Id] = A.[SourceId]
+    WHERE A.[Quantity] = 0 AND S.[Qty] > 0;
+    UPDATE X SET [Amount] = -ROUND(-X.[Quantity] * (S.[Unit] + ISNULL((SELECT SUM(J.[Amount] / J.[QtyLeft]) FROM #Adj J WHERE J.[SourceId] = S.[Id] AND J.[QtyLeft] > 0
+                                                                     AND (J.[Dt] < U.[Dt] OR (J.[Dt] = U.[Dt] AND J.[AdjId] < U.[Id]))), 0)), 5)
+    FROM [tblItemLotValutionSourceUse] X INNER JOIN #Ledger S ON S.[Id] = X.[SourceId] INNER JOIN #Ledger U ON U.[Id] = X.[UseId]
+    WHERE X.[Quantity] < 0;
+    DROP TABLE #Adj;
     UPDATE V SET [ValueAmount] = ISNULL((SELECT SUM(A.[Amount]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0),
                  [IsCosted] = CASE WHEN ISNULL((SELECT SUM(A.[Quantity]) FROM [tblItemLotValutionSourceUse] A WHERE A.[UseId] = V.[Id] AND A.[Quantity] <> 0), 0) = V.[Quantity] THEN 1 ELSE 0 END
     FROM [tblItemLotValuation] V INNER JOIN #Ledger T ON T.[Id] = V.[Id]
@@ -1836,7 +1849,8 @@ GO
 
 -- a value adjustment's lines with what they change: the adjustment's own fill of each line's item (a bin, or a lot / serial
 -- number) with its ledger row (IsValueAdj), linked to each valuation layer it adjusts by a row of tblItemLotValutionSourceUse
--- of quantity 0 and the amount (ValueAdjustment.MakeLedgerEntries); a layer's old value leaves this adjustment out
+-- of quantity 0 and the amount (ValueAdjustment.MakeLedgerEntries); a layer's quantity and old value are those it had when
+-- the adjustment was made (its own row's date, then id): the uses and the other value adjustments before it
 CREATE PROCEDURE [dbo].[sp_LoadValuationItems_ELVODEX]
     @DocNo int
 AS
@@ -1848,8 +1862,12 @@ BEGIN
            COALESCE(L.[ItemLotBinID], N.[ILNoBinID]) AS [BinRef_Id], N.[ILNoNumber] AS [LotOrSerialNo], V.[TableId], V.[RecordType],
            BN.[BinName], BN.[LocID], LC.[LocLocation], COALESCE(L.[ValueAmount], N.[ValueAmount]) AS [ValueAmount], S.[Amount] AS [SourceUseAmount],
            T.[ValueAmount] + ISNULL((SELECT SUM(X.[Amount]) FROM [tblItemLotValutionSourceUse] X
-                                     WHERE X.[SourceId] = T.[Id] OR (X.[UseId] = T.[Id] AND X.[Quantity] = 0 AND X.[Id] <> S.[Id])), 0) AS [TargetValueAmount],
-           T.[Quantity] + ISNULL((SELECT SUM(X.[Quantity]) FROM [tblItemLotValutionSourceUse] X WHERE X.[SourceId] = T.[Id]), 0) AS [TargetQuantity],
+                                     INNER JOIN [tblItemLotValuation] W ON W.[Id] = CASE WHEN X.[Quantity] = 0 THEN X.[SourceId] ELSE X.[UseId] END
+                                     WHERE (X.[SourceId] = T.[Id] OR (X.[UseId] = T.[Id] AND X.[Quantity] = 0))
+                                       AND (W.[MovementStartDate] < V.[MovementStartDate] OR (W.[MovementStartDate] = V.[MovementStartDate] AND W.[Id] < V.[Id]))), 0) AS [TargetValueAmount],
+           T.[Quantity] + ISNULL((SELECT SUM(X.[Quantity]) FROM [tblItemLotValutionSourceUse] X INNER JOIN [tblItemLotValuation] W ON W.[Id] = X.[UseId]
+                                  WHERE X.[SourceId] = T.[Id]
+                                    AND (W.[MovementStartDate] < V.[MovementStartDate] OR (W.[MovementStartDate] = V.[MovementStartDate] AND W.[Id] < V.[Id]))), 0) AS [TargetQuantity],
            COALESCE(TL.[ItemLotSourceID], TN.[ILNoSourceID]) AS [TargetDocNo], COALESCE(TL.[ItemLotTxnTypeID], TN.[ILNoTxnTypeID]) AS [TargetTranType],
            COALESCE(TL.[ItemLotRefNo1], TN.[ILNoRefNo1]) AS [TargetRef1], COALESCE(TL.[ItemLotRefNo2], TN.[ILNoRefNo2]) AS [TargetRef2],
            COALESCE(TL.[ItemLotRefNo3], TN.[ILNoRefNo3]) AS [TargetRef3], T.[Id] AS [UseId], T.[TableId] AS [TargetTableId], S.[Id] AS [SourceUse_Id]

@@ -366,9 +366,11 @@ namespace FenneNix
 
         /// <summary>
         /// Costs the item's stack again: every use, oldest first, takes the oldest sources with a balance (same
-        /// lot/serial when it has one), at each source's unit cost (its value plus value adjustments over its
-        /// quantity). A use finding no stock is costed at the last unit cost taken and left uncosted. A source
-        /// that a use of the same document and line feeds (a transfer or move) takes that use's unit cost.
+        /// lot/serial when it has one), at each source's unit cost then (the value left over the quantity left).
+        /// A value adjustment changes the value left of its source when it is made (its own row's date, then its
+        /// id): the uses before it take none of its amount. A use finding no stock is costed at the last unit cost
+        /// taken and left uncosted. A source that a use of the same document and line feeds (a transfer or move)
+        /// takes that use's unit cost.
         /// </summary>
         internal void Restack(DBConn db, int itemId)
         {
@@ -377,15 +379,22 @@ namespace FenneNix
             if (rows.Count == 0) return;
 
             var ids = string.Join(",", rows.Select(r => r.Id));
-            var adjustments = new Dictionary<int, decimal>();
-            using (SqlDataReader rdr = db.ExecReader(string.Format("SELECT UseId, SUM(Amount) AS Amount FROM {0} WHERE Quantity = 0 AND UseId IN ({1}) GROUP BY UseId", SourceUseTable, ids)))
+            var adjustments = new List<ValueChange>();
+            using (SqlDataReader rdr = db.ExecReader(string.Format("SELECT A.UseId, A.SourceId, A.Amount, V.MovementStartDate FROM {0} A LEFT JOIN tblItemLotValuation V ON V.Id = A.SourceId WHERE A.Quantity = 0 AND A.UseId IN ({1})", SourceUseTable, ids)))
             {
                 while (rdr.Read())
-                    adjustments[DBFunc.DBInt32Value(rdr, "UseId", 0)] = DBFunc.DBDecimalValue(rdr, "Amount");
+                    adjustments.Add(new ValueChange
+                    {
+                        SourceId = DBFunc.DBInt32Value(rdr, "UseId", 0),
+                        AdjustmentId = DBFunc.DBInt32Value(rdr, "SourceId", 0),
+                        Amount = DBFunc.DBDecimalValue(rdr, "Amount"),
+                        Date = DBFunc.DBDateValue(rdr, "MovementStartDate", DateTime.MinValue)
+                    });
             }
             db.ExecNonQuery(string.Format("DELETE FROM {0} WHERE Quantity <> 0 AND (UseId IN ({1}) OR SourceId IN ({1}))", SourceUseTable, ids));
 
             var balance = new Dictionary<int, decimal>();
+            var worth = new Dictionary<int, decimal>();
             decimal lastUnitCost = 0;
             var ordered = rows.OrderBy(r => r.MovementStartDate).ThenBy(r => r.Quantity > 0 ? 0 : 1).ThenBy(r => r.Id).ToList();
             foreach (var row in ordered)
@@ -400,9 +409,17 @@ namespace FenneNix
                         SaveRow(db, row);
                     }
                     balance[row.Id] = row.Quantity;
+                    worth[row.Id] = row.ValueAmount;
                     continue;
                 }
 
+                // the value adjustments made before this use add their amounts to what is left of their sources
+                foreach (var change in adjustments.Where(a => balance.ContainsKey(a.SourceId) && (a.Date < row.MovementStartDate
+                                                              || (a.Date == row.MovementStartDate && a.AdjustmentId < row.Id))).ToList())
+                {
+                    worth[change.SourceId] += change.Amount;
+                    adjustments.Remove(change);
+                }
                 decimal need = -row.Quantity;
                 decimal value = 0;
                 var sources = ordered.Where(s => s.Quantity > 0 && balance.ContainsKey(s.Id) && balance[s.Id] > 0
@@ -412,12 +429,12 @@ namespace FenneNix
                 {
                     if (need <= 0) break;
                     decimal take = Math.Min(need, balance[source.Id]);
-                    decimal adjusted = source.ValueAmount + (adjustments.ContainsKey(source.Id) ? adjustments[source.Id] : 0);
-                    decimal unitCost = source.Quantity == 0 ? 0 : adjusted / source.Quantity;
+                    decimal unitCost = worth[source.Id] / balance[source.Id];
                     decimal amount = Math.Round(take * unitCost, 5);
                     db.ExecNonQuery(string.Format(CultureInfo.InvariantCulture,
                         "INSERT INTO {0} (SourceId, UseId, Quantity, Amount) VALUES ({1}, {2}, {3}, {4})", SourceUseTable, source.Id, row.Id, -take, -amount));
                     balance[source.Id] -= take;
+                    worth[source.Id] -= amount;
                     need -= take;
                     value += amount;
                     lastUnitCost = unitCost;
@@ -507,6 +524,15 @@ namespace FenneNix
 
             decimal rate = line.UomConversionRate == 0 ? 1 : line.UomConversionRate;
             return cost / rate;
+        }
+
+        /// <summary>A value adjustment's change to a source: its amount, and its own ledger row's id and date.</summary>
+        private class ValueChange
+        {
+            public int SourceId;
+            public int AdjustmentId;
+            public decimal Amount;
+            public DateTime Date;
         }
 
         private class FillMovement
