@@ -131,7 +131,7 @@ namespace Tests.Web
         private int NewCustomer()
         {
             string name = "DA Cust " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            return NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "").Body, "/customer/Details/");
+            return NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "", "DiscountRef", "").Body, "/customer/Details/");
         }
 
         /// <summary>A new sales order (or quote) of the customer, made through its page's form; its number.</summary>
