@@ -53,11 +53,12 @@
         }
     }
 
+    function failed(x) { show({ Message: x.status + ' ' + x.statusText }); }
+
     function call(request, back) {
         var native = null;
         request.xhr = function () { return (native = $.ajaxSettings.xhr()); };
-        $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); })
-            .fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
+        $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); }).fail(failed);
     }
 
     $(document).on('click', 'form.editor-form [type=submit]', function () {
@@ -74,10 +75,13 @@
             form.data('return') || opener() || null);
     });
 
+    // a background job's key: its check action is asked every half second until it answers the job done
     function wait(check, key) {
-        $.getJSON(check, { key: key }).done(function (running) {
-            if (isNotice(running)) { show(running); } else if (running === true) { setTimeout(function () { wait(check, key); }, 500); } else { go(null); }
-        }).fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
+        setTimeout(function () {
+            $.getJSON(check, { key: key }).done(function (running) {
+                if (isNotice(running)) { show(running); } else if (running === true) { wait(check, key); } else { go(null); }
+            }).fail(failed);
+        }, 500);
     }
 
     $(document).on('click', actions, function (e) {
@@ -85,8 +89,8 @@
         var check = $(this).data('check');
         if (!check) { call({ url: $(this).attr('href'), type: 'get' }, null); return; }
         $.getJSON($(this).attr('href')).done(function (key) {
-            if (isNotice(key)) { show(key); } else { setTimeout(function () { wait(check, key); }, 500); }
-        }).fail(function (x) { show({ Message: x.status + ' ' + x.statusText }); });
+            if (isNotice(key)) { show(key); } else { wait(check, key); }
+        }).fail(failed);
     });
 
     $(document).on('submit', actionForms, function (e) {
