@@ -12,7 +12,8 @@
      action (item/CheckKey) answers true while the job runs, and the page is reloaded once it is done.
    - a details page's related lists (ul.detail-tabs, _DetailTabs: their controllers' ChildList) are loaded into the page; the
      tab open is kept in the address (#tab id) so that a reload or a return shows it again.
-   A notice to show after a move is kept in sessionStorage until the next page shows it. */
+   A notice to show after a move is kept in sessionStorage until the next page shows it; pageNotice shows one for a page
+   script of its own (style/_edit). */
 (function ($) {
     var saved = ($('script[data-saved]').data('saved') || '').split('|');
     var actions = 'a.change-status, a.change-revision, a.line-link.delete, a.line-link.delete-bin, a.row-link.delete, a.json-action';
@@ -27,6 +28,7 @@
         box.attr('class', 'notification notification-' + (isSave(n) ? 'saveresult' : 'error')).empty()
             .append($('<p class="message"/>').html(isSave(n) && /^\d+$/.test(n.Message) ? saved[0] : n.Message || ''));
     }
+    window.pageNotice = show;
 
     function go(url, n) {
         if (n) { sessionStorage.setItem('elvodex-notice', JSON.stringify(n)); }

@@ -105,5 +105,28 @@ namespace Tests.Web
             Assert.Contains("<title>Item Detail - RM-1 - ELVODEX</title>", variant);
             Assert.Contains("<th data-property=\"Price\">Price</th><td>22.0000</td>", variant);
         }
+
+        [Fact]
+        public void RefusedStyleItemsSaveIsShownAsANoticeAndLeavesTheRows()
+        {
+            // a style of own SKUs of Colour (Red, Blue) x Size (S, M) with no abbreviations: its 4 items get the same SKU
+            var attributes = new List<string>();
+            foreach (var a in new[] { new[] { "Colour", "Red", "Blue" }, new[] { "Size", "S", "M" } })
+            {
+                string rows = new JArray(a.Skip(1).Select(n => new JObject { { "Name", n }, { "Abbreviation", "" }, { "IsActive", true } })).ToString();
+                attributes.Add((string)JObject.Parse(Submit(Open("/profile/e?rectype=Attributes&id=0"), "profile/s", "Name", a[0] + " " + tag, "SelectionsJson", rows).Body)["NewId"]);
+            }
+            SiteResponse saved = Submit(Open("/style/Add"), "style/Add", "Data.Name", "Hat " + tag, "Data.Price", "20", "Data.Cost", "8", "UsedAttributes", "[" + string.Join(",", attributes) + "]", "Data.VariationWithOwnSKU", "true");
+            string items = Regex.Match(Open(saved.Location ?? ""), "href=\"(/style/ChildList/\\d+)\">Style items<").Groups[1].Value, page = Open(items);
+            JObject model = Model(page);
+            model["Data"]["Items"] = JArray.Parse((string)JObject.Parse(site.Post("/style/AddAllSelections", "id=" + items.Split('/').Last(), cookies).Body)["AdditionalMessage"]);
+            JObject refusal = JObject.Parse(site.Post("/style/Edit", "model=" + Uri.EscapeDataString(model.ToString()), cookies).Body);
+            Assert.Equal("Full name must be unique.", (string)refusal["Message"]);
+            Assert.Equal(0, (int)refusal["Type"]);
+
+            // the page's Save shows a refusal (a notice not of Type 1) as pageAnswers.js shows one, and leaves its rows as typed
+            Assert.Matches(@"if \(notice\.Type !== 1\) \{ pageNotice\(notice\); return; \}\s*\$\('#styleItems'\)\.html\(notice\.Message\)", page);
+            Assert.Contains("window.pageNotice = show;", System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Scripts", "pageAnswers.js")));
+        }
     }
 }
