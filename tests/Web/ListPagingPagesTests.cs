@@ -210,7 +210,7 @@ namespace Tests.Web
             string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", "Crm " + tag, "Name", "Crm " + tag, "CompanyName", "Crm " + tag).Body, "\\d+").Value;
             for (int i = 1; i <= 11; i++)
                 NewEvent("Crm " + tag + " " + i.ToString("00"), DateTime.Now.AddDays(30 + i), "RelatedToEntityType", "Customer", "RelatedToEntityRef", customer);
-            NewEvent("Loose " + tag, DateTime.Now.AddDays(60));   // related to no record: not the CRM center's
+            NewEvent("Loose " + tag, DateTime.Now.AddDays(60));   // related to no record: the CRM center's too (issue 68, 1)
             string center = Open("/activity/CRMCenter");
             JObject state = State(center);
             int total = (int)state["Pagings"]["TotalRecords"];
@@ -223,7 +223,7 @@ namespace Tests.Web
                 rows.AddRange(Regex.Matches((string)shown["HTML"], "(Crm|Loose) " + tag + "[ 0-9]*").Cast<Match>().Select(m => m.Value.Trim()));
             }
             Assert.True(total > 10);
-            Assert.Equal(Enumerable.Range(1, 11).Select(i => "Crm " + tag + " " + i.ToString("00")).ToList(), rows.Distinct().OrderBy(r => r).ToList());
+            Assert.Equal(Enumerable.Range(1, 11).Select(i => "Crm " + tag + " " + i.ToString("00")).Concat(new[] { "Loose " + tag }).ToList(), rows.Distinct().OrderBy(r => r).ToList());
         }
 
         [Fact]

@@ -247,7 +247,7 @@ namespace ELVODEX.Controllers
                     return RedirectToAction("Index", "notification", new { listType = SessionHelper.SaveNotificationInSession(poppedNotification) });
                 }
                 ViewBag.FocusedActivityId = firstOpenActivity.Id;
-                listModel.ParentId = firstOpenActivity.RelatedToEntityRef.Id;
+                listModel.ParentId = firstOpenActivity.RelatedToEntityRef != null ? firstOpenActivity.RelatedToEntityRef.Id : 0;   // 0: related to no record
                 listModel.ParentType = firstOpenActivity.RelatedToEntityType;
                 ViewBag.ActivityListModel = listModel;
             }
