@@ -12,6 +12,8 @@
      action (item/CheckKey) answers true while the job runs, and the page is reloaded once it is done.
    - a details page's related lists (ul.detail-tabs, _DetailTabs: their controllers' ChildList) are loaded into the page; the
      tab open is kept in the address (#tab id) so that a reload or a return shows it again.
+   - a form with a field the program marks required (data-val-required, TagsHelper.AddRequiredAttribute's: _EditorFields,
+     _RefPicker's id, _AddLine's quantity) left empty is not posted: its message (ValidationErrors.Required) is shown.
    A notice to show after a move is kept in sessionStorage until the next page shows it. */
 (function ($) {
     var saved = ($('script[data-saved]').data('saved') || '').split('|');
@@ -60,6 +62,12 @@
         request.xhr = function () { return (native = $.ajaxSettings.xhr()); };
         $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); }).fail(failed);
     }
+
+    // a form with a required field empty (see above), held back before any page script posts it
+    document.addEventListener('submit', function (e) {
+        var empty = $(e.target).find('[data-val-required]').filter(function () { return !$.trim(this.value); }).first();
+        if (empty.length) { e.preventDefault(); e.stopPropagation(); show({ Message: empty.attr('data-val-required') }); $('#page-notice')[0].scrollIntoView(); }
+    }, true);
 
     $(document).on('click', 'form.editor-form [type=submit]', function () {
         $(this.form).data('submitter', this.name ? this : null);
