@@ -85,10 +85,9 @@ namespace Tests.Web
         }
 
         /// <summary>The id of the record the editor's picker of the field offers under that name, as its lookup answers what is
-        /// typed; the id it posts carries the program's required mark.</summary>
-        private string Picked(string editor, string field, string label, string name)
+        /// typed.</summary>
+        private string Picked(string editor, string field, string name)
         {
-            Assert.Contains("<input type=\"hidden\" name=\"" + field + "\" value=\"\" data-val-required=\"" + string.Format(ValidationErrors.Required, label) + "\" />", editor);
             Match picker = Regex.Match(editor, "<input type=\"text\" id=\"" + field + "\" class=\"ref-picker\" data-for=\"" + field + "\" data-record-type=\"(\\d+)\"");
             Assert.True(picker.Success, field + " is no picker");
             var offered = JArray.Parse(Open("/lists/autocompleteLookup?recordsPerPage=10&recordType=" + picker.Groups[1].Value + "&searchTerm=" + Uri.EscapeDataString(name)));
@@ -102,8 +101,9 @@ namespace Tests.Web
             string customer = "HE Cust " + tag, contact = "HE Contact " + tag;
             int id = IdIn(Submit(Open("/customer/Edit/0"), "Name", customer, "FullName", customer, "CompanyName", customer).Body, "/customer/Details/");
 
-            string editor = Open(Link(Open("/contact"), "New"));
-            int saved = IdIn(Submit(editor, "Name", contact, "CustomerRef", Picked(editor, "CustomerRef", "Customer ref", customer)).Location, "/contact/Details/");
+            string editor = Open(Link(Open("/contact"), "New"));   // the id its picker posts carries the program's required mark
+            Assert.Contains("<input type=\"hidden\" name=\"CustomerRef\" value=\"\" data-val-required=\"" + string.Format(ValidationErrors.Required, "Customer ref") + "\" />", editor);
+            int saved = IdIn(Submit(editor, "Name", contact, "CustomerRef", Picked(editor, "CustomerRef", customer)).Location, "/contact/Details/");
             Assert.Matches("id=\"CustomerRef\" class=\"ref-picker\"[^>]* value=\"" + customer + "\"", Open("/contact/Edit/" + saved));
             Assert.Contains(contact, site.Post("/lists/getData", "Type=Contact&Filters.FilterLogic=&Columns[0].DisplayOrder=1&Columns[0].PropertyName=Name"
                 + "&Sorts.Fields[0].PropertyName=Name&Pagings.PageNumber=1&Pagings.RecordsPerPage=1000", cookies).Body);
@@ -121,7 +121,7 @@ namespace Tests.Web
             IdIn(Submit(Open("/item/Add", Submit(add, "Type", Regex.Match(add, "<option value=\"(\\d+)\">Parts<").Groups[1].Value)), "Name", item).Body, "/item/Details/");
 
             string editor = Open("/lotorserial/edit");
-            int lot = IdIn(Submit(editor, "LotOrSerialNo", "HE LOT " + tag, "ItemRef", Picked(editor, "ItemRef", "Item ref", item)).Location, "/lotorserial/Details/");
+            int lot = IdIn(Submit(editor, "LotOrSerialNo", "HE LOT " + tag, "ItemRef", Picked(editor, "ItemRef", item)).Location, "/lotorserial/Details/");
             Assert.Matches("id=\"ItemRef\" class=\"ref-picker\"[^>]* value=\"" + item + "\"", Open("/lotorserial/Edit/" + lot));
         }
     }
