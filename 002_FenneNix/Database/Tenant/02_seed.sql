@@ -350,7 +350,10 @@ INSERT INTO [tblWarrantyType] ([Name],[IsActive]) VALUES ('Standard',1);
 INSERT INTO [tblRMAType] ([Name],[RepairTypeID],[IsActive]) VALUES ('Return',4,1);   -- repair type 4, return and replace: a customer's repair order line
 INSERT INTO [LeadStatus] ([Name],[IsActive]) VALUES ('New',1);
 INSERT INTO [Employee] ([Name],[FirstName],[LastName],[IsActive],[SyncQB]) VALUES ('Pat Smith','Pat','Smith',1,1);
-INSERT INTO [SalesRep] ([Name],[Initial],[IsActive],[SyncQB]) VALUES ('Pat Smith','PS',1,1);
+-- a sales rep is named after the record it links (SalesRepService.Save: listTypeID that record's type, uniqueId its id) and a
+-- name is one rep's only: the seeded rep links an employee of its own (450, EmployeeOrOtherName), Pat Smith is left to link
+INSERT INTO [Employee] ([Name],[FirstName],[LastName],[IsActive],[SyncQB]) VALUES ('Lee Jones','Lee','Jones',1,1);
+INSERT INTO [SalesRep] ([Name],[Initial],[listTypeID],[uniqueId],[IsActive],[SyncQB]) VALUES ('Lee Jones','LJ',450,2,1,1);
 INSERT INTO [VendorType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Supplier','Supplier',1,1);
 INSERT INTO [CustomerType] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('Retail','Retail',1,1);
 INSERT INTO [Class] ([Name],[FullName],[IsActive],[SyncQB]) VALUES ('General','General',1,1);
