@@ -38,10 +38,11 @@ namespace FenneNix
         Expired = StatusTypeEnum.Closed
     }
 
-    /// <summary>listTypeID values of the SalesRep table (the record type of the name).</summary>
+    /// <summary>listTypeID values of the SalesRep table (the record type of the name): a rep linked to an employee or other
+    /// name (EmployeeOrOtherNameService renames it with its person; a vendor's, Vendor.cs, is 130).</summary>
     public enum ListTypeEnum
     {
-        SalesRep = RecordTypeEnum.SalesRep
+        SalesRep = RecordTypeEnum.EmployeeOrOtherName
     }
 
     /// <summary>App types of order sources as stored in AppTypeId (same numbers as AppTypeEnum).</summary>
