@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
+using System.Web;
 using System.Web.Mvc;
 
 namespace ELVODEX
@@ -50,6 +51,17 @@ namespace ELVODEX
                     AddNumericAttribute(builder, label);
             }
             return required;
+        }
+
+        /// <summary>
+        /// The program's required mark of a field (AddRequiredAttribute: data-val-required), as the attribute a view writes into
+        /// the field's tag; Scripts/pageAnswers.js refuses a form with such a field empty.
+        /// </summary>
+        public static IHtmlString RequiredMark(string label)
+        {
+            var builder = new TagBuilder("input");
+            AddRequiredAttribute(builder, label);
+            return new HtmlString(" data-val-required=\"" + HttpUtility.HtmlAttributeEncode(builder.Attributes["data-val-required"]) + "\"");
         }
 
         private static PropertyInfo FindProperty(Type type, string path)
