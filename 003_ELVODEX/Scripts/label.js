@@ -1,5 +1,7 @@
 // The label designer (Views/label/Index): keeps the label's units (its fields and barcodes, with their place on the label:
-// LabelDesign) as saveLabelConfig stores them, adds, moves and removes them by name, and saves the label (the form's action).
+// LabelDesign) as saveLabelConfig stores them, adds, moves and removes them by name, puts the label on a stock picked by name
+// (label/getTemplateConfigUrl) or defined here (label/addTemplate), repeats it by a countable property of its record (those
+// label/getOnlyCountableProps gives of the properties offered) and saves the label (the form's action).
 $(function () {
     var page = $('#label-designer');
     if (!page.length) { return; }
@@ -29,13 +31,41 @@ $(function () {
         render();
     });
 
+    // the stock picked: its sheet loaded (the one the save sends) and its labels shown
+    var stock = page.find('.label-stock').change(function () {
+        $.getJSON(page.data('stock'), { id: stock.val() }, function (data) {
+            if (!data || typeof data.container !== 'string') { say(data && data.Message); return; }
+            var sheet = JSON.parse(data.container);
+            field('savedlabelsize').val(data.container);
+            page.find('.label-sheet').text('(' + sheet.Rows + ' x ' + sheet.Columns + ' labels)');
+        });
+    });
+    page.find('.label-add-stock').click(function () {
+        var sheet = {};
+        page.find('.label-new-stock input').each(function () { sheet[this.name] = this.value; });
+        $.post(page.data('add-stock'), sheet).done(function (data) {
+            if (!data || !data.id) { say(data && data.Message); return; }
+            stock.append($('<option/>').val(data.id).text(data.name)).val(data.id).change();
+        });
+    });
+
+    // the countable properties among those offered, the saved one chosen
+    var repeat = page.find('.label-repeat-property'), offered = { rType: page.data('record-type') };
+    page.find('.label-property option').each(function (i) { offered['du[' + i + '].Value'] = this.value; offered['du[' + i + '].Text'] = $(this).text(); });
+    $.post(page.data('countable'), offered).done(function (data) {
+        if (typeof data !== 'string') { say(data && data.Message); return; }
+        $.each(JSON.parse(data) || [], function (i, p) { repeat.append($('<option/>').val(p.Value).text(p.Text)); });
+        if (repeat.data('value')) { repeat.val(repeat.data('value')); }
+    });
+
     page.submit(function (e) {
         e.preventDefault();
         var template = JSON.parse(field('labeltemplate').val());
         template.Name = page.find('.label-name').val();
-        var sheet = JSON.parse(field('savedlabelsize').val());
-        if (!sheet.Id) { sheet.Name = template.Name; }
-        $.post(page.attr('action'), { Id: field('Id').val(), labeltemplate: JSON.stringify(template), ModifiedDate: field('ModifiedDate').val(), modelEdit: JSON.stringify(units), savedlabelsize: JSON.stringify(sheet) })
+        template.SavedLabelSizeId = { Id: Number(stock.val()), Name: stock.find('option:selected').text() };
+        template.RepeatBasedOnProp = page.find('.label-repeat').prop('checked');
+        template.PropertyToRepeat = template.RepeatBasedOnProp ? repeat.val() : null;
+        $.post(page.attr('action'), { Id: field('Id').val(), labeltemplate: JSON.stringify(template), ModifiedDate: field('ModifiedDate').val(), modelEdit: JSON.stringify(units), savedlabelsize: field('savedlabelsize').val() })
             .done(function (data) {
                 if (!data || !data.Id) { say(data && data.Message); return; }
                 // a new label is designed further as saved (its own sheet added)

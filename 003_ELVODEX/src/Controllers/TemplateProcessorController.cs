@@ -206,7 +206,9 @@ namespace ELVODEX.Controllers
             return Json(notice, System.Web.Mvc.JsonRequestBehavior.AllowGet);
         }
 
-        /// <summary>The record's label laid out through the label template (GetHtmlFromObjectLabel), with the template it loaded.</summary>
+        /// <summary>The record's label laid out through the label template (GetHtmlFromObjectLabel), with the template it loaded;
+        /// repeated by its record's property when it keeps one (RepeatBasedOnProp is neither saved nor loaded: the designer's
+        /// choice is kept as PropertyToRepeat).</summary>
         private static string LabelHtml(int templateId, int recordType, int recordId, out LabelEditModel label)
         {
             RecordTypeEnum type = DataServiceHelper.GetRecordType(recordType);
@@ -214,6 +216,7 @@ namespace ELVODEX.Controllers
             var preview = new LabelContainerPreviewModel(type);
             preview.LoadData(new LabelTemplateService(model.AppSession).Load(templateId));
             label = preview.Data;
+            label.LabelTemplate.RepeatBasedOnProp = !string.IsNullOrEmpty(label.LabelTemplate.PropertyToRepeat);
             return model.GetHtmlFromObjectLabel(preview.Data, model, 0);
         }
 
