@@ -166,8 +166,8 @@ namespace Tests.Web
             string printed = Open(Regex.Match(details, "<li>" + name + ":\\s*<a href=\"([^\"]*)\" class=\"print-html\"").Groups[1].Value);
             Assert.Contains(".editable_font{font-family : Courier New}", printed);
             Assert.Contains("tr.editable_color{background : #aa3300}", printed);
-            Assert.Contains("<th>Item ref</th>", printed);
-            Assert.DoesNotContain("<th>Description</th>", printed);
+            Assert.Contains(">Item ref</label>", printed);
+            Assert.DoesNotContain(">Description</label>", printed);
         }
 
         [Fact]

@@ -226,8 +226,8 @@ namespace ELVODEX.Controllers
 
         /// <summary>The form template's Razor text run on the model (@Html.DATA, @Html.LINEITEM of TemplateHelper); a layout saved in the
         /// form designer: its title and the values of each of its subsections (GetValueFromSubSection) under its styles (GenerateStylesCSS),
-        /// set on the classes they name (editable_font, editable_color); an empty subsection is written open and closed (not as a
-        /// self-closing div, which HTML reads as opening one).</summary>
+        /// set on the classes they name (editable_font, editable_color), a section's custom message after them (its instructions); an empty
+        /// subsection is written open and closed (not as a self-closing div, which HTML reads as opening one).</summary>
         private static string FormHtml(TemplateProcessorModel model)
         {
             FormTemplate template = (FormTemplate)model.Template;
@@ -248,6 +248,12 @@ namespace ELVODEX.Controllers
                     if (!element.HasElements)
                         PrintSubSection(model, layout, subSection, element);
                     body.Add(element);
+                }
+                if (!string.IsNullOrEmpty(section.CustomMessageFooter))
+                {
+                    var message = new XElement("div", new XAttribute("class", FormSubSectionEnum.InstructionsHeader.ToString()), string.Empty);
+                    model.GetValueFromSubSection(section.Type, FormSubSectionEnum.InstructionsHeader, layout, message, model);
+                    body.Add(message);
                 }
             }
             return new XElement("html", new XElement("head", new XElement("style", model.GenerateStylesCSS(layout))), body).ToString();

@@ -56,6 +56,6 @@ namespace FenneNix
         Shipto = 44,
         ItemList = 45,
         ItemGrid = 46,
-        LineItems = 47
+        LineItems = ItemList // the printed form's line list (TemplateProcessorModel) is the designer's item list
     }
 }

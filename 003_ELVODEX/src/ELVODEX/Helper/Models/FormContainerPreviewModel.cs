@@ -205,13 +205,13 @@ namespace ELVODEX
 
                     switch (PrimaryRecordType)
                     {
-                        case RecordTypeEnum.salesOrder:
+                        case RecordTypeEnum.SalesOrder:
                         case RecordTypeEnum.estimate:
                             PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.SalesOrderLineItem, false);
                             FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.SalesOrderLineItem).ToList();
                             setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);
                             break;
-                        case RecordTypeEnum.purchaseOrder:
+                        case RecordTypeEnum.PurchaseOrder:
                             PropertyUnitslist = GetNonPrimaryDisplayUnits(RecordTypeEnum.PurchaseOrderLineItem, false);
                             FormContainerPropertyunits = (savedProps != null) ? savedProps.ToList() : GetDefaultItemDetailsProperties(RecordTypeEnum.PurchaseOrderLineItem).ToList();
                             setSectionDisplayUnitsOnly(temp, PropertyUnitslist, FormContainerPropertyunits.ToArray(), 1);

@@ -289,6 +289,7 @@ namespace ELVODEX
                         tempForm.Container = new FormObjectModel();
                         tempForm.Container = formContainerJson;
                         this.Data.Container.FormContainer = tempForm.Container.FormContainer;
+                        this.Data.Container.Filters = tempForm.Container.Filters;
                         this.Data.RecordType = form.RecordType;
                         this.Data.FormTemplate =
                         formtemplate;
