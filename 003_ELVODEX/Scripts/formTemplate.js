@@ -35,6 +35,10 @@ $(function () {
             .done(function (data) { if (typeof data === 'string') { style(data); } else { say(data && data.Message); } });
     });
 
+    // the actions answer the layout whole: each change waits for the one before it to answer, then works on the layout that left
+    var pending = $.when();
+    function queue(step) { pending = pending.then(step, step); }
+
     // the fields of each subsection: those it prints, in the order it prints them, each to be moved or taken off, and those it may print, to be put on
     function isProperty(u) { return u.PropertyName && u.$type && u.$type.indexOf('FenneNix.DisplayProperty,') === 0; }
     function swap(used, name, by) {   // the used units with the named one moved by one place, or nothing when it can't move
@@ -43,20 +47,25 @@ $(function () {
         order[i] = used[j]; order[j] = used[i];
         return order;
     }
-    function move(section, sub, name, by) {
-        var units = sub.DisplayUnitsList, used = $.grep(units, function (u) { return isProperty(u) && u.IsUsed; }), order = swap(used, name, by), n = 1;
-        if (!order) { return; }
-        $.each($.map(used, function (u) { return $.inArray(u, units); }), function (k, at) { units[at] = order[k]; });
-        $.each(units, function (k, u) { if (isProperty(u)) { u.Row = u.DisplayOrderToFormEdit = n++; } });
-        $.post(page.data('reorder'), { modelEdit: JSON.stringify(model), propertyUnits: page.find('.property-units').val(), sectionType: section.Type, recordType: page.data('record-type') })
-            .done(function (data) { if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); say(''); } else { say(data && data.Message); } renderSections(); });
+    function move(sectionType, subType, name, by) {
+        queue(function () {
+            var section = $.grep(model.Sections, function (s) { return s.Type === sectionType; })[0], units = $.grep(section.SubSections, function (u) { return u.Type === subType; })[0].DisplayUnitsList;
+            var used = $.grep(units, function (u) { return isProperty(u) && u.IsUsed; }), order = swap(used, name, by), n = 1;
+            if (!order) { return; }
+            $.each($.map(used, function (u) { return $.inArray(u, units); }), function (k, at) { units[at] = order[k]; });
+            $.each(units, function (k, u) { if (isProperty(u)) { u.Row = u.DisplayOrderToFormEdit = n++; } });
+            return $.post(page.data('reorder'), { modelEdit: JSON.stringify(model), propertyUnits: page.find('.property-units').val(), sectionType: sectionType, recordType: page.data('record-type') })
+                .done(function (data) { if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); say(''); } else { say(data && data.Message); } renderSections(); });
+        });
     }
     function change(section, sub, name, on) {
-        $.post(page.data('edit-property'), {
-            modelEdit: JSON.stringify(model), propertyUnits: page.find('.property-units').val(), sectionType: section.Type, subsectionType: sub.Type,
-            recordType: page.data('record-type'), propertyName: name, isChecked: on
-        }).done(function (data) {
-            if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); renderSections(); say(''); } else { say(data && data.Message); }
+        queue(function () {
+            return $.post(page.data('edit-property'), {
+                modelEdit: JSON.stringify(model), propertyUnits: page.find('.property-units').val(), sectionType: section.Type, subsectionType: sub.Type,
+                recordType: page.data('record-type'), propertyName: name, isChecked: on
+            }).done(function (data) {
+                if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); renderSections(); say(''); } else { say(data && data.Message); }
+            });
         });
     }
     function renderSections() {
@@ -71,7 +80,7 @@ $(function () {
                 $.each(props, function (k, u) {
                     if (u.IsUsed) {
                         $('<li/>').attr('data-property', u.PropertyName).text((u.Caption || u.PropertyName) + ' ')
-                            .append(button('Up', function () { move(section, sub, u.PropertyName, -1); }), ' ', button('Down', function () { move(section, sub, u.PropertyName, 1); }), ' ',
+                            .append(button('Up', function () { move(section.Type, sub.Type, u.PropertyName, -1); }), ' ', button('Down', function () { move(section.Type, sub.Type, u.PropertyName, 1); }), ' ',
                                 button('Remove', function () { change(section, sub, u.PropertyName, false); })).appendTo(list);
                     } else {
                         add.append($('<option/>').val(u.PropertyName).text(u.Caption || u.PropertyName));
@@ -92,14 +101,18 @@ $(function () {
         renderDetails();
     }
     function useDetail(name, on) {
-        $.post(page.data('details-use'), { dOptions: JSON.stringify(model.DetailsOption), propertyname: name, val: on, rType: page.data('record-type') }).done(detailsAnswer);
+        queue(function () {
+            return $.post(page.data('details-use'), { dOptions: JSON.stringify(model.DetailsOption), propertyname: name, val: on, rType: page.data('record-type') }).done(detailsAnswer);
+        });
     }
     function moveDetail(name, by) {
-        var units = model.DetailsOption.DisplayUnits, order = swap($.grep(units, function (u) { return u.IsUsed; }), name, by);
-        if (!order) { return; }
-        order = order.concat($.grep(units, function (u) { return !u.IsUsed; }));
-        $.post(page.data('details-order'), { neworder: JSON.stringify($.map(order, function (u) { return { propertyname: u.PropertyName }; })), dOptions: JSON.stringify(model.DetailsOption), rType: page.data('record-type') })
-            .done(detailsAnswer);
+        queue(function () {
+            var units = model.DetailsOption.DisplayUnits, order = swap($.grep(units, function (u) { return u.IsUsed; }), name, by);
+            if (!order) { return; }
+            order = order.concat($.grep(units, function (u) { return !u.IsUsed; }));
+            return $.post(page.data('details-order'), { neworder: JSON.stringify($.map(order, function (u) { return { propertyname: u.PropertyName }; })), dOptions: JSON.stringify(model.DetailsOption), rType: page.data('record-type') })
+                .done(detailsAnswer);
+        });
     }
     function renderDetails() {
         var box = page.find('.details-fields').empty(), list = $('<ul/>').appendTo(box), add = $('<select/>');
@@ -117,8 +130,11 @@ $(function () {
         }
     }
     page.find('.details-type').change(function () {
-        $.post(page.data('details'), { rType: page.data('record-type'), detailOption: JSON.stringify(model.DetailsOption), modelEdit: JSON.stringify(model), detailType: $(this).val(), isOnLoadPage: false })
-            .done(detailsAnswer);
+        var type = $(this).val();
+        queue(function () {
+            return $.post(page.data('details'), { rType: page.data('record-type'), detailOption: JSON.stringify(model.DetailsOption), modelEdit: JSON.stringify(model), detailType: type, isOnLoadPage: false })
+                .done(detailsAnswer);
+        });
     });
 
     // the lines printed: those whose field matches the filter saveFilters keeps in the layout, or all of them
@@ -131,8 +147,10 @@ $(function () {
         shown.text('Printed: the lines whose ' + page.find('.filter-field option:selected').text() + ' ' + page.find('.filter-operator option:selected').text() + ' ' + (f.FilterValueArray || ''));
     }
     function filter(fields) {
-        $.post(page.data('filters'), { info: JSON.stringify({ Filters: { Fields: fields, FilterLogic: '' } }), modelEdit: JSON.stringify(model) }).done(function (data) {
-            if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); showFilter(); say(''); } else { say(data && data.Message); }
+        queue(function () {
+            return $.post(page.data('filters'), { info: JSON.stringify({ Filters: { Fields: fields, FilterLogic: '' } }), modelEdit: JSON.stringify(model) }).done(function (data) {
+                if (data && data.modelEdit) { model = JSON.parse(data.modelEdit); showFilter(); say(''); } else { say(data && data.Message); }
+            });
         });
     }
     $.each(model.Sections || [], function (i, section) {
@@ -147,7 +165,6 @@ $(function () {
     page.find('.filter-clear').click(function () { filter([]); });
 
     // the custom message printed after the footer (its instructions): kept in the footer section as EncodeCustomMessage answers it, shown decoded
-    var message = $.when();
     function footer() { return $.grep(model.Sections || [], function (s) { return names.sections[s.Type] === 'Footer'; })[0]; }
     if (footer() && footer().CustomMessageFooter) {
         $.post(page.data('decode'), { message: footer().CustomMessageFooter }).done(function (data) {
@@ -156,9 +173,11 @@ $(function () {
     }
     page.find('.custom-message').change(function () {
         var text = $(this).val();
-        if (!text) { footer().CustomMessageFooter = null; return; }
-        message = $.post(page.data('encode'), { message: text }).done(function (data) {
-            if (data && data.encodedString !== undefined) { footer().CustomMessageFooter = data.encodedString; say(''); } else { say(data && data.Message); }
+        queue(function () {
+            if (!text) { footer().CustomMessageFooter = null; return; }
+            return $.post(page.data('encode'), { message: text }).done(function (data) {
+                if (data && data.encodedString !== undefined) { footer().CustomMessageFooter = data.encodedString; say(''); } else { say(data && data.Message); }
+            });
         });
     });
 
@@ -166,10 +185,10 @@ $(function () {
         e.preventDefault();
         var template = JSON.parse(field('formtemplate').val());
         template.Name = page.find('.template-name').val();
-        message.always(function () { save(template); });
+        queue(function () { return save(template); });
     });
     function save(template) {
-        $.post(page.attr('action'), { Id: field('Id').val(), formtemplate: JSON.stringify(template), ModifiedDate: field('ModifiedDate').val(), modelEdit: JSON.stringify(model) })
+        return $.post(page.attr('action'), { Id: field('Id').val(), formtemplate: JSON.stringify(template), ModifiedDate: field('ModifiedDate').val(), modelEdit: JSON.stringify(model) })
             .done(function (data) {
                 if (!data || !data.FormId) { say(data && data.Message); return; }
                 template.Id = data.FormId;
