@@ -122,7 +122,7 @@ namespace ELVODEX
                 Operator = FilterOpEnum.ncIn,
                 FilterValueArray=ids
             });
-            AvailableSelections = sts.List(fs);
+            AvailableSelections = ItemAttributes.Count == 0 ? new List<StyleAttributeSelection>() : sts.List(fs);
             //merge attribute selections into list of attributes
             Data.Attributes = new List<StyleAttribute>();
             Data.Attributes.AddRange(ItemAttributes.Select(a => { 
