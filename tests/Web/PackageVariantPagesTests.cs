@@ -74,6 +74,41 @@ namespace Tests.Web
             return (string)JArray.Parse(Open("/lists/autocompleteLookup?recordsPerPage=10&recordType=" + type + "&searchTerm=" + Uri.EscapeDataString(name))).First(a => (string)a["label"] == name)["value"];
         }
 
+        /// <summary>What GetRates asks the carrier with: the form posted, parsed into the estimator as GetRates parses it.</summary>
+        private static FenneNix.ShippingRateEstimator Asked(List<KeyValuePair<string, string>> posted)
+        {
+            var form = new System.Web.Mvc.FormCollection();
+            posted.Where(f => f.Key != "shippingCarrierAccount").ToList().ForEach(f => form.Add(f.Key, f.Value));
+            var estimator = new FenneNix.ShippingRateEstimator();
+            global::ELVODEX.FormParsingHelper.ParseFormsCollection(estimator, form, new List<FenneNix.CustomFieldDefinition>(), null);
+            return estimator;
+        }
+
+        [Fact]
+        public void QuoteForTwoPackagesOfAPickedTypeAsksTheCarrierWithThemAndMeetsItsLicenceRefusal()
+        {
+            // a package type of 12 x 10 x 8 and 10 lb, an open order of a customer
+            string crate = (string)JObject.Parse(Submit(Open("/profile/e?rectype=PackageType&id=0"), "profile/s", "Name", "Crate " + tag, "Length", "12", "Width", "10", "Height", "8", "Weight", "10").Body)["NewId"];
+            string name = "Est " + tag;
+            string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria", "ItemSalesTaxRef", "", "DiscountRef", "").Body, @"/customer/Details/(\d+)").Groups[1].Value;
+            string order = Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "EST-" + tag, "LocationRef", "10").Location;
+
+            // the estimate as rendered: one package of the defaults; the type picked fills its package from GetPackageDetails
+            string page = Open(order), form = Regex.Match(page, "<form action=\"/shippingrates/GetRates\"[\\s\\S]*?</form>").Value;
+            string ups = Regex.Match(form, "<option value=\"(\\d+)\">UPS<").Groups[1].Value;
+            Assert.Contains("<option value=\"" + crate + "\">Crate " + tag + "</option>", form);
+            JObject type = JObject.Parse(Open(Regex.Match(form, "data-details=\"([^\"]+)\"").Groups[1].Value + "?id=" + crate));
+            var posted = Fields(page, "/shippingrates/GetRates", "shippingCarrierAccount", ups, "PackageTypeRef", crate, "Length", (string)type["Length"], "Width", (string)type["Width"],
+                "Height", (string)type["Height"], "Weight", (string)type["Weight"], "NumPackages", "2");
+            FenneNix.ShippingRateEstimator asked = Asked(posted), byDefault = Asked(Fields(page, "/shippingrates/GetRates"));
+            Assert.Equal(new object[] { 1, null, 1m }, new object[] { byDefault.NumPackages, byDefault.PackageTypeRef, byDefault.Weight });
+            Assert.Equal(new object[] { 2, int.Parse(crate), 12m, 10m, 8m, 10m }, new object[] { asked.NumPackages, asked.PackageTypeRef.Id, asked.Length, asked.Width, asked.Height, asked.Weight });
+
+            // posted as the page posts it, the carrier's component still refuses without its licence, shown as the notice
+            SiteResponse rated = site.Post("/shippingrates/GetRates", string.Join("&", posted.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))), cookies);
+            Assert.StartsWith("Error getting. UPS : No valid runtime license for Upsrates", (string)JObject.Parse(rated.Body)["Message"]);
+        }
+
         [Fact]
         public void ExistingItemLinkedToAVariantRowIsShownThereAndAStyleWithoutAttributesOpensEmpty()
         {
