@@ -183,9 +183,11 @@ namespace ELVODEX
                 parentProperty = "DocNo";
             if (ParentId != 0 && typeof(T) == typeof(TimeEntry) && !Filters.Fields.Any(f => f.PropertyName == "TranType"))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = "TranType", FilterValueArray = ((int)ParentType).ToString(), FieldType = DataTypeEnum.ncInt });
-            // a fulfilment batch's orders (its details page): by the batch (BatchShipId)
+            // a fulfilment batch's orders (its details page): by the batch (BatchShipId); an order's lines there: by the order
             if (parentProperty == null && typeof(T) == typeof(FulfillmentSalesOrder))
                 parentProperty = "BatchShipId";
+            if (parentProperty == null && typeof(T) == typeof(FulfillmentSOLine))
+                parentProperty = "BatchShipSalesOrdersId";
             // an item's images, customers' part numbers and related items (their ChildList): by the item
             if (parentProperty == null && (typeof(T) == typeof(ItemImage) || typeof(T) == typeof(ItemCustomer)))
                 parentProperty = "ItemRef.Id";
