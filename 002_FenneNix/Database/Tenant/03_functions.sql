@@ -91,29 +91,77 @@ BEGIN
 END
 GO
 -- helper of sp_GetItemPrices_AOW / sp_GetPrice: one price level's price for an item and quantity,
--- NULL when the level does not price the item (inactive, out of its dates, no detail row, vendor level)
+-- NULL when the level does not price the item (inactive, out of its dates, no detail row, vendor level).
+-- Rows (tblPriceLevelDetail of the level) as FenneNix's PriceLevelDetail classes keep them: 40, 90 the item's price (DetailID the
+-- item); 70 an amount added to the price; 50, 100 a fraction added (PriceLevelDetailItemPercent.NewPrice); 80 a fraction off
+-- (DetailID the item group); 60, 130 quantity breaks (DetailID the quantity; 60 a fraction off, 130 the price) for the items given
+-- the level (ItemInventory.PriceLevelID, profile/ApplyVolumenDiscount); 110, 120 member levels (DetailID) in their DisplayOrder:
+-- 110 the price its FindPriceBy finds among theirs (1 lowest, 2 highest, 3 the last found), 120 their rates applied in turn.
 CREATE FUNCTION [dbo].[fn_GetPriceLevelPrice_ELVODEX]
     (@PriceLevelID int, @ItemID int, @Quantity decimal(18,4), @CurrencyID int, @ExchangeRate decimal(18,6))
 RETURNS decimal(18,4)
 AS
 BEGIN
     DECLARE @Price decimal(18,4), @Cost decimal(18,4), @Base decimal(18,4), @Type int, @Rate decimal(18,4), @UseCost bit,
-            @LevelCurrency int, @Detail decimal(18,4), @Volume decimal(18,4);
+            @LevelCurrency int, @Detail decimal(18,4), @Volume decimal(18,4), @ItemLevel int, @ItemGroup int, @FindBy int,
+            @Order int, @RowID int, @MemberRate decimal(18,4);
     IF ISNULL(@ExchangeRate, 0) = 0 SET @ExchangeRate = 1;
-    SELECT @Price = ISNULL([Price], 0), @Cost = ISNULL([PurchaseCost], 0) FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
-    SELECT @Type = [PriceLevelTypeID], @Rate = ISNULL([Rate], 0), @UseCost = ISNULL([UseCostForBase], 0), @LevelCurrency = [NCCurrencyID]
+    SELECT @Price = ISNULL([Price], 0), @Cost = ISNULL([PurchaseCost], 0), @ItemLevel = [PriceLevelID], @ItemGroup = [MakeUseTypeID]
+    FROM [ItemInventory] WHERE [NCItemInventoryID] = @ItemID;
+    SELECT @Type = [PriceLevelTypeID], @Rate = ISNULL([Rate], 0), @UseCost = ISNULL([UseCostForBase], 0), @LevelCurrency = [NCCurrencyID],
+           @FindBy = ISNULL([FindPriceBy], 1)
     FROM [tblPriceLevel]
     WHERE [PriceLevelID] = @PriceLevelID AND ISNULL([IsActive], 1) = 1 AND ISNULL([SyncQB], 1) <> 0
       AND (ISNULL([CheckStartEndDate], 0) = 0 OR (GETDATE() >= ISNULL([StartDate], GETDATE()) AND GETDATE() <= ISNULL([EndDate], GETDATE())));
     IF @Type IS NULL OR @Type = 140 RETURN NULL;
     SET @Base = CASE WHEN @UseCost = 1 THEN @Cost ELSE @Price END;
-    SELECT TOP 1 @Detail = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] = @ItemID;
-    SELECT TOP 1 @Volume = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] <= @Quantity ORDER BY [DetailID] DESC;
+    SELECT TOP 1 @Detail = [Rate] FROM [tblPriceLevelDetail]
+    WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] = CASE WHEN @Type = 80 THEN @ItemGroup ELSE @ItemID END;
+    IF @Type IN (60, 130)
+    BEGIN
+        IF ISNULL(@ItemLevel, 0) <> @PriceLevelID RETURN NULL;
+        SELECT TOP 1 @Volume = [Rate] FROM [tblPriceLevelDetail] WHERE [PriceLevelID] = @PriceLevelID AND [DetailID] <= @Quantity ORDER BY [DetailID] DESC;
+        IF @Type = 60 RETURN @Base * (1 - ISNULL(@Volume, 0)) / @ExchangeRate;
+        RETURN ISNULL(@Volume, @Price) / @ExchangeRate;
+    END
     IF @Type = 90 RETURN CASE WHEN @LevelCurrency = @CurrencyID THEN @Detail ELSE NULL END;
-    IF @Type IN (40, 70) RETURN @Detail / @ExchangeRate;
-    IF @Type IN (50, 80, 100) RETURN CASE WHEN @Detail IS NULL THEN NULL ELSE @Base * (1 + @Detail) / @ExchangeRate END;
-    IF @Type = 60 RETURN @Base * (1 + ISNULL(@Volume, 0)) / @ExchangeRate;
-    IF @Type = 130 RETURN ISNULL(@Volume, @Price) / @ExchangeRate;
+    IF @Type = 40 RETURN @Detail / @ExchangeRate;
+    IF @Type = 70 RETURN (@Base + @Detail) / @ExchangeRate;
+    IF @Type IN (50, 100) RETURN @Base * (1 + @Detail) / @ExchangeRate;
+    IF @Type = 80 RETURN @Base * (1 - @Detail) / @ExchangeRate;
+    IF @Type = 110
+    BEGIN
+        SET @Price = NULL;
+        IF @FindBy = 3
+            SELECT TOP 1 @Price = [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)
+            FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
+            WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120)
+              AND [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) IS NOT NULL
+            ORDER BY ISNULL(D.[DisplayOrder], 0) DESC, D.[PriceLevelDetailID] DESC;
+        ELSE
+            SELECT @Price = CASE WHEN @FindBy = 2 THEN MAX([dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate))
+                                 ELSE MIN([dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)) END
+            FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
+            WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120);
+        RETURN @Price;
+    END
+    IF @Type = 120
+    BEGIN
+        SET @Order = -2147483648;
+        SET @RowID = 0;
+        WHILE 1 = 1
+        BEGIN
+            SET @MemberRate = NULL;
+            SELECT TOP 1 @MemberRate = ISNULL(M.[Rate], 0), @Order = ISNULL(D.[DisplayOrder], 0), @RowID = D.[PriceLevelDetailID]
+            FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
+            WHERE D.[PriceLevelID] = @PriceLevelID AND ISNULL(M.[IsActive], 1) = 1
+              AND (ISNULL(D.[DisplayOrder], 0) > @Order OR (ISNULL(D.[DisplayOrder], 0) = @Order AND D.[PriceLevelDetailID] > @RowID))
+            ORDER BY ISNULL(D.[DisplayOrder], 0), D.[PriceLevelDetailID];
+            IF @MemberRate IS NULL BREAK;
+            SET @Base = @Base * (1 + @MemberRate);
+        END
+        RETURN @Base / @ExchangeRate;
+    END
     RETURN @Base * (1 + @Rate) / @ExchangeRate;
 END
 GO

@@ -751,7 +751,8 @@ BEGIN
 END
 GO
 
--- the price a customer pays: the customer's price level when it prices the item, else the lowest company-wide / volume level,
+-- the price a customer pays: the customer's price level when it prices the item, else the lowest of the company-wide levels and
+-- the item's volume level (ItemInventory.PriceLevelID),
 -- else the standard price (converted by the exchange rate)
 CREATE PROCEDURE [dbo].[sp_GetPrice]
     @ItemID int,
