@@ -1,8 +1,9 @@
 /* The pages' answers (included by Views/Shared/_LayoutApp). The first commit's editor and action answers are JSON for a page
    script: a string is the page to open; a Notification {Title, Message, Type, NewId ...} is a notice (Type 1, SaveResult, a
    NewId or one of the program's saved messages, the script tag's data-saved, tell a save from a refusal; a save whose Message
-   is only the saved record's id, as SaveBin's, is told by the first saved message); true, a number or anything else is a
-   done action.
+   is only the saved record's id, as SaveBin's, is told by the first saved message; one titled Success, as
+   profile/AdjustPriceLevelDetails answers, is done); true, a number, an empty answer (profile/ReorderPriceLevels' null) or
+   anything else is a done action.
    - form.editor-form is posted by ajax (unless a page script of its own posted it): after a save the user goes to the form's
      data-return page, else back to the page that opened the editor; a refusal is shown on the editor.
    - the links and forms that act on a record and answer JSON (a document's status and revision links, a line's and a bin's
@@ -22,7 +23,7 @@
     var actionForms = 'form.json-action, form.update-properties, form.order-discount, form.order-sales-tax';
 
     function isNotice(a) { return a !== null && typeof a === 'object' && 'Message' in a && 'Type' in a; }
-    function isSave(n) { return n.Type === 1 || n.NewId > 0 || $.inArray(n.Message, saved) >= 0; }
+    function isSave(n) { return n.Type === 1 || n.NewId > 0 || n.Title === 'Success' || $.inArray(n.Message, saved) >= 0; }
 
     function show(n) {
         var box = $('#page-notice');
@@ -62,7 +63,8 @@
     function call(request, back) {
         var native = null;
         request.xhr = function () { return (native = $.ajaxSettings.xhr()); };
-        $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); }).fail(failed);
+        $.ajax(request).done(function (answer) { follow(answer, back, native, request.url); })
+            .fail(function (x) { if (x.status === 200 && !x.responseText) { follow(null, back); } else { failed(x); } });
     }
 
     // a form with a required field empty (see above), held back before any page script posts it

@@ -48,7 +48,7 @@ namespace ELVODEX
 			dynamic PriceLevelService = DataServiceHelper.GetService(RecordTypeEnum.PriceLevel, _appSession);
 			dynamic Pl = PriceLevelService.Load(PriceLevelId);
 			dynamic PlType = EnumHelper<PriceLevelTypeEnum>.ParseInt(Pl.TypeRef.Id);
-			dynamic PlDetailType = PriceLevelService.GetDetailRecordType(Pl, PlType);
+			dynamic PlDetailType = PriceLevelService.GetDetailRecordType(PlType);
 
 			dynamic Svc = DataServiceHelper.GetService(PlDetailType, _appSession);
 

@@ -112,7 +112,7 @@ namespace ELVODEX
                     data.ItemRef = new EntityRef { Id = Data.Id };
                     data.PriceLevelRef = new EntityRef { Id = Data.ParentId };
                     data.Rate = Data.Rate;
-                    dynamic itemPercentService = DataServiceHelper.GetService(RecordTypeEnum.PriceLevelDetailItemPercentage, AppSession);
+                    dynamic itemPercentService = DataServiceHelper.GetService(RecordTypeEnum.PriceLevelDetailItemPercent, AppSession);
                     itemPercentService.Save(data);
                     break;
                 default:

@@ -481,14 +481,14 @@ namespace ELVODEX.Controllers
             }
             switch (recordType)
             {
-                case RecordTypeEnum.ItemGroupPrices:
+                case RecordTypeEnum.PriceLevelDetailItemGroup:
                     return View("~/Views/profile/priceLevelTypes/_priceLevelGroupItem.cshtml", listModel);
-                case RecordTypeEnum.ItemPricing:
-                case RecordTypeEnum.ItemStandardPricing:
+                case RecordTypeEnum.PriceLevelDetailItemPrice:
+                case RecordTypeEnum.PriceLevelDetailItemPercent:
                     return View("~/Views/profile/priceLevelTypes/_priceLevelItemTypes.cshtml", listModel);
-                case RecordTypeEnum.WidePricingGroup:
+                case RecordTypeEnum.PriceLevelDetailPriceLevel:
                     return PartialView("~/Views/profile/priceLevelTypes/_priceLevelPricingGroupStackedType.cshtml", listModel);
-                case RecordTypeEnum.ItemPricingVolume:
+                case RecordTypeEnum.PriceLevelDetailVolume:
                     return PartialView("~/Views/profile/priceLevelTypes/_priceLevelVolumTypes.cshtml", listModel);
                 default:
                     return PartialView("", listModel);

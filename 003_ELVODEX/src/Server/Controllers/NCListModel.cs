@@ -194,6 +194,9 @@ namespace ELVODEX
             // an item's stock by location and bin (its Inventory tab, parent Item): by the item
             if (parentProperty == null && typeof(T) == typeof(Inventory) && ParentType == RecordTypeEnum.Item)
                 parentProperty = "ItemRef.Id";
+            // a price level's rows (profile/GetPriceLevelDetails): by the level
+            if (parentProperty == null && typeof(PriceLevelDetail).IsAssignableFrom(typeof(T)))
+                parentProperty = "PriceLevelRef.Id";
             if (ParentId != 0 && parentProperty != null && !Filters.Fields.Any(f => f.PropertyName == parentProperty))
                 Filters.Fields.Add(new FilterField { IsHidden = true, PropertyName = parentProperty, FilterValueArray = ParentId.ToString(), FieldType = DataTypeEnum.ncInt });
             // a repair order's problem codes (repairorder/CodeChildList, a pop-up list): those of its lines (ParentId, the line's ROIID)
@@ -525,6 +528,7 @@ namespace ELVODEX
                   this.Pagings =  layout.Pagings;
                   break;
                 case RecordTypeEnum.PriceLevelItem:
+                case RecordTypeEnum.PriceLevelDetailItemPrice:
                     {
                         this.Pagings.RecordsPerPage = 10;
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "ItemRef.Name" });
@@ -536,6 +540,7 @@ namespace ELVODEX
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroupItemEdit:
+                case RecordTypeEnum.PriceLevelDetailItemPercent:
                     {
                         this.Pagings.RecordsPerPage = 10;
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "ItemRef.Name" });
@@ -548,16 +553,19 @@ namespace ELVODEX
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroupItem:
+                case RecordTypeEnum.PriceLevelDetailPriceLevel:
                     {
                         this.Sorts.Fields.Add(new SortField { PropertyName = "DisplayOrder", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemEdit:
+                case RecordTypeEnum.PriceLevelDetailVolume:
                     {
                         this.Sorts.Fields.Add(new SortField { PropertyName = "Id", Direction = SortDirEnum.Asc });
                         break;
                     }
                 case RecordTypeEnum.PriceLevelItemGroup:
+                case RecordTypeEnum.PriceLevelDetailItemGroup:
                     {
                         this.Pagings.RecordsPerPage = 10;
                         this.Columns.Add(new ListColumn { DisplayOrder = colNum++, PropertyName = "ItemGroupRef.Name" });

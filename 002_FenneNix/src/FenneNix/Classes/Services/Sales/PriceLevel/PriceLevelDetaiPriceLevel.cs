@@ -6,12 +6,12 @@ namespace FenneNix
     {
         public PriceLevelDetailPriceLevel()
         {
-            PriceLevelRef = new EntityRef();
+            DetailPriceLevelRef = new EntityRef();
         }
 
         [Display(ResourceType = typeof(Resources.PropertyNames))]
         [NCJoinField(TableName = "tblPriceLevel", ForeignKey = "DetailID", PrimaryKey = "PriceLevelID", PrimaryName = "Name", Type = JoinTypeEnum.Inner)]
-        public EntityRef PriceLevelRef { get; set; }
+        public EntityRef DetailPriceLevelRef { get; set; }
 
         public decimal Rate { get; set; }
         public int DisplayOrder { get; set; }

@@ -63,7 +63,7 @@ namespace FenneNix
                         var detail = new PriceLevelDetailItemPrice { ItemRef = new EntityRef { Id = itemId }, PriceLevelRef = new EntityRef { Id = priceLevelId} };
                         Save(detail);
                     }
-                    if (savedIds.Count > 0 && priceType != PriceLevelTypeEnum.CustomerItemByPercentage)
+                    if (savedIds.Count > 0 && (priceType == PriceLevelTypeEnum.CustomerItemPrice || priceType == PriceLevelTypeEnum.CurrencyPrice))
                     {
 
                         string str1 = "UPDATE tblPriceLevelDetail " +

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -133,12 +134,24 @@ namespace FenneNix
             }
         }
 
+        public override string LoadSelectionsJson(PriceLevel Data)
+        {
+            if (Data.Id != 0 && Data.TypeRef.Id != 60 && Data.TypeRef.Id != 130)
+            {
+                return "";
+            }
+            var breaks = Data.Id == 0 ? new List<PriceLevelDetailVolume>() : new PriceLevelDetailVolumeService(AppSession).List(new List<FilterField> { new FilterField { FilterValueArray = Data.Id.ToString(), PropertyName = "PriceLevelRef.Id", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt } });
+            breaks.ForEach(i => i.Rate = Data.TypeRef.Id == 60 ? i.Rate * 100 : i.Rate);
+            return JsonConvert.SerializeObject(breaks.OrderBy(i => i.FromQuantity));
+        }
+
         public RecordTypeEnum GetDetailRecordType(PriceLevelTypeEnum priceLevelType)
         {
             RecordTypeEnum recordType = RecordTypeEnum.PriceLevelDetail;
             switch (priceLevelType)
             {
                 case PriceLevelTypeEnum.CustomerItemPrice:
+                case PriceLevelTypeEnum.AddOnPrices:
                 case PriceLevelTypeEnum.CurrencyPrice:
                     recordType = RecordTypeEnum.PriceLevelDetailItemPrice;
                     break;

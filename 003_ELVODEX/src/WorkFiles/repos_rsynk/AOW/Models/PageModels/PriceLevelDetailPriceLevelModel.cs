@@ -12,7 +12,7 @@ namespace ELVODEX
             FormParsingHelper.ParseFormsCollection(this.Data, formCollection, null, null);
             FenneNix.PriceLevelTypeEnum pType = (FenneNix.PriceLevelTypeEnum)Enum.Parse(typeof(FenneNix.PriceLevelTypeEnum), strParentType);
             dynamic priceService = FenneNix.DataServiceHelper.GetService(FenneNix.RecordTypeEnum.PriceLevel, this.AppSession);
-            FenneNix.PriceLevel pRef = priceService.Load(Data.PriceLevelRef.Id);
+            FenneNix.PriceLevel pRef = priceService.Load(Data.DetailPriceLevelRef.Id);
             this.Data.PriceLevelRef = new FenneNix.EntityRef() { Id = ParentId };
             Data.Rate = pRef.Rate;
             dynamic service = FenneNix.DataServiceHelper.GetService(FenneNix.RecordTypeEnum.PriceLevelDetailPriceLevel, this.AppSession);
