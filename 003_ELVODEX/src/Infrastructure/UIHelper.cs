@@ -234,11 +234,12 @@ namespace ELVODEX
             return ops.Select(o => new SelectListItem { Value = ((int)o).ToString(), Text = EnumHelper<FilterOpEnum>.GetDisplayValue(o) }).ToList();
         }
 
-        /// <summary>The layout editor's options of the columns a list can still show (its property units not among its columns).</summary>
+        /// <summary>The layout editor's options of the columns a list can still show (its property units shown as columns,
+        /// PropertyUnit.IncludeInColumns: a reference by its name, not its id, not among its columns).</summary>
         public static MvcHtmlString BuildListAvailableColumnsSelectOptions(INCList list)
         {
             var shown = new HashSet<string>((list.Columns ?? new List<ListColumn>()).Select(c => c.PropertyName));
-            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => !shown.Contains(u.Key)).OrderBy(u => u.DisplayName)
+            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => u.IncludeInColumns && !shown.Contains(u.Key)).OrderBy(u => u.DisplayName)
                 .Select(u => BuildOption(u.Key, u.DisplayName, null, false)));
         }
 
@@ -253,21 +254,25 @@ namespace ELVODEX
             }));
         }
 
-        /// <summary>The layout editor's options of the properties a list can be filtered on (with their data type, which
-        /// selects the operators), the ones filtered on selected.</summary>
+        /// <summary>The layout editor's options of the properties a list can be filtered on (PropertyUnit.IncludeInFilters: a
+        /// reference by its id, not its name), with their data type, which selects the operators, and a reference's record type,
+        /// whose records are its values (DropDownSourceType dynamic), the ones filtered on selected.</summary>
         public static MvcHtmlString BuildListFilterSelectOptions(INCList list)
         {
             var filtered = new HashSet<string>(list.Filters == null ? new List<string>() : list.Filters.Fields.Select(f => f.PropertyName));
-            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => !u.IsHiddenFilter).OrderBy(u => u.DisplayName)
-                .Select(u => BuildOption(u.Key, u.DisplayName, ((int)u.DateType).ToString(), filtered.Contains(u.Key))));
+            return BuildOptions((list.PropertyUnits ?? new List<PropertyUnit>()).Where(u => u.IncludeInFilters).OrderBy(u => u.DisplayName)
+                .Select(u => BuildOption(u.Key, u.DisplayName, ((int)u.DateType).ToString(), filtered.Contains(u.Key),
+                    u.DropDownSourceType == DropDownTypeSourceEnum.dynamic ? u.DropDownSourceName : null)));
         }
 
-        private static string BuildOption(string value, string text, string dataType, bool selected)
+        private static string BuildOption(string value, string text, string dataType, bool selected, string source = null)
         {
             var option = new TagBuilder("option");
             option.MergeAttribute("value", value);
             if (dataType != null)
                 option.MergeAttribute("data-type", dataType);
+            if (source != null)
+                option.MergeAttribute("data-source", source);
             if (selected)
                 option.MergeAttribute("selected", "selected");
             option.SetInnerText(text ?? value);

@@ -770,7 +770,7 @@ namespace ELVODEX
             string result = string.Empty;
             string filterValue = string.Empty;
             if (filter.FieldType == DataTypeEnum.ncDate ||
-                 (filter.FieldType == DataTypeEnum.ncSelect && filter.Operator != FilterOpEnum.ncIsNull && filter.Operator != FilterOpEnum.ncNotIsNull))
+                 (filter.FieldType == DataTypeEnum.ncDatetime && filter.Operator != FilterOpEnum.ncIsNull && filter.Operator != FilterOpEnum.ncNotIsNull))
             {
                 if (filter.DateMacro == DateMacroEnum.custom)
                 {
