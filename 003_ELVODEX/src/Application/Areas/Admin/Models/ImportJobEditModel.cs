@@ -63,7 +63,7 @@ namespace ELVODEX
             mapName = (isDefault) ? MiscLabels.Default: mapName;
             var mapComponent = new CSVMappingService(AppSession);
             var map = new CSVMapping();
-            if (Data.MappingRef.Id !=0 || isDefault)
+            if (Data.MappingRef.Id !=0 || isDefault || !string.IsNullOrEmpty(mapName)) // a saved mapping's name: that mapping
             {
                 if (Data.MappingRef.Name != mapName) map = mapComponent.Load((int)Data.RecordType,mapName);
                 else map = mapComponent.Load(Data.MappingRef.Id);
