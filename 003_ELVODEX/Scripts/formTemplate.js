@@ -68,6 +68,22 @@ $(function () {
             });
         });
     }
+    // a list of fields: those used, in their order, each to be moved (move(name, by)) or taken off (use(name, false)), and the others to be put on
+    function fieldList(box, units, move, use) {
+        var list = $('<ul/>').appendTo(box), add = $('<select/>');
+        $.each(units, function (k, u) {
+            if (u.IsUsed) {
+                $('<li/>').attr('data-property', u.PropertyName).text((u.Caption || u.PropertyName) + ' ')
+                    .append(button('Up', function () { move(u.PropertyName, -1); }), ' ', button('Down', function () { move(u.PropertyName, 1); }), ' ',
+                        button('Remove', function () { use(u.PropertyName, false); })).appendTo(list);
+            } else {
+                add.append($('<option/>').val(u.PropertyName).text(u.Caption || u.PropertyName));
+            }
+        });
+        if (add.children().length) {
+            $('<p/>').append('Add ', add, ' ', button('Add', function () { use(add.val(), true); })).appendTo(box);
+        }
+    }
     function renderSections() {
         var box = page.find('.form-sections').empty();
         $.each(model.Sections || [], function (i, section) {
@@ -76,19 +92,7 @@ $(function () {
                 var props = $.grep(sub.DisplayUnitsList || [], isProperty);
                 if (!props.length) { return; }
                 var div = $('<div class="form-subsection"/>').attr('data-type', sub.Type).append($('<h5/>').text(sub.Caption || names.subsections[sub.Type])).appendTo(part);
-                var list = $('<ul/>').appendTo(div), add = $('<select/>');
-                $.each(props, function (k, u) {
-                    if (u.IsUsed) {
-                        $('<li/>').attr('data-property', u.PropertyName).text((u.Caption || u.PropertyName) + ' ')
-                            .append(button('Up', function () { move(section.Type, sub.Type, u.PropertyName, -1); }), ' ', button('Down', function () { move(section.Type, sub.Type, u.PropertyName, 1); }), ' ',
-                                button('Remove', function () { change(section, sub, u.PropertyName, false); })).appendTo(list);
-                    } else {
-                        add.append($('<option/>').val(u.PropertyName).text(u.Caption || u.PropertyName));
-                    }
-                });
-                if (add.children().length) {
-                    $('<p/>').append('Add ', add, ' ', button('Add', function () { change(section, sub, add.val(), true); })).appendTo(div);
-                }
+                fieldList(div, props, function (name, by) { move(section.Type, sub.Type, name, by); }, function (name, on) { change(section, sub, name, on); });
             });
         });
     }
@@ -115,19 +119,7 @@ $(function () {
         });
     }
     function renderDetails() {
-        var box = page.find('.details-fields').empty(), list = $('<ul/>').appendTo(box), add = $('<select/>');
-        $.each(model.DetailsOption.DisplayUnits || [], function (k, u) {
-            if (u.IsUsed) {
-                $('<li/>').attr('data-property', u.PropertyName).text((u.Caption || u.PropertyName) + ' ')
-                    .append(button('Up', function () { moveDetail(u.PropertyName, -1); }), ' ', button('Down', function () { moveDetail(u.PropertyName, 1); }), ' ',
-                        button('Remove', function () { useDetail(u.PropertyName, false); })).appendTo(list);
-            } else {
-                add.append($('<option/>').val(u.PropertyName).text(u.Caption || u.PropertyName));
-            }
-        });
-        if (add.children().length) {
-            $('<p/>').append('Add ', add, ' ', button('Add', function () { useDetail(add.val(), true); })).appendTo(box);
-        }
+        fieldList(page.find('.details-fields').empty(), model.DetailsOption.DisplayUnits || [], moveDetail, useDetail);
     }
     page.find('.details-type').change(function () {
         var type = $(this).val();

@@ -132,17 +132,20 @@ BEGIN
     IF @Type = 110
     BEGIN
         SET @Price = NULL;
+        -- each member's price asked once (P), then the one FindPriceBy finds
         IF @FindBy = 3
-            SELECT TOP 1 @Price = [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)
-            FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
-            WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120)
-              AND [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) IS NOT NULL
-            ORDER BY ISNULL(D.[DisplayOrder], 0) DESC, D.[PriceLevelDetailID] DESC;
+            SELECT TOP 1 @Price = P.[Price]
+            FROM (SELECT [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) AS [Price],
+                         ISNULL(D.[DisplayOrder], 0) AS [DisplayOrder], D.[PriceLevelDetailID]
+                  FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
+                  WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120)) P
+            WHERE P.[Price] IS NOT NULL
+            ORDER BY P.[DisplayOrder] DESC, P.[PriceLevelDetailID] DESC;
         ELSE
-            SELECT @Price = CASE WHEN @FindBy = 2 THEN MAX([dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate))
-                                 ELSE MIN([dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate)) END
-            FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
-            WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120);
+            SELECT @Price = CASE WHEN @FindBy = 2 THEN MAX(P.[Price]) ELSE MIN(P.[Price]) END
+            FROM (SELECT [dbo].[fn_GetPriceLevelPrice_ELVODEX](D.[DetailID], @ItemID, @Quantity, @CurrencyID, @ExchangeRate) AS [Price]
+                  FROM [tblPriceLevelDetail] D INNER JOIN [tblPriceLevel] M ON M.[PriceLevelID] = D.[DetailID]
+                  WHERE D.[PriceLevelID] = @PriceLevelID AND M.[PriceLevelTypeID] NOT IN (110, 120)) P;
         RETURN @Price;
     END
     IF @Type = 120
