@@ -80,8 +80,9 @@ namespace Stubs.Services
                             data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
                         int n = Interlocked.Increment(ref _count);
                         while (File.Exists(Path.Combine(Folder, n.ToString("D4") + ".eml"))) n = Interlocked.Increment(ref _count); // kept from an earlier run
-                        File.WriteAllText(Path.Combine(Folder, n.ToString("D4") + ".eml"),
-                            "X-Envelope-From: " + from + "\r\nX-Envelope-To: " + string.Join(", ", to) + "\r\n" + data, Encoding.ASCII);
+                        string eml = Path.Combine(Folder, n.ToString("D4") + ".eml");   // written whole, then named .eml: a reader never finds it half written
+                        File.WriteAllText(eml + ".part", "X-Envelope-From: " + from + "\r\nX-Envelope-To: " + string.Join(", ", to) + "\r\n" + data, Encoding.ASCII);
+                        File.Move(eml + ".part", eml);
                         from = null; to.Clear();
                         writer.WriteLine("250 2.0.0 OK queued as " + n);
                         break;
