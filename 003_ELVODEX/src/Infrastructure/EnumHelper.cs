@@ -44,10 +44,11 @@ namespace ELVODEX
             return Enum.GetValues(typeof(T)).Cast<T>().ToList();
         }
 
-        /// <summary>One item per member: Value = the number, Text = the display name (looked up in resourceType first when given).</summary>
+        /// <summary>One item per value (a member named twice, RunAlertAfterEnum.RecordAdd = Create, once): Value = the number, Text =
+        /// the display name (looked up in resourceType first when given).</summary>
         public static List<SelectListItem> GetSelectList(Type resourceType = null)
         {
-            return GetValues().Select(v => new SelectListItem
+            return GetValues().Distinct().Select(v => new SelectListItem
             {
                 Value = Convert.ToInt64(v).ToString(),
                 Text = GetDisplayValue(v, resourceType)

@@ -15,9 +15,11 @@ namespace ELVODEX
 
     public enum FilterConstEnum { OrdersPlacedToday, OrdersDueToday, OrdersDueThisWeek, OrdersPastDue, UnshippedShipDocs, UninvoicedShipDocs, LinkedPO, LinkedWO }
 
+    // a profile editor's MenuId (GenericEditorModel), numbered past the refAppMenu ids (MenuConst) so that it names no menu entry
+    // (the breadcrumb of an RMA type, 17, named Profile Step's); the Profile page reads the members in their order
     public enum EditNavTypeEnum
     {
-        Terms, Manufacturers, UOMSets, UserGroups, Currencies, UOMs, Accounts, Steps, Employees, Discounts, FOBs, PaymentMethods, SalesTaxCodes,
+        Terms = 1000, Manufacturers, UOMSets, UserGroups, Currencies, UOMs, Accounts, Steps, Employees, Discounts, FOBs, PaymentMethods, SalesTaxCodes,
         ShipMethods, PackageTypes, ProblemCodes, WarrantyTypes, RMATypes, Attributes, SalesReps, PriceLevels, VendorTypes, Classes, CustomerTypes,
         ItemGroups, LeadStatuses, ItemSalesTaxes, Alerts
     }
