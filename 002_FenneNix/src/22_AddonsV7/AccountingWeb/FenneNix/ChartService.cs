@@ -93,7 +93,7 @@ namespace FenneNix
                                     if (additionalFilter.Length > 0)
                                         command.AppendLine(additionalFilter);
                                     if (_chart.ParentId != 0)
-                                        command.AppendLine(" AND tblShipDocItem.SDISOILItemID = " + _chart.ParentId.ToString());
+                                        command.AppendLine(" AND tblShipDoc.SDCustomerID = " + _chart.ParentId.ToString());
                                     command.AppendLine(" GROUP BY ItemInventory.FullName ");
                                     command.AppendLine(" order by [Value] desc");
                                     _chart.Title = ChartWords.TopItems + "-" + ResourceHelper.GetEnumDisplayValue(_chart.DateFilter);
