@@ -143,11 +143,7 @@ namespace FenneNix
                                                     col.ChildProperty = childProp.Name;
                                                     col.ChildDataType = ReflectionHelper.GetUnderlyingType(childProp.PropertyType).Name;
                                                     col.DBValueField = lineItemTaxCodeRefPrefix + childProp.Name;
-                                                    caption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
-                                                    if (caption != null)
-                                                    {
-                                                        fieldCaption = caption.Caption;
-                                                    }
+                                                    CustomCaption childCaption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
                                                     col.UIHint = DataServiceHelper.GetUiHint(obj, childProp.Name);
                                                     col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + childProp.Name;
                                                     if (col.ChildProperty == "Id")
@@ -163,6 +159,10 @@ namespace FenneNix
                                                         {
                                                             col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + ResourceHelper.GetResourceString(childProp.Name, da.ResourceType);
                                                         }
+                                                    }
+                                                    if (childCaption != null)
+                                                    {
+                                                        col.DisplayName = childCaption.Caption;
                                                     }
                                                     columns.Add(col);
                                                 }
@@ -198,11 +198,7 @@ namespace FenneNix
                                             col.CanSave = canSave;
                                             col.ParentDataType = prop.PropertyType.Name;
                                             col.ChildProperty = childProp.Name;
-                                            caption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
-                                            if (caption != null)
-                                            {
-                                                fieldCaption = caption.Caption;
-                                            }
+                                            CustomCaption childCaption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
                                             col.ChildDataType = ReflectionHelper.GetUnderlyingType(childProp.PropertyType).Name;
                                             col.DBValueField = childProp.Name == "TaxAmount" ? fields.TaxAmountField : fields.TaxableAmountField;
                                             col.UIHint = DataServiceHelper.GetUiHint(obj, childProp.Name);
@@ -215,6 +211,10 @@ namespace FenneNix
                                                 {
                                                     col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + ResourceHelper.GetResourceString(childProp.Name, da.ResourceType);
                                                 }
+                                            }
+                                            if (childCaption != null)
+                                            {
+                                                col.DisplayName = childCaption.Caption;
                                             }
                                             columns.Add(col);
                                         }
@@ -234,11 +234,7 @@ namespace FenneNix
                                             col.CanSave = canSave;
                                             col.ParentDataType = prop.PropertyType.Name;
                                             col.ChildProperty = childProp.Name;
-                                            caption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
-                                            if (caption != null)
-                                            {
-                                                fieldCaption = caption.Caption;
-                                            }
+                                            CustomCaption childCaption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
                                             col.ChildDataType = ReflectionHelper.GetUnderlyingType(childProp.PropertyType).Name;
                                             col.DBValueField = prefix + childProp.Name;
                                             col.UIHint = DataServiceHelper.GetUiHint(obj, childProp.Name);
@@ -251,6 +247,10 @@ namespace FenneNix
                                                 {
                                                     col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + ResourceHelper.GetResourceString(childProp.Name, da.ResourceType);
                                                 }
+                                            }
+                                            if (childCaption != null)
+                                            {
+                                                col.DisplayName = childCaption.Caption;
                                             }
                                             columns.Add(col);
                                         }
@@ -266,11 +266,7 @@ namespace FenneNix
                                                 col.ParentDataType = prop.PropertyType.Name;
                                                 col.CanSave = canSave;
                                                 col.ChildProperty = childProp.Name;
-                                                caption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
-                                                if (caption != null)
-                                                {
-                                                    fieldCaption = caption.Caption;
-                                                }
+                                                CustomCaption childCaption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
                                                 col.ChildDataType = ReflectionHelper.GetUnderlyingType(childProp.PropertyType).Name;
                                                 col.DBValueField = prefix + childProp.Name;
                                                 col.UIHint = DataServiceHelper.GetUiHint(ca, childProp.Name);
@@ -284,6 +280,10 @@ namespace FenneNix
                                                         col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + ResourceHelper.GetResourceString(childProp.Name, da.ResourceType);
                                                     }
                                                 }
+                                                if (childCaption != null)
+                                                {
+                                                    col.DisplayName = childCaption.Caption;
+                                                }
                                                 columns.Add(col);
                                             }
                                         }
@@ -295,11 +295,7 @@ namespace FenneNix
                                             col.ParentProperty = prop.Name;
                                             col.ParentDataType = prop.PropertyType.Name;
                                             col.ChildProperty = childProp.Name;
-                                            caption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
-                                            if (caption != null)
-                                            {
-                                                fieldCaption = caption.Caption;
-                                            }
+                                            CustomCaption childCaption = customCaptions.Where(c => c.PropertyKey == $"{col.ParentProperty}.{col.ChildProperty}").FirstOrDefault();
                                             col.CanSave = canSave;
                                             col.ChildDataType = ReflectionHelper.GetUnderlyingType(childProp.PropertyType).Name;
                                             col.DBValueField = prefix + childProp.Name;
@@ -313,6 +309,10 @@ namespace FenneNix
                                                 {
                                                     col.DisplayName = (!string.IsNullOrEmpty(fieldCaption) ? fieldCaption + " " : string.Empty) + ResourceHelper.GetResourceString(childProp.Name, da.ResourceType);
                                                 }
+                                            }
+                                            if (childCaption != null)
+                                            {
+                                                col.DisplayName = childCaption.Caption;
                                             }
                                             columns.Add(col);
                                         }
