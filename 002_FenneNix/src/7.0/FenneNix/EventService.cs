@@ -21,7 +21,7 @@ namespace FenneNix
                 // Start Date = Date with Zero Time
                 // End Date - Date with 23:59 Time
                 data.DueDate = data.DueDate.Date;
-                data.EndDate = data.DueDate.AddMinutes(-1).AddDays(1);
+                data.EndDate = (data.EndDate ?? data.DueDate).Date.AddMinutes(-1).AddDays(1);
             }
 
             ActivityBaseHelper.PreparForSave(data, this);
