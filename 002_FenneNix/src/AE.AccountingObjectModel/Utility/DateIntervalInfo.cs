@@ -43,7 +43,7 @@ namespace FenneNix
                     ToDate = DateTimeHelper.EndOfQuarter(now.AddMonths(-3)).AddDays(1).AddSeconds(-1);
                     break;
                 case DateMacroEnum.lastquartertodate:
-                    FromDate = DateTimeHelper.BeginningOfMonth(now.AddMonths(-3));
+                    FromDate = DateTimeHelper.BeginningOfQuarter(now.AddMonths(-3));
                     ToDate = now.AddMonths(-3).AddDays(1).AddSeconds(-1);
                     break;
                 case DateMacroEnum.lastweek:
@@ -131,7 +131,7 @@ namespace FenneNix
                     }
                     else
                     {
-                        ToDate = DateTimeHelper.EndOfMonth(FromDate.AddMonths(11));
+                        ToDate = DateTimeHelper.EndOfMonth(FromDate.AddMonths(11)).AddDays(1).AddSeconds(-1);
                     }
                     break;
                 case DateMacroEnum.custom:
@@ -283,7 +283,7 @@ namespace FenneNix
                     case DisplayDateIntervalEnum.month:
                         return DateTimeHelper.MonthDifference(this.ToDate, this.FromDate) + 1;
                     case DisplayDateIntervalEnum.quarter:
-                        return DateTimeHelper.QuarterDifference(this.ToDate, this.FromDate) - (includecurrent ? 0 : 1);
+                        return DateTimeHelper.QuarterDifference(this.ToDate, this.FromDate) + 1;
                     case DisplayDateIntervalEnum.week:
                         return DateTimeHelper.WeekDifference(this.ToDate, this.FromDate) + 1;
                     case DisplayDateIntervalEnum.year:
