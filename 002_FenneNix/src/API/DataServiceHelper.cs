@@ -59,7 +59,7 @@ namespace FenneNix
             string key = CacheManager.ConstructKey(session.TenantId, type, layout);
             List<PropertyUnit> cachedUnits = null;
 
-            if (!ignoreCache)
+            if (!ignoreCache && !isForPageLayout)
                 cachedUnits = (List<PropertyUnit>)CacheManager.GetCache(key);
             if (cachedUnits != null)
             {
@@ -90,7 +90,7 @@ namespace FenneNix
                     propertyUnits = layoutHelper.BuildPropertyUnits(type, customFieldSchema, layout);
                     layoutHelper.LoadCustomLayoutProperties(type, layout, propertyUnits, customFieldSchema, isForPageLayout);
 
-                    if (!isForPageLayout || (isForPageLayout && type != RecordTypeEnum.Item))//This skips a bug in edit. 
+                    if (!isForPageLayout)//the layout editor's units are built afresh, so a saved layout or a new custom field shows at once 
                         CacheManager.SetCache(key, propertyUnits, 180);
                 }
             }
