@@ -24,19 +24,19 @@ namespace FenneNix
                             DateTime objVal = (DateTime)obj;
                             var v1 = vals.OrderBy(x => x).First();
                             var v2 = vals.OrderBy(x => x).Last();
-                            return objVal > v1 && objVal < v2;
+                            return objVal >= v1 && objVal <= v2;
                         };
 
                     case FilterOpEnum.ncEqualTo:      return (obj, val) => obj == Convert.ChangeType(val, obj.GetType());
                     case FilterOpEnum.ncGreaterThan:  return (obj, val) => obj >  Convert.ChangeType(val, obj.GetType());
                     case FilterOpEnum.ncGreaterThanOrEqualTo: return (obj, val) => obj >= Convert.ChangeType(val, obj.GetType());
-                    case FilterOpEnum.ncIn:           return (obj, val) => val.Contains(obj.ToString());
+                    case FilterOpEnum.ncIn:           return (obj, val) => val.Split(',').Select(x => x.Trim()).Contains((string)obj.ToString());
                     case FilterOpEnum.ncIsNull:       return (obj, val) => obj == null;
                     case FilterOpEnum.ncLessThan:     return (obj, val) => obj <  Convert.ChangeType(val, obj.GetType());
                     case FilterOpEnum.ncLessThanOrEqualTo: return (obj, val) => obj <= Convert.ChangeType(val, obj.GetType());
                     case FilterOpEnum.ncLike:         return (obj, val) => ((string)obj).Contains(val);
                     case FilterOpEnum.ncNotEqualTo:   return (obj, val) => obj != Convert.ChangeType(val, obj.GetType());
-                    case FilterOpEnum.ncNotIn:        return (obj, val) => !val.Contains(obj.ToString());
+                    case FilterOpEnum.ncNotIn:        return (obj, val) => !val.Split(',').Select(x => x.Trim()).Contains((string)obj.ToString());
                     case FilterOpEnum.ncNotIsNull:    return (obj, val) => obj != null;
                     case FilterOpEnum.ncNotLike:      return (obj, val) => !((string)obj).Contains(val);
                     default:                          return (obj, val) => obj == Convert.ChangeType(val, obj.GetType());
