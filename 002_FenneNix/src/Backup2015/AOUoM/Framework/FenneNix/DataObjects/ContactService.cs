@@ -139,7 +139,7 @@ namespace FenneNix
             if (contactToDelete.IsPrimary)
             {
                 object o = DB.ExecScalar(
-                                string.Format("select top 1 {0} from {1}  where CustomerID = {2} and  {0} <> {3} "
+                                string.Format("select top 1 {0} from {1}  where CustomerID = {2} and  {0} <> {3} and IsActive = 1 "
                                 , this.IdCol, this.TableName, contactToDelete.CustomerRef.Id, contactToDelete.Id));
 
                 if (o != null)
