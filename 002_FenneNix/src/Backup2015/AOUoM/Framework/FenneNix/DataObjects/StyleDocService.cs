@@ -52,7 +52,7 @@ namespace FenneNix
                 style.Cost = ConversionsHelper.GetDisplayAmount(style.UomConversionRate, style.Cost, exchRate);
                 foreach (StyleItemDoc item in style.Items)
                 {
-                    item.Cost = ConversionsHelper.GetDisplayAmount(style.UomConversionRate, (decimal)item.Cost, 1);
+                    item.Cost = ConversionsHelper.GetDisplayAmount(style.UomConversionRate, (decimal)item.Cost, exchRate);
                 }
             }
             else
