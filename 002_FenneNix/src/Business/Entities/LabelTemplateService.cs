@@ -46,7 +46,7 @@ namespace FenneNix
         private int GetAltDefault(int id, RecordTypeEnum rType, TemplateTypeEnum tType)
         {
             int altInt = 0;
-            object obj = DB.ExecScalar(String.Format("select  top 1 Id from [" + TableName + "] where RecordType = {0} and TemplateType = {1} and {2}<>{3}", (int)rType, (int)tType, IdCol, id));
+            object obj = DB.ExecScalar(String.Format("select  top 1 Id from [" + TableName + "] where RecordType = {0} and TemplateType = {1} and IsActive = 1 and {2}<>{3}", (int)rType, (int)tType, IdCol, id));
             if (obj != null)
             {
                 altInt = Convert.ToInt32(obj);

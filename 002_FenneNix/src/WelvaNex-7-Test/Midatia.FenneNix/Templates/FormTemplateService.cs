@@ -255,7 +255,7 @@ namespace FenneNix
 
             object res = DB.ExecScalar("select  top 1 Id from [" + TableName + @"] where RecordType = " + (int)rType +
 
-             " and TemplateType = " + (int)tType + @" and "+IdCol+"<>" + id);
+             " and TemplateType = " + (int)tType + @" and IsActive = 1 and "+IdCol+"<>" + id);
 
             if (res != null)
 
