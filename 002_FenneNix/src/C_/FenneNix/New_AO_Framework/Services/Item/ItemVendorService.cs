@@ -40,7 +40,10 @@ namespace FenneNix
                     exRate = new CurrencyService(this.AppSession).Load(vendorData.CurrencyRef.Id).ExchangeRate;
 
                 if (!isinTransaction)
+                {
                     this.DB.OpenConnection();
+                    this.DB.StartTransaction();
+                }
 
                 savedVendor = base.Save(data);
                 if (savedVendor.IsDefault && savedVendor.ItemRef != null && savedVendor.VendorRef != null)
