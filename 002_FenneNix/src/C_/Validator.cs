@@ -36,7 +36,10 @@ namespace FenneNix
                 {
                     object value = null;
                     var pu = _propertyUnits.FirstOrDefault(x => x.Key == p.Name);
-                    validatedProps.Add(pu.Key, pu.Key);
+                    if (pu != null)
+                    {
+                        validatedProps.Add(pu.Key, pu.Key);
+                    }
                     var validateIfRelatedPropertyMissing = true;
 
                     object[] nCRequiredIfRelatedPropertyMissingAttribute = p.GetCustomAttributes(typeof(NCRequiredIfRelatedPropertyIsMissing), true);
@@ -91,7 +94,7 @@ namespace FenneNix
                         object value = null;
                         var pu = _propertyUnits.FirstOrDefault(x => x.Key == p.Name);
 
-                        if (validatedProps.All(k => k.Key != pu.Key) && pu != null)
+                        if (pu != null && validatedProps.All(k => k.Key != pu.Key))
                         {
                             validatedProps.Add(pu.Key, pu.Key);
                             value = Data.GetType().GetProperty(pu.Key).GetValue(Data, null);
@@ -165,7 +168,7 @@ namespace FenneNix
         {
             var result = true;
             object caughtvalue = value;
-            if (pu.IsEntityRef && EntityRefExtensions.IsNullOrZero((EntityRef)value))
+            if (pu != null && pu.IsEntityRef && EntityRefExtensions.IsNullOrZero((EntityRef)value))
             {
                 caughtvalue = null;
             }
@@ -174,8 +177,8 @@ namespace FenneNix
                 results.Add(new ValidationResult
                 {
                     Severity = ValidationMessageSeverityEnum.Critical,
-                    PropertyName = pu.Key,
-                    Message = string.Format(Resources.ValidationErrors.Required, pu.Key),
+                    PropertyName = pu != null ? pu.Key : null,
+                    Message = string.Format(Resources.ValidationErrors.Required, pu != null ? pu.Key : null),
                     ErrorCode = ErrorCodeEnum.RequiredField.ToString()
                 });
                 result = false;
