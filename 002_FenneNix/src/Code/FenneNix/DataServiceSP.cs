@@ -33,7 +33,8 @@ namespace FenneNix
             string sql = "EXEC " + _spName + " ";
             try
             {
-                sql += BuildFilters(new T(),filter) + ",@Page = " + paging.PageNumber + ", @RecsPerPage=" + paging.RecordsPerPage;
+                string filterParams = BuildFilters(new T(), filter);
+                sql += filterParams + (filterParams.Length != 0 ? "," : "") + "@Page = " + paging.PageNumber + ", @RecsPerPage=" + paging.RecordsPerPage;
                 dr = dc.ExecReader(sql);
                 while (dr.Read())
                 {
@@ -103,9 +104,11 @@ namespace FenneNix
             string sql = "EXEC " + _spName + " ";
             try
             {
-                sql += BuildFilters(new T(), new Filter() { Fields = filters }) + ",@Page = " + 1 + ", @RecsPerPage=" + 100000000;
+                string filterParams = BuildFilters(new T(), new Filter() { Fields = filters });
+                sql += filterParams + (filterParams.Length != 0 ? "," : "") + "@Page = " + 1 + ", @RecsPerPage=" + 100000000;
                 using (SqlDataReader dr = dc.ExecReader(sql))
                 {
+                    dr.NextResult();
                     while (dr.Read())
                     {
                         T o = new T();
