@@ -22,7 +22,7 @@ namespace FenneNix
             UserGroup ug = base.Load(id);
             if (ug.UserListJson != null && ug.UserListJson.Length > 0)
             {
-                ug.UserList = ug.UserListJson.Split(',').Select(int.Parse).ToList();
+                ug.UserList = ug.UserListJson.Trim().Trim('[', ']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
             }
             
             return ug;

@@ -198,7 +198,7 @@ namespace ELVODEX
             List<int> userList = new List<int>();
 
             if (string.IsNullOrEmpty(ug.UserListJson) == false)
-                userList = ug.UserListJson.Split(',').ToList<string>().Select(i => Convert.ToInt32(i)).ToList<int>();
+                userList = ug.UserList;
 
             return userList.Contains(userId);
         }
