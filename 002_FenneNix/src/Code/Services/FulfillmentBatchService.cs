@@ -256,7 +256,7 @@ namespace FenneNix
                             {
                                 if (bogusSDI.TrackLotOrSerial)
                                 {
-                                    foreach (FulfillmentFillSOLine lotfill in bogusSDI.Bins.SelectMany(b => b.LotOrSerials).Select(lt => new FulfillmentFillSOLine { QuantityAllocated = lt.Quantity, BinRef = lt.BinRef, LotOrSerialNo = lt.LotOrSerialNo, UomConversionRate = bsol.UomConversionRate }))
+                                    foreach (FulfillmentFillSOLine lotfill in bogusSDI.Bins.SelectMany(b => b.LotOrSerials).Select(lt => new FulfillmentFillSOLine { QuantityAllocated = bsol.UomConversionRate.GetDisplayQty(lt.Quantity), BinRef = lt.BinRef, LotOrSerialNo = lt.LotOrSerialNo, UomConversionRate = bsol.UomConversionRate }))
                                     {
                                         FulfillmentFillSOLine existingfill = bsol.FillLines.Where(f => f.BinRef.Id == lotfill.BinRef.Id && f.LotOrSerialNo == lotfill.LotOrSerialNo).FirstOrDefault();
                                         if (existingfill != null)
