@@ -470,9 +470,9 @@ namespace FenneNix
                     {
                         string sqlStatement = "Select Password from [User] Where username = " + DBFunc.FixString(username);
 
-                        string checkPassword = DB.ExecScalar(sqlStatement).ToString();
+                        string checkPassword = Convert.ToString(DB.ExecScalar(sqlStatement));
 
-                        if (password == CryptoHelper.DecryptAOData(checkPassword))
+                        if (checkPassword.Length > 0 && password == CryptoHelper.DecryptAOData(checkPassword))
                         {
                             password = checkPassword;
                         }
