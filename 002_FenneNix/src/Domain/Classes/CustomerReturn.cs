@@ -200,6 +200,7 @@ namespace FenneNix
         {
             DB = AppSession.GetDBContext();
             bool success = false;
+            bool alertQueued = false;
             CustomerReturn CR = LoadAll(id, true);
 
             try 
@@ -230,6 +231,7 @@ namespace FenneNix
                     AlertService alrtService2 = new AlertService(sessionClone2);
                     alrtService2.ProcessAlert<CustomerReturn>(CR, RecordTypeEnum.CustomerReturn, RunAlertAfterEnum.Delete);
                 });
+                alertQueued = true;
 
 
                 if (lineItems.Count > 0)
@@ -275,12 +277,15 @@ namespace FenneNix
                 DBFunc.HandleCloseConnection(DB); 
             }
 
-            SessionInfo alertSessionClone = ReflectionHelper.CopyCommonProperties(AppSession, new SessionInfo());
-            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            if (!alertQueued)
             {
-                AlertService alrtService = new AlertService(alertSessionClone);
-                alrtService.ProcessAlert<CustomerReturn>(CR, RecordType, RunAlertAfterEnum.Delete);
-            });
+                SessionInfo alertSessionClone = ReflectionHelper.CopyCommonProperties(AppSession, new SessionInfo());
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
+                {
+                    AlertService alrtService = new AlertService(alertSessionClone);
+                    alrtService.ProcessAlert<CustomerReturn>(CR, RecordType, RunAlertAfterEnum.Delete);
+                });
+            }
             return success;
         }
         public CustomerReturn Return(ShipDoc SD)
