@@ -40,7 +40,7 @@ namespace FenneNix
             Term oldTerm = termService.Load(oldTermId);
             Term newTerm = termService.Load(newTermId);
             bool canChange = true;
-            if (oldTerm.PayType != TermPayTypeEnum.AccountsRec || newTerm.PayType == TermPayTypeEnum.AccountsRec)
+            if (oldTerm.PayType == TermPayTypeEnum.AccountsRec && newTerm.PayType != TermPayTypeEnum.AccountsRec)
                 canChange = GetDocPaymentCount(docNo, session, rType) == 0;
             return canChange;
         }
