@@ -146,6 +146,8 @@ namespace FenneNix
         {
             if (dbPassed == null)
                 _db = _session.GetDBContext();
+            else
+                _db = dbPassed;
 
             CustomerReturnService CRService = new CustomerReturnService(_session) { DB = _db };
             PaymentBaseService PBService = new PaymentBaseService(_session);
