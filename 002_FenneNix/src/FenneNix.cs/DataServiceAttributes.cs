@@ -87,7 +87,7 @@ namespace FenneNix
                 PopulateFilterFieldNames(DefaultFilters, new T());
                 foreach (FilterField f in DefaultFilters)
                 {
-                    if (existingFilter.Length == 0)
+                    if (existingFilter.Length == 0 && sql.Length == 0)
                     {
                         sql += " WHERE ";
                     }
