@@ -174,6 +174,12 @@ namespace FenneNix
                         StatusType = rm.StatusType;
                         isDirty = true;
                     }
+                    else
+                    {
+                        if (_statusRef == null) _statusRef = new EntityRef();
+                        _statusRef.Id = rm.Id;
+                        _statusRef.Name = rm.Name;
+                    }
                     if (isDirty)
                     {
                         if (_statusRef == null) _statusRef = new EntityRef();
@@ -292,7 +298,7 @@ namespace FenneNix
             {
                 if (!adjustmentlineitem.TrackLotOrSerial)
                 {
-                    if (generalQuantity.HasValue)
+                    if (generalQuantity.HasValue && generalQuantity.Value != 0)
                     {
                         binCount = fbSvc.GetListCount(this, adjustmentlineitem);
                         if (binCount > 1)
@@ -623,16 +629,20 @@ namespace FenneNix
             if (withFillBins)
             {
                 DBConn dbsvc = AppSession.GetDBContext();
-                var fillBinSvc = new FillBinService(AppSession) { DB = dbsvc };
-                var fillLotSvc = new FillLotOrSerialService(AppSession) { DB = dbsvc };
-
-                List<FillBin> bins = fillBinSvc.List(TranType, DocNo);
-                List<FillLotOrSerial> locs = fillLotSvc.List(TranType, DocNo);
-
-                foreach (AdjustmentLineItem line in LineItems.OfType<AdjustmentLineItem>())
+                try
                 {
-                    line.PopulateLineItemFillBin(bins, locs);
+                    var fillBinSvc = new FillBinService(AppSession) { DB = dbsvc };
+                    var fillLotSvc = new FillLotOrSerialService(AppSession) { DB = dbsvc };
+
+                    List<FillBin> bins = fillBinSvc.List(TranType, DocNo);
+                    List<FillLotOrSerial> locs = fillLotSvc.List(TranType, DocNo);
+
+                    foreach (AdjustmentLineItem line in LineItems.OfType<AdjustmentLineItem>())
+                    {
+                        line.PopulateLineItemFillBin(bins, locs);
+                    }
                 }
+                finally { DBFunc.HandleCloseConnection(dbsvc); }
             }
         }
 
