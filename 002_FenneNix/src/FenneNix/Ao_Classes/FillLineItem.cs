@@ -30,7 +30,7 @@ public partial class FillLineItem : LineItem {
 
 		} else {
 			lot = fb.LotOrSerialNo;
-			if ((string.IsNullOrEmpty(prevLotSer) && (prevLotSer != fb.LotOrSerialNo)) || (prevBinid != 0 && fb.BinRef.Id != prevBinid)) {
+			if ((!string.IsNullOrEmpty(prevLotSer) && (prevLotSer != fb.LotOrSerialNo)) || (prevBinid != 0 && fb.BinRef.Id != prevBinid)) {
 				//different lot/sisno selected, so previous quantity no longer applies
 				prevQty = 0;
 			}
