@@ -582,7 +582,7 @@ namespace FenneNix
                         ConfigBOM c = new ConfigBOM()
                         {
                             BOMComponentId = DBFunc.DBInt32Value(reader, "BOMCompID", 0),
-                            ItemRef = new EntityRef() { Id = DBFunc.DBInt16Value(reader, "ItemID", 0) },
+                            ItemRef = new EntityRef() { Id = DBFunc.DBInt32Value(reader, "ItemID", 0) },
                             Quantity = DBFunc.DBDecimalValue(reader, "Qty", 0M),
                             StdCost = DBFunc.DBDecimalValue(reader, "SOIStdCost", 0M)
                         };
@@ -1977,7 +1977,7 @@ namespace FenneNix
                     deletedBins.AddRange(clones);
                 }
 
-                line.ChangeLocation(db, AppSession, this.LocationRef.Id, this, binService, itemService, bins);
+                line.ChangeLocation(db, AppSession, locationId, this, binService, itemService, bins);
 
                 if (line.TrackLotOrSerial)
                 {
@@ -2063,7 +2063,7 @@ namespace FenneNix
                     {
                         foreach (WorkOrderComponent c in step.Components)
                         {
-                            c.GetAndPopulateFillBin(this, step.StatusRef.Id, c.Id, 0, this.AppSession);
+                            c.GetAndPopulateFillBin(this, step.StepRef.Id, c.Id, 0, this.AppSession);
                             if (c.ItemType.IsTrackQuantityType())
                             {
                                 foreach (FillBin b in c.Bins)
@@ -2085,7 +2085,7 @@ namespace FenneNix
                             {
                                 if(c.Quantity!=0)
                                 {
-                                    inventoryLedgerService.AddNonInventoryToWip(this, c, step.Id);
+                                    inventoryLedgerService.AddNonInventoryToWip(this, c, step.StepRef.Id);
                                 }
                             }
 
@@ -2160,7 +2160,7 @@ namespace FenneNix
                 woComp.DefaultBinId = item.DefaultBinId;
                 woComp.ImageFile = item.ImageFile;
                 woComp.ManufacturerPartNo = item.ManufacturerPartNo;
-                woComp.StdCost = woComp.UomConversionRate.GetDisplayQty(item.Cost);
+                woComp.StdCost = item.Cost;
                 
 
             }
