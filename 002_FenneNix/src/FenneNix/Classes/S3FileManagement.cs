@@ -147,9 +147,10 @@ namespace FenneNix
             using (var s3 = new S3Integration())
             {
                 var list = s3.ListObjectsFromBucket(storageModel.BucketName, filePath);
-                if (list.Any())
+                var match = list.FirstOrDefault(o => o.Key == filePath || o.Key == filePath + "/");
+                if (match != null)
                 {
-                    s3.DeleteFileByKey(storageModel.BucketName, list[0].Key);
+                    s3.DeleteFileByKey(storageModel.BucketName, match.Key);
                 }
             }
         }
@@ -232,12 +233,9 @@ namespace FenneNix
                         return false;
                     }
                     var duplicatedObjects = s3.ListObjectsFromBucket(destination.BucketName, destination.FullPath);
-                    if (!duplicatedObjects.Any())
-                    {
-                        return false;
-                    }
+                    var destinationKey = duplicatedObjects.Any() ? duplicatedObjects[0].Key : destination.FullPath;
 
-                    return s3.CopyObject(source.BucketName, originalObjects[0].Key, duplicatedObjects[0].BucketName, duplicatedObjects[0].Key).HttpStatusCode == HttpStatusCode.OK;
+                    return s3.CopyObject(source.BucketName, originalObjects[0].Key, destination.BucketName, destinationKey).HttpStatusCode == HttpStatusCode.OK;
 
                 }
             }
