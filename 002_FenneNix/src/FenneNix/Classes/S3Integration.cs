@@ -78,7 +78,6 @@ namespace FenneNix
                 var request = new PutBucketRequest
                 {
                     BucketName = bucketName,
-                    Grants = CreateFullControlGrant(),
                     CannedACL = S3CannedACL.BucketOwnerFullControl
                 };
 
@@ -114,7 +113,7 @@ namespace FenneNix
             {
                 var configurationRequest = new PutLifecycleConfigurationRequest
                 {
-                    BucketName = bucketName + @"//*",
+                    BucketName = bucketName,
                     Configuration = configuration
                 };
 
@@ -356,7 +355,7 @@ namespace FenneNix
                 LogMessage("Object deletion has failed.");
                 LogMessage(string.Format("Amazon error code: {0}", string.IsNullOrEmpty(amazonS3Exception.ErrorCode) ? "None" : amazonS3Exception.ErrorCode));
                 LogMessage(string.Format("Exception message: {0}", amazonS3Exception.Message));
-                return new DeleteObjectResponse() { HttpStatusCode = HttpStatusCode.OK };
+                return new DeleteObjectResponse() { HttpStatusCode = HttpStatusCode.InternalServerError };
             }
         }
 
