@@ -27,7 +27,7 @@ namespace FenneNix
         {
             Amount = ConversionsHelper.GetDisplayFX(Amount, PaymentExchangeRate);
             AppliedAmount = ConversionsHelper.GetDisplayFX(AppliedAmount, PaymentExchangeRate);
-            ExchangeGainOrLoss = ConversionsHelper.GetSaveFX(ExchangeGainOrLoss, PaymentExchangeRate);
+            ExchangeGainOrLoss = ConversionsHelper.GetDisplayFX(ExchangeGainOrLoss, PaymentExchangeRate);
         }
 
     }
