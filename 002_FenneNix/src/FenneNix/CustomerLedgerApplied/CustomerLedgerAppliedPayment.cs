@@ -122,8 +122,8 @@ namespace FenneNix
             base.PrepareForEdit(payType);
             if (payType == RecordTypeEnum.Payment)
             {
-                Amount = 0;
-                Date = default(DateTime);
+                AmountRaw = 0;
+                DateRaw = default(DateTime);
             }
         }
     }
