@@ -73,5 +73,27 @@ namespace Tests.SqlServer
             });
             Assert.Equal(new[] { "Buyer " + tag }, names.Select(n => n.Name).ToArray());
         }
+
+        [Fact]
+        public void ShipDocsListedInFilterLogicsFormLeaveOutTheCustomerReturns()
+        {
+            // tblShipDoc holds ship docs and customer returns: ShipDocService's default filter (TranType) stays beside FilterLogic
+            int no = 900000 + new Random().Next(99999);
+            using (var db = fx.Connect())
+            {
+                int customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Shipper " + no + "', 'Shipper " + no + "') SELECT IDENT_CURRENT('Customer')"));
+                int shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddSourceID, AddTitle) VALUES (" + customer + ", 'Primary') SELECT IDENT_CURRENT('tblAddresses')"));
+                foreach (var d in new[] { Tuple.Create(no, RecordTypeEnum.ShipDoc), Tuple.Create(no + 1, RecordTypeEnum.CustomerReturn) })
+                    db.ExecNonQuery("INSERT INTO tblShipDoc (SDID, SDTranType, SDCustomerID, SDShipToID) VALUES (" + d.Item1 + ", " + (int)d.Item2 + ", " + customer + ", " + shipTo + ")");
+            }
+            var filters = new List<FilterField>
+            {
+                new FilterField { PropertyName = "DocNo", FilterValueArray = no + "," + (no + 1), Operator = FilterOpEnum.ncIn },
+                new FilterField { PropertyName = "Memo", FilterValueArray = "Nothing " + no },
+            };
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            var list = new ShipDocService(fx.Session()).List(filters, null, "({0} OR {1})");
+            Assert.Equal(new[] { no }, list.Select(d => d.DocNo).ToArray());
+        }
     }
 }

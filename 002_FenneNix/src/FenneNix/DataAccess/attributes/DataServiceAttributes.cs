@@ -273,6 +273,13 @@ namespace FenneNix
 				if (!string.IsNullOrEmpty(filter.FilterLogic))
 				{
 					whereClause = " WHERE (" + string.Format(filter.FilterLogic, filterStrings.ToArray()) + ")";
+					if (DefaultFilters != null)
+					{
+						foreach (string defaultFilter in filterStrings.Skip(filterStrings.Count - DefaultFilters.Count))
+						{
+							whereClause += " AND " + defaultFilter;
+						}
+					}
 				}
 				sql += whereClause + "\r\n";
 			}
@@ -390,6 +397,13 @@ namespace FenneNix
 			if (filterStr.Length != 0 && !string.IsNullOrEmpty(filterLogic))
 			{
 				filterStr = " WHERE (" + string.Format(filterLogic, filterStrings.ToArray()) + ")";
+				if (DefaultFilters != null)
+				{
+					foreach (string defaultFilter in filterStrings.Skip(filterStrings.Count - DefaultFilters.Count))
+					{
+						filterStr += " AND " + defaultFilter;
+					}
+				}
 			}
 			string sortClause = "";
 			if (sort != null)
@@ -401,7 +415,7 @@ namespace FenneNix
 					{
 						sortClause += " , ";
 					}
-					sortClause += sortField.TableName + "." + sortField.FieldName + " " + sortField.Direction.ToString();
+					sortClause += (string.IsNullOrEmpty(sortField.TableName) ? " " : sortField.TableName + ".") + sortField.FieldName + " " + sortField.Direction.ToString();
 				}
 				if (sortClause.Length != 0)
 				{
