@@ -421,7 +421,7 @@ namespace FenneNix
 
     public class EmailAttribute : RegularExpressionAttribute
     {
-        public EmailAttribute() : base("^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$")
+        public EmailAttribute() : base("^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$")
         {
         }
     }
@@ -429,7 +429,7 @@ namespace FenneNix
     public class UrlAttribute : RegularExpressionAttribute
     {
         public UrlAttribute()
-            : base("^http(s)?://([\\w-]+.)+[\\w-]+(/[\\w- ./?%&=])?$")
+            : base("^http(s)?://([\\w-]+.)+[\\w-]+(/[\\w- ./?%&=]*)?$")
         {
         }
     }
