@@ -31,7 +31,7 @@ namespace FenneNix
                 {
                     ret += item.PriceExt;
                 }
-                return ret / Quantity;
+                return Quantity == 0 ? 0 : ret / Quantity;
             } 
         }
 
@@ -45,7 +45,7 @@ namespace FenneNix
                 {
                     ret += (item.StdCost * item.Quantity);
                 }
-                return ret / Quantity;
+                return Quantity == 0 ? 0 : ret / Quantity;
                 }
         }
 
@@ -59,7 +59,7 @@ namespace FenneNix
                 {
                     ret += (item.StdPrice * item.Quantity);
                 }
-                return ret / Quantity;
+                return Quantity == 0 ? 0 : ret / Quantity;
             }
         }
 
