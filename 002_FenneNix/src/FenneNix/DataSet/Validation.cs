@@ -21,7 +21,7 @@ namespace FenneNix
             System.ComponentModel.DataAnnotations.ValidationResult result = System.ComponentModel.DataAnnotations.ValidationResult.Success;
             try
             {
-                foreach (char c in value.ToString().ToList<Char>())
+                foreach (char c in (value ?? string.Empty).ToString().ToList<Char>())
                 {
                     if (char.IsNumber(c) == false)
                     {
