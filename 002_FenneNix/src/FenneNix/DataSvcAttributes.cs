@@ -528,9 +528,9 @@ namespace FenneNix
             pSb.AppendLine("INSERT INTO [" + _tablename + "] ");
             insertSQL = pSb.ToString() + insertSQL;
 
-            // RETURN IDENT_CURRENT IF AUTONUMBER
+            // RETURN SCOPE_IDENTITY IF AUTONUMBER
             if (_isAutoNumber)
-                insertSQL += "\r\n" + $"SELECT IDENT_CURRENT('{TableName}')";
+                insertSQL += "\r\n" + "SELECT SCOPE_IDENTITY()";
             return insertSQL;
         }
 
