@@ -984,8 +984,8 @@ namespace FenneNix
 
                 //adjust line numbers of lots
                 var lotsSql = string.Format("UPDATE [tblItemLot] SET [ItemLotRefNo2] = [ItemLotRefNo2] - 1" +
-                                            " WHERE [ItemLotItemID] = {0} AND [ItemLotTxnTypeID] = {1} AND [ItemLotSourceID] ={2}" +
-                                            " AND [ItemLotRefNo1] = {3} and [ItemLotRefNo2]  > {4}", roic.ItemRef.Id, (Int32)this.TranType, DocNo, roi.LineNo, roic.LineNo);
+                                            " WHERE [ItemLotTxnTypeID] = {0} AND [ItemLotSourceID] ={1}" +
+                                            " AND [ItemLotRefNo1] = {2} and [ItemLotRefNo2]  > {3}", (Int32)this.TranType, DocNo, roi.LineNo, roic.LineNo);
 
                 db.ExecNonQuery(lotsSql);
 
