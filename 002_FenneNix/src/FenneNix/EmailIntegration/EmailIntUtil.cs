@@ -73,7 +73,7 @@ namespace FenneNix
                         String appPath = HttpRuntime.AppDomainAppVirtualPath;
                         if (appPath != "/")
                         {
-                            appPath = "/" + appPath;
+                            appPath = "/" + appPath.TrimStart('/');
                         }
                         string schemeDelimiter = string.Format("{0}:", request.Url.Scheme);
                         string hostDelimiter = string.Format("//{0}{1}", request.Url.Authority, appPath);
@@ -176,7 +176,7 @@ namespace FenneNix
             // To
             foreach (string r in emails[0].Split(';').ToList())
             {
-                if (r != " ")
+                if (!string.IsNullOrWhiteSpace(r))
                 {
                     mailmsg.To.Add(new System.Net.Mail.MailAddress(r));
                 }
@@ -186,7 +186,7 @@ namespace FenneNix
             {
                 foreach (string r in emails[1].Split(';').ToList())
                 {
-                    if (r != " ")
+                    if (!string.IsNullOrWhiteSpace(r))
                     {
                         mailmsg.Cc.Add(new System.Net.Mail.MailAddress(r));
                     }
@@ -197,7 +197,7 @@ namespace FenneNix
             {
                 foreach (string r in emails[2].Split(';').ToList())
                 {
-                    if (r != " ")
+                    if (!string.IsNullOrWhiteSpace(r))
                     {
                         mailmsg.Bcc.Add(new System.Net.Mail.MailAddress(r));
                     }
