@@ -22,7 +22,6 @@ namespace FenneNix
         public RecordTypeEnum RecordType { get; set; }
 
         
-        [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(Resources.ValidationErrors))]
         [Display(ResourceType = typeof(Resources.PropertyNames))]
         [NCJoinField(TableName = "UserGroup", ForeignKey = "UserGroupId", PrimaryKey = "Id", PrimaryName = "Name", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.UserGroup)]
         public EntityRef UserGroupRef { get; set; }
@@ -61,7 +60,6 @@ namespace FenneNix
 
 
         [Display(ResourceType = typeof(Resources.PropertyNames))]
-        [Required(AllowEmptyStrings = false, ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(Resources.ValidationErrors))]
         [NCJoinField(TableName = "User", ForeignKey = "UserId", PrimaryKey = "NCUserID", PrimaryName = "Username", Type = JoinTypeEnum.Left, RecordType = RecordTypeEnum.User)]
         public EntityRef UserRef { get; set; }
 
