@@ -66,7 +66,7 @@ namespace FenneNix
                 //look for children
                 foreach (var child in entityRef)
                 {
-                    UpdateChildrenNames(child.Id, child.Name, db);
+                    UpdateChildrenNames(child.Id, parentName + ":" + child.Name, db);
                 }
 
                 if (entityRef.Count != 0)
