@@ -289,14 +289,19 @@ namespace FenneNix
                     bool valid = false;
                     while (!valid)
                     {
+                        string previousString = lastString;
                         lastString = SeqeuntalNumbersHelper.GetNextSequenceNumber(lastString);
+                        if (lastString == previousString)
+                        {
+                            throw new Exception("The next item number could not be generated.");
+                        }
                         try
                         {
                             Unique(new Item(), 0, lastString);
                             valid = true;
                             nextItemNumber = lastString;
                         }
-                        catch
+                        catch (UniqueEntityException)
                         {
 
                         }
@@ -396,12 +401,21 @@ namespace FenneNix
                     if (newItemGroup.ItemType == ItemTypeEnum.NonInventoryPart || newItemGroup.ItemType == ItemTypeEnum.Service ||
                         newItemGroup.ItemType == ItemTypeEnum.OtherCharge || newItemGroup.ItemType == ItemTypeEnum.Job)
                     {
-                        values.Add("ExpenseAccountRef", newItemGroup.ExpenseAccountRef.Id);
+                        if (newItemGroup.ExpenseAccountRef != null && newItemGroup.ExpenseAccountRef.Id != 0)
+                        {
+                            values.Add("ExpenseAccountRef", newItemGroup.ExpenseAccountRef.Id);
+                        }
                     }
                     else if (newItemGroup.ItemType == ItemTypeEnum.Part || newItemGroup.ItemType == ItemTypeEnum.Assembly)
                     {
-                        values.Add("AssetAccountRef", newItemGroup.AssetAccountRef.Id);
-                        values.Add("COGSAccountRef", newItemGroup.COGSAccountRef.Id);
+                        if (newItemGroup.AssetAccountRef != null && newItemGroup.AssetAccountRef.Id != 0)
+                        {
+                            values.Add("AssetAccountRef", newItemGroup.AssetAccountRef.Id);
+                        }
+                        if (newItemGroup.COGSAccountRef != null && newItemGroup.COGSAccountRef.Id != 0)
+                        {
+                            values.Add("COGSAccountRef", newItemGroup.COGSAccountRef.Id);
+                        }
                     }
                     Item item = Load(itemId);
                     SyncQueueService syncQueueSvc = new SyncQueueService(AppSession);
