@@ -180,9 +180,9 @@ namespace FenneNix
 							{
 								foreach (KitSelectionForSale s in comp.Selections)
 								{
-									if(comp.Rules.Where(r=>r.ComponentItemEntityRef.Id == s.ItemRef.Id && r.PreComponentItemEntityRef.Id == preSelection.ItemRef.Id).Count() > 0)
+									if(preSelection.IsSelected && comp.Rules.Where(r=>r.ComponentItemEntityRef.Id == s.ItemRef.Id && r.PreComponentItemEntityRef.Id == preSelection.ItemRef.Id).Count() > 0)
 									{
-										s.IsVisible = preSelection.IsVisible;
+										s.IsVisible = s.IsActive;
 									}
 									
 									if(s.IsVisible == true)
