@@ -18,6 +18,7 @@ namespace FenneNix.Master
             finally
             {
                 DBFunc.HandleCloseConnection(DB);
+                DB = null;
             }
         }
 
@@ -138,6 +139,10 @@ namespace FenneNix.Master
             {
 
                 DBFunc.HandleCloseConnection(DB);
+                if (!localTran)
+                {
+                    DB = null;
+                }
             }
 
         }
@@ -155,6 +160,7 @@ namespace FenneNix.Master
             finally
             {
                 DBFunc.HandleCloseConnection(DB);
+                DB = null;
             }
         }
 
