@@ -201,7 +201,7 @@ namespace FenneNix
             int nextSeqNo = 0;
             try
             {
-                string strMax = $"SELECT isnull(max({idKey}),0)+ 1 FROM {tableName} WHERE {nameIdKey} = {nameId} AND AddTitle = {DBFunc.FixString(title)}";
+                string strMax = $"SELECT isnull(max({idKey}),0) FROM {tableName} WHERE {nameIdKey} = {nameId} AND AddTitle = {DBFunc.FixString(title)}";
 
                 nextSeqNo = Convert.ToInt32(DB.ExecScalar(strMax));
             }
