@@ -856,7 +856,7 @@ namespace FenneNix
 
             if (item.UseUomConversionRate != one)
             {
-                item.Cost = ConversionsHelper.GetSaveAmount(item.UseUomConversionRate.Value, item.Cost, 1);
+                item.Cost = ConversionsHelper.GetDisplayAmount(item.UseUomConversionRate.Value, item.Cost, 1);
             }
             
             if (item.LocationId != 0)
