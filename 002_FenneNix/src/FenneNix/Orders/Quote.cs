@@ -78,7 +78,7 @@ namespace FenneNix
 		{
 			get
 			{
-				return (this.StatusType >= (StatusTypeEnum)QuoteStatusTypeEnum.Expired) && LineItems.Count > 0;
+				return (this.StatusType < (StatusTypeEnum)QuoteStatusTypeEnum.Expired) && LineItems.Count > 0;
 			}
 		}
 
