@@ -274,7 +274,7 @@ namespace FenneNix
                 PaymentBaseService pmtService = new PaymentBaseService(_session);
                 pmtService.PopulateCreditCardInfo(saveNewPayment);
 
-                if (_doc.TranType == RecordTypeEnum.ShipDoc)
+                if (_doc.TranType != RecordTypeEnum.SalesOrder)
                 {
                     CustomerLedgerService CLService = new CustomerLedgerService(_session);
                     CustomerLedger CL = CLService.Load(_doc.DocNo, _doc.TranType);
