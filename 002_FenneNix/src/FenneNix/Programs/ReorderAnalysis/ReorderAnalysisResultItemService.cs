@@ -176,6 +176,9 @@ namespace FenneNix
                             if (item.ItemType == ItemTypeEnum.Assembly)
                                 propName = "MakeTime";
                             break;
+                        case ROPItemPropertiesEnum.Cost:
+                            propValue = item.Cost;
+                            break;
                         case ROPItemPropertiesEnum.MaxQty:
                             propValue = item.MaxQtyComputed;
                             break;
@@ -437,6 +440,7 @@ namespace FenneNix
                                 dep.Quantity += ConversionsHelper.GetSaveQty(poLineItem.UomConversionRate, dQty);
                                 dep = depService.Save(dep);
                                 depUpdate.Add(dep.Id);
+                                dirtyQuantity -= dQty;
                             }
                         }
                     }
@@ -566,6 +570,7 @@ namespace FenneNix
 
                                 dep.Quantity += dQty;
                                 depService.Save(dep);
+                                dirtyQuantity -= dQty;
                             }
                         }
                     }
