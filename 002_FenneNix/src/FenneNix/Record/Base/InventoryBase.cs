@@ -206,14 +206,14 @@ namespace FenneNix
             decimal temp = 0;
             if (!rmaInAvail)
             {
-                temp += PendingReturn;
+                temp -= PendingReturn;
             }
             if (!transitInAvail)
             {
                 temp -= InTransit;
             }
 
-            if (IsAvailable)
+            if (!IsAvailable)
             {
                 Available = 0;
                 Unavailable = NetMovement + temp;
@@ -221,7 +221,7 @@ namespace FenneNix
             }
             else
             {
-                Shippable = NetMovement - InTransit - PendingReturn;
+                Shippable = NetMovement + Committed - InTransit - PendingReturn;
                 Unavailable = 0;
                 Available = NetMovement + temp;
             }
