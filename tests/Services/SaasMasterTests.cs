@@ -64,5 +64,18 @@ namespace Tests.Services
             Assert.Equal(43.20m, new TenantInvoiceService().Load(open.Id).PaidAmount);
             Assert.Empty(new TenantInvoiceService().GetOpenInvoice(1));
         }
+
+        [Fact]
+        public void ContractStartedOnTodaysDay_IsBilledToday()
+        {
+            // the billing run bills from the day after its last run up to today, today included
+            var today = DateTime.UtcNow.Date;
+            var contract = (TenantContract)typeof(TenantContractService).GetMethod("InternalSave", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new TenantContractService(), new object[] { new TenantContract { TenantId = 4242, StartDate = new DateTime(2025, 1, today.Day), IsConfirmed = true } });
+
+            var billable = (List<TenantContract>)typeof(TenantContractService).GetMethod("GetBillableContracts", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(new TenantContractService(), new object[] { today, today });
+            Assert.Contains(billable, c => c.Id == contract.Id);
+        }
     }
 }

@@ -224,7 +224,8 @@ namespace FenneNix.Master
             if (!isNewSubscription && contract.TotalAmount > prevContractamount)
             {
                 var anchorDay = Math.Min(contract.StartDate.Day, DateTime.DaysInMonth(DateTime.UtcNow.Year, DateTime.UtcNow.Month));
-                filteredActiveEndMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, anchorDay).AddMonths(1);
+                filteredActiveEndMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, anchorDay);
+                if (filteredActiveEndMonth <= DateTime.UtcNow.Date) { filteredActiveEndMonth = filteredActiveEndMonth.AddMonths(1); }
                 filteredActiveStartMonth = filteredActiveEndMonth.AddMonths(-1);
                 pct = Convert.ToDecimal((filteredActiveEndMonth - DateTime.UtcNow.Date).TotalDays / (filteredActiveEndMonth - filteredActiveStartMonth).TotalDays);
                 isProrated = true;
@@ -486,7 +487,7 @@ namespace FenneNix.Master
             var diff = Convert.ToInt32((to - from).TotalDays);
 
             //Normal days
-            for (int i = 0; i < diff; i++)
+            for (int i = 0; i <= diff; i++)
             {
                 var dt = from.AddDays(i);
                 string sql = string.Format(" IsConfirmed = 1 and Day(StartDate) = {0} ", dt.Day);
