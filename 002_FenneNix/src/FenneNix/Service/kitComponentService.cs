@@ -162,7 +162,7 @@ namespace FenneNix
                        TableName, (int)newType, IdCol, component.Id));
 
                 if ((component.Type == KitCompTypeEnum.Variable && newType == KitCompTypeEnum.YesNo))
-                    FixChangingFromVariableToYesNo(component, kitSelectionService, kit.Type == ItemTypeEnum.Assembly);
+                    FixChangingFromVariableToYesNo(component, kitSelectionService, kit.Type == ItemTypeEnum.Assembly, DB);
                 else if ((component.Type == KitCompTypeEnum.Variable || component.Type == KitCompTypeEnum.YesNo) && newType == KitCompTypeEnum.Fixed)
                     DB.ExecNonQuery(string.Format("UPDATE KitSelection SET IsOptional = 0 , IsDefault=0 WHERE KitComponentID={0}", component.Id));
                 else if ((component.Type == KitCompTypeEnum.Fixed) && newType == KitCompTypeEnum.YesNo)
