@@ -222,7 +222,7 @@ namespace FenneNix
         private void CreateFromRD(VendorReturn VR, Receiver RD)
         {
             var currentLine = 0;
-            DBConn DB = AppSession.GetDBContext();
+            DB = AppSession.GetDBContext();
             DataTable dt = null;
             using (DB.Connection)
             {
