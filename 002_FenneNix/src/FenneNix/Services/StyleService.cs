@@ -53,6 +53,7 @@ namespace FenneNix
             try
             {
                 DB.OpenConnection();                
+                DB.StartTransaction();
 
                 ItemBuyOrSell dummyItem = (ItemBuyOrSell)item;
 
@@ -453,14 +454,14 @@ namespace FenneNix
             for (int i = 0; i < attributes.Count(); i++)
             {
                 if ((i == 0 && item.X == 0) ||
-                    (i == 1 && item.Y == 0) ||
-                    (i == 2 && item.Z == 0) ||
-                    (i == 3 && item.A == 0) ||
-                    (i == 4 && item.B == 0) ||
-                    (i == 5 && item.C == 0) ||
-                    (i == 6 && item.D == 0) ||
-                    (i == 7 && item.E == 0) ||
-                    (i == 8 && item.F == 0))
+                    (i == 1 && (item.Y ?? 0) == 0) ||
+                    (i == 2 && (item.Z ?? 0) == 0) ||
+                    (i == 3 && (item.A ?? 0) == 0) ||
+                    (i == 4 && (item.B ?? 0) == 0) ||
+                    (i == 5 && (item.C ?? 0) == 0) ||
+                    (i == 6 && (item.D ?? 0) == 0) ||
+                    (i == 7 && (item.E ?? 0) == 0) ||
+                    (i == 8 && (item.F ?? 0) == 0))
                     throw new Exception(ValidationErrors.StyleItemAttributeMissing);                
             }
             return true;
@@ -472,8 +473,8 @@ namespace FenneNix
             string namedelimiter = "-";
             string modname = style.Name;
             string moddescription = style.Description;
-            int[] attrs = { si.X, si.Y ?? 0, si.Z ?? 0, si.A ?? 0, si.B ?? 0 };
-            for (var j = 0; j < 5; j++)
+            int[] attrs = { si.X, si.Y ?? 0, si.Z ?? 0, si.A ?? 0, si.B ?? 0, si.C ?? 0, si.D ?? 0, si.E ?? 0, si.F ?? 0 };
+            for (var j = 0; j < attrs.Length; j++)
             {
 
                 var autoselid = attrs[j];
