@@ -74,5 +74,23 @@ namespace Tests.DataJobs
             Assert.Equal(new[] { 2m, 5m }, lines.Select(l => l.Quantity).ToArray());
             Assert.Equal(new[] { 3m, 4m }, lines.Select(l => l.Price).ToArray());
         }
+
+        [Fact]
+        public void SalesOrderSavedFromACopyOlderThanAnotherUsersSaveTwoHoursLaterIsRefused()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int customer, shipTo;
+            using (var db = fx.Connect())
+            {
+                customer = Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Buyer " + tag + "', 'Buyer " + tag + "') SELECT IDENT_CURRENT('Customer')"));
+                shipTo = Convert.ToInt32(db.ExecScalar("INSERT INTO tblAddresses (AddTitle, AddSourceID, AddAddr1, AddCity) VALUES ('Ship to', " + customer + ", '1 Main St', 'Springfield') SELECT IDENT_CURRENT('tblAddresses')"));
+            }
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("UpdateKitPrice", typeof(bool), false); } catch (NullReferenceException) { }
+            var session = fx.Session();
+            var order = new SalesOrderService(session).Save(new SalesOrder(session) { IsNew = true, CustomerRef = new EntityRef { Id = customer }, ShipToRef = new EntityRef { Id = shipTo }, Date = DateTime.Today, PromiseDate = DateTime.Today.AddDays(7), LocationRef = new EntityRef { Id = 10 } });
+            using (var db = fx.Connect())   // another user saves the order two hours (and half a minute) later
+                db.ExecNonQuery("UPDATE tblSalesOrder SET SOLastModified = DATEADD(second, 7230, SOLastModified) WHERE SOID = " + order.DocNo + " AND SOTranTypeID = 7");
+            Assert.Equal(FenneNix.Resources.ValidationErrors.Concurrency, Assert.Throws<Exception>(() => new SalesOrderService(session).Save(order)).Message);   // the copy saved before it
+        }
     }
 }

@@ -69,7 +69,7 @@ namespace FenneNix
                             {
                                 if (recinfo.ModifiedDate.HasValue)
                                 {
-                                    if ((AppSession.GetDisplayDateTime(Convert.ToDateTime(res)) - recinfo.ModifiedDate.Value).Minutes > 0)
+                                    if ((AppSession.GetDisplayDateTime(Convert.ToDateTime(res)) - recinfo.ModifiedDate.Value).TotalMinutes >= 1)
                                     {
                                         throw new Exception(ValidationErrors.Concurrency);
                                     }
