@@ -40,9 +40,10 @@ namespace FenneNix
                     if (csvMap != null)
                     {
                         CsvColumn csvCol = CSVHelper.GetCSVColumn(mapping, csvMap.ColumnName);
-                        RecordTypeEnum recordType = (RecordTypeEnum)Enum.Parse(typeof(RecordTypeEnum), row[csvCol.ColIndex]);
+                        RecordTypeEnum recordType;
+                        bool recordTypeParsed = Enum.TryParse(row[csvCol.ColIndex], out recordType);
 
-                        if (recordType == RecordTypeEnum.Customer || recordType == RecordTypeEnum.Lead)
+                        if (recordTypeParsed && (recordType == RecordTypeEnum.Customer || recordType == RecordTypeEnum.Lead))
                         {
                             csvMap = CSVHelper.GetCSVColumnMap(columns, "RelatedToEntityRef");
                             if (csvMap != null)
@@ -112,7 +113,8 @@ namespace FenneNix
                             }
 
                             // Backup check
-                            ncid = DBFunc.GetNCID(_session, ncJoin.TableName, ncJoin.PrimaryKey, ncJoin.PrimaryName, value);
+                            if (ncid == 0)
+                                ncid = DBFunc.GetNCID(_session, ncJoin.TableName, ncJoin.PrimaryKey, ncJoin.PrimaryName, value);
 
                         }
                         else
