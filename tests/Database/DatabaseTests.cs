@@ -98,6 +98,7 @@ namespace Tests.Database
                 var prices = new PriceLevelHelper(fx.Session());
                 Assert.Equal(7.5m, prices.GetPrice(level, item, 1m, 1m));                    // sp_GetItemPrices_AOW for the level
                 Assert.Equal(15m, prices.GetPrice(level, item, 1m, 2m));                     // a unit of two: the price per base unit times two
+                Assert.Equal(3.75m, prices.GetPrice(level, item, 1m, 1m, 0, 2m));            // an exchange rate of two: the level's price converted once
                 Assert.Equal(7.5m, prices.GetPrice(item, 1m, onLevel));                      // sp_GetPrice: the customer's level
                 Assert.Equal(10m, prices.GetPrice(item, 1m, plain));                         // no level: the standard price
                 var list = prices.GetItemPrices(item, 1m, 1m, 0, 1m, onLevel);

@@ -20,7 +20,7 @@ namespace FenneNix
             decimal price = decimal.Zero;
             try
             {
-                using (var dr = db.ExecReader("exec sp_GetPrice " + itemId + "," + qty.ToString() + " ," + customerId + "," + currencyId.ToString() + "," + exchRate.ToString()))
+                using (var dr = db.ExecReader("exec sp_GetPrice " + itemId + "," + DBFunc.FixNonString(qty) + " ," + customerId + "," + currencyId.ToString() + "," + DBFunc.FixNonString(exchRate)))
                 {
                     while (dr.Read())
                     {
@@ -45,7 +45,7 @@ namespace FenneNix
             decimal price = decimal.Zero;
             try
             {
-                using (var dr = db.ExecReader("exec sp_GetItemPrices_AOW " + itemId + "," + qty.ToString() + " ," + (currencyId == 0 ? "null" : currencyId.ToString()) + "," + exchRate.ToString() + "," + priceLevelId.ToString()))
+                using (var dr = db.ExecReader("exec sp_GetItemPrices_AOW " + itemId + "," + DBFunc.FixNonString(qty) + " ," + (currencyId == 0 ? "null" : currencyId.ToString()) + "," + DBFunc.FixNonString(exchRate) + "," + priceLevelId.ToString()))
                 {
                     while (dr.Read())
                     {
@@ -67,7 +67,7 @@ namespace FenneNix
                 {
                     price = stdPrice;
                 }
-                return price = ConversionsHelper.GetDisplayAmount(convRate, price, exchRate);
+                return price = ConversionsHelper.GetDisplayAmount(convRate, price, tmpPrice.HasValue ? decimal.One : exchRate);
             }
             finally
             {
