@@ -324,7 +324,7 @@ public partial class FillLineItem : LineItem
                     InventoryThreadHelper.RecalcAvailWithParam(this.ItemRef.Id, sessionClone);
                     if (InventoryThreadHelper.DoLedger(sessionClone))
                     {
-                        InventoryLedgerService ledgerSvc = new InventoryLedgerService(session);
+                        InventoryLedgerService ledgerSvc = new InventoryLedgerService(sessionClone);
                         ledgerSvc.Delete(doc, this, fb);
                     }
                 });
