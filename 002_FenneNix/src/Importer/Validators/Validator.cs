@@ -85,6 +85,9 @@ namespace FenneNix {
                             }
                         }
                     }
+                    else {
+                        parsedAccountId = -1;
+                    }
 
                     if (Data is VendorAddress || Data is CustomerAddress) {
                         try {
@@ -145,7 +148,7 @@ namespace FenneNix {
                             var aggr = nameValue;
                             if (Data is AOComplexSyncedEntity) {
                                 var parentColumnMap = CSVHelper.GetCSVColumnMap(columns, "Parent");
-                                var parentColumnData = CSVHelper.GetCSVColumn(mapping, "Parent");
+                                var parentColumnData = parentColumnMap != null ? CSVHelper.GetCSVColumn(mapping, parentColumnMap.ColumnName) : null;
                                 if (parentColumnMap != null && parentColumnData != null) {
                                     var parentValue = row[parentColumnData.ColIndex];
                                     if (!string.IsNullOrEmpty(parentValue)) {
