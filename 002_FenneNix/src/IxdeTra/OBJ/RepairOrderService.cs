@@ -305,6 +305,7 @@ namespace FenneNix
             bool wasClosed = false;
 
             decimal exchRate = 1m;
+            decimal vendorCost = 0m;
             int vendId = 0;
             if (rli != null)
             {// the item had been received into inventory at some point and so we can use the purchase cost
@@ -341,6 +342,7 @@ namespace FenneNix
 
                 if (defaultIV.VendorRef != null)
                     vendId = defaultIV.VendorRef.Id;
+                vendorCost = defaultIV.Cost;
                 Vendor vendor = new VendorService(AppSession).Load(defaultIV.VendorRef.Id);
                 if (vendor.CurrencyRef != null)
                     exchRate = new CurrencyService(AppSession).Load(vendor.CurrencyRef.Id).ExchangeRate;
@@ -382,7 +384,7 @@ namespace FenneNix
                 }
                 else
                 {
-                    lineItem = doc.AddReceiverLineItem(roi.ItemRef.Id, 1m);
+                    lineItem = doc.AddReceiverLineItem(roi.ItemRef.Id, roi.Quantity, ConversionsHelper.GetDisplayAmount(decimal.One, vendorCost, exchRate));
                 }
 
                 lineItem = doc.SaveReceiverLineItem(lineItem);
