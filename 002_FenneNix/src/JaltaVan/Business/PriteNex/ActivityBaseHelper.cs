@@ -104,7 +104,7 @@ namespace FenneNix
                 {
                     if (data.BaseType == ActivityTypeEnum.Event)
                     {
-                        data.EndDate = data.DueDate.AddHours(1).AddDays(adddays);
+                        data.EndDate = data.DueDate.AddHours(1);
                         data.StatusRef = new EntityRef() { Id = SystemConsts.ActivityClosed };
                     }
                     else
