@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Newtonsoft.Json;
 using System.Web.Script.Serialization;
 
@@ -85,7 +86,7 @@ namespace FenneNix
 
       if (!forStoredProcedure)
       {
-        if (FieldType == DataTypeEnum.ncDate || (FieldType == DataTypeEnum.ncDatetime && Operator != FilterOpEnum.ncIsNull && Operator != FilterOpEnum.ncNotIsNull))
+        if ((FieldType == DataTypeEnum.ncDate || FieldType == DataTypeEnum.ncDatetime) && Operator != FilterOpEnum.ncIsNull && Operator != FilterOpEnum.ncNotIsNull)
         {
           if (DateMacro == DateMacroEnum.custom || DateMacro == DateMacroEnum.SpecificDate)
           {
@@ -159,7 +160,8 @@ namespace FenneNix
               if (filterValues.Length > 0)
                 filterValues += ",";
 
-              filterValues += (FieldType == DataTypeEnum.ncString || FieldType == DataTypeEnum.ncSelect) ? DBFunc.FixString(item, false) : item;
+              decimal num;
+              filterValues += (FieldType == DataTypeEnum.ncString || FieldType == DataTypeEnum.ncSelect || !decimal.TryParse(item, NumberStyles.Float, CultureInfo.InvariantCulture, out num)) ? DBFunc.FixString(item, false) : item;
             }
             filterValues += ")";
           }
