@@ -25,7 +25,7 @@ namespace FenneNix
             dynamic svc = DataServiceHelper.GetService(_recordType, _session);
             if (!string.IsNullOrEmpty(fullNamePropertyName))
             {
-                object colValue = Data.GetType().GetProperty(fullNamePropertyName).GetValue(Data, null);
+                object colValue = Data.GetType().GetProperty(fullNamePropertyName).GetValue(Data, null) ?? string.Empty;
                 bool isValidParent = true;
 
                 if (Data is AOComplexSyncedEntity &&  ((AOComplexSyncedEntity)(object)Data).SubLevel != 0)
