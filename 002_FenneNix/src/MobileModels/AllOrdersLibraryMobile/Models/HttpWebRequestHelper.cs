@@ -86,9 +86,9 @@ namespace FenneNix
                 resFromSrvr.Close();
                 return res;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                throw;
             }
 
 
