@@ -443,6 +443,7 @@ namespace FenneNix
                 else
                 {
                     bool doSave = false;
+                    bool sdWasNew = SD4Items.IsNew;
                     try
                     {
                         
@@ -532,10 +533,13 @@ namespace FenneNix
                     if (!doSave)
                     {
                         //restart flow because didnt save!
-                        Delete(SD4Items.DocNo);
+                        if (sdWasNew)
+                        {
+                            Delete(SD4Items.DocNo);
 
-                        DocNoHelper dnh = new DocNoHelper(AppSession);
-                        dnh.SetNextDocNo(RecordTypeEnum.ShipDoc, SD4Items.DocNo - 1);
+                            DocNoHelper dnh = new DocNoHelper(AppSession);
+                            dnh.SetNextDocNo(RecordTypeEnum.ShipDoc, SD4Items.DocNo - 1);
+                        }
 
                         //SU 127; don't save an empty SD
                         throw new UIException(Resources.ValidationErrors.SDCreateFromSONothing);
@@ -656,6 +660,7 @@ namespace FenneNix
 
             string errMess = string.Empty;
             bool doSave = true;
+            bool sdWasNew = SD.IsNew;
             try
             {
                 if (SD.IsNew)
@@ -753,10 +758,13 @@ namespace FenneNix
             if (!doSave)
             {
                 //restart flow because didnt save!
-                Delete(SD.DocNo);
+                if (sdWasNew)
+                {
+                    Delete(SD.DocNo);
 
-                DocNoHelper dnh = new DocNoHelper(AppSession);
-                dnh.SetNextDocNo(RecordTypeEnum.ShipDoc, SD.DocNo - 1);
+                    DocNoHelper dnh = new DocNoHelper(AppSession);
+                    dnh.SetNextDocNo(RecordTypeEnum.ShipDoc, SD.DocNo - 1);
+                }
 
                 //SU 127; don't save an empty SD
                 throw new Exception(errMess);
@@ -1073,6 +1081,10 @@ namespace FenneNix
                 foreach (CustomerLedgerAppliedPayment link in sdPmt.SalesDocLinks)
                 {
                     exists = soLinks.Where(s => s.CustomerLedgerRef.Id == link.CustomerLedgerRef.Id).Count() > 0;
+                    if (!exists)
+                    {
+                        break;
+                    }
                 }
 
                 if (!exists)
@@ -1346,14 +1358,19 @@ namespace FenneNix
 
                         if (SO != null)
                         {
-                            var item = soItems.Where(c => c.Line.LineNo == depSO.TargetInfo.LineNoOrStepId && c.Line.ItemRef.Id == depSO.ItemRef.Id).FirstOrDefault();
+                            var lineDep = deps.Where(d => d.TargetInfo.TranType == RecordTypeEnum.SalesOrder
+                                && d.TargetInfo.DocNo == depSO.TargetInfo.DocNo
+                                && d.ItemRef.Id == line.ItemRef.Id
+                                && d.SourceInfo.PromiseDate == line.LinkedInfo.PromiseDate
+                                && d.SourceInfo.LineNoOrStepId.ToString() == line.LinkedInfo.LineNo.ToString()).FirstOrDefault() ?? depSO;
+                            var item = soItems.Where(c => c.Line.LineNo == lineDep.TargetInfo.LineNoOrStepId && c.Line.ItemRef.Id == lineDep.ItemRef.Id).FirstOrDefault();
                             var soLine = item.Line;
 
                             SDI = this.PopulateSDLineFromSOLine(SD, soLine, item.ShipTo.PromiseDate, item.ShipTo.ShipToRef.Id);
 
                             SD.AddShipDocLineItem(SDI);
 
-                            decimal allocaTotal = allocList.Where(dq => dq.DependencyId == depSO.Id).Sum(v => v.QuantityAllocated);
+                            decimal allocaTotal = allocList.Where(dq => dq.DependencyId == lineDep.Id).Sum(v => v.QuantityAllocated);
 
                             allocatedShipQty = ConversionsHelper.GetDisplayQty(SDI.UomConversionRate, allocaTotal);
 
