@@ -169,17 +169,20 @@ namespace FenneNix
                 {
                     if (this.MaxQty == 0)
                     {
-                        return this.ReorderAmount;
-                    }
-                    decimal replenishNeeded = this.MaxQty - this.Available - this.OnOrder;
-
-                    if (replenishNeeded > this.ReorderAmount && this.ReorderAmount > 0)
-                    {
                         suggestedOrderQty = this.ReorderAmount;
                     }
                     else
                     {
-                        suggestedOrderQty = replenishNeeded;
+                        decimal replenishNeeded = this.MaxQty - this.Available - this.OnOrder;
+
+                        if (replenishNeeded > this.ReorderAmount && this.ReorderAmount > 0)
+                        {
+                            suggestedOrderQty = this.ReorderAmount;
+                        }
+                        else
+                        {
+                            suggestedOrderQty = replenishNeeded;
+                        }
                     }
                 }
                 else if (ShowItemWhenOption == ShowItemWhenOptionEnum.Required)
