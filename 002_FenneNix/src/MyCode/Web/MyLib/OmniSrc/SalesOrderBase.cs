@@ -1268,10 +1268,10 @@ namespace FenneNix
                 bom.KitComponentRef = new EntityRef() { Id = x.c.Id, Name = x.c.Name };
                 //for interactive, the linked always have selections, 
                 //for variable, defaults have selections, but others may not.
-                if (x.c.Type == KitCompTypeEnum.YesNo)
-                    bom.BOMComponentId = x.s.BOMComponentId.Value;
-                else
+                if (x.c.Type == KitCompTypeEnum.Variable)
                     bom.BOMComponentId = x.c.GetDefaultSelection().BOMComponentId.Value;
+                else
+                    bom.BOMComponentId = x.s.BOMComponentId.Value;
                 //select id can't be default if its a variatble kit without a default
                 //choice.
                 SOI.LinkedSelections.Add(bom);
@@ -1364,7 +1364,7 @@ namespace FenneNix
                         foreach (SalesOrderLineItemShipTo st in dt.ShipTos)
                         {
                             st.LineNo = un.LineNo;
-                            st.Quantity = selection.QuantityPer * (selection.IsOneTime ? 1 : st.Quantity);
+                            st.Quantity = selection.QuantityPer * (selection.IsOneTime ? 1 : kit.Quantity);
                         }
                     }
                 }
@@ -1824,10 +1824,7 @@ namespace FenneNix
         /// <param name="db">an opened <see cref="DBConn" /> object</param>
         private void CalculateAndSave(DBConn db)
         {
-            if (LineItems.Count == 0)
-            {
-                Calculate(db);
-            }
+            Calculate(db);
             dynamic service = DataServiceHelper.GetService(TranType, AppSession);
             service.DB = db;
             if (TranType == RecordTypeEnum.SalesOrder)
@@ -2530,7 +2527,7 @@ namespace FenneNix
                 Name = DBFunc.DBStringValue(dr, "SalesTaxCodeName"),
                 IsTaxable = DBFunc.DBBoolValue(dr, "SOIIsTaxable"),
                 FedTaxRate = DBFunc.DBDecimalValue(dr, "SOIFedTaxRate"),
-                StateTaxRate = DBFunc.DBDecimalValue(dr, "SOIStateTaxRat")
+                StateTaxRate = DBFunc.DBDecimalValue(dr, "SOIStateTaxRate")
             };
             SOI.UomConversionRate = DBFunc.DBDecimalValue(dr, "SOIConversionRate");
             SOI.UomRef = new EntityRef { Id = DBFunc.DBInt32Value(dr, "SOIUOMID"), Name = DBFunc.DBStringValue(dr, "UOMShort"), Description = DBFunc.DBStringValue(dr, "UOMMeasure") };
@@ -2678,7 +2675,7 @@ namespace FenneNix
                 if (markCleared && StatusType != StatusTypeEnum.Voided)
                 {
                     DocStatusService dss = new DocStatusService(AppSession);
-                    string filter = string.Format(" SELECT TOP 1  * FROM  tblRMAStatus WHERE TranTypeId=6 AND StatusTypeId = {0} AND IsActive = 1 order by displayorder desc", (int)StatusTypeEnum.Shipped);
+                    string filter = string.Format(" SELECT TOP 1  * FROM  tblRMAStatus WHERE TranTypeId={1} AND StatusTypeId = {0} AND IsActive = 1 order by displayorder desc", (int)StatusTypeEnum.Shipped, (int)TranType);
                     DocStatus d = dss.List(filter).FirstOrDefault();
                     if (d != null)
                     {
@@ -3051,10 +3048,6 @@ namespace FenneNix
                         SD.ShipTos.Add(ST);
                     }
                     SaveSalesOrderLineItemDate(SD, SOI, db, excludedProperties);
-                    SOI.StdCost = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.StdCost, this.ExchangeRate);
-                    SOI.StdPrice = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.StdPrice, this.ExchangeRate);
-                    SOI.AvgCost = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.AvgCost, this.ExchangeRate);
-                    SOI.Price = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.Price, this.ExchangeRate);
                     foreach(SalesOrderLineItemShipTo s in SD.ShipTos)
                     {
                         s.Quantity = ConversionsHelper.GetDisplayQty(SOI.UomConversionRate, s.Quantity);
@@ -3062,6 +3055,10 @@ namespace FenneNix
                     }
                     
                 }
+                SOI.StdCost = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.StdCost, this.ExchangeRate);
+                SOI.StdPrice = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.StdPrice, this.ExchangeRate);
+                SOI.AvgCost = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.AvgCost, this.ExchangeRate);
+                SOI.Price = ConversionsHelper.GetDisplayAmount(SOI.UomConversionRate, SOI.Price, this.ExchangeRate);
             }
             return KSOI;
         }
