@@ -185,7 +185,7 @@ namespace FenneNix
             {
 
                 if (!SystemVariables.IsSaaS)
-                    return GetPrefValue("UsePurchUOMCosts", typeof(bool), true);
+                    return GetPrefValue("StandardCostInHomeCurrency", typeof(bool), true);
                 else
                     return false;
             }
