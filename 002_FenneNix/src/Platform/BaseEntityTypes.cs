@@ -385,7 +385,10 @@ namespace FenneNix
             appService.DB = appService.GetDBConn();
             using(appService.DB)
             {
-                appService.DB.ExecNonQuery(String.Format("update {0} set IsActive={1} where {2}={3}", appService.TableName, DBFunc.FixBool(active), appService.IdCol, id));
+                if (source.AppTenantId.HasValue)
+                {
+                    appService.DB.ExecNonQuery(String.Format("update {0} set IsActive={1} where {2}={3}", appService.TableName, DBFunc.FixBool(active), appService.IdCol, source.AppTenantId.Value));
+                }
             }
         }
 
