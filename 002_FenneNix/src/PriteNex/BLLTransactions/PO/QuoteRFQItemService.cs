@@ -155,7 +155,7 @@ namespace FenneNix
                         if (i.IsSelected)
                         {
                             //Update sale order with the Cost/Price.
-                            decimal cost = ConversionsHelper.GetSaveAmount(i.UomConversionRate, i.Cost, target.ExchangeRate);
+                            decimal cost = i.Cost;
                             decimal price = ConversionsHelper.GetSaveAmount(i.UomConversionRate, i.Price, target.ExchangeRate);
 
                             var dic = new Dictionary<string, object>();
@@ -182,7 +182,7 @@ namespace FenneNix
                     }
                 }
 
-                decimal total = ConversionsHelper.GetSaveAmount(1, items.Where(i => i.IsIncluded).Sum(s => s.Quantity * s.Cost), target.ExchangeRate);
+                decimal total = items.Where(i => i.IsIncluded).Sum(s => s.Quantity * s.Cost);
                 var values = new Dictionary<string, object>();
                 values.Add("TotalAmount", total);
                 if (poid != 0)
