@@ -200,6 +200,7 @@ namespace FenneNix
             catch (Exception ex)
             {
                 ErrorList.Add("Error during middle step: " + ex.Message);
+                updatedVersion = version;
             }
             return updatedVersion;
         }
