@@ -19,7 +19,7 @@ namespace FenneNix
 
         public void UpdateChild(StyleSheetClass css)
         {
-            Childs.Where(c => c.ParentName == css.ParentName && c.PropertyName == css.PropertyName).ToList().ForEach(child => {
+            Childs.Where(c => c.ParentName == css.ParentName && c.PropertyName == css.PropertyName && c.Class == css.Class).ToList().ForEach(child => {
                 Childs[Childs.IndexOf(child)] = css;
             });
         }
