@@ -103,7 +103,8 @@ namespace FenneNix
             cart.BillAddress = customerService.BillAddress;
             cart.BillAddress.IsForTxn = true;
             cart.ShipAddress = customerService.ShipAddresses.Where(a => a.IsPrimary).FirstOrDefault();
-            cart.ShipAddress.IsForTxn = true;
+            if (cart.ShipAddress is object)
+                cart.ShipAddress.IsForTxn = true;
             return cart;
         }
 
@@ -310,7 +311,7 @@ namespace FenneNix
         private string CartDisplaySQL(bool TopOne = false)
         {
             return $" SELECT" + (TopOne ? " TOP 1 " : "") +
-                " Cart.CartId, Cart.CustomerId, Cart.UserId, Cart.DateTimeCreated, Cart.DataTimeModified, Cart.CurrencyId, Cart.PriceLevelId, Cart.DiscountId, Cart.DiscountRate,  Cart.Amount, Cart.ItemsCount, Cart.SOID, Cart.SOTranTypeId, Currency.ExchangeRate, Customer.FullName AS CustomerName, Currency.Code AS CurrenyCode " +
+                " Cart.CartId, Cart.CustomerId, Cart.UserId, Cart.DateTimeCreated, Cart.DataTimeModified, Cart.CurrencyId, Cart.PriceLevelId, Cart.DiscountId, Cart.DiscountRate,  Cart.Amount, Cart.ItemsCount, Cart.SOID, Cart.SOTranTypeId, Currency.ExchangeRate, Customer.FullName AS CustomerName, Currency.Code AS CurrencyCode " +
                 " FROM " +
                 " Cart INNER JOIN " +
                 " Customer ON Cart.CustomerId = Customer.NCCustomerID LEFT OUTER JOIN " +
