@@ -531,7 +531,7 @@ namespace FenneNix
                     deletedSelections = existingSelections.Where(x => data.Selections.All(a => a.Id != x.Id)).ToList();
                     deletedSelections.ForEach(s => s.DisplayOrder = -1);
 
-                    var fusedSelections = newS.Union(deletedSelections);
+                    var fusedSelections = data.Selections.Union(deletedSelections);
                     cfSelService.DB = this.DB;
 
                     var order = 0;
