@@ -291,6 +291,22 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void CostAddedToAReceiverByQuantityCountsEveryLineOfAnItem()
+        {
+            string crate = "Crate " + tag, pallet = "Pallet " + tag;
+            int vendor = NewId(Submit(Open("/vendor/Edit/0"), "", "Name", "Freight Co " + tag).Body, "/vendor/Details/"), item = NewItem(crate);
+            int po = NewId(Submit(Open("/purchaseorder/Add", Submit(Open("/purchaseorder/Add"), "", "VendorRef", vendor.ToString())), "", "LocationRef", "10").Location, "/purchaseorder/Details/");
+            AddLine(6, po, item, "3", "2");
+            AddLine(6, po, item, "2", "2");   // the crate on two lines
+            AddLine(6, po, NewItem(pallet), "5", "3");
+            int receiver = NewId(Submit(Open("/receiver/Add"), "", "VendorRef", vendor.ToString(), "POs", po.ToString()).Location, "/receiver/Edit/");
+            int freight = Saved(Submit(Open("/profile/e/Account"), "", "Name", "Freight In " + tag, "FullName", "Freight In " + tag, "AccountType", "CostOfGoodsSold"));
+            string answer = Submit(Open("/receiver/Details/" + receiver), "AddCost", "amount", "10", "account", freight.ToString(), "allocateRef", "2").Body;
+            string adjustment = Open((string)JObject.Parse(answer)["AdditionalMessage"]);
+            Assert.Equal(new[] { 5m, 5m }, new[] { decimal.Parse(Line(adjustment, crate)["Amount"]), decimal.Parse(Line(adjustment, pallet)["Amount"]) });   // all 10 allocated
+        }
+
+        [Fact]
         public void ValueAdjustmentEntrySavedAndEditedFromItsPageLeavesItsLineTheAmount()
         {
             string name = "Valve Body " + tag;

@@ -154,26 +154,27 @@ namespace FenneNix
 					if (countItemExists == 0)
 					{
 						decimal costBase = 0;
+						foreach (FillLineItem sameItem in fillLineItems.Where(f => f.ItemRef.Id == lineItem.ItemRef.Id))
 						switch (container.AddCostType)
 						{
 							case AddCostTypeEnum.Cost:
-								if (lineItem is ReceiverLineItem)
+								if (sameItem is ReceiverLineItem)
 								{
-									costBase = ((ReceiverLineItem)lineItem).CostExt;
+									costBase += ((ReceiverLineItem)sameItem).CostExt;
 								}
 								else
 								{
-									costBase = lineItem.Quantity * lineItem.StdCost;
+									costBase += sameItem.Quantity * sameItem.StdCost;
 								}
 								break;
 							case AddCostTypeEnum.Quantity:
-								costBase = lineItem.Quantity;
+								costBase += sameItem.Quantity;
 								break;
 							case AddCostTypeEnum.Volume:
-								costBase = lineItem.Quantity * lineItem.Volume.GetValueOrDefault();
+								costBase += sameItem.Quantity * sameItem.Volume.GetValueOrDefault();
 								break;
 							default: // AddCostTypeEnum.Weight:
-								costBase = lineItem.Quantity * lineItem.Weight;
+								costBase += sameItem.Quantity * sameItem.Weight;
 								break;
 						}
 						if (costBase > 0)
