@@ -324,6 +324,7 @@ namespace FenneNix
             catch
             {
                 if (dbcon.HasTransaction) dbcon.RollBackTransaction();
+                throw;
             }
             finally
             {
@@ -486,7 +487,7 @@ namespace FenneNix
             {
                 while (sError.Length < iFillerBlanks)
                 {
-                    sError = sError + "0";
+                    sError = "0" + sError;
                 }
             }
             else if (sError.Length > iFillerBlanks)
@@ -501,8 +502,8 @@ namespace FenneNix
                 return "";
             }
 
-            int number = 0;
-            if (!int.TryParse(sCheckDigit, out number) || !int.TryParse(sUCCPrefix, out number) || !int.TryParse(sError, out number))
+            long number = 0;
+            if (!long.TryParse(sCheckDigit, out number) || !long.TryParse(sUCCPrefix, out number) || !long.TryParse(sError, out number))
             {
                 return "";
             }
