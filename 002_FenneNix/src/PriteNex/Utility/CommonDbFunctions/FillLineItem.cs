@@ -42,7 +42,7 @@ namespace FenneNix
 
             decimal factor = 1;
 
-            if (TranType == RecordTypeEnum.Adjustment)
+            if (TranType == RecordTypeEnum.Adjustment && originalquantity != 0)
             {
                 factor = (originalquantity) / (Math.Abs(originalquantity));
             }
@@ -387,6 +387,11 @@ namespace FenneNix
             else // there are more than 1 fillbin.. just change the master fillbin and consolidate others if bins merge
             {
                 FillBin FBMaster = Bins.FirstOrDefault();
+
+                if (FBMaster == null)
+                {
+                    return;
+                }
 
                 Bin matchedBin =
                     binlist.Where(
