@@ -26,8 +26,18 @@ namespace FenneNix
 
 			if (SystemVariables.IsSaaS)
 			{
-				_info= GetSytemEmailInfo();
-				_info.DefaultFromDisplay = myCompany.CompanyName;
+				var systemInfo = GetSytemEmailInfo();
+				_info = new EmailInfo()
+				{
+					SMPTPassword = systemInfo.SMPTPassword,
+					SMPTUserName = systemInfo.SMPTUserName,
+					SMTPEnableSsl = systemInfo.SMTPEnableSsl,
+					SMTPPort = systemInfo.SMTPPort,
+					SMTPserver = systemInfo.SMTPserver,
+					DefaultFromDisplay = myCompany.CompanyName,
+					DefaultFromEmail = systemInfo.DefaultFromEmail,
+					IsCompany = systemInfo.IsCompany
+				};
 			}
 			else
 			{
@@ -66,9 +76,17 @@ namespace FenneNix
 		{
 			
 
+            var fileAttachments = files == null ? new List<System.Net.Mail.Attachment>() : files.Select(f =>
+            {
+                var copy = new MemoryStream();
+                f.InputStream.CopyTo(copy);
+                copy.Position = 0;
+                return new System.Net.Mail.Attachment(copy, f.FileName);
+            }).ToList();
+
             Task.Factory.StartNew(() =>
             {
-                var message = ComposeMailMessage(emailsSentTo, subject, body, files, attachments);
+                var message = ComposeMailMessage(emailsSentTo, subject, body, null, attachments == null ? fileAttachments : fileAttachments.Concat(attachments));
                 msgToSend = message;
                 Send(message);
             });
