@@ -142,6 +142,10 @@ namespace FenneNix
                     return ToObjectAuto<Transfer>(json);
                 case RecordTypeEnum.RepairOrder:
                     return ToObjectAuto<RepairOrder>(json);
+                case RecordTypeEnum.RepairOrderLineItem:
+                    return ToObjectAuto<RepairOrderLineItem>(json);
+                case RecordTypeEnum.RepairOrderItemProblemCode:
+                    return ToObjectAuto<RepairOrderItemProblemCode>(json);
                 case RecordTypeEnum.ValueAdjustment:
                     return ToObjectAuto<ValueAdjustment>(json);
 
