@@ -179,7 +179,7 @@ namespace FenneNix
                 {
                     val = null;
                     PropertyUnit pu = _propertyUnits.FirstOrDefault(x => x.Key == p.Name);
-                    required.Add(pu.Key, pu.Key);
+                    if (pu != null) required[pu.Key] = pu.Key;
 
                     // For some Required fields where there is only a need for one field of this particular type,
                     // the other required field can just be provisioned inside the CSV with a place holder/blank value.
@@ -265,7 +265,7 @@ namespace FenneNix
                     {
                         var pu = _propertyUnits.FirstOrDefault(x => x.Key == p.Name);
                         // ignore if already presented.
-                        if (!required.All(k => k.Key != pu.Key)) continue;
+                        if (pu == null || !required.All(k => k.Key != pu.Key)) continue;
 
                         required.Add(pu.Key, pu.Key);
 
