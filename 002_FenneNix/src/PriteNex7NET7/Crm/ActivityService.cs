@@ -473,6 +473,9 @@ namespace FenneNix
 
             DB.ExecNonQuery(qry);
 
+            if (master.Invitees == null)
+                return;
+
             // create/update master duplicate records for each invitee 
             List<FilterField> filters = new List<FilterField>();
             filters.Add(new FilterField { IsHidden = true, FilterValueArray = master.Id.ToString(), PropertyName = "InviteeMasterId",
