@@ -9,6 +9,7 @@ namespace FenneNix
 {
     public class LotOrSerialService : DataServiceAttributes<LotOrSerial>
     {
+        private object createdDB;
         #region Constructors
         public LotOrSerialService(SessionInfo session)
             : base(session, "tblItem_LotSer", "TableID", RecordTypeEnum.LotOrSerial, true)
@@ -31,7 +32,7 @@ namespace FenneNix
             {
                 if (this.DB == null)
                 {
-                    this.DB = this.AppSession.GetDBContext();
+                    createdDB = this.DB = this.AppSession.GetDBContext();
                 }
                 string reccount = "SELECT TOP 1 ItemID From tblItem_LotSer " +
                        String.Format(" WHERE  LotSer={0}", DBFunc.FixString(lotserno));
@@ -101,7 +102,7 @@ namespace FenneNix
             else
                 reccount += " ORDER BY LotSer DESC ";
 
-            this.DB = this.AppSession.GetDBContext();
+            createdDB = this.DB = this.AppSession.GetDBContext();
 
 
             string seqno = "100001";
@@ -129,7 +130,7 @@ namespace FenneNix
                     unique = true;
                     lot = seqno;
                 }
-                catch
+                catch (UniqueEntityException)
                 {
 
                 }
@@ -139,7 +140,7 @@ namespace FenneNix
 
         public override void Unique(LotOrSerial data, int id, string dataText = "")
         {
-            this.DB = this.AppSession.GetDBContext();
+            createdDB = this.DB = this.AppSession.GetDBContext();
             int recordcount = 0;
             if (string.IsNullOrEmpty(dataText))
                 dataText = data.LotOrSerialNo;
@@ -160,8 +161,8 @@ namespace FenneNix
         public override LotOrSerial Save(LotOrSerial data)
         {
             var uselocalconnection = false;
-            if (this.DB == null)
-                this.DB = this.AppSession.GetDBContext();
+            if (this.DB == null || ReferenceEquals(this.DB, createdDB))
+                createdDB = this.DB = this.AppSession.GetDBContext();
             else
                 uselocalconnection = true;
             int existcount = 0;
