@@ -403,7 +403,7 @@ namespace FenneNix
                     decimal orgAmt = 0;
                     if (dep.Id != 0)
                     {
-                        orgAmt = rec.QuantityOrdered;
+                        orgAmt = dep.Quantity;
                     }
 
                     rec.QuantityOrdered = rec.QuantityOrdered - orgAmt + entry.Quantity;
@@ -1398,9 +1398,9 @@ namespace FenneNix
                 List<int> evaled = new List<int>();
                 List<Dependency> deps = this.List(sourceOrTarget.ItemRef.Id, info, isSource);
                 decimal leftToAllocate = Math.Abs(sourceOrTarget.Quantity);
-                foreach (var fepos in deps)
+                foreach (var fepos in deps.OrderBy(z=>z.TargetInfo.PromiseDate))
                 {
-                    foreach (var depalloc in deps.OrderBy(z=>z.TargetInfo.PromiseDate).SelectMany(d => d.Allocations).Where(d => d.TableId == fillLineId && d.RecordType == rType))
+                    foreach (var depalloc in fepos.Allocations.Where(d => d.TableId == fillLineId && d.RecordType == rType))
                     {
                         Dependency f = deps.Where(d => d.Id == depalloc.DependencyId).FirstOrDefault();
 
@@ -1526,12 +1526,12 @@ namespace FenneNix
                 RecordTypeEnum trantype = item.TranType;
                
 
-                List<Dependency> allTargetDep = this.List(POID.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = item.LineNo, PromiseDate = item.PromiseDate }, false);
+                List<Dependency> allTargetDep = this.List(POID.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = lineno, PromiseDate = item.PromiseDate }, false);
 
                 List<Dependency> southerd =
                     allTargetDep.Where(
-                        d => d.SourceInfo.DocNo != POI.DocNo && d.SourceInfo.TranType != POI.TranType
-                             && d.SourceInfo.LineNoOrStepId != POI.LineNo && d.SourceInfo.PromiseDate != POID.PromiseDate).ToList();
+                        d => !(d.SourceInfo.DocNo == POI.DocNo && d.SourceInfo.TranType == POI.TranType
+                             && d.SourceInfo.LineNoOrStepId == POI.LineNo && d.SourceInfo.PromiseDate == POID.PromiseDate)).ToList();
 
                 List<Dependency> fromCurrent =
                     allSourceDeps.Where(
@@ -1683,12 +1683,12 @@ namespace FenneNix
                 int docNo = item.DocNo;
                 RecordTypeEnum trantype = item.TranType;
 
-                List<Dependency> allTargetDep = this.List(WO.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = item.LineNo, PromiseDate = item.PromiseDate }, false);
+                List<Dependency> allTargetDep = this.List(WO.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = lineno, PromiseDate = item.PromiseDate }, false);
 
                 List<Dependency> southerd =
                     allTargetDep.Where(
-                        d => d.SourceInfo.DocNo != WO.DocNo && d.SourceInfo.TranType != WO.TranType
-                             && d.SourceInfo.LineNoOrStepId != 1 && d.SourceInfo.PromiseDate != WO.PromiseDate).ToList();
+                        d => !(d.SourceInfo.DocNo == WO.DocNo && d.SourceInfo.TranType == WO.TranType
+                             && d.SourceInfo.LineNoOrStepId == 1 && d.SourceInfo.PromiseDate == WO.PromiseDate)).ToList();
 
                 List<Dependency> fromCurrent =
                     allSourceDeps.Where(
@@ -1721,8 +1721,8 @@ namespace FenneNix
                 }
 
                 item.Quantity = Math.Round(item.Quantity, roundPlaces);
-                item.QuantityAssociated = Math.Round(item.QuantityAssociated);
-                item.QuantityPreviouslyAssociated = Math.Round(item.QuantityPreviouslyAssociated);
+                item.QuantityAssociated = Math.Round(item.QuantityAssociated, roundPlaces);
+                item.QuantityPreviouslyAssociated = Math.Round(item.QuantityPreviouslyAssociated, roundPlaces);
 
             }
             results.RemoveAll(q => q.Quantity - q.QuantityPreviouslyAssociated <= 0);
