@@ -44,5 +44,22 @@ namespace Tests.Standins
                 Assert.Equal(new[] { "Gadget", "Widget" }, found.OrderBy(s => s).ToArray());
             }
         }
+
+        [Fact]
+        public void GroupingWhoseSourceNamesNoTypes_IsListedWithTheOthers()
+        {
+            int grouping;
+            using (var db = fx.Connect())
+            {
+                int source = System.Convert.ToInt32(db.ExecScalar("SELECT MAX(Id) + 1 FROM refReportSource"));
+                db.ExecNonQuery("INSERT INTO refReportSource (Id, Name, IncludedTypes, PointerSQL) VALUES (" + source + ", 'Notes', '', '')");
+                grouping = System.Convert.ToInt32(db.ExecScalar("INSERT INTO refReportGrouping (Name, DisplayOrder, RoleGroup, IsActive) VALUES ('Notes', 99, 'Sales', 1) SELECT IDENT_CURRENT('refReportGrouping')"));
+                db.ExecNonQuery("INSERT INTO refReportSourceGrouping (ReportGroupingId, ReportSourceId, JoinToSourceId, RunOrder, JoinType) VALUES (" + grouping + ", " + source + ", 0, 1, 0)");
+            }
+            try { new CompanyPrefService(fx.Session()).GetPrefValue("QtyDecimal", typeof(int), 2); } catch (System.NullReferenceException) { }
+            var types = new ReportGroupingService(fx.Session()).GetPrimaryTypes();
+            Assert.Empty(types.Single(t => t.ReportGroupingId == grouping).PrimaryTypes);
+            Assert.Equal(RecordTypeEnum.SalesOrder, types.Single(t => t.ReportGroupingId == 1).PrimaryTypes.Single());
+        }
     }
 }

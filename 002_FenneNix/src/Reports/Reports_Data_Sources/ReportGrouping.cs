@@ -220,7 +220,7 @@ namespace FenneNix
                 {
                     var rec = new ReportGroupingPrimaryTypes() { ReportGroupingId = DBFunc.DBInt32Value(rdr, "ReportGroupingId", 0) };
                     var prTypes = DBFunc.DBStringValue(rdr, "PrimaryTypes", "");
-                    rec.PrimaryTypes = prTypes.Split(',').ToList().Select(x => (RecordTypeEnum)Convert.ToInt16(x)).ToList();
+                    rec.PrimaryTypes = prTypes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList().Select(x => (RecordTypeEnum)Convert.ToInt16(x)).ToList();
                     found.Add(rec);
                 }
 
