@@ -109,7 +109,7 @@ namespace FenneNix
             var filter = new List<FilterField>();
             filter.Add(new FilterField() { IsHidden = true, Operator = FilterOpEnum.ncIsNull, PropertyName = "FinishedDateTime" });
 
-            if (List(filter, null, "").Any())
+            if (List(filter, null, "").Any(r => r.StartedDateTime.HasValue))
             {
                 return true;
             }
