@@ -69,7 +69,7 @@ namespace FenneNix
 			for (int i = 0; i < 2; i++) { 
 				if (this.Quantity < ((i == 0) ? this.QuantitySourceFilled : this.QuantityTargetFilled)) { //the allocations are waaay off
 					foreach (var a in from a in this.Allocations
-									  where (i == 0 && (a.RecordType == RecordTypeEnum.Receiver
+									  where (i == 0 && (a.RecordType == RecordTypeEnum.ReceiverLineItem
 										  || a.RecordType == RecordTypeEnum.WorkOrder))
 										  || (i == 1 && (a.RecordType == RecordTypeEnum.ShipDocLineItem
 										  || a.RecordType == RecordTypeEnum.WorkOrderComponent))
@@ -79,7 +79,7 @@ namespace FenneNix
 					}
 					decimal qchk = this.Quantity;
 					foreach (var a in (from a in this.Allocations
-									   where (i == 0 && (a.RecordType == RecordTypeEnum.Receiver
+									   where (i == 0 && (a.RecordType == RecordTypeEnum.ReceiverLineItem
 										   || a.RecordType == RecordTypeEnum.WorkOrder))
 										   || (i == 1 && (a.RecordType == RecordTypeEnum.ShipDocLineItem
 										   || a.RecordType == RecordTypeEnum.WorkOrderComponent))
