@@ -46,6 +46,8 @@ namespace FenneNix {
 		{
 			if (dbPassed == null)
 				DB = AppSession.GetDBContext();
+			else
+				DB = dbPassed;
 
 			var ledgerServ = new CustomerLedgerService(AppSession);
 			ledgerServ.DB = DB;
@@ -152,7 +154,8 @@ namespace FenneNix {
 			}
 			finally
 			{
-				DBFunc.HandleCloseConnection(DB);
+				if (dbPassed == null)
+					DBFunc.HandleCloseConnection(DB);
 			}
 
 			return data;
@@ -187,7 +190,7 @@ namespace FenneNix {
 					serv.Delete(((CustomerLedgerAppliedRefundPaymentMultiple)item).Id);
 				}
 
-				ledgerService.Delete(paymentToDelete.Id, RecordTypeEnum.Payment);
+				ledgerService.Delete(paymentToDelete.Id, RecordTypeEnum.Refund);
 				base.Delete(id);
 
 
