@@ -363,7 +363,7 @@ namespace FenneNix
                 DrillDownBomRecurvice(bom, 1, assembly, travellingList, db);
             }
 
-            foreach (var part in travellingList.Where(t => t.ItemType == ItemTypeEnum.Part))
+            foreach (var part in travellingList.Where(t => t.ItemType == ItemTypeEnum.Part || t.ItemType == ItemTypeEnum.Assembly))
             {
                 part.ROIRId = Results.Id;
                 ResultITemService.Save(part);
@@ -417,6 +417,8 @@ namespace FenneNix
                                 travellingList.Add(nextLevel);
                                 PopulateCriticalQuantities(nextLevel, db);
                             }
+                            else
+                                travellingList.Add(nextLevel);
                         }
                         nextLevel.Required += comp.IsOneTime ? comp.QuantityPer : parent.Deficiency * factor * comp.QuantityPer;
                         if (comp.ItemType == ItemTypeEnum.Assembly)
