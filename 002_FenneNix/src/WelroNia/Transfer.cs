@@ -208,7 +208,7 @@ namespace FenneNix
                 {
                     throw new Exception(String.Format(Resources.ValidationErrors.ChangeStatus_NoLines, newStatus.Name));
                 }
-                if (StatusType != newStatus.StatusType)
+                if (StatusType != newStatus.StatusType || StatusRef.Id != newStatus.Id)
                 {
                     StatusType = newStatus.StatusType;
                     changed = true;
@@ -1161,12 +1161,14 @@ namespace FenneNix
                     else if (qtyNeeded > Math.Abs(eFbin.Quantity))
                     {
                         qtyfound = Math.Abs(eFbin.Quantity);
+                        eFbin.Quantity = 0;
                     }
                     else
                     {
                         qtyfound = Math.Abs(eFbin.Quantity);
+                        eFbin.Quantity = 0;
                     }
-                    if (qtyfound == 0)
+                    if (eFbin.Quantity == 0)
                     {
                         deletedBins.Add(eFbin);
                     }
@@ -1266,12 +1268,14 @@ namespace FenneNix
                     else if (qtyNeeded > Math.Abs(eFbin.Quantity))
                     {
                         qtyfound = Math.Abs(eFbin.Quantity);
+                        eFbin.Quantity = 0;
                     }
                     else
                     {
                         qtyfound = Math.Abs(eFbin.Quantity);
+                        eFbin.Quantity = 0;
                     }
-                    if (qtyfound == 0)
+                    if (eFbin.Quantity == 0)
                     {
                         deletedBins.Add(eFbin);
                     }
