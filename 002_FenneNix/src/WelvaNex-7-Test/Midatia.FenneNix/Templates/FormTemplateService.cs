@@ -123,7 +123,7 @@ namespace FenneNix
 
                 string sql = string.Format("SELECT TOP 1 Id FROM SAVEDTEMPLATE where recordtype = {0} and IsDefault=1", recordType);
 
-                return (int)dbc.ExecScalar(sql);
+                return Convert.ToInt32(dbc.ExecScalar(sql));
 
             }
 
