@@ -72,8 +72,9 @@ namespace FenneNix
                 else if (nextDefaultId != 0)
                 {
                     DB.ExecNonQuery("update iteminventory set ImageFile =ItemImage.PicPath FROM ItemInventory INNER JOIN  ItemImage ON ItemInventory.NCItemInventoryID = ItemImage.ItemID WHERE ItemImage.IdentID =" + nextDefaultId);
+                    DB.ExecNonQuery("update ItemImage SET IsDefault=1 WHERE IdentID =" + nextDefaultId);
                 }
-                else
+                else if (!HasItemImage(data.ItemRef.Id))
                 {
                     DB.ExecNonQuery("update iteminventory set ImageFile = null where  nciteminventoryid = " + data.ItemRef.Id);
                 }
