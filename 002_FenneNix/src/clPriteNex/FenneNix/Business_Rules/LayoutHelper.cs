@@ -402,7 +402,7 @@ namespace FenneNix
                                         }
                                         else
                                         {
-                                            prop.IsExcludedFromLoad = subitem.GetCustomAttributes(typeof(NCExcludeFromLoad), true).Count() != 0 && item.GetCustomAttributes(typeof(NCExcludeFromLoad), true).Count() != 0;
+                                            prop.IsExcludedFromLoad = subitem.GetCustomAttributes(typeof(NCExcludeFromLoad), true).Count() != 0 || item.GetCustomAttributes(typeof(NCExcludeFromLoad), true).Count() != 0;
                                             prop.IsExcludeFromSave = subitem.GetCustomAttributes(typeof(NCExcludeFromSave), true).Count() != 0 && item.GetCustomAttributes(typeof(NCExcludeFromSave), true).Count() != 0;
                                         }
 
