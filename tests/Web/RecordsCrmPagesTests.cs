@@ -255,6 +255,17 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void WeeklySeriesStopsAtItsEndDate()
+        {
+            // Fridays until the Tuesday of the third week: the last Friday falls after the end date
+            DateTime sunday = DateTime.Today.AddDays(7 - (int)DateTime.Today.DayOfWeek);
+            var weekly = new FenneNix.ScheduleRecurrence { FrequencyType = FenneNix.ScheduleFrequencyTypeEnum.Weekly, Weekdays = { DayOfWeek.Friday }, StartDate = sunday, EndDate = sunday.AddDays(16) };
+            List<DateTime> dates = weekly.GetRecurringDates(sunday);
+            Assert.NotEmpty(dates);
+            Assert.All(dates, d => Assert.True(d <= weekly.EndDate, d.ToString("d")));
+        }
+
+        [Fact]
         public void HomeCountsOpenActivitiesAndLinksTheTerms()
         {
             NewEvent(Unique("Open"), DateTime.Now.AddDays(4));

@@ -122,7 +122,7 @@ namespace FenneNix
                     foreach (var weekday in Weekdays)
                     {
                         var date = weekStart.AddDays(offset + (int)weekday);
-                        if (date != weekStart)
+                        if (date != weekStart && date <= EndDate)
                             dates.Add(date);
                     }
                 }
@@ -156,7 +156,7 @@ namespace FenneNix
                     else
                     {
                         var weekday = Weekdays.FirstOrDefault();
-                        if (weekday == DayOfWeek.Sunday)
+                        if (Weekdays.Count == 0)
                             weekday = DayOfWeek.Monday;
 
                         var occurrences = DateTimeHelper.CountDays(weekday, firstOfMonth, lastOfMonth);
@@ -193,13 +193,13 @@ namespace FenneNix
                     else
                     {
                         var firstOfMonth = new DateTime(year, Month, 1);
-                        var weeks = DateTimeHelper.WeeksInMonth(firstOfMonth);
+                        var weekday = Weekdays.FirstOrDefault();
+                        if (Weekdays.Count == 0)
+                            weekday = DayOfWeek.Monday;
+
+                        var weeks = DateTimeHelper.CountDays(weekday, firstOfMonth, DateTimeHelper.EndOfMonth(firstOfMonth));
                         var occurrence = Math.Min((int)FirstLastOf, weeks);
                         var searchFrom = firstOfMonth.AddDays((occurrence - 1) * 7);
-
-                        var weekday = Weekdays.FirstOrDefault();
-                        if (weekday == DayOfWeek.Sunday)
-                            weekday = DayOfWeek.Monday;
 
                         dates.Add(DateTimeHelper.GetNextWeekday(searchFrom, weekday));
                     }
