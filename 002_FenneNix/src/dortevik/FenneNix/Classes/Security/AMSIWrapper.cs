@@ -52,7 +52,7 @@ namespace FenneNix
             AMSI_NativeMethods.AmsiUninitialize(amsiContext);
 
             code = (int)result;
-            return result == AMSI_RESULT.AMSI_RESULT_DETECTED;
+            return result >= AMSI_RESULT.AMSI_RESULT_DETECTED;
         }
 
         public bool? ScanBytes(byte[] targetArray, string targetName, out int code)
@@ -99,7 +99,7 @@ namespace FenneNix
             AMSI_NativeMethods.AmsiUninitialize(amsiContext);
 
             code = (int)result;
-            return result == AMSI_RESULT.AMSI_RESULT_DETECTED;
+            return result >= AMSI_RESULT.AMSI_RESULT_DETECTED;
         }
 
         public bool? ScanStream(Stream dataStream, string dataName, out int code)
