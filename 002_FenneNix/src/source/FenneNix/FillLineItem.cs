@@ -350,7 +350,7 @@ namespace FenneNix
             decimal qtyFactor = 1;
             if (this.TranType == RecordTypeEnum.Adjustment)
             {
-                qtyFactor = (oldQuantity / Math.Abs(oldQuantity));
+                qtyFactor = oldQuantity == 0 ? 1 : (oldQuantity / Math.Abs(oldQuantity));
             }
 
             fb.Quantity = ConversionsHelper.GetFillBinFactor(doc.TranType, isComponent) * Math.Abs(fb.Quantity) * qtyFactor;
