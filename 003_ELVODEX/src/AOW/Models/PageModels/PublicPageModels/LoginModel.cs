@@ -26,7 +26,7 @@ namespace ELVODEX
         {
             get
             {
-                return ScreenUrlBeforeRedirect(m_TargetRedirectUrl);
+                return m_TargetRedirectUrl == null ? null : ScreenUrlBeforeRedirect(m_TargetRedirectUrl);
             }
             set
             {
