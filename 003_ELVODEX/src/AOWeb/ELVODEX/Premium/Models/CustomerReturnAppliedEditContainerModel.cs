@@ -84,7 +84,7 @@ namespace ELVODEX
             var wrapper = new ReturnCreditWrapper(AppSession);
             wrapper.Load(Data.SourceCLId, null);
 
-            if (Data.RecordType == RecordTypeEnum.SalesReturn)
+            if (Data.RecordType == RecordTypeEnum.SalesReturnPayment)
             {
                 wrapper.Focus = PaymentFocusEnum.CreditMemo;
                 var link = wrapper.OrderLinks.Where(f => f.CustomerLedgerRef.Id == Data.SourceCLId).FirstOrDefault();
