@@ -37,7 +37,7 @@ namespace ELVODEX.Controllers
             return RedirectToAction("IndexC", new { key = encData });
 		}
 
-        [OutputCache(Duration = 60, VaryByParam = "*")]
+        [OutputCache(Duration = 60, VaryByParam = "*", Location = System.Web.UI.OutputCacheLocation.Client)]
         public ActionResult IndexC(String key)
 		{
             DashBoardModel model = null;
