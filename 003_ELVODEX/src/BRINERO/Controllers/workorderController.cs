@@ -298,6 +298,7 @@ namespace ELVODEX.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditWorkOrderComponent(FormCollection formCollection)
         {
             Notification notice = null;
