@@ -94,14 +94,19 @@ namespace ELVODEX
         public string AltItemRefByMatrixId(int matrixId)
         {
             var r = ListOfComponentsStyleToCompare.Where(altqty => altqty.StyleMatrixId == matrixId);
-            var id = r.FirstOrDefault().AlternateItemRef.Id;
+            var first = r.FirstOrDefault();
+            if (first == null)
+            {
+                return null;
+            }
+            var id = first.AlternateItemRef.Id;
             var name = LookupLists.FirstOrDefault().Value.Where(i => Convert.ToInt32(i.Value) == id).Select(i => i.Text).FirstOrDefault();
             return name;
         }
         public decimal AltQtyByMatrixId(int matrixId)
         {
             var r = ListOfComponentsStyleToCompare.Where(altqty => altqty.StyleMatrixId == matrixId).FirstOrDefault();
-            return r.AlternateQuantityPer;
+            return r == null ? default(decimal) : r.AlternateQuantityPer;
         }
         public void GetStyleModel(int id)
         {
