@@ -39,7 +39,7 @@ namespace ELVODEX
                 for (var j = 0; j < qty; j++)
                 {
                     int currentCount = 1;
-                    if ((lineItems != null))
+                    if (lineItems != null && lineItems.Count > 0)
                         currentCount = GetCurrentCount(lineItems[j]);
 
                     for (var k = 0; k < currentCount; k++)
