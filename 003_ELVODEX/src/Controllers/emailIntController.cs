@@ -47,13 +47,15 @@ namespace ELVODEX.Controllers
 
                 string[] lines = System.IO.File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "emailIntEncodedXml.txt"));
 
+                var encryptedLines = new List<string>();
                 foreach (var item in lines)
                 {
                     XDocument doc = XDocument.Parse(CryptoHelper.DecryptData(item, "<encryption-key>"));
                     doc.Element("ncemailIntegration").Element("access_code").Value = accessToken;
                     var encryptedData = CryptoHelper.EncryptData(doc.ToString(), "<encryption-key>");
-                    System.IO.File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "emailIntEncodedXml.txt"), encryptedData);
+                    encryptedLines.Add(encryptedData);
                 }
+                System.IO.File.WriteAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "emailIntEncodedXml.txt"), encryptedLines);
 
                 try
                 {
