@@ -215,7 +215,7 @@ namespace ELVODEX.Controllers
                        ctx.Cache[cachekey] = cachekey;
                        o.ToggleTrackLotOrSerial(itemId, enabled);
                    })
-                    .ContinueWith((a) => { if (ctx.Cache[cachekey] != null) ctx.Cache.Remove(cachekey); });
+                    .ContinueWith((a) => { if (a.IsFaulted) ApplicationLogger.Error(a.Exception, a.Exception.Message); if (ctx.Cache[cachekey] != null) ctx.Cache.Remove(cachekey); });
             }
             catch (Exception exp)
             {
