@@ -519,6 +519,7 @@ namespace ELVODEX.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditRepairItemComponent(FormCollection formCollection)
         {
             Notification notice = null;
