@@ -86,6 +86,8 @@ namespace ELVODEX.Controllers
             return Json(model.Data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult s(FormCollection formCollection, HttpPostedFileBase file)
         {
             Notification note = null;
