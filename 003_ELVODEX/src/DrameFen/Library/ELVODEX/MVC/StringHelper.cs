@@ -42,7 +42,10 @@ namespace ELVODEX
             {
                 foreach (var divHtmlAttribute in divHtmlAttributes)
                 {
-                    divtag.Attributes.Add(divHtmlAttribute.Key,divHtmlAttribute.Value.ToString());
+                    if (divHtmlAttribute.Key == "class")
+                        divtag.AddCssClass(divHtmlAttribute.Value.ToString());
+                    else
+                        divtag.Attributes.Add(divHtmlAttribute.Key,divHtmlAttribute.Value.ToString());
                 }
             }
 
