@@ -76,8 +76,11 @@ namespace ELVODEX
 
                 LoadRMATypes();
                 RMAType rMA_Type = _rMATypes.FirstOrDefault();
-                Data.RMATypeRef = new EntityRef() { Id = rMA_Type.Id, Name = rMA_Type.Name };
-                Data.RepairType = (RepairTypeEnum)(rMA_Type.RepairTypeRef.Id);
+                if (rMA_Type != null)
+                {
+                    Data.RMATypeRef = new EntityRef() { Id = rMA_Type.Id, Name = rMA_Type.Name };
+                    Data.RepairType = (RepairTypeEnum)(rMA_Type.RepairTypeRef.Id);
+                }
               }
             else
             {
