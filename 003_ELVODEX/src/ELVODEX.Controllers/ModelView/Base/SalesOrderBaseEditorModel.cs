@@ -408,7 +408,7 @@ namespace ELVODEX
             {
                 Data = service.Load(docNo);
                 oldPromiseDate = Data.PromiseDate;
-                oldShipToRefId = Data.ShipToRef.Id;
+                oldShipToRefId = null != Data.ShipToRef ? Data.ShipToRef.Id : (int?)null;
             }
 
             // Custom Fields - always call CustomFieldDataService.SetupCustomFields, (normal customFields.Count == 0).
