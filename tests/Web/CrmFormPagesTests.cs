@@ -254,6 +254,12 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void WorkOrderRoutingPreferenceSavedInItsOwnSection()
+        {
+            Assert.Contains("id=\"WORoutingScanBins\" value=\"1\"", Submit(Open("/companypref/worouting"), "WORoutingScanBins", "1").Body);
+        }
+
+        [Fact]
         public void ItemCloneTakesTheVendorsAndAnImageItsItem()
         {
             string item = NewItem(Unique("Bolt")), vendor = Unique("Supplier"), partNo = Unique("VP");

@@ -350,9 +350,9 @@ namespace ELVODEX
                 case "wo":
                     return WorkOrder;
                 case "worouting":
-                    return WorkOrder;
+                    return WoRouting;
                 case "woadvanced":
-                    return WorkOrder;
+                    return WoAdvanced;
                 case "inventory":
                     return Inventory;
                 case "porec":
@@ -376,11 +376,11 @@ namespace ELVODEX
                 case "shippinggeneral":
                     return Shipping;
                 case "shippingfilling":
-                    return Shipping;
+                    return ShippingFilling;
                 case "shippingpackages":
                     return Shipping;
                 case "shippingkits":
-                    return Shipping;
+                    return ShippingKits;
                 case "docno":
                     return DocumentNumbers;
                 case "lotser":
