@@ -255,6 +255,7 @@ namespace ELVODEX.Controllers
         }
 
 
+        [HttpPost]
         public JsonResult sendEmail(SendEmailModel model, List<HttpPostedFileBase> files)
         {
             Notification note = null;
@@ -377,6 +378,8 @@ namespace ELVODEX.Controllers
         }
 
         //called via ajax
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult UpdateEvent(int id, string start, string end, bool isAllDay)
         {
             Notification note = null;
