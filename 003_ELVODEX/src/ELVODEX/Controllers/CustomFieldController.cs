@@ -69,6 +69,7 @@ namespace ELVODEX.Controllers
         }
 
 
+        [HttpPost]
         public JsonResult delete(int id)
         {
             Notification notice = null;
