@@ -29,7 +29,8 @@ namespace ELVODEX.Controllers
                 LoginNonSasS(email, password);
                 if (formCollection.AllKeys.Contains("TargetUrl") &&
                      formCollection["TargetUrl"] != null &&
-                     formCollection["TargetUrl"] != "")
+                     formCollection["TargetUrl"] != "" &&
+                     Url.IsLocalUrl(formCollection["TargetUrl"]))
                     return Redirect(formCollection["TargetUrl"]);
 
                 return RedirectToAction("Index", "apphome");
