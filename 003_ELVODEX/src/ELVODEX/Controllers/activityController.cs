@@ -131,6 +131,7 @@ namespace ELVODEX.Controllers
         }
 
 
+        [HttpPost]
         public JsonResult s(FormCollection formCollection)
         {
             ActivityEditModel model = null;
