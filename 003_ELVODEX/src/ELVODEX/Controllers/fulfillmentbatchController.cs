@@ -232,6 +232,7 @@ namespace ELVODEX.Controllers
             }
         }
 
+        [HttpPost]
         public JsonResult fillAll(List<int> list)
         {
             Notification noty = null;
