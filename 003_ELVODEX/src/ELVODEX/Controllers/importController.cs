@@ -315,6 +315,7 @@ namespace ELVODEX.Controllers
             else
                 return RedirectToAction("Index");
         }
+        [HttpPost]
         public JsonResult deleteImportMapping(int id)
         {
             Notification note = null;
@@ -461,6 +462,7 @@ namespace ELVODEX.Controllers
                 return Json(result, JsonRequestBehavior.DenyGet);
 
         }
+        [NonAction]
         public CsvRows getDataRowsColumns(List<CSVColumnMap> mapping, string path)
         {
             var rows = new CsvRows();
