@@ -115,6 +115,8 @@ namespace ELVODEX.Controllers
             return Json(editModel.Data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Save(FormCollection formCollection)
         {
             Notification notice = null;
