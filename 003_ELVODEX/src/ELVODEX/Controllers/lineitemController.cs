@@ -45,6 +45,7 @@ namespace ELVODEX.Controllers
             {
                 Loggers.ApplicationLogger.Error(exc, exc.Message);
                 Notification n = new Notification() { Message = exc.Message, Layout = LayoutEnum.None };
+                return Json(n, JsonRequestBehavior.AllowGet);
             }
             return Json(results, JsonRequestBehavior.AllowGet);
         }
