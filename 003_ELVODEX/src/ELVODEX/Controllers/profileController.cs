@@ -92,6 +92,10 @@ namespace ELVODEX.Controllers
                 var recordType = DataServiceHelper.GetRecordType(rectype);
                 try
                 {
+                    if (!SessionHelper.GetRole(SessionHelper.GetSessionInfo().RoleId).CanManageProfileLists)
+                    {
+                        throw new Exception(string.Format(ValidationErrors.UserAccess_Edit, Resources.MiscLabels.ProfileLists));
+                    }
                     id = GenericModelHelper.GetEditorModel(recordType).SaveData(formCollection);
                 }
                 catch (Exception ex)
