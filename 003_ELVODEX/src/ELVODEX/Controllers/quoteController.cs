@@ -251,6 +251,7 @@ namespace ELVODEX.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult saveclone(FormCollection formCollection)
         {
             SalesOrderBaseEditorModel editorModel = new SalesOrderBaseEditorModel(RecordTypeEnum.Invoice);
