@@ -520,7 +520,7 @@ namespace ELVODEX.Controllers
                 var recordType = DataServiceHelper.GetRecordType(type);
                 ListModelHelper.DeleteRecord(recordType, pageModel.AppSession, id);
                 // Call the saved method to reload the shippingdoc in the saledoc
-                var service = DataServiceHelper.GetService(recordType, pageModel.AppSession);
+                var service = DataServiceHelper.GetService(RecordTypeEnum.SalesOrder, pageModel.AppSession);
                 var salesDoc = service.LoadAll(salesdocNo);
                 SessionHelper.SaveDocInSessionState(salesDoc);
                 notification = new Notification { Message = UIMsgs.RecordDeleted, Type = NotificationTypeEnum.SaveResult, Layout = LayoutEnum.None };
