@@ -135,7 +135,7 @@ namespace ELVODEX
             if (formCollection["UserGroupRef"] != null && formCollection["UserGroupRef"].Length > 0)
                 userGroupRef =  Convert.ToInt32(formCollection["UserGroupRef"]);
 
-            if (userGroupRef != 0)
+            if (userGroupRef != 0 && dataUserId != 0)
             {
                 if(ValidateUserGroup(dataUserId, userGroupRef) == false)
                 {
