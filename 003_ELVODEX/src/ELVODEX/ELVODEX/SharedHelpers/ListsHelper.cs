@@ -87,7 +87,7 @@ namespace ELVODEX
 
                 if (lookupList != null)
                 {
-                    value = lookupList.First(x => x.Value.Equals(selectListItemValue)).Text;
+                    value = lookupList.FirstOrDefault(x => x.Value.Equals(selectListItemValue))?.Text;
                 }
             }
 
@@ -213,7 +213,7 @@ namespace ELVODEX
                 if(prop != null)
                 {
                     PropertyUnit editPropUnit = GetEditPropertyUnitFromColumn(prop, editModel, gridModel);
-                    col.IsEditable = editPropUnit.IsInLineEditable;
+                    col.IsEditable = editPropUnit != null && editPropUnit.IsInLineEditable;
 
                     if (col.IsEditable)
                     {
