@@ -30,8 +30,14 @@ namespace ELVODEX
                     container.Attributes.Add(attribute.Key, attribute.Value.ToString());
                 }
             }
+            container.MergeAttribute("value", "true");
 
-            return MvcHtmlString.Create(container.ToString());
+            TagBuilder hidden = new TagBuilder("input");
+            hidden.MergeAttribute("name", metadata.PropertyName);
+            hidden.MergeAttribute("type", "hidden");
+            hidden.MergeAttribute("value", "false");
+
+            return MvcHtmlString.Create(container.ToString() + hidden.ToString(TagRenderMode.SelfClosing));
         }
 
         public static void AddJavaScript(this HtmlHelper htmlHelper, string scriptURL, bool onTop = false)
