@@ -86,7 +86,7 @@ namespace ELVODEX
             }
             if (display.LabelTag == TagEnum.h3)
             {
-                tag.Attributes.Add("class", "caption-label");
+                tag.AddCssClass("caption-label");
             }
             if (display.IsInline)
             {
