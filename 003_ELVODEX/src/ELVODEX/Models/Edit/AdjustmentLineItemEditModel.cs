@@ -71,7 +71,8 @@ namespace ELVODEX
             var adjustment = SessionHelper.GetDocFromSessionState(this.ParentId, this.TransactionType);
             Data = (AdjustmentLineItem)((Adjustment)adjustment).LineItems.FirstOrDefault(i => i.Id == id);
 
-            GetLineItemBins((Adjustment)adjustment);
+            if (Data != null)
+                GetLineItemBins((Adjustment)adjustment);
 
             if (Data != null && ConversionsHelper.IsTrackQuantityType(((FillLineItem)Data).ItemType))
             {
