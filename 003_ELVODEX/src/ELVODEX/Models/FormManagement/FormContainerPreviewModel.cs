@@ -114,7 +114,8 @@ namespace ELVODEX
                         nonTransactionProperties = new string[] { "DocNo", "Date", "Term", "PromiseDate" }.ToList();
                     }
 
-                    if (PrimaryRecordType == RecordTypeEnum.Check || PrimaryRecordType == RecordTypeEnum.Bill)
+                    if (PrimaryRecordType == RecordTypeEnum.InvoiceSales || PrimaryRecordType == RecordTypeEnum.Sheet
+                            || PrimaryRecordType == RecordTypeEnum.Check || PrimaryRecordType == RecordTypeEnum.Bill)
                     {
                         lineItemType = RecordTypeEnum.InvoiceSalesDetail;
                     }
