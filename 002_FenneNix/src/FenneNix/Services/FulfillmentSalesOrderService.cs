@@ -288,7 +288,7 @@ namespace FenneNix
                     string.Format(" AND BatchShipSOLines.ItemId = {0} ", itemId) +
                     string.Format(" AND BatchShipSalesOrders.BatchResultId IS NULL ", itemId) +
                     (string.IsNullOrEmpty(lotSer) ? "" : string.Format(" AND BacthShipFillSOLine.LotSer = {0} ", DBFunc.FixString(lotSer, false))) + 
-                    " order by id desc ";
+                    " order by BacthShipFillSOLine.Id desc ";
                            
                     object ob = DB.ExecScalar(sqlFrom);
                     if (ob != null) { batchFillSoLineId = Convert.ToInt32(ob); }

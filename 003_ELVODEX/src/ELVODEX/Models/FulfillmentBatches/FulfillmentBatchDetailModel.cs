@@ -52,7 +52,7 @@ namespace ELVODEX
                 else
                 {
                     //We need to do this to make sure Sales Order Line load on every clikc it doesnt depnds on JSON completly
-                    if (fulfillmentFillSOLineModel != null && fulfillmentFillSOLineModel.List.Count > 0)
+                    if (fulfillmentSaleOrderModel != null && fulfillmentSaleOrderModel.List.Count > 0)
                     {
                         model = new NCListModel<FulfillmentSOLine>(RecordTypeEnum.FulfillmentSOLine);
                         model.LayoutType = LayoutTypeEnum.FulFillmentSOLineList;
