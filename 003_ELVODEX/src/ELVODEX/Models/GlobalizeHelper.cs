@@ -102,13 +102,14 @@ namespace ELVODEX
 
         public static List<string> GetGlobalizeFiles(UrlHelper url)
         {
-            InitGlobalizeStdFile();
-
             var culture = Thread.CurrentThread.CurrentCulture.Name;
-            var cultures = _globalizeFiles.Where(k => k.Key == culture);
             var files = new List<string>();
             Dictionary<string, string> values = null;
 
+            lock (_globalizeFiles)
+            {
+            InitGlobalizeStdFile();
+            var cultures = _globalizeFiles.Where(k => k.Key == culture);
             if (cultures.Count() != 0)
             {
                 values = cultures.FirstOrDefault().Value;
@@ -128,6 +129,7 @@ namespace ELVODEX
                     }
                 }
                 _globalizeFiles.Add(culture, values);
+            }
             }
 
             files.Add(url.Content(_globalizeStdFiles["likelySubtags"]));
