@@ -419,7 +419,7 @@ namespace ELVODEX
                             }
                         }
                         var caption = propertyname.Split(new char[] { '.' })[0];
-                        System.Reflection.PropertyInfo prop = detail_item.GetType().GetProperty(caption);
+                        System.Reflection.PropertyInfo prop = detail_item == null ? null : detail_item.GetType().GetProperty(caption);
                         if (prop != null)
                         {
                             if (caption == "CustomField")
@@ -491,6 +491,7 @@ namespace ELVODEX
                if  (item.Name == props[0])
                 {
                    var value = item.GetValue(obj, null);
+                    if (value == null) return string.Empty;
                     var valueType = value.GetType();
                     var properties = valueType.GetProperties();
                     foreach (var _temp_obj in properties)
