@@ -374,6 +374,10 @@ namespace ELVODEX
 						widget.Column = col;
 						widget.Row = container.DisplayUnits.Count + 1;
 						container.DisplayUnits.Add(widget);
+
+						RemumberRows(container, col);
+
+						return widget;
 					}
 					else if (LayoutType == LayoutTypeEnum.Details)
 					{
@@ -541,7 +545,7 @@ namespace ELVODEX
 									if (displayUnit is DisplayComposite)
 								{
 									var dprop = (DisplayComposite)displayUnit;
-									if (prop.DisplayUnits.OfType<DisplayProperty>().ToList().Exists(dunits => dprop.PropertyName == dunits.PropertyName))
+									if (prop.DisplayUnits.OfType<DisplayComposite>().ToList().Exists(dunits => dprop.PropertyName == dunits.PropertyName))
 									{
 										displayUnit.IsUsed = false;
 									}
@@ -605,7 +609,7 @@ namespace ELVODEX
 							if (displayUnit is DisplayProperty)
 							{
 								var dp = (DisplayProperty)displayUnit;
-								if (pContainer.DisplayUnits.Exists(dunits => dp.PropertyName == (IsDisplayLabel(dunits) ? null : this.ConvertToDp(dunits).PropertyName)))
+								if (pContainer.DisplayUnits.OfType<DisplayProperty>().Any(dunits => dp.PropertyName == dunits.PropertyName))
 								{
 									displayUnit.IsUsed = false;
 								}
@@ -614,7 +618,7 @@ namespace ELVODEX
 								if (displayUnit is DisplayComposite)
 							{
 								var dp = (DisplayComposite)displayUnit;
-								if (pContainer.DisplayUnits.Exists(dunits => dp.PropertyName == (IsDisplayLabel(dunits) ? null : this.ConvertToDp(dunits).PropertyName)))
+								if (pContainer.DisplayUnits.OfType<DisplayComposite>().Any(dunits => dp.PropertyName == dunits.PropertyName))
 								{
 									displayUnit.IsUsed = false;
 								}
@@ -643,7 +647,7 @@ namespace ELVODEX
 								if (displayUnit is DisplayProperty)
 								{
 									var dp = (DisplayProperty)displayUnit;
-									if (pContainer.DisplayUnits.Exists(dunits => dp.PropertyName == (IsDisplayLabel(dunits) ? null : ConvertToDp(dunits).PropertyName)))
+									if (pContainer.DisplayUnits.OfType<DisplayProperty>().Any(dunits => dp.PropertyName == dunits.PropertyName))
 									{
 										displayUnit.IsUsed = false;
 									}
@@ -652,7 +656,7 @@ namespace ELVODEX
 									if (displayUnit is DisplayComposite)
 								{
 									var dp = (DisplayComposite)displayUnit;
-									if (pContainer.DisplayUnits.Exists(dunits => dp.PropertyName == (IsDisplayLabel(dunits) ? null : ConvertToDp(dunits).PropertyName)))
+									if (pContainer.DisplayUnits.OfType<DisplayComposite>().Any(dunits => dp.PropertyName == dunits.PropertyName))
 									{
 										displayUnit.IsUsed = false;
 									}
@@ -682,12 +686,13 @@ namespace ELVODEX
 			else
 			{
 				container.DisplayUnits.Where(du => du.Column > column).ToList().ForEach(d => d.IsUsed = false);
+				container.Columns = column;
 
 				List<DisplayUnit> displayunistListUsed = new List<DisplayUnit>();
 				List<DisplayUnit> displayunistListNotUsed = new List<DisplayUnit>();
 
-				container.DisplayUnits.Where(du => du.IsUsed == true).ToList().ForEach(d => displayunistListUsed.Add(d));
-				container.DisplayUnits.Where(du => du.IsUsed == false).ToList().ForEach(d => displayunistListNotUsed.Add(d));
+				container.DisplayUnits.Where(du => du.Column <= column).ToList().ForEach(d => displayunistListUsed.Add(d));
+				container.DisplayUnits.Where(du => du.Column > column).ToList().ForEach(d => displayunistListNotUsed.Add(d));
 
 				container.DisplayUnits = displayunistListUsed;
 
