@@ -21,7 +21,7 @@ namespace ELVODEX
 			var newIndex = container.DisplayUnits.IndexOf(dropToDisplayUnit);
 
 			//if the object is in the exact placement, don't mess anything up
-			if (oldIndex == new_row - 1) return;
+			if (oldIndex == newIndex) return;
 
 			//pull out of collection
 			container.DisplayUnits.RemoveAt(oldIndex);
