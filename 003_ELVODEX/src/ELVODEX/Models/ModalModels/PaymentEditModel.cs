@@ -227,7 +227,8 @@ namespace ELVODEX
             }
             else
             {
-                ((Refund)Data).AppliedTo = FromFormJson<List<CustomerLedgerAppliedRefundPaymentMultiple>>(formLinks);
+                if (!String.IsNullOrEmpty(formLinks))
+                    ((Refund)Data).AppliedTo = FromFormJson<List<CustomerLedgerAppliedRefundPaymentMultiple>>(formLinks);
             }
 
         }
