@@ -116,7 +116,7 @@ namespace ELVODEX
             GetCustomFieldSchema();
 
             bool denyMoreThanOrdered = SessionHelper.GetPrefValue("DenyMoreThanOrdered", typeof(bool), false);
-            decimal? newQty = Convert.ToDecimal(formCollection["Quantity"]);
+            decimal? newQty = string.IsNullOrEmpty(formCollection["Quantity"]) ? (decimal?)null : Convert.ToDecimal(formCollection["Quantity"]);
             if (this.Data.LinkedInfo.DocNo != 0 && denyMoreThanOrdered && this.IsInlineEdit && newQty.HasValue)
             {
                 decimal checkQty = this.Data.LinkedInfo.QuantityUnfilled;
