@@ -136,9 +136,9 @@ namespace ELVODEX
             GetCustomFieldSchema();
             
             bool deny = SessionHelper.GetPrefValue("DenyReceivingMoreThanOrdered", typeof(bool), false);
-            decimal? qty = System.Convert.ToDecimal(formCollection["Quantity"]);
+            decimal? qty = string.IsNullOrEmpty(formCollection["Quantity"]) ? (decimal?)null : System.Convert.ToDecimal(formCollection["Quantity"]);
 
-            if(deny && IsInlineEdit && qty.HasValue && Data.LinkedInfo.DocNo != 0) 
+            if(deny && IsInlineEdit && qty.HasValue && Data.LinkedInfo != null && Data.LinkedInfo.DocNo != 0) 
             {  
                 //Check to see if over filling
                 decimal openQty = Data.LinkedInfo.QuantityUnfilled;
