@@ -53,7 +53,7 @@ namespace ELVODEX
                 }
                 span = new TagBuilderELVODEX("img");
                 span.Attributes.Add("width", "50");
-                span.Attributes.Add("src", UrlHelper.GenerateContentUrl(relativeSrc, html.ViewContext.HttpContext));
+                span.Attributes.Add("src", UrlHelper.GenerateContentUrl(relativeSrc, html != null ? html.ViewContext.HttpContext : new HttpContextWrapper(HttpContext.Current)));
                 return span;
             }
 
@@ -156,7 +156,7 @@ namespace ELVODEX
                 }
 
             }
-            else if (displayProp != null && displayProp.Link != null && displayProp.Link.Uri != null)
+            else if (displayProp != null && displayProp.Link != null && displayProp.Link.Uri != null && html != null)
             {
                 displayProp.Link.ReplaceTokens(data);
                 var link = new TagBuilder("a");
