@@ -126,7 +126,7 @@ namespace ELVODEX {
                         row.Add(new XElement("tr", new XAttribute("class", "docbasic_tr_body")));
                         foreach (var prop in properties.ToList()) {
                             var v = TemplateHelper.DATA(model, container.FormContainer.RecordType + "." + prop.PropertyName);
-                            row.Descendants("tr").Where(d => d.Attribute("class") != null).Where(a => a.Attribute("class").Value == "docbasic_tr_body").FirstOrDefault().Add(new XElement("td", v.ToHtmlString()));
+                            row.Descendants("tr").Where(d => d.Attribute("class") != null).Where(a => a.Attribute("class").Value == "docbasic_tr_body").FirstOrDefault().Add(new XElement("td", v != null ? v.ToHtmlString() : string.Empty));
                         }
                         break;
                     }
@@ -192,7 +192,7 @@ namespace ELVODEX {
                                 } else {
                                     if (!(!printSuiteOnSeperateLine && (propName == "Addr2" || propName == "Addr3"))) {
                                         var valuFromSource = TemplateHelper.DATA(model, container.FormContainer.RecordType + "." + prop.PropertyName);
-                                        if (!string.IsNullOrEmpty(valuFromSource.ToString())) {
+                                        if (valuFromSource != null && !string.IsNullOrEmpty(valuFromSource.ToString())) {
                                             if (propName != "Country" && propName != "Addr2" && propName != "Addr3") {
                                                 element.Add(new XElement("p", new XElement("b", prop.Caption), new XElement("span", valuFromSource.ToHtmlString())));
                                             } else {
@@ -536,6 +536,7 @@ namespace ELVODEX {
                                         }
                                     }
                                 } catch (Exception) {
+                                    Id++;
                                     continue;
                                 }
                                 Id++;
