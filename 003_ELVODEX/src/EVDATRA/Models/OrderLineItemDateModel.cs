@@ -66,7 +66,7 @@ namespace ELVODEX {
                 }
             }
 
-            this.ParentId = orderlineitem.Id;
+            if (orderlineitem != null) this.ParentId = orderlineitem.Id;
 
         }
 
