@@ -569,7 +569,7 @@ namespace ELVODEX.Controllers
             return View("Edit", pageModel);
         }
 
-        [HttpPost]
+        [HttpPost][ValidateAntiForgeryToken]
         public ActionResult saveclone(FormCollection formCollection)
         {
             SalesOrderBaseEditorModel pageModel = new SalesOrderBaseEditorModel(RecordTypeEnum.SalesOrder);

@@ -277,7 +277,7 @@ namespace ELVODEX.Controllers
         }
 
 
-        [HttpPost]
+        [HttpPost][ValidateAntiForgeryToken]
         public ActionResult saveclone(FormCollection formCollection)
         {
             var model = new PurchaseOrderBaseEditModel(RecordTypeEnum.PurchaseOrder);
