@@ -2,6 +2,7 @@
 
 using System;
 using System.Web.Mvc;
+using System.Web.UI;
 using FenneNix;
 using static FenneNix.Loggers;
 
@@ -31,7 +32,7 @@ namespace ELVODEX.Controllers
             return RedirectToAction("IndexC", new { key });
         }
 
-        [OutputCache(Duration = 60, VaryByParam = "*")]
+        [OutputCache(Duration = 60, VaryByParam = "*", Location = OutputCacheLocation.Client)]
         public ActionResult IndexC(string key)
         {
             DashBoardModel model = null;
