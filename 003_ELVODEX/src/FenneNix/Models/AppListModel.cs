@@ -171,7 +171,7 @@ namespace ELVODEX
                             LinkText = string.Format(Resources.UIMsgs.DeleteRecord, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type))
                         });
                         Links.Add(new LinkInfo() {
-                            Uri = "~/payment/Edit?id=#Id#",
+                            Uri = "~/activity/Edit?id=#Id#&actType=#BaseType#",
                             Type = LinkInfoTypeEnum.Edit,
                             DisplayOrder = 1,
                             Placement = LinkInfoPlacementEnum.DoNotUse,
