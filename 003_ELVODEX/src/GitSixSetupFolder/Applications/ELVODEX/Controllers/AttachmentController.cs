@@ -186,7 +186,7 @@ namespace ELVODEX.Controllers
                 {
                     if (FileHelper.IsLocalPath(fileFullPath))
                     {
-                        fileStream = System.IO.File.Open(fileFullPath, FileMode.Open);
+                        fileStream = System.IO.File.Open(fileFullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
 
                         return File(fileStream, FileHelper.GetContentType(fileFullPath), Path.GetFileName(fileFullPath));
                     }
