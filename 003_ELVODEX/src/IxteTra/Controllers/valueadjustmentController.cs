@@ -114,6 +114,7 @@ namespace ELVODEX.Controllers
             return View(m);
         }
 
+        [ValidateAntiForgeryToken]
         public JsonResult saveEntry(FormCollection formCollection)
         {
             Notification note = null;
@@ -274,6 +275,7 @@ namespace ELVODEX.Controllers
             return Json(m.Data, JsonRequestBehavior.AllowGet);
         }
 
+        [ValidateAntiForgeryToken]
         public JsonResult editEntryRow(FormCollection formCollection)
         {
             ValueAdjustmentFillBinTargetModel m = null;
