@@ -132,7 +132,7 @@ namespace ELVODEX
             }
             else
             {
-                this.Data = layouts.Where(l => l.IsLastViewed == true).First();
+                this.Data = layouts.Where(l => l.IsLastViewed == true).FirstOrDefault() ?? layouts.First();
                 list = DeserializeLayout();
                 list.ParentId = parentId;
             }

@@ -263,7 +263,7 @@ namespace ELVODEX
             else
             {
                 //always load the last viewed
-                SavedLayout layout = layouts.Where(l => l.IsLastViewed == true).First();
+                SavedLayout layout = layouts.Where(l => l.IsLastViewed == true).FirstOrDefault() ?? layouts.First();
                 this.DeserializeLayout(layout);
                 this.IsLoaded = true;
             }
@@ -328,7 +328,7 @@ namespace ELVODEX
             if (layouts.Count != 0 && this.Type != RecordTypeEnum.TemplateList) // doing a special case: templates were not loading correctly when client created one with the same name as the system. ASD-609
             {
                 //always load the last viewed
-                SavedLayout layout = layouts.Where(l => l.IsLastViewed == true).First();
+                SavedLayout layout = layouts.Where(l => l.IsLastViewed == true).FirstOrDefault() ?? layouts.First();
                 this.DeserializeLayout(layout, pageNum: this.Pagings.PageNumber, replaceFilters: false);
             }
             this.IsLoaded = true;
