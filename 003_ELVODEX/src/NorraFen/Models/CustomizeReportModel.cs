@@ -346,6 +346,8 @@ namespace ELVODEX
             if (string.IsNullOrEmpty(source))
             {
                 col.IsSection = false;
+                foreach (var sec in Data.Columns.Where(d => d.SectionKey == target))
+                    sec.SectionKey = string.Empty;
                 //turn off hidden
                 foreach (var srt in Data.Sorts.Fields.Where(v=> (v.PropertyName == col.PropertyName && v.ReportDataSourceKey == col.ReportDataSourceKey)))
                     srt.IsRequired = false;
