@@ -43,7 +43,7 @@ namespace ELVODEX
                 nooflabelsperpagewidth = Rows;
             }
             #region
-            var totalcnt = Convert.ToInt32(times_to_repeat / (Rows * Column));
+            var totalcnt = Convert.ToInt32(Math.Ceiling((decimal)times_to_repeat / (Rows * Column)));
             if (totalcnt == 0) { totalcnt = 1; }
             ipages = 0;            
             while (ipages<totalcnt)
