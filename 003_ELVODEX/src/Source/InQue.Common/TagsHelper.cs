@@ -42,7 +42,7 @@ namespace ELVODEX
 			{
 				returnValue = "-"+Convert.ToDecimal(value).ToString(string.Format("{0}2", fromPreference));
 			}
-            else if (hint == "Quantity" || hint =="Cost" || hint=="Price" || hint=="SOQuantity")
+            else if ((hint == "Quantity" || hint =="Cost" || hint=="Price" || hint=="SOQuantity") && value.Length > 0)
             {
                 var prefToUse = "QtyDecimal";
                 int baseDecimals = SessionHelper.GetPrefValue(prefToUse, typeof (int), 2);
@@ -78,7 +78,7 @@ namespace ELVODEX
                 string attribute = string.Empty;
                 if (hint == "Url")
                 {
-                    attribute = value;
+                    attribute = IsSafeLinkUrl(value) ? value : "#";
                 }
                 else if (hint == "Email")
                 {
@@ -89,7 +89,7 @@ namespace ELVODEX
                     attribute = "tel:" + value;
                 }
                 anchorTag.Attributes.Add("href",  attribute);
-                anchorTag.InnerHtml =  value;
+                anchorTag.SetInnerText(value);
                 returnValue =  anchorTag.ToString();
             }
             else if (hint == "Track")
@@ -97,14 +97,24 @@ namespace ELVODEX
                 var anchorTag = new TagBuilder("a");
                 anchorTag.Attributes.Add("href", "https://www.google.com/search?q=" + HttpUtility.UrlEncode(value));
                 anchorTag.Attributes.Add("target", "_blank");
-                anchorTag.InnerHtml = value;
+                anchorTag.SetInnerText(value);
                 returnValue = anchorTag.ToString();
             }
             else if (hint == "TextArea")
             {
-                returnValue = Regex.Replace(value, @"\r\n?|\n", "<br/>");
+                returnValue = Regex.Replace(HttpUtility.HtmlEncode(value), @"\r\n?|\n", "<br/>");
             }
             return returnValue;
+        }
+
+        private static bool IsSafeLinkUrl(string url)
+        {
+            int colon = url.IndexOf(':');
+            if (colon < 0) return true;
+            int delim = url.IndexOfAny(new[] { '/', '?', '#' });
+            if (delim >= 0 && delim < colon) return true;
+            string scheme = url.Substring(0, colon).Trim();
+            return scheme.Equals("http", StringComparison.OrdinalIgnoreCase) || scheme.Equals("https", StringComparison.OrdinalIgnoreCase);
         }
 
         public static TagBuilder AddValidationMsg(string propertyName)
@@ -327,7 +337,7 @@ namespace ELVODEX
             }
             else if (schema.DataType == DataTypeEnum.ncString)
             {
-                builder.InnerHtml = fieldData.ToString();
+                builder.SetInnerText(fieldData.ToString());
             }
             else
             {
@@ -505,7 +515,7 @@ namespace ELVODEX
             {
                 builder.Attributes.Add(new KeyValuePair<string, string>("readonly", "true"));
             }
-            builder.InnerHtml = fieldData;
+            builder.SetInnerText(fieldData);
             return builder; 
         }
 
