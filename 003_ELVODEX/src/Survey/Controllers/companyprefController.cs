@@ -15,7 +15,7 @@ namespace ELVODEX.Controllers {
             CompanyPrefModel model = null;
             try {
                 model = new CompanyPrefModel(id);
-                if (model.AppSession.RoleId != SystemConsts.AdminRoleId) {// not admin
+                if (model.AppSession.AOId != SystemConsts.AdminUserId) {// not admin
                     throw new Exception(string.Format(ValidationErrors.UserAccess_View, UIHelper.GetResourceString("C_44", typeof(Resources.AppMenuLabels))));
                 }
 
