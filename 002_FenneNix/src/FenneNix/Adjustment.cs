@@ -174,19 +174,11 @@ namespace FenneNix
                         StatusType = rm.StatusType;
                         isDirty = true;
                     }
-                    else
-                    {
-                        if (_statusRef == null) _statusRef = new EntityRef();
-                        _statusRef.Id = rm.Id;
-                        _statusRef.Name = rm.Name;
-                    }
+                    if (_statusRef == null) _statusRef = new EntityRef();
+                    _statusRef.Id = rm.Id;
+                    _statusRef.Name = rm.Name;
                     if (isDirty)
                     {
-                        if (_statusRef == null) _statusRef = new EntityRef();
-                        
-                        _statusRef.Id = rm.Id;
-                        _statusRef.Name = rm.Name;
-
                         StatusType = rm.StatusType;
 
                         var syncQService = new Synchronization.SyncQueueService(AppSession);

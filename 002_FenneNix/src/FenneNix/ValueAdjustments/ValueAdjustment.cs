@@ -139,26 +139,16 @@ namespace FenneNix
                     this.StatusType = docStatus.StatusType;
                     changeStatus = true;
                 }
-                else
+                if (this._statusRef == null)
                 {
-                    if (this._statusRef == null)
-                    {
-                        this._statusRef = new EntityRef();
-                    }
-
-                    this._statusRef.Id = docStatus.Id;
-                    this._statusRef.Name = docStatus.Name;
+                    this._statusRef = new EntityRef();
                 }
+
+                this._statusRef.Id = docStatus.Id;
+                this._statusRef.Name = docStatus.Name;
 
                 if (changeStatus)
                 {
-                    if (this._statusRef == null)
-                    {
-                        this._statusRef = new EntityRef();
-                    }
-
-                    this._statusRef.Id = docStatus.Id;
-                    this._statusRef.Name = docStatus.Name;
                     this.StatusType = docStatus.StatusType;
 
                     SessionInfo sessionClone = this.AppSession.CopyCommonProperties(new SessionInfo());

@@ -26,18 +26,8 @@ namespace FenneNix
 
 			if (SystemVariables.IsSaaS)
 			{
-				var systemInfo = GetSytemEmailInfo();
-				_info = new EmailInfo()
-				{
-					SMPTPassword = systemInfo.SMPTPassword,
-					SMPTUserName = systemInfo.SMPTUserName,
-					SMTPEnableSsl = systemInfo.SMTPEnableSsl,
-					SMTPPort = systemInfo.SMTPPort,
-					SMTPserver = systemInfo.SMTPserver,
-					DefaultFromDisplay = myCompany.CompanyName,
-					DefaultFromEmail = systemInfo.DefaultFromEmail,
-					IsCompany = systemInfo.IsCompany
-				};
+				_info= GetSytemEmailInfo().Copy();
+				_info.DefaultFromDisplay = myCompany.CompanyName;
 			}
 			else
 			{
@@ -353,6 +343,9 @@ namespace FenneNix
 		public string DefaultFromEmail { get; set; }
 		public string DefaultFromDisplay { get; set; }
 		public bool IsCompany { get; set; }
+
+		// a copy of the cached system settings, so that one company's From name is not written into them
+		public EmailInfo Copy() { return (EmailInfo)MemberwiseClone(); }
 	}
 	#endregion
 }
