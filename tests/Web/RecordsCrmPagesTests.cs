@@ -130,7 +130,8 @@ namespace Tests.Web
             SiteResponse saved = Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/", "Name", name, "FirstName", "Ann");
             string id = Regex.Match(saved.Body ?? "", "\"NewId\":(\\d+)").Groups[1].Value;   // contact/s: the saved notice and the new id
             Assert.Contains(name, Open("/contact/ChildList?nameId=" + customer));
-            Assert.Equal("The record has been deleted.", Json(site.Get("/contact/deleteRecord", "nameId=" + customer + "&id=" + id, cookies), "Message"));
+            string token = Field(Open("/contact/childEdit?nameId=" + customer + "&id=" + id), "__RequestVerificationToken");
+            Assert.Equal("The record has been deleted.", Json(site.Post("/contact/deleteRecord", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&nameId=" + customer + "&id=" + id, cookies), "Message"));
             Assert.DoesNotContain(name, Open("/contact/ChildList?nameId=" + customer));
         }
 

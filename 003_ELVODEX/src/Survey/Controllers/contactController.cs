@@ -177,6 +177,8 @@ namespace ELVODEX.Controllers {
             return Json(notice, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult deleteRecord(int nameId, int id) {
             Notification notice = null;
             AppPageModel model = null;
