@@ -338,7 +338,7 @@ namespace ELVODEX
 
                             if (string.IsNullOrEmpty(dispUnit.Caption))
                             {
-                                string captionFromRecordType = Data.PropertyUnits[PrimaryRecordType].Where(d => d.Key == dispUnit.PropertyName).FirstOrDefault().Caption;
+                                string captionFromRecordType = Data.PropertyUnits[PrimaryRecordType].Where(d => d.Key == dispUnit.PropertyName).FirstOrDefault()?.Caption;
                                 dispUnit.Caption = captionFromRecordType;
                             }
 
