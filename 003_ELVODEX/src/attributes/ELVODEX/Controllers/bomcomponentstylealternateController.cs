@@ -119,6 +119,7 @@ namespace ELVODEX.Controllers
             return Json(new { return1 = result, return2 = dropdown }, JsonRequestBehavior.AllowGet);
         }
         
+        [HttpPost]
         public JsonResult s(string jsontoSave)
         {
 
