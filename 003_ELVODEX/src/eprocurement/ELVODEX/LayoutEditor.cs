@@ -674,6 +674,10 @@ namespace ELVODEX
                     {
                         nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "AssignedToRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = string.Join(",", AppSession.UserGroup) + "," + AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt });
                     }
+                    else
+                    {
+                        nclistInfo.Filters.Fields.Add(new FilterField() { PropertyName = "AssignedToRef.Id", Operator = FilterOpEnum.ncIn, FilterValueArray = AppSession.AOId.ToString(), FieldType = DataTypeEnum.ncInt });
+                    }
                 }
             }
 
