@@ -150,6 +150,20 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void OrderLinesUnitChangedIsSaved()
+        {
+            string name = "Client " + tag, widget = "Widget " + tag;
+            int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", name, "Name", name, "CompanyName", name, "BillAddress.City", "Peoria", "PrimaryShipAddress.City", "Peoria").Body, "/customer/Details/");
+            int so = NewId(Submit(Open("/salesorder/AddFromCustomer?custId=" + customer), "", "CustomerPO", "PO " + tag, "LocationRef", "10").Location, "/salesorder/Details/");
+            AddLine(Open("/salesorder/Details/" + so), "Id", NewItem(widget).ToString(), "Quantity", "3", "Price", "12.5");
+            string edit = LineLink(Lines(Open("/salesorder/Details/" + so)), widget, "edit");
+            // lineitem/changeUom to the seeded Hour (2), then the order read again in a new session, from the database
+            Assert.StartsWith("/lineitem/Edit/", Get(edit.Replace("/lineitem/Edit?", "/lineitem/changeUom?") + "&newUom=2&newConvRate=1").Location);
+            string page = Regex.Replace(site.Get("/salesorder/Details/" + so, "", site.SignIn()).Body, "<th data-property=\"([^\"]*)\">[^<]*</th>", "<th>$1</th>");
+            Assert.Equal("hr", Row(Lines(page), widget)["UomRef.Name"]);
+        }
+
+        [Fact]
         public void KitComponentsGetTheirSelectionsFromTheKitPage()
         {
             int kit = NewItem("Desk " + tag, "Kits");

@@ -59,7 +59,7 @@ namespace ELVODEX
 
             if (_line is RegularSalesOrderLineItem)
             {
-                svc = DataServiceHelper.GetService(RecordTypeEnum.RegularSalesOrder, AppSession);
+                svc = DataServiceHelper.GetService(RecordTypeEnum.SalesOrderLineItem, AppSession);
             }
             else if (_line is ShipDocLineItem)
             {
