@@ -397,6 +397,12 @@ namespace ELVODEX.Controllers
             try
             {
                 model = new LayoutEditorModel();
+
+                if (model.AppSession.RoleId != SystemConsts.AdminRoleId)
+                {
+                    throw new Exception(String.Format(FenneNix.Resources.ValidationErrors.UserAccess_View, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.NoRecordType)));
+                }
+
                 model.Editor = model.GetModelFromForm(form);
 
                 RecordTypeEnum r = model.Editor.RecordType;
@@ -456,6 +462,11 @@ namespace ELVODEX.Controllers
             Notification notification = null;
             try
             {
+                if (new LayoutEditorModel().AppSession.RoleId != SystemConsts.AdminRoleId)
+                {
+                    throw new Exception(String.Format(FenneNix.Resources.ValidationErrors.UserAccess_View, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.NoRecordType)));
+                }
+
                 if (EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.VehicleDriver || EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.Scheduled 
                      || EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.Driver || EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.Vehicle
                      || EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.Untracked || EnumHelper<RecordTypeEnum>.ParseInt(recordType) == RecordTypeEnum.VehicleUntracked)
