@@ -49,6 +49,16 @@ namespace Tests.Small
             Assert.Equal(0, handler.GetMessagesCount("jobqueue"));
         }
 
+        public class Job { public int JobId; }
+
+        [Fact]
+        public void Sqs_ReceiveFirstMessage_GivesTheBodyAsTheTypeAsked()
+        {
+            IMessageHandler handler = MessageHandlerFactory.GetMessageHandler(true);
+            Assert.True(handler.SendMessage("typedqueue", new Job { JobId = 7 }), "" + handler.ClientException);
+            Assert.Equal(7, Assert.IsType<Job>(handler.ReceiveFirstMessage<Job>("typedqueue").Body).JobId);
+        }
+
         [Fact]
         public void Sqs_UnknownQueue_ReturnsNothingAndKeepsTheError()
         {

@@ -78,7 +78,7 @@ namespace MSMQ
                     var messages = sqsClient.ReceiveMessage(queueUrl);
                     if (messages.Any())
                     {
-                        return new MessageDto { Id = messages[0].MessageId, Body = JsonConvert.DeserializeObject<object>(messages[0].Body), ReceiptHandle = messages[0].ReceiptHandle };
+                        return new MessageDto { Id = messages[0].MessageId, Body = JsonConvert.DeserializeObject<T>(messages[0].Body), ReceiptHandle = messages[0].ReceiptHandle };
                     }
                 }
             }
