@@ -220,7 +220,7 @@ namespace MSMQ
 
         public bool DeleteQueue(string queueName)
         {
-            string queueUrl = GetQueues().Find(r => r.Equals(queueName));
+            string queueUrl = GetQueues().Find(r => r.Equals(queueName) || r.EndsWith("/" + queueName));
             Log(string.Format("Queue: {0}", queueUrl));
             try
             {
