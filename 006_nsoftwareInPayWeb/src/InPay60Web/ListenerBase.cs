@@ -536,6 +536,8 @@ namespace PaymentGateway
                 lf(connection.lo());
 	        }
 	        lv(connection.GetDisconnectWhenSslComplete());
+	        if (Listening)
+	            StopInternal(true);
 	        SetLocalHost(connection.lG());
 	        MX(false);
 
@@ -740,8 +742,8 @@ namespace PaymentGateway
 		                                    break;
 		                                if (deflater != null)
 		                                {
-		                                    buffer = deflater.Compress(buffer, 0, count);
-		                                    d(buffer, 0, buffer.Length, 3);
+		                                    byte[] compressed = deflater.Compress(buffer, 0, count);
+		                                    d(compressed, 0, compressed.Length, 3);
 		                                }
 		                                else
 		                                {
@@ -761,7 +763,8 @@ namespace PaymentGateway
 							{
 		                        String message = "Could not read LocalFile: " + EngineException.p(ex);
 		                        connection.y(new EngineException(303, message)); }
-							catch (Exception) {
+							catch (Exception ex) {
+		                        connection.y(ex);
 		                    }
 							finally
 							{
@@ -900,6 +903,7 @@ namespace PaymentGateway
 	    public void ParseFields(String line)
 	    {
 	        StringTokenizer tokenizer = new StringTokenizer(line, " ;");
+	        fileTime = "";
 	        for (int index = 0; index < fieldNames.Length && tokenizer.f(); index++)
 	        {
 	            String value = tokenizer.t();
