@@ -7,7 +7,7 @@ namespace PaymentGateway
 
         public object Clone()
         {
-            return MemberwiseClone();
+            return new LineItemRecord(this.GetCode(), this.GetName(), this.GetAmount(), this.GetRate());
         }
 
         public LineItemRecord() : this("", "", "", "")
