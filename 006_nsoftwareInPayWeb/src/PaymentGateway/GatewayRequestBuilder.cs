@@ -1087,8 +1087,12 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator {
 				street.Set("Pass");
 				zip.Set("Pass");
 				break;
-			case 'Z':
+			case 'Y':
 				street.Set("Pass");
+				zip.Set("Pass");
+				break;
+			case 'Z':
+				street.Set("Fail");
 				zip.Set("Pass");
 				break;
 			default:
