@@ -412,7 +412,10 @@ namespace PaymentGateway
         public int BuildFile()
         {
             if (debugTrace) this.FireStatus("do_BuildFile.");
+            outputData.Clear();
             this.OpenFile();
+            try
+            {
             this.BuildFileHeaderRecord();
             this.BuildCashLetterHeaderRecord();
             for (int bundleNumber = 0; bundleNumber < bundles.Count(); bundleNumber++)
@@ -469,7 +472,11 @@ namespace PaymentGateway
             }
             this.BuildCashLetterControlRecord();
             this.BuildFileControlRecord();
-            this.CloseFile();
+            }
+            finally
+            {
+                this.CloseFile();
+            }
             return 0;
         }
 
@@ -642,7 +649,7 @@ namespace PaymentGateway
             this.AppendText(record, check.ReadPaths(), 20, ' ', 2);
             this.AppendText(record, check.ReadNames(), 10, '0', 2);
             this.AppendText(record, check.ReadKeys(), 15, ' ', 1);
-            record.Append(this.FindRemoteEntry());
+            this.AppendText(record, this.FindRemoteEntry(), 1, ' ', 1);
             record.AppendChar(' ');
             record.AppendChar('3');
             record.AppendChar(' ');
@@ -802,7 +809,7 @@ namespace PaymentGateway
             if (bundle == null) throw new EngineException(508, "Error indexing bundles when building bundle control record.");
             if (this.GetDirEntryPattern() == 0 && BundleImageCount > 0) FireError(-1, "RecordType indicates no check images are to be present in the file, but one or more images were encountered in the Checks collection.");
             int itemCount = 0;
-            for (int item = 0; item < bundle.Session.Count(); item++)
+            for (int item = 0; this.GetRemoteFileName() != 20 && item < bundle.Session.Count(); item++)
             {
                 RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(item);
                 if (!check.IsStrict()) itemCount++;
@@ -828,7 +835,7 @@ namespace PaymentGateway
             for (int bundleNumber = 0; bundleNumber < bundles.Count(); bundleNumber++)
             {
                 ProcessingState bundle = (ProcessingState)bundles.GetItem(bundleNumber);
-                for (int item = 0; item < bundle.Session.Count(); item++)
+                for (int item = 0; this.GetRemoteFileName() != 20 && item < bundle.Session.Count(); item++)
                 {
                     RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(item);
                     if (!check.IsStrict()) itemCount++;
@@ -856,7 +863,7 @@ namespace PaymentGateway
             for (int bundleNumber = 0; bundleNumber < bundles.Count(); bundleNumber++)
             {
                 ProcessingState bundle = (ProcessingState)bundles.GetItem(bundleNumber);
-                for (int item = 0; item < bundle.Session.Count(); item++)
+                for (int item = 0; this.GetRemoteFileName() != 20 && item < bundle.Session.Count(); item++)
                 {
                     RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(item);
                     if (!check.IsStrict())

@@ -83,6 +83,17 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void Building_again_gives_the_same_file_with_a_full_width_credit_record() {
+			CashLetterWriter writer = NewWriter();
+			writer.GetBundles().Add(new CheckDetail { Amount = "100", IsCredit = true }.check);
+			writer.BuildFile();
+			byte[] first = writer.GetOutputBytes();
+			writer.BuildFile();
+			Assert.Equal(first, writer.GetOutputBytes());
+			Assert.Equal(80, Records(first).Single(r => r.StartsWith("61")).Length);
+		}
+
+		[Fact]
 		public void Credits_outnumbering_checks_are_rejected() {
 			CashLetterWriter writer = NewWriter();
 			writer.GetBundles().Add(new CheckDetail { Amount = "100", IsCredit = true }.check);
