@@ -47,7 +47,18 @@ namespace PaymentGateway
         /// </summary>
         public object Clone()
 		{
-			return MemberwiseClone();
+			CardEntry copy = (CardEntry)MemberwiseClone();
+			copy.RawAccountData = new TextBuilder();
+			copy.RawAccountData.p(this.RawAccountData.q());
+			copy.trackData = new TextBuilder();
+			copy.trackData.p(this.trackData.q());
+			copy.AccountNumber = new TextBuilder();
+			copy.AccountNumber.p(this.AccountNumber.q());
+			copy.ExpirationBuffer = new TextBuilder();
+			copy.ExpirationBuffer.p(this.ExpirationBuffer.q());
+			copy.ScratchBuffer = new TextBuilder();
+			copy.ScratchBuffer.p(this.ScratchBuffer.q());
+			return copy;
 		}
 
 		/// <summary>
@@ -302,7 +313,7 @@ namespace PaymentGateway
 				data.u();
 				if (this.IsSwipedEntry())
 				{
-					int separator = this.trackData.ln('^');
+					int separator = data.ln('^');
 					if (separator != -1)
 					{
 						TextBuilder cleaned = new TextBuilder();
