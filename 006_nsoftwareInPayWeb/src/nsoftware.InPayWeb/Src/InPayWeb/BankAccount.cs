@@ -5,7 +5,16 @@ namespace PaymentGateway {
 		private int accountClass;
 		private int accountType;
 		public object Clone() {
-			return this.MemberwiseClone();
+			BankAccount copy = (BankAccount)this.MemberwiseClone();
+			copy.identifier = new TextBuilder();
+			copy.label = new TextBuilder();
+			copy.note = new TextBuilder();
+			copy.owner = new TextBuilder();
+			copy.SetIdentifier(this.GetIdentifier());
+			copy.SetLabel(this.GetLabel());
+			copy.SetNote(this.GetNote());
+			copy.SetOwner(this.GetOwner());
+			return copy;
 		}
 
 		public BankAccount() : this("","",0,0,"","") {
