@@ -5,7 +5,19 @@ namespace PaymentGateway {
 		private int timeoutMode;
 		private int timeout;
 		public object Clone() {
-			return this.MemberwiseClone();
+			ConnectionOptions copy = (ConnectionOptions)this.MemberwiseClone();
+			copy.host = CopyText(this.host);
+			copy.user = CopyText(this.user);
+			copy.password = CopyText(this.password);
+			copy.proxyHost = CopyText(this.proxyHost);
+			copy.proxyUser = CopyText(this.proxyUser);
+			return copy;
+		}
+
+		private static TextBuilder CopyText(TextBuilder source) {
+			TextBuilder copy = new TextBuilder();
+			copy.p(source.q());
+			return copy;
 		}
 
 		private TextBuilder host = new TextBuilder();
