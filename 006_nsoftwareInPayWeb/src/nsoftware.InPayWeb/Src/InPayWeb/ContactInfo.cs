@@ -3,7 +3,18 @@ using System;
 namespace PaymentGateway {
 	internal sealed class ContactInfo : LicenseChecker, System.ICloneable {
 		public object Clone() {
-			return this.MemberwiseClone();
+			ContactInfo copy = (ContactInfo)this.MemberwiseClone();
+			copy.name = new TextBuilder(); copy.SetName(this.GetName());
+			copy.company = new TextBuilder(); copy.SetCompany(this.GetCompany());
+			copy.address = new TextBuilder(); copy.SetAddress(this.GetAddress());
+			copy.address2 = new TextBuilder(); copy.SetAddress2(this.GetAddress2());
+			copy.city = new TextBuilder(); copy.SetCity(this.GetCity());
+			copy.state = new TextBuilder(); copy.SetState(this.GetState());
+			copy.zip = new TextBuilder(); copy.SetZip(this.GetZip());
+			copy.country = new TextBuilder(); copy.SetCountry(this.GetCountry());
+			copy.phone = new TextBuilder(); copy.SetPhone(this.GetPhone());
+			copy.email = new TextBuilder(); copy.SetEmail(this.GetEmail());
+			return copy;
 		}
 
 		private TextBuilder name = new TextBuilder();
