@@ -3,7 +3,29 @@ using System;
 namespace PaymentGateway {
 	internal sealed class Customer : LicenseChecker, System.ICloneable {
 		public object Clone() {
-			return this.MemberwiseClone();
+			Customer copy = (Customer)this.MemberwiseClone();
+			copy.fullName = CopyOf(this.fullName);
+			copy.firstName = CopyOf(this.firstName);
+			copy.lastName = CopyOf(this.lastName);
+			copy.address = CopyOf(this.address);
+			copy.address2 = CopyOf(this.address2);
+			copy.city = CopyOf(this.city);
+			copy.state = CopyOf(this.state);
+			copy.country = CopyOf(this.country);
+			copy.zip = CopyOf(this.zip);
+			copy.email = CopyOf(this.email);
+			copy.fax = CopyOf(this.fax);
+			copy.phone = CopyOf(this.phone);
+			copy.id = CopyOf(this.id);
+			copy.xmlBuffer = new TextBuilder();
+			copy.xmlWriter = new FieldFormatter();
+			return copy;
+		}
+
+		private static TextBuilder CopyOf(TextBuilder source) {
+			TextBuilder result = new TextBuilder();
+			result.p(source.q());
+			return result;
 		}
 
 		private TextBuilder fullName = new TextBuilder();
