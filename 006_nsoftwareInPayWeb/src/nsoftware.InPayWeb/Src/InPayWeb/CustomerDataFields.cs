@@ -4,7 +4,27 @@ namespace PaymentGateway {
 	internal sealed class CustomerDataFields : System.ICloneable {
 		protected internal bool flag;
 		public object Clone() {
-			return this.MemberwiseClone();
+			CustomerDataFields copy = (CustomerDataFields)this.MemberwiseClone();
+			copy.fullName = CopyBuilder(this.fullName);
+			copy.firstName = CopyBuilder(this.firstName);
+			copy.lastName = CopyBuilder(this.lastName);
+			copy.address = CopyBuilder(this.address);
+			copy.address2 = CopyBuilder(this.address2);
+			copy.city = CopyBuilder(this.city);
+			copy.state = CopyBuilder(this.state);
+			copy.zip = CopyBuilder(this.zip);
+			copy.country = CopyBuilder(this.country);
+			copy.email = CopyBuilder(this.email);
+			copy.fax = CopyBuilder(this.fax);
+			copy.phone = CopyBuilder(this.phone);
+			copy.content = CopyBuilder(this.content);
+			return copy;
+		}
+
+		private static TextBuilder CopyBuilder(TextBuilder source) {
+			TextBuilder builder = new TextBuilder();
+			builder.p(source.q());
+			return builder;
 		}
 
 		protected internal TextBuilder fullName = new TextBuilder();

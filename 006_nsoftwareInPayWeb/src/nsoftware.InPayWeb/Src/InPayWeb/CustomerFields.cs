@@ -4,7 +4,29 @@ namespace PaymentGateway {
 	internal sealed class CustomerFields : System.ICloneable {
 		protected internal bool flag;
 		public object Clone() {
-			return this.MemberwiseClone();
+			CustomerFields copy = (CustomerFields)this.MemberwiseClone();
+			copy.fullName = CopyBuilder(this.fullName);
+			copy.firstName = CopyBuilder(this.firstName);
+			copy.lastName = CopyBuilder(this.lastName);
+			copy.address = CopyBuilder(this.address);
+			copy.address2 = CopyBuilder(this.address2);
+			copy.city = CopyBuilder(this.city);
+			copy.state = CopyBuilder(this.state);
+			copy.zip = CopyBuilder(this.zip);
+			copy.country = CopyBuilder(this.country);
+			copy.email = CopyBuilder(this.email);
+			copy.fax = CopyBuilder(this.fax);
+			copy.phone = CopyBuilder(this.phone);
+			copy.subscriptionId = CopyBuilder(this.subscriptionId);
+			copy.scheduledBillingId = CopyBuilder(this.scheduledBillingId);
+			copy.walletEntryId = CopyBuilder(this.walletEntryId);
+			return copy;
+		}
+
+		private static TextBuilder CopyBuilder(TextBuilder source) {
+			TextBuilder builder = new TextBuilder();
+			builder.p(source.q());
+			return builder;
 		}
 
 		protected internal TextBuilder fullName = new TextBuilder();
