@@ -54,7 +54,7 @@ namespace PaymentGateway {
 				if (nameIndex == -1) { nameIndex = dn().IndexOf("NAME"); }
 				if (valueIndex == -1) { valueIndex = dn().IndexOf("VALUE"); }
 				if (nameIndex != -1) { names.dp(((XmlAttributeItem)dn().lK(nameIndex)).MZ()); }
-				if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)dn().lK(valueIndex)).MZ()); }
+				if (nameIndex != -1) { if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)dn().lK(valueIndex)).MZ()); } }
 			}
 
 		}
