@@ -138,6 +138,7 @@ namespace PaymentGateway {
 			} else {
 				pairs.j(new NamedValue(name, value));
 			}
+			this.LoadSpecialFields(pairs);
 			return result;
 		}
 
@@ -180,6 +181,7 @@ namespace PaymentGateway {
 			PropertyReader properties = new PropertyReader();
 			specialNames.@do();
 			specialValues.@do();
+			pairs.Clear();
 			this.SetDutyAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/DutyAmount"));
 			this.SetFreightAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/FreightAmount"));
 			this.SetTaxExempt(this.de(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxExempt")));
@@ -197,8 +199,7 @@ namespace PaymentGateway {
 					path.y(index);
 					path.e("]");
 					reader.dZ(path.q());
-					specialNames.dp(reader.@do());
-					specialValues.dp(reader.dC());
+					this.AddSpecialField(reader.@do(), reader.dC());
 					index++;
 				}
 			}
