@@ -7,7 +7,24 @@ namespace PaymentGateway {
 		private int regionCode;
 		private int countryCode;
 		public object Clone() {
-			return this.MemberwiseClone();
+			TransactionDetails c = new TransactionDetails();
+			c.typeId = this.typeId;
+			c.groupId = this.groupId;
+			c.regionCode = this.regionCode;
+			c.countryCode = this.countryCode;
+			c.SetFirstName(this.GetFirstName());
+			c.SetLastName(this.GetLastName());
+			c.SetCompany(this.GetCompany());
+			c.SetAddress(this.GetAddress());
+			c.SetAddress2(this.GetAddress2());
+			c.SetCity(this.GetCity());
+			c.SetState(this.GetState());
+			c.SetZip(this.GetZip());
+			c.SetCountry(this.GetCountry());
+			c.SetEmail(this.GetEmail());
+			c.SetFax(this.GetFax());
+			foreach (System.Collections.Generic.KeyValuePair<string, string> kv in this.roles) c.roles[kv.Key] = kv.Value;
+			return c;
 		}
 
 		private TextBuilder firstName = new TextBuilder();
