@@ -1750,6 +1750,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	UseFirstLevelLabels = true;
 	this.OutputBuffer.X();
 	this.BooleanLabels.X();
+	this.queryBuffer.X();
 	this.authBuffer.X();
 	proxyUser.X();
 	proxyPassword.X();
