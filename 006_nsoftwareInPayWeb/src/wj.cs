@@ -12,14 +12,15 @@ namespace PaymentGateway {
         }
         
         public override void h(byte[] data, int offset, int length) {
-            if (((length + this.position) > buffer.Length)) {
+            int end = buffer.Length;
+            if (length > 0) {
                 byte[] previous = new byte[buffer.Length];
                 sn.n(buffer, 0, previous, 0, buffer.Length);
-                buffer = new byte[length + this.position];
+                buffer = new byte[length + end];
                 sn.n(previous, 0, buffer, 0, previous.Length);
             }
             
-            sn.n(data, offset, buffer, this.position, length);
+            sn.n(data, offset, buffer, end, length);
         }
         
         public override int t() {
