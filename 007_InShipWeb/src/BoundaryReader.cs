@@ -148,7 +148,7 @@ namespace MimeCore {
 
       // when we can't look ahead anymore, we can simply read out the
       // remaining bytes in the array
-      if (!moreInput) {
+      if (!moreInput && readIndex != delimiterIndex) {
         return (readIndex >= dataEnd) ? -1 : buffer[readIndex++];
       }
       
@@ -176,9 +176,10 @@ namespace MimeCore {
     public override int Read (byte [] target, int offset, int count) {
       if (pendingError != null) throw pendingError;
       int copied;
-      if (!moreInput) {
+      if (!moreInput && readIndex != delimiterIndex) {
+        int limit = delimiterIndex < dataEnd ? delimiterIndex : dataEnd;
         // if the user wants to read more than we have, we'll just give them as much as we have
-        copied = count < (dataEnd - readIndex) ? count : (dataEnd - readIndex);
+        copied = count < (limit - readIndex) ? count : (limit - readIndex);
         // return -1 only if we have nothing left
         if (copied == 0) return -1;
         
