@@ -84,7 +84,14 @@ internal sealed class PostalAddress2 : ICloneable {
     return this;
   }
   public object Clone() {
-    return MemberwiseClone();
+    PostalAddress2 copy = new PostalAddress2();
+    copy.SetStreet( GetStreet() );
+    copy.SetUnit( GetUnit() );
+    copy.SetCity( GetCity() );
+    copy.SetProvince( GetProvince() );
+    copy.SetPostalCode( GetPostalCode() );
+    copy.SetCountry( GetCountry() );
+    return copy;
   }
 }
 }
