@@ -132,6 +132,22 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void FindLocations_ByCoordinates_SendsWholeLatitude()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<post-office-list xmlns=\"http://www.canadapost.ca/ws/postoffice\"></post-office-list>";
+                var engine = new PostOfficeLocator(null, new object());
+                Login(engine, server);
+                engine.SetUsername("45.4215,-75.6972");
+
+                engine.GetResponseText();
+
+                Assert.Contains("&latitude=45.4215&longitude=-75.6972", server.LastQuery);
+            }
+        }
+
+        [Fact]
         public void ErrorMessages_BecomeEngineError()
         {
             using (var server = new CarrierServer())

@@ -58,7 +58,7 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
 
       int comma = coordinates.ML( "," );
 
-      latitude.x( 0, comma - 1 );
+      latitude.x( 0, comma );
       latitude.d();
 
       longitude.w( comma + 1 );
@@ -153,6 +153,8 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
             throw new EngineException( 527, text.q() );
           }
           WarningText.n( text.q() );
+          postOffices.Add( office );
+          continue;
         }
         HttpSession detail = new HttpSession( null, new object() );
         detail.EZ();
