@@ -208,7 +208,11 @@ internal class PostalServiceClient : FlagValues {
 
   public void CheckErrors() {
     if( avi.LK( "/messages/message/description" ) ) {
-      HandleError( new EngineException( "" ) );
+      TextBuffer message = new TextBuffer();
+      message.A( Fv( "/messages/message/code" ) );
+      message.n( ": " );
+      message.n( Fv( "/messages/message/description" ) );
+      throw new EngineException( 527, message.q() );
     }
   }
   public void HandleError( EngineException error ) {
