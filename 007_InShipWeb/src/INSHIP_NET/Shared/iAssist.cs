@@ -151,7 +151,7 @@ internal class ShipmentRequest3 : PostalServiceClient{
 			buffer.A(references);
 			end=buffer.C(";",separator+1);
 		
-			if(separator<=0){
+			if(end<=0){
 				buffer.n(";");
 				end=0;
 				end=buffer.C(";",separator+1);
@@ -817,8 +817,8 @@ public int TransmitShipments(){
 	}else{
 		while(next>=0){
 		
-			if(previous+1<next-1){
-				buffer.x(previous+1,next-1);
+			if(previous+1<next){
+				buffer.x(previous+1,next);
 				writer.Ev("group-id",buffer.q());
 			}
 			
@@ -870,8 +870,8 @@ public int TransmitShipments(){
 		}else{
 			while(next>=0){
 			
-				if(previous+1<next-1){
-					buffer.x(previous+1,next-1);
+				if(previous+1<next){
+					buffer.x(previous+1,next);
 					writer.Ev("shipment-id",buffer.q());
 				}
 				
