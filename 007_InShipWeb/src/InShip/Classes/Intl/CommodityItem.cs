@@ -327,8 +327,33 @@ namespace MimeCore{
 		} // SetSku
 
 		public object Clone(){
-			return MemberwiseClone();
+			CommodityItem copy=(CommodityItem)MemberwiseClone();
+			copy.description=CopyBuffer(description);
+			copy.commodityCode=CopyBuffer(commodityCode);
+			copy.supplementalCode=CopyBuffer(supplementalCode);
+			copy.commodityName=CopyBuffer(commodityName);
+			copy.hsTariffCode=CopyBuffer(hsTariffCode);
+			copy.countryOfOrigin=CopyBuffer(countryOfOrigin);
+			copy.customsNotes=CopyBuffer(customsNotes);
+			copy.lineNotes=CopyBuffer(lineNotes);
+			copy.lineReference=CopyBuffer(lineReference);
+			copy.provinceOfOrigin=CopyBuffer(provinceOfOrigin);
+			copy.packagingType=CopyBuffer(packagingType);
+			copy.unitOfMeasure=CopyBuffer(unitOfMeasure);
+			copy.commodityClass=CopyBuffer(commodityClass);
+			copy.sku=CopyBuffer(sku);
+			copy.unitValue=CopyBuffer(unitValue);
+			copy.customsDuty=CopyBuffer(customsDuty);
+			copy.importerReference=CopyBuffer(importerReference);
+			copy.unitWeight=CopyBuffer(unitWeight);
+			return copy;
 		} // Clone
+
+		private static TextBuffer CopyBuffer(TextBuffer source){
+			TextBuffer copy=new TextBuffer();
+			copy.A(source.q());
+			return copy;
+		} // CopyBuffer
 
 		#endregion
 	}
