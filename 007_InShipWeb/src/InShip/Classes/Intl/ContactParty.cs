@@ -75,7 +75,7 @@ namespace MimeCore{
 		} // Reset
 
 		public object Clone(){
-			return MemberwiseClone();
+			return new ContactParty(GetName(),GetAddress(),GetCity(),GetQuantity(),GetPhone());
 		} // Clone
 
 		#endregion
