@@ -167,8 +167,26 @@ namespace MimeCore{
 		}
 		
 		public object Clone(){
-			return MemberwiseClone();
+			DropoffSchedule copy=(DropoffSchedule)MemberwiseClone();
+			copy.label=new TextBuffer();
+			copy.label.A(label.q());
+			copy.normalDropoffs=CopyDropoffs(normalDropoffs);
+			copy.effectiveDropoffs=CopyDropoffs(effectiveDropoffs);
+			copy.exceptionalDropoffs=CopyDropoffs(exceptionalDropoffs);
+			return copy;
 		} // Clone
+
+		private static ObjectList CopyDropoffs(ObjectList source){
+			ObjectList result=new ObjectList();
+			for (int i=0;i<source.H();++i) {
+				LabelPair from=(LabelPair)source.Z(i);
+				LabelPair entry=new LabelPair();
+				entry.SetLabel(from.GetLabel());
+				entry.SetLabelValue(from.GetLabelValue());
+				result.Add(entry);
+			}
+			return result;
+		} // CopyDropoffs
 		
 		#endregion
 	}
