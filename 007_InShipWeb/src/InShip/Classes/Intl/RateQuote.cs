@@ -89,7 +89,9 @@ namespace MimeCore{
 		} // Reset
 
 		public object Clone(){
-			return MemberwiseClone();
+			RateQuote copy=new RateQuote(serviceName.q(),baseRate.q(),surcharge.q(),weight,currency.q(),pieces);
+			copy.description.A(description.q());
+			return copy;
 		} // Clone
 
 		#endregion
