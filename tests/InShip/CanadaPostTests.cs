@@ -97,6 +97,24 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void ReferenceTracking_SendsShipperCustomerNumber()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<tracking-summary xmlns=\"http://www.canadapost.ca/ws/track\"></tracking-summary>";
+                var engine = new TrackingRequest(null, new object());
+                Login(engine, server);
+                engine.SetTrackingMode(2);
+                engine.ExecuteGet("0001234567");   // ShipperAccountNumber
+
+                engine.PrepareTrackingRequest("REF-88");
+
+                Assert.Equal("/vis/track/ref/summary", server.LastPath);
+                Assert.Contains("customerNumber=0001234567", server.LastQuery);
+            }
+        }
+
+        [Fact]
         public void FindLocations_ByPostalCode_OfficesParsed()
         {
             using (var server = new CarrierServer())

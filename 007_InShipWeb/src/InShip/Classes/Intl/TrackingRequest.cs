@@ -141,7 +141,7 @@ namespace MimeCore{
 				
 				if (((LicenseChecker)this).Lv(customerNumber.q())>0) {
 					url.n("&customerNumber=");
-					url.n(Config.Lw());
+					url.n(customerNumber.q());
 				}
 				
 				if (destinationPostalCode.H()>0) {
