@@ -170,7 +170,7 @@ namespace nsoftware.InShip {
 
 			MimeCore.ObjectList newList = new MimeCore.ObjectList();
 			for (int i = 0; i < Count; i++) {
-				newList.Add(this[i].Clone());
+				newList.Add(UnwrapHelper(this[i].Clone()));
 			}
 			return new CommercialInvoiceDetailList(newList, readOnly);
 		}
