@@ -423,6 +423,7 @@ namespace MimeCore
 				this.SetFileName("");
 				this.TransferEncoding = "";
 				ContentType = "";
+				this.TextContent = "";
 			}
 			if (this.TransferEncoding.Length == 0 && ContentType.Length == 0) 
 			{
