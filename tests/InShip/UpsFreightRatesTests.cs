@@ -52,5 +52,28 @@ namespace Tests.InShip
                 Assert.Contains("Code: [9369054]", engine.Config("Warning"));
             }
         }
+
+        [Fact]
+        public void Reset_DropsEarlierEmailNotifications()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<freightRate:FreightRateResponse xmlns:freightRate=\"http://www.ups.com/XMLSchema/XOLTWS/FreightRate/v1.0\">" +
+                    "</freightRate:FreightRateResponse></soapenv:Body></soapenv:Envelope>";
+                var engine = new FreightRateClient(null, new object());
+                engine.GetCredentials().Add(new StatusRecord(1, "dock@example.com"));
+                engine.Reset();
+                var account = new CookieEntry();
+                account.SetName("ACCESSKEY1");
+                account.SetCookiePath(server.Url + "FreightRate");
+                engine.SetCredentials(account);
+
+                engine.GetShipToAddress();
+
+                Assert.Equal("/FreightRate", server.LastPath);
+                Assert.DoesNotContain("dock@example.com", server.LastBody);
+            }
+        }
     }
 }

@@ -337,6 +337,7 @@ namespace MimeCore
 		{
 			this.rateItems.Clear();
 			this.commodities.Clear();
+			this.specialServices.Clear();
 			this.billableWeight.y();
 			this.totalCharge.y();
 			this.CodAmount.y();
@@ -361,6 +362,7 @@ namespace MimeCore
 			this.codRemitToAddress3.A("");
 			this.codRemitToTown.A("");
 			this.handlingCharge.A("");
+			this.shipDate.A("");
 			this.hazMatContactName.A("");
 			this.hazMatContactPhone.A("");
 			base.Warnings.A("");
