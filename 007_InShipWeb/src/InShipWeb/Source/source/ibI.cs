@@ -680,6 +680,8 @@ namespace MimeCore
 			state.Clear();
 			postalCode.Clear();
 			name.Clear();
+			phone.Clear();
+			taxId.Clear();
 		}
 
 		public object Clone()
