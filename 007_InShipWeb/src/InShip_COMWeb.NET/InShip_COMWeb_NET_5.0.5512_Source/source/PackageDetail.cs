@@ -304,7 +304,7 @@ namespace nsoftware.InShip {
 			}
 			set {
 				try {
-					obj.SetReference(  value);
+					obj.SetPortOfExit(  value);
 				} catch (MimeCore.EngineException ex) {
 					throw new InShipException(ex);
 				}
