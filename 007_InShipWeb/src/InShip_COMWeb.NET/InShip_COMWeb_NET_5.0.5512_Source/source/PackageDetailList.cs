@@ -119,7 +119,7 @@ namespace nsoftware.InShip {
 			{
 				ObjectList rtn = new ObjectList();
 				for (int i = 0; i < Count; i++) {
-					rtn.Add( this[i].Clone() );
+					rtn.Add( UnwrapHelper(this[i].Clone()) );
 				}
 				return new PackageDetailList (rtn, readOnly);
 			}
