@@ -77,27 +77,27 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.A(value);
-            if (!buffer.MG("PRIORITY_OVERNIGHT")) return 10;
-            if (!buffer.MG("STANDARD_OVERNIGHT")) return 11;
-            if (!buffer.MG("FIRST_OVERNIGHT")) return 12;
-            if (!buffer.MG("FEDEX_2_DAY")) return 13;
-            if (!buffer.MG("FEDEX_2_DAY_AM")) return 27;
-            if (!buffer.MG("FEDEX_EXPRESS_SAVER")) return 14;
-            if (!buffer.MG("FEDEX_GROUND")) return 15;
-            if (!buffer.MG("GROUND_HOME_DELIVERY")) return 16;
-            if (!buffer.MG("FEDEX_1_DAY_FREIGHT")) return 17;
-            if (!buffer.MG("FEDEX_2_DAY_FREIGHT")) return 18;
-            if (!buffer.MG("FEDEX_3_DAY_FREIGHT")) return 19;
-            if (!buffer.MG("INTERNATIONAL_PRIORITY")) return 20;
-            if (!buffer.MG("INTERNATIONAL_ECONOMY")) return 21;
-            if (!buffer.MG("INTERNATIONAL_FIRST")) return 22;
-            if (!buffer.MG("INTERNATIONAL_PRIORITY_FREIGHT")) return 23;
-            if (!buffer.MG("INTERNATIONAL_ECONOMY_FREIGHT")) return 24;
-            if (!buffer.MG("EUROPE_FIRST_INTERNATIONAL_PRIORITY")) return 25;
-            if (!buffer.MG("FEDEX_SMART_POST")) return 26;
-            if (!buffer.MG("FEDEX_FIRST_FREIGHT")) return 28;
-            if (!buffer.MG("FEDEX_FREIGHT_ECONOMY")) return 30;
-            if (!buffer.MG("FEDEX_FREIGHT_PRIORITY")) return 31;
+            if (buffer.MG("PRIORITY_OVERNIGHT")) return 10;
+            if (buffer.MG("STANDARD_OVERNIGHT")) return 11;
+            if (buffer.MG("FIRST_OVERNIGHT")) return 12;
+            if (buffer.MG("FEDEX_2_DAY")) return 13;
+            if (buffer.MG("FEDEX_2_DAY_AM")) return 27;
+            if (buffer.MG("FEDEX_EXPRESS_SAVER")) return 14;
+            if (buffer.MG("FEDEX_GROUND")) return 15;
+            if (buffer.MG("GROUND_HOME_DELIVERY")) return 16;
+            if (buffer.MG("FEDEX_1_DAY_FREIGHT")) return 17;
+            if (buffer.MG("FEDEX_2_DAY_FREIGHT")) return 18;
+            if (buffer.MG("FEDEX_3_DAY_FREIGHT")) return 19;
+            if (buffer.MG("INTERNATIONAL_PRIORITY")) return 20;
+            if (buffer.MG("INTERNATIONAL_ECONOMY")) return 21;
+            if (buffer.MG("INTERNATIONAL_FIRST")) return 22;
+            if (buffer.MG("INTERNATIONAL_PRIORITY_FREIGHT")) return 23;
+            if (buffer.MG("INTERNATIONAL_ECONOMY_FREIGHT")) return 24;
+            if (buffer.MG("EUROPE_FIRST_INTERNATIONAL_PRIORITY")) return 25;
+            if (buffer.MG("SMART_POST")) return 26;
+            if (buffer.MG("FEDEX_FIRST_FREIGHT")) return 28;
+            if (buffer.MG("FEDEX_FREIGHT_ECONOMY")) return 30;
+            if (buffer.MG("FEDEX_FREIGHT_PRIORITY")) return 31;
             return 0;
         }
         public static string PackagingTypeName(int value)
@@ -264,7 +264,7 @@ namespace MimeCore
                 case 2:
                     return "NOT_SOLD";
                 case 3:
-                    return "PERSONAL_EFFECTS ";
+                    return "PERSONAL_EFFECTS";
                 case 6:
                     return "REPAIR_AND_RETURN";
                 case 7:
@@ -290,7 +290,7 @@ namespace MimeCore
                 case 5:
                     return "CIF_OR_CIP";
                 case 8:
-                    return "DDP ";
+                    return "DDP";
                 case 9:
                     return "DDU";
                 case 12:
@@ -831,7 +831,7 @@ namespace MimeCore
                 case 1:
                     return "CERTIFICATE_OF_ORIGIN";
                 case 0:
-                    return "COMMERCIAL_INVOICE ";
+                    return "COMMERCIAL_INVOICE";
                 case 2:
                     return "NAFTA_CERTIFICATE_OF_ORIGIN";
                 case 3:

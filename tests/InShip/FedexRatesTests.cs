@@ -73,5 +73,32 @@ namespace Tests.InShip
                 Assert.Equal("53.50", services[1].AccountNetCharge);
             }
         }
+
+        [Fact]
+        public void Rate_ServiceTypeReadFromTheServiceName()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v10:RateReply xmlns:v10=\"http://fedex.com/ws/rate/v10\"><v10:HighestSeverity>SUCCESS</v10:HighestSeverity>" +
+                    Detail("FEDEX_GROUND", "9.80", "1.20", "11.00") + Detail("SMART_POST", "6.10", "0.40", "6.50") +
+                    "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new RateRequestBuilder2(null, new object());
+                var account = new ShipmentRecord();
+                account.SetAddress1(server.Url + "web-services");
+                account.SetCompany("DEVKEY1");
+                account.SetEmail("secret");
+                account.SetName("510087000");
+                account.SetPhone("118000000");
+                engine.SetClientAccount(account);
+                engine.packages.Add(new ExportRecord());
+
+                engine.IsCertify();
+
+                var services = new ServiceDetailList(engine.RateReplies, true);
+                Assert.Equal(ServiceTypes.stFedExGround, services[0].ServiceType);
+                Assert.Equal(ServiceTypes.stFedExSmartPost, services[1].ServiceType);
+            }
+        }
     }
 }
