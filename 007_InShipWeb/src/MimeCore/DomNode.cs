@@ -48,7 +48,6 @@ internal sealed class DomNode : MimeEntity {
 		}
 	}
 
-	[MethodImpl(MethodImplOptions.Synchronized)]
 	public string GetPath() {
 		string path = "";
 		if (this.parent != null) {
@@ -233,7 +232,10 @@ internal sealed class DomNode : MimeEntity {
 	public void SetText(string text) { this.textBuffer.w(0); this.textBuffer.A(text); }
 
 	public override object Clone() {
-		return MemberwiseClone();
+		DomNode copy = (DomNode)MemberwiseClone();
+		copy.textBuffer = new RequestBuilder();
+		copy.textBuffer.A(this.GetText());
+		return copy;
 	}
 
 }
