@@ -511,6 +511,9 @@ namespace MimeCore {
                     case "User-Agent":
                         request.UserAgent = entry.S();
                         continue;
+                    case "Range":
+                        this.AddRangeHeader(request, range);
+                        continue;
                 }
                 request.Headers[entry.A()] = entry.S();
             }
@@ -699,6 +702,21 @@ namespace MimeCore {
                 }
                 finally {
                     this.CheckResponseStatus();
+                }
+            }
+        }
+        private void AddRangeHeader(System.Net.HttpWebRequest request, string value) {
+            foreach (string part in value.Split(',')) {
+                string spec = part.Trim();
+                int dash = spec.IndexOf('-');
+                if (dash == 0) {
+                    request.AddRange(-long.Parse(spec.Substring(1).Trim()));
+                }
+                else if (dash == spec.Length - 1) {
+                    request.AddRange(long.Parse(spec.Substring(0, dash).Trim()));
+                }
+                else {
+                    request.AddRange(long.Parse(spec.Substring(0, dash).Trim()), long.Parse(spec.Substring(dash + 1).Trim()));
                 }
             }
         }
