@@ -213,7 +213,7 @@ namespace MimeCore {
         writer.Ev("RequiredLocationAttributes", "NOTARY_SERVICES");
       }
       if ((flags & 4096) != 0) {
-        writer.Ev("RequiredLocationAttributes", "OBSERVES_DAY_LIGHT_SAVINGS_TIMES");
+        writer.Ev("RequiredLocationAttributes", "OBSERVES_DAY_LIGHT_SAVING_TIMES");
       }
       if ((flags & 8192) != 0) {
         writer.Ev("RequiredLocationAttributes", "OPEN_TWENTY_FOUR_HOURS");
@@ -222,7 +222,7 @@ namespace MimeCore {
         writer.Ev("RequiredLocationAttributes", "PACK_AND_SHIP");
       }
       if ((flags & 16384) != 0) {
-        writer.Ev("RequiredLocationAttributes", "");
+        writer.Ev("RequiredLocationAttributes", "PACKAGING_SUPPLIES");
       }
       if ((flags & 65536) != 0) {
         writer.Ev("RequiredLocationAttributes", "PASSPORT_PHOTO_SERVICES");
