@@ -264,7 +264,25 @@ namespace MimeCore
   }
   public object Clone()
   {
-    return MemberwiseClone();
+    PackageLineItem copy = (PackageLineItem)MemberwiseClone();
+    copy.description = CopyBuffer(description);
+    copy.content = CopyBuffer(content);
+    copy.reference = CopyBuffer(reference);
+    copy.units = CopyBuffer(units);
+    copy.packageType = CopyBuffer(packageType);
+    copy.unitOfMeasure = CopyBuffer(unitOfMeasure);
+    copy.quantityText = CopyBuffer(quantityText);
+    copy.unitPrice = CopyBuffer(unitPrice);
+    copy.customsValue = CopyBuffer(customsValue);
+    copy.dimensionsText = CopyBuffer(dimensionsText);
+    copy.insuredValue = CopyBuffer(insuredValue);
+    return copy;
+  }
+  private static TextBuffer CopyBuffer(TextBuffer source)
+  {
+    TextBuffer copy = new TextBuffer();
+    copy.A(source.q());
+    return copy;
   }
     }
 }
