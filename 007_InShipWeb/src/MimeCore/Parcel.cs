@@ -94,7 +94,13 @@ internal sealed class Parcel
 
   {
 
-    return MemberwiseClone();
+    Parcel copy = (Parcel)MemberwiseClone();
+
+    copy.description = new TextBuffer();
+
+    copy.description.Assign(this.description.GetText());
+
+    return copy;
 
   }
 
