@@ -180,5 +180,32 @@ namespace Tests.InShip
                 Assert.Equal("004: No Pin History", ex.GetMessage());
             }
         }
+
+        [Fact]
+        public void PriceQuote_OptionPricesCountAsSurcharges()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody =
+                    "<price-quotes xmlns=\"http://www.canadapost.ca/ws/ship/rate-v3\">" +
+                    "<price-quote><service-code>DOM.EP</service-code><service-name>Expedited Parcel</service-name>" +
+                    "<price-details><base>10.00</base><due>13.55</due><options>" +
+                    "<option><option-code>SO</option-code><option-price>1.50</option-price></option>" +
+                    "<option><option-code>COV</option-code><option-price>0.75</option-price></option></options></price-details></price-quote>" +
+                    "</price-quotes>";
+                var engine = new RateQuoteRequest(null, new object());
+                Login(engine, server);
+                var sender = new PostalAddress2(); sender.SetPostalCode("K1A0B1");
+                var recipient = new PostalAddress2(); recipient.SetPostalCode("M5V3L9"); recipient.SetCountry("CA");
+                engine.SetSender(sender);
+                engine.SetRecipient(recipient);
+                engine.GetResponseText().Add(new ExportRecord(0, "1.5"));
+
+                engine.GetFormattedError();
+
+                var quotes = new ServiceDetailList(engine.GetRequestText(), true);
+                Assert.Equal("2.25", quotes[0].AccountTotalSurcharge);
+            }
+        }
     }
 }

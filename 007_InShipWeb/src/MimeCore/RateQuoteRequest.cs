@@ -666,21 +666,11 @@ RateQuoteRequest:PostalServiceClient
   */
 
 
-    if(Len(Config.GetContractId()) > 0)
+    tag.Assign("/price-quotes/price-quote[");
 
-    {
+    tag.AppendNumber(index+1);
 
-    tag.Assign("/shipment-price/priced-options/priced-option[");
-
-    }
-
-    else
-
-    {
-
-    tag.Assign("/non-contract-shipment-receipt/priced-options/priced-option[");
-
-    }
+    tag.Append("]/price-details/options/option[");
 
 
     tag.AppendNumber(position);
@@ -722,21 +712,11 @@ RateQuoteRequest:PostalServiceClient
 
 
 
-    if(Len(Config.GetContractId()) > 0)
+    tag.Assign("/price-quotes/price-quote[");
 
-    {
+    tag.AppendNumber(index+1);
 
-    tag.Assign("/shipment-price/priced-options/priced-option[");
-
-    }
-
-    else
-
-    {
-
-    tag.Assign("/non-contract-shipment-receipt/priced-options/priced-option[");
-
-    }
+    tag.Append("]/price-details/options/option[");
 
 
     tag.AppendNumber(position);
