@@ -595,7 +595,7 @@ namespace MimeCore
 						aggregate.n("</ServiceAggregate>");
 					}
 					else {
-						this.j(this.GetPackageCount(), aggregate, this.T(this.GetPackageCount(), "RateReplyDetails", i + 1));
+						this.j(this.GetPackageCount(), aggregate, this.T(this.GetPackageCount(), "RateReplyDetails", i + 1) - 1);
 					}
 					rate.Fy(aggregate.q());
 					RateReplies.Add(rate);
