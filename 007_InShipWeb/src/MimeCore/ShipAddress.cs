@@ -37,7 +37,14 @@ public string Fx() {return stateProvinceCode.q();}  // Server (a URL, or a DAZzl
 
 public void Reset() {city.y(); countryCode.y(); stateProvinceCode.y(); postalCode.y();}
 
-public object Clone() {return MemberwiseClone();}
+public object Clone() {
+ShipAddress copy = new ShipAddress();
+copy.SetCity(GetCity());
+copy.SetCountryCode(GetCountryCode());
+copy.SetStateProvinceCode(GetStateProvinceCode());
+copy.SetPostalCode(GetPostalCode());
+return copy;
+}
 
 }
 }
