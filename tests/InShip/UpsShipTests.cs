@@ -140,5 +140,30 @@ namespace Tests.InShip
                 Assert.Contains("<ReferenceNumber>\r\n<Code>PO</Code>", server.LastBody);
             }
         }
+
+        [Fact]
+        public void CancelPickup_RequestWellFormedAndCarrierFaultBecomesError()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><soapenv:Fault>" +
+                    "<faultcode>Client</faultcode><detail><err:Errors xmlns:err=\"http://www.ups.com/XMLSchema/XOLTWS/Error/v1.1\"><err:ErrorDetail>" +
+                    "<err:Severity>Hard</err:Severity><err:PrimaryErrorCode><err:Code>9510113</err:Code><err:Description>Invalid PRN</err:Description>" +
+                    "</err:PrimaryErrorCode></err:ErrorDetail></err:Errors></detail></soapenv:Fault></soapenv:Body></soapenv:Envelope>";
+                var engine = new ShipmentClient(null, new object());
+                engine.Reset();
+                var account = new CookieEntry();
+                account.SetName("ACCESSKEY1");
+                account.SetExpires("upsuser");
+                account.SetDomain("secret");
+                account.SetCookiePath(server.Url + "Pickup");
+                engine.SetCredentials(account);
+
+                var ex = Assert.Throws<EngineException>(() => engine.CancelPickup("2929602E9CP"));
+                Assert.Contains("[9510113] Invalid PRN", ex.Message);
+                Assert.Contains("<PRN>2929602E9CP</PRN>", server.LastBody);
+                Assert.NotNull(System.Xml.Linq.XDocument.Parse(server.LastBody));
+            }
+        }
     }
 }

@@ -1156,9 +1156,9 @@ internal class ShipmentClient : UpsRequest {
 		writer.Append("</Request>\r\n");
 		writer.AddElement("CancelBy", "02");
 		writer.AddElement("PRN", prn);
-		writer.Append("</PickupCancelRequest>\r\n");
+		this.WriteRequestFooter(writer, "PickupCancelRequest");
 		this.ProcessRequest(writer.GetText());
-		this.ParseErrors("/Envelope/Body/PickupCancelResponse/Response/");
+		this.ParseErrors("/Envelope/Body/Fault/detail/Errors/");
 	}
 
 	public string GetAccessLicenseNumber() {
