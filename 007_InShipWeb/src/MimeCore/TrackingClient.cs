@@ -144,14 +144,14 @@ namespace MimeCore
   {
     return MO(NotificationReplyPath(), path);
   }
-  private int CountOtherIdentifiers()
+  private int CountOtherIdentifiers(int detail)
   {
-    int identifiersPosition = T(TrackReplyPath(), "TrackDetails", GetShipDate() + 1) + 1;
+    int identifiersPosition = T(TrackReplyPath(), "TrackDetails", detail + 1) + 1;
     return K(TrackReplyPath(), "OtherIdentifiers", identifiersPosition - 1);
   }
-  private string GetOtherIdentifierValue(string path, int index)
+  private string GetOtherIdentifierValue(string path, int index, int detail)
   {
-    int detailPosition = T(TrackReplyPath(), "TrackDetails", GetShipDate() + 1);
+    int detailPosition = T(TrackReplyPath(), "TrackDetails", detail + 1);
     avi.LT(TrackReplyPath());
     return j(TrackReplyPath(), detailPosition - 1, d(TrackReplyPath(), detailPosition, "OtherIdentifiers", index + 1) - 1, path);
   }
@@ -186,12 +186,12 @@ namespace MimeCore
       statusDescriptions.I(detail, S(replyPath, detailOffset, "/StatusDescription"));
       packageWeights.I(detail, S(replyPath, detailOffset, "/PackageWeight/Value"));
       TextBuffer identifiers = new TextBuffer();
-      for (int index = 0; index < CountOtherIdentifiers(); index++)
+      for (int index = 0; index < CountOtherIdentifiers(detail); index++)
       {
-        identifiers.n(this.GetOtherIdentifierValue("/Type", index));
+        identifiers.n(this.GetOtherIdentifierValue("/Type", index, detail));
         identifiers.n(": ");
-        identifiers.n(this.GetOtherIdentifierValue("/Value", index));
-        if (index < CountOtherIdentifiers() - 1)
+        identifiers.n(this.GetOtherIdentifierValue("/Value", index, detail));
+        if (index < CountOtherIdentifiers(detail) - 1)
         {
           identifiers.n("; ");
         }
