@@ -42,7 +42,10 @@ namespace MimeCore
   }
   public System.Object Clone()
   {
-    return MemberwiseClone();
+    TrackingOption copy = (TrackingOption)MemberwiseClone();
+    copy.optionText = new TextBuffer();
+    copy.optionText.A(optionText.q());
+    return copy;
   }
     }
 }
