@@ -41,6 +41,8 @@ namespace MimeCore
     postalCode.y();
     email.y();
     note.y();
+    phone.y();
+    referenceText.y();
     primaryAddress.Fq();
     secondaryAddress.Fq();
     primaryContact.ClearAll();
