@@ -54,5 +54,30 @@ namespace Tests.InShip
                 Assert.Equal("UPS GROUND", engine.GetShipFromCity());
             }
         }
+
+        [Fact]
+        public void Track_EachPackageKeepsItsOwnSigner()
+        {
+            using (var server = new CarrierServer())
+            {
+                Func<string, string, string> package = (number, signer) => "<trk:Package><trk:TrackingNumber>" + number + "</trk:TrackingNumber>" +
+                    "<trk:Activity><trk:ActivityLocation><trk:SignedForByName>" + signer + "</trk:SignedForByName></trk:ActivityLocation>" +
+                    "<trk:Status><trk:Description>DELIVERED</trk:Description><trk:Code>KB</trk:Code></trk:Status></trk:Activity></trk:Package>";
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<trk:TrackResponse xmlns:trk=\"http://www.ups.com/XMLSchema/XOLTWS/Track/v2.0\"><trk:Shipment>" +
+                    package("1Z12345E0205271688", "SMITH") + package("1Z12345E0205271699", "JONES") +
+                    "</trk:Shipment></trk:TrackResponse></soapenv:Body></soapenv:Envelope>";
+                var engine = new TrackingService(null, new object());
+                var account = new CookieEntry();
+                account.SetCookiePath(server.Url + "Track");
+                engine.SetCredentials(account);
+
+                engine.GetServiceCode("1Z12345E0205271688");
+                engine.GetTypeLabel(1);
+
+                Assert.Equal("1Z12345E0205271699", engine.GetShipToPostalCode());
+                Assert.Equal("JONES", engine.GetShipToName());
+            }
+        }
     }
 }

@@ -267,13 +267,13 @@ private string GetReferenceValue(string field, int referenceIndex, int packageNu
   return j(path.q(), package - 1, d(path.q(), package, "ReferenceNumber", referenceIndex + 1) - 1, field);
 }
 
-private string GetActivityValue(string field, int activity) {
+private string GetActivityValue(string field, int activity, int packageNumber) {
   TextBuffer path = new TextBuffer();
   path.A(GetResponseRoot());
   path.n("Shipment[");
   path.j(shipmentIndex + 1);
   path.n("]/");
-  int package = T(path.q(), "Package", GetCredentials() + 1);
+  int package = T(path.q(), "Package", packageNumber + 1);
   TraceLog.LT(path.q());
   TextBuffer trace = new TextBuffer();
   trace.A("[");
@@ -331,7 +331,7 @@ private void LoadPackages(TextBuffer path) {
       returnCountryCodes.I(i, K(path.q(), package, address, "/Address/CountryCode"));
       returnStates.I(i, K(path.q(), package, address, "/Address/StateProvinceCode"));
       returnZipCodes.I(i, K(path.q(), package, address, "/Address/PostalCode"));
-      int current = T(path.q(), "Package", GetCredentials() + 1) - 1;
+      int current = T(path.q(), "Package", i + 1) - 1;
       int activity = d(path.q(), current, "Activity", 1) - 1;
       int signatureDocument = FindIndexInPath(path.q(), current + 1, activity + 1, "Document", "01") - 1;
       int podDocument = FindIndexInPath(path.q(), current + 1, activity + 1, "Document", "02") - 1;
@@ -348,14 +348,16 @@ private void LoadPackages(TextBuffer path) {
       returnCountryCodes.I(i, GetPackageValue("/ReturnTo/Address/CountryCode", i));
       returnStates.I(i, GetPackageValue("/ReturnTo/Address/StateProvinceCode", i));
       returnZipCodes.I(i, GetPackageValue("/ReturnTo/Address/PostalCode", i));
-      signatureImages.I(i, GetActivityValue("/ActivityLocation/SignatureImage/GraphicImage", 0));
-      podImages.I(i, GetActivityValue("/ActivityLocation/PODLetter/HTMLImage", 0));
+      signatureImages.I(i, GetActivityValue("/ActivityLocation/SignatureImage/GraphicImage", 0, i));
+      podImages.I(i, GetActivityValue("/ActivityLocation/PODLetter/HTMLImage", 0, i));
     }
-    signedForByNames.I(i, GetActivityValue("/ActivityLocation/SignedForByName", 0));
+    signedForByNames.I(i, GetActivityValue("/ActivityLocation/SignedForByName", 0, i));
     trackingNumbers.I(i, GetPackageValue("/TrackingNumber", i));
     packageWeights.I(i, GetPackageValue("/PackageWeight/Weight", i));
-    path.n("Package");
-    int referenceCount = MM(path.q(), "ReferenceNumber");
+    TextBuffer packagePath = new TextBuffer();
+    packagePath.A(path.q());
+    packagePath.n("Package");
+    int referenceCount = MM(packagePath.q(), "ReferenceNumber");
     TextBuffer references = new TextBuffer();
     int k = 0;
     while (k < referenceCount) {
