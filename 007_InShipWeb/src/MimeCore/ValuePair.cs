@@ -35,7 +35,10 @@ namespace MimeCore
   }
   public System.Object Clone()
   {
-    return MemberwiseClone();
+    ValuePair copy = new ValuePair();
+    copy.SetFirstValue(GetFirstValue());
+    copy.SetSecondValue(GetSecondValue());
+    return copy;
   }
     }
 }
