@@ -467,7 +467,7 @@ internal sealed  class MimeMessageBuilder : ClientBase {
       HeaderField header = (HeaderField) headers.w (i);
       header.ME (HeaderCodec.w (header.S()));
     }
-    int end = parts.H()-1;
+    int end = parts.H();
     if (part == rootPart) {
       end = -1;
     }
