@@ -71,5 +71,30 @@ namespace Tests.InShip
                 File.Delete(labelFile);
             }
         }
+
+        [Fact]
+        public void Dazzle_LabelFileIsWellFormedXml()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "dazzle-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var engine = new PostageLabelRequest(null, new object());
+                var account = new ShipAddress();
+                account.SetStateProvinceCode(file);
+                engine.SetSettings(account);
+                ((PostageApiClient)engine).SetPostageProvider(1);
+                engine.Recipient = new ContactDetail { FirstName = "Marc", LastName = "Roy" }.Unwrap();
+                engine.Errors.Clear();
+                engine.Errors.Add(new ExportRecord());
+
+                engine.RequestPostage();
+
+                Assert.Equal("1", System.Xml.Linq.XDocument.Load(file).Root.Element("Package").Attribute("ID").Value);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

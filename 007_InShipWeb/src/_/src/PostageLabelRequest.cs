@@ -859,7 +859,7 @@ namespace MimeCore {
             outputFile.x(0, outputFile.ML(".xml"));
             outputFile.n(".out.xml");
             writer.n(outputFile.q());
-            writer.n("\" SkipUnverified=\"NO\" AutoClose=\"YES\" AutoPrintCustomsForms=\"YES\">\r\n<Package ID=1>\r\n");
+            writer.n("\" SkipUnverified=\"NO\" AutoClose=\"YES\" AutoPrintCustomsForms=\"YES\">\r\n<Package ID=\"1\">\r\n");
             int i;
             CommodityItem item;
             TextBuffer key;

@@ -959,7 +959,7 @@ sealed class PostageLabelService : LabelRequest
 		outputFile.Slice(0,outputFile.IndexOf(".xml"));
 		outputFile.Append(".out.xml");
 		writer.Append(outputFile.GetText());
-		writer.Append("\" SkipUnverified=\"NO\" AutoClose=\"YES\" AutoPrintCustomsForms=\"YES\">\r\n<Package ID=1>\r\n");
+		writer.Append("\" SkipUnverified=\"NO\" AutoClose=\"YES\" AutoPrintCustomsForms=\"YES\">\r\n<Package ID=\"1\">\r\n");
 		switch(this.serviceType)
 		{
 		case 0:
