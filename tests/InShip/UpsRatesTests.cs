@@ -137,6 +137,23 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void TimeInTransit_CandidateAddressesListed()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = Soap + "<tnt:TimeInTransitResponse xmlns:tnt=\"http://www.ups.com/XMLSchema/XOLTWS/tnt/v1.0\">" +
+                    "<tnt:CandidateResponse><tnt:ShipToList><tnt:Candidate><tnt:AddressKeyFormat><tnt:PoliticalDivision2>SPRINGFIELD</tnt:PoliticalDivision2>" +
+                    "<tnt:PoliticalDivision1>IL</tnt:PoliticalDivision1></tnt:AddressKeyFormat></tnt:Candidate></tnt:ShipToList>" +
+                    "</tnt:CandidateResponse></tnt:TimeInTransitResponse>" + SoapEnd;
+                var engine = NewEngine(server, "TimeInTransit");
+
+                engine.GetShipToPostalCode();
+
+                Assert.Equal("SPRINGFIELD, IL", engine.GetRawPayload());
+            }
+        }
+
+        [Fact]
         public void Rate_CarrierFaultBecomesError()
         {
             using (var server = new CarrierServer())

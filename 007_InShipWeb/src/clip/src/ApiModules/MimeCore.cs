@@ -448,16 +448,16 @@ namespace MimeCore
 
 			if (UseSoap)
 			{
-				int responseCount = MM("/TimeInTransitResponse", "CandidateResponse");
+				int responseCount = MM("/Envelope/Body/TimeInTransitResponse", "CandidateResponse");
 				if (responseCount > 0)
 				{
-					int candidateCount = MM("/TimeInTransitResponse/CandidateResponse/ShipToList", "Candidate");
+					int candidateCount = MM("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipToList", "Candidate");
 					if (candidateCount > 0)
 					{
 						candidates.A("");
 						try
 						{
-							MF("/TimeInTransitResponse/CandidateResponse/ShipToList/", candidates);
+							MF("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipToList/", candidates);
 						}
 						catch (EngineException)
 						{
@@ -465,13 +465,13 @@ namespace MimeCore
 						recipientCandidates.A(candidates.q());
 					}
 
-					candidateCount = MM("/TimeInTransitResponse/CandidateResponse/ShipFromList", "Candidate");
+					candidateCount = MM("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipFromList", "Candidate");
 					if (candidateCount > 0)
 					{
 						candidates.A("");
 						try
 						{
-							MF("/TimeInTransitResponse/CandidateResponse/ShipFromList/", candidates);
+							MF("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipFromList/", candidates);
 						}
 						catch (EngineException)
 						{
