@@ -58,7 +58,12 @@ namespace MimeCore {
         }        public int CompareText(string first, string second) {
             return first.Equals(second) ? 0 : -1;
         }        public object Clone() {
-            return MemberwiseClone();
+            CarrierInfo copy = (CarrierInfo)MemberwiseClone();
+            copy.label = new TextBuffer();
+            copy.label.SetValue(label.GetValue());
+            copy.notes = new TextBuffer();
+            copy.notes.SetValue(notes.GetValue());
+            return copy;
         }
     }
 }
