@@ -21,7 +21,11 @@ namespace MimeCore {
         }        public int CompareText(string first, string second) {
             return first.Equals(second) ? 0 : -1;
         }        public object Clone() {
-            return MemberwiseClone();
+            TimeBlock copy = new TimeBlock();
+            copy.SetStart(GetStart());
+            copy.SetEnd(GetEnd());
+            copy.SetLabel(GetLabel());
+            return copy;
         }
     }
 }
