@@ -59,7 +59,25 @@ namespace MimeCore {
         }        public void SetLabel(string value) {
             label.SetValue(value);
         }        public object Clone() {
-            return MemberwiseClone();
+            AddressRecord copy = (AddressRecord)MemberwiseClone();
+            copy.line1 = CopyBuffer(line1);
+            copy.line2 = CopyBuffer(line2);
+            copy.line3 = CopyBuffer(line3);
+            copy.city = CopyBuffer(city);
+            copy.county = CopyBuffer(county);
+            copy.postcode = CopyBuffer(postcode);
+            copy.country = CopyBuffer(country);
+            copy.reference = CopyBuffer(reference);
+            copy.notes = CopyBuffer(notes);
+            copy.code = CopyBuffer(code);
+            copy.label = CopyBuffer(label);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source) {
+            TextBuffer buffer = new TextBuffer();
+            buffer.SetValue(source.GetValue());
+            return buffer;
         }
     }
 }
