@@ -68,7 +68,18 @@ namespace MimeCore {
         }        public void SetLevel(int value) {
             level = value;
         }        public object Clone() {
-            return MemberwiseClone();
+            StatusRecord copy = (StatusRecord)MemberwiseClone();
+            copy.label = new TextBuffer();
+            copy.label.SetValue(label.GetValue());
+            copy.detail = new TextBuffer();
+            copy.detail.SetValue(detail.GetValue());
+            copy.code = new TextBuffer();
+            copy.code.SetValue(code.GetValue());
+            copy.note = new TextBuffer();
+            copy.note.SetValue(note.GetValue());
+            copy.reason = new TextBuffer();
+            copy.reason.SetValue(reason.GetValue());
+            return copy;
         }
     }
 }
