@@ -42,7 +42,14 @@ namespace MimeCore {
         }        public void SetOffset(int value) {
             offset = value;
         }        public object Duplicate() {
-            return MemberwiseClone();
+            NoteRecord copy = (NoteRecord)MemberwiseClone();
+            copy.title = new TextBuffer();
+            copy.title.SetValue(title.GetValue());
+            copy.body = new TextBuffer();
+            copy.body.SetValue(body.GetValue());
+            copy.footer = new TextBuffer();
+            copy.footer.SetValue(footer.GetValue());
+            return copy;
         }
     }
 }
