@@ -168,6 +168,7 @@ internal sealed class ProxyEntry : MimeEntity
         if ((this.userName.Length == 0) || (this.password.Length == 0))
         {
             this.AuthHeader = "";
+            return;
         }
 
         switch (authScheme)
