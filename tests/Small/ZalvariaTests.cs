@@ -104,5 +104,16 @@ namespace Tests.Small
             Assert.True(old.UseOpenQuickBooksFile);
             Assert.Equal("1.1", old.ConfigVersion);
         }
+
+        [Fact]
+        public void Config_KeepsSyncPathsWithAnAmpersand()
+        {
+            Common.QBConfig.LocalSyncRequestPath = @"C:\Sync\R&D\request.xml";
+            Common.QBConfig.LocalSyncResponsePath = @"C:\Sync\R&D\SyncResponse.zip";
+            Common.QBConfig.Save();
+            var back = new Config();
+            Assert.Equal(@"C:\Sync\R&D\request.xml", back.LocalSyncRequestPath);
+            Assert.Equal(@"C:\Sync\R&D\SyncResponse.zip", back.LocalSyncResponsePath);
+        }
     }
 }

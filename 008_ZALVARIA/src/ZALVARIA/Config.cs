@@ -144,13 +144,13 @@ namespace ZALVARIA {
 		}
 
 		internal string LocalSyncResponsePath {
-			get { return _ropConfigXml.SelectSingleNode("Config/LocalSyncResponsePath").InnerXml; }
-			set { _ropConfigXml.SelectSingleNode("Config/LocalSyncResponsePath").InnerXml = value; }
+			get { return _ropConfigXml.SelectSingleNode("Config/LocalSyncResponsePath").InnerText; }
+			set { _ropConfigXml.SelectSingleNode("Config/LocalSyncResponsePath").InnerText = value; }
 		}
 
 		internal string LocalSyncRequestPath {
-			get { return _ropConfigXml.SelectSingleNode("Config/LocalSyncRequestPath").InnerXml; }
-			set { _ropConfigXml.SelectSingleNode("Config/LocalSyncRequestPath").InnerXml = value; }
+			get { return _ropConfigXml.SelectSingleNode("Config/LocalSyncRequestPath").InnerText; }
+			set { _ropConfigXml.SelectSingleNode("Config/LocalSyncRequestPath").InnerText = value; }
 		}
 
 		internal int LastJobId {
