@@ -59,10 +59,8 @@ namespace MimeCore {
             return first.Equals(second) ? 0 : -1;
         }        public object Clone() {
             CarrierInfo copy = (CarrierInfo)MemberwiseClone();
-            copy.label = new TextBuffer();
-            copy.label.SetValue(label.GetValue());
-            copy.notes = new TextBuffer();
-            copy.notes.SetValue(notes.GetValue());
+            copy.label = new TextBuffer(label.q());
+            copy.notes = new TextBuffer(notes.q());
             return copy;
         }
     }

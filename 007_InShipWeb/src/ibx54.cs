@@ -60,24 +60,18 @@ namespace MimeCore {
             label.SetValue(value);
         }        public object Clone() {
             AddressRecord copy = (AddressRecord)MemberwiseClone();
-            copy.line1 = CopyBuffer(line1);
-            copy.line2 = CopyBuffer(line2);
-            copy.line3 = CopyBuffer(line3);
-            copy.city = CopyBuffer(city);
-            copy.county = CopyBuffer(county);
-            copy.postcode = CopyBuffer(postcode);
-            copy.country = CopyBuffer(country);
-            copy.reference = CopyBuffer(reference);
-            copy.notes = CopyBuffer(notes);
-            copy.code = CopyBuffer(code);
-            copy.label = CopyBuffer(label);
+            copy.line1 = new TextBuffer(line1.q());
+            copy.line2 = new TextBuffer(line2.q());
+            copy.line3 = new TextBuffer(line3.q());
+            copy.city = new TextBuffer(city.q());
+            copy.county = new TextBuffer(county.q());
+            copy.postcode = new TextBuffer(postcode.q());
+            copy.country = new TextBuffer(country.q());
+            copy.reference = new TextBuffer(reference.q());
+            copy.notes = new TextBuffer(notes.q());
+            copy.code = new TextBuffer(code.q());
+            copy.label = new TextBuffer(label.q());
             return copy;
-        }
-
-        private static TextBuffer CopyBuffer(TextBuffer source) {
-            TextBuffer buffer = new TextBuffer();
-            buffer.SetValue(source.GetValue());
-            return buffer;
         }
     }
 }

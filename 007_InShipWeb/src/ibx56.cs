@@ -69,16 +69,11 @@ namespace MimeCore {
             level = value;
         }        public object Clone() {
             StatusRecord copy = (StatusRecord)MemberwiseClone();
-            copy.label = new TextBuffer();
-            copy.label.SetValue(label.GetValue());
-            copy.detail = new TextBuffer();
-            copy.detail.SetValue(detail.GetValue());
-            copy.code = new TextBuffer();
-            copy.code.SetValue(code.GetValue());
-            copy.note = new TextBuffer();
-            copy.note.SetValue(note.GetValue());
-            copy.reason = new TextBuffer();
-            copy.reason.SetValue(reason.GetValue());
+            copy.label = new TextBuffer(label.q());
+            copy.detail = new TextBuffer(detail.q());
+            copy.code = new TextBuffer(code.q());
+            copy.note = new TextBuffer(note.q());
+            copy.reason = new TextBuffer(reason.q());
             return copy;
         }
     }

@@ -43,12 +43,9 @@ namespace MimeCore {
             offset = value;
         }        public object Duplicate() {
             NoteRecord copy = (NoteRecord)MemberwiseClone();
-            copy.title = new TextBuffer();
-            copy.title.SetValue(title.GetValue());
-            copy.body = new TextBuffer();
-            copy.body.SetValue(body.GetValue());
-            copy.footer = new TextBuffer();
-            copy.footer.SetValue(footer.GetValue());
+            copy.title = new TextBuffer(title.q());
+            copy.body = new TextBuffer(body.q());
+            copy.footer = new TextBuffer(footer.q());
             return copy;
         }
     }

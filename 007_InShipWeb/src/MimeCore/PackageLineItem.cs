@@ -265,23 +265,17 @@ namespace MimeCore
   public object Clone()
   {
     PackageLineItem copy = (PackageLineItem)MemberwiseClone();
-    copy.description = CopyBuffer(description);
-    copy.content = CopyBuffer(content);
-    copy.reference = CopyBuffer(reference);
-    copy.units = CopyBuffer(units);
-    copy.packageType = CopyBuffer(packageType);
-    copy.unitOfMeasure = CopyBuffer(unitOfMeasure);
-    copy.quantityText = CopyBuffer(quantityText);
-    copy.unitPrice = CopyBuffer(unitPrice);
-    copy.customsValue = CopyBuffer(customsValue);
-    copy.dimensionsText = CopyBuffer(dimensionsText);
-    copy.insuredValue = CopyBuffer(insuredValue);
-    return copy;
-  }
-  private static TextBuffer CopyBuffer(TextBuffer source)
-  {
-    TextBuffer copy = new TextBuffer();
-    copy.A(source.q());
+    copy.description = new TextBuffer(description.q());
+    copy.content = new TextBuffer(content.q());
+    copy.reference = new TextBuffer(reference.q());
+    copy.units = new TextBuffer(units.q());
+    copy.packageType = new TextBuffer(packageType.q());
+    copy.unitOfMeasure = new TextBuffer(unitOfMeasure.q());
+    copy.quantityText = new TextBuffer(quantityText.q());
+    copy.unitPrice = new TextBuffer(unitPrice.q());
+    copy.customsValue = new TextBuffer(customsValue.q());
+    copy.dimensionsText = new TextBuffer(dimensionsText.q());
+    copy.insuredValue = new TextBuffer(insuredValue.q());
     return copy;
   }
     }

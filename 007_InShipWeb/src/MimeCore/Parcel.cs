@@ -96,9 +96,7 @@ internal sealed class Parcel
 
     Parcel copy = (Parcel)MemberwiseClone();
 
-    copy.description = new TextBuffer();
-
-    copy.description.Assign(this.description.GetText());
+    copy.description = new TextBuffer(this.description.q());
 
     return copy;
 

@@ -43,8 +43,7 @@ namespace MimeCore
   public System.Object Clone()
   {
     TrackingOption copy = (TrackingOption)MemberwiseClone();
-    copy.optionText = new TextBuffer();
-    copy.optionText.A(optionText.q());
+    copy.optionText = new TextBuffer(optionText.q());
     return copy;
   }
     }

@@ -6,17 +6,11 @@ namespace PaymentGateway {
 		private int timeout;
 		public object Clone() {
 			ConnectionOptions copy = (ConnectionOptions)this.MemberwiseClone();
-			copy.host = CopyText(this.host);
-			copy.user = CopyText(this.user);
-			copy.password = CopyText(this.password);
-			copy.proxyHost = CopyText(this.proxyHost);
-			copy.proxyUser = CopyText(this.proxyUser);
-			return copy;
-		}
-
-		private static TextBuilder CopyText(TextBuilder source) {
-			TextBuilder copy = new TextBuilder();
-			copy.p(source.q());
+			copy.host = new TextBuilder(this.host.q());
+			copy.user = new TextBuilder(this.user.q());
+			copy.password = new TextBuilder(this.password.q());
+			copy.proxyHost = new TextBuilder(this.proxyHost.q());
+			copy.proxyUser = new TextBuilder(this.proxyUser.q());
 			return copy;
 		}
 

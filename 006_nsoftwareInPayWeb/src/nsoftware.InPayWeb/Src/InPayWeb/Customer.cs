@@ -4,28 +4,22 @@ namespace PaymentGateway {
 	internal sealed class Customer : LicenseChecker, System.ICloneable {
 		public object Clone() {
 			Customer copy = (Customer)this.MemberwiseClone();
-			copy.fullName = CopyOf(this.fullName);
-			copy.firstName = CopyOf(this.firstName);
-			copy.lastName = CopyOf(this.lastName);
-			copy.address = CopyOf(this.address);
-			copy.address2 = CopyOf(this.address2);
-			copy.city = CopyOf(this.city);
-			copy.state = CopyOf(this.state);
-			copy.country = CopyOf(this.country);
-			copy.zip = CopyOf(this.zip);
-			copy.email = CopyOf(this.email);
-			copy.fax = CopyOf(this.fax);
-			copy.phone = CopyOf(this.phone);
-			copy.id = CopyOf(this.id);
+			copy.fullName = new TextBuilder(this.fullName.q());
+			copy.firstName = new TextBuilder(this.firstName.q());
+			copy.lastName = new TextBuilder(this.lastName.q());
+			copy.address = new TextBuilder(this.address.q());
+			copy.address2 = new TextBuilder(this.address2.q());
+			copy.city = new TextBuilder(this.city.q());
+			copy.state = new TextBuilder(this.state.q());
+			copy.country = new TextBuilder(this.country.q());
+			copy.zip = new TextBuilder(this.zip.q());
+			copy.email = new TextBuilder(this.email.q());
+			copy.fax = new TextBuilder(this.fax.q());
+			copy.phone = new TextBuilder(this.phone.q());
+			copy.id = new TextBuilder(this.id.q());
 			copy.xmlBuffer = new TextBuilder();
 			copy.xmlWriter = new FieldFormatter();
 			return copy;
-		}
-
-		private static TextBuilder CopyOf(TextBuilder source) {
-			TextBuilder result = new TextBuilder();
-			result.p(source.q());
-			return result;
 		}
 
 		private TextBuilder fullName = new TextBuilder();

@@ -5,26 +5,20 @@ namespace PaymentGateway {
 		protected internal bool flag;
 		public object Clone() {
 			CustomerDataFields copy = (CustomerDataFields)this.MemberwiseClone();
-			copy.fullName = CopyBuilder(this.fullName);
-			copy.firstName = CopyBuilder(this.firstName);
-			copy.lastName = CopyBuilder(this.lastName);
-			copy.address = CopyBuilder(this.address);
-			copy.address2 = CopyBuilder(this.address2);
-			copy.city = CopyBuilder(this.city);
-			copy.state = CopyBuilder(this.state);
-			copy.zip = CopyBuilder(this.zip);
-			copy.country = CopyBuilder(this.country);
-			copy.email = CopyBuilder(this.email);
-			copy.fax = CopyBuilder(this.fax);
-			copy.phone = CopyBuilder(this.phone);
-			copy.content = CopyBuilder(this.content);
+			copy.fullName = new TextBuilder(this.fullName.q());
+			copy.firstName = new TextBuilder(this.firstName.q());
+			copy.lastName = new TextBuilder(this.lastName.q());
+			copy.address = new TextBuilder(this.address.q());
+			copy.address2 = new TextBuilder(this.address2.q());
+			copy.city = new TextBuilder(this.city.q());
+			copy.state = new TextBuilder(this.state.q());
+			copy.zip = new TextBuilder(this.zip.q());
+			copy.country = new TextBuilder(this.country.q());
+			copy.email = new TextBuilder(this.email.q());
+			copy.fax = new TextBuilder(this.fax.q());
+			copy.phone = new TextBuilder(this.phone.q());
+			copy.content = new TextBuilder(this.content.q());
 			return copy;
-		}
-
-		private static TextBuilder CopyBuilder(TextBuilder source) {
-			TextBuilder builder = new TextBuilder();
-			builder.p(source.q());
-			return builder;
 		}
 
 		protected internal TextBuilder fullName = new TextBuilder();

@@ -5,28 +5,22 @@ namespace PaymentGateway {
 		protected internal bool flag;
 		public object Clone() {
 			CustomerFields copy = (CustomerFields)this.MemberwiseClone();
-			copy.fullName = CopyBuilder(this.fullName);
-			copy.firstName = CopyBuilder(this.firstName);
-			copy.lastName = CopyBuilder(this.lastName);
-			copy.address = CopyBuilder(this.address);
-			copy.address2 = CopyBuilder(this.address2);
-			copy.city = CopyBuilder(this.city);
-			copy.state = CopyBuilder(this.state);
-			copy.zip = CopyBuilder(this.zip);
-			copy.country = CopyBuilder(this.country);
-			copy.email = CopyBuilder(this.email);
-			copy.fax = CopyBuilder(this.fax);
-			copy.phone = CopyBuilder(this.phone);
-			copy.subscriptionId = CopyBuilder(this.subscriptionId);
-			copy.scheduledBillingId = CopyBuilder(this.scheduledBillingId);
-			copy.walletEntryId = CopyBuilder(this.walletEntryId);
+			copy.fullName = new TextBuilder(this.fullName.q());
+			copy.firstName = new TextBuilder(this.firstName.q());
+			copy.lastName = new TextBuilder(this.lastName.q());
+			copy.address = new TextBuilder(this.address.q());
+			copy.address2 = new TextBuilder(this.address2.q());
+			copy.city = new TextBuilder(this.city.q());
+			copy.state = new TextBuilder(this.state.q());
+			copy.zip = new TextBuilder(this.zip.q());
+			copy.country = new TextBuilder(this.country.q());
+			copy.email = new TextBuilder(this.email.q());
+			copy.fax = new TextBuilder(this.fax.q());
+			copy.phone = new TextBuilder(this.phone.q());
+			copy.subscriptionId = new TextBuilder(this.subscriptionId.q());
+			copy.scheduledBillingId = new TextBuilder(this.scheduledBillingId.q());
+			copy.walletEntryId = new TextBuilder(this.walletEntryId.q());
 			return copy;
-		}
-
-		private static TextBuilder CopyBuilder(TextBuilder source) {
-			TextBuilder builder = new TextBuilder();
-			builder.p(source.q());
-			return builder;
 		}
 
 		protected internal TextBuilder fullName = new TextBuilder();

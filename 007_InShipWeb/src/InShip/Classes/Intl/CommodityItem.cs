@@ -328,32 +328,26 @@ namespace MimeCore{
 
 		public object Clone(){
 			CommodityItem copy=(CommodityItem)MemberwiseClone();
-			copy.description=CopyBuffer(description);
-			copy.commodityCode=CopyBuffer(commodityCode);
-			copy.supplementalCode=CopyBuffer(supplementalCode);
-			copy.commodityName=CopyBuffer(commodityName);
-			copy.hsTariffCode=CopyBuffer(hsTariffCode);
-			copy.countryOfOrigin=CopyBuffer(countryOfOrigin);
-			copy.customsNotes=CopyBuffer(customsNotes);
-			copy.lineNotes=CopyBuffer(lineNotes);
-			copy.lineReference=CopyBuffer(lineReference);
-			copy.provinceOfOrigin=CopyBuffer(provinceOfOrigin);
-			copy.packagingType=CopyBuffer(packagingType);
-			copy.unitOfMeasure=CopyBuffer(unitOfMeasure);
-			copy.commodityClass=CopyBuffer(commodityClass);
-			copy.sku=CopyBuffer(sku);
-			copy.unitValue=CopyBuffer(unitValue);
-			copy.customsDuty=CopyBuffer(customsDuty);
-			copy.importerReference=CopyBuffer(importerReference);
-			copy.unitWeight=CopyBuffer(unitWeight);
+			copy.description=new TextBuffer(description.q());
+			copy.commodityCode=new TextBuffer(commodityCode.q());
+			copy.supplementalCode=new TextBuffer(supplementalCode.q());
+			copy.commodityName=new TextBuffer(commodityName.q());
+			copy.hsTariffCode=new TextBuffer(hsTariffCode.q());
+			copy.countryOfOrigin=new TextBuffer(countryOfOrigin.q());
+			copy.customsNotes=new TextBuffer(customsNotes.q());
+			copy.lineNotes=new TextBuffer(lineNotes.q());
+			copy.lineReference=new TextBuffer(lineReference.q());
+			copy.provinceOfOrigin=new TextBuffer(provinceOfOrigin.q());
+			copy.packagingType=new TextBuffer(packagingType.q());
+			copy.unitOfMeasure=new TextBuffer(unitOfMeasure.q());
+			copy.commodityClass=new TextBuffer(commodityClass.q());
+			copy.sku=new TextBuffer(sku.q());
+			copy.unitValue=new TextBuffer(unitValue.q());
+			copy.customsDuty=new TextBuffer(customsDuty.q());
+			copy.importerReference=new TextBuffer(importerReference.q());
+			copy.unitWeight=new TextBuffer(unitWeight.q());
 			return copy;
 		} // Clone
-
-		private static TextBuffer CopyBuffer(TextBuffer source){
-			TextBuffer copy=new TextBuffer();
-			copy.A(source.q());
-			return copy;
-		} // CopyBuffer
 
 		#endregion
 	}

@@ -168,8 +168,7 @@ namespace MimeCore{
 		
 		public object Clone(){
 			DropoffSchedule copy=(DropoffSchedule)MemberwiseClone();
-			copy.label=new TextBuffer();
-			copy.label.A(label.q());
+			copy.label=new TextBuffer(label.q());
 			copy.normalDropoffs=CopyDropoffs(normalDropoffs);
 			copy.effectiveDropoffs=CopyDropoffs(effectiveDropoffs);
 			copy.exceptionalDropoffs=CopyDropoffs(exceptionalDropoffs);

@@ -48,16 +48,11 @@ namespace PaymentGateway
         public object Clone()
 		{
 			CardEntry copy = (CardEntry)MemberwiseClone();
-			copy.RawAccountData = new TextBuilder();
-			copy.RawAccountData.p(this.RawAccountData.q());
-			copy.trackData = new TextBuilder();
-			copy.trackData.p(this.trackData.q());
-			copy.AccountNumber = new TextBuilder();
-			copy.AccountNumber.p(this.AccountNumber.q());
-			copy.ExpirationBuffer = new TextBuilder();
-			copy.ExpirationBuffer.p(this.ExpirationBuffer.q());
-			copy.ScratchBuffer = new TextBuilder();
-			copy.ScratchBuffer.p(this.ScratchBuffer.q());
+			copy.RawAccountData = new TextBuilder(this.RawAccountData.q());
+			copy.trackData = new TextBuilder(this.trackData.q());
+			copy.AccountNumber = new TextBuilder(this.AccountNumber.q());
+			copy.ExpirationBuffer = new TextBuilder(this.ExpirationBuffer.q());
+			copy.ScratchBuffer = new TextBuilder(this.ScratchBuffer.q());
 			return copy;
 		}
 
