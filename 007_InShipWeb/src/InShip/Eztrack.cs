@@ -22,13 +22,13 @@ namespace nsoftware.InShip {
 		private System.ComponentModel.License lob;
 
 		public delegate void OnErrorHandler(object sender, EztrackErrorEventArgs e);
-		private OnErrorHandler brp;
+		private OnErrorHandler onErrorHandler;
 		public delegate void OnNotificationHandler(object sender, EztrackNotificationEventArgs e);
-		private OnNotificationHandler brq;
+		private OnNotificationHandler onNotificationHandler;
 		public delegate void OnSSLServerAuthenticationHandler(object sender, EztrackSSLServerAuthenticationEventArgs e);
-		private OnSSLServerAuthenticationHandler brr;
+		private OnSSLServerAuthenticationHandler onSSLServerAuthenticationHandler;
 		public delegate void OnSSLStatusHandler(object sender, EztrackSSLStatusEventArgs e);
-		private OnSSLStatusHandler brs;
+		private OnSSLStatusHandler onSSLStatusHandler;
 
 		static object GetHttpContextBase() {
 			return HttpContext.Current;
@@ -151,26 +151,26 @@ namespace nsoftware.InShip {
 
 		[Description("Information about errors during data delivery.")]
 		public event OnErrorHandler OnError {
-			[MethodImpl(MethodImplOptions.Synchronized)] add { brp = (OnErrorHandler)MulticastDelegate.Combine(brp, value); }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { brp = (OnErrorHandler)MulticastDelegate.Remove(brp, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { onErrorHandler = (OnErrorHandler)MulticastDelegate.Combine(onErrorHandler, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { onErrorHandler = (OnErrorHandler)MulticastDelegate.Remove(onErrorHandler, value); }
 		}
 
 		[Description("Notification returned by the server upon successful request (if applicable).")]
 		public event OnNotificationHandler OnNotification {
-			[MethodImpl(MethodImplOptions.Synchronized)] add { brq = (OnNotificationHandler)MulticastDelegate.Combine(brq, value); }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { brq = (OnNotificationHandler)MulticastDelegate.Remove(brq, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { onNotificationHandler = (OnNotificationHandler)MulticastDelegate.Combine(onNotificationHandler, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { onNotificationHandler = (OnNotificationHandler)MulticastDelegate.Remove(onNotificationHandler, value); }
 		}
 
 		[Description("Fired after the server presents its certificate to the client.")]
 		public event OnSSLServerAuthenticationHandler OnSSLServerAuthentication {
-			[MethodImpl(MethodImplOptions.Synchronized)] add { brr = (OnSSLServerAuthenticationHandler)MulticastDelegate.Combine(brr, value); }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { brr = (OnSSLServerAuthenticationHandler)MulticastDelegate.Remove(brr, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { onSSLServerAuthenticationHandler = (OnSSLServerAuthenticationHandler)MulticastDelegate.Combine(onSSLServerAuthenticationHandler, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { onSSLServerAuthenticationHandler = (OnSSLServerAuthenticationHandler)MulticastDelegate.Remove(onSSLServerAuthenticationHandler, value); }
 		}
 
 		[Description("Shows the progress of the secure connection.")]
 		public event OnSSLStatusHandler OnSSLStatus {
-			[MethodImpl(MethodImplOptions.Synchronized)] add { brs = (OnSSLStatusHandler)MulticastDelegate.Combine(brs, value); }
-			[MethodImpl(MethodImplOptions.Synchronized)] remove { brs = (OnSSLStatusHandler)MulticastDelegate.Remove(brs, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] add { onSSLStatusHandler = (OnSSLStatusHandler)MulticastDelegate.Combine(onSSLStatusHandler, value); }
+			[MethodImpl(MethodImplOptions.Synchronized)] remove { onSSLStatusHandler = (OnSSLStatusHandler)MulticastDelegate.Remove(onSSLStatusHandler, value); }
 		}
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -187,13 +187,13 @@ namespace nsoftware.InShip {
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireError(int errorCode, string description) {
-			if (brp != null) {
+			if (onErrorHandler != null) {
 				EztrackErrorEventArgs e = new EztrackErrorEventArgs();
 				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				try {
-					brp(this, e);
+					onErrorHandler(this, e);
 				}
 				catch (Exception ex) {
 					EngineException exr = new EngineException(ex, -1, "External application error: "+ex.Message);
@@ -204,20 +204,20 @@ namespace nsoftware.InShip {
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireNotification(string message) {
-			if (brq != null) {
+			if (onNotificationHandler != null) {
 				EztrackNotificationEventArgs e = new EztrackNotificationEventArgs();
 				e.Charset = obj.GetCharset();
 				e._Message = message;
 				try {
-					brq(this, e);
+					onNotificationHandler(this, e);
 				}
 				catch (Exception ex) {
 					EngineException exr = new EngineException(ex, -1, "External application error: "+ex.Message);
-					if (brp != null) {
+					if (onErrorHandler != null) {
 						EztrackErrorEventArgs xe = new EztrackErrorEventArgs();
 						xe._ErrorCode = exr.GetCode();
 						xe._Description = exr.GetDescription();
-						brp(this, xe);
+						onErrorHandler(this, xe);
 					}
 					obj.ReportError(exr);
 				}
@@ -226,7 +226,7 @@ namespace nsoftware.InShip {
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
-			if (brr != null) {
+			if (onSSLServerAuthenticationHandler != null) {
 				EztrackSSLServerAuthenticationEventArgs e = new EztrackSSLServerAuthenticationEventArgs();
 				e.Charset = obj.GetCharset();
 				e._CertEncodedB = certEncoded;
@@ -235,15 +235,15 @@ namespace nsoftware.InShip {
 				e._Status = status;
 				e._Accept = accept[0];
 				try {
-					brr(this, e);
+					onSSLServerAuthenticationHandler(this, e);
 				}
 				catch (Exception ex) {
 					EngineException exr = new EngineException(ex, -1, "External application error: "+ex.Message);
-					if (brp != null) {
+					if (onErrorHandler != null) {
 						EztrackErrorEventArgs xe = new EztrackErrorEventArgs();
 						xe._ErrorCode = exr.GetCode();
 						xe._Description = exr.GetDescription();
-						brp(this, xe);
+						onErrorHandler(this, xe);
 					}
 					obj.ReportError(exr);
 				}
@@ -253,20 +253,20 @@ namespace nsoftware.InShip {
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLStatus(string message) {
-			if (brs != null) {
+			if (onSSLStatusHandler != null) {
 				EztrackSSLStatusEventArgs e = new EztrackSSLStatusEventArgs();
 				e.Charset = obj.GetCharset();
 				e._Message = message;
 				try {
-					brs(this, e);
+					onSSLStatusHandler(this, e);
 				}
 				catch (Exception ex) {
 					EngineException exr = new EngineException(ex, -1, "External application error: "+ex.Message);
-					if (brp != null) {
+					if (onErrorHandler != null) {
 						EztrackErrorEventArgs xe = new EztrackErrorEventArgs();
 						xe._ErrorCode = exr.GetCode();
 						xe._Description = exr.GetDescription();
-						brp(this, xe);
+						onErrorHandler(this, xe);
 					}
 					obj.ReportError(exr);
 				}

@@ -33,10 +33,10 @@ namespace nsoftware.InShip {
 	    public delegate void OnNotificationHandler(object sender, FedexfreightratesNotificationEventArgs e);
 	    public delegate void OnSSLServerAuthenticationHandler(object sender, FedexfreightratesSSLServerAuthenticationEventArgs e);
 	    public delegate void OnSSLStatusHandler(object sender, FedexfreightratesSSLStatusEventArgs e);
-	    private OnErrorHandler				brx;
-		private OnNotificationHandler		bry;
-		private OnSSLServerAuthenticationHandler		brz;
-		private OnSSLStatusHandler		bsa;
+	    private OnErrorHandler				onErrorHandler;
+		private OnNotificationHandler		onNotificationHandler;
+		private OnSSLServerAuthenticationHandler		onSSLServerAuthenticationHandler;
+		private OnSSLStatusHandler		onSSLStatusHandler;
 
 		/// <summary>
 		///   Creates a new instance (the Visual Basic constructor).
@@ -189,9 +189,9 @@ namespace nsoftware.InShip {
 		[Description("Information about errors during data delivery.")]
 		public event OnErrorHandler OnError {
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 add { brx += value; }
+		 add { onErrorHandler += value; }
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 remove { brx -= value; }
+		 remove { onErrorHandler -= value; }
 		}
 
 		/// <summary>
@@ -200,9 +200,9 @@ namespace nsoftware.InShip {
 		[Description("Notification returned by the server upon successful request (if applicable).")]
 		public event OnNotificationHandler OnNotification {
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 add { bry += value; }
+		 add { onNotificationHandler += value; }
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 remove { bry -= value; }
+		 remove { onNotificationHandler -= value; }
 		}
 
 		/// <summary>
@@ -211,9 +211,9 @@ namespace nsoftware.InShip {
 		[Description("Fired after the server presents its certificate to the client.")]
 		public event OnSSLServerAuthenticationHandler OnSSLServerAuthentication {
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 add { brz += value; }
+		 add { onSSLServerAuthenticationHandler += value; }
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 remove { brz -= value; }
+		 remove { onSSLServerAuthenticationHandler -= value; }
 		}
 
 		/// <summary>
@@ -222,9 +222,9 @@ namespace nsoftware.InShip {
 		[Description("Shows the progress of the secure connection.")]
 		public event OnSSLStatusHandler OnSSLStatus {
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 add { bsa += value; }
+		 add { onSSLStatusHandler += value; }
 		 [MethodImpl(MethodImplOptions.Synchronized)]
-		 remove { bsa -= value; }
+		 remove { onSSLStatusHandler -= value; }
 		}
 
 
@@ -244,12 +244,12 @@ namespace nsoftware.InShip {
 		/// </summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireError(int errorCode, string description) {
-			if (brx != null) {
+			if (onErrorHandler != null) {
 				FedexfreightratesErrorEventArgs e = new FedexfreightratesErrorEventArgs();
 				e.Charset = obj.GetCharset();
 							e._ErrorCode = errorCode;
 			e._Description = description;
-			try { brx(this, e); }
+			try { onErrorHandler(this, e); }
 				catch(Exception ex) {
 					EngineException fd = new EngineException(ex, -1, "External application error: " + ex.Message);
 					obj.ReportError(fd);
@@ -262,19 +262,19 @@ namespace nsoftware.InShip {
 		/// </summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireNotification(string message) {
-			if (bry != null) {
+			if (onNotificationHandler != null) {
 				FedexfreightratesNotificationEventArgs e = new FedexfreightratesNotificationEventArgs();
 				e.Charset = obj.GetCharset();
 							e._Message = message;
-			try { bry(this, e); }
+			try { onNotificationHandler(this, e); }
 				catch(Exception ex) {
 					EngineException fd = new EngineException(ex, -1, "External application error: " + ex.Message);
-                    if (brx != null)
+                    if (onErrorHandler != null)
                     {
 						FedexfreightratesErrorEventArgs e2 = new FedexfreightratesErrorEventArgs();
 						e2._ErrorCode = fd.GetCode();
 						e2._Description = fd.GetDescription();
-						brx(this, e2);
+						onErrorHandler(this, e2);
 					}
 					obj.ReportError(fd);
 				}
@@ -286,7 +286,7 @@ namespace nsoftware.InShip {
 		/// </summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
-			if (brz != null) {
+			if (onSSLServerAuthenticationHandler != null) {
 				FedexfreightratesSSLServerAuthenticationEventArgs e = new FedexfreightratesSSLServerAuthenticationEventArgs();
 				e.Charset = obj.GetCharset();
 							e._CertEncodedB = certEncoded;
@@ -294,15 +294,15 @@ namespace nsoftware.InShip {
 			e._CertIssuer = certIssuer;
 			e._Status = status;
 			e._Accept = accept[0];
-			try { brz(this, e); }
+			try { onSSLServerAuthenticationHandler(this, e); }
 				catch(Exception ex) {
 					EngineException fd = new EngineException(ex, -1, "External application error: " + ex.Message);
-                    if (brx != null)
+                    if (onErrorHandler != null)
                     {
 						FedexfreightratesErrorEventArgs e2 = new FedexfreightratesErrorEventArgs();
 						e2._ErrorCode = fd.GetCode();
 						e2._Description = fd.GetDescription();
-						brx(this, e2);
+						onErrorHandler(this, e2);
 					}
 					obj.ReportError(fd);
 				}
@@ -315,19 +315,19 @@ namespace nsoftware.InShip {
 		/// </summary>
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLStatus(string message) {
-			if (bsa != null) {
+			if (onSSLStatusHandler != null) {
 				FedexfreightratesSSLStatusEventArgs e = new FedexfreightratesSSLStatusEventArgs();
 				e.Charset = obj.GetCharset();
 							e._Message = message;
-			try { bsa(this, e); }
+			try { onSSLStatusHandler(this, e); }
 				catch(Exception ex) {
 					EngineException fd = new EngineException(ex, -1, "External application error: " + ex.Message);
-                    if (brx != null)
+                    if (onErrorHandler != null)
                     {
 						FedexfreightratesErrorEventArgs e2 = new FedexfreightratesErrorEventArgs();
 						e2._ErrorCode = fd.GetCode();
 						e2._Description = fd.GetDescription();
-						brx(this, e2);
+						onErrorHandler(this, e2);
 					}
 					obj.ReportError(fd);
 				}
