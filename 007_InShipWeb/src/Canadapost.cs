@@ -198,8 +198,8 @@ e._Description = description;
 try {
 errorHandler(this, e);
 } catch (Exception ex) {
-MimeCore.EngineException ibe = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
-obj.w(ibe);
+MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+obj.w(exception);
 }
 }
 }
@@ -214,14 +214,14 @@ e._Message = message;
 try {
 notificationHandler(this, e);
 } catch (Exception ex) {
-MimeCore.EngineException ibe = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
 if (errorHandler != null) {
             CanadapostratesErrorEventArgs e2 = new CanadapostratesErrorEventArgs();
-e2._ErrorCode = ibe.v();
-e2._Description = ibe.y();
+e2._ErrorCode = exception.v();
+e2._Description = exception.y();
 errorHandler(this, e2);
 }
-obj.w(ibe);
+obj.w(exception);
 }
 }
 }
@@ -240,14 +240,14 @@ e._Accept = accept[0];
 try {
 sslServerAuthenticationHandler(this, e);
 } catch (Exception ex) {
-MimeCore.EngineException ibe = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
 if (errorHandler != null) {
             CanadapostratesErrorEventArgs e2 = new CanadapostratesErrorEventArgs();
-e2._ErrorCode = ibe.v();
-e2._Description = ibe.y();
+e2._ErrorCode = exception.v();
+e2._Description = exception.y();
 errorHandler(this, e2);
 }
-obj.w(ibe);
+obj.w(exception);
 }
 accept[0]= e._Accept;
 }
@@ -263,14 +263,14 @@ e._Message = message;
 try {
 sslStatusHandler(this, e);
 } catch (Exception ex) {
-MimeCore.EngineException ibe = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
 if (errorHandler != null) {
             CanadapostratesErrorEventArgs e2 = new CanadapostratesErrorEventArgs();
-e2._ErrorCode = ibe.v();
-e2._Description = ibe.y();
+e2._ErrorCode = exception.v();
+e2._Description = exception.y();
 errorHandler(this, e2);
 }
-obj.w(ibe);
+obj.w(exception);
 }
 }
 }
@@ -289,18 +289,18 @@ set { obj.A(value); }
 public CanadaPostAccount CanadaPostAccount {
 get {
 try {
-MimeCore.CanadaPostAccountData ibj = ((MimeCore.PostalServiceClient)obj).GetConfig();
-return ibj == null ? null : new CanadaPostAccount(ibj);
+MimeCore.CanadaPostAccountData ret = ((MimeCore.PostalServiceClient)obj).GetConfig();
+return ret == null ? null : new CanadaPostAccount(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.SetConfig(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -316,18 +316,18 @@ return !(this.CanadaPostAccount == null);
 public Firewall Firewall {
 get {
 try {
-MimeCore.FirewallData ibj = obj.Mw();
-return ibj == null ? null : new Firewall(ibj);
+MimeCore.FirewallData ret = obj.Mw();
+return ret == null ? null : new Firewall(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.Mw(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -345,8 +345,8 @@ get {
 try {
 return new PackageDetailList(obj.GetResponseText(), false);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipException(ex);
 }
 }
 }
@@ -357,18 +357,18 @@ throw new nsoftware.InShip.InShipException(ibe);
 public Proxy Proxy {
 get {
 try {
-MimeCore.ProxyEntry ibj = obj.LO();
-return ibj == null ? null : new Proxy(ibj);
+MimeCore.ProxyEntry ret = obj.LO();
+return ret == null ? null : new Proxy(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.Fx(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -384,18 +384,18 @@ return !(this.Proxy == null);
 public CanadaPostAddressDetail RecipientAddress {
 get {
 try {
-MimeCore.PostalAddress2 ibj = obj.GetConfig();
-return ibj == null ? null : new CanadaPostAddressDetail(ibj);
+MimeCore.PostalAddress2 ret = obj.GetConfig();
+return ret == null ? null : new CanadaPostAddressDetail(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.SetRecipient(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -411,18 +411,18 @@ return !(RecipientAddress == null);
 public CanadaPostAddressDetail SenderAddress {
 get {
 try {
-MimeCore.PostalAddress2 ibj = obj.GetTickCount();
-return ibj == null ? null : new CanadaPostAddressDetail(ibj);
+MimeCore.PostalAddress2 ret = obj.GetTickCount();
+return ret == null ? null : new CanadaPostAddressDetail(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.SetSender(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -440,8 +440,8 @@ get {
 try {
 return new ServiceDetailList(obj.GetRequestText(), true);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipException(ex);
 }
 }
 }
@@ -453,18 +453,18 @@ throw new nsoftware.InShip.InShipException(ibe);
 public Certificate SSLAcceptServerCert {
 get {
 try {
-MimeCore.CertificateData ibj = obj.MT();
-return ibj == null ? null : new Certificate(ibj);
+MimeCore.CertificateData ret = obj.MT();
+return ret == null ? null : new Certificate(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.Mj(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -481,18 +481,18 @@ return !(SSLAcceptServerCert == null);
 public Certificate SSLCert {
 get {
 try {
-MimeCore.CertificateData ibj = obj.ME();
-return ibj == null ? null : new Certificate(ibj);
+MimeCore.CertificateData ret = obj.ME();
+return ret == null ? null : new Certificate(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.MC(value == null ? null : value.Unwrap());
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -509,11 +509,11 @@ return !(SSLCert == null);
 public Certificate SSLServerCert {
 get {
 try {
-MimeCore.CertificateData ibj = obj.MA();
-return ibj == null ? null : new Certificate(ibj);
+MimeCore.CertificateData ret = obj.MA();
+return ret == null ? null : new Certificate(ret);
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -531,15 +531,15 @@ get {
 try {
 return (ServiceTypes) obj.GetLanguage();
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.SetServiceType((int) value);
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -552,15 +552,15 @@ get {
 try {
 return ((MimeCore.PostalServiceClient)obj).GetLanguage();
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.SetLanguage(value);
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -573,15 +573,15 @@ get {
 try {
 return ((MimeCore.PostalServiceClient)obj).GetTickCount();
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 ((MimeCore.PostalServiceClient)obj).SetTickCount(value);
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -594,15 +594,15 @@ get {
 try {
 return ((MimeCore.ITimeoutSettings)obj).My();
 }
-catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 set {
 try {
 obj.Z(value);
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 }
@@ -615,8 +615,8 @@ return MimeCore.ConfigDefaults.G();
 }
 try {
 return obj.Lr(configurationString);
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 public void GetRates()
@@ -624,8 +624,8 @@ public void GetRates()
 if (!(rtk_pass)) { MimeCore.LicenseHelper.G(15, typeof(Canadapostrates), rtk); rtk_pass = true; }
 try {
 obj.GetFormattedError();
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 public void Reset()
@@ -633,8 +633,8 @@ public void Reset()
 if (!(rtk_pass)) { MimeCore.LicenseHelper.G(15, typeof(Canadapostrates), rtk); rtk_pass = true; }
 try {
 obj.Reset();
-} catch (MimeCore.EngineException ibe) {
-throw new nsoftware.InShip.InShipCanadapostratesException(ibe);
+} catch (MimeCore.EngineException ex) {
+throw new nsoftware.InShip.InShipCanadapostratesException(ex);
 }
 }
 

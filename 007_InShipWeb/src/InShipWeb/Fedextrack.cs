@@ -201,7 +201,7 @@ public class Fedextrack : System.Web.UI.Control, MimeCore.IComponentHost, MimeCo
       this.obj.WeightUnitCode("");
       this.obj.SetTimeout(60);
     }
-    catch (MimeCore.EngineException ibe) {}
+    catch (MimeCore.EngineException ex) {}
     if (MimeCore.LicenseChecker.IsLicensed())
     {
       rtk_pass = true;
@@ -372,8 +372,8 @@ public void FireError(int errorCode, string description)
     try {
       onError(this, e);
     } catch (Exception ex) {
-      MimeCore.EngineException ibe2 = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
-      obj.ReportException(ibe2);
+      MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+      obj.ReportException(exception);
     }
   }
 }
@@ -388,14 +388,14 @@ public void FireNotification(string message)
     try {
       onNotification(this, e);
     } catch (Exception ex) {
-      MimeCore.EngineException ibe2 = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+      MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
       if (onError != null) {
         FedextrackErrorEventArgs errorev = new FedextrackErrorEventArgs();
-        errorev._ErrorCode = ibe2.GetCode();
-        errorev._Description = ibe2.GetMessageText();
+        errorev._ErrorCode = exception.GetCode();
+        errorev._Description = exception.GetMessageText();
         onError(this, errorev);
       }
-      obj.ReportException(ibe2);
+      obj.ReportException(exception);
     }
   }
 }
@@ -414,14 +414,14 @@ public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
     try {
       onSSLServerAuthentication(this, e);
     } catch (Exception ex) {
-      MimeCore.EngineException ibe2 = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+      MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
       if (onError != null) {
         FedextrackErrorEventArgs errorev = new FedextrackErrorEventArgs();
-        errorev._ErrorCode = ibe2.GetCode();
-        errorev._Description = ibe2.GetMessageText();
+        errorev._ErrorCode = exception.GetCode();
+        errorev._Description = exception.GetMessageText();
         onError(this, errorev);
       }
-      obj.ReportException(ibe2);
+      obj.ReportException(exception);
     }
     accept[0] = e._Accept;
   }
@@ -437,14 +437,14 @@ public void FireSSLStatus(string message)
     try {
       onSSLStatus(this, e);
     } catch (Exception ex) {
-      MimeCore.EngineException ibe2 = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+      MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
       if (onError != null) {
         FedextrackErrorEventArgs errorev = new FedextrackErrorEventArgs();
-        errorev._ErrorCode = ibe2.GetCode();
-        errorev._Description = ibe2.GetMessageText();
+        errorev._ErrorCode = exception.GetCode();
+        errorev._Description = exception.GetMessageText();
         onError(this, errorev);
       }
-      obj.ReportException(ibe2);
+      obj.ReportException(exception);
     }
   }
 }
@@ -465,8 +465,8 @@ public FedExAccount FedExAccount  {
       MimeCore.ShipmentRecord ret = ((MimeCore.FedExShipRequest)obj).GetClientAccount();
       return (ret == null) ? (FedExAccount)null : new FedExAccount(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -474,8 +474,8 @@ public FedExAccount FedExAccount  {
     try {
       obj.SetClientAccount(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -498,8 +498,8 @@ public Firewall Firewall  {
       MimeCore.FirewallData ret = obj.GetFirewall();
       return (ret == null) ? (Firewall)null : new Firewall(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -507,8 +507,8 @@ public Firewall Firewall  {
     try {
       obj.SetFirewall(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -530,8 +530,8 @@ public NotifyDetailList Notify  {
     try {
       return new NotifyDetailList(obj.GetClientAccount(), false);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipException(ex);
     }
   }
 }
@@ -549,8 +549,8 @@ public Proxy Proxy  {
       MimeCore.ProxyEntry ret = obj.GetProxy();
       return (ret == null) ? (Proxy)null : new Proxy(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -558,8 +558,8 @@ public Proxy Proxy  {
     try {
       obj.SetProxy(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -582,8 +582,8 @@ public AddressDetail RecipientAddress  {
       MimeCore.AddressData ret = obj.GetCurrencyCode();
       return (ret == null) ? (AddressDetail)null : new AddressDetail(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -591,8 +591,8 @@ public AddressDetail RecipientAddress  {
     try {
       obj.SetDestinationAddress(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -616,8 +616,8 @@ public AddressDetail SenderAddress  {
       MimeCore.AddressData ret = obj.GetServerUrl();
       return (ret == null) ? (AddressDetail)null : new AddressDetail(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -641,8 +641,8 @@ public ContactDetail SenderContact  {
       MimeCore.Address2 ret = obj.GetAlternateKey();
       return (ret == null) ? (ContactDetail)null : new ContactDetail(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -650,8 +650,8 @@ public ContactDetail SenderContact  {
     try {
       obj.SetSender(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -675,8 +675,8 @@ public Certificate SSLAcceptServerCert  {
       MimeCore.CertificateData ret = obj.GetSSLAcceptServerCert();
       return (ret == null) ? (Certificate)null : new Certificate(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -684,8 +684,8 @@ public Certificate SSLAcceptServerCert  {
     try {
       obj.SetSSLAcceptServerCert(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -709,8 +709,8 @@ public Certificate SSLCert  {
       MimeCore.CertificateData ret = obj.GetSSLCert();
       return (ret == null) ? (Certificate)null : new Certificate(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -718,8 +718,8 @@ public Certificate SSLCert  {
     try {
       obj.SetSSLCert(value != null ? value.Unwrap() : null);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -743,8 +743,8 @@ public Certificate SSLServerCert  {
       MimeCore.CertificateData ret = obj.GetSSLServerCert();
       return (ret == null) ? (Certificate)null : new Certificate(ret);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -776,8 +776,8 @@ public TrackDetailList TrackEvents  {
     try {
       return new TrackDetailList(obj.IsCertify(), true);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipException(ex);
     }
   }
 }
@@ -800,8 +800,8 @@ public string CarrierCodeDescription  {
     try {
       return obj.GetAlternatePassword();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -821,8 +821,8 @@ public string EstimatedPickupDate  {
     try {
       return obj.GetAlternateProductId();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -840,8 +840,8 @@ public FedextrackIdentifierTypes IdentifierType  {
     try {
       return (FedextrackIdentifierTypes) obj.GetRequestXml();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -849,8 +849,8 @@ public FedextrackIdentifierTypes IdentifierType  {
     try {
       obj.CountryName((int) value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -876,8 +876,8 @@ public int PackageCount  {
     try {
       return obj.GetResponseXml();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -897,8 +897,8 @@ public string PackageDeliveryDate  {
     try {
       return obj.GetNotificationText();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -918,8 +918,8 @@ public string PackageDeliveryEstimate  {
     try {
       return obj.GetPackageCount();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -939,8 +939,8 @@ public string PackageDeliveryLocation  {
     try {
       return obj.GetDryIceWeight();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -960,8 +960,8 @@ public string PackageDeliveryStatus  {
     try {
       return obj.GetSpecialServiceFlags();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -979,8 +979,8 @@ public int PackageIndex  {
     try {
       return obj.GetShipDate();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -988,8 +988,8 @@ public int PackageIndex  {
     try {
       obj.SetTrackDetailIndex(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1008,8 +1008,8 @@ public string PackagePackagingType  {
     try {
       return obj.GetPackages();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1029,8 +1029,8 @@ public string PackageReferences  {
     try {
       return obj.ValidateRequest();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1050,8 +1050,8 @@ public string PackageServiceTypeDescription  {
     try {
       return obj.CountDryIcePackages();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1071,8 +1071,8 @@ public string PackageSignedBy  {
     try {
       return obj.GetDeliverySignatureName();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1092,8 +1092,8 @@ public string PackageTrackingNumber  {
     try {
       return obj.GetTrackingNumber();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1113,8 +1113,8 @@ public string PackageWeight  {
     try {
       return obj.GetPackageWeight();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1132,8 +1132,8 @@ public string ShipDate  {
     try {
       return ((MimeCore.FedExShipRequest)obj).GetShipDate();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1141,8 +1141,8 @@ public string ShipDate  {
     try {
       obj.SetShipDate(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1159,8 +1159,8 @@ public string ShipDateEnd  {
     try {
       return obj.GetShipTime();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1168,8 +1168,8 @@ public string ShipDateEnd  {
     try {
       obj.SetShipDateRangeEnd(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1186,8 +1186,8 @@ public string ShipDateStart  {
     try {
       return obj.GetLengthUnit();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1195,8 +1195,8 @@ public string ShipDateStart  {
     try {
       obj.SetShipDateRangeBegin(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1213,8 +1213,8 @@ public string ShipperAccountNumber  {
     try {
       return obj.GetApiVersion();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1222,8 +1222,8 @@ public string ShipperAccountNumber  {
     try {
       obj.WeightUnitCode(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1240,8 +1240,8 @@ public int Timeout  {
     try {
       return ((MimeCore.ITimeoutSettings)obj).GetTimeout();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1249,8 +1249,8 @@ public int Timeout  {
     try {
       obj.SetTimeout(value);
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
 }
@@ -1269,8 +1269,8 @@ public string TotalWeight  {
     try {
       return ((MimeCore.FedExShipRequest)obj).GetApiVersion();
     }
-    catch(MimeCore.EngineException ibe) {
-      throw new InShipFedextrackException(ibe);
+    catch(MimeCore.EngineException ex) {
+      throw new InShipFedextrackException(ex);
     }
   }
   
@@ -1307,8 +1307,8 @@ public string Config(string configurationString)
   try {
     return obj.Config(configurationString);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1333,8 +1333,8 @@ public string FaxProofOfDelivery(string trackingNumber)
   try {
     return obj.RequestFaxConfirmationNumber(trackingNumber);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1359,8 +1359,8 @@ public byte[] GetProofOfDelivery(string trackingNumber)
   try {
     return obj.FreightClassCode(trackingNumber);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1385,8 +1385,8 @@ public void RequestEmailNotification(string trackingNumber)
   try {
     obj.RequestTrackNotification(trackingNumber);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1407,8 +1407,8 @@ public void Reset()
   try {
     obj.ResetRequest();
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1433,8 +1433,8 @@ public void SaveProofOfDelivery(string trackingNumber, string filename)
   try {
     obj.SaveSignatureLetter(trackingNumber, filename);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
@@ -1456,8 +1456,8 @@ public void TrackShipment(string idValue)
   try {
     obj.TrackPackage(idValue);
   }
-  catch(MimeCore.EngineException ibe) {
-    throw new InShipFedextrackException(ibe);
+  catch(MimeCore.EngineException ex) {
+    throw new InShipFedextrackException(ex);
   }
 }
 
