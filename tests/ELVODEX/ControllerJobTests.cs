@@ -85,7 +85,7 @@ namespace Tests.ELVODEX
             Assert.Contains("<title>Location - Main Warehouse - ELVODEX</title>", site.Get("/location/Details/10", "", cookies).Body);
 
             string form = site.Get("/location/Edit/0", "", cookies).Body;
-            Assert.Contains("<input type=\"text\" name=\"Name\" id=\"Name\" value=\"\" data-val-required=\"Name is required.\" />", form);   // required (issue 68, 2)
+            Assert.Contains("<input type=\"text\" name=\"Name\" id=\"Name\" value=\"\" data-val-required=\"Name is required.\" />", form);   // required
             string name = "Dock " + Guid.NewGuid().ToString("N").Substring(0, 6);
             SiteResponse saved = site.Post("/location/Edit/0", "recordTypeId=150&nccheckboxprops=IsActive%2CIsAvailable&Id=0&ParentId=0&Name="
                 + Uri.EscapeDataString(name) + "&City=Springfield&IsActive=true&IsAvailable=true", cookies);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Actions that answer JSON stay on their page (issue 64, 3 and 4): an order's Apply discount and Apply sales tax
+    /// <summary>Actions that answer JSON stay on their page: an order's Apply discount and Apply sales tax
     /// forms and an item's Track lot or serial numbers link are named by Scripts/pageAnswers.js, which calls them in place and
     /// reloads the page, showing the result; a quote's RFQ editor opens, and reopens, in the site's layout.</summary>
     [Collection("site")]

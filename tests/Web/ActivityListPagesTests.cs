@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>An activity made from the Activity list's New, related to no record (issue 68, 1): on the Activity list and in the
+    /// <summary>An activity made from the Activity list's New, related to no record: on the Activity list and in the
     /// CRM center, as their searches find it (lists/getHtml, Scripts/ncList.js), and its link there opens it.</summary>
     [Collection("site")]
     public class ActivityListPagesTests

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Choices that hang on another field (issue 71, 2; issue 72, 1): an alert's Status ref offers its Record type's
+    /// <summary>Choices that hang on another field: an alert's Status ref offers its Record type's
     /// statuses, which its page asks of utils/getDynamicDropDownList; an activity's form posts the kind of the type picked, which
     /// its page asks of activity/GetActiviyType, so that an unchanged save keeps the activity as it was.</summary>
     [Collection("site")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>The parts of a record its page left out (issue 78, 1 and 2): a fulfilment batch's order lines with the bins
+    /// <summary>The parts of a record its page left out: a fulfilment batch's order lines with the bins
     /// they fill from (getFulfillmentFillSOLineHtml) and their quantity changed before the fill (checkqtyInventory); a kit's
     /// selection's quantity changed in "Add a kit" (changeSelectionPriceQty), kept on the order's line.</summary>
     [Collection("site")]

@@ -139,7 +139,7 @@ namespace Tests.Web
             Assert.Contains("\"NewId\":", Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/s", "Name", contact, "FirstName", "Ann").Body);
             string page = Open("/customer/Details/" + customer);
             Assert.Contains(contact, Open(Link(page, "CustomerContacts")));
-            // the addresses: address/ChildList of the customer, as it reads its parent (the list's rows are h19's addresses job)
+            // the addresses: address/ChildList of the customer, as it reads its parent (the list's rows are another test's job)
             Assert.Equal("/address/ChildList?parentType=120&nameId=" + customer, Link(page, "CustomerAddresses"));
             Assert.Equal(200, Get(Link(page, "CustomerAddresses")).Status);
             // the customer's documents: a sales order started from the page is listed on it

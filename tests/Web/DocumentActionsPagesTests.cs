@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>What the first commit's document actions do, reached through the pages: lines added from a document's details
+    /// <summary>What the document actions do, reached through the pages: lines added from a document's details
     /// page, an order's lines changed together, its ship method from the estimator, its payments voided, refunded and applied,
     /// a line's bin filled from the available inventory, a ship doc of one promise date, a return from a ship doc, a
     /// fulfilment batch's orders excluded and filled.</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Pages that hid or misnamed what they hold (issue 61, points 2, 4 and 6): the Production menu's Production Center
+    /// <summary>Pages that hid or misnamed what they hold: the Production menu's Production Center
     /// opens the production centers' list, whose New and Edit open the editor with its steps as rows; the customer editor shows
     /// a customer's own fields (the added base AOComplexSyncedEntity gave every complex list an item's Description,
     /// PrefVendorRef and Price) with captions, and an item keeps its price and preferred vendor; the rows piece and the customer

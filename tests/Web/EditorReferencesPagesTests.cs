@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>References an editor shows and saves back (issues 64, 65): one its layout gives no lookup type is picked by name
+    /// <summary>References an editor shows and saves back: one its layout gives no lookup type is picked by name
     /// from the record type its NCJoinField names (_RefPicker), and a read-only one (an item's preferred vendor) is kept.</summary>
     [Collection("site")]
     public class EditorReferencesPagesTests

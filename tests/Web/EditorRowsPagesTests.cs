@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Records edited with their rows (issue 55): the generic editor (profile/e) and the custom field editor lay out a
+    /// <summary>Records edited with their rows: the generic editor (profile/e) and the custom field editor lay out a
     /// record's rows (_EditorRows) and post them as SelectionsJson, as GenericEditorModel.SaveData reads them back; the rows
     /// are posted here as the page's script (Scripts/editorRows.js) builds them, each the row type's new row (data-new) with
     /// its columns set.</summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Values an editor shows and saves back (issue 60): a percent field (FormParsingHelper divides what is posted by
+    /// <summary>Values an editor shows and saves back: a percent field (FormParsingHelper divides what is posted by
     /// 100), the main location SystemConsts.DefaultLocation names (10, a new step's), a reference the page set by its id.</summary>
     [Collection("site")]
     public class EditorValuesPagesTests

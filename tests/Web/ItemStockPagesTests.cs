@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 54: an item's page shows its stats (ItemDisplayModel's DisplayWidgetItemStats, ItemStats) and its stock on its
+    /// <summary>An item's page shows its stats (ItemDisplayModel's DisplayWidgetItemStats, ItemStats) and its stock on its
     /// Inventory tab, a kit's page neither nor the tabs ItemDisplayModel hides for kits, and the Vendors tab names each vendor.</summary>
     [Collection("site")]
     public class ItemStockPagesTests

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 81: a reference whose choices its editor gives under its join (_EditorFields' JoinList) is picked by name:
+    /// <summary>A reference whose choices its editor gives under its join (_EditorFields' JoinList) is picked by name:
     /// an RMA type's repair type (the list RepairTypeID, its column), an item group's sale and purchase units (UomRef's list,
     /// the same table).</summary>
     [Collection("site")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>The label designer's stock and repeat (issue 76, points 5 and 6), as Scripts/label.js works the page: a stock defined
+    /// <summary>The label designer's stock and repeat, as Scripts/label.js works the page: a stock defined
     /// on it (label/addTemplate) and loaded (label/getTemplateConfigUrl) as the sheet the save sends; the countable properties
     /// (label/getOnlyCountableProps) of those it offers, one kept as the label's PropertyToRepeat; the label printed from an item's page.</summary>
     [Collection("site")]

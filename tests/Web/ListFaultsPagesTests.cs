@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Lists that ended in an error (issue 35): the stock list the warehouse page links; a repair order's History tab,
+    /// <summary>Lists that ended in an error: the stock list the warehouse page links; a repair order's History tab,
     /// the other repair orders of its line's item and serial; a list whose user deleted the last viewed of his saved layouts.</summary>
     [Collection("site")]
     public class ListFaultsPagesTests

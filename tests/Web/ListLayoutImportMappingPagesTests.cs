@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A full list's columns and filters and a saved import mapping (issue 77), as the pages' scripts ask for them:
+    /// <summary>A full list's columns and filters and a saved import mapping, as the pages' scripts ask for them:
     /// the sales order list given its columns and a status filter under it (layoutEditor/getListLayout's choices, the operators
     /// of utils/getFilterOpGrouping, a status among utils/getDynamicDropDownList's, applied and saved by lists/getHtml) and
     /// reopened; a second customer import picking the mapping the first saved (import/getMappings).</summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Lists paged, sorted, searched and kept as a saved layout (issue 45), as the list's script (Scripts/ncList.js) does it
+    /// <summary>Lists paged, sorted, searched and kept as a saved layout, as the list's script (Scripts/ncList.js) does it
     /// from the state and addresses the page renders under the list (Views/Shared/_listPaging): lists/getHtml for a page, a sort
     /// and a search, saveLayout and deleteLayout; the CRM center's activities; the home page's reminders by reminderList's pages.</summary>
     [Collection("site")]
@@ -210,7 +210,7 @@ namespace Tests.Web
             string customer = Regex.Match(Submit(Open("/customer/Edit/0"), "FullName", "Crm " + tag, "Name", "Crm " + tag, "CompanyName", "Crm " + tag).Body, "\\d+").Value;
             for (int i = 1; i <= 11; i++)
                 NewEvent("Crm " + tag + " " + i.ToString("00"), DateTime.Now.AddDays(30 + i), "RelatedToEntityType", "Customer", "RelatedToEntityRef", customer);
-            NewEvent("Loose " + tag, DateTime.Now.AddDays(60));   // related to no record: the CRM center's too (issue 68, 1)
+            NewEvent("Loose " + tag, DateTime.Now.AddDays(60));   // related to no record: the CRM center's too
             string center = Open("/activity/CRMCenter");
             JObject state = State(center);
             int total = (int)state["Pagings"]["TotalRecords"];

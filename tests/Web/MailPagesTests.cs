@@ -48,7 +48,7 @@ namespace Tests.Web
 
         /// <summary>Posts the page's form as a browser does (its text and hidden fields, checked boxes, selected options), with
         /// the given fields changed, to its action, or to the address given: a profile editor's own (profile/e reads rectype
-        /// and id from it; its form's action gets them with the generic editor's mend).</summary>
+        /// and id from it; its form's action gets them).</summary>
         private SiteResponse Submit(string page, string to, params string[] changes)
         {
             var fields = new List<string>();

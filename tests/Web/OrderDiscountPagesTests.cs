@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>An order's discount picked on its details page (issue 68, 4): the page's script fills the form's rate and sales
+    /// <summary>An order's discount picked on its details page: the page's script fills the form's rate and sales
     /// tax code from utils/getDiscount, the address the form names, for the discount its select names.</summary>
     [Collection("site")]
     public class OrderDiscountPagesTests

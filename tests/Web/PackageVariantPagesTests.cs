@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Parts of a record their page left out (issue 78, 3 and 4): a shipping quote's package (the estimate of
+    /// <summary>Parts of a record their page left out: a shipping quote's package (the estimate of
     /// Views/shippingrates/_Estimate posting the package type, dimensions, weight and number of packages GetRates reads,
     /// filled from GetPackageDetails), and a style's variant rows linked to an existing item (Views/style/_styleItems,
     /// style/ValidateBeforeApplyAssociateItem, then style/Edit) or, for a style with no attributes, none.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Price levels made from Profile > Price Levels > New (issue 75, 1 and 2): the type picked by name, the rate kept
+    /// <summary>Price levels made from Profile > Price Levels > New: the type picked by name, the rate kept
     /// as a discount or a markup, a volume level's breaks kept as its form's rows (SelectionsJson), and the level's rows edited
     /// below its fields through the forms profile/GetPriceLevelDetails gives for its type; a customer given the level is priced
     /// by it on a sales order's Add line (lineitem/AddItemToDoc; SaveItemToDoc with no price for a quantity). Each level is made

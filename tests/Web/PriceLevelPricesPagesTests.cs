@@ -8,9 +8,9 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A sales order line priced by its customer's price level (issue 75, 3): sp_GetPrice through
+    /// <summary>A sales order line priced by its customer's price level: sp_GetPrice through
     /// fn_GetPriceLevelPrice_ELVODEX, asked by the order's Add line (lineitem/AddItemToDoc, and lineitem/CostPriceQuery for the
-    /// quantity typed), from the rows as the first commit's row classes and actions store them in tblPriceLevelDetail.</summary>
+    /// quantity typed), from the rows as the program's row classes and actions store them in tblPriceLevelDetail.</summary>
     [Collection("site")]
     public class PriceLevelPricesPagesTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Printed forms, label printing, CSV import and the small answers (issue 57), as a user works their pages: a sales
+    /// <summary>Printed forms, label printing, CSV import and the small answers, as a user works their pages: a sales
     /// order printed through a designed template, an item's label sent to a printer PrintNode does not know, a CSV imported
     /// from its job's page, a line's bin editor and the item list's title.</summary>
     [Collection("site")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A profile list's rows keep their Edit link past its first page (issue 72, 4): the rows lists/getHtml draws for
+    /// <summary>A profile list's rows keep their Edit link past its first page: the rows lists/getHtml draws for
     /// another page or a search (Scripts/ncList.js, from the state _listPaging renders under the list) open their record in the
     /// generic editor, as the first page's rows do.</summary>
     [Collection("site")]

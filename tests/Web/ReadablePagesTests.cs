@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Pages read as this program (issue 44): the menu's captions (AppMenuLabels by the seed's menu ids), fields labelled
+    /// <summary>Pages read as this program: the menu's captions (AppMenuLabels by the seed's menu ids), fields labelled
     /// by their captions and composites shown by their members, a document's lines by their list's columns, the sales order list's
     /// columns, and a reference without a lookup list picked by name through lists/autocompleteLookup.</summary>
     [Collection("site")]

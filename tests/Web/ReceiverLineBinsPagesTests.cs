@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 61 (3): a receiver line lists what it holds, its bins on the receiver's page (each with its Delete bin)
+    /// <summary>A receiver line lists what it holds, its bins on the receiver's page (each with its Delete bin)
     /// and its lots on its lots page (docfilllotorserialForQty), as an adjustment line does; a lot line's lots are deleted
     /// from their links; a document's line links still work after its header editor was opened (and the user came back).</summary>
     [Collection("site")]

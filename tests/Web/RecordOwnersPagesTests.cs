@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 72, 2 and 3: the record a contact or a lot belongs to is picked by name (_RefPicker), as their editors post it:
+    /// <summary>The record a contact or a lot belongs to is picked by name (_RefPicker), as their editors post it:
     /// a contact from Sales > Contact > New gets its customer (required, the join it is listed by) and is on the Contact list and
     /// its customer's page, one from the customer's page comes with it; a lot's item is picked by name and reopened with it.</summary>
     [Collection("site")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 68, 2 and 5: the fields the program requires ([Required]: PropertyUnit.IsRequired) carry its required mark
+    /// <summary>The fields the program requires ([Required]: PropertyUnit.IsRequired) carry its required mark
     /// (TagsHelper.AddRequiredAttribute's data-val-required, ValidationErrors.Required), which Scripts/pageAnswers.js holds an
     /// empty one's form back on: an activity's Assigned to (the picker's posted id, empty when cleared or matching nothing), a
     /// discount's Income account and the Add line quantity; a user's role is chosen by name from its editor's Role list.</summary>

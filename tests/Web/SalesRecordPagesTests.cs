@@ -116,7 +116,7 @@ namespace Tests.Web
         {
             SiteResponse edit = site.Post("/item/Add", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(Open("/item/Add"))) + "&Type="
                 + Regex.Match(Open("/item/Add"), "<option value=\"(\\d+)\">Parts<").Groups[1].Value, cookies);
-            // Type: the item type itemController.Edit reads (posted by the item form with helper invdocs' mend)
+            // Type: the item type itemController.Edit reads (posted by the item form)
             return SavedId(Submit("/item/Edit", edit.Body, "Type", ((int)FenneNix.ItemTypeEnum.Part).ToString(), "Name", name, "FullName", name, "Price", "12.5"), "item");
         }
 

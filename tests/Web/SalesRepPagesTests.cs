@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A sales rep made from Profile > Sales Reps > New (issue 71, 4): SalesRepService.Save names the rep after the
+    /// <summary>A sales rep made from Profile > Sales Reps > New: SalesRepService.Save names the rep after the
     /// record it links (listTypeID its type, uniqueId its id), which the form has the user pick by name from the employees
     /// (_RefPicker), the pick filling the initials from profile/GetInitialOfEmployee; the rep is offered as a customer's Sales rep.</summary>
     [Collection("site")]

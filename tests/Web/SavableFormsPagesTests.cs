@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 71, 1 and 3: forms saved with what a user can give them. A part's accounts and unit are required only
+    /// <summary>Forms saved with what a user can give them. A part's accounts and unit are required only
     /// while its item group is missing (NCRequiredIfRelatedPropertyIsMissing("ItemGroupRef")): not marked while it is given,
     /// their choices offering a blank, so a part with its group and no accounts saves, while a discount's Income account stays
     /// required. An e-mail template's record type is its RecordType choice: RecordTypeRef, neither loaded nor saved, is not

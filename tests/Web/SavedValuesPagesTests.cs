@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Values the pages save and show (issue 60): a quote converted to a sales order is stored open with its total,
+    /// <summary>Values the pages save and show: a quote converted to a sales order is stored open with its total,
     /// a work order's Time entries tab lists its own entries, a receiver saved from its editor keeps Is received.</summary>
     [Collection("site")]
     public class SavedValuesPagesTests

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Pages that showed what they hold (issue 61): a style's items page names each item by its selections under the
+    /// <summary>Pages that showed what they hold: a style's items page names each item by its selections under the
     /// style's title (Views/style/_edit, _styleItems, as StyleModel.ColumnDefinitions lays them out), a style of own SKUs its
     /// variants' own items (StyleTypeEnum); an import job reopens from its row of the import list (AppListModel's ImportJob links).</summary>
     [Collection("site")]

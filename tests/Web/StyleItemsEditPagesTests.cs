@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>A style's items given their own values (issue 64, 1): the items page (Views/style/_styleItems) shows each editable
+    /// <summary>A style's items given their own values: the items page (Views/style/_styleItems) shows each editable
     /// column of StyleModel.ColumnDefinitions (Sku, UPC, Price dif, Cost dif, Is active) as a field of its row, and its Save
     /// (Views/style/_edit) posts what was typed in the items of the style's JSON (style/Edit's model), each marked changed.</summary>
     [Collection("site")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>The pages of the first commit's tool controllers, worked as a user works them: a bin move picked by names,
+    /// <summary>The pages of the tool controllers, worked as a user works them: a bin move picked by names,
     /// a ship doc's package packed and unpacked, a work order step's time entry, a serial line's fill, a BOM component's
     /// style alternate, the e-mail account connected and disconnected, an import's errors list.</summary>
     [Collection("site")]

@@ -128,7 +128,7 @@ namespace Tests.Web
             Assert.Contains("<p class=\"message\">Insufficient inventory.</p>", Get(refused.Location).Body);
             Assert.Equal(new[] { 6m, 4m }, OnHand(item, new[] { 6m, 4m }, 10, annex));
 
-            // the line deleted (lineitem/DeleteLine, the first commit's; no page offers it yet): the 4 back at the main location
+            // the line deleted (lineitem/DeleteLine; no page offers it yet): the 4 back at the main location
             Assert.DoesNotContain("\"Message\"", Get("/lineitem/DeleteLine?docNo=" + transfer + "&tranType=5&lineId=" + Regex.Match(details, "lineId=(\\d+)").Groups[1].Value
                 + "&lineType=TransferLineItem&PageNumber=1&RecordsPerPage=50&TotalRecords=1").Body);
             Assert.Equal(new[] { 10m, 0m }, OnHand(item, new[] { 10m, 0m }, 10, annex));

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 84: a user group's users picked by name (_EditorFields: UserListJson from the editor's UserList), who get
+    /// <summary>A user group's users picked by name (_EditorFields: UserListJson from the editor's UserList), who get
     /// the alerts assigned to the group; a choice named twice in its enum (RunAlertAfterEnum, CostTypeEnum) offered once; a
     /// profile editor's breadcrumb naming no other page.</summary>
     [Collection("site")]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 65 through the pages: a value adjustment of stock part of which was moved to another bin and
+    /// <summary>Through the pages: a value adjustment of stock part of which was moved to another bin and
     /// transferred to another location before it (the amount goes to the stock left, its old value that stock's); the
     /// saved report "Sales Order Details" viewed from the reports list (sales orders, not quotes).</summary>
     [Collection("site")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 68 (3): a vendor return line's Delete bin (lineitem/DeleteBin, which finds the line of a receiver's kind)
+    /// <summary>A vendor return line's Delete bin (lineitem/DeleteBin, which finds the line of a receiver's kind)
     /// deletes the bin from the line, its part back in stock.</summary>
     [Collection("site")]
     public class VendorReturnBinPagesTests

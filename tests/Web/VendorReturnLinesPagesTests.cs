@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Issue 64 (2): a vendor return gets its lines from its page's Add line (lineitem/SaveItemToDoc, as an
+    /// <summary>A vendor return gets its lines from its page's Add line (lineitem/SaveItemToDoc, as an
     /// adjustment's), which takes the part out of stock, and a bin added to its line is listed on its page.</summary>
     [Collection("site")]
     public class VendorReturnLinesPagesTests

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Web
 {
-    /// <summary>Renders views of the site with the first commit's own page models, through the site's Razor engine
+    /// <summary>Renders views of the site with the program's own page models, through the site's Razor engine
     /// (only in the tests' copy of the site).</summary>
     public class webviewController : Controller
     {
