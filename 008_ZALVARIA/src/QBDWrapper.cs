@@ -85,7 +85,7 @@ namespace ZALVARIA
 
             bool isIterator = RequiresIteration(req);
 
-            string resp = (string)objQB.ProcessRequest(szmTicket, request.OuterXml);
+            string resp = objQB.ProcessRequest(szmTicket, request.OuterXml);
             response.LoadXml(resp);
             retval.Add(response);
 
@@ -125,7 +125,7 @@ namespace ZALVARIA
                             root.Attributes.GetNamedItem("iterator").InnerText = "Continue";
 
                             response = new XmlDocument();
-                            response.LoadXml((string)objQB.ProcessRequest(szmTicket, request.OuterXml));
+                            response.LoadXml(objQB.ProcessRequest(szmTicket, request.OuterXml));
                             retval.Add(response);
                             
                         }
@@ -143,7 +143,7 @@ namespace ZALVARIA
 
         public XmlDocument ProcessRq(XmlDocument doc)
         {
-            string resp = (string)objQB.ProcessRequest(szmTicket, doc.OuterXml);
+            string resp = objQB.ProcessRequest(szmTicket, doc.OuterXml);
             XmlDocument response = new XmlDocument();
             response.LoadXml(resp);
             return response;
