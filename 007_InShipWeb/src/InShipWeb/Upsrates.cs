@@ -246,14 +246,14 @@ public object SyncRoot {
 public void FireError(int errorCode, string description) {
  if (errorHandler != null) {
   UpsratesErrorEventArgs e = new UpsratesErrorEventArgs();
-  e.Charset = ((MimeCore.ShipmentQuery) obj).GetCharset();
+  e.Charset = obj.GetCharset();
   e._ErrorCode = errorCode;
   e._Description = description;
   try {
    errorHandler(this, e);
   } catch (Exception ee) {
    MimeCore.EngineException ibe = new MimeCore.EngineException(ee, -1, "External application error: " + ee.Message);
-   ((MimeCore.ShipmentQuery) obj).ReportError(ibe);
+   obj.ReportError(ibe);
   }
  }
 }
@@ -261,7 +261,7 @@ public void FireError(int errorCode, string description) {
 public void FireNotification(string message) {
  if (notificationHandler != null) {
   UpsratesNotificationEventArgs e = new UpsratesNotificationEventArgs();
-  e.Charset = ((MimeCore.ShipmentQuery) obj).GetCharset();
+  e.Charset = obj.GetCharset();
   e._Message = message;
   try {
    notificationHandler(this, e);
@@ -273,7 +273,7 @@ public void FireNotification(string message) {
     e2._Description = ibe.GetDescription();
     errorHandler(this, e2);
    }
-   ((MimeCore.ShipmentQuery) obj).ReportError(ibe);
+   obj.ReportError(ibe);
   }
  }
 }
@@ -281,7 +281,7 @@ public void FireNotification(string message) {
 public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
  if (sslServerAuthenticationHandler != null) {
   UpsratesSSLServerAuthenticationEventArgs e = new UpsratesSSLServerAuthenticationEventArgs();
-  e.Charset = ((MimeCore.ShipmentQuery) obj).GetCharset();
+  e.Charset = obj.GetCharset();
   e._CertEncodedB = certEncoded;
   e._CertSubject = certSubject;
   e._CertIssuer = certIssuer;
@@ -297,7 +297,7 @@ public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
     e2._Description = ibe.GetDescription();
     errorHandler(this, e2);
    }
-   ((MimeCore.ShipmentQuery) obj).ReportError(ibe);
+   obj.ReportError(ibe);
   }
   accept[0] = e._Accept;
  }
@@ -306,7 +306,7 @@ public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
 public void FireSSLStatus(string message) {
  if (sslStatusHandler != null) {
   UpsratesSSLStatusEventArgs e = new UpsratesSSLStatusEventArgs();
-  e.Charset = ((MimeCore.ShipmentQuery) obj).GetCharset();
+  e.Charset = obj.GetCharset();
   e._Message = message;
   try {
    sslStatusHandler(this, e);
@@ -318,7 +318,7 @@ public void FireSSLStatus(string message) {
     e2._Description = ibe.GetDescription();
     errorHandler(this, e2);
    }
-   ((MimeCore.ShipmentQuery) obj).ReportError(ibe);
+   obj.ReportError(ibe);
   }
  }
 }
@@ -338,7 +338,7 @@ public nsoftware.InShip.AddressDetail AccountAddress {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetBillToAddress((value != null) ? value.Unwrap() : null);
+      obj.SetBillToAddress((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -354,7 +354,7 @@ private bool ShouldSerializeAccountAddress() { return (this.AccountAddress != nu
 public nsoftware.InShip.Firewall Firewall {
   get {
     try {
-      MimeCore.FirewallData retVal__ = ((MimeCore.ShipmentQuery) obj).GetFirewall();
+      MimeCore.FirewallData retVal__ = obj.GetFirewall();
       return (retVal__ != null) ? new nsoftware.InShip.Firewall(retVal__) : null;
     }
     catch(MimeCore.EngineException ex__) {
@@ -363,7 +363,7 @@ public nsoftware.InShip.Firewall Firewall {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetFirewall((value != null) ? value.Unwrap() : null);
+      obj.SetFirewall((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -393,7 +393,7 @@ public nsoftware.InShip.PackageDetailList Packages {
 public nsoftware.InShip.Proxy Proxy {
   get {
     try {
-      MimeCore.ProxyEntry retVal__ = ((MimeCore.ShipmentQuery) obj).GetProxy();
+      MimeCore.ProxyEntry retVal__ = obj.GetProxy();
       return (retVal__ != null) ? new nsoftware.InShip.Proxy(retVal__) : null;
     }
     catch(MimeCore.EngineException ex__) {
@@ -402,7 +402,7 @@ public nsoftware.InShip.Proxy Proxy {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetProxy((value != null) ? value.Unwrap() : null);
+      obj.SetProxy((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -427,7 +427,7 @@ public nsoftware.InShip.AddressDetail RecipientAddress {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetShipToAddress((value != null) ? value.Unwrap() : null);
+      obj.SetShipToAddress((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -452,7 +452,7 @@ public nsoftware.InShip.AddressDetail SenderAddress {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetShipFromAddress((value != null) ? value.Unwrap() : null);
+      obj.SetShipFromAddress((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -483,7 +483,7 @@ public nsoftware.InShip.ServiceDetailList Services {
 public nsoftware.InShip.Certificate SSLAcceptServerCert {
   get {
     try {
-      MimeCore.CertificateData retVal__ = ((MimeCore.ShipmentQuery) obj).GetSSLAcceptServerCert();
+      MimeCore.CertificateData retVal__ = obj.GetSSLAcceptServerCert();
       return (retVal__ != null) ? new nsoftware.InShip.Certificate(retVal__) : null;
     }
     catch(MimeCore.EngineException ex__) {
@@ -492,7 +492,7 @@ public nsoftware.InShip.Certificate SSLAcceptServerCert {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetSSLAcceptServerCert((value != null) ? value.Unwrap() : null);
+      obj.SetSSLAcceptServerCert((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -509,7 +509,7 @@ private bool ShouldSerializeSSLAcceptServerCert() { return (this.SSLAcceptServer
 public nsoftware.InShip.Certificate SSLCert {
   get {
     try {
-      MimeCore.CertificateData retVal__ = ((MimeCore.ShipmentQuery) obj).GetSSLCert();
+      MimeCore.CertificateData retVal__ = obj.GetSSLCert();
       return (retVal__ != null) ? new nsoftware.InShip.Certificate(retVal__) : null;
     }
     catch(MimeCore.EngineException ex__) {
@@ -518,7 +518,7 @@ public nsoftware.InShip.Certificate SSLCert {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetSSLCert((value != null) ? value.Unwrap() : null);
+      obj.SetSSLCert((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -534,7 +534,7 @@ private bool ShouldSerializeSSLCert() { return (this.SSLCert != null); }
 public nsoftware.InShip.Certificate SSLServerCert {
   get {
     try {
-      MimeCore.CertificateData retVal__ = ((MimeCore.ShipmentQuery) obj).GetSSLServerCert();
+      MimeCore.CertificateData retVal__ = obj.GetSSLServerCert();
       return (retVal__ != null) ? new nsoftware.InShip.Certificate(retVal__) : null;
     }
     catch(MimeCore.EngineException ex__) {
@@ -560,7 +560,7 @@ public nsoftware.InShip.UPSAccount UPSAccount {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetCredentials((value != null) ? value.Unwrap() : null);
+      obj.SetCredentials((value != null) ? value.Unwrap() : null);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -583,7 +583,7 @@ public string CODTotalAmount {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetCodAmount(value);
+      obj.SetCodAmount(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -603,7 +603,7 @@ public nsoftware.InShip.UpsratesCODTypes CODType {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetCodFundsCode((Int32) value);
+      obj.SetCodFundsCode((Int32) value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -624,7 +624,7 @@ public nsoftware.InShip.UpsratesCustomerTypes CustomerType {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).GetDestinationLabel((Int32) value);
+      obj.GetDestinationLabel((Int32) value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -671,7 +671,7 @@ public int PackageServiceIndex {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).GetPackageLabel(value);
+      obj.GetPackageLabel(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -692,7 +692,7 @@ public nsoftware.InShip.UpsratesPickupTypes PickupType {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetPickupType((Int32) value);
+      obj.SetPickupType((Int32) value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -726,7 +726,7 @@ public nsoftware.InShip.ServiceTypes RequestedService {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).GetRegionLabel((Int32) value);
+      obj.GetRegionLabel((Int32) value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -760,7 +760,7 @@ public string ShipDate {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetPickupDate(value);
+      obj.SetPickupDate(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -781,7 +781,7 @@ public long ShipmentSpecialServices {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).AddSpecialService(value);
+      obj.AddSpecialService(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -823,7 +823,7 @@ public string TotalValue {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetInvoiceValue(value);
+      obj.SetInvoiceValue(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -844,7 +844,7 @@ public string TotalWeight {
   }
   set {
     try {
-      ((MimeCore.ShipmentQuery) obj).SetShipmentWeight(value);
+      obj.SetShipmentWeight(value);
     }
     catch(MimeCore.EngineException ex__) {
       throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -861,7 +861,7 @@ public string Config(string configurationString) {
   return MimeCore.ConfigDefaults.GetNodeId();
  }
  try {
- return ((MimeCore.ShipmentQuery) obj).Config(configurationString);
+ return obj.Config(configurationString);
  }
  catch(MimeCore.EngineException ex__) {
   throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
@@ -900,7 +900,7 @@ public void Reset() {
   rtk_pass = true;
  }
  try {
- ((MimeCore.ShipmentQuery) obj).Reset();
+ obj.Reset();
  }
  catch(MimeCore.EngineException ex__) {
   throw (new nsoftware.InShip.InShipUpsratesException((MimeCore.EngineException) ex__));
