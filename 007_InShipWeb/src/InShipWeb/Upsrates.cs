@@ -251,9 +251,9 @@ public void FireError(int errorCode, string description) {
   e._Description = description;
   try {
    errorHandler(this, e);
-  } catch (Exception ee) {
-   MimeCore.EngineException ibe = new MimeCore.EngineException(ee, -1, "External application error: " + ee.Message);
-   obj.ReportError(ibe);
+  } catch (Exception ex) {
+   MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
+   obj.ReportError(exception);
   }
  }
 }
@@ -265,15 +265,15 @@ public void FireNotification(string message) {
   e._Message = message;
   try {
    notificationHandler(this, e);
-  } catch (Exception ee) {
-   MimeCore.EngineException ibe = new MimeCore.EngineException(ee, -1, "External application error: " + ee.Message);
+  } catch (Exception ex) {
+   MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
    if (errorHandler != null) {
     nsoftware.InShip.UpsratesErrorEventArgs e2 = new nsoftware.InShip.UpsratesErrorEventArgs();
-    e2._ErrorCode = ibe.GetErrorCode();
-    e2._Description = ibe.GetDescription();
+    e2._ErrorCode = exception.GetErrorCode();
+    e2._Description = exception.GetDescription();
     errorHandler(this, e2);
    }
-   obj.ReportError(ibe);
+   obj.ReportError(exception);
   }
  }
 }
@@ -289,15 +289,15 @@ public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
   e._Accept = accept[0];
   try {
    sslServerAuthenticationHandler(this, e);
-  } catch (Exception ee) {
-   MimeCore.EngineException ibe = new MimeCore.EngineException(ee, -1, "External application error: " + ee.Message);
+  } catch (Exception ex) {
+   MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
    if (errorHandler != null) {
     nsoftware.InShip.UpsratesErrorEventArgs e2 = new nsoftware.InShip.UpsratesErrorEventArgs();
-    e2._ErrorCode = ibe.GetErrorCode();
-    e2._Description = ibe.GetDescription();
+    e2._ErrorCode = exception.GetErrorCode();
+    e2._Description = exception.GetDescription();
     errorHandler(this, e2);
    }
-   obj.ReportError(ibe);
+   obj.ReportError(exception);
   }
   accept[0] = e._Accept;
  }
@@ -310,15 +310,15 @@ public void FireSSLStatus(string message) {
   e._Message = message;
   try {
    sslStatusHandler(this, e);
-  } catch (Exception ee) {
-   MimeCore.EngineException ibe = new MimeCore.EngineException(ee, -1, "External application error: " + ee.Message);
+  } catch (Exception ex) {
+   MimeCore.EngineException exception = new MimeCore.EngineException(ex, -1, "External application error: " + ex.Message);
    if (errorHandler != null) {
     nsoftware.InShip.UpsratesErrorEventArgs e2 = new nsoftware.InShip.UpsratesErrorEventArgs();
-    e2._ErrorCode = ibe.GetErrorCode();
-    e2._Description = ibe.GetDescription();
+    e2._ErrorCode = exception.GetErrorCode();
+    e2._Description = exception.GetDescription();
     errorHandler(this, e2);
    }
-   obj.ReportError(ibe);
+   obj.ReportError(exception);
   }
  }
 }
