@@ -1,7 +1,6 @@
 using MimeCore;
 using System;
 
-// InShipFedexratesException, split out of Fedexmgr.cs (that component stays out of the build) so that Fedexrates compiles.
 namespace nsoftware.InShip {
   [Serializable]
   public class InShipFedexratesException : InShipException {
