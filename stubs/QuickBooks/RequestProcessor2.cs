@@ -69,7 +69,7 @@ namespace QBXMLRP2Lib
         public object get_QBXMLVersionsForSession(string ticket)
         {
             Check(ticket);
-            return (string[])Versions.Clone();
+            return Versions.Clone();
         }
 
         public string ProcessRequest(string ticket, string inputRequest)
