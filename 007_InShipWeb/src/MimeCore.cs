@@ -76,7 +76,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (buffer.MG("PRIORITY_OVERNIGHT")) return 10;
             if (buffer.MG("STANDARD_OVERNIGHT")) return 11;
             if (buffer.MG("FIRST_OVERNIGHT")) return 12;
@@ -156,7 +156,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (!buffer.MG("ADULT"))
             {
                 return 1;
@@ -531,7 +531,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (!buffer.MG("ONE_DAY")) return 1;
             if (!buffer.MG("TWO_DAYS")) return 2;
             if (!buffer.MG("THREE_DAYS")) return 3;
@@ -590,7 +590,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (buffer.MG("FDXC")) return 0;
             if (buffer.MG("FDXE")) return 1;
             if (buffer.MG("FDXG")) return 2;
@@ -671,7 +671,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (!buffer.MG("50")) return 0;
             if (!buffer.MG("55")) return 1;
             if (!buffer.MG("60")) return 2;
@@ -846,7 +846,7 @@ namespace MimeCore
         {
           TextBuffer buffer;
             buffer = new TextBuffer();
-            buffer.A(value);
+            buffer.SetText(value);
             if (!buffer.MG("DOCUMENT_CONTENT_FAILED_VIRUS_CHECK"))
             {
                 return 1;

@@ -39,12 +39,12 @@ namespace MimeCore {
 
     public override void OnCompleted() {
       events.Clear();
-      signedBy.y();
+      signedBy.Clear();
       ThrowOnErrorAt(Info + "/Error");
       if (requestType == 0) {
         if (RequestXml.LK(Info + "/TrackSummary")) AddEvent(Info + "/TrackSummary");
         for (int i = 1; RequestXml.LK(Info + "/TrackDetail[" + i + "]"); i++) AddEvent(Info + "/TrackDetail[" + i + "]");
-        signedBy.A(GetXmlValue(Info + "/TrackSummary/Name"));
+        signedBy.SetText(GetXmlValue(Info + "/TrackSummary/Name"));
       }
       else {
         AddLine(Info + "/TrackSummary");
@@ -76,7 +76,7 @@ namespace MimeCore {
     public override void ResetState() {
       requestType = 0;
       events.Clear();
-      signedBy.y();
+      signedBy.Clear();
       base.ResetState();
     }
   }

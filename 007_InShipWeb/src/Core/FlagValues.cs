@@ -202,14 +202,14 @@ namespace MimeCore {
       string p = Join(basePath, "[" + (index + 1) + "]");
       if (index < 0 || !avi.LK(p)) return;
       avi.LT(p);
-      target.n(avi.GetSelectedSource());
+      target.Append(avi.GetSelectedSource());
     }
     // appends the XML of child (detail) of child (index) of basePath (1-based positions)
     public void I(string basePath, TextBuffer target, int index, int detail) {
       string p = Join(Join(basePath, "[" + index + "]"), "[" + detail + "]");
       if (index <= 0 || detail <= 0 || !avi.LK(p)) return;
       avi.LT(p);
-      target.n(avi.GetSelectedSource());
+      target.Append(avi.GetSelectedSource());
     }
     // the Candidate elements below basePath, one a line, each as its values joined with ", "
     public void MF(string basePath, TextBuffer target) {
@@ -220,8 +220,8 @@ namespace MimeCore {
         System.Xml.XmlNode node = avi.GetSelectedNode();
         List<string> values = new List<string>();
         foreach (System.Xml.XmlNode leaf in node.SelectNodes(".//*[not(*)]")) if (leaf.InnerText.Trim().Length > 0) values.Add(leaf.InnerText.Trim());
-        if (i > 1) target.n("\r\n");
-        target.n(string.Join(", ", values.ToArray()));
+        if (i > 1) target.Append("\r\n");
+        target.Append(string.Join(", ", values.ToArray()));
       }
     }
     // the number in a text, rounded to decimals places (0 when it is none)
@@ -232,10 +232,10 @@ namespace MimeCore {
     }
     // a decimal number in thousandths ("2.5" -> 2500), and back into text
     public int Fq(TextBuffer number) { double d; double.TryParse(number.q().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d); return (int)Math.Round(d * 1000); }
-    public void ML(int thousandths, TextBuffer target) { target.A((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
+    public void ML(int thousandths, TextBuffer target) { target.SetText((thousandths / 1000.0).ToString("0.###", CultureInfo.InvariantCulture)); }
     public void ME(int thousandths, TextBuffer target) { ML(thousandths, target); }
     // sets a text field
-    public void w(TextBuffer field, string value) { field.A(value); }
+    public void w(TextBuffer field, string value) { field.SetText(value); }
     // value of path below child (detail+1) of child (index+1) of basePath (as j)
     public string K(string basePath, int index, int detail, string path) { return j(basePath, index, detail, path); }
     // value of path below child (item+1) of child (detail+1) of child (index+1) of basePath
@@ -311,7 +311,7 @@ namespace MimeCore {
     public void SaveToFile(string fileName, TextBuffer content) { Mv(fileName, content); }
     public bool Overwrite { get { return avk; } set { avk = value; } }
     // the package tracking number(s) a void request names, as given (trimmed)
-    public void BuildTrackingNumbers(TextBuffer target, string trackingNumbers) { target.A((trackingNumbers ?? "").Trim()); }
+    public void BuildTrackingNumbers(TextBuffer target, string trackingNumbers) { target.SetText((trackingNumbers ?? "").Trim()); }
     // value at path ("" when it is not there)
     public string GetXmlValue(string path) { return MO(path, ""); }
     // value at a path whose "%i" is the (0-based) index written 1-based
@@ -321,7 +321,7 @@ namespace MimeCore {
     }
     public int CountElements(string basePath, string name) { return MM(basePath, name); }
     // path of the n-th (1-based) child of basePath
-    public void BuildIndexedPath(string basePath, TextBuffer result, int n) { result.A(Join(basePath, "[" + n + "]")); }
+    public void BuildIndexedPath(string basePath, TextBuffer result, int n) { result.SetText(Join(basePath, "[" + n + "]")); }
 
     protected internal static string Join(string a, string b) {
       a = a ?? ""; b = b ?? "";

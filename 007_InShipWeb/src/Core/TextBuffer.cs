@@ -10,7 +10,7 @@ namespace MimeCore {
     private byte[] raw;        // the bytes behind the text when it was set from bytes or base64-decoded
 
     public TextBuffer() { }
-    public TextBuffer(string value) { A(value); }
+    public TextBuffer(string value) { SetText(value); }
 
     // read
     public string q() { return sb.ToString(); }
@@ -20,33 +20,32 @@ namespace MimeCore {
     public string Text() { return q(); }
     public override string ToString() { return q(); }
     // write
-    public void A(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
+    public void SetText(string value) { raw = null; sb.Length = 0; if (value != null) sb.Append(value); }
     // set from bytes (a reply body, UTF-8)
-    public int S(byte[] data) { A(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; return raw == null ? 0 : raw.Length; }
+    public int S(byte[] data) { SetText(Encoding.UTF8.GetString(data ?? new byte[0])); raw = data; return raw == null ? 0 : raw.Length; }
     // the text as bytes (the bytes it was set from, if any)
-    public byte[] v() { return raw ?? Encoding.UTF8.GetBytes(q()); }
+    public byte[] GetBytes() { return raw ?? Encoding.UTF8.GetBytes(q()); }
     // appends count copies of c
     public void r(int count, char c) { raw = null; if (count > 0) sb.Append(c, count); }
     // appends bytes
     public void T(byte[] data) {
-      byte[] before = v(), more = data ?? new byte[0], all = new byte[before.Length + more.Length];
+      byte[] before = GetBytes(), more = data ?? new byte[0], all = new byte[before.Length + more.Length];
       Array.Copy(before, all, before.Length); Array.Copy(more, 0, all, before.Length, more.Length);
-      A(Encoding.UTF8.GetString(all)); raw = all;
+      SetText(Encoding.UTF8.GetString(all)); raw = all;
     }
     // base64-decodes the text in place (labels and documents arrive base64-encoded)
     public void Decode() {
       byte[] b;
       try { b = Convert.FromBase64String(q().Trim()); }
       catch (FormatException ex) { throw new EngineException(ex, 160, "Invalid base64 data: " + ex.Message); }
-      A(Encoding.GetEncoding(28591).GetString(b));
+      SetText(Encoding.GetEncoding(28591).GetString(b));
       raw = b;
     }
-    public void SetText(string value) { A(value); }
-    public void Set(string value) { A(value); }
-    public void SetValue(string value) { A(value); }
-    public void Assign(string value) { A(value); }
+    public void Set(string value) { SetText(value); }
+    public void SetValue(string value) { SetText(value); }
+    public void Assign(string value) { SetText(value); }
     // append
-    public void n(string value) { raw = null; if (value != null) sb.Append(value); }
+    public void Append(string value) { raw = null; if (value != null) sb.Append(value); }
     // base64-decodes the content in place (labels, images, letters); text that is not base64 stays as it is
     public void n() {
       string s = q().Trim();
@@ -55,19 +54,15 @@ namespace MimeCore {
     }
     // appends value URL-encoded (a path or query part)
     public void MI(string value) { raw = null; sb.Append(Uri.EscapeDataString(value ?? "")); }
-    public void Append(string value) { n(value); }
     public void MC(TextBuffer other) { raw = null; if (other != null) sb.Append(other.q()); }
     public void P(char c) { raw = null; sb.Append(c); }
-    public void j(int value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
-    public void j(long value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
-    public void AppendInt(int value) { j(value); }
-    public void AppendNumber(int value) { j(value); }
+    public void AppendNumber(int value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void AppendNumber(long value) { raw = null; sb.Append(value.ToString(CultureInfo.InvariantCulture)); }
+    public void AppendInt(int value) { AppendNumber(value); }
     // appends at most count characters of value
     public void L(string value, int count) { raw = null; if (value == null) return; sb.Append(value.Length > count ? value.Substring(0, count) : value); }
     // clear / length
-    public void y() { raw = null; sb.Length = 0; }
-    public void Clear() { y(); }
-    public int H() { return sb.Length; }
+    public void Clear() { raw = null; sb.Length = 0; }
     public int Length() { return sb.Length; }
     public int Size() { return sb.Length; }
     // comparisons and searches
@@ -75,36 +70,27 @@ namespace MimeCore {
     public bool EqualsText(string value) { return string.Equals(q(), value, StringComparison.Ordinal); }
     public bool StartsWith(string value) { return q().StartsWith(value ?? "", StringComparison.Ordinal); }
     public bool Contains(string value) { return q().IndexOf(value ?? "", StringComparison.Ordinal) >= 0; }
-    public int ML(string value) { return q().IndexOf(value, StringComparison.Ordinal); }
-    public int IndexOf(string value) { return ML(value); }
+    public int IndexOf(string value) { return q().IndexOf(value, StringComparison.Ordinal); }
     public int IndexOf(string value, int start) { return start >= sb.Length ? -1 : q().IndexOf(value, start, StringComparison.Ordinal); }
     public int MF(char c) { return q().IndexOf(c); }
-    public int Mx(string value) { return q().LastIndexOf(value, StringComparison.Ordinal); }
-    public int LastIndexOf(string value) { return Mx(value); }
+    public int LastIndexOf(string value) { return q().LastIndexOf(value, StringComparison.Ordinal); }
     // substrings
-    public string Mq(int start) { return start >= sb.Length ? "" : q().Substring(start); }
-    public string SubstringFrom(int start) { return Mq(start); }
+    public string SubstringFrom(int start) { return start >= sb.Length ? "" : q().Substring(start); }
     private string Part(int start, int count) { string s = q(); if (start < 0) start = 0; if (start >= s.Length || count <= 0) return ""; return s.Substring(start, Math.Min(count, s.Length - start)); }
     // keeps characters start .. end-1
-    public void Substring(int start, int end) { A(Part(start, end - start)); }
+    public void Substring(int start, int end) { SetText(Part(start, end - start)); }
     // keeps count characters from start
-    public void x(int start, int count) { A(Part(start, count)); }
-    public void Crop(int start, int count) { x(start, count); }
+    public void Crop(int start, int count) { SetText(Part(start, count)); }
     // drops the first count characters
-    public void w(int count) { A(Mq(count)); }
-    public void RemoveFirst(int count) { w(count); }
+    public void RemoveFirst(int count) { SetText(SubstringFrom(count)); }
     // sets the buffer to the first count characters of value
-    public void F(string value, int count) { y(); L(value, count); }
-    public void Slice(int start, int count) { x(start, count); }
+    public void F(string value, int count) { Clear(); L(value, count); }
+    public void Slice(int start, int count) { Crop(start, count); }
     // trims white space at both ends
-    public void d() { A(q().Trim()); }
-    public void T() { d(); }
-    public void b() { d(); }
+    public void Trim() { SetText(q().Trim()); }
     // contains value (case-insensitive)
     public bool MO(string value) { return q().IndexOf(value ?? "", StringComparison.OrdinalIgnoreCase) >= 0; }
-    public void I() { d(); }
     // numbers
-    public int K() { return ToInt(); }
     public int ToInt() {
       string s = q().Trim(); int i = 0; int sign = 1; long v = 0;
       if (i < s.Length && (s[i] == '-' || s[i] == '+')) { if (s[i] == '-') sign = -1; i++; }
@@ -112,16 +98,14 @@ namespace MimeCore {
       return (int)(sign * v);
     }
     public void Replace(string oldValue, string newValue) { raw = null; sb.Replace(oldValue, newValue ?? ""); }
-    public void SetChar(char c) { A(c.ToString()); }
-    public void Load(string value) { A(value); }
-    public void CopyFrom(TextBuffer other) { A(other == null ? "" : other.q()); if (other != null) raw = other.raw; }
-    public int Find(string value) { return ML(value); }
+    public void SetChar(char c) { SetText(c.ToString()); }
+    public void Load(string value) { SetText(value); }
+    public void CopyFrom(TextBuffer other) { SetText(other == null ? "" : other.q()); if (other != null) raw = other.raw; }
+    public int Find(string value) { return IndexOf(value); }
     // keeps the first count characters
-    public void My(int count) { x(0, count); }
+    public void My(int count) { Crop(0, count); }
     // the character at index
     public char Mv(int index) { return sb[index]; }
-    public bool ME(string prefix) { return StartsWith(prefix); }
-    public byte[] GetBytes() { return raw != null ? raw : Encoding.UTF8.GetBytes(q()); }
     public bool MM(string suffix) { return q().EndsWith(suffix ?? "", StringComparison.Ordinal); }
   }
 }

@@ -67,60 +67,60 @@ namespace MimeCore
 
 		public void SetName(string value)
 		{
-			this.name.A(value);
+			this.name.SetText(value);
 		}
 
 		public void SetCompany(string value)
 		{
-			this.company.A(value);
+			this.company.SetText(value);
 		}
 
 		public void SetPhone(string value)
 		{
-			this.phone.A(value);
+			this.phone.SetText(value);
 		}
 
 		public void SetEmail(string value)
 		{
-			this.email.A(value);
+			this.email.SetText(value);
 		}
 
 		public void SetAddress1(string value)
 		{
-			this.address1.A(value);
+			this.address1.SetText(value);
 		}
 
 		public void SetAddress2(string value)
 		{
-			this.address2.A(value);
+			this.address2.SetText(value);
 		}
 
 		public void SetCity(string value)
 		{
-			this.city.A(value);
+			this.city.SetText(value);
 		}
 
 		public void SetPostalCode(string value)
 		{
-			this.postalCode.A(value);
+			this.postalCode.SetText(value);
 		}
 
 		public void SetState(string value)
 		{
-			this.state.A(value);
+			this.state.SetText(value);
 		}
 
 		public void Clear()
 		{
-			this.name.y();
-			this.company.y();
-			this.phone.y();
-			this.email.y();
-			this.address1.y();
-			this.address2.y();
-			this.city.y();
-			this.postalCode.y();
-			this.state.y();
+			this.name.Clear();
+			this.company.Clear();
+			this.phone.Clear();
+			this.email.Clear();
+			this.address1.Clear();
+			this.address2.Clear();
+			this.city.Clear();
+			this.postalCode.Clear();
+			this.state.Clear();
 		}
 
 		public object Clone()

@@ -19,11 +19,11 @@ namespace MimeCore
   }
   public void SetLabel(string value)
   {
-    this.label.A(value);
+    this.label.SetText(value);
   }
   public void SetLabelValue(string value)
   {
-    labelValue.A(value);
+    labelValue.SetText(value);
   }
   public int CompareLabels(string first, string second)
   {

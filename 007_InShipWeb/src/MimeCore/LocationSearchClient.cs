@@ -77,15 +77,15 @@ namespace MimeCore {
     }
     
     public void SetCompanyName(string value) {
-      this.companyName.A(value);
+      this.companyName.SetText(value);
     }
 
     public void SetCoordinates(string value) {
-      this.coordinates.A(value);
+      this.coordinates.SetText(value);
     }
 
     public void CountryCodeValue(string value) {
-      this.phoneNumber.A(value);
+      this.phoneNumber.SetText(value);
     }
     
     public void ServiceName(int value) {
@@ -258,26 +258,26 @@ namespace MimeCore {
       TextBuffer result = new TextBuffer();
       if (this.Lv(value) > 0) {
         TextBuffer part = new TextBuffer();
-        part.A(value);
+        part.SetText(value);
         int comma = part.MF(',');
         if (comma > 0) {
-          part.x(0, comma);
-          part.d();
-          if (!part.ME("-") & !part.ME("+")) {
-            result.n("+");
+          part.Crop(0, comma);
+          part.Trim();
+          if (!part.StartsWith("-") & !part.StartsWith("+")) {
+            result.Append("+");
           }
-          result.n(part.q());
-          part.A(value);
-          part.w(comma + 1);
-          part.d();
-          if (!part.ME("-") & !part.ME("+")) {
-            result.n("+");
+          result.Append(part.q());
+          part.SetText(value);
+          part.RemoveFirst(comma + 1);
+          part.Trim();
+          if (!part.StartsWith("-") & !part.StartsWith("+")) {
+            result.Append("+");
           }
-          result.n(part.q());
-          result.n("/");
+          result.Append(part.q());
+          result.Append("/");
         }
         else {
-          result.A(value);
+          result.SetText(value);
         }
       }
       return result.q();
@@ -298,32 +298,32 @@ namespace MimeCore {
     private string LocationDetailValue(string element, int relationship, int item, string field) {
       int position = this.T(this.SearchReplyPath(), "AddressToLocationRelationships", relationship + 1) - 1;
       TextBuffer detailPath = new TextBuffer();
-      detailPath.A(this.SearchReplyPath());
-      detailPath.n("[");
-      detailPath.j(position + 1);
-      detailPath.n("]/DistanceAndLocationDetails/LocationDetail/");
+      detailPath.SetText(this.SearchReplyPath());
+      detailPath.Append("[");
+      detailPath.AppendNumber(position + 1);
+      detailPath.Append("]/DistanceAndLocationDetails/LocationDetail/");
       int itemPosition = this.T(detailPath.q(), element, item + 1) - 1;
       TextBuffer fieldPath = new TextBuffer();
-      fieldPath.n("/");
-      fieldPath.n(field);
+      fieldPath.Append("/");
+      fieldPath.Append(field);
       return this.S(detailPath.q(), itemPosition, fieldPath.q());
     }
 
     private string CarrierDropOffValue(string element, int relationship, int item, string detail, int detailIndex, string field) {
       int position = this.T(this.SearchReplyPath(), "AddressToLocationRelationships", relationship + 1) - 1;
       TextBuffer detailPath = new TextBuffer();
-      detailPath.A(this.SearchReplyPath());
-      detailPath.n("[");
-      detailPath.j(position + 1);
-      detailPath.n("]/DistanceAndLocationDetails/LocationDetail");
+      detailPath.SetText(this.SearchReplyPath());
+      detailPath.Append("[");
+      detailPath.AppendNumber(position + 1);
+      detailPath.Append("]/DistanceAndLocationDetails/LocationDetail");
       int itemPosition = this.T(detailPath.q(), element, item + 1) - 1;
-      detailPath.n("/[");
-      detailPath.j(itemPosition + 1);
-      detailPath.n("]/");
+      detailPath.Append("/[");
+      detailPath.AppendNumber(itemPosition + 1);
+      detailPath.Append("]/");
       int detailPosition = this.T(detailPath.q(), detail, detailIndex + 1) - 1;
       TextBuffer fieldPath = new TextBuffer();
-      fieldPath.n("/");
-      fieldPath.n(field);
+      fieldPath.Append("/");
+      fieldPath.Append(field);
       return this.S(detailPath.q(), detailPosition, fieldPath.q());
     }
 
@@ -413,7 +413,7 @@ namespace MimeCore {
     
     private int LocationTypeValue(string value) {
       TextBuffer text = new TextBuffer();
-      text.A(value);
+      text.SetText(value);
       if (text.MG("FEDEX_AUTHORIZED_SHIP_CENTER")) {
         return 0;
       }
@@ -507,27 +507,27 @@ namespace MimeCore {
     }
 
     public string RoleName(int index) {
-      this.changeLog.y();
+      this.changeLog.Clear();
       this.avi.LT(this.AddressResultsPath());
       int count = 0;
       index++;
       TextBuffer path = new TextBuffer();
-      path.n("[");
-      path.j(index);
-      path.n("]");
+      path.Append("[");
+      path.AppendNumber(index);
+      path.Append("]");
       this.avi.LT(path.q());
       try {
         count = this.avi.LH();
         for (int i = 1; i <= count; i++) {
-          path.A("[");
-          path.j(i);
-          path.n("]");
+          path.SetText("[");
+          path.AppendNumber(i);
+          path.Append("]");
           this.avi.LT(path.q());
           if (this.I(this.avi.Lr(), "v2:Changes") == 0) {
-            if (this.changeLog.H() > 0) {
-              this.changeLog.n(", ");
+            if (this.changeLog.Length() > 0) {
+              this.changeLog.Append(", ");
             }
-            this.changeLog.n(this.avi.Lb());
+            this.changeLog.Append(this.avi.Lb());
           }
           this.avi.LT("..");
         }
@@ -559,14 +559,14 @@ namespace MimeCore {
     public override void ResetRequest() {
       base.ResetRequest();
       this.address.Fq();
-      this.companyName.y();
-      this.distanceUnits.A("MI");
+      this.companyName.Clear();
+      this.distanceUnits.SetText("MI");
       this.reserved = false;
-      this.coordinates.y();
+      this.coordinates.Clear();
       this.searchCriterion = 0;
-      this.phoneNumber.y();
-      this.shipDate.y();
-      this.shipTime.y();
+      this.phoneNumber.Clear();
+      this.shipDate.Clear();
+      this.shipTime.Clear();
       this.sortCriterion = 0;
     }
 
@@ -614,7 +614,7 @@ namespace MimeCore {
       this.ThrowIfFault(this.useSoap ? "/Envelope/Body/Fault/" : "/soapenv:Fault/");
       this.ParseNotifications(this.SearchReplyPath());
       int count = this.MM(this.SearchReplyPath(), "AddressToLocationRelationships");
-      if (count == 0 && this.resultBuffer.H() > 0) {
+      if (count == 0 && this.resultBuffer.Length() > 0) {
         throw new EngineException(527, this.resultBuffer.q());
       }
       this.locations.Clear();
@@ -650,10 +650,10 @@ namespace MimeCore {
         location.SetCode(this.RelationshipValue("/DistanceAndLocationDetails/LocationDetail/EntityId", i));
         int position = this.T(this.SearchReplyPath(), "AddressToLocationRelationships", i + 1) - 1;
         TextBuffer detailPath = new TextBuffer();
-        detailPath.A(this.SearchReplyPath());
-        detailPath.n("[");
-        detailPath.j(position + 1);
-        detailPath.n("]/DistanceAndLocationDetails/LocationDetail/");
+        detailPath.SetText(this.SearchReplyPath());
+        detailPath.Append("[");
+        detailPath.AppendNumber(position + 1);
+        detailPath.Append("]/DistanceAndLocationDetails/LocationDetail/");
         this.ReadLocationAttributes(location, detailPath.q(), position);
         location.EnsureNormalHourCount(this.MM(detailPath.q(), "LocationHolidays"));
         for (int j = 0; j < location.GetNormalHourCount(); j++) {
@@ -667,9 +667,9 @@ namespace MimeCore {
           location.SelectRestHour(j);
           location.SetRestStart(this.LocationDetailValue("NormalHours", i, j, "DayofWeek"));
           location.SetRestEnd(this.LocationDetailValue("NormalHours", i, j, "OperationalHours"));
-          hours.A(this.LocationDetailValue("NormalHours", i, j, "Hours/Begins"));
-          hours.n(" - ");
-          hours.n(this.LocationDetailValue("NormalHours", i, j, "Hours/Ends"));
+          hours.SetText(this.LocationDetailValue("NormalHours", i, j, "Hours/Begins"));
+          hours.Append(" - ");
+          hours.Append(this.LocationDetailValue("NormalHours", i, j, "Hours/Ends"));
           location.SetRestLabel(hours.q());
         }
         location.EnsureExceptionalCount(this.MM(detailPath.q(), "ExceptionalHours"));
@@ -677,9 +677,9 @@ namespace MimeCore {
           location.SelectExceptionalHour(j);
           location.SetExceptionalStart(this.LocationDetailValue("ExceptionalHours", i, j, "DayofWeek"));
           location.SetExceptionalEnd(this.LocationDetailValue("ExceptionalHours", i, j, "OperationalHours"));
-          hours.A(this.LocationDetailValue("ExceptionalHours", i, j, "Hours/Begins"));
-          hours.n(" - ");
-          hours.n(this.LocationDetailValue("ExceptionalHours", i, j, "Hours/Ends"));
+          hours.SetText(this.LocationDetailValue("ExceptionalHours", i, j, "Hours/Begins"));
+          hours.Append(" - ");
+          hours.Append(this.LocationDetailValue("ExceptionalHours", i, j, "Hours/Ends"));
           location.SetExceptionalLabel(hours.q());
         }
         location.EnsureEffectiveCount(this.MM(detailPath.q(), "HoursForEffectiveDate"));
@@ -687,19 +687,19 @@ namespace MimeCore {
           location.SelectEffectiveHour(j);
           location.SetEffectiveStart(this.LocationDetailValue("HoursForEffectiveDate", i, j, "DayofWeek"));
           location.SetEffectiveEnd(this.LocationDetailValue("HoursForEffectiveDate", i, j, "OperationalHours"));
-          hours.A(this.LocationDetailValue("HoursForEffectiveDate", i, j, "Hours/Begins"));
-          hours.n(" - ");
-          hours.n(this.LocationDetailValue("HoursForEffectiveDate", i, j, "Hours/Ends"));
+          hours.SetText(this.LocationDetailValue("HoursForEffectiveDate", i, j, "Hours/Begins"));
+          hours.Append(" - ");
+          hours.Append(this.LocationDetailValue("HoursForEffectiveDate", i, j, "Hours/Ends"));
           location.SetEffectiveLabel(hours.q());
         }
         location.EnsureCarrierCount(this.MM(detailPath.q(), "CarrierDetails"));
         for (int j = 0; j < location.GetCarrierCount(); j++) {
           int carrierPosition = this.T(detailPath.q(), "CarrierDetails", j + 1);
           TextBuffer carrierPath = new TextBuffer();
-          carrierPath.A(detailPath.q());
-          carrierPath.n("[");
-          carrierPath.j(carrierPosition);
-          carrierPath.n("]/");
+          carrierPath.SetText(detailPath.q());
+          carrierPath.Append("[");
+          carrierPath.AppendNumber(carrierPosition);
+          carrierPath.Append("]/");
           location.SetCarrierValueK(this.MM(carrierPath.q(), "NormalLatestDropOffDetails"));
           location.SetCarrierValueN(this.MM(carrierPath.q(), "ExceptionalLatestDropOffDetails"));
           location.SetCarrierFlagA(this.MM(carrierPath.q(), "EffectiveLatestDropOffDetails"));
@@ -759,7 +759,7 @@ namespace MimeCore {
       this.ThrowIfFault(this.useSoap ? "/Envelope/Body/Fault/" : "/soapenv:Fault/");
       this.ParseNotifications(this.ValidationReplyPath());
       this.LoadAddressMatches();
-      if (this.addressMatches.H() == 0 && this.resultBuffer.H() > 0) {
+      if (this.addressMatches.H() == 0 && this.resultBuffer.Length() > 0) {
         throw new EngineException(527, this.resultBuffer.q());
       }
     }
@@ -769,7 +769,7 @@ namespace MimeCore {
         if (field.y()) {
           return this.distanceUnits.q();
         }
-        this.distanceUnits.A(field.d());
+        this.distanceUnits.SetText(field.d());
       }
       return base.GetOptionValue(field);
     }

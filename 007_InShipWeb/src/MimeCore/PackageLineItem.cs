@@ -46,21 +46,21 @@ namespace MimeCore
   }
   public PackageLineItem(string description, int length, int width, int height, string content,string reference, int quantity, int pieceCount, string unitOfMeasure,string unitPrice, string insuredValue, int weightWhole, int weightFraction, int precision, string dimensionsText)
   {
-    this.description.A(description);
+    this.description.SetText(description);
     this.height = height;
-    this.content.A(content);
+    this.content.SetText(content);
     specialServiceFlags = 0;
-    this.reference.A(reference);
-    this.units.y();
+    this.reference.SetText(reference);
+    this.units.Clear();
     this.quantity = quantity;
-    this.packageType.y();
+    this.packageType.Clear();
     this.pieceCount = pieceCount;
-    this.unitOfMeasure.A(unitOfMeasure);
-    this.quantityText.j(this.quantity);
-    this.unitPrice.A(unitPrice);
-    this.customsValue.y();
-    this.dimensionsText.A(dimensionsText);
-    this.insuredValue.A(insuredValue);
+    this.unitOfMeasure.SetText(unitOfMeasure);
+    this.quantityText.AppendNumber(this.quantity);
+    this.unitPrice.SetText(unitPrice);
+    this.customsValue.Clear();
+    this.dimensionsText.SetText(dimensionsText);
+    this.insuredValue.SetText(insuredValue);
     this.weightWhole = weightWhole;
     this.weightFraction = weightFraction;
     this.precision = precision;
@@ -165,7 +165,7 @@ namespace MimeCore
   }
   public void SetDescription(string value)
   {
-    this.description.A(value);
+    this.description.SetText(value);
   }
   public void SetLength(int value)
   {
@@ -181,7 +181,7 @@ namespace MimeCore
   }
   public void SetContent(string value)
   {
-    content.A(value);
+    content.SetText(value);
   }
   public void SetSpecialServiceFlags(int value)
   {
@@ -189,11 +189,11 @@ namespace MimeCore
   }
   public void SetReference(string value)
   {
-    reference.A(value);
+    reference.SetText(value);
   }
   public void SetUnits(string value)
   {
-    units.A(value);
+    units.SetText(value);
   }
   public void SetQuantity(int value)
   {
@@ -201,7 +201,7 @@ namespace MimeCore
   }
   public void SetPackageType(string value)
   {
-    packageType.A(value);
+    packageType.SetText(value);
   }
   public void SetPieceCount(int value)
   {
@@ -209,19 +209,19 @@ namespace MimeCore
   }
   public void SetUnitOfMeasure(string value)
   {
-    unitOfMeasure.A(value);
+    unitOfMeasure.SetText(value);
   }
   public void SetUnitPrice(string value)
   {
-    unitPrice.A(value);
+    unitPrice.SetText(value);
   }
   public void SetCustomsValue(string value)
   {
-    customsValue.A(value);
+    customsValue.SetText(value);
   }
   public void SetInsuredValue(string value)
   {
-    insuredValue.A(value);
+    insuredValue.SetText(value);
   }
   public void SetWeightWhole(int value)
   {
@@ -237,25 +237,25 @@ namespace MimeCore
   }
   public void SetDimensionsText(string value)
   {
-    dimensionsText.A(value);
+    dimensionsText.SetText(value);
   }
   public void ResetPackage()
   {
-    description.y();
+    description.Clear();
     height = 1;
-    content.y();
+    content.Clear();
     specialServiceFlags = 0;
-    reference.A("US");
-    units.y();
+    reference.SetText("US");
+    units.Clear();
     quantity = 1;
-    packageType.y();
+    packageType.Clear();
     pieceCount = 1;
-    unitOfMeasure.A("EA");
-    quantityText.j(quantity);
-    unitPrice.A("1.00");
-    customsValue.y();
-    dimensionsText.y();
-    insuredValue.A("0.00");
+    unitOfMeasure.SetText("EA");
+    quantityText.AppendNumber(quantity);
+    unitPrice.SetText("1.00");
+    customsValue.Clear();
+    dimensionsText.Clear();
+    insuredValue.SetText("0.00");
     weightWhole = 0;
     weightFraction = 0;
     precision = 0;

@@ -101,7 +101,7 @@ namespace MimeCore
 			return this.CustomerTransactionId.q();
 		}
 		public void CountryCodeValue(string value) {
-			CodAmount.A(value);
+			CodAmount.SetText(value);
 		}
 		
 		public void ServiceName(int value) {
@@ -112,20 +112,20 @@ namespace MimeCore
 			PackageCount = value;
 		}
 		public void WeightUnitCode(string value) {
-			CurrencyCode.A(value);
+			CurrencyCode.SetText(value);
 		}
 		public void SetHomeDeliveryDate(string value) {
-			this.HomeDeliveryDate.A(value);
+			this.HomeDeliveryDate.SetText(value);
 		}
 		public void SetPhoneNumber(string value) {
-			this.PhoneNumber.A(value);
+			this.PhoneNumber.SetText(value);
 		}
 		
 		public void SpecialServiceName(int value) {
 			HomeDeliveryPremiumType = value;
 		}
 		public void SetDeclaredValue(string value) {
-			this.DeclaredValue.A(value);
+			this.DeclaredValue.SetText(value);
 		}
 		
 		public void SetWeightUnits(int value) {
@@ -136,7 +136,7 @@ namespace MimeCore
 			ShipmentMode = value;
 		}
 		public void SetCustomerTransactionId(string value) {
-			this.CustomerTransactionId.A(value);
+			this.CustomerTransactionId.SetText(value);
 		}
 		protected internal void WriteSpecialServiceTypes(XmlRequestWriter writer) {
 			bool skip = (specialServiceFlags & FlagValues.G) == 0L;
@@ -268,7 +268,7 @@ namespace MimeCore
 			bool skip = (specialServiceFlags & FlagValues.aud) == 0L;
 			if (!skip) {
 				writer.n("<CodDetail>\r\n");
-				skip = !(CodAmount.H() > 0 && ShipmentMode != 15) || ShipmentMode == 16;
+				skip = !(CodAmount.Length() > 0 && ShipmentMode != 15) || ShipmentMode == 16;
 				if (!skip) {
 					writer.n("<CodCollectionAmount>\r\n");
 					writer.Ev("Currency", this.GetRequestXml());
@@ -456,13 +456,13 @@ namespace MimeCore
 		}
 		protected internal int FindPayorRateIndex(string rateType, string path, int detailIndex) {
 			TextBuffer basePath = new TextBuffer();
-			basePath.n(this.GetDryIceWeight());
+			basePath.Append(this.GetDryIceWeight());
 			int position = 1;
 			TextBuffer value = new TextBuffer();
 			int detail = this.T(basePath.q(), "RatedShipmentDetails", detailIndex + 1);
 			TraceLog.LT(basePath.q());
 			for (position = 1; position <= 4; position++){
-				value.A(this.S(basePath.q(), detail - 1, path));
+				value.SetText(this.S(basePath.q(), detail - 1, path));
 				bool notFound = !(this.I(value.q(), rateType) == 0);
 				if (!notFound) {
 					return position;
@@ -504,9 +504,9 @@ namespace MimeCore
 					rate.xv(this.PackagingCodeValue(rate.xx()));
 					rate.xu(this.GetRateReplyValue(replyIndex, "/RatedShipmentDetails/ShipmentRateDetail/RateScale"));
 					rate.xr(this.GetRateReplyValue(replyIndex, "/RatedShipmentDetails/ShipmentRateDetail/RateZone"));
-					transitTime.A(this.GetRateReplyValue(replyIndex, "/TransitTime"));
-					deliveryDay.A(this.GetRateReplyValue(replyIndex, "/DeliveryDayOfWeek"));
-					deliveryTimestamp.A(this.GetRateReplyValue(replyIndex, "/DeliveryTimestamp"));
+					transitTime.SetText(this.GetRateReplyValue(replyIndex, "/TransitTime"));
+					deliveryDay.SetText(this.GetRateReplyValue(replyIndex, "/DeliveryDayOfWeek"));
+					deliveryTimestamp.SetText(this.GetRateReplyValue(replyIndex, "/DeliveryTimestamp"));
 					rate.xb(this.GetRateReplyValue(replyIndex, "/SignatureOption"));
 					detail = 0;
 					rateType = new TextBuffer();
@@ -521,7 +521,7 @@ namespace MimeCore
 					for (detail = 0; detail <= 4; detail++){
 						TraceLog.LT(this.GetPackageCount());
 						detailIndex = this.d(this.GetPackageCount(), replyIndex + 1, "RatedShipmentDetails", detail + 1) - 1;
-						rateType.A(this.GetRateReplyPath(replyIndex, detailIndex, "/ShipmentRateDetail/RateType"));
+						rateType.SetText(this.GetRateReplyPath(replyIndex, detailIndex, "/ShipmentRateDetail/RateType"));
 						skip = !(this.I(rateType.q(), "PAYOR_ACCOUNT_PACKAGE") == 0);
 						if (!skip) {
 							accountPackage = detailIndex;
@@ -569,15 +569,15 @@ namespace MimeCore
 						rate.xS(this.GetRateReplyPath(replyIndex, listIndex, "/ShipmentRateDetail/CurrencyExchangeRate/IntoCurrency"));
 						rate.xP(this.GetRateReplyPath(replyIndex, listIndex, "/ShipmentRateDetail/CurrencyExchangeRate/Rate"));
 					}
-					skip = transitTime.H() != 0  ||  !(deliveryTimestamp.H() > 0);
+					skip = transitTime.Length() != 0  ||  !(deliveryTimestamp.Length() > 0);
 					if (!skip) {
 						this.ComputeDaysBetween(transitTime, base.shipDate, deliveryTimestamp);
 					}
-					skip = deliveryTimestamp.H() != 0  ||  !(transitTime.H() > 0);
+					skip = deliveryTimestamp.Length() != 0  ||  !(transitTime.Length() > 0);
 					if (!skip) {
 						this.AddDaysToDate(deliveryTimestamp, base.shipDate, transitTime);
 					}
-					skip = deliveryDay.H() != 0  ||  !(transitTime.H() > 0);
+					skip = deliveryDay.Length() != 0  ||  !(transitTime.Length() > 0);
 					if (!skip) {
 						this.ComputeDayOfWeek(deliveryDay, base.shipDate, transitTime);
 					}
@@ -587,12 +587,12 @@ namespace MimeCore
 					aggregate = new TextBuffer();
 					skip = ShipmentMode == 0;
 					if (!skip) {
-						aggregate.A("<ServiceAggregate>");
+						aggregate.SetText("<ServiceAggregate>");
 						aggregateIndex = 1;
 						for (; aggregateIndex <= 4; aggregateIndex++){
 							this.j(this.GetPackageCount(), aggregate, this.T(this.GetPackageCount(), "RatedShipmentDetails", aggregateIndex + 1) - 1);
 						}
-						aggregate.n("</ServiceAggregate>");
+						aggregate.Append("</ServiceAggregate>");
 					}
 					else {
 						this.j(this.GetPackageCount(), aggregate, this.T(this.GetPackageCount(), "RateReplyDetails", i + 1) - 1);
@@ -604,18 +604,18 @@ namespace MimeCore
 			else {
 				rate = new CommodityLine();
 				rate.xb(this.MO(this.GetPackageCount(), "RateReplyDetails/SignatureOption"));
-				transitTime.A(this.MO(this.GetPackageCount(), "RateReplyDetails/TransitTime"));
-				deliveryTimestamp.A(this.MO(this.GetPackageCount(), "RateReplyDetails/DeliveryTimestamp"));
-				deliveryDay.A(this.MO(this.GetPackageCount(), "RateReplyDetails/DeliveryDayOfWeek"));
-				skip = transitTime.H() != 0  ||  !(deliveryTimestamp.H() > 0);
+				transitTime.SetText(this.MO(this.GetPackageCount(), "RateReplyDetails/TransitTime"));
+				deliveryTimestamp.SetText(this.MO(this.GetPackageCount(), "RateReplyDetails/DeliveryTimestamp"));
+				deliveryDay.SetText(this.MO(this.GetPackageCount(), "RateReplyDetails/DeliveryDayOfWeek"));
+				skip = transitTime.Length() != 0  ||  !(deliveryTimestamp.Length() > 0);
 				if (!skip) {
 					this.ComputeDaysBetween(transitTime, base.shipDate, deliveryTimestamp);
 				}
-				skip = deliveryTimestamp.H() != 0  ||  !(transitTime.H() > 0);
+				skip = deliveryTimestamp.Length() != 0  ||  !(transitTime.Length() > 0);
 				if (!skip) {
 					this.AddDaysToDate(deliveryTimestamp, base.shipDate, transitTime);
 				}
-				skip = deliveryDay.H() != 0  ||  !(transitTime.H() > 0);
+				skip = deliveryDay.Length() != 0  ||  !(transitTime.Length() > 0);
 				if (!skip) {
 					this.ComputeDayOfWeek(deliveryDay, base.shipDate, transitTime);
 				}
@@ -651,21 +651,21 @@ namespace MimeCore
 		}
 		public override void ResetRequest() {
 			base.ResetRequest();
-			CodAmount.y();
+			CodAmount.Clear();
 			CollectionType = 0;
 			ShipmentMode = 0;
 			PackageCount = WeightUnits = 0;
-			CurrencyCode.A("USD");
-			HomeDeliveryDate.y();
-			PhoneNumber.y();
+			CurrencyCode.SetText("USD");
+			HomeDeliveryDate.Clear();
+			PhoneNumber.Clear();
 			HomeDeliveryPremiumType = 0;
 			Sender.Fq();
 			Recipient.Fq();
-			base.shipDate.y();
-			DeclaredValue.A("0.00");
-			ApiVersion.A("16");
+			base.shipDate.Clear();
+			DeclaredValue.SetText("0.00");
+			ApiVersion.SetText("16");
 			RateReplies.Clear();
-			CustomerTransactionId.y();
+			CustomerTransactionId.Clear();
 			FreightGuarantee.ResetOption();
 			SetPackageCount(0);
 		}
@@ -674,9 +674,9 @@ namespace MimeCore
 			if (!skip) {
 				skip = !field.y();
 				if (!skip) {
-					return "" + packageCount.K();
+					return "" + packageCount.ToInt();
 				}
-				packageCount.A(field.d());
+				packageCount.SetText(field.d());
 			}
 			else {
 				skip = !field.A("DryIceWeight");
@@ -760,7 +760,7 @@ namespace MimeCore
 														if (!skip) {
 															return this.ApiVersion.q();
 														}
-														this.ApiVersion.A(field.d());
+														this.ApiVersion.SetText(field.d());
 													}
 													else {
 														return base.GetOptionValue(field);

@@ -16,26 +16,26 @@ public string GetStateProvinceCode() {return stateProvinceCode.q();}
 
 public string GetPostalCode() {return postalCode.q();}
 
-public void SetCity(string value) {city.A(value);}
+public void SetCity(string value) {city.SetText(value);}
 
-public void SetCountryCode(string value) {countryCode.A(value);}
+public void SetCountryCode(string value) {countryCode.SetText(value);}
 
-public void SetStateProvinceCode(string value) {stateProvinceCode.A(value);}
+public void SetStateProvinceCode(string value) {stateProvinceCode.SetText(value);}
 
-public void SetPostalCode(string value) {postalCode.A(value);}
+public void SetPostalCode(string value) {postalCode.SetText(value);}
 
 // the same record as the USPS account: AccountNumber = city, Password = countryCode, Server = stateProvinceCode, UserId = postalCode
 public string GetAccountId() {return city.q();}
 public string GetPassword() {return countryCode.q();}
 public string GetServer() {return stateProvinceCode.q();}
-public void Fv(string value) {stateProvinceCode.A(value);}  // Server (AddressValidator2 test mode)
+public void Fv(string value) {stateProvinceCode.SetText(value);}  // Server (AddressValidator2 test mode)
 public string GetUserId() {return postalCode.q();}
 public string FC() {return postalCode.q();}
 public string FL() {return city.q();}
 public string FF() {return countryCode.q();}
 public string Fx() {return stateProvinceCode.q();}  // Server (a URL, or a DAZzle file for Endicia's desktop client)
 
-public void Reset() {city.y(); countryCode.y(); stateProvinceCode.y(); postalCode.y();}
+public void Reset() {city.Clear(); countryCode.Clear(); stateProvinceCode.Clear(); postalCode.Clear();}
 
 public object Clone() {
 ShipAddress copy = new ShipAddress();

@@ -123,21 +123,21 @@ namespace MimeCore
   }
   public void SetShipDateRangeBegin(string value)
   {
-    shipDateRangeBegin.A(value);
+    shipDateRangeBegin.SetText(value);
   }
   public void SetShipDateRangeEnd(string value)
   {
-    shipDateRangeEnd.A(value);
+    shipDateRangeEnd.SetText(value);
   }
   public void WeightUnitCode(string value)
   {
-    accountNumber.A(value);
+    accountNumber.SetText(value);
   }
   private string GetTrackDetailValue(string path)
   {
     TextBuffer detailPath = new TextBuffer();
-    detailPath.n(TrackReplyPath());
-    detailPath.n("TrackDetails");
+    detailPath.Append(TrackReplyPath());
+    detailPath.Append("TrackDetails");
     return MO(detailPath.q(), path);
   }
   private string GetNotificationValue(string path)
@@ -188,12 +188,12 @@ namespace MimeCore
       TextBuffer identifiers = new TextBuffer();
       for (int index = 0; index < CountOtherIdentifiers(detail); index++)
       {
-        identifiers.n(this.GetOtherIdentifierValue("/Type", index, detail));
-        identifiers.n(": ");
-        identifiers.n(this.GetOtherIdentifierValue("/Value", index, detail));
+        identifiers.Append(this.GetOtherIdentifierValue("/Type", index, detail));
+        identifiers.Append(": ");
+        identifiers.Append(this.GetOtherIdentifierValue("/Value", index, detail));
         if (index < CountOtherIdentifiers(detail) - 1)
         {
-          identifiers.n("; ");
+          identifiers.Append("; ");
         }
       }
       otherIdentifiers.I(detail, identifiers.q());
@@ -272,43 +272,43 @@ namespace MimeCore
   {
 		TextBuffer carrierCode = new TextBuffer();
 		TextBuffer scratch = new TextBuffer();
-    carrierCode.A("");
+    carrierCode.SetText("");
     if (I(requestType.q(), "TRACK") == 0)
     {
-      carrierCode.A(GetTrackDetailValue("/CarrierCode"));
-      shipDate.A(TruncateToTen(GetTrackDetailValue("/ShipTimestamp"), scratch));
+      carrierCode.SetText(GetTrackDetailValue("/CarrierCode"));
+      shipDate.SetText(TruncateToTen(GetTrackDetailValue("/ShipTimestamp"), scratch));
     }
     if (I(requestType.q(), "NOTIFICATION") == 0)
     {
-      carrierCode.A(GetNotificationValue("Packages/CarrierCode"));
-      shipDate.A(TruncateToTen(GetNotificationValue("Packages/ShipDate"), scratch));
+      carrierCode.SetText(GetNotificationValue("Packages/CarrierCode"));
+      shipDate.SetText(TruncateToTen(GetNotificationValue("Packages/ShipDate"), scratch));
     }
     if (carrierCode.MG("FDXG"))
     {
-      carrierName.A("FedEx Ground");
+      carrierName.SetText("FedEx Ground");
     }
     else if (carrierCode.MG("FDXE"))
     {
-      carrierName.A("FedEx Express");
+      carrierName.SetText("FedEx Express");
     }
     else if (carrierCode.MG("FDXC"))
     {
-      carrierName.A("FedEx Cargo");
+      carrierName.SetText("FedEx Cargo");
     }
     else if (carrierCode.MG("FXCC"))
     {
-      carrierName.A("FedEx Custom Critical®");
+      carrierName.SetText("FedEx Custom Critical®");
     }
     else if (carrierCode.MG("FXFR"))
     {
-      carrierName.A("FedEx Freight®");
+      carrierName.SetText("FedEx Freight®");
     }
     else
     {
-      carrierName.y();
+      carrierName.Clear();
     }
-    estimatedPickup.A(TruncateToTen(GetTrackDetailValue("/EstimatedPickupTimestamp"), scratch));
-		apiVersion.A(GetTrackDetailValue("/ShipmentWeight/Value"));
+    estimatedPickup.SetText(TruncateToTen(GetTrackDetailValue("/EstimatedPickupTimestamp"), scratch));
+		apiVersion.SetText(GetTrackDetailValue("/ShipmentWeight/Value"));
     if (((LicenseChecker)this).Lv(GetTrackDetailValue("/PackageCount")) > 0)
     {
       packageCount = int.Parse(GetTrackDetailValue("/PackageCount"));
@@ -321,18 +321,18 @@ namespace MimeCore
   public override void ResetRequest()
   {
     base.ResetRequest();
-    requestType.y();
+    requestType.Clear();
     trackDetailIndex = packageCount = identifierType = 0;
-    shipDateRangeBegin.y();
-    shipDateRangeEnd.y();
-    accountNumber.y();
-    reservedText1.y();
-    reservedText2.y();
+    shipDateRangeBegin.Clear();
+    shipDateRangeEnd.Clear();
+    accountNumber.Clear();
+    reservedText1.Clear();
+    reservedText2.Clear();
     recipients.Clear();
     destinationAddress.Fq();
     originAddress.Fq();
     sender.ClearAll();
-    shipDate.y();
+    shipDate.Clear();
     events.Clear();
   }
   private void WriteRecipient(XmlRequestWriter writer, int index)
@@ -377,7 +377,7 @@ namespace MimeCore
   public void RequestTrackNotification(string trackingNumber)
   {
     XmlRequestWriter writer = new XmlRequestWriter();
-    requestType.A("NOTIFICATION");
+    requestType.SetText("NOTIFICATION");
     WriteSoapEnvelopeStart(writer, "TrackNotificationRequest", "http://fedex.com/ws/track/v6");
     WriteWebAuthenticationDetail(writer);
     writer.n("<TransactionDetail>\r\n<CustomerTransactionId>test notification request</CustomerTransactionId>\r\n</TransactionDetail>\r\n");
@@ -436,23 +436,23 @@ namespace MimeCore
 		byte[] letterBytes;
 		TextBuffer letter = new TextBuffer();
     SendSignatureProofRequest(trackingNumber, 0);
-    letter.A(MO(LetterReplyPath(), "Letter"));
+    letter.SetText(MO(LetterReplyPath(), "Letter"));
     letter.n();
-		letterBytes = letter.v();
+		letterBytes = letter.GetBytes();
     return letterBytes;
   }
   public void SaveSignatureLetter(string trackingNumber, string fileName)
   {
 		TextBuffer letter = new TextBuffer();
     SendSignatureProofRequest(trackingNumber, 0);
-    letter.A(MO(LetterReplyPath(), "Letter"));
+    letter.SetText(MO(LetterReplyPath(), "Letter"));
     letter.n();
     Mv(fileName, letter);
   }
   public void SendSignatureProofRequest(string trackingNumber, int mode)
   {
     XmlRequestWriter writer = new XmlRequestWriter();
-    requestType.A("SPOD");
+    requestType.SetText("SPOD");
     recipients.A(1);
     if (mode == 0)
     {
@@ -533,7 +533,7 @@ namespace MimeCore
   public void TrackPackage(string identifier)
   {
     XmlRequestWriter writer = new XmlRequestWriter();
-    requestType.A("TRACK");
+    requestType.SetText("TRACK");
     WriteSoapEnvelopeStart(writer, "TrackRequest", "http://fedex.com/ws/track/v6");
     WriteWebAuthenticationDetail(writer);
     writer.n("<TransactionDetail>\r\n<CustomerTransactionId>test track</CustomerTransactionId>\r\n");
@@ -573,11 +573,11 @@ namespace MimeCore
     else
     {
 			TextBuffer detailsPath = new TextBuffer();
-			detailsPath.n(TrackReplyPath());
-      detailsPath.n("TrackDetails/");
+			detailsPath.Append(TrackReplyPath());
+      detailsPath.Append("TrackDetails/");
       ParseNotifications(detailsPath.q());
     }
-    if (events.H() == 0 && resultBuffer.H() > 0)
+    if (events.H() == 0 && resultBuffer.Length() > 0)
     {
       throw new EngineException(527, resultBuffer.q());
     }

@@ -14,7 +14,7 @@ namespace MimeCore
   public void ResetOption()
   {
     optionCode = 0;
-    optionText.y();
+    optionText.Clear();
   }
   public string GetOptionText()
   {
@@ -26,7 +26,7 @@ namespace MimeCore
   }
   public void SetOptionText(string value)
   {
-    this.optionText.A(value);
+    this.optionText.SetText(value);
   }
   public void SetOptionCode(int v)
   {

@@ -32,17 +32,17 @@ namespace MimeCore
   }
   public void ResetRecord()
   {
-    name.y();
-    contact.y();
-    street.y();
-    city.y();
-    state.y();
-    country.y();
-    postalCode.y();
-    email.y();
-    note.y();
-    phone.y();
-    referenceText.y();
+    name.Clear();
+    contact.Clear();
+    street.Clear();
+    city.Clear();
+    state.Clear();
+    country.Clear();
+    postalCode.Clear();
+    email.Clear();
+    note.Clear();
+    phone.Clear();
+    referenceText.Clear();
     primaryAddress.Fq();
     secondaryAddress.Fq();
     primaryContact.ClearAll();
@@ -201,11 +201,11 @@ namespace MimeCore
   }
   public void SetName(string value)
   {
-    this.name.A(value);
+    this.name.SetText(value);
   }
   public void SetContact(string value)
   {
-    contact.A(value);
+    contact.SetText(value);
   }
   public void SetRecordId(int value)
   {
@@ -213,31 +213,31 @@ namespace MimeCore
   }
   public void SetStreet(string value)
   {
-    street.A(value);
+    street.SetText(value);
   }
   public void SetPhone(string value)
   {
-    phone.A(value);
+    phone.SetText(value);
   }
   public void SetCity(string value)
   {
-    city.A(value);
+    city.SetText(value);
   }
   public void SetState(string value)
   {
-    state.A(value);
+    state.SetText(value);
   }
   public void SetPostalCode(string value)
   {
-    postalCode.A(value);
+    postalCode.SetText(value);
   }
   public void SetCountry(string value)
   {
-    country.A(value);
+    country.SetText(value);
   }
   public void SetEmail(string value)
   {
-    email.A(value);
+    email.SetText(value);
   }
   public void SetPriority(int value)
   {
@@ -245,7 +245,7 @@ namespace MimeCore
   }
   public void SetNote(string value)
   {
-    note.A(value);
+    note.SetText(value);
   }
   public void SetLevel(int value)
   {
@@ -313,7 +313,7 @@ namespace MimeCore
   }
   public void SetReferenceText(string value)
   {
-    referenceText.A(value);
+    referenceText.SetText(value);
   }
   public void SetSecondaryContactName(string value)
   {

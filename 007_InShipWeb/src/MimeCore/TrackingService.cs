@@ -121,31 +121,31 @@ public string GetServiceOption(){return shipperNumber.q();}
 public string GetSpecialServices(){return shipmentWeight.q();}
 
 public string GetContainerLabel(int packageNumber) {
-  signatureRequired.y();
-  signatureRequired.A(GetPackageValue("/PackageServiceOptions/SignatureRequired/Code", packageNumber));
-  signatureRequired.b();
+  signatureRequired.Clear();
+  signatureRequired.SetText(GetPackageValue("/PackageServiceOptions/SignatureRequired/Code", packageNumber));
+  signatureRequired.Trim();
   if (I(signatureRequired.q(), "A") == 0) {
-    signatureRequired.A("Adult Signature Required");
+    signatureRequired.SetText("Adult Signature Required");
   }
   else if (I(signatureRequired.q(), "S") == 0) {
-    signatureRequired.A("Signature Required");
+    signatureRequired.SetText("Signature Required");
   }
   return signatureRequired.q();
 }
 
-public byte[] GetAccessLicenseNumber() {signatureBuffer.A(signatureImages.Lr(packageIndex)); return signatureBuffer.v();}
+public byte[] GetAccessLicenseNumber() {signatureBuffer.SetText(signatureImages.Lr(packageIndex)); return signatureBuffer.GetBytes();}
 
-public byte[] GetPassword() {podBuffer.A(podImages.Lr(packageIndex)); return podBuffer.v();}
+public byte[] GetPassword() {podBuffer.SetText(podImages.Lr(packageIndex)); return podBuffer.GetBytes();}
 
 public void SetSignatureFile(string fileName) {
-  signatureBuffer.A(signatureImages.Lr(packageIndex));
+  signatureBuffer.SetText(signatureImages.Lr(packageIndex));
   signatureBuffer.n();
   Mv(fileName, signatureBuffer);
   signatureFiles.I(packageIndex, fileName);
 }
 
 public void SetPodFile(string fileName) {
-  podBuffer.A(podImages.Lr(packageIndex));
+  podBuffer.SetText(podImages.Lr(packageIndex));
   podBuffer.n();
   Mv(fileName, podBuffer);
   podFiles.I(packageIndex, fileName);
@@ -161,18 +161,18 @@ public void GetRegionLabel(int type) {
 public void GetTypeLabel(int index) {
   packageIndex = index;
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]/");
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]/");
   LoadActivities(path);
 }
 
-public void SetEndDate(string value) {endDate.A(value);}
+public void SetEndDate(string value) {endDate.SetText(value);}
 
-public void SetBeginDate(string value) {beginDate.A(value);}
+public void SetBeginDate(string value) {beginDate.SetText(value);}
 
-public void SetShipperNumber(string value) {shipperNumber.A(value);}
+public void SetShipperNumber(string value) {shipperNumber.SetText(value);}
 
 private string GetResponseRoot() {
   if (UseSoap) {
@@ -186,10 +186,10 @@ private string GetResponseRoot() {
 private void LoadShipFromAddress() {
   if (UseSoap) {
     TextBuffer path = new TextBuffer();
-    path.A(GetResponseRoot());
-    path.n("Shipment[");
-    path.j(shipmentIndex + 1);
-    path.n("]");
+    path.SetText(GetResponseRoot());
+    path.Append("Shipment[");
+    path.AppendNumber(shipmentIndex + 1);
+    path.Append("]");
     int address = FindResponseIndex(path.q(), "ShipmentAddress", "01") - 1;
     ShipFromAddress.FC(S(path.q(), address, "/Address/AddressLine[1]"));
     ShipFromAddress.FO(S(path.q(), address, "/Address/AddressLine[2]"));
@@ -211,10 +211,10 @@ private void LoadShipFromAddress() {
 private void LoadShipToAddress() {
   if (UseSoap) {
     TextBuffer path = new TextBuffer();
-    path.A(GetResponseRoot());
-    path.n("Shipment[");
-    path.j(shipmentIndex + 1);
-    path.n("]");
+    path.SetText(GetResponseRoot());
+    path.Append("Shipment[");
+    path.AppendNumber(shipmentIndex + 1);
+    path.Append("]");
     int address = FindResponseIndex(path.q(), "ShipmentAddress", "02") - 1;
     ShipToAddress.FC(S(path.q(), address, "/Address/AddressLine[1]"));
     ShipToAddress.FO(S(path.q(), address, "/Address/AddressLine[2]"));
@@ -235,50 +235,50 @@ private void LoadShipToAddress() {
 
 private string GetShipmentValue(string field) {
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]");
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]");
   return MO(path.q(), field);
 }
 
 private string GetPackageValue(string field, int packageNumber) {
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]/");
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]/");
   return S(path.q(), T(path.q(), "Package", packageNumber + 1) - 1, field);
 }
 
 private string GetReferenceValue(string field, int referenceIndex, int packageNumber) {
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]/");
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]/");
   int package = T(path.q(), "Package", packageNumber + 1);
   TraceLog.LT(path.q());
   TextBuffer trace = new TextBuffer();
-  trace.A("[");
-  trace.j(package);
-  trace.n("]");
+  trace.SetText("[");
+  trace.AppendNumber(package);
+  trace.Append("]");
   TraceLog.LT(trace.q());
   return j(path.q(), package - 1, d(path.q(), package, "ReferenceNumber", referenceIndex + 1) - 1, field);
 }
 
 private string GetActivityValue(string field, int activity, int packageNumber) {
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]/");
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]/");
   int package = T(path.q(), "Package", packageNumber + 1);
   TraceLog.LT(path.q());
   TextBuffer trace = new TextBuffer();
-  trace.A("[");
-  trace.j(package);
-  trace.n("]");
+  trace.SetText("[");
+  trace.AppendNumber(package);
+  trace.Append("]");
   TraceLog.LT(trace.q());
   return j(path.q(), package - 1, d(path.q(), package, "Activity", activity + 1) - 1, field);
 }
@@ -355,15 +355,15 @@ private void LoadPackages(TextBuffer path) {
     trackingNumbers.I(i, GetPackageValue("/TrackingNumber", i));
     packageWeights.I(i, GetPackageValue("/PackageWeight/Weight", i));
     TextBuffer packagePath = new TextBuffer();
-    packagePath.A(path.q());
-    packagePath.n("Package");
+    packagePath.SetText(path.q());
+    packagePath.Append("Package");
     int referenceCount = MM(packagePath.q(), "ReferenceNumber");
     TextBuffer references = new TextBuffer();
     int k = 0;
     while (k < referenceCount) {
-      references.n(GetReferenceValue("/Value", k, i));
+      references.Append(GetReferenceValue("/Value", k, i));
       if (k < referenceCount - 1) {
-        references.n(", ");
+        references.Append(", ");
       }
       k++;
     }
@@ -383,9 +383,9 @@ private void LoadActivities(TextBuffer path) {
     packageOffset = package - 1;
     TraceLog.LT(path.q());
     TextBuffer trace = new TextBuffer();
-    trace.A("[");
-    trace.j(package);
-    trace.n("]");
+    trace.SetText("[");
+    trace.AppendNumber(package);
+    trace.Append("]");
     TraceLog.LT(trace.q());
     activity = d(path.q(), package, "Activity", i + 1) - 1;
     RequestRecord record = new RequestRecord();
@@ -408,8 +408,8 @@ private void LoadActivities(TextBuffer path) {
 public override void Reset() {
   base.Reset();
   identifierType = 0;
-  shipmentIdentificationNumber.y();
-  requestOption.A("Activity");
+  shipmentIdentificationNumber.Clear();
+  requestOption.SetText("Activity");
   shipmentIndex = shipmentCount = packageIndex = packageCount = 0;
   statusMessages.ES();
   referenceNumbers.ES();
@@ -429,17 +429,17 @@ public override void Reset() {
   podFiles.ES();
   trackingNumbers.ES();
   packageWeights.ES();
-  serviceDescription.y();
-  scheduledDeliveryDate.y();
-  scheduledDeliveryTime.y();
-  pickupDate.y();
-  endDate.y();
-  beginDate.y();
+  serviceDescription.Clear();
+  scheduledDeliveryDate.Clear();
+  scheduledDeliveryTime.Clear();
+  pickupDate.Clear();
+  endDate.Clear();
+  beginDate.Clear();
   bookmarks.ES();
-  referenceNumber.y();
-  shipperNumber.y();
+  referenceNumber.Clear();
+  shipperNumber.Clear();
   Activities.Clear();
-  shipmentWeight.y();
+  shipmentWeight.Clear();
   shipmentType = 0;
 }
 
@@ -473,33 +473,33 @@ public void GetServiceCode(string inquiry) {
 
 private void LoadShipment() {
   TextBuffer path = new TextBuffer();
-  path.A(GetResponseRoot());
-  path.n("Shipment[");
-  path.j(shipmentIndex + 1);
-  path.n("]/");
-  shipperNumber.A(GetShipmentValue((UseSoap ? "/ShipperNumber" : "/Shipper/ShipperNumber")));
+  path.SetText(GetResponseRoot());
+  path.Append("Shipment[");
+  path.AppendNumber(shipmentIndex + 1);
+  path.Append("]/");
+  shipperNumber.SetText(GetShipmentValue((UseSoap ? "/ShipperNumber" : "/Shipper/ShipperNumber")));
   LoadShipFromAddress();
   LoadShipToAddress();
-  WeightUnit.A(GetShipmentValue("/ShipmentWeight/UnitOfMeasurement/Code"));
+  WeightUnit.SetText(GetShipmentValue("/ShipmentWeight/UnitOfMeasurement/Code"));
   if (Lv(GetWeightUnit()) == 0) {
-    WeightUnit.A(GetPackageValue("/PackageWeight/UnitOfMeasurement/Code", 0));
+    WeightUnit.SetText(GetPackageValue("/PackageWeight/UnitOfMeasurement/Code", 0));
   }
   LoadActivities(path);
   LoadPackages(path);
-  serviceDescription.A(GetShipmentValue("/Service/Description"));
-  pickupDate.A(FormatDate(GetShipmentValue("/PickupDate")));
+  serviceDescription.SetText(GetShipmentValue("/Service/Description"));
+  pickupDate.SetText(FormatDate(GetShipmentValue("/PickupDate")));
   if (UseSoap) {
     int detail = FindResponseIndex(path.q(), "DeliveryDetail", "03");
-    scheduledDeliveryDate.A(FormatDate(S(path.q(), detail, "/Date")));
-    scheduledDeliveryTime.A(FormatTime(S(path.q(), detail, "/Time")));
+    scheduledDeliveryDate.SetText(FormatDate(S(path.q(), detail, "/Date")));
+    scheduledDeliveryTime.SetText(FormatTime(S(path.q(), detail, "/Time")));
   }
   else {
-    scheduledDeliveryDate.A(FormatDate(GetShipmentValue("/ScheduledDeliveryDate")));
-    scheduledDeliveryTime.A(FormatTime(GetShipmentValue("/ScheduledDeliveryTime")));
+    scheduledDeliveryDate.SetText(FormatDate(GetShipmentValue("/ScheduledDeliveryDate")));
+    scheduledDeliveryTime.SetText(FormatTime(GetShipmentValue("/ScheduledDeliveryTime")));
   }
-  shipmentWeight.A(GetShipmentValue("/ShipmentWeight/Weight"));
-  shipmentIdentificationNumber.A(GetShipmentValue((UseSoap ? "/InquiryNumber/Value" : "/ShipmentIdentificationNumber")));
-  referenceNumber.A(GetShipmentValue("/ReferenceNumber/Value"));
+  shipmentWeight.SetText(GetShipmentValue("/ShipmentWeight/Weight"));
+  shipmentIdentificationNumber.SetText(GetShipmentValue((UseSoap ? "/InquiryNumber/Value" : "/ShipmentIdentificationNumber")));
+  referenceNumber.SetText(GetShipmentValue("/ReferenceNumber/Value"));
 }
 
 private void WriteInquiry(XmlRequestWriter request, string inquiry) {
@@ -678,7 +678,7 @@ protected internal override string Resolve(FieldReader field) {
     if (field.y()) {
       return requestOption.q();
     }
-    requestOption.A(field.b());
+    requestOption.SetText(field.b());
   }
   else {
     if (field.A("SignatureRequired") && field.y()) {

@@ -19,11 +19,11 @@ namespace MimeCore
   }
   public void SetFirstValue(string value)
   {
-    this.firstValue.A(value);
+    this.firstValue.SetText(value);
   }
   public void SetSecondValue(string value)
   {
-    secondValue.A(value);
+    secondValue.SetText(value);
   }
   public int CompareValues(string first, string second)
   {

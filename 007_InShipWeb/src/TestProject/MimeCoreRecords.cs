@@ -19,11 +19,11 @@ namespace MimeCore
 		public Address2(String firstName, String lastName, String company, String email) : this(firstName, lastName, company, email, "") {}
 		public Address2(String firstName, String lastName, String company, String email, String phone)
 		{
-			this.firstName.A(firstName);
-			this.lastName.A(lastName);
-			this.company.A(company);
-			this.email.A(email);
-			this.phone.A(phone);
+			this.firstName.SetText(firstName);
+			this.lastName.SetText(lastName);
+			this.company.SetText(company);
+			this.email.SetText(email);
+			this.phone.SetText(phone);
 		}
 
 		public String GetPhone()
@@ -63,64 +63,64 @@ namespace MimeCore
 
 		public String GetFullName()
 		{
-			this.fullName.A(this.firstName.q());
-			if (this.middleName.H() > 0)
+			this.fullName.SetText(this.firstName.q());
+			if (this.middleName.Length() > 0)
 			{
-				this.fullName.n(" ");
-				this.fullName.n(this.middleName.q());
+				this.fullName.Append(" ");
+				this.fullName.Append(this.middleName.q());
 			}
-			if (this.lastName.H() > 0)
+			if (this.lastName.Length() > 0)
 			{
-				this.fullName.n(" ");
-				this.fullName.n(this.lastName.q());
+				this.fullName.Append(" ");
+				this.fullName.Append(this.lastName.q());
 			}
 			return this.fullName.q();
 		}
 
 		public void SetPhone(String value)
 		{
-			this.phone.A(value);
+			this.phone.SetText(value);
 		}
 
 		public void SetEmail(String value)
 		{
-			this.email.A(value);
+			this.email.SetText(value);
 		}
 
 		public void SetReference(String value)
 		{
-			this.reference.A(value);
+			this.reference.SetText(value);
 		}
 
 		public void SetFirstName(String value)
 		{
-			this.firstName.A(value);
+			this.firstName.SetText(value);
 		}
 
 		public void SetLastName(String value)
 		{
-			this.lastName.A(value);
+			this.lastName.SetText(value);
 		}
 
 		public void SetMiddleName(String value)
 		{
-			this.middleName.A(value);
+			this.middleName.SetText(value);
 		}
 
 		public void SetCompany(String value)
 		{
-			this.company.A(value);
+			this.company.SetText(value);
 		}
 
 		public void ClearAll()
 		{
-			this.phone.y();
-			this.email.y();
-			this.reference.y();
-			this.firstName.y();
-			this.lastName.y();
-			this.middleName.y();
-			this.company.y();
+			this.phone.Clear();
+			this.email.Clear();
+			this.reference.Clear();
+			this.firstName.Clear();
+			this.lastName.Clear();
+			this.middleName.Clear();
+			this.company.Clear();
 		}
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MimeCore
 
 		public byte[] GetLabel()
 		{
-			return this.label.v();
+			return this.label.GetBytes();
 		}
 
 		public String GetMemo()
@@ -185,7 +185,7 @@ namespace MimeCore
 
 		public void SetMemo(String value)
 		{
-			this.memo.A(value);
+			this.memo.SetText(value);
 		}
 
 		public void SetWidth(int value)
@@ -314,48 +314,48 @@ namespace MimeCore
 
 		public void SetContactName(String v)
 		{
-			this.contactName.A(v);
+			this.contactName.SetText(v);
 		}
 
 		public void SetStreet(String value)
 		{
-			this.street.A(value);
+			this.street.SetText(value);
 		}
 
 		public void SetCity(String value)
 		{
-			this.city.A(value);
+			this.city.SetText(value);
 		}
 
 		public void SetState(String value)
 		{
-			this.state.A(value);
+			this.state.SetText(value);
 		}
 
 		public void SetPostalCode(String value)
 		{
-			this.postalCode.A(value);
+			this.postalCode.SetText(value);
 		}
 
 		public void SetCountry(String value)
 		{
-			this.country.A(value);
+			this.country.SetText(value);
 		}
 
 		public void SetPhoneNumber(String value)
 		{
-			this.phoneNumber.A(value);
+			this.phoneNumber.SetText(value);
 		}
 
 		public void Reset()
 		{
-			this.contactName.y();
-			this.street.y();
-			this.city.y();
-			this.state.y();
-			this.postalCode.y();
-			this.country.y();
-			this.phoneNumber.y();
+			this.contactName.Clear();
+			this.street.Clear();
+			this.city.Clear();
+			this.state.Clear();
+			this.postalCode.Clear();
+			this.country.Clear();
+			this.phoneNumber.Clear();
 		}
 
         /// <summary>

@@ -25,7 +25,7 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     if((this.specialServiceFlags&FlagValues.aum)!=0) {
       if(this.ShipmentMode!=16) {
         this.ShipmentMode=16;
-        this.notificationText.A("HD special service you selected is available for Ground Home Delivery Premium service type only. Service type was automatically changed to Ground Home Delivery type. \r\n");
+        this.notificationText.SetText("HD special service you selected is available for Ground Home Delivery Premium service type only. Service type was automatically changed to Ground Home Delivery type. \r\n");
         this.OnNotificationText(this.notificationText.q());
       }
       if(!this.Recipient.Fu()) {
@@ -33,18 +33,18 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
       }
       if(package.FilingType()!=31) {
         package.xG(31);
-        this.notificationText.n("Packaging type was automatically changed to 'Your Packaging' type as the only option for Ground Home Delivery. ");
+        this.notificationText.Append("Packaging type was automatically changed to 'Your Packaging' type as the only option for Ground Home Delivery. ");
         this.OnNotificationText(this.notificationText.q());
       }
     }
     if((this.ShipmentMode==15||this.ShipmentMode==16)&&package.FilingType()!=31) {
       package.xG(31);
-      this.notificationText.n("Packaging type was automatically changed to 'Your Packaging' type as the only option for FedEx Ground. \r\n");
+      this.notificationText.Append("Packaging type was automatically changed to 'Your Packaging' type as the only option for FedEx Ground. \r\n");
       this.OnNotificationText(this.notificationText.q());
     }
     if((((this.specialServiceFlags&FlagValues.O)!=0))&&package.FilingType()!=31) {
       package.xG(31);
-      this.notificationText.n("Packaging type was automatically changed to 'Your Packaging' type as the only option for Dry Ice shipment(s). \r\n");
+      this.notificationText.Append("Packaging type was automatically changed to 'Your Packaging' type as the only option for Dry Ice shipment(s). \r\n");
       this.OnNotificationText(this.notificationText.q());
     }
    }
@@ -59,17 +59,17 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
       throw new EngineException(530,"Please add and specify at least one package before calling GetRates method.");
     }
     this.GetClientAccount();
-    if(this.hubId.H()>0) {
+    if(this.hubId.Length()>0) {
       this.ShipmentMode=26;
     }
     ExportRecord firstPackage=(ExportRecord)this.packages.Z(0);
     TextBuffer rateNamespace=new TextBuffer();
-    rateNamespace.n("http://fedex.com/ws/rate/v");
-    rateNamespace.n(this.ApiVersion.q());
+    rateNamespace.Append("http://fedex.com/ws/rate/v");
+    rateNamespace.Append(this.ApiVersion.q());
     this.WriteSoapEnvelopeStart(request,"RateRequest",rateNamespace.q());
     this.WriteWebAuthenticationDetail(request);
     request.n("<TransactionDetail>\r\n");
-    request.Ev("CustomerTransactionId",(this.CustomerTransactionId.H()>0)?this.GetNotificationText():"test rates");
+    request.Ev("CustomerTransactionId",(this.CustomerTransactionId.Length()>0)?this.GetNotificationText():"test rates");
     request.n("</TransactionDetail>\r\n<Version>\r\n<ServiceId>crs</ServiceId>\r\n<Major>");
     request.n(this.ApiVersion.q());
     request.n("</Major>\r\n");
@@ -109,7 +109,7 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
     this.WriteFreightGuaranteeDetail(request);
     request.n("</SpecialServicesRequested>\r\n");
     this.WriteBasicFreightItems(request,this.ShipmentMode,this.freightItems);
-    if(this.hubId.H()>0) {
+    if(this.hubId.Length()>0) {
       this.WriteSmartPostDetail(request);
     }
     request.Ev("RateRequestTypes",this.FormatNumber(this.GetWeightUnit(),(((LicenseChecker)this).FF(this.ApiVersion.q())>=16)));
@@ -136,7 +136,7 @@ internal sealed class RateRequestBuilder2:RateReplyXmlWriter{
       this.ParseNotifications(this.GetPackageCount());
       this.ValidateRequest();
     }
-    if(((this.RateReplies.H()==0)&&this.resultBuffer.H()>0)) {
+    if(((this.RateReplies.H()==0)&&this.resultBuffer.Length()>0)) {
       throw new EngineException(527,this.resultBuffer.q());
     }
   }

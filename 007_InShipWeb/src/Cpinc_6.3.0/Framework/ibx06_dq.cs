@@ -38,36 +38,36 @@ internal sealed class PostalAddress2 : ICloneable {
     return postalCode.q();
   }
   public void SetStreet( string value ) {
-    this.street.A( value );
+    this.street.SetText( value );
     addressInfo.FC( value );
   }
   public void SetUnit( string value ) {
-    unit.A( value );
+    unit.SetText( value );
     addressInfo.FO( value );
   }
   public void SetCity( string value ) {
-    city.A( value );
+    city.SetText( value );
     addressInfo.Fr( value );
   }
   public void SetCountry( string value ) {
-    country.A( value );
+    country.SetText( value );
     addressInfo.Fq( value );
   }
   public void SetProvince( string value ) {
-    province.A( value );
+    province.SetText( value );
     addressInfo.Fv( value );
   }
   public void SetPostalCode( string value ) {
-    postalCode.A( value );
+    postalCode.SetText( value );
     addressInfo.Fy( value );
   }
   public void Clear() {
-    street.y();
-    unit.y();
-    city.y();
-    country.A( "CA" );
-    province.y();
-    postalCode.y();
+    street.Clear();
+    unit.Clear();
+    city.Clear();
+    country.SetText( "CA" );
+    province.Clear();
+    postalCode.Clear();
     addressInfo.Fq();
     addressInfo.Fq( "CA" );
   }

@@ -24,7 +24,7 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
     fetchDetails = value;
   }
   public new void SetUsername( string value ) {
-    coordinates.A( value );
+    coordinates.SetText( value );
   }
   public void SetMaxResults( int value ) {
     maxResults = value;
@@ -44,43 +44,43 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
   }
   public new void GetResponseText() {
     TextBuffer query = new TextBuffer();
-    query.n( "rs/postoffice" );
-    query.n( "?d2po=" );
-    query.n( deliveryToPostOffice ? "true" : "false" );
-    query.n( "&maximum=" );
-    query.j( maxResults );
+    query.Append( "rs/postoffice" );
+    query.Append( "?d2po=" );
+    query.Append( deliveryToPostOffice ? "true" : "false" );
+    query.Append( "&maximum=" );
+    query.AppendNumber( maxResults );
 
-    if( coordinates.H() > 0 ) {
+    if( coordinates.Length() > 0 ) {
       TextBuffer latitude = new TextBuffer();
       TextBuffer longitude = new TextBuffer();
-      latitude.A( coordinates.q() );
-      longitude.A( coordinates.q() );
+      latitude.SetText( coordinates.q() );
+      longitude.SetText( coordinates.q() );
 
-      int comma = coordinates.ML( "," );
+      int comma = coordinates.IndexOf( "," );
 
-      latitude.x( 0, comma );
-      latitude.d();
+      latitude.Crop( 0, comma );
+      latitude.Trim();
 
-      longitude.w( comma + 1 );
-      longitude.d();
+      longitude.RemoveFirst( comma + 1 );
+      longitude.Trim();
 
-      query.n( "&latitude=" );
-      query.n( latitude.q() );
-      query.n( "&longitude=" );
-      query.n( longitude.q() );
+      query.Append( "&latitude=" );
+      query.Append( latitude.q() );
+      query.Append( "&longitude=" );
+      query.Append( longitude.q() );
     }
     else if( Lv( address.GetPostalCode() ) > 0 ) {
-      query.n( "&postalCode=" );
+      query.Append( "&postalCode=" );
       query.MI( address.GetPostalCode() );
     }
     else if( Lv( address.GetProvince() ) > 0 && Lv( address.GetCity() ) > 0 ) {
-      query.n( "&province=" );
+      query.Append( "&province=" );
       query.MI( address.GetProvince() );
-      query.n( "&city=" );
+      query.Append( "&city=" );
       query.MI( address.GetCity() );
 
       if( Lv( address.GetStreet() ) > 0 ) {
-        query.n( "&streetName=" );
+        query.Append( "&streetName=" );
         query.MI( address.GetStreet() );
       }
     }
@@ -110,9 +110,9 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
 
       office.SetRecipientName( S( listPath, index, "/address/city" ) );
 
-      text.A( S( listPath, index, "/address/latitude" ) );
-      text.n( ", " );
-      text.n( S( listPath, index, "/address/longitude" ) );
+      text.SetText( S( listPath, index, "/address/latitude" ) );
+      text.Append( ", " );
+      text.Append( S( listPath, index, "/address/longitude" ) );
       office.SetReturnTo( text.q() );
       office.SetRecipientPhone( S( listPath, index, "/address/postal-code" ) );
       office.SetRecipientAddress( S( listPath, index, "/address/province" ) );
@@ -122,8 +122,8 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
       office.SetReference( S( listPath, index, "/name" ) );
       office.SetNote( S( listPath, index, "/office-id" ) );
 
-      text.A( S( listPath, index, "/bilingual-designation" ) );
-      text.I();
+      text.SetText( S( listPath, index, "/bilingual-designation" ) );
+      text.Trim();
       if( I( text.q(), "true" ) == 0 ) {
         office.SetReturnRequested( true );
       }
@@ -132,27 +132,27 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
       
       }
       if( fetchDetails ) {
-        text.A( listPath );
-        text.n( "[" );
-        text.j( index + 1 );
-        text.n( "]/link[@rel='detail']" );
+        text.SetText( listPath );
+        text.Append( "[" );
+        text.AppendNumber( index + 1 );
+        text.Append( "]/link[@rel='detail']" );
         if( avi.LK( text.q() ) ) {
           avi.LT( text.q() );
-          href.A( avi.Lq( "href" ) );
-          mediaType.A( avi.Lq( "media-type" ) );
+          href.SetText( avi.Lq( "href" ) );
+          mediaType.SetText( avi.Lq( "media-type" ) );
         }
         try {
           SendWithRetry( href, mediaType, details );
         }
         catch ( EngineException ) {
-          text.A( "Unable to retrieve the location details from " );
-          text.n( href.q() );
-          text.n( ".\r\n" );
+          text.SetText( "Unable to retrieve the location details from " );
+          text.Append( href.q() );
+          text.Append( ".\r\n" );
 
           if( !ignoreHttpErrors ) {
             throw new EngineException( 527, text.q() );
           }
-          WarningText.n( text.q() );
+          WarningText.Append( text.q() );
           postOffices.Add( office );
           continue;
         }
@@ -173,16 +173,16 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
           int times = y( detail, detailPath, "time", dayIndex + 1 );
           for( int t = 1; t <= times; t++ ) {
             if( t == 2 || t == 4 ) {
-              hours.n( "-" );
+              hours.Append( "-" );
             }
             else if( t == 3 ) {
-              hours.n( "," );
+              hours.Append( "," );
             }
             int timeIndex = q( detail, detailPath, dayIndex + 1, "time", t ) - 1;
-            hours.n( q( detail, detailPath, dayIndex, timeIndex ) );
+            hours.Append( q( detail, detailPath, dayIndex, timeIndex ) );
           }
           if( times == 1 || times == 3 ) {
-            hours.n( "-00:00" );
+            hours.Append( "-00:00" );
           }
           office.SetParcelDescription( hours.q() );
         }
@@ -196,8 +196,8 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
 
     postOffices.Clear();
     address.Clear();
-    scratch.y();
-    coordinates.y();
+    scratch.Clear();
+    coordinates.Clear();
 
     maxResults = 10;
     ignoreHttpErrors = false;

@@ -34,7 +34,7 @@ internal class PostalServiceClient : FlagValues {
     Config.FO( username );
   }
   public void SetLanguage( string language ) {
-    Language.A( language );
+    Language.SetText( language );
   }
 
   // overrides
@@ -42,16 +42,16 @@ internal class PostalServiceClient : FlagValues {
     // Initialize all component properties.
     avk = true;
     Config.FL();
-    RequestUrl.y();
-    ResponseText.y();
+    RequestUrl.Clear();
+    ResponseText.Clear();
     avi.EZ();
     avi.Ld( true );
     TickCount = 0;
-    Language.y();
+    Language.Clear();
     Z( 60 );
     RetryCount = 3;
     RetryDelay = 500;
-    WarningText.y();
+    WarningText.Clear();
     Config.Fr( "https://soa-gw.canadapost.ca/" );
     EA();
 
@@ -116,7 +116,7 @@ internal class PostalServiceClient : FlagValues {
 
   // private methods
   private void ReadStatus( FlagValues request, TextBuffer status ) {
-    status.A( LA( request.LP() ) );
+    status.SetText( LA( request.LP() ) );
   }
   protected internal void SendWithRetry( TextBuffer url, TextBuffer mediaType, TextBuffer response ) {
     FlagValues request = new FlagValues( this, new object() );
@@ -150,13 +150,13 @@ internal class PostalServiceClient : FlagValues {
   // public methods
   public void ExecuteGet( string path ) {
     TextBuffer url = new TextBuffer();
-    url.A( Config.FM() );
-    if( !url.MM( "/" ) ) url.n( "/" );
-    url.n( path );
-    this.RequestUrl.A( url.q() );
+    url.SetText( Config.FM() );
+    if( !url.MM( "/" ) ) url.Append( "/" );
+    url.Append( path );
+    this.RequestUrl.SetText( url.q() );
     FZ( 1 );
     xG( 0L );
-    ResponseText.y();
+    ResponseText.Clear();
     avi.EZ();
     avi.Ld( true );
     avi.LH( true );
@@ -170,20 +170,20 @@ internal class PostalServiceClient : FlagValues {
     catch ( EngineException ex ) {
       HandleError( ex );
     }
-    ResponseText.n( GetFormattedError() );
+    ResponseText.Append( GetFormattedError() );
     avi.LI( ResponseText.q() );
     EF( false );
   }
 
   public void ExecutePost( string path, string body ) {
     TextBuffer url = new TextBuffer();
-    url.A( Config.FM() );
-    if( !url.MM( "/" ) ) url.n( "/" );
-    url.n( path );
-    this.RequestUrl.A( body );
+    url.SetText( Config.FM() );
+    if( !url.MM( "/" ) ) url.Append( "/" );
+    url.Append( path );
+    this.RequestUrl.SetText( body );
     ApplyLanguage( this.RequestUrl );
     xG( 0L );
-    this.ResponseText.y();
+    this.ResponseText.Clear();
     avi.EZ();
     avi.Ld( true );
     avi.LH( true );
@@ -197,7 +197,7 @@ internal class PostalServiceClient : FlagValues {
     catch ( EngineException ex ) {
       HandleError( ex );
     }
-    this.ResponseText.n( GetFormattedError() );
+    this.ResponseText.Append( GetFormattedError() );
 
     avi.LI( this.ResponseText.q() );
     EF( false );
@@ -209,26 +209,26 @@ internal class PostalServiceClient : FlagValues {
   public void CheckErrors() {
     if( avi.LK( "/messages/message/description" ) ) {
       TextBuffer message = new TextBuffer();
-      message.A( Fv( "/messages/message/code" ) );
-      message.n( ": " );
-      message.n( Fv( "/messages/message/description" ) );
+      message.SetText( Fv( "/messages/message/code" ) );
+      message.Append( ": " );
+      message.Append( Fv( "/messages/message/description" ) );
       throw new EngineException( 527, message.q() );
     }
   }
   public void HandleError( EngineException error ) {
-    ResponseText.n( GetFormattedError() );
+    ResponseText.Append( GetFormattedError() );
     avi.LI( ResponseText.q() );
     if( avi.LK( "/messages/message/description" ) ) {
       TextBuffer message = new TextBuffer();
-      message.A( Fv( "/messages/message/code" ) );
-      message.n( ": " );
-      message.n( Fv( "/messages/message/description" ) );
+      message.SetText( Fv( "/messages/message/code" ) );
+      message.Append( ": " );
+      message.Append( Fv( "/messages/message/description" ) );
       throw new EngineException( 527, message.q() );
     }
     throw new EngineException( error );
   }
   public void ApplyLanguage( TextBuffer text ) {
-    Fr( text.v() );
+    Fr( text.GetBytes() );
   }
   public string GetFormattedError() {
     return TextHelper.Mv( Fv() );
@@ -237,19 +237,19 @@ internal class PostalServiceClient : FlagValues {
     TextBuffer digits = new TextBuffer();
     TextBuffer padded = new TextBuffer();
 
-    digits.y();
-    digits.j( value );
+    digits.Clear();
+    digits.AppendNumber( value );
 
-    padded.y();
-    padded.r( 3 - digits.H(), '0' );
-    padded.n( digits.q() );
+    padded.Clear();
+    padded.r( 3 - digits.Length(), '0' );
+    padded.Append( digits.q() );
 
-    digits.A( padded.q() );
-    padded.x( 0, digits.H() - 2 );
-    padded.n( "." );
-    padded.n( digits.Mq( digits.H() - 2 ) );
+    digits.SetText( padded.q() );
+    padded.Crop( 0, digits.Length() - 2 );
+    padded.Append( "." );
+    padded.Append( digits.SubstringFrom( digits.Length() - 2 ) );
 
-    result.A( padded.q() );
+    result.SetText( padded.q() );
   }
   protected internal string GetProductCode( int productClass ) {
     // Retrieves the service code string of a predefined service, based on the class value.

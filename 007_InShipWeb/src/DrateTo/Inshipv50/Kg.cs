@@ -176,7 +176,7 @@ public int GetCodAmount() {
 }
 
 public byte[] GetCodFundsCode() {
-	return this.GraphicImage.v();
+	return this.GraphicImage.GetBytes();
 }
 
 public string GetCurrencyCode() {
@@ -208,11 +208,11 @@ public string GetShipToCity() {
 }
 
 public void SetExportDate(string value) {
-	this.exportDate.A(value);
+	this.exportDate.SetText(value);
 }
 
 public void SetExportingCarrier(string value) {
-	this.exportingCarrier.A(value);
+	this.exportingCarrier.SetText(value);
 }
 
 public void SetFormFlags(int value) {
@@ -220,20 +220,20 @@ public void SetFormFlags(int value) {
 }
 
 public void SetGraphicImage(string value) {
-	this.GraphicImage.A(value);
+	this.GraphicImage.SetText(value);
 	this.GraphicImage.n();
 }
 
 public void SetCurrencyCode3(string value) {
-	this.currencyCode3.A(value);
+	this.currencyCode3.SetText(value);
 }
 
 public void SetBlanketPeriod(string value) {
-	this.blanketPeriod.A(value);
+	this.blanketPeriod.SetText(value);
 }
 
 public void SetPreferenceCriteria(string value) {
-	this.preferenceCriteria.A(value);
+	this.preferenceCriteria.SetText(value);
 }
 
 public void SetProducerInfoCode(int value) {
@@ -248,20 +248,20 @@ public void SetServiceType(int value) {
 }
 
 public void SetShipmentDescription(string value) {
-	this.shipmentDescription.A(value);
+	this.shipmentDescription.SetText(value);
 }
 
 public void SetPackageNumber(string value) {
-	this.packageNumber.A(value);
+	this.packageNumber.SetText(value);
 }
 
 public void SetInvoiceTotal(string value) {
-	this.invoiceTotal.A(value);
+	this.invoiceTotal.SetText(value);
 }
 
 private void WriteAccountShipper(XmlRequestWriter writer) {
 	if (base.Lv(this.ExportInfo.Fr()) != 0) {
-		this.accountTaxId.A(this.ExportInfo.Fr());
+		this.accountTaxId.SetText(this.ExportInfo.Fr());
 	}
 	writer.Ev("Name", this.ShipperContact.GetPhone());
 	writer.Ev("AttentionName", this.ShipperContact.GetFullName());
@@ -273,7 +273,7 @@ private void WriteAccountShipper(XmlRequestWriter writer) {
 
 private void WriteSedShipFrom(XmlRequestWriter writer) {
 	if (base.Lv(this.ExportInfo.Fr()) != 0) {
-		this.senderTaxId.A(this.ExportInfo.Fr());
+		this.senderTaxId.SetText(this.ExportInfo.Fr());
 	}
 	writer.Ev(this.UseSoap ? "Name" : "CompanyName", this.ShipperContact.GetPhone());
 	writer.Ev("AttentionName", this.ShipperContact.GetFullName());
@@ -365,15 +365,15 @@ private void WriteInvoiceLineTotal(XmlRequestWriter writer) {
 			if (base.Lv(this.GetShipToCity()) == 0 || this.I(this.GetShipToCity(), "0") == 0) {
 				for (int j = 0; j < this.SpareItems.H(); j++) {
 					CommodityItem item = (CommodityItem) this.SpareItems.Z(j);
-					unitValue.A(item.GetUnitValue());
+					unitValue.SetText(item.GetUnitValue());
 					total = total + this.Fq(unitValue) * item.GetQuantity();
 				}
-				this.invoiceTotal.j(total / 100);
+				this.invoiceTotal.AppendNumber(total / 100);
 			}
 			TextBuffer lineTotal = new TextBuffer();
-			lineTotal.A(this.GetShipToCity());
-			if (this.invoiceTotal.ML(".") > 0) {
-				lineTotal.x(0, this.invoiceTotal.ML("."));
+			lineTotal.SetText(this.GetShipToCity());
+			if (this.invoiceTotal.IndexOf(".") > 0) {
+				lineTotal.Crop(0, this.invoiceTotal.IndexOf("."));
 			}
 			writer.n("<InvoiceLineTotal>\r\n");
 			writer.K("CurrencyCode", base.GetCurrencyCode(), true);
@@ -540,7 +540,7 @@ private void WriteProducts(XmlRequestWriter writer, string formNamespace) {
 			writer.n("</ScheduleB>\r\n");
 			writer.K("ExportType", this.ExportTypeText(item.GetSortOrder()), true);
 			TextBuffer totalValue = new TextBuffer();
-			totalValue.A(item.GetUnitValue());
+			totalValue.SetText(item.GetUnitValue());
 			int total = this.Fq(totalValue) * item.GetQuantity();
 			this.ME(total, totalValue);
 			writer.K("SEDTotalValue", totalValue.q(), true);
@@ -637,11 +637,11 @@ private void WriteInvoiceDetails(XmlRequestWriter writer, string formNamespace) 
 private void WriteBlanketPeriod(XmlRequestWriter writer, string formNamespace) {
 	TextBuffer beginDate = new TextBuffer();
 	TextBuffer endDate = new TextBuffer();
-	int separator = this.blanketPeriod.ML("-");
+	int separator = this.blanketPeriod.IndexOf("-");
 	beginDate.MC(this.blanketPeriod);
-	beginDate.x(0, separator);
+	beginDate.Crop(0, separator);
 	endDate.MC(this.blanketPeriod);
-	endDate.w(separator + 1);
+	endDate.RemoveFirst(separator + 1);
 	writer.n("<BlanketPeriod");
 	writer.n(formNamespace);
 	writer.n(">\r\n");
@@ -714,9 +714,9 @@ private void WriteCn22Form(XmlRequestWriter writer, string formNamespace) {
 	ExportRecord firstPackage = (ExportRecord) this.Packages.Z(0);
 	int cn22Type = (this.Cn22Type == 0) ? 4 : this.Cn22Type;
 	TextBuffer totalValue = new TextBuffer();
-	totalValue.A(this.GetShipToCity());
-	if (this.invoiceTotal.ML(".") > 0) {
-		totalValue.x(0, this.invoiceTotal.ML("."));
+	totalValue.SetText(this.GetShipToCity());
+	if (this.invoiceTotal.IndexOf(".") > 0) {
+		totalValue.Crop(0, this.invoiceTotal.IndexOf("."));
 	}
 	writer.n("<CN22Form");
 	writer.n(formNamespace);
@@ -735,7 +735,7 @@ private void WriteCn22Form(XmlRequestWriter writer, string formNamespace) {
 	if (cn22Type == 4) {
 		writer.Ev("CN22OtherDescription", this.cn22OtherDescription.q());
 	}
-	if (this.cn22FoldHereText.H() > 0) {
+	if (this.cn22FoldHereText.Length() > 0) {
 		writer.Ev("CN22FoldHereText", this.cn22FoldHereText.q());
 	}
 	writer.xb("CN22Content");
@@ -749,10 +749,10 @@ private void WriteCn22Form(XmlRequestWriter writer, string formNamespace) {
 	writer.xI("CN22ContentWeight");
 	writer.Ev("CN22ContentTotalValue", totalValue.q());
 	writer.Ev("CN22ContentCurrencyCode", base.GetCurrencyCode());
-	if (this.cn22CountryOfOrigin.H() > 0) {
+	if (this.cn22CountryOfOrigin.Length() > 0) {
 		writer.Ev("CN22ContentCountryOfOrigin", this.cn22CountryOfOrigin.q());
 	}
-	if (this.cn22TariffNumber.H() > 0) {
+	if (this.cn22TariffNumber.Length() > 0) {
 		writer.Ev("CN22ContentTariffNumber", this.cn22TariffNumber.q());
 	}
 	writer.xI("CN22Content");
@@ -823,38 +823,38 @@ private void ValidateForms() {
 public override void Reset() {
 	base.Reset();
 	this.FormFlags = 0;
-	this.shipmentDescription.y();
-	this.packageNumber.y();
-	this.exportDate.y();
-	this.exportingCarrier.y();
+	this.shipmentDescription.Clear();
+	this.packageNumber.Clear();
+	this.exportDate.Clear();
+	this.exportingCarrier.Clear();
 	this.consignee.ClearAll();
 	this.consigneeAddress.Fq();
 	this.dutiesPayer.Fv();
-	this.currencyCode3.y();
-	this.GraphicImage.y();
+	this.currencyCode3.Clear();
+	this.GraphicImage.Clear();
 	this.invoiceInfo.Reset();
 	this.ExportInfo.Fv();
 	this.miLabelCn22 = false;
-	this.blanketPeriod.y();
-	this.preferenceCriteria.y();
+	this.blanketPeriod.Clear();
+	this.preferenceCriteria.Clear();
 	this.ProducerInfoCode = 0;
-	this.invoiceTotal.A("1");
+	this.invoiceTotal.SetText("1");
 	this.SpareItems.Clear();
-	this.declarationStatement.y();
+	this.declarationStatement.Clear();
 	this.additionalDocumentIndicator = false;
 	this.overridePaperlessIndicator = false;
 	this.sendDutiesPayor = true;
-	this.invoiceDiscount.y();
-	this.otherCharges.y();
-	this.otherChargesDescription.y();
-	this.accountTaxId.y();
-	this.soldToTaxId.y();
-	this.recipientTaxId.y();
-	this.senderTaxId.y();
-	this.cn22OtherDescription.y();
-	this.cn22FoldHereText.y();
-	this.cn22CountryOfOrigin.y();
-	this.cn22TariffNumber.y();
+	this.invoiceDiscount.Clear();
+	this.otherCharges.Clear();
+	this.otherChargesDescription.Clear();
+	this.accountTaxId.Clear();
+	this.soldToTaxId.Clear();
+	this.recipientTaxId.Clear();
+	this.senderTaxId.Clear();
+	this.cn22OtherDescription.Clear();
+	this.cn22FoldHereText.Clear();
+	this.cn22CountryOfOrigin.Clear();
+	this.cn22TariffNumber.Clear();
 	this.Cn22Type = 0;
 	this.Cn22Quantity = 0;
 }
@@ -869,9 +869,9 @@ public void GetShipToPostalCode() {
 
 protected internal override void WriteAccessHeader(XmlRequestWriter writer) {
 	TextBuffer savedWeightUnit = new TextBuffer();
-	savedWeightUnit.A(this.WeightUnit.q());
+	savedWeightUnit.SetText(this.WeightUnit.q());
 	if (this.ServiceOption == 62) {
-		this.WeightUnit.A("OZS");
+		this.WeightUnit.SetText("OZS");
 	}
 	this.WriteRequestHeader(writer, this.UseSoap ? "ShipmentRequest" : "ShipmentConfirmRequest", "http://www.ups.com/XMLSchema/XOLTWS/Ship/v1.0");
 	writer.Ev("RequestAction", "ShipConfirm");
@@ -1010,7 +1010,7 @@ protected internal override void WriteAccessHeader(XmlRequestWriter writer) {
 	writer.xI("Shipment");
 	this.WriteLabelSpecification(writer);
 	base.WriteRequestFooter(writer, this.UseSoap ? "ShipmentRequest" : "ShipmentConfirmRequest");
-	this.WeightUnit.A(savedWeightUnit.q());
+	this.WeightUnit.SetText(savedWeightUnit.q());
 }
 
 protected internal override string Resolve(FieldReader field) {
@@ -1046,7 +1046,7 @@ protected internal override string Resolve(FieldReader field) {
 						if (field.y()) {
 							return this.declarationStatement.q();
 						}
-						this.declarationStatement.A(field.d());
+						this.declarationStatement.SetText(field.d());
 					}
 					else {
 						if (field.A("NAFTAExcludeFromForm")) {
@@ -1089,49 +1089,49 @@ protected internal override string Resolve(FieldReader field) {
 												if (field.y()) {
 													return this.invoiceDiscount.q();
 												}
-												this.invoiceDiscount.A(field.d());
+												this.invoiceDiscount.SetText(field.d());
 											}
 											else {
 												if (field.A("OtherCharges")) {
 													if (field.y()) {
 														return this.otherCharges.q();
 													}
-													this.otherCharges.A(field.d());
+													this.otherCharges.SetText(field.d());
 												}
 												else {
 													if (field.A("OtherChargesDescription")) {
 														if (field.y()) {
 															return this.otherChargesDescription.q();
 														}
-														this.otherChargesDescription.A(field.d());
+														this.otherChargesDescription.SetText(field.d());
 													}
 													else {
 														if (field.A("AccountTaxId")) {
 															if (field.y()) {
 																return this.accountTaxId.q();
 															}
-															this.accountTaxId.A(field.d());
+															this.accountTaxId.SetText(field.d());
 														}
 														else {
 															if (field.A("SenderTaxId")) {
 																if (field.y()) {
 																	return this.senderTaxId.q();
 																}
-																this.senderTaxId.A(field.d());
+																this.senderTaxId.SetText(field.d());
 															}
 															else {
 																if (field.A("RecipientTaxId")) {
 																	if (field.y()) {
 																		return this.recipientTaxId.q();
 																	}
-																	this.recipientTaxId.A(field.d());
+																	this.recipientTaxId.SetText(field.d());
 																}
 																else {
 																	if (field.A("SoldToTaxId")) {
 																		if (field.y()) {
 																			return this.soldToTaxId.q();
 																		}
-																		this.soldToTaxId.A(field.d());
+																		this.soldToTaxId.SetText(field.d());
 																	}
 																	else {
 																		if (field.A("MILabelCN22")) {
@@ -1152,28 +1152,28 @@ protected internal override string Resolve(FieldReader field) {
 																					if (field.y()) {
 																						return this.cn22OtherDescription.q();
 																					}
-																					this.cn22OtherDescription.A(field.d());
+																					this.cn22OtherDescription.SetText(field.d());
 																				}
 																				else {
 																					if (field.A("CN22FoldHereText")) {
 																						if (field.y()) {
 																							return this.cn22FoldHereText.q();
 																						}
-																						this.cn22FoldHereText.A(field.d());
+																						this.cn22FoldHereText.SetText(field.d());
 																					}
 																					else {
 																						if (field.A("CN22CountryOfOrigin")) {
 																							if (field.y()) {
 																								return this.cn22CountryOfOrigin.q();
 																							}
-																							this.cn22CountryOfOrigin.A(field.d());
+																							this.cn22CountryOfOrigin.SetText(field.d());
 																						}
 																						else {
 																							if (field.A("CN22TariffNumber")) {
 																								if (field.y()) {
 																									return this.cn22TariffNumber.q();
 																								}
-																								this.cn22TariffNumber.A(field.d());
+																								this.cn22TariffNumber.SetText(field.d());
 																							}
 																							else {
 																								if (field.A("CN22Quantity")) {

@@ -79,15 +79,15 @@ internal class ShipmentRequest3 : PostalServiceClient{
   public void CopySenderAddress(AddressData address){SenderAddress.CopyFrom(address);}
   public void CopyReturnAddress(AddressData address){ReturnAddress.CopyFrom(address);}
   public void SetCodIncludePostage(bool value){CodIncludePostage=value;}
-  public void SetManifestLink(string value){ManifestLink.A(value);}
-  public void SetGroupIds(string value){GroupIds.A(value);}
+  public void SetManifestLink(string value){ManifestLink.SetText(value);}
+  public void SetGroupIds(string value){GroupIds.SetText(value);}
   public void SetImageType(int value){if(value<0||value>=3)throw new EngineException(528,"Invalid Image Type");ImageType=value;}
   public void SetLabelSize(int value){LabelSize=value;}
-  public void SetManifestDetailsLink(string value){ManifestDetailsLink.A(value);}
+  public void SetManifestDetailsLink(string value){ManifestDetailsLink.SetText(value);}
   public void SetPaymentMethod(int value){PaymentMethod=value;}
-  public void SetRequestedShippingPoint(string value){RequestedShippingPoint.A(value);}
-  public void SetShipmentId(string value){ShipmentId.A(value);}
-  public void SetD2poOfficeId(string value){D2poOfficeId.A(value);}
+  public void SetRequestedShippingPoint(string value){RequestedShippingPoint.SetText(value);}
+  public void SetShipmentId(string value){ShipmentId.SetText(value);}
+  public void SetD2poOfficeId(string value){D2poOfficeId.SetText(value);}
     
 	protected internal void WriteAddress(XmlRequestWriter writer,PostalAddress2 address,Address2 contact,string tag){
   	writer.xb(tag);
@@ -135,30 +135,30 @@ internal class ShipmentRequest3 : PostalServiceClient{
 		int separator=0;
 		int end=0;
 		
-		buffer.A(references);
-		separator=buffer.ML(";");
+		buffer.SetText(references);
+		separator=buffer.IndexOf(";");
 		
 		if(separator<=0){
-			buffer.n(";");
+			buffer.Append(";");
 			separator=0;
-			separator=buffer.ML(";");
+			separator=buffer.IndexOf(";");
 		}
 		
-		buffer.x(0,separator);
-		firstReference.A(buffer.q());
+		buffer.Crop(0,separator);
+		firstReference.SetText(buffer.q());
 		
 		if(Lv(references)>separator+1){
-			buffer.A(references);
+			buffer.SetText(references);
 			end=buffer.C(";",separator+1);
 		
 			if(end<=0){
-				buffer.n(";");
+				buffer.Append(";");
 				end=0;
 				end=buffer.C(";",separator+1);
 			}
 	
-			buffer.x(separator+1,end);
-			secondReference.A(buffer.q());
+			buffer.Crop(separator+1,end);
+			secondReference.SetText(buffer.q());
 		}
 		
 		writer.Eq("references",true);
@@ -284,14 +284,14 @@ internal class ShipmentRequest3 : PostalServiceClient{
 		content=new TextBuffer();
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='label']");
+			path.SetText("/shipment-info/links/link[@rel='label']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='label']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='label']");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 		
 			SendWithRetry(href,mediaType,content);
 			
@@ -302,19 +302,19 @@ internal class ShipmentRequest3 : PostalServiceClient{
 			}
 		}
 		
-		mediaType.y();
-		href.y();
-		content.y();
+		mediaType.Clear();
+		href.Clear();
+		content.Clear();
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='returnLabel']");
+			path.SetText("/shipment-info/links/link[@rel='returnLabel']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='returnLabel']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='returnLabel']");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 		
 			SendWithRetry(href,mediaType,content);
 			if(Lv(shipment.Origin())>0){
@@ -324,19 +324,19 @@ internal class ShipmentRequest3 : PostalServiceClient{
 			}
 		}
 		
-		mediaType.y();
-		href.y();
-		content.y();
+		mediaType.Clear();
+		href.Clear();
+		content.Clear();
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='codRemittanceReturnLabel']");
+			path.SetText("/shipment-info/links/link[@rel='codRemittanceReturnLabel']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='codRemittanceReturnLabel']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='codRemittanceReturnLabel']");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 		
 			SendWithRetry(href,mediaType,content);
 			if(Lv(shipment.FC())>0){
@@ -346,48 +346,48 @@ internal class ShipmentRequest3 : PostalServiceClient{
 			}
 		}
 		
-		mediaType.y();
-		href.y();
-		content.y();
+		mediaType.Clear();
+		href.Clear();
+		content.Clear();
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='codRemittanceLabel']");
+			path.SetText("/shipment-info/links/link[@rel='codRemittanceLabel']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='codRemittanceLabel']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='codRemittanceLabel']");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 		
 			SendWithRetry(href,mediaType,content);
-			if(ReferenceLabels.H()>0){
+			if(ReferenceLabels.Length()>0){
 				Mv(ReferenceLabels.q(),content);
 			}else {
-				PrimaryLabel.A(content.q());
+				PrimaryLabel.SetText(content.q());
 			}
 		}
 		
-		mediaType.y();
-		href.y();
-		content.y();
+		mediaType.Clear();
+		href.Clear();
+		content.Clear();
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='commercialInvoice']");
+			path.SetText("/shipment-info/links/link[@rel='commercialInvoice']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='commercialInvoice']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='commercialInvoice']");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 		
 			SendWithRetry(href,mediaType,content);
 			
-			if(ManifestLink.H()>0){
+			if(ManifestLink.Length()>0){
 				Mv(ManifestLink.q(),content);
 			}else {
-				CommercialInvoice.S(content.v());
+				CommercialInvoice.S(content.GetBytes());
 			}
 		}
 		
@@ -403,17 +403,17 @@ internal class ShipmentRequest3 : PostalServiceClient{
 		ExportRecord shipment=(ExportRecord)Shipments.Z(index);
 		
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-info/links/link[@rel='price']");
+			path.SetText("/shipment-info/links/link[@rel='price']");
 		else
-			path.A("/non-contract-shipment-info/links/link[@rel='receipt']");
+			path.SetText("/non-contract-shipment-info/links/link[@rel='receipt']");
 	    
 	    if(avi.LK(path.q())){
 	    	avi.LT(path.q());
-			href.A(avi.Lq("href"));
-			mediaType.A(avi.Lq("media-type"));
+			href.SetText(avi.Lq("href"));
+			mediaType.SetText(avi.Lq("media-type"));
 	    }
 	    
-	    if(href.H()>0){
+	    if(href.Length()>0){
 		    SendWithRetry(href,mediaType,content);
 		    
 			HttpSession priceXml=new HttpSession(null,new object());
@@ -426,37 +426,37 @@ internal class ShipmentRequest3 : PostalServiceClient{
 		    shipment.xM(priceXml.Lu());
 	    
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/pre-tax-amount");
+				path.SetText("/shipment-price/pre-tax-amount");
 			else
-				path.A("/non-contract-shipment-receipt/cc-receipt-details/base-amount");
+				path.SetText("/non-contract-shipment-receipt/cc-receipt-details/base-amount");
 				
 			shipment.Fu(Mx(priceXml,path.q()));
 			
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/gst-amount");
+				path.SetText("/shipment-price/gst-amount");
 			else
-				path.A("/non-contract-shipment-receipt/cc-receipt-details/gst-amount");
+				path.SetText("/non-contract-shipment-receipt/cc-receipt-details/gst-amount");
 			
 			shipment.Fr(Mx(priceXml,path.q()));
 		
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/hst-amount");
+				path.SetText("/shipment-price/hst-amount");
 			else
-				path.A("/non-contract-shipment-receipt/cc-receipt-details/hst-amount");
+				path.SetText("/non-contract-shipment-receipt/cc-receipt-details/hst-amount");
 				
 			shipment.Fq(Mx(priceXml,path.q()));
 			
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/pst-amount");
+				path.SetText("/shipment-price/pst-amount");
 			else
-				path.A("/non-contract-shipment-receipt/cc-receipt-details/pst-amount");
+				path.SetText("/non-contract-shipment-receipt/cc-receipt-details/pst-amount");
 				
 			shipment.Fv(Mx(priceXml,path.q()));
 			
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/due-amount");
+				path.SetText("/shipment-price/due-amount");
 			else
-				path.A("/non-contract-shipment-receipt/cc-receipt-details/charge-amount");
+				path.SetText("/non-contract-shipment-receipt/cc-receipt-details/charge-amount");
 				
 			shipment.FZ(Mx(priceXml,path.q()));
 	    }
@@ -470,71 +470,71 @@ internal class ShipmentRequest3 : PostalServiceClient{
 		int position=1;
 
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-price/priced-options/priced-option[");
+			path.SetText("/shipment-price/priced-options/priced-option[");
 		else
-			path.A("/non-contract-shipment-receipt/priced-options/priced-option[");
+			path.SetText("/non-contract-shipment-receipt/priced-options/priced-option[");
 			
-		path.j(position);
-		path.n("]/option-price");
+		path.AppendNumber(position);
+		path.Append("]/option-price");
 		
 		while(avi.LK(path.q())){
-			amount.A(Fv(path.q()));
-			path.A(amount.q());
+			amount.SetText(Fv(path.q()));
+			path.SetText(amount.q());
 			
 			int dot=0;
 			
-			dot=amount.ML(".");
-			amount.x(0,dot);
+			dot=amount.IndexOf(".");
+			amount.Crop(0,dot);
 			
-			amount.n(path.Mq(dot+1));
-			charges+=amount.K();
+			amount.Append(path.SubstringFrom(dot+1));
+			charges+=amount.ToInt();
 			
 			position++;
 			
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/priced-options/priced-option[");
+				path.SetText("/shipment-price/priced-options/priced-option[");
 			else
-				path.A("/non-contract-shipment-receipt/priced-options/priced-option[");
-			path.j(position);
-			path.n("]/option-price");
+				path.SetText("/non-contract-shipment-receipt/priced-options/priced-option[");
+			path.AppendNumber(position);
+			path.Append("]/option-price");
 		}
 	
 		position=1;
 	
 		if(Lv(Config.LZ())>0)
-			path.A("/shipment-price/adjustments/adjustment[");
+			path.SetText("/shipment-price/adjustments/adjustment[");
 		else
-			path.A("/non-contract-shipment-receipt/adjustments/adjustment[");
+			path.SetText("/non-contract-shipment-receipt/adjustments/adjustment[");
 			
-		path.j(position);
-		path.n("]/adjustment-cost");
+		path.AppendNumber(position);
+		path.Append("]/adjustment-cost");
 		
 		while(avi.LK(path.q())){
-			amount.A(Fv(path.q()));
-			path.A(amount.q());
+			amount.SetText(Fv(path.q()));
+			path.SetText(amount.q());
 			
 			int dot=0;
 			
-			dot=amount.ML(".");
-			amount.x(0,dot);
+			dot=amount.IndexOf(".");
+			amount.Crop(0,dot);
 			
-			amount.n(path.Mq(dot+1));
+			amount.Append(path.SubstringFrom(dot+1));
 			
-			if(amount.ME("-")){
+			if(amount.StartsWith("-")){
 				amount.MH(1);
-				discounts+=amount.K();
+				discounts+=amount.ToInt();
 			}else{
-				charges+=amount.K();
+				charges+=amount.ToInt();
 			}
 			
 			position++;
 			
 			if(Lv(Config.LZ())>0)
-				path.A("/shipment-price/adjustments/adjustment[");
+				path.SetText("/shipment-price/adjustments/adjustment[");
 			else
-				path.A("/non-contract-shipment-receipt/adjustments/adjustment[");
-			path.j(position);
-			path.n("]/adjustment-cost");
+				path.SetText("/non-contract-shipment-receipt/adjustments/adjustment[");
+			path.AppendNumber(position);
+			path.Append("]/adjustment-cost");
 	    }
 	    
 		FormatDecimal(discounts,discountText);
@@ -597,9 +597,9 @@ internal class ShipmentRequest3 : PostalServiceClient{
 	}
 	
   public override void Reset(){
-  	GroupIds.y();
+  	GroupIds.Clear();
   	CodIncludePostage=false;
-  	AuxiliaryText.y();
+  	AuxiliaryText.Clear();
   	Mode=1;
   	SenderAddress.Clear();
   	SenderContact.ClearAll();
@@ -609,14 +609,14 @@ internal class ShipmentRequest3 : PostalServiceClient{
   	SetImageType(1);
   	Shipments.Clear();
   	PaymentMethod=0;
-  	ManifestArtifact.y();
+  	ManifestArtifact.Clear();
   	Manifests.Clear();
-  	ManifestDetailsLink.y();
+  	ManifestDetailsLink.Clear();
   	Notifications.Clear();
-  	RequestedShippingPoint.y();
+  	RequestedShippingPoint.Clear();
   	avk=true;
-  	ShipmentId.y();
-  	Reserved.y();
+  	ShipmentId.Clear();
+  	Reserved.Clear();
   	LabelSize=0;
   	ShipmentVersion=2;
   	base.Reset();
@@ -637,17 +637,17 @@ public int VoidShipment(string shipmentId){
 	client.SetPassword(Config.FG());
 	
 	TextBuffer url=new TextBuffer();
-	url.A(Config.FM());
+	url.SetText(Config.FM());
 	
 	if(!url.MM("/"))
-		url.n("/");
-	url.n("rs/");
-	url.n(Config.Lw());
-	url.n("/");
-	url.n(Config.Lw());
-	url.n("/shipment/");
+		url.Append("/");
+	url.Append("rs/");
+	url.Append(Config.Lw());
+	url.Append("/");
+	url.Append(Config.Lw());
+	url.Append("/shipment/");
 
-	url.n(shipmentId);
+	url.Append(shipmentId);
 	
 	try{
 		client.Delete(url.q());
@@ -673,45 +673,45 @@ public int ApplyManifestDetails(int index){
 	
 	ScheduleRecord manifest=(ScheduleRecord)Manifests.Z(index);
 	
-	href.A(manifest.GetComment());
-	mediaType.A(manifest.GetReference());
+	href.SetText(manifest.GetComment());
+	mediaType.SetText(manifest.GetReference());
 	
 	SendWithRetry(href,mediaType,content);
 	
-	base.RequestUrl.A(href.q());
-	base.ResponseText.A(content.q());
+	base.RequestUrl.SetText(href.q());
+	base.ResponseText.SetText(content.q());
 	
 	avi.EZ();
 	avi.Ld(true);
 	avi.LH(true);
 	avi.LI(content.q());
 	
-	href.y();
-	mediaType.y();
-	content.y();
+	href.Clear();
+	mediaType.Clear();
+	content.Clear();
 	
 	if(avi.LK("/manifest/links/link[@rel='artifact']")){
 		avi.LT("/manifest/links/link[@rel='artifact']");
-		href.A(avi.Lq("href"));
-		mediaType.A(avi.Lq("media-type"));
+		href.SetText(avi.Lq("href"));
+		mediaType.SetText(avi.Lq("media-type"));
 		
 		SendWithRetry(href,mediaType,content);
 		
-		if(ManifestDetailsLink.H()>0){
+		if(ManifestDetailsLink.Length()>0){
 			Mv(ManifestDetailsLink.q(),content);
 		}else{
-			ManifestArtifact.S(content.v());
+			ManifestArtifact.S(content.GetBytes());
 		}
 	}
 	
-	href.y();
-	mediaType.y();
-	content.y();
+	href.Clear();
+	mediaType.Clear();
+	content.Clear();
 	
 	if(avi.LK("/manifest/links/link[@rel='details']")){
 		avi.LT("/manifest/links/link[@rel='details']");	
-		href.A(avi.Lq("href"));
-		mediaType.A(avi.Lq("media-type"));
+		href.SetText(avi.Lq("href"));
+		mediaType.SetText(avi.Lq("media-type"));
 	
 		SendWithRetry(href,mediaType,content);
 	}
@@ -761,21 +761,21 @@ public int FetchManifests(string start,string end){
 	
 	TextBuffer url=new TextBuffer();
 	
-	url.A("rs/");
-	url.n(Config.Lw());
-	url.n("/");
-	url.n(Config.Lw());
-	url.n("/manifest?start=");
-	url.n(start);
-	url.n("&end=");
-	url.n(end);
+	url.SetText("rs/");
+	url.Append(Config.Lw());
+	url.Append("/");
+	url.Append(Config.Lw());
+	url.Append("/manifest?start=");
+	url.Append(start);
+	url.Append("&end=");
+	url.Append(end);
 
 	ExecuteGet(url.q());
 	
 	base.CheckErrors();
 	
 	TextBuffer path=new TextBuffer();
-	url.y();
+	url.Clear();
 	
 	Manifests.Clear();
 	
@@ -784,9 +784,9 @@ public int FetchManifests(string start,string end){
 	for(int i=1;i<=count;i++){
 		ScheduleRecord manifest=new ScheduleRecord();
 		
-		path.A("/manifests/[");
-		path.j(i);
-		path.n("]");
+		path.SetText("/manifests/[");
+		path.AppendNumber(i);
+		path.Append("]");
 		
 		if(avi.LK(path.q())){
 			avi.LT(path.q());
@@ -808,8 +808,8 @@ public int TransmitShipments(){
 	writer.Eq("transmit-set xmlns=\"http://www.canadapost.ca/ws/manifest-v3\"",true);
 	
 	writer.Eq("group-ids",true);
-	buffer.A(GroupIds.q());
-	int next=buffer.ML(",");
+	buffer.SetText(GroupIds.q());
+	int next=buffer.IndexOf(",");
 	int previous=-1;
 	
 	if(next<0){
@@ -818,16 +818,16 @@ public int TransmitShipments(){
 		while(next>=0){
 		
 			if(previous+1<next){
-				buffer.x(previous+1,next);
+				buffer.Crop(previous+1,next);
 				writer.Ev("group-id",buffer.q());
 			}
 			
-			buffer.A(GroupIds.q());
+			buffer.SetText(GroupIds.q());
 			previous=next;
 			next=buffer.C(",",previous+1);
 			
 			if(next<0){
-				buffer.w(previous+1);
+				buffer.RemoveFirst(previous+1);
 				writer.K("group-id",buffer.q());
 			}
 				
@@ -858,11 +858,11 @@ public int TransmitShipments(){
 	
 	writer.xI("manifest-address");
 	
-	if(ExcludedShipments.H()>0){
+	if(ExcludedShipments.Length()>0){
 		writer.Eq("excluded-shipments",true);
-		buffer.A(ExcludedShipments.q());
+		buffer.SetText(ExcludedShipments.q());
 		
-		next=buffer.ML(",");
+		next=buffer.IndexOf(",");
 		previous=-1;
 		
 		if(next<0){
@@ -871,16 +871,16 @@ public int TransmitShipments(){
 			while(next>=0){
 			
 				if(previous+1<next){
-					buffer.x(previous+1,next);
+					buffer.Crop(previous+1,next);
 					writer.Ev("shipment-id",buffer.q());
 				}
 				
-				buffer.A(ExcludedShipments.q());
+				buffer.SetText(ExcludedShipments.q());
 				previous=next;
 				next=buffer.C(",",previous+1);
 				
 				if(next<0){
-					buffer.w(previous+1);
+					buffer.RemoveFirst(previous+1);
 					writer.K("shipment-id",buffer.q());
 				}
 					
@@ -897,11 +897,11 @@ public int TransmitShipments(){
 	SetAccept("application/vnd.cpc.manifest-v3+xml");
 	SetContentType("application/vnd.cpc.manifest-v3+xml");
 	
-	url.A("rs/");
-	url.n(Config.Lw());
-	url.n("/");
-	url.n(Config.Lw());
-	url.n("/manifest");
+	url.SetText("rs/");
+	url.Append(Config.Lw());
+	url.Append("/");
+	url.Append(Config.Lw());
+	url.Append("/manifest");
 
 	ExecutePost(url.q(),writer.q());
 	
@@ -914,9 +914,9 @@ public int TransmitShipments(){
 	for(int i=1;i<=count;i++){
 		ScheduleRecord manifest=new ScheduleRecord();
 		
-		buffer.A("/manifests/[");
-		buffer.j(i);
-		buffer.n("]");
+		buffer.SetText("/manifests/[");
+		buffer.AppendNumber(i);
+		buffer.Append("]");
 		
 		if(avi.LK(buffer.q())){
 			avi.LT(buffer.q());
@@ -933,9 +933,9 @@ public int TransmitShipments(){
 protected internal int WriteShipmentContentType(TextBuffer contentType){
 	int result=0;
 	
-	contentType.A("application/vnd.cpc.shipment-v");
-	contentType.j(ShipmentVersion);
-	contentType.n("+xml");
+	contentType.SetText("application/vnd.cpc.shipment-v");
+	contentType.AppendNumber(ShipmentVersion);
+	contentType.Append("+xml");
 	
 	return result;
 }
@@ -943,10 +943,10 @@ protected internal int WriteShipmentContentType(TextBuffer contentType){
 protected internal int WriteShipmentNamespace(TextBuffer ns){
 	int result=0;
 	
-	ns.A("http://www.canadapost.ca/ws/shipment");
+	ns.SetText("http://www.canadapost.ca/ws/shipment");
 	
 	if(ShipmentVersion>=3)
-		ns.n("-v"+ShipmentVersion);
+		ns.Append("-v"+ShipmentVersion);
 		
 	return result;
 }
@@ -1006,7 +1006,7 @@ protected internal override string ProcessOption(FieldReader option){
 	}else if(option.A("ExcludedShipments")){
 		if(option.y())
 			return ExcludedShipments.q();
-		ExcludedShipments.A(option.d());
+		ExcludedShipments.SetText(option.d());
 		return "";
 	}else if(option.A("PackageReturnTrackingNumber"))
 		return option.y() ? ((ExportRecord)Shipments.Z(option.v())).TransportMode() : "";

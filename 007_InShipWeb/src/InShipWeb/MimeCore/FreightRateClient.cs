@@ -67,13 +67,13 @@ namespace MimeCore
 			if(!base.UseSoap) throw new EngineException(528, "Please make sure the config 'UseSOAP' is enabled.");
 
 			this.rateItems.Clear();
-			base.billableWeight.y();
-			base.dimensionalWeight.y();
-			base.totalCharge.y();
-			base.totalCharge.y();
-			base.billableWeight.y();
-			base.dimensionalWeight.y();
-			base.Warnings.y();
+			base.billableWeight.Clear();
+			base.dimensionalWeight.Clear();
+			base.totalCharge.Clear();
+			base.totalCharge.Clear();
+			base.billableWeight.Clear();
+			base.dimensionalWeight.Clear();
+			base.Warnings.Clear();
 			this.WriteRequestHeader(request, "FreightRateRequest", "http://www.ups.com/XMLSchema/XOLTWS/FreightRate/v1.0");
 			request.Ev("RequestOption", this.GetRequestOption());
 			request.n("</Request>");
@@ -94,31 +94,31 @@ namespace MimeCore
 
 			while(true)
 			{
-				path.A("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert[");
-				path.j(alertIndex);
-				path.n("]");
+				path.SetText("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert[");
+				path.AppendNumber(alertIndex);
+				path.Append("]");
 
 				if(!avi.LK(path.q()))
 				{
 					break;
 				}
 
-				if(alertIndex > 1) base.Warnings.n("\r\n");
+				if(alertIndex > 1) base.Warnings.Append("\r\n");
 
-				base.Warnings.n("Code: [");
-				base.Warnings.n(this.S("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert", alertIndex - 1, "/common:Code"));
-				base.Warnings.n("]");
-				base.Warnings.n(" Description: [");
-				base.Warnings.n(this.S("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert", alertIndex - 1, "/common:Description"));
-				base.Warnings.n("]");
+				base.Warnings.Append("Code: [");
+				base.Warnings.Append(this.S("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert", alertIndex - 1, "/common:Code"));
+				base.Warnings.Append("]");
+				base.Warnings.Append(" Description: [");
+				base.Warnings.Append(this.S("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/common:Response/common:Alert", alertIndex - 1, "/common:Description"));
+				base.Warnings.Append("]");
 				alertIndex++;
 			}
 
 			for(int rateIndex = 1; ; rateIndex++)
 			{
-				path.A("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/freightRate:Rate[");
-				path.j(rateIndex);
-				path.n("]");
+				path.SetText("/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/freightRate:Rate[");
+				path.AppendNumber(rateIndex);
+				path.Append("]");
 
 				if(!avi.LK(path.q()))
 				{
@@ -146,9 +146,9 @@ namespace MimeCore
 			string totalChargePath = "/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/freightRate:TotalShipmentCharge/freightRate:MonetaryValue";
 			string billableWeightPath = "/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/freightRate:BillableShipmentWeight/freightRate:Value";
 			string dimensionalWeightPath = "/soapenv:Envelope/soapenv:Body/freightRate:FreightRateResponse/freightRate:DimensionalWeight/freightRate:Value";
-			base.totalCharge.A(this.Fv(totalChargePath));
-			base.billableWeight.A(this.Fv(billableWeightPath));
-			base.dimensionalWeight.A(this.Fv(dimensionalWeightPath));
+			base.totalCharge.SetText(this.Fv(totalChargePath));
+			base.billableWeight.SetText(this.Fv(billableWeightPath));
+			base.dimensionalWeight.SetText(this.Fv(dimensionalWeightPath));
 		}
 	}
 }

@@ -163,7 +163,7 @@ namespace MimeCore
 
 		public void SetHandlingUnits(string value)
 		{
-			this.handlingUnits.A(value);
+			this.handlingUnits.SetText(value);
 		}
 
 		public Address2 GetShipToName()
@@ -308,7 +308,7 @@ namespace MimeCore
 
 		public void SetHazMatContactName(string value)
 		{
-			this.hazMatContactName.A(value);
+			this.hazMatContactName.SetText(value);
 		}
 
 		public string GetHazMatContactPhone()
@@ -318,7 +318,7 @@ namespace MimeCore
 
 		public void SetHazMatContactPhone(string value)
 		{
-			this.hazMatContactPhone.A(value);
+			this.hazMatContactPhone.SetText(value);
 		}
 
 		public string GetRequestOption()
@@ -338,34 +338,34 @@ namespace MimeCore
 			this.rateItems.Clear();
 			this.commodities.Clear();
 			this.specialServices.Clear();
-			this.billableWeight.y();
-			this.totalCharge.y();
-			this.CodAmount.y();
-			this.dimensionalWeight.y();
-			this.handlingUnits.y();
-			base.Warnings.y();
+			this.billableWeight.Clear();
+			this.totalCharge.Clear();
+			this.CodAmount.Clear();
+			this.dimensionalWeight.Clear();
+			this.handlingUnits.Clear();
+			base.Warnings.Clear();
 			this.overseasLeg.Reset();
 			this.thirdPartyPayor.Fv();
-			this.senderAddress3.y();
-			this.recipientAddress3.y();
-			this.senderTown.y();
-			this.recipientTown.y();
-			this.payorAddress3.y();
-			this.payorTown.y();
+			this.senderAddress3.Clear();
+			this.recipientAddress3.Clear();
+			this.senderTown.Clear();
+			this.recipientTown.Clear();
+			this.payorAddress3.Clear();
+			this.payorTown.Clear();
 			this.senderContact.ClearAll();
 			this.recipientContact.ClearAll();
 			this.codRemitToAddress.Fq();
 			this.codRemitToContact.ClearAll();
-			this.requestOption.y();
-			this.piecesToSort.A("");
-			this.undeliverableEmail.A("");
-			this.codRemitToAddress3.A("");
-			this.codRemitToTown.A("");
-			this.handlingCharge.A("");
-			this.shipDate.A("");
-			this.hazMatContactName.A("");
-			this.hazMatContactPhone.A("");
-			base.Warnings.A("");
+			this.requestOption.Clear();
+			this.piecesToSort.SetText("");
+			this.undeliverableEmail.SetText("");
+			this.codRemitToAddress3.SetText("");
+			this.codRemitToTown.SetText("");
+			this.handlingCharge.SetText("");
+			this.shipDate.SetText("");
+			this.hazMatContactName.SetText("");
+			this.hazMatContactPhone.SetText("");
+			base.Warnings.SetText("");
 			this.pickupOptions = 0;
 			this.deliveryOptions = 0;
 			this.codBillingOption = 0;
@@ -390,7 +390,7 @@ namespace MimeCore
 					return this.senderAddress3.q();
 				}
 
-				this.senderAddress3.A(field.b());
+				this.senderAddress3.SetText(field.b());
 			}
 			else if(field.A("RecipientAddress3"))
 			{
@@ -399,7 +399,7 @@ namespace MimeCore
 					return this.recipientAddress3.q();
 				}
 
-				this.recipientAddress3.A(field.b());
+				this.recipientAddress3.SetText(field.b());
 			}
 			else if(field.A("SenderTown"))
 			{
@@ -408,7 +408,7 @@ namespace MimeCore
 					return this.senderTown.q();
 				}
 
-				this.senderTown.A(field.d());
+				this.senderTown.SetText(field.d());
 			}
 			else if(field.A("RecipientTown"))
 			{
@@ -417,7 +417,7 @@ namespace MimeCore
 					return this.recipientTown.q();
 				}
 
-				this.recipientTown.A(field.d());
+				this.recipientTown.SetText(field.d());
 			}
 			else if(field.A("PayorAddress3"))
 			{
@@ -426,7 +426,7 @@ namespace MimeCore
 					return this.payorAddress3.q();
 				}
 
-				this.payorAddress3.A(field.d());
+				this.payorAddress3.SetText(field.d());
 			}
 			else if(field.A("PayorTown"))
 			{
@@ -435,7 +435,7 @@ namespace MimeCore
 					return this.payorTown.q();
 				}
 
-				this.payorTown.A(field.d());
+				this.payorTown.SetText(field.d());
 			}
 			else if(field.A("PickupOptions"))
 			{
@@ -480,7 +480,7 @@ namespace MimeCore
 					return this.piecesToSort.q();
 				}
 
-				this.piecesToSort.A(field.b());
+				this.piecesToSort.SetText(field.b());
 			}
 			else if(field.A("UndeliverableEmail"))
 			{
@@ -489,7 +489,7 @@ namespace MimeCore
 					return this.undeliverableEmail.q();
 				}
 
-				this.undeliverableEmail.A(field.b());
+				this.undeliverableEmail.SetText(field.b());
 			}
 			else if(field.A("CODRemitToAddress3"))
 			{
@@ -498,7 +498,7 @@ namespace MimeCore
 					return this.codRemitToAddress3.q();
 				}
 
-				this.codRemitToAddress3.A(field.b());
+				this.codRemitToAddress3.SetText(field.b());
 			}
 			else if(field.A("CODRemitToTown"))
 			{
@@ -507,7 +507,7 @@ namespace MimeCore
 					return this.codRemitToTown.q();
 				}
 
-				this.codRemitToTown.A(field.b());
+				this.codRemitToTown.SetText(field.b());
 			}
 			else if(field.A("HandlingCharge"))
 			{
@@ -516,7 +516,7 @@ namespace MimeCore
 					return this.handlingCharge.q();
 				}
 
-				this.handlingCharge.A(field.b());
+				this.handlingCharge.SetText(field.b());
 			}
 			else if(field.A("ShipDate"))
 			{
@@ -525,7 +525,7 @@ namespace MimeCore
 					return this.shipDate.q();
 				}
 
-				this.shipDate.A(field.b());
+				this.shipDate.SetText(field.b());
 			}
 			else if(field.A("RequestOption"))
 			{
@@ -534,7 +534,7 @@ namespace MimeCore
 					return this.GetRequestOption();
 				}
 
-				this.requestOption.A(field.b());
+				this.requestOption.SetText(field.b());
 			}
 			else
 			{
@@ -603,15 +603,15 @@ namespace MimeCore
 		{
 			writer.xb("Phone");
 			TextBuffer buffer = new TextBuffer();
-			buffer.A(phone);
+			buffer.SetText(phone);
 			string number = phone;
 			string extension = "";
-			int dash = buffer.ML("-");
+			int dash = buffer.IndexOf("-");
 
 			if(dash > -1)
 			{
-				extension = buffer.Mq(dash + 1);
-				buffer.x(0, dash);
+				extension = buffer.SubstringFrom(dash + 1);
+				buffer.Crop(0, dash);
 				number = buffer.q();
 			}
 
@@ -630,22 +630,22 @@ namespace MimeCore
 			list.ES();
 			TextBuffer source = new TextBuffer();
 			TextBuffer item = new TextBuffer();
-			source.A(text);
+			source.SetText(text);
 
-			for(int i = 0; i < source.H(); i++)
+			for(int i = 0; i < source.Length(); i++)
 			{
 				char ch = source.Mv(i);
 
 				if(ch == separator)
 				{
-					if(item.H() == 0)
+					if(item.Length() == 0)
 					{
 						continue;
 					}
 
-					item.d();
+					item.Trim();
 					list.Lv(item.q());
-					item.y();
+					item.Clear();
 				}
 				else
 				{
@@ -653,9 +653,9 @@ namespace MimeCore
 				}
 			}
 
-			if(item.H() > 0)
+			if(item.Length() > 0)
 			{
-				item.d();
+				item.Trim();
 				list.Lv(item.q());
 			}
 		}
@@ -689,10 +689,10 @@ namespace MimeCore
 			string faultCode = this.Fv("/soapenv:Envelope/soapenv:Body/soapenv:Fault/faultcode");
 			string faultString = this.Fv("/soapenv:Envelope/soapenv:Body/soapenv:Fault/faultstring");
 			int errorCount = 0;
-			message.n("Fault Code: ");
-			message.n(faultCode);
-			message.n("Fault String: ");
-			message.n(faultString);
+			message.Append("Fault Code: ");
+			message.Append(faultCode);
+			message.Append("Fault String: ");
+			message.Append(faultString);
 
 			try
 			{
@@ -703,22 +703,22 @@ namespace MimeCore
 			{
 			}
 
-			if(errorCount > 0) message.n("\r\n\r\nError Detail:");
+			if(errorCount > 0) message.Append("\r\n\r\nError Detail:");
 
 			for(int i = 1; i <= errorCount; i++)
 			{
 				string severity = this.S("/soapenv:Envelope/soapenv:Body/soapenv:Fault/detail/err:Errors/err:ErrorDetail", i - 1, "/Severity");
 				string code = this.S("/soapenv:Envelope/soapenv:Body/soapenv:Fault/detail/err:Errors/err:ErrorDetail", i - 1, "/err:PrimaryErrorCode/err:Code");
 				string description = this.S("/soapenv:Envelope/soapenv:Body/soapenv:Fault/detail/err:Errors/err:ErrorDetail", i - 1, "/err:PrimaryErrorCode/err:Description");
-				message.n("\r\n\nSeverity: [");
-				message.n(severity);
-				message.n("] ");
-				message.n("Error Code: [");
-				message.n(code);
-				message.n("] ");
-				message.n("Description: [");
-				message.n(description);
-				message.n("]");
+				message.Append("\r\n\nSeverity: [");
+				message.Append(severity);
+				message.Append("] ");
+				message.Append("Error Code: [");
+				message.Append(code);
+				message.Append("] ");
+				message.Append("Description: [");
+				message.Append(description);
+				message.Append("]");
 			}
 
 			throw new EngineException(527, message.q());
@@ -834,7 +834,7 @@ namespace MimeCore
 
 		protected internal void WriteServiceOptions(XmlRequestWriter writer)
 		{
-			bool nothingToWrite = this.specialServices.H() <= 0 && this.pickupOptions <= 0 && this.deliveryOptions <= 0 && this.overseasLeg.IsEmpty() && this.CodAmount.H() <= 0 && !this.hasDangerousGoods && this.piecesToSort.H() <= 0 && this.handlingCharge.H() <= 0;
+			bool nothingToWrite = this.specialServices.H() <= 0 && this.pickupOptions <= 0 && this.deliveryOptions <= 0 && this.overseasLeg.IsEmpty() && this.CodAmount.Length() <= 0 && !this.hasDangerousGoods && this.piecesToSort.Length() <= 0 && this.handlingCharge.Length() <= 0;
 
 			if(!nothingToWrite)
 			{
@@ -855,7 +855,7 @@ namespace MimeCore
 		{
 			if(((LicenseChecker)(this)).Lv(this.GetShipDate()) == 0)
 			{
-				this.shipDate.A(DateTime.Now.ToString("yyyyMMdd"));
+				this.shipDate.SetText(DateTime.Now.ToString("yyyyMMdd"));
 			}
 		}
 
@@ -1009,7 +1009,7 @@ namespace MimeCore
 
 		private void WriteCodOptions(XmlRequestWriter writer)
 		{
-			if(this.CodAmount.H() > 0)
+			if(this.CodAmount.Length() > 0)
 			{
 				writer.xb("COD");
 				writer.xb("CODValue");
@@ -1043,12 +1043,12 @@ namespace MimeCore
 		{
 			if(this.hasDangerousGoods)
 			{
-				if(this.hazMatContactName.H() == 0)
+				if(this.hazMatContactName.Length() == 0)
 				{
 					throw new EngineException(528, "The HazMatContactName is required for the dangerous goods.");
 				}
 
-				if(this.hazMatContactPhone.H() == 0)
+				if(this.hazMatContactPhone.Length() == 0)
 				{
 					throw new EngineException(528, "The HazMatContactPhone is required for the dangerous goods.");
 				}
@@ -1062,7 +1062,7 @@ namespace MimeCore
 
 		private void WriteSortingAndSegregating(XmlRequestWriter writer)
 		{
-			if(this.piecesToSort.H() > 0)
+			if(this.piecesToSort.Length() > 0)
 			{
 				writer.xb("SortingAndSegregating");
 				writer.Ev("Quantity", this.piecesToSort.q());
@@ -1074,15 +1074,15 @@ namespace MimeCore
 		{
 			TextBuffer percentage;
 
-			if(this.handlingCharge.H() > 0)
+			if(this.handlingCharge.Length() > 0)
 			{
 				writer.xb("HandlingCharge");
 
 				if(this.handlingCharge.MM("%"))
 				{
 					percentage = new TextBuffer();
-					percentage.A(this.handlingCharge.q());
-					percentage.x(0, percentage.H() - 1);
+					percentage.SetText(this.handlingCharge.q());
+					percentage.Crop(0, percentage.Length() - 1);
 					writer.Ev("Percentage", percentage.q());
 				}
 				else
@@ -1113,7 +1113,7 @@ namespace MimeCore
 				writer.Ev("EMailAddress", address);
 				writer.Ev("EMailText", text);
 
-				if(this.undeliverableEmail.H() > 0)
+				if(this.undeliverableEmail.Length() > 0)
 				{
 					writer.Ev("UndeliverableEMailAddress", this.undeliverableEmail.q());
 				}
@@ -1132,9 +1132,9 @@ namespace MimeCore
 
 			if(parts.EA() < 2 || unitIndex < 0)
 			{
-				message.A("Invalid HandlingUnit data [");
-				message.n(entry);
-				message.n("].");
+				message.SetText("Invalid HandlingUnit data [");
+				message.Append(entry);
+				message.Append("].");
 				throw new EngineException(528, message.q());
 			}
 

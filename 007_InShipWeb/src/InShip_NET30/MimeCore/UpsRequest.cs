@@ -150,9 +150,9 @@ namespace MimeCore
       int found = 0;
       int count = 0;
       TextBuffer xpath = new TextBuffer();			//xpath to try.
-      xpath.A("[");
-      xpath.j(index);
-      xpath.n("]"); 
+      xpath.SetText("[");
+      xpath.AppendNumber(index);
+      xpath.Append("]"); 
 
 	if (!XmlNavigator.LK(xpath.q()))
 	{
@@ -164,9 +164,9 @@ namespace MimeCore
 
         for (int i = 1; i <= count; i++)
         {
-          xpath.A("[");
-          xpath.j(i);
-	  xpath.n("]"); 
+          xpath.SetText("[");
+          xpath.AppendNumber(i);
+	  xpath.Append("]"); 
 
 	  if (!XmlNavigator.LK(xpath.q()))
 	  {
@@ -253,8 +253,8 @@ namespace MimeCore
 	{
 	   TextBuffer origin = new TextBuffer();
 	   TextBuffer dest = new TextBuffer();
-	   origin.A(originCountry);
-	   dest.A(destCountry);
+	   origin.SetText(originCountry);
+	   dest.SetText(destCountry);
 	   switch(service) 
 	   {
 		case 40:
@@ -351,7 +351,7 @@ namespace MimeCore
 	public static int GetServiceCode(string value)
 	{
 	   TextBuffer code = new TextBuffer();
-	   code.A(value);
+	   code.SetText(value);
 
 	   if (code.MG("1DM") || code.MG("1DMS"))
 	   {
@@ -418,9 +418,9 @@ namespace MimeCore
 	   TextBuffer origin = new TextBuffer();
 	   TextBuffer dest = new TextBuffer();
 
-	   code.A(serviceCode);
-	   origin.A(originCountry);
-	   dest.A(destCountry);
+	   code.SetText(serviceCode);
+	   origin.SetText(originCountry);
+	   dest.SetText(destCountry);
 	   if (code.MG("01") && origin.MG("CA"))
 	   {
 	      if (!flag && (dest.MG("US") || dest.MG("MX")))
@@ -571,7 +571,7 @@ namespace MimeCore
 	public static bool IsEuCountry(string country)
 	{
 	   TextBuffer code = new TextBuffer();
-	   code.A(country);
+	   code.SetText(country);
 
 	   if (code.MG("AT"))
 	   {
@@ -776,7 +776,7 @@ namespace MimeCore
         }
 	else
 	{
-	   	if (CodAmount.H() > 0 && (this.Z(CodAmount.q(), 2) != 0)) 
+	   	if (CodAmount.Length() > 0 && (this.Z(CodAmount.q(), 2) != 0)) 
 	   	{
 	 		 writer.n("<COD>\r\n");
 			 writer.n (UseSoap ? "" : "<CODCode>3</CODCode>\r\n");
@@ -791,26 +791,26 @@ namespace MimeCore
 
 	public string FormatDate(string value)
 	{   
-	   DateBuffer.y();
+	   DateBuffer.Clear();
            if (this.Lv(value) > 0) 
 	   {
-	      DateBuffer.A(TextHelper.y(value, 4, 6));
-	      DateBuffer.n("-");
-	      DateBuffer.n(TextHelper.y(value, 6, 8));
-	      DateBuffer.n("-");
-	      DateBuffer.n(TextHelper.y(value, 0, 4));
+	      DateBuffer.SetText(TextHelper.y(value, 4, 6));
+	      DateBuffer.Append("-");
+	      DateBuffer.Append(TextHelper.y(value, 6, 8));
+	      DateBuffer.Append("-");
+	      DateBuffer.Append(TextHelper.y(value, 0, 4));
 	   }
 	   return DateBuffer.q();
 	}
 
 	public string FormatTime(string value)
 	{   
-	   TimeBuffer.y();
+	   TimeBuffer.Clear();
            if (this.Lv(value) > 0) 
 	   {
-	      TimeBuffer.A(TextHelper.y(value, 0, 2));
-	      TimeBuffer.n(":");
-	      TimeBuffer.n(TextHelper.y(value, 2, 4));
+	      TimeBuffer.SetText(TextHelper.y(value, 0, 2));
+	      TimeBuffer.Append(":");
+	      TimeBuffer.Append(TextHelper.y(value, 2, 4));
 	   }
 	   return TimeBuffer.q();
 	   
@@ -864,7 +864,7 @@ namespace MimeCore
 
 	public byte[] GetRawPayload() 
 	{
-           return RawPayload.v();
+           return RawPayload.GetBytes();
 	}
 
 	public string GetAccessLicense() 
@@ -1009,12 +1009,12 @@ namespace MimeCore
 
 	public void SetAccessLicense(string value) //AccessLicenseNumber
 	{
-	   AccessLicense.A(value);
+	   AccessLicense.SetText(value);
 	}
 
 	public void SetCodAmount(string value)
 	{
-	   CodAmount.A(value);
+	   CodAmount.SetText(value);
 	}
 
 	public void SetCodFundsCode(int value)
@@ -1043,7 +1043,7 @@ namespace MimeCore
 
 	public void SetWeightUnit(string value)
 	{
-	   WeightUnit.A(value);
+	   WeightUnit.SetText(value);
 	}
 
 	/// <summary>
@@ -1059,10 +1059,10 @@ namespace MimeCore
 	   this.Credentials.ClearAll();
 
 	   //Zero Everything Clean House
-	   this.RequestXml.y();
-	   this.Options.y();
-	   this.ResponseXml.y();
-	   this.Warnings.y();
+	   this.RequestXml.Clear();
+	   this.Options.Clear();
+	   this.ResponseXml.Clear();
+	   this.Warnings.Clear();
 
 	   XmlNavigator.EZ();      
 	   XmlNavigator.Ld(true);
@@ -1199,17 +1199,17 @@ namespace MimeCore
 
 	public void ProcessRequest(string request)
 	{
-	   this.RequestXml.A(request);
+	   this.RequestXml.SetText(request);
 	   this.Fr(this.RequestXml);
 	   this.xG(0);
-	   this.ResponseXml.y();
+	   this.ResponseXml.Clear();
 	   XmlNavigator.EZ();
 	   XmlNavigator.Ld(true);
 	   XmlNavigator.LH(true);
 
 	   this.EZ(this.Credentials.GetCookiePath());
 
-	   this.ResponseXml.n(this.FM());
+	   this.ResponseXml.Append(this.FM());
 	   XmlNavigator.LI(this.ResponseXml.q());       
 	   this.EF(false);
 	}
@@ -1223,8 +1223,8 @@ namespace MimeCore
 
 	   TextBuffer errorPath;
 	   errorPath = new TextBuffer();
-	   errorPath.A(path);
-	   errorPath.n(UseSoap ? "ErrorDetail/" : "Error/");
+	   errorPath.SetText(path);
+	   errorPath.Append(UseSoap ? "ErrorDetail/" : "Error/");
 
 	   bool hasError;
 	   hasError = false;
@@ -1255,47 +1255,47 @@ namespace MimeCore
 	      attribute = new TextBuffer();
 	      retrySeconds = new TextBuffer();
 
-	      severity.A(this.MO(errorPath.q(), UseSoap ? "Severity" : "ErrorSeverity"));
-	      code.A(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Code" : "ErrorCode"));
-	      description.A(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Description" : "ErrorDescription"));
-	      digest.A(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Digest" : "ErrorDigest"));
-	      location.A(this.MO(errorPath.q(), UseSoap ? "Location/XPathOfElement" : "ErrorLocation/ErrorLocationElementName"));
-	      attribute.A(this.MO(errorPath.q(), UseSoap ? "Location/LocationElementName" : "ErrorLocation/ErrorLocationAttributeName")); 
-	      retrySeconds.A(this.MO(errorPath.q(), "MinimumRetrySeconds"));
+	      severity.SetText(this.MO(errorPath.q(), UseSoap ? "Severity" : "ErrorSeverity"));
+	      code.SetText(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Code" : "ErrorCode"));
+	      description.SetText(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Description" : "ErrorDescription"));
+	      digest.SetText(this.MO(errorPath.q(), UseSoap ? "PrimaryErrorCode/Digest" : "ErrorDigest"));
+	      location.SetText(this.MO(errorPath.q(), UseSoap ? "Location/XPathOfElement" : "ErrorLocation/ErrorLocationElementName"));
+	      attribute.SetText(this.MO(errorPath.q(), UseSoap ? "Location/LocationElementName" : "ErrorLocation/ErrorLocationAttributeName")); 
+	      retrySeconds.SetText(this.MO(errorPath.q(), "MinimumRetrySeconds"));
 
-	      if (code.H() > 0 || description.H() > 0 || severity.H() > 0)
+	      if (code.Length() > 0 || description.Length() > 0 || severity.Length() > 0)
 	      { 
-	         message.n(severity.q());
-	         message.n("Error:");
+	         message.Append(severity.q());
+	         message.Append("Error:");
 	         message.P('[');
-	         message.n(code.q());
-	         message.n("] ");
-	         message.n(description.q());
+	         message.Append(code.q());
+	         message.Append("] ");
+	         message.Append(description.q());
 	         message.P('.');
-	         if (digest.H() > 0)
+	         if (digest.Length() > 0)
 		 {
-		    digest.T();
-		    message.n(" ");
-		    message.n(digest.q());
+		    digest.Trim();
+		    message.Append(" ");
+		    message.Append(digest.q());
 		 }
-                 if (retrySeconds.H() > 0)
+                 if (retrySeconds.Length() > 0)
 		 {
-		    message.n(" Number of seconds to wait until retry: ");
-		    message.n(retrySeconds.q());
+		    message.Append(" Number of seconds to wait until retry: ");
+		    message.Append(retrySeconds.q());
 		    message.P('.');
 		 }
-		 if (location.H() > 0)
+		 if (location.Length() > 0)
 		 {
-		    message.n("\n Error occurred on: ");
-		    message.n(location.q());
-		    if (attribute.H() > 0)
+		    message.Append("\n Error occurred on: ");
+		    message.Append(location.q());
+		    if (attribute.Length() > 0)
 		    {
-		      message.n(" (Attribute Name: ");
-		      message.n(attribute.q());
+		      message.Append(" (Attribute Name: ");
+		      message.Append(attribute.q());
 		      message.P(')');
 		    }
 		 }
-		 if (message.H() > 0)
+		 if (message.Length() > 0)
 		 {
 		    if (this.I(severity.q(), "Warning") != 0)
 		    {

@@ -53,7 +53,7 @@ namespace MimeCore
         }
         public void SetRequestText(string text)
         {
-            matchList.A(text);
+            matchList.SetText(text);
             if (!(text == null || ((LicenseChecker)this).Lv(text) <= 0))
             {
                 this.BuildMatches();
@@ -169,21 +169,21 @@ namespace MimeCore
                 record.SetLine2(this.GetMatchValue(UseSoap ? "/AddressKeyFormat/AddressLine[2]" : "/AddressLine[2]", i));
                 record.SetCity(this.GetPackageLabel(i));
                 record.SetNotes(this.GetCountryLabel(i));
-                postcode.A(this.GetRegionLabel(i));
+                postcode.SetText(this.GetRegionLabel(i));
                 if (!UseSoap && ((LicenseChecker)this).Lv(address.Lw()) == 0)
                 {
-                    postcode.n(" - ");
+                    postcode.Append(" - ");
                 }
                 else
                 {
-                    postcode.n("-");
+                    postcode.Append("-");
                 }
-                postcode.n(this.GetTypeLabel(i));
+                postcode.Append(this.GetTypeLabel(i));
                 record.SetCode(postcode.q());
                 record.SetPostcode(this.GetMatchValue("/CountryCode", i));
-                match.A("<Match#");
-                match.j(i);
-                match.n(">");
+                match.SetText("<Match#");
+                match.AppendNumber(i);
+                match.Append(">");
                 if (UseSoap)
                 {
                     int candidate = this.T(this.GetCredentials(), "Candidate", i + 1);
@@ -197,9 +197,9 @@ namespace MimeCore
                 {
                     this.j(this.GetCredentials(), match, this.T(this.GetCredentials(), "AddressKeyFormat", i + 1));
                 }
-                match.n("</Match#");
-                match.j(i);
-                match.n(">");
+                match.Append("</Match#");
+                match.AppendNumber(i);
+                match.Append(">");
                 record.SetLabel(match.q());
                 matches.Add(record);
             }
@@ -208,7 +208,7 @@ namespace MimeCore
         {
             this.requestType = 0;
             address.Fq();
-            matchList.y();
+            matchList.Clear();
             base.Reset();
         }
         public void GetRawPayload()
@@ -283,30 +283,30 @@ namespace MimeCore
         }
         private void CollectMatches(string root, string elementName)
         {
-            matchList.A("<ListOfMatches>");
+            matchList.SetText("<ListOfMatches>");
             TraceLog.LT(root);
             int count = TraceLog.LH();
             TextBuffer content = new TextBuffer();
             TextBuffer step = new TextBuffer();
             for (int i = 1; i <= count; i++)
             {
-                content.A("");
-                step.A("[");
-                step.j(i);
-                step.n("]");
+                content.SetText("");
+                step.SetText("[");
+                step.AppendNumber(i);
+                step.Append("]");
                 TraceLog.LT(step.q());
                 if (this.I(TraceLog.Lq(), elementName) == 0)
                 {
                     if (UseSoap)
                     {
-                        step.n("/AddressKeyFormat");
+                        step.Append("/AddressKeyFormat");
                     }
                     this.MF(this.GetCredentials() + step.q(), content);
-                    matchList.n(content.q());
+                    matchList.Append(content.q());
                 }
                 else TraceLog.LT("..");
             }
-            matchList.n("</ListOfMatches>");
+            matchList.Append("</ListOfMatches>");
         }
         protected internal override string Resolve(FieldReader field)
         {

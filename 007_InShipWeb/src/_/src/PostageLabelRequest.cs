@@ -190,7 +190,7 @@ namespace MimeCore {
             return this.customsFormFile.q();
         }
         public byte[] HasFlagMy() {
-            return this.instructionsImage.v();
+            return this.instructionsImage.GetBytes();
         }
         public string HasFlagMq() {
             return this.instructionsFile.q();
@@ -319,52 +319,52 @@ namespace MimeCore {
         /// Sets the first line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void SetAltReturnAddress1(string value) {
-            altReturnAddress1.A(value);
+            altReturnAddress1.SetText(value);
         }
         /// <summary>
         /// Sets the second line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void SetAltReturnAddress2(string value) {
-            this.altReturnAddress2.A(value);
+            this.altReturnAddress2.SetText(value);
         }
         /// <summary>
         /// Sets the third line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void SetAltReturnAddress3(string value) {
-            this.altReturnAddress3.A(value);
+            this.altReturnAddress3.SetText(value);
         }
         /// <summary>
         /// Sets the fourth line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void SetAltReturnAddress4(string value) {
-            this.altReturnAddress4.A(value);
+            this.altReturnAddress4.SetText(value);
         }
         /// <summary>
         /// Sets the fifth line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void GetCountryName(string value) {
-            this.altReturnAddress5.A(value);
+            this.altReturnAddress5.SetText(value);
         }
         /// <summary>
         /// Sets the sixth line of a sender's return address.  Used for CN22 and CP72 customs forms.
         /// </summary>
         public void ThrowOnErrorAt(string value) {
-            this.altReturnAddress6.A(value);
+            this.altReturnAddress6.SetText(value);
         }
         /// <summary>
         /// Sets the country of the sender's return address.
         /// </summary>
         public void GetXmlValue(string value) {
-            this.altReturnCountry.A(value);
+            this.altReturnCountry.SetText(value);
         }
         public void SetImageParameters(string value) {
-            this.certificateNumber.A(value);
+            this.certificateNumber.SetText(value);
         }
         /// <summary>
         /// Sets additional comments regarding the contents of a package.
         /// </summary>
         public void SetComments(string value) {
-            this.comments.A(value);
+            this.comments.SetText(value);
         }
         /// <summary>
         /// Sets the type of contents involved in a parcel.
@@ -376,22 +376,22 @@ namespace MimeCore {
             contentsType = value;
         }
         public void GetWeightPounds(string value) {
-            this.countryOfOrigin.A(value);
+            this.countryOfOrigin.SetText(value);
         }
         public void GetTotalOunces(string value) {
-            this.customsFormFile.A(value);
+            this.customsFormFile.SetText(value);
         }
         public void GetWeightOunces(string value) {
-            this.instructionsFile.A(value);
+            this.instructionsFile.SetText(value);
         }
         public void GetSizeName(int value) {
             deliveryType = value;
         }
         public void SetComment(string value) {
-            this.holdForManifest.A(value);
+            this.holdForManifest.SetText(value);
         }
         public void SetHsTariffNumber(string value) {
-            this.hsTariffNumber.A(value);
+            this.hsTariffNumber.SetText(value);
         }
         public void GetPackageTypeName(int value) {
             if (!(value < 0 ? false : value < 4)) {
@@ -403,19 +403,19 @@ namespace MimeCore {
         /// Sets the insurance number.
         /// </summary>
         public void SetInsuredNumber(string value) {
-            this.insuredNumber.A(value);
+            this.insuredNumber.SetText(value);
         }
         /// <summary>
         /// Sets the invoice number.
         /// </summary>
         public void SetInvoiceNumber(string value) {
-            this.invoiceNumber.A(value);
+            this.invoiceNumber.SetText(value);
         }
         /// <summary>
         /// Sets the license number.
         /// </summary>
         public void SetLicenseNumber(string value) {
-            licenseNumber.A(value);
+            licenseNumber.SetText(value);
         }
         /// <summary>
         /// Sets what to do with the package if it cannot be delivered.
@@ -430,16 +430,16 @@ namespace MimeCore {
         /// Sets the label for the "other" checkbox.
         /// </summary>
         public void SetContentTypeOther(string value) {
-            this.contentTypeOther.A(value);
+            this.contentTypeOther.SetText(value);
         }
         public void SetToReference(string value) {
-            this.toReference.A(value);
+            this.toReference.SetText(value);
         }
         public void SetSdrInsuredValue(string value) {
-            this.sdrInsuredValue.A(value);
+            this.sdrInsuredValue.SetText(value);
         }
         public void SetFromCustomsReference(string value) {
-            this.fromCustomsReference.A(value);
+            this.fromCustomsReference.SetText(value);
         }
         public void SetInternationalServiceType(int value) {
             switch (value) {
@@ -671,7 +671,7 @@ namespace MimeCore {
             TextBuffer extension;
             TextBuffer fileName;
             int dot;
-            if (this.apoFpoZip.H() > 0) {
+            if (this.apoFpoZip.Length() > 0) {
                 writer.n("\" LabelType=\"Domestic\" LabelSubtype=\"Integrated\" LabelSize=\"");
             } else {
                 writer.n("\" LabelType=\"International\" LabelSubtype=\"Integrated\" LabelSize=\"");
@@ -689,10 +689,10 @@ namespace MimeCore {
             writer.Ev("RequesterID", RequesterId.q());
             writer.Ev("AccountID", Settings.FL());
             writer.Ev("PassPhrase", Settings.FF());
-            if (this.apoFpoZip.H() > 0) {
+            if (this.apoFpoZip.Length() > 0) {
                 weight = new TextBuffer();
-                weight.n(record.DefaultFormat());
-                writer.Ev("MailClass", weight.K() >= 13 ? "Priority" : "First");
+                weight.Append(record.DefaultFormat());
+                writer.Ev("MailClass", weight.ToInt() >= 13 ? "Priority" : "First");
             } else {
                 writer.Ev("MailClass", this.GetMailClass(internationalServiceType));
             }
@@ -761,7 +761,7 @@ namespace MimeCore {
             writer.Ev("ToAddress4", recipientAddress4.q());
             writer.Ev("ToCity", base.ToAddress.FM());
             writer.Ev("ToState", base.ToAddress.FL());
-            if (this.apoFpoZip.H() > 0) {
+            if (this.apoFpoZip.Length() > 0) {
                 writer.Ev("ToPostalCode", this.apoFpoZip.q());
             } else {
                 writer.Ev("ToPostalCode", base.ToAddress.Fx());
@@ -778,22 +778,22 @@ namespace MimeCore {
                 baseName = new TextBuffer();
                 extension = new TextBuffer();
                 fileName = new TextBuffer();
-                pagePath.A("[");
-                pagePath.j(page);
-                pagePath.n("]");
+                pagePath.SetText("[");
+                pagePath.AppendNumber(page);
+                pagePath.Append("]");
                 RequestXml.LT(pagePath.q());
-                image.A(RequestXml.Lb());
+                image.SetText(RequestXml.Lb());
                 image.n();
-                baseName.A(record.Instructions());
-                dot = baseName.Mx(".");
+                baseName.SetText(record.Instructions());
+                dot = baseName.LastIndexOf(".");
                 if (dot != -1) {
-                    extension.A(baseName.q().Substring(dot));
+                    extension.SetText(baseName.q().Substring(dot));
                     baseName.My(dot);
                 }
-                fileName.A(baseName.q());
-                fileName.n(".page");
-                fileName.j(page);
-                fileName.n(extension.q());
+                fileName.SetText(baseName.q());
+                fileName.Append(".page");
+                fileName.AppendNumber(page);
+                fileName.Append(extension.q());
                 this.SaveFile(fileName.q(), image);
                 RequestXml.LT("..");
             }
@@ -803,9 +803,9 @@ namespace MimeCore {
                 record.xb(this.GetXmlText("/LabelRequestResponse", "/PIC"));
             }
             record.FZ(this.GetXmlText("/LabelRequestResponse", "/FinalPostage"));
-            base.Comment.A(this.GetXmlText("/LabelRequestResponse", "/TransactionID"));
-            base.ShipDate.A(this.GetXmlText("/LabelRequestResponse", "/PostmarkDate"));
-            base.PostageBalance.A(this.GetXmlText("/LabelRequestResponse", "/PostageBalance"));
+            base.Comment.SetText(this.GetXmlText("/LabelRequestResponse", "/TransactionID"));
+            base.ShipDate.SetText(this.GetXmlText("/LabelRequestResponse", "/PostmarkDate"));
+            base.PostageBalance.SetText(this.GetXmlText("/LabelRequestResponse", "/PostageBalance"));
         }
         private void WriteCustomsInfo(XmlRequestWriter writer) {
             writer.xb("CustomsInfo");
@@ -841,7 +841,7 @@ namespace MimeCore {
                 writer.n("<CustomsItems/>\r\n");
             }
             writer.xI("CustomsInfo");
-            if (this.customsSigner.H() > 0) {
+            if (this.customsSigner.Length() > 0) {
                 writer.Ev("CustomsSigner", this.customsSigner.q());
                 writer.Ev("CustomsCertify", "TRUE");
             }
@@ -855,9 +855,9 @@ namespace MimeCore {
             writer.n(((PostageApiClient) this).GetCertify() ? "YES" : "NO");
             writer.n("\" Start=\"PRINTING\" OutputFile=\"");
             TextBuffer outputFile = new TextBuffer();
-            outputFile.A(Settings.Fx());
-            outputFile.x(0, outputFile.ML(".xml"));
-            outputFile.n(".out.xml");
+            outputFile.SetText(Settings.Fx());
+            outputFile.Crop(0, outputFile.IndexOf(".xml"));
+            outputFile.Append(".out.xml");
             writer.n(outputFile.q());
             writer.n("\" SkipUnverified=\"NO\" AutoClose=\"YES\" AutoPrintCustomsForms=\"YES\">\r\n<Package ID=\"1\">\r\n");
             int i;
@@ -977,24 +977,24 @@ namespace MimeCore {
             for (i = 0; i < this.customsItems.H(); i++) {
                 item = (CommodityItem) this.customsItems.Z(i);
                 key = new TextBuffer();
-                key.A("CustomsQuantity");
-                key.j(i + 1);
+                key.SetText("CustomsQuantity");
+                key.AppendNumber(i + 1);
                 writer.EH(key.q(), item.GetQuantity());
-                key.A("CustomsWeight");
-                key.j(i + 1);
+                key.SetText("CustomsWeight");
+                key.AppendNumber(i + 1);
                 writer.Ev(key.q(), item.GetUnitWeight());
-                key.A("CustomsDescription");
-                key.j(i + 1);
+                key.SetText("CustomsDescription");
+                key.AppendNumber(i + 1);
                 writer.Ev(key.q(), item.GetDescription());
-                key.A("CustomsValue");
-                key.j(i + 1);
+                key.SetText("CustomsValue");
+                key.AppendNumber(i + 1);
                 writer.Ev(key.q(), item.GetCustomsDuty());
-                key.A("CustomsCountry");
-                key.j(i + 1);
+                key.SetText("CustomsCountry");
+                key.AppendNumber(i + 1);
                 writer.Ev(key.q(), item.GetCountryOfOrigin());
             }
             writer.Ev("ContentsType", this.GetContentsTypeName(this.HasFlagMo()));
-            if (this.customsSigner.H() > 0) {
+            if (this.customsSigner.Length() > 0) {
                 writer.Ev("CustomsSigner", this.customsSigner.q());
                 writer.Ev("CustomsCertify", "TRUE");
             }
@@ -1034,19 +1034,19 @@ namespace MimeCore {
                 CommodityItem item = (CommodityItem) this.customsItems.Z(i);
                 cents += ((LicenseChecker) this).FF(item.GetCustomsDuty()) * 100;
                 TextBuffer fraction = new TextBuffer();
-                fraction.A(item.GetCustomsDuty());
+                fraction.SetText(item.GetCustomsDuty());
                 if (fraction.MF('.') > -1) {
-                    fraction.w(fraction.MF('.') + 1);
-                    cents += fraction.H() == 0 ? 0 : ((LicenseChecker) this).FF(fraction.q());
+                    fraction.RemoveFirst(fraction.MF('.') + 1);
+                    cents += fraction.Length() == 0 ? 0 : ((LicenseChecker) this).FF(fraction.q());
                 }
             }
             TextBuffer total = new TextBuffer();
-            total.j((cents - cents % 100) / 100);
-            total.n(".");
+            total.AppendNumber((cents - cents % 100) / 100);
+            total.Append(".");
             if (cents % 100 < 10) {
-                total.j(0);
+                total.AppendNumber(0);
             }
-            total.j(cents % 100);
+            total.AppendNumber(cents % 100);
             writer.Ev("Value", total.q());
         }
         /// <summary>
@@ -1089,15 +1089,15 @@ namespace MimeCore {
             TextBuffer requestName = new TextBuffer();
             switch (serviceType) {
             case 83: {
-                requestName.A("FirstClassMailIntl");
+                requestName.SetText("FirstClassMailIntl");
                 break;
             }
             case 84: {
-                requestName.A("PriorityMailIntl");
+                requestName.SetText("PriorityMailIntl");
                 break;
             }
             case 82: {
-                requestName.A("ExpressMailIntl");
+                requestName.SetText("ExpressMailIntl");
                 break;
             }
             default: {
@@ -1106,9 +1106,9 @@ namespace MimeCore {
             }
             ExportRecord record;
             if (((PostageApiClient) this).GetCertify()) {
-                requestName.n("Certify");
+                requestName.Append("Certify");
             }
-            requestName.n("Request");
+            requestName.Append("Request");
             writer.n("<");
             writer.n(requestName.q());
             writer.n(" USERID=\"");
@@ -1244,16 +1244,16 @@ namespace MimeCore {
             ExportRecord record = (ExportRecord) Errors.Z(0);
             RequestXml.LT("/");
             rootPath.P('/');
-            rootPath.n(RequestXml.Lr());
+            rootPath.Append(RequestXml.Lr());
             record.FZ(this.GetXmlText(rootPath.q(), "/Postage"));
             RequestXml.LT("/");
             if (RequestXml.LK("LabelImage")) {
                 TextBuffer labelImage = new TextBuffer();
                 record.xb(this.GetXmlText(rootPath.q(), "/BarcodeNumber"));
-                labelImage.A(this.GetXmlText(rootPath.q(), "/LabelImage"));
+                labelImage.SetText(this.GetXmlText(rootPath.q(), "/LabelImage"));
                 labelImage.n();
                 int pageCount = 0;
-                if (labelImage.H() > 0) {
+                if (labelImage.Length() > 0) {
                     int page = 0;
                     for (page = 6; page > 1; page--) {
                         string pageKey = "/Page" + page + "Image";
@@ -1267,23 +1267,23 @@ namespace MimeCore {
                     TextBuffer baseName = new TextBuffer();
                     TextBuffer extension = new TextBuffer();
                     TextBuffer fileName = new TextBuffer();
-                    baseName.A(record.Instructions());
-                    int dot = baseName.Mx(".");
+                    baseName.SetText(record.Instructions());
+                    int dot = baseName.LastIndexOf(".");
                     if (dot != -1) {
-                        extension.A(baseName.q().Substring(dot));
+                        extension.SetText(baseName.q().Substring(dot));
                         baseName.My(dot);
                     }
                     this.SaveFile(record.Instructions(), labelImage);
                     for (int page = 2; page <= pageCount; page++) {
                         TextBuffer pagePath = new TextBuffer();
-                        fileName.A(baseName.q());
-                        fileName.n(".page");
-                        fileName.j(page);
-                        fileName.n(extension.q());
-                        pagePath.A("/Page");
-                        pagePath.j(page);
-                        pagePath.n("Image");
-                        labelImage.A(this.GetXmlText("", pagePath.q()));
+                        fileName.SetText(baseName.q());
+                        fileName.Append(".page");
+                        fileName.AppendNumber(page);
+                        fileName.Append(extension.q());
+                        pagePath.SetText("/Page");
+                        pagePath.AppendNumber(page);
+                        pagePath.Append("Image");
+                        labelImage.SetText(this.GetXmlText("", pagePath.q()));
                         labelImage.n();
                         this.SaveFile(fileName.q(), labelImage);
                     }
@@ -1296,43 +1296,43 @@ namespace MimeCore {
                     TextBuffer page3 = new TextBuffer();
                     TextBuffer page4 = new TextBuffer();
                     TextBuffer page5 = new TextBuffer();
-                    formImage.A(this.GetXmlText(rootPath.q(), "/CN22V2FormImage"));
+                    formImage.SetText(this.GetXmlText(rootPath.q(), "/CN22V2FormImage"));
                     formImage.n();
-                    if (formImage.H() > 0) {
-                        this.instructionsImage.A(this.GetXmlText(rootPath.q(), "/CN22V2InstructionsImage"));
+                    if (formImage.Length() > 0) {
+                        this.instructionsImage.SetText(this.GetXmlText(rootPath.q(), "/CN22V2InstructionsImage"));
                         this.instructionsImage.n();
                     } else {
-                        this.instructionsImage.A(this.GetXmlText(rootPath.q(), "/CP72V3InstructionsImage"));
+                        this.instructionsImage.SetText(this.GetXmlText(rootPath.q(), "/CP72V3InstructionsImage"));
                         this.instructionsImage.n();
                     }
-                    page1.A(this.GetXmlText(rootPath.q(), "/CP72V3Page1Image"));
+                    page1.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page1Image"));
                     page1.n();
-                    page2.A(this.GetXmlText(rootPath.q(), "/CP72V3Page2Image"));
+                    page2.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page2Image"));
                     page2.n();
-                    page3.A(this.GetXmlText(rootPath.q(), "/CP72V3Page3Image"));
+                    page3.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page3Image"));
                     page3.n();
-                    page4.A(this.GetXmlText(rootPath.q(), "/CP72V3Page4Image"));
+                    page4.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page4Image"));
                     page4.n();
-                    page5.A(this.GetXmlText(rootPath.q(), "/CP72V3Page5Image"));
+                    page5.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page5Image"));
                     page5.n();
-                    if (this.customsFormFile.H() > 0) {
-                        if (formImage.H() != 0) {
+                    if (this.customsFormFile.Length() > 0) {
+                        if (formImage.Length() != 0) {
                             this.SaveFile(this.HasFlagMr(), formImage);
                         } else {
                             TextBuffer baseName = new TextBuffer();
                             TextBuffer extension = new TextBuffer();
                             TextBuffer fileName = new TextBuffer();
-                            baseName.A(this.HasFlagMr());
-                            int dot = baseName.Mx(".");
+                            baseName.SetText(this.HasFlagMr());
+                            int dot = baseName.LastIndexOf(".");
                             if (dot != -1) {
-                                extension.A(baseName.q().Substring(dot));
+                                extension.SetText(baseName.q().Substring(dot));
                                 baseName.My(dot);
                             }
                             for (int page = 1; page <= 5; page++) {
-                                fileName.A(baseName.q());
-                                fileName.n(".page");
-                                fileName.j(page);
-                                fileName.n(extension.q());
+                                fileName.SetText(baseName.q());
+                                fileName.Append(".page");
+                                fileName.AppendNumber(page);
+                                fileName.Append(extension.q());
                                 switch (page) {
                                 case 1: {
                                     this.SaveFile(fileName.q(), page1);
@@ -1368,7 +1368,7 @@ namespace MimeCore {
         /// </summary>
         public override void ResetState() {
             this.customsItems.Clear();
-            this.customsSigner.y();
+            this.customsSigner.Clear();
             this.SetAltReturnAddress1("");
             this.SetAltReturnAddress2("");
             this.SetAltReturnAddress3("");
@@ -1379,12 +1379,12 @@ namespace MimeCore {
             this.SetImageParameters("");
             this.SetComments("");
             this.SetContentsType(0);
-            this.countryOfOrigin.y();
-            this.customsFormFile.y();
-            this.instructionsImage.y();
-            this.instructionsFile.y();
+            this.countryOfOrigin.Clear();
+            this.customsFormFile.Clear();
+            this.instructionsImage.Clear();
+            this.instructionsFile.Clear();
             deliveryType = 0;
-            this.hsTariffNumber.y();
+            this.hsTariffNumber.Clear();
             this.GetPackageTypeName(0);
             this.SetInsuredNumber("");
             this.SetInvoiceNumber("");
@@ -1397,15 +1397,15 @@ namespace MimeCore {
             this.GetLabelSizeName(0);
             this.SetContentTypeOther("");
             this.SetToReference("");
-            this.recipientAddress3.y();
-            recipientAddress4.y();
-            recipientAddress5.y();
-            recipientAddress6.y();
-            this.apoFpoZip.y();
+            this.recipientAddress3.Clear();
+            recipientAddress4.Clear();
+            recipientAddress5.Clear();
+            recipientAddress6.Clear();
+            this.apoFpoZip.Clear();
             this.SetFromCustomsReference("");
             internationalServiceType = 82;
-            this.sdrInsuredValue.y();
-            this.eelPfc.y();
+            this.sdrInsuredValue.Clear();
+            this.eelPfc.Clear();
             standardizeAddress = false;
             useInsurance = true;
             this.SetCustomsFormType(1);
@@ -1657,37 +1657,37 @@ namespace MimeCore {
                 if (field.y()) {
                     return this.recipientAddress3.q();
                 }
-                this.recipientAddress3.A(field.d());
+                this.recipientAddress3.SetText(field.d());
             } else if (field.A("RecipientAddress4")) {
                 if (field.y()) {
                     return recipientAddress4.q();
                 }
-                recipientAddress4.A(field.d());
+                recipientAddress4.SetText(field.d());
             } else if (field.A("RecipientAddress5")) {
                 if (field.y()) {
                     return recipientAddress5.q();
                 }
-                recipientAddress5.A(field.d());
+                recipientAddress5.SetText(field.d());
             } else if (field.A("RecipientAddress6")) {
                 if (field.y()) {
                     return recipientAddress6.q();
                 }
-                recipientAddress6.A(field.d());
+                recipientAddress6.SetText(field.d());
             } else if (field.A("RecipientAPOFPOZip")) {
                 if (field.y()) {
                     return this.apoFpoZip.q();
                 }
-                this.apoFpoZip.A(field.d());
+                this.apoFpoZip.SetText(field.d());
             } else if (field.A("CustomsSigner")) {
                 if (field.y()) {
                     return this.customsSigner.q();
                 }
-                this.customsSigner.A(field.d());
+                this.customsSigner.SetText(field.d());
             } else if (field.A("EELPFC")) {
                 if (field.y()) {
                     return this.GetEelPfc();
                 }
-                this.eelPfc.A(field.d());
+                this.eelPfc.SetText(field.d());
             } else if (field.A("CustomsFormType")) {
                 if (field.y()) {
                     return "" + this.GetCustomsFormType();

@@ -115,11 +115,11 @@ namespace MimeCore {
 			EscapeXml = false;
 			UseStandardPost = false;
 			Settings.Reset();
-			ResponseBuffer.y();
+			ResponseBuffer.Clear();
 			RequestXml.LO();
 			RequestXml.Ld(true);
 			Settings.SetStateProvinceCode("https://secure.shippingapis.com/ShippingAPI.dll");
-			RequesterId.A("YOUR_REQUESTER_ID");
+			RequesterId.SetText("YOUR_REQUESTER_ID");
 			Flags = 0L;
 			this.SetCertify(false);
 			RetryCount = 0;
@@ -132,7 +132,7 @@ namespace MimeCore {
 			I("API", api);
 			I("XML", xml);
 			xG(0L);
-			ResponseBuffer.y();
+			ResponseBuffer.Clear();
 			RequestXml.LO();
 			RequestXml.Ld(true);
 			lock (mw) {
@@ -150,33 +150,33 @@ namespace MimeCore {
 			I(fieldName, fieldValue);
 			Fq("application/x-www-form-urlencoded");
 			xG(0L);
-			ResponseBuffer.y();
+			ResponseBuffer.Clear();
 			RequestXml.EZ();
 			RequestXml.Ld(true);
 			TextBuffer url = new TextBuffer();
-			url.A(Settings.GetStateProvinceCode());
+			url.SetText(Settings.GetStateProvinceCode());
 			TextBuffer code, message, error;
 			if (useQueryMethod) {
-				url.n("?method=");
+				url.Append("?method=");
 			}
 			else if (!url.MM("/")) {
-				url.n("/");
+				url.Append("/");
 			}
-			url.n(method);
+			url.Append(method);
 			Lr(url.q());
-			ResponseBuffer.n(GetServiceText());
+			ResponseBuffer.Append(GetServiceText());
 			RequestXml.LI(ResponseBuffer.q());
 			EF(false);
 			code = new TextBuffer();
 			message = new TextBuffer();
 			error = new TextBuffer();
-			code.A(GetXmlText("", codePath));
-			message.A(GetXmlText("", messagePath));
-			if (message.H() > 0) {
+			code.SetText(GetXmlText("", codePath));
+			message.SetText(GetXmlText("", messagePath));
+			if (message.Length() > 0) {
 				error.P('[');
-				error.n(code.q());
-				error.n("] ");
-				error.n(message.q());
+				error.Append(code.q());
+				error.Append("] ");
+				error.Append(message.q());
 				throw new EngineException(527, error.q());
 			}
 		}
@@ -454,21 +454,21 @@ namespace MimeCore {
 
 		private bool HasPoundsAndOunces(string weight) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.A(weight);
-			return buffer.ML("lbs") > 0 && buffer.ML("oz") > 0;
+			buffer.SetText(weight);
+			return buffer.IndexOf("lbs") > 0 && buffer.IndexOf("oz") > 0;
 		}
 
 		private int GetWholePounds(string weight) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.A(weight);
-			int ounces = buffer.K();
+			buffer.SetText(weight);
+			int ounces = buffer.ToInt();
 			return ounces / 16;
 		}
 
 		private int GetRemainderOunces(string weight) {
 			TextBuffer buffer = new TextBuffer();
-			buffer.A(weight);
-			int ounces = buffer.K();
+			buffer.SetText(weight);
+			int ounces = buffer.ToInt();
 			return ounces % 16;
 		}
 
@@ -482,11 +482,11 @@ namespace MimeCore {
 			tokens.I(weight, " ");
 			while (tokens.EP()) {
 				token = new TextBuffer();
-				token.A(tokens.Ew());
-				if (token.ML("lbs") > -1) {
+				token.SetText(tokens.Ew());
+				if (token.IndexOf("lbs") > -1) {
 					return int.Parse(previous.q());
 				}
-				previous.A(token.q());
+				previous.SetText(token.q());
 			}
 			return 0;
 		}
@@ -505,11 +505,11 @@ namespace MimeCore {
 			tokens.I(weight, " ");
 			while (tokens.EP()) {
 				token = new TextBuffer();
-				token.A(tokens.Ew());
-				if (token.ML("oz") > -1) {
+				token.SetText(tokens.Ew());
+				if (token.IndexOf("oz") > -1) {
 					return int.Parse(previous.q());
 				}
-				previous.A(token.q());
+				previous.SetText(token.q());
 			}
 			return 0;
 		}
@@ -675,7 +675,7 @@ namespace MimeCore {
 				if (field.y()) {
 					return RequesterId.q();
 				}
-				RequesterId.A(field.b());
+				RequesterId.SetText(field.b());
 			}
 			else if (field.A("UseStandardPost")) {
 				if (field.y()) {

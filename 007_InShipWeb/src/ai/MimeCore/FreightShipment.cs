@@ -71,12 +71,12 @@ namespace MimeCore
 			base.defaultBilling.Clear();
 			base.secondaryAddress.Clear();
 			
-			this.bolNumber.A(""); // BOL ID
-			this.shipmentNumber.A(""); // ExistingShipmentId
-			this.handlingInstructions.A(""); // HandlingInstructions
-			this.deliveryInstructions.A(""); // DeliveryInstructions
-			this.pickupInstructions.A(""); // PickupInstructions
-			this.specialInstructions.A(""); // SpecialInstructions
+			this.bolNumber.SetText(""); // BOL ID
+			this.shipmentNumber.SetText(""); // ExistingShipmentId
+			this.handlingInstructions.SetText(""); // HandlingInstructions
+			this.deliveryInstructions.SetText(""); // DeliveryInstructions
+			this.pickupInstructions.SetText(""); // PickupInstructions
+			this.specialInstructions.SetText(""); // SpecialInstructions
 			
 			barCodeReference = false;
 			
@@ -140,11 +140,11 @@ namespace MimeCore
 			
 			// Clean up the properties set in other methods
 			rateItems.Clear();
-			this.totalCharge.y();
-			this.billableWeight.y();
-			dimensionalWeight.y();
-			this.bolNumber.y();
-			this.shipmentNumber.y();
+			this.totalCharge.Clear();
+			this.billableWeight.Clear();
+			dimensionalWeight.Clear();
+			this.bolNumber.Clear();
+			this.shipmentNumber.Clear();
 			
 			//Get the Response alerts
 			int i = 1;
@@ -152,9 +152,9 @@ namespace MimeCore
             while (true)
             {
                 // Construct an XPath for the next Alert.
-                altCode.A("/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/common:Response/common:Alert[");
-                altCode.j(i);
-                altCode.n("]");
+                altCode.SetText("/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/common:Response/common:Alert[");
+                altCode.AppendNumber(i);
+                altCode.Append("]");
 
                 try
                 {
@@ -166,7 +166,7 @@ namespace MimeCore
                 }
 
                 // Add the results to the base warnings.
-                base.Warnings.n(
+                base.Warnings.Append(
                     (i > 0 ? "\r\n" : "") +
                     "Code: [" + this.S("/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/common:Response/common:Alert", i - 1, "/common:Code") +
                     "]" +
@@ -181,9 +181,9 @@ namespace MimeCore
 			i = 1;
 			while(true)
 			{
-				altCode.A("/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/freightShip:ShipmentResults/freightShip:Rate[");
-				altCode.j(i);
-				altCode.n("]");
+				altCode.SetText("/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/freightShip:ShipmentResults/freightShip:Rate[");
+				altCode.AppendNumber(i);
+				altCode.Append("]");
 				try
 				{
 					TraceLog.LT(altCode.q());
@@ -223,13 +223,13 @@ namespace MimeCore
 			String sBaseError1 = "/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/freightShip:ShipmentResults/freightShip:ShipmentNumber";
 			String sBaseError2 = "/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/freightShip:ShipmentResults/freightShip:PickupRequestConfirmationNumber";
 			
-			this.totalCharge.A(this.Fv(sPathBase1));
-			this.billableWeight.A(this.Fv(sPathBase2));
-			dimensionalWeight.A(this.Fv(sPathBase3));
-			this.bolNumber.A(this.Fv(sPathBase4));
+			this.totalCharge.SetText(this.Fv(sPathBase1));
+			this.billableWeight.SetText(this.Fv(sPathBase2));
+			dimensionalWeight.SetText(this.Fv(sPathBase3));
+			this.bolNumber.SetText(this.Fv(sPathBase4));
 			
-			this.shipmentNumber.A(this.Fv(sBaseError1));
-			this.pickupConfirmationNumber.A(this.Fv(sBaseError2));
+			this.shipmentNumber.SetText(this.Fv(sBaseError1));
+			this.pickupConfirmationNumber.SetText(this.Fv(sBaseError2));
 			
 			// Get the Document information. Loop through documents.
 			String sBaseDocumentCode = "/soapenv:Envelope/soapenv:Body/freightShip:FreightShipResponse/freightShip:ShipmentResults/freightShip:Documents";
@@ -239,10 +239,10 @@ namespace MimeCore
             i = 1;
 			while (true)
 			{
-				altCode.A(sBaseDocumentCode);
-				altCode.n("/Image[");
-				altCode.j(i);
-				altCode.n("]"); // Construct the xpath to the document.
+				altCode.SetText(sBaseDocumentCode);
+				altCode.Append("/Image[");
+				altCode.AppendNumber(i);
+				altCode.Append("]"); // Construct the xpath to the document.
 				try
 				{
 					TraceLog.LT(altCode.q());
@@ -255,15 +255,15 @@ namespace MimeCore
 				TextBuffer xml_PathBase = new TextBuffer();
 				TextBuffer sLabelType = new TextBuffer();
 				
-				xml_PathBase.A(altCode.q());
+				xml_PathBase.SetText(altCode.q());
 				
 				// Get the code.
-				xml_PathBase.n("/Type/Code");
-				sLabelType.A(this.Fv(xml_PathBase.q()));
+				xml_PathBase.Append("/Type/Code");
+				sLabelType.SetText(this.Fv(xml_PathBase.q()));
 				
 				// Get the label or receipt content.
-				altCode.n("/GraphicImage");
-				xml_document.A(this.Fv(altCode.q()));
+				altCode.Append("/GraphicImage");
+				xml_document.SetText(this.Fv(altCode.q()));
 				
 				// Get the file type.
 				int j = this.FindDocumentByCode(sLabelType.q());
@@ -271,7 +271,7 @@ namespace MimeCore
 				{
 					ParcelOptions nx = (ParcelOptions)base.secondaryAddress.Z(j);
 					xml_document.n();
-					nx.WriteLabel(xml_document.v());
+					nx.WriteLabel(xml_document.GetBytes());
 					
 					if (this.Lv(nx.GetMemo()) > 0)
 					{
@@ -286,10 +286,10 @@ namespace MimeCore
 			i = 1;
 			while (true)
 			{
-				altCode.A(sBaseDocumentCode);
-				altCode.n("/Forms[");
-				altCode.j(i);
-				altCode.n("]"); // Construct the xpath to the document.
+				altCode.SetText(sBaseDocumentCode);
+				altCode.Append("/Forms[");
+				altCode.AppendNumber(i);
+				altCode.Append("]"); // Construct the xpath to the document.
 				try
 				{
 					TraceLog.LT(altCode.q());
@@ -301,16 +301,16 @@ namespace MimeCore
 				TextBuffer xml_temp = new TextBuffer();
 				TextBuffer sLabelType = new TextBuffer();
 				
-				xml_temp.A(altCode.q());
+				xml_temp.SetText(altCode.q());
 				
 				// Get the code.
-				xml_temp.n("/Type/Code");
-				sLabelType.A(this.Fv(xml_temp.q()));
+				xml_temp.Append("/Type/Code");
+				sLabelType.SetText(this.Fv(xml_temp.q()));
 				
 				// Get the label or receipt content.
-				xml_temp.A(altCode.q());
-				xml_temp.n("/GraphicImage");
-				xml_document.A(this.Fv(xml_temp.q()));
+				xml_temp.SetText(altCode.q());
+				xml_temp.Append("/GraphicImage");
+				xml_document.SetText(this.Fv(xml_temp.q()));
 				
 				if (this.I(sLabelType.q(), "02") == 0)
 				{
@@ -319,7 +319,7 @@ namespace MimeCore
 					{
 						ParcelOptions nx = (ParcelOptions)base.secondaryAddress.Z(j);
 						xml_document.n();
-						nx.WriteLabel(xml_document.v());
+						nx.WriteLabel(xml_document.GetBytes());
 						
 						if (this.Lv(nx.GetMemo()) > 0)
 						{
@@ -354,12 +354,12 @@ namespace MimeCore
 				this.EnsureShipDate();
 				writer.Ev("PickupDate", this.GetShipDate());
 				
-				if (this.pickupEarliestTime.H() > 0)
+				if (this.pickupEarliestTime.Length() > 0)
 				{
 					writer.Ev("EarliestTimeReady", this.pickupEarliestTime.q());
 				}
 				
-				if (this.pickupLatestTime.H() > 0)
+				if (this.pickupLatestTime.Length() > 0)
 				{
 					writer.Ev("LatestTimeReady", this.pickupLatestTime.q());
 				}
@@ -396,7 +396,7 @@ namespace MimeCore
 				writer.xb("HandlingUnit");
 				this.WriteCommodities(writer, true);
 				
-				if (this.specialInstructions.H() > 0)
+				if (this.specialInstructions.Length() > 0)
 				{
 					writer.Ev("SpecialInstructions", this.specialInstructions.q());
 				}
@@ -519,15 +519,15 @@ namespace MimeCore
 		
 		private void WriteExistingShipment(XmlRequestWriter writer)
 		{
-			if ((this.shipmentNumber.H() > 0) || (this.bolNumber.H() > 0))
+			if ((this.shipmentNumber.Length() > 0) || (this.bolNumber.Length() > 0))
 			{
 				writer.xb("ExistingShipmentID");
-				if (this.shipmentNumber.H() > 0)
+				if (this.shipmentNumber.Length() > 0)
 				{
 					writer.Ev("ShipmentNumber", this.shipmentNumber.q());
 				}
 				
-				if (this.bolNumber.H() > 0)
+				if (this.bolNumber.Length() > 0)
 				{
 					writer.xb("ConfirmationNumber");
 					
@@ -546,22 +546,22 @@ namespace MimeCore
 		
 		private void WriteInstructions(XmlRequestWriter writer)
 		{
-			if (this.handlingInstructions.H() > 0)
+			if (this.handlingInstructions.Length() > 0)
 			{
 				writer.Ev("HandlingInstructions", this.handlingInstructions.q());
 			}
 			
-			if (this.deliveryInstructions.H() > 0)
+			if (this.deliveryInstructions.Length() > 0)
 			{
 				writer.Ev("DeliveryInstructions", this.deliveryInstructions.q());
 			}
 			
-			if (this.pickupInstructions.H() > 0)
+			if (this.pickupInstructions.Length() > 0)
 			{
 				writer.Ev("PickupInstructions", this.pickupInstructions.q());
 			}
 			
-			if (this.specialInstructions.H() > 0)
+			if (this.specialInstructions.Length() > 0)
 			{
 				writer.Ev("SpecialInstructions", this.specialInstructions.q());
 			}
@@ -645,7 +645,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.handlingInstructions.A(field.b());
+					this.handlingInstructions.SetText(field.b());
 					return "";
 				}
 			}
@@ -657,7 +657,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.deliveryInstructions.A(field.b());
+					this.deliveryInstructions.SetText(field.b());
 					return "";
 				}
 			}
@@ -669,7 +669,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.pickupInstructions.A(field.b());
+					this.pickupInstructions.SetText(field.b());
 					return "";
 				}
 			}
@@ -681,7 +681,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.specialInstructions.A(field.b());
+					this.specialInstructions.SetText(field.b());
 					return "";
 				}
 			}
@@ -693,7 +693,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.pickupEarliestTime.A(field.b());
+					this.pickupEarliestTime.SetText(field.b());
 					return "";
 				}
 			}
@@ -705,7 +705,7 @@ namespace MimeCore
 				}
 				else
 				{
-					this.pickupLatestTime.A(field.b());
+					this.pickupLatestTime.SetText(field.b());
 					return "";
 				}
 

@@ -149,10 +149,10 @@ namespace MimeCore
 		
 		public byte[] GetText(string URL)
 		{
-			this.requestBuffer.y();
-			this.requestBuffer.A(URL);
+			this.requestBuffer.Clear();
+			this.requestBuffer.SetText(URL);
 			this.requestBuffer.n();
-			return this.requestBuffer.v();
+			return this.requestBuffer.GetBytes();
 		}
 
 		public override void Get(string FORM)
@@ -160,7 +160,7 @@ namespace MimeCore
 			TextBuffer URLString = new TextBuffer();
 
 			bhe = false;
-			URLString.A(FORM);
+			URLString.SetText(FORM);
 			this.AppendParameters(URLString);
 			base.Get(URLString.q());
 			if (!bhe)
@@ -174,7 +174,7 @@ namespace MimeCore
 			TextBuffer URLString = new TextBuffer();
 
 			bhe = false;
-			URLString.A(URL);
+			URLString.SetText(URL);
 			this.AppendParameters(URLString);
 			this.Post(URLString.q());
 			if (!bhe)
@@ -215,12 +215,12 @@ namespace MimeCore
             {
                 query = new TextBuffer();
                 query.S(this.GetPostData());
-                query.T(sb.v());
-                this.SetPostData(query.v());
+                query.T(sb.GetBytes());
+                this.SetPostData(query.GetBytes());
             }
             else
             {
-                if (URLString.ML("?") <= 0)
+                if (URLString.IndexOf("?") <= 0)
                 {
                     URLString.P('?');
                 }
@@ -228,7 +228,7 @@ namespace MimeCore
                 {
                     URLString.P('&');
                 }
-                URLString.n(sb.q());
+                URLString.Append(sb.q());
             }
 		}
 		private void CheckError()
@@ -316,59 +316,59 @@ namespace MimeCore
 		}
 		public void SetUsername(string v) 
 		{
-			this.username.A(v);
+			this.username.SetText(v);
 		}
 		public void SetPassword(string v) 
 		{
-			this.password.A(v);
+			this.password.SetText(v);
 		}
 		public void SetHost(string v) 
 		{
-			this.host.A(v);
+			this.host.SetText(v);
 		}
 		public void SetPort(string v) 
 		{
-			this.port.A(v);
+			this.port.SetText(v);
 		}
 		public void SetPath(string v) 
 		{
-			this._path.A(v);
+			this._path.SetText(v);
 		}
 		public void SetQuery(string v) 
 		{
-			this.query.A(v);
+			this.query.SetText(v);
 		}
 		public void SetFragment(string v) 
 		{
-			this.fragment.A(v);
+			this.fragment.SetText(v);
 		}
 		public void SetReferer(string v) 
 		{
-			this.referer.A(v);
+			this.referer.SetText(v);
 		}
 		public void SetAccept(string v) 
 		{
-			this.accept.A(v);
+			this.accept.SetText(v);
 		}
 		public void SetCookie(string v) 
 		{
-			this.cookie.A(v);
+			this.cookie.SetText(v);
 		}
 		public void SetCharset(string v) 
 		{
-			this.charset.A(v);
+			this.charset.SetText(v);
 		}
 		public void SetBoundary(string v) 
 		{
-			this.boundary.A(v);
+			this.boundary.SetText(v);
 		}
 		public void SetRealm(string v) 
 		{
-			this.realm.A(v);
+			this.realm.SetText(v);
 		}
 		public void SetNonce(string v) 
 		{
-			this.nonce.A(v);
+			this.nonce.SetText(v);
 		}
 		public object Clone()
 		{
@@ -443,15 +443,15 @@ namespace MimeCore
 		}
 		public void SetProxyHost(string v) 
 		{
-			this.proxyHost.A(v);
+			this.proxyHost.SetText(v);
 		}
 		public void SetProxyUser(string v) 
 		{
-			this.proxyUser.A(v);
+			this.proxyUser.SetText(v);
 		}
 		public void SetCacheKey(string v) 
 		{
-			this.cacheKey.A(v);
+			this.cacheKey.SetText(v);
 		}
 		public void SetKeepAlive(bool v) 
 		{
@@ -459,7 +459,7 @@ namespace MimeCore
 		}
 		public void SetContentType(string v) 
 		{
-			this.contentType.A(v);
+			this.contentType.SetText(v);
 		}
 		public void SetMaxLength(int v)
 		{
@@ -471,7 +471,7 @@ namespace MimeCore
 		}
 		public void SetUserAgent(string v) 
 		{
-			this.userAgent.A(v);
+			this.userAgent.SetText(v);
 		}
 		public int CompareValues(string issuer, string first) 
 		{
@@ -514,31 +514,31 @@ namespace MimeCore
 		}
 		public void SetName(string v)
 		{
-			this.name.A(v);
+			this.name.SetText(v);
 		}
 		public void SetValue(string v)
 		{
-			this.value.A(v);
+			this.value.SetText(v);
 		}
 		public void SetDomain(string v)
 		{
-			this.domain.A(v);
+			this.domain.SetText(v);
 		}
 		public void SetCookiePath(string v)
 		{
-			cookiePath.A(v);
+			cookiePath.SetText(v);
 		}
 		public void SetExpires(string v)
 		{
-			expires.A(v);
+			expires.SetText(v);
 		}
 		public void ClearAll()
 		{
-			this.name.y();
-			this.value.y();
-			this.domain.y();
-			cookiePath.y();
-			expires.y();
+			this.name.Clear();
+			this.value.Clear();
+			this.domain.Clear();
+			cookiePath.Clear();
+			expires.Clear();
 		}
 		public object Clone()
 		{

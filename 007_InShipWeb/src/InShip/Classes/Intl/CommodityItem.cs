@@ -36,30 +36,30 @@ namespace MimeCore{
 		#endregion
 		
 		public CommodityItem(){
-			countryOfOrigin.A("US");
-			unitWeight.A("0.00");
+			countryOfOrigin.SetText("US");
+			unitWeight.SetText("0.00");
 			quantity=1;
-			unitOfMeasure.A("EA");
-			unitValue.A("1.00");
+			unitOfMeasure.SetText("EA");
+			unitValue.SetText("1.00");
 			numberOfUnits=1;
 			sortOrder=0;
 			hsCodeCount=0;
 			sequenceNumber=0;
 			priority=0;
 			isSignatureRequired=false;
-			lineNotes.y();
-			lineReference.y();
+			lineNotes.Clear();
+			lineReference.Clear();
 			dimensionHeight=0;
 			dimensionLength=0;
 			dimensionWidth=0;
-			customsNotes.y();
-			commodityCode.y();
-			commodityName.y();
-			supplementalCode.y();
+			customsNotes.Clear();
+			commodityCode.Clear();
+			commodityName.Clear();
+			supplementalCode.Clear();
 			itemCount=0;
 			isDocument=false;
-			packagingType.y();
-			sku.y();
+			packagingType.Clear();
+			sku.Clear();
 		} // new CommodityItem
 		
 		public CommodityItem(string description,string countryOfOrigin,string unitWeight):this(description,countryOfOrigin,"","",unitWeight,1,"EA","1.00",1,0){
@@ -73,14 +73,14 @@ namespace MimeCore{
 		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,string unitWeight,int quantity,string unitOfMeasure,string unitValue,int numberOfUnits):this(description,countryOfOrigin,hsTariffCode,commodityClass,unitWeight,quantity,unitOfMeasure,unitValue,numberOfUnits,0){
 		} // new CommodityItem
 		public CommodityItem(string description,string countryOfOrigin,string hsTariffCode,string commodityClass,string unitWeight,int quantity,string unitOfMeasure,string unitValue,int numberOfUnits,int sortOrder){
-			this.description.A(description);
-			this.countryOfOrigin.A(countryOfOrigin);
-			this.hsTariffCode.A(hsTariffCode);
-			this.commodityClass.A(commodityClass);
-			this.unitWeight.A(unitWeight);
+			this.description.SetText(description);
+			this.countryOfOrigin.SetText(countryOfOrigin);
+			this.hsTariffCode.SetText(hsTariffCode);
+			this.commodityClass.SetText(commodityClass);
+			this.unitWeight.SetText(unitWeight);
 			this.quantity=quantity;
-			this.unitOfMeasure.A(unitOfMeasure);
-			this.unitValue.A(unitValue);
+			this.unitOfMeasure.SetText(unitOfMeasure);
+			this.unitValue.SetText(unitValue);
 			this.numberOfUnits=numberOfUnits;
 			this.sortOrder=sortOrder;
 			
@@ -88,20 +88,20 @@ namespace MimeCore{
 			sequenceNumber=0;
 			priority=0;
 			isSignatureRequired=false;
-			lineNotes.y();
-			lineReference.y();
+			lineNotes.Clear();
+			lineReference.Clear();
 			dimensionHeight=0;
 			dimensionLength=0;
 			dimensionWidth=0;
-			customsNotes.y();
-			commodityCode.y();
-			commodityName.y();
-			supplementalCode.y();
+			customsNotes.Clear();
+			commodityCode.Clear();
+			commodityName.Clear();
+			supplementalCode.Clear();
 			itemCount=0;
 			isDocument=false;
-			packagingType.y();
-			provinceOfOrigin.y();
-			sku.y();
+			packagingType.Clear();
+			provinceOfOrigin.Clear();
+			sku.Clear();
 		} // new CommodityItem
 		
 		#region Public methods
@@ -129,7 +129,7 @@ namespace MimeCore{
 			return itemCount;
 		} // GetItemCount
 		public int GetUnitWeightPrecision(){
-			return unitWeight.K();
+			return unitWeight.ToInt();
 		} // GetUnitWeightPrecision
 
 		public string GetHsTariffCode(){
@@ -207,7 +207,7 @@ namespace MimeCore{
 		} // GetSku
 
 		public void SetDescription(string value){
-			description.A(value);
+			description.SetText(value);
 		} // SetDescription
 
 		public void SetSortOrder(int value){
@@ -215,7 +215,7 @@ namespace MimeCore{
 		} // SetSortOrder
 
 		public void SetCommodityCode(string value){
-			commodityCode.A(value);
+			commodityCode.SetText(value);
 		} // SetCommodityCode
 
 		public void SetIsDocument(bool value){
@@ -223,11 +223,11 @@ namespace MimeCore{
 		} // SetIsDocument
 
 		public void SetCommodityName(string value){
-			commodityName.A(value);
+			commodityName.SetText(value);
 		} // SetCommodityName
 
 		public void SetSupplementalCode(string value){
-			supplementalCode.A(value);
+			supplementalCode.SetText(value);
 		} // SetSupplementalCode
 
 		public void SetItemCount(int value){
@@ -235,11 +235,11 @@ namespace MimeCore{
 		} // SetItemCount
 
 		public void SetHsTariffCode(string value){
-			hsTariffCode.A(value);
+			hsTariffCode.SetText(value);
 		} // SetHsTariffCode
 
 		public void SetCountryOfOrigin(string value){
-			countryOfOrigin.A(value);
+			countryOfOrigin.SetText(value);
 		} // SetCountryOfOrigin
 
 		public void SetIsSignatureRequired(bool value){
@@ -247,11 +247,11 @@ namespace MimeCore{
 		} // SetIsSignatureRequired
 
 		public void SetLineNotes(string value){
-			lineNotes.A(value);
+			lineNotes.SetText(value);
 		} // SetLineNotes
 
 		public void SetLineReference(string value){
-			lineReference.A(value);
+			lineReference.SetText(value);
 		} // SetLineReference
 
 		public void SetDimensionHeight(int value){
@@ -267,7 +267,7 @@ namespace MimeCore{
 		} // SetDimensionWidth
 
 		public void SetCustomsNotes(string value){
-			customsNotes.A(value);
+			customsNotes.SetText(value);
 		} // SetCustomsNotes
 
 		public void SetNumberOfUnits(int value){
@@ -275,7 +275,7 @@ namespace MimeCore{
 		} // SetNumberOfUnits
 
 		public void SetPackagingType(string value){
-			packagingType.A(value);
+			packagingType.SetText(value);
 		} // SetPackagingType
 
 		public void SetQuantity(int value){
@@ -283,23 +283,23 @@ namespace MimeCore{
 		} // SetQuantity
 
 		public void SetUnitOfMeasure(string value){
-			unitOfMeasure.A(value);
+			unitOfMeasure.SetText(value);
 		} // SetUnitOfMeasure
 
 		public void SetCommodityClass(string value){
-			commodityClass.A(value);
+			commodityClass.SetText(value);
 		} // SetCommodityClass
 
 		public void SetUnitValue(string value){
-			unitValue.A(value);
+			unitValue.SetText(value);
 		} // SetUnitValue
 
 		public void SetCustomsDuty(string value){
-			customsDuty.A(value);
+			customsDuty.SetText(value);
 		} // SetCustomsDuty
 
 		public void SetUnitWeight(string value){
-			unitWeight.A(value);
+			unitWeight.SetText(value);
 		} // SetUnitWeight
 
 		public void SetHsCodeCount(int value){
@@ -315,15 +315,15 @@ namespace MimeCore{
 		} // SetPriority
 
 		public void SetImporterReference(string value){
-			importerReference.A(value);
+			importerReference.SetText(value);
 		} // SetImporterReference
 
 		public void SetProvinceOfOrigin(string value){
-			provinceOfOrigin.A(value);
+			provinceOfOrigin.SetText(value);
 		} // SetProvinceOfOrigin
 
 		public void SetSku(string value){
-			sku.A(value);
+			sku.SetText(value);
 		} // SetSku
 
 		public object Clone(){

@@ -22,11 +22,11 @@ namespace MimeCore{
 		public ContactParty(string name,string address,int quantity,string phone):this(name,address,"",quantity,phone){
 		} // new ContactParty
 		public ContactParty(string name,string address,string city,int quantity,string phone){
-			this.name.A(name);
-			this.phone.A(phone);
+			this.name.SetText(name);
+			this.phone.SetText(phone);
 			this.quantity=quantity;
-			this.address.A(address);
-			this.city.A(city);
+			this.address.SetText(address);
+			this.city.SetText(city);
 		} // new ContactParty
 		
 		public string GetName(){
@@ -47,11 +47,11 @@ namespace MimeCore{
 		} // GetCity
 
 		public void SetName(string value){
-			name.A(value);
+			name.SetText(value);
 		} // SetName
 		
 		public void SetPhone(string value){
-			phone.A(value);
+			phone.SetText(value);
 		} // SetPhone
 		
 		public void SetQuantity(int value){
@@ -59,19 +59,19 @@ namespace MimeCore{
 		} // SetQuantity
 		
 		public void SetAddress(string value){
-			address.A(value);
+			address.SetText(value);
 		} // SetAddress
 		
 		public void SetCity(string value){
-			city.A(value);
+			city.SetText(value);
 		} // SetCity
 
 		public void Reset(){
-			name.y();
-			phone.y();
+			name.Clear();
+			phone.Clear();
 			quantity=0;
-			address.y();
-			city.y();
+			address.Clear();
+			city.Clear();
 		} // Reset
 
 		public object Clone(){

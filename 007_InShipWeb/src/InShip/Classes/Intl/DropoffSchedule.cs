@@ -76,7 +76,7 @@ namespace MimeCore{
 		} // SetLatestDropoffMode
 
 		public void SetLabel(string value){
-			label.A(value);
+			label.SetText(value);
 		} // SetLabel
 
 		public void SetNormalLatestDropoffTime(string value){

@@ -2,8 +2,8 @@ using System;
 namespace MimeCore{
 	class RateQuote:ICloneable{
 		public RateQuote(){
-			baseRate.A("0.00");
-			surcharge.A("0.00");
+			baseRate.SetText("0.00");
+			surcharge.SetText("0.00");
 			weight=0;
 			pieces=0;
 		} // new RateQuote
@@ -20,11 +20,11 @@ namespace MimeCore{
 		#region Public methods
 
 		public RateQuote(string serviceName,string baseRate,string surcharge,int weight,string currency,int pieces){
-			this.serviceName.A(serviceName);
-			this.baseRate.A(baseRate);
-			this.surcharge.A(surcharge);
+			this.serviceName.SetText(serviceName);
+			this.baseRate.SetText(baseRate);
+			this.surcharge.SetText(surcharge);
 			this.weight=weight;
-			this.currency.A(currency);
+			this.currency.SetText(currency);
 			this.pieces=pieces;
 		} // new RateQuote
 		
@@ -51,23 +51,23 @@ namespace MimeCore{
 		} // GetPieces
 
 		public void SetServiceName(string value){
-			serviceName.A(value);
+			serviceName.SetText(value);
 		} // SetServiceName
 
 		public void SetDescription(string value){
-			description.A(value);
+			description.SetText(value);
 		} // SetDescription
 
 		public void SetBaseRate(string value){
-			baseRate.A(value);
+			baseRate.SetText(value);
 		} // SetBaseRate
 
 		public void SetSurcharge(string value){
-			surcharge.A(value);
+			surcharge.SetText(value);
 		} // SetSurcharge
 
 		public void SetCurrency(string value){
-			currency.A(value);
+			currency.SetText(value);
 		} // SetCurrency
 
 		public void SetWeight(int value){
@@ -79,18 +79,18 @@ namespace MimeCore{
 		} // SetPieces
 
 		public void Reset(){
-			serviceName.y();
-			description.y();
-			baseRate.A("0.00");
-			surcharge.A("0.00");
-			currency.y();
+			serviceName.Clear();
+			description.Clear();
+			baseRate.SetText("0.00");
+			surcharge.SetText("0.00");
+			currency.Clear();
 			weight=0;
 			pieces=0;
 		} // Reset
 
 		public object Clone(){
 			RateQuote copy=new RateQuote(serviceName.q(),baseRate.q(),surcharge.q(),weight,currency.q(),pieces);
-			copy.description.A(description.q());
+			copy.description.SetText(description.q());
 			return copy;
 		} // Clone
 

@@ -22,15 +22,15 @@ namespace MimeCore{
 		} // GetDescription
 
 		public void SetCode(string value){
-			code.A(value);
+			code.SetText(value);
 		} // SetCode
 
 		public void SetName(string value){
-			name.A(value);
+			name.SetText(value);
 		} // SetName
 
 		public void SetDescription(string value){
-			description.A(value);
+			description.SetText(value);
 		} // SetDescription
 
 		public object Clone(){

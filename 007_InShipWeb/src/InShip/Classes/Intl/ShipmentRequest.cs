@@ -124,10 +124,10 @@ namespace MimeCore{
 			CommercialInvoice.y();
 			
 			ManifestLink.y();
-			conversionFromCad.y();
-			reasonForExportDescription.y();
+			conversionFromCad.Clear();
+			reasonForExportDescription.Clear();
 			
-			currencyCode.A("CAD");
+			currencyCode.SetText("CAD");
 			
 			reasonForExport=0;
 			showInsuredValue=false;
@@ -201,9 +201,9 @@ namespace MimeCore{
 				TextBuffer ns=new TextBuffer();
 				WriteShipmentNamespace(ns);
 				
-				root.A("shipment xmlns=\"");
-				root.n(ns.q());
-				root.n("\"");
+				root.SetText("shipment xmlns=\"");
+				root.Append(ns.q());
+				root.Append("\"");
 				
 				writer.Eq(root.q(),true);
 				writer.Ev("group-id",Fy());
@@ -306,17 +306,17 @@ namespace MimeCore{
 				SetAccept(contentType.q());
 				SetContentType(contentType.q());
 				
-				url.A("rs/");
-				url.n(Config.Lw());
-				url.n("/");
-				url.n(Config.Lw());
-				url.n("/shipment");
+				url.SetText("rs/");
+				url.Append(Config.Lw());
+				url.Append("/");
+				url.Append(Config.Lw());
+				url.Append("/shipment");
 			} else {
 				SetAccept("application/vnd.cpc.ncshipment+xml");
 				SetContentType("application/vnd.cpc.ncshipment+xml");
-				url.A("rs/");
-				url.n(Config.Lw());
-				url.n("/ncshipment");
+				url.SetText("rs/");
+				url.Append(Config.Lw());
+				url.Append("/ncshipment");
 			}
 			
 			ExecutePost(url.q(),writer.q());
@@ -349,21 +349,21 @@ namespace MimeCore{
 				if (option.y()){
 					return conversionFromCad.q();
 				}else{
-					conversionFromCad.A(option.d());
+					conversionFromCad.SetText(option.d());
 					return "";
 				}
 			}else if (option.A("CurrencyCode")){
 				if (option.y()){
 					return currencyCode.q();
 				}else{
-					currencyCode.A(option.d());
+					currencyCode.SetText(option.d());
 					return "";
 				}
 			}else if (option.A("ReasonForExportDescription")){
 				if (option.y()){
 					return reasonForExportDescription.q();
 				}else{
-					reasonForExportDescription.A(option.d());
+					reasonForExportDescription.SetText(option.d());
 					return "";
 				}
 			}else if (option.A("ShowInsuredValue")){

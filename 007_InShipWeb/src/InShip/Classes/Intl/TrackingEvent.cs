@@ -47,39 +47,39 @@ namespace MimeCore{
 		} // GetCode
 
 		public void SetSite(string value){
-			site.A(value);
+			site.SetText(value);
 		} // SetSite
 		
 		public void SetDate(string value){
-			date.A(value);
+			date.SetText(value);
 		} // SetDate
 		
 		public void SetDescription(string value){
-			description.A(value);
+			description.SetText(value);
 		} // SetDescription
 		
 		public void SetLocation(string value){
-			location.A(value);
+			location.SetText(value);
 		} // SetLocation
 
 		public void SetProvince(string value){
-			province.A(value);
+			province.SetText(value);
 		} // SetProvince
 
 		public void SetTime(string value){
-			time.A(value);
+			time.SetText(value);
 		} // SetTime
 
 		public void Reset(){
-			site.y();
-			date.y();
-			description.y();
-			location.y();
-			signatoryName.y();
-			remarks.y();
-			province.y();
-			time.y();
-			code.y();
+			site.Clear();
+			date.Clear();
+			description.Clear();
+			location.Clear();
+			signatoryName.Clear();
+			remarks.Clear();
+			province.Clear();
+			time.Clear();
+			code.Clear();
 		} // Reset
 
 		

@@ -76,19 +76,19 @@ namespace MimeCore{
 		} // SetTrackingMode
 
 		public void SetMailingDateTo(string value){
-			mailingDateTo.A(value);
+			mailingDateTo.SetText(value);
 		} // SetMailingDateTo
 		
 		public void SetUsername(string value){
-			destinationPostalCode.A(value);
+			destinationPostalCode.SetText(value);
 		} // SetUsername
 		
 		public void SetLanguage(string value){
-			mailingDateFrom.A(value);
+			mailingDateFrom.SetText(value);
 		} // SetLanguage
 		
 		public void ExecuteGet(string value){
-			customerNumber.A(value);
+			customerNumber.SetText(value);
 		} // ExecuteGet
 		
 		
@@ -96,14 +96,14 @@ namespace MimeCore{
 			
 			trackingMode=0;
 			
-			mailingDateTo.y();
-			expectedDeliveryDate.y();
-			mailingDateFrom.y();
-			customerNumber.y();
-			signatoryName.y();
+			mailingDateTo.Clear();
+			expectedDeliveryDate.Clear();
+			mailingDateFrom.Clear();
+			customerNumber.Clear();
+			signatoryName.Clear();
 			
 			events.Clear();
-			pin.y();
+			pin.Clear();
 			
 			getTrackingSummary=false;
 			
@@ -114,45 +114,45 @@ namespace MimeCore{
 			TextBuffer url=new TextBuffer();
 			
 			if (trackingMode==0 && getTrackingSummary) {
-				url.n("vis/track/pin/");
+				url.Append("vis/track/pin/");
 				url.MI(trackingNumber);
-				url.n("/summary");
+				url.Append("/summary");
 				
 			} else if (trackingMode==1){
 				if (getTrackingSummary) {
-					url.n("vis/track/dnc/");
+					url.Append("vis/track/dnc/");
 					url.MI(trackingNumber);
-					url.n("/summary");
+					url.Append("/summary");
 					
 				} else {
-					url.n("vis/track/dnc/");
+					url.Append("vis/track/dnc/");
 					url.MI(trackingNumber);
-					url.n("/detail");
+					url.Append("/detail");
 				}
 				
 			} else if (trackingMode==2){ //Reference Number with customer number
-				url.n("vis/track/ref/summary?");
-				url.n("mailingDateFrom=");
-				url.n(mailingDateFrom.q());
-				url.n("&mailingDateTo=");
-				url.n(mailingDateTo.q());
-				url.n("&referenceNumber=");
+				url.Append("vis/track/ref/summary?");
+				url.Append("mailingDateFrom=");
+				url.Append(mailingDateFrom.q());
+				url.Append("&mailingDateTo=");
+				url.Append(mailingDateTo.q());
+				url.Append("&referenceNumber=");
 				url.MI(trackingNumber);
 				
 				if (((LicenseChecker)this).Lv(customerNumber.q())>0) {
-					url.n("&customerNumber=");
-					url.n(customerNumber.q());
+					url.Append("&customerNumber=");
+					url.Append(customerNumber.q());
 				}
 				
-				if (destinationPostalCode.H()>0) {
-					url.n("&destinationPostalCode=");
-					url.n(destinationPostalCode.q());
+				if (destinationPostalCode.Length()>0) {
+					url.Append("&destinationPostalCode=");
+					url.Append(destinationPostalCode.q());
 				}
 				
 			} else{
-				url.n("vis/track/pin/");
+				url.Append("vis/track/pin/");
 				url.MI(trackingNumber);
-				url.n("/detail");
+				url.Append("/detail");
 			}
 			
 			SetAccept("application/vnd.cpc.track+xml");
@@ -166,8 +166,8 @@ namespace MimeCore{
 		public void FetchDeliveryCertificate(string trackingNumber,string fileName){
 			TextBuffer url=new TextBuffer();
 			TextBuffer image=new TextBuffer();
-			url.n("ot/certificate/");
-			url.n(trackingNumber);
+			url.Append("ot/certificate/");
+			url.Append(trackingNumber);
 			
 			SetAccept("application/vnd.cpc.track+xml");
 			base.ExecuteGet(url.q());
@@ -176,7 +176,7 @@ namespace MimeCore{
 			if (((LicenseChecker)this).Lv(fileName)==0) {
 				fileName=base.Fv("/delivery-confirmation-certificate/filename");
 			}
-			image.A(base.Fv("/delivery-confirmation-certificate/image"));
+			image.SetText(base.Fv("/delivery-confirmation-certificate/image"));
 
 			image.n();
 			
@@ -198,46 +198,46 @@ namespace MimeCore{
 			if (getTrackingSummary) {
 				TrackingEvent trackingEvent=new TrackingEvent();
 				
-				Language.A(base.Fv("/tracking-summary/pin-summary/mailed-on-date"));
-				pin.A(base.Fv("/tracking-summary/pin-summary/pin"));
-				signatoryName.A(base.Fv("/tracking-summary/pin-summary/signatory-name"));
-				expectedDeliveryDate.A(base.Fv("/tracking-summary/pin-summary/expected-delivery-date"));
+				Language.SetText(base.Fv("/tracking-summary/pin-summary/mailed-on-date"));
+				pin.SetText(base.Fv("/tracking-summary/pin-summary/pin"));
+				signatoryName.SetText(base.Fv("/tracking-summary/pin-summary/signatory-name"));
+				expectedDeliveryDate.SetText(base.Fv("/tracking-summary/pin-summary/expected-delivery-date"));
 				
-				dateTime.A(base.Fv("/tracking-summary/pin-summary/event-date-time"));
-				dateTime.x(0,dateTime.ML(":")-1);
-				year.A(dateTime.q());
-				year.x(0,3);
+				dateTime.SetText(base.Fv("/tracking-summary/pin-summary/event-date-time"));
+				dateTime.Crop(0,dateTime.IndexOf(":")-1);
+				year.SetText(dateTime.q());
+				year.Crop(0,3);
 				
-				month.A(dateTime.q());
-				month.x(4,5);
+				month.SetText(dateTime.q());
+				month.Crop(4,5);
 				
-				day.A(dateTime.q());
-				day.w(6);
+				day.SetText(dateTime.q());
+				day.RemoveFirst(6);
 				
-				dateTime.A(year.q());
-				dateTime.n("-");
-				dateTime.n(month.q());
-				dateTime.n("-");
-				dateTime.n(day.q());
+				dateTime.SetText(year.q());
+				dateTime.Append("-");
+				dateTime.Append(month.q());
+				dateTime.Append("-");
+				dateTime.Append(day.q());
 				trackingEvent.SetDate(dateTime.q());
 				
 
-				dateTime.A(base.Fv("/tracking-summary/pin-summary/event-date-time"));
-				dateTime.w(dateTime.ML(":")+1);
-				hour.A(dateTime.q());
-				hour.x(0,1);
+				dateTime.SetText(base.Fv("/tracking-summary/pin-summary/event-date-time"));
+				dateTime.RemoveFirst(dateTime.IndexOf(":")+1);
+				hour.SetText(dateTime.q());
+				hour.Crop(0,1);
 				
-				minute.A(dateTime.q());
-				minute.x(2,3);
+				minute.SetText(dateTime.q());
+				minute.Crop(2,3);
 				
-				second.A(dateTime.q());
-				second.w(4);
+				second.SetText(dateTime.q());
+				second.RemoveFirst(4);
 	
-				dateTime.A(hour.q());
-				dateTime.n(":");
-				dateTime.n(minute.q());
-				dateTime.n(":");
-				dateTime.n(second.q());
+				dateTime.SetText(hour.q());
+				dateTime.Append(":");
+				dateTime.Append(minute.q());
+				dateTime.Append(":");
+				dateTime.Append(second.q());
 				trackingEvent.SetTime(dateTime.q());
 				
 
@@ -247,8 +247,8 @@ namespace MimeCore{
 				events.Add(trackingEvent);
 				
 			} else {
-				expectedDeliveryDate.A(base.Fv("/tracking-detail/expected-delivery-date"));
-				pin.A(base.Fv("/tracking-detail/pin"));
+				expectedDeliveryDate.SetText(base.Fv("/tracking-detail/expected-delivery-date"));
+				pin.SetText(base.Fv("/tracking-detail/pin"));
 				
 				int count=MM("/tracking-detail/significant-events/","occurrence");
 				for (int index=0;index<count;++index){
@@ -260,9 +260,9 @@ namespace MimeCore{
 					trackingEvent.SetProvince(MC("/tracking-detail/significant-events/[%i]/event-province",index));
 					events.Add(trackingEvent);
 					
-					dateTime.A(MC("/tracking-detail/significant-events/[%i]/signatory-name",index));
+					dateTime.SetText(MC("/tracking-detail/significant-events/[%i]/signatory-name",index));
 					if (((LicenseChecker)this).Lv(dateTime.q())>0) {
-						signatoryName.A(dateTime.q());
+						signatoryName.SetText(dateTime.q());
 					}
 				}
 			}

@@ -70,13 +70,13 @@ namespace MimeCore
 				{
 					((MimeCore.ExportRecord)this.packages.Z(j)).xG(31);
 				}
-				this.notificationText.n("Packaging type was automatically changed to 'Your Packaging' type as the only option for selected service type. \r\r\n");
+				this.notificationText.Append("Packaging type was automatically changed to 'Your Packaging' type as the only option for selected service type. \r\r\n");
 				this.OnNotificationText(this.notificationText.q());
 			}
 			if (!((this.specialServiceFlags & MimeCore.FlagValues.O) == 0L || firstPackage.FilingType() == 31))
 			{
 				firstPackage.xG(31);
-				this.notificationText.n("Packaging type was automatically changed to 'Your Packaging' type as the only option for Dry Ice shipment(s). \r\n");
+				this.notificationText.Append("Packaging type was automatically changed to 'Your Packaging' type as the only option for Dry Ice shipment(s). \r\n");
 				this.OnNotificationText(this.notificationText.q());
 			}
 		}
@@ -94,18 +94,18 @@ namespace MimeCore
 				throw new MimeCore.EngineException(530, "Please add and specify at least one package before calling GetRates method.");
 			}
 			this.GetServerUrl();
-			if (this.hubId.H() > 0)
+			if (this.hubId.Length() > 0)
 			{
 				this.ShipmentMode = 26;
 			}
 			MimeCore.ExportRecord firstPackage = (MimeCore.ExportRecord)this.packages.Z(0);
 			MimeCore.TextBuffer namespaceUri = new MimeCore.TextBuffer();
-			namespaceUri.n("http://fedex.com/ws/rate/v");
-			namespaceUri.n(this.ApiVersion.q());
+			namespaceUri.Append("http://fedex.com/ws/rate/v");
+			namespaceUri.Append(this.ApiVersion.q());
 			this.WriteSoapEnvelopeStart(request, "RateRequest", namespaceUri.q());
 			this.WriteWebAuthenticationDetail(request);
 			request.Eq("TransactionDetail", true);
-			request.Ev("CustomerTransactionId", (this.CustomerTransactionId.H() > 0 ? this.GetNotificationText() : "test rates"));
+			request.Ev("CustomerTransactionId", (this.CustomerTransactionId.Length() > 0 ? this.GetNotificationText() : "test rates"));
 			request.xI("TransactionDetail");
 			request.Eq("Version", true);
 			request.Ev("ServiceId", "crs");
@@ -172,7 +172,7 @@ namespace MimeCore
 				this.ParseNotifications(this.GetPackageCount());
 				this.ValidateRequest();
 			}
-			if ((this.RateReplies.H() != 0 ? false : this.resultBuffer.H() > 0))
+			if ((this.RateReplies.H() != 0 ? false : this.resultBuffer.Length() > 0))
 			{
 				throw new MimeCore.EngineException(527, this.resultBuffer.q());
 			}

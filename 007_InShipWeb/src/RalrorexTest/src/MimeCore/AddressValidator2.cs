@@ -51,7 +51,7 @@ namespace MimeCore
 
         public void SetFirmName(string value)
         {
-            firmName.A(value);
+            firmName.SetText(value);
         }
 
 
@@ -209,12 +209,12 @@ namespace MimeCore
             record.SetNotes(GetXmlText(xXPath.K(), "/[1]/State"));
 
             TextBuffer zip = new TextBuffer();
-            zip.A(GetXmlText(xXPath.K(), "/[1]/Zip5"));
+            zip.SetText(GetXmlText(xXPath.K(), "/[1]/Zip5"));
             String ZipCode = GetXmlText(xXPath.K(), "/[1]/Zip4");
             if (ZipCode.Length > 0)
             {
-                zip.n("-");
-                zip.n(ZipCode);
+                zip.Append("-");
+                zip.Append(ZipCode);
             }
             record.SetCode(zip.q());
 

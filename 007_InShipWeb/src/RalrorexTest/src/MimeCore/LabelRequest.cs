@@ -160,26 +160,26 @@ namespace MimeCore
 
         public void GetCountryName(string value)
         {
-            Note.A(value);
+            Note.SetText(value);
         }
 
 
         public void ThrowOnErrorAt(string value)
         {
-            ImageData.A(value);
+            ImageData.SetText(value);
             ImageData.n();
         }
 
 
         public void GetXmlValue(string value)
         {
-            CustomText.A(value);
+            CustomText.SetText(value);
         }
 
 
         public void SetImageParameters(string value)
         {
-            ImageParameters.A(value);
+            ImageParameters.SetText(value);
         }
 
 
@@ -194,19 +194,19 @@ namespace MimeCore
 
         public void SetDescription(string value)
         {
-            Description.A(value);
+            Description.SetText(value);
         }
 
 
         public void GetWeightPounds(string value)
         {
-            ShipTime.A(value);
+            ShipTime.SetText(value);
         }
 
 
         public void GetTotalOunces(string value)
         {
-            SenderUrbanization.A(value);
+            SenderUrbanization.SetText(value);
         }
 
 
@@ -218,29 +218,29 @@ namespace MimeCore
 
         public void SetShipDate(string value)
         {
-            ShipDate.A(value);
+            ShipDate.SetText(value);
         }
 
 
         public void SetComment(string value)
         {
-            Comment.A(value);
+            Comment.SetText(value);
         }
 
 
         public byte[] HasFlagMv()
         {
-            return ImageData.v();
+            return ImageData.GetBytes();
         }
         public override void ResetState()
         {
 
-            Note.y();
+            Note.Clear();
 
             IncludePostage = true;
             UseStealth = true;
 
-            Comment.y();
+            Comment.Clear();
 
             ToAddress.Fq();
             Recipient.ClearAll();
@@ -257,9 +257,9 @@ namespace MimeCore
             SetImageParameters("");
             SetImageType(0);
 
-            RubberStamp1.y();
-            RubberStamp2.y();
-            RubberStamp3.y();
+            RubberStamp1.Clear();
+            RubberStamp2.Clear();
+            RubberStamp3.Clear();
 
             SetShipDate("");
 
@@ -285,7 +285,7 @@ namespace MimeCore
 
             //Build XPath to data
             path.P('/');
-            path.n(RequestXml.Lr());
+            path.Append(RequestXml.Lr());
 
             //Parse "ToAddress" data
             Recipient.SetFirstName(GetXmlText(path.q(), "/ToFirstName"));
@@ -295,13 +295,13 @@ namespace MimeCore
             {
                 TextBuffer FieldData1 = new TextBuffer();
                 TextBuffer FieldData2 = new TextBuffer();
-                FieldData1.A(ToName);
-                int pos = FieldData1.ML(" ");
+                FieldData1.SetText(ToName);
+                int pos = FieldData1.IndexOf(" ");
                 if (pos > 0)
                 {
-                    FieldData1.x(0, pos - 1);
-                    FieldData2.A(ToName);
-                    FieldData2.w(pos);
+                    FieldData1.Crop(0, pos - 1);
+                    FieldData2.SetText(ToName);
+                    FieldData2.RemoveFirst(pos);
                 }
                 Recipient.SetFirstName(FieldData1.q());
                 Recipient.SetLastName(FieldData2.q());
@@ -312,17 +312,17 @@ namespace MimeCore
             ToAddress.Fr(GetXmlText(path.q(), "/ToCity"));
             ToAddress.Fv(GetXmlText(path.q(), "/ToState"));
             TextBuffer FieldData3 = new TextBuffer();
-            FieldData3.A(GetXmlText(path.q(), "/ToZip5"));
+            FieldData3.SetText(GetXmlText(path.q(), "/ToZip5"));
             String ZipPlus4 = GetXmlText(path.q(), "/ToZip4");
             if (ZipPlus4.Length > 0)
             {
-                FieldData3.n("-");
-                FieldData3.n(ZipPlus4);
+                FieldData3.Append("-");
+                FieldData3.Append(ZipPlus4);
             }
             ToAddress.Fy(FieldData3.q());
 
             //If we have any image data, save it
-            if (ImageData.H() > 0)
+            if (ImageData.Length() > 0)
             {
                 SaveFile(HasFlagCnc(), this.ImageData);
             }
@@ -340,25 +340,25 @@ namespace MimeCore
                 TextBuffer ship = new TextBuffer();
                 TextBuffer digits = new TextBuffer();
 
-                today.A(TodayDate);
-                ship.A(ShipDate.q());
-                if ((today.H() != 8) || (ship.H() != 8))
+                today.SetText(TodayDate);
+                ship.SetText(ShipDate.q());
+                if ((today.Length() != 8) || (ship.Length() != 8))
                 {
                     throw new EngineException(528, "Invalid ShipDate specified.  Please use the format \"yyyyMMdd\".");
                 }
 
-                digits.F(today.Mq(0), 2);
-                int TodayMonth = digits.K();
-                digits.F(today.Mq(2), 2);
-                int TodayDay = digits.K();
-                digits.F(today.Mq(4), 4);
-                int TodayYear = digits.K();
-                digits.F(ship.Mq(0), 4);
-                int ShipYear = digits.K();
-                digits.F(ship.Mq(4), 2);
-                int ShipMonth = digits.K();
-                digits.F(ship.Mq(6), 2);
-                int ShipDay = digits.K();
+                digits.F(today.SubstringFrom(0), 2);
+                int TodayMonth = digits.ToInt();
+                digits.F(today.SubstringFrom(2), 2);
+                int TodayDay = digits.ToInt();
+                digits.F(today.SubstringFrom(4), 4);
+                int TodayYear = digits.ToInt();
+                digits.F(ship.SubstringFrom(0), 4);
+                int ShipYear = digits.ToInt();
+                digits.F(ship.SubstringFrom(4), 2);
+                int ShipMonth = digits.ToInt();
+                digits.F(ship.SubstringFrom(6), 2);
+                int ShipDay = digits.ToInt();
 
    	            //Check for valid month and day
  	            if ((ShipMonth < 1) || (ShipMonth > 12) || (ShipDay < 1) || (ShipDay > 31) || (ShipYear < 2010))
@@ -607,7 +607,7 @@ namespace MimeCore
 	        {
 		        try
 		        {
-			        writer.w(data.v());
+			        writer.w(data.GetBytes());
 		        }
 		        catch (System.IO.IOException)
 		        {
@@ -748,7 +748,7 @@ namespace MimeCore
             {
                 return RubberStamp1.q();
             }
-            RubberStamp1.A(ctl.d());
+            RubberStamp1.SetText(ctl.d());
             }
             else
             if (ctl.A("RubberStamp2"))
@@ -757,7 +757,7 @@ namespace MimeCore
             {
                 return RubberStamp2.q();
             }
-            RubberStamp2.A(ctl.d());
+            RubberStamp2.SetText(ctl.d());
             }
             else
             if (ctl.A("RubberStamp3"))
@@ -766,7 +766,7 @@ namespace MimeCore
             {
                 return RubberStamp3.q();
             }
-            RubberStamp3.A(ctl.d());
+            RubberStamp3.SetText(ctl.d());
             }
             else
             if (ctl.A("CommercialPrice"))

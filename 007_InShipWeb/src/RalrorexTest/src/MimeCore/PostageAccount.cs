@@ -63,11 +63,11 @@ namespace MimeCore
             TextBuffer requestId = new TextBuffer();
             if (Settings.FC().Length != 0)
             {
-                requestId.A(Settings.FC());
+                requestId.SetText(Settings.FC());
             }
             else
             {
-                requestId.A(RequesterId.q());
+                requestId.SetText(RequesterId.q());
             }
             GenerateRequestId(requestId);
 
@@ -106,11 +106,11 @@ namespace MimeCore
             TextBuffer requestId = new TextBuffer();
             if (Settings.FC().Length != 0)
             {
-                requestId.A(Settings.FC());
+                requestId.SetText(Settings.FC());
             }
             else
             {
-                requestId.A(RequesterId.q());
+                requestId.SetText(RequesterId.q());
             }
             GenerateRequestId(requestId);
 
@@ -138,8 +138,8 @@ namespace MimeCore
             SendFormRequest("recreditRequestXML", request.q(), "BuyPostageXML", false,
                 "/Status", "/ErrorMessage");
 
-            postageBalance.A(GetXmlText("", "/CertifiedIntermediary/PostageBalance"));
-            ascendingBalance.A(GetXmlText("", "/CertifiedIntermediary/AscendingBalance"));
+            postageBalance.SetText(GetXmlText("", "/CertifiedIntermediary/PostageBalance"));
+            ascendingBalance.SetText(GetXmlText("", "/CertifiedIntermediary/AscendingBalance"));
         }
 
 
@@ -168,13 +168,13 @@ namespace MimeCore
 
 	        SendFormRequest("XMLInput", request.q(), "RefundRequest", true, "", "/ErrorMsg");
 
-	        RefundNumberList.A("/RefundList/");
-	        RefundNumberList.n(ElementName);
-	        RefundNumberList.n("/IsApproved");
+	        RefundNumberList.SetText("/RefundList/");
+	        RefundNumberList.Append(ElementName);
+	        RefundNumberList.Append("/IsApproved");
 
-	        RefundStatusList.A("/RefundList/");
-	        RefundStatusList.n(ElementName);
-	        RefundStatusList.n("/ErrorMsg");
+	        RefundStatusList.SetText("/RefundList/");
+	        RefundStatusList.Append(ElementName);
+	        RefundStatusList.Append("/ErrorMsg");
 
 	        if (K(GetXmlText("", RefundNumberList.q()), "YES") == 0)
 	        {
@@ -199,11 +199,11 @@ namespace MimeCore
 	        TextBuffer requestId = new TextBuffer();
 	        if (Settings.FC().Length != 0)
 	        {
-		        requestId.A(Settings.FC());
+		        requestId.SetText(Settings.FC());
 	        }
 	        else
 	        {
-		        requestId.A(RequesterId.q());
+		        requestId.SetText(RequesterId.q());
 	        }
 	        GenerateRequestId(requestId);
 	
@@ -229,22 +229,22 @@ namespace MimeCore
             SendFormRequest("accountStatusRequestXML", request.q(), "GetAccountStatusXML", false,
 	                        "/Status", "/ErrorMessage");
 
-	        postageBalance.A(GetXmlText("", "/CertifiedIntermediary/PostageBalance"));
-            ascendingBalance.A(GetXmlText("", "/CertifiedIntermediary/AscendingBalance"));
-	        serialNumber.A(GetXmlText("", "/CertifiedIntermediary/SerialNumber"));
-	        accountStatus.A(GetXmlText("", "/CertifiedIntermediary/AccountStatus"));
-            deviceId.A(GetXmlText("", "/CertifiedIntermediary/DeviceID"));
+	        postageBalance.SetText(GetXmlText("", "/CertifiedIntermediary/PostageBalance"));
+            ascendingBalance.SetText(GetXmlText("", "/CertifiedIntermediary/AscendingBalance"));
+	        serialNumber.SetText(GetXmlText("", "/CertifiedIntermediary/SerialNumber"));
+	        accountStatus.SetText(GetXmlText("", "/CertifiedIntermediary/AccountStatus"));
+            deviceId.SetText(GetXmlText("", "/CertifiedIntermediary/DeviceID"));
         }
 
 
         public override void ResetState()
         {
 
-            postageBalance.y();
-            ascendingBalance.y();
-            serialNumber.y();
-            accountStatus.y();
-            deviceId.y();
+            postageBalance.Clear();
+            ascendingBalance.Clear();
+            serialNumber.Clear();
+            accountStatus.Clear();
+            deviceId.Clear();
 
             base.ResetState();
         }
@@ -270,7 +270,7 @@ namespace MimeCore
         {
 	        int result = 0;
 
-	        id.y();
+	        id.Clear();
 
 	        System.Random random = new System.Random((int) NextSequence());
 

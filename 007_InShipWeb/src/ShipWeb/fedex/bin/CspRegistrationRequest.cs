@@ -52,11 +52,11 @@ namespace MimeCore
 		}
 		
 		public void SetCspSolutionId(String value) {
-			this.cspSolutionId.A(value);
+			this.cspSolutionId.SetText(value);
 		}
 		
 		public void CountryCodeValue(String value) {
-			this.customerTransactionId.A(value);
+			this.customerTransactionId.SetText(value);
 		}
 		
 		/**
@@ -90,15 +90,15 @@ namespace MimeCore
 		public override void ResetRequest()
 		{
 			base.ResetRequest();
-			this.cspSolutionId.y();
-			this.customerTransactionId.y();
-			requestType.y();
-			this.registeredServices.y();
+			this.cspSolutionId.Clear();
+			this.customerTransactionId.Clear();
+			requestType.Clear();
+			this.registeredServices.Clear();
 		}
 		
 		public void GetRequestXml(){
 			XmlRequestWriter writer = new XmlRequestWriter();
-			requestType.A("SUBSCRIBE");
+			requestType.SetText("SUBSCRIBE");
 			ValidateRequest();
 			// Create the XML body for the subscription request
 			WriteSoapEnvelopeStart(writer, "SubscriptionRequest", "http://fedex.com/ws/registration/v2");
@@ -106,7 +106,7 @@ namespace MimeCore
 			WriteRequestHeader(writer);
 			int count, i;
 
-			if (this.cspSolutionId.H() > 0) {
+			if (this.cspSolutionId.Length() > 0) {
 				writer.Ev("CspSolutionId", GetCurrencyCode());
 				writer.Ev("CspType", "CERTIFIED_SOLUTION_PROVIDER");
 			} else {
@@ -132,10 +132,10 @@ namespace MimeCore
             clientAccount.Fu(MO(SubscriptionReplyPath(), "MeterNumber"));
             count = MM(SubscriptionReplyPath(), "RegisteredServices");
             for(i = 0; i < count; i++) {
-                registeredServices.n(MG(SubscriptionReplyPath(), T(SubscriptionReplyPath(), "RegisteredServices", i + 1)));
-                if (count > 1 && i < count - 1) registeredServices.n(", ");
+                registeredServices.Append(MG(SubscriptionReplyPath(), T(SubscriptionReplyPath(), "RegisteredServices", i + 1)));
+                if (count > 1 && i < count - 1) registeredServices.Append(", ");
             }
-            if (Lv(clientAccount.FE()) == 0 && resultBuffer.H() > 0) {
+            if (Lv(clientAccount.FE()) == 0 && resultBuffer.Length() > 0) {
                 throw new EngineException(527, resultBuffer.q());
             }
 		}
@@ -143,7 +143,7 @@ namespace MimeCore
 		public void GetResponseXml()
 		{
 			XmlRequestWriter writer = new XmlRequestWriter();
-			requestType.A("REGISTER");
+			requestType.SetText("REGISTER");
 			ValidateRequest();
 			// Create the XML body for the registration request
 			WriteSoapEnvelopeStart(writer, "RegisterWebCspUserRequest", "http://fedex.com/ws/registration/v2");
@@ -168,14 +168,14 @@ namespace MimeCore
             }
 			clientAccount.Fv(MO(RegistrationReplyPath(), "Credential/Key"));
 			clientAccount.Fy(MO(RegistrationReplyPath(), "Credential/Password"));
-			if (Lv(clientAccount.Fx()) == 0 && resultBuffer.H() > 0) {
+			if (Lv(clientAccount.Fx()) == 0 && resultBuffer.Length() > 0) {
 				throw new EngineException(527, resultBuffer.q());
 			}
 		}
 		
 		private void WriteRequestHeader(XmlRequestWriter writer) {
 			writer.n("<WebAuthenticationDetail>\r\n");
-			if ((this.cspSolutionId.H() > 0) || (Lv(clientAccount.Fx()) > 0) || I(requestType.q(), "REGISTER") == 0) {
+			if ((this.cspSolutionId.Length() > 0) || (Lv(clientAccount.Fx()) > 0) || I(requestType.q(), "REGISTER") == 0) {
 				writer.n("<CspCredential>\r\n");
 				writer.Ev("Key", clientAccount.FM());
 				writer.Ev("Password", clientAccount.FL());
@@ -208,7 +208,7 @@ namespace MimeCore
 			writer.n("</Localization>\r\n");
 			writer.n("</ClientDetail>\r\n");
 			writer.n("<TransactionDetail>\r\n");
-			if (this.customerTransactionId.H() > 0) {
+			if (this.customerTransactionId.Length() > 0) {
 				writer.Ev("CustomerTransactionId", this.GetServerUrl());
 			} else {
 				if (I(requestType.q(), "SUBSCRIBE") == 0) {
@@ -229,7 +229,7 @@ namespace MimeCore
 				throw new EngineException(528, "Meter number is required.");
             }
 			if (I(requestType.q(), "REGISTER") != 0 && Lv(clientAccount.Fx()) == 0) {
-				this.notificationText.n("CSP User Key and Password are required to be provided. \r\n");
+				this.notificationText.Append("CSP User Key and Password are required to be provided. \r\n");
 				OnNotificationText(this.notificationText.q());
 			}
 		}

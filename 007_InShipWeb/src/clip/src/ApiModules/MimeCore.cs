@@ -150,7 +150,7 @@ namespace MimeCore
 
 		public void SetRecipientTown(string value)
 		{
-			recipientTown.A(value);
+			recipientTown.SetText(value);
 		}
 
 		public void GetRegionLabel(int service)
@@ -167,34 +167,34 @@ namespace MimeCore
 
 		public void SetSenderTown(string value)
 		{
-			senderTown.A(value);
+			senderTown.SetText(value);
 		}
 
 		public void SetPickupDate(string value)
 		{
-			pickupDate.A(value);
+			pickupDate.SetText(value);
 		}
 
 		public void SetInvoiceValue(string value)
 		{
-			invoiceValue.A(value);
+			invoiceValue.SetText(value);
 		}
 
 		public void SetShipmentWeight(string value)
 		{
-			shipmentWeight.A(value);
+			shipmentWeight.SetText(value);
 		}
 
 		public void SetCurrencyCode2(string value)
 		{
-			rateCurrency.A(value);
+			rateCurrency.SetText(value);
 		}
 
 		private void BuildResponsePath(string element, TextBuffer path)
 		{
-			path.A(UseSoap ? "/Envelope/Body/" : "/");
-			path.n(element);
-			path.n("/");
+			path.SetText(UseSoap ? "/Envelope/Body/" : "/");
+			path.Append(element);
+			path.Append("/");
 		}
 
 		private void FillPackageCharges(int rate, int package)
@@ -241,23 +241,23 @@ namespace MimeCore
 			customerTypeSet = false;
 			selectedRate = 0;
 			includeNegotiatedRates = true;
-			disclaimer.y();
-			dutyStatus.A("Dutiable");
+			disclaimer.Clear();
+			dutyStatus.SetText("Dutiable");
 			maxRecords = 35;
 			Packages.Clear();
-			recipientCandidates.y();
-			recipientCountryName.y();
-			recipientTown.y();
-			senderCandidates.y();
-			senderCountryName.y();
-			senderTown.y();
-			pickupDate.y();
-			invoiceValue.A("0.00");
-			shipmentWeight.A("1.0");
+			recipientCandidates.Clear();
+			recipientCountryName.Clear();
+			recipientTown.Clear();
+			senderCandidates.Clear();
+			senderCountryName.Clear();
+			senderTown.Clear();
+			pickupDate.Clear();
+			invoiceValue.SetText("0.00");
+			shipmentWeight.SetText("1.0");
 			Results.Clear();
 			SetCurrencyCode2("USD");
-			verbalConfirmationName.y();
-			verbalConfirmationPhone.y();
+			verbalConfirmationName.Clear();
+			verbalConfirmationPhone.Clear();
 		}
 
 		public void GetShipToPostalCode()
@@ -362,7 +362,7 @@ namespace MimeCore
 
 			WriteRequestFooter(writer, "TimeInTransitRequest");
 			TextBuffer serverUrl = new TextBuffer();
-			serverUrl.A(Credentials.GetCookiePath());
+			serverUrl.SetText(Credentials.GetCookiePath());
 			if (!serverUrl.MO("TimeInTransit"))
 				throw new EngineException(102, "Invalid server URL.");
 
@@ -376,13 +376,13 @@ namespace MimeCore
 				ShipFromAddress.Fr(GetTransitValue("/ShipFrom/Address/City"));
 				ShipFromAddress.Fv(GetTransitValue("/ShipFrom/Address/StateProvinceCode"));
 				ShipFromAddress.Fq(GetTransitValue("/ShipFrom/Address/CountryCode"));
-				senderCountryName.A(GetTransitValue("/ShipFrom/Address/Country"));
+				senderCountryName.SetText(GetTransitValue("/ShipFrom/Address/Country"));
 				ShipFromAddress.Fy(GetTransitValue("/ShipFrom/Address/PostalCode"));
 				SetRecipientTown(GetTransitValue("/ShipTo/Address/Town"));
 				ShipToAddress.Fr(GetTransitValue("/ShipTo/Address/City"));
 				ShipToAddress.Fv(GetTransitValue("/ShipTo/Address/StateProvinceCode"));
 				ShipToAddress.Fq(GetTransitValue("/ShipTo/Address/CountryCode"));
-				recipientCountryName.A(GetTransitValue("/ShipTo/Address/Country"));
+				recipientCountryName.SetText(GetTransitValue("/ShipTo/Address/Country"));
 				ShipToAddress.Fy(GetTransitValue("/ShipTo/Address/PostalCode"));
 				SetShipmentWeight(GetTransitValue("/ShipmentWeight/Weight"));
 			}
@@ -392,13 +392,13 @@ namespace MimeCore
 				ShipFromAddress.Fr(GetTransitValue("/TransitFrom/AddressArtifactFormat/PoliticalDivision2"));
 				ShipFromAddress.Fv(GetTransitValue("/TransitFrom/AddressArtifactFormat/PoliticalDivision1"));
 				ShipFromAddress.Fq(GetTransitValue("/TransitFrom/AddressArtifactFormat/CountryCode"));
-				senderCountryName.A(GetTransitValue("/TransitFrom/AddressArtifactFormat/Country"));
+				senderCountryName.SetText(GetTransitValue("/TransitFrom/AddressArtifactFormat/Country"));
 				ShipFromAddress.Fy(GetTransitValue("/TransitFrom/AddressArtifactFormat/PostcodePrimaryLow"));
 				SetRecipientTown(GetTransitValue("/TransitTo/AddressArtifactFormat/PoliticalDivision3"));
 				ShipToAddress.Fr(GetTransitValue("/TransitTo/AddressArtifactFormat/PoliticalDivision2"));
 				ShipToAddress.Fv(GetTransitValue("/TransitTo/AddressArtifactFormat/PoliticalDivision1"));
 				ShipToAddress.Fq(GetTransitValue("/TransitTo/AddressArtifactFormat/CountryCode"));
-				recipientCountryName.A(GetTransitValue("/TransitTo/AddressArtifactFormat/Country"));
+				recipientCountryName.SetText(GetTransitValue("/TransitTo/AddressArtifactFormat/Country"));
 				ShipToAddress.Fy(GetTransitValue("/TransitTo/AddressArtifactFormat/PostcodePrimaryLow"));
 				SetShipmentWeight(GetTransitValue("/ShipmentWeight/Weight"));
 			}
@@ -407,43 +407,43 @@ namespace MimeCore
 			{
 				GetContainerLabel(int.Parse(GetTransitValue("/MaximumListSize")));
 			}
-			disclaimer.A(GetTransitValue("/Disclaimer"));
+			disclaimer.SetText(GetTransitValue("/Disclaimer"));
 
 			if (I(GetTransitValue("/AutoDutyCode"), "01") == 0)
 			{
-				dutyStatus.A("Dutiable");
+				dutyStatus.SetText("Dutiable");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "02") == 0)
 			{
-				dutyStatus.A("Non-Dutiable");
+				dutyStatus.SetText("Non-Dutiable");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "03") == 0)
 			{
-				dutyStatus.A("Low-value");
+				dutyStatus.SetText("Low-value");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "04") == 0)
 			{
-				dutyStatus.A("Courier Remission");
+				dutyStatus.SetText("Courier Remission");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "05") == 0)
 			{
-				dutyStatus.A("Gift");
+				dutyStatus.SetText("Gift");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "06") == 0)
 			{
-				dutyStatus.A("Military");
+				dutyStatus.SetText("Military");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "07") == 0)
 			{
-				dutyStatus.A("Exception");
+				dutyStatus.SetText("Exception");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "08") == 0)
 			{
-				dutyStatus.A("Line Release");
+				dutyStatus.SetText("Line Release");
 			}
 			else if (I(GetTransitValue("/AutoDutyCode"), "09") == 0)
 			{
-				dutyStatus.A("Section 321 Low Value");
+				dutyStatus.SetText("Section 321 Low Value");
 			}
 
 			if (UseSoap)
@@ -454,7 +454,7 @@ namespace MimeCore
 					int candidateCount = MM("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipToList", "Candidate");
 					if (candidateCount > 0)
 					{
-						candidates.A("");
+						candidates.SetText("");
 						try
 						{
 							MF("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipToList/", candidates);
@@ -462,13 +462,13 @@ namespace MimeCore
 						catch (EngineException)
 						{
 						}
-						recipientCandidates.A(candidates.q());
+						recipientCandidates.SetText(candidates.q());
 					}
 
 					candidateCount = MM("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipFromList", "Candidate");
 					if (candidateCount > 0)
 					{
-						candidates.A("");
+						candidates.SetText("");
 						try
 						{
 							MF("/Envelope/Body/TimeInTransitResponse/CandidateResponse/ShipFromList/", candidates);
@@ -476,7 +476,7 @@ namespace MimeCore
 						catch (EngineException)
 						{
 						}
-						senderCandidates.A(candidates.q());
+						senderCandidates.SetText(candidates.q());
 					}
 				}
 			}
@@ -485,7 +485,7 @@ namespace MimeCore
 				int candidateCount = MM("/TimeInTransitResponse/TransitToList", "Candidate");
 				if (candidateCount > 0)
 				{
-					candidates.A("");
+					candidates.SetText("");
 					try
 					{
 						MF("/TimeInTransitResponse/TransitToList/", candidates);
@@ -493,13 +493,13 @@ namespace MimeCore
 					catch (EngineException)
 					{
 					}
-					recipientCandidates.A(candidates.q());
+					recipientCandidates.SetText(candidates.q());
 				}
 
 				candidateCount = MM("/TimeInTransitResponse/TransitFromList", "Candidate");
 				if (candidateCount > 0)
 				{
-					candidates.A("");
+					candidates.SetText("");
 					try
 					{
 						MF("/TimeInTransitResponse/TransitFromList/", candidates);
@@ -507,7 +507,7 @@ namespace MimeCore
 					catch (EngineException)
 					{
 					}
-					senderCandidates.A(candidates.q());
+					senderCandidates.SetText(candidates.q());
 				}
 			}
 
@@ -526,10 +526,10 @@ namespace MimeCore
 				if (UseSoap)
 				{
 					TextBuffer indicatorPath = new TextBuffer();
-					indicatorPath.A(summaryPath.q());
-					indicatorPath.n("[");
-					indicatorPath.j(T(summaryPath.q(), "ServiceSummary", i + 1));
-					indicatorPath.n("]/GuaranteedIndicator");
+					indicatorPath.SetText(summaryPath.q());
+					indicatorPath.Append("[");
+					indicatorPath.AppendNumber(T(summaryPath.q(), "ServiceSummary", i + 1));
+					indicatorPath.Append("]/GuaranteedIndicator");
 					if (TraceLog.LK(indicatorPath.q()))
 					{
 						service.FS("True");
@@ -544,15 +544,15 @@ namespace MimeCore
 					service.FS(GetServiceSummaryValue("/Guaranteed/Description", i));
 				}
 				service.FI(GetServiceSummaryValue("/EstimatedArrival/CustomerCenterCutoff", i));
-				number.A(GetServiceSummaryValue(UseSoap ? "/EstimatedArrival/BusinessDaysInTransit" : "/EstimatedArrival/BusinessTransitDays", i));
-				service.FH(number.K());
+				number.SetText(GetServiceSummaryValue(UseSoap ? "/EstimatedArrival/BusinessDaysInTransit" : "/EstimatedArrival/BusinessTransitDays", i));
+				service.FH(number.ToInt());
 				service.xI(GetServiceSummaryValue("/EstimatedArrival/TotalTransitDays", i));
-				number.A(GetServiceSummaryValue("/EstimatedArrival/RestDays", i));
-				service.xq(number.K());
-				number.A(GetServiceSummaryValue("/EstimatedArrival/HolidayCount", i));
-				service.FP(number.K());
-				number.A(GetServiceSummaryValue("/EstimatedArrival/DelayCount", i));
-				service.FK(number.K());
+				number.SetText(GetServiceSummaryValue("/EstimatedArrival/RestDays", i));
+				service.xq(number.ToInt());
+				number.SetText(GetServiceSummaryValue("/EstimatedArrival/HolidayCount", i));
+				service.FP(number.ToInt());
+				number.SetText(GetServiceSummaryValue("/EstimatedArrival/DelayCount", i));
+				service.FK(number.ToInt());
 				service.FT(GetServiceSummaryValue("/EstimatedArrival/DayOfWeek", i));
 				service.Fn(GetServiceSummaryValue(UseSoap? "/EstimatedArrival/Arrival/Date" : "/EstimatedArrival/Date", i));
 				service.Fj(GetServiceSummaryValue(UseSoap? "/EstimatedArrival/Arrival/Time" : "/EstimatedArrival/Time", i));
@@ -877,7 +877,7 @@ namespace MimeCore
 				{
 					return senderTown.q();
 				}
-				senderTown.A(reader.d());
+				senderTown.SetText(reader.d());
 			}
 			else if (reader.A("RecipientTown"))
 			{
@@ -885,7 +885,7 @@ namespace MimeCore
 				{
 					return recipientTown.q();
 				}
-				recipientTown.A(reader.d());
+				recipientTown.SetText(reader.d());
 			}
 			else if (reader.A("SenderCountryName"))
 			{
@@ -931,7 +931,7 @@ namespace MimeCore
 				{
 					return verbalConfirmationName.q();
 				}
-				verbalConfirmationName.A(reader.d());
+				verbalConfirmationName.SetText(reader.d());
 			}
 			else if (reader.A("VerbalConfirmationPhone"))
 			{
@@ -939,7 +939,7 @@ namespace MimeCore
 				{
 					return verbalConfirmationPhone.q();
 				}
-				verbalConfirmationPhone.A(reader.d());
+				verbalConfirmationPhone.SetText(reader.d());
 			}
 			else
 			{

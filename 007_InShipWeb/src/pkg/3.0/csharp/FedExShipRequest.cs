@@ -325,7 +325,7 @@ namespace MimeCore {
 		}
 
 		public int GetPackageCount(){
-			return packageCount.K();
+			return packageCount.ToInt();
 		}
 
 		public string GetDryIceWeight(){
@@ -346,7 +346,7 @@ namespace MimeCore {
 		}
 
 		public void SetCurrencyCode(string value){
-			currencyCode.A(value);
+			currencyCode.SetText(value);
 		}
 
 		public void SetCspUserPassword(string value){
@@ -366,24 +366,24 @@ namespace MimeCore {
 		}
 
 		public void SetShipDate(string value){
-			shipDate.A(value);
+			shipDate.SetText(value);
 		}
 
 		public void SetShipTime(string value){
-			shipTime.A(value);
+			shipTime.SetText(value);
 		}
 
 		public void SetApiVersion(string value){
-			apiVersion.A(value);
+			apiVersion.SetText(value);
 		}
 
 		public void SetPackageCount(int value){
-			packageCount.y();
-			packageCount.j(value);
+			packageCount.Clear();
+			packageCount.AppendNumber(value);
 		}
 
 		public void SetDryIceWeight(string value){
-			dryIceWeight.A(value);
+			dryIceWeight.SetText(value);
 		}
 
 		public void AddSpecialServiceFlag(long flag){
@@ -392,40 +392,40 @@ namespace MimeCore {
 
 		public void SetSizeUnit(string value){
 			TextBuffer a = new TextBuffer();
-			a.A(value);
-			lengthUnit.A(a.q());
+			a.SetText(value);
+			lengthUnit.SetText(a.q());
 			if(a.MG("IN")){
-				weightUnit.A("LB");
-				volumeUnit.A("CUBIC_FT");
+				weightUnit.SetText("LB");
+				volumeUnit.SetText("CUBIC_FT");
 			}else if(a.MG("CM")){
-				weightUnit.A("KG");
-				volumeUnit.A("CUBIC_M");
+				weightUnit.SetText("KG");
+				volumeUnit.SetText("CUBIC_M");
 			}
 		}
 
 		public void SetWeightUnit(string value){
 			TextBuffer a = new TextBuffer();
-			a.A(value);
-			weightUnit.A(a.q());
+			a.SetText(value);
+			weightUnit.SetText(a.q());
 			if(a.MG("LB")){
-				lengthUnit.A("IN");
-				volumeUnit.A("CUBIC_FT");
+				lengthUnit.SetText("IN");
+				volumeUnit.SetText("CUBIC_FT");
 			}else if(a.MG("KG")){
-				lengthUnit.A("CM");
-				volumeUnit.A("CUBIC_M");
+				lengthUnit.SetText("CM");
+				volumeUnit.SetText("CUBIC_M");
 			}
 		}
 
 		public void SetVolumeUnit(string value){
 			TextBuffer a = new TextBuffer();
-			a.A(value);
-			volumeUnit.A(a.q());
+			a.SetText(value);
+			volumeUnit.SetText(a.q());
 			if(a.MG("CUBIC_FT")){
-				weightUnit.A("LB");
-				lengthUnit.A("IN");
+				weightUnit.SetText("LB");
+				lengthUnit.SetText("IN");
 			}else if(a.MG("CUBIC_M")){
-				weightUnit.A("KG");
-				lengthUnit.A("CM");
+				weightUnit.SetText("KG");
+				lengthUnit.SetText("CM");
 			}
 		}
 
@@ -440,15 +440,15 @@ namespace MimeCore {
 
 			clientAccount.Clear();
 
-			currencyCode.A("USD");
+			currencyCode.SetText("USD");
 				
 			this.Fb(""); 
 			this.SetWeightUnit("LB");  
 			
-			requestBuffer.y();
-			responseBuffer.y();
+			requestBuffer.Clear();
+			responseBuffer.Clear();
 
-			notificationText.y();
+			notificationText.Clear();
 				
 			avi = new HttpSession(null,mw);
 				
@@ -458,14 +458,14 @@ namespace MimeCore {
 			Z(60);
 				
 			smartPostPhysicalPackaging = 0;
-			customerManifestId.y();
-			hubId.y();
+			customerManifestId.Clear();
+			hubId.Clear();
 			smartPostIndicia = 0;
 			smartPostEndorsement = 0;
 			codReferenceIndicator = 0;
-			apiVersion.A("1.0");
-			packageCount.y();
-			dryIceWeight.y();
+			apiVersion.SetText("1.0");
+			packageCount.Clear();
+			dryIceWeight.Clear();
 			specialServiceFlags = 0;
 			packages.Clear();
 			soapFault = false;
@@ -474,18 +474,18 @@ namespace MimeCore {
 		}
 
 		public static string TruncateToTen(string value, TextBuffer buffer){
-			buffer.A("");
-			buffer.A(value);
-			if(buffer.H()>=10)
-				buffer.x(0,10);
+			buffer.SetText("");
+			buffer.SetText(value);
+			if(buffer.Length()>=10)
+				buffer.Crop(0,10);
 			return buffer.q();
 		}
 
 		public static string TruncateToEleven(string value, TextBuffer buffer){
-			buffer.A("");
-			buffer.A(value);
-			if(buffer.H()>10){
-				buffer.w(11);//lets get rid of any current time since we'll replace it.
+			buffer.SetText("");
+			buffer.SetText(value);
+			if(buffer.Length()>10){
+				buffer.RemoveFirst(11);//lets get rid of any current time since we'll replace it.
 			}
 			return buffer.q();
 		}
@@ -839,9 +839,9 @@ namespace MimeCore {
 				value = wf.DefaultFormat();
 
 			if(Lv(value) != 0){
-				vef.A(value);
+				vef.SetText(value);
 				mult *= this.Fq(vef);
-				vef.y();
+				vef.Clear();
 				this.ML(mult,vef);
 				writer.Ev("Units","KG");
 				writer.Ev("Value",vef.q());
@@ -927,34 +927,34 @@ namespace MimeCore {
 			
 			if(useSoap){
 				TextBuffer url = new TextBuffer();
-				url.A(clientAccount.GetAddress1());
-				int ind = url.Mx("/");
-				url.w(ind+1);
+				url.SetText(clientAccount.GetAddress1());
+				int ind = url.LastIndexOf("/");
+				url.RemoveFirst(ind+1);
 				if (I(url.q(),"xml")==0){
-					url.A(clientAccount.GetAddress1());
-					url.x(0,ind+1);
-					url.n("web-services");
+					url.SetText(clientAccount.GetAddress1());
+					url.Crop(0,ind+1);
+					url.Append("web-services");
 					clientAccount.SetAddress1(url.q());
 				}
 			}else{
 				TextBuffer url = new TextBuffer();
-				url.A(clientAccount.GetAddress1());
-				int ind = url.Mx("/");
-				url.w(ind+1);
+				url.SetText(clientAccount.GetAddress1());
+				int ind = url.LastIndexOf("/");
+				url.RemoveFirst(ind+1);
 				if (I(url.q(),"web-services")==0){
-					url.A(clientAccount.GetAddress1());
-					url.x(0,ind+1);
-					url.n("xml");
+					url.SetText(clientAccount.GetAddress1());
+					url.Crop(0,ind+1);
+					url.Append("xml");
 					clientAccount.SetAddress1(url.q());
 				}
 			}
 
 
-			requestBuffer.A(request);
+			requestBuffer.SetText(request);
 			Fr(requestBuffer);
 			base.xG(0L);
 
-			responseBuffer.y();
+			responseBuffer.Clear();
 
 			avi.EZ();
 			avi.Ld(true);
@@ -966,7 +966,7 @@ namespace MimeCore {
 				if(ex.v() == 151 && this.I(ex.y(),"HTTP protocol error. 500 Internal Server Error.")==0){
 					soapFault=true;
 					
-					responseBuffer.n(FM());
+					responseBuffer.Append(FM());
 					avi.LI(responseBuffer.q());
 					EF(false);
 					ThrowIfFault(this.useSoap?"/Envelope/Body/Fault/":"/soapenv:Fault/");
@@ -974,7 +974,7 @@ namespace MimeCore {
 					throw ex;
 				}
 			}
-			responseBuffer.n(FM());
+			responseBuffer.Append(FM());
 			avi.LI(responseBuffer.q());
 			EF(false);			
 		}
@@ -985,34 +985,34 @@ namespace MimeCore {
 			TextBuffer message = new TextBuffer();
 			if(this.useSoap && !soapFault)
 			{
-				code.A(MO(faultPath,"detail/code"));
-				message.A(MO(faultPath,"detail/cause"));
-				text.A(MO(faultPath,"detail/desc"));
+				code.SetText(MO(faultPath,"detail/code"));
+				message.SetText(MO(faultPath,"detail/cause"));
+				text.SetText(MO(faultPath,"detail/desc"));
 			}
 			else
 			{
-				code.A(MO(faultPath,"detail/con:fault/con:errorCode"));
-				text.A(MO(faultPath,"detail/con:fault/con:reason"));
-				text.n(MO(faultPath,"detail/con:fault/con:details/con1:ValidationFailureDetail/con1:message"));
+				code.SetText(MO(faultPath,"detail/con:fault/con:errorCode"));
+				text.SetText(MO(faultPath,"detail/con:fault/con:reason"));
+				text.Append(MO(faultPath,"detail/con:fault/con:details/con1:ValidationFailureDetail/con1:message"));
 			}
-			if(code.H()>0 && text.H()==0)
+			if(code.Length()>0 && text.Length()==0)
 			{
-				text.A(MO(faultPath,"faultstring"));
+				text.SetText(MO(faultPath,"faultstring"));
 			}
-			if(code.H()>0 || text.H()>0)
+			if(code.Length()>0 || text.Length()>0)
 			{
-				if(message.H()>0)
-					message.n(": ");
+				if(message.Length()>0)
+					message.Append(": ");
 				message.P('[');  
-				message.n(code.q());
-				message.n("] ");
-				message.n(text.q());
+				message.Append(code.q());
+				message.Append("] ");
+				message.Append(text.q());
 				throw new EngineException(527,message.q());
 			}
 		}
 		
 		public void ParseNotifications(string path){
-			xpathBuffer.y();
+			xpathBuffer.Clear();
 
 			TextBuffer severity = new TextBuffer();
 			TextBuffer severityShortMsg = new TextBuffer(); ;
@@ -1024,36 +1024,36 @@ namespace MimeCore {
 
 			try{
 				avi.LT(path);
-				xpathBuffer.n("HighestSeverity");
-				severity.A(Fv(xpathBuffer.q()));
+				xpathBuffer.Append("HighestSeverity");
+				severity.SetText(Fv(xpathBuffer.q()));
 				if(this.I(severity.q(),"SUCCESS")==0){
 					warning = true;
 				} else { // non SUCCESS result. iterate through the notifications
 					avi.LT(path);
 					if(avi.LK("Notifications")){ // move down to Notifications
 						avi.LT("Notifications");
-						ctx.A(Fv("Severity"));
+						ctx.SetText(Fv("Severity"));
 						if(this.I(ctx.q(),"SUCCESS")==0){// Notifications.Severity indicated SUCCESS, just set warning to true and move on.
 							warning = true;
 						} else {
 							avi.LT("../");
-							severityShortMsg.A(Fv("Code"));
+							severityShortMsg.SetText(Fv("Code"));
 							avi.LT("../");
-							message.A(Fv("Message"));
+							message.SetText(Fv("Message"));
 						}
 					} 
-					if(this.I(ctx.q(),"SUCCESS")!=0 && (severityShortMsg.H()>0 || message.H()>0 || ctx.H()>0)) {
-						notices.n(ctx.q());
-						notices.n(": ");
+					if(this.I(ctx.q(),"SUCCESS")!=0 && (severityShortMsg.Length()>0 || message.Length()>0 || ctx.Length()>0)) {
+						notices.Append(ctx.q());
+						notices.Append(": ");
 						notices.P('[');  
-						notices.n(severityShortMsg.q());
-						notices.n("] ");
-						notices.n(message.q());
-						notices.n("  ");
+						notices.Append(severityShortMsg.q());
+						notices.Append("] ");
+						notices.Append(message.q());
+						notices.Append("  ");
 					}
-					ctx.y();
-					severityShortMsg.y();
-					message.y();
+					ctx.Clear();
+					severityShortMsg.Clear();
+					message.Clear();
 				}
 				avi.LT("..");
 			}	
@@ -1061,30 +1061,30 @@ namespace MimeCore {
 				return;
 			}
 
-			if(!warning && severity.H() > 0){
+			if(!warning && severity.Length() > 0){
 				if(this.I(severity.q(),"WARNING") ==0 || this.I(severity.q(),"NOTE") ==0){
 					resultBuffer.MC(notices);
 					notificationText.MC(notices);
-					if(notificationText.H()>0){
+					if(notificationText.Length()>0){
 						OnNotificationText(notificationText.q());
 					}
 				}else{
 					throw new EngineException(527,notices.q());
 				}
 			}else
-				notificationText.n(notices.q());
+				notificationText.Append(notices.q());
 
 
 		}
 
 		public void ComputeDayOfWeek(TextBuffer result, TextBuffer date, TextBuffer days){
 			TextBuffer W = new TextBuffer();
-			W.F(date.Mq(0),4);
-			int Year = W.K();
-			W.F(date.Mq(5),2);
-			int Month = W.K();
-			W.F(date.Mq(8),2);
-			int Day = W.K();
+			W.F(date.SubstringFrom(0),4);
+			int Year = W.ToInt();
+			W.F(date.SubstringFrom(5),2);
+			int Month = W.ToInt();
+			W.F(date.SubstringFrom(8),2);
+			int Day = W.ToInt();
 
 			int addDays = CountryCodeLookup(days.q());
 
@@ -1124,19 +1124,19 @@ namespace MimeCore {
 			// building a generic DateTime object that we can use to extract the 
 			// dayOfWeek after applying adjustments.
 			DateTime dt = new DateTime(y,m,d,0,0,0);
-			result.A(dt.DayOfWeek.ToString().Substring(0,3).ToUpper());
+			result.SetText(dt.DayOfWeek.ToString().Substring(0,3).ToUpper());
 		}
 
 		public void AddDaysToDate(TextBuffer result, TextBuffer date, TextBuffer days)
 		{
 			// calculate the year, month, and day
 			TextBuffer W = new TextBuffer();
-			W.F(date.Mq(0),4);
-			int Year = W.K();
-			W.F(date.Mq(5),2);
-			int Month = W.K();
-			W.F(date.Mq(8),2);
-			int Day = W.K();
+			W.F(date.SubstringFrom(0),4);
+			int Year = W.ToInt();
+			W.F(date.SubstringFrom(5),2);
+			int Month = W.ToInt();
+			W.F(date.SubstringFrom(8),2);
+			int Day = W.ToInt();
 
 			int addDays = CountryCodeLookup(days.q());
 
@@ -1182,34 +1182,34 @@ namespace MimeCore {
 			}
 		
 			DateTime dt = new DateTime(y,m,d,0,0,0);
-			result.A(dt.ToString("yyyy-MM-dd"));
+			result.SetText(dt.ToString("yyyy-MM-dd"));
 
 		}
 
 		public void ComputeDaysBetween(TextBuffer result, TextBuffer start, TextBuffer finish)
 		{
 			TextBuffer W = new TextBuffer();
-			W.F(start.Mq(0),4);
-			int Year = W.K();
-			W.F(start.Mq(5),2);
-			int Month = W.K();
-			W.F(start.Mq(8),2);
-			int LateDay = W.K();
+			W.F(start.SubstringFrom(0),4);
+			int Year = W.ToInt();
+			W.F(start.SubstringFrom(5),2);
+			int Month = W.ToInt();
+			W.F(start.SubstringFrom(8),2);
+			int LateDay = W.ToInt();
 
 			int Hour;
 			int Minute;
 			int Seconds;
-			bool LTime = start.H() > 11;
+			bool LTime = start.Length() > 11;
 
 			if (LTime) {
-				W.F(start.Mq(11),2);
-				Hour = W.K();
+				W.F(start.SubstringFrom(11),2);
+				Hour = W.ToInt();
 
-				W.F(start.Mq(14),2);
-				Minute = W.K();
+				W.F(start.SubstringFrom(14),2);
+				Minute = W.ToInt();
 
-				W.F(start.Mq(17),2);
-				Seconds = W.K();
+				W.F(start.SubstringFrom(17),2);
+				Seconds = W.ToInt();
 			} 
 			else 
 			{
@@ -1218,28 +1218,28 @@ namespace MimeCore {
 				Seconds = 0;
 			}
 
-			W.F(finish.Mq(0),4);
-			int year = W.K();
-			W.F(finish.Mq(5),2);
-			int month = W.K();
-			W.F(finish.Mq(8),2);
-			int endDay = W.K();
+			W.F(finish.SubstringFrom(0),4);
+			int year = W.ToInt();
+			W.F(finish.SubstringFrom(5),2);
+			int month = W.ToInt();
+			W.F(finish.SubstringFrom(8),2);
+			int endDay = W.ToInt();
 
 
 			int endHour;
 			int endMinute;
 			int endSeconds;
-			bool endTime = finish.H() > 11;
+			bool endTime = finish.Length() > 11;
 
 			if (endTime) {
-				W.F(finish.Mq(11),2);
-				endHour =W.K();
+				W.F(finish.SubstringFrom(11),2);
+				endHour =W.ToInt();
 
-				W.F(finish.Mq(14),2);
-				endMinute = W.K();
+				W.F(finish.SubstringFrom(14),2);
+				endMinute = W.ToInt();
 
-				W.F(finish.Mq(17),2);
-				endSeconds = W.K();
+				W.F(finish.SubstringFrom(17),2);
+				endSeconds = W.ToInt();
 			} 
 			else
 			{
@@ -1255,7 +1255,7 @@ namespace MimeCore {
 
 			int diff = end.Subtract(startDate).Days;
 		
-			result.A(DeliveryTypeName(diff));
+			result.SetText(DeliveryTypeName(diff));
 		}
 
 		protected internal int CountDryIcePackages()
@@ -1280,21 +1280,21 @@ namespace MimeCore {
 				ExportRecord wf = (ExportRecord)packages.Z(i);
 				num += ToGrams(wf.ReportHash());
 			}
-			result.j(num / 1000);
+			result.AppendNumber(num / 1000);
 			num %= 1000;
 			if (num > 0)
 			{
-				result.n(".");
-				result.j(num);
+				result.Append(".");
+				result.AppendNumber(num);
 			}
 		}
 
 		private int ToGrams(string weight)
 		{
 			TextBuffer spot = new TextBuffer();
-			spot.A(weight);
-			spot.d();
-			if (spot.H() == 0)
+			spot.SetText(weight);
+			spot.Trim();
+			if (spot.Length() == 0)
 			{
 				return 0;
 			}
@@ -1302,32 +1302,32 @@ namespace MimeCore {
 			int num2 = spot.MF('.');
 			if (num2 < 0)
 			{
-				num.n("000");
+				num.Append("000");
 			}
 			else
 			{
 				num.F(spot.q(),num2);
-				int num3 = spot.H() - num2 - 1;
+				int num3 = spot.Length() - num2 - 1;
 				if (num3 >= 3)
 				{
-					num.L(spot.Mq(num2 + 1),3);
+					num.L(spot.SubstringFrom(num2 + 1),3);
 				}
 				else
 				{
-					num.n(spot.Mq(num2 + 1));
+					num.Append(spot.SubstringFrom(num2 + 1));
 					for (int i = 0; i < 3 - num3; i++)
 					{
-						num.n("0");
+						num.Append("0");
 					}
 				}
 			}
-			return num.K();
+			return num.ToInt();
 		}
 
 		private void ExportXmlToFile(string fileName)
 		{
 			TextBuffer spot = new TextBuffer();
-			spot.A(avi.Lb());
+			spot.SetText(avi.Lb());
 			spot.n();
 			Mv(fileName,spot);
 		}
@@ -1394,12 +1394,12 @@ namespace MimeCore {
 				if(option.y())
 					return customerManifestId.q();
 				else
-					customerManifestId.A(option.b());
+					customerManifestId.SetText(option.b());
 			else if(option.A("SmartPostHubId"))
 				if(option.y())
 					return hubId.q();
 				else
-					hubId.A(option.b());
+					hubId.SetText(option.b());
 			else if(option.A("SmartPostIndicia"))
 				if(option.y())
 					return "" + smartPostIndicia;
