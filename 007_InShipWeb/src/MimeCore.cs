@@ -77,27 +77,27 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (buffer.MG("PRIORITY_OVERNIGHT")) return 10;
-            if (buffer.MG("STANDARD_OVERNIGHT")) return 11;
-            if (buffer.MG("FIRST_OVERNIGHT")) return 12;
-            if (buffer.MG("FEDEX_2_DAY")) return 13;
-            if (buffer.MG("FEDEX_2_DAY_AM")) return 27;
-            if (buffer.MG("FEDEX_EXPRESS_SAVER")) return 14;
-            if (buffer.MG("FEDEX_GROUND")) return 15;
-            if (buffer.MG("GROUND_HOME_DELIVERY")) return 16;
-            if (buffer.MG("FEDEX_1_DAY_FREIGHT")) return 17;
-            if (buffer.MG("FEDEX_2_DAY_FREIGHT")) return 18;
-            if (buffer.MG("FEDEX_3_DAY_FREIGHT")) return 19;
-            if (buffer.MG("INTERNATIONAL_PRIORITY")) return 20;
-            if (buffer.MG("INTERNATIONAL_ECONOMY")) return 21;
-            if (buffer.MG("INTERNATIONAL_FIRST")) return 22;
-            if (buffer.MG("INTERNATIONAL_PRIORITY_FREIGHT")) return 23;
-            if (buffer.MG("INTERNATIONAL_ECONOMY_FREIGHT")) return 24;
-            if (buffer.MG("EUROPE_FIRST_INTERNATIONAL_PRIORITY")) return 25;
-            if (buffer.MG("SMART_POST")) return 26;
-            if (buffer.MG("FEDEX_FIRST_FREIGHT")) return 28;
-            if (buffer.MG("FEDEX_FREIGHT_ECONOMY")) return 30;
-            if (buffer.MG("FEDEX_FREIGHT_PRIORITY")) return 31;
+            if (buffer.EqualsIgnoreCase("PRIORITY_OVERNIGHT")) return 10;
+            if (buffer.EqualsIgnoreCase("STANDARD_OVERNIGHT")) return 11;
+            if (buffer.EqualsIgnoreCase("FIRST_OVERNIGHT")) return 12;
+            if (buffer.EqualsIgnoreCase("FEDEX_2_DAY")) return 13;
+            if (buffer.EqualsIgnoreCase("FEDEX_2_DAY_AM")) return 27;
+            if (buffer.EqualsIgnoreCase("FEDEX_EXPRESS_SAVER")) return 14;
+            if (buffer.EqualsIgnoreCase("FEDEX_GROUND")) return 15;
+            if (buffer.EqualsIgnoreCase("GROUND_HOME_DELIVERY")) return 16;
+            if (buffer.EqualsIgnoreCase("FEDEX_1_DAY_FREIGHT")) return 17;
+            if (buffer.EqualsIgnoreCase("FEDEX_2_DAY_FREIGHT")) return 18;
+            if (buffer.EqualsIgnoreCase("FEDEX_3_DAY_FREIGHT")) return 19;
+            if (buffer.EqualsIgnoreCase("INTERNATIONAL_PRIORITY")) return 20;
+            if (buffer.EqualsIgnoreCase("INTERNATIONAL_ECONOMY")) return 21;
+            if (buffer.EqualsIgnoreCase("INTERNATIONAL_FIRST")) return 22;
+            if (buffer.EqualsIgnoreCase("INTERNATIONAL_PRIORITY_FREIGHT")) return 23;
+            if (buffer.EqualsIgnoreCase("INTERNATIONAL_ECONOMY_FREIGHT")) return 24;
+            if (buffer.EqualsIgnoreCase("EUROPE_FIRST_INTERNATIONAL_PRIORITY")) return 25;
+            if (buffer.EqualsIgnoreCase("SMART_POST")) return 26;
+            if (buffer.EqualsIgnoreCase("FEDEX_FIRST_FREIGHT")) return 28;
+            if (buffer.EqualsIgnoreCase("FEDEX_FREIGHT_ECONOMY")) return 30;
+            if (buffer.EqualsIgnoreCase("FEDEX_FREIGHT_PRIORITY")) return 31;
             return 0;
         }
         public static string PackagingTypeName(int value)
@@ -157,19 +157,19 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (!buffer.MG("ADULT"))
+            if (!buffer.EqualsIgnoreCase("ADULT"))
             {
                 return 1;
             }
-            if (!buffer.MG("DIRECT"))
+            if (!buffer.EqualsIgnoreCase("DIRECT"))
             {
                 return 2;
             }
-            if (!buffer.MG("INDIRECT"))
+            if (!buffer.EqualsIgnoreCase("INDIRECT"))
             {
                 return 3;
             }
-            if (!buffer.MG("NO_SIGNATURE_REQUIRED"))
+            if (!buffer.EqualsIgnoreCase("NO_SIGNATURE_REQUIRED"))
             {
                 return 4;
             }
@@ -532,26 +532,26 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (!buffer.MG("ONE_DAY")) return 1;
-            if (!buffer.MG("TWO_DAYS")) return 2;
-            if (!buffer.MG("THREE_DAYS")) return 3;
-            if (!buffer.MG("FOUR_DAYS")) return 4;
-            if (!buffer.MG("FIVE_DAYS")) return 5;
-            if (!buffer.MG("SIX_DAYS")) return 6;
-            if (!buffer.MG("SEVEN_DAYS")) return 7;
-            if (!buffer.MG("EIGHT_DAYS")) return 8;
-            if (!buffer.MG("NINE_DAYS")) return 9;
-            if (!buffer.MG("TEN_DAYS")) return 10;
-            if (!buffer.MG("ELEVEN_DAYS")) return 11;
-            if (!buffer.MG("TWELVE_DAYS")) return 12;
-            if (!buffer.MG("THIRTEEN_DAYS")) return 13;
-            if (!buffer.MG("FOURTEEN_DAYS")) return 14;
-            if (!buffer.MG("FIFTEEN_DAYS")) return 15;
-            if (!buffer.MG("SIXTEEN_DAYS")) return 16;
-            if (!buffer.MG("SEVENTEEN_DAYS")) return 17;
-            if (!buffer.MG("EIGHTEEN_DAYS")) return 18;
-            if (!buffer.MG("NINETEEN_DAYS")) return 19;
-            if (!buffer.MG("TWENTY_DAYS")) return 20;
+            if (!buffer.EqualsIgnoreCase("ONE_DAY")) return 1;
+            if (!buffer.EqualsIgnoreCase("TWO_DAYS")) return 2;
+            if (!buffer.EqualsIgnoreCase("THREE_DAYS")) return 3;
+            if (!buffer.EqualsIgnoreCase("FOUR_DAYS")) return 4;
+            if (!buffer.EqualsIgnoreCase("FIVE_DAYS")) return 5;
+            if (!buffer.EqualsIgnoreCase("SIX_DAYS")) return 6;
+            if (!buffer.EqualsIgnoreCase("SEVEN_DAYS")) return 7;
+            if (!buffer.EqualsIgnoreCase("EIGHT_DAYS")) return 8;
+            if (!buffer.EqualsIgnoreCase("NINE_DAYS")) return 9;
+            if (!buffer.EqualsIgnoreCase("TEN_DAYS")) return 10;
+            if (!buffer.EqualsIgnoreCase("ELEVEN_DAYS")) return 11;
+            if (!buffer.EqualsIgnoreCase("TWELVE_DAYS")) return 12;
+            if (!buffer.EqualsIgnoreCase("THIRTEEN_DAYS")) return 13;
+            if (!buffer.EqualsIgnoreCase("FOURTEEN_DAYS")) return 14;
+            if (!buffer.EqualsIgnoreCase("FIFTEEN_DAYS")) return 15;
+            if (!buffer.EqualsIgnoreCase("SIXTEEN_DAYS")) return 16;
+            if (!buffer.EqualsIgnoreCase("SEVENTEEN_DAYS")) return 17;
+            if (!buffer.EqualsIgnoreCase("EIGHTEEN_DAYS")) return 18;
+            if (!buffer.EqualsIgnoreCase("NINETEEN_DAYS")) return 19;
+            if (!buffer.EqualsIgnoreCase("TWENTY_DAYS")) return 20;
             return 0;
         }
         public static string AccessOptionName(int value)
@@ -591,12 +591,12 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (buffer.MG("FDXC")) return 0;
-            if (buffer.MG("FDXE")) return 1;
-            if (buffer.MG("FDXG")) return 2;
-            if (buffer.MG("FXCC")) return 3;
-            if (buffer.MG("FXFR")) return 4;
-            if (buffer.MG("FXSP")) return 5;
+            if (buffer.EqualsIgnoreCase("FDXC")) return 0;
+            if (buffer.EqualsIgnoreCase("FDXE")) return 1;
+            if (buffer.EqualsIgnoreCase("FDXG")) return 2;
+            if (buffer.EqualsIgnoreCase("FXCC")) return 3;
+            if (buffer.EqualsIgnoreCase("FXFR")) return 4;
+            if (buffer.EqualsIgnoreCase("FXSP")) return 5;
             return 1;
         }
         public static string GuaranteeTypeName(int value)
@@ -672,24 +672,24 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (!buffer.MG("50")) return 0;
-            if (!buffer.MG("55")) return 1;
-            if (!buffer.MG("60")) return 2;
-            if (!buffer.MG("65")) return 3;
-            if (!buffer.MG("70")) return 4;
-            if (!buffer.MG("77.5")) return 5;
-            if (!buffer.MG("85")) return 6;
-            if (!buffer.MG("92.5")) return 7;
-            if (!buffer.MG("100")) return 8;
-            if (!buffer.MG("110")) return 9;
-            if (!buffer.MG("125")) return 10;
-            if (!buffer.MG("150")) return 11;
-            if (!buffer.MG("175")) return 12;
-            if (!buffer.MG("200")) return 13;
-            if (!buffer.MG("250")) return 14;
-            if (!buffer.MG("300")) return 15;
-            if (!buffer.MG("400")) return 16;
-            if (!buffer.MG("500")) return 17;
+            if (!buffer.EqualsIgnoreCase("50")) return 0;
+            if (!buffer.EqualsIgnoreCase("55")) return 1;
+            if (!buffer.EqualsIgnoreCase("60")) return 2;
+            if (!buffer.EqualsIgnoreCase("65")) return 3;
+            if (!buffer.EqualsIgnoreCase("70")) return 4;
+            if (!buffer.EqualsIgnoreCase("77.5")) return 5;
+            if (!buffer.EqualsIgnoreCase("85")) return 6;
+            if (!buffer.EqualsIgnoreCase("92.5")) return 7;
+            if (!buffer.EqualsIgnoreCase("100")) return 8;
+            if (!buffer.EqualsIgnoreCase("110")) return 9;
+            if (!buffer.EqualsIgnoreCase("125")) return 10;
+            if (!buffer.EqualsIgnoreCase("150")) return 11;
+            if (!buffer.EqualsIgnoreCase("175")) return 12;
+            if (!buffer.EqualsIgnoreCase("200")) return 13;
+            if (!buffer.EqualsIgnoreCase("250")) return 14;
+            if (!buffer.EqualsIgnoreCase("300")) return 15;
+            if (!buffer.EqualsIgnoreCase("400")) return 16;
+            if (!buffer.EqualsIgnoreCase("500")) return 17;
             return -1;
         }
         public static string RecourseName(int value)
@@ -847,55 +847,55 @@ namespace MimeCore
           TextBuffer buffer;
             buffer = new TextBuffer();
             buffer.SetText(value);
-            if (!buffer.MG("DOCUMENT_CONTENT_FAILED_VIRUS_CHECK"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_CONTENT_FAILED_VIRUS_CHECK"))
             {
                 return 1;
             }
-            if (!buffer.MG("DOCUMENT_CONTENT_MISSING"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_CONTENT_MISSING"))
             {
                 return 2;
             }
-            if (!buffer.MG("DOCUMENT_FILE_NAME_MISSING"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_FILE_NAME_MISSING"))
             {
                 return 3;
             }
-            if (!buffer.MG("DOCUMENT_FORMAT_NOT_SUPPORTED"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_FORMAT_NOT_SUPPORTED"))
             {
                 return 4;
             }
-            if (!buffer.MG("DOCUMENT_ID_INVALID"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_ID_INVALID"))
             {
                 return 5;
             }
-            if (!buffer.MG("DOCUMENT_ID_MISSING"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_ID_MISSING"))
             {
                 return 6;
             }
-            if (!buffer.MG("DOCUMENT_TYPE_INVALID"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_TYPE_INVALID"))
             {
                 return 7;
             }
-            if (!buffer.MG("DOCUMENT_TYPE_MISSING"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_TYPE_MISSING"))
             {
                 return 8;
             }
-            if (!buffer.MG("DOCUMENT_TYPE_NOT_ALLOWED_FOR_ETD"))
+            if (!buffer.EqualsIgnoreCase("DOCUMENT_TYPE_NOT_ALLOWED_FOR_ETD"))
             {
                 return 9;
             }
-            if (!buffer.MG("ELECTRONIC_CLEARANCE_NOT_ALLOWED_AT_DESTINATION"))
+            if (!buffer.EqualsIgnoreCase("ELECTRONIC_CLEARANCE_NOT_ALLOWED_AT_DESTINATION"))
             {
                 return 10;
             }
-            if (!buffer.MG("ELECTRONIC_CLEARANCE_NOT_ALLOWED_AT_ORIGIN"))
+            if (!buffer.EqualsIgnoreCase("ELECTRONIC_CLEARANCE_NOT_ALLOWED_AT_ORIGIN"))
             {
                 return 11;
             }
-            if (!buffer.MG("UNABLE_TO_PROCESS_DOCUMENT"))
+            if (!buffer.EqualsIgnoreCase("UNABLE_TO_PROCESS_DOCUMENT"))
             {
                 return 12;
             }
-            if (!buffer.MG("UPLOAD_NOT_ATTEMPTED"))
+            if (!buffer.EqualsIgnoreCase("UPLOAD_NOT_ATTEMPTED"))
             {
                 return 13;
             }

@@ -259,7 +259,7 @@ namespace MimeCore {
       if (this.Lv(value) > 0) {
         TextBuffer part = new TextBuffer();
         part.SetText(value);
-        int comma = part.MF(',');
+        int comma = part.IndexOf(',');
         if (comma > 0) {
           part.Crop(0, comma);
           part.Trim();
@@ -414,28 +414,28 @@ namespace MimeCore {
     private int LocationTypeValue(string value) {
       TextBuffer text = new TextBuffer();
       text.SetText(value);
-      if (text.MG("FEDEX_AUTHORIZED_SHIP_CENTER")) {
+      if (text.EqualsIgnoreCase("FEDEX_AUTHORIZED_SHIP_CENTER")) {
         return 0;
       }
-      if (text.MG("FEDEX_EXPRESS_STATION")) {
+      if (text.EqualsIgnoreCase("FEDEX_EXPRESS_STATION")) {
         return 1;
       }
-      if (text.MG("FEDEX_FREIGHT_SERVICE_CENTER")) {
+      if (text.EqualsIgnoreCase("FEDEX_FREIGHT_SERVICE_CENTER")) {
         return 2;
       }
-      if (text.MG("FEDEX_GROUND_TERMINAL")) {
+      if (text.EqualsIgnoreCase("FEDEX_GROUND_TERMINAL")) {
         return 3;
       }
-      if (text.MG("FEDEX_HOME_DELIVERY_STATION")) {
+      if (text.EqualsIgnoreCase("FEDEX_HOME_DELIVERY_STATION")) {
         return 4;
       }
-      if (text.MG("FEDEX_OFFICE")) {
+      if (text.EqualsIgnoreCase("FEDEX_OFFICE")) {
         return 5;
       }
-      if (text.MG("FEDEX_SELF_SERVICE_LOCATION")) {
+      if (text.EqualsIgnoreCase("FEDEX_SELF_SERVICE_LOCATION")) {
         return 6;
       }
-      if (text.MG("FEDEX_SMART_POST_HUB")) {
+      if (text.EqualsIgnoreCase("FEDEX_SMART_POST_HUB")) {
         return 7;
       }
       return 0;

@@ -283,23 +283,23 @@ namespace MimeCore
       carrierCode.SetText(GetNotificationValue("Packages/CarrierCode"));
       shipDate.SetText(TruncateToTen(GetNotificationValue("Packages/ShipDate"), scratch));
     }
-    if (carrierCode.MG("FDXG"))
+    if (carrierCode.EqualsIgnoreCase("FDXG"))
     {
       carrierName.SetText("FedEx Ground");
     }
-    else if (carrierCode.MG("FDXE"))
+    else if (carrierCode.EqualsIgnoreCase("FDXE"))
     {
       carrierName.SetText("FedEx Express");
     }
-    else if (carrierCode.MG("FDXC"))
+    else if (carrierCode.EqualsIgnoreCase("FDXC"))
     {
       carrierName.SetText("FedEx Cargo");
     }
-    else if (carrierCode.MG("FXCC"))
+    else if (carrierCode.EqualsIgnoreCase("FXCC"))
     {
       carrierName.SetText("FedEx Custom Critical®");
     }
-    else if (carrierCode.MG("FXFR"))
+    else if (carrierCode.EqualsIgnoreCase("FXFR"))
     {
       carrierName.SetText("FedEx Freight®");
     }
@@ -437,7 +437,7 @@ namespace MimeCore
 		TextBuffer letter = new TextBuffer();
     SendSignatureProofRequest(trackingNumber, 0);
     letter.SetText(MO(LetterReplyPath(), "Letter"));
-    letter.n();
+    letter.DecodeIfBase64();
 		letterBytes = letter.GetBytes();
     return letterBytes;
   }
@@ -446,7 +446,7 @@ namespace MimeCore
 		TextBuffer letter = new TextBuffer();
     SendSignatureProofRequest(trackingNumber, 0);
     letter.SetText(MO(LetterReplyPath(), "Letter"));
-    letter.n();
+    letter.DecodeIfBase64();
     Mv(fileName, letter);
   }
   public void SendSignatureProofRequest(string trackingNumber, int mode)

@@ -139,14 +139,14 @@ public byte[] GetPassword() {podBuffer.SetText(podImages.Lr(packageIndex)); retu
 
 public void SetSignatureFile(string fileName) {
   signatureBuffer.SetText(signatureImages.Lr(packageIndex));
-  signatureBuffer.n();
+  signatureBuffer.DecodeIfBase64();
   Mv(fileName, signatureBuffer);
   signatureFiles.I(packageIndex, fileName);
 }
 
 public void SetPodFile(string fileName) {
   podBuffer.SetText(podImages.Lr(packageIndex));
-  podBuffer.n();
+  podBuffer.DecodeIfBase64();
   Mv(fileName, podBuffer);
   podFiles.I(packageIndex, fileName);
 }

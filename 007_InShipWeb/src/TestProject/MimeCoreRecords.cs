@@ -180,7 +180,7 @@ namespace MimeCore
 
 		public int WriteLabel(byte[] value)
 		{
-			return this.label.S(value);
+			return this.label.SetBytes(value);
 		}
 
 		public void SetMemo(String value)

@@ -71,17 +71,17 @@ internal sealed class PostOfficeLocator : PostalServiceClient {
     }
     else if( Lv( address.GetPostalCode() ) > 0 ) {
       query.Append( "&postalCode=" );
-      query.MI( address.GetPostalCode() );
+      query.AppendUrlEncoded( address.GetPostalCode() );
     }
     else if( Lv( address.GetProvince() ) > 0 && Lv( address.GetCity() ) > 0 ) {
       query.Append( "&province=" );
-      query.MI( address.GetProvince() );
+      query.AppendUrlEncoded( address.GetProvince() );
       query.Append( "&city=" );
-      query.MI( address.GetCity() );
+      query.AppendUrlEncoded( address.GetCity() );
 
       if( Lv( address.GetStreet() ) > 0 ) {
         query.Append( "&streetName=" );
-        query.MI( address.GetStreet() );
+        query.AppendUrlEncoded( address.GetStreet() );
       }
     }
     else {

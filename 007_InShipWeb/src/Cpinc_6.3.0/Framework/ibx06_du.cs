@@ -144,14 +144,14 @@ internal class PostalServiceClient : FlagValues {
         HandleError( ex );
       }
     }
-    response.S( request.Fv() );
+    response.SetBytes( request.Fv() );
   }
 
   // public methods
   public void ExecuteGet( string path ) {
     TextBuffer url = new TextBuffer();
     url.SetText( Config.FM() );
-    if( !url.MM( "/" ) ) url.Append( "/" );
+    if( !url.EndsWith( "/" ) ) url.Append( "/" );
     url.Append( path );
     this.RequestUrl.SetText( url.q() );
     FZ( 1 );
@@ -178,7 +178,7 @@ internal class PostalServiceClient : FlagValues {
   public void ExecutePost( string path, string body ) {
     TextBuffer url = new TextBuffer();
     url.SetText( Config.FM() );
-    if( !url.MM( "/" ) ) url.Append( "/" );
+    if( !url.EndsWith( "/" ) ) url.Append( "/" );
     url.Append( path );
     this.RequestUrl.SetText( body );
     ApplyLanguage( this.RequestUrl );
@@ -241,7 +241,7 @@ internal class PostalServiceClient : FlagValues {
     digits.AppendNumber( value );
 
     padded.Clear();
-    padded.r( 3 - digits.Length(), '0' );
+    padded.AppendRepeated( 3 - digits.Length(), '0' );
     padded.Append( digits.q() );
 
     digits.SetText( padded.q() );

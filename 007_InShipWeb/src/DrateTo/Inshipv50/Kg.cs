@@ -221,7 +221,7 @@ public void SetFormFlags(int value) {
 
 public void SetGraphicImage(string value) {
 	this.GraphicImage.SetText(value);
-	this.GraphicImage.n();
+	this.GraphicImage.DecodeIfBase64();
 }
 
 public void SetCurrencyCode3(string value) {
@@ -638,9 +638,9 @@ private void WriteBlanketPeriod(XmlRequestWriter writer, string formNamespace) {
 	TextBuffer beginDate = new TextBuffer();
 	TextBuffer endDate = new TextBuffer();
 	int separator = this.blanketPeriod.IndexOf("-");
-	beginDate.MC(this.blanketPeriod);
+	beginDate.AppendBuffer(this.blanketPeriod);
 	beginDate.Crop(0, separator);
-	endDate.MC(this.blanketPeriod);
+	endDate.AppendBuffer(this.blanketPeriod);
 	endDate.RemoveFirst(separator + 1);
 	writer.n("<BlanketPeriod");
 	writer.n(formNamespace);

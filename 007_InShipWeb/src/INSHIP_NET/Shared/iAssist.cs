@@ -387,7 +387,7 @@ internal class ShipmentRequest3 : PostalServiceClient{
 			if(ManifestLink.Length()>0){
 				Mv(ManifestLink.q(),content);
 			}else {
-				CommercialInvoice.S(content.GetBytes());
+				CommercialInvoice.SetBytes(content.GetBytes());
 			}
 		}
 		
@@ -639,7 +639,7 @@ public int VoidShipment(string shipmentId){
 	TextBuffer url=new TextBuffer();
 	url.SetText(Config.FM());
 	
-	if(!url.MM("/"))
+	if(!url.EndsWith("/"))
 		url.Append("/");
 	url.Append("rs/");
 	url.Append(Config.Lw());
@@ -700,7 +700,7 @@ public int ApplyManifestDetails(int index){
 		if(ManifestDetailsLink.Length()>0){
 			Mv(ManifestDetailsLink.q(),content);
 		}else{
-			ManifestArtifact.S(content.GetBytes());
+			ManifestArtifact.SetBytes(content.GetBytes());
 		}
 	}
 	

@@ -634,7 +634,7 @@ namespace MimeCore
 
 			for(int i = 0; i < source.Length(); i++)
 			{
-				char ch = source.Mv(i);
+				char ch = source.CharAt(i);
 
 				if(ch == separator)
 				{
@@ -649,7 +649,7 @@ namespace MimeCore
 				}
 				else
 				{
-					item.P(ch);
+					item.AppendChar(ch);
 				}
 			}
 
@@ -1078,7 +1078,7 @@ namespace MimeCore
 			{
 				writer.xb("HandlingCharge");
 
-				if(this.handlingCharge.MM("%"))
+				if(this.handlingCharge.EndsWith("%"))
 				{
 					percentage = new TextBuffer();
 					percentage.SetText(this.handlingCharge.q());

@@ -264,31 +264,31 @@ namespace MimeCore
 		case 43:
 		   return "003";
 		case 41:
-		   if (origin.MG("CA")) 
+		   if (origin.EqualsIgnoreCase("CA")) 
 		   {
 		      return "001";
 		   }
 		      return "007";
 		case 44:
-		   if (!flag && origin.MG("CA") )
+		   if (!flag && origin.EqualsIgnoreCase("CA") )
 		   {
-		      if (dest.MG("US")|| dest.MG("MX")) 
+		      if (dest.EqualsIgnoreCase("US")|| dest.EqualsIgnoreCase("MX")) 
 		      {
 		         return "001";
 		      } 
 		   }
 		      return "007";
 		case 46:
-		   if (flag && origin.MG("CA")) 
+		   if (flag && origin.EqualsIgnoreCase("CA")) 
 		   {
-		      if (dest.MG("CA") || dest.MG("US") || dest.MG("MX")) 
+		      if (dest.EqualsIgnoreCase("CA") || dest.EqualsIgnoreCase("US") || dest.EqualsIgnoreCase("MX")) 
 		      {
 		         return "002";
 		      }
 		   }
 		      return "008";
 		case 45:
-		   if (flag && origin.MG("CA")) 
+		   if (flag && origin.EqualsIgnoreCase("CA")) 
 		   {
 		      return "002";
 		   }
@@ -310,7 +310,7 @@ namespace MimeCore
 		case 55:
 		   return "059";
 		case 50:
-		   if (flag && origin.MG("CA")) 
+		   if (flag && origin.EqualsIgnoreCase("CA")) 
 		   {
 		      return "013";
 		   }
@@ -353,59 +353,59 @@ namespace MimeCore
 	   TextBuffer code = new TextBuffer();
 	   code.SetText(value);
 
-	   if (code.MG("1DM") || code.MG("1DMS"))
+	   if (code.EqualsIgnoreCase("1DM") || code.EqualsIgnoreCase("1DMS"))
 	   {
 	      return 51;
 	   }
-	   if (code.MG("1DA") || code.MG("1DAS"))
+	   if (code.EqualsIgnoreCase("1DA") || code.EqualsIgnoreCase("1DAS"))
 	   {
 	      return 40;
 	   }
-	   if (code.MG("1DP"))
+	   if (code.EqualsIgnoreCase("1DP"))
 	   {
 	      return 49;
 	   }
-	   if (code.MG("2DM"))
+	   if (code.EqualsIgnoreCase("2DM"))
 	   {
 	      return 55;
 	   }
-	   if (code.MG("2DA"))
+	   if (code.EqualsIgnoreCase("2DA"))
 	   {
 	     return 42;
 	   }
-	   if (code.MG("2DAS"))
+	   if (code.EqualsIgnoreCase("2DAS"))
 	   {
 	      return 42;
 	   }
-	   if (code.MG("3DS"))
+	   if (code.EqualsIgnoreCase("3DS"))
 	   {
 	      return 48;
 	   }
-	   if (code.MG("GND"))
+	   if (code.EqualsIgnoreCase("GND"))
 	   {
 	      return 43;
 	   }
-	   if (code.MG("EP"))
+	   if (code.EqualsIgnoreCase("EP"))
 	   {
 	      return 53;
 	   }
-	   if (code.MG("ES"))
+	   if (code.EqualsIgnoreCase("ES"))
 	   {
 	       return 44;
 	   }
-	   if (code.MG("SV"))
+	   if (code.EqualsIgnoreCase("SV"))
 	   {
 	      return 50;
 	   }
-	   if (code.MG("EX"))
+	   if (code.EqualsIgnoreCase("EX"))
 	   {
 	      return 45;
 	   }
-	   if (code.MG("ST"))
+	   if (code.EqualsIgnoreCase("ST"))
 	   {
 	      return 47;
 	   }
-	   if (code.MG("ND"))
+	   if (code.EqualsIgnoreCase("ND"))
 	   {
 	      return 41;
 	   }
@@ -421,147 +421,147 @@ namespace MimeCore
 	   code.SetText(serviceCode);
 	   origin.SetText(originCountry);
 	   dest.SetText(destCountry);
-	   if (code.MG("01") && origin.MG("CA"))
+	   if (code.EqualsIgnoreCase("01") && origin.EqualsIgnoreCase("CA"))
 	   {
-	      if (!flag && (dest.MG("US") || dest.MG("MX")))
+	      if (!flag && (dest.EqualsIgnoreCase("US") || dest.EqualsIgnoreCase("MX")))
 	      {
 	         return 44;
 	      }
 	      return 41;
 	   }
-	   if (code.MG("01"))
+	   if (code.EqualsIgnoreCase("01"))
 	   {
 	      return 40;
 	   }
-	   if (code.MG("02") && origin.MG("CA") && flag)
+	   if (code.EqualsIgnoreCase("02") && origin.EqualsIgnoreCase("CA") && flag)
 	   {
-	      if (dest.MG("CA") || dest.MG("US") || dest.MG("MX"))
+	      if (dest.EqualsIgnoreCase("CA") || dest.EqualsIgnoreCase("US") || dest.EqualsIgnoreCase("MX"))
 	      {
 	         return 46;
 	      }
 	      return 45;
 	   }
-	   if (code.MG("02"))
+	   if (code.EqualsIgnoreCase("02"))
 	   {
 	      return 42;
 	   }
-	   if (code.MG("03"))
+	   if (code.EqualsIgnoreCase("03"))
 	   {
 	      return 43;
 	   }      
-	   if (code.MG("07") && (origin.MG("US") || origin.MG("PR") || (flag && origin.MG("CA") && (dest.MG("US") || dest.MG("MX")))))
+	   if (code.EqualsIgnoreCase("07") && (origin.EqualsIgnoreCase("US") || origin.EqualsIgnoreCase("PR") || (flag && origin.EqualsIgnoreCase("CA") && (dest.EqualsIgnoreCase("US") || dest.EqualsIgnoreCase("MX")))))
 	   {
 	      return 44;
 	   }
-	   if (code.MG("07"))
+	   if (code.EqualsIgnoreCase("07"))
 	   {
 	      return 41;
 	   }
-	   if (code.MG("08") && (origin.MG("MX") || IsEuCountry(originCountry) || (!flag && origin.MG("CA") && (dest.MG("CA") || dest.MG("US") || dest.MG("MX")))))
+	   if (code.EqualsIgnoreCase("08") && (origin.EqualsIgnoreCase("MX") || IsEuCountry(originCountry) || (!flag && origin.EqualsIgnoreCase("CA") && (dest.EqualsIgnoreCase("CA") || dest.EqualsIgnoreCase("US") || dest.EqualsIgnoreCase("MX")))))
 	   {
 	      return 46;
 	   }
-	   if (code.MG("08"))
+	   if (code.EqualsIgnoreCase("08"))
 	   {
 	      return 45;
 	   }
-	   if (code.MG("11"))
+	   if (code.EqualsIgnoreCase("11"))
 	   {
 	      return 47;
 	   }
-	   if (code.MG("12"))
+	   if (code.EqualsIgnoreCase("12"))
 	   {
 	      return 48;
 	   }
-	   if (code.MG("13") && origin.MG("CA") && flag)
+	   if (code.EqualsIgnoreCase("13") && origin.EqualsIgnoreCase("CA") && flag)
 	   {
 	      return 50;
 	   }
-	   if (code.MG("13"))
+	   if (code.EqualsIgnoreCase("13"))
 	   {
 	      return 49;
 	   }
-	   if (code.MG("14") && origin.MG("CA"))
+	   if (code.EqualsIgnoreCase("14") && origin.EqualsIgnoreCase("CA"))
 	   {
 	      return 52;
 	   }
-	   if (code.MG("14"))
+	   if (code.EqualsIgnoreCase("14"))
 	   {
 	      return 51;
 	   }
-	   if (code.MG("54") && (origin.MG("MX") || origin.MG("PL")))
+	   if (code.EqualsIgnoreCase("54") && (origin.EqualsIgnoreCase("MX") || origin.EqualsIgnoreCase("PL")))
 	   {
 	      return 54;
 	   }
-	   if (code.MG("54"))
+	   if (code.EqualsIgnoreCase("54"))
 	   {
 	      return 53;
 	   }
-	   if (code.MG("59"))
+	   if (code.EqualsIgnoreCase("59"))
 	   {
 	      return 55;
 	   }
-	   if (code.MG("65"))
+	   if (code.EqualsIgnoreCase("65"))
 	   {
 	      return 50;
 	   }
-	   if (code.MG("82"))
+	   if (code.EqualsIgnoreCase("82"))
 	   {
 	      return 56;
 	   }
-	   if (code.MG("83"))
+	   if (code.EqualsIgnoreCase("83"))
 	   {
 	      return 57;
 	   }
-	   if (code.MG("84"))
+	   if (code.EqualsIgnoreCase("84"))
 	   {
 	      return 58;
 	   }
-	   if (code.MG("85"))
+	   if (code.EqualsIgnoreCase("85"))
 	   {
 	      return 59;
 	   }
-	   if (code.MG("86"))
+	   if (code.EqualsIgnoreCase("86"))
 	   {
 	      return 60;
 	   }
-	   if (code.MG("92"))
+	   if (code.EqualsIgnoreCase("92"))
 	   {
 	      return 62;
 	   }
-	   if (code.MG("93"))
+	   if (code.EqualsIgnoreCase("93"))
 	   {
 	      return 63;
 	   }
-	   if (code.MG("94"))
+	   if (code.EqualsIgnoreCase("94"))
 	   {
 	      return 64;
 	   }
-	   if (code.MG("95"))
+	   if (code.EqualsIgnoreCase("95"))
 	   {
 	      return 65;
 	   }
-	   if (code.MG("96"))
+	   if (code.EqualsIgnoreCase("96"))
 	   {
 	      return 61;
 	   }
-	   if (code.MG("M2"))
+	   if (code.EqualsIgnoreCase("M2"))
 	   {
 	      return 35;
 	   }
-	   if (code.MG("M3"))
+	   if (code.EqualsIgnoreCase("M3"))
 	   {
 	      return 36;
 	   }
-	   if (code.MG("M4"))
+	   if (code.EqualsIgnoreCase("M4"))
 	   {
 	      return 37;
 	   }
-	   if (code.MG("M5"))
+	   if (code.EqualsIgnoreCase("M5"))
 	   {
 	      return 38;
 	   }	    
-	   if (code.MG("M6"))
+	   if (code.EqualsIgnoreCase("M6"))
 	   {
 	      return 39;
 	   }
@@ -573,111 +573,111 @@ namespace MimeCore
 	   TextBuffer code = new TextBuffer();
 	   code.SetText(country);
 
-	   if (code.MG("AT"))
+	   if (code.EqualsIgnoreCase("AT"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("BE"))
+	   else if (code.EqualsIgnoreCase("BE"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("BG"))
+	   else if (code.EqualsIgnoreCase("BG"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("CY"))
+	   else if (code.EqualsIgnoreCase("CY"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("CZ"))
+	   else if (code.EqualsIgnoreCase("CZ"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("DK"))
+	   else if (code.EqualsIgnoreCase("DK"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("DE"))
+	   else if (code.EqualsIgnoreCase("DE"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("EE"))
+	   else if (code.EqualsIgnoreCase("EE"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("ES"))
+	   else if (code.EqualsIgnoreCase("ES"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("FI"))
+	   else if (code.EqualsIgnoreCase("FI"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("FR"))
+	   else if (code.EqualsIgnoreCase("FR"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("GR"))
+	   else if (code.EqualsIgnoreCase("GR"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("HU"))
+	   else if (code.EqualsIgnoreCase("HU"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("IE"))
+	   else if (code.EqualsIgnoreCase("IE"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("IT"))
+	   else if (code.EqualsIgnoreCase("IT"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("LV"))
+	   else if (code.EqualsIgnoreCase("LV"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("LT"))
+	   else if (code.EqualsIgnoreCase("LT"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("LU"))
+	   else if (code.EqualsIgnoreCase("LU"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("MT"))
+	   else if (code.EqualsIgnoreCase("MT"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("NL"))
+	   else if (code.EqualsIgnoreCase("NL"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("PL"))
+	   else if (code.EqualsIgnoreCase("PL"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("PT"))
+	   else if (code.EqualsIgnoreCase("PT"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("RO"))
+	   else if (code.EqualsIgnoreCase("RO"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("SE"))
+	   else if (code.EqualsIgnoreCase("SE"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("SK"))
+	   else if (code.EqualsIgnoreCase("SK"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("SI"))
+	   else if (code.EqualsIgnoreCase("SI"))
 	   {
 	      return true;
 	   }
-	   else if (code.MG("GB"))
+	   else if (code.EqualsIgnoreCase("GB"))
 	   {
 	      return true;
 	   }
@@ -1267,11 +1267,11 @@ namespace MimeCore
 	      { 
 	         message.Append(severity.q());
 	         message.Append("Error:");
-	         message.P('[');
+	         message.AppendChar('[');
 	         message.Append(code.q());
 	         message.Append("] ");
 	         message.Append(description.q());
-	         message.P('.');
+	         message.AppendChar('.');
 	         if (digest.Length() > 0)
 		 {
 		    digest.Trim();
@@ -1282,7 +1282,7 @@ namespace MimeCore
 		 {
 		    message.Append(" Number of seconds to wait until retry: ");
 		    message.Append(retrySeconds.q());
-		    message.P('.');
+		    message.AppendChar('.');
 		 }
 		 if (location.Length() > 0)
 		 {
@@ -1292,7 +1292,7 @@ namespace MimeCore
 		    {
 		      message.Append(" (Attribute Name: ");
 		      message.Append(attribute.q());
-		      message.P(')');
+		      message.AppendChar(')');
 		    }
 		 }
 		 if (message.Length() > 0)
@@ -1301,7 +1301,7 @@ namespace MimeCore
 		    {
 		       throw new EngineException(527, message.q());
 		    }
-		    this.Warnings.MC(message);
+		    this.Warnings.AppendBuffer(message);
 		 }
 	      }
 	   }

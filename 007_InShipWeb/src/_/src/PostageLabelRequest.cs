@@ -783,12 +783,12 @@ namespace MimeCore {
                 pagePath.Append("]");
                 RequestXml.LT(pagePath.q());
                 image.SetText(RequestXml.Lb());
-                image.n();
+                image.DecodeIfBase64();
                 baseName.SetText(record.Instructions());
                 dot = baseName.LastIndexOf(".");
                 if (dot != -1) {
                     extension.SetText(baseName.q().Substring(dot));
-                    baseName.My(dot);
+                    baseName.KeepFirst(dot);
                 }
                 fileName.SetText(baseName.q());
                 fileName.Append(".page");
@@ -1035,8 +1035,8 @@ namespace MimeCore {
                 cents += ((LicenseChecker) this).FF(item.GetCustomsDuty()) * 100;
                 TextBuffer fraction = new TextBuffer();
                 fraction.SetText(item.GetCustomsDuty());
-                if (fraction.MF('.') > -1) {
-                    fraction.RemoveFirst(fraction.MF('.') + 1);
+                if (fraction.IndexOf('.') > -1) {
+                    fraction.RemoveFirst(fraction.IndexOf('.') + 1);
                     cents += fraction.Length() == 0 ? 0 : ((LicenseChecker) this).FF(fraction.q());
                 }
             }
@@ -1243,7 +1243,7 @@ namespace MimeCore {
             TextBuffer rootPath = new TextBuffer();
             ExportRecord record = (ExportRecord) Errors.Z(0);
             RequestXml.LT("/");
-            rootPath.P('/');
+            rootPath.AppendChar('/');
             rootPath.Append(RequestXml.Lr());
             record.FZ(this.GetXmlText(rootPath.q(), "/Postage"));
             RequestXml.LT("/");
@@ -1251,7 +1251,7 @@ namespace MimeCore {
                 TextBuffer labelImage = new TextBuffer();
                 record.xb(this.GetXmlText(rootPath.q(), "/BarcodeNumber"));
                 labelImage.SetText(this.GetXmlText(rootPath.q(), "/LabelImage"));
-                labelImage.n();
+                labelImage.DecodeIfBase64();
                 int pageCount = 0;
                 if (labelImage.Length() > 0) {
                     int page = 0;
@@ -1271,7 +1271,7 @@ namespace MimeCore {
                     int dot = baseName.LastIndexOf(".");
                     if (dot != -1) {
                         extension.SetText(baseName.q().Substring(dot));
-                        baseName.My(dot);
+                        baseName.KeepFirst(dot);
                     }
                     this.SaveFile(record.Instructions(), labelImage);
                     for (int page = 2; page <= pageCount; page++) {
@@ -1284,7 +1284,7 @@ namespace MimeCore {
                         pagePath.AppendNumber(page);
                         pagePath.Append("Image");
                         labelImage.SetText(this.GetXmlText("", pagePath.q()));
-                        labelImage.n();
+                        labelImage.DecodeIfBase64();
                         this.SaveFile(fileName.q(), labelImage);
                     }
                 }
@@ -1297,24 +1297,24 @@ namespace MimeCore {
                     TextBuffer page4 = new TextBuffer();
                     TextBuffer page5 = new TextBuffer();
                     formImage.SetText(this.GetXmlText(rootPath.q(), "/CN22V2FormImage"));
-                    formImage.n();
+                    formImage.DecodeIfBase64();
                     if (formImage.Length() > 0) {
                         this.instructionsImage.SetText(this.GetXmlText(rootPath.q(), "/CN22V2InstructionsImage"));
-                        this.instructionsImage.n();
+                        this.instructionsImage.DecodeIfBase64();
                     } else {
                         this.instructionsImage.SetText(this.GetXmlText(rootPath.q(), "/CP72V3InstructionsImage"));
-                        this.instructionsImage.n();
+                        this.instructionsImage.DecodeIfBase64();
                     }
                     page1.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page1Image"));
-                    page1.n();
+                    page1.DecodeIfBase64();
                     page2.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page2Image"));
-                    page2.n();
+                    page2.DecodeIfBase64();
                     page3.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page3Image"));
-                    page3.n();
+                    page3.DecodeIfBase64();
                     page4.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page4Image"));
-                    page4.n();
+                    page4.DecodeIfBase64();
                     page5.SetText(this.GetXmlText(rootPath.q(), "/CP72V3Page5Image"));
-                    page5.n();
+                    page5.DecodeIfBase64();
                     if (this.customsFormFile.Length() > 0) {
                         if (formImage.Length() != 0) {
                             this.SaveFile(this.HasFlagMr(), formImage);
@@ -1326,7 +1326,7 @@ namespace MimeCore {
                             int dot = baseName.LastIndexOf(".");
                             if (dot != -1) {
                                 extension.SetText(baseName.q().Substring(dot));
-                                baseName.My(dot);
+                                baseName.KeepFirst(dot);
                             }
                             for (int page = 1; page <= 5; page++) {
                                 fileName.SetText(baseName.q());

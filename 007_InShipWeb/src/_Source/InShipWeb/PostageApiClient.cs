@@ -139,7 +139,7 @@ namespace MimeCore {
 				Lr(Settings.GetStateProvinceCode());
 				r(false, false);
 			}
-			ResponseBuffer.T(base.Fv());
+			ResponseBuffer.AppendBytes(base.Fv());
 			RequestXml.LI(ResponseBuffer.q());
 			this.ThrowOnErrorAt("/Error");
 			OnCompleted();
@@ -159,7 +159,7 @@ namespace MimeCore {
 			if (useQueryMethod) {
 				url.Append("?method=");
 			}
-			else if (!url.MM("/")) {
+			else if (!url.EndsWith("/")) {
 				url.Append("/");
 			}
 			url.Append(method);
@@ -173,7 +173,7 @@ namespace MimeCore {
 			code.SetText(GetXmlText("", codePath));
 			message.SetText(GetXmlText("", messagePath));
 			if (message.Length() > 0) {
-				error.P('[');
+				error.AppendChar('[');
 				error.Append(code.q());
 				error.Append("] ");
 				error.Append(message.q());

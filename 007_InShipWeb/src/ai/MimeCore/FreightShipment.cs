@@ -270,7 +270,7 @@ namespace MimeCore
 				if (j >= 0)
 				{
 					ParcelOptions nx = (ParcelOptions)base.secondaryAddress.Z(j);
-					xml_document.n();
+					xml_document.DecodeIfBase64();
 					nx.WriteLabel(xml_document.GetBytes());
 					
 					if (this.Lv(nx.GetMemo()) > 0)
@@ -318,7 +318,7 @@ namespace MimeCore
 					if (j >= 0)
 					{
 						ParcelOptions nx = (ParcelOptions)base.secondaryAddress.Z(j);
-						xml_document.n();
+						xml_document.DecodeIfBase64();
 						nx.WriteLabel(xml_document.GetBytes());
 						
 						if (this.Lv(nx.GetMemo()) > 0)

@@ -151,7 +151,7 @@ namespace MimeCore
 		{
 			this.requestBuffer.Clear();
 			this.requestBuffer.SetText(URL);
-			this.requestBuffer.n();
+			this.requestBuffer.DecodeIfBase64();
 			return this.requestBuffer.GetBytes();
 		}
 
@@ -201,12 +201,12 @@ namespace MimeCore
             while (i < httpParamCol.H())
             {
                 tempParam = (FilingNote)httpParamCol.Z(i);
-                sb.MI(tempParam.Key());
-                sb.P('=');
-                sb.MI(tempParam.Text());
+                sb.AppendUrlEncoded(tempParam.Key());
+                sb.AppendChar('=');
+                sb.AppendUrlEncoded(tempParam.Text());
                 if (i < (httpParamCol.H() - 1))
                 {
-                    sb.P('&');
+                    sb.AppendChar('&');
                 }
                 i++;
             }
@@ -214,19 +214,19 @@ namespace MimeCore
             if (this.K(this.GetContentType(), "application/x-www-form-urlencoded") == 0)
             {
                 query = new TextBuffer();
-                query.S(this.GetPostData());
-                query.T(sb.GetBytes());
+                query.SetBytes(this.GetPostData());
+                query.AppendBytes(sb.GetBytes());
                 this.SetPostData(query.GetBytes());
             }
             else
             {
                 if (URLString.IndexOf("?") <= 0)
                 {
-                    URLString.P('?');
+                    URLString.AppendChar('?');
                 }
                 else 
                 {
-                    URLString.P('&');
+                    URLString.AppendChar('&');
                 }
                 URLString.Append(sb.q());
             }

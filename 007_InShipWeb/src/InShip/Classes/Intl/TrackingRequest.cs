@@ -115,18 +115,18 @@ namespace MimeCore{
 			
 			if (trackingMode==0 && getTrackingSummary) {
 				url.Append("vis/track/pin/");
-				url.MI(trackingNumber);
+				url.AppendUrlEncoded(trackingNumber);
 				url.Append("/summary");
 				
 			} else if (trackingMode==1){
 				if (getTrackingSummary) {
 					url.Append("vis/track/dnc/");
-					url.MI(trackingNumber);
+					url.AppendUrlEncoded(trackingNumber);
 					url.Append("/summary");
 					
 				} else {
 					url.Append("vis/track/dnc/");
-					url.MI(trackingNumber);
+					url.AppendUrlEncoded(trackingNumber);
 					url.Append("/detail");
 				}
 				
@@ -137,7 +137,7 @@ namespace MimeCore{
 				url.Append("&mailingDateTo=");
 				url.Append(mailingDateTo.q());
 				url.Append("&referenceNumber=");
-				url.MI(trackingNumber);
+				url.AppendUrlEncoded(trackingNumber);
 				
 				if (((LicenseChecker)this).Lv(customerNumber.q())>0) {
 					url.Append("&customerNumber=");
@@ -151,7 +151,7 @@ namespace MimeCore{
 				
 			} else{
 				url.Append("vis/track/pin/");
-				url.MI(trackingNumber);
+				url.AppendUrlEncoded(trackingNumber);
 				url.Append("/detail");
 			}
 			
@@ -178,7 +178,7 @@ namespace MimeCore{
 			}
 			image.SetText(base.Fv("/delivery-confirmation-certificate/image"));
 
-			image.n();
+			image.DecodeIfBase64();
 			
 			Mv(fileName,image);
 		} // FetchDeliveryCertificate

@@ -167,7 +167,7 @@ namespace MimeCore
         public void ThrowOnErrorAt(string value)
         {
             ImageData.SetText(value);
-            ImageData.n();
+            ImageData.DecodeIfBase64();
         }
 
 
@@ -284,7 +284,7 @@ namespace MimeCore
             RequestXml.LT("/");
 
             //Build XPath to data
-            path.P('/');
+            path.AppendChar('/');
             path.Append(RequestXml.Lr());
 
             //Parse "ToAddress" data
@@ -347,17 +347,17 @@ namespace MimeCore
                     throw new EngineException(528, "Invalid ShipDate specified.  Please use the format \"yyyyMMdd\".");
                 }
 
-                digits.F(today.SubstringFrom(0), 2);
+                digits.SetLimited(today.SubstringFrom(0), 2);
                 int TodayMonth = digits.ToInt();
-                digits.F(today.SubstringFrom(2), 2);
+                digits.SetLimited(today.SubstringFrom(2), 2);
                 int TodayDay = digits.ToInt();
-                digits.F(today.SubstringFrom(4), 4);
+                digits.SetLimited(today.SubstringFrom(4), 4);
                 int TodayYear = digits.ToInt();
-                digits.F(ship.SubstringFrom(0), 4);
+                digits.SetLimited(ship.SubstringFrom(0), 4);
                 int ShipYear = digits.ToInt();
-                digits.F(ship.SubstringFrom(4), 2);
+                digits.SetLimited(ship.SubstringFrom(4), 2);
                 int ShipMonth = digits.ToInt();
-                digits.F(ship.SubstringFrom(6), 2);
+                digits.SetLimited(ship.SubstringFrom(6), 2);
                 int ShipDay = digits.ToInt();
 
    	            //Check for valid month and day

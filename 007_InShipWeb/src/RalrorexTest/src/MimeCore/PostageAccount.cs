@@ -275,13 +275,13 @@ namespace MimeCore
 	        System.Random random = new System.Random((int) NextSequence());
 
 	        AppendHex(id, random.Next(2147483647), 4);
-	        id.P('-');
+	        id.AppendChar('-');
 	        AppendHex(id, random.Next(32767), 2);
-	        id.P('-');
+	        id.AppendChar('-');
 	        AppendHex(id, random.Next(32767), 2);
-	        id.P('-');
+	        id.AppendChar('-');
 	        AppendHex(id, random.Next(32767), 2);
-	        id.P('-');
+	        id.AppendChar('-');
 	        AppendHex(id, random.Next(32767), 2);
 	        AppendHex(id, random.Next(2147483647), 4);
 
@@ -293,8 +293,8 @@ namespace MimeCore
         {
 	        for (int i=0;i<count;i++, value >>= 8)
 	        {
-		        buffer.P(HexDigits[(value >> 4) & 15]);
-		        buffer.P(HexDigits[value & 15]);
+		        buffer.AppendChar(HexDigits[(value >> 4) & 15]);
+		        buffer.AppendChar(HexDigits[value & 15]);
 	        }
 
 	        return 0;

@@ -363,7 +363,7 @@ namespace MimeCore
 			WriteRequestFooter(writer, "TimeInTransitRequest");
 			TextBuffer serverUrl = new TextBuffer();
 			serverUrl.SetText(Credentials.GetCookiePath());
-			if (!serverUrl.MO("TimeInTransit"))
+			if (!serverUrl.ContainsIgnoreCase("TimeInTransit"))
 				throw new EngineException(102, "Invalid server URL.");
 
 			ProcessRequest(writer.q());

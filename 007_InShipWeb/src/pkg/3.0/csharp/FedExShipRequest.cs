@@ -394,10 +394,10 @@ namespace MimeCore {
 			TextBuffer a = new TextBuffer();
 			a.SetText(value);
 			lengthUnit.SetText(a.q());
-			if(a.MG("IN")){
+			if(a.EqualsIgnoreCase("IN")){
 				weightUnit.SetText("LB");
 				volumeUnit.SetText("CUBIC_FT");
-			}else if(a.MG("CM")){
+			}else if(a.EqualsIgnoreCase("CM")){
 				weightUnit.SetText("KG");
 				volumeUnit.SetText("CUBIC_M");
 			}
@@ -407,10 +407,10 @@ namespace MimeCore {
 			TextBuffer a = new TextBuffer();
 			a.SetText(value);
 			weightUnit.SetText(a.q());
-			if(a.MG("LB")){
+			if(a.EqualsIgnoreCase("LB")){
 				lengthUnit.SetText("IN");
 				volumeUnit.SetText("CUBIC_FT");
-			}else if(a.MG("KG")){
+			}else if(a.EqualsIgnoreCase("KG")){
 				lengthUnit.SetText("CM");
 				volumeUnit.SetText("CUBIC_M");
 			}
@@ -420,10 +420,10 @@ namespace MimeCore {
 			TextBuffer a = new TextBuffer();
 			a.SetText(value);
 			volumeUnit.SetText(a.q());
-			if(a.MG("CUBIC_FT")){
+			if(a.EqualsIgnoreCase("CUBIC_FT")){
 				weightUnit.SetText("LB");
 				lengthUnit.SetText("IN");
-			}else if(a.MG("CUBIC_M")){
+			}else if(a.EqualsIgnoreCase("CUBIC_M")){
 				weightUnit.SetText("KG");
 				lengthUnit.SetText("CM");
 			}
@@ -1003,7 +1003,7 @@ namespace MimeCore {
 			{
 				if(message.Length()>0)
 					message.Append(": ");
-				message.P('[');  
+				message.AppendChar('[');  
 				message.Append(code.q());
 				message.Append("] ");
 				message.Append(text.q());
@@ -1045,7 +1045,7 @@ namespace MimeCore {
 					if(this.I(ctx.q(),"SUCCESS")!=0 && (severityShortMsg.Length()>0 || message.Length()>0 || ctx.Length()>0)) {
 						notices.Append(ctx.q());
 						notices.Append(": ");
-						notices.P('[');  
+						notices.AppendChar('[');  
 						notices.Append(severityShortMsg.q());
 						notices.Append("] ");
 						notices.Append(message.q());
@@ -1063,8 +1063,8 @@ namespace MimeCore {
 
 			if(!warning && severity.Length() > 0){
 				if(this.I(severity.q(),"WARNING") ==0 || this.I(severity.q(),"NOTE") ==0){
-					resultBuffer.MC(notices);
-					notificationText.MC(notices);
+					resultBuffer.AppendBuffer(notices);
+					notificationText.AppendBuffer(notices);
 					if(notificationText.Length()>0){
 						OnNotificationText(notificationText.q());
 					}
@@ -1079,11 +1079,11 @@ namespace MimeCore {
 
 		public void ComputeDayOfWeek(TextBuffer result, TextBuffer date, TextBuffer days){
 			TextBuffer W = new TextBuffer();
-			W.F(date.SubstringFrom(0),4);
+			W.SetLimited(date.SubstringFrom(0),4);
 			int Year = W.ToInt();
-			W.F(date.SubstringFrom(5),2);
+			W.SetLimited(date.SubstringFrom(5),2);
 			int Month = W.ToInt();
-			W.F(date.SubstringFrom(8),2);
+			W.SetLimited(date.SubstringFrom(8),2);
 			int Day = W.ToInt();
 
 			int addDays = CountryCodeLookup(days.q());
@@ -1131,11 +1131,11 @@ namespace MimeCore {
 		{
 			// calculate the year, month, and day
 			TextBuffer W = new TextBuffer();
-			W.F(date.SubstringFrom(0),4);
+			W.SetLimited(date.SubstringFrom(0),4);
 			int Year = W.ToInt();
-			W.F(date.SubstringFrom(5),2);
+			W.SetLimited(date.SubstringFrom(5),2);
 			int Month = W.ToInt();
-			W.F(date.SubstringFrom(8),2);
+			W.SetLimited(date.SubstringFrom(8),2);
 			int Day = W.ToInt();
 
 			int addDays = CountryCodeLookup(days.q());
@@ -1189,11 +1189,11 @@ namespace MimeCore {
 		public void ComputeDaysBetween(TextBuffer result, TextBuffer start, TextBuffer finish)
 		{
 			TextBuffer W = new TextBuffer();
-			W.F(start.SubstringFrom(0),4);
+			W.SetLimited(start.SubstringFrom(0),4);
 			int Year = W.ToInt();
-			W.F(start.SubstringFrom(5),2);
+			W.SetLimited(start.SubstringFrom(5),2);
 			int Month = W.ToInt();
-			W.F(start.SubstringFrom(8),2);
+			W.SetLimited(start.SubstringFrom(8),2);
 			int LateDay = W.ToInt();
 
 			int Hour;
@@ -1202,13 +1202,13 @@ namespace MimeCore {
 			bool LTime = start.Length() > 11;
 
 			if (LTime) {
-				W.F(start.SubstringFrom(11),2);
+				W.SetLimited(start.SubstringFrom(11),2);
 				Hour = W.ToInt();
 
-				W.F(start.SubstringFrom(14),2);
+				W.SetLimited(start.SubstringFrom(14),2);
 				Minute = W.ToInt();
 
-				W.F(start.SubstringFrom(17),2);
+				W.SetLimited(start.SubstringFrom(17),2);
 				Seconds = W.ToInt();
 			} 
 			else 
@@ -1218,11 +1218,11 @@ namespace MimeCore {
 				Seconds = 0;
 			}
 
-			W.F(finish.SubstringFrom(0),4);
+			W.SetLimited(finish.SubstringFrom(0),4);
 			int year = W.ToInt();
-			W.F(finish.SubstringFrom(5),2);
+			W.SetLimited(finish.SubstringFrom(5),2);
 			int month = W.ToInt();
-			W.F(finish.SubstringFrom(8),2);
+			W.SetLimited(finish.SubstringFrom(8),2);
 			int endDay = W.ToInt();
 
 
@@ -1232,13 +1232,13 @@ namespace MimeCore {
 			bool endTime = finish.Length() > 11;
 
 			if (endTime) {
-				W.F(finish.SubstringFrom(11),2);
+				W.SetLimited(finish.SubstringFrom(11),2);
 				endHour =W.ToInt();
 
-				W.F(finish.SubstringFrom(14),2);
+				W.SetLimited(finish.SubstringFrom(14),2);
 				endMinute = W.ToInt();
 
-				W.F(finish.SubstringFrom(17),2);
+				W.SetLimited(finish.SubstringFrom(17),2);
 				endSeconds = W.ToInt();
 			} 
 			else
@@ -1299,18 +1299,18 @@ namespace MimeCore {
 				return 0;
 			}
 			TextBuffer num = new TextBuffer();
-			int num2 = spot.MF('.');
+			int num2 = spot.IndexOf('.');
 			if (num2 < 0)
 			{
 				num.Append("000");
 			}
 			else
 			{
-				num.F(spot.q(),num2);
+				num.SetLimited(spot.q(),num2);
 				int num3 = spot.Length() - num2 - 1;
 				if (num3 >= 3)
 				{
-					num.L(spot.SubstringFrom(num2 + 1),3);
+					num.AppendLimited(spot.SubstringFrom(num2 + 1),3);
 				}
 				else
 				{
@@ -1328,7 +1328,7 @@ namespace MimeCore {
 		{
 			TextBuffer spot = new TextBuffer();
 			spot.SetText(avi.Lb());
-			spot.n();
+			spot.DecodeIfBase64();
 			Mv(fileName,spot);
 		}
 
