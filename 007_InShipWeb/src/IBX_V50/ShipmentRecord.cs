@@ -1,6 +1,6 @@
 using System;
 
-// ShipmentRecord, split out of IBX_V50gen.cs (whose Ez routers stay out of the build) so that FedExAccount and the FedEx
+// ShipmentRecord, split out of CarrierRouter.cs (whose Ez routers stay out of the build) so that FedExAccount and the FedEx
 // engines that hold it compile.
 namespace MimeCore
 {
