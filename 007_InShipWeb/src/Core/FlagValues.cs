@@ -99,7 +99,7 @@ namespace MimeCore {
     public void Ew(string url) { Send("GET", url, null); }
 
     // the reply
-    public string FM() { return TextHelper.Mv(response); }
+    public string FM() { return TextHelper.BytesToString(response); }
     public byte[] Fv() { return response; }
 
     protected internal void Send(string method, string url, byte[] body) {

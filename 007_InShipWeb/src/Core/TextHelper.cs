@@ -5,45 +5,42 @@ namespace MimeCore {
   using System.Text;
 
   internal static class TextHelper {
-    public static string S(string value) { return value ?? ""; }
+    public static string NullToEmpty(string value) { return value ?? ""; }
     // bytes of a reply or request as text
-    public static string Mv(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
-    public static string My(byte[] data) { return Mv(data); }
-    public static string BytesToString(byte[] data) { return Mv(data); }
+    public static string BytesToString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
     // characters start .. end-1 of value
-    public static string y(string value, int start, int end) {
+    public static string Slice(string value, int start, int end) {
       value = value ?? "";
       if (start >= value.Length || end <= start) return "";
       if (end > value.Length) end = value.Length;
       return value.Substring(start, end - start);
     }
     // characters from start to the end of value
-    public static string j(string value, int start) { return y(value, start, (value ?? "").Length); }
+    public static string SubstringFrom(string value, int start) { return Slice(value, start, (value ?? "").Length); }
     // case-insensitive equality
-    public static bool A(string a, string b) { return string.Equals(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase); }
-    public static bool MP(string value) { return string.IsNullOrEmpty(value); }
+    public static bool EqualsIgnoreCase(string a, string b) { return string.Equals(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase); }
+    public static bool IsNullOrEmpty(string value) { return string.IsNullOrEmpty(value); }
     // count bytes of data from offset
-    public static byte[] E(byte[] data, int offset, int count) { byte[] part = new byte[count]; Array.Copy(data, offset, part, 0, count); return part; }
-    public static string ME(byte[] data) { return Convert.ToBase64String(data ?? new byte[0]); }
-    public static byte[] MG(string base64) {
+    public static byte[] CopyRange(byte[] data, int offset, int count) { byte[] part = new byte[count]; Array.Copy(data, offset, part, 0, count); return part; }
+    public static string ToBase64(byte[] data) { return Convert.ToBase64String(data ?? new byte[0]); }
+    public static byte[] FromBase64(string base64) {
       try { return Convert.FromBase64String(base64 ?? ""); }
       catch (FormatException ex) { throw new EngineException(ex, 160, "Invalid base64 data: " + ex.Message); }
     }
-    public static string MK(int value) { return value.ToString("X"); }
-    public static byte[] Md(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
-    public static byte[] w(string text, string charset) {
+    public static string ToHex(int value) { return value.ToString("X"); }
+    public static byte[] GetBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
+    public static byte[] GetBytes(string text, string charset) {
       try { return Encoding.GetEncoding(string.IsNullOrEmpty(charset) ? "UTF-8" : charset).GetBytes(text ?? ""); }
       catch (ArgumentException) { return Encoding.UTF8.GetBytes(text ?? ""); }
     }
     // a copy of data (never null)
-    public static byte[] w(byte[] data) { return data == null ? new byte[0] : (byte[])data.Clone(); }
-    public static string u(int mode, string value) { return O(mode, value); }
+    public static byte[] CopyBytes(byte[] data) { return data == null ? new byte[0] : (byte[])data.Clone(); }
     // a new unique id
-    public static string y() { return Guid.NewGuid().ToString(); }
+    public static string NewId() { return Guid.NewGuid().ToString(); }
     // characters start .. end-1 of collected text
-    public static string v(RequestBuilder text, int start, int end) { return y(text == null ? "" : text.K(), start, end); }
+    public static string Slice(RequestBuilder text, int start, int end) { return Slice(text == null ? "" : text.K(), start, end); }
     // encode text
-    public static string O(int mode, string value) {
+    public static string Encode(int mode, string value) {
       value = value ?? "";
       switch (mode) {
         case 1: return Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
@@ -53,7 +50,7 @@ namespace MimeCore {
       }
     }
     // decode text
-    public static string x(int mode, string value) {
+    public static string Decode(int mode, string value) {
       value = value ?? "";
       try {
         switch (mode) {

@@ -140,7 +140,7 @@ namespace MimeCore {
       try {
         string target = remoteHost + ":" + aav;
         StringBuilder request = new StringBuilder("CONNECT " + target + " HTTP/1.1\r\nHost: " + target + "\r\n");
-        if (pr.MG().Length > 0) request.Append("Proxy-Authorization: Basic " + TextHelper.u(1, pr.MG() + ":" + pr.P()) + "\r\n");
+        if (pr.MG().Length > 0) request.Append("Proxy-Authorization: Basic " + TextHelper.Encode(1, pr.MG() + ":" + pr.P()) + "\r\n");
         request.Append("\r\n");
         WriteRaw(Encoding.ASCII.GetBytes(request.ToString()), 0, request.Length);
         string status = ReadLine();
@@ -198,13 +198,13 @@ namespace MimeCore {
       WriteRaw(data, offset, count);
       bytesSent += count;
       if (mode == 2) { aat += count; q(0, aat, data, offset, count); }
-      else RaiseBytes(0, TextHelper.E(data, offset, count));
+      else RaiseBytes(0, TextHelper.CopyRange(data, offset, count));
     }
     private void WriteRaw(byte[] data, int offset, int count) {
       try { stream.Write(data, offset, count); }
       catch (IOException ex) { Close(); throw new EngineException(ex, 102, "Cannot send data: " + ex.Message); }
     }
-    public void q(int direction, long count, byte[] data, int offset, int length) { RaiseData(direction, count, TextHelper.E(data, offset, length)); }
+    public void q(int direction, long count, byte[] data, int offset, int length) { RaiseData(direction, count, TextHelper.CopyRange(data, offset, length)); }
     // bytes still to come from the upload stream or attached file
     public long EZ() {
       if (aan != null) return aan.CanSeek ? aan.Length - aan.Position : 0;

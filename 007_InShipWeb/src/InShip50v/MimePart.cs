@@ -100,8 +100,8 @@ namespace MimeCore
 			int index = value.IndexOf(";");
 			if (index > 0) 
 			{
-				this.ContentDisposition = TextHelper.y(value, 0, index);
-				this.ParseDispositionParams(TextHelper.j(value, index + 1));
+				this.ContentDisposition = TextHelper.Slice(value, 0, index);
+				this.ParseDispositionParams(TextHelper.SubstringFrom(value, index + 1));
 			}
 			else 
 			{
@@ -189,8 +189,8 @@ namespace MimeCore
 			int index = value.IndexOf(";");
 			if (index > 0) 
 			{
-				ContentType = TextHelper.y(value, 0, index);
-				this.ParseContentType(TextHelper.j(value, index + 1));
+				ContentType = TextHelper.Slice(value, 0, index);
+				this.ParseContentType(TextHelper.SubstringFrom(value, index + 1));
 			}
 			else 
 			{
@@ -250,7 +250,7 @@ namespace MimeCore
 			EncodingIndex = -1;  
 			for (int i = 0; i < MimePart.TransferEncodings.Length; i++) 
 			{
-				if (TextHelper.A(MimePart.TransferEncodings[i], value)) 
+				if (TextHelper.EqualsIgnoreCase(MimePart.TransferEncodings[i], value)) 
 				{
 					EncodingIndex = i;
 					return;
@@ -273,7 +273,7 @@ namespace MimeCore
 			{
 				try 
 				{
-					string extension = TextHelper.j(value, dot + 1).ToLower();
+					string extension = TextHelper.SubstringFrom(value, dot + 1).ToLower();
 					string[] entry;
 					if ((entry = (string[])CollectionUtil.O(ExtensionTypes, extension)) != null) 
 					{
@@ -459,7 +459,7 @@ namespace MimeCore
 			{
 				owner.WritePart(this, asText);
 				ContentLoaded = true;  
-				if (TextHelper.MP(this.Charset)) 
+				if (TextHelper.IsNullOrEmpty(this.Charset)) 
 				{
 					this.Charset = owner.b();
 				}
@@ -607,7 +607,7 @@ namespace MimeCore
 		}
 		public override string r() 
 		{
-			if (TextHelper.MP(this.Charset) && this.IsStreamed()) 
+			if (TextHelper.IsNullOrEmpty(this.Charset) && this.IsStreamed()) 
 			{
 				byte[] bytes = this.GetContent();
 				if (bytes != null && bytes.Length > 0) 

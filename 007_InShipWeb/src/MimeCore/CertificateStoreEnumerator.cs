@@ -24,7 +24,7 @@ internal sealed class CertificateStoreEnumerator : LicenseChecker {
 	private string lastError = "";
 	private string cryptoProvider = "Microsoft Base Cryptographic Provider v1.0";
 	private bool replaceKey = false;
-	private byte[] storeName = TextHelper.Md("MY");
+	private byte[] storeName = TextHelper.GetBytes("MY");
 	private string[] certificateOutputFormat = new String[]{""};
 	private StringWriter output = null;
 	private IRequestBuilder requestBuilder = null;
@@ -58,7 +58,7 @@ internal sealed class CertificateStoreEnumerator : LicenseChecker {
 	}
 
 	internal void SetStoreNameRange(Byte[] value, int offset, int length) {
-		storeName = TextHelper.E(value, offset, length);
+		storeName = TextHelper.CopyRange(value, offset, length);
 	}
 
 	internal Byte[] GetStoreName() {
@@ -112,7 +112,7 @@ internal sealed class CertificateStoreEnumerator : LicenseChecker {
 		if (value == null) {
 			value = "";
 		}
-		keyContainer = TextHelper.O(8, value);
+		keyContainer = TextHelper.Encode(8, value);
 	}
 
 	internal void SetSignatureAlgorithm(string value) {
@@ -201,7 +201,7 @@ internal sealed class CertificateStoreEnumerator : LicenseChecker {
 		keyType = 1;
 		SetCertificate((CertificateData)null);
 		this.storeType = 0;
-		storeName = TextHelper.Md("MY");
+		storeName = TextHelper.GetBytes("MY");
 		storePassword = "";
 		issuer = "";
 		subject = "";
@@ -311,7 +311,7 @@ internal sealed class CertificateStoreEnumerator : LicenseChecker {
 			string[] storeNames = new String[]{"Root", "CA"};
 			for (int i = 0; i < storeNames.Length; i++) {
 				string name = storeNames[i];
-				finder.v(0, TextHelper.Md(name), string.Empty);
+				finder.v(0, TextHelper.GetBytes(name), string.Empty);
 				try {
 					MatchedCertificate subjectMatch = finder.n(root.FO(), LicenseChecker.mj);
 					if (subjectMatch != null && !string.IsNullOrEmpty(subjectMatch.FE()) && CertificateNameMatcher.v(root.LZ(), subjectMatch.Ln())) {

@@ -89,8 +89,8 @@ internal sealed class DomNode : MimeEntity {
 			predicate = "";
 			if ((start = segment.IndexOf("[")) > -1) {
 				end = segment.IndexOf("]", start);
-				predicate = TextHelper.y(segment, start+1, end).Trim();
-				segment = TextHelper.y(segment, 0, start).Trim();
+				predicate = TextHelper.Slice(segment, start+1, end).Trim();
+				segment = TextHelper.Slice(segment, 0, start).Trim();
 			}
 			if (predicate.Length > 0 && this.firstChild != null) {
 				if (IsNumeric(predicate)) {
@@ -120,7 +120,7 @@ internal sealed class DomNode : MimeEntity {
 				} else if (predicate.StartsWith("last()")) {
 					end = 0;
 					if ((start = predicate.IndexOf("-")) > -1) {
-						offsetText = TextHelper.j(predicate, start+1).Trim();
+						offsetText = TextHelper.SubstringFrom(predicate, start+1).Trim();
 						if (IsNumeric(offsetText)) {
 							end = ParseNumber(offsetText);
 						} else {
@@ -168,7 +168,7 @@ internal sealed class DomNode : MimeEntity {
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public bool MatchesName(string name) {
 		if (name.Length == 0 || name.Equals("*")) return true;
-		return TextHelper.A(this.name, name);
+		return TextHelper.EqualsIgnoreCase(this.name, name);
 	}
 
 	[MethodImpl(MethodImplOptions.Synchronized)]

@@ -208,10 +208,10 @@ namespace MimeCore {
                 equalsIndex = entry.IndexOf("=");
                 colonIndex = entry.IndexOf(":");
                 if (equalsIndex < 0 && colonIndex > -1 && !proxyScheme.Equals("socks")) {
-                    return TextHelper.y(entry, 0, colonIndex);
+                    return TextHelper.Slice(entry, 0, colonIndex);
                 }
                 if (colonIndex > -1 && entry.StartsWith(proxyScheme + "=")) {
-                    return TextHelper.y(entry, equalsIndex + 1, colonIndex);
+                    return TextHelper.Slice(entry, equalsIndex + 1, colonIndex);
                 }
             }
             return "";
@@ -231,7 +231,7 @@ namespace MimeCore {
                 equalsIndex = entry.IndexOf("=");
                 colonIndex = entry.IndexOf(":");
                 if (colonIndex > -1 && (equalsIndex < 0 && !proxyScheme.Equals("socks") || entry.StartsWith(proxyScheme + "="))) {
-                    return int.Parse(TextHelper.j(entry, colonIndex + 1));
+                    return int.Parse(TextHelper.SubstringFrom(entry, colonIndex + 1));
                 }
             }
             return result;
@@ -251,8 +251,8 @@ namespace MimeCore {
             if (host.Length == 0) {
                 throw new EngineException(152, "No server specified in URL.");
             }
-            if (!TextHelper.A(scheme, this.httpScheme)) {
-                if (!TextHelper.A(scheme, this.httpsScheme)) {
+            if (!TextHelper.EqualsIgnoreCase(scheme, this.httpScheme)) {
+                if (!TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme)) {
                     throw new EngineException(153, "Specified URLScheme (" + scheme + ") is invalid.");
                 }
                 if (!sf) {
@@ -262,7 +262,7 @@ namespace MimeCore {
             if (proxySettings.IsEnabled()) {
                 this.ApplyProxy(scheme);
             }
-            if (proxySettings.GetHost().Length > 0 && proxySettings.GetEffectiveMode(TextHelper.A(scheme, this.httpsScheme)) != 3) {
+            if (proxySettings.GetHost().Length > 0 && proxySettings.GetEffectiveMode(TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme)) != 3) {
                 pr.Mx(0);
                 this.EE(proxySettings.GetHost());
                 this.EL(proxySettings.GetPort());
@@ -271,16 +271,16 @@ namespace MimeCore {
                 this.EE(host);
                 this.EL(port);
             }
-            if (TextHelper.A(scheme, this.httpScheme)) {
+            if (TextHelper.EqualsIgnoreCase(scheme, this.httpScheme)) {
                 this.MI(3);
-            } else if (sf && TextHelper.A(scheme, this.httpsScheme)) {
+            } else if (sf && TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme)) {
                 this.MI(1);
             }
             else {
                 throw new EngineException(153, "Specified URLScheme is invalid.");
             }
             if (proxySettings.GetHost().Length > 0) {
-                int mode = proxySettings.GetEffectiveMode(TextHelper.A(scheme, this.httpsScheme));
+                int mode = proxySettings.GetEffectiveMode(TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme));
                 switch (mode) {
                     case 1:
                         this.MI(1);
@@ -340,8 +340,8 @@ namespace MimeCore {
                 }
                 builder.A(" HTTP/" + httpVersion + "\r\n");
             }
-            string hostPrefix = this.otherHeaders.Length > 4 ? TextHelper.y(this.otherHeaders, 0, 5) : "";
-            if (!(TextHelper.A(hostPrefix, "host:") || absoluteUri)) {
+            string hostPrefix = this.otherHeaders.Length > 4 ? TextHelper.Slice(this.otherHeaders, 0, 5) : "";
+            if (!(TextHelper.EqualsIgnoreCase(hostPrefix, "host:") || absoluteUri)) {
                 builder.A("Host: " + host);
                 if (!defaultPortUsed) {
                     builder.A(":" + port);
@@ -650,7 +650,7 @@ namespace MimeCore {
                 transferredHeaders.v();
                 foreach (string key in response.Headers.Keys) {
                     foreach (string value in response.Headers.GetValues(key)) {
-                        transferredHeaders.w(TextHelper.w(key + ": " + value + "\r\n", HeaderCodec.H()));
+                        transferredHeaders.w(TextHelper.GetBytes(key + ": " + value + "\r\n", HeaderCodec.H()));
                         this.ProcessHeader(key, value);
                     }
                 }
@@ -681,7 +681,7 @@ namespace MimeCore {
                                 if (read > 0){
                                     transferredData.L(buffer, 0, read);
                                 }
-                                this.RaiseData(1, bytesReceived, TextHelper.E(buffer, 0, read));
+                                this.RaiseData(1, bytesReceived, TextHelper.CopyRange(buffer, 0, read));
                             }
                             else if (receiveMode == 2) {
                                 try {
@@ -822,7 +822,7 @@ namespace MimeCore {
                 }
                 while ((read = source.L(buffer, 0, buffer.Length)) > 0){
                     if (useChunked) {
-                        base.I((TextHelper.MK(read) + "\r\n"), 1);
+                        base.I((TextHelper.ToHex(read) + "\r\n"), 1);
                     }
                     this.L(buffer, 0, read, 2);
                     if (useChunked) {
@@ -864,7 +864,7 @@ namespace MimeCore {
                 Tokenizer tokens = new Tokenizer(line);
                 tokens.K();
                 string code = tokens.K();
-                return TextHelper.j(line, line.IndexOf(code) + code.Length + 1);
+                return TextHelper.SubstringFrom(line, line.IndexOf(code) + code.Length + 1);
             }
             catch(Exception) {
                 return "";
@@ -902,7 +902,7 @@ namespace MimeCore {
                     }
                     ((ITimeoutSettings)this).MA();
                 }
-                if (error != null && TextHelper.MP(this.statusLine)) {
+                if (error != null && TextHelper.IsNullOrEmpty(this.statusLine)) {
                     throw new EngineException(error);
                 }
                 this.CheckResponseStatus();
@@ -944,7 +944,7 @@ namespace MimeCore {
                     }
                     aan = null;
                 }
-                message = "HTTP protocol error. " + TextHelper.j(this.statusLine, this.statusLine.IndexOf(' ') + 1) + ".";
+                message = "HTTP protocol error. " + TextHelper.SubstringFrom(this.statusLine, this.statusLine.IndexOf(' ') + 1) + ".";
                 throw new EngineException(151, message);
             }
         }
@@ -1065,7 +1065,7 @@ namespace MimeCore {
                 if (end == -1) {
                     end = value.Length;
                 }
-                this.responseContentType = TextHelper.y(value, 0, end);
+                this.responseContentType = TextHelper.Slice(value, 0, end);
             }
             else if (name.StartsWith("set-cookie")) {
                 Cookie cookie = Cookie.Parse(value);
@@ -1079,7 +1079,7 @@ namespace MimeCore {
                 case 1:
                     if (data.Length > 0) {
                         transferredHeaders.w(data).MG(LicenseChecker.mm);
-                        string line = TextHelper.My(data);
+                        string line = TextHelper.BytesToString(data);
                         string headerName = MimeHelper.EP(line);
                         string headerValue = MimeHelper.Ew(line);
                         this.ProcessHeader(headerName, headerValue);
@@ -1139,10 +1139,10 @@ namespace MimeCore {
                     if (bodyState == 2 && lineMode) {
                         if (data.Length > 0) {
                             try {
-                                string sizeLine = TextHelper.My(data).Trim();
+                                string sizeLine = TextHelper.BytesToString(data).Trim();
                                 int semicolon = sizeLine.IndexOf(";");
                                 if (semicolon > 0) {
-                                    sizeLine = TextHelper.y(sizeLine, 0, semicolon);
+                                    sizeLine = TextHelper.Slice(sizeLine, 0, semicolon);
                                 }
                                 remainingLength = this.ParseLength(sizeLine, 16);
                                 if (remainingLength == 0) {
@@ -1166,7 +1166,7 @@ namespace MimeCore {
                     else if (bodyState == 4) {
                         if (data.Length > 0) {
                             transferredHeaders.w(data).MG(LicenseChecker.mm);
-                            string trailerLine = TextHelper.My(data);
+                            string trailerLine = TextHelper.BytesToString(data);
                             string trailerName = MimeHelper.EP(trailerLine);
                             string trailerValue = MimeHelper.Ew(trailerLine);
                             if (redirectLocation.Length == 0) {
@@ -1252,7 +1252,7 @@ namespace MimeCore {
                                         pos++;
                                     }
                                     gzipHeaderDone = true;
-                                    data = TextHelper.E(header, pos, header.Length - pos);
+                                    data = TextHelper.CopyRange(header, pos, header.Length - pos);
                                     length = data.Length;
                                     gzipHeader.v();
                                 }
@@ -1406,7 +1406,7 @@ namespace MimeCore {
                         }
                         ;
                         this.ParseUrl(redirectLocation, schemeOut, hostOut, pathOut, userOut, passwordOut, portOut, true);
-                        follow = TextHelper.A(scheme, schemeOut[0]);
+                        follow = TextHelper.EqualsIgnoreCase(scheme, schemeOut[0]);
                         break;
                     default:
                         follow = false;
@@ -1453,7 +1453,7 @@ namespace MimeCore {
                                     this.w(null);
                                 }
                                 HeaderEntry proxyConnection = MimeHelper.H(responseHeaderList, "Proxy-Connection");
-                                closeConnection[0] = proxyConnection != null && TextHelper.A(proxyConnection.S(), "close");
+                                closeConnection[0] = proxyConnection != null && TextHelper.EqualsIgnoreCase(proxyConnection.S(), "close");
                             }
                             else {
                                 if (!(authorization.Length != 0 && authChallenge.Length == 0)) {
@@ -1538,7 +1538,7 @@ namespace MimeCore {
                         bool keepOpen = keepAlive;
                         if (keepOpen) {
                             HeaderEntry connection = MimeHelper.H(responseHeaderList, "Connection");
-                            keepOpen = connection == null || !TextHelper.A(connection.S(), "close");
+                            keepOpen = connection == null || !TextHelper.EqualsIgnoreCase(connection.S(), "close");
                         }
                         bool[] closeConnection = new bool[1] { !keepOpen };
                         bool retry = false;
@@ -1662,7 +1662,7 @@ namespace MimeCore {
                 url = newUrl;
                 this.ParseUrl(newUrl, schemeOut, hostOut, pathOut, userOut, passwordOut, portOut, redirect);
                 path = pathOut[0];
-                if (!(TextHelper.A(scheme, schemeOut[0]) && TextHelper.A(host, hostOut[0]) && port == portOut[0])) {
+                if (!(TextHelper.EqualsIgnoreCase(scheme, schemeOut[0]) && TextHelper.EqualsIgnoreCase(host, hostOut[0]) && port == portOut[0])) {
                     this.r(false, false);
                 }
                 if (schemeOut[0].Length > 0) {
@@ -1684,7 +1684,7 @@ namespace MimeCore {
                     password = passwordOut[0];
                 }
                 if (!redirect) {
-                    if (port != oldPort || !TextHelper.A(host, oldHost)) {
+                    if (port != oldPort || !TextHelper.EqualsIgnoreCase(host, oldHost)) {
                         this.RemoveExpiredCookies();
                     }
                 }
@@ -1697,27 +1697,27 @@ namespace MimeCore {
             string bracketHost = null;
             int index = address.IndexOf("[");
             if (index > -1) {
-                string prefix = TextHelper.y(address, 0, index).Trim();
+                string prefix = TextHelper.Slice(address, 0, index).Trim();
                 if (prefix.EndsWith("://") || prefix.Length == 0) {
                     int close = address.IndexOf("]", index);
-                    bracketHost = TextHelper.y(address, index, close + 1);
-                    address = TextHelper.y(address, 0, index) + TextHelper.j(address, close + 1);
+                    bracketHost = TextHelper.Slice(address, index, close + 1);
+                    address = TextHelper.Slice(address, 0, index) + TextHelper.SubstringFrom(address, close + 1);
                 }
             }
             index = address.IndexOf("?");
             if (index > -1) {
-                query = TextHelper.j(address, index + 1);
-                address = TextHelper.y(address, 0, index);
+                query = TextHelper.SubstringFrom(address, index + 1);
+                address = TextHelper.Slice(address, 0, index);
             }
             index = address.IndexOf("://");
             if (index > -1) {
-                string parsedScheme = schemeOut[0] = TextHelper.y(address, 0, index);
-                if (TextHelper.A(parsedScheme, this.httpScheme)) {
+                string parsedScheme = schemeOut[0] = TextHelper.Slice(address, 0, index);
+                if (TextHelper.EqualsIgnoreCase(parsedScheme, this.httpScheme)) {
                     portOut[0] = 80;
-                } else if (TextHelper.A(parsedScheme, this.httpsScheme)) {
+                } else if (TextHelper.EqualsIgnoreCase(parsedScheme, this.httpsScheme)) {
                     portOut[0] = 443;
                 }
-                address = TextHelper.j(address, index + 3);
+                address = TextHelper.SubstringFrom(address, index + 3);
                 pathOut[0] = "";
             }
             if (index < 0 && relative) {
@@ -1726,7 +1726,7 @@ namespace MimeCore {
                 }
                 else {
                     if (address[0] == '.' && address[1] == '/') {
-                        address = TextHelper.j(address, 2);
+                        address = TextHelper.SubstringFrom(address, 2);
                     }
                     int end = pathOut[0].Length;
                     while (end > 0 && pathOut[0][end - 1] != '/') {
@@ -1743,26 +1743,26 @@ namespace MimeCore {
             else {
                 index = address.IndexOf("/");
                 if (index > -1) {
-                    pathOut[0] = TextHelper.j(address, index);
-                    address = TextHelper.y(address, 0, index);
+                    pathOut[0] = TextHelper.SubstringFrom(address, index);
+                    address = TextHelper.Slice(address, 0, index);
                 }
                 index = address.IndexOf(":");
                 if (index > -1 && address.IndexOf("@", index) > -1) {
                     index = address.IndexOf(":", index + 1);
                 }
                 if (index > -1) {
-                    portOut[0] = Int32.Parse(TextHelper.j(address, index + 1));
-                    address = TextHelper.y(address, 0, index);
+                    portOut[0] = Int32.Parse(TextHelper.SubstringFrom(address, index + 1));
+                    address = TextHelper.Slice(address, 0, index);
                 }
                 hostOut[0] = address;
                 index = address.IndexOf("@");
                 if (index > -1) {
-                    hostOut[0] = TextHelper.j(address, index + 1);
-                    address = TextHelper.y(address, 0, index);
+                    hostOut[0] = TextHelper.SubstringFrom(address, index + 1);
+                    address = TextHelper.Slice(address, 0, index);
                     index = address.IndexOf(":");
                     if (index > -1) {
-                        passwordOut[0] = TextHelper.j(address, index + 1);
-                        address = TextHelper.y(address, 0, index);
+                        passwordOut[0] = TextHelper.SubstringFrom(address, index + 1);
+                        address = TextHelper.Slice(address, 0, index);
                     }
                     userOut[0] = address;
                 }
@@ -1792,9 +1792,9 @@ namespace MimeCore {
         protected internal string EncodeUrlPart(string text, bool isQuery) {
             urlEncoder.H('/', !isQuery);
             urlEncoder.H('=', isQuery);
-            urlEncoder.EP(TextHelper.Md(text));
+            urlEncoder.EP(TextHelper.GetBytes(text));
             urlEncoder.ET();
-            return TextHelper.Mv(urlEncoder.EA());
+            return TextHelper.BytesToString(urlEncoder.EA());
         }
         public string GetRequestPath() {
             return path;
@@ -1809,7 +1809,7 @@ namespace MimeCore {
             return postData;
         }
         public void SetPostData(byte[] value) {
-            postData = TextHelper.w(value);
+            postData = TextHelper.CopyBytes(value);
         }
         public string GetContentType() {
             return contentType;
@@ -1832,7 +1832,7 @@ namespace MimeCore {
             if (uploadLog == null) {
                 return "";
             }
-            else return TextHelper.Mv(uploadLog.y());
+            else return TextHelper.BytesToString(uploadLog.y());
         }
         public bool GetAllowCompression() {
             return allowCompression;
@@ -1855,7 +1855,7 @@ namespace MimeCore {
                 case 0:
                     proxySettings.AuthHeader = "";
                     if (proxySettings.GetUserName().Length != 0 || proxySettings.GetPassword().Length != 0) {
-                        proxySettings.AuthHeader = "Basic " + TextHelper.u(1, proxySettings.GetUserName() + ":" + proxySettings.GetPassword());
+                        proxySettings.AuthHeader = "Basic " + TextHelper.Encode(1, proxySettings.GetUserName() + ":" + proxySettings.GetPassword());
                     }
                     break;
                 case 1:
@@ -1880,7 +1880,7 @@ namespace MimeCore {
                 case 0:
                     authorization = "";
                     if (user.Length != 0 || password.Length != 0) {
-                        authorization = "Basic " + TextHelper.u(1, user + ":" + password);
+                        authorization = "Basic " + TextHelper.Encode(1, user + ":" + password);
                     }
                     break;
                 case 1:
@@ -1913,16 +1913,16 @@ namespace MimeCore {
             return user;
         }
         public void SetUserName(string value) {
-            user = TextHelper.S(value);
+            user = TextHelper.NullToEmpty(value);
         }
         public string GetPassword() {
             return password;
         }
         public void SetPassword(string value) {
-            password = TextHelper.S(value);
+            password = TextHelper.NullToEmpty(value);
         }
         public void SetAuthorization(string value) {
-            authorization = TextHelper.S(value);
+            authorization = TextHelper.NullToEmpty(value);
             if (aas != 2 && aas != 6) {
                 aas = 2;
             }
@@ -2007,7 +2007,7 @@ namespace MimeCore {
             return this.methodOverride;
         }
         public void SetOverrideUrl(string value) {
-            this.methodOverride = TextHelper.S(value);
+            this.methodOverride = TextHelper.NullToEmpty(value);
         }
         public byte[] GetTransferredData() {
             return transferredData.y();
@@ -2024,28 +2024,28 @@ namespace MimeCore {
             security.LG(true);
             HttpSession parser = new HttpSession(null, mw);
             parser.Ld(true);
-            string firstToken = TextHelper.ME(security.G("NTLM", user, "", password, "", LicenseChecker.mj, null));
-            string messageId = TextHelper.y();
-            string contextId = TextHelper.y();
+            string firstToken = TextHelper.ToBase64(security.G("NTLM", user, "", password, "", LicenseChecker.mj, null));
+            string messageId = TextHelper.NewId();
+            string contextId = TextHelper.NewId();
             string firstRequest = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + this.GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + firstToken + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
             this.SetPostData(HeaderCodec.MM(firstRequest));
             this.Perform(2);
             string firstResponse = HeaderCodec.MG(this.GetTransferredData());
             parser.LI(firstResponse);
             parser.LT("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] serverToken = TextHelper.MG(parser.Lb());
-            string secondToken = TextHelper.ME(security.G("NTLM", user, "", password, "", serverToken, null));
-            messageId = TextHelper.y();
+            byte[] serverToken = TextHelper.FromBase64(parser.Lb());
+            string secondToken = TextHelper.ToBase64(security.G("NTLM", user, "", password, "", serverToken, null));
+            messageId = TextHelper.NewId();
             string secondRequest = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + this.GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + secondToken + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
             this.SetPostData(HeaderCodec.MM(secondRequest));
             this.Perform(2);
             string secondResponse = HeaderCodec.MG(this.GetTransferredData());
             parser.LO();
             parser.LI(secondResponse);
-            bool[] secure = new bool[1] { TextHelper.A(scheme, this.httpsScheme) };
+            bool[] secure = new bool[1] { TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme) };
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            byte[] cipherValue = TextHelper.MG(parser.Lb());
-            string result = TextHelper.ME(security.u(cipherValue, 0, secure));
+            byte[] cipherValue = TextHelper.FromBase64(parser.Lb());
+            string result = TextHelper.ToBase64(security.u(cipherValue, 0, secure));
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             result = result + ";" + ((MarkupAttribute)parser.LM().Z(0)).GetValue();
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
@@ -2102,7 +2102,7 @@ namespace MimeCore {
                 transferredDataLimit = setting.n();
             }
             else if (setting.A("TransferredData") && setting.y()) {
-                return TextHelper.Mv(this.GetTransferredData());
+                return TextHelper.BytesToString(this.GetTransferredData());
             }
             else if (setting.A("TransferredHeaders") && setting.y()) {
                 return this.GetTransferredHeaders();
@@ -2114,10 +2114,10 @@ namespace MimeCore {
                 if (setting.y()) {
                     return "" + this.GetTransferredRequest();
                 }
-                this.EnableUploadLog(TextHelper.A(setting.d(), "On"));
+                this.EnableUploadLog(TextHelper.EqualsIgnoreCase(setting.d(), "On"));
             }
             else if (setting.A("SentHeaders") && setting.y()) {
-                return sentRequestBytes == null ? "" : TextHelper.Mv(sentRequestBytes);
+                return sentRequestBytes == null ? "" : TextHelper.BytesToString(sentRequestBytes);
             }
             else if (setting.A("ReturnedContentType") && setting.y()) {
                 return this.GetResponseContentType();

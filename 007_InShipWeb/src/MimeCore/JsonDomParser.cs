@@ -193,7 +193,7 @@ internal sealed class JsonDomParser : ITimeoutSettings {
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	public String GetContent(int start, int end) {
-		return TextHelper.v(this.contentCache, start, end);
+		return TextHelper.Slice(this.contentCache, start, end);
 	}
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
@@ -353,7 +353,7 @@ internal sealed class JsonDomParser : ITimeoutSettings {
 			case 9:
 				if (this.IsWhitespace(ch) || this.IsValueTerminator(ch)) {
 					literal = this.token.K();
-					if (!TextHelper.A(literal, "true") && !TextHelper.A(literal, "false") && !TextHelper.A(literal, "null")) {
+					if (!TextHelper.EqualsIgnoreCase(literal, "true") && !TextHelper.EqualsIgnoreCase(literal, "false") && !TextHelper.EqualsIgnoreCase(literal, "null")) {
 						throw new EngineException(10232, "Invalid JSON markup.");
 					}
 					this.FlushToken(0);
@@ -485,8 +485,8 @@ internal sealed class JsonDomParser : ITimeoutSettings {
 					case 'u': 
 						if (i < text.Length-4) {
 							bytes = new byte[2];
-							bytes[0] = (byte)(int.Parse(TextHelper.y(text, i+1, i+3), NumberStyles.HexNumber) & 0xFF);
-							bytes[1] = (byte)(int.Parse(TextHelper.y(text, i+3, i+5), NumberStyles.HexNumber) & 0xFF);
+							bytes[0] = (byte)(int.Parse(TextHelper.Slice(text, i+1, i+3), NumberStyles.HexNumber) & 0xFF);
+							bytes[1] = (byte)(int.Parse(TextHelper.Slice(text, i+3, i+5), NumberStyles.HexNumber) & 0xFF);
 							result.A((char)(((bytes[0] & 0xFF) << 8) | (bytes[1] & 0xFF)));
 							i = i+4;
 						} else {
@@ -618,7 +618,7 @@ internal sealed class JsonDomParser : ITimeoutSettings {
 
 	public void ReportNumber(string text) {
 		if (this.writer != null) {
-			this.writer.WriteBytes(TextHelper.w(text, this.b()));
+			this.writer.WriteBytes(TextHelper.GetBytes(text, this.b()));
 		}
 	}
 

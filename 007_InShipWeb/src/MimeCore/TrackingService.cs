@@ -619,12 +619,12 @@ protected internal override string Resolve(FieldReader field) {
   }
   else if (field.A("PackageSignature")) {
     if (field.y()) {
-      return TextHelper.My(GetAccessLicenseNumber());
+      return TextHelper.BytesToString(GetAccessLicenseNumber());
     }
   }
   else if (field.A("PackagePOD")) {
     if (field.y()) {
-      return TextHelper.My(GetPassword());
+      return TextHelper.BytesToString(GetPassword());
     }
   }
   else if (field.A("PackagePODFile")) {

@@ -20,7 +20,7 @@ internal class PostalServiceClient : FlagValues {
   public string GetLanguage() { return Language.q(); }
   public string GetResponseText() { return ResponseText.q(); }
   public string GetRequestText() {
-    return TextHelper.My( Lu() );
+    return TextHelper.BytesToString( Lu() );
   }
 
   // package methods
@@ -67,7 +67,7 @@ internal class PostalServiceClient : FlagValues {
     }
     else if( option.A( "FullRequestFriendly" ) ) {
       if( option.y() ) {
-        return TextHelper.x( 3, GetRequestText() );
+        return TextHelper.Decode( 3, GetRequestText() );
       }
       else {
         return "";
@@ -231,7 +231,7 @@ internal class PostalServiceClient : FlagValues {
     Fr( text.GetBytes() );
   }
   public string GetFormattedError() {
-    return TextHelper.Mv( Fv() );
+    return TextHelper.BytesToString( Fv() );
   }
   protected internal void FormatDecimal( int value, TextBuffer result ) {
     TextBuffer digits = new TextBuffer();

@@ -794,11 +794,11 @@ namespace MimeCore
 	   DateBuffer.Clear();
            if (this.Lv(value) > 0) 
 	   {
-	      DateBuffer.SetText(TextHelper.y(value, 4, 6));
+	      DateBuffer.SetText(TextHelper.Slice(value, 4, 6));
 	      DateBuffer.Append("-");
-	      DateBuffer.Append(TextHelper.y(value, 6, 8));
+	      DateBuffer.Append(TextHelper.Slice(value, 6, 8));
 	      DateBuffer.Append("-");
-	      DateBuffer.Append(TextHelper.y(value, 0, 4));
+	      DateBuffer.Append(TextHelper.Slice(value, 0, 4));
 	   }
 	   return DateBuffer.q();
 	}
@@ -808,9 +808,9 @@ namespace MimeCore
 	   TimeBuffer.Clear();
            if (this.Lv(value) > 0) 
 	   {
-	      TimeBuffer.SetText(TextHelper.y(value, 0, 2));
+	      TimeBuffer.SetText(TextHelper.Slice(value, 0, 2));
 	      TimeBuffer.Append(":");
-	      TimeBuffer.Append(TextHelper.y(value, 2, 4));
+	      TimeBuffer.Append(TextHelper.Slice(value, 2, 4));
 	   }
 	   return TimeBuffer.q();
 	   

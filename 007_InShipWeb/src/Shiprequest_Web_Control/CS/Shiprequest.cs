@@ -1160,7 +1160,7 @@ namespace nsoftware.InShip {
     }
     public void SetPostData(byte[] value, int offset, int length) {
       try {
-        obj.SetPostData(MimeCore.TextHelper.E(value, offset, length));
+        obj.SetPostData(MimeCore.TextHelper.CopyRange(value, offset, length));
       }
       catch (MimeCore.EngineException ex) {
         throw new InShipShiprequestException(ex);

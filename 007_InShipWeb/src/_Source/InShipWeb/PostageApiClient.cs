@@ -40,7 +40,7 @@ namespace MimeCore {
 		}
 
 		public string GetRequestText() {
-			return TextHelper.My(this.Lu());
+			return TextHelper.BytesToString(this.Lu());
 		}
 
 		public int GetPostageProvider() {
@@ -182,7 +182,7 @@ namespace MimeCore {
 		}
 
 		public string GetServiceText() {
-			return TextHelper.Mv(base.Fv());
+			return TextHelper.BytesToString(base.Fv());
 		}
 		#region "Country Codes"
 		public string GetCountryName(string code) {
@@ -636,7 +636,7 @@ namespace MimeCore {
 			}
 			else if (field.A("FullRequestFriendly")) {
 				if (field.y()) {
-					return TextHelper.x(3, this.GetRequestText());
+					return TextHelper.Decode(3, this.GetRequestText());
 				}
 			}
 			else if (field.A("FullResponse") || field.A("RawResponse")) {

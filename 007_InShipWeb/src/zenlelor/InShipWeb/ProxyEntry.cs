@@ -107,7 +107,7 @@ internal sealed class ProxyEntry : MimeEntity
     
     public void SetPassword(string value)
     {
-        this.password = TextHelper.S(value);
+        this.password = TextHelper.NullToEmpty(value);
         this.UpdateAuthHeader();
     }/* End Sub */
 
@@ -128,7 +128,7 @@ internal sealed class ProxyEntry : MimeEntity
 
     public void SetUserName(string value)
     {
-        this.userName = TextHelper.S(value);
+        this.userName = TextHelper.NullToEmpty(value);
         this.UpdateAuthHeader();
     }/* End Sub */
 
@@ -174,7 +174,7 @@ internal sealed class ProxyEntry : MimeEntity
         switch (authScheme)
         {
         case 0:
-            this.AuthHeader = "Basic " + TextHelper.O(1,this.userName + ":" + this.password);
+            this.AuthHeader = "Basic " + TextHelper.Encode(1,this.userName + ":" + this.password);
             break;
         case 1:
             break;
