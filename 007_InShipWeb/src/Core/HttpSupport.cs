@@ -253,26 +253,26 @@ namespace MimeCore {
     public ReadBufferedStream(Stream source) : base(new BufferedStream(source, 65536)) { }
   }
 
-  // base of the code tables: compression kinds of a reply (deflate G, none M, gzip E)
+  // base of the code tables: compression kinds of a reply (Deflate, None, Gzip)
   internal class ClientBase {
-    protected internal static int G, M, E;
+    protected internal static int Deflate, None, Gzip;
   }
 
   // Windows integrated sign-in (NTLM / SPNEGO) is not rebuilt: this stand-in refuses every token request
-  internal sealed class CL {
+  internal sealed class WindowsSecurityContext {
     private int sslMode;
     private bool keepContext;
-    public CL(bool server, bool mutual, bool delegation) { keepContext = delegation; }
-    public void EZ(int sslMode) { this.sslMode = sslMode; }
-    public void LG(bool value) { keepContext = value; }
-    public byte[] G(string package, string user, string domain, string password, string target, byte[] token, object context) {
+    public WindowsSecurityContext(bool server, bool mutual, bool delegation) { keepContext = delegation; }
+    public void SetSslMode(int sslMode) { this.sslMode = sslMode; }
+    public void SetKeepContext(bool value) { keepContext = value; }
+    public byte[] GetToken(string package, string user, string domain, string password, string target, byte[] token, object context) {
       throw new EngineException(160, package + " sign-in is not available: no Windows security provider.");
     }
-    public byte[] u(byte[] data, int offset, bool[] secure) {
+    public byte[] Decrypt(byte[] data, int offset, bool[] secure) {
       throw new EngineException(160, "SPNEGO sign-in is not available: no Windows security provider.");
     }
     // a Negotiate token that needs no further round trip
-    public static bool Ew(string token) { return string.IsNullOrEmpty(token); }
+    public static bool IsNegotiateComplete(string token) { return string.IsNullOrEmpty(token); }
   }
 
   // an element of a parsed document as the Shiprequest component lists it

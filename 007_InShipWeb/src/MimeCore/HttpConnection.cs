@@ -1029,10 +1029,10 @@ namespace MimeCore {
             }
             else if (allowCompression && name.StartsWith("content-encoding")) {
                 if (value.IndexOf("gzip") > -1) {
-                    compressionType = StatusCodes.E;
+                    compressionType = CompressionTypes.Gzip;
                 }
                 else if (value.IndexOf("deflate") > -1) {
-                    compressionType = StatusCodes.G;
+                    compressionType = CompressionTypes.Deflate;
                 }
                 if (compressionType != -1) {
                     inflater = new InflateStream();
@@ -1187,7 +1187,7 @@ namespace MimeCore {
 
                             int consumed = length;
                             if (inflater != null){
-                                if (compressionType == StatusCodes.E && !gzipHeaderDone){
+                                if (compressionType == CompressionTypes.Gzip && !gzipHeaderDone){
                                     gzipHeader.MG(data);
                                     int pos = 0;
                                     byte[] header = gzipHeader.y();
@@ -1903,7 +1903,7 @@ namespace MimeCore {
                         string servicePrincipal = this.MH();
                         if (servicePrincipal == null || servicePrincipal.Length == 0) servicePrincipal = "HTTP/" + host;
                         authorization = this.u("Negotiate", user, password, servicePrincipal, authChallenge);
-                        negotiateComplete = CL.Ew(authorization);
+                        negotiateComplete = WindowsSecurityContext.IsNegotiateComplete(authorization);
                         authorization = "Negotiate " + authorization;
                     }
                     break;
@@ -2019,12 +2019,12 @@ namespace MimeCore {
             transferredData.v();
         }
         private string GetSpnegoSecurityData() {
-            CL security = new CL(false, false, false);
-            security.EZ(this.MC());
-            security.LG(true);
+            WindowsSecurityContext security = new WindowsSecurityContext(false, false, false);
+            security.SetSslMode(this.MC());
+            security.SetKeepContext(true);
             HttpSession parser = new HttpSession(null, mw);
             parser.Ld(true);
-            string firstToken = TextHelper.ToBase64(security.G("NTLM", user, "", password, "", LicenseChecker.mj, null));
+            string firstToken = TextHelper.ToBase64(security.GetToken("NTLM", user, "", password, "", LicenseChecker.mj, null));
             string messageId = TextHelper.NewId();
             string contextId = TextHelper.NewId();
             string firstRequest = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RST/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + this.GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityToken Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\">      <t:TokenType>http://schemas.xmlsoap.org/ws/2005/02/sc/sct</t:TokenType>      <t:RequestType>http://schemas.xmlsoap.org/ws/2005/02/trust/Issue</t:RequestType>      <t:KeySize>256</t:KeySize>      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + firstToken + "</t:BinaryExchange>    </t:RequestSecurityToken>  </s:Body></s:Envelope>";
@@ -2034,7 +2034,7 @@ namespace MimeCore {
             parser.LI(firstResponse);
             parser.LT("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
             byte[] serverToken = TextHelper.FromBase64(parser.Lb());
-            string secondToken = TextHelper.ToBase64(security.G("NTLM", user, "", password, "", serverToken, null));
+            string secondToken = TextHelper.ToBase64(security.GetToken("NTLM", user, "", password, "", serverToken, null));
             messageId = TextHelper.NewId();
             string secondRequest = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">  <s:Header>    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>    <a:MessageID>urn:uuid:" + messageId + "</a:MessageID>    <a:ReplyTo>      <a:Address>http://www.w3.org/2005/08/addressing/anonymous</a:Address>    </a:ReplyTo>    <a:To s:mustUnderstand=\"1\">" + this.GetRequestUrl() + "</a:To>  </s:Header>  <s:Body>    <t:RequestSecurityTokenResponse Context=\"uuid-" + contextId + "-1\" xmlns:t=\"http://schemas.xmlsoap.org/ws/2005/02/trust\"  xmlns:u=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd\">      <t:BinaryExchange ValueType=\"http://schemas.xmlsoap.org/ws/2005/02/trust/spnego\" EncodingType=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary\">" + secondToken + "</t:BinaryExchange>    </t:RequestSecurityTokenResponse>  </s:Body></s:Envelope>";
             this.SetPostData(HeaderCodec.MM(secondRequest));
@@ -2045,7 +2045,7 @@ namespace MimeCore {
             bool[] secure = new bool[1] { TextHelper.EqualsIgnoreCase(scheme, this.httpsScheme) };
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
             byte[] cipherValue = TextHelper.FromBase64(parser.Lb());
-            string result = TextHelper.ToBase64(security.u(cipherValue, 0, secure));
+            string result = TextHelper.ToBase64(security.Decrypt(cipherValue, 0, secure));
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
             result = result + ";" + ((MarkupAttribute)parser.LM().Z(0)).GetValue();
             parser.LT("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
