@@ -24,14 +24,13 @@ namespace MimeCore {
   }
 
   // a growing byte buffer
-  internal sealed class CertificateNameMatcher {
+  internal sealed class ByteBuffer {
     private MemoryStream data = new MemoryStream();
-    public void v() { data = new MemoryStream(); }
-    public CertificateNameMatcher L(byte[] buffer, int offset, int count) { data.Write(buffer, offset, count); return this; }
-    public CertificateNameMatcher w(byte[] buffer) { return L(buffer, 0, buffer.Length); }
-    public CertificateNameMatcher MG(byte[] buffer) { return L(buffer, 0, buffer.Length); }
-    public byte[] y() { return data.ToArray(); }
-    public string b() { return Encoding.GetEncoding("ISO-8859-1").GetString(data.ToArray()); }
+    public void Clear() { data = new MemoryStream(); }
+    public ByteBuffer Write(byte[] buffer, int offset, int count) { data.Write(buffer, offset, count); return this; }
+    public ByteBuffer Write(byte[] buffer) { return Write(buffer, 0, buffer.Length); }
+    public byte[] ToArray() { return data.ToArray(); }
+    public string GetText() { return Encoding.GetEncoding("ISO-8859-1").GetString(data.ToArray()); }
   }
 
   internal sealed class OutputBuffer {

@@ -67,11 +67,11 @@ namespace MimeCore {
         private string currentMethod = "";
         private long transferredDataLimit = 0;
         protected internal byte[] sentRequestBytes = null;
-        protected internal CertificateNameMatcher uploadLog = null;
+        protected internal ByteBuffer uploadLog = null;
         private ObjectList cookies = new ObjectList();
         private string cookieHeader = "";
-        private CertificateNameMatcher transferredHeaders = new CertificateNameMatcher();
-        private CertificateNameMatcher transferredData = new CertificateNameMatcher();
+        private ByteBuffer transferredHeaders = new ByteBuffer();
+        private ByteBuffer transferredData = new ByteBuffer();
         protected internal ProxyEntry proxySettings = new ProxyEntry();
         private IResponseHandler handler = null;
         private int maxCookies = -1;
@@ -82,7 +82,7 @@ namespace MimeCore {
         private OutputBuffer inflatedData = null;
         private byte[] inflateBuffer = LicenseChecker.mj;
         private bool gzipHeaderDone = false;
-        private CertificateNameMatcher gzipHeader = new CertificateNameMatcher();
+        private ByteBuffer gzipHeader = new ByteBuffer();
         private bool absoluteUri = false;
         private int maxRedirects = 20;
         private int chunkSize = 16384;
@@ -578,7 +578,7 @@ namespace MimeCore {
                                 this.CheckAbort(request);
                                 requestStream.Write(postData, offset, count);
                                 if (uploadLog != null){
-                                    uploadLog.L(postData, offset, count);
+                                    uploadLog.Write(postData, offset, count);
                                 }
                                 aat += count;
                                 this.RaiseData(0, aat, postData);
@@ -599,7 +599,7 @@ namespace MimeCore {
                                 this.CheckAbort(request);
                                 requestStream.Write(buffer, 0, read);
                                 if (uploadLog != null){
-                                    uploadLog.L(buffer, 0, read);
+                                    uploadLog.Write(buffer, 0, read);
                                 }
                                 aat += read;
                                 this.q(0, aat, buffer, 0, read);
@@ -647,10 +647,10 @@ namespace MimeCore {
                 this.OnStatus(this.GetHttpVersion(), statusCode, statusText);
                 this.statusLine = "HTTP/" + this.GetHttpVersion() + " " + statusCode + " " + statusText;
                 headers.Clear();
-                transferredHeaders.v();
+                transferredHeaders.Clear();
                 foreach (string key in response.Headers.Keys) {
                     foreach (string value in response.Headers.GetValues(key)) {
-                        transferredHeaders.w(TextHelper.GetBytes(key + ": " + value + "\r\n", HeaderCodec.H()));
+                        transferredHeaders.Write(TextHelper.GetBytes(key + ": " + value + "\r\n", HeaderCodec.H()));
                         this.ProcessHeader(key, value);
                     }
                 }
@@ -659,7 +659,7 @@ namespace MimeCore {
                     responseStream = response.GetResponseStream();
                     using (responseStream) {
                         base.LG();
-                        transferredData.v();
+                        transferredData.Clear();
                         if (base.Ew()) {
                             receiveMode = 2;
                             if (base.E != null && base.E.Length > 0) {
@@ -679,7 +679,7 @@ namespace MimeCore {
                                     read = (int)Math.Max(0, Math.Min(read, transferredDataLimit - bytesReceived + read));
                                 }
                                 if (read > 0){
-                                    transferredData.L(buffer, 0, read);
+                                    transferredData.Write(buffer, 0, read);
                                 }
                                 this.RaiseData(1, bytesReceived, TextHelper.CopyRange(buffer, 0, read));
                             }
@@ -736,7 +736,7 @@ namespace MimeCore {
             wwwAuthenticate = "";
             proxyAuthenticate = "";
             responseHeaderList.Clear();
-            transferredHeaders.v();
+            transferredHeaders.Clear();
             Exception error;
             long length;
             if (!this.EC()) {
@@ -888,7 +888,7 @@ namespace MimeCore {
                         throw new EngineException(151, message);
                     }
                     this.statusLine = sb;
-                    transferredHeaders.v();
+                    transferredHeaders.Clear();
                     responseHeaderList.Clear();
                     readState = 1;
                     this.EC(true);
@@ -1078,7 +1078,7 @@ namespace MimeCore {
             switch (readState) {
                 case 1:
                     if (data.Length > 0) {
-                        transferredHeaders.w(data).MG(LicenseChecker.mm);
+                        transferredHeaders.Write(data).Write(LicenseChecker.mm);
                         string line = TextHelper.BytesToString(data);
                         string headerName = MimeHelper.EP(line);
                         string headerValue = MimeHelper.Ew(line);
@@ -1165,7 +1165,7 @@ namespace MimeCore {
                     }
                     else if (bodyState == 4) {
                         if (data.Length > 0) {
-                            transferredHeaders.w(data).MG(LicenseChecker.mm);
+                            transferredHeaders.Write(data).Write(LicenseChecker.mm);
                             string trailerLine = TextHelper.BytesToString(data);
                             string trailerName = MimeHelper.EP(trailerLine);
                             string trailerValue = MimeHelper.Ew(trailerLine);
@@ -1188,9 +1188,9 @@ namespace MimeCore {
                             int consumed = length;
                             if (inflater != null){
                                 if (compressionType == CompressionTypes.Gzip && !gzipHeaderDone){
-                                    gzipHeader.MG(data);
+                                    gzipHeader.Write(data);
                                     int pos = 0;
-                                    byte[] header = gzipHeader.y();
+                                    byte[] header = gzipHeader.ToArray();
                                     if (pos + 3 > header.Length){
                                         this.UpdateReadState(data.Length);
                                         break;
@@ -1254,7 +1254,7 @@ namespace MimeCore {
                                     gzipHeaderDone = true;
                                     data = TextHelper.CopyRange(header, pos, header.Length - pos);
                                     length = data.Length;
-                                    gzipHeader.v();
+                                    gzipHeader.Clear();
                                 }
                                 inflater.v(data, 0, length);
                                 int inflated = 0;
@@ -1273,7 +1273,7 @@ namespace MimeCore {
                             bytesReceived += consumed;
                             if (receiveMode == 1){
                                 if (length > 0){
-                                    transferredData.L(data, 0, length);
+                                    transferredData.Write(data, 0, length);
                                 }
                                 this.RaiseData(1, bytesReceived, data);
                             }
@@ -1358,7 +1358,7 @@ namespace MimeCore {
             inflatedData = null;
             inflateBuffer = LicenseChecker.mj;
             gzipHeaderDone = false;
-            gzipHeader.v();
+            gzipHeader.Clear();
         }
         internal void ResetRequestState() {
             base.ES();
@@ -1367,7 +1367,7 @@ namespace MimeCore {
             bodyState = 0;
             receiveMode = 0;
             if (uploadLog != null) {
-                uploadLog.v();
+                uploadLog.Clear();
             }
         }
         public bool IsIdle() {
@@ -1496,8 +1496,8 @@ namespace MimeCore {
                         redirectLocation = "";
                         this.responseContentType = "";
                         readState = 0;
-                        transferredHeaders.v();
-                        transferredData.v();
+                        transferredHeaders.Clear();
+                        transferredData.Clear();
                         try {
                             if (currentAction != 4) {
                                 this.BuildAuthorization();
@@ -1822,7 +1822,7 @@ namespace MimeCore {
         }
         public void EnableUploadLog(bool enable) {
             if (enable) {
-                uploadLog = new CertificateNameMatcher();
+                uploadLog = new ByteBuffer();
             }
             else {
                 uploadLog = null;
@@ -1832,7 +1832,7 @@ namespace MimeCore {
             if (uploadLog == null) {
                 return "";
             }
-            else return TextHelper.BytesToString(uploadLog.y());
+            else return TextHelper.BytesToString(uploadLog.ToArray());
         }
         public bool GetAllowCompression() {
             return allowCompression;
@@ -2010,13 +2010,13 @@ namespace MimeCore {
             this.methodOverride = TextHelper.NullToEmpty(value);
         }
         public byte[] GetTransferredData() {
-            return transferredData.y();
+            return transferredData.ToArray();
         }
         public string GetTransferredHeaders() {
-            return transferredHeaders.b();
+            return transferredHeaders.GetText();
         }
         protected internal void ClearUploadLog() {
-            transferredData.v();
+            transferredData.Clear();
         }
         private string GetSpnegoSecurityData() {
             WindowsSecurityContext security = new WindowsSecurityContext(false, false, false);
@@ -2331,7 +2331,7 @@ namespace MimeCore {
         }
         public override void RaiseBytes(int direction, byte[] data) {
             if (uploadLog != null) {
-                uploadLog.L(data, 0, data.Length);
+                uploadLog.Write(data, 0, data.Length);
             }
             base.RaiseBytes(direction, data);
         }
