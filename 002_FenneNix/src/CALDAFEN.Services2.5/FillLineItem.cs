@@ -221,12 +221,12 @@ namespace FenneNix
                 dynamic rma = prefser.GetPrefValue("RMA_In_Avail", typeof(bool),true);
                 dynamic intran = prefser.GetPrefValue("InTran_In_Avail", typeof(bool), true);
                     Location lc = locser.Load((int)locId);
-                List<InventoryLedger> iwb = invdser.GetStackMovementDetail(ItemRef.Id,lotser,binId, fromDate,null , locId);
-                    if (iwb.Count()>0)
+                List<InventoryLedger> ledgerEntries = invdser.GetStackMovementDetail(ItemRef.Id,lotser,binId, fromDate,null , locId);
+                    if (ledgerEntries.Count()>0)
                         {
                             filters.Add(new FilterField() { IsHidden = true,PropertyName = "Id",
                                 Operator=FilterOpEnum.ncIn,
-                                FilterValueArray=string.Join(",",iwb.Select(i=>i.BinRef.Id))});
+                                FilterValueArray=string.Join(",",ledgerEntries.Select(i=>i.BinRef.Id))});
                             List<Bin> bins = binser.List(filters);
                             filters.Clear();
 
@@ -238,7 +238,7 @@ namespace FenneNix
                                 FilterValueArray = string.Join(",", bins.Select(i => i.LocationRef.Id))
                             });
                             List<Location> allow = locser.List(filters);
-                            IEnumerable<Inventory> moves = iwb.Join(bins,s=>s.BinRef.Id,b=>b.Id,
+                            IEnumerable<Inventory> moves = ledgerEntries.Join(bins,s=>s.BinRef.Id,b=>b.Id,
                                 (s,b)=>new { s,b}).Join(allow,a=>a.b.LocationRef.Id,l=>l.Id,
                                 (a,l)=>new {a,l})
                                 .GroupBy(x=>new {x.a.s.ItemRef,x.a.s.BinRef,x.a.s.LotOrSerialNo,Available=x.l.IsAvailable && x.a.b.IsAvailable},

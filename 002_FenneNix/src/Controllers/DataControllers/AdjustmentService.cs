@@ -41,10 +41,10 @@ namespace FenneNix
                 {
                     throw new UIException(ValidationErrors.CannotEditAdjustmentFromCount);
                 }
-                bool JDRtn = base.Delete(Adj, Adj.DocNo, Adj.DocNo);
+                bool result = base.Delete(Adj, Adj.DocNo, Adj.DocNo);
 
-                RepairOrderLineItemLinkedDocService sjso = new RepairOrderLineItemLinkedDocService(this.AppSession);
-                sjso.Delete(id, RecordTypeEnum.Adjustment);
+                RepairOrderLineItemLinkedDocService linkedDocService = new RepairOrderLineItemLinkedDocService(this.AppSession);
+                linkedDocService.Delete(id, RecordTypeEnum.Adjustment);
                 SessionInfo sessionClone2 = ReflectionHelper.CopyCommonProperties<SessionInfo, SessionInfo>(this.AppSession, new SessionInfo());
                 System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
@@ -88,7 +88,7 @@ namespace FenneNix
                     });
                 }
 
-                return JDRtn;
+                return result;
             }
             catch
             {

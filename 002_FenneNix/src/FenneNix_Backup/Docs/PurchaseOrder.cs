@@ -1251,11 +1251,11 @@ namespace FenneNix
           DBConn db = AppSession.GetDBContext();
           try
           {
-              PurchaseOrderLineItemService capi = new PurchaseOrderLineItemService(AppSession);
-              capi.DB = db;
-              foreach (PurchaseOrderLineItem dex in deleteItems)
+              PurchaseOrderLineItemService poiService = new PurchaseOrderLineItemService(AppSession);
+              poiService.DB = db;
+              foreach (PurchaseOrderLineItem deleteItem in deleteItems)
               {
-                  capi.Delete(dex.Id);
+                  poiService.Delete(deleteItem.Id);
               }
           if (origCount != newCount)
                 {

@@ -217,12 +217,12 @@ namespace FenneNix
         internal static ActivityType GetActivityType(ActivityTypeEnum type, SessionInfo session)
         {
             // get the related item type
-            ActivityTypeService tldr = new ActivityTypeService(session);
+            ActivityTypeService activityTypeService = new ActivityTypeService(session);
 
             List<FilterField> filters = new List<FilterField>();
             filters.Add(new FilterField() { IsHidden = true, PropertyName = "Type", FilterValueArray = ((int)type).ToString(), FieldType = DataTypeEnum.ncInt });
             filters.Add(new FilterField() { IsHidden = true, PropertyName = "IsSystemDefined", FilterValueArray = "1", FieldType = DataTypeEnum.ncYesNo });
-            return tldr.Load(filters);
+            return activityTypeService.Load(filters);
         }
 
         internal static void PrepareDataBeforeSaveOnImport(ActivityBase data, SessionInfo session)

@@ -220,8 +220,8 @@ namespace FenneNix
             {
                 wip = this.Create(doc);
             }
-            WipStepService istp = new WipStepService(this.AppSession);
-            WipStep p = istp.Load(wip.Id,step.Id);
+            WipStepService wipStepService = new WipStepService(this.AppSession);
+            WipStep p = wipStepService.Load(wip.Id,step.Id);
             if (p.Id == 0)
             {
                 p.BinId = oldBin;
@@ -230,7 +230,7 @@ namespace FenneNix
             }
             p.MovementDate = step.StartDateTime.Value;
             p.Quantity = qty;
-            istp.Save(p);
+            wipStepService.Save(p);
         }
         public void UpdateWipRepairOrder(RepairOrderLineItem ROI, Wip wip, InventoryLedger ledger, bool afterDelete = false)
         {

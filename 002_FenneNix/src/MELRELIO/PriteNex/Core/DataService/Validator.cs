@@ -14,12 +14,12 @@ namespace FenneNix
             string idPropertyName = "Id";
             if (Data is IDoc) idPropertyName = "DocNo";
 
-            NCDisplayHint hit = DataServiceHelper.GetNCDisplayHint(Data);
+            NCDisplayHint hint = DataServiceHelper.GetNCDisplayHint(Data);
             String fullNamePropertyName = String.Empty;
-            if (hit != null)
+            if (hint != null)
             {
-                if (!hit.ByPassNameUniquenessCheck)
-                    fullNamePropertyName = hit.TextProperty.Split(new char[] { '.' })[0];
+                if (!hint.ByPassNameUniquenessCheck)
+                    fullNamePropertyName = hint.TextProperty.Split(new char[] { '.' })[0];
             }
 
             dynamic svc = DataServiceHelper.GetService(_recordType, _session);

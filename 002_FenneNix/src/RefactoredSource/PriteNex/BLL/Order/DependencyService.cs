@@ -1176,11 +1176,11 @@ namespace FenneNix
 
         public override Dependency Load(int id)
         {
-            Dependency bpo = base.Load(id);
+            Dependency dep = base.Load(id);
 
-            AppendAllocations(bpo);
+            AppendAllocations(dep);
 
-            return bpo;
+            return dep;
         }
 
         public Dependency Load(int itemId, DependencyInfo info, bool isSource)
@@ -1200,13 +1200,13 @@ namespace FenneNix
             filters.Add(new FilterField { IsHidden = true, FieldName = promiseDateFieldName, FieldType = DataTypeEnum.ncDatetime, DontAddTimePadding = true, FilterValueArray = string.Format("{0}", info.PromiseDate.Date) });
             filters.Add(new FilterField { IsHidden = true, FieldName = "DepItemID", FilterValueArray = string.Format("{0}", itemId) });
 
-            Dependency fepo = this.Load(filters);
+            Dependency dep = this.Load(filters);
 
-            if (fepo.Id != 0)
+            if (dep.Id != 0)
             {
-                AppendAllocations(fepo);
+                AppendAllocations(dep);
             }
-            return fepo;
+            return dep;
 
         }
 
@@ -1528,7 +1528,7 @@ namespace FenneNix
 
                 List<Dependency> allTargetDep = this.List(POID.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = lineno, PromiseDate = item.PromiseDate }, false);
 
-                List<Dependency> southerd =
+                List<Dependency> fromOtherSources =
                     allTargetDep.Where(
                         d => !(d.SourceInfo.DocNo == POI.DocNo && d.SourceInfo.TranType == POI.TranType
                              && d.SourceInfo.LineNoOrStepId == POI.LineNo && d.SourceInfo.PromiseDate == POID.PromiseDate)).ToList();
@@ -1539,7 +1539,7 @@ namespace FenneNix
                         d.TargetInfo.DocNo == docNo && d.TargetInfo.TranType == trantype &&
                         d.TargetInfo.LineNoOrStepId == lineno && d.TargetInfo.PromiseDate == pdate).ToList();
 
-                fromCurrent.AddRange(southerd);
+                fromCurrent.AddRange(fromOtherSources);
 
                 item.QuantityPreviouslyAssociated = fromCurrent.Sum(d => d.Quantity);
 
@@ -1685,7 +1685,7 @@ namespace FenneNix
 
                 List<Dependency> allTargetDep = this.List(WO.ItemRef.Id, new DependencyInfo { TranType = item.TranType, DocNo = item.DocNo, LineNoOrStepId = lineno, PromiseDate = item.PromiseDate }, false);
 
-                List<Dependency> southerd =
+                List<Dependency> fromOtherSources =
                     allTargetDep.Where(
                         d => !(d.SourceInfo.DocNo == WO.DocNo && d.SourceInfo.TranType == WO.TranType
                              && d.SourceInfo.LineNoOrStepId == 1 && d.SourceInfo.PromiseDate == WO.PromiseDate)).ToList();
@@ -1696,7 +1696,7 @@ namespace FenneNix
                         d.TargetInfo.DocNo == docNo && d.TargetInfo.TranType == trantype &&
                         d.TargetInfo.LineNoOrStepId == lineno && d.TargetInfo.PromiseDate == pdate).ToList();
 
-                fromCurrent.AddRange(southerd);
+                fromCurrent.AddRange(fromOtherSources);
 
                 item.QuantityPreviouslyAssociated = fromCurrent.Sum(d => d.Quantity);
 
