@@ -1,4 +1,4 @@
-// Members the Check21 component and CashLetterWriter (anon_class0.cs) call on the writer that no file holds, written
+// Members the Check21 component and CashLetterWriter call on the writer that no file holds, written
 // from those callers: the component glue under the short names Check21 calls (as GatewayRequest has them for
 // Recurringbilling), and the string helpers of the record builders.
 using System;

@@ -1,4 +1,4 @@
-// The deflater and inflater streams DeflateHelper (wp.cs) uses for FTP MODE Z, written from its calls: qf deflates
+// The deflater and inflater streams DeflateHelper uses for FTP MODE Z, written from its calls: qf deflates
 // what is written into an output stream, flushing it per chunk; qv inflates what arrives in an input buffer, handing
 // on to System.IO.Compression.DeflateStream. With the zlib flag they add and skip the zlib header and Adler-32
 // trailer (RFC 1950) that MODE Z carries.

@@ -1,4 +1,4 @@
-// Hash algorithm factory used by HashHelper (wt.cs): d(name) gives the framework implementation of a named hash.
+// Hash algorithm factory used by HashHelper: d(name) gives the framework implementation of a named hash.
 using System.Security.Cryptography;
 
 namespace PaymentGateway {
