@@ -2,8 +2,8 @@ namespace PaymentGateway {
     internal sealed class DeflateHelper {
         private System.IO.MemoryStream outputStream = null;
         private ByteBufferStream inputBuffer = null;
-        private qf deflater = null;
-        private qv inflater = null;
+        private Deflater deflater = null;
+        private Inflater inflater = null;
         private int compressionLevel = 4;
         
         public DeflateHelper() {
@@ -13,13 +13,13 @@ namespace PaymentGateway {
             try {
                 if (this.outputStream == null) {
                     this.outputStream = new System.IO.MemoryStream();
-                    deflater = new qf(this.outputStream);
-                    deflater.df(true);
-                    deflater.dt(compressionLevel);
+                    deflater = new Deflater(this.outputStream);
+                    deflater.SetZlib(true);
+                    deflater.SetLevel(compressionLevel);
                 }
                 
                 deflater.h(data, offset, length);
-                deflater.W();
+                deflater.SyncFlush();
                 byte[] result = this.outputStream.ToArray();
                 this.outputStream.SetLength(0);
                 return result;
@@ -44,9 +44,9 @@ namespace PaymentGateway {
             try {
                 if (inputBuffer == null) {
                     inputBuffer = new ByteBufferStream(ByteArrayCopier.M(data, offset, length));
-                    inflater = new qv(inputBuffer);
-                    inflater.dt(true);
-                    inflater.df(true);
+                    inflater = new Inflater(inputBuffer);
+                    inflater.SetPartial(true);
+                    inflater.SetZlib(true);
                 }
                 else {
                     inputBuffer.h(data, offset, length);

@@ -22,7 +22,7 @@ namespace PaymentGateway {
             if (LicenseChecker.za && algorithm.StartsWith("MD")) {
                 throw new System.Security.Cryptography.CryptographicException("Hash algorithm \"" + algorithm + "\" is not supported in FIPS compliance mode.");
             }
-            return new dq().d(algorithm).ComputeHash(data);
+            return new HashFactory().Create(algorithm).ComputeHash(data);
         }
     }
 }

@@ -1,5 +1,5 @@
-// The deflater and inflater streams DeflateHelper uses for FTP MODE Z, written from its calls: qf deflates
-// what is written into an output stream, flushing it per chunk; qv inflates what arrives in an input buffer, handing
+// The deflater and inflater streams DeflateHelper uses for FTP MODE Z, written from its calls: Deflater deflates
+// what is written into an output stream, flushing it per chunk; Inflater inflates what arrives in an input buffer, handing
 // on to System.IO.Compression.DeflateStream. With the zlib flag they add and skip the zlib header and Adler-32
 // trailer (RFC 1950) that MODE Z carries.
 using System;
@@ -7,10 +7,10 @@ using System.IO;
 using System.IO.Compression;
 
 namespace PaymentGateway {
-	/// <summary>Deflates what is written; each W() flushes it all into the output, as a zlib sync flush does. The
+	/// <summary>Deflates what is written; each SyncFlush() flushes it all into the output, as a zlib sync flush does. The
 	/// framework's DeflateStream cannot flush mid-stream (its Flush writes nothing until Close), so the flushed data
 	/// goes out as deflate stored blocks, which every inflater reads.</summary>
-	internal sealed class qf : DataStream {
+	internal sealed class Deflater : DataStream {
 		private readonly Stream output;
 		private readonly MemoryStream pending = new MemoryStream();
 		private bool zlib;
@@ -18,14 +18,14 @@ namespace PaymentGateway {
 		private int level = 6;
 		private uint adlerA = 1, adlerB;
 
-		public qf(Stream output) {
+		public Deflater(Stream output) {
 			this.output = output;
 		}
 
 		/// <summary>Writes the zlib header and trailer around the deflate data.</summary>
-		public void df(bool value) { zlib = value; }
+		public void SetZlib(bool value) { zlib = value; }
 		/// <summary>Compression level 0 to 9, recorded in the zlib header as zlib does.</summary>
-		public void dt(int value) { level = value; }
+		public void SetLevel(int value) { level = value; }
 
 		public override void h(byte[] data, int offset, int length) {
 			pending.Write(data, offset, length);
@@ -38,7 +38,7 @@ namespace PaymentGateway {
 		public override int t() { throw new IOException("The deflater is written, not read."); }
 
 		/// <summary>Writes what was written so far into the output.</summary>
-		public void W() { Blocks(false); }
+		public void SyncFlush() { Blocks(false); }
 
 		private void Blocks(bool last) {
 			if (!started && zlib) { output.WriteByte(0x78); output.WriteByte(level == 0 ? (byte)0x01 : level < 4 ? (byte)0x5E : level < 7 ? (byte)0x9C : (byte)0xDA); }
@@ -68,7 +68,7 @@ namespace PaymentGateway {
 	}
 
 	/// <summary>Inflates the compressed data that has arrived in its input so far; reads return 0 until more arrives.</summary>
-	internal sealed class qv : DataStream {
+	internal sealed class Inflater : DataStream {
 		private readonly DataStream input;
 		private readonly MemoryStream compressed = new MemoryStream();
 		private byte[] inflated = new byte[0];
@@ -78,14 +78,14 @@ namespace PaymentGateway {
 		private bool partial = true;
 		private bool headerSkipped;
 
-		public qv(DataStream input) {
+		public Inflater(DataStream input) {
 			this.input = input;
 		}
 
 		/// <summary>The input may end mid-stream (more arrives later) rather than at the end of the deflate data.</summary>
-		public void dt(bool value) { partial = value; }
+		public void SetPartial(bool value) { partial = value; }
 		/// <summary>The input starts with a zlib header.</summary>
-		public void df(bool value) { zlib = value; }
+		public void SetZlib(bool value) { zlib = value; }
 
 		public override void h(byte[] data, int offset, int length) { throw new IOException("The inflater is read, not written."); }
 

@@ -577,7 +577,7 @@ namespace PaymentGateway
 			byte[] dc = ByteArrayCopier.lf(doc.q());
 			try
 			{
-				qs.p(ByteArrayCopier.lC(ByteArrayCopier.lM(od.o(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), od.A(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
+				qs.p(ByteArrayCopier.lC(ByteArrayCopier.lM(Hmac.Compute(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), Hmac.PrepareKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
 			}
 			catch (Exception)
 			{
