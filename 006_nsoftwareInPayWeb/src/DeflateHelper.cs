@@ -43,7 +43,7 @@ namespace PaymentGateway {
         public void SetInput(byte[] data, int offset, int length) {
             try {
                 if (inputBuffer == null) {
-                    inputBuffer = new ByteBufferStream(ByteArrayCopier.M(data, offset, length));
+                    inputBuffer = new ByteBufferStream(ByteArrayCopier.CopyRange(data, offset, length));
                     inflater = new Inflater(inputBuffer);
                     inflater.SetPartial(true);
                     inflater.SetZlib(true);

@@ -434,7 +434,7 @@ namespace PaymentGateway {
 
 		public virtual void SetLocalPort(int port) { localPort = port; }
 		public virtual int GetLocalPort() { return socket != null ? SocketUtil.ll(socket) : localPort; }
-		public virtual void SetLocalHost(string host) { abe = host ?? ""; abg.MC(ByteArrayCopier.j(abe)); }
+		public virtual void SetLocalHost(string host) { abe = host ?? ""; abg.MC(ByteArrayCopier.ToAsciiBytes(abe)); }
 		public virtual string GetLocalHost() { return socket != null ? SocketUtil.lM(socket) : abe; }
 		public void SetRemoteHost(string host) { remoteHost = host ?? ""; }
 		public string GetRemoteHost() { return remoteHost; }
@@ -596,7 +596,7 @@ namespace PaymentGateway {
 					if (source == null) break;
 					int read = source.Read(chunk, 0, chunk.Length);
 					if (read <= 0) break;
-					if (!lineMode || endOfLine.Length == 0) { OnData(ByteArrayCopier.M(chunk, 0, read), false); continue; }
+					if (!lineMode || endOfLine.Length == 0) { OnData(ByteArrayCopier.CopyRange(chunk, 0, read), false); continue; }
 					for (int index = 0; index < read; index++) {
 						line.WriteByte(chunk[index]);
 						byte[] held = line.GetBuffer();
@@ -604,7 +604,7 @@ namespace PaymentGateway {
 						bool atEnd = count >= endOfLine.Length;
 						for (int e = 0; atEnd && e < endOfLine.Length; e++) atEnd = held[count - endOfLine.Length + e] == endOfLine[e];
 						if (atEnd || count >= maxLineLength) {
-							OnData(ByteArrayCopier.M(held, 0, (int)count - (atEnd ? endOfLine.Length : 0)), false);
+							OnData(ByteArrayCopier.CopyRange(held, 0, (int)count - (atEnd ? endOfLine.Length : 0)), false);
 							line.SetLength(0);
 						}
 					}

@@ -7,23 +7,22 @@ namespace PaymentGateway {
 		private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
 
 		/// <summary>Bytes as text, one character per byte.</summary>
-		public static string lC(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
+		public static string ToLatin1String(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
 		/// <summary>A copy of <paramref name="count"/> bytes from <paramref name="offset"/>.</summary>
-		public static byte[] M(byte[] data, int offset, int count) {
+		public static byte[] CopyRange(byte[] data, int offset, int count) {
 			byte[] part = new byte[count];
 			Array.Copy(data, offset, part, 0, count);
 			return part;
 		}
 
 		/// <summary>Base64 encoding of bytes, as bytes.</summary>
-		public static byte[] lM(byte[] data) { return Latin1.GetBytes(Convert.ToBase64String(data ?? new byte[0])); }
+		public static byte[] ToBase64Bytes(byte[] data) { return Latin1.GetBytes(Convert.ToBase64String(data ?? new byte[0])); }
 		/// <summary>Response bytes as text (UTF-8).</summary>
-		public static string lX(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+		public static string ToUtf8String(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		/// <summary>Text as bytes, one byte per character.</summary>
-		public static byte[] lf(string text) { return Latin1.GetBytes(text ?? ""); }
+		public static byte[] ToLatin1Bytes(string text) { return Latin1.GetBytes(text ?? ""); }
 		/// <summary>Do two strings match, ignoring case.</summary>
-		public static bool I(string left, string right) { return string.Equals(left, right, StringComparison.OrdinalIgnoreCase); }
-		public static bool EqualsIgnoreCase(string left, string right) { return I(left, right); }
+		public static bool EqualsIgnoreCase(string left, string right) { return string.Equals(left, right, StringComparison.OrdinalIgnoreCase); }
 
 		/// <summary>Converts text in a mode: 9 decodes XML/HTML character entities.</summary>
 		public static string G(int mode, string text) {
@@ -32,15 +31,13 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>The characters of <paramref name="text"/> from start up to (not including) end.</summary>
-		public static string X(string text, int start, int end) { return text.Substring(start, Math.Min(end, text.Length) - start); }
+		public static string Slice(string text, int start, int end) { return text.Substring(start, Math.Min(end, text.Length) - start); }
 
 		// string helpers of the FTP engine
-		public static string Slice(string text, int start, int end) { return X(text, start, end); }
 		public static string SliceFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
 		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
-		public static bool lI(string text) { return IsNullOrEmpty(text); }
 		/// <summary>Text as ASCII bytes.</summary>
-		public static byte[] j(string text) { return Encoding.ASCII.GetBytes(text ?? ""); }
+		public static byte[] ToAsciiBytes(string text) { return Encoding.ASCII.GetBytes(text ?? ""); }
 		public static string Join(string[] parts, string separator) { return string.Join(separator, parts); }
 		public static string JoinWith(string separator, string[] parts) { return string.Join(separator, parts); }
 		public static string JoinRange(string separator, string[] parts, int start, int count) { return string.Join(separator, parts, start, count); }
@@ -59,7 +56,6 @@ namespace PaymentGateway {
 		}
 		/// <summary>Splits at a separator, keeping empty parts.</summary>
 		public static string[] Tokenize(string text, string separator, bool trim) { return SplitEx(text, separator, trim, true); }
-		public static string[] o(string text, string separator, bool trim) { return Tokenize(text, separator, trim); }
 		public static string[] t(string text, string separator) { return (text ?? "").Split(new string[] { separator }, StringSplitOptions.None); }
 	}
 

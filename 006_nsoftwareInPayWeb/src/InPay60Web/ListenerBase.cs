@@ -82,7 +82,7 @@ namespace PaymentGateway
 					throw new EngineException(107, "Cannot change LocalHost when Listening is true.");
 
 				abe = host;
-	            abg.MC(ByteArrayCopier.j(host));
+	            abg.MC(ByteArrayCopier.ToAsciiBytes(host));
 	        }
 	    }
 
@@ -185,7 +185,7 @@ namespace PaymentGateway
 
 	                if (host.Length > 0)
 	                {
-		                if (!ByteArrayCopier.I(host, "localhost"))
+		                if (!ByteArrayCopier.EqualsIgnoreCase(host, "localhost"))
 	                    {
 	                        hostEntry = Dns.GetHostByName(host);
 	                        if (hostEntry.AddressList.Length > 0)
@@ -309,14 +309,14 @@ namespace PaymentGateway
 
 	    private static int NextPortInList(String list, int current)
 	    {
-	        String[] entries = ByteArrayCopier.o(list, ",", true);
+	        String[] entries = ByteArrayCopier.Tokenize(list, ",", true);
 	        int index = 0;
 		    for (; index < entries.Length; index++)
 	        {
 	            if (entries[index].Length == 0)
 					continue;
 
-				String[] range = ByteArrayCopier.o(entries[index], "-", true);
+				String[] range = ByteArrayCopier.Tokenize(entries[index], "-", true);
 	            int low = 0, high = 0;
 	            try
 	            {
@@ -516,7 +516,7 @@ namespace PaymentGateway
 	            lf(connection.lo());
 	        }
 	        lv(connection.GetDisconnectWhenSslComplete());
-	        if (!ByteArrayCopier.lI(connection.abe))
+	        if (!ByteArrayCopier.IsNullOrEmpty(connection.abe))
 	        {
 	            SetLocalHost(connection.lG());
 	        }
@@ -908,15 +908,15 @@ namespace PaymentGateway
 	        {
 	            String value = tokenizer.t();
 	            String field = fieldNames[index];
-	            if (ByteArrayCopier.I(field, "filename"))
+	            if (ByteArrayCopier.EqualsIgnoreCase(field, "filename"))
 	                fileName = value;
-	            else if (ByteArrayCopier.I(field, "filetime"))
+	            else if (ByteArrayCopier.EqualsIgnoreCase(field, "filetime"))
 	            {
 	                if (fileTime.Length > 0)
 	                    fileTime += " ";
 	                fileTime += value;
 	            }
-	            else if (ByteArrayCopier.I(field, "filesize"))
+	            else if (ByteArrayCopier.EqualsIgnoreCase(field, "filesize"))
 	                fileSize = long.Parse(value);
 	        }
 	    }

@@ -573,11 +573,11 @@ namespace PaymentGateway
 			doc.e("\n");
 			doc.e(temp.q());
 			TextBuilder qs = new TextBuilder();
-			byte[] hs = ByteArrayCopier.lf(base.GetHashSecret());
-			byte[] dc = ByteArrayCopier.lf(doc.q());
+			byte[] hs = ByteArrayCopier.ToLatin1Bytes(base.GetHashSecret());
+			byte[] dc = ByteArrayCopier.ToLatin1Bytes(doc.q());
 			try
 			{
-				qs.p(ByteArrayCopier.lC(ByteArrayCopier.lM(Hmac.Compute(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), Hmac.PrepareKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
+				qs.p(ByteArrayCopier.ToLatin1String(ByteArrayCopier.ToBase64Bytes(Hmac.Compute(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), Hmac.PrepareKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
 			}
 			catch (Exception)
 			{

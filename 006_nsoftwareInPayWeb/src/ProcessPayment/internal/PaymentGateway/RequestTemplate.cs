@@ -152,7 +152,7 @@ namespace PaymentGateway
 
         public int AppendPayloadRange(byte[] data, int offset, int count)
         {
-            return this.payload.j(ByteArrayCopier.M(data, offset, count));
+            return this.payload.j(ByteArrayCopier.CopyRange(data, offset, count));
         }
 
         public int AppendRawPayload(byte[] data)
@@ -162,7 +162,7 @@ namespace PaymentGateway
 
         public int AppendRawPayloadRange(byte[] data, int offset, int count)
         {
-            return rawPayload.j(ByteArrayCopier.M(data, offset, count));
+            return rawPayload.j(ByteArrayCopier.CopyRange(data, offset, count));
         }
 
         public string ReadHeaders()

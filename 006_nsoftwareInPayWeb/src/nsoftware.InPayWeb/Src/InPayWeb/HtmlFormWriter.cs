@@ -46,9 +46,9 @@ namespace PaymentGateway {
 		}
 
 		public override void ReadInputTag(string namespaceUri, string tagName, string qualifiedName, bool isEmpty) {
-			if (ByteArrayCopier.I(tagName, "script")) {
+			if (ByteArrayCopier.EqualsIgnoreCase(tagName, "script")) {
 				textEnabled = false;
-			} else if (ByteArrayCopier.I(tagName, "input")) {
+			} else if (ByteArrayCopier.EqualsIgnoreCase(tagName, "input")) {
 				int nameIndex = dn().IndexOf("name");
 				int valueIndex = dn().IndexOf("value");
 				if (nameIndex == -1) { nameIndex = dn().IndexOf("NAME"); }
@@ -60,7 +60,7 @@ namespace PaymentGateway {
 		}
 
 		public override void StartScript(string namespaceUri, string tagName, string qualifiedName, bool isEmpty) {
-			if (ByteArrayCopier.I(tagName, "script")) {
+			if (ByteArrayCopier.EqualsIgnoreCase(tagName, "script")) {
 				textEnabled = true;
 			}
 		}

@@ -312,7 +312,7 @@ namespace PaymentGateway
 
 	protected internal override string RenderField(PropertyRequest request) {
 		if(request.p("FullRequest")) {
-		   if(request.X()) return ByteArrayCopier.lC(this.aly == null ? new byte[0] : this.aly) + ((HttpClient)this).dA();
+		   if(request.X()) return ByteArrayCopier.ToLatin1String(this.aly == null ? new byte[0] : this.aly) + ((HttpClient)this).dA();
 		}
 		else if(request.p("FullResponse")) {
 			  return 
@@ -320,15 +320,15 @@ namespace PaymentGateway
 				  + "\r\n"
 				  + this.hM()
 				  + "\r\n"
-				  + ByteArrayCopier.lC(this.hl());
+				  + ByteArrayCopier.ToLatin1String(this.hl());
 		}
 		else if(request.p("RawRequest")) {
-		   if(request.X()) return ByteArrayCopier.lC(((HttpClient)this).@do( ));
+		   if(request.X()) return ByteArrayCopier.ToLatin1String(((HttpClient)this).@do( ));
 		   this.rawRequest.p(request.u());
 		   return "";
 		}
 		else if(request.p("RawResponse")) {
-		   if(request.X()) return ByteArrayCopier.lC(this.hl( ));
+		   if(request.X()) return ByteArrayCopier.ToLatin1String(this.hl( ));
 		}
 		else if(request.p("UnencryptedRequest")) {
 		   if(request.X()) return this.unencryptedRequest.q( );
@@ -436,10 +436,10 @@ namespace PaymentGateway
 		   String stamp = clock.hK("");
 		   output.@do();
 		   int pos = 0;
-		   output.dp(ByteArrayCopier.X(stamp, pos, pos + 4));
+		   output.dp(ByteArrayCopier.Slice(stamp, pos, pos + 4));
 		   pos += 4;
 		   while(pos + 2 <= stamp.Length) {
-			  output.dp(ByteArrayCopier.X(stamp, pos, pos + 2));
+			  output.dp(ByteArrayCopier.Slice(stamp, pos, pos + 2));
 			  pos += 2;
 		   }
 		   return 0;
@@ -514,7 +514,7 @@ namespace PaymentGateway
 	  
 	protected internal string GetEncodedResponse() {
 		 
-		return ByteArrayCopier.lX(this.hl());
+		return ByteArrayCopier.ToUtf8String(this.hl());
 	}
 	  
 	protected internal  int AppendMatchingFields(TextBuilder output, string source, string token, string replacement) {
