@@ -73,36 +73,33 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Seeds the random source.</summary>
-		public int hM() { random = new Random(Guid.NewGuid().GetHashCode()); return 0; }
-		public int Seed() { return hM(); }
+		public int Seed() { random = new Random(Guid.NewGuid().GetHashCode()); return 0; }
 		/// <summary>A random session id: the prefix and 16 hex digits.</summary>
-		public string dZ(string prefix) {
-			if (random == null) hM();
+		public string Next(string prefix) {
+			if (random == null) Seed();
 			byte[] bytes = new byte[8];
 			random.NextBytes(bytes);
 			return (prefix ?? "") + BitConverter.ToString(bytes).Replace("-", "");
 		}
-		public string Next(string prefix) { return dZ(prefix); }
 
 		/// <summary>Now.</summary>
-		public static SessionIdGenerator hl() { return new SessionIdGenerator(DateTime.Now); }
-		public static SessionIdGenerator Now() { return hl(); }
+		public static SessionIdGenerator Now() { return new SessionIdGenerator(DateTime.Now); }
 		/// <summary>A deadline <paramref name="milliseconds"/> after this moment.</summary>
 		public SessionIdGenerator SetDeadline(int milliseconds) { return new SessionIdGenerator(moment.AddMilliseconds(milliseconds)); }
 		/// <summary>A deadline <paramref name="seconds"/> after this moment.</summary>
-		public SessionIdGenerator hM(int seconds) { return SetDeadline(seconds * 1000); }
+		public SessionIdGenerator SetDeadlineSeconds(int seconds) { return SetDeadline(seconds * 1000); }
 		/// <summary>Milliseconds from <paramref name="now"/> to this moment (negative once passed).</summary>
 		public long Remaining(SessionIdGenerator now) { return (long)(moment - now.moment).TotalMilliseconds; }
 		public int hd(SessionIdGenerator now) { return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Remaining(now))); }
 
-		public int hb() { return moment.Year; }
-		public int hn() { return moment.Month; }
-		public int hd() { return moment.Day; }
-		public int hh() { return moment.Hour; }
-		public int hG() { return moment.Minute; }
-		public int hs() { return moment.Second; }
+		public int Year() { return moment.Year; }
+		public int Month() { return moment.Month; }
+		public int Day() { return moment.Day; }
+		public int Hour() { return moment.Hour; }
+		public int Minute() { return moment.Minute; }
+		public int Second() { return moment.Second; }
 
 		/// <summary>The stamp; a non-empty argument is a custom .NET date format.</summary>
-		public string hK(string format) { return moment.ToString(string.IsNullOrEmpty(format) ? "yyyyMMddHHmmss" : format); }
+		public string Stamp(string format) { return moment.ToString(string.IsNullOrEmpty(format) ? "yyyyMMddHHmmss" : format); }
 	}
 }

@@ -733,7 +733,7 @@ namespace PaymentGateway
 		                        connection.RaiseStatus(0);
 		                        Byte[] buffer = new byte[(MZ() == 0) ? 65536 : MZ()];
 		                        int count = 0;
-		                        SessionIdGenerator lastActivity = new SessionIdGenerator().hM(timeout);
+		                        SessionIdGenerator lastActivity = new SessionIdGenerator().SetDeadlineSeconds(timeout);
 		                        bool waitForMore = false;
 		                        do {
 		                            while ((count = sourceStream.d(buffer, 0, buffer.Length)) > 0)
@@ -751,9 +751,9 @@ namespace PaymentGateway
 		                                }
 		                                bytesTransferred += count;
 		                                connection.RaiseDataReceived(0, keepOpen ? -1 : bytesTransferred, LicenseChecker.yu);
-		                                lastActivity = new SessionIdGenerator().hM(timeout);
+		                                lastActivity = new SessionIdGenerator().SetDeadlineSeconds(timeout);
 		                            }
-		                            waitForMore = keepOpen && count <= 0 && lastActivity.hd(SessionIdGenerator.hl()) > 0;
+		                            waitForMore = keepOpen && count <= 0 && lastActivity.hd(SessionIdGenerator.Now()) > 0;
 		                            if (waitForMore) {
 		                            	((ITimeoutSettings)connection).lp();
 		                            }

@@ -508,8 +508,8 @@ namespace PaymentGateway {
 			if (!condition) {
 				seed = new TextBuilder();
 				generator = new SessionIdGenerator();
-				generator.hM();
-				seed.p(generator.dZ(""));
+				generator.Seed();
+				seed.p(generator.Next(""));
 				hash = new HashBuilder();
 				hash.p(this.GetFieldValue(35));
 				hash.e(":");

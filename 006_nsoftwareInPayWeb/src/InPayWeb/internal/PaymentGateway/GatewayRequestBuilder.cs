@@ -20,8 +20,8 @@ namespace PaymentGateway
 			request = new TextBuilder();
 			timestamp = new TextBuilder();
 			generator = new SessionIdGenerator();
-			generator.hM();
-			timestamp.p(generator.dZ(""));
+			generator.Seed();
+			timestamp.p(generator.Next(""));
 			request.e("<request timestamp=\"");
 			request.e(timestamp.q());
 			request.e("\" type=\"");

@@ -424,16 +424,16 @@ namespace PaymentGateway
 	protected internal int WriteTimestamp(CsvBuilder output, bool useParts, bool twoDigit) {
 		 
 		int result = 0;
-		SessionIdGenerator clock = SessionIdGenerator.hl();
-		int month = clock.hn();
-		int day = clock.hd();
-		int year = clock.hb();
-		int hour = clock.hh();
-		int minute = clock.hG();
-		int second = clock.hs();
+		SessionIdGenerator clock = SessionIdGenerator.Now();
+		int month = clock.Month();
+		int day = clock.Day();
+		int year = clock.Year();
+		int hour = clock.Hour();
+		int minute = clock.Minute();
+		int second = clock.Second();
 
 		if(useParts == false) {
-		   String stamp = clock.hK("");
+		   String stamp = clock.Stamp("");
 		   output.@do();
 		   int pos = 0;
 		   output.dp(ByteArrayCopier.Slice(stamp, pos, pos + 4));
