@@ -18,10 +18,10 @@ namespace PaymentGateway
                 if (!write) return 0;
             }
 
-            output.I('<');
+            output.AppendChar('<');
             output.e(name);
-            output.I('>');
-            output.lf(value);
+            output.AppendChar('>');
+            output.AppendEscaped(value);
             output.e("</");
             output.e(name);
             output.e(">");

@@ -268,11 +268,11 @@ namespace PaymentGateway
             if (lineItems == null) lineItems = new BundleList();
             TextBuilder key = new TextBuilder();
             key.p(name);
-            int colon = key.lG(":");
+            int colon = key.IndexOf(":");
             if (colon >= 0)
             {
-                key.n(0, colon);
-                int itemIndex = key.e();
+                key.Crop(0, colon);
+                int itemIndex = key.ToInt();
                 if (itemIndex < 0 || itemIndex >= items.C())
                 {
                     throw new EngineException(593, "Invalid LineItem Index specified.");
@@ -382,11 +382,11 @@ namespace PaymentGateway
                 for (int i = 1; i <= fieldCount; i++)
                 {
                     path.p("/Level3Aggregate/SpecialFields/[");
-                    path.y(i);
+                    path.AppendNumber(i);
                     path.e("]");
                     reader.dZ(path.q());
                     name.p(reader.@do());
-                    if (name.lh("_")) name.lv(1);
+                    if (name.StartsWith("_")) name.RemoveStart(1);
                     this.specialFieldNames.dp(name.q());
                     this.specialFieldValues.dp(reader.dC());
                 }
@@ -398,7 +398,7 @@ namespace PaymentGateway
         private string ReadItemField(XmlDocument reader, PropertyReader properties, TextBuilder path, int index, string field)
         {
             path.p("/Level3Aggregate/LineItem[");
-            path.y(index + 1);
+            path.AppendNumber(index + 1);
             path.e("]/");
             path.e(field);
             return properties.ReadStringProperty(reader, path.q());
@@ -414,19 +414,19 @@ namespace PaymentGateway
                 field.p(this.specialFieldNames.dy(i));
                 if (index < 0)
                 {
-                    if (field.lG(":") < 0)
+                    if (field.IndexOf(":") < 0)
                     {
                         names.dp(this.specialFieldNames.dy(i));
                         values.dp(this.specialFieldValues.dy(i));
                     }
                 }
-                else if (field.lG(":") > 0)
+                else if (field.IndexOf(":") > 0)
                 {
-                    field.n(0, field.lG(":"));
+                    field.Crop(0, field.IndexOf(":"));
                     if (this.de(field.q()) == index)
                     {
                         field.p(this.specialFieldNames.dy(i));
-                        field.lK(field.lG(":") + 1);
+                        field.RemoveStart(field.IndexOf(":") + 1);
                         names.dp(field.q());
                         values.dp(this.specialFieldValues.dy(i));
                     }

@@ -13,9 +13,9 @@ namespace PaymentGateway
                 if (!write) return 0;
             }
 
-            output.I('<');
+            output.AppendChar('<');
             output.e(name);
-            output.I('>');
+            output.AppendChar('>');
             output.e(value);
             output.e("</");
             output.e(name);

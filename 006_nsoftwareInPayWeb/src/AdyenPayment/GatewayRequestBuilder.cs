@@ -76,12 +76,12 @@ namespace PaymentGateway
                             street = new TextBuilder();
                             houseNumberText = new TextBuilder();
                             houseNumberText.p(GetFieldValue(16));
-                            spaceIndex = houseNumberText.ln(' ');
+                            spaceIndex = houseNumberText.IndexOf(' ');
                             skip = spaceIndex == -1;
                             if (!skip)
                             {
                                 street.p(GetFieldValue(16));
-                                street.lK(spaceIndex + 1);
+                                street.RemoveStart(spaceIndex + 1);
                             }
                             skip = !(houseNumber == 0);
                             if (!skip)
@@ -91,7 +91,7 @@ namespace PaymentGateway
                             else
                             {
                                 houseNumberText.X();
-                                houseNumberText.y(houseNumber);
+                                houseNumberText.AppendNumber(houseNumber);
                                 AppendElement(request, GetFieldName(16), street.q(), commonNamespace.q());
                                 AppendElement(request, GetFieldName(17), houseNumberText.q(), commonNamespace.q());
                             }
@@ -141,7 +141,7 @@ namespace PaymentGateway
             request.e("</soap:Envelope>\r\n");
 
             hn("application/soap+xml");
-            hG(request.A());
+            hG(request.GetBytes());
             hq(base.GetAuthorisationCode());
             hA(base.GetCardType());
 
@@ -202,21 +202,21 @@ namespace PaymentGateway
                     var key = new TextBuilder();
                     var value = new TextBuilder();
                     path.p("/Envelope/Body/[1]/[1]/additionalData/[");
-                    path.y(index);
+                    path.AppendNumber(index);
                     path.e("]/key");
                     reader.dZ(path.q());
                     key.p(reader.dC());
                     reader.dZ("../value");
                     value.p(reader.dC());
-                    skip = !key.lM("avsResult");
+                    skip = !key.EqualsIgnoreCase("avsResult");
                     if (!skip) gatewayResponse.hR(value.q());
                     else
                     {
-                        skip = !key.lM("cvcResult");
+                        skip = !key.EqualsIgnoreCase("cvcResult");
                         if (!skip) gatewayResponse.hj(value.q());
                         else
                         {
-                            skip = !key.lM("refusalReasonRaw");
+                            skip = !key.EqualsIgnoreCase("refusalReasonRaw");
                             if (!skip) gatewayResponse.Gl(value.q());
                         }
                     }
@@ -263,7 +263,7 @@ namespace PaymentGateway
             }
 
             MergeLevelTwoFields(false);
-            skip = ItemsXml.C() > 0;
+            skip = ItemsXml.Length() > 0;
             if (skip)
             {
                 lineItems.ParseXml(ItemsXml.q());
@@ -279,7 +279,7 @@ namespace PaymentGateway
                     lineItem.e(lineItems.GetDescription(index));
                     lineItem.e("|");
                     text.X();
-                    text.y(lineItems.GetQuantity(index));
+                    text.AppendNumber(lineItems.GetQuantity(index));
                     lineItem.e(text.q());
                     lineItem.e("|");
                     lineItem.e(lineItems.GetUnitCost(index));
@@ -300,7 +300,7 @@ namespace PaymentGateway
                 {
                     text = new TextBuilder();
                     text.p(requestValues.dy(index));
-                    delimiter = text.lC(0);
+                    delimiter = text.CharAt(0);
                 }
             }
             skip = delimiter != '\0';
@@ -373,7 +373,7 @@ namespace PaymentGateway
                 valueWriter.p(details, "description", taxInfo.hy("duty_description"));
                 valueWriter.p(request, "duty", details.q());
 
-                skip = ItemsXml.C() <= 0;
+                skip = ItemsXml.Length() <= 0;
                 if (!skip)
                 {
                     lineItems.ParseXml(ItemsXml.q());
@@ -434,7 +434,7 @@ namespace PaymentGateway
             request.e("</createCustomerProfileTransactionRequest>");
 
             hn("text/xml");
-            hG(request.A());
+            hG(request.GetBytes());
             var reader = new XmlDocument(null, new object());
             details.X();
             try
@@ -471,7 +471,7 @@ namespace PaymentGateway
             MergeLevelOneFields(false);
             MergeLevelTwoFields(false);
 
-            bool check = ItemsXml.C() > 0;
+            bool check = ItemsXml.Length() > 0;
             if (check)
             {
                 int itemIndex, fieldIndex;
@@ -487,7 +487,7 @@ namespace PaymentGateway
                         if (!check)
                         {
                             fieldName.p(GetLevel3FieldName(fieldIndex));
-                            fieldName.y(itemIndex + 1);
+                            fieldName.AppendNumber(itemIndex + 1);
                             t(fieldName.q(), GetLevel3FieldValue(itemIndex, fieldIndex));
                         }
                     }
@@ -836,11 +836,11 @@ namespace PaymentGateway
             request.e("  </EngineDoc>\n");
             request.e("</EngineDocList>\n");
 
-            hG(request.A());
+            hG(request.GetBytes());
             SendWithRetry();
             SendSlashDelimitedRequest(gatewayResponse.hW());
 
-            skip = !gatewayResponse.state.ll("1") || !gatewayResponse.zip.ll("Approved.");
+            skip = !gatewayResponse.state.IsEqualTo("1") || !gatewayResponse.zip.IsEqualTo("Approved.");
             if (!skip)
             {
                 gatewayResponse.GK("");

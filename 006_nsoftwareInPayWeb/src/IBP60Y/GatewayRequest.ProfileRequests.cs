@@ -47,7 +47,7 @@ namespace PaymentGateway
 				if (cardData.IsSwipedEntry() || cardData.IsChipEntry())
 				{
 					TextBuilder swipeData = new TextBuilder();
-					swipeData.lt(cardData.GetTrackData());
+					swipeData.AppendUrlEncoded(cardData.GetTrackData());
 					if (cardData.HasTrackData())
 					{
 						XmlFieldWriter.p(request, "encryptedswipedata", swipeData.q());
@@ -88,7 +88,7 @@ namespace PaymentGateway
 			request.e("</transaction>");
 			request.e("</trans_catalog>");
 			request.e("</interface_driver>");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			this.SubmitRequest();
 			this.AppendWithSlash(response.he());
 			if (!(this.TransactionType() == 3))
@@ -100,8 +100,8 @@ namespace PaymentGateway
 				{
 					TextBuilder expiration = new TextBuilder();
 					expiration.p(this.GetResponseValue("/interface_driver/trans_catalog/transaction/outputs/expdate_decrypt"));
-					this.OnFieldParsed(30, expiration.lX(3));
-					expiration.n(0, 2);
+					this.OnFieldParsed(30, expiration.SliceFrom(3));
+					expiration.Crop(0, 2);
 					this.OnFieldParsed(29, expiration.q());
 				}
 				catch (EngineException)
@@ -235,7 +235,7 @@ namespace PaymentGateway
 			headers.e("Interface-Version: IBiz E-Payment Integrator V6");
 			this.hf(headers.q());
 			this.hn("application/PTI60");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			try
 			{
 				this.SubmitRequest();
@@ -253,13 +253,13 @@ namespace PaymentGateway
 			{
 				TextBuilder expiration = new TextBuilder();
 				expiration.p(this.GetResponseValue("/Response/ProfileResp/CCExpireDate"));
-				if (!(expiration.C() == 4))
+				if (!(expiration.Length() == 4))
 				{
 				}
 				else
 				{
-					this.OnFieldParsed(30, expiration.lX(2));
-					expiration.n(0, 2);
+					this.OnFieldParsed(30, expiration.SliceFrom(2));
+					expiration.Crop(0, 2);
 					this.OnFieldParsed(29, expiration.q());
 				}
 			}
@@ -273,7 +273,7 @@ namespace PaymentGateway
 			this.hn("text/namevalue");
 			headers.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: CLIENT_CERTIFICATION_ID\n");
 			headers.e("X-VPS-CLIENT-TIMEOUT: ");
-			headers.y(((ITimeoutSettings)this).lv());
+			headers.AppendNumber(((ITimeoutSettings)this).lv());
 			headers.e("\n");
 			headers.e("X-VPS-VIT-Integration-Product: InPay\n");
 			headers.e("X-VPS-VIT-Integration-Version: 6.0");
@@ -296,7 +296,7 @@ namespace PaymentGateway
 			{
 				buffer.X();
 				buffer.p("SWIPE[");
-				buffer.y(this.dt(cardData.GetTrackData()));
+				buffer.AppendNumber(this.dt(cardData.GetTrackData()));
 				buffer.e("]");
 				this.t(buffer.q(), cardData.GetTrackData());
 			}
@@ -332,8 +332,8 @@ namespace PaymentGateway
 			{
 				buffer.X();
 				buffer.e(this.GetResponseValue("EXPDATE"));
-				this.OnFieldParsed(30, buffer.lX(2));
-				buffer.n(0, 2);
+				this.OnFieldParsed(30, buffer.SliceFrom(2));
+				buffer.Crop(0, 2);
 				this.OnFieldParsed(29, buffer.q());
 			}
 			return result;
@@ -402,13 +402,13 @@ namespace PaymentGateway
 			for (i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				body.lt(pair.dW());
-				body.I('=');
-				body.lt(pair.@do());
-				body.I('&');
+				body.AppendUrlEncoded(pair.dW());
+				body.AppendChar('=');
+				body.AppendUrlEncoded(pair.@do());
+				body.AppendChar('&');
 			}
 			body.e("endofdata&");
-			this.hG(body.A());
+			this.hG(body.GetBytes());
 			this.SubmitRequest();
 			this.AppendValue(response.he());
 			response.CopyTo();
@@ -547,7 +547,7 @@ namespace PaymentGateway
 			headers.e("\"");
 			this.hf(headers.q());
 			this.hn("text/xml; charset=utf-8");
-			this.hG(envelope.A());
+			this.hG(envelope.GetBytes());
 			try
 			{
 				this.SubmitRequest();

@@ -101,9 +101,9 @@ namespace PaymentGateway
 			}
 			
 			temp2.p(base.GetNameOnCard());
-			if (temp2.ld("PGServiceXML") || temp2.ld("PGServiceXML/"))
+			if (temp2.EndsWith("PGServiceXML") || temp2.EndsWith("PGServiceXML/"))
 			{
-				if (!temp2.ld("/"))
+				if (!temp2.EndsWith("/"))
 					temp2.e("/");
 				if (bo() == 2 || bo() == 3 || bo() == 5)
 					temp2.e("TransactionModification");
@@ -112,7 +112,7 @@ namespace PaymentGateway
 				base.FindNameOnCard(temp2.q());
 			}
 			hn("application/xml");
-			hG(sb.A());
+			hG(sb.GetBytes());
 			SendWithRetry();
 			if (bo() == 2 || bo() == 3 || bo() == 5)
 			 	ParseXmlResponse(base.Data, gatewayResponse.hW(), "/TransactionModificationResponse/");
@@ -129,7 +129,7 @@ namespace PaymentGateway
 				hasher.hC();
 				TextBuilder temp = new TextBuilder();
 				temp.p(GetResponseValue("/AuthorizeResponse/Signature"));
-				if (temp.C() > 0 && temp.ll(hasher.q()) == false)
+				if (temp.Length() > 0 && temp.IsEqualTo(hasher.q()) == false)
 					throw new EngineException(593, "Invalid Signature value returned from the server.");
 			}
 			UpdateResponseStatus();
@@ -147,7 +147,7 @@ namespace PaymentGateway
 			if (bo() == 3)
 				CardData.hf();
 
-			if (dt(GetGatewayCode()) > 0 && Description.lh("NEW") == false)
+			if (dt(GetGatewayCode()) > 0 && Description.StartsWith("NEW") == false)
 			{
 				temp2.p("NEW");
 				temp2.e(GetGatewayCode());
@@ -207,7 +207,7 @@ namespace PaymentGateway
 			if (x != 0)
 			{
 				temp2.X();
-				temp2.y(x);
+				temp2.AppendNumber(x);
 				valueWriter.p(temp1, "addrnum", temp2.q());
 			}
 			valueWriter.p(temp1, this.GetFieldName(20), GetFieldValue(20));
@@ -291,13 +291,13 @@ namespace PaymentGateway
 			temp1.e("</order>");
 			
 			hn("application/url-encoded");
-	    	hG(temp1.A());
+	    	hG(temp1.GetBytes());
 	        TextBuilder buf = new TextBuilder();
 			int p = 0, c = 0;
 			buf.p(base.GetNameOnCard());
-     		p = buf.lG("://");
+     		p = buf.IndexOf("://");
     	  	p = p < 0 ? 0 : p + 3;
-        	c = buf.ls(":");
+        	c = buf.LastIndexOf(":");
 	        int u = 0;
 	        if (c == -1)
 	        {
@@ -307,12 +307,12 @@ namespace PaymentGateway
 	        {
 	        	temp2.X();
 	        	temp2.p(buf.q());
-	        	temp2.lK(c + 1);
-	        	u = temp2.e();
+	        	temp2.RemoveStart(c + 1);
+	        	u = temp2.ToInt();
 	        	
 	        }
 	        
-	        buf.n(p, (c == -1 ? buf.C() : c));
+	        buf.Crop(p, (c == -1 ? buf.Length() : c));
 	        akb = 2;
 	        ((HttpClient)this).d = 1;
 	        lj(1);
@@ -332,7 +332,7 @@ namespace PaymentGateway
 	        TextBuilder temp = new TextBuilder();
 	        temp2.X();
 	        temp2.p(base.GetEncodedResponse());
-	        temp2.u();
+	        temp2.Trim();
 	        temp.p("<root>");
 	        temp.e(temp2.q());
 	        temp.e("</root>");
@@ -344,7 +344,7 @@ namespace PaymentGateway
 	        if (dt(gatewayResponse.he()) >= 4)
 	        {
 				temp2.p(gatewayResponse.he());
-				temp2.n(3, 4);
+				temp2.Crop(3, 4);
 				gatewayResponse.hj(temp2.q());
 			}
 			else
@@ -458,7 +458,7 @@ namespace PaymentGateway
 				verification.e(GetFieldValue(19));
 				verification.e("|");
 				verification.e(GetFieldValue(21));
-				valueWriter.p(buf, "VerificationStr1", verification.ll("||||") ? "" : verification.q());
+				valueWriter.p(buf, "VerificationStr1", verification.IsEqualTo("||||") ? "" : verification.q());
 				valueWriter.p(buf, this.GetFieldName(43), GetFieldValue(43));
 
 				valueWriter.p(buf, this.GetFieldName(46), GetFieldValue(46));
@@ -560,9 +560,9 @@ namespace PaymentGateway
 			timestamp.e("Z");
 			temp.p(base.GetNameOnCard());
 
-			if (temp.lG(".com") > 0)
+			if (temp.IndexOf(".com") > 0)
 			{
-				temp.lK(temp.lG(".com") + 4);
+				temp.RemoveStart(temp.IndexOf(".com") + 4);
 			}
 			doc.p("POST\n");
 			doc.e("application/xml");
@@ -600,7 +600,7 @@ namespace PaymentGateway
 			hf(temp.q());
 			
 			hn("application/xml");
-			hG(buf.A());
+			hG(buf.GetBytes());
 
 			/* Post */
 			SendWithRetry();
@@ -755,7 +755,7 @@ namespace PaymentGateway
 			buf.e("</soap:Envelope>\r\n");
 			
 			hn("text/xml; charset=utf-8");
-			hG(buf.A());
+			hG(buf.GetBytes());
 
 			try
 			{

@@ -772,7 +772,7 @@ namespace PaymentGateway
                 TrueFalseValues.p(BoolFormats.dy(1));
             }
 
-            iDivider = TrueFalseValues.lG("/");
+            iDivider = TrueFalseValues.IndexOf("/");
 
             if (iDivider < 0)
             {
@@ -782,11 +782,11 @@ namespace PaymentGateway
 
             if (value)
             {
-                TrueFalseValues.n(0, iDivider);
+                TrueFalseValues.Crop(0, iDivider);
             }
             else
             {
-                TrueFalseValues.lK(iDivider + 1);
+                TrueFalseValues.RemoveStart(iDivider + 1);
             }
             return TrueFalseValues.q();
         }
@@ -840,7 +840,7 @@ namespace PaymentGateway
 
                         outputBuffer.X();
                         outputBuffer.p(this.customer.GetFirstName());
-                        if (outputBuffer.C() > 0 && dt(this.customer.GetLastName()) > 0)
+                        if (outputBuffer.Length() > 0 && dt(this.customer.GetLastName()) > 0)
                             outputBuffer.e(" ");
                         outputBuffer.e(this.customer.GetLastName());
                         return outputBuffer.q();
@@ -863,7 +863,7 @@ namespace PaymentGateway
                     {
                         outputBuffer.X();
                         outputBuffer.p(this.customer.GetFirstName());
-                        if (outputBuffer.C() > 0 && dt(this.customer.GetLastName()) > 0)
+                        if (outputBuffer.Length() > 0 && dt(this.customer.GetLastName()) > 0)
                             outputBuffer.e(" ");
                         outputBuffer.e(this.customer.GetLastName());
                         return outputBuffer.q();
@@ -931,9 +931,9 @@ namespace PaymentGateway
             TextBuilder sRes = new TextBuilder();
 
             sRes.p(value);
-            sRes.lq('\r');
-            sRes.lq('\n');
-            sRes.lq('"');
+            sRes.RemoveAll('\r');
+            sRes.RemoveAll('\n');
+            sRes.RemoveAll('"');
 
 
             this.valueWriter.GG(sRes);
@@ -1009,9 +1009,9 @@ namespace PaymentGateway
             int iRetVal = 0;
             try
             {
-                if (rawRequest.C() > 0)
+                if (rawRequest.Length() > 0)
                 {
-                    hG(rawRequest.A());
+                    hG(rawRequest.GetBytes());
                 }
                 hd(base.GetNameOnCard());
                 hM(2);
@@ -1030,7 +1030,7 @@ namespace PaymentGateway
             int iRetVal = 0;
             try
             {
-                if (rawRequest.C() > 0)
+                if (rawRequest.Length() > 0)
                 {
                     SendRawRequest();
                 }
@@ -1094,14 +1094,14 @@ namespace PaymentGateway
                 ValidateCheckDigit(this.bankAccount.GetOwner());
             }
 
-            if (e(BoolFormats.dy(0), "True") == 0 && this.transactionAmount.C() > 0)
+            if (e(BoolFormats.dy(0), "True") == 0 && this.transactionAmount.Length() > 0)
             {
-                if (this.transactionAmount.lG(".") == -1)
+                if (this.transactionAmount.IndexOf(".") == -1)
                     throw new EngineException(511, "TransactionAmount must be specified with a decimal point.");
             }
-            else if (e(BoolFormats.dy(0), "False") == 0 && this.transactionAmount.C() > 0)
+            else if (e(BoolFormats.dy(0), "False") == 0 && this.transactionAmount.Length() > 0)
             {
-                if (this.transactionAmount.lG(".") != -1)
+                if (this.transactionAmount.IndexOf(".") != -1)
                     throw new EngineException(511, "TransactionAmount must be formatted as the number of pennies with no decimal point.");
             }
 
@@ -1392,18 +1392,18 @@ namespace PaymentGateway
 
             strBuf = new TextBuilder();
             strBuf.p(base.GetNameOnCard());
-            if (strBuf.ld("gateway.asmx"))
+            if (strBuf.EndsWith("gateway.asmx"))
             {
                 strBuf.e("/");
             }
-            if (strBuf.ld("/"))
+            if (strBuf.EndsWith("/"))
             {
                 if (GetTransactionType() == 2)
                     strBuf.e("VoidTransaction");
                 else
                     strBuf.e("SaveSingleTransaction");
             }
-            if ((strBuf.ld("SaveSingleTransaction") || strBuf.ld("SaveRecurringTransaction")) && this.requestKeys.hl("eed") == -1)
+            if ((strBuf.EndsWith("SaveSingleTransaction") || strBuf.EndsWith("SaveRecurringTransaction")) && this.requestKeys.hl("eed") == -1)
             {
                 CsvBuilder edate = new CsvBuilder();
                 TextBuilder eed = new TextBuilder();
@@ -1423,7 +1423,7 @@ namespace PaymentGateway
             tmpStr.p(responseData.hW());
             tmpStr.p(ByteArrayCopier.G(9, tmpStr.q()));
 
-            iTemp = tmpStr.lG("<string");
+            iTemp = tmpStr.IndexOf("<string");
             if (iTemp != -1)
             {
                 try
@@ -1545,7 +1545,7 @@ namespace PaymentGateway
 
             hn("application/soap+xml");
 
-            hG(tpStr.A());
+            hG(tpStr.GetBytes());
 
             hq(base.GetAuthorisationCode());
             hA(base.GetCardType());
@@ -1618,7 +1618,7 @@ namespace PaymentGateway
                     TextBuilder field = new TextBuilder();
 
                     entry.p("/Envelope/Body/[1]/[1]/additionalData/[");
-                    entry.y(x);
+                    entry.AppendNumber(x);
                     entry.e("]/key");
                     DOMdoc.dZ(entry.q());
 
@@ -1626,11 +1626,11 @@ namespace PaymentGateway
                     DOMdoc.dZ("../value");
                     field.p(DOMdoc.dC());
 
-                    if (str.lM("avsResult"))
+                    if (str.EqualsIgnoreCase("avsResult"))
                     {
                         responseData.hR(field.q());
                     }
-                    else if (str.lM("cvcResult"))
+                    else if (str.EqualsIgnoreCase("cvcResult"))
                     {
                         responseData.hj(field.q());
                     }
@@ -1679,7 +1679,7 @@ namespace PaymentGateway
 
                     temp.p(requestValues.dy(i));
 
-                    DivChar = temp.lC(0);
+                    DivChar = temp.CharAt(0);
                 }
             }
 
@@ -1931,14 +1931,14 @@ namespace PaymentGateway
 
 
 
-            hG(hold.A());
+            hG(hold.GetBytes());
 
 
 
             SendRawRequest();
             ParseXmlResult(responseData.hW());
 
-            if (responseData.state.ll("1") && responseData.zip.ll("Approved."))
+            if (responseData.state.IsEqualTo("1") && responseData.zip.IsEqualTo("Approved."))
             {
 
                 responseData.GK("");
@@ -2067,7 +2067,7 @@ namespace PaymentGateway
                 pPostData.e("=");
 
                 if (GetUseCustomFlag())
-                    pPostData.lf(pFormat.@do());
+                    pPostData.AppendEscaped(pFormat.@do());
                 else
                     pPostData.e(pFormat.@do());
 
@@ -2080,7 +2080,7 @@ namespace PaymentGateway
             pPostData.e("</nvpRequest>");
             pPostData.e("</soap:Body></soap:Envelope>");
 
-            hG(pPostData.A());
+            hG(pPostData.GetBytes());
 
             try
             {
@@ -2094,7 +2094,7 @@ namespace PaymentGateway
 
             ParseNameValueResponse(responseData.hW());
 
-            SetCyberSourceReasonMessage(responseData.fax.e());
+            SetCyberSourceReasonMessage(responseData.fax.ToInt());
 
             return sRetVal;
         }
@@ -2108,7 +2108,7 @@ namespace PaymentGateway
             TextBuilder sOutput;
 
             sOutput = new TextBuilder();
-            sOutput.y(reasonCode); // error number
+            sOutput.AppendNumber(reasonCode); // error number
             if (reasonCode != 0)
             {
                 sOutput.e(": ");
@@ -2263,15 +2263,15 @@ namespace PaymentGateway
             TextBuilder checkString = new TextBuilder();
             ncnValue.X();
             ncnValue.p(inputValues.dy(0));
-            switch (ncnValue.lC(0))
+            switch (ncnValue.CharAt(0))
             {
                 case 'Y':
                     OnFieldParsed(0, "0");   // Success
                     checkString.p(inputValues.dy(0));
-                    if (checkString.lG(" ") > 0)
+                    if (checkString.IndexOf(" ") > 0)
                     {
                         ncnValue.p(inputValues.dy(0));
-                        ncnValue.n(inputValues.hK(0) - 6, inputValues.hK(0));
+                        ncnValue.Crop(inputValues.hK(0) - 6, inputValues.hK(0));
 
                         OnFieldParsed(2, ncnValue.q());
                     }
@@ -2283,34 +2283,34 @@ namespace PaymentGateway
                     OnFieldParsed(0, "2");   // Unavailable
                     break;
                 default:
-                    ProcessChar(0, ncnValue.lC(0));
+                    ProcessChar(0, ncnValue.CharAt(0));
                     break;
             }
 
             UpdateApproval();
 
             ncnValue.p(inputValues.dy(0));
-            ncnValue.n(1, inputValues.hK(0));
+            ncnValue.Crop(1, inputValues.hK(0));
             OnFieldParsed(1, ncnValue.q());
 
             if (inputValues.hK(1) > 5)
             {
                 ncnValue.p(inputValues.dy(1));
-                ProcessChar(5, ncnValue.lC(inputValues.hK(1) - 2));
+                ProcessChar(5, ncnValue.CharAt(inputValues.hK(1) - 2));
             }
             if (inputValues.hK(2) > 5)
             {
                 ncnValue.p(inputValues.dy(2));
-                ProcessChar(4, ncnValue.lC(inputValues.hK(2) - 2));
+                ProcessChar(4, ncnValue.CharAt(inputValues.hK(2) - 2));
             }
 
             OnFieldParsed(6, inputValues.dy(3));
             OnFieldParsed(3, inputValues.dy(4));
 
             ncnValue.p(inputValues.dy(5));
-            if (ncnValue.lG("=") > 0)
+            if (ncnValue.IndexOf("=") > 0)
             {
-                ncnValue.lK(ncnValue.lG("=") + 1);
+                ncnValue.RemoveStart(ncnValue.IndexOf("=") + 1);
                 OnFieldParsed(7, ncnValue.q());
 
             }
@@ -2348,7 +2348,7 @@ namespace PaymentGateway
 
             bAddrnum.X();
             bAddrnum.p(base.FindRequestValue("bankstate"));
-            if (bAddrnum.C() == 0)
+            if (bAddrnum.Length() == 0)
                 bAddrnum.p(GetFieldValue(9));
 
             valueWriter.X(template, "bankstate", bAddrnum.q(), true);
@@ -2367,7 +2367,7 @@ namespace PaymentGateway
             if (addressNumber != 0)
             {
                 bAddrnum.X();
-                bAddrnum.y(addressNumber);
+                bAddrnum.AppendNumber(addressNumber);
 
                 valueWriter.p(template, "addrnum", bAddrnum.q());
             }
@@ -2401,7 +2401,7 @@ namespace PaymentGateway
             template.e("</order>");
 
             hn("application/url-encoded");
-            hG(template.A());
+            hG(template.GetBytes());
             // extract the request URL into host and port.
 
             TextBuilder url, strPort;
@@ -2414,9 +2414,9 @@ namespace PaymentGateway
 
             url.p(base.GetNameOnCard());
 
-            iLength = url.lG("://");
+            iLength = url.IndexOf("://");
             iStart = iLength < 0 ? 0 : iLength + 3;
-            iLength = url.ls(":");
+            iLength = url.LastIndexOf(":");
             int iPort = 0;
             if (iLength == -1)
             {
@@ -2426,11 +2426,11 @@ namespace PaymentGateway
             {
                 strPort.X();
                 strPort.p(url.q());
-                strPort.lK(iLength + 1);
-                iPort = strPort.e();
+                strPort.RemoveStart(iLength + 1);
+                iPort = strPort.ToInt();
             }
 
-            url.n(iStart, iLength == -1 ? url.C() : iLength);
+            url.Crop(iStart, iLength == -1 ? url.Length() : iLength);
 
             akb = 2;
             ((HttpClient)this).d = 1;
@@ -2465,7 +2465,7 @@ namespace PaymentGateway
             if (!(dt(responseData.he()) < 4))
             {
                 tmpStr.p(responseData.he());
-                tmpStr.n(3, 4);
+                tmpStr.Crop(3, 4);
                 responseData.hj(tmpStr.q());
             }
             else
@@ -2574,7 +2574,7 @@ namespace PaymentGateway
 
             hn("text/xml; charset=utf-8");
 
-            hG(template.A());
+            hG(template.GetBytes());
 
 
 
@@ -2654,7 +2654,7 @@ namespace PaymentGateway
 
             hn("text/xml");
 
-            hG(template.A());
+            hG(template.GetBytes());
 
             SendRawRequest();
 
@@ -2674,7 +2674,7 @@ namespace PaymentGateway
                 {
                     TextBuilder buffer2 = new TextBuilder();
                     buffer2.p("/RESPONSE/FIELDS/[");
-                    buffer2.y(i);
+                    buffer2.AppendNumber(i);
                     buffer2.e("]");
                     DOMdoc.dZ(buffer2.q());
                     buffer.e(DOMdoc.dv(0));
@@ -2820,7 +2820,7 @@ namespace PaymentGateway
             template.e(" </soapenv:Body>\n");
             template.e("</soapenv:Envelope>\n");
 
-            hG(template.A());
+            hG(template.GetBytes());
 
             hn("text/xml;charset=UTF-8");
 
@@ -2909,27 +2909,27 @@ namespace PaymentGateway
             tmpHold = new TextBuilder();
             tmpHold.p(responseData.hW());
 
-            int iStart = tmpHold.lG("<ECHOTYPE1>");
-            int iStop = tmpHold.lG("</ECHOTYPE1>");
+            int iStart = tmpHold.IndexOf("<ECHOTYPE1>");
+            int iStop = tmpHold.IndexOf("</ECHOTYPE1>");
             if ((iStart != -1 && iStop != -1))
             {
-                tmpHold.n(iStart + 11, iStop);
+                tmpHold.Crop(iStart + 11, iStop);
                 responseData.Gh(tmpHold.q());
             }
 
             tmpHold.p(responseData.hW());
-            iStart = tmpHold.lG("<ECHOTYPE3>");
+            iStart = tmpHold.IndexOf("<ECHOTYPE3>");
             if (iStart == -1)
             {
                 return sRetVal;
             }
 
-            iStop = tmpHold.lG("</ECHOTYPE3>");
+            iStop = tmpHold.IndexOf("</ECHOTYPE3>");
             if (iStop == -1)
             {
                 return sRetVal;
             }
-            tmpHold.n(iStart, iStop + 12);
+            tmpHold.Crop(iStart, iStop + 12);
 
             ParseXmlResult(tmpHold.q());
             return sRetVal;
@@ -3029,7 +3029,7 @@ namespace PaymentGateway
             mRequest.e("</JetPay>");
 
             hn("text/xml; charset=\"utf-8\"");
-            hG(mRequest.A());
+            hG(mRequest.GetBytes());
 
             SendRawRequest();
 
@@ -3149,7 +3149,7 @@ namespace PaymentGateway
             request.e("</litleOnlineRequest>");
 
             hn("text/xml; charset=utf-8");
-            hG(request.A());
+            hG(request.GetBytes());
 
             SendRawRequest();
 
@@ -3240,7 +3240,7 @@ namespace PaymentGateway
 
             structredRequest.e("</ddCheckRequestV1>");
 
-            hG(structredRequest.A());
+            hG(structredRequest.GetBytes());
 
             SendRawRequest();
 
@@ -3261,9 +3261,9 @@ namespace PaymentGateway
             versionCheck.p(dt());
 
 
-            versionCheck.t();
+            versionCheck.ToLower();
 
-            if (versionCheck.lG("version:") < 0)
+            if (versionCheck.IndexOf("version:") < 0)
             {
                 versionCheck.p(dt());
                 versionCheck.e("/Version:");
@@ -3358,7 +3358,7 @@ namespace PaymentGateway
             template.e("</trans_catalog>");
 
             template.e("</interface_driver>");
-            hG(template.A());
+            hG(template.GetBytes());
 
             SendRawRequest();
             ParseXmlResult(responseData.hW());
@@ -3508,7 +3508,7 @@ namespace PaymentGateway
 
             hf(headers.q());
             hn("application/PTI60");
-            hG(template.A());
+            hG(template.GetBytes());
 
             try
             {
@@ -3531,7 +3531,7 @@ namespace PaymentGateway
             int sRetVal = 0;
             TextBuilder cXmlTemplate;
 
-            if (payDirectConvenienceFee.C() == 0 && payDirectMerchantAmount.C() == 0)
+            if (payDirectConvenienceFee.Length() == 0 && payDirectMerchantAmount.Length() == 0)
             {
                 SetPayDirectMerchantAmount(GetEncodedResponse());
                 SetPayDirectConvenienceFee(("0.00"));
@@ -3546,12 +3546,12 @@ namespace PaymentGateway
 
             cXmlTemplate.p(base.GetNameOnCard());
 
-            if (cXmlTemplate.ld(".com"))
+            if (cXmlTemplate.EndsWith(".com"))
             {
                 cXmlTemplate.e("/");
             }
 
-            if (cXmlTemplate.ld("/"))
+            if (cXmlTemplate.EndsWith("/"))
             {
                 switch (this.GetTransactionType())
                 {
@@ -3605,7 +3605,7 @@ namespace PaymentGateway
 
             routing2.p(responseData.hW());
 
-            int xml = routing2.lG("<!-- Fields from the user request -->");
+            int xml = routing2.IndexOf("<!-- Fields from the user request -->");
 
             if (xml != -1)
             {
@@ -3614,12 +3614,12 @@ namespace PaymentGateway
                 iIndex = xml;
                 iIndex += 37;
 
-                routing2.lv(iIndex);
+                routing2.RemoveStart(iIndex);
 
-                xml = routing2.lG("<!--");
+                xml = routing2.IndexOf("<!--");
 
                 if (xml != -1)
-                    routing2.lu(xml);
+                    routing2.Truncate(xml);
 
                 xmlResultNode.de(routing2.q());
 
@@ -3647,45 +3647,45 @@ namespace PaymentGateway
 
             TextBuilder buffer2 = new TextBuilder();
 
-            xml = routing2.lG("Error:");
+            xml = routing2.IndexOf("Error:");
 
             if (xml >= 0)
             {
                 int a = 0;
 
-                a = routing2.s("<br>", xml);
+                a = routing2.IndexOf("<br>", xml);
 
                 if (a == -1)
                 {
-                    a = routing2.s("</li>", xml);
+                    a = routing2.IndexOf("</li>", xml);
                 }
 
                 if (a > 0)
                 {
-                    buffer2.p(routing2.lX(xml));
-                    buffer2.lu(a - xml);
-                    buffer2.v();
+                    buffer2.p(routing2.SliceFrom(xml));
+                    buffer2.Truncate(a - xml);
+                    buffer2.Trim();
                     OnFieldParsed(1, buffer2.q());
                     OnFieldParsed(10, buffer2.q());
                     return 0;
                 }
             }
 
-            xml = routing2.lG("<table id=\"order-information\"");
+            xml = routing2.IndexOf("<table id=\"order-information\"");
 
             if (xml >= 0)
             {
-                xml = routing2.s("<tr>", xml);
+                xml = routing2.IndexOf("<tr>", xml);
             }
 
             if (xml >= 0)
             {
-                xml = routing2.s("<th", xml); // table header
+                xml = routing2.IndexOf("<th", xml); // table header
             }
 
             if (xml >= 0)
             {
-                xml = routing2.s(">", xml); // closing to the table header tag.
+                xml = routing2.IndexOf(">", xml); // closing to the table header tag.
             }
 
             if (xml >= 0)
@@ -3696,13 +3696,13 @@ namespace PaymentGateway
             if (xml >= 0)
             {
                 int a;
-                a = routing2.s("</th>", xml);
+                a = routing2.IndexOf("</th>", xml);
 
                 if (a > 0)
                 {
-                    buffer2.p(routing2.lX(xml));
-                    buffer2.lu(a - xml);
-                    buffer2.v();
+                    buffer2.p(routing2.SliceFrom(xml));
+                    buffer2.Truncate(a - xml);
+                    buffer2.Trim();
                     OnFieldParsed(10, buffer2.q());
                 }
             }
@@ -3711,21 +3711,21 @@ namespace PaymentGateway
             {
                 int iTemp;
 
-                iTemp = routing2.s("<tbody>", xml);
+                iTemp = routing2.IndexOf("<tbody>", xml);
 
                 if (iTemp < 0)
                 {
-                    iTemp = routing2.s("<tr", xml);
+                    iTemp = routing2.IndexOf("<tr", xml);
                 }
 
                 xml = iTemp;
 
             }
             if (xml >= 0)
-                xml = routing2.s("<td", xml);
+                xml = routing2.IndexOf("<td", xml);
 
             if (xml >= 0)
-                xml = routing2.s(">", xml);
+                xml = routing2.IndexOf(">", xml);
 
             if (xml >= 0)
 
@@ -3737,17 +3737,17 @@ namespace PaymentGateway
 
                 int a;
 
-                a = routing2.s("<br", xml);
+                a = routing2.IndexOf("<br", xml);
 
                 if (a > 0)
 
                 {
 
-                    buffer2.p(routing2.lX(xml));
+                    buffer2.p(routing2.SliceFrom(xml));
 
-                    buffer2.lu(a - xml);
+                    buffer2.Truncate(a - xml);
 
-                    buffer2.v();
+                    buffer2.Trim();
 
                     OnFieldParsed(1, buffer2.q());
 
@@ -3770,7 +3770,7 @@ namespace PaymentGateway
             hn("text/namevalue");
             endok.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: 01191978\n");
             endok.e("X-VPS-CLIENT-TIMEOUT: ");
-            endok.y(((ITimeoutSettings)this).lv());
+            endok.AppendNumber(((ITimeoutSettings)this).lv());
             endok.e("\n");
             endok.e("X-VPS-VIT-Integration-Product: InPay\n");
             endok.e("X-VPS-VIT-Integration-Version: 6.0");
@@ -3867,14 +3867,14 @@ namespace PaymentGateway
             for (int i = 0; i < dX(); i++)
             {
                 NameValuePair form = dj(i);
-                template.lt(form.dW());
-                template.I('=');
-                template.lt(form.@do());
-                template.I('&');
+                template.AppendUrlEncoded(form.dW());
+                template.AppendChar('=');
+                template.AppendUrlEncoded(form.@do());
+                template.AppendChar('&');
             }
             template.e("endofdata&");
 
-            hG(template.A());
+            hG(template.GetBytes());
 
             SendRawRequest();
 
@@ -3965,7 +3965,7 @@ namespace PaymentGateway
             TextBuilder s = new TextBuilder();
             s.p(response);
 
-            if (!(s.C() > 0) || s.ln('|') < 0 || s.ln('~') < 0)
+            if (!(s.Length() > 0) || s.IndexOf('|') < 0 || s.IndexOf('~') < 0)
             {
                 OnFieldParsed(9, "-1");
                 OnFieldParsed(10, "The response from the PayTrace API was null.");
@@ -3980,21 +3980,21 @@ namespace PaymentGateway
             int iDividerPoint = -1;
             TextBuilder temp = new TextBuilder();
 
-            while (iDelimiter < s.C())
+            while (iDelimiter < s.Length())
             {
                 iNextStartIndex = iDelimiter + 1;
 
-                iDelimiter = s.b('|', iNextStartIndex);
+                iDelimiter = s.IndexOf('|', iNextStartIndex);
                 if (iDelimiter == -1)
                     break;
 
-                iDividerPoint = s.b('~', iNextStartIndex);
+                iDividerPoint = s.IndexOf('~', iNextStartIndex);
                 temp.p(s.q());
-                temp.n(iNextStartIndex, iDividerPoint);
+                temp.Crop(iNextStartIndex, iDividerPoint);
                 ResultNames.dp(temp.q());
 
                 temp.p(s.q());
-                temp.n(iDividerPoint + 1, iDelimiter);
+                temp.Crop(iDividerPoint + 1, iDelimiter);
                 ResultValues.dp(temp.q());
 
             } // end while
@@ -4005,20 +4005,20 @@ namespace PaymentGateway
                 if (e("ERROR", ResultNames.dy(i)) == 0)
                 {
                     temp.p(ResultValues.dy(i));
-                    subIndex = temp.ln('.');
+                    subIndex = temp.IndexOf('.');
                     if (subIndex > 0)
                     {
                         temp.p(ResultValues.dy(i));
-                        temp.n(0, subIndex);
+                        temp.Crop(0, subIndex);
                         OnFieldParsed(9, temp.q());
 
                         temp.p(ResultValues.dy(i));
-                        temp.n(0, subIndex);
+                        temp.Crop(0, subIndex);
                         OnFieldParsed(0, temp.q());
 
                         temp.p(ResultValues.dy(i));
-                        temp.lK(subIndex + 1);
-                        temp.v();
+                        temp.RemoveStart(subIndex + 1);
+                        temp.Trim();
                         OnFieldParsed(10, temp.q());
                     }
                     else
@@ -4031,17 +4031,17 @@ namespace PaymentGateway
                 else if (e("RESPONSE", ResultNames.dy(i)) == 0)
                 {
                     temp.p(ResultValues.dy(i));
-                    subIndex = temp.ln('.');
+                    subIndex = temp.IndexOf('.');
                     OnFieldParsed(0, "0");
                     if (subIndex > 0)
                     {
                         temp.p(ResultValues.dy(i));
-                        temp.n(0, subIndex);
+                        temp.Crop(0, subIndex);
                         OnFieldParsed(8, temp.q());
 
                         temp.p(ResultValues.dy(i));
-                        temp.lK(subIndex + 1);
-                        temp.v();
+                        temp.RemoveStart(subIndex + 1);
+                        temp.Trim();
                         OnFieldParsed(1, temp.q());
                     }
                     else
@@ -4119,7 +4119,7 @@ namespace PaymentGateway
             template.e("</TRANSACTION>\r\n");
             template.e("</REQUEST>");
 
-            hG(template.A());
+            hG(template.GetBytes());
 
             SendRawRequest();
 
@@ -4258,7 +4258,7 @@ namespace PaymentGateway
             template.e("");
 
             hn("application/x-qbmsxml");
-            hG(template.A());
+            hG(template.GetBytes());
 
             SendRawRequest();
 
@@ -4314,25 +4314,25 @@ namespace PaymentGateway
 
                 // each field spec holds the start column, then the length or "FS".
                 unitFormat.p(cnvFunctions.@do());
-                counter = unitFormat.e();
+                counter = unitFormat.ToInt();
 
                 unitFormat.p(cnvFunctions.@do());
 
-                if (unitFormat.ll("FS"))
+                if (unitFormat.IsEqualTo("FS"))
                 {
-                    delimiter = fieldVal.b('\u001C', counter);
+                    delimiter = fieldVal.IndexOf('\u001C', counter);
 
                     if (delimiter == -1)
                     {
-                        delimiter = fieldVal.C();
+                        delimiter = fieldVal.Length();
                     }
                 }
                 else
-                    delimiter = counter + unitFormat.e();
+                    delimiter = counter + unitFormat.ToInt();
 
-                if (counter < fieldVal.C())
+                if (counter < fieldVal.Length())
                 {
-                    fieldVal.n(counter, delimiter);
+                    fieldVal.Crop(counter, delimiter);
 
                     OnFieldParsed(i, fieldVal.q());
                 }
@@ -4424,7 +4424,7 @@ namespace PaymentGateway
             s.e("</TRANSACTION>");
 
             hn("text/xml");
-            hG(s.A());
+            hG(s.GetBytes());
 
             try
             {
@@ -4445,16 +4445,16 @@ namespace PaymentGateway
                 }
             }
 
-            if (responseData.address.ll("1"))
+            if (responseData.address.IsEqualTo("1"))
             {
                 responseData.Gh("Approved");
                 responseData.Gl("");
             }
-            else if (responseData.address.ll("2"))
+            else if (responseData.address.IsEqualTo("2"))
             {
                 responseData.Gh("Declined");
             }
-            else if (responseData.address.ll("3"))
+            else if (responseData.address.IsEqualTo("3"))
             {
                 responseData.Gh("Error / Invalid Data");
             }
@@ -4484,7 +4484,7 @@ namespace PaymentGateway
                 WriteTimestamp(TimeStamp, true, true);
 
                 endok.p(TimeStamp.dy(0));// Year
-                endok.lK(2);
+                endok.RemoveStart(2);
                 template.e(TimeStamp.dy(1));// Month
                 template.e(TimeStamp.dy(2));// Day
                 template.e(endok.q());// Year
@@ -4494,19 +4494,19 @@ namespace PaymentGateway
 
             endok = new TextBuilder();
             endok.p(base.GetNameOnCard());
-            endok.v();
+            endok.Trim();
 
-            int x = endok.lG("://");
+            int x = endok.IndexOf("://");
 
             if (x == -1)
                 x = 0;
             else
                 x += 3;
 
-            int y = endok.b('/', x);
+            int y = endok.IndexOf('/', x);
 
             if (y != -1)
-                endok.n(0, y);
+                endok.Crop(0, y);
 
             endok.e("/CheckVerifyWS/CheckVerifyWS.asmx/");
 

@@ -158,7 +158,7 @@ namespace PaymentGateway {
 			XmlFieldWriter.p(xml, "TRANSACTION_SERVICE", "0");
 			xml.e("</TRANSACTION>");
 			this.hn("text/xml");
-			this.hG(xml.A());
+			this.hG(xml.GetBytes());
 			try {
 				this.SendWithRetry();
 				this.SendSlashDelimitedRequest(gatewayResponse.hW());
@@ -173,16 +173,16 @@ namespace PaymentGateway {
 					gatewayResponse.hp("3");
 				}
 			}
-			condition = !gatewayResponse.address.ll("1");
+			condition = !gatewayResponse.address.IsEqualTo("1");
 			if (!condition) {
 				gatewayResponse.Gh("Approved");
 				gatewayResponse.Gl("");
 			} else {
-				condition = !gatewayResponse.address.ll("2");
+				condition = !gatewayResponse.address.IsEqualTo("2");
 				if (!condition) {
 					gatewayResponse.Gh("Declined");
 				} else {
-					condition = !gatewayResponse.address.ll("3");
+					condition = !gatewayResponse.address.IsEqualTo("3");
 					if (!condition) {
 						gatewayResponse.Gh("Error / Invalid Data");
 					}
@@ -235,11 +235,11 @@ namespace PaymentGateway {
 			}
 			url = new TextBuilder();
 			url.p(base.GetNameOnCard());
-			url.v();
-			position = url.lG("creditcard.asmx");
+			url.Trim();
+			position = url.IndexOf("creditcard.asmx");
 			condition = position == -1;
-			if (!condition) url.n(0, position);
-			condition = url.ld("/");
+			if (!condition) url.Crop(0, position);
+			condition = url.EndsWith("/");
 			if (!condition) url.e("/");
 			url.e("creditcard.asmx/");
 			url.e(base.Keys.dy(this.bo()));
@@ -413,7 +413,7 @@ namespace PaymentGateway {
 				}
 				purchaseLevel.p("2");
 			}
-			condition = this.ItemsXml.C() <= 0;
+			condition = this.ItemsXml.Length() <= 0;
 			if (!condition) {
 				purchaseLevel.p("3");
 				name = new TextBuilder();
@@ -423,7 +423,7 @@ namespace PaymentGateway {
 						condition = this.dt(this.GetLevel3FieldValue(index, column)) <= 0;
 						if (!condition) {
 							name.p(this.GetLevel3FieldName(column));
-							name.y(index + 1);
+							name.AppendNumber(index + 1);
 							condition = !((column == 10));
 							if (!condition) {
 								this.t(name.q(), (this.e(this.GetLevel3FieldValue(index, column), "True") == 0 ? "localsales" : "taxexempt"));
@@ -434,7 +434,7 @@ namespace PaymentGateway {
 					}
 				}
 			}
-			condition = purchaseLevel.C() <= 0;
+			condition = purchaseLevel.Length() <= 0;
 			if (!condition) {
 				this.t("purchaselevel", purchaseLevel.q());
 			}
@@ -488,7 +488,7 @@ namespace PaymentGateway {
 				}
 			}
 			this.MergeLevelTwoFields(false);
-			condition = this.ItemsXml.C() <= 0;
+			condition = this.ItemsXml.Length() <= 0;
 			if (!condition) {
 				this.lineItems.ParseXml(this.ItemsXml.q());
 				for (item = 0; item < this.lineItems.ItemCount(); item++) {
@@ -497,7 +497,7 @@ namespace PaymentGateway {
 						if (!condition) {
 							buffer.X();
 							buffer.p("UMline");
-							buffer.y(item + 1);
+							buffer.AppendNumber(item + 1);
 							buffer.e(this.GetLevel3FieldName(field));
 							this.t(buffer.q(), this.GetLevel3FieldValue(item, field));
 						}
@@ -536,10 +536,10 @@ namespace PaymentGateway {
 			responseHash = new TextBuilder();
 			responseHash.X();
 			responseHash.p(this.GetResponseValue("UMresponseHash"));
-			condition = (this.dt(base.GetHashSecret()) <= 0) || !(responseHash.C() > 0);
+			condition = (this.dt(base.GetHashSecret()) <= 0) || !(responseHash.Length() > 0);
 			if (!condition) {
 				hash = new HashBuilder();
-				responseHash.y();
+				responseHash.Trim();
 				tokenizer = new StringTokenizer();
 				tokenizer.t(responseHash.q(), "/");
 				buffer.p(tokenizer.@do());
@@ -678,7 +678,7 @@ namespace PaymentGateway {
 				XmlFieldWriter.p(shipping, this.GetFieldName(29), this.GetFieldValue(29));
 				XmlFieldWriter.p(shipping, this.GetFieldName(32), this.GetFieldValue(32));
 				XmlFieldWriter.p(shipping, this.GetFieldName(34), this.GetFieldValue(34));
-				if (!(shipping.C() <= 0)) {
+				if (!(shipping.Length() <= 0)) {
 					xml.e("\r\n<shippingAddress>\r\n");
 					xml.e("  <address>\r\n    ");
 					xml.e(shipping.q());
@@ -727,7 +727,7 @@ namespace PaymentGateway {
 				xml.e("</orderModification>\r\n</modify>\r\n");
 			}
 			xml.e("</paymentService>\r\n");
-			this.hG(xml.A());
+			this.hG(xml.GetBytes());
 			this.hn("text/xml");
 			this.hq(base.GetAuthorisationCode());
 			this.hA(base.GetCardType());
@@ -766,8 +766,8 @@ namespace PaymentGateway {
 			this.SubmitTransaction();
 			TextBuilder response = new TextBuilder();
 			response.p(this.gatewayResponse.hW());
-			int position = response.lG("\n");
-			if (!(position < 0)) response.n(0, position);
+			int position = response.IndexOf("\n");
+			if (!(position < 0)) response.Crop(0, position);
 			this.SendLevelThreeRequest(response.q());
 			return result;
 		}

@@ -403,7 +403,7 @@ namespace PaymentGateway
 			xml.e(requestName.q());
 			xml.e(">");
 			hn("text/xml");
-			hG(xml.A());
+			hG(xml.GetBytes());
 			try
 			{
 				SubmitRequest();
@@ -505,25 +505,25 @@ namespace PaymentGateway
 					{
 						path = new TextBuilder();
 						path.p("/getCustomerProfileResponse/profile/paymentProfiles[");
-						path.y((deliveryMethod + 1));
+						path.AppendNumber((deliveryMethod + 1));
 						path.e("]");
 						for (found = document.dj(path.q()); found;
 							 found = document.dj(path.q()))
 						{
 							deliveryMethod++;
-							path.n(0, (path.C() - 2));
-							path.y((deliveryMethod + 1));
+							path.Crop(0, (path.Length() - 2));
+							path.AppendNumber((deliveryMethod + 1));
 							path.e("]");
 						}
 						path.p("/getCustomerProfileResponse/profile/shipToList[");
-						path.y((recurrenceType + 1));
+						path.AppendNumber((recurrenceType + 1));
 						path.e("]");
 						for (found = document.dj(path.q()); found;
 							 found = document.dj(path.q()))
 						{
 							recurrenceType++;
-							path.n(0, (path.C() - 2));
-							path.y((recurrenceType + 1));
+							path.Crop(0, (path.Length() - 2));
+							path.AppendNumber((recurrenceType + 1));
 							path.e("]");
 						}
 					}
@@ -571,7 +571,7 @@ namespace PaymentGateway
 			if (isList)
 			{
 				profilePath.e("[");
-				profilePath.y(PaymentMode());
+				profilePath.AppendNumber(PaymentMode());
 				profilePath.e("]");
 			}
 			profilePath.e("/");
@@ -583,14 +583,14 @@ namespace PaymentGateway
 			fieldPath.p(profilePath.q());
 			fieldPath.e("payment/bankAccount/accountType");
 			accountTypeValue.p(TryGetResponseValue(fieldPath.q()));
-			isMatch = accountTypeValue.lM(AccountTypes.dy(0));
+			isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.dy(0));
 			if (isMatch)
 			{
 				bankAccount.SetAccountType(0);
 			}
 			else
 			{
-				isMatch = accountTypeValue.lM(AccountTypes.dy(1));
+				isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.dy(1));
 				if (isMatch)
 				{
 					bankAccount.SetAccountType(1);
@@ -643,7 +643,7 @@ namespace PaymentGateway
 			if (isList)
 			{
 				addressPath.e("[");
-				addressPath.y(RecurrenceInterval());
+				addressPath.AppendNumber(RecurrenceInterval());
 				addressPath.e("]");
 			}
 			addressPath.e("/");
@@ -911,10 +911,10 @@ namespace PaymentGateway
 			xml.e("    </OrderFormDoc>\n");
 			xml.e("  </EngineDoc>\n");
 			xml.e("</EngineDocList>\n");
-			hG(xml.A());
+			hG(xml.GetBytes());
 			SubmitRequest();
 			AppendWithSlash(response.he());
-			isSet = (response.city.ll("1") && response.state.ll("Approved."));
+			isSet = (response.city.IsEqualTo("1") && response.state.IsEqualTo("Approved."));
 			if (isSet)
 			{
 				response.hI("");
@@ -1074,7 +1074,7 @@ namespace PaymentGateway
 				isSet = AllowPartialPayment();
 				if (isSet)
 				{
-					envelope.lf(pair.@do());
+					envelope.AppendEscaped(pair.@do());
 				}
 				else
 				{
@@ -1088,7 +1088,7 @@ namespace PaymentGateway
 			}
 			envelope.e("</nvpRequest>");
 			envelope.e("</soap:Body></soap:Envelope>");
-			hG(envelope.A());
+			hG(envelope.GetBytes());
 			try
 			{
 				SubmitRequest();
@@ -1103,7 +1103,7 @@ namespace PaymentGateway
 				new object());
 			
 			text.X();
-			isSet = response.address2.lo("soap:Envelope");
+			isSet = response.address2.Contains("soap:Envelope");
 			if (isSet)
 			{
 				try

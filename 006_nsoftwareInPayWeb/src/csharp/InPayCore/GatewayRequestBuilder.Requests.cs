@@ -141,7 +141,7 @@ namespace PaymentGateway
           request.e("</FIELDS>\r\n");
           request.e("</TRANSACTION>\r\n");
           request.e("</REQUEST>");
-          this.hG(request.A());
+          this.hG(request.GetBytes());
           this.SendWithRetry();
           this.SendSlashDelimitedRequest(gatewayResponse.hW());
           return result;
@@ -197,16 +197,16 @@ namespace PaymentGateway
                "auth");
           }
           this.MergeLevelTwoFields(false);
-          if (hasData = this.ItemsXml.C() > 0)
+          if (hasData = this.ItemsXml.Length() > 0)
           {
-               if (this.CommandBuffer.C() == 0)
+               if (this.CommandBuffer.Length() == 0)
                {
 					throw new EngineException(593, "Level2 data must be specified when performing a Level3 transaction using the PlugNPay gateway.");
                }
                buffer = new TextBuilder();
                this.t("easycart",
                "1");
-               if (hasData = flags.C() > 0)
+               if (hasData = flags.Length() > 0)
                {
                     flags.e(",");
                }
@@ -228,7 +228,7 @@ namespace PaymentGateway
                          field)) > 0)
                          {
                               buffer.p(this.GetLevel3FieldName(field));
-                              buffer.y(item + 1);
+                              buffer.AppendNumber(item + 1);
                               this.t(buffer.q(),
                               this.GetLevel3FieldValue(item,
                               field));
@@ -238,7 +238,7 @@ namespace PaymentGateway
           }
           else
           {
-               if (hasData = flags.C() > 0)
+               if (hasData = flags.Length() > 0)
                {
                     this.t("transflags",
                     flags.q());
@@ -306,7 +306,7 @@ namespace PaymentGateway
           request.e("</XMLTrans>\r\n");
           request.e("</XMLRequest>\r\n");
           this.hn("text/xml; charset=\"utf-8\"");
-          this.hG(request.A());
+          this.hG(request.GetBytes());
           this.SendWithRetry();
           this.SendSlashDelimitedRequest(gatewayResponse.hW());
           return result;
@@ -335,7 +335,7 @@ namespace PaymentGateway
           }
           this.MergeLevelOneFields(false);
           this.MergeLevelTwoFields(false);
-          if (this.ItemsXml.C() > 0)
+          if (this.ItemsXml.Length() > 0)
           {
                fieldName = new TextBuilder();
                lineItems.ParseXml(this.ItemsXml.q());
@@ -351,9 +351,9 @@ namespace PaymentGateway
                               fieldName.p(this.GetLevel3FieldName(field));
                               if (item + 1 < 10)
                               {
-                                   fieldName.y(0);
+                                   fieldName.AppendNumber(0);
                               }
-                              fieldName.y(item + 1);
+                              fieldName.AppendNumber(item + 1);
                               this.t(fieldName.q(),
                               this.GetLevel3FieldValue(item,
                               field));
@@ -377,12 +377,12 @@ namespace PaymentGateway
                          location.p(header.j());
                     }
                }
-               if (location.C() > 0)
+               if (location.Length() > 0)
                {
-                    queryStart = location.ln('?');
+                    queryStart = location.IndexOf('?');
                     if (queryStart != -1)
                     {
-                         location.lv(queryStart + 1);
+                         location.RemoveStart(queryStart + 1);
                     }
                     ((PaymentGatewayBase)this).rawRequest.X();
                     gatewayResponse.hI(location.q());
@@ -611,7 +611,7 @@ namespace PaymentGateway
           }
           request.e("</Order>");
           this.hn("text/xml; charset=utf-8");
-          this.hG(request.A());
+          this.hG(request.GetBytes());
           this.SendWithRetry();
           this.SendSlashDelimitedRequest(gatewayResponse.hW());
           return result;
@@ -815,7 +815,7 @@ namespace PaymentGateway
           request.e(">");
           request.e("");
           this.hn("application/x-qbmsxml");
-          this.hG(request.A());
+          this.hG(request.GetBytes());
           this.SendWithRetry();
           this.SendSlashDelimitedRequest(gatewayResponse.hW());
           if ((flag = this.dt(gatewayResponse.hf()) > 0))
@@ -930,13 +930,13 @@ namespace PaymentGateway
           buffer = new TextBuilder();
           endpoint = new TextBuilder();
           endpoint.p(base.GetNameOnCard());
-          if ((flag = endpoint.ld("/")))
+          if ((flag = endpoint.EndsWith("/")))
           {
-               endpoint.lu(endpoint.C() - 1);
+               endpoint.Truncate(endpoint.Length() - 1);
           }
           buffer.p(base.GetNameOnCard());
-          buffer.t();
-          if ((flag = buffer.ld("simulator")))
+          buffer.ToLower();
+          if ((flag = buffer.EndsWith("simulator")))
           {
                switch (this.bo())
                {
@@ -974,7 +974,7 @@ namespace PaymentGateway
                          throw new EngineException(593, "TransactionType not supported in Simulator.");
                }
           }
-          else if ((flag = buffer.lG("simulator") <= 0 && buffer.lG("direct3dcallback.vsp") <= 0))
+          else if ((flag = buffer.IndexOf("simulator") <= 0 && buffer.IndexOf("direct3dcallback.vsp") <= 0))
           {
                endpoint.e("/gateway/service/");
                switch (this.bo())
@@ -1035,7 +1035,7 @@ namespace PaymentGateway
           this.SubmitTransaction();
           this.SendLevelThreeRequest(gatewayResponse.hW());
           this.bs(this.GetResponseValue("Token"));
-          this.appVersion.u();
+          this.appVersion.Trim();
           gatewayResponse.CopyTo();
           base.Keys.t(5,
           "VOID");
@@ -1083,21 +1083,21 @@ namespace PaymentGateway
                start = 0;
                end = 0;
                part.p(tokenizer.@do());
-               start = part.e();
+               start = part.ToInt();
                part.p(tokenizer.@do());
-               if ((flag = part.ll("FS")))
+               if ((flag = part.IsEqualTo("FS")))
                {
-                    end = response.ln('\u001C');
+                    end = response.IndexOf('\u001C');
                     if ((flag = end == -1))
                     {
-                         end = response.C();
+                         end = response.Length();
                     }
                }
                else
                {
-                    end = start + part.e();
+                    end = start + part.ToInt();
                }
-               response.n(start,
+               response.Crop(start,
                end);
                this.OnFieldParsed(field,
                response.q());
@@ -1139,8 +1139,8 @@ namespace PaymentGateway
           }
           buffer = new TextBuilder();
           buffer.p(base.GetNameOnCard());
-          buffer.t();
-          if ((flag = buffer.ld("evolvcc.dll")))
+          buffer.ToLower();
+          if ((flag = buffer.EndsWith("evolvcc.dll")))
           {
                buffer.p(base.GetNameOnCard());
                if ((flag = this.bo() == 0))
@@ -1166,9 +1166,9 @@ namespace PaymentGateway
           {
                buffer.X();
                buffer.p(CardData.GetTrackData());
-               if ((flag = buffer.lh("%")))
+               if ((flag = buffer.StartsWith("%")))
                {
-                    buffer.lv(1);
+                    buffer.RemoveStart(1);
                }
                this.t("Trackdata",
                buffer.q());
@@ -1213,19 +1213,19 @@ namespace PaymentGateway
           header = new TextBuilder();
           body = new TextBuilder();
           record.hI(gatewayResponse.hW());
-          buffer.I('\r');
-          buffer.I('\n');
+          buffer.AppendChar('\r');
+          buffer.AppendChar('\n');
           split = record.GG(buffer.q());
           if ((flag = split == -1))
           {
                buffer.X();
-               buffer.I('\r');
+               buffer.AppendChar('\r');
                split = record.GG(buffer.q());
           }
           if ((flag = split == -1))
           {
                buffer.X();
-               buffer.I('\n');
+               buffer.AppendChar('\n');
                split = record.GG(buffer.q());
           }
           if ((flag = split == -1))
@@ -1249,7 +1249,7 @@ namespace PaymentGateway
           {
                status = new TextBuilder();
                status.p(names.dy(1));
-               if ((flag = status.ll("0")))
+               if ((flag = status.IsEqualTo("0")))
                {
                     this.OnFieldParsed(0,
                     values.dy(3));
@@ -1304,21 +1304,21 @@ namespace PaymentGateway
           start = -1;
           end = -1;
           buffer.p(text);
-          for (; end < buffer.C();)
+          for (; end < buffer.Length();)
           {
-               start = buffer.b('\"',
+               start = buffer.IndexOf('\"',
                end + 1);
                if ((flag = start == -1))
                {
                     break;
                }
-               end = buffer.b('\"',
+               end = buffer.IndexOf('\"',
                start + 1);
                if ((flag = end == -1))
                {
                     break;
                }
-               buffer.n(start + 1,
+               buffer.Crop(start + 1,
                end);
                values.dp(buffer.q());
                buffer.p(text);

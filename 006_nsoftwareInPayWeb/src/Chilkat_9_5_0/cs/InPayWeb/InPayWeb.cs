@@ -453,14 +453,14 @@ namespace PaymentGateway {
 			} else {
 				values.p(FormatValues.dy(2));
 			}
-			separator = values.lG("/");
+			separator = values.IndexOf("/");
 			if(separator < 0) {
 				throw new EngineException(508, "Invalid True/False values specified for Level2 data.");
 			}
 			if(flag) {
-				values.n(0, separator);
+				values.Crop(0, separator);
 			} else {
-				values.lK(separator + 1);
+				values.RemoveStart(separator + 1);
 			}
 			return values.q();
 		}
@@ -473,34 +473,34 @@ namespace PaymentGateway {
 			result = new TextBuilder();
 			format = new TextBuilder();
 			format.p(FormatValues.dy(3));
-			format.f();
-			if(fieldId == 2 && format.lG("M") < 0) {
+			format.ToUpper();
+			if(fieldId == 2 && format.IndexOf("M") < 0) {
 				result.p(GetFieldValue(2));
 				format.X();
-			} else if(fieldId == 3 && format.lG("M") >= 0) {
-				while(format.ln('M') >= 0)
-					format.lv(1);
+			} else if(fieldId == 3 && format.IndexOf("M") >= 0) {
+				while(format.IndexOf('M') >= 0)
+					format.RemoveStart(1);
 			}
-			for(index = 0; index < format.C(); index++) {
-				if(format.lC(index) == 'M') {
+			for(index = 0; index < format.Length(); index++) {
+				if(format.CharAt(index) == 'M') {
 					index++;
-					if(format.lC(index) != 'M' && fieldId == 2) {
+					if(format.CharAt(index) != 'M' && fieldId == 2) {
 						throw new EngineException(508, "Invalid Expiration Date Format specified.");
 					}
-					if(format.lC(index + 1) == 'M')
+					if(format.CharAt(index + 1) == 'M')
 						result.e(GetMonthName(de(GetFieldValue(2))));
 					else
 						result.e(GetFieldValue(2));
 					if(e(RequestFields.dy(3), "NULL") != 0)
-						index = format.C();
-				} else if(format.lC(index) == 'Y') {
+						index = format.Length();
+				} else if(format.CharAt(index) == 'Y') {
 					index++;
-					if(format.lC(index) != 'Y') {
+					if(format.CharAt(index) != 'Y') {
 						throw new EngineException(508, "Invalid Expiration Date Format specified.");
 					}
-					if(index + 1 < format.C() && format.lC(index + 1) == 'Y') {
+					if(index + 1 < format.Length() && format.CharAt(index + 1) == 'Y') {
 						index += 2;
-						if(!(index <= format.C() && format.lC(index) == 'Y')) {
+						if(!(index <= format.Length() && format.CharAt(index) == 'Y')) {
 							throw new EngineException(508, "Invalid Expiration Date Format specified.");
 						}
 						result.e("20");
@@ -509,7 +509,7 @@ namespace PaymentGateway {
 					}
 					result.e(GetFieldValue(3));
 				} else {
-					result.I(format.lC(index));
+					result.AppendChar(format.CharAt(index));
 				}
 			}
 			return result.q();

@@ -161,7 +161,7 @@ namespace PaymentGateway
 			}
 
 			request.e("</request>");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			this.SendWithRetry();
 			this.SendSlashDelimitedRequest(gatewayResponse.hW());
 			return result;
@@ -255,7 +255,7 @@ namespace PaymentGateway
 			request.e("  </FIELDS>\n");
 			request.e("</TRANSACTION>");
 			this.hn("text/xml");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			this.SendWithRetry();
 			XmlDocument responseXml;
 			TextBuilder responseFields;
@@ -274,7 +274,7 @@ namespace PaymentGateway
 					TextBuilder path;
 					path = new TextBuilder();
 					path.p("/RESPONSE/FIELDS/[");
-					path.y(position);
+					path.AppendNumber(position);
 					path.e("]");
 					responseXml.dZ(path.q());
 					responseFields.e(responseXml.dv(0));
@@ -514,7 +514,7 @@ namespace PaymentGateway
 						valueWriter.p(cardHolder, this.GetFieldName(20), this.GetFieldValue(20));
 						valueWriter.p(cardHolder, this.GetFieldName(23), this.GetFieldValue(23));
 						valueWriter.p(cardHolder, this.GetFieldName(22), this.GetFieldValue(22));
-						condition = (cardHolder.C() <= 0);
+						condition = (cardHolder.Length() <= 0);
 						if(!condition)
 						{
 							request.e("\r\n<CardHolderData>\r\n");
@@ -577,7 +577,7 @@ namespace PaymentGateway
 			request.e("</soap:Envelope>\r\n");
 			this.hf("SoapAction: \"\"");
 			this.hn("text/xml; charset=utf-8");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			try
 			{
 				this.SendWithRetry();
@@ -674,16 +674,16 @@ namespace PaymentGateway
 				message = new TextBuilder();
 				marker.p("(error code ");
 				message.p(this.gatewayResponse.hI());
-				start = message.ls(marker.q());
+				start = message.LastIndexOf(marker.q());
 				condition = !(start == -1);
 				if(!condition)
-				start = message.ls(marker.q());
-				end = message.ls(")");
+				start = message.LastIndexOf(marker.q());
+				end = message.LastIndexOf(")");
 				condition = !((start != -1) && (end != -1)) || !(start < end);
 				if(!condition)
 				{
 					message.p(this.gatewayResponse.hI());
-					message.n(start + marker.C(), end);
+					message.Crop(start + marker.Length(), end);
 					this.gatewayResponse.hp(message.q());
 				}
 
@@ -747,28 +747,28 @@ namespace PaymentGateway
 			CardData.IncludeSentinels = false;
 			response = new TextBuilder();
 			response.p(gatewayResponse.hW());
-			start = response.lG("<ECHOTYPE1>");
-			end = response.lG("</ECHOTYPE1>");
+			start = response.IndexOf("<ECHOTYPE1>");
+			end = response.IndexOf("</ECHOTYPE1>");
 			condition = (start == -1) || (end == -1);
 			if(!condition)
 			{
-				response.n(start + 11, end);
+				response.Crop(start + 11, end);
 				gatewayResponse.Gh(response.q());
 			}
 
 			response.p(this.gatewayResponse.hW());
-			start = response.lG("<ECHOTYPE3>");
+			start = response.IndexOf("<ECHOTYPE3>");
 			condition = !(start == -1);
 			if(!condition)
 			return result;
 			else
 			{
-				condition = !((end = response.lG("</ECHOTYPE3>")) == -1);
+				condition = !((end = response.IndexOf("</ECHOTYPE3>")) == -1);
 				if(!condition)
 				return result;
 				else
 				{
-					response.n(start, end + 12);
+					response.Crop(start, end + 12);
 					this.SendSlashDelimitedRequest(response.q());
 					return result;
 				}
@@ -894,7 +894,7 @@ namespace PaymentGateway
 			valueWriter.p(request, "ShippingInfo", shippingInfo.q());
 			request.e("</JetPay>");
 			this.hn("text/xml; charset=\"utf-8\"");
-			this.hG(request.A());
+			this.hG(request.GetBytes());
 			this.SendWithRetry();
 			this.SendSlashDelimitedRequest(gatewayResponse.hW());
 			return result;

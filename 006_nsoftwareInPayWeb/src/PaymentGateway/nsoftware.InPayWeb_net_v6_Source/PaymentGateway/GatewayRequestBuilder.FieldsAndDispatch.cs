@@ -77,15 +77,15 @@ namespace PaymentGateway {
 				labels.p(base.Labels.dy(2));
 			}
 			
-			separator = labels.lG("/");
+			separator = labels.IndexOf("/");
 			if(separator < 0) {
 				throw new EngineException(508, "Invalid True/False values specified for Level2 data.");
 			}
 			
 			if(value) {
-				labels.n(0, separator);
+				labels.Crop(0, separator);
 			} else {
-				labels.lK(separator + 1);
+				labels.RemoveStart(separator + 1);
 			}
 			
 			return labels.q();
@@ -103,46 +103,46 @@ namespace PaymentGateway {
 			result = new TextBuilder();
 			format = new TextBuilder();
 			format.p(base.Labels.dy(3));
-			format.f();
+			format.ToUpper();
 			if(fieldId == 2) {
-				if(format.lG("M") < 0) {
+				if(format.IndexOf("M") < 0) {
 					result.p(this.GetFieldValue(2));
 					format.X();
 				}
 			} else if(fieldId == 3) {
-				if(format.lG("M") >= 0) {
-					while(format.ln('M') >= 0) {
-						format.lv(1);
+				if(format.IndexOf("M") >= 0) {
+					while(format.IndexOf('M') >= 0) {
+						format.RemoveStart(1);
 					}
 				}
 			}
 			
 			
 			position = 0;
-			while(position < format.C()) {
-				if(format.lC(position) == 'M') {
+			while(position < format.Length()) {
+				if(format.CharAt(position) == 'M') {
 					position++;
-					if((format.lC(position) != 'M') && (fieldId == 2)) {
+					if((format.CharAt(position) != 'M') && (fieldId == 2)) {
 						throw new EngineException(508, "Invalid Expiration Date Format specified.");
-					} else if(format.lC(position + 1) == 'M') {
+					} else if(format.CharAt(position + 1) == 'M') {
 						result.e(this.GetMonthName(((LicenseChecker) this).de(this.GetFieldValue(2))));
 					} else {
 						result.e(this.GetFieldValue(2));
 					}
 					
 					if(this.e(Buffer.dy(3), "NULL") != 0) {
-						position = format.C();
+						position = format.Length();
 					}
 					
-				} else if(format.lC(position) == 'Y') {
+				} else if(format.CharAt(position) == 'Y') {
 					position++;
-					if(format.lC(position) != 'Y') {
+					if(format.CharAt(position) != 'Y') {
 						throw new EngineException(508, "Invalid Expiration Date Format specified.");
 					}
 					
-					if(((position + 1) < format.C()) && (format.lC(position + 1) == 'Y')) {
+					if(((position + 1) < format.Length()) && (format.CharAt(position + 1) == 'Y')) {
 						position += 2;
-						if((position > format.C()) || (format.lC(position) != 'Y')) {
+						if((position > format.Length()) || (format.CharAt(position) != 'Y')) {
 							throw new EngineException(508, "Invalid Expiration Date Format specified.");
 						}
 						
@@ -155,7 +155,7 @@ namespace PaymentGateway {
 					
 					result.e(this.GetFieldValue(3));
 				} else {
-					result.I(format.lC(position));
+					result.AppendChar(format.CharAt(position));
 				}
 				
 				
@@ -208,7 +208,7 @@ namespace PaymentGateway {
 						}
 						
 						
-						base.outputBuffer.y(((CardEntry) CardData).GetExpirationMonth());
+						base.outputBuffer.AppendNumber(((CardEntry) CardData).GetExpirationMonth());
 						
 						return base.outputBuffer.q();
 					}
@@ -224,7 +224,7 @@ namespace PaymentGateway {
 						}
 						
 						
-						base.outputBuffer.y(CardData.GetExpirationYear());
+						base.outputBuffer.AppendNumber(CardData.GetExpirationYear());
 						
 						return base.outputBuffer.q();
 					}
@@ -265,7 +265,7 @@ namespace PaymentGateway {
 				case 7: 
 					if(this.dt(AddressInfo.GetFullName()) == 0) {
 						base.outputBuffer.p(AddressInfo.GetFirstName());
-						if((base.outputBuffer.C() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
+						if((base.outputBuffer.Length() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
 						
@@ -327,7 +327,7 @@ namespace PaymentGateway {
 				case 14: 
 					if(e(Buffer.dy(15), "NULL") == 0) {
 						base.outputBuffer.p(AddressInfo.GetFirstName());
-						if((base.outputBuffer.C() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
+						if((base.outputBuffer.Length() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
 						
@@ -360,7 +360,7 @@ namespace PaymentGateway {
 				case 25: 
 					if(e(Buffer.dy(26), "NULL") == 0) {
 						base.outputBuffer.p(ShippingInfo.hC());
-						if((base.outputBuffer.C() > 0) && (this.dt(ShippingInfo.hu()) > 0)) {
+						if((base.outputBuffer.Length() > 0) && (this.dt(ShippingInfo.hu()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
 						
@@ -519,7 +519,7 @@ namespace PaymentGateway {
 						break;
 					case 0: 
 						base.outputBuffer.X();
-						base.outputBuffer.y(lineItems.GetQuantity(item));
+						base.outputBuffer.AppendNumber(lineItems.GetQuantity(item));
 						value = base.outputBuffer.q();
 						break;
 					
@@ -590,11 +590,11 @@ namespace PaymentGateway {
 			TextBuilder cleaned = new TextBuilder();
 			cleaned.p(value);
 			
-			cleaned.lq('\r');
+			cleaned.RemoveAll('\r');
 			
-			cleaned.lq('\n');
+			cleaned.RemoveAll('\n');
 			
-			cleaned.lq('"');
+			cleaned.RemoveAll('"');
 			
 			
 			valueWriter.GG(cleaned);
@@ -657,7 +657,7 @@ namespace PaymentGateway {
 					if((this.e(this.GetFieldName(index), "NULL") != 0) && (this.e(this.GetFieldName(index), "FILLER") != 0)) {
 						TextBuilder formatted = new TextBuilder();
 						formatted.p(this.FormatExpirationDate(index));
-						if((includeEmpty != false) || (formatted.C() > 0)) {
+						if((includeEmpty != false) || (formatted.Length() > 0)) {
 							this.t(this.GetFieldName(index), formatted.q());
 						}
 						
@@ -727,7 +727,7 @@ namespace PaymentGateway {
 			for(int index = 0; index < this.dX(); index++) {
 				NameValuePair pair = this.dj(index);
 				entry.p(pair.dW());
-				entry.f();
+				entry.ToUpper();
 				pairs.dp(entry.q());
 				pairs.dj("=");
 				pairs.dj(pair.@do());
@@ -753,8 +753,8 @@ namespace PaymentGateway {
 		private int SendWithRetry() {
 			int result = 0;
 			try {
-				if(this.rawRequest.C() > 0) {
-					this.hG(this.rawRequest.A());
+				if(this.rawRequest.Length() > 0) {
+					this.hG(this.rawRequest.GetBytes());
 				}
 				
 				this.hd(base.GetNameOnCard());
@@ -773,7 +773,7 @@ namespace PaymentGateway {
 		private int SubmitTransaction() {
 			int result = 0;
 			try {
-				if(this.rawRequest.C() > 0) {
+				if(this.rawRequest.Length() > 0) {
 					this.SendWithRetry();
 				} else {
 					this.hd(base.GetNameOnCard());
@@ -830,12 +830,12 @@ namespace PaymentGateway {
 		private int ValidateTransactionAmount() {
 			int result = 0;
 			this.ValidateTransactionType(this.bo());
-			if((e(base.Labels.dy(0), "True") == 0) && (this.AmountText.C() > 0)) {
+			if((e(base.Labels.dy(0), "True") == 0) && (this.AmountText.Length() > 0)) {
 				if ((((PaymentGatewayBase) this).GetGatewayCode() != 6) || !IsRecurringDisabled) {
-					if (this.AmountText.lG(".") == -1) throw new EngineException(511, "TransactionAmount must be specified with a decimal point.");
+					if (this.AmountText.IndexOf(".") == -1) throw new EngineException(511, "TransactionAmount must be specified with a decimal point.");
 				}
-			} else if((e(base.Labels.dy(0), "False") == 0) && (this.AmountText.C() > 0)) {
-				if (this.AmountText.lG(".") >= 0) throw new EngineException(511, "TransactionAmount must be formatted as the number of pennies with no decimal point.");
+			} else if((e(base.Labels.dy(0), "False") == 0) && (this.AmountText.Length() > 0)) {
+				if (this.AmountText.IndexOf(".") >= 0) throw new EngineException(511, "TransactionAmount must be formatted as the number of pennies with no decimal point.");
 			}
 			
 			
@@ -1191,21 +1191,21 @@ namespace PaymentGateway {
 			
 			this.MergeLevelTwoFields(false);
 			
-			if(this.ItemsXml.C() > 0) {
+			if(this.ItemsXml.Length() > 0) {
 				
 				TextBuilder fieldName = new TextBuilder();
 				
 				
 				lineItems.ParseXml(this.ItemsXml.q());
 				
-				fieldName.y(lineItems.ItemCount());
+				fieldName.AppendNumber(lineItems.ItemCount());
 				this.t("NumberOfItems", fieldName.q());
 				
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
 					for(int field = 0; field < base.Cache.db(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
 							fieldName.p(this.GetLevel3FieldName(field));
-							fieldName.y(item + 1);
+							fieldName.AppendNumber(item + 1);
 							this.t(fieldName.q(), this.GetLevel3FieldValue(item, field));
 						}
 						
@@ -1254,14 +1254,14 @@ namespace PaymentGateway {
 			
 			this.MergeLevelTwoFields(false);
 			
-			if(this.ItemsXml.C() > 0) {
+			if(this.ItemsXml.Length() > 0) {
 				TextBuilder fieldName = new TextBuilder();
 				lineItems.ParseXml(this.ItemsXml.q());
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
 					for(int field = 0; field < base.Cache.db(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
 							fieldName.p(this.GetLevel3FieldName(field));
-							fieldName.y(item + 1);
+							fieldName.AppendNumber(item + 1);
 							this.t(fieldName.q(), this.GetLevel3FieldValue(item, field));
 						}
 						
@@ -1313,12 +1313,12 @@ namespace PaymentGateway {
 			TextBuilder url = new TextBuilder();
 			
 			url.p(base.GetNameOnCard());
-			if(url.ld("gateway.asmx") == true) {
+			if(url.EndsWith("gateway.asmx") == true) {
 				url.e("/");
 			}
 			
 			
-			if(url.ld("/") == true) {
+			if(url.EndsWith("/") == true) {
 				url.e(base.Keys.dy(this.bo()));
 			}
 			
@@ -1334,7 +1334,7 @@ namespace PaymentGateway {
 			response.p(PaymentGateway.ByteArrayCopier.G(9, response.q()));
 			
 			
-			int position = response.lG("<string");
+			int position = response.IndexOf("<string");
 			
 			
 			if(position == -1) {

@@ -147,22 +147,22 @@ namespace PaymentGateway
 
         public int AppendPayload(byte[] data)
         {
-            return this.payload.j(data);
+            return this.payload.SetBytes(data);
         }
 
         public int AppendPayloadRange(byte[] data, int offset, int count)
         {
-            return this.payload.j(ByteArrayCopier.CopyRange(data, offset, count));
+            return this.payload.SetBytes(ByteArrayCopier.CopyRange(data, offset, count));
         }
 
         public int AppendRawPayload(byte[] data)
         {
-            return rawPayload.j(data);
+            return rawPayload.SetBytes(data);
         }
 
         public int AppendRawPayloadRange(byte[] data, int offset, int count)
         {
-            return rawPayload.j(ByteArrayCopier.CopyRange(data, offset, count));
+            return rawPayload.SetBytes(ByteArrayCopier.CopyRange(data, offset, count));
         }
 
         public string ReadHeaders()
@@ -187,7 +187,7 @@ namespace PaymentGateway
 
         public byte[] ReadPayload()
         {
-            return this.payload.A();
+            return this.payload.GetBytes();
         }
 
         public string ReadUrls()
@@ -227,7 +227,7 @@ namespace PaymentGateway
 
         public byte[] ReadRawPayload()
         {
-            return rawPayload.A();
+            return rawPayload.GetBytes();
         }
 
         public string ReadSessions()
@@ -297,12 +297,12 @@ namespace PaymentGateway
 
         public int GetPayloadCount()
         {
-            return this.payload.C();
+            return this.payload.Length();
         }
 
         public int GetRawPayloadCount()
         {
-            return rawPayload.C();
+            return rawPayload.Length();
         }
 
         public string ReadNothing()

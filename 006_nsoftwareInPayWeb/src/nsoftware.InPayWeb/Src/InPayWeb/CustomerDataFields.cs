@@ -73,7 +73,7 @@ namespace PaymentGateway {
 		}
 
 		public int SetBytes(byte[] value) {
-			this.city.j(value);
+			this.city.SetBytes(value);
 			return 0;
 		}
 

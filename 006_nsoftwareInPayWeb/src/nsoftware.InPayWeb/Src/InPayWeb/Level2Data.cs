@@ -196,7 +196,7 @@ namespace PaymentGateway {
 				int index = 1;
 				while (index <= count) {
 					path.p("/Level2Aggregate/SpecialFields/[");
-					path.y(index);
+					path.AppendNumber(index);
 					path.e("]");
 					reader.dZ(path.q());
 					this.AddSpecialField(reader.@do(), reader.dC());

@@ -50,7 +50,7 @@ namespace PaymentGateway {
 		public int SetTypeId(string value) {
 			TextBuilder buffer = new TextBuilder();
 			buffer.p(value);
-			this.typeId = buffer.e();
+			this.typeId = buffer.ToInt();
 			return 0;
 		}
 
@@ -62,7 +62,7 @@ namespace PaymentGateway {
 		public int SetGroupId(string value) {
 			TextBuilder buffer = new TextBuilder();
 			buffer.p(value);
-			this.groupId = buffer.e();
+			this.groupId = buffer.ToInt();
 			return 0;
 		}
 
@@ -102,7 +102,7 @@ namespace PaymentGateway {
 		public int SetRegionCode(string value) {
 			TextBuilder buffer = new TextBuilder();
 			buffer.p(value);
-			regionCode = buffer.e();
+			regionCode = buffer.ToInt();
 			return 0;
 		}
 
@@ -130,7 +130,7 @@ namespace PaymentGateway {
 		public int SetCountryCode(string value) {
 			TextBuilder buffer = new TextBuilder();
 			buffer.p(value);
-			countryCode = buffer.e();
+			countryCode = buffer.ToInt();
 			return 0;
 		}
 

@@ -823,7 +823,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	/// </summary>
 	public string GetCurrency()
 	{
-		if (this.currencyCode.C() == 0) return "NULL"; else return this.currencyCode.q();
+		if (this.currencyCode.Length() == 0) return "NULL"; else return this.currencyCode.q();
 	}
 
 	/// <summary>

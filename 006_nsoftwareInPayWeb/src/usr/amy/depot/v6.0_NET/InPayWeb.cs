@@ -402,18 +402,18 @@ namespace PaymentGateway
 		attribute = new TextBuilder();
 		path = new TextBuilder();
 		path.p(name);
-		atIndex = path.lG("@");
+		atIndex = path.IndexOf("@");
 
 		if(atIndex > 0) {
-		   path.lK(atIndex + 1);
+		   path.RemoveStart(atIndex + 1);
 		   attribute.p(path.q());
 		   path.p(name);
-		   path.n(0, atIndex);
+		   path.Crop(0, atIndex);
 		}
 
 		try {
 		   xmlReader.dZ(path.q());
-		   if(attribute.C() > 0) return xmlReader.dt(attribute.q( ));
+		   if(attribute.Length() > 0) return xmlReader.dt(attribute.q( ));
 		   return xmlReader.dC( );
 		}
 		catch(System.Exception) {
@@ -450,24 +450,24 @@ namespace PaymentGateway
 		   TextBuilder pair = new TextBuilder();
 		   output.dR(year);
 		   pair.X();
-		   pair.y(month / 10);
-		   pair.y(month % 10);
+		   pair.AppendNumber(month / 10);
+		   pair.AppendNumber(month % 10);
 		   output.dp(pair.q());
 		   pair.X();
-		   pair.y(day / 10);
-		   pair.y(day % 10);
+		   pair.AppendNumber(day / 10);
+		   pair.AppendNumber(day % 10);
 		   output.dp(pair.q());
 		   pair.X();
-		   pair.y(hour / 10);
-		   pair.y(hour % 10);
+		   pair.AppendNumber(hour / 10);
+		   pair.AppendNumber(hour % 10);
 		   output.dp(pair.q());
 		   pair.X();
-		   pair.y(minute / 10);
-		   pair.y(minute % 10);
+		   pair.AppendNumber(minute / 10);
+		   pair.AppendNumber(minute % 10);
 		   output.dp(pair.q());
 		   pair.X();
-		   pair.y(second / 10);
-		   pair.y(second % 10);
+		   pair.AppendNumber(second / 10);
+		   pair.AppendNumber(second % 10);
 		   output.dp(pair.q());
 		}
 		else
@@ -488,7 +488,7 @@ namespace PaymentGateway
 		TextBuilder digit = new TextBuilder();
 		digit.p(value);
 
-		if(digit.C() != 9) return false;
+		if(digit.Length() != 9) return false;
 
 		int sum1;
 		int sum2;
@@ -498,10 +498,10 @@ namespace PaymentGateway
 		sum1 = sum2 = sum3 = pos = 0;
 		while(pos < 9) {
 		   digit.p(value);
-		   digit.n(pos, pos + 1);
-		   if(pos % 3 == 0) sum1 += digit.e( );
-		   else if(pos % 3 == 1) sum2 += digit.e( );
-		   else if(pos % 3 == 2) sum3 += digit.e( );
+		   digit.Crop(pos, pos + 1);
+		   if(pos % 3 == 0) sum1 += digit.ToInt( );
+		   else if(pos % 3 == 1) sum2 += digit.ToInt( );
+		   else if(pos % 3 == 2) sum3 += digit.ToInt( );
 		   pos++;
 		}
 		check = (3 * sum1 + 7 * sum2 + sum3) % 10;
@@ -525,12 +525,12 @@ namespace PaymentGateway
 		int tokenLength = this.dt(token);
 		output.X();
 		int pos = 0;
-		while(pos < text.C()) {
-		   if(this.M(text.lX(pos), token, tokenLength) == 0) {
-			  output.d(replacement, this.dt(replacement));
+		while(pos < text.Length()) {
+		   if(this.M(text.SliceFrom(pos), token, tokenLength) == 0) {
+			  output.AppendFirst(replacement, this.dt(replacement));
 			  pos +=  tokenLength - 1;
 		   }
-		   else output.I(text.lC(pos));
+		   else output.AppendChar(text.CharAt(pos));
 		   pos++;
 		}
 		return result;
@@ -550,7 +550,7 @@ namespace PaymentGateway
 	protected internal int ProcessChar(int index, char value) {
 		 
 		TextBuilder text = new TextBuilder();
-		text.I(value);
+		text.AppendChar(value);
 		return this.OnFieldParsed(index, text.q());
 	}
 
@@ -570,21 +570,21 @@ namespace PaymentGateway
 		int pos;
 		int start;
 		pos = start = 0;
-		while(pos < source.C()) {
+		while(pos < source.Length()) {
 		   part.p(source.q());
-		   switch(source.lC(pos)) {
+		   switch(source.CharAt(pos)) {
 			  case '=':
 				 if(!inValue) {
 					inValue = true;
-					part.n(start, pos);
+					part.Crop(start, pos);
 					this.fieldNames.dp(part.q());
 					start = pos + 1;
 				 }
 				 break;
 			  case '&':
-				 if(this.M(part.lX(pos), "&amp;", 5) != 0 && this.M(part.lX(pos), "&apos;", 6) != 0 && this.M(part.lX(pos), "&quot;", 6) != 0) {
+				 if(this.M(part.SliceFrom(pos), "&amp;", 5) != 0 && this.M(part.SliceFrom(pos), "&apos;", 6) != 0 && this.M(part.SliceFrom(pos), "&quot;", 6) != 0) {
 					inValue = false;
-					part.n(start, pos);
+					part.Crop(start, pos);
 					this.fieldValues.dp(part.q());
 					start = pos + 1;
 				 }
@@ -592,7 +592,7 @@ namespace PaymentGateway
 			  case '\n':
 			  case '\u001C':
 				 inValue = false;
-				 part.n(start, pos);
+				 part.Crop(start, pos);
 				 this.fieldValues.dp(part.q());
 				 start = pos + 1;
 				 break;
@@ -605,11 +605,11 @@ namespace PaymentGateway
 		if(start != pos) {
 		   part.p(source.q());
 		   if(this.fieldNames.db() > this.fieldValues.db()) {
-			  part.n(start, pos);
+			  part.Crop(start, pos);
 			  this.fieldValues.dp(part.q());
 		   }
 		   else {
-			  part.n(start, pos);
+			  part.Crop(start, pos);
 			  this.fieldNames.dp(part.q());
 		   }
 		}
@@ -649,21 +649,21 @@ namespace PaymentGateway
 		int pos = start;
 		int length = 0;
 
-		if(quoted && source.lC(start) == '"') {
+		if(quoted && source.CharAt(start) == '"') {
 			pos++;
 			start++;
 		}
 
 		TextBuilder part = new TextBuilder();
-		while(pos < source.C()) {
-		   if(source.lC(pos) == separator) {
+		while(pos < source.Length()) {
+		   if(source.CharAt(pos) == separator) {
 			  length = pos - start;
-			  if(quoted && pos > 0 && source.lC(pos - 1) == '"' && length > 0) length--;
+			  if(quoted && pos > 0 && source.CharAt(pos - 1) == '"' && length > 0) length--;
 			  part.p(source.q());
-			  part.n(start, start + length);
+			  part.Crop(start, start + length);
 			  this.inputValues.dp(part.q());
 			  start = pos + 1;
-			  if(quoted && start < source.C() && source.lC(start) == '"') {
+			  if(quoted && start < source.Length() && source.CharAt(start) == '"') {
 				 pos++;
 				 start++;
 			  }
@@ -673,7 +673,7 @@ namespace PaymentGateway
 
 		if(start != pos) {
 		   part.p(source.q());
-		   part.n(start, pos);
+		   part.Crop(start, pos);
 		   this.inputValues.dp(part.q());
 		}
 
@@ -729,20 +729,20 @@ namespace PaymentGateway
 
 			  path.e(paths.dy(index));
 			  TextBuilder attribute = new TextBuilder();
-			  int atIndex = path.lG("@");
+			  int atIndex = path.IndexOf("@");
 
 			  if(atIndex != -1) {
 				 TextBuilder temp = new TextBuilder();
 				 temp.p(path.q());
-				 temp.lK(atIndex + 1);
+				 temp.RemoveStart(atIndex + 1);
 				 attribute.p(temp.q());
 				 temp.p(path.q());
-				 temp.n(0, atIndex);
+				 temp.Crop(0, atIndex);
 				 path.p(temp.q());
 			  }
 
 			  this.xmlReader.dZ(path.q());
-			  if(attribute.C() > 0) this.OnFieldParsed(index + offset, this.xmlReader.df(attribute.q()));
+			  if(attribute.Length() > 0) this.OnFieldParsed(index + offset, this.xmlReader.df(attribute.q()));
 			  else this.OnFieldParsed(index + offset, this.xmlReader.dC());
 		   }
 		   catch(EngineException) {

@@ -280,60 +280,60 @@ namespace PaymentGateway
 			if (this.dt(value) == 0) return this.trackData.p("");
 			TextBuilder data = new TextBuilder();
 			data.p(value);
-			data.u();
+			data.Trim();
 			if (!this.HasTrackData())
 			{
-				int position = data.lG("?;");
+				int position = data.IndexOf("?;");
 				if (position >= 0)
 				{
 					int source = this.GetEntryDataSource();
-					if (data.C() > position + 2 && (source == 1 || source == 6))
+					if (data.Length() > position + 2 && (source == 1 || source == 6))
 					{
 						int start = position + 2;
-						int end = data.s("?", start);
-						if (end <= 0) end = data.C();
-						data.n(start, end);
+						int end = data.IndexOf("?", start);
+						if (end <= 0) end = data.Length();
+						data.Crop(start, end);
 					}
 					else
 					{
-						data.lu(position + 1);
+						data.Truncate(position + 1);
 						if (this.IsKeyedEntry()) this.SetEntryDataSource(0);
 					}
 				}
-				position = data.lG("?+");
+				position = data.IndexOf("?+");
 				if (position > 0)
 				{
-					data.lu(position);
+					data.Truncate(position);
 				}
-				data.u();
+				data.Trim();
 				if (this.IsSwipedEntry())
 				{
-					int separator = data.ln('^');
+					int separator = data.IndexOf('^');
 					if (separator != -1)
 					{
 						TextBuilder cleaned = new TextBuilder();
 						for (int index = 0; index < separator; index++)
 						{
-							if (!(data.lC(index) == ' ' && StripSpaces))
+							if (!(data.CharAt(index) == ' ' && StripSpaces))
 							{
-								cleaned.I(data.lC(index));
+								cleaned.AppendChar(data.CharAt(index));
 							}
 						}
-						cleaned.e(data.lX(separator));
-						data.lb(cleaned);
+						cleaned.e(data.SliceFrom(separator));
+						data.CopyFrom(cleaned);
 					}
 				}
 				if (IncludeSentinels)
 				{
-					data.lq('%');
-					data.lq(';');
-					data.lq('?');
+					data.RemoveAll('%');
+					data.RemoveAll(';');
+					data.RemoveAll('?');
 				}
-				if (data.C() > 78) throw new EngineException(501, "Track data cannot exceed 78 characters in length.");
+				if (data.Length() > 78) throw new EngineException(501, "Track data cannot exceed 78 characters in length.");
 			}
 			if (this.IsKeyedEntry())
 			{
-				if (data.lo("^")) this.SetEntryDataSource(0);
+				if (data.Contains("^")) this.SetEntryDataSource(0);
 				else this.SetEntryDataSource(1);
 			}
 			return this.trackData.p(data.q());
@@ -416,7 +416,7 @@ namespace PaymentGateway
 			bool result = IsSwipedSource(this.GetEntryDataSource());
 			if (this.GetEntryDataSource() == 9)
 			{
-				result = this.trackData.lo("^");
+				result = this.trackData.Contains("^");
 			}
 			return result;
 		}
@@ -447,7 +447,7 @@ namespace PaymentGateway
 			bool result = IsChipSource(this.GetEntryDataSource());
 			if (this.GetEntryDataSource() == 9)
 			{
-				result = !this.trackData.lo("^");
+				result = !this.trackData.Contains("^");
 			}
 			return result;
 		}
@@ -524,10 +524,10 @@ namespace PaymentGateway
 		public string FormatExpiration()
 		{
 			ExpirationBuffer.X();
-			if (ExpirationMonth < 10) ExpirationBuffer.I('0');
-			ExpirationBuffer.y(ExpirationMonth);
-			if (this.ExpirationYear < 10) ExpirationBuffer.I('0');
-			ExpirationBuffer.y(this.ExpirationYear);
+			if (ExpirationMonth < 10) ExpirationBuffer.AppendChar('0');
+			ExpirationBuffer.AppendNumber(ExpirationMonth);
+			if (this.ExpirationYear < 10) ExpirationBuffer.AppendChar('0');
+			ExpirationBuffer.AppendNumber(this.ExpirationYear);
 			return ExpirationBuffer.q();
 		}
 	

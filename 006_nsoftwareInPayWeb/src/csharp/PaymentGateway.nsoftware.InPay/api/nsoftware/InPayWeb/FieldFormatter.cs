@@ -82,7 +82,7 @@ namespace PaymentGateway
         public int WriteLong(RecordBuffer buffer, long value, int width)
         {
             TextBuilder text = new TextBuilder();
-            text.R(value);
+            text.AppendNumber(value);
             return this.WriteBuilder(buffer, text, width, '0', 2);
         }
 
@@ -112,7 +112,7 @@ namespace PaymentGateway
         public int WriteLongPadded(RecordBuffer buffer, long value, int width, char padChar, int padType)
         {
             TextBuilder text = new TextBuilder();
-            text.R(value);
+            text.AppendNumber(value);
             return this.WritePaddedString(buffer, text.q(), width, padChar, padType);
         }
 
@@ -202,12 +202,12 @@ namespace PaymentGateway
         public int Unescape(TextBuilder text) { return this.DecodeEntities(text); }
         public int AppendElement(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
         public int DecodeEntities(TextBuilder text) { return text.p(System.Net.WebUtility.HtmlDecode(text.q())); }
-        public int Gn(TextBuilder text) { return text.u(); }
+        public int Gn(TextBuilder text) { return text.Trim(); }
 
         public int AppendIntElement(TextBuilder builder, string name, int value)
         {
             TextBuilder text = new TextBuilder();
-            text.y(value);
+            text.AppendNumber(value);
             return this.AppendTaggedValue(builder, name, text.q(), this.writeEmpty);
         }
 
@@ -237,21 +237,21 @@ namespace PaymentGateway
         {
             int result = 0;
             if (!force && this.GetStringLength(value) == 0) return 0;
-            builder.I('<');
+            builder.AppendChar('<');
             builder.e(name);
             if (this.GetStringLength(attributes) > 0)
             {
                 builder.e(" ");
                 builder.e(attributes);
             }
-            builder.I('>');
+            builder.AppendChar('>');
             builder.e(value);
             builder.e("</");
             builder.e(name);
-            builder.I('>');
+            builder.AppendChar('>');
             if (this.appendNewLine)
             {
-                builder.I('\n');
+                builder.AppendChar('\n');
             }
             return result;
         }
@@ -317,7 +317,7 @@ namespace PaymentGateway
             {
                 TextBuilder message = new TextBuilder();
                 message.p("Maximum length for this property is ");
-                message.y(maxLength);
+                message.AppendNumber(maxLength);
                 throw new EngineException(501, message.q());
             }
             switch (validation)
@@ -454,11 +454,11 @@ namespace PaymentGateway
         public int TrimQuotes(TextBuilder text)
         {
             int result = 0;
-            if (text.C() > 0 && text.lC(0) == '"')
+            if (text.Length() > 0 && text.CharAt(0) == '"')
             {
-                text.lv(1);
+                text.RemoveStart(1);
             }
-            if (text.C() > 0 && text.lC(text.C() - 1) == '"') return text.lu(text.C() - 1);
+            if (text.Length() > 0 && text.CharAt(text.Length() - 1) == '"') return text.Truncate(text.Length() - 1);
             else return result;
         }
 
@@ -471,10 +471,10 @@ namespace PaymentGateway
         {
             int result = 0;
             PayloadEncoder encoder = new PayloadEncoder(null, new object());
-            encoder.dG(text.A());
+            encoder.dG(text.GetBytes());
             encoder.dn(3);
             encoder.MR();
-            text.j(encoder.Mj());
+            text.Set(encoder.Mj());
             return result;
         }
 

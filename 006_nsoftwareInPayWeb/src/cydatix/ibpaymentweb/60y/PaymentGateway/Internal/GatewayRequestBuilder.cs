@@ -12,9 +12,9 @@ namespace PaymentGateway
 
 			TextBuilder tbuf = new TextBuilder();
 			tbuf.p(this.dt());
-			tbuf.t();
+			tbuf.ToLower();
 
-			if (tbuf.lG("version:") < 0)
+			if (tbuf.IndexOf("version:") < 0)
 			{
 				tbuf.p(this.dt());
 				tbuf.e("/Version:");
@@ -78,7 +78,7 @@ namespace PaymentGateway
 			this.MergeLevelTwoFields(false);
 
 			// process products
-			if (this.ItemsXml.C() > 0)
+			if (this.ItemsXml.Length() > 0)
 			{
 				TextBuilder nprod = new TextBuilder();
 				lineItems.ParseXml(this.ItemsXml.q());
@@ -90,7 +90,7 @@ namespace PaymentGateway
 						{
 							// Add products as part of the order info array.
 							nprod.p(this.GetLevel3FieldName(j));
-							nprod.y(i + 1);
+							nprod.AppendNumber(i + 1);
 							this.t(nprod.q(), this.GetLevel3FieldValue(i, j));
 						}
 					}
@@ -164,7 +164,7 @@ namespace PaymentGateway
 					if (CardData.IsSwipedEntry() || CardData.IsChipEntry())
 					{
 						TextBuilder cdata = new TextBuilder();
-						cdata.lt(CardData.GetTrackData());
+						cdata.AppendUrlEncoded(CardData.GetTrackData());
                         if (CardData.HasTrackData())
                         {
                             valueWriter.p(ox, "encryptedswipedata", cdata.q());
@@ -211,7 +211,7 @@ namespace PaymentGateway
 			ox.e("</trans_catalog>");
 			ox.e("</interface_driver>");
 
-			this.hG(ox.A());
+			this.hG(ox.GetBytes());
 
 			this.SendWithRetry();
 			this.SendSlashDelimitedRequest(gatewayResponse.hW());
@@ -385,7 +385,7 @@ namespace PaymentGateway
 			this.hf(msg.q());
 			this.hn("application/PTI60");
 
-			this.hG(ox.A());
+			this.hG(ox.GetBytes());
 
 			try
 			{
@@ -415,7 +415,7 @@ namespace PaymentGateway
 		{
 			int ret = 0;
 
-			if (this.CommandBuffer.C() > 0)
+			if (this.CommandBuffer.Length() > 0)
 			{
 				taxInfo.ParseXml(this.GetCardType());
 				TextBuilder fl = new TextBuilder();
@@ -442,7 +442,7 @@ namespace PaymentGateway
 		{
 			int ret = 0;
 
-			if (this.CommandBuffer.C() > 0)
+			if (this.CommandBuffer.Length() > 0)
 			{
 				taxInfo.ParseXml(this.GetCardType());
 				valueWriter.p(K, this.GetLevel2FieldName(0), this.GetLevel2FieldValue(0));
@@ -455,7 +455,7 @@ namespace PaymentGateway
 				valueWriter.p(K, this.GetLevel2FieldName(5), this.GetLevel2FieldValue(5));
 			}
 
-			if (this.ItemsXml.C() > 0)
+			if (this.ItemsXml.Length() > 0)
 			{
 				lineItems.ParseXml(this.GetFieldCount());
 				CsvBuilder names = new CsvBuilder();
@@ -468,7 +468,7 @@ namespace PaymentGateway
 				if (lineItems.ItemCount() > 0)
 				{
 					TextBuilder nbuf = new TextBuilder();
-					nbuf.y(lineItems.ItemCount());
+					nbuf.AppendNumber(lineItems.ItemCount());
 					valueWriter.p(K, "PC3LineItemCount", nbuf.q());
 
 					K.e("<PC3LineItemArray>");
@@ -477,7 +477,7 @@ namespace PaymentGateway
 						K.e("<PC3LineItem>");
 
 						nbuf.X();
-						nbuf.y(i + 1);
+						nbuf.AppendNumber(i + 1);
 						valueWriter.p(K, "PC3DtlIndex", nbuf.q());
 
 						valueWriter.p(K, this.GetLevel3FieldName(3), this.GetLevel3FieldValue(i, 3));
@@ -526,7 +526,7 @@ namespace PaymentGateway
 				this.sp("");
 				this.Gu("");
 			}
-			else if (this.ErrorMessages.C() == 0 && this.MirrorBuffer.C() == 0)
+			else if (this.ErrorMessages.Length() == 0 && this.MirrorBuffer.Length() == 0)
 			{
 				this.sp(this.GetCurrencyExponent());
 				this.Gu("0.00");
@@ -540,8 +540,8 @@ namespace PaymentGateway
 
             TextBuilder nbuff = new TextBuilder();
             nbuff.p(base.GetNameOnCard());
-            if (nbuff.ld(".com")) nbuff.e("/");
-            if (nbuff.ld("/"))
+            if (nbuff.EndsWith(".com")) nbuff.e("/");
+            if (nbuff.EndsWith("/"))
             {
 				switch (this.bo())
 				{
@@ -599,61 +599,61 @@ namespace PaymentGateway
 			TextBuilder resp = new TextBuilder();
 			resp.p(gatewayResponse.hW());
 
-			int p = resp.lG("<!-- Fields from the user request -->");
+			int p = resp.IndexOf("<!-- Fields from the user request -->");
 			if (p == -1)
 			{
 				TextBuilder outer = new TextBuilder();
-				int lip = resp.lG("Error:");
+				int lip = resp.IndexOf("Error:");
 				if (lip >= 0)
 				{
-					int p2 = resp.s("<br>", lip);
+					int p2 = resp.IndexOf("<br>", lip);
 					if (p2 == -1)
 					{
-						p2 = resp.s("</li>", lip);
+						p2 = resp.IndexOf("</li>", lip);
 					}
 					if (p2 > 0)
 					{
-						outer.p(resp.lX(lip));
-						outer.lu(p2 - lip);
-						outer.v();
+						outer.p(resp.SliceFrom(lip));
+						outer.Truncate(p2 - lip);
+						outer.Trim();
 						this.OnFieldParsed(1, outer.q());
 						this.OnFieldParsed(10, outer.q());
 						return 0;
 					}
 				}
-				int ti = resp.lG("<table id=\"order-information\"");
-				if (ti >= 0) ti = resp.s("<tr>", ti);
-				if (ti >= 0) ti = resp.s("<th", ti);
-				if (ti >= 0) ti = resp.s(">", ti);
+				int ti = resp.IndexOf("<table id=\"order-information\"");
+				if (ti >= 0) ti = resp.IndexOf("<tr>", ti);
+				if (ti >= 0) ti = resp.IndexOf("<th", ti);
+				if (ti >= 0) ti = resp.IndexOf(">", ti);
 				if (ti >= 0) ti++;
 				if (ti >= 0)
 				{
-					int tj = resp.s("</th>", ti);
+					int tj = resp.IndexOf("</th>", ti);
 					if (tj > 0)
 					{
-						outer.p(resp.lX(ti));
-						outer.lu(tj - ti);
-						outer.v();
+						outer.p(resp.SliceFrom(ti));
+						outer.Truncate(tj - ti);
+						outer.Trim();
 						this.OnFieldParsed(10, outer.q());
 					}
 				}
 				if (ti >= 0)
 				{
-					int k = resp.s("<tbody>", ti);
-					if (k < 0) k = resp.s("<tr", ti);
+					int k = resp.IndexOf("<tbody>", ti);
+					if (k < 0) k = resp.IndexOf("<tr", ti);
 					ti = k;
 				}
-				if (ti >= 0) ti = resp.s("<td", ti);
-				if (ti >= 0) ti = resp.s(">", ti);
+				if (ti >= 0) ti = resp.IndexOf("<td", ti);
+				if (ti >= 0) ti = resp.IndexOf(">", ti);
 				if (ti >= 0) ti++;
 				if (ti >= 0)
 				{
-					int l = resp.s("<br", ti);
+					int l = resp.IndexOf("<br", ti);
 					if (l > 0)
 					{
-						outer.p(resp.lX(ti));
-						outer.lu(l - ti);
-						outer.v();
+						outer.p(resp.SliceFrom(ti));
+						outer.Truncate(l - ti);
+						outer.Trim();
 						this.OnFieldParsed(1, outer.q());
 					}
 				}
@@ -663,9 +663,9 @@ namespace PaymentGateway
 			else
 			{
 				p += 37; // length of "<!-- Fields from the user request -->"
-				resp.lv(p);
-				int ipd = resp.lG("<!--");
-				if (ipd != -1) resp.lu(ipd);
+				resp.RemoveStart(p);
+				int ipd = resp.IndexOf("<!--");
+				if (ipd != -1) resp.Truncate(ipd);
 
 				form.de(resp.q());
 				for (int i = 0; i < form.NameCount(); i++)
@@ -700,7 +700,7 @@ namespace PaymentGateway
 			this.hn("text/namevalue");
 			headers.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: YOUR_CERTIFICATION_ID\n");
 			headers.e("X-VPS-CLIENT-TIMEOUT: ");
-			headers.y(((ITimeoutSettings)this).lv());
+			headers.AppendNumber(((ITimeoutSettings)this).lv());
 			headers.e("\n");
 			headers.e("X-VPS-VIT-Integration-Product: InPay\n");
 			headers.e("X-VPS-VIT-Integration-Version: 6.0");
@@ -767,7 +767,7 @@ namespace PaymentGateway
 					{
 						TextBuilder swipeKey = new TextBuilder();
 						swipeKey.p("SWIPE[");
-						swipeKey.y(this.dt(CardData.GetTrackData()));
+						swipeKey.AppendNumber(this.dt(CardData.GetTrackData()));
 						swipeKey.e("]");
 						this.t(swipeKey.q(), CardData.GetTrackData());
 					}
@@ -777,7 +777,7 @@ namespace PaymentGateway
 				this.MergeLevelTwoFields(false);
 				
 				// process products
-				if (this.ItemsXml.C() > 0)
+				if (this.ItemsXml.Length() > 0)
 				{
 					TextBuilder nprod = new TextBuilder();
 					lineItems.ParseXml(this.ItemsXml.q());
@@ -789,7 +789,7 @@ namespace PaymentGateway
 							{
 								// Add products as part of the order info array.
 								nprod.p(this.GetLevel3FieldName(j));
-								nprod.y(i + 1);
+								nprod.AppendNumber(i + 1);
 								this.t(nprod.q(), this.GetLevel3FieldValue(i, j));
 							}
 						}
@@ -870,7 +870,7 @@ namespace PaymentGateway
 			valueWriter.p(billTo, this.GetFieldName(24), this.GetFieldValue(24));
 
 			TextBuilder invoice = new TextBuilder();
-			if (billTo.C() > 0)
+			if (billTo.Length() > 0)
 			{
 				invoice.p("<BillTo>");
 				invoice.e(billTo.q());
@@ -926,7 +926,7 @@ namespace PaymentGateway
 			body.e("\r\n\r\n\r\n");
 			this.dZ(0);
 
-			this.hG(body.A());
+			this.hG(body.GetBytes());
 
 			this.SendWithRetry();
 			this.SendSlashDelimitedRequest(gatewayResponse.hW());
@@ -973,15 +973,15 @@ namespace PaymentGateway
 					continue;
 				}
 
-				buf.lt(pair.dW());
-				buf.I('=');
-				buf.lt(pair.@do());
-				buf.I('&');
+				buf.AppendUrlEncoded(pair.dW());
+				buf.AppendChar('=');
+				buf.AppendUrlEncoded(pair.@do());
+				buf.AppendChar('&');
 			}
 
 			buf.e("endofdata&");
 
-			this.hG(buf.A());
+			this.hG(buf.GetBytes());
 
 			this.SendWithRetry();
 			this.SendLevelThreeRequest(gatewayResponse.hW());
