@@ -344,16 +344,16 @@ namespace PaymentGateway
             XmlDocument reader = new XmlDocument(this, new object());
             this.SetItemCount(0);
             items.Clear();
-            reader.dC(true);
-            reader.dy(true);
-            reader.dp(xml);
+            reader.SetRelaxed(true);
+            reader.SetBuildDom(true);
+            reader.Parse(xml);
             PropertyReader properties = new PropertyReader();
             TextBuilder path = new TextBuilder();
             this.specialFieldNames.@do();
             this.specialFieldValues.@do();
-            reader.dZ("/Level3Aggregate/");
-            int count = reader.dX();
-            if (reader.dj("/Level3Aggregate/SpecialFields/")) count--;
+            reader.SelectPath("/Level3Aggregate/");
+            int count = reader.ChildCount();
+            if (reader.HasPath("/Level3Aggregate/SpecialFields/")) count--;
             this.SetItemCount(count);
             for (int i = 0; i < count; i++)
             {
@@ -374,21 +374,21 @@ namespace PaymentGateway
             }
 
             this.StoreItemsFromFields();
-            if (reader.dj("/Level3Aggregate/SpecialFields"))
+            if (reader.HasPath("/Level3Aggregate/SpecialFields"))
             {
                 TextBuilder name = new TextBuilder();
-                reader.dZ("/Level3Aggregate/SpecialFields/");
-                int fieldCount = reader.dX();
+                reader.SelectPath("/Level3Aggregate/SpecialFields/");
+                int fieldCount = reader.ChildCount();
                 for (int i = 1; i <= fieldCount; i++)
                 {
                     path.p("/Level3Aggregate/SpecialFields/[");
                     path.AppendNumber(i);
                     path.e("]");
-                    reader.dZ(path.q());
-                    name.p(reader.@do());
+                    reader.SelectPath(path.q());
+                    name.p(reader.ElementName());
                     if (name.StartsWith("_")) name.RemoveStart(1);
                     this.specialFieldNames.dp(name.q());
-                    this.specialFieldValues.dp(reader.dC());
+                    this.specialFieldValues.dp(reader.GetText());
                 }
             }
 

@@ -1,10 +1,10 @@
 namespace PaymentGateway {
     internal sealed class PropertyReader {
         public string ReadStringProperty(XmlDocument document, string name) {
-            if (document.dj(name)) {
+            if (document.HasPath(name)) {
                 try {
-                    document.dZ(name);
-                    return document.dC();
+                    document.SelectPath(name);
+                    return document.GetText();
                 }
                 catch (EngineException) {
                     return "";
@@ -19,8 +19,8 @@ namespace PaymentGateway {
         }
         
         public int WriteProperty(XmlDocument document, string name, TextBuilder output) {
-            document.dZ(name);
-            return output.p(document.dC());
+            document.SelectPath(name);
+            return output.p(document.GetText());
         }
         
         public int ParseInt(string text) {

@@ -189,11 +189,11 @@ namespace PaymentGateway
             var reader = new XmlDocument(null, new object());
             try
             {
-                reader.Mj();
-                reader.dy(true);
+                reader.Reset();
+                reader.SetBuildDom(true);
                 reader.de(response);
-                reader.dZ("/Envelope/Body/[1]/[1]/additionalData");
-                var count = reader.dX();
+                reader.SelectPath("/Envelope/Body/[1]/[1]/additionalData");
+                var count = reader.ChildCount();
                 var index = 1;
 
                 while (index <= count)
@@ -204,10 +204,10 @@ namespace PaymentGateway
                     path.p("/Envelope/Body/[1]/[1]/additionalData/[");
                     path.AppendNumber(index);
                     path.e("]/key");
-                    reader.dZ(path.q());
-                    key.p(reader.dC());
-                    reader.dZ("../value");
-                    value.p(reader.dC());
+                    reader.SelectPath(path.q());
+                    key.p(reader.GetText());
+                    reader.SelectPath("../value");
+                    value.p(reader.GetText());
                     skip = !key.EqualsIgnoreCase("avsResult");
                     if (!skip) gatewayResponse.hR(value.q());
                     else
@@ -441,22 +441,22 @@ namespace PaymentGateway
             {
                 SendWithRetry();
 
-                reader.dy(true);
+                reader.SetBuildDom(true);
                 reader.de(gatewayResponse.hW());
-                reader.dZ("/createCustomerProfileTransactionResponse/directResponse");
-                details.p(reader.dC());
+                reader.SelectPath("/createCustomerProfileTransactionResponse/directResponse");
+                details.p(reader.GetText());
                 ExecuteWithDelimiter(details.q(), ',', true);
             }
             catch (EngineException ex)
             {
-                reader.dy(true);
+                reader.SetBuildDom(true);
                 reader.de(gatewayResponse.hW());
-                reader.dZ("/ErrorResponse/messages/resultCode");
-                OnFieldParsed(0, reader.dC());
-                reader.dZ("/ErrorResponse/messages/message/text");
-                OnFieldParsed(10, reader.dC());
-                reader.dZ("/ErrorResponse/messages/message/code");
-                OnFieldParsed(9, reader.dC());
+                reader.SelectPath("/ErrorResponse/messages/resultCode");
+                OnFieldParsed(0, reader.GetText());
+                reader.SelectPath("/ErrorResponse/messages/message/text");
+                OnFieldParsed(10, reader.GetText());
+                reader.SelectPath("/ErrorResponse/messages/message/code");
+                OnFieldParsed(9, reader.GetText());
 
                 skip = ex.A() == 207;
                 if (!skip) throw ex;

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Text;
 
 namespace PaymentGateway {
-	/// <summary>One attribute of the start tag being reported: Mj() is its name, MZ() its value.</summary>
+	/// <summary>One attribute of the start tag being reported: Name() is its name, Value() its value.</summary>
 	internal sealed class XmlAttributeItem {
 		private readonly string name;
 		private readonly string value;
@@ -18,8 +18,8 @@ namespace PaymentGateway {
 			this.value = value;
 		}
 
-		public string Mj() { return name; }
-		public string MZ() { return value; }
+		public string Name() { return name; }
+		public string Value() { return value; }
 
 		/// <summary>Attributes are found by name (BundleList.IndexOf("name")).</summary>
 		public override bool Equals(object obj) {
@@ -53,25 +53,20 @@ namespace PaymentGateway {
 		}
 
 		// options: build the tree, tolerate loose (HTML) markup
-		public int dy(bool value) { buildDom = value; return 0; }
-		public int SetBuildDom(bool value) { return dy(value); }
-		public int dR(bool value) { return dy(value); }
-		public int dC(bool value) { relaxed = value; return 0; }
-		public int SetRelaxed(bool value) { return dC(value); }
-		public int SetLenient(bool value) { return dC(value); }
-		public int SetHtmlMode(bool value) { return dC(value); }
+		public int SetBuildDom(bool value) { buildDom = value; return 0; }
+		public int SetRelaxed(bool value) { relaxed = value; return 0; }
+		public int SetLenient(bool value) { return SetRelaxed(value); }
+		public int SetHtmlMode(bool value) { return SetRelaxed(value); }
 
 		/// <summary>Forgets the loaded document.</summary>
-		public int dh() { root = null; open = null; current = null; attributes = new BundleList(); return 0; }
-		public int Reset() { return dh(); }
-		public int Mj() { return dh(); }
+		public int Reset() { root = null; open = null; current = null; attributes = new BundleList(); return 0; }
 
 		/// <summary>Attributes of the start tag being reported (XmlAttributeItem).</summary>
-		public BundleList dn() { return attributes; }
+		public BundleList GetAttributes() { return attributes; }
 
 		// hooks, called while reading; each default hands on to the next name, the last one builds the tree
 		/// <summary>Called before a document is read; clears what was read before.</summary>
-		public virtual void Finish() { dh(); }
+		public virtual void Finish() { Reset(); }
 		public virtual void ReadInputTag(string namespaceUri, string name, string qualifiedName, bool isEmpty) { WriteStart(namespaceUri, name, qualifiedName, isEmpty); }
 		public virtual void WriteStart(string namespaceUri, string name, string qualifiedName, bool isEmpty) { TrackElementStart(namespaceUri, name, qualifiedName, isEmpty); }
 		public virtual void TrackElementStart(string namespaceUri, string name, string qualifiedName, bool isEmpty) {
@@ -104,7 +99,7 @@ namespace PaymentGateway {
 
 		/// <summary>Reads a document: reports its parts to the hooks; the root becomes the current element.
 		/// Empty input reads as an empty document (no element is found in it).</summary>
-		public int dp(string xml) {
+		public int Parse(string xml) {
 			Finish();
 			string text = xml ?? "";
 			if (text.Trim().Length == 0) return 0;
@@ -158,10 +153,9 @@ namespace PaymentGateway {
 			current = root;
 			return 0;
 		}
-		public int Parse(string xml) { return dp(xml); }
-		public new int de(string xml) { return dp(xml); }
-		public int Input(string xml) { return dp(xml); }
-		public int LoadText(string xml) { return dp(xml); }
+		public new int de(string xml) { return Parse(xml); }
+		public int Input(string xml) { return Parse(xml); }
+		public int LoadText(string xml) { return Parse(xml); }
 
 		private static bool Starts(string text, int at, string value) {
 			return string.CompareOrdinal(text, at, value, 0, value.Length) == 0;
@@ -258,20 +252,18 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Is there an element at the path.</summary>
-		public bool dj(string path) { return Find(path) != null; }
-		public bool HasPath(string path) { return dj(path); }
+		public bool HasPath(string path) { return Find(path) != null; }
 		public bool TryPath(string path) { Node node = Find(path); if (node != null) current = node; return node != null; }
 
 		/// <summary>Makes the element at the path current; an error when there is none.</summary>
-		public int dZ(string path) {
+		public int SelectPath(string path) {
 			Node node = Find(path);
 			if (node == null) throw new EngineException(102, "XPath not found: " + path);
 			current = node;
 			return 0;
 		}
-		public int SelectPath(string path) { return dZ(path); }
-		public int SetXPath(string path) { return dZ(path); }
-		public int MoveTo(string path) { return dZ(path); }
+		public int SetXPath(string path) { return SelectPath(path); }
+		public int MoveTo(string path) { return SelectPath(path); }
 
 		private Node Current() {
 			if (current == null) throw new EngineException(103, "No XML document is loaded.");
@@ -284,21 +276,19 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Text of the current element (with the text of its children).</summary>
-		public string dC() { StringBuilder text = new StringBuilder(); InnerText(Current(), text); return text.ToString(); }
-		public string GetText() { return dC(); }
-		public string GetValue() { return dC(); }
-		public string GetInnerText() { return dC(); }
+		public string GetText() { StringBuilder text = new StringBuilder(); InnerText(Current(), text); return text.ToString(); }
+		public string GetValue() { return GetText(); }
+		public string GetInnerText() { return GetText(); }
 		/// <summary>Name of the current element.</summary>
-		public string @do() { return Current().Name; }
+		public string ElementName() { return Current().Name; }
 		/// <summary>Number of child elements of the current element.</summary>
-		public int dX() { return Current().Children.Count; }
+		public int ChildCount() { return Current().Children.Count; }
 		public int AttributeCount() { return Current().Attributes.Count; }
-		public string AttributeName(int index) { return Current().Attributes[index].Mj(); }
-		public string AttributeValue(int index) { return Current().Attributes[index].MZ(); }
-		public string dv(int index) { return AttributeValue(index); }
+		public string AttributeName(int index) { return Current().Attributes[index].Name(); }
+		public string AttributeValue(int index) { return Current().Attributes[index].Value(); }
 		/// <summary>Value of a named attribute of the current element, "" when absent.</summary>
 		public new string dt(string name) {
-			foreach (XmlAttributeItem item in Current().Attributes) if (item.Mj() == name) return item.MZ();
+			foreach (XmlAttributeItem item in Current().Attributes) if (item.Name() == name) return item.Value();
 			return "";
 		}
 		public string df(string name) { return dt(name); }

@@ -556,13 +556,13 @@ namespace PaymentGateway
 			{
 				this.AppendWithSlash(response.he());
 				XmlDocument reader = new XmlDocument(null, new object());
-				reader.dy(true);
+				reader.SetBuildDom(true);
 				reader.de(response.he());
-				flag = !reader.dj("");
+				flag = !reader.HasPath("");
 				if (!flag)
 				{
-					reader.dZ("");
-					throw new EngineException(ex.A(), reader.dC());
+					reader.SelectPath("");
+					throw new EngineException(ex.A(), reader.GetText());
 				}
 				throw ex;
 			}

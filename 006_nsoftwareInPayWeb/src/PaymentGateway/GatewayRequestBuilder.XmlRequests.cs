@@ -765,12 +765,12 @@ namespace PaymentGateway
 			{
 				SendSlashDelimitedRequest(gatewayResponse.hW());
 				XmlDocument inpay = new XmlDocument(null, new object());
-				inpay.dy(true);
+				inpay.SetBuildDom(true);
 				inpay.de(gatewayResponse.hW());
-				if (inpay.dj("") == false)
+				if (inpay.HasPath("") == false)
 				{
-					inpay.dZ("");
-					throw new EngineException(ex.A(), inpay.dC());
+					inpay.SelectPath("");
+					throw new EngineException(ex.A(), inpay.GetText());
 				}
 				throw ex;
 			}

@@ -1138,7 +1138,7 @@ namespace PaymentGateway
             fieldNames.@do();
             fieldValues.@do();
             inputValues.@do();
-            xmlReader.dh();
+            xmlReader.Reset();
 
             t = new TextBuilder();
             t.p(this.dW());
@@ -1429,19 +1429,19 @@ namespace PaymentGateway
                 try
                 {
                     cXMLResponse = new XmlDocument(null, new object());
-                    cXMLResponse.dh();
-                    cXMLResponse.dy(true);
+                    cXMLResponse.Reset();
+                    cXMLResponse.SetBuildDom(true);
                     cXMLResponse.de(tmpStr.q());
-                    cXMLResponse.dZ("/string/Response/Code");
-                    OnFieldParsed(0, cXMLResponse.dC());
+                    cXMLResponse.SelectPath("/string/Response/Code");
+                    OnFieldParsed(0, cXMLResponse.GetText());
                     if (e(responseData.ht(), "856") == 0) // if query duplicate
                     {
                         responseData.SetFlag(true);
                     }
-                    cXMLResponse.dZ("/string/Response/Message");
-                    OnFieldParsed(1, cXMLResponse.dC());
-                    cXMLResponse.dZ("/string/Response/Value");
-                    OnFieldParsed(3, cXMLResponse.dC());
+                    cXMLResponse.SelectPath("/string/Response/Message");
+                    OnFieldParsed(1, cXMLResponse.GetText());
+                    cXMLResponse.SelectPath("/string/Response/Value");
+                    OnFieldParsed(3, cXMLResponse.GetText());
                 }
                 catch (EngineException)
                 {
@@ -1603,13 +1603,13 @@ namespace PaymentGateway
 
             try
             {
-                DOMdoc.Mj();
-                DOMdoc.dy(true);
+                DOMdoc.Reset();
+                DOMdoc.SetBuildDom(true);
                 DOMdoc.de(response);
 
-                DOMdoc.dZ("/Envelope/Body/[1]/[1]/additionalData");
+                DOMdoc.SelectPath("/Envelope/Body/[1]/[1]/additionalData");
 
-                int i = DOMdoc.dX();
+                int i = DOMdoc.ChildCount();
 
                 for (int x = 1; x <= i; x++)
                 {
@@ -1620,11 +1620,11 @@ namespace PaymentGateway
                     entry.p("/Envelope/Body/[1]/[1]/additionalData/[");
                     entry.AppendNumber(x);
                     entry.e("]/key");
-                    DOMdoc.dZ(entry.q());
+                    DOMdoc.SelectPath(entry.q());
 
-                    str.p(DOMdoc.dC());
-                    DOMdoc.dZ("../value");
-                    field.p(DOMdoc.dC());
+                    str.p(DOMdoc.GetText());
+                    DOMdoc.SelectPath("../value");
+                    field.p(DOMdoc.GetText());
 
                     if (str.EqualsIgnoreCase("avsResult"))
                     {
@@ -2588,13 +2588,13 @@ namespace PaymentGateway
 
                 XmlDocument DOMdoc;
                 DOMdoc = new XmlDocument(null, new object());
-                DOMdoc.dy(true);
+                DOMdoc.SetBuildDom(true);
                 DOMdoc.de(responseData.hW());
 
-                if (DOMdoc.dj(""))
+                if (DOMdoc.HasPath(""))
                 {
-                    DOMdoc.dZ("");
-                    throw new EngineException(ex.A(), DOMdoc.dC());
+                    DOMdoc.SelectPath("");
+                    throw new EngineException(ex.A(), DOMdoc.GetText());
                 }
 
                 throw;
@@ -2664,11 +2664,11 @@ namespace PaymentGateway
             buffer = new TextBuilder();
             try
             {
-                DOMdoc.dy(true);
+                DOMdoc.SetBuildDom(true);
                 DOMdoc.de(responseData.hW());
-                DOMdoc.dZ("/RESPONSE/FIELDS");
+                DOMdoc.SelectPath("/RESPONSE/FIELDS");
 
-                int iCount = DOMdoc.dX();
+                int iCount = DOMdoc.ChildCount();
 
                 for (int i = 1; i <= iCount; i++)
                 {
@@ -2676,10 +2676,10 @@ namespace PaymentGateway
                     buffer2.p("/RESPONSE/FIELDS/[");
                     buffer2.AppendNumber(i);
                     buffer2.e("]");
-                    DOMdoc.dZ(buffer2.q());
-                    buffer.e(DOMdoc.dv(0));
+                    DOMdoc.SelectPath(buffer2.q());
+                    buffer.e(DOMdoc.AttributeValue(0));
                     buffer.e("=");
-                    buffer.e(DOMdoc.dC());
+                    buffer.e(DOMdoc.GetText());
                     buffer.e("\n");
                 }
 
@@ -3599,7 +3599,7 @@ namespace PaymentGateway
             SendFormRequest();
 
             HtmlFormWriter xmlResultNode = new HtmlFormWriter(zg);
-            xmlResultNode.dR(false);
+            xmlResultNode.SetBuildDom(false);
 
             routing2 = new TextBuilder();
 
@@ -4434,13 +4434,13 @@ namespace PaymentGateway
             catch (EngineException)
             {
                 XmlDocument DOMdoc = new XmlDocument(null, new object());
-                DOMdoc.dy(true);
+                DOMdoc.SetBuildDom(true);
                 DOMdoc.de(responseData.hW());
 
-                if (DOMdoc.dj("/HTML/BODY/P"))
+                if (DOMdoc.HasPath("/HTML/BODY/P"))
                 {
-                    DOMdoc.dZ("/HTML/BODY/P");
-                    responseData.Gl(DOMdoc.dC()); // Error Message
+                    DOMdoc.SelectPath("/HTML/BODY/P");
+                    responseData.Gl(DOMdoc.GetText()); // Error Message
                     responseData.hp("3"); // status code
                 }
             }

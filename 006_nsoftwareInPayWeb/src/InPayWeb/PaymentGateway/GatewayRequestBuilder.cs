@@ -164,12 +164,12 @@ namespace PaymentGateway {
 				this.SendSlashDelimitedRequest(gatewayResponse.hW());
 			} catch (EngineException) {
 				html = new XmlDocument(null, new object());
-				html.dy(true);
+				html.SetBuildDom(true);
 				html.de(gatewayResponse.hW());
-				condition = !html.dj("/HTML/BODY/P");
+				condition = !html.HasPath("/HTML/BODY/P");
 				if (!condition) {
-					html.dZ("/HTML/BODY/P");
-					gatewayResponse.Gl(html.dC());
+					html.SelectPath("/HTML/BODY/P");
+					gatewayResponse.Gl(html.GetText());
 					gatewayResponse.hp("3");
 				}
 			}
@@ -733,15 +733,15 @@ namespace PaymentGateway {
 			this.hA(base.GetCardType());
 			this.SendWithRetry();
 			reply = new XmlDocument(null, new object());
-			reply.dy(true);
+			reply.SetBuildDom(true);
 			reply.de(this.gatewayResponse.hW());
 			switch (this.bo()) {
 				case 0:
 				case 1:
-					if (reply.dj("/paymentService/reply/orderStatus/error")) {
-						reply.dZ("/paymentService/reply/orderStatus/error");
+					if (reply.HasPath("/paymentService/reply/orderStatus/error")) {
+						reply.SelectPath("/paymentService/reply/orderStatus/error");
 						this.OnFieldParsed(9, reply.df("code"));
-						this.OnFieldParsed(10, reply.dC());
+						this.OnFieldParsed(10, reply.GetText());
 					}
 					this.SendSlashDelimitedRequest(this.gatewayResponse.hW());
 					break;
@@ -749,8 +749,8 @@ namespace PaymentGateway {
 				case 3:
 				case 5:
 				case 6:
-					if (reply.dj("/paymentService/reply/ok/[1]")) {
-						reply.dZ("/paymentService/reply/ok/[1]");
+					if (reply.HasPath("/paymentService/reply/ok/[1]")) {
+						reply.SelectPath("/paymentService/reply/ok/[1]");
 						this.OnFieldParsed(0, "ok");
 						this.OnFieldParsed(6, reply.df("orderCode"));
 					}

@@ -483,7 +483,7 @@ namespace PaymentGateway
 			
 			try
 			{
-				document.dy(true);
+				document.SetBuildDom(true);
 				document.de(response.he());
 				
 				bool actionMatch;
@@ -493,10 +493,10 @@ namespace PaymentGateway
 				actionMatch = (TransactionType() == 0);
 				if (actionMatch)
 				{
-					document.dZ("/createCustomerProfileResponse/customerPaymentProfileIdList");
-					SetDeliveryMethod(document.dX());
-					document.dZ("/createCustomerProfileResponse/customerShippingAddressIdList");
-					SetRecurrenceType(document.dX());
+					document.SelectPath("/createCustomerProfileResponse/customerPaymentProfileIdList");
+					SetDeliveryMethod(document.ChildCount());
+					document.SelectPath("/createCustomerProfileResponse/customerShippingAddressIdList");
+					SetRecurrenceType(document.ChildCount());
 				}
 				else
 				{
@@ -507,8 +507,8 @@ namespace PaymentGateway
 						path.p("/getCustomerProfileResponse/profile/paymentProfiles[");
 						path.AppendNumber((deliveryMethod + 1));
 						path.e("]");
-						for (found = document.dj(path.q()); found;
-							 found = document.dj(path.q()))
+						for (found = document.HasPath(path.q()); found;
+							 found = document.HasPath(path.q()))
 						{
 							deliveryMethod++;
 							path.Crop(0, (path.Length() - 2));
@@ -518,8 +518,8 @@ namespace PaymentGateway
 						path.p("/getCustomerProfileResponse/profile/shipToList[");
 						path.AppendNumber((recurrenceType + 1));
 						path.e("]");
-						for (found = document.dj(path.q()); found;
-							 found = document.dj(path.q()))
+						for (found = document.HasPath(path.q()); found;
+							 found = document.HasPath(path.q()))
 						{
 							recurrenceType++;
 							path.Crop(0, (path.Length() - 2));
@@ -1108,10 +1108,10 @@ namespace PaymentGateway
 			{
 				try
 				{
-					document.dy(true);
+					document.SetBuildDom(true);
 					document.de(response.he());
-					document.dZ("/Envelope/Body/nvpReply");
-					text.p(document.dC());
+					document.SelectPath("/Envelope/Body/nvpReply");
+					text.p(document.GetText());
 				}
 				catch (EngineException)
 				{

@@ -389,7 +389,7 @@ namespace PaymentGateway
                     fieldNames.@do();
                     fieldValues.@do();
                     inputValues.@do();
-                    xmlReader.dh();
+                    xmlReader.Reset();
                     this.SendLevelThreeRequest(location.q());
                     return 0;
                }

@@ -263,10 +263,10 @@ namespace PaymentGateway
 			responseFields = new TextBuilder();
 			try
 			{
-				responseXml.dy(true);
+				responseXml.SetBuildDom(true);
 				responseXml.de(gatewayResponse.hW());
-				responseXml.dZ("/RESPONSE/FIELDS");
-				int fieldCount = responseXml.dX();
+				responseXml.SelectPath("/RESPONSE/FIELDS");
+				int fieldCount = responseXml.ChildCount();
 				for (int position = 1; true; position++)
 				{
 					condition = position <= fieldCount;
@@ -276,10 +276,10 @@ namespace PaymentGateway
 					path.p("/RESPONSE/FIELDS/[");
 					path.AppendNumber(position);
 					path.e("]");
-					responseXml.dZ(path.q());
-					responseFields.e(responseXml.dv(0));
+					responseXml.SelectPath(path.q());
+					responseFields.e(responseXml.AttributeValue(0));
 					responseFields.e("=");
-					responseFields.e(responseXml.dC());
+					responseFields.e(responseXml.GetText());
 					responseFields.e("\n");
 					continue;
 				}
@@ -587,38 +587,38 @@ namespace PaymentGateway
 			{
 				this.SendSlashDelimitedRequest(gatewayResponse.hW());
 				errorXml = new XmlDocument(null, new object());
-				errorXml.dy(true);
+				errorXml.SetBuildDom(true);
 				errorXml.de(gatewayResponse.hW());
-				condition = !errorXml.dj("");
+				condition = !errorXml.HasPath("");
 				if(!condition)
 				{
-					errorXml.dZ("");
-					throw new EngineException(error.A(), errorXml.dC());
+					errorXml.SelectPath("");
+					throw new EngineException(error.A(), errorXml.GetText());
 				}
 
 				throw error;
 			}
 
 			this.SendSlashDelimitedRequest(gatewayResponse.hW());
-			condition = !this.xmlReader.dj("/Envelope/Body/PosResponse/Ver1.0/Header/TokenData/TokenValue");
+			condition = !this.xmlReader.HasPath("/Envelope/Body/PosResponse/Ver1.0/Header/TokenData/TokenValue");
 			if(!condition)
 			{
-				xmlReader.dZ("/Envelope/Body/PosResponse/Ver1.0/Header/TokenData/TokenValue");
-				this.np(xmlReader.dC());
+				xmlReader.SelectPath("/Envelope/Body/PosResponse/Ver1.0/Header/TokenData/TokenValue");
+				this.np(xmlReader.GetText());
 			}
 
-			condition = this.xmlReader.dj("/Envelope/Body/PosResponse/Ver1.0/Transaction/[1]/RspCode");
+			condition = this.xmlReader.HasPath("/Envelope/Body/PosResponse/Ver1.0/Transaction/[1]/RspCode");
 			if(!condition)
 			{
-				xmlReader.dZ("/Envelope/Body/PosResponse/Ver1.0/Header/GatewayRspCode");
-				gatewayResponse.hp(xmlReader.dC());
+				xmlReader.SelectPath("/Envelope/Body/PosResponse/Ver1.0/Header/GatewayRspCode");
+				gatewayResponse.hp(xmlReader.GetText());
 			}
 
-			condition = this.xmlReader.dj("/Envelope/Body/PosResponse/Ver1.0/Transaction/[1]/RspText");
+			condition = this.xmlReader.HasPath("/Envelope/Body/PosResponse/Ver1.0/Transaction/[1]/RspText");
 			if(!condition)
 			{
-				xmlReader.dZ("/Envelope/Body/PosResponse/Ver1.0/Header/GatewayRspMsg");
-				gatewayResponse.Gh(xmlReader.dC());
+				xmlReader.SelectPath("/Envelope/Body/PosResponse/Ver1.0/Header/GatewayRspMsg");
+				gatewayResponse.Gh(xmlReader.GetText());
 			}
 
 			this.UpdateResponseStatus();

@@ -877,7 +877,7 @@ namespace PaymentGateway {
 			
 			inputValues.@do();
 			
-			xmlReader.dh();
+			xmlReader.Reset();
 			
 			
 			this.dZ(0);
@@ -1342,14 +1342,14 @@ namespace PaymentGateway {
 			} else {
 				try {
 					XmlDocument document = new XmlDocument(null, new Object());
-					document.dh();
-					document.dy(true);
+					document.Reset();
+					document.SetBuildDom(true);
 					document.de(response.q());
-					document.dZ("/string/Response/Code");
-					this.OnFieldParsed(0, document.dC());
+					document.SelectPath("/string/Response/Code");
+					this.OnFieldParsed(0, document.GetText());
 					if(this.e(gatewayResponse.ht(), "856") == 0) gatewayResponse.SetFlag(true);
-					document.dZ("/string/Response/Message");
-					this.OnFieldParsed(1, document.dC());
+					document.SelectPath("/string/Response/Message");
+					this.OnFieldParsed(1, document.GetText());
 				} catch (EngineException) {
 				}
 				

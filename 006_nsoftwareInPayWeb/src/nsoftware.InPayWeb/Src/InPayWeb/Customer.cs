@@ -191,7 +191,7 @@ namespace PaymentGateway {
 			XmlDocument reader = new XmlDocument(this, new object());
 			PropertyReader properties = new PropertyReader();
 			try {
-				reader.dy(true);
+				reader.SetBuildDom(true);
 				reader.de(xml);
 				properties.WriteProperty(reader, "/EPCustomer/FullName", this.fullName);
 				properties.WriteProperty(reader, "/EPCustomer/FirstName", this.firstName);

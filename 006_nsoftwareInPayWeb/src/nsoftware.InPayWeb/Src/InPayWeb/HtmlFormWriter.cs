@@ -17,7 +17,7 @@ namespace PaymentGateway {
 
 			textEnabled = false;
 			try { 
-				base.dh();
+				base.Reset();
 			} catch (EngineException) {
 			}
 		}
@@ -49,12 +49,12 @@ namespace PaymentGateway {
 			if (ByteArrayCopier.EqualsIgnoreCase(tagName, "script")) {
 				textEnabled = false;
 			} else if (ByteArrayCopier.EqualsIgnoreCase(tagName, "input")) {
-				int nameIndex = dn().IndexOf("name");
-				int valueIndex = dn().IndexOf("value");
-				if (nameIndex == -1) { nameIndex = dn().IndexOf("NAME"); }
-				if (valueIndex == -1) { valueIndex = dn().IndexOf("VALUE"); }
-				if (nameIndex != -1) { names.dp(((XmlAttributeItem)dn().lK(nameIndex)).MZ()); }
-				if (nameIndex != -1) { if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)dn().lK(valueIndex)).MZ()); } }
+				int nameIndex = GetAttributes().IndexOf("name");
+				int valueIndex = GetAttributes().IndexOf("value");
+				if (nameIndex == -1) { nameIndex = GetAttributes().IndexOf("NAME"); }
+				if (valueIndex == -1) { valueIndex = GetAttributes().IndexOf("VALUE"); }
+				if (nameIndex != -1) { names.dp(((XmlAttributeItem)GetAttributes().lK(nameIndex)).Value()); }
+				if (nameIndex != -1) { if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)GetAttributes().lK(valueIndex)).Value()); } }
 			}
 
 		}

@@ -176,8 +176,8 @@ namespace PaymentGateway {
 		public int ParseXml(string xml) {
 			int result = 0;
 			XmlDocument reader = new XmlDocument(this, new object());
-			reader.dy(true);
-			reader.dp(xml);
+			reader.SetBuildDom(true);
+			reader.Parse(xml);
 			PropertyReader properties = new PropertyReader();
 			specialNames.@do();
 			specialValues.@do();
@@ -189,17 +189,17 @@ namespace PaymentGateway {
 			this.SetShipFromZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipFromZip"));
 			this.SetShipToZip(properties.ReadStringProperty(reader, "/Level2Aggregate/ShipToZip"));
 			this.SetTaxAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/TaxAmount"));
-			if (reader.dj("/Level2Aggregate/SpecialFields")) {
-				reader.dZ("/Level2Aggregate/SpecialFields/");
-				int count = reader.dX();
+			if (reader.HasPath("/Level2Aggregate/SpecialFields")) {
+				reader.SelectPath("/Level2Aggregate/SpecialFields/");
+				int count = reader.ChildCount();
 				TextBuilder path = new TextBuilder();
 				int index = 1;
 				while (index <= count) {
 					path.p("/Level2Aggregate/SpecialFields/[");
 					path.AppendNumber(index);
 					path.e("]");
-					reader.dZ(path.q());
-					this.AddSpecialField(reader.@do(), reader.dC());
+					reader.SelectPath(path.q());
+					this.AddSpecialField(reader.ElementName(), reader.GetText());
 					index++;
 				}
 			}

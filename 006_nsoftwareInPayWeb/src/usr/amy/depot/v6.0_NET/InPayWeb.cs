@@ -300,7 +300,7 @@ namespace PaymentGateway
 		inputValues.@do();
 		fieldNames.@do();
 		fieldValues.@do();
-		xmlReader.dh();
+		xmlReader.Reset();
 		this.rawRequest.X();
 		this.unencryptedRequest.X();
 		this.currencyCode.X();
@@ -412,9 +412,9 @@ namespace PaymentGateway
 		}
 
 		try {
-		   xmlReader.dZ(path.q());
+		   xmlReader.SelectPath(path.q());
 		   if(attribute.Length() > 0) return xmlReader.dt(attribute.q( ));
-		   return xmlReader.dC( );
+		   return xmlReader.GetText( );
 		}
 		catch(System.Exception) {
 		   throw new EngineException(599, "Invalid property name");
@@ -703,8 +703,8 @@ namespace PaymentGateway
 		 
 		int result = 0;
 		try {
-		   this.xmlReader.dh();
-		   this.xmlReader.dy(true);
+		   this.xmlReader.Reset();
+		   this.xmlReader.SetBuildDom(true);
 		   this.xmlReader.de(xml);
 		}
 		catch(EngineException ex) {
@@ -717,9 +717,9 @@ namespace PaymentGateway
 			  path = new TextBuilder();
 
 			  if(this.t("/[1]/", root) == 0) {
-				 this.xmlReader.dZ("/");
+				 this.xmlReader.SelectPath("/");
 				 path.p("/");
-				 path.e(this.xmlReader.@do());
+				 path.e(this.xmlReader.ElementName());
 				 path.e("/");
 			  }
 			  else
@@ -741,16 +741,16 @@ namespace PaymentGateway
 				 path.p(temp.q());
 			  }
 
-			  this.xmlReader.dZ(path.q());
+			  this.xmlReader.SelectPath(path.q());
 			  if(attribute.Length() > 0) this.OnFieldParsed(index + offset, this.xmlReader.df(attribute.q()));
-			  else this.OnFieldParsed(index + offset, this.xmlReader.dC());
+			  else this.OnFieldParsed(index + offset, this.xmlReader.GetText());
 		   }
 		   catch(EngineException) {
 		   }
 		   index++;
 		}
 
-		this.xmlReader.dZ("/");
+		this.xmlReader.SelectPath("/");
 		return result;
 	}
 

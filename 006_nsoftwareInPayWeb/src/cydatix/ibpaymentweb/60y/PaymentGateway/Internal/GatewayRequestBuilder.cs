@@ -594,7 +594,7 @@ namespace PaymentGateway
 			this.SubmitTransaction();
 
 			HtmlFormWriter form = new HtmlFormWriter(zg);
-			form.dR(false);
+			form.SetBuildDom(false);
 
 			TextBuilder resp = new TextBuilder();
 			resp.p(gatewayResponse.hW());
