@@ -447,11 +447,11 @@ namespace PaymentGateway
                     {
                         if (index < credits.Count())
                         {
-                            RequestTemplate credit = (RequestTemplate)bundle.Session.GetItem(credits.dZ(index));
+                            RequestTemplate credit = (RequestTemplate)bundle.Session.GetItem(credits.GetInt(index));
                             if (credit == null) throw NullCheckError(index);
                             this.BuildCreditRecord(credit);
                         }
-                        RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(checks.dZ(index));
+                        RequestTemplate check = (RequestTemplate)bundle.Session.GetItem(checks.GetInt(index));
                         if (check == null) throw NullCheckError(index);
                         this.BuildDetailRecord(check);
                         if (includeAddenda)

@@ -56,37 +56,37 @@ namespace PaymentGateway
 
         public int ItemCount()
         {
-            return this.totals.db();
+            return this.totals.Count();
         }
 
         public string GetCommodityCode(int index)
         {
-            return commodityCodes.dy(index);
+            return commodityCodes.Get(index);
         }
 
         public string GetDescription(int index)
         {
-            return this.descriptions.dy(index);
+            return this.descriptions.Get(index);
         }
 
         public string GetDiscountAmount(int index)
         {
-            return this.discountAmounts.dy(index);
+            return this.discountAmounts.Get(index);
         }
 
         public string GetDiscountRate(int index)
         {
-            return this.discountRates.dy(index);
+            return this.discountRates.Get(index);
         }
 
         public string GetItemName(int index)
         {
-            return this.itemNames.dy(index);
+            return this.itemNames.Get(index);
         }
 
         public string GetProductCode(int index)
         {
-            return this.productCodes.dy(index);
+            return this.productCodes.Get(index);
         }
 
         public int GetQuantity(int index)
@@ -101,47 +101,47 @@ namespace PaymentGateway
 
         public string GetTaxAmount(int index)
         {
-            return this.taxAmounts.dy(index);
+            return this.taxAmounts.Get(index);
         }
 
         public string GetTaxRate(int index)
         {
-            return this.taxRates.dy(index);
+            return this.taxRates.Get(index);
         }
 
         public string GetTaxType(int index)
         {
-            return this.taxTypes.dy(index);
+            return this.taxTypes.Get(index);
         }
 
         public string GetTotal(int index)
         {
-            return this.totals.dy(index);
+            return this.totals.Get(index);
         }
 
         public string GetUnits(int index)
         {
-            return this.units.dy(index);
+            return this.units.Get(index);
         }
 
         public string GetUnitCost(int index)
         {
-            return this.unitCosts.dy(index);
+            return this.unitCosts.Get(index);
         }
 
         public int SpecialFieldCount()
         {
-            return this.specialFieldNames.db();
+            return this.specialFieldNames.Count();
         }
 
         public string GetSpecialFieldName(int index)
         {
-            return this.specialFieldNames.dy(index);
+            return this.specialFieldNames.Get(index);
         }
 
         public string GetSpecialFieldValue(int index)
         {
-            return this.specialFieldValues.dy(index);
+            return this.specialFieldValues.Get(index);
         }
 
         public BundleList GetItems()
@@ -164,18 +164,18 @@ namespace PaymentGateway
                 taxable[i] = false;
             }
 
-            commodityCodes.dI(count);
-            this.descriptions.dI(count);
-            this.discountAmounts.dI(count);
-            this.discountRates.dI(count);
-            this.itemNames.dI(count);
-            this.productCodes.dI(count);
-            this.taxAmounts.dI(count);
-            this.taxRates.dI(count);
-            this.taxTypes.dI(count);
-            this.totals.dI(count);
-            this.units.dI(count);
-            this.unitCosts.dI(count);
+            commodityCodes.SetSize(count);
+            this.descriptions.SetSize(count);
+            this.discountAmounts.SetSize(count);
+            this.discountRates.SetSize(count);
+            this.itemNames.SetSize(count);
+            this.productCodes.SetSize(count);
+            this.taxAmounts.SetSize(count);
+            this.taxRates.SetSize(count);
+            this.taxTypes.SetSize(count);
+            this.totals.SetSize(count);
+            this.units.SetSize(count);
+            this.unitCosts.SetSize(count);
             return 0;
         }
 
@@ -256,8 +256,8 @@ namespace PaymentGateway
         public int Reset()
         {
             this.SetItemCount(0);
-            this.specialFieldNames.@do();
-            this.specialFieldValues.@do();
+            this.specialFieldNames.Clear();
+            this.specialFieldValues.Clear();
             items.Clear();
             lineItems.Clear();
             return 0;
@@ -273,7 +273,7 @@ namespace PaymentGateway
             {
                 key.Crop(0, colon);
                 int itemIndex = key.ToInt();
-                if (itemIndex < 0 || itemIndex >= items.C())
+                if (itemIndex < 0 || itemIndex >= items.Count())
                 {
                     throw new EngineException(593, "Invalid LineItem Index specified.");
                 }
@@ -281,9 +281,9 @@ namespace PaymentGateway
 
             int existing = lineItems.IndexOf(new NamedValue(name, ""));
             if (existing >= 0)
-                lineItems.n(new NamedValue(name, value), existing);
+                lineItems.Replace(new NamedValue(name, value), existing);
             else
-                lineItems.j(new NamedValue(name, value));
+                lineItems.Add(new NamedValue(name, value));
             return 0;
         }
 
@@ -320,15 +320,15 @@ namespace PaymentGateway
                 output.e("</LineItem>");
             }
 
-            if (this.specialFieldNames.db() > 0)
+            if (this.specialFieldNames.Count() > 0)
             {
                 TextBuilder tag = new TextBuilder();
                 output.e("<SpecialFields>");
-                for (int i = 0; i < this.specialFieldNames.db(); i++)
+                for (int i = 0; i < this.specialFieldNames.Count(); i++)
                 {
                     tag.p("_");
-                    tag.e(this.specialFieldNames.dy(i));
-                    validator.AppendElement(output, tag.q(), this.specialFieldValues.dy(i));
+                    tag.e(this.specialFieldNames.Get(i));
+                    validator.AppendElement(output, tag.q(), this.specialFieldValues.Get(i));
                 }
 
                 output.e("</SpecialFields>");
@@ -349,8 +349,8 @@ namespace PaymentGateway
             reader.Parse(xml);
             PropertyReader properties = new PropertyReader();
             TextBuilder path = new TextBuilder();
-            this.specialFieldNames.@do();
-            this.specialFieldValues.@do();
+            this.specialFieldNames.Clear();
+            this.specialFieldValues.Clear();
             reader.SelectPath("/Level3Aggregate/");
             int count = reader.ChildCount();
             if (reader.HasPath("/Level3Aggregate/SpecialFields/")) count--;
@@ -406,18 +406,18 @@ namespace PaymentGateway
 
         public int CollectSpecialFields(int index, CsvBuilder names, CsvBuilder values)
         {
-            names.@do();
-            values.@do();
-            for (int i = 0; i < this.specialFieldNames.db(); i++)
+            names.Clear();
+            values.Clear();
+            for (int i = 0; i < this.specialFieldNames.Count(); i++)
             {
                 TextBuilder field = new TextBuilder();
-                field.p(this.specialFieldNames.dy(i));
+                field.p(this.specialFieldNames.Get(i));
                 if (index < 0)
                 {
                     if (field.IndexOf(":") < 0)
                     {
-                        names.dp(this.specialFieldNames.dy(i));
-                        values.dp(this.specialFieldValues.dy(i));
+                        names.dp(this.specialFieldNames.Get(i));
+                        values.dp(this.specialFieldValues.Get(i));
                     }
                 }
                 else if (field.IndexOf(":") > 0)
@@ -425,10 +425,10 @@ namespace PaymentGateway
                     field.Crop(0, field.IndexOf(":"));
                     if (this.de(field.q()) == index)
                     {
-                        field.p(this.specialFieldNames.dy(i));
+                        field.p(this.specialFieldNames.Get(i));
                         field.RemoveStart(field.IndexOf(":") + 1);
                         names.dp(field.q());
-                        values.dp(this.specialFieldValues.dy(i));
+                        values.dp(this.specialFieldValues.Get(i));
                     }
                 }
             }
@@ -439,10 +439,10 @@ namespace PaymentGateway
         private void LoadFieldsFromItems()
         {
             this.SetItemCount(0);
-            this.SetItemCount(items.C());
-            for (int i = 0; i < items.C(); i++)
+            this.SetItemCount(items.Count());
+            for (int i = 0; i < items.Count(); i++)
             {
-                CustomerRecord item = (CustomerRecord) items.lK(i);
+                CustomerRecord item = (CustomerRecord) items.Get(i);
                 this.SetCommodityCode(i, item.hC());
                 this.SetDescription(i, item.hu());
                 this.SetDiscountAmount(i, item.hv());
@@ -486,11 +486,11 @@ namespace PaymentGateway
 
         private void LoadSpecialFields(BundleList fields)
         {
-            this.specialFieldNames.@do();
-            this.specialFieldValues.@do();
-            for (int i = 0; i < fields.C(); i++)
+            this.specialFieldNames.Clear();
+            this.specialFieldValues.Clear();
+            for (int i = 0; i < fields.Count(); i++)
             {
-                NamedValue field = (NamedValue) fields.Z(i);
+                NamedValue field = (NamedValue) fields.Get(i);
                 this.specialFieldNames.dp(field.GetName());
                 this.specialFieldValues.dp(field.GetValue());
             }

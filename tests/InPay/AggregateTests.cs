@@ -63,11 +63,11 @@ namespace Tests.InPay {
 			level3.BuildXml();
 			CsvBuilder names = new CsvBuilder(), values = new CsvBuilder();
 			level3.CollectSpecialFields(0, names, values);
-			Assert.Equal(1, names.db());
-			Assert.Equal("Color", names.dy(0));
-			Assert.Equal("red", values.dy(0));
+			Assert.Equal(1, names.Count());
+			Assert.Equal("Color", names.Get(0));
+			Assert.Equal("red", values.Get(0));
 			level3.CollectSpecialFields(-1, names, values);
-			Assert.Equal("Batch", names.dy(0));
+			Assert.Equal("Batch", names.Get(0));
 			Assert.Equal(593, Assert.Throws<EngineException>(() => level3.SetLineItem("4:Size", "L")).GetCode());
 		}
 	}

@@ -293,13 +293,13 @@ namespace PaymentGateway
             SubmitTransaction();
             delimiter = ',';
 
-            for (index = 0; index < requestKeys.db(); index++)
+            for (index = 0; index < requestKeys.Count(); index++)
             {
-                skip = e("x_delim_char", requestKeys.dy(index)) != 0;
+                skip = e("x_delim_char", requestKeys.Get(index)) != 0;
                 if (!skip)
                 {
                     text = new TextBuilder();
-                    text.p(requestValues.dy(index));
+                    text.p(requestValues.Get(index));
                     delimiter = text.CharAt(0);
                 }
             }
@@ -317,7 +317,7 @@ namespace PaymentGateway
                 hash.e(GetCurrencyExponent());
                 hash.hv();
                 hash.hu();
-                skip = e(hash.q(), inputValues.dy(37)) == 0;
+                skip = e(hash.q(), inputValues.Get(37)) == 0;
                 if (!skip)
                     throw new EngineException(542, "Hash data returned from server differs from computed hash. (Use Config method to add HASHVALUE).");
             }
@@ -481,7 +481,7 @@ namespace PaymentGateway
                 lineItems.ParseXml(ItemsXml.q());
                 for (itemIndex = 0; itemIndex < lineItems.ItemCount(); itemIndex++)
                 {
-                    for (fieldIndex = 0; fieldIndex < base.Cache.db(); fieldIndex++)
+                    for (fieldIndex = 0; fieldIndex < base.Cache.Count(); fieldIndex++)
                     {
                         check = dt(GetLevel3FieldValue(itemIndex, fieldIndex)) <= 0;
                         if (!check)

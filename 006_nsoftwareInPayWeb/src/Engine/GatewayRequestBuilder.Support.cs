@@ -124,8 +124,8 @@ namespace PaymentGateway {
 		/// <summary>Builders for the gateway codes without their own fragment (25/52, 49, 56, 63, 75, 76): the
 		/// configured request fields and special fields go out as a form post; the answer is read as name=value pairs.</summary>
 		private int PostConfiguredFields() {
-			for (int index = 0; index < base.Buffer.db(); index++) {
-				string name = base.Buffer.dy(index);
+			for (int index = 0; index < base.Buffer.Count(); index++) {
+				string name = base.Buffer.Get(index);
 				if (e(name, "NULL") == 0 || e(name, "FILLER") == 0) continue;
 				string value = GetFieldValue(index);
 				if (dt(value) > 0) t(name, value);

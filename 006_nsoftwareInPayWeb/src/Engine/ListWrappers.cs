@@ -15,7 +15,7 @@ namespace nsoftware.InPay {
 			this.engine = engine ?? new BundleList();
 			this.readOnly = readOnly;
 			loading = true;
-			for (int index = 0; index < this.engine.C(); index++) Add(Wrap(this.engine.Z(index)));
+			for (int index = 0; index < this.engine.Count(); index++) Add(Wrap(this.engine.Get(index)));
 			loading = false;
 		}
 
@@ -29,7 +29,7 @@ namespace nsoftware.InPay {
 		private void Sync() {
 			if (loading) return;
 			engine.Clear();
-			foreach (T item in this) engine.j(Unwrap(item));
+			foreach (T item in this) engine.Add(Unwrap(item));
 		}
 
 		protected override void InsertItem(int index, T item) { Check(); base.InsertItem(index, item); Sync(); }

@@ -10,35 +10,30 @@ namespace PaymentGateway {
 		// add / count / get / clear
 		public int dp(string value) { items.Add(value ?? ""); return items.Count - 1; }
 		public int Add(string value) { return dp(value); }
-		public int dR(int value) { return dp(value.ToString()); }
-		public int Add(int value) { return dR(value); }
+		public int Add(int value) { return dp(value.ToString()); }
 		/// <summary>The item at <paramref name="index"/> read as an integer.</summary>
-		public int dZ(int index) { return new PropertyReader().ParseInt(dy(index).Trim()); }
-		public int db() { return items.Count; }
-		public int Count() { return db(); }
-		public int GetCount() { return db(); }
+		public int GetInt(int index) { return new PropertyReader().ParseInt(Get(index).Trim()); }
+		public int Count() { return items.Count; }
+		public int GetCount() { return Count(); }
 		/// <summary>The item at <paramref name="index"/>; "" for an index outside the list (a field the answer lacks).</summary>
-		public string dy(int index) {
+		public string Get(int index) {
 			return index < 0 || index >= items.Count ? "" : items[index];
 		}
-		public string Get(int index) { return dy(index); }
-		public string GetAt(int index) { return dy(index); }
-		public string GetItem(int index) { return dy(index); }
-		public int @do() { items.Clear(); return 0; }
-		public int Clear() { return @do(); }
+		public string GetAt(int index) { return Get(index); }
+		public string GetItem(int index) { return Get(index); }
+		public int Clear() { items.Clear(); return 0; }
 
 		/// <summary>Replaces the item at <paramref name="index"/>.</summary>
-		public int t(int index, string value) {
+		public int SetAt(int index, string value) {
 			if (index < 0 || index >= items.Count) throw new EngineException(432, "Invalid array index.");
 			items[index] = value ?? "";
 			return 0;
 		}
-		public int SetAt(int index, string value) { return t(index, value); }
-		public int SetItem(int index, string value) { return t(index, value); }
-		public int Set(int index, string value) { return t(index, value); }
+		public int SetItem(int index, string value) { return SetAt(index, value); }
+		public int Set(int index, string value) { return SetAt(index, value); }
 
 		/// <summary>Sets the list to <paramref name="count"/> items, padding with empty strings.</summary>
-		public int dI(int count) {
+		public int SetSize(int count) {
 			if (count < 0) throw new EngineException(432, "Invalid array size.");
 			while (items.Count > count) items.RemoveAt(items.Count - 1);
 			while (items.Count < count) items.Add("");
@@ -47,26 +42,20 @@ namespace PaymentGateway {
 
 		/// <summary>Index of an item, -1 when absent.</summary>
 		public int IndexOf(string value) { return items.IndexOf(value); }
-		public int hl(string value) { return IndexOf(value); }
-		public int LengthAt(int index) { return dy(index).Length; }
-		public int hK(int index) { return LengthAt(index); }
+		public int LengthAt(int index) { return Get(index).Length; }
 		/// <summary>Appends text to the last item.</summary>
-		public int dj(string value) { if (items.Count == 0) items.Add(""); items[items.Count - 1] += value ?? ""; return 0; }
+		public int AppendToLast(string value) { if (items.Count == 0) items.Add(""); items[items.Count - 1] += value ?? ""; return 0; }
 	}
 
 	internal sealed class BundleList {
 		private readonly List<object> items = new List<object>();
 
-		public int j(object item) { items.Add(item); return items.Count - 1; }
-		public int Add(object item) { return j(item); }
-		public int C() { return items.Count; }
-		public int Count() { return C(); }
-		public object Z(int index) { return items[index]; }
-		public object lK(int index) { return Z(index); }
-		public object Get(int index) { return Z(index); }
-		public object GetItem(int index) { return Z(index); }
+		public int Add(object item) { items.Add(item); return items.Count - 1; }
+		public int Count() { return items.Count; }
+		public object Get(int index) { return items[index]; }
+		public object GetItem(int index) { return Get(index); }
 		/// <summary>Replaces the item at <paramref name="index"/>.</summary>
-		public int n(object item, int index) { items[index] = item; return 0; }
+		public int Replace(object item, int index) { items[index] = item; return 0; }
 		/// <summary>Index of the first item equal to <paramref name="item"/> (records compare by name).</summary>
 		public int IndexOf(object item) {
 			for (int index = 0; index < items.Count; index++) if (item.Equals(items[index])) return index;

@@ -227,11 +227,11 @@ namespace PaymentGateway {
 		/// <summary>The same header report under the name the recurring engine overrides; the default lists the header.</summary>
 		public virtual void ProcessRequest(string name, string value, string field3, string field4, string field5, bool flag) { u(name, value); }
 		/// <summary>Adds a response header to the header list.</summary>
-		public int u(string name, string value) { headers.j(new HttpHeader(name, value)); return 0; }
+		public int u(string name, string value) { headers.Add(new HttpHeader(name, value)); return 0; }
 		private BundleList headers = new BundleList();
 		/// <summary>Response headers of the last request (HttpHeader).</summary>
 		public BundleList dZ() { return headers; }
-		public int hK() { return headers.C(); }
+		public int hK() { return headers.Count(); }
 
 		// request settings
 		public int hd(string value) { url = value ?? ""; return 0; }

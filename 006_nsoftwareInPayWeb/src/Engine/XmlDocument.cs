@@ -215,7 +215,7 @@ namespace PaymentGateway {
 					}
 				}
 				else if (!relaxed) throw new EngineException(101, "Invalid XML: attribute " + attribute + " has no value.");
-				attributes.j(new XmlAttributeItem(attribute, Decode(value)));
+				attributes.Add(new XmlAttributeItem(attribute, Decode(value)));
 			}
 			return name;
 		}

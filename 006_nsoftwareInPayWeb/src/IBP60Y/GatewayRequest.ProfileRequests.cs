@@ -27,7 +27,7 @@ namespace PaymentGateway
 			else
 			{
 				int index;
-				for (index = 0; index < base.RequestFields.db(); index++)
+				for (index = 0; index < base.RequestFields.Count(); index++)
 				{
 					if (index == 24)
 					{
@@ -217,9 +217,9 @@ namespace PaymentGateway
 			}
 			XmlFieldWriter.p(request, this.GetConfigValue(48), this.GetFieldValue(48));
 			int index;
-			for (index = 0; index < requestKeys.db(); index++)
+			for (index = 0; index < requestKeys.Count(); index++)
 			{
-				flag = !(this.e(requestKeys.dy(index), "CustomerAccountType") != 0 && this.e(requestKeys.dy(index), "MBOrderIdGenerationMethod") != 0 && this.e(requestKeys.dy(index), "ECPBankPmtDlv") != 0 && this.e(requestKeys.dy(index), "Status") != 0 && this.e(requestKeys.dy(index), "MBType") != 0) || this.e(requestKeys.dy(index), "MBRecurringNoEndDateFlag") == 0;
+				flag = !(this.e(requestKeys.Get(index), "CustomerAccountType") != 0 && this.e(requestKeys.Get(index), "MBOrderIdGenerationMethod") != 0 && this.e(requestKeys.Get(index), "ECPBankPmtDlv") != 0 && this.e(requestKeys.Get(index), "Status") != 0 && this.e(requestKeys.Get(index), "MBType") != 0) || this.e(requestKeys.Get(index), "MBRecurringNoEndDateFlag") == 0;
 				if (!flag)
 				{
 					XmlFieldWriter.p(request, ((PaymentGatewayBase)this).GetRequestKey(index), this.GetRequestValue(index));
@@ -300,7 +300,7 @@ namespace PaymentGateway
 				buffer.e("]");
 				this.t(buffer.q(), cardData.GetTrackData());
 			}
-			flag = requestKeys.hl("USER") >= 0;
+			flag = requestKeys.IndexOf("USER") >= 0;
 			if (!flag)
 			{
 				this.t("USER", base.GetAuthorisationCode());
@@ -352,23 +352,23 @@ namespace PaymentGateway
 			flag = this.TransactionType() != 1 && this.TransactionType() != 2 && !this.IsAmountInvalid();
 			if (!flag)
 			{
-				int avsIndex = requestKeys.hl("pg_avs_method");
+				int avsIndex = requestKeys.IndexOf("pg_avs_method");
 				flag = avsIndex < 0;
 				if (!flag)
 				{
 					flag = !this.IsAmountInvalid();
 					if (!flag)
 					{
-						flag = !(this.e(requestValues.dy(avsIndex), "11111") == 0);
+						flag = !(this.e(requestValues.Get(avsIndex), "11111") == 0);
 						if (!flag)
 						{
-							requestValues.t(avsIndex, "00000");
+							requestValues.SetAt(avsIndex, "00000");
 						}
 					}
 					else
 					{
-						requestKeys.t(avsIndex, "");
-						requestValues.t(avsIndex, "");
+						requestKeys.SetAt(avsIndex, "");
+						requestValues.SetAt(avsIndex, "");
 					}
 				}
 			}

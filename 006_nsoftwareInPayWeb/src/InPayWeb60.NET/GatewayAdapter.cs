@@ -4387,22 +4387,22 @@ namespace PaymentGateway
 
 		protected internal int GetGatewayCode()
 		{
-			this.RequestFields.@do();
-			this.ResponsePaths.@do();
-			this.ProfilePaths.@do();
-			this.requestKeys.@do();
-			this.requestValues.@do();
-			this.Operations.@do();
-			this.SuccessValues.@do();
-			this.IndicatorValues.@do();
-			this.IntervalNames.@do();
-			this.IntervalUnits.@do();
-			this.CardTypes.@do();
-			this.AccountTypes.@do();
-			this.AccountClasses.@do();
-			this.EntryClasses.@do();
-			this.Flags.@do();
-			this.FormatValues.@do();
+			this.RequestFields.Clear();
+			this.ResponsePaths.Clear();
+			this.ProfilePaths.Clear();
+			this.requestKeys.Clear();
+			this.requestValues.Clear();
+			this.Operations.Clear();
+			this.SuccessValues.Clear();
+			this.IndicatorValues.Clear();
+			this.IntervalNames.Clear();
+			this.IntervalUnits.Clear();
+			this.CardTypes.Clear();
+			this.AccountTypes.Clear();
+			this.AccountClasses.Clear();
+			this.EntryClasses.Clear();
+			this.Flags.Clear();
+			this.FormatValues.Clear();
 			return 0;
 		}
 	}

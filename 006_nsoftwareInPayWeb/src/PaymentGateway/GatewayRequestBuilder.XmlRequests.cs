@@ -259,7 +259,7 @@ namespace PaymentGateway
 				valueWriter.p(temp1, GetLevel2FieldName(0), GetLevel2FieldValue(0));
 			}
 
-			int loc_counter = requestKeys.hl("tdate");
+			int loc_counter = requestKeys.IndexOf("tdate");
 			if (loc_counter >= 0)
 			{
 				valueWriter.p(temp1, ((PaymentGatewayBase)this).GetRequestKey(loc_counter), GetRequestValue(loc_counter));
@@ -492,9 +492,9 @@ namespace PaymentGateway
 					CsvBuilder keys = new CsvBuilder();
 					CsvBuilder values = new CsvBuilder();
 					lineItems.CollectSpecialFields(-1, keys, values);
-					for (int i = 0; i < keys.db(); i++)
+					for (int i = 0; i < keys.Count(); i++)
 					{
-						valueWriter.p(buf, keys.dy(i), values.dy(i));
+						valueWriter.p(buf, keys.Get(i), values.Get(i));
 					}
 
 					buf.e("<ShipToAddress>");
@@ -520,14 +520,14 @@ namespace PaymentGateway
 							throw new EngineException(593, "An ItemUnitCost must be specified within Level3 data.");
 								
 						buf.e("<LineItem>");
-						for (int j = 0; j < base.Cache.db(); j++)
+						for (int j = 0; j < base.Cache.Count(); j++)
 						{
 							valueWriter.p(buf, GetLevel3FieldName(j), GetLevel3FieldValue(x, j));
 						}
 						lineItems.CollectSpecialFields(x, keys, values);
-						for (int j = 0; j < keys.db(); j++)
+						for (int j = 0; j < keys.Count(); j++)
 						{
-							valueWriter.p(buf, keys.dy(j), values.dy(j));							
+							valueWriter.p(buf, keys.Get(j), values.Get(j));							
 						}
 						buf.e("</LineItem>");
 					}
@@ -546,17 +546,17 @@ namespace PaymentGateway
 			hasher.hf();
 			hasher.hu();
 			WriteTimestamp(dtpair, false, true);
-			timestamp.e(dtpair.dy(0));
+			timestamp.e(dtpair.Get(0));
 			timestamp.e("-");
-			timestamp.e(dtpair.dy(1));
+			timestamp.e(dtpair.Get(1));
 			timestamp.e("-");
-			timestamp.e(dtpair.dy(2));
+			timestamp.e(dtpair.Get(2));
 			timestamp.e("T");
-			timestamp.e(dtpair.dy(3));
+			timestamp.e(dtpair.Get(3));
 			timestamp.e(":");
-			timestamp.e(dtpair.dy(4));
+			timestamp.e(dtpair.Get(4));
 			timestamp.e(":");
-			timestamp.e(dtpair.dy(5));
+			timestamp.e(dtpair.Get(5));
 			timestamp.e("Z");
 			temp.p(base.GetNameOnCard());
 
@@ -634,7 +634,7 @@ namespace PaymentGateway
 			buf.e("<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n");
 			buf.e("<soap:Body>\r\n");
 			buf.e("<");
-			buf.e(base.Keys.dy(bo()));
+			buf.e(base.Keys.Get(bo()));
 			buf.e(" xmlns=\"http://govconnect.com/epay\">\r\n");
 			buf.e("<request>\r\n");
 			buf.e("<Header>\r\n");
@@ -749,7 +749,7 @@ namespace PaymentGateway
 			}
 			buf.e("</request>\r\n");
 			buf.e("</");
-			buf.e(base.Keys.dy(bo()));
+			buf.e(base.Keys.Get(bo()));
 			buf.e(">\r\n");
 			buf.e("</soap:Body>\r\n");
 			buf.e("</soap:Envelope>\r\n");

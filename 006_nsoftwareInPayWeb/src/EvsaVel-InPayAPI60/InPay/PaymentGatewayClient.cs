@@ -282,7 +282,7 @@ namespace PaymentGateway
 
         public int SetTestMode(bool value)
         {
-            if (value && !(this.e(RequestFields.dy(33), "NULL") != 0 && BoolValues.db() != 0))
+            if (value && !(this.e(RequestFields.Get(33), "NULL") != 0 && BoolValues.Count() != 0))
                 throw new EngineException(511, "This gateway does not support TestMode.");
 
             this.testMode = value;
@@ -751,10 +751,10 @@ namespace PaymentGateway
             TextBuilder message = new TextBuilder();
             message.p("Invalid transaction type for this gateway.");
 
-            if (type < 0 || type >= TransactionTypes.db())
+            if (type < 0 || type >= TransactionTypes.Count())
                 throw new EngineException(593, message.q());
 
-            if (e(TransactionTypes.dy(type), "NULL") == 0)
+            if (e(TransactionTypes.Get(type), "NULL") == 0)
                 throw new EngineException(593, message.q());
         }
 
@@ -763,13 +763,13 @@ namespace PaymentGateway
         {
             TextBuilder TrueFalseValues = new TextBuilder();
             int iDivider;
-            if (e(BoolFormats.dy(1), "NULL") == 0)
+            if (e(BoolFormats.Get(1), "NULL") == 0)
             {
                 TrueFalseValues.p("True/False");
             }
             else
             {
-                TrueFalseValues.p(BoolFormats.dy(1));
+                TrueFalseValues.p(BoolFormats.Get(1));
             }
 
             iDivider = TrueFalseValues.IndexOf("/");
@@ -794,7 +794,7 @@ namespace PaymentGateway
 
         private string GetFieldName(int index)
         {
-            return RequestFields.dy(index);
+            return RequestFields.Get(index);
         }
 
         private string GetFieldValue(int index)
@@ -816,17 +816,17 @@ namespace PaymentGateway
                 case 3:
                     return this.bankAccount.GetLabel();
                 case 4:
-                    if (AccountHolderTypes.db() == 0)
+                    if (AccountHolderTypes.Count() == 0)
                         return "";
-                    if (e(AccountHolderTypes.dy(this.bankAccount.GetAccountClass()), "NULL") == 0)
+                    if (e(AccountHolderTypes.Get(this.bankAccount.GetAccountClass()), "NULL") == 0)
                         return "";
-                    return AccountHolderTypes.dy(this.bankAccount.GetAccountClass());
+                    return AccountHolderTypes.Get(this.bankAccount.GetAccountClass());
                 case 5:
-                    if (AccountTypes.db() == 0)
+                    if (AccountTypes.Count() == 0)
                         return "";
-                    if (e(AccountTypes.dy(this.bankAccount.GetAccountType()), "NULL") == 0)
+                    if (e(AccountTypes.Get(this.bankAccount.GetAccountType()), "NULL") == 0)
                         return "";
-                    return AccountTypes.dy(this.bankAccount.GetAccountType());
+                    return AccountTypes.Get(this.bankAccount.GetAccountType());
                 case 6:
                     return this.bankAccount.GetNote();
                 case 7:
@@ -859,7 +859,7 @@ namespace PaymentGateway
                 case 13:
                     return this.customer.GetId();
                 case 14:
-                    if (e(RequestFields.dy(15), "NULL") == 0)
+                    if (e(RequestFields.Get(15), "NULL") == 0)
                     {
                         outputBuffer.X();
                         outputBuffer.p(this.customer.GetFirstName());
@@ -890,10 +890,10 @@ namespace PaymentGateway
                 case 24:
                     return this.customer.GetFax();
                 case 25:
-                    if (e(RequestFields.dy(25), "NULL") == 0)
+                    if (e(RequestFields.Get(25), "NULL") == 0)
                         return "";
                     else
-                        return TransactionTypes.dy(GetTransactionType());
+                        return TransactionTypes.Get(GetTransactionType());
                 case 26:
                     return this.GetEncodedResponse();
                 case 27:
@@ -905,21 +905,21 @@ namespace PaymentGateway
                 case 30:
                     return GetAuthorisationCode();
                 case 31:
-                    if (EntryClasses.db() == 0)
+                    if (EntryClasses.Count() == 0)
                         return "";
-                    if (e(EntryClasses.dy(GetMerchantAlias()), "NULL") == 0)
+                    if (e(EntryClasses.Get(GetMerchantAlias()), "NULL") == 0)
                         return "";
-                    return EntryClasses.dy(GetMerchantAlias());
+                    return EntryClasses.Get(GetMerchantAlias());
                 case 32:
                     return this.GetGatewayCode();
                 case 33:
-                    if (e(RequestFields.dy(33), "NULL") == 0)
+                    if (e(RequestFields.Get(33), "NULL") == 0)
                         return "";
                     else
                     {
-                        if (BoolValues.db() == 0)
+                        if (BoolValues.Count() == 0)
                             return "";
-                        return BoolValues.dy(GetRequestPairs() ? 1 : 0);
+                        return BoolValues.Get(GetRequestPairs() ? 1 : 0);
                     }
                 default:
                     throw new EngineException(508, "Error Indexing FieldVals.");
@@ -982,7 +982,7 @@ namespace PaymentGateway
             int sRetVal = 0;
             int i = 0;
 
-            for (i = 0; i < RequestFields.db(); i++)
+            for (i = 0; i < RequestFields.Count(); i++)
             {
                 if ((includeEmpty || dt(GetFieldValue(i)) > 0) && e(GetFieldName(i), "NULL") != 0)
                 {
@@ -993,7 +993,7 @@ namespace PaymentGateway
                 }
             }
 
-            for (i = 0; i < this.requestKeys.db(); i++)
+            for (i = 0; i < this.requestKeys.Count(); i++)
             {
                 if (includeEmpty || dt(GetRequestValue(i)) > 0)
                 {
@@ -1075,7 +1075,7 @@ namespace PaymentGateway
 
         private int UpdateApproval()
         {
-            if (ResultCodes.hl(responseData.ht()) >= 0)
+            if (ResultCodes.IndexOf(responseData.ht()) >= 0)
                 responseData.SetFlag(true);
             else
                 responseData.SetFlag(false);
@@ -1094,12 +1094,12 @@ namespace PaymentGateway
                 ValidateCheckDigit(this.bankAccount.GetOwner());
             }
 
-            if (e(BoolFormats.dy(0), "True") == 0 && this.transactionAmount.Length() > 0)
+            if (e(BoolFormats.Get(0), "True") == 0 && this.transactionAmount.Length() > 0)
             {
                 if (this.transactionAmount.IndexOf(".") == -1)
                     throw new EngineException(511, "TransactionAmount must be specified with a decimal point.");
             }
-            else if (e(BoolFormats.dy(0), "False") == 0 && this.transactionAmount.Length() > 0)
+            else if (e(BoolFormats.Get(0), "False") == 0 && this.transactionAmount.Length() > 0)
             {
                 if (this.transactionAmount.IndexOf(".") != -1)
                     throw new EngineException(511, "TransactionAmount must be formatted as the number of pennies with no decimal point.");
@@ -1117,7 +1117,7 @@ namespace PaymentGateway
 
             if (dt(GetAuthorisationCode()) > 0 && GetCardType() > 0)
             {
-                if (e(RequestFields.dy(30), RequestFields.dy(27)) == 0)
+                if (e(RequestFields.Get(30), RequestFields.Get(27)) == 0)
                 {
                     GetResponseValue("");
                 }
@@ -1135,9 +1135,9 @@ namespace PaymentGateway
             this.dZ(0);
 
             responseData.Reset();
-            fieldNames.@do();
-            fieldValues.@do();
-            inputValues.@do();
+            fieldNames.Clear();
+            fieldValues.Clear();
+            inputValues.Clear();
             xmlReader.Reset();
 
             t = new TextBuilder();
@@ -1403,14 +1403,14 @@ namespace PaymentGateway
                 else
                     strBuf.e("SaveSingleTransaction");
             }
-            if ((strBuf.EndsWith("SaveSingleTransaction") || strBuf.EndsWith("SaveRecurringTransaction")) && this.requestKeys.hl("eed") == -1)
+            if ((strBuf.EndsWith("SaveSingleTransaction") || strBuf.EndsWith("SaveRecurringTransaction")) && this.requestKeys.IndexOf("eed") == -1)
             {
                 CsvBuilder edate = new CsvBuilder();
                 TextBuilder eed = new TextBuilder();
                 this.WriteTimestamp(edate, true, true);
-                eed.e(edate.dy(0));
-                eed.e(edate.dy(1));
-                eed.e(edate.dy(2));
+                eed.e(edate.Get(0));
+                eed.e(edate.Get(1));
+                eed.e(edate.Get(2));
 
                 t("eed", eed.q());
             }
@@ -1671,13 +1671,13 @@ namespace PaymentGateway
 
             char DivChar = ',';
 
-            for (int i = 0; i < requestKeys.db(); i++)
+            for (int i = 0; i < requestKeys.Count(); i++)
             {
-                if (e("x_delim_char", requestKeys.dy(i)) == 0)
+                if (e("x_delim_char", requestKeys.Get(i)) == 0)
                 {
                     TextBuilder temp = new TextBuilder();
 
-                    temp.p(requestValues.dy(i));
+                    temp.p(requestValues.Get(i));
 
                     DivChar = temp.CharAt(0);
                 }
@@ -1701,7 +1701,7 @@ namespace PaymentGateway
                 hashtmp.hv();
                 hashtmp.hu();
 
-                if (e(hashtmp.q(), this.inputValues.dy(37)) != 0)
+                if (e(hashtmp.q(), this.inputValues.Get(37)) != 0)
                 {
                     throw new EngineException(542, "Hash data returned from server differs from computed hash. (Use Config method to add HASHVALUE).");
                 }
@@ -2257,21 +2257,21 @@ namespace PaymentGateway
             SendFormRequest();
             ParseDelimitedResponse(responseData.hW(), ',', true);
 
-            if ((inputValues.db() == 0) || inputValues.hK(0) < 5)
+            if ((inputValues.Count() == 0) || inputValues.LengthAt(0) < 5)
                 throw new EngineException(512, "Truncated response from Gateway.");
 
             TextBuilder checkString = new TextBuilder();
             ncnValue.X();
-            ncnValue.p(inputValues.dy(0));
+            ncnValue.p(inputValues.Get(0));
             switch (ncnValue.CharAt(0))
             {
                 case 'Y':
                     OnFieldParsed(0, "0");   // Success
-                    checkString.p(inputValues.dy(0));
+                    checkString.p(inputValues.Get(0));
                     if (checkString.IndexOf(" ") > 0)
                     {
-                        ncnValue.p(inputValues.dy(0));
-                        ncnValue.Crop(inputValues.hK(0) - 6, inputValues.hK(0));
+                        ncnValue.p(inputValues.Get(0));
+                        ncnValue.Crop(inputValues.LengthAt(0) - 6, inputValues.LengthAt(0));
 
                         OnFieldParsed(2, ncnValue.q());
                     }
@@ -2289,25 +2289,25 @@ namespace PaymentGateway
 
             UpdateApproval();
 
-            ncnValue.p(inputValues.dy(0));
-            ncnValue.Crop(1, inputValues.hK(0));
+            ncnValue.p(inputValues.Get(0));
+            ncnValue.Crop(1, inputValues.LengthAt(0));
             OnFieldParsed(1, ncnValue.q());
 
-            if (inputValues.hK(1) > 5)
+            if (inputValues.LengthAt(1) > 5)
             {
-                ncnValue.p(inputValues.dy(1));
-                ProcessChar(5, ncnValue.CharAt(inputValues.hK(1) - 2));
+                ncnValue.p(inputValues.Get(1));
+                ProcessChar(5, ncnValue.CharAt(inputValues.LengthAt(1) - 2));
             }
-            if (inputValues.hK(2) > 5)
+            if (inputValues.LengthAt(2) > 5)
             {
-                ncnValue.p(inputValues.dy(2));
-                ProcessChar(4, ncnValue.CharAt(inputValues.hK(2) - 2));
+                ncnValue.p(inputValues.Get(2));
+                ProcessChar(4, ncnValue.CharAt(inputValues.LengthAt(2) - 2));
             }
 
-            OnFieldParsed(6, inputValues.dy(3));
-            OnFieldParsed(3, inputValues.dy(4));
+            OnFieldParsed(6, inputValues.Get(3));
+            OnFieldParsed(3, inputValues.Get(4));
 
-            ncnValue.p(inputValues.dy(5));
+            ncnValue.p(inputValues.Get(5));
             if (ncnValue.IndexOf("=") > 0)
             {
                 ncnValue.RemoveStart(ncnValue.IndexOf("=") + 1);
@@ -2491,7 +2491,7 @@ namespace PaymentGateway
             template.e("<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n");
             template.e("<soap:Body>\r\n");
             template.e("<");
-            template.e(TransactionTypes.dy(GetTransactionType()));
+            template.e(TransactionTypes.Get(GetTransactionType()));
             template.e(" xmlns=\"http://govconnect.com/epay\">\r\n");
             template.e("<request>\r\n");
             template.e("<Header>\r\n");
@@ -2567,7 +2567,7 @@ namespace PaymentGateway
             template.e("</request>" + "\r\n");
 
             template.e("</");
-            template.e(TransactionTypes.dy(GetTransactionType()));
+            template.e(TransactionTypes.Get(GetTransactionType()));
             template.e(">" + "\r\n");
             template.e("</soap:Body>" + "\r\n");
             template.e("</soap:Envelope>" + "\r\n");
@@ -2800,11 +2800,11 @@ namespace PaymentGateway
             cardExpValues = new CsvBuilder();
             strHref = new TextBuilder();
             this.WriteTimestamp(cardExpValues, true, true);
-            strHref.p(cardExpValues.dy(1));
+            strHref.p(cardExpValues.Get(1));
             strHref.e("/");
-            strHref.e(cardExpValues.dy(2));
+            strHref.e(cardExpValues.Get(2));
             strHref.e("/");
-            strHref.e(cardExpValues.dy(0));
+            strHref.e(cardExpValues.Get(0));
 
             valueWriter.p(template, "submit_date", strHref.q());
             valueWriter.p(template, "authorization_date_on_file", strHref.q());
@@ -2895,12 +2895,12 @@ namespace PaymentGateway
 
             template.X();
             this.WriteTimestamp(transaction_dt, true, true);
-            template.e(transaction_dt.dy(0));
-            template.e(transaction_dt.dy(1));
-            template.e(transaction_dt.dy(2));
-            template.e(transaction_dt.dy(3));
-            template.e(transaction_dt.dy(4));
-            template.e(transaction_dt.dy(5));
+            template.e(transaction_dt.Get(0));
+            template.e(transaction_dt.Get(1));
+            template.e(transaction_dt.Get(2));
+            template.e(transaction_dt.Get(3));
+            template.e(transaction_dt.Get(4));
+            template.e(transaction_dt.Get(5));
             t("ec_transaction_dt", template.q());
 
             SendFormRequest();
@@ -2981,7 +2981,7 @@ namespace PaymentGateway
                 valueWriter.p(mRequest, ((PaymentGatewayBase)this).GetRequestKey(i), GetRequestValue(i));
             }
 
-            for (int i2 = 0; i2 < RequestFields.db(); i2++)
+            for (int i2 = 0; i2 < RequestFields.Count(); i2++)
             {
                 if ((e(GetFieldName(i2), "NULL") != 0) && (e(GetFieldName(i2), "FILLER") != 0))
                 {
@@ -3057,11 +3057,11 @@ namespace PaymentGateway
             TimeStamp2 = new TextBuilder();
 
             this.WriteTimestamp(TimeStamp, true, true);
-            TimeStamp2.e(TimeStamp.dy(0)); 	//Year
+            TimeStamp2.e(TimeStamp.Get(0)); 	//Year
             TimeStamp2.e("-");
-            TimeStamp2.e(TimeStamp.dy(1));	//Month
+            TimeStamp2.e(TimeStamp.Get(1));	//Month
             TimeStamp2.e("-");
-            TimeStamp2.e(TimeStamp.dy(2));	//Day
+            TimeStamp2.e(TimeStamp.Get(2));	//Day
 
             TextBuilder request;
             request = new TextBuilder();
@@ -3072,7 +3072,7 @@ namespace PaymentGateway
             valueWriter.p(request, GetFieldName(0), GetFieldValue(0));
             valueWriter.p(request, GetFieldName(1), GetFieldValue(1));
             request.e("\r\n</authentication>\r\n");
-            request.e("<" + TransactionTypes.dy(GetTransactionType()));
+            request.e("<" + TransactionTypes.Get(GetTransactionType()));
             if (dt(GetFieldValue(27)) > 0)
             {
                 request.e(" id=\"");
@@ -3144,7 +3144,7 @@ namespace PaymentGateway
                     throw new EngineException(511, "Invalid transaction type for this Gateway. Please see help file.");
             }
 
-            request.e("\r\n</" + TransactionTypes.dy(GetTransactionType()) + ">\r\n");
+            request.e("\r\n</" + TransactionTypes.Get(GetTransactionType()) + ">\r\n");
 
             request.e("</litleOnlineRequest>");
 
@@ -3331,7 +3331,7 @@ namespace PaymentGateway
             }
             else
             {
-                for (i = 0; i < RequestFields.db(); i++)
+                for (i = 0; i < RequestFields.Count(); i++)
                 {
                     if (i == 25 && dt(GetMerchantPartnersProfileId()) > 0 && (GetTransactionType() == 0 || GetTransactionType() == 1))
                     {
@@ -3626,9 +3626,9 @@ namespace PaymentGateway
                 for (xml = 0; xml < xmlResultNode.NameCount(); xml++)
                 {
 
-                    for (int index = 0; index < ResponseFields.db(); index++)
+                    for (int index = 0; index < ResponseFields.Count(); index++)
                     {
-                        if (e(xmlResultNode.NameAt(xml), ResponseFields.dy(index)) == 0)
+                        if (e(xmlResultNode.NameAt(xml), ResponseFields.Get(index)) == 0)
                         {
 
                             OnFieldParsed(index, xmlResultNode.ValueAt(xml));
@@ -3793,9 +3793,9 @@ namespace PaymentGateway
                 {
                     t(GetFieldName(25), GetFieldValue(25));
                 }
-                for (int i = 0; i < requestKeys.db(); i++)
+                for (int i = 0; i < requestKeys.Count(); i++)
                 {
-                    t(requestKeys.dy(i), requestValues.dy(i));
+                    t(requestKeys.Get(i), requestValues.Get(i));
                 }
             }
             else
@@ -3815,7 +3815,7 @@ namespace PaymentGateway
 
             }
 
-            if (requestKeys.hl("USER") < 0)
+            if (requestKeys.IndexOf("USER") < 0)
             {
                 t("USER", base.GetAuthorisationCode());
             }
@@ -4000,74 +4000,74 @@ namespace PaymentGateway
             } // end while
 
             int subIndex = -1;
-            for (int i = 0; i < ResultNames.db(); i++)
+            for (int i = 0; i < ResultNames.Count(); i++)
             {
-                if (e("ERROR", ResultNames.dy(i)) == 0)
+                if (e("ERROR", ResultNames.Get(i)) == 0)
                 {
-                    temp.p(ResultValues.dy(i));
+                    temp.p(ResultValues.Get(i));
                     subIndex = temp.IndexOf('.');
                     if (subIndex > 0)
                     {
-                        temp.p(ResultValues.dy(i));
+                        temp.p(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(9, temp.q());
 
-                        temp.p(ResultValues.dy(i));
+                        temp.p(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(0, temp.q());
 
-                        temp.p(ResultValues.dy(i));
+                        temp.p(ResultValues.Get(i));
                         temp.RemoveStart(subIndex + 1);
                         temp.Trim();
                         OnFieldParsed(10, temp.q());
                     }
                     else
                     {
-                        OnFieldParsed(9, ResultValues.dy(i));
-                        OnFieldParsed(0, ResultValues.dy(i));
+                        OnFieldParsed(9, ResultValues.Get(i));
+                        OnFieldParsed(0, ResultValues.Get(i));
                     }
 
                 }
-                else if (e("RESPONSE", ResultNames.dy(i)) == 0)
+                else if (e("RESPONSE", ResultNames.Get(i)) == 0)
                 {
-                    temp.p(ResultValues.dy(i));
+                    temp.p(ResultValues.Get(i));
                     subIndex = temp.IndexOf('.');
                     OnFieldParsed(0, "0");
                     if (subIndex > 0)
                     {
-                        temp.p(ResultValues.dy(i));
+                        temp.p(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(8, temp.q());
 
-                        temp.p(ResultValues.dy(i));
+                        temp.p(ResultValues.Get(i));
                         temp.RemoveStart(subIndex + 1);
                         temp.Trim();
                         OnFieldParsed(1, temp.q());
                     }
                     else
                     {
-                        OnFieldParsed(8, ResultValues.dy(i));
+                        OnFieldParsed(8, ResultValues.Get(i));
                     }
                 }
-                else if (e(ResponseFields.dy(2), ResultNames.dy(i)) == 0)
+                else if (e(ResponseFields.Get(2), ResultNames.Get(i)) == 0)
                 {
-                    OnFieldParsed(2, ResultValues.dy(i));
+                    OnFieldParsed(2, ResultValues.Get(i));
                 }
-                else if (e(ResponseFields.dy(5), ResultNames.dy(i)) == 0)
+                else if (e(ResponseFields.Get(5), ResultNames.Get(i)) == 0)
                 {
-                    OnFieldParsed(5, ResultValues.dy(i));
+                    OnFieldParsed(5, ResultValues.Get(i));
                 }
-                else if (e(ResponseFields.dy(3), ResultNames.dy(i)) == 0)
+                else if (e(ResponseFields.Get(3), ResultNames.Get(i)) == 0)
                 {
-                    OnFieldParsed(3, ResultValues.dy(i));
+                    OnFieldParsed(3, ResultValues.Get(i));
                 }
-                else if (e(ResponseFields.dy(4), ResultNames.dy(i)) == 0)
+                else if (e(ResponseFields.Get(4), ResultNames.Get(i)) == 0)
                 {
-                    OnFieldParsed(4, ResultValues.dy(i));
+                    OnFieldParsed(4, ResultValues.Get(i));
                 }
-                else if (e(ResponseFields.dy(7), ResultNames.dy(i)) == 0)
+                else if (e(ResponseFields.Get(7), ResultNames.Get(i)) == 0)
                 {
-                    OnFieldParsed(7, ResultValues.dy(i));
+                    OnFieldParsed(7, ResultValues.Get(i));
                 }
 
             }
@@ -4097,7 +4097,7 @@ namespace PaymentGateway
 
             valueWriter.p(template, "ENTRY_MODE", "3");
 
-            for (int i = 0; i < RequestFields.db(); i++)
+            for (int i = 0; i < RequestFields.Count(); i++)
             {
                 if (dt(GetFieldValue(i)) > 0 && i != 0)
                 {
@@ -4110,9 +4110,9 @@ namespace PaymentGateway
 
             valueWriter.p(template, "CURRENCY_CODE", dt(base.GetCurrencyCode()) > 0 ? base.GetCurrencyCode() : "840");
 
-            for (int i = 0; i < this.requestKeys.db(); i++)
+            for (int i = 0; i < this.requestKeys.Count(); i++)
             {
-                valueWriter.p(template, this.requestKeys.dy(i), this.requestValues.dy(i));
+                valueWriter.p(template, this.requestKeys.Get(i), this.requestValues.Get(i));
             }
 
             template.e("</FIELDS>\r\n");
@@ -4175,19 +4175,19 @@ namespace PaymentGateway
             this.WriteTimestamp(tmpTimeStamp, true, true);
 
             // FORMAT: YYYY-MM-DDTHH:mm:ss
-            buildTimeStamp.e(tmpTimeStamp.dy(0));//YEAR
+            buildTimeStamp.e(tmpTimeStamp.Get(0));//YEAR
             buildTimeStamp.e("-");
-            buildTimeStamp.e(tmpTimeStamp.dy(1));//MONTH
+            buildTimeStamp.e(tmpTimeStamp.Get(1));//MONTH
             buildTimeStamp.e("-");
-            buildTimeStamp.e(tmpTimeStamp.dy(2));//DAY
+            buildTimeStamp.e(tmpTimeStamp.Get(2));//DAY
 
             buildTimeStamp.e("\'T\'");
 
-            buildTimeStamp.e(tmpTimeStamp.dy(3));//HOUR
+            buildTimeStamp.e(tmpTimeStamp.Get(3));//HOUR
             buildTimeStamp.e(":");
-            buildTimeStamp.e(tmpTimeStamp.dy(4));//MINUTE
+            buildTimeStamp.e(tmpTimeStamp.Get(4));//MINUTE
             buildTimeStamp.e(":");
-            buildTimeStamp.e(tmpTimeStamp.dy(5)); //SECOND
+            buildTimeStamp.e(tmpTimeStamp.Get(5)); //SECOND
 
             template.e("<?xml version=\"1.0\"?>\r\n");
             template.e("<?qbmsxml version=\"4.5\"?>\r\n");
@@ -4201,7 +4201,7 @@ namespace PaymentGateway
 
             template.e("");
 
-            template.e("<" + TransactionTypes.dy(GetTransactionType()) + ">");
+            template.e("<" + TransactionTypes.Get(GetTransactionType()) + ">");
 
 
             valueWriter.p(template, GetFieldName(27), GetFieldValue(27));
@@ -4253,7 +4253,7 @@ namespace PaymentGateway
 
             }
 
-            template.e("</" + TransactionTypes.dy(GetTransactionType()) + ">");
+            template.e("</" + TransactionTypes.Get(GetTransactionType()) + ">");
 
             template.e("");
 
@@ -4296,9 +4296,9 @@ namespace PaymentGateway
             {
                 throw new EngineException(512, "Server response truncated.");
             }
-            for (i = 0; i < ResponseFields.db(); i++)
+            for (i = 0; i < ResponseFields.Count(); i++)
             {
-                if (e(ResponseFields.dy(i), "NULL") == 0)
+                if (e(ResponseFields.Get(i), "NULL") == 0)
                 {
                     continue;
                 }
@@ -4306,7 +4306,7 @@ namespace PaymentGateway
                 fieldVal.p(responseData.hW());
 
                 cnvFunctions = new StringTokenizer();
-                cnvFunctions.t(ResponseFields.dy(i), ",");
+                cnvFunctions.t(ResponseFields.Get(i), ",");
 
                 unitFormat = new TextBuilder();
                 counter = 0;
@@ -4483,10 +4483,10 @@ namespace PaymentGateway
 
                 WriteTimestamp(TimeStamp, true, true);
 
-                endok.p(TimeStamp.dy(0));// Year
+                endok.p(TimeStamp.Get(0));// Year
                 endok.RemoveStart(2);
-                template.e(TimeStamp.dy(1));// Month
-                template.e(TimeStamp.dy(2));// Day
+                template.e(TimeStamp.Get(1));// Month
+                template.e(TimeStamp.Get(2));// Day
                 template.e(endok.q());// Year
 
                 t("ProcessDate", template.q());
@@ -4615,12 +4615,12 @@ namespace PaymentGateway
                 this.WriteTimestamp(TimeStamp, true, false); // we don't want gmt-converted time.
                 endok = new TextBuilder();
 
-                endok.e(TimeStamp.dy(0));
-                endok.e(TimeStamp.dy(1));
-                endok.e(TimeStamp.dy(2));
-                endok.e(TimeStamp.dy(3));
-                endok.e(TimeStamp.dy(4));
-                endok.e(TimeStamp.dy(5));
+                endok.e(TimeStamp.Get(0));
+                endok.e(TimeStamp.Get(1));
+                endok.e(TimeStamp.Get(2));
+                endok.e(TimeStamp.Get(3));
+                endok.e(TimeStamp.Get(4));
+                endok.e(TimeStamp.Get(5));
 
                 cXmlTemplate.p(GetFieldValue(25));
                 cXmlTemplate.e(":");

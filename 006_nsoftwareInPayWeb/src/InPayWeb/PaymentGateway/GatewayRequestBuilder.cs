@@ -120,22 +120,22 @@ namespace PaymentGateway {
 					XmlFieldWriter.p(products, this.GetLevel3FieldName(13), this.GetLevel3FieldValue(item, 13));
 					XmlFieldWriter.p(products, this.GetLevel3FieldName(4), this.GetLevel3FieldValue(item, 4));
 					XmlFieldWriter.p(products, this.GetLevel3FieldName(5), this.GetLevel3FieldValue(item, 5));
-					names.@do();
-					values.@do();
+					names.Clear();
+					values.Clear();
 					lineItems.CollectSpecialFields(item, names, values);
-					for (index = 0; index < names.db(); index++) {
-						XmlFieldWriter.p(products, names.dy(index), values.dy(index));
+					for (index = 0; index < names.Count(); index++) {
+						XmlFieldWriter.p(products, names.Get(index), values.Get(index));
 					}
 					products.e("</LEVEL3PRODUCT>");
 				}
 				XmlFieldWriter.p(xml, "<LEVEL3PRODUCTS>", products.q());
 				XmlFieldWriter.p(xml, this.GetLevel2FieldName(3), this.GetLevel2FieldValue(3));
 				XmlFieldWriter.p(xml, this.GetLevel2FieldName(4), this.GetLevel2FieldValue(4));
-				names.@do();
-				values.@do();
+				names.Clear();
+				values.Clear();
 				lineItems.CollectSpecialFields(-1, names, values);
-				for (index = 0; index < names.db(); index++) {
-					XmlFieldWriter.p(xml, names.dy(index), values.dy(index));
+				for (index = 0; index < names.Count(); index++) {
+					XmlFieldWriter.p(xml, names.Get(index), values.Get(index));
 				}
 				xml.e("</LEVEL3>");
 			}
@@ -242,7 +242,7 @@ namespace PaymentGateway {
 			condition = url.EndsWith("/");
 			if (!condition) url.e("/");
 			url.e("creditcard.asmx/");
-			url.e(base.Keys.dy(this.bo()));
+			url.e(base.Keys.Get(this.bo()));
 			base.FindNameOnCard(url.q());
 			this.SubmitTransaction();
 			this.ParseXmlResponse(base.Data, this.gatewayResponse.hW(), "/[1]/");
@@ -419,7 +419,7 @@ namespace PaymentGateway {
 				name = new TextBuilder();
 				this.lineItems.ParseXml(this.ItemsXml.q());
 				for (index = 0; index < this.lineItems.ItemCount(); index++) {
-					for (column = 0; column < base.Cache.db(); column++) {
+					for (column = 0; column < base.Cache.Count(); column++) {
 						condition = this.dt(this.GetLevel3FieldValue(index, column)) <= 0;
 						if (!condition) {
 							name.p(this.GetLevel3FieldName(column));
@@ -492,7 +492,7 @@ namespace PaymentGateway {
 			if (!condition) {
 				this.lineItems.ParseXml(this.ItemsXml.q());
 				for (item = 0; item < this.lineItems.ItemCount(); item++) {
-					for (field = 0; field < base.Cache.db(); field++) {
+					for (field = 0; field < base.Cache.Count(); field++) {
 						condition = this.dt(this.GetLevel3FieldValue(item, field)) <= 0;
 						if (!condition) {
 							buffer.X();

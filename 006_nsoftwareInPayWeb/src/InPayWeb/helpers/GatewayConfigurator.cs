@@ -4,18 +4,18 @@ namespace PaymentGateway {
         protected internal int GetGatewayCode() {
             int a = 0;
             this.Header.X();
-            Buffer.@do();
-            this.Index.@do();
-            this.Cache.@do();
-            this.Data.@do();
-            requestKeys.@do();
-            requestValues.@do();
-            this.Keys.@do();
-            this.Pending.@do();
-            this.Nodes.@do();
-            this.Edges.@do();
-            this.Events.@do();
-            this.Labels.@do();
+            Buffer.Clear();
+            this.Index.Clear();
+            this.Cache.Clear();
+            this.Data.Clear();
+            requestKeys.Clear();
+            requestValues.Clear();
+            this.Keys.Clear();
+            this.Pending.Clear();
+            this.Nodes.Clear();
+            this.Edges.Clear();
+            this.Events.Clear();
+            this.Labels.Clear();
             return a;
         }
 

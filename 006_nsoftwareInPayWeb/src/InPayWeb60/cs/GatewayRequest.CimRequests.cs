@@ -583,14 +583,14 @@ namespace PaymentGateway
 			fieldPath.p(profilePath.q());
 			fieldPath.e("payment/bankAccount/accountType");
 			accountTypeValue.p(TryGetResponseValue(fieldPath.q()));
-			isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.dy(0));
+			isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.Get(0));
 			if (isMatch)
 			{
 				bankAccount.SetAccountType(0);
 			}
 			else
 			{
-				isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.dy(1));
+				isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.Get(1));
 				if (isMatch)
 				{
 					bankAccount.SetAccountType(1);
@@ -1029,10 +1029,10 @@ namespace PaymentGateway
 			}
 			AddFieldParameters();
 			text.X();
-			isSet = (e(Operations.dy(TransactionType()),"NULL") == 0);
+			isSet = (e(Operations.Get(TransactionType()),"NULL") == 0);
 			if (!isSet)
 			{
-				text.p(Operations.dy(TransactionType()));
+				text.p(Operations.Get(TransactionType()));
 				text.e("_run");
 				t(text.q(),FormatLevel2Flags(true));
 				isSet = ((TransactionType() == 0) && (dt(GetFieldValue(52)) > 0));

@@ -86,7 +86,7 @@ namespace PaymentGateway
                     break;
           }
           for (index = 0;
-          index < Buffer.db(); ++index)
+          index < Buffer.Count(); ++index)
           {
                if (this.dt(this.GetFieldValue(index)) == 0 || index == 0)
                {
@@ -125,17 +125,17 @@ namespace PaymentGateway
           if (this.bo() != 5)
           {
                for (index = 0;
-               index < requestKeys.db(); ++index)
+               index < requestKeys.Count(); ++index)
                {
-                    if (IsCardPresent && (this.e(requestKeys.dy(index),
-                    "TRANSACTION_INDICATOR") == 0 || this.e(requestKeys.dy(index),
+                    if (IsCardPresent && (this.e(requestKeys.Get(index),
+                    "TRANSACTION_INDICATOR") == 0 || this.e(requestKeys.Get(index),
                     "GOODS_INDICATOR") == 0))
                     {
                          continue;
                     }
                     valueWriter.p(request,
-                    requestKeys.dy(index),
-                    requestValues.dy(index));
+                    requestKeys.Get(index),
+                    requestValues.Get(index));
                }
           }
           request.e("</FIELDS>\r\n");
@@ -222,7 +222,7 @@ namespace PaymentGateway
                item < lineItems.ItemCount(); ++item)
                {
                     for (field = 0;
-                    field < base.Cache.db(); ++field)
+                    field < base.Cache.Count(); ++field)
                     {
                          if (hasData = this.dt(this.GetLevel3FieldValue(item,
                          field)) > 0)
@@ -271,7 +271,7 @@ namespace PaymentGateway
           this.GetFieldName(1),
           this.GetFieldValue(1));
           for (index = 0;
-          index < requestKeys.db(); ++index)
+          index < requestKeys.Count(); ++index)
           {
                valueWriter.p(request,
                ((PaymentGatewayBase)this).GetRequestKey(index),
@@ -279,7 +279,7 @@ namespace PaymentGateway
           }
           request.e("<XMLTrans>\r\n");
           for (field = 0;
-          field < Buffer.db(); ++field)
+          field < Buffer.Count(); ++field)
           {
                if (this.dt(this.GetFieldValue(field)) <= 0)
                {
@@ -343,7 +343,7 @@ namespace PaymentGateway
                item < lineItems.ItemCount(); ++item)
                {
                     for (field = 0;
-                    field < base.Cache.db(); ++field)
+                    field < base.Cache.Count(); ++field)
                     {
                          if (this.dt(this.GetLevel3FieldValue(item,
                          field)) > 0)
@@ -371,7 +371,7 @@ namespace PaymentGateway
                for (headerIndex = 0;
                headerIndex < this.hK(); ++headerIndex)
                {
-                    header = (HttpHeader) this.dZ().Z(headerIndex);
+                    header = (HttpHeader) this.dZ().Get(headerIndex);
                     if (header.lG("Location"))
                     {
                          location.p(header.j());
@@ -386,9 +386,9 @@ namespace PaymentGateway
                     }
                     ((PaymentGatewayBase)this).rawRequest.X();
                     gatewayResponse.hI(location.q());
-                    fieldNames.@do();
-                    fieldValues.@do();
-                    inputValues.@do();
+                    fieldNames.Clear();
+                    fieldValues.Clear();
+                    inputValues.Clear();
                     xmlReader.Reset();
                     this.SendLevelThreeRequest(location.q());
                     return 0;
@@ -634,17 +634,17 @@ namespace PaymentGateway
           this.WriteTimestamp(timeParts,
           true,
           true);
-          timestamp.e(timeParts.dy(0));
+          timestamp.e(timeParts.Get(0));
           timestamp.e("-");
-          timestamp.e(timeParts.dy(1));
+          timestamp.e(timeParts.Get(1));
           timestamp.e("-");
-          timestamp.e(timeParts.dy(2));
+          timestamp.e(timeParts.Get(2));
           timestamp.e("\'T\'");
-          timestamp.e(timeParts.dy(3));
+          timestamp.e(timeParts.Get(3));
           timestamp.e(":");
-          timestamp.e(timeParts.dy(4));
+          timestamp.e(timeParts.Get(4));
           timestamp.e(":");
-          timestamp.e(timeParts.dy(5));
+          timestamp.e(timeParts.Get(5));
           request = new TextBuilder();
           request.e("<?xml version=\"1.0\"?>\r\n");
           request.e("<?qbmsxml version=\"4.5\"?>\r\n");
@@ -661,7 +661,7 @@ namespace PaymentGateway
           this.GetFieldValue(1));
           request.e("");
           request.e("<");
-          request.e(base.Keys.dy(this.bo()));
+          request.e(base.Keys.Get(this.bo()));
           request.e(">");
           valueWriter.p(request,
           this.GetFieldName(38),
@@ -811,7 +811,7 @@ namespace PaymentGateway
                throw new EngineException(511, "Invalid transaction type for this Gateway. Please see help file.");
           }
           request.e("</");
-          request.e(base.Keys.dy(this.bo()));
+          request.e(base.Keys.Get(this.bo()));
           request.e(">");
           request.e("");
           this.hn("application/x-qbmsxml");
@@ -851,7 +851,7 @@ namespace PaymentGateway
           }
           if ((flag = this.bo() == 2))
           {
-               if ((flag = requestKeys.hl("SecurityKey") < 0))
+               if ((flag = requestKeys.IndexOf("SecurityKey") < 0))
                {
                     throw new EngineException(511, "\'SecurityKey\' SpecialField must be set.");
                }
@@ -866,11 +866,11 @@ namespace PaymentGateway
                this.GetGatewayCode());
                this.t("RelatedVPSTxID",
                this.GetNameOnCard());
-               if ((flag = requestKeys.hl("RelatedSecurityKey") == -1))
+               if ((flag = requestKeys.IndexOf("RelatedSecurityKey") == -1))
                {
                     throw new EngineException(511, "\'RelatedSecurityKey\' SpecialField must be set.");
                }
-               if ((flag = requestKeys.hl("RelatedVendorTXCode") == -1))
+               if ((flag = requestKeys.IndexOf("RelatedVendorTXCode") == -1))
                {
                     throw new EngineException(511, "\'RelatedVendorTXCode\' SpecialField must be set. (InvoiceNumber)");
                }
@@ -887,7 +887,7 @@ namespace PaymentGateway
                this.FindCurrencyCode("");
                if ((flag = this.bh()))
                {
-                    base.Keys.t(5,
+                    base.Keys.SetAt(5,
                     "ABORT");
                }
           }
@@ -897,13 +897,13 @@ namespace PaymentGateway
           {
                if ((flag = reserved5 == 1))
                {
-                    base.Keys.t(7,
+                    base.Keys.SetAt(7,
                     "TOKEN");
                     this.SetTransactionType(7);
                }
                else if ((flag = reserved5 == 2))
                {
-                    base.Keys.t(7,
+                    base.Keys.SetAt(7,
                     "REMOVETOKEN");
                     this.SetTransactionType(7);
                }
@@ -959,7 +959,7 @@ namespace PaymentGateway
                          }
                          break;
                     case 3:
-                         if ((flag = this.e(base.Keys.dy(3),
+                         if ((flag = this.e(base.Keys.Get(3),
                          "REPEAT") == 0))
                          {
                               endpoint.e("/VSPServerGateway.asp?service=VendorRepeatTx");
@@ -993,7 +993,7 @@ namespace PaymentGateway
                          endpoint.e("directrefund.vsp");
                          break;
                     case 3:
-                         if ((flag = this.e(base.Keys.dy(3),
+                         if ((flag = this.e(base.Keys.Get(3),
                          "REPEAT") == 0))
                          {
                               endpoint.e("repeat.vsp");
@@ -1037,9 +1037,9 @@ namespace PaymentGateway
           this.bs(this.GetResponseValue("Token"));
           this.appVersion.Trim();
           gatewayResponse.CopyTo();
-          base.Keys.t(5,
+          base.Keys.SetAt(5,
           "VOID");
-          base.Keys.t(7,
+          base.Keys.SetAt(7,
           "NULL");
           return result;
      }
@@ -1067,9 +1067,9 @@ namespace PaymentGateway
                throw new EngineException(512, "Server response truncated.");
           }
           field = 0;
-          for (; field < base.Data.db(); ++field)
+          for (; field < base.Data.Count(); ++field)
           {
-               if ((flag = this.e(base.Data.dy(field),
+               if ((flag = this.e(base.Data.Get(field),
                "NULL") == 0))
                {
                     continue;
@@ -1077,7 +1077,7 @@ namespace PaymentGateway
                response = new TextBuilder();
                response.p(gatewayResponse.hW());
                tokenizer = new StringTokenizer();
-               tokenizer.t(base.Data.dy(field),
+               tokenizer.t(base.Data.Get(field),
                ",");
                part = new TextBuilder();
                start = 0;
@@ -1197,7 +1197,7 @@ namespace PaymentGateway
           }
           else
           {
-               if ((flag = requestKeys.hl("orderstring") < 0))
+               if ((flag = requestKeys.IndexOf("orderstring") < 0))
                {
                     buffer.X();
                     buffer.p("TOTAL~Total~");
@@ -1248,19 +1248,19 @@ namespace PaymentGateway
           if ((flag = this.bo() == 5) || this.bo() == 3)
           {
                status = new TextBuilder();
-               status.p(names.dy(1));
+               status.p(names.Get(1));
                if ((flag = status.IsEqualTo("0")))
                {
                     this.OnFieldParsed(0,
-                    values.dy(3));
+                    values.Get(3));
                     this.OnFieldParsed(1,
-                    values.dy(4));
+                    values.Get(4));
                     this.OnFieldParsed(2,
                     status.q());
                     this.OnFieldParsed(3,
-                    values.dy(6));
+                    values.Get(6));
                     this.OnFieldParsed(6,
-                    values.dy(5));
+                    values.Get(5));
                }
                else
                {
@@ -1273,16 +1273,16 @@ namespace PaymentGateway
           else
           {
                for (column = 0;
-               column < names.db(); ++column)
+               column < names.Count(); ++column)
                {
                     for (field = 0;
-                    field < base.Data.db(); ++field)
+                    field < base.Data.Count(); ++field)
                     {
-                         if ((flag = this.e(base.Data.dy(field),
-                         names.dy(column)) == 0))
+                         if ((flag = this.e(base.Data.Get(field),
+                         names.Get(column)) == 0))
                          {
                               this.OnFieldParsed(field,
-                              values.dy(column));
+                              values.Get(column));
                          }
                     }
                }

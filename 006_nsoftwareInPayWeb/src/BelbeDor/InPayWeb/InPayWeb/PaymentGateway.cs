@@ -398,8 +398,8 @@ public override int SetGatewayCode(int value)
 {
 int _ = 0;
 base.GetRequestKey(value);
-if (this.e(ConfigLookup.dy(4), "NULL") != 0)
-base.FindCurrencyCode(ConfigLookup.dy(4));
+if (this.e(ConfigLookup.Get(4), "NULL") != 0)
+base.FindCurrencyCode(ConfigLookup.Get(4));
 return _;
 }
 public int GetRequestKey(int value)
@@ -427,7 +427,7 @@ return this.hashBuilder.SetValue(value);
 }
 public int SetTestMode(bool value)
 {
-if (!(!value?true:this.e(base.RequestFields.dy(62), "NULL") != 0 && base.Flags.db() != 0))
+if (!(!value?true:this.e(base.RequestFields.Get(62), "NULL") != 0 && base.Flags.Count() != 0))
 throw new EngineException(511, "This gateway does not support TestMode.");
 testMode = value;
 return 0;

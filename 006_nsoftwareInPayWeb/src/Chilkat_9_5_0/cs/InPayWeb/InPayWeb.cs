@@ -398,7 +398,7 @@ namespace PaymentGateway {
 		protected internal void ValidateTransactionType(int type) {
 			TextBuilder message = new TextBuilder();
 			message.p("Invalid transaction type for this gateway.");
-			if(e(Operations.dy(type), "NULL") == 0)
+			if(e(Operations.Get(type), "NULL") == 0)
 				throw new EngineException(593, message.q());
 		}
 		private bool IsValidRequest() {
@@ -448,10 +448,10 @@ namespace PaymentGateway {
 		private string FormatLevel2Flags(bool flag) {
 			TextBuilder values = new TextBuilder();
 			int separator;
-			if(e(FormatValues.dy(2), "NULL") == 0) {
+			if(e(FormatValues.Get(2), "NULL") == 0) {
 				values.p("True/False");
 			} else {
-				values.p(FormatValues.dy(2));
+				values.p(FormatValues.Get(2));
 			}
 			separator = values.IndexOf("/");
 			if(separator < 0) {
@@ -472,7 +472,7 @@ namespace PaymentGateway {
 			}
 			result = new TextBuilder();
 			format = new TextBuilder();
-			format.p(FormatValues.dy(3));
+			format.p(FormatValues.Get(3));
 			format.ToUpper();
 			if(fieldId == 2 && format.IndexOf("M") < 0) {
 				result.p(GetFieldValue(2));
@@ -491,7 +491,7 @@ namespace PaymentGateway {
 						result.e(GetMonthName(de(GetFieldValue(2))));
 					else
 						result.e(GetFieldValue(2));
-					if(e(RequestFields.dy(3), "NULL") != 0)
+					if(e(RequestFields.Get(3), "NULL") != 0)
 						index = format.Length();
 				} else if(format.CharAt(index) == 'Y') {
 					index++;
@@ -515,14 +515,14 @@ namespace PaymentGateway {
 			return result.q();
 		}
 		private string ConvertDateForRequest(string value) {
-			if(e(FormatValues.dy(6), "NULL") == 0 || dt(value) == 0)
+			if(e(FormatValues.Get(6), "NULL") == 0 || dt(value) == 0)
 				return value;
 			else {
 				try {
 					outputBuffer.X();
 					DateConverter converter = new DateConverter();
 					converter.lq(value, DateFormat());
-					converter.lo(outputBuffer, FormatValues.dy(6));
+					converter.lo(outputBuffer, FormatValues.Get(6));
 				} catch(Exception) {
 					throw new EngineException(676, "The date specified could not be converted.  Please verify the format is correct based on the DateFormat configuration setting.");
 				}
@@ -530,13 +530,13 @@ namespace PaymentGateway {
 			}
 		}
 		private string ConvertDateFromResponse(string value) {
-			if(e(FormatValues.dy(6), "NULL") == 0 || dt(value) == 0)
+			if(e(FormatValues.Get(6), "NULL") == 0 || dt(value) == 0)
 				return value;
 			else {
 				try {
 					outputBuffer.X();
 					DateConverter converter = new DateConverter();
-					converter.lq(value, FormatValues.dy(6));
+					converter.lq(value, FormatValues.Get(6));
 					converter.lo(outputBuffer, DateFormat());
 				} catch(Exception) {
 					throw new EngineException(676, "The date in the response could not be converted.");
@@ -545,7 +545,7 @@ namespace PaymentGateway {
 			}
 		}
 		protected internal string GetConfigValue(int index) {
-			return RequestFields.dy(index);
+			return RequestFields.Get(index);
 		}
 	}
 }

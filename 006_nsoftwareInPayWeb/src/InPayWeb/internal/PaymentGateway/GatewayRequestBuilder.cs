@@ -29,11 +29,11 @@ namespace PaymentGateway
 			request.e("\">");
 			valueWriter.p(request, this.GetFieldName(0), this.GetFieldValue(0));
 			valueWriter.p(request, this.GetFieldName(40), this.GetFieldValue(40));
-			accountIndex = requestKeys.hl("account");
+			accountIndex = requestKeys.IndexOf("account");
 			condition = (accountIndex < 0);
 			if(!condition)
 			{
-				valueWriter.p(request, requestKeys.dy(accountIndex), requestValues.dy(accountIndex));
+				valueWriter.p(request, requestKeys.Get(accountIndex), requestValues.Get(accountIndex));
 			}
 
 			else
@@ -395,7 +395,7 @@ namespace PaymentGateway
 			if(!condition)
 			request.e("CreditReversal");
 			else
-			request.e(base.Keys.dy(this.bo()));
+			request.e(base.Keys.Get(this.bo()));
 			request.e(">\r\n");
 			condition = !((this.bo() == 5) && (this.dt(this.GetCurrencyExponent()) > 0));
 			if(!condition)
@@ -568,7 +568,7 @@ namespace PaymentGateway
 			if(!condition)
 			request.e("CreditReversal");
 			else
-			request.e(base.Keys.dy(this.bo()));
+			request.e(base.Keys.Get(this.bo()));
 			request.e(">\r\n");
 			request.e("</Transaction>\r\n");
 			request.e("</Ver1.0>\r\n");
@@ -633,7 +633,7 @@ namespace PaymentGateway
 			bool condition = !((this.bo()==2 || this.bo()==6 || this.bo()==3 || this.bo()==5));
 			if(!condition)
 			{
-				condition = (requestKeys.hl("authamount") >= 0);
+				condition = (requestKeys.IndexOf("authamount") >= 0);
 				if(!condition)
 				this.t("authamount", this.GetCurrencyExponent());
 			}
@@ -851,7 +851,7 @@ namespace PaymentGateway
 			fieldIndex = 0;
 			while(true)
 			{
-				condition = fieldIndex < this.Buffer.db();
+				condition = fieldIndex < this.Buffer.Count();
 				if(!condition) break;
 				condition = (this.e(this.GetFieldName(fieldIndex), "NULL") == 0 || this.e(this.GetFieldName(fieldIndex), "FILLER") == 0);
 				if(!condition)

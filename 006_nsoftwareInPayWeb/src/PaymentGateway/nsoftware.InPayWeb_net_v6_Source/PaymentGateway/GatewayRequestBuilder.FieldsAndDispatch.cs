@@ -7,8 +7,8 @@ namespace PaymentGateway {
 		protected internal void ValidateTransactionType(int transactionType) {
 			TextBuilder message = new TextBuilder();
 			message.p("Invalid transaction type for this gateway.");
-			if( ((transactionType >= 0) && (transactionType < base.Keys.db())) || !((((PaymentGatewayBase) this).GetGatewayCode() == 6) && (IsRecurringDisabled == false)) || AllowAnyTransactionType) {
-				if(e(base.Keys.dy(transactionType), "NULL") == 0) {
+			if( ((transactionType >= 0) && (transactionType < base.Keys.Count())) || !((((PaymentGatewayBase) this).GetGatewayCode() == 6) && (IsRecurringDisabled == false)) || AllowAnyTransactionType) {
+				if(e(base.Keys.Get(transactionType), "NULL") == 0) {
 					throw new EngineException(593, message.q());
 				}
 			} else {
@@ -71,10 +71,10 @@ namespace PaymentGateway {
 			TextBuilder labels = new TextBuilder();
 			int separator;
 			
-			if(e(base.Labels.dy(2), "NULL") == 0) {
+			if(e(base.Labels.Get(2), "NULL") == 0) {
 				labels.p("True/False");
 			} else {
-				labels.p(base.Labels.dy(2));
+				labels.p(base.Labels.Get(2));
 			}
 			
 			separator = labels.IndexOf("/");
@@ -102,7 +102,7 @@ namespace PaymentGateway {
 			
 			result = new TextBuilder();
 			format = new TextBuilder();
-			format.p(base.Labels.dy(3));
+			format.p(base.Labels.Get(3));
 			format.ToUpper();
 			if(fieldId == 2) {
 				if(format.IndexOf("M") < 0) {
@@ -130,7 +130,7 @@ namespace PaymentGateway {
 						result.e(this.GetFieldValue(2));
 					}
 					
-					if(this.e(Buffer.dy(3), "NULL") != 0) {
+					if(this.e(Buffer.Get(3), "NULL") != 0) {
 						position = format.Length();
 					}
 					
@@ -169,7 +169,7 @@ namespace PaymentGateway {
 
 
 		protected internal string GetFieldName(int index) {
-			return Buffer.dy(index);
+			return Buffer.Get(index);
 		}
 
 
@@ -245,14 +245,14 @@ namespace PaymentGateway {
 					}
 					
 				case 6: 
-					if(base.Nodes.db() == 0) {
+					if(base.Nodes.Count() == 0) {
 						return "";
 					} else {
-						if(e(Buffer.dy(index), "NULL") == 0) {
+						if(e(Buffer.Get(index), "NULL") == 0) {
 							return "";
 						} else {
 							if(CardData.IsKeyedEntry()) {
-								return base.Nodes.dy(((CardEntry) CardData).GetCvvPresence());
+								return base.Nodes.Get(((CardEntry) CardData).GetCvvPresence());
 							} else {
 								return "";
 							}
@@ -275,30 +275,30 @@ namespace PaymentGateway {
 					
 					return AddressInfo.GetFullName();
 				case 8: 
-					if(e(Buffer.dy(8), "NULL") == 0) {
+					if(e(Buffer.Get(8), "NULL") == 0) {
 						return "";
 					} else {
 						if((CardData.GetEntryDataSource() > 0) && (CardData.GetEntryDataSource() < 11)) {
-							return base.Edges.dy(CardData.GetEntryDataSource());
+							return base.Edges.Get(CardData.GetEntryDataSource());
 						} else {
 							cardTypeIndex = valueWriter.hj(CardData);
 							
-							if(cardTypeIndex >= base.Edges.db()) {
+							if(cardTypeIndex >= base.Edges.Count()) {
 								return "";
 							}
 							
 							
-							if((e(base.Edges.dy(cardTypeIndex), "NULL") == 0) && ((this.bo() == 0) || (this.bo() == 1) || (this.bo() == 4))) {
+							if((e(base.Edges.Get(cardTypeIndex), "NULL") == 0) && ((this.bo() == 0) || (this.bo() == 1) || (this.bo() == 4))) {
 								throw new EngineException(511, "Invalid credit card type for this Gateway. Please see help file.");
 							}
 							
 							
-							if(e(base.Edges.dy(cardTypeIndex), "NULL") == 0) {
+							if(e(base.Edges.Get(cardTypeIndex), "NULL") == 0) {
 								return "";
 							}
 							
 							
-							return base.Edges.dy(cardTypeIndex);
+							return base.Edges.Get(cardTypeIndex);
 						}
 						
 					}
@@ -325,7 +325,7 @@ namespace PaymentGateway {
 				case 13: 
 					return AddressInfo.GetId();
 				case 14: 
-					if(e(Buffer.dy(15), "NULL") == 0) {
+					if(e(Buffer.Get(15), "NULL") == 0) {
 						base.outputBuffer.p(AddressInfo.GetFirstName());
 						if((base.outputBuffer.Length() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
 							base.outputBuffer.e(" ");
@@ -358,7 +358,7 @@ namespace PaymentGateway {
 				case 24: 
 					return AddressInfo.GetFax();
 				case 25: 
-					if(e(Buffer.dy(26), "NULL") == 0) {
+					if(e(Buffer.Get(26), "NULL") == 0) {
 						base.outputBuffer.p(ShippingInfo.hC());
 						if((base.outputBuffer.Length() > 0) && (this.dt(ShippingInfo.hu()) > 0)) {
 							base.outputBuffer.e(" ");
@@ -389,11 +389,11 @@ namespace PaymentGateway {
 				case 34: 
 					return ShippingInfo.hp();
 				case 35: 
-					if(e(Buffer.dy(35), "NULL") == 0) {
+					if(e(Buffer.Get(35), "NULL") == 0) {
 						return "";
 					}
 					
-					return base.Keys.dy(this.bo());
+					return base.Keys.Get(this.bo());
 				case 36: 
 					return this.GetCurrencyExponent();
 				case 37: 
@@ -409,22 +409,22 @@ namespace PaymentGateway {
 				case 42: 
 					return this.GetNameOnCard();
 				case 43: 
-					if(e(Buffer.dy(43), "NULL") == 0) {
+					if(e(Buffer.Get(43), "NULL") == 0) {
 						return "";
 					} else {
 						return BuildTrueFalseLabel(UseFirstLevelLabels);
 					}
 					
 				case 44: 
-					if(e(Buffer.dy(44), "NULL") == 0) {
+					if(e(Buffer.Get(44), "NULL") == 0) {
 						return "";
 					}
 					
-					if(base.Events.db() == 0) {
+					if(base.Events.Count() == 0) {
 						return "";
 					}
 					
-					return base.Events.dy(this.GetCurrencyCode() ? 1 : 0);
+					return base.Events.Get(this.GetCurrencyCode() ? 1 : 0);
 				case 45: 
 					return this.Gb();
 				case 46: 
@@ -440,13 +440,13 @@ namespace PaymentGateway {
 
 
 		private string GetLevel2FieldName(int index) {
-			return base.Index.dy(index);
+			return base.Index.Get(index);
 		}
 
 
 		private string GetLevel2FieldValue(int index) {
 			string value;
-			if((index < 0) || (index > base.Index.db())) {
+			if((index < 0) || (index > base.Index.Count())) {
 				throw new EngineException(508, "Error Indexing Level2 FieldVals.");
 			}
 			
@@ -482,14 +482,14 @@ namespace PaymentGateway {
 
 
 		private string GetLevel3FieldName(int index) {
-			return base.Cache.dy(index);
+			return base.Cache.Get(index);
 		}
 
 
 		private string GetLevel3FieldValue(int item, int field) {
 			string value;
 			
-			if((item < 0) || (item > lineItems.ItemCount()) || (field < 0) || (field > base.Cache.db())) {
+			if((item < 0) || (item > lineItems.ItemCount()) || (field < 0) || (field > base.Cache.Count())) {
 				throw new EngineException(508, "Error Indexing Level3 FieldVals.");
 			}
 			
@@ -647,8 +647,8 @@ namespace PaymentGateway {
 			int result = 0;
 			int index = 0;
 			
-			while(index < Buffer.db()) {
-				if(((index != 2) && (index != 3)) || (this.e(base.Labels.dy(3), "NULL") == 0)) {
+			while(index < Buffer.Count()) {
+				if(((index != 2) && (index != 3)) || (this.e(base.Labels.Get(3), "NULL") == 0)) {
 					if(((includeEmpty || (this.dt(this.GetFieldValue(index)) > 0))) && ((this.e(this.GetFieldName(index), "NULL") != 0) && (this.e(this.GetFieldName(index), "FILLER") != 0))) {
 						this.t(this.GetFieldName(index), this.GetFieldValue(index));
 					}
@@ -672,7 +672,7 @@ namespace PaymentGateway {
 			
 			
 			int pair = 0;
-			while(pair < requestKeys.db()) {
+			while(pair < requestKeys.Count()) {
 				if(includeEmpty || (this.dt(this.GetRequestValue(pair)) > 0)) {
 					this.t(((PaymentGatewayBase) this).GetRequestKey(pair), this.GetRequestValue(pair));
 				}
@@ -691,7 +691,7 @@ namespace PaymentGateway {
 			
 			if(((this.dt(this.GetCardType()) > 0)) || (includeEmpty != false)) {
 				taxInfo.ParseXml(this.GetCardType());
-				for(int index = 0; index < base.Index.db(); index++) {
+				for(int index = 0; index < base.Index.Count(); index++) {
 					if((index == 4) && (this.e(this.GetLevel2FieldName(4), this.GetFieldName(31)) == 0)) {
 						if(this.dt(this.GetFieldValue(31)) == 0) {
 							if(((includeEmpty || (this.dt(this.GetLevel2FieldValue(4))) > 0)) && ((this.e(this.GetLevel2FieldName(4), "NULL") != 0) && (this.e(this.GetFieldName(4), "FILLER") != 0))) {
@@ -729,21 +729,21 @@ namespace PaymentGateway {
 				entry.p(pair.dW());
 				entry.ToUpper();
 				pairs.dp(entry.q());
-				pairs.dj("=");
-				pairs.dj(pair.@do());
+				pairs.AppendToLast("=");
+				pairs.AppendToLast(pair.@do());
 			}
 			
 			
 			entry.X();
 			
-			for(int current = 1; current < pairs.db(); current++) {
-				entry.p(pairs.dy(current));
+			for(int current = 1; current < pairs.Count(); current++) {
+				entry.p(pairs.Get(current));
 				int previous;
-				for(previous = current - 1; (previous >= 0) && (((LicenseChecker) this).t(pairs.dy(previous), entry.q()) > 0); previous--) {
-					pairs.t(previous + 1, pairs.dy(previous));
+				for(previous = current - 1; (previous >= 0) && (((LicenseChecker) this).t(pairs.Get(previous), entry.q()) > 0); previous--) {
+					pairs.SetAt(previous + 1, pairs.Get(previous));
 				}
 				
-				pairs.t(previous + 1, entry.q());
+				pairs.SetAt(previous + 1, entry.q());
 			}
 			
 			return result;
@@ -816,7 +816,7 @@ namespace PaymentGateway {
 
 
 		private int UpdateResponseStatus() {
-			if(base.Pending.hl(gatewayResponse.ht()) >= 0) {
+			if(base.Pending.IndexOf(gatewayResponse.ht()) >= 0) {
 				gatewayResponse.SetFlag(true);
 			} else {
 				gatewayResponse.SetFlag(false);
@@ -830,11 +830,11 @@ namespace PaymentGateway {
 		private int ValidateTransactionAmount() {
 			int result = 0;
 			this.ValidateTransactionType(this.bo());
-			if((e(base.Labels.dy(0), "True") == 0) && (this.AmountText.Length() > 0)) {
+			if((e(base.Labels.Get(0), "True") == 0) && (this.AmountText.Length() > 0)) {
 				if ((((PaymentGatewayBase) this).GetGatewayCode() != 6) || !IsRecurringDisabled) {
 					if (this.AmountText.IndexOf(".") == -1) throw new EngineException(511, "TransactionAmount must be specified with a decimal point.");
 				}
-			} else if((e(base.Labels.dy(0), "False") == 0) && (this.AmountText.Length() > 0)) {
+			} else if((e(base.Labels.Get(0), "False") == 0) && (this.AmountText.Length() > 0)) {
 				if (this.AmountText.IndexOf(".") >= 0) throw new EngineException(511, "TransactionAmount must be formatted as the number of pennies with no decimal point.");
 			}
 			
@@ -849,7 +849,7 @@ namespace PaymentGateway {
 			savedAlias.p(this.GetMerchantAlias());
 			
 			if(((this.dt(this.GetNameOnCard()) > 0)) && (((PaymentGatewayBase) this).GetGatewayCode() > 0)) {
-				if(e(Buffer.dy(42), Buffer.dy(38)) == 0) {
+				if(e(Buffer.Get(42), Buffer.Get(38)) == 0) {
 					this.FindHashSecret("");
 				}
 				
@@ -871,11 +871,11 @@ namespace PaymentGateway {
 			
 			gatewayResponse.Reset();
 			
-			fieldNames.@do();
+			fieldNames.Clear();
 			
-			fieldValues.@do();
+			fieldValues.Clear();
 			
-			inputValues.@do();
+			inputValues.Clear();
 			
 			xmlReader.Reset();
 			
@@ -1202,7 +1202,7 @@ namespace PaymentGateway {
 				this.t("NumberOfItems", fieldName.q());
 				
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
-					for(int field = 0; field < base.Cache.db(); field++) {
+					for(int field = 0; field < base.Cache.Count(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
 							fieldName.p(this.GetLevel3FieldName(field));
 							fieldName.AppendNumber(item + 1);
@@ -1258,7 +1258,7 @@ namespace PaymentGateway {
 				TextBuilder fieldName = new TextBuilder();
 				lineItems.ParseXml(this.ItemsXml.q());
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
-					for(int field = 0; field < base.Cache.db(); field++) {
+					for(int field = 0; field < base.Cache.Count(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
 							fieldName.p(this.GetLevel3FieldName(field));
 							fieldName.AppendNumber(item + 1);
@@ -1319,7 +1319,7 @@ namespace PaymentGateway {
 			
 			
 			if(url.EndsWith("/") == true) {
-				url.e(base.Keys.dy(this.bo()));
+				url.e(base.Keys.Get(this.bo()));
 			}
 			
 			

@@ -11,8 +11,8 @@ namespace PaymentGateway {
 		}
 
 		public override void Finish() {
-			names.@do();
-			this.values.@do();
+			names.Clear();
+			this.values.Clear();
 			this.text.X();
 
 			textEnabled = false;
@@ -23,15 +23,15 @@ namespace PaymentGateway {
 		}
 
 		internal string NameAt(int index) {
-			return names.dy(index);
+			return names.Get(index);
 		}
 
 		internal string ValueAt(int index) {
-			return this.values.dy(index);
+			return this.values.Get(index);
 		}
 
 		internal int NameCount() {
-			return names.db();
+			return names.Count();
 		}
 
 		internal string Text() {
@@ -53,8 +53,8 @@ namespace PaymentGateway {
 				int valueIndex = GetAttributes().IndexOf("value");
 				if (nameIndex == -1) { nameIndex = GetAttributes().IndexOf("NAME"); }
 				if (valueIndex == -1) { valueIndex = GetAttributes().IndexOf("VALUE"); }
-				if (nameIndex != -1) { names.dp(((XmlAttributeItem)GetAttributes().lK(nameIndex)).Value()); }
-				if (nameIndex != -1) { if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)GetAttributes().lK(valueIndex)).Value()); } }
+				if (nameIndex != -1) { names.dp(((XmlAttributeItem)GetAttributes().Get(nameIndex)).Value()); }
+				if (nameIndex != -1) { if (valueIndex == -1) { this.values.dp(""); } else { this.values.dp(((XmlAttributeItem)GetAttributes().Get(valueIndex)).Value()); } }
 			}
 
 		}

@@ -54,22 +54,22 @@ namespace PaymentGateway {
 		}
 
 		public int GetSpecialFieldCount() {
-			return specialNames.db();
+			return specialNames.Count();
 		}
 
 		public string GetSpecialFieldName(int index) {
-			return specialNames.dy(index);
+			return specialNames.Get(index);
 		}
 
 		public string GetSpecialFieldValue(int index) {
-			return specialValues.dy(index);
+			return specialValues.Get(index);
 		}
 
 		public string FindSpecialFieldValue(string name) {
 			int index = 0;
-			while (index < specialNames.db()) {
-				if (base.e(specialNames.dy(index), name) == 0) {
-					return specialValues.dy(index);
+			while (index < specialNames.Count()) {
+				if (base.e(specialNames.Get(index), name) == 0) {
+					return specialValues.Get(index);
 				}
 				index++;
 			}
@@ -121,8 +121,8 @@ namespace PaymentGateway {
 			this.shipFromZip.X();
 			this.shipToZip.X();
 			this.taxAmount.X();
-			specialNames.@do();
-			specialValues.@do();
+			specialNames.Clear();
+			specialValues.Clear();
 			pairs.Clear();
 			return result;
 		}
@@ -134,9 +134,9 @@ namespace PaymentGateway {
 			}
 			int index = pairs.IndexOf(new NamedValue(name, ""));
 			if (index >= 0) {
-				pairs.n(new NamedValue(name, value), index);
+				pairs.Replace(new NamedValue(name, value), index);
 			} else {
-				pairs.j(new NamedValue(name, value));
+				pairs.Add(new NamedValue(name, value));
 			}
 			this.LoadSpecialFields(pairs);
 			return result;
@@ -160,11 +160,11 @@ namespace PaymentGateway {
 			xmlWriter.AppendElement(output, "ShipFromZip", this.GetShipFromZip());
 			xmlWriter.AppendElement(output, "ShipToZip", this.GetShipToZip());
 			xmlWriter.AppendElement(output, "TaxAmount", this.GetTaxAmount());
-			if (specialNames.db() > 0) {
+			if (specialNames.Count() > 0) {
 				output.e("<SpecialFields>");
 				int index = 0;
-				while (index < specialNames.db()) {
-					xmlWriter.AppendElement(output, specialNames.dy(index), specialValues.dy(index));
+				while (index < specialNames.Count()) {
+					xmlWriter.AppendElement(output, specialNames.Get(index), specialValues.Get(index));
 					index++;
 				}
 				output.e("</SpecialFields>");
@@ -179,8 +179,8 @@ namespace PaymentGateway {
 			reader.SetBuildDom(true);
 			reader.Parse(xml);
 			PropertyReader properties = new PropertyReader();
-			specialNames.@do();
-			specialValues.@do();
+			specialNames.Clear();
+			specialValues.Clear();
 			pairs.Clear();
 			this.SetDutyAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/DutyAmount"));
 			this.SetFreightAmount(properties.ReadStringProperty(reader, "/Level2Aggregate/FreightAmount"));
@@ -207,10 +207,10 @@ namespace PaymentGateway {
 		}
 
 		private void LoadSpecialFields(BundleList source) {
-			specialNames.@do();
-			specialValues.@do();
-			for (int index = 0; index < source.C(); index++) {
-				NamedValue item = (NamedValue)source.Z(index);
+			specialNames.Clear();
+			specialValues.Clear();
+			for (int index = 0; index < source.Count(); index++) {
+				NamedValue item = (NamedValue)source.Get(index);
 				specialNames.dp(item.GetName());
 				specialValues.dp(item.GetValue());
 			}

@@ -985,7 +985,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 		int ret_val = 0;
 		this.GetRequestKey(e);
 		base.FindNameOnCard(base.Header.q());
-		if (this.e(base.Labels.dy(4), "NULL") != 0) base.FindCurrencyCode(base.Labels.dy(4));
+		if (this.e(base.Labels.Get(4), "NULL") != 0) base.FindCurrencyCode(base.Labels.Get(4));
 		return ret_val;
 	}
 
@@ -1028,7 +1028,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetTestMode(bool value) {
-		if (!value || this.e(Buffer.dy(44), "NULL") != 0 && base.Events.db() != 0) 
+		if (!value || this.e(Buffer.Get(44), "NULL") != 0 && base.Events.Count() != 0) 
 		{} else throw new EngineException(511, "This gateway does not support TestMode.");
 		testMode = value;
 		return 0;

@@ -190,25 +190,25 @@ namespace PaymentGateway
 
 	public int GetFieldCount() {
 		 
-		return requestKeys.db( );
+		return requestKeys.Count( );
 	}
 
 	public string GetRequestKey(int index) {
 		 
-		return requestKeys.dy(index);
+		return requestKeys.Get(index);
 	}
 
 	public string GetRequestValue(int index) {
 		 
-		return requestValues.dy(index);
+		return requestValues.Get(index);
 	}
 
 	public string FindRequestValue(string name) {
 		 
 		int index = 0;
-		while(index < requestKeys.db()) {
-			if(this.e(requestKeys.dy(index), name) == 0) {
-				return requestValues.dy(index);
+		while(index < requestKeys.Count()) {
+			if(this.e(requestKeys.Get(index), name) == 0) {
+				return requestValues.Get(index);
 			}
 			index++;
 		}
@@ -297,9 +297,9 @@ namespace PaymentGateway
 		 
 		this.dy(2);
 		this.dZ(0);
-		inputValues.@do();
-		fieldNames.@do();
-		fieldValues.@do();
+		inputValues.Clear();
+		fieldNames.Clear();
+		fieldValues.Clear();
 		xmlReader.Reset();
 		this.rawRequest.X();
 		this.unencryptedRequest.X();
@@ -372,7 +372,7 @@ namespace PaymentGateway
 		if(requestPairs == null) requestPairs = new BundleList();
 		int index;
 		index = requestPairs.IndexOf(new NamedValue(name, ""));
-		if(index >= 0) requestPairs.n(new NamedValue(name, value), index); else requestPairs.j(new NamedValue(name, value));
+		if(index >= 0) requestPairs.Replace(new NamedValue(name, value), index); else requestPairs.Add(new NamedValue(name, value));
 		return result;
 	}
 
@@ -391,8 +391,8 @@ namespace PaymentGateway
 	  
 	public string GetResponseValue(string name) {
 		 
-		if(fieldNames != null && fieldNames.db() > 0) return fieldValues.dy(fieldNames.hl(name));
-		if(inputValues != null && inputValues.db() > 0) return inputValues.dy(this.de(name));
+		if(fieldNames != null && fieldNames.Count() > 0) return fieldValues.Get(fieldNames.IndexOf(name));
+		if(inputValues != null && inputValues.Count() > 0) return inputValues.Get(this.de(name));
 
 		if(xmlReader == null) throw new EngineException(593, "Empty response or this feature is has not available for this gateway.");
 
@@ -434,7 +434,7 @@ namespace PaymentGateway
 
 		if(useParts == false) {
 		   String stamp = clock.Stamp("");
-		   output.@do();
+		   output.Clear();
 		   int pos = 0;
 		   output.dp(ByteArrayCopier.Slice(stamp, pos, pos + 4));
 		   pos += 4;
@@ -445,10 +445,10 @@ namespace PaymentGateway
 		   return 0;
 		}
 
-		output.@do();
+		output.Clear();
 		if(twoDigit == true) {
 		   TextBuilder pair = new TextBuilder();
-		   output.dR(year);
+		   output.Add(year);
 		   pair.X();
 		   pair.AppendNumber(month / 10);
 		   pair.AppendNumber(month % 10);
@@ -472,12 +472,12 @@ namespace PaymentGateway
 		}
 		else
 		{
-			output.dR(year);
-			output.dR(month);
-			output.dR(day);
-			output.dR(hour);
-			output.dR(minute);
-			output.dR(second);
+			output.Add(year);
+			output.Add(month);
+			output.Add(day);
+			output.Add(hour);
+			output.Add(minute);
+			output.Add(second);
 		}
 		return result;
 	}
@@ -604,7 +604,7 @@ namespace PaymentGateway
 
 		if(start != pos) {
 		   part.p(source.q());
-		   if(this.fieldNames.db() > this.fieldValues.db()) {
+		   if(this.fieldNames.Count() > this.fieldValues.Count()) {
 			  part.Crop(start, pos);
 			  this.fieldValues.dp(part.q());
 		   }
@@ -614,16 +614,16 @@ namespace PaymentGateway
 		   }
 		}
 
-		if(this.fieldValues.db() < this.fieldNames.db()) this.fieldValues.dI(this.fieldNames.db());
-		else if(this.fieldValues.db() > this.fieldNames.db()) this.fieldNames.dI(this.fieldValues.db());
+		if(this.fieldValues.Count() < this.fieldNames.Count()) this.fieldValues.SetSize(this.fieldNames.Count());
+		else if(this.fieldValues.Count() > this.fieldNames.Count()) this.fieldNames.SetSize(this.fieldValues.Count());
 
 		pos = 0;
-		while(pos < this.fieldNames.db()) {
+		while(pos < this.fieldNames.Count()) {
 		   int index;
 		   index = 0;
-		   while(index < names.db()) {
-			  if(this.e(names.dy(index), this.fieldNames.dy(pos)) == 0) {
-				  part.p(fieldValues.dy(pos));
+		   while(index < names.Count()) {
+			  if(this.e(names.Get(index), this.fieldNames.Get(pos)) == 0) {
+				  part.p(fieldValues.Get(pos));
 				  this.valueWriter.ApplyEncoding(part);
 				  this.OnFieldParsed(index + offset, part.q());
 			  }
@@ -679,14 +679,14 @@ namespace PaymentGateway
 
 		int index;
 		index = 0;
-		while(index < indexes.db()) {
-		   pos = indexes.dZ(index);
+		while(index < indexes.Count()) {
+		   pos = indexes.GetInt(index);
 		   if(pos != -1) {
-			if(pos > this.inputValues.db()) {
+			if(pos > this.inputValues.Count()) {
 				return 0;
 			}
 
-			this.OnFieldParsed(index + offset, this.inputValues.dy(pos));
+			this.OnFieldParsed(index + offset, this.inputValues.Get(pos));
 		   }
 		   index++;
 		}
@@ -711,7 +711,7 @@ namespace PaymentGateway
 		   throw new EngineException(ex.A(), "Unable to parse response XML.");
 		}
 		int index = 0;
-		while(index < paths.db()) {
+		while(index < paths.Count()) {
 		   try {
 			  TextBuilder path;
 			  path = new TextBuilder();
@@ -724,10 +724,10 @@ namespace PaymentGateway
 			  }
 			  else
 			  {
-				 if(this.M(paths.dy(index), "/", 1) != 0) path.p(root);
+				 if(this.M(paths.Get(index), "/", 1) != 0) path.p(root);
 			  }
 
-			  path.e(paths.dy(index));
+			  path.e(paths.Get(index));
 			  TextBuilder attribute = new TextBuilder();
 			  int atIndex = path.IndexOf("@");
 
@@ -758,18 +758,18 @@ namespace PaymentGateway
 	protected internal void RebuildRequestPairs() {
 		 
 		requestPairs.Clear();
-		for(int index = 0; index < requestKeys.db(); index++) {
-		   requestPairs.j(new NamedValue(requestKeys.dy(index), requestValues.dy(index)));
+		for(int index = 0; index < requestKeys.Count(); index++) {
+		   requestPairs.Add(new NamedValue(requestKeys.Get(index), requestValues.Get(index)));
 		}
 	}
 
 	  
 	protected internal void LoadRequestPairs(BundleList pairs) {
 		 
-		requestKeys.@do();
-		requestValues.@do();
-		for(int index = 0; index < pairs.C(); index++) {
-		   NamedValue pair = (NamedValue)pairs.Z(index);
+		requestKeys.Clear();
+		requestValues.Clear();
+		for(int index = 0; index < pairs.Count(); index++) {
+		   NamedValue pair = (NamedValue)pairs.Get(index);
 		   this.requestKeys.dp(pair.GetName( ));
 		   this.requestValues.dp(pair.GetValue());
 		}

@@ -310,9 +310,9 @@ namespace PaymentGateway
         /// <returns>Result of storing the value.</returns>
         public int SetValidatedProperty(CsvBuilder list, int index, string value, int maxLength, int validation)
         {
-            if (index >= list.db()) throw new EngineException(432, "Invalid Index (SetProp).");
+            if (index >= list.Count()) throw new EngineException(432, "Invalid Index (SetProp).");
             int length = this.GetStringLength(value);
-            if (length == 0) return list.t(index, "");
+            if (length == 0) return list.SetAt(index, "");
             if (length > maxLength)
             {
                 TextBuilder message = new TextBuilder();
@@ -337,7 +337,7 @@ namespace PaymentGateway
                 if (!this.IsValidDollarAmount(value)) throw new EngineException(502, "This property must be formatted as a numeric dollar amount, including the decimal point.");
                 break;
             }
-            return list.t(index, value);
+            return list.SetAt(index, value);
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace PaymentGateway
 				lineItems.ParseXml(this.ItemsXml.q());
 				for (int i = 0; i < lineItems.ItemCount(); i++)
 				{
-					for (int j = 0; j < base.Cache.db(); j++)
+					for (int j = 0; j < base.Cache.Count(); j++)
 					{
 						if (this.dt(this.GetLevel3FieldValue(i, j)) > 0)
 						{
@@ -145,7 +145,7 @@ namespace PaymentGateway
 			}
 			else
 			{
-				for (int i = 0; i < Buffer.db(); i++)
+				for (int i = 0; i < Buffer.Count(); i++)
 				{
 					if (i == 13) continue;
 					if (i == 35 && this.dt(this.np()) > 0 && (this.bo() == 0 || this.bo() == 4))
@@ -461,9 +461,9 @@ namespace PaymentGateway
 				CsvBuilder names = new CsvBuilder();
 				CsvBuilder values = new CsvBuilder();
 				lineItems.CollectSpecialFields(-1, names, values);
-				for (int i = 0; i < names.db(); i++)
+				for (int i = 0; i < names.Count(); i++)
 				{
-					valueWriter.p(K, names.dy(i), values.dy(i));
+					valueWriter.p(K, names.Get(i), values.Get(i));
 				}
 				if (lineItems.ItemCount() > 0)
 				{
@@ -494,9 +494,9 @@ namespace PaymentGateway
 						valueWriter.p(K, this.GetLevel3FieldName(13), this.GetLevel3FieldValue(i, 13));
 
 						lineItems.CollectSpecialFields(i, names, values);
-						for (int j = 0; j < names.db(); j++)
+						for (int j = 0; j < names.Count(); j++)
 						{
-							valueWriter.p(K, names.dy(j), values.dy(j));
+							valueWriter.p(K, names.Get(j), values.Get(j));
 						}
 
 						valueWriter.p(K, this.GetLevel3FieldName(8), (this.e(base.GetCardType(), "000001") == 0 ? this.GetLevel3FieldValue(i, 8) : ""));
@@ -670,9 +670,9 @@ namespace PaymentGateway
 				form.de(resp.q());
 				for (int i = 0; i < form.NameCount(); i++)
 				{
-					for (int j = 0; j < base.Data.db(); j++)
+					for (int j = 0; j < base.Data.Count(); j++)
 					{
-						if (this.e(form.NameAt(i), base.Data.dy(j)) == 0)
+						if (this.e(form.NameAt(i), base.Data.Get(j)) == 0)
 						{
 							this.OnFieldParsed(j, form.ValueAt(i));
 						}
@@ -722,13 +722,13 @@ namespace PaymentGateway
 				{
 					this.t(this.GetFieldName(42), this.GetFieldValue(42));
 				}
-				else if (this.requestKeys.hl("CUSTREF") < 0)
+				else if (this.requestKeys.IndexOf("CUSTREF") < 0)
 				{
 					throw new EngineException(593, "You must add the CUSTREF SpecialField or pass the ResponseTransactionId into this configuration setting to submit an Inquiry.");
 				}
-				for (int i = 0; i < this.requestKeys.db(); i++)
+				for (int i = 0; i < this.requestKeys.Count(); i++)
 				{
-					this.t(this.requestKeys.dy(i), this.requestValues.dy(i));
+					this.t(this.requestKeys.Get(i), this.requestValues.Get(i));
 				}
 			}
 			else if (this.AllowAnyTransactionType)
@@ -736,9 +736,9 @@ namespace PaymentGateway
 				this.FindCurrencyCode("");
 				this.t("TRXTYPE", "L");
 				this.MergeLevelOneFields(false);
-				for (int i = 0; i < this.requestKeys.db(); i++)
+				for (int i = 0; i < this.requestKeys.Count(); i++)
 				{
-					this.t(this.requestKeys.dy(i), this.requestValues.dy(i));
+					this.t(this.requestKeys.Get(i), this.requestValues.Get(i));
 				}
 			}
 			else
@@ -783,7 +783,7 @@ namespace PaymentGateway
 					lineItems.ParseXml(this.ItemsXml.q());
 					for (int i = 0; i < lineItems.ItemCount(); i++)
 					{
-						for (int j = 0; j < base.Cache.db(); j++)
+						for (int j = 0; j < base.Cache.Count(); j++)
 						{
 							if (this.dt(this.GetLevel3FieldValue(i, j)) > 0)
 							{
@@ -797,7 +797,7 @@ namespace PaymentGateway
 				}
 			}
 
-			if (this.requestKeys.hl("USER") < 0)
+			if (this.requestKeys.IndexOf("USER") < 0)
 			{
 				this.t("USER", base.GetAuthorisationCode());
 			}
@@ -948,11 +948,11 @@ namespace PaymentGateway
 
 			if (this.bo() == 2 || this.bo() == 6 || this.bo() == 5)
 			{
-				int k = requestKeys.hl("pg_avs_method");
+				int k = requestKeys.IndexOf("pg_avs_method");
 				if (k >= 0)
 				{
-					requestKeys.t(k, "");
-					requestValues.t(k, "");
+					requestKeys.SetAt(k, "");
+					requestValues.SetAt(k, "");
 				}
 			}
 
