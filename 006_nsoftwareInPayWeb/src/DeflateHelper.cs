@@ -18,7 +18,7 @@ namespace PaymentGateway {
                     deflater.SetLevel(compressionLevel);
                 }
                 
-                deflater.h(data, offset, length);
+                deflater.Write(data, offset, length);
                 deflater.SyncFlush();
                 byte[] result = this.outputStream.ToArray();
                 this.outputStream.SetLength(0);
@@ -49,7 +49,7 @@ namespace PaymentGateway {
                     inflater.SetZlib(true);
                 }
                 else {
-                    inputBuffer.h(data, offset, length);
+                    inputBuffer.Write(data, offset, length);
                 }
             }
             catch (System.IO.IOException ex) {
@@ -59,7 +59,7 @@ namespace PaymentGateway {
         
         public int ReadInflated(byte[] data, int offset, int length) {
             try {
-                return inflater.d(data, offset, length);
+                return inflater.Read(data, offset, length);
             }
             catch (System.IO.IOException ex) {
                 throw new EngineException(ex);
@@ -69,11 +69,11 @@ namespace PaymentGateway {
         public void FlushAndClose() {
             try {
                 if (deflater != null) {
-                    deflater.e();
+                    deflater.Flush();
                 }
                 
                 if (inflater != null) {
-                    inflater.e();
+                    inflater.Flush();
                 }
             }
             catch (System.IO.IOException ex) {

@@ -27,7 +27,7 @@ namespace PaymentGateway {
 		/// <summary>Compression level 0 to 9, recorded in the zlib header as zlib does.</summary>
 		public void SetLevel(int value) { level = value; }
 
-		public override void h(byte[] data, int offset, int length) {
+		public override void Write(byte[] data, int offset, int length) {
 			pending.Write(data, offset, length);
 			for (int index = offset; index < offset + length; index++) {
 				adlerA = (adlerA + data[index]) % 65521;
@@ -35,7 +35,7 @@ namespace PaymentGateway {
 			}
 		}
 
-		public override int t() { throw new IOException("The deflater is written, not read."); }
+		public override int ReadByte() { throw new IOException("The deflater is written, not read."); }
 
 		/// <summary>Writes what was written so far into the output.</summary>
 		public void SyncFlush() { Blocks(false); }
@@ -57,7 +57,7 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Ends the deflate data (and writes the zlib trailer).</summary>
-		public override void e() {
+		public override void Flush() {
 			if (!started && pending.Length == 0 && !zlib) return;
 			Blocks(true);
 			if (zlib) {
@@ -87,14 +87,14 @@ namespace PaymentGateway {
 		/// <summary>The input starts with a zlib header.</summary>
 		public void SetZlib(bool value) { zlib = value; }
 
-		public override void h(byte[] data, int offset, int length) { throw new IOException("The inflater is read, not written."); }
+		public override void Write(byte[] data, int offset, int length) { throw new IOException("The inflater is read, not written."); }
 
-		public override int t() {
+		public override int ReadByte() {
 			byte[] one = new byte[1];
-			return d(one, 0, 1) == 1 ? one[0] : -1;
+			return Read(one, 0, 1) == 1 ? one[0] : -1;
 		}
 
-		public override int d(byte[] data, int offset, int length) {
+		public override int Read(byte[] data, int offset, int length) {
 			if (position >= inflated.Length) Inflate();
 			int count = Math.Min(length, inflated.Length - position);
 			Array.Copy(inflated, position, data, offset, count);
@@ -107,7 +107,7 @@ namespace PaymentGateway {
 			byte[] chunk = new byte[4096];
 			int read;
 			bool added = false;
-			while ((read = input.d(chunk, 0, chunk.Length)) > 0) {
+			while ((read = input.Read(chunk, 0, chunk.Length)) > 0) {
 				int skip = 0;
 				while (zlib && !headerSkipped && compressed.Length + skip < 2 && skip < read) skip++;
 				if (compressed.Length == 0 && skip == 2) headerSkipped = true;
@@ -134,7 +134,7 @@ namespace PaymentGateway {
 			position = 0;
 		}
 
-		public override void e() {
+		public override void Flush() {
 			compressed.SetLength(0);
 			inflated = new byte[0];
 			position = 0;

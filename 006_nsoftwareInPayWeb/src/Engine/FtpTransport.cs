@@ -339,14 +339,14 @@ namespace PaymentGateway {
 			stream = new BufferedStream(source, 65536);
 		}
 
-		public override void h(byte[] data, int offset, int length) { throw new IOException("The stream is open for reading."); }
-		public override int t() { return stream.ReadByte(); }
-		public override int d(byte[] data, int offset, int length) {
+		public override void Write(byte[] data, int offset, int length) { throw new IOException("The stream is open for reading."); }
+		public override int ReadByte() { return stream.ReadByte(); }
+		public override int Read(byte[] data, int offset, int length) {
 			int read = stream.Read(data, offset, length);
 			return read <= 0 ? -1 : read;
 		}
 		public override long GetLength() { return source.Length; }
-		public override void f() { base.f(); stream.Close(); }
+		public override void CloseStream() { base.CloseStream(); stream.Close(); }
 	}
 
 	/// <summary>A file written through a buffer, as the engine's byte stream.</summary>
@@ -357,10 +357,10 @@ namespace PaymentGateway {
 			stream = new BufferedStream(target, 65536);
 		}
 
-		public override void h(byte[] data, int offset, int length) { stream.Write(data, offset, length); }
-		public override int t() { throw new IOException("The stream is open for writing."); }
-		public override void e() { base.e(); stream.Flush(); }
-		public override void f() { base.f(); stream.Close(); }
+		public override void Write(byte[] data, int offset, int length) { stream.Write(data, offset, length); }
+		public override int ReadByte() { throw new IOException("The stream is open for writing."); }
+		public override void Flush() { base.Flush(); stream.Flush(); }
+		public override void CloseStream() { base.CloseStream(); stream.Close(); }
 	}
 
 	/// <summary>One data connection, made to a host or taken from a listener, whose events (connected, data,

@@ -736,7 +736,7 @@ namespace PaymentGateway
 		                        SessionIdGenerator lastActivity = new SessionIdGenerator().SetDeadlineSeconds(timeout);
 		                        bool waitForMore = false;
 		                        do {
-		                            while ((count = sourceStream.d(buffer, 0, buffer.Length)) > 0)
+		                            while ((count = sourceStream.Read(buffer, 0, buffer.Length)) > 0)
 		                            {
 		                                if (!MX())
 		                                    break;
@@ -806,7 +806,7 @@ namespace PaymentGateway
 	            case 3:
 	                try
 	                {
-	                    targetStream.h(data, 0, data.Length);
+	                    targetStream.Write(data, 0, data.Length);
 	                    connection.RaiseDataReceived(1, bytesTransferred, LicenseChecker.yu);
 	                }
 	                catch (IOException ex)
