@@ -33,17 +33,17 @@ namespace PaymentGateway {
             
             if (alignment == 2) {
                 for (index = length; index < width; index++) {
-                    buffer.GK(padChar);
+                    buffer.AppendChar(padChar);
                 }
             }
             
             for (index = 0; (index < width) && (index < length); index++) {
-                buffer.GK(value[index]);
+                buffer.AppendChar(value[index]);
             }
             
             if (alignment == 1) {
                 for (index = length; index < width; index++) {
-                    buffer.GK(padChar);
+                    buffer.AppendChar(padChar);
                 }
             }
             

@@ -311,13 +311,13 @@ namespace PaymentGateway
             if (!skip)
             {
                 hash = new HashBuilder();
-                hash.p(base.GetHashSecret());
-                hash.e(base.GetAuthorisationCode());
-                hash.e(gatewayResponse.hZ());
-                hash.e(GetCurrencyExponent());
-                hash.hv();
-                hash.hu();
-                skip = e(hash.q(), inputValues.Get(37)) == 0;
+                hash.SetValue(base.GetHashSecret());
+                hash.Append(base.GetAuthorisationCode());
+                hash.Append(gatewayResponse.hZ());
+                hash.Append(GetCurrencyExponent());
+                hash.HashMd5();
+                hash.ToHex();
+                skip = e(hash.GetResult(), inputValues.Get(37)) == 0;
                 if (!skip)
                     throw new EngineException(542, "Hash data returned from server differs from computed hash. (Use Config method to add HASHVALUE).");
             }
@@ -541,17 +541,17 @@ namespace PaymentGateway
             MergeLevelOneFields(false);
             MergeLevelTwoFields(false);
             var seal = new HashBuilder();
-            seal.e(GetFieldValue(1));
-            seal.e(GetFieldValue(0));
-            seal.e(GetFieldValue(35));
-            seal.e(GetFieldValue(36));
-            seal.e(GetFieldValue(42));
-            seal.e(GetFieldValue(14));
-            seal.e(GetFieldValue(4));
-            seal.hv();
-            seal.hu();
-            seal.f();
-            t("TAMPER_PROOF_SEAL", seal.q());
+            seal.Append(GetFieldValue(1));
+            seal.Append(GetFieldValue(0));
+            seal.Append(GetFieldValue(35));
+            seal.Append(GetFieldValue(36));
+            seal.Append(GetFieldValue(42));
+            seal.Append(GetFieldValue(14));
+            seal.Append(GetFieldValue(4));
+            seal.HashMd5();
+            seal.ToHex();
+            seal.ToUpperCase();
+            t("TAMPER_PROOF_SEAL", seal.GetResult());
 
             skip = dt(base.GetTerminalId()) <= 0;
             if (!skip)

@@ -7,10 +7,8 @@ namespace PaymentGateway {
 	internal sealed class RecordBuffer {
 		private readonly StringBuilder text = new StringBuilder();
 
-		public int GK(char value) { text.Append(value); return 0; }
-		public int AppendChar(char value) { return GK(value); }
+		public int AppendChar(char value) { text.Append(value); return 0; }
 		public int Append(string value) { text.Append(value); return 0; }
-		public int hR(string value) { return Append(value); }
 		public int AppendRepeated(char value, int count) { text.Append(value, Math.Max(0, count)); return 0; }
 		public int Set(string value) { text.Length = 0; text.Append(value); return 0; }
 		public string GetString() { return text.ToString(); }
@@ -19,16 +17,12 @@ namespace PaymentGateway {
 		public char CharAt(int index) { return text[index]; }
 		public bool EndsWith(string value) { return text.ToString().EndsWith(value, StringComparison.Ordinal); }
 		public byte[] GetBytes() { return Encoding.GetEncoding("ISO-8859-1").GetBytes(text.ToString()); }
-		public byte[] hu() { return GetBytes(); }
 		// the buffer as text: set, find, crop, read
-		public int hI(string value) { return Set(value); }
-		public string hC() { return GetString(); }
-		public int GG(string value) { return text.ToString().IndexOf(value ?? "", StringComparison.Ordinal); }
+		public int IndexOf(string value) { return text.ToString().IndexOf(value ?? "", StringComparison.Ordinal); }
 		/// <summary>Crops the buffer to [start, end).</summary>
-		public int lX(int start, int end) { string whole = text.ToString(); return Set(whole.Substring(start, Math.Min(end, whole.Length) - start)); }
+		public int Crop(int start, int end) { string whole = text.ToString(); return Set(whole.Substring(start, Math.Min(end, whole.Length) - start)); }
 		/// <summary>Keeps the buffer from <paramref name="start"/> on.</summary>
-		public int GM(int start) { string whole = text.ToString(); return Set(start >= whole.Length ? "" : whole.Substring(start)); }
-		public int hv() { return GetLength(); }
+		public int RemoveStart(int start) { string whole = text.ToString(); return Set(start >= whole.Length ? "" : whole.Substring(start)); }
 		// binary content (the X9.37 output): each byte is held as the ISO-8859-1 character of its value, so GetBytes returns it
 		public int AppendRepeated(int count, char value) { return AppendRepeated(value, count); }
 		public int AppendByte(byte value) { text.Append((char)value); return 0; }
@@ -60,11 +54,11 @@ namespace PaymentGateway {
 		public PayloadEncoder(object owner, object context) : base(context) {
 		}
 
-		public int dG(byte[] data) { input = data ?? new byte[0]; return 0; }
-		public int dn(int value) { mode = value; return 0; }
+		public int SetInput(byte[] data) { input = data ?? new byte[0]; return 0; }
+		public int SetMode(int value) { mode = value; return 0; }
 
 		/// <summary>Converts the input in the current mode.</summary>
-		public int MR() {
+		public int ConvertInput() {
 			switch (mode) {
 				case 0: output = Encoding.UTF8.GetString(input); break;
 				case 1: output = Convert.ToBase64String(input); break;
@@ -75,6 +69,6 @@ namespace PaymentGateway {
 			return 0;
 		}
 
-		public string Mj() { return output; }
+		public string GetOutput() { return output; }
 	}
 }

@@ -15,35 +15,32 @@ namespace PaymentGateway {
 		}
 
 		public StringTokenizer(string source, string delimiters) {
-			t(source, delimiters);
+			SetSource(source, delimiters);
 		}
 
 		/// <summary>Starts over on a new text and delimiter set.</summary>
-		public int t(string text, string separators) {
+		public int SetSource(string text, string separators) {
 			source = text ?? "";
 			delimiters = string.IsNullOrEmpty(separators) ? "," : separators;
 			position = 0;
 			return 0;
 		}
-		public int SetSource(string text, string separators) { return t(text, separators); }
 
 		/// <summary>Are there more tokens.</summary>
-		public bool f() { return position <= source.Length && source.Length > 0; }
+		public bool HasMoreTokens() { return position <= source.Length && source.Length > 0; }
 
 		/// <summary>The next token ("" when there are none left).</summary>
-		public string @do() {
-			if (!f()) return "";
+		public string NextToken() {
+			if (!HasMoreTokens()) return "";
 			int end = source.IndexOfAny(delimiters.ToCharArray(), position);
 			if (end < 0) end = source.Length;
 			string token = source.Substring(position, end - position);
 			position = end + 1;
 			return token;
 		}
-		public string t() { return @do(); }
-		public string NextToken() { return @do(); }
 
 		/// <summary>Number of tokens in the whole text.</summary>
-		public int dX() { return source.Length == 0 ? 0 : source.Split(delimiters.ToCharArray()).Length; }
+		public int CountTokens() { return source.Length == 0 ? 0 : source.Split(delimiters.ToCharArray()).Length; }
 	}
 
 	internal sealed class HashBuilder {
@@ -51,11 +48,9 @@ namespace PaymentGateway {
 		private byte[] digest;
 
 		// the data
-		public int p(string value) { text.Length = 0; digest = null; text.Append(value); return 0; }
-		public int SetValue(string value) { return p(value); }
-		public int e(string value) { text.Append(value); return 0; }
-		public int Append(string value) { return e(value); }
-		public int X() { text.Length = 0; digest = null; return 0; }
+		public int SetValue(string value) { text.Length = 0; digest = null; text.Append(value); return 0; }
+		public int Append(string value) { text.Append(value); return 0; }
+		public int Clear() { text.Length = 0; digest = null; return 0; }
 
 		private int Hash(HashAlgorithm algorithm) {
 			using (algorithm) digest = algorithm.ComputeHash(Encoding.UTF8.GetBytes(text.ToString()));
@@ -63,35 +58,31 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>MD5 of the data.</summary>
-		public int hv() { return Hash(MD5.Create()); }
-		public int Compute() { return hv(); }
+		public int HashMd5() { return Hash(MD5.Create()); }
+		public int Compute() { return HashMd5(); }
 		/// <summary>SHA-1 of the data.</summary>
-		public int hf() { return Hash(SHA1.Create()); }
-		public int HashSha1() { return hf(); }
+		public int HashSha1() { return Hash(SHA1.Create()); }
 		/// <summary>SHA-256 of the data.</summary>
-		public int hC() { return Hash(SHA256.Create()); }
+		public int HashSha256() { return Hash(SHA256.Create()); }
 
 		/// <summary>Replaces the data by the digest in lower-case hex.</summary>
-		public int hu() {
+		public int ToHex() {
 			if (digest == null) throw new EngineException(560, "No hash was computed.");
 			text.Length = 0;
 			foreach (byte b in digest) text.Append(b.ToString("x2"));
 			return 0;
 		}
-		public int ToHex() { return hu(); }
 		/// <summary>Replaces the data by the digest in Base64.</summary>
-		public int t() {
+		public int ToBase64() {
 			if (digest == null) throw new EngineException(560, "No hash was computed.");
 			text.Length = 0;
 			text.Append(Convert.ToBase64String(digest));
 			return 0;
 		}
-		public int Encode() { return t(); }
+		public int Encode() { return ToBase64(); }
 		/// <summary>Upper-cases the data.</summary>
-		public int f() { string upper = text.ToString().ToUpperInvariant(); text.Length = 0; text.Append(upper); return 0; }
-		public int ToUpperCase() { return f(); }
+		public int ToUpperCase() { string upper = text.ToString().ToUpperInvariant(); text.Length = 0; text.Append(upper); return 0; }
 
-		public string q() { return text.ToString(); }
-		public string GetResult() { return q(); }
+		public string GetResult() { return text.ToString(); }
 	}
 }

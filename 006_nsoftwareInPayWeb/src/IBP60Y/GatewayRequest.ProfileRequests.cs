@@ -310,17 +310,17 @@ namespace PaymentGateway
 			for (i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				encoder.hR(pair.dW());
-				encoder.hR("=");
-				encoder.hR(pair.@do());
+				encoder.Append(pair.dW());
+				encoder.Append("=");
+				encoder.Append(pair.@do());
 				flag = i >= this.dX() - 1;
 				if (!flag)
 				{
-					encoder.hR("&");
+					encoder.Append("&");
 				}
 			}
 			this.dZ(0);
-			this.hG(encoder.hu());
+			this.hG(encoder.GetBytes());
 			this.SubmitRequest();
 			this.AppendValue(response.he());
 			buffer.X();

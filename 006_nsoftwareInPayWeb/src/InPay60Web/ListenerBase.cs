@@ -870,9 +870,9 @@ namespace PaymentGateway
 	    {
 	        BundleList names = new BundleList();
 	        StringTokenizer tokenizer = new StringTokenizer(header, " ;");
-	        while (tokenizer.f())
+	        while (tokenizer.HasMoreTokens())
 	        {
-	            String name = tokenizer.t();
+	            String name = tokenizer.NextToken();
 	            name = name.Trim();
 	            names.Add(name);
 	        }
@@ -904,9 +904,9 @@ namespace PaymentGateway
 	    {
 	        StringTokenizer tokenizer = new StringTokenizer(line, " ;");
 	        fileTime = "";
-	        for (int index = 0; index < fieldNames.Length && tokenizer.f(); index++)
+	        for (int index = 0; index < fieldNames.Length && tokenizer.HasMoreTokens(); index++)
 	        {
-	            String value = tokenizer.t();
+	            String value = tokenizer.NextToken();
 	            String field = fieldNames[index];
 	            if (ByteArrayCopier.EqualsIgnoreCase(field, "filename"))
 	                fileName = value;

@@ -24,7 +24,7 @@ namespace PaymentGateway
 				valueWriter.p(sb, this.GetFieldName(1), GetFieldValue(1));
 				valueWriter.p(sb, this.GetFieldName(0), GetFieldValue(0));
 				valueWriter.p(sb, this.GetFieldName(40), GetFieldValue(40));
-				valueWriter.p(sb, this.GetFieldName(36), ts.hC());
+				valueWriter.p(sb, this.GetFieldName(36), ts.GetString());
 				valueWriter.p(sb, "CurrencyExponent", (dt(base.GetCurrencyExponent()) == 0 ? "2" : base.GetCurrencyExponent()));	
 				sb.e("</TransactionModificationRequest>");
 			}
@@ -48,20 +48,20 @@ namespace PaymentGateway
 						transactionCode += 4;
 				}
 				valueWriter.j(sb, "TransactionCode", transactionCode);
-				valueWriter.p(sb, this.GetFieldName(36), ts.hC());
+				valueWriter.p(sb, this.GetFieldName(36), ts.GetString());
 				valueWriter.p(sb, this.GetFieldName(37), GetFieldValue(37));
 				valueWriter.p(sb, "CurrencyExponent", (dt(base.GetCurrencyExponent()) == 0 ? "2" : base.GetCurrencyExponent()));	
-				hasher.X();
-				hasher.e(GetFieldValue(1));
-				hasher.e(GetFieldValue(0));
-				hasher.e(base.FindRequestValue("AcquirerId"));
-				hasher.e(GetFieldValue(40));
-				hasher.e(ts.hC());
-				hasher.e(GetFieldValue(37));
-				hasher.hf();
-				hasher.hC();
+				hasher.Clear();
+				hasher.Append(GetFieldValue(1));
+				hasher.Append(GetFieldValue(0));
+				hasher.Append(base.FindRequestValue("AcquirerId"));
+				hasher.Append(GetFieldValue(40));
+				hasher.Append(ts.GetString());
+				hasher.Append(GetFieldValue(37));
+				hasher.HashSha1();
+				hasher.HashSha256();
 				valueWriter.p(sb, "SignatureMethod", "SHA1");
-				valueWriter.p(sb, "Signature", hasher.q());
+				valueWriter.p(sb, "Signature", hasher.GetResult());
 				sb.e("</TransactionDetails>");
 				
 				sb.e("<CardDetails>");
@@ -120,16 +120,16 @@ namespace PaymentGateway
 			{
 				ParseXmlResponse(base.Data, gatewayResponse.hW(), "/AuthorizeResponse/CreditCardTransactionResults/");
 				gatewayResponse.GM(GetResponseValue("/AuthorizeResponse/OrderNumber"));
-				hasher.X();
-				hasher.e(GetFieldValue(1));
-				hasher.e(GetResponseValue("/AuthorizeResponse/MerchantId"));
-				hasher.e(GetResponseValue("/AuthorizeResponse/AcquirerId"));
-				hasher.e(gatewayResponse.hp());
-				hasher.hf();
-				hasher.hC();
+				hasher.Clear();
+				hasher.Append(GetFieldValue(1));
+				hasher.Append(GetResponseValue("/AuthorizeResponse/MerchantId"));
+				hasher.Append(GetResponseValue("/AuthorizeResponse/AcquirerId"));
+				hasher.Append(gatewayResponse.hp());
+				hasher.HashSha1();
+				hasher.HashSha256();
 				TextBuilder temp = new TextBuilder();
 				temp.p(GetResponseValue("/AuthorizeResponse/Signature"));
-				if (temp.Length() > 0 && temp.IsEqualTo(hasher.q()) == false)
+				if (temp.Length() > 0 && temp.IsEqualTo(hasher.GetResult()) == false)
 					throw new EngineException(593, "Invalid Signature value returned from the server.");
 			}
 			UpdateResponseStatus();
@@ -542,9 +542,9 @@ namespace PaymentGateway
 			HashBuilder hasher = new HashBuilder();
 			CsvBuilder dtpair = new CsvBuilder();
 			TextBuilder timestamp = new TextBuilder();
-			hasher.p(buf.q());
-			hasher.hf();
-			hasher.hu();
+			hasher.SetValue(buf.q());
+			hasher.HashSha1();
+			hasher.ToHex();
 			WriteTimestamp(dtpair, false, true);
 			timestamp.e(dtpair.Get(0));
 			timestamp.e("-");
@@ -567,7 +567,7 @@ namespace PaymentGateway
 			doc.p("POST\n");
 			doc.e("application/xml");
 			doc.e("\n");
-			doc.e(hasher.q());
+			doc.e(hasher.GetResult());
 			doc.e("\n");
 			doc.e(timestamp.q());
 			doc.e("\n");
@@ -596,7 +596,7 @@ namespace PaymentGateway
 			temp.e(timestamp.q());
 			temp.e("\r\n");
 			temp.e("x-gge4-content-sha1: ");
-			temp.e(hasher.q());
+			temp.e(hasher.GetResult());
 			hf(temp.q());
 			
 			hn("application/xml");

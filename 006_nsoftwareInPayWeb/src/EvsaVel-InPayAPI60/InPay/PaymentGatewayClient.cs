@@ -1694,14 +1694,14 @@ namespace PaymentGateway
             {
                 HashBuilder hashtmp = new HashBuilder();
 
-                hashtmp.p(base.GetHashSecret());
-                hashtmp.e(base.GetAuthorisationCode());
-                hashtmp.e(responseData.hZ());
-                hashtmp.e(GetEncodedResponse());
-                hashtmp.hv();
-                hashtmp.hu();
+                hashtmp.SetValue(base.GetHashSecret());
+                hashtmp.Append(base.GetAuthorisationCode());
+                hashtmp.Append(responseData.hZ());
+                hashtmp.Append(GetEncodedResponse());
+                hashtmp.HashMd5();
+                hashtmp.ToHex();
 
-                if (e(hashtmp.q(), this.inputValues.Get(37)) != 0)
+                if (e(hashtmp.GetResult(), this.inputValues.Get(37)) != 0)
                 {
                     throw new EngineException(542, "Hash data returned from server differs from computed hash. (Use Config method to add HASHVALUE).");
                 }
@@ -1750,17 +1750,17 @@ namespace PaymentGateway
             paymentAcct.e(GetFieldValue(3));
             t("PAYMENT_ACCOUNT", paymentAcct.q());
             sTamperProof = new HashBuilder();
-            sTamperProof.e(GetFieldValue(1));
-            sTamperProof.e(GetFieldValue(0));
-            sTamperProof.e(GetFieldValue(25));
-            sTamperProof.e(GetFieldValue(26));
-            sTamperProof.e(GetFieldValue(30));
-            sTamperProof.e(GetFieldValue(14));
-            sTamperProof.e(paymentAcct.q());
-            sTamperProof.hv();
-            sTamperProof.hu();
-            sTamperProof.f();
-            t("TAMPER_PROOF_SEAL", sTamperProof.q());
+            sTamperProof.Append(GetFieldValue(1));
+            sTamperProof.Append(GetFieldValue(0));
+            sTamperProof.Append(GetFieldValue(25));
+            sTamperProof.Append(GetFieldValue(26));
+            sTamperProof.Append(GetFieldValue(30));
+            sTamperProof.Append(GetFieldValue(14));
+            sTamperProof.Append(paymentAcct.q());
+            sTamperProof.HashMd5();
+            sTamperProof.ToHex();
+            sTamperProof.ToUpperCase();
+            t("TAMPER_PROOF_SEAL", sTamperProof.GetResult());
 
             if (dt(base.GetTerminalId()) > 0)
             {
@@ -3827,19 +3827,19 @@ namespace PaymentGateway
 
                 NameValuePair tmp = this.dj(i);
 
-                qpFormatter.hR(tmp.dW());
-                qpFormatter.hR("=");
-                qpFormatter.hR(tmp.@do());
+                qpFormatter.Append(tmp.dW());
+                qpFormatter.Append("=");
+                qpFormatter.Append(tmp.@do());
 
                 if (i < dX() - 1)
                 {
-                    qpFormatter.hR("&");
+                    qpFormatter.Append("&");
                 }
 
             }
 
             dZ(0);
-            hG(qpFormatter.hu());
+            hG(qpFormatter.GetBytes());
 
             SendRawRequest();
 
@@ -4306,17 +4306,17 @@ namespace PaymentGateway
                 fieldVal.p(responseData.hW());
 
                 cnvFunctions = new StringTokenizer();
-                cnvFunctions.t(ResponseFields.Get(i), ",");
+                cnvFunctions.SetSource(ResponseFields.Get(i), ",");
 
                 unitFormat = new TextBuilder();
                 counter = 0;
                 delimiter = 0;
 
                 // each field spec holds the start column, then the length or "FS".
-                unitFormat.p(cnvFunctions.@do());
+                unitFormat.p(cnvFunctions.NextToken());
                 counter = unitFormat.ToInt();
 
-                unitFormat.p(cnvFunctions.@do());
+                unitFormat.p(cnvFunctions.NextToken());
 
                 if (unitFormat.IsEqualTo("FS"))
                 {
@@ -4622,21 +4622,21 @@ namespace PaymentGateway
                 endok.e(TimeStamp.Get(4));
                 endok.e(TimeStamp.Get(5));
 
-                cXmlTemplate.p(GetFieldValue(25));
-                cXmlTemplate.e(":");
-                cXmlTemplate.e(base.GetHashSecret());
-                cXmlTemplate.e(":");
-                cXmlTemplate.e(GetFieldValue(26));
-                cXmlTemplate.e(":");
-                cXmlTemplate.e(GetFieldValue(29));
-                cXmlTemplate.e(":");
-                cXmlTemplate.e(endok.q());
+                cXmlTemplate.SetValue(GetFieldValue(25));
+                cXmlTemplate.Append(":");
+                cXmlTemplate.Append(base.GetHashSecret());
+                cXmlTemplate.Append(":");
+                cXmlTemplate.Append(GetFieldValue(26));
+                cXmlTemplate.Append(":");
+                cXmlTemplate.Append(GetFieldValue(29));
+                cXmlTemplate.Append(":");
+                cXmlTemplate.Append(endok.q());
 
-                cXmlTemplate.hv();
-                cXmlTemplate.hu();
+                cXmlTemplate.HashMd5();
+                cXmlTemplate.ToHex();
 
 
-                t("UMhash", "m/" + endok.q() + "/" + cXmlTemplate.q() + "/y");
+                t("UMhash", "m/" + endok.q() + "/" + cXmlTemplate.GetResult() + "/y");
 
             }
 

@@ -511,22 +511,22 @@ namespace PaymentGateway {
 				generator.Seed();
 				seed.p(generator.Next(""));
 				hash = new HashBuilder();
-				hash.p(this.GetFieldValue(35));
-				hash.e(":");
-				hash.e(base.GetHashSecret());
-				hash.e(":");
-				hash.e(this.GetCurrencyExponent());
-				hash.e(":");
-				hash.e(this.GetAuthorisationCode());
-				hash.e(":");
-				hash.e(seed.q());
-				hash.hv();
-				hash.hu();
+				hash.SetValue(this.GetFieldValue(35));
+				hash.Append(":");
+				hash.Append(base.GetHashSecret());
+				hash.Append(":");
+				hash.Append(this.GetCurrencyExponent());
+				hash.Append(":");
+				hash.Append(this.GetAuthorisationCode());
+				hash.Append(":");
+				hash.Append(seed.q());
+				hash.HashMd5();
+				hash.ToHex();
 				buffer.X();
 				buffer.p("m/");
 				buffer.e(seed.q());
 				buffer.e("/");
-				buffer.e(hash.q());
+				buffer.e(hash.GetResult());
 				buffer.e("/y");
 				this.t("UMhash", buffer.q());
 			}
@@ -541,29 +541,29 @@ namespace PaymentGateway {
 				hash = new HashBuilder();
 				responseHash.Trim();
 				tokenizer = new StringTokenizer();
-				tokenizer.t(responseHash.q(), "/");
-				buffer.p(tokenizer.@do());
-				hash.p(base.GetHashSecret());
-				hash.e(":");
-				hash.e(this.GetResponseValue("UMresult"));
-				hash.e(":");
-				hash.e(this.gatewayResponse.hZ());
-				hash.e(":");
-				hash.e(tokenizer.@do());
+				tokenizer.SetSource(responseHash.q(), "/");
+				buffer.p(tokenizer.NextToken());
+				hash.SetValue(base.GetHashSecret());
+				hash.Append(":");
+				hash.Append(this.GetResponseValue("UMresult"));
+				hash.Append(":");
+				hash.Append(this.gatewayResponse.hZ());
+				hash.Append(":");
+				hash.Append(tokenizer.NextToken());
 				condition = !(this.e(buffer.q(), "m") == 0);
 				if (!condition) {
-					hash.hv();
-					hash.hu();
+					hash.HashMd5();
+					hash.ToHex();
 				} else {
 					condition = !(this.e(buffer.q(), "s") == 0);
 					if (!condition) {
-						hash.hf();
-						hash.hu();
+						hash.HashSha1();
+						hash.ToHex();
 					} else {
 						throw new EngineException(519, "Invalid Response hash algorithm returned.");
 					}
 				}
-				condition = this.e(hash.q(), tokenizer.@do()) == 0;
+				condition = this.e(hash.GetResult(), tokenizer.NextToken()) == 0;
 				if (!condition) throw new EngineException(593, "Computed hash does not match the hash value returned in the response.");
 			}
 			return result;
@@ -795,10 +795,10 @@ namespace PaymentGateway {
 		internal int Reset () {
 			this.Session = new BundleList();
 			this.Session.Clear();
-			Header.hv();
-			Body.hv();
-			Footer.hv();
-			Status.hv();
+			Header.GetLength();
+			Body.GetLength();
+			Footer.GetLength();
+			Status.GetLength();
 			return 0;
 		}
 

@@ -106,11 +106,11 @@ namespace PaymentGateway
                          hash = new HashBuilder();
                          CardData.IncludeSentinels = true;
                          CardData.SetTrackData(this.GetFieldValue(index));
-                         hash.p(this.GetFieldValue(index));
-                         hash.hC();
+                         hash.SetValue(this.GetFieldValue(index));
+                         hash.HashSha256();
                          valueWriter.p(request,
                          this.GetFieldName(index),
-                         hash.q());
+                         hash.GetResult());
                          CardData.IncludeSentinels = false;
                     }
                }
@@ -399,10 +399,10 @@ namespace PaymentGateway
           try
           {
                tokenizer = new StringTokenizer();
-               tokenizer.t(gatewayResponse.hj(),
+               tokenizer.SetSource(gatewayResponse.hj(),
                ":");
-               tokenizer.dX();
-               gatewayResponse.hW(tokenizer.@do());
+               tokenizer.CountTokens();
+               gatewayResponse.hW(tokenizer.NextToken());
                if (!gatewayResponse.hC())
                {
                     gatewayResponse.GK(gatewayResponse.hu());
@@ -1077,14 +1077,14 @@ namespace PaymentGateway
                response = new TextBuilder();
                response.p(gatewayResponse.hW());
                tokenizer = new StringTokenizer();
-               tokenizer.t(base.Data.Get(field),
+               tokenizer.SetSource(base.Data.Get(field),
                ",");
                part = new TextBuilder();
                start = 0;
                end = 0;
-               part.p(tokenizer.@do());
+               part.p(tokenizer.NextToken());
                start = part.ToInt();
-               part.p(tokenizer.@do());
+               part.p(tokenizer.NextToken());
                if ((flag = part.IsEqualTo("FS")))
                {
                     end = response.IndexOf('\u001C');
@@ -1212,33 +1212,33 @@ namespace PaymentGateway
           record = new RecordBuffer();
           header = new TextBuilder();
           body = new TextBuilder();
-          record.hI(gatewayResponse.hW());
+          record.Set(gatewayResponse.hW());
           buffer.AppendChar('\r');
           buffer.AppendChar('\n');
-          split = record.GG(buffer.q());
+          split = record.IndexOf(buffer.q());
           if ((flag = split == -1))
           {
                buffer.X();
                buffer.AppendChar('\r');
-               split = record.GG(buffer.q());
+               split = record.IndexOf(buffer.q());
           }
           if ((flag = split == -1))
           {
                buffer.X();
                buffer.AppendChar('\n');
-               split = record.GG(buffer.q());
+               split = record.IndexOf(buffer.q());
           }
           if ((flag = split == -1))
           {
                throw new EngineException(519, "Invalid response received which could not be parsed.");
           }
-          record.hI(gatewayResponse.hW());
-          record.lX(0,
+          record.Set(gatewayResponse.hW());
+          record.Crop(0,
           split);
-          header.p(record.hC());
-          record.hI(gatewayResponse.hW());
-          record.GM(split + 1);
-          body.p(record.hC());
+          header.p(record.GetString());
+          record.Set(gatewayResponse.hW());
+          record.RemoveStart(split + 1);
+          body.p(record.GetString());
           names = new CsvBuilder();
           values = new CsvBuilder();
           this.ExtractQuotedValue(header.q(),

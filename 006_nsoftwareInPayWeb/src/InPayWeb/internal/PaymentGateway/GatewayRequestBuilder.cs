@@ -114,50 +114,50 @@ namespace PaymentGateway
 			request.e("</comment>");
 			request.e("</comments>");
 			hash = new HashBuilder();
-			hash.e(timestamp.q());
-			hash.e(".");
-			hash.e(this.GetFieldValue(0));
-			hash.e(".");
-			hash.e(this.GetFieldValue(40));
-			hash.e(".");
+			hash.Append(timestamp.q());
+			hash.Append(".");
+			hash.Append(this.GetFieldValue(0));
+			hash.Append(".");
+			hash.Append(this.GetFieldValue(40));
+			hash.Append(".");
 			condition = (this.bo() == 5 || this.bo() == 2);
 			if(!condition)
 			{
-				hash.e(this.GetFieldValue(36));
+				hash.Append(this.GetFieldValue(36));
 			}
 
-			hash.e(".");
+			hash.Append(".");
 			condition = (this.bo() == 5 || this.bo() == 2);
 			if(!condition)
 			{
-				hash.e(this.GetFieldValue(37));
+				hash.Append(this.GetFieldValue(37));
 			}
 
-			hash.e(".");
+			hash.Append(".");
 			condition = !((this.bo() != 3) && (this.bo() != 5)) || (this.bo() == 2);
 			if(!condition)
 			{
-				hash.e(this.GetFieldValue(4));
+				hash.Append(this.GetFieldValue(4));
 			}
 
-			hash.hf();
-			hash.hu();
-			hash.t();
-			hash.e(".");
-			hash.e(this.GetFieldValue(1));
-			hash.hf();
-			hash.hu();
-			hash.t();
-			valueWriter.p(request, "sha1hash", hash.q());
+			hash.HashSha1();
+			hash.ToHex();
+			hash.ToBase64();
+			hash.Append(".");
+			hash.Append(this.GetFieldValue(1));
+			hash.HashSha1();
+			hash.ToHex();
+			hash.ToBase64();
+			valueWriter.p(request, "sha1hash", hash.GetResult());
 			condition = !(this.bo() == 3);
 			if(!condition)
 			{
-				hash.X();
-				hash.e(this.ns());
-				hash.hf();
-				hash.hu();
-				hash.t();
-				valueWriter.p(request, "refundhash", hash.q());
+				hash.Clear();
+				hash.Append(this.ns());
+				hash.HashSha1();
+				hash.ToHex();
+				hash.ToBase64();
+				valueWriter.p(request, "refundhash", hash.GetResult());
 			}
 
 			request.e("</request>");

@@ -1242,10 +1242,10 @@ namespace PaymentGateway {
 			if(this.dt(CardData.GetTrackData()) > 0) {
 				savedTrack.p(CardData.GetTrackData());
 				HashBuilder hash = new HashBuilder();
-				hash.p(CardData.GetTrackData());
-				hash.hu();
+				hash.SetValue(CardData.GetTrackData());
+				hash.ToHex();
 				
-				this.t(this.GetFieldName(9), hash.q());
+				this.t(this.GetFieldName(9), hash.GetResult());
 				CardData.SetTrackData("");
 			}
 			

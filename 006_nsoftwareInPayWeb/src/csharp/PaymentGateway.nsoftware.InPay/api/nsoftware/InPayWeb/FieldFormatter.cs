@@ -132,18 +132,18 @@ namespace PaymentGateway
             {
                 for (int index = length; index < width; index++)
                 {
-                    buffer.GK(padChar);
+                    buffer.AppendChar(padChar);
                 }
             }
             for (int index = 0; index < width && index < length; index++)
             {
-                buffer.GK(value[index]);
+                buffer.AppendChar(value[index]);
             }
             if (padType == 1)
             {
                 for (int index = length; index < width; index++)
                 {
-                    buffer.GK(padChar);
+                    buffer.AppendChar(padChar);
                 }
             }
             return 0;
@@ -471,10 +471,10 @@ namespace PaymentGateway
         {
             int result = 0;
             PayloadEncoder encoder = new PayloadEncoder(null, new object());
-            encoder.dG(text.GetBytes());
-            encoder.dn(3);
-            encoder.MR();
-            text.Set(encoder.Mj());
+            encoder.SetInput(text.GetBytes());
+            encoder.SetMode(3);
+            encoder.ConvertInput();
+            text.Set(encoder.GetOutput());
             return result;
         }
 

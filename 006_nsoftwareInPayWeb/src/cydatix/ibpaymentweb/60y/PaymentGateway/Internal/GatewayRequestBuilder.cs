@@ -805,17 +805,17 @@ namespace PaymentGateway
 			for (int i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				encoder.hR(pair.dW());
-				encoder.hR("=");
-				encoder.hR(pair.@do());
+				encoder.Append(pair.dW());
+				encoder.Append("=");
+				encoder.Append(pair.@do());
 				if (i < this.dX() - 1)
 				{
-					encoder.hR("&");
+					encoder.Append("&");
 				}
 			}
 			this.dZ(0);
 
-			this.hG(encoder.hu());
+			this.hG(encoder.GetBytes());
 
 			this.SendWithRetry();
 			this.SendLevelThreeRequest(gatewayResponse.hW());
