@@ -267,7 +267,7 @@ namespace PaymentGateway
         {
             if (lineItems == null) lineItems = new BundleList();
             TextBuilder key = new TextBuilder();
-            key.p(name);
+            key.Set(name);
             int colon = key.IndexOf(":");
             if (colon >= 0)
             {
@@ -326,7 +326,7 @@ namespace PaymentGateway
                 output.e("<SpecialFields>");
                 for (int i = 0; i < this.specialFieldNames.Count(); i++)
                 {
-                    tag.p("_");
+                    tag.Set("_");
                     tag.e(this.specialFieldNames.Get(i));
                     validator.AppendElement(output, tag.q(), this.specialFieldValues.Get(i));
                 }
@@ -381,11 +381,11 @@ namespace PaymentGateway
                 int fieldCount = reader.ChildCount();
                 for (int i = 1; i <= fieldCount; i++)
                 {
-                    path.p("/Level3Aggregate/SpecialFields/[");
+                    path.Set("/Level3Aggregate/SpecialFields/[");
                     path.AppendNumber(i);
                     path.e("]");
                     reader.SelectPath(path.q());
-                    name.p(reader.ElementName());
+                    name.Set(reader.ElementName());
                     if (name.StartsWith("_")) name.RemoveStart(1);
                     this.specialFieldNames.dp(name.q());
                     this.specialFieldValues.dp(reader.GetText());
@@ -397,7 +397,7 @@ namespace PaymentGateway
 
         private string ReadItemField(XmlDocument reader, PropertyReader properties, TextBuilder path, int index, string field)
         {
-            path.p("/Level3Aggregate/LineItem[");
+            path.Set("/Level3Aggregate/LineItem[");
             path.AppendNumber(index + 1);
             path.e("]/");
             path.e(field);
@@ -411,7 +411,7 @@ namespace PaymentGateway
             for (int i = 0; i < this.specialFieldNames.Count(); i++)
             {
                 TextBuilder field = new TextBuilder();
-                field.p(this.specialFieldNames.Get(i));
+                field.Set(this.specialFieldNames.Get(i));
                 if (index < 0)
                 {
                     if (field.IndexOf(":") < 0)
@@ -425,7 +425,7 @@ namespace PaymentGateway
                     field.Crop(0, field.IndexOf(":"));
                     if (this.de(field.q()) == index)
                     {
-                        field.p(this.specialFieldNames.Get(i));
+                        field.Set(this.specialFieldNames.Get(i));
                         field.RemoveStart(field.IndexOf(":") + 1);
                         names.dp(field.q());
                         values.dp(this.specialFieldValues.Get(i));

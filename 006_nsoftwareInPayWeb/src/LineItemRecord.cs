@@ -45,22 +45,22 @@ namespace PaymentGateway
 
         public int SetCode(string value)
         {
-            return this.code.p(value);
+            return this.code.Set(value);
         }
 
         public int SetName(string value)
         {
-            return this.name.p(value);
+            return this.name.Set(value);
         }
 
         public int SetAmount(string value)
         {
-            return this.amount.p(value);
+            return this.amount.Set(value);
         }
 
         public int SetRate(string value)
         {
-            return this.rate.p(value);
+            return this.rate.Set(value);
         }
 
         public string GetCode()

@@ -20,7 +20,7 @@ namespace PaymentGateway {
         
         public int WriteProperty(XmlDocument document, string name, TextBuilder output) {
             document.SelectPath(name);
-            return output.p(document.GetText());
+            return output.Set(document.GetText());
         }
         
         public int ParseInt(string text) {

@@ -15,8 +15,8 @@ namespace PaymentGateway
             var request = new TextBuilder();
             var paymentNamespace = new TextBuilder();
             var commonNamespace = new TextBuilder();
-            paymentNamespace.p("http://payment.services.adyen.com");
-            commonNamespace.p("http://common.services.adyen.com");
+            paymentNamespace.Set("http://payment.services.adyen.com");
+            commonNamespace.Set("http://common.services.adyen.com");
 
             request.e("<?xml version=\"1.0\"?>\r\n");
             request.e("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" \r\n");
@@ -75,12 +75,12 @@ namespace PaymentGateway
                             houseNumber = ((LicenseChecker)this).de(GetFieldValue(16));
                             street = new TextBuilder();
                             houseNumberText = new TextBuilder();
-                            houseNumberText.p(GetFieldValue(16));
+                            houseNumberText.Set(GetFieldValue(16));
                             spaceIndex = houseNumberText.IndexOf(' ');
                             skip = spaceIndex == -1;
                             if (!skip)
                             {
-                                street.p(GetFieldValue(16));
+                                street.Set(GetFieldValue(16));
                                 street.RemoveStart(spaceIndex + 1);
                             }
                             skip = !(houseNumber == 0);
@@ -201,13 +201,13 @@ namespace PaymentGateway
                     var path = new TextBuilder();
                     var key = new TextBuilder();
                     var value = new TextBuilder();
-                    path.p("/Envelope/Body/[1]/[1]/additionalData/[");
+                    path.Set("/Envelope/Body/[1]/[1]/additionalData/[");
                     path.AppendNumber(index);
                     path.e("]/key");
                     reader.SelectPath(path.q());
-                    key.p(reader.GetText());
+                    key.Set(reader.GetText());
                     reader.SelectPath("../value");
-                    value.p(reader.GetText());
+                    value.Set(reader.GetText());
                     skip = !key.EqualsIgnoreCase("avsResult");
                     if (!skip) gatewayResponse.hR(value.q());
                     else
@@ -299,7 +299,7 @@ namespace PaymentGateway
                 if (!skip)
                 {
                     text = new TextBuilder();
-                    text.p(requestValues.Get(index));
+                    text.Set(requestValues.Get(index));
                     delimiter = text.CharAt(0);
                 }
             }
@@ -444,7 +444,7 @@ namespace PaymentGateway
                 reader.SetBuildDom(true);
                 reader.de(gatewayResponse.hW());
                 reader.SelectPath("/createCustomerProfileTransactionResponse/directResponse");
-                details.p(reader.GetText());
+                details.Set(reader.GetText());
                 ExecuteWithDelimiter(details.q(), ',', true);
             }
             catch (EngineException ex)
@@ -486,7 +486,7 @@ namespace PaymentGateway
                         check = dt(GetLevel3FieldValue(itemIndex, fieldIndex)) <= 0;
                         if (!check)
                         {
-                            fieldName.p(GetLevel3FieldName(fieldIndex));
+                            fieldName.Set(GetLevel3FieldName(fieldIndex));
                             fieldName.AppendNumber(itemIndex + 1);
                             t(fieldName.q(), GetLevel3FieldValue(itemIndex, fieldIndex));
                         }
@@ -531,7 +531,7 @@ namespace PaymentGateway
         {
             const int result = 0;
             var paymentType = new TextBuilder();
-            paymentType.p(base.FindRequestValue("PAYMENT_TYPE"));
+            paymentType.Set(base.FindRequestValue("PAYMENT_TYPE"));
             bool skip = dt(GetFieldValue(12)) <= 0 && !(dt(GetFieldValue(11)) > 0);
             if (!skip)
             {
@@ -636,9 +636,9 @@ namespace PaymentGateway
             request.e("    <OrderFormDoc>\n");
 
             var mode = new TextBuilder();
-            mode.p(GetFieldValue(44));
+            mode.Set(GetFieldValue(44));
             bool skip = dt(base.FindRequestValue("Mode")) <= 0;
-            if (!skip) mode.p(base.FindRequestValue("Mode"));
+            if (!skip) mode.Set(base.FindRequestValue("Mode"));
             AppendTypedElement(request, GetFieldName(44), mode.q(), "String");
 
             skip = bo() != 2 && bo() != 5 && !(bo() == 3);
@@ -674,7 +674,7 @@ namespace PaymentGateway
                 if (!skip)
                 {
                     var startDate = new TextBuilder();
-                    startDate.p(Gn());
+                    startDate.Set(Gn());
                     startDate.e("/");
                     startDate.e(Gs());
 
@@ -860,7 +860,7 @@ namespace PaymentGateway
 
             element = new TextBuilder();
 
-            element.p("<");
+            element.Set("<");
 
             element.e(name);
             element.e(" DataType=\"");

@@ -20,7 +20,7 @@ namespace PaymentGateway {
 
 		/// <summary>Writes the date read last in the given pattern.</summary>
 		public int lo(TextBuilder output, string pattern) {
-			return output.p(value.ToString(ToNet(pattern), CultureInfo.InvariantCulture));
+			return output.Set(value.ToString(ToNet(pattern), CultureInfo.InvariantCulture));
 		}
 	}
 }

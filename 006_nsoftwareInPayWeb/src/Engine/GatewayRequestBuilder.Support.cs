@@ -18,7 +18,7 @@ namespace PaymentGateway {
 		public int SetTransactionId(string value) { return SetUserId(value ?? ""); }
 		public int GetLength(string value) { return dt(value); }
 		/// <summary>The authorization code of a forced sale (request field 41).</summary>
-		public int he(string value) { return Description.p(value); }
+		public int he(string value) { return Description.Set(value); }
 		public int hW(string value) { return SetTransactionId(value); }
 		public int TextLength(string value) { return dt(value); }
 		public int CompareText(string left, string right) { return e(left, right); }

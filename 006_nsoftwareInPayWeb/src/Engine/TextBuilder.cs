@@ -1,5 +1,5 @@
 // The engine's growable text buffer, written from its callers. The engine calls it under two naming layers: short
-// names (e, p, q, X) and readable ones (Append, Set, GetText, Clear, Length, ...); both map to the same buffer.
+// names (e, q, X) and readable ones (Append, Set, GetText, Clear, Length, ...); both map to the same buffer.
 using System;
 using System.Text;
 
@@ -17,12 +17,11 @@ namespace PaymentGateway {
 		public override string ToString() { return text.ToString(); }
 
 		// set / get / clear / length
-		public int p(string value) { text.Length = 0; text.Append(value); return 0; }
-		public int Set(string value) { return p(value); }
-		public int SetValue(string value) { return p(value); }
-		public int SetText(string value) { return p(value); }
+		public int Set(string value) { text.Length = 0; text.Append(value); return 0; }
+		public int SetValue(string value) { return Set(value); }
+		public int SetText(string value) { return Set(value); }
 		/// <summary>Sets the text from bytes (ISO-8859-1, one character per byte).</summary>
-		public int SetBytes(byte[] value) { return p(Encoding.GetEncoding("ISO-8859-1").GetString(value ?? new byte[0])); }
+		public int SetBytes(byte[] value) { return Set(Encoding.GetEncoding("ISO-8859-1").GetString(value ?? new byte[0])); }
 		public string q() { return text.ToString(); }
 		public string GetText() { return q(); }
 		public string ToText() { return q(); }
@@ -66,14 +65,14 @@ namespace PaymentGateway {
 		public int RemoveStart(int count) { text.Remove(0, Math.Min(count, text.Length)); return 0; }
 		public string Slice(int start, int end) { return text.ToString(start, Math.Min(end, text.Length) - start); }
 		/// <summary>Crops the text to [start, end) and returns it.</summary>
-		public string Crop(int start, int end) { p(Slice(start, end)); return q(); }
+		public string Crop(int start, int end) { Set(Slice(start, end)); return q(); }
 		public string SliceFrom(int start) { return text.ToString(start, text.Length - start); }
 		public string SubstringFrom(int start) { return SliceFrom(start); }
-		public int Trim() { p(text.ToString().Trim()); return 0; }
+		public int Trim() { Set(text.ToString().Trim()); return 0; }
 		/// <summary>Lower-cases the text.</summary>
-		public int ToLower() { p(text.ToString().ToLowerInvariant()); return 0; }
+		public int ToLower() { Set(text.ToString().ToLowerInvariant()); return 0; }
 		/// <summary>Upper-cases the text.</summary>
-		public int ToUpper() { p(text.ToString().ToUpperInvariant()); return 0; }
+		public int ToUpper() { Set(text.ToString().ToUpperInvariant()); return 0; }
 		public int RemoveLeading(int count) { return RemoveStart(count); }
 		public int RemoveUpTo(int count) { return RemoveStart(count); }
 		public int CutBefore(int count) { return RemoveStart(count); }
@@ -82,10 +81,10 @@ namespace PaymentGateway {
 		/// <summary>Number of lines of the text (0 when empty).</summary>
 		public int LineCount() { return text.Length == 0 ? 0 : text.ToString().TrimEnd('\r', '\n').Split('\n').Length; }
 		/// <summary>Trims and lower-cases the text (for comparing hashes and codes).</summary>
-		public int NormalizeText() { p(text.ToString().Trim().ToLowerInvariant()); return 0; }
+		public int NormalizeText() { Set(text.ToString().Trim().ToLowerInvariant()); return 0; }
 		/// <summary>Appends a value URL-encoded (form encoding).</summary>
 		public int AppendUrlEncoded(string value) { text.Append(System.Web.HttpUtility.UrlEncode(value ?? "")); return 0; }
-		public int CopyFrom(TextBuilder other) { return p(other.q()); }
+		public int CopyFrom(TextBuilder other) { return Set(other.q()); }
 		/// <summary>Removes every occurrence of a character.</summary>
 		public int RemoveAll(char value) { text.Replace(value.ToString(), ""); return 0; }
 

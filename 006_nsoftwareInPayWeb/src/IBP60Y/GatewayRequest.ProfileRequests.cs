@@ -99,7 +99,7 @@ namespace PaymentGateway
 				try
 				{
 					TextBuilder expiration = new TextBuilder();
-					expiration.p(this.GetResponseValue("/interface_driver/trans_catalog/transaction/outputs/expdate_decrypt"));
+					expiration.Set(this.GetResponseValue("/interface_driver/trans_catalog/transaction/outputs/expdate_decrypt"));
 					this.OnFieldParsed(30, expiration.SliceFrom(3));
 					expiration.Crop(0, 2);
 					this.OnFieldParsed(29, expiration.q());
@@ -252,7 +252,7 @@ namespace PaymentGateway
 			else
 			{
 				TextBuilder expiration = new TextBuilder();
-				expiration.p(this.GetResponseValue("/Response/ProfileResp/CCExpireDate"));
+				expiration.Set(this.GetResponseValue("/Response/ProfileResp/CCExpireDate"));
 				if (!(expiration.Length() == 4))
 				{
 				}
@@ -271,7 +271,7 @@ namespace PaymentGateway
 			TextBuilder headers = new TextBuilder();
 			TextBuilder buffer = new TextBuilder();
 			this.hn("text/namevalue");
-			headers.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: CLIENT_CERTIFICATION_ID\n");
+			headers.Set("X-VPS-VIT-CLIENT-CERTIFICATION-ID: CLIENT_CERTIFICATION_ID\n");
 			headers.e("X-VPS-CLIENT-TIMEOUT: ");
 			headers.AppendNumber(((ITimeoutSettings)this).lv());
 			headers.e("\n");
@@ -295,7 +295,7 @@ namespace PaymentGateway
 			if (!flag)
 			{
 				buffer.X();
-				buffer.p("SWIPE[");
+				buffer.Set("SWIPE[");
 				buffer.AppendNumber(this.dt(cardData.GetTrackData()));
 				buffer.e("]");
 				this.t(buffer.q(), cardData.GetTrackData());
@@ -324,7 +324,7 @@ namespace PaymentGateway
 			this.SubmitRequest();
 			this.AppendValue(response.he());
 			buffer.X();
-			buffer.p(response.hv());
+			buffer.Set(response.hv());
 			buffer.e(this.GetResponseValue("AVSZIP"));
 			response.hy(buffer.q());
 			flag = !(this.TransactionType() == 3);
@@ -430,8 +430,8 @@ namespace PaymentGateway
 				{
 					case 0:
 					{
-						methodName.p("CreateCustomer");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/CreateCustomer");
+						methodName.Set("CreateCustomer");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/CreateCustomer");
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<createCustomerParams>\r\n");
 						this.WriteCustomerElement(envelope);
@@ -442,8 +442,8 @@ namespace PaymentGateway
 
 					case 1:
 					{
-						methodName.p("UpdateCustomer");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/UpdateCustomer");
+						methodName.Set("UpdateCustomer");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/UpdateCustomer");
 						customer.SetId(this.GetFieldValue(60));
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<updateCustomerParams>\r\n");
@@ -455,8 +455,8 @@ namespace PaymentGateway
 
 					case 2:
 					{
-						methodName.p("DeleteCustomer");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/DeleteCustomer");
+						methodName.Set("DeleteCustomer");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/DeleteCustomer");
 						customer.SetId(this.GetFieldValue(60));
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<deleteCustomerParams>\r\n");
@@ -468,8 +468,8 @@ namespace PaymentGateway
 					default:
 					case 3:
 					{
-						methodName.p("GetCustomer");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/GetCustomer");
+						methodName.Set("GetCustomer");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/GetCustomer");
 						customer.SetId(this.GetFieldValue(60));
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<getCustomerParams>\r\n");
@@ -485,8 +485,8 @@ namespace PaymentGateway
 				{
 					case 0:
 					{
-						methodName.p("AddStoredCreditCard");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/AddStoredCreditCard");
+						methodName.Set("AddStoredCreditCard");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/AddStoredCreditCard");
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<addStoredCardParams>\r\n");
 						this.WriteCreditCardElement(envelope);
@@ -497,8 +497,8 @@ namespace PaymentGateway
 
 					case 1:
 					{
-						methodName.p("UpdateStoredCreditCard");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/UpdateStoredCreditCard");
+						methodName.Set("UpdateStoredCreditCard");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/UpdateStoredCreditCard");
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<updateStoredCardParams>\r\n");
 						this.WriteCreditCardElement(envelope);
@@ -509,8 +509,8 @@ namespace PaymentGateway
 
 					case 2:
 					{
-						methodName.p("DeleteStoredCreditCard");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/DeleteStoredCreditCard");
+						methodName.Set("DeleteStoredCreditCard");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/DeleteStoredCreditCard");
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<deleteStoredCardParams>\r\n");
 						this.WriteCustomerIdentifier(envelope);
@@ -522,8 +522,8 @@ namespace PaymentGateway
 					default:
 					case 3:
 					{
-						methodName.p("GetStoredCreditCard");
-						soapAction.p("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/GetStoredCreditCard");
+						methodName.Set("GetStoredCreditCard");
+						soapAction.Set("http://3DSI.org/WebServices/CreditCardManagement/ICreditCardManagement/GetStoredCreditCard");
 						this.WriteClientCredentials(envelope, methodName.q());
 						envelope.e("<getStoredCreditCardParams>\r\n");
 						this.WriteCustomerIdentifier(envelope);
@@ -542,7 +542,7 @@ namespace PaymentGateway
 			envelope.e(">\r\n");
 			envelope.e("</soap:Body>\r\n");
 			envelope.e("</soap:Envelope>\r\n");
-			headers.p("SoapAction: \"");
+			headers.Set("SoapAction: \"");
 			headers.e(soapAction.q());
 			headers.e("\"");
 			this.hf(headers.q());
@@ -631,7 +631,7 @@ namespace PaymentGateway
 			int result = 0;
 			TextBuilder address = new TextBuilder();
 			TextBuilder ns = new TextBuilder();
-			ns.p("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
+			ns.Set("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
 			builder.e("<Customer xmlns=\"http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Parameters.CreditCardManagement\">");
 			address.X();
 			XmlFieldWriter.p(address, this.GetConfigValue(27), this.GetFieldValue(27));
@@ -666,7 +666,7 @@ namespace PaymentGateway
 			int result = 0;
 			TextBuilder section = new TextBuilder();
 			TextBuilder ns = new TextBuilder();
-			ns.p("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
+			ns.Set("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
 			builder.e("<CreditCard xmlns=\"http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Parameters.CreditCardManagement\">");
 			section.X();
 			XmlFieldWriter.p(section, this.GetConfigValue(27), this.GetFieldValue(27));
@@ -713,7 +713,7 @@ namespace PaymentGateway
 			int result = 0;
 			TextBuilder location = new TextBuilder();
 			TextBuilder ns = new TextBuilder();
-			ns.p("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
+			ns.Set("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
 			location.X();
 			this.WriteXmlElement(location, "LocationCode", this.AuthCode(), ns.q());
 			this.WriteXmlElement(location, "MerchantCode", this.MerchantCode(), ns.q());
@@ -725,7 +725,7 @@ namespace PaymentGateway
 			int result = 0;
 			TextBuilder identifier = new TextBuilder();
 			TextBuilder ns = new TextBuilder();
-			ns.p("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
+			ns.Set("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions");
 			identifier.X();
 			this.WriteXmlElement(identifier, "CustomerCode", this.GetFieldValue(24), ns.q());
 			this.WriteXmlElement(identifier, "LocationCode", this.AuthCode(), ns.q());
@@ -738,22 +738,22 @@ namespace PaymentGateway
 			int result = 0;
 			TextBuilder path = new TextBuilder();
 			shippingAddress.Reset();
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/AddressLine1");
 			shippingAddress.hy(this.TryGetResponseValue(path.q()));
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/AddressLine2");
 			shippingAddress.hR(this.TryGetResponseValue(path.q()));
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/City");
 			shippingAddress.hp(this.TryGetResponseValue(path.q()));
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/PostalCode");
 			shippingAddress.hI(this.TryGetResponseValue(path.q()));
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/CountryCode");
 			shippingAddress.hj(this.TryGetResponseValue(path.q()));
-			path.p(basePath);
+			path.Set(basePath);
 			path.e("ShippingAddress/StateProvinceCode");
 			shippingAddress.hZ(this.TryGetResponseValue(path.q()));
 			return result;

@@ -69,7 +69,7 @@ namespace PaymentGateway
 				valueWriter.p(sb, this.GetFieldName(2), this.FormatExpirationDate(2));
 				valueWriter.p(sb, this.GetFieldName(5), GetFieldValue(5));
 				valueWriter.p(sb, "IssueNumber", GG());
-				temp2.p(Gn());
+				temp2.Set(Gn());
 				temp2.e(Gs());
 				valueWriter.p(sb, "DateStart", temp2.q());
 				sb.e("</CardDetails>");
@@ -100,7 +100,7 @@ namespace PaymentGateway
 				sb.e("</AuthorizeRequest>");
 			}
 			
-			temp2.p(base.GetNameOnCard());
+			temp2.Set(base.GetNameOnCard());
 			if (temp2.EndsWith("PGServiceXML") || temp2.EndsWith("PGServiceXML/"))
 			{
 				if (!temp2.EndsWith("/"))
@@ -128,7 +128,7 @@ namespace PaymentGateway
 				hasher.HashSha1();
 				hasher.HashSha256();
 				TextBuilder temp = new TextBuilder();
-				temp.p(GetResponseValue("/AuthorizeResponse/Signature"));
+				temp.Set(GetResponseValue("/AuthorizeResponse/Signature"));
 				if (temp.Length() > 0 && temp.IsEqualTo(hasher.GetResult()) == false)
 					throw new EngineException(593, "Invalid Signature value returned from the server.");
 			}
@@ -149,7 +149,7 @@ namespace PaymentGateway
 
 			if (dt(GetGatewayCode()) > 0 && Description.StartsWith("NEW") == false)
 			{
-				temp2.p("NEW");
+				temp2.Set("NEW");
 				temp2.e(GetGatewayCode());
 				he(temp2.q());
 			}
@@ -294,7 +294,7 @@ namespace PaymentGateway
 	    	hG(temp1.GetBytes());
 	        TextBuilder buf = new TextBuilder();
 			int p = 0, c = 0;
-			buf.p(base.GetNameOnCard());
+			buf.Set(base.GetNameOnCard());
      		p = buf.IndexOf("://");
     	  	p = p < 0 ? 0 : p + 3;
         	c = buf.LastIndexOf(":");
@@ -306,7 +306,7 @@ namespace PaymentGateway
 	        else
 	        {
 	        	temp2.X();
-	        	temp2.p(buf.q());
+	        	temp2.Set(buf.q());
 	        	temp2.RemoveStart(c + 1);
 	        	u = temp2.ToInt();
 	        	
@@ -331,9 +331,9 @@ namespace PaymentGateway
 	        
 	        TextBuilder temp = new TextBuilder();
 	        temp2.X();
-	        temp2.p(base.GetEncodedResponse());
+	        temp2.Set(base.GetEncodedResponse());
 	        temp2.Trim();
-	        temp.p("<root>");
+	        temp.Set("<root>");
 	        temp.e(temp2.q());
 	        temp.e("</root>");
 	        gatewayResponse.hI(temp.q());
@@ -343,7 +343,7 @@ namespace PaymentGateway
 	        UpdateResponseStatus();
 	        if (dt(gatewayResponse.he()) >= 4)
 	        {
-				temp2.p(gatewayResponse.he());
+				temp2.Set(gatewayResponse.he());
 				temp2.Crop(3, 4);
 				gatewayResponse.hj(temp2.q());
 			}
@@ -558,13 +558,13 @@ namespace PaymentGateway
 			timestamp.e(":");
 			timestamp.e(dtpair.Get(5));
 			timestamp.e("Z");
-			temp.p(base.GetNameOnCard());
+			temp.Set(base.GetNameOnCard());
 
 			if (temp.IndexOf(".com") > 0)
 			{
 				temp.RemoveStart(temp.IndexOf(".com") + 4);
 			}
-			doc.p("POST\n");
+			doc.Set("POST\n");
 			doc.e("application/xml");
 			doc.e("\n");
 			doc.e(hasher.GetResult());
@@ -577,7 +577,7 @@ namespace PaymentGateway
 			byte[] dc = ByteArrayCopier.ToLatin1Bytes(doc.q());
 			try
 			{
-				qs.p(ByteArrayCopier.ToLatin1String(ByteArrayCopier.ToBase64Bytes(Hmac.Compute(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), Hmac.PrepareKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
+				qs.Set(ByteArrayCopier.ToLatin1String(ByteArrayCopier.ToBase64Bytes(Hmac.Compute(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), Hmac.PrepareKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), hs), dc))));
 			}
 			catch (Exception)
 			{
@@ -585,14 +585,14 @@ namespace PaymentGateway
 			}
 
 			temp.X();
-			temp.p("GGE4_API ");
+			temp.Set("GGE4_API ");
 			temp.e(nh());
 			temp.e(":");
 			temp.e(qs.q());
 			hX(temp.q());
 			
 			temp.X();
-			temp.p("x-gge4-date: ");
+			temp.Set("x-gge4-date: ");
 			temp.e(timestamp.q());
 			temp.e("\r\n");
 			temp.e("x-gge4-content-sha1: ");

@@ -13,7 +13,7 @@ namespace PaymentGateway
 				case 0:
 					break;
 				case 18:
-					this.Header.p("https://www.eclinxplus.com/secure/external/Transact.asp");
+					this.Header.Set("https://www.eclinxplus.com/secure/external/Transact.asp");
 					this.Buffer.dp("MerchId");
 					this.Buffer.dp("Pwd");
 					this.Buffer.dp("ExpireMM");
@@ -115,7 +115,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 86:
-					this.Header.p("https://secure.5thdl.com/Payments/Services_api.aspx");
+					this.Header.Set("https://secure.5thdl.com/Payments/Services_api.aspx");
 					this.Buffer.dp("mkey");
 					this.Buffer.dp("NULL");
 					this.Buffer.dp("cardexp");
@@ -217,7 +217,7 @@ namespace PaymentGateway
 					this.Labels.dp("USD");
 					break;
 				case 78:
-					this.Header.p("https://api.achfederal.com/webservice/v2/gateway.asmx");
+					this.Header.Set("https://api.achfederal.com/webservice/v2/gateway.asmx");
 					this.Buffer.dp("nachaid");
 					this.Buffer.dp("token");
 					this.Buffer.dp("creditCardExpiration");
@@ -317,7 +317,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 68:
-					this.Header.p("https://pal-live.adyen.com/pal/servlet/soap/Payment");
+					this.Header.Set("https://pal-live.adyen.com/pal/servlet/soap/Payment");
 					this.Buffer.dp("FILLER");
 					this.Buffer.dp("FILLER");
 					this.Buffer.dp("expiryMonth");
@@ -423,24 +423,24 @@ namespace PaymentGateway
 				case 12:
 					skip = !(processor == 12);
 					if (!skip)
-						this.Header.p("https://secure.quickcommerce.net/gateway/transact.dll");
+						this.Header.Set("https://secure.quickcommerce.net/gateway/transact.dll");
 					else
 					{
 						skip = !(processor == 10);
 						if (!skip)
-							this.Header.p("https://secure.merchantcommerce.net/gateway/transact.dll");
+							this.Header.Set("https://secure.merchantcommerce.net/gateway/transact.dll");
 						else
 						{
 							skip = !(processor == 11);
 							if (!skip)
-								this.Header.p("https://secure.rtware.net/gateway/transact.dll");
+								this.Header.Set("https://secure.rtware.net/gateway/transact.dll");
 							else
 							{
 								skip = !cardPresent;
 								if (!skip)
-									this.Header.p("https://cardpresent.authorize.net/gateway/transact.dll");
+									this.Header.Set("https://cardpresent.authorize.net/gateway/transact.dll");
 								else
-									this.Header.p("https://secure.authorize.net/gateway/transact.dll");
+									this.Header.Set("https://secure.authorize.net/gateway/transact.dll");
 							}
 						}
 					}
@@ -588,7 +588,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 85:
-					this.Header.p("https://api.authorize.net/xml/v1/request.api");
+					this.Header.Set("https://api.authorize.net/xml/v1/request.api");
 					this.Buffer.dp("name");
 					this.Buffer.dp("transactionKey");
 					this.Buffer.dp("NULL");
@@ -690,9 +690,9 @@ namespace PaymentGateway
 				case 66:
 					skip = !(processor == 66);
 					if (!skip)
-						this.Header.p("https://www.secure-epayments.apixml.hsbc.com");
+						this.Header.Set("https://www.secure-epayments.apixml.hsbc.com");
 					else
-						this.Header.p("https://xmlic.payfuse.com:443");
+						this.Header.Set("https://xmlic.payfuse.com:443");
 					this.Buffer.dp("Name");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("Expires");
@@ -811,7 +811,7 @@ namespace PaymentGateway
 				case 33:
 				case 34:
 				case 41:
-					this.Header.p("secure.linkpt.net:1129");
+					this.Header.Set("secure.linkpt.net:1129");
 					this.Buffer.dp("configfile");
 					this.Buffer.dp("NULL");
 					this.Buffer.dp("cardexpmonth");
@@ -917,7 +917,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 90:
-					this.Header.p("https://api.thepayplace.com/epay/epaywebservice.asmx");
+					this.Header.Set("https://api.thepayplace.com/epay/epaywebservice.asmx");
 					this.Buffer.dp("ApplicationID");
 					this.Buffer.dp("SecurityKey");
 					this.Buffer.dp("ExpirationDate");
@@ -1035,7 +1035,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 79:
-					this.Header.p("https://epage.payandshop.com/epage-remote.cgi");
+					this.Header.Set("https://epage.payandshop.com/epage-remote.cgi");
 					this.Buffer.dp("merchantid");
 					this.Buffer.dp("FILLER");
 					this.Buffer.dp("expdate");
@@ -1148,7 +1148,7 @@ namespace PaymentGateway
 					this.Labels.dp("USD");
 					break;
 				case 39:
-					this.Header.p("https://secure.goemerchant.com/secure/gateway/xmlgateway.aspx");
+					this.Header.Set("https://secure.goemerchant.com/secure/gateway/xmlgateway.aspx");
 					this.Buffer.dp("merchant");
 					this.Buffer.dp("password");
 					this.Buffer.dp("card_exp");
@@ -1257,7 +1257,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 73:
-					this.Header.p("https://secure.gotobilling.com/os/system/gateway/transact.php");
+					this.Header.Set("https://secure.gotobilling.com/os/system/gateway/transact.php");
 					this.Buffer.dp("merchant_id");
 					this.Buffer.dp("merchant_pin");
 					this.Buffer.dp("x_cc_exp");
@@ -1369,7 +1369,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 62:
-					this.Header.p("https://posgateway.secureexchange.net/Hps.Exchange.PosGateway/PosGatewayService.asmx");
+					this.Header.Set("https://posgateway.secureexchange.net/Hps.Exchange.PosGateway/PosGatewayService.asmx");
 					this.Buffer.dp("UserName");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("ExpMonth");
@@ -1473,7 +1473,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 63:
-					this.Header.p("https://payments.litle.com/vap/communicator/online");
+					this.Header.Set("https://payments.litle.com/vap/communicator/online");
 					this.Buffer.dp("user");
 					this.Buffer.dp("password");
 					this.Buffer.dp("expDate");
@@ -1594,7 +1594,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 14:
-					this.Header.p("https://transactions.innovativegateway.com/servlet/com.gateway.aai.Aai");
+					this.Header.Set("https://transactions.innovativegateway.com/servlet/com.gateway.aai.Aai");
 					this.Buffer.dp("username");
 					this.Buffer.dp("pw");
 					this.Buffer.dp("month");
@@ -1713,7 +1713,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 64:
-					this.Header.p("https://secure.braintreepaymentgateway.com/api/transact.php");
+					this.Header.Set("https://secure.braintreepaymentgateway.com/api/transact.php");
 					this.Buffer.dp("username");
 					this.Buffer.dp("password");
 					this.Buffer.dp("ccexp");
@@ -1812,7 +1812,7 @@ namespace PaymentGateway
 					break;
 				case 13:
 				case 80:
-					this.Header.p("https://api.globalgatewaye4.firstdata.com/transaction/v12");
+					this.Header.Set("https://api.globalgatewaye4.firstdata.com/transaction/v12");
 					this.Buffer.dp("ExactID");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("Expiry_Date");
@@ -1928,9 +1928,9 @@ namespace PaymentGateway
 				case 87:
 					skip = !(processor == 87);
 					if (!skip)
-						this.Header.p("https://trans.worldpay.us/cgi-bin/ProcessXML.cgi");
+						this.Header.Set("https://trans.worldpay.us/cgi-bin/ProcessXML.cgi");
 					else
-						this.Header.p("https://trans.merchantpartners.com/cgi-bin/ProcessXML.cgi");
+						this.Header.Set("https://trans.merchantpartners.com/cgi-bin/ProcessXML.cgi");
 					this.Buffer.dp("acctid");
 					this.Buffer.dp("merchantpin");
 					this.Buffer.dp("expmon");
@@ -2028,7 +2028,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 76:
-					this.Header.p("https://ssl.e-pago.com.mx");
+					this.Header.Set("https://ssl.e-pago.com.mx");
 					this.Buffer.dp("user");
 					this.Buffer.dp("pwd");
 					this.Buffer.dp("expmonth");
@@ -2125,7 +2125,7 @@ namespace PaymentGateway
 					this.Labels.dp("MXN");
 					break;
 				case 25:
-					this.Header.p("https://www3.moneris.com/gateway2/servlet/MpgRequest");
+					this.Header.Set("https://www3.moneris.com/gateway2/servlet/MpgRequest");
 					this.Buffer.dp("store_id");
 					this.Buffer.dp("api_token");
 					this.Buffer.dp("expdate");
@@ -2227,7 +2227,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 52:
-					this.Header.p("https://esplus.moneris.com/gateway_us/servlet/MpgRequest");
+					this.Header.Set("https://esplus.moneris.com/gateway_us/servlet/MpgRequest");
 					this.Buffer.dp("store_id");
 					this.Buffer.dp("api_token");
 					this.Buffer.dp("expdate");
@@ -2329,7 +2329,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 65:
-					this.Header.p("https://gateway17.jetpay.com/jetpay");
+					this.Header.Set("https://gateway17.jetpay.com/jetpay");
 					this.Buffer.dp("TerminalID");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("CardExpMonth");
@@ -2427,7 +2427,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 56:
-					this.Header.p("https://cert.merchante-solutions.com/mes-api/tridentApi");
+					this.Header.Set("https://cert.merchante-solutions.com/mes-api/tridentApi");
 					this.Buffer.dp("profile_id");
 					this.Buffer.dp("profile_key");
 					this.Buffer.dp("card_exp_date");
@@ -2528,7 +2528,7 @@ namespace PaymentGateway
 					this.Labels.dp("840");
 					break;
 				case 37:
-					this.Header.p("https://ics2ws.ic3.com/commerce/1.x/transactionProcessor/");
+					this.Header.Set("https://ics2ws.ic3.com/commerce/1.x/transactionProcessor/");
 					this.Buffer.dp("merchantID");
 					this.Buffer.dp("NULL");
 					this.Buffer.dp("card_expirationMonth");
@@ -2641,7 +2641,7 @@ namespace PaymentGateway
 					this.Labels.dp("USD");
 					break;
 				case 53:
-					this.Header.p("https://www.beanstream.com/scripts/process_transaction.asp");
+					this.Header.Set("https://www.beanstream.com/scripts/process_transaction.asp");
 					this.Buffer.dp("merchant_id");
 					this.Buffer.dp("password");
 					this.Buffer.dp("trnExpMonth");
@@ -2743,7 +2743,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 1025:
-					this.Header.p("https://www3.moneris.com/HPPDP/index.php");
+					this.Header.Set("https://www3.moneris.com/HPPDP/index.php");
 					this.Buffer.dp("ps_store_id");
 					this.Buffer.dp("hpp_key");
 					this.Buffer.dp("expMonth");
@@ -2846,7 +2846,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					return base.SetGatewayCode(25);
 				case 1052:
-					this.Header.p("https://esplus.moneris.com/DPHPP/index.php");
+					this.Header.Set("https://esplus.moneris.com/DPHPP/index.php");
 					this.Buffer.dp("dp_id");
 					this.Buffer.dp("dp_key");
 					this.Buffer.dp("exp_month");
@@ -2947,7 +2947,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					return base.SetGatewayCode(52);
 				case 38:
-					this.Header.p("https://www.eway.com.au/gateway_cvn/xmlpayment.asp");
+					this.Header.Set("https://www.eway.com.au/gateway_cvn/xmlpayment.asp");
 					this.Buffer.dp("ewayCustomerID");
 					this.Buffer.dp("ewayRefundPassword");
 					this.Buffer.dp("ewayCardExpiryMonth");
@@ -3049,7 +3049,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 2:
-					this.Header.p("https://www.eProcessingNetwork.Com/cgi-bin/tdbe/transact.pl");
+					this.Header.Set("https://www.eProcessingNetwork.Com/cgi-bin/tdbe/transact.pl");
 					this.Buffer.dp("ePNAccount");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("ExpMonth");
@@ -3153,7 +3153,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 81:
-					this.Header.p("https://marlin.firstatlanticcommerce.com/PGServiceXML");
+					this.Header.Set("https://marlin.firstatlanticcommerce.com/PGServiceXML");
 					this.Buffer.dp("MerchantId");
 					this.Buffer.dp("Password");
 					this.Buffer.dp("CardExpiryDate");
@@ -3253,7 +3253,7 @@ namespace PaymentGateway
 					this.Labels.dp("840");
 					break;
 				case 82:
-					this.Header.p("https://secure.payconex.net/api/qsapi/3.8");
+					this.Header.Set("https://secure.payconex.net/api/qsapi/3.8");
 					this.Buffer.dp("account_id");
 					this.Buffer.dp("api_accesskey");
 					this.Buffer.dp("card_expiration");
@@ -3351,7 +3351,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 67:
-					this.Header.p("https://secure.bluepay.com/interfaces/bp20post");
+					this.Header.Set("https://secure.bluepay.com/interfaces/bp20post");
 					this.Buffer.dp("ACCOUNT_ID");
 					this.Buffer.dp("SECRET_KEY");
 					this.Buffer.dp("CARD_EXPIRE");
@@ -3453,7 +3453,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 72:
-					this.Header.p("https://cyberbit.dk/author.php");
+					this.Header.Set("https://cyberbit.dk/author.php");
 					this.Buffer.dp("MerchantId");
 					this.Buffer.dp("Secret");
 					this.Buffer.dp("ExpireMonth");
@@ -3553,7 +3553,7 @@ namespace PaymentGateway
 					this.Labels.dp("840");
 					break;
 				case 77:
-					this.Header.p("https://mars.transaction.datacash.com/Transaction");
+					this.Header.Set("https://mars.transaction.datacash.com/Transaction");
 					this.Buffer.dp("client");
 					this.Buffer.dp("password");
 					this.Buffer.dp("expirydate");
@@ -3651,7 +3651,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 3:
-					this.Header.p("https://www.intellipay.net/LinkSmart/");
+					this.Header.Set("https://www.intellipay.net/LinkSmart/");
 					this.Buffer.dp("LOGIN");
 					this.Buffer.dp("PASSWORD");
 					this.Buffer.dp("EXPDATE");
@@ -3764,7 +3764,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 17:
-					this.Header.p("https://nvp.echo-inc.com/nvpapi.asp");
+					this.Header.Set("https://nvp.echo-inc.com/nvpapi.asp");
 					this.Buffer.dp("merchant_echo_id");
 					this.Buffer.dp("merchant_pin");
 					this.Buffer.dp("ccexp_month");
@@ -3869,7 +3869,7 @@ namespace PaymentGateway
 					break;
 				case 4:
 				case 42:
-					this.Header.p("https://secure.itransact.com/cgi-bin/rc/ord.cgi");
+					this.Header.Set("https://secure.itransact.com/cgi-bin/rc/ord.cgi");
 					this.Buffer.dp("vendor_id");
 					this.Buffer.dp("NULL");
 					this.Buffer.dp("ccmo");
@@ -3987,7 +3987,7 @@ namespace PaymentGateway
 					this.Labels.dp("NULL");
 					break;
 				case 49:
-					this.Header.p("https://www.myvirtualmerchant.com/VirtualMerchant/process.do");
+					this.Header.Set("https://www.myvirtualmerchant.com/VirtualMerchant/process.do");
 					this.Buffer.dp("ssl_merchant_id");
 					this.Buffer.dp("ssl_pin");
 					this.Buffer.dp("ssl_exp_date");

@@ -215,49 +215,49 @@ namespace PaymentGateway
 
         public int SetCheckNumber(string value)
         {
-            return this.checkNumber.p(value);
+            return this.checkNumber.Set(value);
         }
 
 
 
         public int SetCompanyName(string value)
         {
-            return this.companyName.p(value);
+            return this.companyName.Set(value);
         }
 
 
 
         public int FindRequestValue(string value)
         {
-            return this.referenceId.p(value);
+            return this.referenceId.Set(value);
         }
 
 
 
         public int FindNameOnCard(string value)
         {
-            return this.invoiceNumber.p(value);
+            return this.invoiceNumber.Set(value);
         }
 
 
 
         public int FindAuthCode(string value)
         {
-            return this.licenseNumber.p(value);
+            return this.licenseNumber.Set(value);
         }
 
 
 
         public int FindCardType(string value)
         {
-            return this.licenseState.p(value);
+            return this.licenseState.Set(value);
         }
 
 
 
         public int FindCurrencyCode(string value)
         {
-            return this.dateOfBirth.p(value);
+            return this.dateOfBirth.Set(value);
         }
 
 
@@ -275,7 +275,7 @@ namespace PaymentGateway
 
         public int FindHashSecret(string value)
         {
-            return this.taxId.p(value);
+            return this.taxId.Set(value);
         }
 
 
@@ -293,21 +293,21 @@ namespace PaymentGateway
 
         public int FindTerminalId(string value)
         {
-            return this.transactionAmount.p(value);
+            return this.transactionAmount.Set(value);
         }
 
 
 
         public int TryGetResponseValue(string value)
         {
-            return this.transactionDesc.p(value);
+            return this.transactionDesc.Set(value);
         }
 
 
 
         public int GetResponseValue(string value)
         {
-            return this.transactionId.p(value);
+            return this.transactionId.Set(value);
         }
 
 
@@ -322,14 +322,14 @@ namespace PaymentGateway
 
         public int SetConvenienceFee(string value)
         {
-            return this.convenienceFee.p(value);
+            return this.convenienceFee.Set(value);
         }
 
 
 
         public int SetMerchantCode(string value)
         {
-            return this.merchantCode.p(value);
+            return this.merchantCode.Set(value);
         }
 
 
@@ -344,7 +344,7 @@ namespace PaymentGateway
 
         public int SetHeartlandStoreId(string value)
         {
-            return this.heartlandStoreId.p(value);
+            return this.heartlandStoreId.Set(value);
         }
 
 
@@ -359,42 +359,42 @@ namespace PaymentGateway
 
         public int SetMerchantPartnersLast4Digits(string value)
         {
-            return this.merchantPartnersLast4Digits.p(value);
+            return this.merchantPartnersLast4Digits.Set(value);
         }
 
 
 
         public int SetMerchantPartnersProfileId(string value)
         {
-            return this.merchantPartnersProfileId.p(value);
+            return this.merchantPartnersProfileId.Set(value);
         }
 
 
 
         public int SetNetbanxAccountNumber(string value)
         {
-            return this.netbanxAccountNumber.p(value);
+            return this.netbanxAccountNumber.Set(value);
         }
 
 
 
         public int SetNetBillingVersion(string value)
         {
-            return this.netBillingVersion.p(value);
+            return this.netBillingVersion.Set(value);
         }
 
 
 
         public int SetOrbitalConnectionPassword(string value)
         {
-            return this.orbitalConnectionPassword.p(value);
+            return this.orbitalConnectionPassword.Set(value);
         }
 
 
 
         public int SetOrbitalConnectionUsername(string value)
         {
-            return this.orbitalConnectionUsername.p(value);
+            return this.orbitalConnectionUsername.Set(value);
         }
 
 
@@ -406,35 +406,35 @@ namespace PaymentGateway
             else
                 SetOrbitalCustomerProfileOrderOverrideInd("");
 
-            return this.orbitalProfileFromOrderInd.p(value);
+            return this.orbitalProfileFromOrderInd.Set(value);
         }
 
 
 
         public int SetOrbitalCustomerProfileOrderOverrideInd(string value)
         {
-            return this.orbitalProfileOrderOverrideInd.p(value);
+            return this.orbitalProfileOrderOverrideInd.Set(value);
         }
 
 
 
         public int SetPayDirectConvenienceFee(string value)
         {
-            return this.payDirectConvenienceFee.p(value);
+            return this.payDirectConvenienceFee.Set(value);
         }
 
 
 
         public int SetPayDirectMerchantAmount(string value)
         {
-            return this.payDirectMerchantAmount.p(value);
+            return this.payDirectMerchantAmount.Set(value);
         }
 
 
 
         public int SetPayDirectSettleMerchantCode(string value)
         {
-            return this.payDirectSettleMerchantCode.p(value);
+            return this.payDirectSettleMerchantCode.Set(value);
         }
 
 
@@ -491,10 +491,10 @@ namespace PaymentGateway
             this.merchantPartnersLast4Digits.X();
             this.merchantPartnersProfileId.X();
             this.netbanxAccountNumber.X();
-            this.netBillingVersion.p("1");
+            this.netBillingVersion.Set("1");
             this.orbitalConnectionPassword.X();
             this.orbitalConnectionUsername.X();
-            this.orbitalProfileFromOrderInd.p("EMPTY");
+            this.orbitalProfileFromOrderInd.Set("EMPTY");
             this.orbitalProfileOrderOverrideInd.X();
             this.payDirectConvenienceFee.X();
             this.payDirectMerchantAmount.X();
@@ -749,7 +749,7 @@ namespace PaymentGateway
         protected internal void ValidateTransactionType(int type)
         {
             TextBuilder message = new TextBuilder();
-            message.p("Invalid transaction type for this gateway.");
+            message.Set("Invalid transaction type for this gateway.");
 
             if (type < 0 || type >= TransactionTypes.Count())
                 throw new EngineException(593, message.q());
@@ -765,11 +765,11 @@ namespace PaymentGateway
             int iDivider;
             if (e(BoolFormats.Get(1), "NULL") == 0)
             {
-                TrueFalseValues.p("True/False");
+                TrueFalseValues.Set("True/False");
             }
             else
             {
-                TrueFalseValues.p(BoolFormats.Get(1));
+                TrueFalseValues.Set(BoolFormats.Get(1));
             }
 
             iDivider = TrueFalseValues.IndexOf("/");
@@ -839,7 +839,7 @@ namespace PaymentGateway
                             return this.customer.GetFullName();
 
                         outputBuffer.X();
-                        outputBuffer.p(this.customer.GetFirstName());
+                        outputBuffer.Set(this.customer.GetFirstName());
                         if (outputBuffer.Length() > 0 && dt(this.customer.GetLastName()) > 0)
                             outputBuffer.e(" ");
                         outputBuffer.e(this.customer.GetLastName());
@@ -862,7 +862,7 @@ namespace PaymentGateway
                     if (e(RequestFields.Get(15), "NULL") == 0)
                     {
                         outputBuffer.X();
-                        outputBuffer.p(this.customer.GetFirstName());
+                        outputBuffer.Set(this.customer.GetFirstName());
                         if (outputBuffer.Length() > 0 && dt(this.customer.GetLastName()) > 0)
                             outputBuffer.e(" ");
                         outputBuffer.e(this.customer.GetLastName());
@@ -930,7 +930,7 @@ namespace PaymentGateway
             int sRetVal = 0;
             TextBuilder sRes = new TextBuilder();
 
-            sRes.p(value);
+            sRes.Set(value);
             sRes.RemoveAll('\r');
             sRes.RemoveAll('\n');
             sRes.RemoveAll('"');
@@ -1141,12 +1141,12 @@ namespace PaymentGateway
             xmlReader.Reset();
 
             t = new TextBuilder();
-            t.p(this.dW());
+            t.Set(this.dW());
             this.dy(2);
             this.dp(0);
             this.hv(t.q());
 
-            savedUrl.p(base.GetNameOnCard());
+            savedUrl.Set(base.GetNameOnCard());
             iTemp = GetMerchantAlias();
 
             if (GetTransactionType() == 1)
@@ -1391,7 +1391,7 @@ namespace PaymentGateway
             }
 
             strBuf = new TextBuilder();
-            strBuf.p(base.GetNameOnCard());
+            strBuf.Set(base.GetNameOnCard());
             if (strBuf.EndsWith("gateway.asmx"))
             {
                 strBuf.e("/");
@@ -1420,8 +1420,8 @@ namespace PaymentGateway
             SendFormRequest();
 
             tmpStr.X();
-            tmpStr.p(responseData.hW());
-            tmpStr.p(ByteArrayCopier.G(9, tmpStr.q()));
+            tmpStr.Set(responseData.hW());
+            tmpStr.Set(ByteArrayCopier.G(9, tmpStr.q()));
 
             iTemp = tmpStr.IndexOf("<string");
             if (iTemp != -1)
@@ -1470,8 +1470,8 @@ namespace PaymentGateway
             tpStr = new TextBuilder();
             urlStr = new TextBuilder();
             nsStr = new TextBuilder();
-            urlStr.p("http://payment.services.adyen.com");
-            nsStr.p("http://common.services.adyen.com");
+            urlStr.Set("http://payment.services.adyen.com");
+            nsStr.Set("http://common.services.adyen.com");
 
             tpStr.e("<?xml version=\"1.0\"?>\r\n");
             tpStr.e("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" \r\n");
@@ -1617,14 +1617,14 @@ namespace PaymentGateway
                     TextBuilder str = new TextBuilder();
                     TextBuilder field = new TextBuilder();
 
-                    entry.p("/Envelope/Body/[1]/[1]/additionalData/[");
+                    entry.Set("/Envelope/Body/[1]/[1]/additionalData/[");
                     entry.AppendNumber(x);
                     entry.e("]/key");
                     DOMdoc.SelectPath(entry.q());
 
-                    str.p(DOMdoc.GetText());
+                    str.Set(DOMdoc.GetText());
                     DOMdoc.SelectPath("../value");
-                    field.p(DOMdoc.GetText());
+                    field.Set(DOMdoc.GetText());
 
                     if (str.EqualsIgnoreCase("avsResult"))
                     {
@@ -1677,7 +1677,7 @@ namespace PaymentGateway
                 {
                     TextBuilder temp = new TextBuilder();
 
-                    temp.p(requestValues.Get(i));
+                    temp.Set(requestValues.Get(i));
 
                     DivChar = temp.CharAt(0);
                 }
@@ -1860,9 +1860,9 @@ namespace PaymentGateway
 
             TextBuilder tMode;
             tMode = new TextBuilder();
-            tMode.p(GetFieldValue(33));
+            tMode.Set(GetFieldValue(33));
 
-            if (dt(base.FindRequestValue("Mode")) > 0) tMode.p(base.FindRequestValue("Mode"));
+            if (dt(base.FindRequestValue("Mode")) > 0) tMode.Set(base.FindRequestValue("Mode"));
             AppendTypedElement(hold, GetFieldName(33), tMode.q(), "String");
 
 
@@ -1957,7 +1957,7 @@ namespace PaymentGateway
                 return 0;
 
             hold = new TextBuilder();
-            hold.p("<");
+            hold.Set("<");
             hold.e(name);
             hold.e(" DataType=\"");
             hold.e(dataType);
@@ -2242,13 +2242,13 @@ namespace PaymentGateway
             AddRequestFields(false);
 
             ncnValue = new TextBuilder();
-            ncnValue.p(GetFieldValue(4));
+            ncnValue.Set(GetFieldValue(4));
             ncnValue.e(" ");
             ncnValue.e(GetFieldValue(5));
             t("NCNAccountType", ncnValue.q());
 
             ncnValue.X();
-            ncnValue.p(GetFieldValue(31));
+            ncnValue.Set(GetFieldValue(31));
             ncnValue.e(GetFieldValue(25));
             t("NCNTran", ncnValue.q());
 
@@ -2262,15 +2262,15 @@ namespace PaymentGateway
 
             TextBuilder checkString = new TextBuilder();
             ncnValue.X();
-            ncnValue.p(inputValues.Get(0));
+            ncnValue.Set(inputValues.Get(0));
             switch (ncnValue.CharAt(0))
             {
                 case 'Y':
                     OnFieldParsed(0, "0");   // Success
-                    checkString.p(inputValues.Get(0));
+                    checkString.Set(inputValues.Get(0));
                     if (checkString.IndexOf(" ") > 0)
                     {
-                        ncnValue.p(inputValues.Get(0));
+                        ncnValue.Set(inputValues.Get(0));
                         ncnValue.Crop(inputValues.LengthAt(0) - 6, inputValues.LengthAt(0));
 
                         OnFieldParsed(2, ncnValue.q());
@@ -2289,25 +2289,25 @@ namespace PaymentGateway
 
             UpdateApproval();
 
-            ncnValue.p(inputValues.Get(0));
+            ncnValue.Set(inputValues.Get(0));
             ncnValue.Crop(1, inputValues.LengthAt(0));
             OnFieldParsed(1, ncnValue.q());
 
             if (inputValues.LengthAt(1) > 5)
             {
-                ncnValue.p(inputValues.Get(1));
+                ncnValue.Set(inputValues.Get(1));
                 ProcessChar(5, ncnValue.CharAt(inputValues.LengthAt(1) - 2));
             }
             if (inputValues.LengthAt(2) > 5)
             {
-                ncnValue.p(inputValues.Get(2));
+                ncnValue.Set(inputValues.Get(2));
                 ProcessChar(4, ncnValue.CharAt(inputValues.LengthAt(2) - 2));
             }
 
             OnFieldParsed(6, inputValues.Get(3));
             OnFieldParsed(3, inputValues.Get(4));
 
-            ncnValue.p(inputValues.Get(5));
+            ncnValue.Set(inputValues.Get(5));
             if (ncnValue.IndexOf("=") > 0)
             {
                 ncnValue.RemoveStart(ncnValue.IndexOf("=") + 1);
@@ -2347,15 +2347,15 @@ namespace PaymentGateway
             valueWriter.X(template, GetFieldName(6), GetFieldValue(6), true);
 
             bAddrnum.X();
-            bAddrnum.p(base.FindRequestValue("bankstate"));
+            bAddrnum.Set(base.FindRequestValue("bankstate"));
             if (bAddrnum.Length() == 0)
-                bAddrnum.p(GetFieldValue(9));
+                bAddrnum.Set(GetFieldValue(9));
 
             valueWriter.X(template, "bankstate", bAddrnum.q(), true);
             valueWriter.X(template, GetFieldName(8), GetFieldValue(8), true);
             valueWriter.X(template, GetFieldName(9), GetFieldValue(9), true);
             bAddrnum.X();
-            bAddrnum.p(GetFieldValue(4));
+            bAddrnum.Set(GetFieldValue(4));
             bAddrnum.e(GetFieldValue(5));
             valueWriter.X(template, "accounttype", bAddrnum.q(), true);
             valueWriter.p(template, GetFieldName(11), GetFieldValue(11));
@@ -2412,7 +2412,7 @@ namespace PaymentGateway
             url = new TextBuilder();
             strPort = new TextBuilder();
 
-            url.p(base.GetNameOnCard());
+            url.Set(base.GetNameOnCard());
 
             iLength = url.IndexOf("://");
             iStart = iLength < 0 ? 0 : iLength + 3;
@@ -2425,7 +2425,7 @@ namespace PaymentGateway
             else
             {
                 strPort.X();
-                strPort.p(url.q());
+                strPort.Set(url.q());
                 strPort.RemoveStart(iLength + 1);
                 iPort = strPort.ToInt();
             }
@@ -2455,7 +2455,7 @@ namespace PaymentGateway
             TextBuilder tmpStr;
             tmpStr = new TextBuilder();
 
-            tmpStr.p("<root>");
+            tmpStr.Set("<root>");
             tmpStr.e(responseData.hW());
             tmpStr.e("</root>");
             ParseXmlResponse(ResponseFields, tmpStr.q(), "/root/");
@@ -2464,7 +2464,7 @@ namespace PaymentGateway
 
             if (!(dt(responseData.he()) < 4))
             {
-                tmpStr.p(responseData.he());
+                tmpStr.Set(responseData.he());
                 tmpStr.Crop(3, 4);
                 responseData.hj(tmpStr.q());
             }
@@ -2673,7 +2673,7 @@ namespace PaymentGateway
                 for (int i = 1; i <= iCount; i++)
                 {
                     TextBuilder buffer2 = new TextBuilder();
-                    buffer2.p("/RESPONSE/FIELDS/[");
+                    buffer2.Set("/RESPONSE/FIELDS/[");
                     buffer2.AppendNumber(i);
                     buffer2.e("]");
                     DOMdoc.SelectPath(buffer2.q());
@@ -2800,7 +2800,7 @@ namespace PaymentGateway
             cardExpValues = new CsvBuilder();
             strHref = new TextBuilder();
             this.WriteTimestamp(cardExpValues, true, true);
-            strHref.p(cardExpValues.Get(1));
+            strHref.Set(cardExpValues.Get(1));
             strHref.e("/");
             strHref.e(cardExpValues.Get(2));
             strHref.e("/");
@@ -2907,7 +2907,7 @@ namespace PaymentGateway
 
             TextBuilder tmpHold;
             tmpHold = new TextBuilder();
-            tmpHold.p(responseData.hW());
+            tmpHold.Set(responseData.hW());
 
             int iStart = tmpHold.IndexOf("<ECHOTYPE1>");
             int iStop = tmpHold.IndexOf("</ECHOTYPE1>");
@@ -2917,7 +2917,7 @@ namespace PaymentGateway
                 responseData.Gh(tmpHold.q());
             }
 
-            tmpHold.p(responseData.hW());
+            tmpHold.Set(responseData.hW());
             iStart = tmpHold.IndexOf("<ECHOTYPE3>");
             if (iStart == -1)
             {
@@ -3258,14 +3258,14 @@ namespace PaymentGateway
             versionCheck = new TextBuilder();
 
 
-            versionCheck.p(dt());
+            versionCheck.Set(dt());
 
 
             versionCheck.ToLower();
 
             if (versionCheck.IndexOf("version:") < 0)
             {
-                versionCheck.p(dt());
+                versionCheck.Set(dt());
                 versionCheck.e("/Version:");
                 versionCheck.e(GetNetBillingVersion());
                 hC(versionCheck.q());
@@ -3274,7 +3274,7 @@ namespace PaymentGateway
             TextBuilder acctInfo;
             acctInfo = new TextBuilder();
             t("pay_type", "K");
-            acctInfo.p(GetFieldValue(2));
+            acctInfo.Set(GetFieldValue(2));
             acctInfo.e(":");
             acctInfo.e(GetFieldValue(3));
             t("account_number", acctInfo.q());
@@ -3544,7 +3544,7 @@ namespace PaymentGateway
 
             cXmlTemplate = new TextBuilder();
 
-            cXmlTemplate.p(base.GetNameOnCard());
+            cXmlTemplate.Set(base.GetNameOnCard());
 
             if (cXmlTemplate.EndsWith(".com"))
             {
@@ -3567,7 +3567,7 @@ namespace PaymentGateway
 
             SendFormRequest();
 
-            templateProcessor.p(responseData.hW());
+            templateProcessor.Set(responseData.hW());
 
             valueWriter.Gn(templateProcessor);
 
@@ -3603,7 +3603,7 @@ namespace PaymentGateway
 
             routing2 = new TextBuilder();
 
-            routing2.p(responseData.hW());
+            routing2.Set(responseData.hW());
 
             int xml = routing2.IndexOf("<!-- Fields from the user request -->");
 
@@ -3662,7 +3662,7 @@ namespace PaymentGateway
 
                 if (a > 0)
                 {
-                    buffer2.p(routing2.SliceFrom(xml));
+                    buffer2.Set(routing2.SliceFrom(xml));
                     buffer2.Truncate(a - xml);
                     buffer2.Trim();
                     OnFieldParsed(1, buffer2.q());
@@ -3700,7 +3700,7 @@ namespace PaymentGateway
 
                 if (a > 0)
                 {
-                    buffer2.p(routing2.SliceFrom(xml));
+                    buffer2.Set(routing2.SliceFrom(xml));
                     buffer2.Truncate(a - xml);
                     buffer2.Trim();
                     OnFieldParsed(10, buffer2.q());
@@ -3743,7 +3743,7 @@ namespace PaymentGateway
 
                 {
 
-                    buffer2.p(routing2.SliceFrom(xml));
+                    buffer2.Set(routing2.SliceFrom(xml));
 
                     buffer2.Truncate(a - xml);
 
@@ -3768,7 +3768,7 @@ namespace PaymentGateway
             endok = new TextBuilder();
 
             hn("text/namevalue");
-            endok.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: 01191978\n");
+            endok.Set("X-VPS-VIT-CLIENT-CERTIFICATION-ID: 01191978\n");
             endok.e("X-VPS-CLIENT-TIMEOUT: ");
             endok.AppendNumber(((ITimeoutSettings)this).lv());
             endok.e("\n");
@@ -3848,7 +3848,7 @@ namespace PaymentGateway
             // parse the rest of AVS
             TextBuilder tmponly = new TextBuilder();
 
-            tmponly.p(responseData.hf());
+            tmponly.Set(responseData.hf());
             tmponly.e(base.GetResponseValue("AVSZIP"));
             responseData.hR(tmponly.q());
 
@@ -3963,7 +3963,7 @@ namespace PaymentGateway
         {
             int sRetVal = 0;
             TextBuilder s = new TextBuilder();
-            s.p(response);
+            s.Set(response);
 
             if (!(s.Length() > 0) || s.IndexOf('|') < 0 || s.IndexOf('~') < 0)
             {
@@ -3989,11 +3989,11 @@ namespace PaymentGateway
                     break;
 
                 iDividerPoint = s.IndexOf('~', iNextStartIndex);
-                temp.p(s.q());
+                temp.Set(s.q());
                 temp.Crop(iNextStartIndex, iDividerPoint);
                 ResultNames.dp(temp.q());
 
-                temp.p(s.q());
+                temp.Set(s.q());
                 temp.Crop(iDividerPoint + 1, iDelimiter);
                 ResultValues.dp(temp.q());
 
@@ -4004,19 +4004,19 @@ namespace PaymentGateway
             {
                 if (e("ERROR", ResultNames.Get(i)) == 0)
                 {
-                    temp.p(ResultValues.Get(i));
+                    temp.Set(ResultValues.Get(i));
                     subIndex = temp.IndexOf('.');
                     if (subIndex > 0)
                     {
-                        temp.p(ResultValues.Get(i));
+                        temp.Set(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(9, temp.q());
 
-                        temp.p(ResultValues.Get(i));
+                        temp.Set(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(0, temp.q());
 
-                        temp.p(ResultValues.Get(i));
+                        temp.Set(ResultValues.Get(i));
                         temp.RemoveStart(subIndex + 1);
                         temp.Trim();
                         OnFieldParsed(10, temp.q());
@@ -4030,16 +4030,16 @@ namespace PaymentGateway
                 }
                 else if (e("RESPONSE", ResultNames.Get(i)) == 0)
                 {
-                    temp.p(ResultValues.Get(i));
+                    temp.Set(ResultValues.Get(i));
                     subIndex = temp.IndexOf('.');
                     OnFieldParsed(0, "0");
                     if (subIndex > 0)
                     {
-                        temp.p(ResultValues.Get(i));
+                        temp.Set(ResultValues.Get(i));
                         temp.Crop(0, subIndex);
                         OnFieldParsed(8, temp.q());
 
-                        temp.p(ResultValues.Get(i));
+                        temp.Set(ResultValues.Get(i));
                         temp.RemoveStart(subIndex + 1);
                         temp.Trim();
                         OnFieldParsed(1, temp.q());
@@ -4146,7 +4146,7 @@ namespace PaymentGateway
 
             SendFormRequest();
 
-            buffer.p(responseData.hW());
+            buffer.Set(responseData.hW());
 
             valueWriter.Gn(buffer);
 
@@ -4303,7 +4303,7 @@ namespace PaymentGateway
                     continue;
                 }
                 fieldVal = new TextBuilder();
-                fieldVal.p(responseData.hW());
+                fieldVal.Set(responseData.hW());
 
                 cnvFunctions = new StringTokenizer();
                 cnvFunctions.SetSource(ResponseFields.Get(i), ",");
@@ -4313,10 +4313,10 @@ namespace PaymentGateway
                 delimiter = 0;
 
                 // each field spec holds the start column, then the length or "FS".
-                unitFormat.p(cnvFunctions.NextToken());
+                unitFormat.Set(cnvFunctions.NextToken());
                 counter = unitFormat.ToInt();
 
-                unitFormat.p(cnvFunctions.NextToken());
+                unitFormat.Set(cnvFunctions.NextToken());
 
                 if (unitFormat.IsEqualTo("FS"))
                 {
@@ -4483,7 +4483,7 @@ namespace PaymentGateway
 
                 WriteTimestamp(TimeStamp, true, true);
 
-                endok.p(TimeStamp.Get(0));// Year
+                endok.Set(TimeStamp.Get(0));// Year
                 endok.RemoveStart(2);
                 template.e(TimeStamp.Get(1));// Month
                 template.e(TimeStamp.Get(2));// Day
@@ -4493,7 +4493,7 @@ namespace PaymentGateway
             }
 
             endok = new TextBuilder();
-            endok.p(base.GetNameOnCard());
+            endok.Set(base.GetNameOnCard());
             endok.Trim();
 
             int x = endok.IndexOf("://");

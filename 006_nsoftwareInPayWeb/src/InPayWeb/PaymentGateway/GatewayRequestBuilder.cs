@@ -234,7 +234,7 @@ namespace PaymentGateway {
 				}
 			}
 			url = new TextBuilder();
-			url.p(base.GetNameOnCard());
+			url.Set(base.GetNameOnCard());
 			url.Trim();
 			position = url.IndexOf("creditcard.asmx");
 			condition = position == -1;
@@ -394,7 +394,7 @@ namespace PaymentGateway {
 			condition = !((this.dt(this.GetFieldValue(11)) > 0) && (this.dt(this.GetFieldValue(12)) > 0));
 			if (!condition) {
 				pin = new TextBuilder();
-				pin.p(this.GetFieldValue(11));
+				pin.Set(this.GetFieldValue(11));
 				pin.e(this.GetFieldValue(12));
 				this.t("pin", pin.q());
 			}
@@ -411,18 +411,18 @@ namespace PaymentGateway {
 						this.t("taxidentifier", "localsales");
 					}
 				}
-				purchaseLevel.p("2");
+				purchaseLevel.Set("2");
 			}
 			condition = this.ItemsXml.Length() <= 0;
 			if (!condition) {
-				purchaseLevel.p("3");
+				purchaseLevel.Set("3");
 				name = new TextBuilder();
 				this.lineItems.ParseXml(this.ItemsXml.q());
 				for (index = 0; index < this.lineItems.ItemCount(); index++) {
 					for (column = 0; column < base.Cache.Count(); column++) {
 						condition = this.dt(this.GetLevel3FieldValue(index, column)) <= 0;
 						if (!condition) {
-							name.p(this.GetLevel3FieldName(column));
+							name.Set(this.GetLevel3FieldName(column));
 							name.AppendNumber(index + 1);
 							condition = !((column == 10));
 							if (!condition) {
@@ -482,7 +482,7 @@ namespace PaymentGateway {
 				condition = (this.dt(this.GetFieldValue(12)) <= 0) || !(this.dt(this.GetFieldValue(11)) > 0);
 				if (!condition) {
 					buffer.X();
-					buffer.p(this.GetFieldValue(11));
+					buffer.Set(this.GetFieldValue(11));
 					buffer.e(this.GetFieldValue(12));
 					this.t("UMdukpt", buffer.q());
 				}
@@ -496,7 +496,7 @@ namespace PaymentGateway {
 						condition = this.dt(this.GetLevel3FieldValue(item, field)) <= 0;
 						if (!condition) {
 							buffer.X();
-							buffer.p("UMline");
+							buffer.Set("UMline");
 							buffer.AppendNumber(item + 1);
 							buffer.e(this.GetLevel3FieldName(field));
 							this.t(buffer.q(), this.GetLevel3FieldValue(item, field));
@@ -509,7 +509,7 @@ namespace PaymentGateway {
 				seed = new TextBuilder();
 				generator = new SessionIdGenerator();
 				generator.Seed();
-				seed.p(generator.Next(""));
+				seed.Set(generator.Next(""));
 				hash = new HashBuilder();
 				hash.SetValue(this.GetFieldValue(35));
 				hash.Append(":");
@@ -523,7 +523,7 @@ namespace PaymentGateway {
 				hash.HashMd5();
 				hash.ToHex();
 				buffer.X();
-				buffer.p("m/");
+				buffer.Set("m/");
 				buffer.e(seed.q());
 				buffer.e("/");
 				buffer.e(hash.GetResult());
@@ -535,14 +535,14 @@ namespace PaymentGateway {
 			this.gatewayResponse.CopyTo();
 			responseHash = new TextBuilder();
 			responseHash.X();
-			responseHash.p(this.GetResponseValue("UMresponseHash"));
+			responseHash.Set(this.GetResponseValue("UMresponseHash"));
 			condition = (this.dt(base.GetHashSecret()) <= 0) || !(responseHash.Length() > 0);
 			if (!condition) {
 				hash = new HashBuilder();
 				responseHash.Trim();
 				tokenizer = new StringTokenizer();
 				tokenizer.SetSource(responseHash.q(), "/");
-				buffer.p(tokenizer.NextToken());
+				buffer.Set(tokenizer.NextToken());
 				hash.SetValue(base.GetHashSecret());
 				hash.Append(":");
 				hash.Append(this.GetResponseValue("UMresult"));
@@ -765,7 +765,7 @@ namespace PaymentGateway {
 			this.MergeLevelOneFields(false);
 			this.SubmitTransaction();
 			TextBuilder response = new TextBuilder();
-			response.p(this.gatewayResponse.hW());
+			response.Set(this.gatewayResponse.hW());
 			int position = response.IndexOf("\n");
 			if (!(position < 0)) response.Crop(0, position);
 			this.SendLevelThreeRequest(response.q());

@@ -34,21 +34,21 @@ namespace PaymentGateway
 				profileMatch = (AuthNetCimRequestType() == 0);
 				if (profileMatch)
 				{
-					requestName.p("createCustomerProfileRequest");
+					requestName.Set("createCustomerProfileRequest");
 				}
 				else
 				{
 					paymentMatch = (AuthNetCimRequestType() == 1);
 					if (paymentMatch)
 					{
-						requestName.p("createCustomerPaymentProfileRequest");
+						requestName.Set("createCustomerPaymentProfileRequest");
 					}
 					else
 					{
 						shippingMatch = (AuthNetCimRequestType() == 2);
 						if (shippingMatch)
 						{
-							requestName.p("createCustomerShippingAddressRequest");
+							requestName.Set("createCustomerShippingAddressRequest");
 						}
 					}
 				}
@@ -61,21 +61,21 @@ namespace PaymentGateway
 					profileMatch = (AuthNetCimRequestType() == 0);
 					if (profileMatch)
 					{
-						requestName.p("updateCustomerProfileRequest");
+						requestName.Set("updateCustomerProfileRequest");
 					}
 					else
 					{
 						paymentMatch = (AuthNetCimRequestType() == 1);
 						if (paymentMatch)
 						{
-							requestName.p("updateCustomerPaymentProfileRequest");
+							requestName.Set("updateCustomerPaymentProfileRequest");
 						}
 						else
 						{
 							shippingMatch = (AuthNetCimRequestType() == 2);
 							if (shippingMatch)
 							{
-								requestName.p("updateCustomerShippingAddressRequest");
+								requestName.Set("updateCustomerShippingAddressRequest");
 							}
 						}
 					}
@@ -88,21 +88,21 @@ namespace PaymentGateway
 						profileMatch = (AuthNetCimRequestType() == 0);
 						if (profileMatch)
 						{
-							requestName.p("deleteCustomerProfileRequest");
+							requestName.Set("deleteCustomerProfileRequest");
 						}
 						else
 						{
 							paymentMatch = (AuthNetCimRequestType() == 1);
 							if (paymentMatch)
 							{
-								requestName.p("deleteCustomerPaymentProfileRequest");
+								requestName.Set("deleteCustomerPaymentProfileRequest");
 							}
 							else
 							{
 								shippingMatch = (AuthNetCimRequestType() == 2);
 								if (shippingMatch)
 								{
-									requestName.p("deleteCustomerShippingAddressRequest");
+									requestName.Set("deleteCustomerShippingAddressRequest");
 								}
 							}
 						}
@@ -119,11 +119,11 @@ namespace PaymentGateway
 								profileMatch = (nameLength == 0);
 								if (profileMatch)
 								{
-									requestName.p("getCustomerProfileIdsRequest");
+									requestName.Set("getCustomerProfileIdsRequest");
 								}
 								else
 								{
-									requestName.p("getCustomerProfileRequest");
+									requestName.Set("getCustomerProfileRequest");
 								}
 							}
 							else
@@ -131,14 +131,14 @@ namespace PaymentGateway
 								paymentMatch = (AuthNetCimRequestType() == 1);
 								if (paymentMatch)
 								{
-									requestName.p("getCustomerPaymentProfileRequest");
+									requestName.Set("getCustomerPaymentProfileRequest");
 								}
 								else
 								{
 									shippingMatch = (AuthNetCimRequestType() == 2);
 									if (shippingMatch)
 									{
-										requestName.p("getCustomerShippingAddressRequest");
+										requestName.Set("getCustomerShippingAddressRequest");
 									}
 								}
 							}
@@ -504,7 +504,7 @@ namespace PaymentGateway
 					if (actionMatch)
 					{
 						path = new TextBuilder();
-						path.p("/getCustomerProfileResponse/profile/paymentProfiles[");
+						path.Set("/getCustomerProfileResponse/profile/paymentProfiles[");
 						path.AppendNumber((deliveryMethod + 1));
 						path.e("]");
 						for (found = document.HasPath(path.q()); found;
@@ -515,7 +515,7 @@ namespace PaymentGateway
 							path.AppendNumber((deliveryMethod + 1));
 							path.e("]");
 						}
-						path.p("/getCustomerProfileResponse/profile/shipToList[");
+						path.Set("/getCustomerProfileResponse/profile/shipToList[");
 						path.AppendNumber((recurrenceType + 1));
 						path.e("]");
 						for (found = document.HasPath(path.q()); found;
@@ -566,7 +566,7 @@ namespace PaymentGateway
 			fieldPath = new TextBuilder();
 			accountTypeValue = new TextBuilder();
 			customer.Reset();
-			profilePath.p(basePath);
+			profilePath.Set(basePath);
 			isList = (AuthNetCimRequestType() == 0);
 			if (isList)
 			{
@@ -576,13 +576,13 @@ namespace PaymentGateway
 			}
 			profilePath.e("/");
 			ParseXmlFields(ProfilePaths,response.he(),profilePath.q(),20);
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("customerPaymentProfileId");
 			SetCustomField(TryGetResponseValue(fieldPath.q()));
 			bankAccount.Reset();
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("payment/bankAccount/accountType");
-			accountTypeValue.p(TryGetResponseValue(fieldPath.q()));
+			accountTypeValue.Set(TryGetResponseValue(fieldPath.q()));
 			isMatch = accountTypeValue.EqualsIgnoreCase(AccountTypes.Get(0));
 			if (isMatch)
 			{
@@ -596,16 +596,16 @@ namespace PaymentGateway
 					bankAccount.SetAccountType(1);
 				}
 			}
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("payment/bankAccount/routingNumber");
 			bankAccount.SetOwner(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("payment/bankAccount/accountNumber");
 			bankAccount.SetLabel(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("payment/bankAccount/nameOnAccount");
 			bankAccount.SetIdentifier(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(profilePath.q());
+			fieldPath.Set(profilePath.q());
 			fieldPath.e("payment/bankAccount/bankName");
 			bankAccount.SetNote(TryGetResponseValue(fieldPath.q()));
 			return a;
@@ -638,7 +638,7 @@ namespace PaymentGateway
 			addressPath = new TextBuilder();
 			fieldPath = new TextBuilder();
 			shippingAddress.Reset();
-			addressPath.p(basePath);
+			addressPath.Set(basePath);
 			isList = (AuthNetCimRequestType() == 0);
 			if (isList)
 			{
@@ -647,31 +647,31 @@ namespace PaymentGateway
 				addressPath.e("]");
 			}
 			addressPath.e("/");
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("customerShippingAddressId");
 			SetCardholderName(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("firstName");
 			shippingAddress.he(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("lastName");
 			shippingAddress.hW(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("address");
 			shippingAddress.hy(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("city");
 			shippingAddress.hp(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("state");
 			shippingAddress.hj(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("zip");
 			shippingAddress.hI(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("country");
 			shippingAddress.hZ(TryGetResponseValue(fieldPath.q()));
-			fieldPath.p(addressPath.q());
+			fieldPath.Set(addressPath.q());
 			fieldPath.e("phoneNumber");
 			shippingAddress.Gl(TryGetResponseValue(fieldPath.q()));
 			return a;
@@ -765,11 +765,11 @@ namespace PaymentGateway
 			xml.e("    </Instructions>\n");
 			xml.e("    <OrderFormDoc>\n");
 			mode = new TextBuilder();
-			mode.p(GetFieldValue(62));
+			mode.Set(GetFieldValue(62));
 			isSet = (dt(base.FindRequestValue("Mode")) > 0);
 			if (isSet)
 			{
-				mode.p(base.FindRequestValue("Mode"));
+				mode.Set(base.FindRequestValue("Mode"));
 			}
 			AppendXmlElement(xml,GetConfigValue(62),mode.q(),"String");
 			isSet = (TransactionType() == 2);
@@ -804,7 +804,7 @@ namespace PaymentGateway
 				if (isSet)
 				{
 					startDate = new TextBuilder();
-					startDate.p(PartnerId());
+					startDate.Set(PartnerId());
 					startDate.e("/");
 					startDate.e(PartnerKey());
 					AppendXmlElement(xml,"StartDate",startDate.q(),"StartDate");
@@ -934,7 +934,7 @@ namespace PaymentGateway
 				return 0;
 			}
 			element = new TextBuilder();
-			element.p("<");
+			element.Set("<");
 			element.e(name);
 			element.e(" DataType=\"");
 			element.e(dataType);
@@ -1032,7 +1032,7 @@ namespace PaymentGateway
 			isSet = (e(Operations.Get(TransactionType()),"NULL") == 0);
 			if (!isSet)
 			{
-				text.p(Operations.Get(TransactionType()));
+				text.Set(Operations.Get(TransactionType()));
 				text.e("_run");
 				t(text.q(),FormatLevel2Flags(true));
 				isSet = ((TransactionType() == 0) && (dt(GetFieldValue(52)) > 0));
@@ -1111,7 +1111,7 @@ namespace PaymentGateway
 					document.SetBuildDom(true);
 					document.de(response.he());
 					document.SelectPath("/Envelope/Body/nvpReply");
-					text.p(document.GetText());
+					text.Set(document.GetText());
 				}
 				catch (EngineException)
 				{
@@ -1120,7 +1120,7 @@ namespace PaymentGateway
 			}
 			else
 			{
-				text.p(response.he());
+				text.Set(response.he());
 			}
 			AppendValue(text.q());
 			isSet = (TransactionType() == 0);

@@ -4,7 +4,7 @@ internal partial class GatewayConfigurator : PaymentGatewayBase {
 private int ConfigureGateway(int gateway, bool option) {
 	switch (gateway) {
 	case 75:
-		this.Header.p("https://webservices.optimalpayments.com/creditcardWS/CreditCardServlet/v1");
+		this.Header.Set("https://webservices.optimalpayments.com/creditcardWS/CreditCardServlet/v1");
 
 		/* Init ReqNames */ 
 		Buffer.dp("storeID"); 
@@ -137,8 +137,8 @@ private int ConfigureGateway(int gateway, bool option) {
 
 	case 5:
 	case 27:
-		if (gateway == 27) this.Header.p("https://secure.fasttransact.com:1402/gw/sas/direct3.2");
-		else this.Header.p("https://secure.netbilling.com:1402/gw/sas/direct3.2");
+		if (gateway == 27) this.Header.Set("https://secure.fasttransact.com:1402/gw/sas/direct3.2");
+		else this.Header.Set("https://secure.netbilling.com:1402/gw/sas/direct3.2");
 
 		/* Init ReqNames */ 
 		Buffer.dp("account_id"); 
@@ -257,10 +257,10 @@ private int ConfigureGateway(int gateway, bool option) {
 	case 54:
 	case 74:
 	case 83:
-		if (gateway == 54) this.Header.p("https://secure.verifi.com/gw/api/transact.php");
-		else if (gateway == 83) this.Header.p("https://secure.payscapegateway.com/api/transact.php");
-		else if (gateway == 74) this.Header.p("https://secure.tnbcigateway.com/api/transact.php");
-		else this.Header.p("https://secure.networkmerchants.com/gw/api/transact.php");
+		if (gateway == 54) this.Header.Set("https://secure.verifi.com/gw/api/transact.php");
+		else if (gateway == 83) this.Header.Set("https://secure.payscapegateway.com/api/transact.php");
+		else if (gateway == 74) this.Header.Set("https://secure.tnbcigateway.com/api/transact.php");
+		else this.Header.Set("https://secure.networkmerchants.com/gw/api/transact.php");
 
 		/* Init ReqNames */ 
 		Buffer.dp("username"); 
@@ -375,8 +375,8 @@ private int ConfigureGateway(int gateway, bool option) {
 		
 	case 29:
 	case 69:
-		if (gateway == 69) this.Header.p("https://payments.epdq.co.uk/ncol/prod/");
-		else this.Header.p("https://secure.ogone.com/ncol/prod/");
+		if (gateway == 69) this.Header.Set("https://payments.epdq.co.uk/ncol/prod/");
+		else this.Header.Set("https://secure.ogone.com/ncol/prod/");
 
 		/* Init ReqNames */ 
 		Buffer.dp("PSPID"); 
@@ -501,7 +501,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 23:
-		this.Header.p("https://orbital1.paymentech.net/authorize");
+		this.Header.Set("https://orbital1.paymentech.net/authorize");
 
 		/* Init ReqNames */ 
 		Buffer.dp("MerchantID");
@@ -618,7 +618,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 84:
-		this.Header.p("https://paydirectapi.link2gov.com/");
+		this.Header.Set("https://paydirectapi.link2gov.com/");
 
 		/* Init ReqNames */
 		Buffer.dp("L2GMerchantCode");
@@ -736,7 +736,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 	case 22:
 	case 32:
-		this.Header.p("https://payflowlink.paypal.com");
+		this.Header.Set("https://payflowlink.paypal.com");
 
 		/* Init ReqNames */ 
 		Buffer.dp("LOGIN"); 
@@ -861,7 +861,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 			
 	case 6:
-		this.Header.p("https://payflowpro.paypal.com");
+		this.Header.Set("https://payflowpro.paypal.com");
 
 		/* Init ReqNames */ 
 		Buffer.dp("VENDOR");
@@ -978,7 +978,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 46:
-		this.Header.p("https://payjunction.com/quick_link");
+		this.Header.Set("https://payjunction.com/quick_link");
 
 		/* Init ReqNames */ 
 		Buffer.dp("dc_logon"); 
@@ -1094,7 +1094,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 57:
-		this.Header.p("https://secure1.payleap.com/TransactServices.svc/ProcessCreditCard");
+		this.Header.Set("https://secure1.payleap.com/TransactServices.svc/ProcessCreditCard");
 
 		/* Init ReqNames */ 
 		Buffer.dp("UserName"); 
@@ -1215,7 +1215,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 48:
-		this.Header.p("https://sec.paymentexpress.com/pxpost.aspx");
+		this.Header.Set("https://sec.paymentexpress.com/pxpost.aspx");
 
 		/* Init ReqNames */ 
 		Buffer.dp("PostUsername");
@@ -1341,7 +1341,7 @@ private int ConfigureGateway(int gateway, bool option) {
 
 	case 35:
 	case 36:
-		this.Header.p("https://www.paymentsgateway.net/cgi-bin/postauth.pl");
+		this.Header.Set("https://www.paymentsgateway.net/cgi-bin/postauth.pl");
 
 		/* Init ReqNames */
 		Buffer.dp("pg_merchant_id");
@@ -1469,7 +1469,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 88:
-		this.Header.p("https://services.paymentworksuite.com/CreditCardTransactionService.svc");
+		this.Header.Set("https://services.paymentworksuite.com/CreditCardTransactionService.svc");
 
 		/* Init ReqNames */
 		Buffer.dp("UserName");
@@ -1602,7 +1602,7 @@ private int ConfigureGateway(int gateway, bool option) {
 
 	case 47:
 	case 58:
-		this.Header.p("https://www.secpay.com/java-bin/XMLValCard");
+		this.Header.Set("https://www.secpay.com/java-bin/XMLValCard");
 
 		/* Init ReqNames */ 
 		Buffer.dp("merchant"); 
@@ -1731,7 +1731,7 @@ private int ConfigureGateway(int gateway, bool option) {
 
 		case 1047:
 		case 1058:
-		this.Header.p("https://www.secpay.com/secxmlrpc/make_call");
+		this.Header.Set("https://www.secpay.com/secxmlrpc/make_call");
 
 		/* Init ReqNames */ 
 		Buffer.dp("mid"); 
@@ -1861,7 +1861,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		else return this.SetGatewayCode(58);
 
 	case 70:
-		this.Header.p("https://paytrace.com/api/default.pay");
+		this.Header.Set("https://paytrace.com/api/default.pay");
 		
 		/* Init ReqNames */
 		Buffer.dp("UN");
@@ -1978,7 +1978,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 9:
-		this.Header.p("https://prd.txngw.com");
+		this.Header.Set("https://prd.txngw.com");
 
 		/* Init ReqNames */
 		Buffer.dp("FILLER");
@@ -2099,7 +2099,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 		
 	case 8:
-		this.Header.p("https://pay1.plugnpay.com/payment/pnpremote.cgi");
+		this.Header.Set("https://pay1.plugnpay.com/payment/pnpremote.cgi");
 
 		/* Init ReqNames */ 
 		Buffer.dp("publisher-name");
@@ -2213,7 +2213,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 60:
-		this.Header.p("https://epay.propay.com/api/propayapi.aspx");
+		this.Header.Set("https://epay.propay.com/api/propayapi.aspx");
 
 		/* Init ReqNames */
 		Buffer.dp("certStr");
@@ -2328,7 +2328,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 20:
-		this.Header.p("https://checkout.psigate.com/HTMLPost/HTMLMessenger");
+		this.Header.Set("https://checkout.psigate.com/HTMLPost/HTMLMessenger");
 
 		/* Init ReqNames */
 		Buffer.dp("StoreKey");
@@ -2449,7 +2449,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 89:
-		this.Header.p("https://checkout.psigate.com:7934/Messenger/XMLMessenger");
+		this.Header.Set("https://checkout.psigate.com:7934/Messenger/XMLMessenger");
 				
 		/* Init ReqNames */
 		Buffer.dp("StoreID");
@@ -2572,7 +2572,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 61:
-		this.Header.p("https://merchantaccount.quickbooks.com/j/AppGateway");
+		this.Header.Set("https://merchantaccount.quickbooks.com/j/AppGateway");
 		
 		/* Init ReqNames */
 		Buffer.dp("ApplicationLogin");
@@ -2685,7 +2685,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 		
 		case 55:
-		this.Header.p("https://live.sagepay.com/");
+		this.Header.Set("https://live.sagepay.com/");
 
 		/* Init ReqNames */ 
 		Buffer.dp("Vendor"); 
@@ -2813,7 +2813,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 50:
-		this.Header.p("https://www.sagepayments.net/cgi-bin/eftBankcard.dll?transaction");
+		this.Header.Set("https://www.sagepayments.net/cgi-bin/eftBankcard.dll?transaction");
 
 		/* Init ReqNames */ 
 		Buffer.dp("M_id"); 
@@ -2926,7 +2926,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 51:
-		this.Header.p("https://www.securepay.com/secure1/index.asp");
+		this.Header.Set("https://www.securepay.com/secure1/index.asp");
 
 		/* Init ReqNames */ 
 		Buffer.dp("Merch_ID"); 
@@ -3041,7 +3041,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 16:
-		this.Header.p("https://www.skipjackic.com/scripts/evolvCC.dll");
+		this.Header.Set("https://www.skipjackic.com/scripts/evolvCC.dll");
 
 		/* Init ReqNames */ 
 		Buffer.dp("Serialnumber"); 
@@ -3155,7 +3155,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 45:
-		this.Header.p("https://gateway.securenet.com/API/Gateway.svc/webHttp");
+		this.Header.Set("https://gateway.securenet.com/API/Gateway.svc/webHttp");
 
 		/* Init ReqNames */ 
 		Buffer.dp("SECURENETID"); 
@@ -3274,7 +3274,7 @@ private int ConfigureGateway(int gateway, bool option) {
 	case 15:
 	case 30:
 	case 44:
-		this.Header.p("https://webservices.primerchants.com");
+		this.Header.Set("https://webservices.primerchants.com");
 
 		/* Init ReqNames */ 
 		Buffer.dp("MerchantID");
@@ -3398,7 +3398,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 40:
-		this.Header.p("https://epaysecure.transfirst.com/eLink/authpd.asp");
+		this.Header.Set("https://epaysecure.transfirst.com/eLink/authpd.asp");
 
 		/* Init ReqNames */
 		Buffer.dp("ePayAccountNum");
@@ -3517,7 +3517,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 19:
-		this.Header.p("https://vault.trustcommerce.com/trans/");
+		this.Header.Set("https://vault.trustcommerce.com/trans/");
 
 		/* Init ReqNames */
 		Buffer.dp("custid");
@@ -3643,7 +3643,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 		
 	case 7:
-		this.Header.p("https://www.usaepay.com/gate.php");
+		this.Header.Set("https://www.usaepay.com/gate.php");
 
 		/* Init ReqNames */
 		Buffer.dp("UMkey");
@@ -3764,7 +3764,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 26:
-		this.Header.p("https://gateway.usight.com/postauth.secure");
+		this.Header.Set("https://gateway.usight.com/postauth.secure");
 
 		/* Init ReqNames */ 
 		Buffer.dp("GWUsername");
@@ -3877,7 +3877,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 	case 43:
-		this.Header.p("https://secure.worldpay.com/wcc/itransaction");
+		this.Header.Set("https://secure.worldpay.com/wcc/itransaction");
 
 		/* Init ReqNames */
 		Buffer.dp("instId");
@@ -3996,7 +3996,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 
 		case 59:
-		this.Header.p("https://secure.wp3.rbsworldpay.com/jsp/merchant/xml/paymentService.jsp");
+		this.Header.Set("https://secure.wp3.rbsworldpay.com/jsp/merchant/xml/paymentService.jsp");
 
 		/* Init ReqNames */ 
 		Buffer.dp("FILLER");
@@ -4123,7 +4123,7 @@ private int ConfigureGateway(int gateway, bool option) {
 		break;
 		
 	case 71:
-		this.Header.p("https://www.e-bos.jp/ykcsettlement/independent/SCR43000.aspx");
+		this.Header.Set("https://www.e-bos.jp/ykcsettlement/independent/SCR43000.aspx");
 
 		/* Init ReqNames */ 
 		Buffer.dp("cliid");

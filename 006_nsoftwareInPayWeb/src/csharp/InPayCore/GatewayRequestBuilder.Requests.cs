@@ -41,16 +41,16 @@ namespace PaymentGateway
           {
                if (CardData.IsKeyedEntry())
                {
-                    entryMode.p("2");
+                    entryMode.Set("2");
                }
                else
                {
-                    entryMode.p("1");
+                    entryMode.Set("1");
                }
           }
           else
           {
-               entryMode.p("3");
+               entryMode.Set("3");
           }
           switch (this.bo())
           {
@@ -165,7 +165,7 @@ namespace PaymentGateway
           flags = new TextBuilder();
           if (IsCardPresent)
           {
-               flags.p("retail");
+               flags.Set("retail");
           }
           if (this.dt(this.GG()) > 0)
           {
@@ -175,7 +175,7 @@ namespace PaymentGateway
           if (this.dt(this.Gn()) > 0 && this.dt(this.Gs()) > 0)
           {
                buffer = new TextBuilder();
-               buffer.p(this.Gn());
+               buffer.Set(this.Gn());
                buffer.e("/");
                buffer.e(this.Gs());
                this.t("cardstartdate",
@@ -227,7 +227,7 @@ namespace PaymentGateway
                          if (hasData = this.dt(this.GetLevel3FieldValue(item,
                          field)) > 0)
                          {
-                              buffer.p(this.GetLevel3FieldName(field));
+                              buffer.Set(this.GetLevel3FieldName(field));
                               buffer.AppendNumber(item + 1);
                               this.t(buffer.q(),
                               this.GetLevel3FieldValue(item,
@@ -246,7 +246,7 @@ namespace PaymentGateway
           }
           this.SubmitTransaction();
           buffer = new TextBuilder();
-          buffer.p(gatewayResponse.hW());
+          buffer.Set(gatewayResponse.hW());
           valueWriter.Gn(buffer);
           this.SendLevelThreeRequest(buffer.q());
           return result;
@@ -348,7 +348,7 @@ namespace PaymentGateway
                          if (this.dt(this.GetLevel3FieldValue(item,
                          field)) > 0)
                          {
-                              fieldName.p(this.GetLevel3FieldName(field));
+                              fieldName.Set(this.GetLevel3FieldName(field));
                               if (item + 1 < 10)
                               {
                                    fieldName.AppendNumber(0);
@@ -374,7 +374,7 @@ namespace PaymentGateway
                     header = (HttpHeader) this.dZ().Get(headerIndex);
                     if (header.lG("Location"))
                     {
-                         location.p(header.j());
+                         location.Set(header.j());
                     }
                }
                if (location.Length() > 0)
@@ -929,12 +929,12 @@ namespace PaymentGateway
           this.MergeLevelOneFields(false);
           buffer = new TextBuilder();
           endpoint = new TextBuilder();
-          endpoint.p(base.GetNameOnCard());
+          endpoint.Set(base.GetNameOnCard());
           if ((flag = endpoint.EndsWith("/")))
           {
                endpoint.Truncate(endpoint.Length() - 1);
           }
-          buffer.p(base.GetNameOnCard());
+          buffer.Set(base.GetNameOnCard());
           buffer.ToLower();
           if ((flag = buffer.EndsWith("simulator")))
           {
@@ -1027,7 +1027,7 @@ namespace PaymentGateway
           if ((flag = this.dt(this.Gn()) > 0 || this.dt(this.Gs()) > 0))
           {
                buffer.X();
-               buffer.p(this.Gn());
+               buffer.Set(this.Gn());
                buffer.e(this.Gs());
                this.t("StartDate",
                buffer.q());
@@ -1075,16 +1075,16 @@ namespace PaymentGateway
                     continue;
                }
                response = new TextBuilder();
-               response.p(gatewayResponse.hW());
+               response.Set(gatewayResponse.hW());
                tokenizer = new StringTokenizer();
                tokenizer.SetSource(base.Data.Get(field),
                ",");
                part = new TextBuilder();
                start = 0;
                end = 0;
-               part.p(tokenizer.NextToken());
+               part.Set(tokenizer.NextToken());
                start = part.ToInt();
-               part.p(tokenizer.NextToken());
+               part.Set(tokenizer.NextToken());
                if ((flag = part.IsEqualTo("FS")))
                {
                     end = response.IndexOf('\u001C');
@@ -1138,11 +1138,11 @@ namespace PaymentGateway
                throw new EngineException(593, "SkipJack gateway requires TerminalID to be specified when performing a Refund or Void.");
           }
           buffer = new TextBuilder();
-          buffer.p(base.GetNameOnCard());
+          buffer.Set(base.GetNameOnCard());
           buffer.ToLower();
           if ((flag = buffer.EndsWith("evolvcc.dll")))
           {
-               buffer.p(base.GetNameOnCard());
+               buffer.Set(base.GetNameOnCard());
                if ((flag = this.bo() == 0))
                {
                     buffer.e("?AuthorizeAPI");
@@ -1165,7 +1165,7 @@ namespace PaymentGateway
           if ((flag = IsCardPresent && !CardData.IsKeyedEntry()))
           {
                buffer.X();
-               buffer.p(CardData.GetTrackData());
+               buffer.Set(CardData.GetTrackData());
                if ((flag = buffer.StartsWith("%")))
                {
                     buffer.RemoveStart(1);
@@ -1200,7 +1200,7 @@ namespace PaymentGateway
                if ((flag = requestKeys.IndexOf("orderstring") < 0))
                {
                     buffer.X();
-                    buffer.p("TOTAL~Total~");
+                    buffer.Set("TOTAL~Total~");
                     buffer.e(this.GetCurrencyExponent());
                     buffer.e("~1~N~||");
                     this.t("orderstring",
@@ -1235,10 +1235,10 @@ namespace PaymentGateway
           record.Set(gatewayResponse.hW());
           record.Crop(0,
           split);
-          header.p(record.GetString());
+          header.Set(record.GetString());
           record.Set(gatewayResponse.hW());
           record.RemoveStart(split + 1);
-          body.p(record.GetString());
+          body.Set(record.GetString());
           names = new CsvBuilder();
           values = new CsvBuilder();
           this.ExtractQuotedValue(header.q(),
@@ -1248,7 +1248,7 @@ namespace PaymentGateway
           if ((flag = this.bo() == 5) || this.bo() == 3)
           {
                status = new TextBuilder();
-               status.p(names.Get(1));
+               status.Set(names.Get(1));
                if ((flag = status.IsEqualTo("0")))
                {
                     this.OnFieldParsed(0,
@@ -1303,7 +1303,7 @@ namespace PaymentGateway
           buffer = new TextBuilder();
           start = -1;
           end = -1;
-          buffer.p(text);
+          buffer.Set(text);
           for (; end < buffer.Length();)
           {
                start = buffer.IndexOf('\"',
@@ -1321,7 +1321,7 @@ namespace PaymentGateway
                buffer.Crop(start + 1,
                end);
                values.dp(buffer.q());
-               buffer.p(text);
+               buffer.Set(text);
           }
           return result;
      }

@@ -397,7 +397,7 @@ namespace PaymentGateway {
 		}
 		protected internal void ValidateTransactionType(int type) {
 			TextBuilder message = new TextBuilder();
-			message.p("Invalid transaction type for this gateway.");
+			message.Set("Invalid transaction type for this gateway.");
 			if(e(Operations.Get(type), "NULL") == 0)
 				throw new EngineException(593, message.q());
 		}
@@ -449,9 +449,9 @@ namespace PaymentGateway {
 			TextBuilder values = new TextBuilder();
 			int separator;
 			if(e(FormatValues.Get(2), "NULL") == 0) {
-				values.p("True/False");
+				values.Set("True/False");
 			} else {
-				values.p(FormatValues.Get(2));
+				values.Set(FormatValues.Get(2));
 			}
 			separator = values.IndexOf("/");
 			if(separator < 0) {
@@ -472,10 +472,10 @@ namespace PaymentGateway {
 			}
 			result = new TextBuilder();
 			format = new TextBuilder();
-			format.p(FormatValues.Get(3));
+			format.Set(FormatValues.Get(3));
 			format.ToUpper();
 			if(fieldId == 2 && format.IndexOf("M") < 0) {
-				result.p(GetFieldValue(2));
+				result.Set(GetFieldValue(2));
 				format.X();
 			} else if(fieldId == 3 && format.IndexOf("M") >= 0) {
 				while(format.IndexOf('M') >= 0)

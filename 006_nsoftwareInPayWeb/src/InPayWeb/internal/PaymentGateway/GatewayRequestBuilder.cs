@@ -21,7 +21,7 @@ namespace PaymentGateway
 			timestamp = new TextBuilder();
 			generator = new SessionIdGenerator();
 			generator.Seed();
-			timestamp.p(generator.Next(""));
+			timestamp.Set(generator.Next(""));
 			request.e("<request timestamp=\"");
 			request.e(timestamp.q());
 			request.e("\" type=\"");
@@ -181,7 +181,7 @@ namespace PaymentGateway
 			if(!condition)
 			{
 				transactionType = new TextBuilder();
-				transactionType.p("retail_");
+				transactionType.Set("retail_");
 				transactionType.e(this.GetFieldValue(35));
 				this.AppendField(request, this.GetFieldName(35), transactionType.q());
 			}
@@ -273,7 +273,7 @@ namespace PaymentGateway
 					if(!condition) break;
 					TextBuilder path;
 					path = new TextBuilder();
-					path.p("/RESPONSE/FIELDS/[");
+					path.Set("/RESPONSE/FIELDS/[");
 					path.AppendNumber(position);
 					path.e("]");
 					responseXml.SelectPath(path.q());
@@ -672,8 +672,8 @@ namespace PaymentGateway
 			{
 				marker = new TextBuilder();
 				message = new TextBuilder();
-				marker.p("(error code ");
-				message.p(this.gatewayResponse.hI());
+				marker.Set("(error code ");
+				message.Set(this.gatewayResponse.hI());
 				start = message.LastIndexOf(marker.q());
 				condition = !(start == -1);
 				if(!condition)
@@ -682,7 +682,7 @@ namespace PaymentGateway
 				condition = !((start != -1) && (end != -1)) || !(start < end);
 				if(!condition)
 				{
-					message.p(this.gatewayResponse.hI());
+					message.Set(this.gatewayResponse.hI());
 					message.Crop(start + marker.Length(), end);
 					this.gatewayResponse.hp(message.q());
 				}
@@ -746,7 +746,7 @@ namespace PaymentGateway
 			this.SubmitTransaction();
 			CardData.IncludeSentinels = false;
 			response = new TextBuilder();
-			response.p(gatewayResponse.hW());
+			response.Set(gatewayResponse.hW());
 			start = response.IndexOf("<ECHOTYPE1>");
 			end = response.IndexOf("</ECHOTYPE1>");
 			condition = (start == -1) || (end == -1);
@@ -756,7 +756,7 @@ namespace PaymentGateway
 				gatewayResponse.Gh(response.q());
 			}
 
-			response.p(this.gatewayResponse.hW());
+			response.Set(this.gatewayResponse.hW());
 			start = response.IndexOf("<ECHOTYPE3>");
 			condition = !(start == -1);
 			if(!condition)

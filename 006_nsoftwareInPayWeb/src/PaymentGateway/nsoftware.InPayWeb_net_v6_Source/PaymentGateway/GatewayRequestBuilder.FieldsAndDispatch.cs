@@ -6,7 +6,7 @@ namespace PaymentGateway {
 		partial class GatewayRequestBuilder : GatewayConfigurator {
 		protected internal void ValidateTransactionType(int transactionType) {
 			TextBuilder message = new TextBuilder();
-			message.p("Invalid transaction type for this gateway.");
+			message.Set("Invalid transaction type for this gateway.");
 			if( ((transactionType >= 0) && (transactionType < base.Keys.Count())) || !((((PaymentGatewayBase) this).GetGatewayCode() == 6) && (IsRecurringDisabled == false)) || AllowAnyTransactionType) {
 				if(e(base.Keys.Get(transactionType), "NULL") == 0) {
 					throw new EngineException(593, message.q());
@@ -72,9 +72,9 @@ namespace PaymentGateway {
 			int separator;
 			
 			if(e(base.Labels.Get(2), "NULL") == 0) {
-				labels.p("True/False");
+				labels.Set("True/False");
 			} else {
-				labels.p(base.Labels.Get(2));
+				labels.Set(base.Labels.Get(2));
 			}
 			
 			separator = labels.IndexOf("/");
@@ -102,11 +102,11 @@ namespace PaymentGateway {
 			
 			result = new TextBuilder();
 			format = new TextBuilder();
-			format.p(base.Labels.Get(3));
+			format.Set(base.Labels.Get(3));
 			format.ToUpper();
 			if(fieldId == 2) {
 				if(format.IndexOf("M") < 0) {
-					result.p(this.GetFieldValue(2));
+					result.Set(this.GetFieldValue(2));
 					format.X();
 				}
 			} else if(fieldId == 3) {
@@ -204,7 +204,7 @@ namespace PaymentGateway {
 					} else {
 						base.outputBuffer.X();
 						if(((CardEntry) CardData).GetExpirationMonth() < 10) {
-							base.outputBuffer.p("0");
+							base.outputBuffer.Set("0");
 						}
 						
 						
@@ -220,7 +220,7 @@ namespace PaymentGateway {
 					} else {
 						base.outputBuffer.X();
 						if(CardData.GetExpirationYear() < 10) {
-							base.outputBuffer.p("0");
+							base.outputBuffer.Set("0");
 						}
 						
 						
@@ -264,7 +264,7 @@ namespace PaymentGateway {
 					
 				case 7: 
 					if(this.dt(AddressInfo.GetFullName()) == 0) {
-						base.outputBuffer.p(AddressInfo.GetFirstName());
+						base.outputBuffer.Set(AddressInfo.GetFirstName());
 						if((base.outputBuffer.Length() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
@@ -326,7 +326,7 @@ namespace PaymentGateway {
 					return AddressInfo.GetId();
 				case 14: 
 					if(e(Buffer.Get(15), "NULL") == 0) {
-						base.outputBuffer.p(AddressInfo.GetFirstName());
+						base.outputBuffer.Set(AddressInfo.GetFirstName());
 						if((base.outputBuffer.Length() > 0) && (this.dt(AddressInfo.GetLastName()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
@@ -359,7 +359,7 @@ namespace PaymentGateway {
 					return AddressInfo.GetFax();
 				case 25: 
 					if(e(Buffer.Get(26), "NULL") == 0) {
-						base.outputBuffer.p(ShippingInfo.hC());
+						base.outputBuffer.Set(ShippingInfo.hC());
 						if((base.outputBuffer.Length() > 0) && (this.dt(ShippingInfo.hu()) > 0)) {
 							base.outputBuffer.e(" ");
 						}
@@ -588,7 +588,7 @@ namespace PaymentGateway {
 		protected internal override int OnFieldParsed(int index, string value) {
 			int result = 0;
 			TextBuilder cleaned = new TextBuilder();
-			cleaned.p(value);
+			cleaned.Set(value);
 			
 			cleaned.RemoveAll('\r');
 			
@@ -656,7 +656,7 @@ namespace PaymentGateway {
 				} else {
 					if((this.e(this.GetFieldName(index), "NULL") != 0) && (this.e(this.GetFieldName(index), "FILLER") != 0)) {
 						TextBuilder formatted = new TextBuilder();
-						formatted.p(this.FormatExpirationDate(index));
+						formatted.Set(this.FormatExpirationDate(index));
 						if((includeEmpty != false) || (formatted.Length() > 0)) {
 							this.t(this.GetFieldName(index), formatted.q());
 						}
@@ -726,7 +726,7 @@ namespace PaymentGateway {
 			
 			for(int index = 0; index < this.dX(); index++) {
 				NameValuePair pair = this.dj(index);
-				entry.p(pair.dW());
+				entry.Set(pair.dW());
 				entry.ToUpper();
 				pairs.dp(entry.q());
 				pairs.AppendToLast("=");
@@ -737,7 +737,7 @@ namespace PaymentGateway {
 			entry.X();
 			
 			for(int current = 1; current < pairs.Count(); current++) {
-				entry.p(pairs.Get(current));
+				entry.Set(pairs.Get(current));
 				int previous;
 				for(previous = current - 1; (previous >= 0) && (((LicenseChecker) this).t(pairs.Get(previous), entry.q()) > 0); previous--) {
 					pairs.SetAt(previous + 1, pairs.Get(previous));
@@ -846,7 +846,7 @@ namespace PaymentGateway {
 		private int DispatchTransaction() {
 			int result = 0;
 			TextBuilder savedAlias = new TextBuilder();
-			savedAlias.p(this.GetMerchantAlias());
+			savedAlias.Set(this.GetMerchantAlias());
 			
 			if(((this.dt(this.GetNameOnCard()) > 0)) && (((PaymentGatewayBase) this).GetGatewayCode() > 0)) {
 				if(e(Buffer.Get(42), Buffer.Get(38)) == 0) {
@@ -882,13 +882,13 @@ namespace PaymentGateway {
 			
 			this.dZ(0);
 			
-			savedState.p(this.dW());
+			savedState.Set(this.dW());
 			this.dy(2);
 			this.dp(0);
 			
 			this.hv(savedState.q());
 			
-			savedNameOnCard.p(base.GetNameOnCard());
+			savedNameOnCard.Set(base.GetNameOnCard());
 			try {
 				switch (((PaymentGatewayBase) this).GetGatewayCode()) {
 					case 18: 
@@ -1204,7 +1204,7 @@ namespace PaymentGateway {
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
 					for(int field = 0; field < base.Cache.Count(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
-							fieldName.p(this.GetLevel3FieldName(field));
+							fieldName.Set(this.GetLevel3FieldName(field));
 							fieldName.AppendNumber(item + 1);
 							this.t(fieldName.q(), this.GetLevel3FieldValue(item, field));
 						}
@@ -1240,7 +1240,7 @@ namespace PaymentGateway {
 			
 			TextBuilder savedTrack = new TextBuilder();
 			if(this.dt(CardData.GetTrackData()) > 0) {
-				savedTrack.p(CardData.GetTrackData());
+				savedTrack.Set(CardData.GetTrackData());
 				HashBuilder hash = new HashBuilder();
 				hash.SetValue(CardData.GetTrackData());
 				hash.ToHex();
@@ -1260,7 +1260,7 @@ namespace PaymentGateway {
 				for(int item = 0; item < lineItems.ItemCount(); item++) {
 					for(int field = 0; field < base.Cache.Count(); field++) {
 						if(this.dt(this.GetLevel3FieldValue(item, field)) > 0) {
-							fieldName.p(this.GetLevel3FieldName(field));
+							fieldName.Set(this.GetLevel3FieldName(field));
 							fieldName.AppendNumber(item + 1);
 							this.t(fieldName.q(), this.GetLevel3FieldValue(item, field));
 						}
@@ -1312,7 +1312,7 @@ namespace PaymentGateway {
 			
 			TextBuilder url = new TextBuilder();
 			
-			url.p(base.GetNameOnCard());
+			url.Set(base.GetNameOnCard());
 			if(url.EndsWith("gateway.asmx") == true) {
 				url.e("/");
 			}
@@ -1330,8 +1330,8 @@ namespace PaymentGateway {
 			TextBuilder response = new TextBuilder();
 			
 			
-			response.p(gatewayResponse.hW());
-			response.p(PaymentGateway.ByteArrayCopier.G(9, response.q()));
+			response.Set(gatewayResponse.hW());
+			response.Set(PaymentGateway.ByteArrayCopier.G(9, response.q()));
 			
 			
 			int position = response.IndexOf("<string");

@@ -22,62 +22,62 @@ namespace PaymentGateway
 
         public int FindHeaderIndex(string value)
         {
-            return headers.p(value);
+            return headers.Set(value);
         }
 
         public int FindCookieIndex(string value)
         {
-            return this.cookies.p(value);
+            return this.cookies.Set(value);
         }
 
         public int FindNameIndex(string value)
         {
-            return this.names.p(value);
+            return this.names.Set(value);
         }
 
         public int FindTitleIndex(string value)
         {
-            return this.titles.p(value);
+            return this.titles.Set(value);
         }
 
         public int FindUrlIndex(string value)
         {
-            return this.urls.p(value);
+            return this.urls.Set(value);
         }
 
         public int FindTagIndex(string value)
         {
-            return this.tags.p(value);
+            return this.tags.Set(value);
         }
 
         public int FindLabelIndex(string value)
         {
-            return this.labels.p(value);
+            return this.labels.Set(value);
         }
 
         public int FindNoteIndex(string value)
         {
-            return this.notes.p(value);
+            return this.notes.Set(value);
         }
 
         public int FindOwnerIndex(string value)
         {
-            return this.owners.p(value);
+            return this.owners.Set(value);
         }
 
         public int FindEmailIndex(string value)
         {
-            return this.emails.p(value);
+            return this.emails.Set(value);
         }
 
         public int FindCommentIndex(string value)
         {
-            return this.comments.p(value);
+            return this.comments.Set(value);
         }
 
         public int FindSessionIndex(string value)
         {
-            return this.sessions.p(value);
+            return this.sessions.Set(value);
         }
 
         public int SetMaxRetries(int value)
@@ -88,7 +88,7 @@ namespace PaymentGateway
 
         public int FindTokenIndex(string value)
         {
-            return this.tokens.p(value);
+            return this.tokens.Set(value);
         }
 
         public int SetBufferSize(int value)
@@ -99,32 +99,32 @@ namespace PaymentGateway
 
         public int FindRoleIndex(string value)
         {
-            return this.roles.p(value);
+            return this.roles.Set(value);
         }
 
         public int FindPathIndex(string value)
         {
-            return this.paths.p(value);
+            return this.paths.Set(value);
         }
 
         public int FindHostIndex(string value)
         {
-            return this.hosts.p(value);
+            return this.hosts.Set(value);
         }
 
         public int FindPortIndex(string value)
         {
-            return this.ports.p(value);
+            return this.ports.Set(value);
         }
 
         public int FindScopeIndex(string value)
         {
-            return this.scopes.p(value);
+            return this.scopes.Set(value);
         }
 
         public int FindKeyIndex(string value)
         {
-            return this.keys.p(value);
+            return this.keys.Set(value);
         }
 
         public int SetEnabled(bool value)

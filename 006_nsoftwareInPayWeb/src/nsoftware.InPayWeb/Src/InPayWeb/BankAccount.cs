@@ -37,11 +37,11 @@ namespace PaymentGateway {
 		}
 
 		public int SetIdentifier(string value) {
-			return this.identifier.p(value);
+			return this.identifier.Set(value);
 		}
 
 		public int SetLabel(string value) {
-			return this.label.p(value);
+			return this.label.Set(value);
 		}
 
 		public int SetAccountClass(int value) {
@@ -61,11 +61,11 @@ namespace PaymentGateway {
 		}
 
 		public int SetNote(string value) {
-			return this.note.p(value);
+			return this.note.Set(value);
 		}
 
 		public int SetOwner(string value) {
-			return this.owner.p(value);
+			return this.owner.Set(value);
 		}
 
 		public string GetIdentifier() {

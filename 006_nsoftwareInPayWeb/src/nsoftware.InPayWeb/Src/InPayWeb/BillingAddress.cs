@@ -20,27 +20,27 @@ namespace PaymentGateway {
 		}
 
 		public int SetStreet(string value) {
-			return this.street.p(value);
+			return this.street.Set(value);
 		}
 
 		public int SetStreet2(string value) {
-			return this.street2.p(value);
+			return this.street2.Set(value);
 		}
 
 		public int SetCity(string value) {
-			return this.city.p(value);
+			return this.city.Set(value);
 		}
 
 		public int SetState(string value) {
-			return this.state.p(value);
+			return this.state.Set(value);
 		}
 
 		public int SetZip(string value) {
-			return this.zip.p(value);
+			return this.zip.Set(value);
 		}
 
 		public int SetCountry(string value) {
-			return this.country.p(value);
+			return this.country.Set(value);
 		}
 
 		public int SetFirst(int value) {

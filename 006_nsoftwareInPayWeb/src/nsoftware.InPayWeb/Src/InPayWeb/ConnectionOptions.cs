@@ -35,23 +35,23 @@ namespace PaymentGateway {
 		}
 
 		public int SetHost(string value) {
-			return this.host.p(value);
+			return this.host.Set(value);
 		}
 
 		public int SetUser(string value) {
-			return this.user.p(value);
+			return this.user.Set(value);
 		}
 
 		public int SetPassword(string value) {
-			return this.password.p(value);
+			return this.password.Set(value);
 		}
 
 		public int SetProxyHost(string value) {
-			return this.proxyHost.p(value);
+			return this.proxyHost.Set(value);
 		}
 
 		public int SetProxyUser(string value) {
-			return this.proxyUser.p(value);
+			return this.proxyUser.Set(value);
 		}
 
 		public int SetTimeoutMode(int value) {

@@ -32,43 +32,43 @@ namespace PaymentGateway {
 		}
 
 		public int SetName(string value) {
-			return this.name.p(value);
+			return this.name.Set(value);
 		}
 
 		public int SetCompany(string value) {
-			return this.company.p(value);
+			return this.company.Set(value);
 		}
 
 		public int SetAddress(string value) {
-			return this.address.p(value);
+			return this.address.Set(value);
 		}
 
 		public int SetAddress2(string value) {
-			return this.address2.p(value);
+			return this.address2.Set(value);
 		}
 
 		public int SetCity(string value) {
-			return this.city.p(value);
+			return this.city.Set(value);
 		}
 
 		public int SetState(string value) {
-			return this.state.p(value);
+			return this.state.Set(value);
 		}
 
 		public int SetZip(string value) {
-			return this.zip.p(value);
+			return this.zip.Set(value);
 		}
 
 		public int SetCountry(string value) {
-			return this.country.p(value);
+			return this.country.Set(value);
 		}
 
 		public int SetPhone(string value) {
-			return this.phone.p(value);
+			return this.phone.Set(value);
 		}
 
 		public int SetEmail(string value) {
-			return this.email.p(value);
+			return this.email.Set(value);
 		}
 
 		public string GetName() {

@@ -42,55 +42,55 @@ namespace PaymentGateway {
 		}
 
 		public int SetFullName(string value) {
-			return this.fullName.p(value);
+			return this.fullName.Set(value);
 		}
 
 		public int SetFirstName(string value) {
-			return this.firstName.p(value);
+			return this.firstName.Set(value);
 		}
 
 		public int SetLastName(string value) {
-			return this.lastName.p(value);
+			return this.lastName.Set(value);
 		}
 
 		public int SetAddress(string value) {
-			return this.address.p(value);
+			return this.address.Set(value);
 		}
 
 		public int SetAddress2(string value) {
-			return this.address2.p(value);
+			return this.address2.Set(value);
 		}
 
 		public int SetCity(string value) {
-			return this.city.p(value);
+			return this.city.Set(value);
 		}
 
 		public int SetState(string value) {
-			return this.state.p(value);
+			return this.state.Set(value);
 		}
 
 		public int SetZip(string value) {
-			return this.zip.p(value);
+			return this.zip.Set(value);
 		}
 
 		public int SetCountry(string value) {
-			return this.country.p(value);
+			return this.country.Set(value);
 		}
 
 		public int SetEmail(string value) {
-			return this.email.p(value);
+			return this.email.Set(value);
 		}
 
 		public int SetFax(string value) {
-			return this.fax.p(value);
+			return this.fax.Set(value);
 		}
 
 		public int SetPhone(string value) {
-			return this.phone.p(value);
+			return this.phone.Set(value);
 		}
 
 		public int SetId(string value) {
-			return this.id.p(value);
+			return this.id.Set(value);
 		}
 
 		public string GetFullName() {

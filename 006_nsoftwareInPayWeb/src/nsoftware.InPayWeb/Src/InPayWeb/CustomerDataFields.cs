@@ -43,32 +43,32 @@ namespace PaymentGateway {
 		}
 
 		public int SetFullName(string value) {
-			fullName.p(value);
+			fullName.Set(value);
 			return 0;
 		}
 
 		public int SetFirstName(string value) {
-			this.firstName.p(value);
+			this.firstName.Set(value);
 			return 0;
 		}
 
 		public int SetLastName(string value) {
-			this.lastName.p(value);
+			this.lastName.Set(value);
 			return 0;
 		}
 
 		public int SetAddress(string value) {
-			this.address.p(value);
+			this.address.Set(value);
 			return 0;
 		}
 
 		public int SetAddress2(string value) {
-			this.address2.p(value);
+			this.address2.Set(value);
 			return 0;
 		}
 
 		public int SetCity(string value) {
-			this.city.p(value);
+			this.city.Set(value);
 			return 0;
 		}
 
@@ -78,32 +78,32 @@ namespace PaymentGateway {
 		}
 
 		public int SetState(string value) {
-			this.state.p(value);
+			this.state.Set(value);
 			return 0;
 		}
 
 		public int SetZip(string value) {
-			this.zip.p(value);
+			this.zip.Set(value);
 			return 0;
 		}
 
 		public int SetCountry(string value) {
-			this.country.p(value);
+			this.country.Set(value);
 			return 0;
 		}
 
 		public int SetEmail(string value) {
-			this.email.p(value);
+			this.email.Set(value);
 			return 0;
 		}
 
 		public int SetFax(string value) {
-			this.fax.p(value);
+			this.fax.Set(value);
 			return 0;
 		}
 
 		public int SetPhone(string value) {
-			this.phone.p(value);
+			this.phone.Set(value);
 			return 0;
 		}
 
@@ -162,7 +162,7 @@ namespace PaymentGateway {
 		// Gateway response roles (Icharge/Echeck response, shown as EPResponse); setters and getters by response field index:
 		// 0 code, 1 text, 2 approval code, 3 transaction id, 4 CVV result, 5 AVS result, 6 invoice, 7 amount, 8 processor code, 9 error code, 10 error text
 		private TextBuilder content = new TextBuilder();
-		public int hI(string v) { return content.p(v); } public string hW() { return content.q(); } public string GetContent() { return content.q(); }
+		public int hI(string v) { return content.Set(v); } public string hW() { return content.q(); } public string GetContent() { return content.q(); }
 		public int hp(string v) { return SetAddress2(v); } public string ht() { return GetAddress2(); } public string GetResultCode() { return GetAddress2(); }
 		public int Gh(string v) { return SetFax(v); } public string hI() { return GetFax(); } public string GetResponseText() { return GetFax(); } public string GetResultMessage() { return GetFax(); } public int SetResponseReason(string v) { return SetFax(v); }
 		public int hW(string v) { return SetFirstName(v); } public string hu() { return GetFirstName(); } public string GetAuthCode() { return GetFirstName(); }

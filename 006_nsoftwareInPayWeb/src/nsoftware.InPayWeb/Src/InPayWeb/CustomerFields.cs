@@ -45,62 +45,62 @@ namespace PaymentGateway {
 		}
 
 		public int SetFullName(string value) {
-			fullName.p(value);
+			fullName.Set(value);
 			return 0;
 		}
 
 		public int SetFirstName(string value) {
-			this.firstName.p(value);
+			this.firstName.Set(value);
 			return 0;
 		}
 
 		public int SetLastName(string value) {
-			this.lastName.p(value);
+			this.lastName.Set(value);
 			return 0;
 		}
 
 		public int SetAddress(string value) {
-			this.address.p(value);
+			this.address.Set(value);
 			return 0;
 		}
 
 		public int SetAddress2(string value) {
-			this.address2.p(value);
+			this.address2.Set(value);
 			return 0;
 		}
 
 		public int SetCity(string value) {
-			this.city.p(value);
+			this.city.Set(value);
 			return 0;
 		}
 
 		public int SetState(string value) {
-			this.state.p(value);
+			this.state.Set(value);
 			return 0;
 		}
 
 		public int SetZip(string value) {
-			this.zip.p(value);
+			this.zip.Set(value);
 			return 0;
 		}
 
 		public int SetCountry(string value) {
-			this.country.p(value);
+			this.country.Set(value);
 			return 0;
 		}
 
 		public int SetEmail(string value) {
-			this.email.p(value);
+			this.email.Set(value);
 			return 0;
 		}
 
 		public int SetFax(string value) {
-			this.fax.p(value);
+			this.fax.Set(value);
 			return 0;
 		}
 
 		public int SetPhone(string value) {
-			this.phone.p(value);
+			this.phone.Set(value);
 			return 0;
 		}
 
@@ -194,23 +194,23 @@ namespace PaymentGateway {
 		// approval code = lastName, transaction id = address, invoice = zip, CVV = country, approved amount = fullName,
 		// error code = fax, error text = phone, body lines = email; the subscription ids have their own fields
 		private TextBuilder subscriptionId = new TextBuilder(), scheduledBillingId = new TextBuilder(), walletEntryId = new TextBuilder();
-		public int SetContent(string v) { return address2.p(v); } public string GetContent() { return address2.q(); } public string he() { return address2.q(); }
-		public int SetRawResponse(string v) { return address2.p(v); } public string GetRawResponse() { return address2.q(); }
-		public int SetCode(string v) { return city.p(v); } public string GetCode() { return city.q(); } public int hR(string v) { return city.p(v); } public int SetResponseCode(string v) { return city.p(v); } public int SetResultCode(string v) { return city.p(v); } public string GetStatus() { return city.q(); }
-		public int SetText(string v) { return state.p(v); } public string GetText() { return state.q(); } public int GM(string v) { return state.p(v); } public int SetResponseMessage(string v) { return state.p(v); }
+		public int SetContent(string v) { return address2.Set(v); } public string GetContent() { return address2.q(); } public string he() { return address2.q(); }
+		public int SetRawResponse(string v) { return address2.Set(v); } public string GetRawResponse() { return address2.q(); }
+		public int SetCode(string v) { return city.Set(v); } public string GetCode() { return city.q(); } public int hR(string v) { return city.Set(v); } public int SetResponseCode(string v) { return city.Set(v); } public int SetResultCode(string v) { return city.Set(v); } public string GetStatus() { return city.q(); }
+		public int SetText(string v) { return state.Set(v); } public string GetText() { return state.q(); } public int GM(string v) { return state.Set(v); } public int SetResponseMessage(string v) { return state.Set(v); }
 		public string GetResponseText() { return address2.q(); } public string GetResultText() { return state.q(); } public string GetHeaderText() { return state.q(); }
-		public int SetAvsResult(string v) { return firstName.p(v); } public string GetAvsResult() { return firstName.q(); } public string GetStatusText() { return firstName.q(); } public string hv() { return firstName.q(); } public int hy(string v) { return firstName.p(v); }
-		public int SetApprovalCode(string v) { return lastName.p(v); } public string GetApprovalCode() { return lastName.q(); }
-		public int SetTransactionId(string v) { return address.p(v); } public string GetTransactionId() { return address.q(); }
-		public int SetInvoiceNumber(string v) { return zip.p(v); } public string GetInvoiceNumber() { return zip.q(); }
-		public int SetCvvResult(string v) { return country.p(v); } public string GetCvvResult() { return country.q(); }
-		public int SetApprovedAmount(string v) { return fullName.p(v); } public string GetApprovedAmount() { return fullName.q(); }
-		public int SetErrorCode(string v) { return fax.p(v); } public string GetErrorCode() { return fax.q(); } public int hI(string v) { return fax.p(v); }
-		public int SetErrorText(string v) { return phone.p(v); } public string GetErrorText() { return phone.q(); } public int hZ(string v) { return phone.p(v); }
-		public int SetRawResponseField(string v) { return email.p(v); } public string GetBody() { return email.q(); }
-		public int SetSubscriptionId(string v) { return subscriptionId.p(v); } public int Gh(string v) { return subscriptionId.p(v); } public string GetSubscriptionId() { return subscriptionId.q(); } public string GetRecordId() { return subscriptionId.q(); }
-		public int SetScheduledBillingId(string v) { return scheduledBillingId.p(v); } public string GetScheduledBillingId() { return scheduledBillingId.q(); }
-		public int SetWalletEntryId(string v) { return walletEntryId.p(v); } public string GetWalletEntryId() { return walletEntryId.q(); }
+		public int SetAvsResult(string v) { return firstName.Set(v); } public string GetAvsResult() { return firstName.q(); } public string GetStatusText() { return firstName.q(); } public string hv() { return firstName.q(); } public int hy(string v) { return firstName.Set(v); }
+		public int SetApprovalCode(string v) { return lastName.Set(v); } public string GetApprovalCode() { return lastName.q(); }
+		public int SetTransactionId(string v) { return address.Set(v); } public string GetTransactionId() { return address.q(); }
+		public int SetInvoiceNumber(string v) { return zip.Set(v); } public string GetInvoiceNumber() { return zip.q(); }
+		public int SetCvvResult(string v) { return country.Set(v); } public string GetCvvResult() { return country.q(); }
+		public int SetApprovedAmount(string v) { return fullName.Set(v); } public string GetApprovedAmount() { return fullName.q(); }
+		public int SetErrorCode(string v) { return fax.Set(v); } public string GetErrorCode() { return fax.q(); } public int hI(string v) { return fax.Set(v); }
+		public int SetErrorText(string v) { return phone.Set(v); } public string GetErrorText() { return phone.q(); } public int hZ(string v) { return phone.Set(v); }
+		public int SetRawResponseField(string v) { return email.Set(v); } public string GetBody() { return email.q(); }
+		public int SetSubscriptionId(string v) { return subscriptionId.Set(v); } public int Gh(string v) { return subscriptionId.Set(v); } public string GetSubscriptionId() { return subscriptionId.q(); } public string GetRecordId() { return subscriptionId.q(); }
+		public int SetScheduledBillingId(string v) { return scheduledBillingId.Set(v); } public string GetScheduledBillingId() { return scheduledBillingId.q(); }
+		public int SetWalletEntryId(string v) { return walletEntryId.Set(v); } public string GetWalletEntryId() { return walletEntryId.q(); }
 		public bool IsApproved() { return flag; }
 }
 }

@@ -14,7 +14,7 @@ namespace PaymentGateway {
 		}
 
 		public override void OnStatusChanged(string status, bool[] flags) {
-			this.logger.p(status);
+			this.logger.Set(status);
 		}
 
 		public override void FireError(int code, string description) {

@@ -81,11 +81,11 @@ namespace PaymentGateway {
 		}
 
 		public int SetDutyAmount(string value) {
-			return dutyAmount.p(value);
+			return dutyAmount.Set(value);
 		}
 
 		public int SetFreightAmount(string value) {
-			return this.freightAmount.p(value);
+			return this.freightAmount.Set(value);
 		}
 
 		public int SetTaxExempt(int value) {
@@ -97,19 +97,19 @@ namespace PaymentGateway {
 		}
 
 		public int SetPONumber(string value) {
-			return this.poNumber.p(value);
+			return this.poNumber.Set(value);
 		}
 
 		public int SetShipFromZip(string value) {
-			return this.shipFromZip.p(value);
+			return this.shipFromZip.Set(value);
 		}
 
 		public int SetShipToZip(string value) {
-			return this.shipToZip.p(value);
+			return this.shipToZip.Set(value);
 		}
 
 		public int SetTaxAmount(string value) {
-			return this.taxAmount.p(value);
+			return this.taxAmount.Set(value);
 		}
 
 		public int Reset() {
@@ -195,7 +195,7 @@ namespace PaymentGateway {
 				TextBuilder path = new TextBuilder();
 				int index = 1;
 				while (index <= count) {
-					path.p("/Level2Aggregate/SpecialFields/[");
+					path.Set("/Level2Aggregate/SpecialFields/[");
 					path.AppendNumber(index);
 					path.e("]");
 					reader.SelectPath(path.q());

@@ -49,7 +49,7 @@ namespace PaymentGateway {
 
 		public int SetTypeId(string value) {
 			TextBuilder buffer = new TextBuilder();
-			buffer.p(value);
+			buffer.Set(value);
 			this.typeId = buffer.ToInt();
 			return 0;
 		}
@@ -61,37 +61,37 @@ namespace PaymentGateway {
 
 		public int SetGroupId(string value) {
 			TextBuilder buffer = new TextBuilder();
-			buffer.p(value);
+			buffer.Set(value);
 			this.groupId = buffer.ToInt();
 			return 0;
 		}
 
 		public int SetFirstName(string value) {
-			return firstName.p(value);
+			return firstName.Set(value);
 		}
 
 		public int SetLastName(string value) {
-			return lastName.p(value);
+			return lastName.Set(value);
 		}
 
 		public int SetCompany(string value) {
-			return this.company.p(value);
+			return this.company.Set(value);
 		}
 
 		public int SetAddress(string value) {
-			return this.address.p(value);
+			return this.address.Set(value);
 		}
 
 		public int SetAddress2(string value) {
-			return this.address2.p(value);
+			return this.address2.Set(value);
 		}
 
 		public int SetCity(string value) {
-			return this.city.p(value);
+			return this.city.Set(value);
 		}
 
 		public int SetState(string value) {
-			return this.state.p(value);
+			return this.state.Set(value);
 		}
 
 		public int SetRegionCode(int value) {
@@ -101,25 +101,25 @@ namespace PaymentGateway {
 
 		public int SetRegionCode(string value) {
 			TextBuilder buffer = new TextBuilder();
-			buffer.p(value);
+			buffer.Set(value);
 			regionCode = buffer.ToInt();
 			return 0;
 		}
 
 		public int SetZip(string value) {
-			return this.zip.p(value);
+			return this.zip.Set(value);
 		}
 
 		public int SetCountry(string value) {
-			return this.country.p(value);
+			return this.country.Set(value);
 		}
 
 		public int SetEmail(string value) {
-			return this.email.p(value);
+			return this.email.Set(value);
 		}
 
 		public int SetFax(string value) {
-			return this.fax.p(value);
+			return this.fax.Set(value);
 		}
 
 		public int SetCountryCode(int value) {
@@ -129,7 +129,7 @@ namespace PaymentGateway {
 
 		public int SetCountryCode(string value) {
 			TextBuilder buffer = new TextBuilder();
-			buffer.p(value);
+			buffer.Set(value);
 			countryCode = buffer.ToInt();
 			return 0;
 		}

@@ -161,7 +161,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 
 	public override void OnStatusChanged(String b, bool[] q)
 	{
-		this.logger.p(b);
+		this.logger.Set(b);
 	}
 	
 	public override void OnGatewayResponse(String v, String g, String m, String i, String m3, bool b)
@@ -993,35 +993,35 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetDescription(string value) {
-		return Description.p(value);
+		return Description.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetUserId(string value) {
-		return userId.p(value);
+		return userId.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int FindRequestValue(string value) {
-		return this.requestBuffer.p(value);
+		return this.requestBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int FindNameOnCard(string value) {
-		return this.CommandBuffer.p(value);
+		return this.CommandBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int FindAuthCode(string value) {
-		return this.ItemsXml.p(value);
+		return this.ItemsXml.Set(value);
 	}
 		
 	/// <summary>
@@ -1038,21 +1038,21 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int FindCurrencyCode(string value) {
-		return this.AmountText.p(value);
+		return this.AmountText.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int FindCurrencyExponent(string value) {
-		return this.lineBuffer.p(value);
+		return this.lineBuffer.Set(value);
 	}
 	
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int FindHashSecret(string value) {
-		return this.CreditCardTypes.p(value);
+		return this.CreditCardTypes.Set(value);
 	}
 		
 	/// <summary>
@@ -1088,140 +1088,140 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int ValidateCheckDigit(string value) {
-		return this.OutputBuffer.p(value);
+		return this.OutputBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetBooleanLabels(string value) {
-		return this.BooleanLabels.p(value);
+		return this.BooleanLabels.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetQueryBuffer(string value) {
-		return this.queryBuffer.p(value);
+		return this.queryBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetAuthBuffer(string value) {
-		return this.authBuffer.p(value);
+		return this.authBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetProxyUser(string value) {
-		return proxyUser.p(value);
+		return proxyUser.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetProxyPassword(string value) {
-		return proxyPassword.p(value);
+		return proxyPassword.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetSessionToken(string value) {
-		return sessionToken.p(value);
+		return sessionToken.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetAddressFields(string value) {
-		return this.addressFields.p(value);
+		return this.addressFields.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetFieldSeparators(string value) {
-		return this.FieldSeparators.p(value);
+		return this.FieldSeparators.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetErrorMessages(string value) {
-		return this.ErrorMessages.p(value);
+		return this.ErrorMessages.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetReservedField1(string value) {
-		return this.reservedField1.p(value);
+		return this.reservedField1.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetReservedField2(string value) {
-		return this.reservedField2.p(value);
+		return this.reservedField2.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetPoNumber(string value) {
-		return poNumber.p(value);
+		return poNumber.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetTax(string value) {
-		return tax.p(value);
+		return tax.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetShipping(string value) {
-		return shipping.p(value);
+		return shipping.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetItemDescription(string value) {
-		return description.p(value);
+		return description.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetComments(string value) {
-		return comments.p(value);
+		return comments.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetErrorBuffer(string value) {
-		return this.ErrorBuffer.p(value);
+		return this.ErrorBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetRawRequest(string value) {
-		return this.RawRequest.p(value);
+		return this.RawRequest.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetBillingCity(string value) {
-		return billingCity.p(value);
+		return billingCity.Set(value);
 	}
 		
 	/// <summary>
@@ -1236,14 +1236,14 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetBillingState(string value) {
-		return billingState.p(value);
+		return billingState.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetBillingZip(string value) {
-		return billingZip.p(value);
+		return billingZip.Set(value);
 	}
 		
 	/// <summary>
@@ -1258,28 +1258,28 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetShippingName(string value) {
-		return shippingName.p(value);
+		return shippingName.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetShippingAddress(string value) {
-		return shippingAddress.p(value);
+		return shippingAddress.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetShippingCity(string value) {
-		return shippingCity.p(value);
+		return shippingCity.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetShippingState(string value) {
-		return shippingState.p(value);
+		return shippingState.Set(value);
 	}
 		
 	/// <summary>
@@ -1296,7 +1296,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetShippingZip(string value) {
-		return shippingZip.p(value);
+		return shippingZip.Set(value);
 	}
 		
 	/// <summary>
@@ -1311,14 +1311,14 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetCountryCode(string value) {
-		return countryCode.p(value);
+		return countryCode.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetEmail(string value) {
-		return email.p(value);
+		return email.Set(value);
 	}
 		
 	/// <summary>
@@ -1333,28 +1333,28 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetMailBuffer(string value) {
-		return this.mailBuffer.p(value);
+		return this.mailBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetFlagValues(string value) {
-		return this.FlagValues.p(value);
+		return this.FlagValues.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetCardHolderId(string value) {
-		return this.cardHolderId.p(value);
+		return this.cardHolderId.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetCardNumberMask(string value) {
-		return this.cardNumberMask.p(value);
+		return this.cardNumberMask.Set(value);
 	}
 		
 	/// <summary>
@@ -1377,14 +1377,14 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetCharBuffer(string value) {
-		return this.charBuffer.p(value);
+		return this.charBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetCvv(string value) {
-		return this.cvv.p(value);
+		return this.cvv.Set(value);
 	}
 		
 	/// <summary>
@@ -1401,35 +1401,35 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetResultCodes(string value) {
-		return this.ResultCodes.p(value);
+		return this.ResultCodes.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetSpareBuffer(string value) {
-		return this.SpareBuffer.p(value);
+		return this.SpareBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetPinBlock(string value) {
-		return this.pinBlock.p(value);
+		return this.pinBlock.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetKsn(string value) {
-		return this.ksn.p(value);
+		return this.ksn.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetEmvTags(string value) {
-		return this.emvTags.p(value);
+		return this.emvTags.Set(value);
 	}
 
 	/// <summary>
@@ -1446,28 +1446,28 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetAuthCode(string value) {
-		return this.authCode.p(value);
+		return this.authCode.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetReferenceNumber(string value) {
-		return this.referenceNumber.p(value);
+		return this.referenceNumber.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetTransactionKey(string value) {
-		return this.transactionKey.p(value);
+		return this.transactionKey.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetWorkBuffer(string value) {
-		return this.WorkBuffer.p(value);
+		return this.WorkBuffer.Set(value);
 	}
 
     /// <summary>
@@ -1484,7 +1484,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetBatchId(string value) {
-		return this.batchId.p(value);
+		return this.batchId.Set(value);
 	}
 		
 	/// <summary>
@@ -1499,7 +1499,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetLane(string value) {
-		return this.lane.p(value);
+		return this.lane.Set(value);
 	}
 		
 	/// <summary>
@@ -1514,28 +1514,28 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetClerkId(string value) {
-		return this.clerkId.p(value);
+		return this.clerkId.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetShiftId(string value) {
-		return this.shiftId.p(value);
+		return this.shiftId.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetTaxExempt(string value) {
-		return this.taxExempt.p(value);
+		return this.taxExempt.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetProcessorResponse(string value) {
-		return this.processorResponse.p(value);
+		return this.processorResponse.Set(value);
 	}
 		
 	/// <summary>
@@ -1550,14 +1550,14 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetAvsResult(string value) {
-		return this.avsResult.p(value);
+		return this.avsResult.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetConnectionUsername(string value) {
-		return this.connectionUsername.p(value);
+		return this.connectionUsername.Set(value);
 	}
 		
 	/// <summary>
@@ -1565,49 +1565,49 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	/// </summary>
 	public int SetDeclineReason(string value) {
 		if (this.dt(value) > 0) this.SetStatusMessage("NO"); else this.SetStatusMessage("");
-		return this.declineReason.p(value);
+		return this.declineReason.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetStatusMessage(string value) {
-		return this.statusMessage.p(value);
+		return this.statusMessage.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetCurrency(string value) {
-		if (this.dt(value) == 0) return this.currencyCode.p(value); else return this.currencyCode.p(value);
+		if (this.dt(value) == 0) return this.currencyCode.Set(value); else return this.currencyCode.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetLanguage(string value) {
-		return this.language.p(value);
+		return this.language.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetMirrorBuffer(string value) {
-		return this.MirrorBuffer.p(value);
+		return this.MirrorBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetLocale(string value) {
-		return this.locale.p(value);
+		return this.locale.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetMerchantCategory(string value) {
-		return this.merchantCategory.p(value);
+		return this.merchantCategory.Set(value);
 	}
 		
 	/// <summary>
@@ -1622,21 +1622,21 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetCacheBuffer(string value) {
-		return this.CacheBuffer.p(value);
+		return this.CacheBuffer.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetChainId(string value) {
-		return this.chainId.p(value);
+		return this.chainId.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetStoreId(string value) {
-		return this.storeId.p(value);
+		return this.storeId.Set(value);
 	}
 		
 	/// <summary>
@@ -1651,7 +1651,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetEnvironment(string value) {
-		return this.environment.p(value);
+		return this.environment.Set(value);
 	}
 		
 	/// <summary>
@@ -1674,7 +1674,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetAppVersion(string value) {
-		return this.appVersion.p(value);
+		return this.appVersion.Set(value);
 	}
 		
 	/// <summary>
@@ -1689,28 +1689,28 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	///  Property 
 	/// </summary>
 	public int SetExtraData(string value) {
-		return this.extraData.p(value);
+		return this.extraData.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetReservedField3(string value) {
-		return this.reservedField3.p(value);
+		return this.reservedField3.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetReservedField4(string value) {
-		return this.reservedField4.p(value);
+		return this.reservedField4.Set(value);
 	}
 		
 	/// <summary>
 	///  Property 
 	/// </summary>
 	public int SetOutput(string value) {
-		return this.Output.p(value);
+		return this.Output.Set(value);
 	}
 		
 	/// <summary>
@@ -1808,13 +1808,13 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	this.clerkId.X();
 	this.shiftId.X();
 	this.taxExempt.X();
-	this.processorResponse.p("1");
+	this.processorResponse.Set("1");
 	sendInvoiceData = false;
 	this.avsResult.X();
 	this.connectionUsername.X();
 	this.declineReason.X();
 	this.statusMessage.X();
-	this.currencyCode.p("NULL");
+	this.currencyCode.Set("NULL");
 	this.language.X();
 	this.MirrorBuffer.X();
 	this.locale.X();
@@ -1827,7 +1827,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator
 	this.storeId.X();
 	allowPartialApproval = false;
 	isStandardProcessing = false;
-	this.environment.p("YOUR_DEVELOPER_ID");
+	this.environment.Set("YOUR_DEVELOPER_ID");
 	returnRawResponse = false;
 	logRequests = false;
 	this.appVersion.X();

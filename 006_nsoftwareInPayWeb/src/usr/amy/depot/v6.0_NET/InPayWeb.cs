@@ -254,42 +254,42 @@ namespace PaymentGateway
 
 	public int FindNameOnCard(string value) {
 		 
-		return this.nameOnCard.p(value);
+		return this.nameOnCard.Set(value);
 	}
 
 	public int FindAuthCode(string value) {
 		 
-		return this.authorisationCode.p(value);
+		return this.authorisationCode.Set(value);
 	}
 
 	public int FindCardType(string value) {
 		 
-		return this.cardType.p(value);
+		return this.cardType.Set(value);
 	}
 
 	public int FindCurrencyCode(string value) {
 		 
-		return this.currencyCode.p(value);
+		return this.currencyCode.Set(value);
 	}
 
 	public int FindCurrencyExponent(string value) {
 		 
-		return this.currencyExponent.p(value);
+		return this.currencyExponent.Set(value);
 	}
 
 	public int FindHashSecret(string value) {
 		 
-		return this.hashSecret.p(value);
+		return this.hashSecret.Set(value);
 	}
 
 	public int FindMerchantAlias(string value) {
 		 
-		return this.merchantAlias.p(value);
+		return this.merchantAlias.Set(value);
 	}
 	  
 	public int FindTerminalId(string value) {
 		 
-		return this.terminalId.p(value);
+		return this.terminalId.Set(value);
 	}
 
 	  
@@ -304,7 +304,7 @@ namespace PaymentGateway
 		this.rawRequest.X();
 		this.unencryptedRequest.X();
 		this.currencyCode.X();
-		currencyExponent.p("2");
+		currencyExponent.Set("2");
 		this.hashSecret.X();
 		this.merchantAlias.X();
 		this.terminalId.X();
@@ -324,7 +324,7 @@ namespace PaymentGateway
 		}
 		else if(request.p("RawRequest")) {
 		   if(request.X()) return ByteArrayCopier.ToLatin1String(((HttpClient)this).@do( ));
-		   this.rawRequest.p(request.u());
+		   this.rawRequest.Set(request.u());
 		   return "";
 		}
 		else if(request.p("RawResponse")) {
@@ -401,13 +401,13 @@ namespace PaymentGateway
 		int atIndex;
 		attribute = new TextBuilder();
 		path = new TextBuilder();
-		path.p(name);
+		path.Set(name);
 		atIndex = path.IndexOf("@");
 
 		if(atIndex > 0) {
 		   path.RemoveStart(atIndex + 1);
-		   attribute.p(path.q());
-		   path.p(name);
+		   attribute.Set(path.q());
+		   path.Set(name);
 		   path.Crop(0, atIndex);
 		}
 
@@ -486,7 +486,7 @@ namespace PaymentGateway
 	protected internal bool ValidateCheckDigit(string value) {
 		 
 		TextBuilder digit = new TextBuilder();
-		digit.p(value);
+		digit.Set(value);
 
 		if(digit.Length() != 9) return false;
 
@@ -497,7 +497,7 @@ namespace PaymentGateway
 		int check;
 		sum1 = sum2 = sum3 = pos = 0;
 		while(pos < 9) {
-		   digit.p(value);
+		   digit.Set(value);
 		   digit.Crop(pos, pos + 1);
 		   if(pos % 3 == 0) sum1 += digit.ToInt( );
 		   else if(pos % 3 == 1) sum2 += digit.ToInt( );
@@ -521,7 +521,7 @@ namespace PaymentGateway
 		 
 		int result = 0;
 		TextBuilder text = new TextBuilder();
-		text.p(source);
+		text.Set(source);
 		int tokenLength = this.dt(token);
 		output.X();
 		int pos = 0;
@@ -564,14 +564,14 @@ namespace PaymentGateway
 		 
 		int result = 0;
 		TextBuilder source = new TextBuilder();
-		source.p(text);
+		source.Set(text);
 		bool inValue = false;
 		TextBuilder part = new TextBuilder();
 		int pos;
 		int start;
 		pos = start = 0;
 		while(pos < source.Length()) {
-		   part.p(source.q());
+		   part.Set(source.q());
 		   switch(source.CharAt(pos)) {
 			  case '=':
 				 if(!inValue) {
@@ -603,7 +603,7 @@ namespace PaymentGateway
 		}
 
 		if(start != pos) {
-		   part.p(source.q());
+		   part.Set(source.q());
 		   if(this.fieldNames.Count() > this.fieldValues.Count()) {
 			  part.Crop(start, pos);
 			  this.fieldValues.dp(part.q());
@@ -623,7 +623,7 @@ namespace PaymentGateway
 		   index = 0;
 		   while(index < names.Count()) {
 			  if(this.e(names.Get(index), this.fieldNames.Get(pos)) == 0) {
-				  part.p(fieldValues.Get(pos));
+				  part.Set(fieldValues.Get(pos));
 				  this.valueWriter.ApplyEncoding(part);
 				  this.OnFieldParsed(index + offset, part.q());
 			  }
@@ -644,7 +644,7 @@ namespace PaymentGateway
 		 
 		int result = 0;
 		TextBuilder source = new TextBuilder();
-		source.p(text);
+		source.Set(text);
 		int start = 0;
 		int pos = start;
 		int length = 0;
@@ -659,7 +659,7 @@ namespace PaymentGateway
 		   if(source.CharAt(pos) == separator) {
 			  length = pos - start;
 			  if(quoted && pos > 0 && source.CharAt(pos - 1) == '"' && length > 0) length--;
-			  part.p(source.q());
+			  part.Set(source.q());
 			  part.Crop(start, start + length);
 			  this.inputValues.dp(part.q());
 			  start = pos + 1;
@@ -672,7 +672,7 @@ namespace PaymentGateway
 		}
 
 		if(start != pos) {
-		   part.p(source.q());
+		   part.Set(source.q());
 		   part.Crop(start, pos);
 		   this.inputValues.dp(part.q());
 		}
@@ -718,13 +718,13 @@ namespace PaymentGateway
 
 			  if(this.t("/[1]/", root) == 0) {
 				 this.xmlReader.SelectPath("/");
-				 path.p("/");
+				 path.Set("/");
 				 path.e(this.xmlReader.ElementName());
 				 path.e("/");
 			  }
 			  else
 			  {
-				 if(this.M(paths.Get(index), "/", 1) != 0) path.p(root);
+				 if(this.M(paths.Get(index), "/", 1) != 0) path.Set(root);
 			  }
 
 			  path.e(paths.Get(index));
@@ -733,12 +733,12 @@ namespace PaymentGateway
 
 			  if(atIndex != -1) {
 				 TextBuilder temp = new TextBuilder();
-				 temp.p(path.q());
+				 temp.Set(path.q());
 				 temp.RemoveStart(atIndex + 1);
-				 attribute.p(temp.q());
-				 temp.p(path.q());
+				 attribute.Set(temp.q());
+				 temp.Set(path.q());
 				 temp.Crop(0, atIndex);
-				 path.p(temp.q());
+				 path.Set(temp.q());
 			  }
 
 			  this.xmlReader.SelectPath(path.q());

@@ -206,7 +206,7 @@ namespace PaymentGateway
 		{
 			if (this.dt(value) > 0) this.SetCvvPresence(1);
 			else if (this.GetCvvPresence() == 1) this.SetCvvPresence(0);
-			return this.RawAccountData.p(value);
+			return this.RawAccountData.Set(value);
 		}
 
         /// <summary>
@@ -277,9 +277,9 @@ namespace PaymentGateway
         /// <returns>Result of storing the value.</returns>
 		public int SetTrackData(string value)
 		{
-			if (this.dt(value) == 0) return this.trackData.p("");
+			if (this.dt(value) == 0) return this.trackData.Set("");
 			TextBuilder data = new TextBuilder();
-			data.p(value);
+			data.Set(value);
 			data.Trim();
 			if (!this.HasTrackData())
 			{
@@ -336,7 +336,7 @@ namespace PaymentGateway
 				if (data.Contains("^")) this.SetEntryDataSource(0);
 				else this.SetEntryDataSource(1);
 			}
-			return this.trackData.p(data.q());
+			return this.trackData.Set(data.q());
 		}
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace PaymentGateway
 				parser.hC();
 				if (this.dt(parser.hu()) > 22) throw new EngineException(501, "Card number invalid length.");
 			}
-			this.AccountNumber.p(parser.hu());
+			this.AccountNumber.Set(parser.hu());
 			if (!this.IsKeyedEntry()) this.SetEntryDataSource(4);
 			return result;
 		}
@@ -479,7 +479,7 @@ namespace PaymentGateway
 			parser.GM(this.GetTrackData());
 			parser.GK();
 			parser.hC();
-			this.AccountNumber.p(parser.hu());
+			this.AccountNumber.Set(parser.hu());
 			ExpirationMonth = parser.hv();
 			this.ExpirationYear = parser.hf();
 			return result;

@@ -201,7 +201,7 @@ namespace PaymentGateway
         public string Unescape(string value) { return System.Net.WebUtility.HtmlDecode(value ?? ""); }
         public int Unescape(TextBuilder text) { return this.DecodeEntities(text); }
         public int AppendElement(TextBuilder builder, string name, string value, bool force) { return this.AppendTaggedValue(builder, name, value, force); }
-        public int DecodeEntities(TextBuilder text) { return text.p(System.Net.WebUtility.HtmlDecode(text.q())); }
+        public int DecodeEntities(TextBuilder text) { return text.Set(System.Net.WebUtility.HtmlDecode(text.q())); }
         public int Gn(TextBuilder text) { return text.Trim(); }
 
         public int AppendIntElement(TextBuilder builder, string name, int value)
@@ -316,7 +316,7 @@ namespace PaymentGateway
             if (length > maxLength)
             {
                 TextBuilder message = new TextBuilder();
-                message.p("Maximum length for this property is ");
+                message.Set("Maximum length for this property is ");
                 message.AppendNumber(maxLength);
                 throw new EngineException(501, message.q());
             }

@@ -11,12 +11,12 @@ namespace PaymentGateway
 			int ret = 0;
 
 			TextBuilder tbuf = new TextBuilder();
-			tbuf.p(this.dt());
+			tbuf.Set(this.dt());
 			tbuf.ToLower();
 
 			if (tbuf.IndexOf("version:") < 0)
 			{
-				tbuf.p(this.dt());
+				tbuf.Set(this.dt());
 				tbuf.e("/Version:");
 				tbuf.e(this.sq());
 				this.hC(tbuf.q());
@@ -45,7 +45,7 @@ namespace PaymentGateway
 			{
 				TextBuilder buf = new TextBuilder();
 				buf.X();
-				buf.p(this.Gn());
+				buf.Set(this.Gn());
 				buf.e(this.Gs());
 				this.t("card_start_date", buf.q());
 			}
@@ -89,7 +89,7 @@ namespace PaymentGateway
 						if (this.dt(this.GetLevel3FieldValue(i, j)) > 0)
 						{
 							// Add products as part of the order info array.
-							nprod.p(this.GetLevel3FieldName(j));
+							nprod.Set(this.GetLevel3FieldName(j));
 							nprod.AppendNumber(i + 1);
 							this.t(nprod.q(), this.GetLevel3FieldValue(i, j));
 						}
@@ -183,7 +183,7 @@ namespace PaymentGateway
 					if (this.dt(this.GX()) > 0 || this.dt(this.GA()) > 0)
 					{
 						TextBuilder cbuf = new TextBuilder();
-						cbuf.p(this.GX());
+						cbuf.Set(this.GX());
 						cbuf.e(this.GA());
 						valueWriter.p(ox,"customerid",cbuf.q());
 					}
@@ -422,14 +422,14 @@ namespace PaymentGateway
 				switch (taxInfo.hv())
 				{
 					case 1: // Level 2
-						fl.p("2");
+						fl.Set("2");
 						break;
 					case 2: // Level 3
-						fl.p("1");
+						fl.Set("1");
 						break;
 					case 0: // None
 					default: // None
-						fl.p("0");
+						fl.Set("0");
 						break;
 				}
 				valueWriter.p(K, this.GetLevel2FieldName(2), fl.q());
@@ -539,7 +539,7 @@ namespace PaymentGateway
             this.t("MerchantAmount", this.se());
 
             TextBuilder nbuff = new TextBuilder();
-            nbuff.p(base.GetNameOnCard());
+            nbuff.Set(base.GetNameOnCard());
             if (nbuff.EndsWith(".com")) nbuff.e("/");
             if (nbuff.EndsWith("/"))
             {
@@ -567,7 +567,7 @@ namespace PaymentGateway
             // action perform
             this.SubmitTransaction();
 
-            rbuf.p(gatewayResponse.hW());
+            rbuf.Set(gatewayResponse.hW());
 
             valueWriter.Gn(rbuf);
 
@@ -597,7 +597,7 @@ namespace PaymentGateway
 			form.SetBuildDom(false);
 
 			TextBuilder resp = new TextBuilder();
-			resp.p(gatewayResponse.hW());
+			resp.Set(gatewayResponse.hW());
 
 			int p = resp.IndexOf("<!-- Fields from the user request -->");
 			if (p == -1)
@@ -613,7 +613,7 @@ namespace PaymentGateway
 					}
 					if (p2 > 0)
 					{
-						outer.p(resp.SliceFrom(lip));
+						outer.Set(resp.SliceFrom(lip));
 						outer.Truncate(p2 - lip);
 						outer.Trim();
 						this.OnFieldParsed(1, outer.q());
@@ -631,7 +631,7 @@ namespace PaymentGateway
 					int tj = resp.IndexOf("</th>", ti);
 					if (tj > 0)
 					{
-						outer.p(resp.SliceFrom(ti));
+						outer.Set(resp.SliceFrom(ti));
 						outer.Truncate(tj - ti);
 						outer.Trim();
 						this.OnFieldParsed(10, outer.q());
@@ -651,7 +651,7 @@ namespace PaymentGateway
 					int l = resp.IndexOf("<br", ti);
 					if (l > 0)
 					{
-						outer.p(resp.SliceFrom(ti));
+						outer.Set(resp.SliceFrom(ti));
 						outer.Truncate(l - ti);
 						outer.Trim();
 						this.OnFieldParsed(1, outer.q());
@@ -698,7 +698,7 @@ namespace PaymentGateway
 			TextBuilder headers = new TextBuilder();
 
 			this.hn("text/namevalue");
-			headers.p("X-VPS-VIT-CLIENT-CERTIFICATION-ID: YOUR_CERTIFICATION_ID\n");
+			headers.Set("X-VPS-VIT-CLIENT-CERTIFICATION-ID: YOUR_CERTIFICATION_ID\n");
 			headers.e("X-VPS-CLIENT-TIMEOUT: ");
 			headers.AppendNumber(((ITimeoutSettings)this).lv());
 			headers.e("\n");
@@ -766,7 +766,7 @@ namespace PaymentGateway
 					if (CardData.IsKeyedEntry() == false && this.dt(this.sy()) == 0)
 					{
 						TextBuilder swipeKey = new TextBuilder();
-						swipeKey.p("SWIPE[");
+						swipeKey.Set("SWIPE[");
 						swipeKey.AppendNumber(this.dt(CardData.GetTrackData()));
 						swipeKey.e("]");
 						this.t(swipeKey.q(), CardData.GetTrackData());
@@ -788,7 +788,7 @@ namespace PaymentGateway
 							if (this.dt(this.GetLevel3FieldValue(i, j)) > 0)
 							{
 								// Add products as part of the order info array.
-								nprod.p(this.GetLevel3FieldName(j));
+								nprod.Set(this.GetLevel3FieldName(j));
 								nprod.AppendNumber(i + 1);
 								this.t(nprod.q(), this.GetLevel3FieldValue(i, j));
 							}
@@ -821,7 +821,7 @@ namespace PaymentGateway
 			this.SendLevelThreeRequest(gatewayResponse.hW());
 
 			TextBuilder addr = new TextBuilder();
-			addr.p(gatewayResponse.hf());
+			addr.Set(gatewayResponse.hf());
 			addr.e(this.GetResponseValue("AVSZIP"));
 			gatewayResponse.hR(addr.q());
 			return ret;
@@ -872,7 +872,7 @@ namespace PaymentGateway
 			TextBuilder invoice = new TextBuilder();
 			if (billTo.Length() > 0)
 			{
-				invoice.p("<BillTo>");
+				invoice.Set("<BillTo>");
 				invoice.e(billTo.q());
 				invoice.e("</BillTo>");
 			}
@@ -909,7 +909,7 @@ namespace PaymentGateway
 			if (this.dt(this.Gn()) > 0 || this.dt(this.Gs()) > 0)
 			{
 				TextBuilder buf = new TextBuilder();
-				buf.p(this.Gn());
+				buf.Set(this.Gn());
 				buf.e(this.Gs());
 				this.t("DateStart", buf.q());
 			}
