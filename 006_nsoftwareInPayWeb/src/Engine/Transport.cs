@@ -161,7 +161,7 @@ namespace PaymentGateway {
 		}
 	}
 
-	/// <summary>One form variable of a request: dW() is its name, @do() its value.</summary>
+	/// <summary>One form variable of a request: GetName() is its name, GetValue() its value.</summary>
 	internal sealed class NameValuePair {
 		private readonly string name;
 		private readonly string value;
@@ -171,13 +171,11 @@ namespace PaymentGateway {
 			this.value = value ?? "";
 		}
 
-		public string dW() { return name; }
-		public string @do() { return value; }
 		public string GetName() { return name; }
 		public string GetValue() { return value; }
 	}
 
-	/// <summary>One response header: lG(name) tells whether it is that header.</summary>
+	/// <summary>One response header: HasName(name) tells whether it is that header.</summary>
 	internal sealed class HttpHeader {
 		private readonly string name;
 		private readonly string value;
@@ -187,10 +185,9 @@ namespace PaymentGateway {
 			this.value = value ?? "";
 		}
 
-		public bool lG(string header) { return string.Equals(name, header, StringComparison.OrdinalIgnoreCase); }
+		public bool HasName(string header) { return string.Equals(name, header, StringComparison.OrdinalIgnoreCase); }
 		public string GetName() { return name; }
 		public string GetValue() { return value; }
-		public string j() { return value; }
 	}
 
 	internal class HttpClient : ResponseBase {
@@ -311,7 +308,7 @@ namespace PaymentGateway {
 				StringBuilder body = new StringBuilder();
 				foreach (NameValuePair pair in form) {
 					if (body.Length > 0) body.Append('&');
-					body.Append(System.Web.HttpUtility.UrlEncode(pair.dW())).Append('=').Append(System.Web.HttpUtility.UrlEncode(pair.@do()));
+					body.Append(System.Web.HttpUtility.UrlEncode(pair.GetName())).Append('=').Append(System.Web.HttpUtility.UrlEncode(pair.GetValue()));
 				}
 				postData = Encoding.UTF8.GetBytes(body.ToString());
 				if (contentType.Length == 0) contentType = "application/x-www-form-urlencoded";

@@ -310,9 +310,9 @@ namespace PaymentGateway
 			for (i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				encoder.Append(pair.dW());
+				encoder.Append(pair.GetName());
 				encoder.Append("=");
-				encoder.Append(pair.@do());
+				encoder.Append(pair.GetValue());
 				flag = i >= this.dX() - 1;
 				if (!flag)
 				{
@@ -402,9 +402,9 @@ namespace PaymentGateway
 			for (i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				body.AppendUrlEncoded(pair.dW());
+				body.AppendUrlEncoded(pair.GetName());
 				body.AppendChar('=');
-				body.AppendUrlEncoded(pair.@do());
+				body.AppendUrlEncoded(pair.GetValue());
 				body.AppendChar('&');
 			}
 			body.e("endofdata&");

@@ -2063,13 +2063,13 @@ namespace PaymentGateway
             {
                 pFormat = this.dj(i);
 
-                pPostData.e(pFormat.dW());
+                pPostData.e(pFormat.GetName());
                 pPostData.e("=");
 
                 if (GetUseCustomFlag())
-                    pPostData.AppendEscaped(pFormat.@do());
+                    pPostData.AppendEscaped(pFormat.GetValue());
                 else
-                    pPostData.e(pFormat.@do());
+                    pPostData.e(pFormat.GetValue());
 
                 if (i < dX() - 1)
                 {
@@ -3827,9 +3827,9 @@ namespace PaymentGateway
 
                 NameValuePair tmp = this.dj(i);
 
-                qpFormatter.Append(tmp.dW());
+                qpFormatter.Append(tmp.GetName());
                 qpFormatter.Append("=");
-                qpFormatter.Append(tmp.@do());
+                qpFormatter.Append(tmp.GetValue());
 
                 if (i < dX() - 1)
                 {
@@ -3867,9 +3867,9 @@ namespace PaymentGateway
             for (int i = 0; i < dX(); i++)
             {
                 NameValuePair form = dj(i);
-                template.AppendUrlEncoded(form.dW());
+                template.AppendUrlEncoded(form.GetName());
                 template.AppendChar('=');
-                template.AppendUrlEncoded(form.@do());
+                template.AppendUrlEncoded(form.GetValue());
                 template.AppendChar('&');
             }
             template.e("endofdata&");

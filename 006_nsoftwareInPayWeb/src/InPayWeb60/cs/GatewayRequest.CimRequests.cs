@@ -1069,16 +1069,16 @@ namespace PaymentGateway
 				 index++)
 			{
 				pair = dj(index);
-				envelope.e(pair.dW());
+				envelope.e(pair.GetName());
 				envelope.e("=");
 				isSet = AllowPartialPayment();
 				if (isSet)
 				{
-					envelope.AppendEscaped(pair.@do());
+					envelope.AppendEscaped(pair.GetValue());
 				}
 				else
 				{
-					envelope.e(pair.@do());
+					envelope.e(pair.GetValue());
 				}
 				isSet = (index < (dX() - 1));
 				if (isSet)

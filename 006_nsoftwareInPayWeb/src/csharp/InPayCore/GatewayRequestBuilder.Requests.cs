@@ -372,9 +372,9 @@ namespace PaymentGateway
                headerIndex < this.hK(); ++headerIndex)
                {
                     header = (HttpHeader) this.dZ().Get(headerIndex);
-                    if (header.lG("Location"))
+                    if (header.HasName("Location"))
                     {
-                         location.Set(header.j());
+                         location.Set(header.GetValue());
                     }
                }
                if (location.Length() > 0)

@@ -726,11 +726,11 @@ namespace PaymentGateway {
 			
 			for(int index = 0; index < this.dX(); index++) {
 				NameValuePair pair = this.dj(index);
-				entry.Set(pair.dW());
+				entry.Set(pair.GetName());
 				entry.ToUpper();
 				pairs.dp(entry.q());
 				pairs.AppendToLast("=");
-				pairs.AppendToLast(pair.@do());
+				pairs.AppendToLast(pair.GetValue());
 			}
 			
 			

@@ -805,9 +805,9 @@ namespace PaymentGateway
 			for (int i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				encoder.Append(pair.dW());
+				encoder.Append(pair.GetName());
 				encoder.Append("=");
-				encoder.Append(pair.@do());
+				encoder.Append(pair.GetValue());
 				if (i < this.dX() - 1)
 				{
 					encoder.Append("&");
@@ -920,7 +920,7 @@ namespace PaymentGateway
 			for (int i = 0; i < this.dX(); i++)
 			{
 				NameValuePair pair = this.dj(i);
-				valueWriter.p(body, pair.dW(), pair.@do());
+				valueWriter.p(body, pair.GetName(), pair.GetValue());
 			}
 
 			body.e("\r\n\r\n\r\n");
@@ -968,14 +968,14 @@ namespace PaymentGateway
 			{
 				NameValuePair pair = this.dj(i);
 
-				if ((this.bo() == 2 || this.bo() == 5) && this.e(pair.dW(), this.GetFieldName(43)) == 0)
+				if ((this.bo() == 2 || this.bo() == 5) && this.e(pair.GetName(), this.GetFieldName(43)) == 0)
 				{
 					continue;
 				}
 
-				buf.AppendUrlEncoded(pair.dW());
+				buf.AppendUrlEncoded(pair.GetName());
 				buf.AppendChar('=');
-				buf.AppendUrlEncoded(pair.@do());
+				buf.AppendUrlEncoded(pair.GetValue());
 				buf.AppendChar('&');
 			}
 
