@@ -1,5 +1,5 @@
 // Card number / magnetic-stripe checker behind Cardvalidator and CardEntry, written from its callers
-// (GatewayWrapper maps Cardvalidator's properties to these short names; CardEntry uses it to clean numbers and
+// (GatewayWrapper maps Cardvalidator's properties to these members; CardEntry uses it to clean numbers and
 // split track data). Brand detection uses the engine's own CardBrandTable.
 using System;
 using System.Text;
@@ -18,7 +18,7 @@ namespace PaymentGateway {
 		private int trackType;
 
 		/// <summary>Reset: clears the inputs and the results.</summary>
-		public void hI() {
+		public void Reset() {
 			number = ""; trackData = ""; nameOnCard = ""; expMonth = 1; expYear = 0;
 			ClearResults();
 		}
@@ -28,25 +28,25 @@ namespace PaymentGateway {
 		}
 
 		// inputs: card number, expiry month and year, track data
-		public void hZ(string value) { number = value ?? ""; }
-		public void GK(int month) { expMonth = month; }
-		public void Gl(int year) { expYear = year; }
-		public void GM(string track) { trackData = track ?? ""; }
+		public void SetNumber(string value) { number = value ?? ""; }
+		public void SetExpMonth(int month) { expMonth = month; }
+		public void SetExpYear(int year) { expYear = year; }
+		public void SetTrackData(string track) { trackData = track ?? ""; }
 
 		// results and inputs read back
-		public string hu() { return number; }
-		public int hv() { return expMonth; }
-		public int hf() { return expYear; }
-		public string ht() { return trackData; }
-		public string hj() { return nameOnCard; }
-		public int hW() { return cardType; }
-		public string he() { return description; }
-		public bool hy() { return digitCheckPassed; }
-		public bool hR() { return dateCheckPassed; }
-		public int hp() { return trackType; }
+		public string GetNumber() { return number; }
+		public int GetExpMonth() { return expMonth; }
+		public int GetExpYear() { return expYear; }
+		public string GetTrackData() { return trackData; }
+		public string GetNameOnCard() { return nameOnCard; }
+		public int GetCardType() { return cardType; }
+		public string GetDescription() { return description; }
+		public bool GetDigitCheckPassed() { return digitCheckPassed; }
+		public bool GetDateCheckPassed() { return dateCheckPassed; }
+		public int GetTrackType() { return trackType; }
 
 		/// <summary>Brand of a card number (CardBrandTable id, 0 when unknown).</summary>
-		public static int hj(string value) {
+		public static int GetBrand(string value) {
 			string digits = Digits(value);
 			foreach (CardBrand brand in CardBrandTable.Brands) if (Matches(brand, digits)) return brand.Id;
 			return 0;
@@ -62,12 +62,12 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Cleans the card number down to its digits.</summary>
-		public void hC() {
+		public void CleanNumber() {
 			number = Digits(number);
 		}
 
 		/// <summary>Splits the track data into number, expiry and (track 1) name.</summary>
-		public void GK() {
+		public void ParseTrack() {
 			string data = trackData.Trim();
 			if (data.Length == 0) throw new EngineException(520, "No track data was given.");
 			if (data[0] == '%') data = data.Substring(1);
@@ -98,11 +98,11 @@ namespace PaymentGateway {
 		}
 
 		/// <summary>Validates the card: brand and length, Luhn digit check, expiry date.</summary>
-		public void hZ() {
+		public void Validate() {
 			ClearResults();
 			int type = trackType;
 			if (trackData.Length > 0) {
-				GK();
+				ParseTrack();
 				type = trackType;
 			}
 			string digits = Digits(number);

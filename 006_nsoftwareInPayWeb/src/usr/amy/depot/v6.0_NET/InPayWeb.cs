@@ -26,7 +26,7 @@ namespace PaymentGateway
 
 	public void Initialize() {
 		 
-		this.parser.hI( );
+		this.parser.Reset( );
 		exceptionsOnValidate = true;
 	}
 
@@ -34,7 +34,7 @@ namespace PaymentGateway
 		 
 		try {
 		 
-			this.parser.hZ( );
+			this.parser.Validate( );
 		}
 		catch(EngineException ex) {
 			 if (exceptionsOnValidate) throw new EngineException(ex);  
@@ -44,67 +44,67 @@ namespace PaymentGateway
 
 	public int GetStatusCode() {
 		 
-		return this.parser.hW( );
+		return this.parser.GetCardType( );
 	}
 
 	public string GetMessage() {
 		 
-		return this.parser.he( );
+		return this.parser.GetDescription( );
 	}
 
 	public bool IsApproved() {
 		 
-		return this.parser.hy( );
+		return this.parser.GetDigitCheckPassed( );
 	}
 
 	public bool HasResult() {
 		 
-		return this.parser.hR( );
+		return this.parser.GetDateCheckPassed( );
 	}
 
 	public int GetResultCode() {
 		 
-		return this.parser.hp( );
+		return this.parser.GetTrackType( );
 	}
 
 	public string GetAuthCode() {
 		 
-		return this.parser.hu( );
+		return this.parser.GetNumber( );
 	}
 
 	public int GetTransactionId() {
 		 
-		return this.parser.hv( );
+		return this.parser.GetExpMonth( );
 	}
 
 	public int GetSequenceNumber() {
 		 
-		return this.parser.hf( );
+		return this.parser.GetExpYear( );
 	}
 
 	public string GetReference() {
 		 
-		return this.parser.ht( );
+		return this.parser.GetTrackData( );
 	}
 
 	public void SetReference(string value) {
 		 
-		this.parser.hZ(value);
+		this.parser.SetNumber(value);
 	}
 
 	public void SetCurrencyCode(int value) {
 		 
-		this.parser.GK(value);
+		this.parser.SetExpMonth(value);
 	}
 
 	public void SetCurrencyExponent(int value) {
 		 
-		this.parser.Gl(value);
+		this.parser.SetExpYear(value);
 	}
 
 	public void SetTerminalId(string value) {
 		 
-		this.parser.GM(value);
+		this.parser.SetTrackData(value);
 	}
 
 	protected internal override string RenderField(PropertyRequest request) {
@@ -112,7 +112,7 @@ namespace PaymentGateway
 		skip = (request.p("NameOnCard") == false);
 		if(!skip) {
 		   skip = (request.X() == false);
-		   if(!skip) return this.parser.hj( );
+		   if(!skip) return this.parser.GetNameOnCard( );
 		}
 		else {
 		   skip = (request.p("ExceptionsOnValidate") == false);

@@ -350,13 +350,13 @@ namespace PaymentGateway
 		{
 			int result = 0;
 			CardNumberParser parser = new CardNumberParser();
-			parser.hZ(value);
+			parser.SetNumber(value);
 			if (!this.HasTrackData())
 			{
-				parser.hC();
-				if (this.dt(parser.hu()) > 22) throw new EngineException(501, "Card number invalid length.");
+				parser.CleanNumber();
+				if (this.dt(parser.GetNumber()) > 22) throw new EngineException(501, "Card number invalid length.");
 			}
-			this.AccountNumber.Set(parser.hu());
+			this.AccountNumber.Set(parser.GetNumber());
 			if (!this.IsKeyedEntry()) this.SetEntryDataSource(4);
 			return result;
 		}
@@ -476,12 +476,12 @@ namespace PaymentGateway
 		{
 			int result = 0;
 			CardNumberParser parser = new CardNumberParser();
-			parser.GM(this.GetTrackData());
-			parser.GK();
-			parser.hC();
-			this.AccountNumber.Set(parser.hu());
-			ExpirationMonth = parser.hv();
-			this.ExpirationYear = parser.hf();
+			parser.SetTrackData(this.GetTrackData());
+			parser.ParseTrack();
+			parser.CleanNumber();
+			this.AccountNumber.Set(parser.GetNumber());
+			ExpirationMonth = parser.GetExpMonth();
+			this.ExpirationYear = parser.GetExpYear();
 			return result;
 		}
 

@@ -269,13 +269,13 @@ namespace PaymentGateway
                 if (!card.IsKeyedEntry())
                 {
                     CardNumberParser parser = new CardNumberParser();
-                    parser.GM(card.GetTrackData());
-                    parser.GK();
-                    result = parser.hW();
+                    parser.SetTrackData(card.GetTrackData());
+                    parser.ParseTrack();
+                    result = parser.GetCardType();
                 }
                 else
                 {
-                    result = CardNumberParser.hj(card.GetAccountNumber());
+                    result = CardNumberParser.GetBrand(card.GetAccountNumber());
                 }
             }
             catch (EngineException)
