@@ -10,7 +10,7 @@
 -- Name, FullName, SubLevel, Description, ListID, EditSequence and SyncQB (DEFAULT 1: synced lists are read only
 -- where SyncQB <> '0'). Tables with custom fields have the slot columns NCCustom1..NCCustom5 (refCustomFields).
 -- tblShipDoc and tblBill take the sales-order / purchase-order header columns under the SD / Bill prefixes
--- (their entity bases ShipDocBase / ReceiverBase are not in the first commit).
+-- (their entity bases are ShipDocBase / ReceiverBase).
 
 CREATE TABLE [Account] (
     [NCAccountID] int IDENTITY(1,1) NOT NULL,

@@ -110,7 +110,7 @@ INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VA
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
 SELECT S.[Name], 'System', GETDATE(), 'System', GETDATE(), 1, 2, 4, S.[Id], 1 FROM [refDocStatusType] S WHERE S.[Id] = 410;
 GO
--- issue 36: a request for quotes of a quote or sales order (QuoteRFQ, 25) starts Processing (QuoteRFQService.CreateFromSalesOrderBase:
+-- a request for quotes of a quote or sales order (QuoteRFQ, 25) starts Processing (QuoteRFQService.CreateFromSalesOrderBase:
 -- DocStatusService.LoadDefault, DisplayOrder 1), is sent, and closed (its editor's StatusRef: QuoteRFQEditModel.LoadLookupLists)
 INSERT INTO [refDocStatusAppliesTo] ([DocStatusTypeId],[AppliesToTranTypeId]) VALUES (100,25),(480,25),(600,25);
 INSERT INTO [tblRMAStatus] ([Name],[CreatedBy],[CreatedDateTime],[ModifiedBy],[ModifiedDateTime],[IsActive],[DisplayOrder],[TranTypeId],[StatusTypeId],[IsSystem])
@@ -812,12 +812,12 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 (2370,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ProblemCodeRef.Name"},{"DisplayOrder":2,"PropertyName":"Description"},{"DisplayOrder":3,"PropertyName":"Comments"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 GO
 
--- issue 51: a work order's time entries (its Time entries tab: lists/childList, parent WorkOrder): who, step, start, end, hours, memo
+-- a work order's time entries (its Time entries tab: lists/childList, parent WorkOrder): who, step, start, end, hours, memo
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (1025,6,3,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"EmployeeOrVendorRef.Name"},{"DisplayOrder":2,"PropertyName":"LineNoOrStepId"},{"DisplayOrder":3,"PropertyName":"StartDate"},{"DisplayOrder":4,"PropertyName":"EndDate"},{"DisplayOrder":5,"PropertyName":"Hours"},{"DisplayOrder":6,"PropertyName":"Memo"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
 GO
 
--- issue 36: a quote's and a sales order's requests for quotes (their RFQ tab: lists/childList, parent Quote or SalesOrder,
+-- a quote's and a sales order's requests for quotes (their RFQ tab: lists/childList, parent Quote or SalesOrder,
 -- LayoutEditor's INSELECT_QUOTE_RFQ / INSELECT_SO_RFQ): number, vendor, status, total
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (25,6,13,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"VendorRef.Name"},{"DisplayOrder":3,"PropertyName":"StatusRef.Name"},{"DisplayOrder":4,"PropertyName":"TotalAmount"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
@@ -862,24 +862,24 @@ INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId
 -- the steps of a BOM as its page embeds them (bom/ChildList, a child list filtered by the BOM): step, time, unit, location
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (141,6,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"StepRef.Name"},{"DisplayOrder":2,"PropertyName":"TimeToComplete"},{"DisplayOrder":3,"PropertyName":"UomRef.Name"},{"DisplayOrder":4,"PropertyName":"LocationRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DisplayOrder","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
--- issue 35: the stock list (lists/fl/Inventory, the warehouse page's Inventory and the Search inventory quick links; Inventory has no
+-- the stock list (lists/fl/Inventory, the warehouse page's Inventory and the Search inventory quick links; Inventory has no
 -- Name, FullName or IsActive for SetListType's default): by item, bin and location; a repair order's History tab (repairorder/HistoryChildList,
 -- RepairHistory, PopUp): the other repair orders of its lines' items and lot or serial numbers (NCListModel's filter)
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (1110,0,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"ItemRef.Name"},{"DisplayOrder":2,"PropertyName":"BinRef.Name"},{"DisplayOrder":3,"PropertyName":"LocationRef.Name"},{"DisplayOrder":4,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":5,"PropertyName":"OnHand"},{"DisplayOrder":6,"PropertyName":"Available"}],"Sorts":{"Fields":[{"PropertyName":"ItemRef.Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}'),
 (2380,37,0,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"DocNo"},{"DisplayOrder":2,"PropertyName":"Date"},{"DisplayOrder":3,"PropertyName":"CustomerRef.Name"},{"DisplayOrder":4,"PropertyName":"StatusRef.Name"}],"Sorts":{"Fields":[{"PropertyName":"DocNo","Direction":"Desc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
--- issue 54: an item's stock as its page's Inventory tab lists it (lists/childList, parent Item; NCListModel's filter by the item):
+-- an item's stock as its page's Inventory tab lists it (lists/childList, parent Item; NCListModel's filter by the item):
 -- location, bin, lot or serial, on hand, available
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (1110,6,100,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"LocationRef.Name"},{"DisplayOrder":2,"PropertyName":"BinRef.Name"},{"DisplayOrder":3,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":4,"PropertyName":"OnHand"},{"DisplayOrder":5,"PropertyName":"Available"}],"Sorts":{"Fields":[{"PropertyName":"LocationRef.Name","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":10,"PageNumber":1}}');
--- (issue 37) a document's Payments tab (payment/ChildList, FullList): an order's payment links (CustomerLedgerOrderLinkPayment,
+-- a document's Payments tab (payment/ChildList, FullList): an order's payment links (CustomerLedgerOrderLinkPayment,
 -- parent SalesOrder), a ship doc's (CustomerLedgerAppliedPayment, parent ShipDoc): the payment or credit, its date, tender, amount, applied,
 -- refunded; the stock available to a ship doc line (lineitem/GetAvailableInventory, LookUp): bin, lot, available, on hand
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
 (1193,0,7,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"PaymentRef.Name"},{"DisplayOrder":2,"PropertyName":"PaymentTranType"},{"DisplayOrder":3,"PropertyName":"Date"},{"DisplayOrder":4,"PropertyName":"TenderType"},{"DisplayOrder":5,"PropertyName":"Amount"},{"DisplayOrder":6,"PropertyName":"AppliedAmount"},{"DisplayOrder":7,"PropertyName":"RefundAmount"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
 (1196,0,4,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"PaymentRef.Name"},{"DisplayOrder":2,"PropertyName":"PaymentTranType"},{"DisplayOrder":3,"PropertyName":"Date"},{"DisplayOrder":4,"PropertyName":"TenderType"},{"DisplayOrder":5,"PropertyName":"Amount"},{"DisplayOrder":6,"PropertyName":"AppliedAmount"},{"DisplayOrder":7,"PropertyName":"RefundAmount"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}'),
 (1110,31,1070,'Default',0,1,1,N'{"Columns":[{"DisplayOrder":1,"PropertyName":"BinRef.Name"},{"DisplayOrder":2,"PropertyName":"LotOrSerialNo"},{"DisplayOrder":3,"PropertyName":"Available"},{"DisplayOrder":4,"PropertyName":"OnHand"}],"Sorts":{"Fields":[{"PropertyName":"Id","Direction":"Asc"}]},"Filters":{"Fields":[]},"Pagings":{"RecordsPerPage":50,"PageNumber":1}}');
--- (issue 40) a count's lines as its page's Items tab lists them (countitem/ChildList, a child list filtered by the count; without a
+-- a count's lines as its page's Items tab lists them (countitem/ChildList, a child list filtered by the count; without a
 -- layout SetListType's IsActive/FullName default made "WHERE =@IsActive ... ORDER BY Asc"): item, bin, lot, in system, counted;
 -- a sales order line's promise dates (orderlineitemdate/ChildList, parent SalesOrderLineItem; without it a FullName column only)
 INSERT INTO [SavedLayout] ([RecordType],[LayoutType],[ParentType],[Name],[UserId],[IsLastViewed],[IsActive],[LayoutJson]) VALUES
