@@ -153,7 +153,7 @@ namespace FenneNix
                         invs.AddRange(invdser.GetStack(itemId.Value, "", null,
                             linfo.LinkedInfo.DocNo, 
                             linfo.LinkedInfo.TranType,
-                            null,null,(int)linfo.LinkedInfo.LineNo,true,true));
+                            null,null,linfo.LinkedInfo.LineNo,true,true));
                     }
 
                 }
@@ -184,12 +184,12 @@ namespace FenneNix
                             if(al.TranType==RecordTypeEnum.Receiver)
                             {
                                     invs.AddRange(invdser.GetStack(itemId.Value, "", null, al.DocNo, al.TranType, null, null,
-                                    (int)al.LineNoOrStepId, true, true));
+                                    al.LineNoOrStepId, true, true));
                             }
                             else
                             {
                                 invs.AddRange(invdser.GetStack(itemId.Value, "", null, al.DocNo, al.TranType, 
-                                    (int)al.LineNoOrStepId, null, null, true, true));
+                                    al.LineNoOrStepId, null, null, true, true));
                             }
 
                         }

@@ -18,7 +18,7 @@ namespace FenneNix
 
         public List<CompanyPref> GetPreferencesFromDB(params string[] prefNames)
         {
-            return (List<CompanyPref>)LoadAll().Where(p => prefNames.Contains(p.PreferenceName)).ToList();
+            return LoadAll().Where(p => prefNames.Contains(p.PreferenceName)).ToList();
         }
         public override List<CompanyPref> List()
         {

@@ -65,7 +65,7 @@ namespace FenneNix
 			string retUiHint = String.Empty;
 			UIHintAttribute uiHintAttribute = null;
 
-			object[] attributes = (object[])data.GetType().GetProperty(propertyName, ReflectionHelper.GetFlags(false)).GetCustomAttributes(typeof(UIHintAttribute), true);
+			object[] attributes = data.GetType().GetProperty(propertyName, ReflectionHelper.GetFlags(false)).GetCustomAttributes(typeof(UIHintAttribute), true);
 			if (attributes.Count() != 0)
 			{
 				uiHintAttribute = (UIHintAttribute)attributes.FirstOrDefault();
@@ -82,7 +82,7 @@ namespace FenneNix
 		public static NCDisplayHint GetNCDisplayHint(object data)
 		{
 			NCDisplayHint ncDisplayHint = null;
-			object[] attributes = (object[])data.GetType().GetCustomAttributes(typeof(NCDisplayHint), true);
+			object[] attributes = data.GetType().GetCustomAttributes(typeof(NCDisplayHint), true);
 			if (attributes.Count() > 0)
 			{
 				ncDisplayHint = (NCDisplayHint)attributes.FirstOrDefault();
@@ -104,20 +104,20 @@ namespace FenneNix
 
 			if (propertyName.Length > 0)
 			{
-				attributes = (object[])data.GetType().GetProperty(propertyName).GetCustomAttributes(attribute, true);
+				attributes = data.GetType().GetProperty(propertyName).GetCustomAttributes(attribute, true);
 			}
 			else if (data is PropertyInfo)
 			{
-				attributes = (object[])((PropertyInfo)data).GetCustomAttributes(attribute, true);
+				attributes = ((PropertyInfo)data).GetCustomAttributes(attribute, true);
 			}
 			else
 			{
-				attributes = (object[])data.GetType().GetCustomAttributes(attribute, true);
+				attributes = data.GetType().GetCustomAttributes(attribute, true);
 			}
 
 			if (attributes.Count() > 0)
 			{
-				retAttr = (object)attributes.FirstOrDefault();
+				retAttr = attributes.FirstOrDefault();
 			}
 			return retAttr;
 		}
@@ -135,7 +135,7 @@ namespace FenneNix
 			if (customFields != null)
 			{
 				string customFieldName = nestedProperty.Split('.')[1];
-				IEnumerable<CustomFieldData> cfList = ((List<CustomFieldData>)customFields).Where(f => f.Name == customFieldName);
+				IEnumerable<CustomFieldData> cfList = customFields.Where(f => f.Name == customFieldName);
 				if (cfList.Count() != 0)
 				{
 					caption = cfList.FirstOrDefault().Caption;
@@ -171,7 +171,7 @@ namespace FenneNix
 
 				if (data != null)
 				{
-					object[] attributes = (object[])data.GetType().GetProperty(propertyName).GetCustomAttributes(typeof(DisplayAttribute), true);
+					object[] attributes = data.GetType().GetProperty(propertyName).GetCustomAttributes(typeof(DisplayAttribute), true);
 					if (attributes.Any())
 					{
 						DisplayAttribute displayAttr = (DisplayAttribute)attributes.FirstOrDefault();

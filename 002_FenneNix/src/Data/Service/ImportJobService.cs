@@ -127,7 +127,7 @@ namespace FenneNix
                         MethodInfo update = thisType.GetMethod("Import").MakeGenericMethod(typeOfRecord);
                         newRecord = update.Invoke(this, new object[] { row, csvMapping.Mapping, csvRows.Columns, newRecord, service });
 
-                        ((dynamic)service).PrepareDataBeforeSaveOnImport(newRecord, row, csvMapping.Mapping, csvRows.Columns);
+                        service.PrepareDataBeforeSaveOnImport(newRecord, row, csvMapping.Mapping, csvRows.Columns);
 
                         var isNew = true;
                         
@@ -142,7 +142,7 @@ namespace FenneNix
                         NCDisplayHint displayHint = (NCDisplayHint)DataServiceHelper.GetNCDisplayHint(newRecord);
                         if (DataServiceHelper.GetRecordTypeEnumForRole(importJob.RecordType) == RecordTypeEnum.Item)
                         {
-                            ((dynamic)newRecord).AppSession = AppSession;
+                            newRecord.AppSession = AppSession;
                             newRecord.Save(newRecord.Type, null);
                         }
                         else
@@ -298,7 +298,7 @@ namespace FenneNix
                     if (((List<ValidationResult>)validationResults).Count > 0)
                     {
                         recordsWithError++;
-                        preValidationResults.AddRange((List<ValidationResult>)(validationResults as List<ValidationResult>));
+                        preValidationResults.AddRange(validationResults as List<ValidationResult>);
                     }
                 }
                 var PrvDiv = validator.GetType().GetProperty("PrvDiv").GetValue(validator, null);
@@ -369,7 +369,7 @@ namespace FenneNix
                     if (((List<ValidationResult>)validationResults).Count > 0)
                     {
                         recordsWithError++;
-                        preValidationResults.AddRange((List<ValidationResult>)(validationResults as List<ValidationResult>));
+                        preValidationResults.AddRange(validationResults as List<ValidationResult>);
                     }
                 }
                 var PrvDiv = validator.GetType().GetProperty("PrvDiv").GetValue(validator, null);

@@ -319,7 +319,7 @@ namespace FenneNix
                         int blockSize = 1000;
                         if (blockSize > remaining)
                         {
-                            blockSize = (int)remaining;
+                            blockSize = remaining;
                         }
 
                         int actuallyRead = responseStream.Read(buffer, read, blockSize);

@@ -855,7 +855,7 @@ namespace FenneNix
                         filterList.Add(new FilterField { IsHidden = true, PropertyName = "Ref2", FilterValueArray = roiComp.LineNo.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         deletedList.AddRange(fillService.List(filterList));
 
-                        fillService.Delete(roiComp.ItemRef.Id, TranType, this.DocNo, (int)roi.LineNo, (int)roiComp.LineNo, 0);
+                        fillService.Delete(roiComp.ItemRef.Id, TranType, this.DocNo, roi.LineNo, roiComp.LineNo, 0);
                     }
                 }
 
@@ -921,11 +921,11 @@ namespace FenneNix
                         {
                             if (roiComp.Quantity != decimal.Zero)
                             {
-                                _invService.AddNonInventoryToWip(this, roiComp, (int?)roi.LineNo);
+                                _invService.AddNonInventoryToWip(this, roiComp, roi.LineNo);
                             }
                             else
                             {
-                                _invService.RemoveNonInventoryFromWip(this, roiComp, (int?)roi.LineNo);
+                                _invService.RemoveNonInventoryFromWip(this, roiComp, roi.LineNo);
                             }
                         }
                     }
@@ -1036,7 +1036,7 @@ namespace FenneNix
                         }
                         else
                         {
-                            _invService.RemoveNonInventoryFromWip(this, roic, (int?)roi.LineNo);
+                            _invService.RemoveNonInventoryFromWip(this, roic, roi.LineNo);
                         }
                     }
                 });
@@ -1496,7 +1496,7 @@ namespace FenneNix
 
                             foreach (RepairOrderLineItem roi in LineItems)
                             {
-                                _wipService.Delete(this.DocNo, this.TranType, (int?)roi.LineNo);
+                                _wipService.Delete(this.DocNo, this.TranType, roi.LineNo);
                             }
                         }
                     });

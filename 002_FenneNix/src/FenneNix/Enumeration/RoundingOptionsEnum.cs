@@ -5,7 +5,7 @@ namespace FenneNix
 	public enum RoundingOptionsEnum
 	{
 		[Display(ResourceType = typeof(Resources.EnumNames))]
-		[NCComplexEnumValue(ComplexValue = (double)0)]
+		[NCComplexEnumValue(ComplexValue = 0)]
 		NoRounding = 0,
 		Nearest = 1,
 		Up = 2,

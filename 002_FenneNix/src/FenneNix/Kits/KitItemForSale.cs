@@ -135,7 +135,7 @@ namespace FenneNix
 						KitComponent preComp = GetPreComponent(rule.PreComponentEntityRef.Id);
 						if(preComp.Type == KitCompTypeEnum.Variable)
 						{
-							KitSelectionForSale preSelection = (KitSelectionForSale) preComp.GetSelected();
+							KitSelectionForSale preSelection = preComp.GetSelected();
 							foreach (KitSelectionForSale s in comp.Selections)
 							{
 								if(comp.Rules.Where(r=>r.ComponentItemEntityRef.Id == s.ItemRef.Id && r.PreComponentItemEntityRef.Id == preSelection.ItemRef.Id).Count() > 0)

@@ -661,8 +661,8 @@ namespace FenneNix
                                 saleSel.UomConversionRate = DBFunc.DBDecimalValue(reader, "ConvRate", 0);
                                 saleSel.StdCost = DBFunc.DBDecimalValue(reader, "StdCost", 0);
                                 saleSel.StdPrice = DBFunc.DBDecimalValue(reader, "StdPrice", 0);
-                                saleSel.KitQtyPer = (decimal)saleSel.QuantityPer;
-                                saleSel.KitPricePer = (decimal)saleSel.PricePer;
+                                saleSel.KitQtyPer = saleSel.QuantityPer;
+                                saleSel.KitPricePer = saleSel.PricePer;
                                 comp.Selections.Add(saleSel);
                             }
                             else

@@ -373,7 +373,7 @@ namespace FenneNix
 
                 } //end for each style items
 
-                sqservice.AddToSyncQ(RecordTypeEnum.Item, styleItemParent.Id, (object)styleItemParent);
+                sqservice.AddToSyncQ(RecordTypeEnum.Item, styleItemParent.Id, styleItemParent);
 
                 List<int> newSetOfIds = style.Items.Select(i => i.Id).ToList(); //get list of new ids
                 List<int> deleted = styleIdsBefore.Where(i=>!newSetOfIds.Contains(i)).ToList(); //find deleted matrix id

@@ -6,7 +6,7 @@ namespace FenneNix
     {
         public static bool HasRight(short rightsFactor, RoleRightsEnum right)
         {
-            var rightsFactorPosition = (byte)GetRightsFactor(right);
+            var rightsFactorPosition = GetRightsFactor(right);
             return Convert.ToBoolean(rightsFactor & Convert.ToInt32(Math.Pow(2, rightsFactorPosition - 1)));
         }
 
@@ -20,15 +20,15 @@ namespace FenneNix
             switch (right)
             {
                 case RoleRightsEnum.View:
-                    return (byte)1;
+                    return 1;
                 case RoleRightsEnum.Create:
-                    return (byte)2;
+                    return 2;
                 case RoleRightsEnum.Edit:
-                    return (byte)3;
+                    return 3;
                 case RoleRightsEnum.PrintExport:
-                    return (byte)4;
+                    return 4;
                 default:
-                    return (byte)5;
+                    return 5;
             }
         }
 

@@ -66,7 +66,7 @@ namespace FenneNix
                 foreach (ReportSourceGrouping sourceGroup in allSource.OrderBy(o => o.RunOrder))
                 {
 
-                    var source = reportSourceService.Load((int)sourceGroup.ReportSourceId);
+                    var source = reportSourceService.Load(sourceGroup.ReportSourceId);
                     ReportDataSource datasource = new ReportDataSource()
                     {
                         SourceId = source.Id,

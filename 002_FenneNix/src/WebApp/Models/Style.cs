@@ -176,7 +176,7 @@ namespace FenneNix
 
             using (db.Connection)
             {
-                using (SqlDataReader dr = (SqlDataReader)db.ExecReader("EXEC sp_GetStyleAttributes " + id))
+                using (SqlDataReader dr = db.ExecReader("EXEC sp_GetStyleAttributes " + id))
                 {
                     while (dr.Read())
                     {
@@ -191,7 +191,7 @@ namespace FenneNix
 
                 if (loadSelections)
                 {
-                    using (SqlDataReader dr = (SqlDataReader)db.ExecReader("EXEC sp_GetStyleSelections " + id))
+                    using (SqlDataReader dr = db.ExecReader("EXEC sp_GetStyleSelections " + id))
                     {
                         while (dr.Read())
                         {

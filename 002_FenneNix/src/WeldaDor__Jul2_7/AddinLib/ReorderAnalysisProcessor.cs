@@ -158,13 +158,13 @@ namespace FenneNix
         private List<int> FilterItemListWhenRequired(List<int> filteredItems, DBConn db)
         {
             DateTime currentD = _session.GetUserCurrentDateTime().Date;
-            DateTime key = currentD.AddMonths((int)ROA.NumberOfPeriods);
+            DateTime key = currentD.AddMonths(ROA.NumberOfPeriods);
             switch (ROA.IntervalType)
             {
-                case DisplayDateIntervalEnum.day: key = currentD.AddDays((int)ROA.NumberOfPeriods); break;
-                case DisplayDateIntervalEnum.week: key = currentD.AddDays((int)ROA.NumberOfPeriods * 7); break;
-                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths((int)ROA.NumberOfPeriods * 3); break;
-                case DisplayDateIntervalEnum.year: key = currentD.AddYears((int)ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.day: key = currentD.AddDays(ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.week: key = currentD.AddDays(ROA.NumberOfPeriods * 7); break;
+                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths(ROA.NumberOfPeriods * 3); break;
+                case DisplayDateIntervalEnum.year: key = currentD.AddYears(ROA.NumberOfPeriods); break;
             }
             string Tdate = DBFunc.FixDate(key.AddDays(1).AddMinutes(-1));
 
@@ -209,13 +209,13 @@ namespace FenneNix
         private void UpdateOnOrder(DBConn db)
         {
             DateTime currentD = _session.GetUserCurrentDateTime().Date;
-            DateTime toDate = currentD.AddMonths((int)ROA.NumberOfPeriods);
+            DateTime toDate = currentD.AddMonths(ROA.NumberOfPeriods);
             switch (ROA.IntervalType)
             {
-                case DisplayDateIntervalEnum.day: toDate = currentD.AddDays((int)ROA.NumberOfPeriods); break;
-                case DisplayDateIntervalEnum.week: toDate = currentD.AddDays((int)ROA.NumberOfPeriods * 7); break;
-                case DisplayDateIntervalEnum.quarter: toDate = currentD.AddMonths((int)ROA.NumberOfPeriods * 3); break;
-                case DisplayDateIntervalEnum.year: toDate = currentD.AddYears((int)ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.day: toDate = currentD.AddDays(ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.week: toDate = currentD.AddDays(ROA.NumberOfPeriods * 7); break;
+                case DisplayDateIntervalEnum.quarter: toDate = currentD.AddMonths(ROA.NumberOfPeriods * 3); break;
+                case DisplayDateIntervalEnum.year: toDate = currentD.AddYears(ROA.NumberOfPeriods); break;
             }
 
             int _id = Results.Id;
@@ -232,13 +232,13 @@ namespace FenneNix
         private void UpdateRequired(DBConn db)
         {
             DateTime currentD = _session.GetUserCurrentDateTime().Date;
-            DateTime key = currentD.AddMonths((int)ROA.NumberOfPeriods);
+            DateTime key = currentD.AddMonths(ROA.NumberOfPeriods);
             switch (ROA.IntervalType)
             {
-                case DisplayDateIntervalEnum.day: key = currentD.AddDays((int)ROA.NumberOfPeriods); break;
-                case DisplayDateIntervalEnum.week: key = currentD.AddDays((int)ROA.NumberOfPeriods * 7); break;
-                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths((int)ROA.NumberOfPeriods * 3); break;
-                case DisplayDateIntervalEnum.year: key = currentD.AddYears((int)ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.day: key = currentD.AddDays(ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.week: key = currentD.AddDays(ROA.NumberOfPeriods * 7); break;
+                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths(ROA.NumberOfPeriods * 3); break;
+                case DisplayDateIntervalEnum.year: key = currentD.AddYears(ROA.NumberOfPeriods); break;
             }
             int _id = Results.Id;
             string Tdate = DBFunc.FixDate(key.AddDays(1).AddMinutes(-1));
@@ -256,13 +256,13 @@ namespace FenneNix
         private void UpdateHistorical(DBConn db)
         {
             DateTime currentD = _session.GetUserCurrentDateTime().Date;
-            DateTime key = currentD.AddMonths((int)ROA.NumberOfPeriods);
+            DateTime key = currentD.AddMonths(ROA.NumberOfPeriods);
             switch (ROA.IntervalType)
             {
-                case DisplayDateIntervalEnum.day: key = currentD.AddDays((int)ROA.NumberOfPeriods); break;
-                case DisplayDateIntervalEnum.week: key = currentD.AddDays((int)ROA.NumberOfPeriods * 7); break;
-                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths((int)ROA.NumberOfPeriods * 3); break;
-                case DisplayDateIntervalEnum.year: key = currentD.AddYears((int)ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.day: key = currentD.AddDays(ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.week: key = currentD.AddDays(ROA.NumberOfPeriods * 7); break;
+                case DisplayDateIntervalEnum.quarter: key = currentD.AddMonths(ROA.NumberOfPeriods * 3); break;
+                case DisplayDateIntervalEnum.year: key = currentD.AddYears(ROA.NumberOfPeriods); break;
             }
 
 
@@ -435,13 +435,13 @@ namespace FenneNix
         {
 
             DateTime currentD = _session.GetUserCurrentDateTime().Date;
-            DateTime toDate = currentD.AddMonths((int)ROA.NumberOfPeriods);
+            DateTime toDate = currentD.AddMonths(ROA.NumberOfPeriods);
             switch (ROA.IntervalType)
             {
-                case DisplayDateIntervalEnum.day: toDate = currentD.AddDays((int)ROA.NumberOfPeriods); break;
-                case DisplayDateIntervalEnum.week: toDate = currentD.AddDays((int)ROA.NumberOfPeriods * 7); break;
-                case DisplayDateIntervalEnum.quarter: toDate = currentD.AddMonths((int)ROA.NumberOfPeriods * 3); break;
-                case DisplayDateIntervalEnum.year: toDate = currentD.AddYears((int)ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.day: toDate = currentD.AddDays(ROA.NumberOfPeriods); break;
+                case DisplayDateIntervalEnum.week: toDate = currentD.AddDays(ROA.NumberOfPeriods * 7); break;
+                case DisplayDateIntervalEnum.quarter: toDate = currentD.AddMonths(ROA.NumberOfPeriods * 3); break;
+                case DisplayDateIntervalEnum.year: toDate = currentD.AddYears(ROA.NumberOfPeriods); break;
             }
             string Tdate = DBFunc.FixDate(toDate.AddDays(1).AddMinutes(-1));
 

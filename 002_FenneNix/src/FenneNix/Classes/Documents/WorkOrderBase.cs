@@ -860,7 +860,7 @@ namespace FenneNix
                                 if (s.StepNo != gapp)
                                 {
                                     s.StepNo = gapp;
-                                    woStepService.UpdateSingle(s.Id, (object)s.StepNo, "StepNo");
+                                    woStepService.UpdateSingle(s.Id, s.StepNo, "StepNo");
                                 }
                                 gapp++;
 
@@ -1190,7 +1190,7 @@ namespace FenneNix
                     if (generalQuantity.HasValue && generalQuantity > 0)
                     {
 
-                        numberBins = fillBinService.GetListCount((IDoc)this, (FillLineItem)woComp);
+                        numberBins = fillBinService.GetListCount(this, woComp);
                         if (numberBins > 1)
                         {
                             throw new UIException(ValidationErrors.MoreThanOneBinToEdit);
@@ -1220,7 +1220,7 @@ namespace FenneNix
                             numberBins = 1;
                             // add a new bin
                             FillBin newBin = new FillBin() { BinRef = new EntityRef() { Id = woComp.DefaultBinId } };
-                            fillBinService.PopulateStructure((IDoc)this, (FillLineItem)woComp, (FillBinBase)newBin);
+                            fillBinService.PopulateStructure(this, woComp, newBin);
                             newBin.Quantity = generalQuantity.Value;
 
                             // Ensure bin qty is correct
@@ -1412,7 +1412,7 @@ namespace FenneNix
                     if (generalQuantity.HasValue && generalQuantity > 0)
                     {
 
-                        numberBins = fillBinService.GetListCount((IDoc)this, (FillLineItem)wo);
+                        numberBins = fillBinService.GetListCount(this, wo);
                         if (numberBins > 1)
                         {
                             throw new UIException(ValidationErrors.MoreThanOneBinToEdit);
@@ -1459,7 +1459,7 @@ namespace FenneNix
 
                             wo.DefaultBinId = itemSericve.GetDefaultBinId(wo.ItemRef.Id, locationId);
                             FillBin newBin = new FillBin() { BinRef = new EntityRef() { Id = wo.DefaultBinId } };
-                            fillBinService.PopulateStructure((IDoc)this, (FillLineItem)wo, (FillBinBase)newBin);
+                            fillBinService.PopulateStructure(this, wo, newBin);
                             newBin.Quantity = generalQuantity.Value;
 
                             // Ensure bin qty is correct
@@ -1952,7 +1952,7 @@ namespace FenneNix
             }
             else
             {
-                lines.Add((FillLineItem)this);
+                lines.Add(this);
             }
             
             foreach (FillLineItem line in lines)
@@ -2261,7 +2261,7 @@ namespace FenneNix
 
         internal void LoadStepsAndComponents(bool withFillBins=false)
         {
-            Item item = (Item)new ItemService(AppSession).Load(this.ItemRef.Id);
+            Item item = new ItemService(AppSession).Load(this.ItemRef.Id);
             UomRef = item.UomRef;
             WorkOrderStepService woStepService = new WorkOrderStepService(AppSession);
             ItemHasQuantityService itemService = new ItemHasQuantityService(AppSession);

@@ -60,9 +60,9 @@ namespace FenneNix
 		    _taxCalService = new SalesTaxCalcService(_session);
             _prefService = new CompanyPrefService(_session);
             _prefs = _prefService.GetPreferencesFromDB(new[] { "QBVer", "UseCustTaxCodes", "DefaultShipFrom", "SORequireApproval", "TaxRounding" });
-            _isVatSystem = _prefService.GetPrefValue(_prefs, "QBVer", typeof(string), (object) "US") != "US";
-            _useCustTaxCode = _prefService.GetPrefValue(_prefs, "UseCustTaxCodes", typeof(bool), (object) false);
-            _defLocId = _prefService.GetPrefValue(_prefs, "DefaultShipFrom", typeof(int), (object) 0);
+            _isVatSystem = _prefService.GetPrefValue(_prefs, "QBVer", typeof(string), "US") != "US";
+            _useCustTaxCode = _prefService.GetPrefValue(_prefs, "UseCustTaxCodes", typeof(bool), false);
+            _defLocId = _prefService.GetPrefValue(_prefs, "DefaultShipFrom", typeof(int), 0);
         }
 
         public virtual DateTime Date { get; set; }

@@ -104,10 +104,10 @@ namespace FenneNix
             {
                 if (item.OrderIncrementRaw.HasValue)
                     item.OrderIncrementRaw = Convert.ToInt32(ConversionsHelper.GetDisplayQty(item.UomConversionRate,
-                        (decimal)item.OrderIncrementRaw.Value));
+                        item.OrderIncrementRaw.Value));
                 if (item.MinOrderRaw.HasValue)
                     item.MinOrderRaw = Convert.ToInt32(ConversionsHelper.GetDisplayQty(item.UomConversionRate,
-                        (decimal)item.MinOrderRaw.Value));
+                        item.MinOrderRaw.Value));
             }
         }
         private void SaveConversions(ReorderAnalysisResultItem item)

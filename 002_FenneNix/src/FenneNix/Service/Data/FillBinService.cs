@@ -300,7 +300,7 @@ namespace FenneNix
         /// <returns></returns>
         public List<FillBin> List(RecordTypeEnum tranType, int docNo, int? itemId = null, int? ref1 = null, int? ref2 = null, int? ref3 = null, int? binId = null)
         {
-            return List(GetFilters(tranType, docNo, itemId, ref1, ref2, ref3, binId), (Sort)null, "");
+            return List(GetFilters(tranType, docNo, itemId, ref1, ref2, ref3, binId), null, "");
         }
 
         internal List<FilterField> GetFilters(RecordTypeEnum tranType, int docNo, int? itemId, int? ref1, int? ref2, int? ref3, int? binId)

@@ -290,7 +290,7 @@ namespace FenneNix
                 decimal? qty = null;
                 if (!referenceLineItem.ItemType.IsTrackQuantityType())
                 {
-                    qty = ((decimal)referenceLineItem.UomConversionRate).GetDisplayQty(Convert.ToDecimal(dr["SumLine"]));
+                    qty = referenceLineItem.UomConversionRate.GetDisplayQty(Convert.ToDecimal(dr["SumLine"]));
                 }
                 referenceLineItem = VR.SaveReceiverLineItem(referenceLineItem, qty);
 
@@ -300,7 +300,7 @@ namespace FenneNix
                     {
                         var ILNoNumber = Convert.ToString(dr["ILNoNumber"]);
                         var Inv = invsrv.List(referenceLineItem.ItemRef.Id, VR.LocationRef.Id, null, ILNoNumber);
-                        invsrv.Allocate(VR, referenceLineItem, ((decimal)referenceLineItem.UomConversionRate).GetDisplayQty(Convert.ToDecimal(dr["SumLot"])), Inv);
+                        invsrv.Allocate(VR, referenceLineItem, referenceLineItem.UomConversionRate.GetDisplayQty(Convert.ToDecimal(dr["SumLot"])), Inv);
                         foreach (var bin in referenceLineItem.Bins)
                         {
                             foreach (FillLotOrSerial lotOrSer in bin.LotOrSerials)
@@ -317,7 +317,7 @@ namespace FenneNix
                         continue;
                     }
 
-                    VR.AttemptFill(referenceLineItem, ((decimal)referenceLineItem.UomConversionRate).GetDisplayQty(Convert.ToDecimal(dr["SumLine"])));
+                    VR.AttemptFill(referenceLineItem, referenceLineItem.UomConversionRate.GetDisplayQty(Convert.ToDecimal(dr["SumLine"])));
                 }
             }
             this.SaveMode = SaveModeEnum.Normal;

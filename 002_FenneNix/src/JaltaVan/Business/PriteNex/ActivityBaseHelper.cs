@@ -74,7 +74,7 @@ namespace FenneNix
 
                 if ((ab.BaseType == ActivityTypeEnum.Event) || (ab.BaseType == ActivityTypeEnum.Task))
                 {
-                    data.DueDate = session.GetUserCurrentDateTime().Date.AddHours((double)8).AddDays((double)adddays);
+                    data.DueDate = session.GetUserCurrentDateTime().Date.AddHours(8).AddDays(adddays);
 
                     cp = prefLoader.Load("ActivitySetAlarmOnCreate");
 

@@ -27,7 +27,7 @@ namespace FenneNix
         if (RecordsPerPage == 0)
           return 0;
 
-        return Convert.ToInt32( Math.Ceiling((double)TotalRecords / (double)RecordsPerPage));
+        return Convert.ToInt32( Math.Ceiling(TotalRecords / (double)RecordsPerPage));
       }
     }
 

@@ -463,7 +463,7 @@ namespace FenneNix
                                 SOI, line.ShipTo.PromiseDate, line.ShipTo.ShipToRef.Id);
 
                             //style line 
-                            if((object)line.Line is StyleSalesOrderSelection)
+                            if(line.Line is StyleSalesOrderSelection)
                             {
                                 StyleSalesOrderSelection sl = (StyleSalesOrderSelection)(object)line.Line;
                                 SDI.StyleMatrixRef = new EntityRef() { Id = sl.StyleMatrixId };

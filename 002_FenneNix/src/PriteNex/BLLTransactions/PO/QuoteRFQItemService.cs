@@ -267,7 +267,7 @@ namespace FenneNix
                 FieldType = DataTypeEnum.ncInt
             });
 
-            return List(filters, (Sort)null, "");
+            return List(filters, null, "");
         }
         #endregion
 

@@ -22,7 +22,7 @@ namespace FenneNix
 
             LotOrSerialService lotService = new LotOrSerialService(session);
 
-            ((dynamic)service).DB = db;
+            service.DB = db;
 
             fBinService.DB = db;
             fBinlotService.DB = db;
@@ -114,7 +114,7 @@ namespace FenneNix
                 decimal exQty = Math.Abs(rollupItemLineQty) * ConversionsHelper.GetFillItemLineFactor(doc.TranType, isComponent) * factor;
 
                 //update itemline qty
-                ((dynamic)service).UpdateSingle(Id, exQty, "Quantity");
+                service.UpdateSingle(Id, exQty, "Quantity");
 
                 fBinLot.Quantity = ConversionsHelper.FixFillBinQuantity(fBinLot, doc.TranType, isComponent);
 
@@ -352,7 +352,7 @@ namespace FenneNix
 
                         VerifyQuantity(session, doc, fillBinToChange, 0, "", 0, db, -1);
 
-                        SaveFillBin(session, db, doc, fillBinToChange, (string[])null, true);
+                        SaveFillBin(session, db, doc, fillBinToChange, null, true);
 
                         //job done... everything saved
                         if (this.TrackLotOrSerial)
@@ -372,7 +372,7 @@ namespace FenneNix
                 }
                 else
                 {
-                    SaveFillBin(session, db, doc, fillBinToChange, (string[])null, true);
+                    SaveFillBin(session, db, doc, fillBinToChange, null, true);
 
                     if (this.TrackLotOrSerial)
                     {
@@ -448,7 +448,7 @@ namespace FenneNix
                         }
                         else
                         {
-                            SaveFillBin(session, db, doc, fb, (string[])null, true);
+                            SaveFillBin(session, db, doc, fb, null, true);
 
                             if (this.TrackLotOrSerial)
                             {
@@ -462,7 +462,7 @@ namespace FenneNix
                 }
                   
 
-                SaveFillBin(session, db, doc, FBMaster, (string[])null, true);
+                SaveFillBin(session, db, doc, FBMaster, null, true);
 
                 if (this.TrackLotOrSerial)
                 {
@@ -472,7 +472,7 @@ namespace FenneNix
 
                         ReflectionHelper.CopyCommonProperties<FillLotOrSerial, DocFillLotOrSerial>(lot, dls);
 
-                        SaveFillLotOrSerial(session, db, doc, dls, (string[])null, true);
+                        SaveFillLotOrSerial(session, db, doc, dls, null, true);
 
                         lot.Id = dls.Id;
                     }

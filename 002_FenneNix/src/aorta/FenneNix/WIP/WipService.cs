@@ -69,7 +69,7 @@ namespace FenneNix
                 TranType = doc.TranType,
                 MovementStartDate = doc.Date,
                 ItemRef = ROI.ItemRef,
-                LineNoOrStepId = (int)ROI.LineNo
+                LineNoOrStepId = ROI.LineNo
             };
             return this.Save(item);
         }
@@ -260,7 +260,7 @@ namespace FenneNix
             ledgerService.UpdateStatus(RO, ROI,false);
             if (ROI.RepairType==RepairTypeEnum.ReturnAndRepairForCustomer)
                 return;
-            Wip wip = this.Load(RO.DocNo, RO.TranType, (int)ROI.LineNo);
+            Wip wip = this.Load(RO.DocNo, RO.TranType, ROI.LineNo);
             ledgerService.DB = this.DB;
             List<FilterField> filters = new List<FilterField>();
             InventoryLedger bledger = null;
@@ -297,10 +297,10 @@ namespace FenneNix
                 InventoryLedgerSourceOrUse InvSourceOrUse=null;
                 if (bledger.RecordType == RecordTypeEnum.FillLotOrSerial)
                 {
-                    fillbin = fillSvc.List(RecordTypeEnum.RepairOrder, RO.DocNo, ROI.ItemRef.Id, (int)ROI.LineNo, 0, 0, ROI.BinRef.Id, ROI.LotOrSerialNo).FirstOrDefault();
+                    fillbin = fillSvc.List(RecordTypeEnum.RepairOrder, RO.DocNo, ROI.ItemRef.Id, ROI.LineNo, 0, 0, ROI.BinRef.Id, ROI.LotOrSerialNo).FirstOrDefault();
                 }
                 else
-                    fillbin = bService.List(RecordTypeEnum.RepairOrder, RO.DocNo, ROI.ItemRef.Id, (int)ROI.LineNo,0,0, ROI.BinRef.Id).FirstOrDefault();
+                    fillbin = bService.List(RecordTypeEnum.RepairOrder, RO.DocNo, ROI.ItemRef.Id, ROI.LineNo,0,0, ROI.BinRef.Id).FirstOrDefault();
                 
                 if (fillbin == null)
                 {

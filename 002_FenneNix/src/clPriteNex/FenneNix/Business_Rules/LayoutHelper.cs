@@ -46,7 +46,7 @@ namespace FenneNix
                 childOfProperty = hint.ChildOfProperty;
             }
 
-            var PropertyInfos = ((Type)schemaModel.GetType()).GetProperties(ReflectionHelper.GetFlags(false)).Where(p => p.PropertyType != typeof(SessionInfo) && p.Name != "CustomFieldTable");
+            var PropertyInfos = schemaModel.GetType().GetProperties(ReflectionHelper.GetFlags(false)).Where(p => p.PropertyType != typeof(SessionInfo) && p.Name != "CustomFieldTable");
             if (schemaModel is KitShipDocLineItemSelection)
             {
                 PropertyInfos = PropertyInfos.Where(p => p.Name != "CustomFields");
@@ -335,7 +335,7 @@ namespace FenneNix
 
 
                                     //this must be a complex type, which we need to build out with a ParentChildKey
-                                    foreach (var subitem in ((Type)subModel.GetType()).GetProperties(ReflectionHelper.GetFlags(true)).Where(p => p.GetCustomAttributes(typeof(NCExcludeFromLayout), true).Count() == 0 && p.GetCustomAttributes(typeof(NCExcludeFromParentRendering), true).Count() == 0))
+                                    foreach (var subitem in subModel.GetType().GetProperties(ReflectionHelper.GetFlags(true)).Where(p => p.GetCustomAttributes(typeof(NCExcludeFromLayout), true).Count() == 0 && p.GetCustomAttributes(typeof(NCExcludeFromParentRendering), true).Count() == 0))
                                     {
                                         /*
                                         Each subitem needs to be treated as simple type, perhaps we can write method to handle both external and child

@@ -2938,7 +2938,7 @@ namespace FenneNix
                         }
                     }
                 }
-                SOD = (SalesOrderLineItemDate)service.Save(SOD);
+                SOD = service.Save(SOD);
                 //LETS ADD DEPENDENCY if we are a sales order.
                 if (this.TranType == RecordTypeEnum.SalesOrder)
                 {
@@ -2986,7 +2986,7 @@ namespace FenneNix
                 service.DB = db;
                 service.ExcludeProperties = excludedProperties;
                 
-                return (SalesOrderLineItemShipTo)service.Save(SOST);
+                return service.Save(SOST);
             }
             catch
             {

@@ -268,7 +268,7 @@ namespace FenneNix
 
                             po.Quantity = po.Quantity - orgAmt + entry.Quantity;
 
-                            rec.SavePurchaseOrderLineItemDate(po, pLine, (string[])null);
+                            rec.SavePurchaseOrderLineItemDate(po, pLine, null);
                             dep.Quantity = ConversionsHelper.GetSaveQty(entry.UomConversionRate,entry.Quantity);
                         }
                         else
@@ -282,7 +282,7 @@ namespace FenneNix
                             po.Quantity = entry.Quantity;
                             pLine.Dates.Add(po);
 
-                            rec.SavePurchaseOrderLineItemDate(po, pLine, (string[])null);
+                            rec.SavePurchaseOrderLineItemDate(po, pLine, null);
                         }
 
                         dep.SourceInfo.DocNo = rec.DocNo;

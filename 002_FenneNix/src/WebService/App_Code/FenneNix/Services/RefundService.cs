@@ -87,28 +87,28 @@ namespace FenneNix {
 
 				foreach (var item in data.AppliedTo)
 				{
-					((CustomerLedgerAppliedRefundPaymentMultiple)item).CustomerLedgerRef = new EntityRef() { Id = ledger.Id };
+					item.CustomerLedgerRef = new EntityRef() { Id = ledger.Id };
 
 					// Auto-applied may return recalculated applied amount % against a SalesDoc in which case we must increment
-					if (!(((CustomerLedgerAppliedRefundPaymentMultiple)item).RefundRef).IsNullOrZero() && ((CustomerLedgerAppliedRefundPaymentMultiple)item).RefundRef.Id == data.Id)
+					if (!item.RefundRef.IsNullOrZero() && item.RefundRef.Id == data.Id)
 					{
-						((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedAmount += ((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedToDoc;
+						item.AppliedAmount += item.AppliedToDoc;
 					}
 					else
 					{
-						((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedAmount = ((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedToDoc;
+						item.AppliedAmount = item.AppliedToDoc;
 					}
 
 					
 					// DELETE records that are already applied to and have been modified to zero
-					if ((((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedAmount == 0 && !(((CustomerLedgerAppliedRefundPaymentMultiple)item).RefundRef).IsNullOrZero() && ((CustomerLedgerAppliedRefundPaymentMultiple)item).RefundRef.Id == data.Id))
+					if ((item.AppliedAmount == 0 && !item.RefundRef.IsNullOrZero() && item.RefundRef.Id == data.Id))
 					{
-						appliedToServ.Delete(((CustomerLedgerAppliedRefundPaymentMultiple)item).Id);
+						appliedToServ.Delete(item.Id);
 					}
 					// SAVE new records or records that are already applied to and have been modified
-					else if (((CustomerLedgerAppliedRefundPaymentMultiple)item).AppliedToDoc != 0)
+					else if (item.AppliedToDoc != 0)
 					{
-						appliedToServ.Save(((CustomerLedgerAppliedRefundPaymentMultiple)item));
+						appliedToServ.Save(item);
 					}
 				}
 
@@ -116,12 +116,12 @@ namespace FenneNix {
 				{
 					// Only need to update Sales Doc Due Date and Paid Amount if this Payment has applied to some value (and is saved)
 					// or its already applied to and was changed to 0
-					if (((CustomerLedgerAppliedRefundPaymentMultiple)app).AppliedToDoc != 0 ||
-						!(((CustomerLedgerAppliedRefundPaymentMultiple)app).RefundRef).IsNullOrZero() && ((CustomerLedgerAppliedRefundPaymentMultiple)app).RefundRef.Id == data.Id)
+					if (app.AppliedToDoc != 0 ||
+						!app.RefundRef.IsNullOrZero() && app.RefundRef.Id == data.Id)
 					{
-						if (((CustomerLedgerAppliedRefundPaymentMultiple)app).PaymentTranType == RecordTypeEnum.Payment)
+						if (app.PaymentTranType == RecordTypeEnum.Payment)
 						{
-							var pay = paymentService.Load(((CustomerLedgerAppliedRefundPaymentMultiple)app).PaymentRef.Id);
+							var pay = paymentService.Load(app.PaymentRef.Id);
 							pay.Focus = PaymentFocusEnum.OrderLinks;
 							foreach (var ol in pay.OrderLinks)
 							{
@@ -138,11 +138,11 @@ namespace FenneNix {
 						else //If choice was to CreateCredits, create the Credit for this Payment
 						{
 							var rw = new ReturnCreditWrapper(AppSession);
-							rw.Load(((CustomerLedgerAppliedRefundPaymentMultiple)app).CustomerLedgerToRef.Id, DB);
+							rw.Load(app.CustomerLedgerToRef.Id, DB);
 							rw.Save(DB);
 						}
 					}
-					((CustomerLedgerAppliedRefundPaymentMultiple)app).AppliedToDoc = 0;
+					app.AppliedToDoc = 0;
 				}
 
 				PaymentBaseService paymentBaseService = new PaymentBaseService(AppSession);
@@ -187,7 +187,7 @@ namespace FenneNix {
 
 				foreach(var item in paymentToDelete.AppliedTo)
 				{
-					serv.Delete(((CustomerLedgerAppliedRefundPaymentMultiple)item).Id);
+					serv.Delete(item.Id);
 				}
 
 				ledgerService.Delete(paymentToDelete.Id, RecordTypeEnum.Refund);
@@ -197,9 +197,9 @@ namespace FenneNix {
 				// Update SalesDoc Status and Paid amount
 				foreach (var app in paymentToDelete.AppliedTo)
 				{
-					if (((CustomerLedgerAppliedRefundPaymentMultiple)app).PaymentTranType == RecordTypeEnum.Payment)
+					if (app.PaymentTranType == RecordTypeEnum.Payment)
 					{
-						var pay = paymentService.Load(((CustomerLedgerAppliedRefundPaymentMultiple)app).PaymentRef.Id);
+						var pay = paymentService.Load(app.PaymentRef.Id);
 						pay.Focus = PaymentFocusEnum.OrderLinks;
 						foreach (var ol in pay.OrderLinks)
 						{
@@ -216,7 +216,7 @@ namespace FenneNix {
 					else //If choice was to CreateCredits, create the Credit for this Payment
 					{
 						var rw = new ReturnCreditWrapper(AppSession);
-						rw.Load(((CustomerLedgerAppliedRefundPaymentMultiple)app).CustomerLedgerToRef.Id, DB);
+						rw.Load(app.CustomerLedgerToRef.Id, DB);
 						rw.Save(DB);
 					}
 				}

@@ -49,7 +49,7 @@ namespace FenneNix.Synchronization
             {
                 // documents and payments keep their number as record text
                 if (!(data is IDoc || data is PaymentBase))
-                    recordText = Convert.ToString(DB.ExecScalar(string.Format("select top 1 {0} from {1} where {2}={3}", nameField, ((dynamic)srv).TableName, ((dynamic)srv).IdCol, id)));
+                    recordText = Convert.ToString(DB.ExecScalar(string.Format("select top 1 {0} from {1} where {2}={3}", nameField, srv.TableName, srv.IdCol, id)));
 
                 string markedForDeleteFilter = " where ForDelete=0";
                 string strForInsert = markedForDeleteFilter + " AND TxnTypeID=" + (int)roleType + " AND UniqueId=" + id;
@@ -104,11 +104,11 @@ namespace FenneNix.Synchronization
             // if the insert SQL query failed
 
             var svc = DataServiceHelper.GetService(doc.TranType, AppSession);
-            ((dynamic)svc).DB = DB;
+            svc.DB = DB;
             int docNo = doc.DocNo;
             if (doc.TranType == RecordTypeEnum.WorkOrder || doc.TranType == RecordTypeEnum.Disassembly)
                 docNo = (doc as WorkOrderBase).Id;
-            ((dynamic)svc).UpdateSingle(docNo, "TEMP", "IntegrationRef.Id");
+            svc.UpdateSingle(docNo, "TEMP", "IntegrationRef.Id");
             syncedDoc.IntegrationRef.Id = "TEMP";
         }
 
@@ -323,7 +323,7 @@ namespace FenneNix.Synchronization
                             if (accntSettings != null)
                             {
                                 // if "Re-receive to Items received", the type must be Items Receipt
-                                if ((bool)accntSettings.GetPrefValue("SaveRecAsReceipt", typeof(bool), (object)false))
+                                if ((bool)accntSettings.GetPrefValue("SaveRecAsReceipt", typeof(bool), false))
                                     extType = "ItemReceipt";
                                 obj.ExternalType = extType;
                             }
@@ -355,7 +355,7 @@ namespace FenneNix.Synchronization
 
             // clear the integration ref for this record
             var tranService = DataServiceHelper.GetService(doc.TranType, this.AppSession);
-            ((dynamic)tranService).DB = DB;
+            tranService.DB = DB;
             var syncedDoc = (ISyncedDoc)doc;
             var cols = new Dictionary<string, object>();
             cols.Add("IntegrationRef.Id", null);
@@ -378,7 +378,7 @@ namespace FenneNix.Synchronization
             int docNo = doc.DocNo;
             if (doc.TranType == RecordTypeEnum.WorkOrder || doc.TranType == RecordTypeEnum.Disassembly)
                 docNo = (doc as WorkOrderBase).Id;
-            ((dynamic)tranService).UpdateMultiple(docNo, cols);
+            tranService.UpdateMultiple(docNo, cols);
             syncedDoc.IntegrationRef = new DocExternalRef();
         }
 
@@ -405,14 +405,14 @@ namespace FenneNix.Synchronization
             var srv = DataServiceHelper.GetService(syncQ.RecordType, AppSession);
 
             var doc = (syncQ.RecordType == RecordTypeEnum.WorkOrder || syncQ.RecordType == RecordTypeEnum.Disassembly) ?
-                ((dynamic)srv).LoadByDocNo(syncQ.UniqueId, false, false) : ((logType.IsTxn) ? ((dynamic)srv).LoadAll(syncQ.UniqueId) : ((dynamic)srv).Load(syncQ.UniqueId));
+                srv.LoadByDocNo(syncQ.UniqueId, false, false) : ((logType.IsTxn) ? srv.LoadAll(syncQ.UniqueId) : srv.Load(syncQ.UniqueId));
 
 
 
 
             try
             {
-                return ((dynamic)UndoSync(doc));
+                return UndoSync(doc);
             }
             catch
             {
@@ -525,8 +525,8 @@ namespace FenneNix.Synchronization
                             Name = draftStatus.Name
                         };
                         var svc = DataServiceHelper.GetService(((IDoc)doc).TranType, AppSession);
-                        ((dynamic)svc).DB = DB;
-                        ((dynamic)svc).Save(doc);
+                        svc.DB = DB;
+                        svc.Save(doc);
                     }
                 }
                 return true;

@@ -49,7 +49,7 @@ namespace FenneNix
                 FieldType = DataTypeEnum.ncInt
             }
             };
-            var currrentvalues = List(fs, (Sort)null, "");
+            var currrentvalues = List(fs, null, "");
             if (currrentvalues.Count() != 0)            
                 data.Id = currrentvalues.Last().Id;
             

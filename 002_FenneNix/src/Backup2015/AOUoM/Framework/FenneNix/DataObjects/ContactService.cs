@@ -43,7 +43,7 @@ namespace FenneNix
             if (Activator.CreateInstance(DataServiceHelper.GetType(recordType)) is SalesDoc)
             {
                 var docService = DataServiceHelper.GetService(recordType, this.AppSession);
-                filterCustomerId = ((SalesDoc)((dynamic)docService).Load(id)).CustomerRef.Id;
+                filterCustomerId = ((SalesDoc)docService.Load(id)).CustomerRef.Id;
             }
 
             if (recordType == RecordTypeEnum.Contact)

@@ -64,7 +64,7 @@ namespace FenneNix
                 bool iscompleted = false;
                 if (data.TypeRef == null || data.TypeRef.Id == 0)
                 {
-                    if ((int)data.Type != 0)
+                    if (data.Type != 0)
                         data.TypeRef = new EntityRef { Id = (int)data.Type };
                 }
 
