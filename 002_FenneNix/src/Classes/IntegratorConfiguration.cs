@@ -162,8 +162,7 @@ namespace FenneNix.EcommerceIntegration
 
         public static string GetInformation(this Item item)
         {
-            var information = string.Format(" item name [{0}] with description [{1}], quantity [{2}] and price [{3}] ", item.Name, item.Description, item.Quantity, item.Price);
-            return information;
+            return string.Format(" item name [{0}] with description [{1}], quantity [{2}] and price [{3}] ", item.Name, item.Description, item.Quantity, item.Price);
         }
 
         public static PaymentMapping GetAOPaymentMapping(this ICollection<PaymentMapping> mapping, string cartMethodID, string cartName, string defaultMethod, string defaultTerms)

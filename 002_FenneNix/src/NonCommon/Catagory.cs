@@ -89,8 +89,7 @@ namespace FenneNix
             {
                 strWhere += (strWhere.Length == 0 ? " WHERE " : " AND ") + TableName + ".ParentId IS NULL ";
             }
-            List<Category> list = List(sql + strWhere);
-            return list;
+            return List(sql + strWhere);
         }
 
         public int Count
@@ -100,8 +99,7 @@ namespace FenneNix
                 var db = AppSession.GetDBContext();
                 using (db.Connection)
                 {
-                    int count = Convert.ToInt32(db.ExecScalar("select count(*) from " + TableName));
-                    return count;
+                    return Convert.ToInt32(db.ExecScalar("select count(*) from " + TableName));
                 }
             }
         }

@@ -34,8 +34,7 @@ namespace FenneNix
 			}
 			if (data != null)
 			{
-				PropertyInfo property = data.GetType().GetProperty(nestedProperty);
-				return property;
+				return data.GetType().GetProperty(nestedProperty);
 			}
 			return null;
 		}

@@ -383,8 +383,7 @@ namespace FenneNix
                 Key = objectKey,
                 Expires = DateTime.Now.AddMinutes(minutesUntilExpires)
             };
-            string url = _s3Client.GetPreSignedURL(request);
-            return url;
+            return _s3Client.GetPreSignedURL(request);
         }
 
         public CopyObjectResponse CopyObject(string sourceBucket, string sourceKey, string destinationBucket, string destinationKey)

@@ -208,8 +208,7 @@ namespace FenneNix
                     }
                 }
             }
-            SQLInfo info = new SQLInfo() { TableName = "[" + alias + "]", FieldName = propnames[1] };
-            return info;
+            return new SQLInfo() { TableName = "[" + alias + "]", FieldName = propnames[1] };
         }
 
         public static bool IsSPEntity(RecordTypeEnum rType)

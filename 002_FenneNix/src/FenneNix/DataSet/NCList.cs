@@ -64,8 +64,7 @@ namespace FenneNix
             sp_parameters.Add(new FilterField { FieldName = "sortDir", FilterValueArray = sortDir });
             sp_parameters.Add(new FilterField { FieldName = "pageNumber", FilterValueArray = pageNumber.ToString() });
             sp_parameters.Add(new FilterField { FieldName = "recordsPerPage", FilterValueArray = recordPerPage.ToString() });
-            SqlDataReader reader = DBFunc.GetSP(AppSession.GetDBContext(), "EXEC sp_List" + Name + "Paging", sp_parameters);
-            return reader;
+            return DBFunc.GetSP(AppSession.GetDBContext(), "EXEC sp_List" + Name + "Paging", sp_parameters);
         }
 
         public XmlNode GetUserListPrefs()

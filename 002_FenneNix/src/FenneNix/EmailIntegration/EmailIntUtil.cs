@@ -228,8 +228,7 @@ namespace FenneNix
 
             StringWriter strmsg = new StringWriter();
             mailmsg.Save(strmsg);
-            string returnMessage = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strmsg.ToString())).Replace('+', '-').Replace('/', '_');
-            return returnMessage;
+            return System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strmsg.ToString())).Replace('+', '-').Replace('/', '_');
         }
 
         /// <summary>
@@ -426,8 +425,7 @@ namespace FenneNix
                                 };
             }
 
-            ExpandoObject returnValue = email as ExpandoObject;
-            return returnValue;
+            return email as ExpandoObject;
         }
         /// <summary>
         /// Build attachment

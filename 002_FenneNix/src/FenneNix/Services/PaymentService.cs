@@ -15,8 +15,7 @@ namespace FenneNix {
 			using (DB.Connection) {
 				string strSql = "SELECT SDTargetTranType FROM tblShipDoc " +
 									" WHERE SDID=" + docNo + " AND SDTranType=" + (int)tranType;
-				Object o = DB.ExecScalar(strSql);
-				extTxnId = Convert.ToString(o);
+				extTxnId = Convert.ToString(DB.ExecScalar(strSql));
 			}
 
 			return extTxnId;

@@ -7,9 +7,7 @@ namespace FenneNix
 
         public Theme GetThemeByThemeType(ThemeTypeEnum type)
         {
-            Theme t = Load((int)type);
-
-            return t;
+            return Load((int)type);
         }
     }
 }

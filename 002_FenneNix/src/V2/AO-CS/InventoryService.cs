@@ -50,9 +50,7 @@ namespace FenneNix
             filterFields.Add(new FilterField { IsHidden = true, PropertyName = "LocationRef.Id", FilterValueArray = locId.ToString() });
             filterFields.Add(new FilterField { IsHidden = true, PropertyName = qtyType.ToString(), Operator = FilterOpEnum.ncGreaterThan, FilterValueArray = "0" });
 
-            var avail = TransformAvailable(List(filterFields), uomconversion, uom);
-
-            return avail;
+            return TransformAvailable(List(filterFields), uomconversion, uom);
         }
 
         public List<Inventory> List(int[] itemIds, int locId = 0)
@@ -247,8 +245,7 @@ namespace FenneNix
                 string myexecutestring =
                 string.Format("SELECT COUNT(*) AS Exp1 FROM tblItemAvailable INNER JOIN  tblBin ON tblItemAvailable.BinID = tblBin.BinID WHERE  (tblBin.LocID = {0})", locid);
 
-                var locqty = Convert.ToInt32(DB.ExecScalar(myexecutestring));
-                return locqty;
+                return Convert.ToInt32(DB.ExecScalar(myexecutestring));
             }
         }
 
@@ -259,8 +256,7 @@ namespace FenneNix
             {
                 string myexecutestring =
                     string.Format("SELECT COUNT(*) AS Exp1 FROM tblItemAvailable WHERE BinID  = {0}", binid);
-                var binqty = Convert.ToInt32(DB.ExecScalar(myexecutestring));
-                return binqty;
+                return Convert.ToInt32(DB.ExecScalar(myexecutestring));
             }
         }
 

@@ -701,8 +701,7 @@ namespace FenneNix
 		        if (_taxCalService == null)
 		            _taxCalService = new SalesTaxCalcService(AppSession);
                 _taxCodes.AddRange(_taxCalService.GetSalesTaxCodes(salesTaxCodeRef.Id.ToString()));
-		        var code = _taxCodes.Where(s => s.Id == salesTaxCodeRef.Id).FirstOrDefault();
-		        return code;
+		        return _taxCodes.Where(s => s.Id == salesTaxCodeRef.Id).FirstOrDefault();
 		    }
             return codes.FirstOrDefault();
 		}

@@ -151,8 +151,7 @@ namespace FenneNix
             opStr = " <>";
           else if (Operator == FilterOpEnum.ncIn || Operator == FilterOpEnum.ncNotIn)
           {
-            string temp = (Operator == FilterOpEnum.ncNotIn ? " NOT " : "") + " IN ( ";
-            opStr = temp;
+            opStr = (Operator == FilterOpEnum.ncNotIn ? " NOT " : "") + " IN ( ";
             if (FieldType == DataTypeEnum.ncDate || FieldType == DataTypeEnum.ncDatetime)
               DateMacro = DateMacroEnum.custom;
             foreach (string item in FilterValueArray.Split(',').ToArray())

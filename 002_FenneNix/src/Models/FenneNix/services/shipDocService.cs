@@ -27,9 +27,7 @@ namespace FenneNix
 
         public override ShipDoc Load(int docNo)
         {
-            ShipDoc SD = base.Load(docNo);
-
-            return SD;
+            return base.Load(docNo);
         }
 
         public bool CanChangeTerms(int docNo, int oldTermId, int newTermId)

@@ -669,8 +669,7 @@ namespace FenneNix
             {
                 foreach (var item in model.AppendedProps)
                 {
-                    var result = aps.Save(item);
-                    item.Id = result.Id;
+                    item.Id = aps.Save(item).Id;
                 }
 
             }

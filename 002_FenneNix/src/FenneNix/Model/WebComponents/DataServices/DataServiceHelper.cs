@@ -153,12 +153,11 @@ namespace FenneNix
 		internal static SQLInfo ParsePersonProperty(string nestedProperty, string tableName, object data)
 		{
 			string[] propParts = nestedProperty.Split('.');
-			SQLInfo info = new SQLInfo()
+			return new SQLInfo()
 			{
 				TableName = "[" + tableName + "]",
 				FieldName = propParts[1]
 			};
-			return info;
 		}
 
 		internal static SQLInfo ParseEntityRefProperty(string nestedProperty, object data)

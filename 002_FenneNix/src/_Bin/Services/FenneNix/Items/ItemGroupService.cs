@@ -103,8 +103,7 @@ namespace FenneNix
         {    
             if (Load(id).IsDefault)
                 throw new Exception(ValidationErrors.DeleteDefaultItemGroup);
-            bool result = base.Delete(id);
-            return result;
+            return base.Delete(id);
         }
 
         public bool IsInUse(int id)

@@ -97,9 +97,7 @@ namespace FenneNix
 
                 FenneNix.CacheManager.RemoveCache(FenneNix.CacheManager.ConstructKey(AppSession.TenantId, RecordTypeEnum.Location, "Locations"));
 
-                var ret = base.Delete(id);
-
-                return ret;
+                return base.Delete(id);
             }
             finally { DBFunc.HandleCloseConnection(DB); }
         }
