@@ -223,7 +223,7 @@ public partial class FillLineItem : LineItem
 
     public void PrepareBinLotForEdit(RecordTypeEnum tranType, FillBinBase fb, int subLayoutType)
     {
-        fb.Quantity = ConversionsHelper.FixFillBinQuantity(fb, tranType, subLayoutType == 3);
+        fb.Quantity = ConversionsHelper.FixFillBinQuantity(fb, tranType, subLayoutType == (int)LayoutSubTypeEnum.From);
     }
 
     public FillBin SaveFillBin(SessionInfo session, IDoc doc, FillBin fb, string[] excludedProperties = null)

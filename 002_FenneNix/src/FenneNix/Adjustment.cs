@@ -164,7 +164,7 @@ namespace FenneNix
                 {
                     DocStatus rm = new DocStatusService(AppSession).Load(value.Id);
 
-                    if ((int)rm.StatusType > 100 && LineItems.Count == 0)
+                    if (rm.StatusType > StatusTypeEnum.Processing && LineItems.Count == 0)
                     {
                         throw new Exception(string.Format(ValidationErrors.ChangeStatus_NoLines, rm.Name));
                     }

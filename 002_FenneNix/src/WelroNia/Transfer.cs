@@ -463,7 +463,7 @@ namespace FenneNix
 
         public void SetLocationRef(FillBinBase fb, int subType)
         {
-            if (subType == 3)
+            if (subType == (int)LayoutSubTypeEnum.From)
                 fb.LocationRef = FromLocationRef;
             else
                 fb.LocationRef = ToLocationRef;

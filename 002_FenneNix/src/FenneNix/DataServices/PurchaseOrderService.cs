@@ -117,7 +117,7 @@ namespace FenneNix
          if (DB == null) DB = AppSession.GetDBContext();
          try
          {
-            if ((data.StatusRef == null || (int)data.StatusType <= 480) || updateAfterLinkedDocSaveOrDelete)
+            if ((data.StatusRef == null || data.StatusType <= StatusTypeEnum.Sent) || updateAfterLinkedDocSaveOrDelete)
             {
                var svc = new DocStatusService(AppSession);
                svc.DB = DB;

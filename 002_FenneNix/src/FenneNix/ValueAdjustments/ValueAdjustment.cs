@@ -129,7 +129,7 @@ namespace FenneNix
                 DocStatusService svc = new DocStatusService(this.AppSession);
                 DocStatus docStatus = svc.Load(value.Id);
 
-                if (((int)docStatus.StatusType > 100) && (this.LineItems.Count == 0))
+                if ((docStatus.StatusType > StatusTypeEnum.Processing) && (this.LineItems.Count == 0))
                 {
                     throw new Exception(string.Format(Resources.ValidationErrors.ChangeStatus_NoLines, docStatus.Name));
                 }

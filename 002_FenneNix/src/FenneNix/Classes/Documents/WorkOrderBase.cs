@@ -618,7 +618,7 @@ namespace FenneNix
                 return;
  
             DocStatusService statusService = new DocStatusService(AppSession);
-            if ((int)step.StatusType < 5) // Not yet in production or closed.
+            if (step.StatusType < StatusTypeEnum.Ready) // Not yet in production or closed.
             {
                 bool readyForProduction = true;
                 foreach (WorkOrderComponent wc in step.Components)

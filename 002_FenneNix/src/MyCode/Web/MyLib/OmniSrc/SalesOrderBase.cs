@@ -511,7 +511,7 @@ namespace FenneNix
                             _ForceReopen = true;
                         }
                         SalesOrder so = (SalesOrder)this;
-                        if (ds.StatusType >= StatusTypeEnum.Released && (int)ds.StatusType < 595)
+                        if (ds.StatusType >= StatusTypeEnum.Released && ds.StatusType < StatusTypeEnum.Voided)
                         {
                             CompanyPrefService cps = new CompanyPrefService(AppSession);
                             dynamic reqShipMethod = cps.GetPrefValue("EnforceShipMethod", typeof(bool), false);

@@ -198,7 +198,7 @@ namespace FenneNix
                     }
                 }
 
-                if ((int)rec.StatusType < 400)
+                if (rec.StatusType < StatusTypeEnum.Approved)
                 {
                     rec.AppSession = AppSession;
                     dynamic item = rec.GetPurchaseOrderLineItems().Where(l => l.ItemRef.Id == entry.ItemRef.Id&&(!entry.PORef.IsNullOrZero() && entry.IsNew || l.LineNo==entry.SourceInfo.LineNoOrStepId)).FirstOrDefault();
@@ -295,7 +295,7 @@ namespace FenneNix
                 }
             }
 
-            foreach (var rr in results.Where(s=>(int)s.StatusType<400))
+            foreach (var rr in results.Where(s=>s.StatusType<StatusTypeEnum.Approved))
             {
                 rr.IsNew = false;
                 poService.Save(rr);
