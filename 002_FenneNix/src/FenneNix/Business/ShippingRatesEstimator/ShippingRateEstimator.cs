@@ -226,7 +226,7 @@ namespace FenneNix
                     detail.ServiceTypeDescription = serviceTypeDescription;
                     detail.ShippingRatesEstimatorDetailLogo = "~/Content/images/usps_list_logo.jpg";
                     detail.Identifier = shippingCarrierAccount.Name + i++;
-                    if (shippingCarrierAccount.ShippingCarrierRef.Id == 3 && NumPackages > 1 && objPackages == null)
+                    if ((ShippingCarrierType)shippingCarrierAccount.ShippingCarrierRef.Id == ShippingCarrierType.AO_USPS && NumPackages > 1 && objPackages == null)
                     {
                         //Need to multiply because USPS return only totals in Express Mail
                         detail.PublishedListRate =ConversionsHelper.GetDisplayAmount(_doc.ExchangeRate, decimal.Parse(serviceDetail.ListNetCharge) * NumPackages, 1).ToString();

@@ -20,9 +20,9 @@ namespace FenneNix
 
             switch (level.TypeRef.Id)
             {
-                case 10:
-                case 20:
-                case 30:
+                case (int)PriceLevelTypeEnum.CompanyWide:
+                case (int)PriceLevelTypeEnum.CustomerDiscount:
+                case (int)PriceLevelTypeEnum.CustomerMarkup:
                     level.Discount = level.Rate < 0 ? -1 : 1;
                     level.Rate = level.Rate * level.Discount;
                     break;
@@ -79,7 +79,7 @@ namespace FenneNix
                     }
                 }
 
-                if (data.TypeRef.Id == 90)
+                if (data.TypeRef.Id == (int)PriceLevelTypeEnum.CurrencyPrice)
                 {
                     string sql = string.Format(@"SELECT count(*) FROM [tblPriceLevel] where [PriceLevelID] <> {0} and [NCCurrencyID] = {1}", data.Id, data.CurrencyRef.Id);
                     if (Convert.ToInt32(DB.ExecScalar(sql)) > 0)
@@ -90,13 +90,13 @@ namespace FenneNix
 
                 switch (data.TypeRef.Id)
                 {
-                    case 10:
-                    case 20:
-                    case 30:
+                    case (int)PriceLevelTypeEnum.CompanyWide:
+                    case (int)PriceLevelTypeEnum.CustomerDiscount:
+                    case (int)PriceLevelTypeEnum.CustomerMarkup:
                         data.Rate = data.Rate * data.Discount;
                         break;
-                    case 60:
-                    case 130:
+                    case (int)PriceLevelTypeEnum.VolumeDiscount:
+                    case (int)PriceLevelTypeEnum.VolumeDiscountByPrice:
                         {
                             data = base.Save(data);
 
@@ -110,7 +110,7 @@ namespace FenneNix
                             data.PriceLevelDetailVolume.ForEach(i =>
                             {
                                 i.PriceLevelRef = new EntityRef { Id = data.Id };
-                                if (data.TypeRef.Id == 60)
+                                if (data.TypeRef.Id == (int)PriceLevelTypeEnum.VolumeDiscount)
                                 {
                                     i.Rate = i.Rate / 100;
                                 }
@@ -136,12 +136,12 @@ namespace FenneNix
 
         public override string LoadSelectionsJson(PriceLevel Data)
         {
-            if (Data.Id != 0 && Data.TypeRef.Id != 60 && Data.TypeRef.Id != 130)
+            if (Data.Id != 0 && Data.TypeRef.Id != (int)PriceLevelTypeEnum.VolumeDiscount && Data.TypeRef.Id != (int)PriceLevelTypeEnum.VolumeDiscountByPrice)
             {
                 return "";
             }
             var breaks = Data.Id == 0 ? new List<PriceLevelDetailVolume>() : new PriceLevelDetailVolumeService(AppSession).List(new List<FilterField> { new FilterField { FilterValueArray = Data.Id.ToString(), PropertyName = "PriceLevelRef.Id", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt } });
-            breaks.ForEach(i => i.Rate = Data.TypeRef.Id == 60 ? i.Rate * 100 : i.Rate);
+            breaks.ForEach(i => i.Rate = Data.TypeRef.Id == (int)PriceLevelTypeEnum.VolumeDiscount ? i.Rate * 100 : i.Rate);
             return JsonConvert.SerializeObject(breaks.OrderBy(i => i.FromQuantity));
         }
 
