@@ -239,8 +239,7 @@ namespace FenneNix
             using (DB.Connection)
             {
                 DB.OpenConnection();
-                int val = Convert.ToInt32( DB.ExecScalar("select top 1 MakeUseTypeID from ItemInventory where [NCItemInventoryID] = " + itemId));
-                return (val == SystemConsts.StyleItemGroupId);
+                return (Convert.ToInt32( DB.ExecScalar("select top 1 MakeUseTypeID from ItemInventory where [NCItemInventoryID] = " + itemId)) == SystemConsts.StyleItemGroupId);
             }
         }
     }

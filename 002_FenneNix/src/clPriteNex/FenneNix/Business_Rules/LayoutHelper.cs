@@ -173,8 +173,7 @@ namespace FenneNix
                                     string joinedTableName = string.Empty;
                                     if (item.GetCustomAttributes(typeof(NCJoinField), true).Count() != 0)
                                     {
-                                        var joinRes = ((NCJoinField)item.GetCustomAttributes(typeof(NCJoinField), true).FirstOrDefault()).RecordType;
-                                        joinedTableName = joinRes.ToString();
+                                        joinedTableName = ((NCJoinField)item.GetCustomAttributes(typeof(NCJoinField), true).FirstOrDefault()).RecordType.ToString();
                                     }
 
                                     foreach (var subitem in GetEntityRefProperties(type, subModel, layoutType))

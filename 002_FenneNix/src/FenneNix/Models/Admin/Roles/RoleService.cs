@@ -81,8 +81,7 @@ namespace FenneNix.Services
             }
             try
             {
-                var val = DB.ExecScalar($"SELECT IsCustom FROM [{TableName}] WHERE {IdCol} = {id}");
-                if (!Convert.ToBoolean(val))
+                if (!Convert.ToBoolean(DB.ExecScalar($"SELECT IsCustom FROM [{TableName}] WHERE {IdCol} = {id}")))
                 {
                     throw new Exception(ValidationErrors.CannotDeleteSystemRecord);
                 }
