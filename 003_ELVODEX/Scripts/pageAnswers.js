@@ -1,4 +1,4 @@
-/* The pages' answers (included by Views/Shared/_LayoutApp). The first commit's editor and action answers are JSON for a page
+/* The pages' answers (included by Views/Shared/_LayoutApp). The editor and action answers are JSON for a page
    script: a string is the page to open; a Notification {Title, Message, Type, NewId ...} is a notice (Type 1, SaveResult, a
    NewId or one of the program's saved messages, the script tag's data-saved, tell a save from a refusal; a save whose Message
    is only the saved record's id, as SaveBin's, is told by the first saved message; one titled Success, as

@@ -182,7 +182,7 @@ namespace ELVODEX.Controllers
 
                 RecordTypeEnum tt = DataServiceHelper.GetRecordType(tranType);
                 dynamic doc = SessionHelper.GetDocFromSessionState(docNo, tt);
-                listModel = new NCListModel<Inventory>(RecordTypeEnum.Inventory); // the first commit's Inventories: 002's Inventory (1110), whose service and type it has
+                listModel = new NCListModel<Inventory>(RecordTypeEnum.Inventory); // Inventory (1110), whose service and type it has, not Inventories (5144), which has no service
 
 
 
