@@ -11,7 +11,7 @@ using FenneNix.Synchronization;
 namespace ELVODEX
 {
     /// <summary>An activity (event, task, email, log, note, call) edited on its own page or from the record it relates to
-    /// (activityController Edit/childEdit/g/s, appquariRoler sendEmail/UpdateEvent).</summary>
+    /// (activityController Edit/childEdit/g/s, apphomeController sendEmail/UpdateEvent).</summary>
     public class ActivityEditModel : GenericEditorModel<Activity>, IEditModelExtention
     {
         public ActivityEditModel(RecordTypeEnum modelType, ActivityTypeEnum actType) : base(modelType)
