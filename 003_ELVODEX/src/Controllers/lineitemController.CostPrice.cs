@@ -25,8 +25,8 @@ namespace ELVODEX.Controllers
           int? fbid,
           decimal? pricecost)
         {
-            Notification notification = (Notification)null;
-            AppPageModel appPageModel  = (AppPageModel)null;
+            Notification notification = null;
+            AppPageModel appPageModel  = null;
             CostPriceQueryResult costPriceQueryResult = new CostPriceQueryResult()
             {
                 Quantity = qty
@@ -34,7 +34,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                dynamic prefValue = SessionHelper.GetPrefValue("QtyDecimal", typeof(int), (object)2, (SessionInfo)null);
+                dynamic prefValue = SessionHelper.GetPrefValue("QtyDecimal", typeof(int), 2, null);
                 int priceDecimals = 2;
                 bool hasVolumeDiscount;
                 decimal exchangeRate;
@@ -48,7 +48,7 @@ namespace ELVODEX.Controllers
                     case RecordTypeEnum.SHIP:
                     case RecordTypeEnum.INVC:
                     case RecordTypeEnum.RTCR:
-                        priceDecimals = SessionHelper.GetPrefValue("PriceDecimal", typeof(int), (object)2, (SessionInfo)null);
+                        priceDecimals = SessionHelper.GetPrefValue("PriceDecimal", typeof(int), 2, null);
                         PriceLevelHelper priceLevelHelper = new PriceLevelHelper(appPageModel.AppSession);
                         int customerId = ((SalesDoc)docFromSessionState).CustomerRef.Id;
                         exchangeRate = ((SalesDoc)docFromSessionState).ExchangeRate;
@@ -73,7 +73,7 @@ namespace ELVODEX.Controllers
                             ShipDocLineItem shipDocLineItem = (ShipDocLineItem)lineItem;
                             if (hasVolumeDiscount && shipDocLineItem.LinkedInfo.DocNo != 0)
                                 hasVolumeDiscount = false;
-                            if (shipDocLineItem.LinkedInfo.DocNo != 0 && SessionHelper.GetPrefValue("DenyMoreThanOrdered", typeof(bool), (object)false, (SessionInfo)null))
+                            if (shipDocLineItem.LinkedInfo.DocNo != 0 && SessionHelper.GetPrefValue("DenyMoreThanOrdered", typeof(bool), false, null))
                             {
                                 decimal quantityUnfilled = shipDocLineItem.LinkedInfo.QuantityUnfilled;
                                 decimal quantity = ((LineItem)shipDocLineItem).Quantity;
@@ -98,7 +98,7 @@ namespace ELVODEX.Controllers
                             costPriceQueryResult.CostPrice = lineItem.Price;
                         break;
                     case RecordTypeEnum.POD:
-                        priceDecimals = SessionHelper.GetPrefValue("CostDecimal", typeof(int), (object)2, (SessionInfo)null);
+                        priceDecimals = SessionHelper.GetPrefValue("CostDecimal", typeof(int), 2, null);
                         int vendorId = ((PurchaseDoc)docFromSessionState).VendorRef.Id;
                         exchangeRate = ((PurchaseDoc)docFromSessionState).ExchangeRate;
                         ItemVendorService itemVendorService = new ItemVendorService(appPageModel.AppSession);
@@ -119,8 +119,8 @@ namespace ELVODEX.Controllers
                             costPriceQueryResult.Quantity = itemVendorService.GetVendorQuantity(purchaseItemId, vendorId, existingVendorQty, uomConversionRate);
                         break;
                     case RecordTypeEnum.RCVR:
-                        priceDecimals = SessionHelper.GetPrefValue("CostDecimal", typeof(int), (object)2, (SessionInfo)null);
-                        if (SessionHelper.GetPrefValue("DenyReceivingMoreThanOrdered", typeof(bool), (object)false, (SessionInfo)null))
+                        priceDecimals = SessionHelper.GetPrefValue("CostDecimal", typeof(int), 2, null);
+                        if (SessionHelper.GetPrefValue("DenyReceivingMoreThanOrdered", typeof(bool), false, null))
                         {
                             lineItem = Enumerable.First<ReceiverLineItem>(Enumerable.Where<ReceiverLineItem>(((ReceiverBase)docFromSessionState).GetReceiverLineItems(), (Func<ReceiverLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
                             ReceiverLineItem receiverLineItem = (ReceiverLineItem)lineItem;
@@ -155,9 +155,9 @@ namespace ELVODEX.Controllers
                     Message = ex.Message,
                     Layout = LayoutEnum.None
                 };
-                return this.Json((object)notification, JsonRequestBehavior.AllowGet);
+                return this.Json(notification, JsonRequestBehavior.AllowGet);
             }
-            return this.Json((object)costPriceQueryResult, JsonRequestBehavior.AllowGet);
+            return this.Json(costPriceQueryResult, JsonRequestBehavior.AllowGet);
         }
 
         #endregion

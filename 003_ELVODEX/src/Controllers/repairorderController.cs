@@ -591,7 +591,7 @@ namespace ELVODEX.Controllers
                 notice = new Notification() { Message = exc.Message, Layout = LayoutEnum.None };
             }
 
-            return Json((object)notice, JsonRequestBehavior.AllowGet);
+            return Json(notice, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult getRepairType(int id)

@@ -231,7 +231,7 @@ namespace ELVODEX.Controllers
 
         public ActionResult Detail(int id)
         {
-            var notice = (Notification)null;
+            Notification notice = null;
             BOMDetailModel bomDetailModel = null;
             try
             {
