@@ -309,7 +309,7 @@ namespace ELVODEX
 
         public CompanyPrefModel(string section)
         {
-            MenuId = 44;
+            MenuId = MenuConst.PREF;
             Service = new CompanyPrefService(AppSession);
             Service.ExcludeColumns = new[] { "PreferenceTextValue" };
             Messages.Add(new Notification() { Title = "TurningOffCurrencies", Message = CompanyPrefs.TurningOffCurrencies });

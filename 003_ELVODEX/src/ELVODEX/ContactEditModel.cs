@@ -15,7 +15,7 @@ namespace ELVODEX
         public ContactEditModel()
             : base(RecordTypeEnum.Contact, false)
 	    {
-            MenuId = 123;
+            MenuId = MenuConst.CONTACT_EDIT;
 	    }
 
         public List<DisplayContainer> DisplayContainers { get; set; }

@@ -11,9 +11,9 @@ namespace ELVODEX
 		public CustomerBaseDisplayModel(RecordTypeEnum type) : base(type) 
 		{
 			if(type == RecordTypeEnum.Customer)
-				MenuId = 53;
+				MenuId = MenuConst.CUSTOMER_DETAIL;
 			else
-				MenuId = 56;
+				MenuId = MenuConst.LEAD_DETAIL;
 		}
 
 		public void LoadDisplayContainers()

@@ -10,9 +10,9 @@ namespace ELVODEX
         public WorkOrderBaseDisplayModel(RecordTypeEnum type): base(type)
         {
             if (type == RecordTypeEnum.WorkOrder)
-                MenuId = 84;
+                MenuId = MenuConst.WORKORDER_DETAIL;
             else
-                MenuId = 87;
+                MenuId = MenuConst.DISASSEMBLY_DETAIL;
             Statuses = new List<DocStatus>();
         }
         public List<DocStatus> Statuses { get; set; }

@@ -10,9 +10,9 @@ namespace ELVODEX
         public WorkOrderBaseEditModel(RecordTypeEnum type) : base(type, false) 
         {
             if (type == RecordTypeEnum.WorkOrder)
-                MenuId = 83;
+                MenuId = MenuConst.WORKORDER_EDIT;
             else
-                MenuId = 86;
+                MenuId = MenuConst.DISASSEMBLY_EDIT;
         }        
         public List<DisplayContainer> DisplayContainers { get; set; }
         public int ParentId

@@ -15,7 +15,7 @@ namespace ELVODEX
         public PurchaseOrderBaseEditModel(RecordTypeEnum type)
             : base(type, false)
         {
-            this.MenuId = 76;
+            this.MenuId = MenuConst.PURCHASEORDER_EDIT;
         }
 
         #endregion //  Constructors

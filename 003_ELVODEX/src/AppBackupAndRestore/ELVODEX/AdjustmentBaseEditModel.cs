@@ -11,7 +11,7 @@ namespace ELVODEX
         public AdjustmentBaseEditModel(RecordTypeEnum type)
             : base(type, false)
         {
-            this.MenuId = 103;
+            this.MenuId = MenuConst.ADJUSTMENT_EDIT;
         }
 
         public List<DisplayContainer> DisplayContainers { get; set; }

@@ -24,7 +24,7 @@ namespace ELVODEX.Controllers
             {
                 pageModel = new AppPageModel
                 {
-                    MenuId = 10
+                    MenuId = MenuConst.PROFILE
                 };
 
                 if (!SessionHelper.GetRole(pageModel.AppSession.RoleId).CanManageProfileLists)

@@ -446,7 +446,7 @@ namespace ELVODEX
 
                 #region WorkOrder
                 case RecordTypeEnum.WorkOrder:
-                    MenuId = 83;
+                    MenuId = MenuConst.WORKORDER_EDIT;
                     PageTitle = ClassNames.WorkOrder;
                     var classes = new ClassService(AppSession).List();
                     var work = new List<SelectListItem>();
@@ -457,7 +457,7 @@ namespace ELVODEX
 
                 #region Disassembly
                 case RecordTypeEnum.Disassembly:
-                    MenuId = 86;
+                    MenuId = MenuConst.DISASSEMBLY_EDIT;
                     PageTitle = ClassNames.Disassembly;
                     var classesD = new ClassService(AppSession).List();
                     var workd = new List<SelectListItem>();
@@ -518,7 +518,7 @@ namespace ELVODEX
 
                 #region ProductionCenter
                 case RecordTypeEnum.ProductionCenter:
-                    MenuId = 41;
+                    MenuId = MenuConst.PRODUCTION_CENTER;
                     PageTitle = ClassNames.ProductionCenter;
                     var pcs = new ProductionCenterService(AppSession);
                     var pcss = new ProductionCenterStepService(AppSession);
@@ -577,7 +577,7 @@ namespace ELVODEX
                 case RecordTypeEnum.ActivityType:
                     #region ActivityType
                     PageTitle = ClassNames.ActivityType;
-                    MenuId = 186;
+                    MenuId = MenuConst.PROFILE_ACTIVITYTYPE;
                     IEnumerable<SelectListItem> ActivityTypes = UIHelper.GetStaticList("ActivityType", AppSession);
                     LookupLists.Add("ActivityType", ActivityTypes);
                     break;

@@ -24,7 +24,7 @@ namespace ELVODEX
         public LabelContainerPreviewModel(RecordTypeEnum type = RecordTypeEnum.LabelContainer, bool Isdefault = false, bool forJason = false, bool onlyCustom = false) : base(RecordTypeEnum.SavedLabelSize, forJason)
         {
             this.HideSideMenu = true;
-            this.MenuId = 225;
+            this.MenuId = MenuConst.LABELTEMPLATE_EDIT;
             this.IsDefault = Isdefault && !onlyCustom;
             this.PrimaryRecordType = type;
             this.ParentType = this.PrimaryRecordType;

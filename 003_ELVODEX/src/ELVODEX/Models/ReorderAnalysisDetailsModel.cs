@@ -20,7 +20,7 @@ namespace ELVODEX
         public ReorderAnalysisDetailsModel()
             : base(RecordTypeEnum.ReorderAnalysis)
         {
-            MenuId = 219;
+            MenuId = MenuConst.REORDERANALYSIS_DETAILS;
             ROARIType = RecordTypeEnum.ReorderAnalysisResultItem;
         }
 

@@ -12,7 +12,7 @@ namespace ELVODEX
     {
         public VendorEditorModel() : base(RecordTypeEnum.Vendor, false)
         {
-            MenuId = 19;
+            MenuId = MenuConst.VENDOR_EDIT;
         }
 
         public override void LoadLookupLists()

@@ -17,7 +17,7 @@ namespace ELVODEX.Controllers
             try
             {
                 m = new AppPageModel(false, true);
-                m.MenuId = 6;
+                m.MenuId = MenuConst.WAREHOUSE;
                 m.PageTitle = UIHelper.GetPageTitleFromMenu(m.MenuId, m.AppSession);
 
                 m.QuickLinks = new List<LinkInfo>();

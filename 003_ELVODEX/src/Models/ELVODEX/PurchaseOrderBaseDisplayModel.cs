@@ -11,7 +11,7 @@ namespace ELVODEX
     {
         public PurchaseOrderBaseDisplayModel() : base(RecordTypeEnum.PurchaseOrder) 
         {
-            this.MenuId = 77;
+            this.MenuId = MenuConst.PURCHASEORDER_DETAIL;
             this.Messages.Add(new Notification { Title = "Multiple", Message = Resources.MiscLabels.Mutliple });
             this.Messages.Add(new Notification { Title = "AssociateRequired", Message = Resources.MiscLabels.AssociateRequired });
             this.Messages.Add(new Notification { Title = "DependencyAssociationExeeded", Message = FenneNix.Resources.ValidationErrors.DependencyAssociationExeeded });

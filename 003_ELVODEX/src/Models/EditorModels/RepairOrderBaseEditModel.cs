@@ -12,7 +12,7 @@ namespace ELVODEX
         public RepairOrderBaseEditModel(RecordTypeEnum type)
             : base(type, false)
         {
-            MenuId = 181;
+            MenuId = MenuConst.REPAIRORDER_EDIT;
         }
 
         public int ParentId
@@ -37,7 +37,7 @@ namespace ELVODEX
         public override void LoadLookupLists()
         {
             PageTitle = FenneNix.Resources.ClassNames.RepairOrder;
-            MenuId = 181;
+            MenuId = MenuConst.REPAIRORDER_EDIT;
 
             var filters = new List<FilterField>();
             filters.Add(new FilterField {

@@ -10,9 +10,9 @@ namespace ELVODEX
         public ShipDocBaseDisplayModel(RecordTypeEnum type)
             : base(type)
         {
-            MenuId = 95;
+            MenuId = MenuConst.CUSTOMER_RETURN_DETAIL;
             if (type == RecordTypeEnum.ShipDoc)
-                MenuId = 92;
+                MenuId = MenuConst.SHIPDOC_DETAIL;
         }
 
         public void LoadDisplayContainers()

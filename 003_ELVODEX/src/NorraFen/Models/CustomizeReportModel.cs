@@ -74,7 +74,7 @@ namespace ELVODEX
 
         private void Init()
         {
-            MenuId = 166;
+            MenuId = MenuConst.REPORT_CUSTOMIZE;
             PageTitle = UIHelper.GetPageTitleFromMenu(MenuId, AppSession);
             HideSideMenu = true;
 

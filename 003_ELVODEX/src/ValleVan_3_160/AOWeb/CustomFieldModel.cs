@@ -8,7 +8,7 @@ namespace ELVODEX
         public CustomFieldModel()
             : base(RecordTypeEnum.CustomField_Def, false)
         {
-            MenuId = 45;
+            MenuId = MenuConst.CUSTFLDS;
             Messages.Add(new Notification()
                              {
                                      Title = "ConfirmDeletion",

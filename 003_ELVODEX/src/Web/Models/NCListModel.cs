@@ -68,55 +68,55 @@ namespace ELVODEX
                 //Default menuId if not found
                 if (Type == RecordTypeEnum.Opp)
                 {
-                    MenuId = 70;
+                    MenuId = MenuConst.ROLE;
                 }
                 else if (Type == RecordTypeEnum.Quote)
                 {
-                    MenuId = 88;
+                    MenuId = MenuConst.USER;
                 }
                 else if (Type == RecordTypeEnum.Payment)
                 {
-                    MenuId = 66;
+                    MenuId = MenuConst.IMPORT;
                 }
                 else if (Type == RecordTypeEnum.Invoice)
                 {
-                    MenuId = 151;
+                    MenuId = MenuConst.FROMTEMPLATE;
                 }
                 else if (Type == RecordTypeEnum.PurchaseOrder)
                 {
-                    MenuId = 150;
+                    MenuId = MenuConst.EMAILTEMPALTE;
                 }
                 else if (Type == RecordTypeEnum.Receipt)
                 {
-                    MenuId = 224;
+                    MenuId = MenuConst.LABELTEMPLATE;
                 }
                 else if (Type == RecordTypeEnum.Activity)
                 {
-                    MenuId = 175;
+                    MenuId = MenuConst.ECOMMERCEINTEGRATION;
                 }
                 else if (Type == RecordTypeEnum.SQ)
                 {
-                    MenuId = 202;
+                    MenuId = MenuConst.ALERT;
                 }
                 else if (Type == RecordTypeEnum.FA)
                 {
-                    MenuId = 208;
+                    MenuId = MenuConst.SYNCJOB;
                 }
                 else if (Type == RecordTypeEnum.ATax)
                 {
-                    MenuId = 209;
+                    MenuId = MenuConst.SYNCQUEUE;
                 }
                 else if (Type == RecordTypeEnum.Problem)
                 {
-                    MenuId = 212;
+                    MenuId = MenuConst.ECOMMERCEINTEGRATION_JOBS;
                 }
                 else if (Type == RecordTypeEnum.Ticket)
                 {
-                    MenuId = 215;
+                    MenuId = MenuConst.REORDERANALYSIS;
                 }
                 else if (Type == RecordTypeEnum.Product)
                 {
-                    MenuId = 221;
+                    MenuId = MenuConst.FULFILLMENTBATCH;
                 }
                 myMenu = UIHelper.GetMenu(AppSession).Where(m => m.Id == MenuId);
             }

@@ -13,9 +13,9 @@ namespace ELVODEX
         public ReceiverBaseEditModel(RecordTypeEnum type) : base(type, false)
         {
             if (type == RecordTypeEnum.Receiver)
-                MenuId = 97;
+                MenuId = MenuConst.RECEIVER_EDIT;
             else
-                MenuId = 100;
+                MenuId = MenuConst.VENDORRETURN_EDIT;
         }
 
         public List<DisplayContainer> DisplayContainers { get; set; }

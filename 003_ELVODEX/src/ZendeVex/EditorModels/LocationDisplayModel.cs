@@ -10,7 +10,7 @@ namespace ELVODEX
     {
         public LocationDisplayModel() : base(RecordTypeEnum.Location)
         {
-            MenuId = 65;
+            MenuId = MenuConst.LOCATION_DETAIL;
 
             Messages.Add(new Notification() { Title = "RequiresRecalcAvail", Message = Resources.UIMsgs.RequiresRecalcAvail });
         }

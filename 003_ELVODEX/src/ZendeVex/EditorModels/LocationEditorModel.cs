@@ -12,7 +12,7 @@ namespace ELVODEX
     {
         public LocationEditorModel() : base(RecordTypeEnum.Location)
         {
-            MenuId = 64;
+            MenuId = MenuConst.LOCATION_EDIT;
 
             Messages.Add(new Notification() { Title = "RequiresRecalcAvail", Message = Resources.UIMsgs.RequiresRecalcAvail });
         }

@@ -11,7 +11,7 @@ namespace ELVODEX
 
         public LotOrSerialDisplayModel(RecordTypeEnum type) : base(type)
         {
-            MenuId = 192;
+            MenuId = MenuConst.LOTSERIAL_DETAILS;
         }
 
         public void LoadDisplayContainers()

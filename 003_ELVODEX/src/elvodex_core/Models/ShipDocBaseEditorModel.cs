@@ -18,11 +18,11 @@ namespace ELVODEX
             BypassMenuCheck = bypassmenucheck;
             if (type == RecordTypeEnum.ShipDoc)
             {
-                MenuId = 91;
+                MenuId = MenuConst.SHIPDOC_EDIT;
             }
             else
             {
-                MenuId = 94;
+                MenuId = MenuConst.CUSTOMER_RETURN_EDIT;
             }
         }
         public List<DisplayContainer> DisplayContainers { get; set; }

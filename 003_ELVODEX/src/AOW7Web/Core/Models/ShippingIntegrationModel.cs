@@ -16,7 +16,7 @@ namespace ELVODEX
         /// </summary>       
         public ShippingIntegrationModel() : base()
         {
-            MenuId = 201;           
+            MenuId = MenuConst.SHIPPINGINTEGRATION;           
             PageTitle = Resources.AppMenuLabels.C_201;
         }
 

@@ -17,11 +17,11 @@ namespace ELVODEX
         {
             if (type == RecordTypeEnum.SalesOrder)
             {
-                MenuId = 73;
+                MenuId = MenuConst.SALESORDER_EDIT;
             }
             else
             {
-                MenuId = 68;
+                MenuId = MenuConst.QUOTE_EDIT;
             }
         }
 

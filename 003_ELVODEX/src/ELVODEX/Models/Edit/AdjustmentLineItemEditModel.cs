@@ -15,7 +15,7 @@ namespace ELVODEX
             ParentId = documentnumber;
             this.AdjustmentLineId = adjustmentlineid;
             BypassMenuCheck = true;
-            MenuId = 160;
+            MenuId = MenuConst.ADJUSTMENTITEMLINE;
         }
 
         public int AdjustmentLineId

@@ -10,7 +10,7 @@ namespace ELVODEX
     public class CountEditModel : GenericEditorModel<Count>, IEditModelExtention
     {
         public CountEditModel(RecordTypeEnum type) : base(type, false) {
-            this.MenuId=106;
+            this.MenuId=MenuConst.COUNT_EDIT;
         }
 
         public List<DisplayContainer> DisplayContainers { get; set; }

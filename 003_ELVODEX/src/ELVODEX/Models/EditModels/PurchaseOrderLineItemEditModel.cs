@@ -16,7 +16,7 @@ namespace ELVODEX
             TranType = tranType;
             ParentId = docNo;
             LineId = lineId;
-            MenuId = 158;
+            MenuId = MenuConst.PURCHASEORDERLINE;
             BypassMenuCheck = true;
         }
 

@@ -11,7 +11,7 @@ namespace ELVODEX
     {
 		public FulfillmentBatchEditModel() : base(RecordTypeEnum.FulfillmentBatch)
 		{
-			this.MenuId = 223;
+			this.MenuId = MenuConst.FULFILLMENTBATCH_EDIT;
 		}
 		
 		public List<DisplayContainer> DisplayContainers { get; set; }

@@ -16,7 +16,7 @@ namespace ELVODEX
         public FulfillmentBatchDetailModel(RecordTypeEnum type)
             : base(type)
         {
-            MenuId = 222;
+            MenuId = MenuConst.FULFILLMENTBATCH_DETAILS;
             HideSideMenu = true;
         }
 

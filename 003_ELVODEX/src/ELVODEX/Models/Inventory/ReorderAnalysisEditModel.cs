@@ -16,7 +16,7 @@ namespace ELVODEX
         public ReorderAnalysisEditModel() : base(RecordTypeEnum.ReorderAnalysis)
 
         {
-            MenuId = 216;
+            MenuId = MenuConst.REORDERANALYSIS_EDIT;
         }
         public List<DisplayContainer> DisplayContainers { get; set; }
         public int ParentId { get; set; }

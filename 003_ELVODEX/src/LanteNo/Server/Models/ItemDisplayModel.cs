@@ -9,7 +9,7 @@ namespace ELVODEX
         public ItemDisplayModel(ItemTypeEnum itemType) : base(RecordTypeEnum.Item)
         {
             _itemType = itemType;
-            MenuId = 59;
+            MenuId = MenuConst.ITEM_DETAIL;
             SetRecordType();
             Messages.Add(new Notification { Title = "DoYouWantToDisassociateStyleMatrixItem", Message = Resources.UIMsgs.DoYouWantToDisassociateStyleMatrixItem });
             Messages.Add(new Notification { Title = "AttemptToAssociateSytleItemFailed", Message = ValidationErrors.AttemptToAssociateSytleItemFailed });

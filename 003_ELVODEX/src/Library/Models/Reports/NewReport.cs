@@ -78,7 +78,7 @@ namespace ELVODEX
 			string msg				= SessionHelper.GetCheckRoleAddOrEditMsg(AppSession.RoleId, true, RecordTypeEnum.Report, AppSession);
 			if (msg.Length > 0) 
 				throw new Exception(msg);
-			MenuId	= 167;
+			MenuId	= MenuConst.REPORT_NEW;
 		}
 		public List<ReportGrouping> Groupings						{ get; set; }
 		public void LoadLists()

@@ -17,7 +17,7 @@ namespace ELVODEX
         public ValueAdjustmentBaseEditModel(RecordTypeEnum type)
             : base(type, false)
         {
-            this.MenuId = 198;
+            this.MenuId = MenuConst.VALUEADJUSTMENT_EDIT;
         }
         
         /// <summary>

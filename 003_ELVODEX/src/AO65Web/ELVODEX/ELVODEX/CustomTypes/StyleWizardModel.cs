@@ -21,15 +21,15 @@ namespace ELVODEX
             _isSalesTxn = DataServiceHelper.IsSalesTxn(TranType);
             if (TranType == RecordTypeEnum.SalesOrder)
             {
-                MenuId = 155;
+                MenuId = MenuConst.SALESORDERITEMLINE;
             }
             else if (TranType == RecordTypeEnum.PurchaseOrder)
             {
-                MenuId = 158;
+                MenuId = MenuConst.PURCHASEORDERLINE;
             }
             else if (TranType == RecordTypeEnum.Invoice)
             {
-                MenuId = 156;
+                MenuId = MenuConst.SHIPDOCITEMLINE;
             }
         }
 

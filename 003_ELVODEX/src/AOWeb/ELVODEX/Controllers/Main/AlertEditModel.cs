@@ -11,7 +11,7 @@ namespace ELVODEX
         public AlertEditModel()
             : base(RecordTypeEnum.Alert, false)
         {
-            MenuId = 202;
+            MenuId = MenuConst.ALERT;
         }
 
         #region IEditModelExtention Members

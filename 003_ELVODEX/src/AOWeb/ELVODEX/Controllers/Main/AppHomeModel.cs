@@ -11,7 +11,7 @@ namespace ELVODEX
 
         public AppHomeModel() : base(false, true)
 		{
-            MenuId = 1;
+            MenuId = MenuConst.HOME;
             PageTitle = UIHelper.GetPageTitleFromMenu(MenuId, AppSession);
 		}
 

@@ -16,7 +16,7 @@ namespace ELVODEX
         public ImportJobEditModel()
 				: base(RecordTypeEnum.ImportJob, false)
 		{
-				MenuId = 66;
+				MenuId = MenuConst.IMPORT;
 		}
 
 

@@ -19,7 +19,7 @@ namespace ELVODEX
             this.ParentId = docNo;
             this.LineId = lineId;
             this.BypassMenuCheck = true;
-            this.MenuId = 156;
+            this.MenuId = MenuConst.SHIPDOCITEMLINE;
         }
 
 

@@ -12,7 +12,7 @@ namespace ELVODEX
         public ShippingRateEstimatorModel()
             : base(RecordTypeEnum.ShippingRateEstimator)
         {
-            this.MenuId = 157;
+            this.MenuId = MenuConst.SHIPPING_ESTIMATOR;
         }
 
 		#region PROPERTIES, ETC. ==================================================

@@ -21,7 +21,7 @@ namespace ELVODEX
             TranType = tranType;
             ParentId = docNo;
             LineId = lineId;
-            MenuId = 155;
+            MenuId = MenuConst.SALESORDERITEMLINE;
         }
 
 

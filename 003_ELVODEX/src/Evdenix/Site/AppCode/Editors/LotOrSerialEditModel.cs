@@ -4,7 +4,7 @@ namespace ELVODEX
 	{
 		public LotOrSerialEditModel() : base(FenneNix.RecordTypeEnum.LotOrSerial)
 		{
-			MenuId = 191;
+			MenuId = MenuConst.LOTSERIAL_EDIT;
 		}
 		public System.Collections.Generic.List<FenneNix.DisplayContainer> DisplayContainers
 		{

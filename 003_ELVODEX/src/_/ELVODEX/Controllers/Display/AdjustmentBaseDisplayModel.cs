@@ -8,7 +8,7 @@ namespace ELVODEX
     {
         public AdjustmentBaseDisplayModel(RecordTypeEnum type) : base(type)
         {
-            MenuId = 104;
+            MenuId = MenuConst.ADJUSTMENT_DETAIL;
         }
 
         public void LoadDisplayContainers()

@@ -17,7 +17,7 @@ namespace ELVODEX
             TranType = tranType;
             ParentId = docNo;
             LineId = lineId;
-            MenuId = 173;
+            MenuId = MenuConst.TRANSFERITEMLINE;
         }
 
         #endregion

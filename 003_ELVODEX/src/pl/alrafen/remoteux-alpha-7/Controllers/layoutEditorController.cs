@@ -18,7 +18,7 @@ namespace ELVODEX.Controllers
             try
             {
                 model = new AppPageModel();
-                model.MenuId = 187;
+                model.MenuId = MenuConst.LAYOUTEDITOR;
 
                 if (model.AppSession.RoleId != SystemConsts.AdminRoleId)
                 {
@@ -46,7 +46,7 @@ namespace ELVODEX.Controllers
             try
             {
                 model = new LayoutEditorModel();
-                model.MenuId = 188;
+                model.MenuId = MenuConst.LAYOUTEDITOR_EDIT;
 
                 if (model.AppSession.RoleId != SystemConsts.AdminRoleId)
                 {

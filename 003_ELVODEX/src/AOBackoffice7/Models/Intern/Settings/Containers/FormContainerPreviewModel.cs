@@ -13,13 +13,13 @@ namespace ELVODEX
             : base(RecordTypeEnum.FormEditModel, false)
         {
             this.HideSideMenu = true;
-            this.MenuId = 153;
+            this.MenuId = MenuConst.FROMTEMPLATE_EDIT;
         }
         public FormContainerPreviewModel(RecordTypeEnum type, bool Isdefault, bool forJason = false)
             : base(RecordTypeEnum.FormEditModel, forJason)
         {
             this.HideSideMenu = true;
-            this.MenuId = 153;
+            this.MenuId = MenuConst.FROMTEMPLATE_EDIT;
             this.IsDefault = Isdefault;
             this.PrimaryRecordType = type;
             this.ParentType = PrimaryRecordType;
