@@ -429,11 +429,11 @@ namespace ELVODEX {
                                                     var sessionInfo = SessionHelper.GetSessionInfo();
                                                     var customFieldDataService = new CustomFieldDataService(sessionInfo);
                                                     if (rowInfo is RegularSalesOrderLineItem) {
-                                                        dynamic service_cf = DataServiceHelper.GetService((RecordTypeEnum)340, sessionInfo);
+                                                        dynamic service_cf = DataServiceHelper.GetService(RecordTypeEnum.SalesOrderLineItemShipDate, sessionInfo);
                                                         dynamic definition = service_cf.GetCustomFieldDefinitions();
                                                         List<CustomFieldData> customFieldData = customFieldDataService.SetupCustomFields("tblSalesOrderShipDate", definition);
                                                     } else {
-                                                        dynamic service_cf = DataServiceHelper.GetService((RecordTypeEnum)1041, sessionInfo);
+                                                        dynamic service_cf = DataServiceHelper.GetService(RecordTypeEnum.PurchaseOrderLineItemDate, sessionInfo);
                                                         dynamic definition = service_cf.GetCustomFieldDefinitions();
                                                         List<CustomFieldData> customFieldData = customFieldDataService.SetupCustomFields("tblSalesOrderShipDate", definition);
                                                     }

@@ -191,7 +191,7 @@ namespace ELVODEX
 
         public void LoadDisplayContainers()
         {
-            if (Type == RecordTypeEnum.CustomerAddress || (int)Type == 131)
+            if (Type == RecordTypeEnum.CustomerAddress || Type == RecordTypeEnum.VendorAddress)
             {
                 var les = new LayoutEditorModel();
                 DisplayContainers = les.GetDisplayContainer(Type, LayoutTypeEnum.Editor, PropertyUnits, Data);
