@@ -64,10 +64,9 @@ namespace ELVODEX.Controllers
                             lineItem = Enumerable.First<ShipDocLineItem>(Enumerable.Where<ShipDocLineItem>(((ShipDocBase)docFromSessionState).GetShipDocLineItems(), (Func<ShipDocLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
                             itemId = ((ShipDocLineItem)lineItem).ItemRef.Id;
                         }
-                        int productId = itemId;
                         decimal conversionRate = lineItem.UomConversionRate;
                         costPriceQueryResult.Quantity = qty;
-                        hasVolumeDiscount = priceLevelHelper.ItemHasVolumeDiscount(productId);
+                        hasVolumeDiscount = priceLevelHelper.ItemHasVolumeDiscount(itemId);
                         if (recordType == RecordTypeEnum.SHIP)
                         {
                             ShipDocLineItem shipDocLineItem = (ShipDocLineItem)lineItem;
@@ -91,7 +90,7 @@ namespace ELVODEX.Controllers
                             }
                         }
                         if (hasVolumeDiscount)
-                            costPriceQueryResult.CostPrice = priceLevelHelper.GetPrice(productId, ConversionsHelper.GetSaveQty(conversionRate, qty), customerId, conversionRate, currencyId, exchangeRate);
+                            costPriceQueryResult.CostPrice = priceLevelHelper.GetPrice(itemId, ConversionsHelper.GetSaveQty(conversionRate, qty), customerId, conversionRate, currencyId, exchangeRate);
                         else if (pricecost.HasValue)
                             costPriceQueryResult.CostPrice = pricecost.Value;
                         else
