@@ -34,7 +34,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                dynamic prefValue = SessionHelper.GetPrefValue("QtyDecimal", typeof(int), 2, null);
+                dynamic quantityDecimals = SessionHelper.GetPrefValue("QtyDecimal", typeof(int), 2, null);
                 int priceDecimals = 2;
                 bool hasVolumeDiscount;
                 decimal exchangeRate;
@@ -143,7 +143,7 @@ namespace ELVODEX.Controllers
                         }
                         break;
                 }
-                costPriceQueryResult.Quantity = Math.Round(costPriceQueryResult.Quantity, prefValue);
+                costPriceQueryResult.Quantity = Math.Round(costPriceQueryResult.Quantity, quantityDecimals);
                 costPriceQueryResult.CostPrice = Math.Round(costPriceQueryResult.CostPrice, priceDecimals);
             }
             catch (Exception ex)
