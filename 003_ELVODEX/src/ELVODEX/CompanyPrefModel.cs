@@ -115,7 +115,7 @@ namespace ELVODEX
             {
                 var list = new List<string>();
                 list.AddRange(SoGeneral);
-                list.AddRange(Sorounding);
+                list.AddRange(SoRounding);
                 list.AddRange(SoAdvanced);
                 return list;
             }
@@ -133,7 +133,7 @@ namespace ELVODEX
             "EnforceShipMethod"
         };
 
-        private static readonly List<string> Sorounding = new List<string>()
+        private static readonly List<string> SoRounding = new List<string>()
         {
             "RoundingOption",
             "RoundUpTo",

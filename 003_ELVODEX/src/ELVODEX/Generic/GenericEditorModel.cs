@@ -273,8 +273,8 @@ namespace ELVODEX
                         Operator = FilterOpEnum.ncEqualTo,
                         FieldType = DataTypeEnum.ncYesNo
                     });
-                    var sehaha = SE.List();
-                    var services = sehaha.Select(a => new SelectListItem() { Value = a.ID.ToString(), Text = a.ServiceName });
+                    var estimatorServices = SE.List();
+                    var services = estimatorServices.Select(a => new SelectListItem() { Value = a.ID.ToString(), Text = a.ServiceName });
                     LookupLists.Add("ShippingCarrierEstimatorServiceRef", services);
                     var destinations = new List<SelectListItem>();
                     destinations = EnumHelper<ShipMethodDestinationsEnum>.GetSelectList().Select(a => new SelectListItem() { Value = a.Text, Text = a.Text }).ToList();

@@ -237,7 +237,7 @@ namespace ELVODEX.Controllers
             {
                 bomDetailModel = new BOMDetailModel();
                 bomDetailModel.LoadAll(id);
-                var tom = bomDetailModel.Data.Id;
+                var bomId = bomDetailModel.Data.Id;
             }
             catch (Exception ex)
             {
