@@ -47,7 +47,7 @@ namespace ELVODEX
         {
             List<FilterField> ff = new List<FilterField>();
             ff.Add(new FilterField() { FilterValueArray = 1.ToString(), PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
-            IEnumerable<SelectListItem> items = ((List<Uom>)new UomService(AppSession).List(ff)).Select(l => new SelectListItem
+            IEnumerable<SelectListItem> items = new UomService(AppSession).List(ff).Select(l => new SelectListItem
             {
                 Value = l.Id.ToString(),
                 Text = l.Name

@@ -75,7 +75,7 @@ namespace ELVODEX.Controllers
                 model.LoadPropertyUnits(LayoutTypeEnum.Editor);
                 model.DisableQuantity = true;
                 model.LoadDisplayContainers();
-                new DateIntervalInfo(model.AppSession).InitializeDates((IDoc)model.Data);
+                new DateIntervalInfo(model.AppSession).InitializeDates(model.Data);
                 model.Data.ApplyItem(itemId);
             }
             catch (Exception ex)

@@ -56,12 +56,12 @@ namespace ELVODEX.Controllers
                         int itemId;
                         if (!(docFromSessionState is ShipDocBase))
                         {
-                            lineItem = Enumerable.First<SalesOrderLineItem>(Enumerable.Where<SalesOrderLineItem>(((SalesOrderBase)docFromSessionState).GetSalesOrderLineItems(), (Func<SalesOrderLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
+                            lineItem = Enumerable.First<SalesOrderLineItem>(Enumerable.Where<SalesOrderLineItem>(((SalesOrderBase)docFromSessionState).GetSalesOrderLineItems(), i => i.Id == lineId));
                             itemId = ((SalesOrderLineItem)lineItem).ItemRef.Id;
                         }
                         else
                         {
-                            lineItem = Enumerable.First<ShipDocLineItem>(Enumerable.Where<ShipDocLineItem>(((ShipDocBase)docFromSessionState).GetShipDocLineItems(), (Func<ShipDocLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
+                            lineItem = Enumerable.First<ShipDocLineItem>(Enumerable.Where<ShipDocLineItem>(((ShipDocBase)docFromSessionState).GetShipDocLineItems(), i => i.Id == lineId));
                             itemId = ((ShipDocLineItem)lineItem).ItemRef.Id;
                         }
                         decimal conversionRate = lineItem.UomConversionRate;
@@ -75,7 +75,7 @@ namespace ELVODEX.Controllers
                             if (shipDocLineItem.LinkedInfo.DocNo != 0 && SessionHelper.GetPrefValue("DenyMoreThanOrdered", typeof(bool), false, null))
                             {
                                 decimal quantityUnfilled = shipDocLineItem.LinkedInfo.QuantityUnfilled;
-                                decimal quantity = ((LineItem)shipDocLineItem).Quantity;
+                                decimal quantity = shipDocLineItem.Quantity;
                                 dynamic service;
                                 if (fbid.HasValue)
                                 {
@@ -101,14 +101,14 @@ namespace ELVODEX.Controllers
                         int vendorId = ((PurchaseDoc)docFromSessionState).VendorRef.Id;
                         exchangeRate = ((PurchaseDoc)docFromSessionState).ExchangeRate;
                         ItemVendorService itemVendorService = new ItemVendorService(appPageModel.AppSession);
-                        lineItem = Enumerable.First<PurchaseOrderLineItem>(Enumerable.Where<PurchaseOrderLineItem>(((PurchaseOrder)docFromSessionState).GetPurchaseOrderLineItems(), (Func<PurchaseOrderLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
+                        lineItem = Enumerable.First<PurchaseOrderLineItem>(Enumerable.Where<PurchaseOrderLineItem>(((PurchaseOrder)docFromSessionState).GetPurchaseOrderLineItems(), i => i.Id == lineId));
                         int purchaseItemId = lineItem.ItemRef.Id;
                         decimal uomConversionRate = lineItem.UomConversionRate;
                         decimal dateQuantity = 0.0M;
                         if (dateid.HasValue)
                         {
                             if (dateid.Value != 0)
-                                dateQuantity = ((LineItemShipDate)Enumerable.FirstOrDefault<PurchaseOrderLineItemDate>(Enumerable.Where<PurchaseOrderLineItemDate>(((PurchaseOrderLineItem)lineItem).Dates, (Func<PurchaseOrderLineItemDate, bool>)(l => ((OrderLineItemDate)l).Id == dateid)))).Quantity;
+                                dateQuantity = Enumerable.FirstOrDefault<PurchaseOrderLineItemDate>(Enumerable.Where<PurchaseOrderLineItemDate>(((PurchaseOrderLineItem)lineItem).Dates, l => l.Id == dateid)).Quantity;
                             qty = lineItem.Quantity - dateQuantity + qty;
                         }
                         decimal existingVendorQty = itemVendorService.GetVendorQuantity(purchaseItemId, vendorId, qty, uomConversionRate);
@@ -121,12 +121,12 @@ namespace ELVODEX.Controllers
                         priceDecimals = SessionHelper.GetPrefValue("CostDecimal", typeof(int), 2, null);
                         if (SessionHelper.GetPrefValue("DenyReceivingMoreThanOrdered", typeof(bool), false, null))
                         {
-                            lineItem = Enumerable.First<ReceiverLineItem>(Enumerable.Where<ReceiverLineItem>(((ReceiverBase)docFromSessionState).GetReceiverLineItems(), (Func<ReceiverLineItem, bool>)(i => ((LineItem)i).Id == lineId)));
+                            lineItem = Enumerable.First<ReceiverLineItem>(Enumerable.Where<ReceiverLineItem>(((ReceiverBase)docFromSessionState).GetReceiverLineItems(), i => i.Id == lineId));
                             ReceiverLineItem receiverLineItem = (ReceiverLineItem)lineItem;
                             if (receiverLineItem.LinkedInfo.DocNo != 0)
                             {
                                 decimal quantityUnfilled = receiverLineItem.LinkedInfo.QuantityUnfilled;
-                                decimal quantity = ((LineItem)receiverLineItem).Quantity;
+                                decimal quantity = receiverLineItem.Quantity;
                                 dynamic service;
                                 if (fbid.HasValue)
                                 {

@@ -72,7 +72,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new SalesOrderLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new SalesOrderLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -101,7 +101,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new PurchaseOrderLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new PurchaseOrderLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -128,7 +128,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new ShipDocLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new ShipDocLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -155,7 +155,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new ReceiverLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new ReceiverLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -182,7 +182,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new TransferLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new TransferLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -209,7 +209,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new AdjustmentLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
+                model = new AdjustmentLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId, false);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -240,7 +240,7 @@ namespace ELVODEX.Controllers
 
             try
             {
-                model = new ValueAdjustmentLineItemEditModel((RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId);
+                model = new ValueAdjustmentLineItemEditModel(EnumHelper<RecordTypeEnum>.ParseInt(tranType), docNo, lineId);
                 model.SaveData(form);
             }
             catch (Exception ex)
@@ -348,7 +348,7 @@ namespace ELVODEX.Controllers
 
                 int docNo = Convert.ToInt32(formCollection["DocNo"]);
                 int tranType = Convert.ToInt32(formCollection["TranType"]);
-                RecordTypeEnum recordType = (RecordTypeEnum)EnumHelper<RecordTypeEnum>.ParseInt(tranType);
+                RecordTypeEnum recordType = EnumHelper<RecordTypeEnum>.ParseInt(tranType);
 
                 model = new AddItemToDocModel(docNo, recordType);
 

@@ -116,7 +116,7 @@ namespace ELVODEX
 
                     if (_model.Data.Type == ItemTypeEnum.Kit)
                     {
-                        doc.UpdateKitSalesOrderLineItem((KitItemForSale)_model.Data,
+                        doc.UpdateKitSalesOrderLineItem(_model.Data,
                                                         properties == null
                                                             ? null
                                                             : properties.ToArray());

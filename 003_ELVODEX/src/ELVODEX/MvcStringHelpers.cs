@@ -89,7 +89,7 @@ namespace ELVODEX
                             defaultValue = "";
                         }
                         //list does not contain the ent, so we need to add it
-                        if (listItems.Where(s => (string)s.Value == defaultValue).Count() == 0)
+                        if (listItems.Where(s => s.Value == defaultValue).Count() == 0)
                         {
                             var optionTag = new TagBuilder("option");
                             optionTag.SetInnerText(er.Name);

@@ -19,7 +19,7 @@ namespace ELVODEX
         public void LoadDisplayContainers()
         {
             LayoutEditorModel layoutEditorModel = new LayoutEditorModel();
-            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, (object)Data);
+            DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
         }
 
         public override void LoadData(int docNo)

@@ -37,7 +37,7 @@ namespace ELVODEX
                 DisableQuantity = true;
             }
             DisplayContainers = layoutEditorModel.GetDisplayContainer(Type, LayoutTypeEnum.Editor,
-                PropertyUnits, (object)Data, false, false, DisableQuantity);
+                PropertyUnits, Data, false, false, DisableQuantity);
 
             LayoutEditor layoutEditor = new LayoutEditor(DisplayContainers);
             layoutEditor.AddFillBinStructure(Data, 0);

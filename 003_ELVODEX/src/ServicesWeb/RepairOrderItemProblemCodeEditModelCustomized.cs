@@ -59,7 +59,7 @@ namespace ELVODEX
             {
                 Data = new RepairOrderItemProblemCode();
                 CustomFieldDataService cService = new CustomFieldDataService(base.AppSession);
-                ((RepairOrderItemProblemCode)Data).CustomFields = cService.SetupCustomFields(((RepairOrderItemProblemCode)Data).CustomFieldTable, null, true);
+                Data.CustomFields = cService.SetupCustomFields(Data.CustomFieldTable, null, true);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace ELVODEX
         {
             Data = new RepairOrderItemProblemCode();
             CustomFieldDataService cService = new CustomFieldDataService(base.AppSession);
-            ((RepairOrderItemProblemCode)Data).CustomFields = cService.SetupCustomFields((((RepairOrderItemProblemCode)Data).CustomFieldTable), null, true);
+            Data.CustomFields = cService.SetupCustomFields(Data.CustomFieldTable, null, true);
             GetCustomFieldSchema();
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions);
             RepairOrderItemProblemCodeService service = new RepairOrderItemProblemCodeService(base.AppSession);

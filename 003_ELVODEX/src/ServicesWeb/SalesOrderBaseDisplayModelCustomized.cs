@@ -56,7 +56,7 @@ namespace ELVODEX
             LayoutEditorModel layoutModel = new LayoutEditorModel();
             DisplayContainers = layoutModel.GetDisplayContainer(Type, LayoutTypeEnum.Details, PropertyUnits, Data);
 
-            if ((((SalesDoc)Data).TranType == RecordTypeEnum.Lead) || ((SalesDoc)Data).TermType == TermPayTypeEnum.Undefined)
+            if ((Data.TranType == RecordTypeEnum.Lead) || Data.TermType == TermPayTypeEnum.Undefined)
             {
                 var layoutEdit = new LayoutEditor(this.DisplayContainers);
                 layoutEdit.HideTab("SalesOrderPayments");
@@ -75,14 +75,14 @@ namespace ELVODEX
             else
                 Data = (Quote)dService;
 
-            ((SalesDoc)Data).AppSession = AppSession;
+            Data.AppSession = AppSession;
             if (docNo == 0)
             {
-                ((SalesDoc)Data).IsNew = true;
+                Data.IsNew = true;
                 DocNoHelper docNoHelper = new DocNoHelper(AppSession);
-                ((SalesDoc)Data).DocNo = docNoHelper.GetDocNo(((SalesDoc)Data).IsNew, ((SalesDoc)Data).DocNo, Type);
+                Data.DocNo = docNoHelper.GetDocNo(Data.IsNew, Data.DocNo, Type);
                 CustomFieldDataService cService = new CustomFieldDataService(AppSession);
-                ((SalesDoc)Data).CustomFields = cService.SetupCustomFields(((SalesDoc)Data).CustomFieldTable, CustomFieldDefinitions, false);
+                Data.CustomFields = cService.SetupCustomFields(Data.CustomFieldTable, CustomFieldDefinitions, false);
             }
             else
             {
@@ -94,7 +94,7 @@ namespace ELVODEX
 
                 Data = service.LoadAll(docNo);
 
-                if (((SalesDoc)Data).DocNo == 0)
+                if (Data.DocNo == 0)
                 {
                     RecordHistoryService rhService = new RecordHistoryService(AppSession);
                     rhService.Delete(Type, docNo);
@@ -115,7 +115,7 @@ namespace ELVODEX
 
             }
 
-            SessionHelper.SaveRecordHistory(AppSession, Type, ((SalesDoc)Data).DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + ((SalesDoc)Data).DocNo);
+            SessionHelper.SaveRecordHistory(AppSession, Type, Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + Data.DocNo);
             SessionHelper.SaveDocInSessionState(Data);
         }
         /// <summary>
@@ -127,14 +127,14 @@ namespace ELVODEX
             LoadData(docNo);
 
             int repId = 0;
-            if (((SalesDoc)Data).SalesRepRef != null)
-                repId = ((SalesDoc)Data).SalesRepRef.Id;
+            if (Data.SalesRepRef != null)
+                repId = Data.SalesRepRef.Id;
 
             SessionHelper.CheckSalesRepFilter(AppSession, repId);
 
             int locId = 0;
-            if (((SalesDoc)Data).LocationRef != null)
-                locId = ((SalesDoc)Data).LocationRef.Id;
+            if (Data.LocationRef != null)
+                locId = Data.LocationRef.Id;
 
             SessionHelper.CheckLocationFilter(AppSession, locId);
 
@@ -182,7 +182,7 @@ namespace ELVODEX
                 PropertyName = "RecordType",
                 FilterValueArray = ((int)Type).ToString()
             });
-            Templates = (List<FormTemplate>)tempService.List(filters);
+            Templates = tempService.List(filters);
             LabelTemplates = new List<LabelTemplate>();
         }
 
@@ -200,7 +200,7 @@ namespace ELVODEX
                 PropertyName = "IsActive",
                 FilterValueArray = "1"
             });
-            var carrierList = (List<ShippingCarrierAccount>)accSvc.List(filters);
+            var carrierList = accSvc.List(filters);
 
             HasActiveCarrierEstimatorServices = carrierList.Count > 0;
         }
@@ -229,10 +229,10 @@ namespace ELVODEX
         {
             get
             {
-                if (Data != null && ((SalesDoc)Data).CustomerRef != null)
+                if (Data != null && Data.CustomerRef != null)
                 {
                     CustomerOrLeadService clService = new CustomerOrLeadService(SessionHelper.GetSessionInfo());
-                    return clService.IsLead(((SalesDoc)Data).CustomerRef.Id);
+                    return clService.IsLead(Data.CustomerRef.Id);
                 }
                 return false;
             }

@@ -62,7 +62,7 @@ namespace ELVODEX.Controllers
                 m.ApplyCustomer(customerId);
 
                 m.LoadAll(docNo);
-                m.PageTitle = m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + ((SalesDoc)m.Data).DocNo.ToString();
+                m.PageTitle = m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + m.Data.DocNo.ToString();
             }
             catch (Exception ex)
             {
@@ -86,7 +86,7 @@ namespace ELVODEX.Controllers
                 m = new ShipDocBaseEditorModel(RecordTypeEnum.ShipDoc, false);
 
                 m.LoadAll(id);
-                m.PageTitle = m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + ((SalesDoc)m.Data).DocNo.ToString();
+                m.PageTitle = m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + m.Data.DocNo.ToString();
             }
             catch (Exception ex)
             {
@@ -141,9 +141,9 @@ namespace ELVODEX.Controllers
                 m = new ShipDocBaseDisplayModel(RecordTypeEnum.ShipDoc);
 
                 m.LoadAll(id);
-                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + ((SalesDoc)m.Data).DocNo.ToString();
+                m.PageTitle = EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc) + " - " + m.Data.DocNo.ToString();
 
-                if (((SalesDoc)m.Data).DocNo == 0)
+                if (m.Data.DocNo == 0)
                     throw new Exception(string.Format(Resources.UIMsgs.RecordHasBeenDeleted, EnumHelper<RecordTypeEnum>.GetDisplayValue(RecordTypeEnum.ShipDoc), id));
 
                 Menu editMenu = UIHelper.GetMenu(91);
@@ -169,7 +169,7 @@ namespace ELVODEX.Controllers
             {
                 m = new ShipDocBaseEditorModel(RecordTypeEnum.ShipDoc, false);
                 m.LoadAll(0);
-                ((SalesDoc)m.Data).CustomerRef = new EntityRef() { Id = custId };
+                m.Data.CustomerRef = new EntityRef() { Id = custId };
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace ELVODEX.Controllers
                 m.CheckRole(true);
                 CustomerReturnService crSvc = new CustomerReturnService(m.AppSession);
                 var sd = (ShipDoc)SessionHelper.GetDocFromSessionState(id, RecordTypeEnum.ShipDoc);
-                crId = ((SalesDoc)crSvc.Return(sd)).DocNo;
+                crId = crSvc.Return(sd).DocNo;
             }
             catch (UIException uiex)
             {

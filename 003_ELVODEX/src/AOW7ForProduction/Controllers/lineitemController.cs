@@ -195,7 +195,7 @@ namespace ELVODEX.Controllers
 
                     listModel.LoadListParameters(false);
 
-                    listModel.List = GetAvailableForDisplay((dynamic)doc, id, rt);
+                    listModel.List = GetAvailableForDisplay(doc, id, rt);
                 }
                 else
                 {

@@ -685,7 +685,7 @@ namespace ELVODEX.Controllers
                                 invfilters.Add(new FilterField { IsHidden = true, PropertyName = "OnHand", Operator = FilterOpEnum.ncGreaterThan, FilterValueArray = "0" });
                                 invfilters.Add(new FilterField { IsHidden = true, PropertyName = "LotOrSerialRef.Id", Operator = FilterOpEnum.ncNotIsNull });
 
-                                List<Inventory> inventoryItms = (List<Inventory>)invService.List(invfilters, null, "");
+                                List<Inventory> inventoryItms = invService.List(invfilters, null, "");
                                 if (inventoryItms.Count == 0)
                                 {
                                     filters.Add(new FilterField { IsHidden = true, PropertyName = "Id", FilterValueArray = "-1", Operator = FilterOpEnum.ncEqualTo }); // not valid id

@@ -229,7 +229,7 @@ namespace ELVODEX.Controllers
             {
                 model = new AppPageModel();
                 model.HideSideMenu = true;
-                dynamic actService = DataServiceHelper.GetService(RecordTypeEnum.Activity, SessionHelper.GetSessionInfo()) as dynamic;
+                dynamic actService = DataServiceHelper.GetService(RecordTypeEnum.Activity, SessionHelper.GetSessionInfo());
                 var listModel = new NCListModel<Activity>(RecordTypeEnum.Activity);
                 listModel.LayoutType = LayoutTypeEnum.FullList;
                 listModel.LoadListParameters(false);
@@ -520,7 +520,7 @@ namespace ELVODEX.Controllers
             ActivityService actService = new ActivityService(SessionHelper.GetSessionInfo());
             List<FilterField> filter = new List<FilterField>();
             filter.Add(new FilterField { IsHidden = true, FilterValueArray = ((int)ActivityTypeEnum.Event).ToString(), PropertyName = "BaseType", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncString });
-            var resourceList = actService.List(filter).Where(x => (x.InviteeMasterId == activityId) || ((x as Activity).Id == activityId)).Select(r => new { r.AssignedToRef.Id, r.AssignedToRef.Name }).ToArray();
+            var resourceList = actService.List(filter).Where(x => (x.InviteeMasterId == activityId) || (x.Id == activityId)).Select(r => new { r.AssignedToRef.Id, r.AssignedToRef.Name }).ToArray();
             return Json(resourceList, JsonRequestBehavior.AllowGet);
         }
 

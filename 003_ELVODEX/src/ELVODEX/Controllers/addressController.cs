@@ -41,7 +41,7 @@ namespace ELVODEX.Controllers
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
                         link.Type = LinkInfoTypeEnum.Add;
-                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
+                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }
                     if (role.GetHasRight(type, RoleRightsEnum.Attach))
@@ -49,7 +49,7 @@ namespace ELVODEX.Controllers
                         link = new LinkInfo();
                         link.Placement = LinkInfoPlacementEnum.LeftNav;
                         link.Type = LinkInfoTypeEnum.Attach;
-                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = (object)new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
+                        link.Routing = new RouteInfo() { Controller = "address", Action = "Edit", RouteValues = new { parentType = (int)parentRecordType, nameId = nameId, id = 0 } };
                         model.Links.Add(link);
                     }
                     model.LoadListData();

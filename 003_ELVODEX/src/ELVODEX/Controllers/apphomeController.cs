@@ -160,7 +160,7 @@ namespace ELVODEX.Controllers
                 //set up email addresses
                 sendEmailModel.GetData(recordType, id);
 
-                html = RenderPartialViewToString("~/Views/Shared/_SendEmail.cshtml", (object)sendEmailModel);
+                html = RenderPartialViewToString("~/Views/Shared/_SendEmail.cshtml", sendEmailModel);
 
             }
             catch (Exception ex)

@@ -181,7 +181,7 @@ namespace ELVODEX.Controllers
                 if (intEmailMatchesUser == -1 || (intEmailMatchesUser == 0 && !SystemVariables.IsSaaS))
                 {
                     LoginService objLoginService = new LoginService(SessionHelper.GetSessionInfo());
-                    Login objUserExclude = (Login) objLoginService.Load(RecordTypeEnum.User, id);
+                    Login objUserExclude = objLoginService.Load(RecordTypeEnum.User, id);
                     //your email matches your login, don't ask for verification
                     int loginEmailMatches = objLoginService.CheckUserEmail(email, objUserExclude.Id);
                     if (loginEmailMatches > intEmailMatchesUser)

@@ -59,7 +59,7 @@ namespace ELVODEX
 
             if (Attribs.Length > 0)
             {
-                DisplayAttribute attrib = (DisplayAttribute)((DisplayAttribute)Attribs[0]);
+                DisplayAttribute attrib = (DisplayAttribute)Attribs[0];
                 if (attrib.ResourceType != null)
                 {
                     tlbl = UIHelper.GetResourceString(metaData.PropertyName, attrib.ResourceType);
@@ -74,7 +74,7 @@ namespace ELVODEX
                 Attribs = refModel.GetType().GetProperty(metaData.PropertyName).GetCustomAttributes(typeof(UIHintAttribute), true);
                 if (Attribs.Length > 0)
                 {
-                    UIHintAttribute attrib = (UIHintAttribute)((UIHintAttribute)Attribs[0]);
+                    UIHintAttribute attrib = (UIHintAttribute)Attribs[0];
                     if (attrib.UIHint == "Percent")
                     {
                         resultValue = (Convert.ToDecimal(metaData.Model) * 100).ToString();

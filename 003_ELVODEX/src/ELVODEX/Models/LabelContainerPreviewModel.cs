@@ -49,7 +49,7 @@ namespace ELVODEX
             var items = label;
            if(items.TemplateType == TemplateTypeEnum.label)
             {
-                var i = label as LabelTemplate;
+                var i = label;
                 //load
                 this.Data = new LabelEditModel();
                 this.Data.Container = new SavedLabelSize();

@@ -362,7 +362,7 @@ namespace ELVODEX
 
             if (hint == "Percent")
             {
-                return ((decimal)Math.Round((Convert.ToDecimal(decval)), 4) * 100).ToString();
+                return (Math.Round((Convert.ToDecimal(decval)), 4) * 100).ToString();
             }
             else if (hint == "Amount")
             {

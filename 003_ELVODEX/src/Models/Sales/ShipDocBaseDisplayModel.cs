@@ -24,7 +24,7 @@ namespace ELVODEX
             {
                 le.HideTab("ShipDocPackage");
             }
-            if (((SalesDoc)Data).TermType == TermPayTypeEnum.COD)
+            if (Data.TermType == TermPayTypeEnum.COD)
             {
                 le.HideTab("ShipDocPayments");
             }
@@ -38,14 +38,14 @@ namespace ELVODEX
             else
                 Data = (CustomerReturn)obj;
 
-            ((SalesDoc)Data).AppSession = AppSession;
+            Data.AppSession = AppSession;
             if (docNo == 0)
             {
-                ((SalesDoc)Data).IsNew = true;
+                Data.IsNew = true;
                 DocNoHelper dnh = new DocNoHelper(AppSession);
-                ((SalesDoc)Data).DocNo = dnh.GetDocNo(((SalesDoc)Data).IsNew, ((SalesDoc)Data).DocNo, Type);
+                Data.DocNo = dnh.GetDocNo(Data.IsNew, Data.DocNo, Type);
                 CustomFieldDataService cfds = new CustomFieldDataService(AppSession);
-                ((SalesDoc)Data).CustomFields = cfds.SetupCustomFields(((SalesDoc)Data).CustomFieldTable, CustomFieldDefinitions, false);
+                Data.CustomFields = cfds.SetupCustomFields(Data.CustomFieldTable, CustomFieldDefinitions, false);
             }
             else
             {
@@ -66,7 +66,7 @@ namespace ELVODEX
             {
                 ShowEdit = ShowEdit && UIHelper.IsMenuActive(94, false);
             }
-            SessionHelper.SaveRecordHistory(AppSession, Type, ((SalesDoc)Data).DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + ((SalesDoc)Data).DocNo);
+            SessionHelper.SaveRecordHistory(AppSession, Type, Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + Data.DocNo);
 
             SessionHelper.SaveDocInSessionState(Data);
         }
@@ -76,15 +76,15 @@ namespace ELVODEX
             LoadData(docNo);
 
             int salesRepId = 0;
-            if (((SalesDoc)Data).SalesRepRef != null)
+            if (Data.SalesRepRef != null)
             {
-                salesRepId = ((SalesDoc)Data).SalesRepRef.Id;
+                salesRepId = Data.SalesRepRef.Id;
             }
             SessionHelper.CheckSalesRepFilter(AppSession, salesRepId);
             int locationId = 0;
-            if (((SalesDoc)Data).LocationRef != null)
+            if (Data.LocationRef != null)
             {
-                locationId = ((SalesDoc)Data).LocationRef.Id;
+                locationId = Data.LocationRef.Id;
             }
             SessionHelper.CheckLocationFilter(AppSession, locationId);
 

@@ -216,7 +216,7 @@ namespace ELVODEX
         {
             KitItemForSale data = model.Data;
             var corporateCustomField = model.CustomFieldDefinitions.Where(c => c.Name == propertyName.Split('.')[1]).FirstOrDefault();
-            List<CustomFieldData> cfs = (List<CustomFieldData>)((object)data).GetType().GetProperty("CustomFields").GetValue((object)data, null);
+            List<CustomFieldData> cfs = (List<CustomFieldData>)data.GetType().GetProperty("CustomFields").GetValue(data, null);
             return EditorCFHelper(null, data, propertyName, cfs, corporateCustomField);
         }
 

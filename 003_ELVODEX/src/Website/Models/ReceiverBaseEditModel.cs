@@ -27,7 +27,7 @@ namespace ELVODEX
             get
             {
                 if (this.Data != null && Data.VendorRef != null)
-                    return ((PurchaseDoc)Data).VendorRef.Id;
+                    return Data.VendorRef.Id;
                 return 0;
             }
             set { }
@@ -119,24 +119,24 @@ namespace ELVODEX
                 Data = (Receiver)Activator.CreateInstance(dataService as Type);
             else
                 Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
-            ((PurchaseDoc)Data).AppSession = AppSession;
+            Data.AppSession = AppSession;
             if (docNo == 0)
             {
-                ((PurchaseDoc)Data).IsNew = true;
+                Data.IsNew = true;
 
                 if (AddedVendorId != 0)
                 {
-                    ((PurchaseDoc)Data).VendorRef = new EntityRef { Id = AddedVendorId };
+                    Data.VendorRef = new EntityRef { Id = AddedVendorId };
                 }
 
                 DocNoHelper docNoHelper = new DocNoHelper(AppSession);
-                ((PurchaseDoc)Data).DocNo = docNoHelper.GetDocNo(((PurchaseDoc)Data).IsNew, ((PurchaseDoc)Data).DocNo, Type);
+                Data.DocNo = docNoHelper.GetDocNo(Data.IsNew, Data.DocNo, Type);
 
                 DateIntervalInfo dateIntervalInfo = new DateIntervalInfo(AppSession);
                 dateIntervalInfo.InitializeDates(Data);
 
                 CustomFieldDataService customFieldDataService = new CustomFieldDataService(AppSession);
-                ((PurchaseDoc)Data).CustomFields = customFieldDataService.SetupCustomFields(((PurchaseDoc)Data).CustomFieldTable, this.CustomFieldDefinitions);
+                Data.CustomFields = customFieldDataService.SetupCustomFields(Data.CustomFieldTable, this.CustomFieldDefinitions);
 
                 var excluded = SessionHelper.GetRoleRecordTypeExcludedProperties(AppSession.RoleId, Type, RoleRightsEnum.View);
 
@@ -151,7 +151,7 @@ namespace ELVODEX
                 dynamic service = DataServiceHelper.GetService(Type, AppSession);
                 Data = service.LoadAll(docNo, true); // as its page loads it: the doc kept in session is the one its line links read
 
-                if (((PurchaseDoc)Data).IsReadOnly)
+                if (Data.IsReadOnly)
                     throw new Exception(ValidationErrors.DocIsReadOnly);
             }
 
@@ -173,14 +173,14 @@ namespace ELVODEX
                     Data = (VendorReturn)Activator.CreateInstance(dataService as Type);
 
                 DocStatus defaultDocStatus = new DocStatusService(AppSession).LoadDefault(Type);
-                ((PurchaseDoc)Data).StatusRef = new EntityRef { Id = defaultDocStatus.Id, Name = defaultDocStatus.Name };
-                ((PurchaseDoc)Data).StatusType = defaultDocStatus.StatusType;
+                Data.StatusRef = new EntityRef { Id = defaultDocStatus.Id, Name = defaultDocStatus.Name };
+                Data.StatusType = defaultDocStatus.StatusType;
             }
             else
             {
                 int docNo = Convert.ToInt32(formCollection["DocNo"]);
                 Data = service.Load(docNo);
-                ((PurchaseDoc)Data).AppSession = AppSession;
+                Data.AppSession = AppSession;
 
                 List<string> exc = new List<string>() { "TotalAmount", "ChargesShippingAmount", "ChargesInsuranceAmount", "ChargesDutyAmount", "ChargesOtherAmount", "TotalChargesAmount" };
                 service.ExcludeProperties = exc.ToArray<string>();
@@ -191,7 +191,7 @@ namespace ELVODEX
             GetCustomFieldSchema();
 
             CustomFieldDataService customFieldDataService = new CustomFieldDataService(AppSession);
-            ((PurchaseDoc)Data).CustomFields = customFieldDataService.SetupCustomFields(((PurchaseDoc)Data).CustomFieldTable, this.CustomFieldDefinitions);
+            Data.CustomFields = customFieldDataService.SetupCustomFields(Data.CustomFieldTable, this.CustomFieldDefinitions);
 
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions);
 

@@ -142,7 +142,7 @@ namespace ELVODEX
 
         public override int SaveData(FormCollection formCollection)
         {
-            var repairOrder = ((RepairOrder)(SessionHelper.GetDocFromSessionState(DocNo, this.TranType))) as RepairOrder;
+            var repairOrder = (RepairOrder)SessionHelper.GetDocFromSessionState(DocNo, this.TranType);
             repairOrder.AppSession = this.AppSession;
 
             Data = repairOrder.LineItems.SelectMany(x => x.ComponentItems).FirstOrDefault(x => x.Id == LineId);

@@ -31,9 +31,9 @@ namespace ELVODEX
         {
             get
             {
-                if (Data != null && ((SalesDoc)Data).CustomerRef != null)
+                if (Data != null && Data.CustomerRef != null)
                 {
-                    return ((SalesDoc)Data).CustomerRef.Id;
+                    return Data.CustomerRef.Id;
                 }
                 return 0;
             }
@@ -143,13 +143,13 @@ namespace ELVODEX
             filters.Add(new FilterField() { FilterValueArray = "1", PropertyName = "IsActive", Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncYesNo });
 
             TermService ts = new TermService(this.AppSession);
-            var tList = (List<Term>)ts.List(filters);
+            var tList = ts.List(filters);
             var tLL = from a in tList
                       select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("TermRef", tLL);
 
             ShipMethodService sms = new ShipMethodService(this.AppSession);
-            var smList = (List<ShipMethod>)sms.List(filters);
+            var smList = sms.List(filters);
             var smLL = from a in smList
                        select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("ShipMethodRef", smLL);
@@ -166,26 +166,26 @@ namespace ELVODEX
                         FieldType = DataTypeEnum.ncInt
                     });
             }
-            var sList = (List<SalesRep>)srs.List(filters);
+            var sList = srs.List(filters);
             var sLL = from a in sList
                       select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("SalesRepRef", sLL);
 
             filters.RemoveAll(f => f.PropertyName != "IsActive");
             ClassService cs = new ClassService(this.AppSession);
-            var cList = (List<Class>)cs.List(filters);
+            var cList = cs.List(filters);
             var cLL = from a in cList
                       select new SelectListItem() { Value = a.Id.ToString(), Text = a.FullName };
             this.LookupLists.Add("ClassRef", cLL);
 
             DiscountService dcs = new DiscountService(this.AppSession);
-            var dcList = (List<Discount>)dcs.List(filters);
+            var dcList = dcs.List(filters);
             var dcLL = from a in dcList
                        select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("DiscountRef", dcLL);
 
             ItemSalesTaxService ists = new ItemSalesTaxService(this.AppSession);
-            var istList = (List<ItemSalesTax>)ists.List(filters);
+            var istList = ists.List(filters);
             var istLL = from a in istList
                         select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("ItemSalesTaxRef", istLL);
@@ -202,20 +202,20 @@ namespace ELVODEX
                         FieldType = DataTypeEnum.ncInt
                     });
             }
-            var locList = (List<Location>)locSvc.List(filters);
+            var locList = locSvc.List(filters);
             var locLL = from a in locList
                         select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
             this.LookupLists.Add("LocationRef", locLL);
 
             filters.RemoveAll(f => f.PropertyName != "IsActive");
             CurrencyService cSvc = new CurrencyService(this.AppSession);
-            var curList = (List<Currency>)cSvc.List(filters);
+            var curList = cSvc.List(filters);
             var curLL = from a in curList
                         select new SelectListItem() { Value = a.Id.ToString(), Text = a.Code };
             this.LookupLists.Add("CurrencyRef", curLL);
 
             FOBService fobSvc = new FOBService(this.AppSession);
-            var fobList = (List<FOB>)fobSvc.List(filters);
+            var fobList = fobSvc.List(filters);
             var fobLL = from a in fobList
                         select new SelectListItem() { Value = a.Name, Text = a.Name };
             this.LookupLists.Add("FOB", fobLL);
@@ -224,7 +224,7 @@ namespace ELVODEX
             if (this.Data.CustomerRef !=null)
             {
                 filters.Add(new FilterField() { PropertyName = "CustomerRef.Id", Operator = FilterOpEnum.ncEqualTo, FilterValueArray = this.Data.CustomerRef.Id.ToString(), FieldType = DataTypeEnum.ncInt });
-                var conList = (List<Contact>)ConSvc.List(filters);
+                var conList = ConSvc.List(filters);
                 var conLL = from a in conList
                             select new SelectListItem() { Value = a.Id.ToString(), Text = a.Name };
                 this.LookupLists.Add("ContactRef", conLL);
@@ -257,7 +257,7 @@ namespace ELVODEX
             }
             else
             {
-                Data = service.Load((int)docNo);
+                Data = service.Load(docNo);
             }
 
             GetCustomFieldSchema();

@@ -143,7 +143,7 @@ namespace ELVODEX
                     }
                     FillBinsLotsCounter = dataService.GetListCount(_doc.TranType,
                         _doc.DocNo,
-                        ((LineItem)line).ItemRef.Id,
+                        line.ItemRef.Id,
                         fillBin.Ref1,
                         fillBin.Ref2,
                         fillBin.Ref3);

@@ -150,7 +150,7 @@ namespace ELVODEX
                 var searchFilters = new List<FilterField>();
                 searchFilters.Add(locs);
 
-                var locationLookup = ((LocationService)new LocationService(AppSession)).List(searchFilters);
+                var locationLookup = new LocationService(AppSession).List(searchFilters);
 
                 IEnumerable<SelectListItem> lookupSelectList = locationLookup.Select(a => new SelectListItem
                 {

@@ -24,7 +24,7 @@ namespace ELVODEX.Controllers
             int Id = 0;
             try
             {
-                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel((RecordTypeEnum)RecordTypeEnum.LabelContainer);
+                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel(RecordTypeEnum.LabelContainer);
 
                     var id = Convert.ToInt32(form["Id"]);
 
@@ -62,7 +62,7 @@ namespace ELVODEX.Controllers
             SavedLabelSize val = null;
             try
             {
-                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel((RecordTypeEnum)RecordTypeEnum.LabelContainer, onlyCustom: true);
+                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel(RecordTypeEnum.LabelContainer, onlyCustom: true);
                 val = labelPreview.GetLabelById(id);
             }
             catch (Exception ex)
@@ -83,7 +83,7 @@ namespace ELVODEX.Controllers
             SavedLabelSize val = null;
             try
             {
-                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel((RecordTypeEnum)RecordTypeEnum.LabelContainer, onlyCustom: true);
+                LabelContainerPreviewModel labelPreview = new LabelContainerPreviewModel(RecordTypeEnum.LabelContainer, onlyCustom: true);
                 val = labelPreview.SaveNewTemplateLabelSize(label);
             }
             catch (Exception ex)

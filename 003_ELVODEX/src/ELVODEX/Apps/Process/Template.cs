@@ -69,7 +69,7 @@ namespace ELVODEX
                 if (customerId != 0)
                 {
                     var data = new Customer { AppSession = AppSession };
-                    ((CustomerBase)data).Load(customerId, true);
+                    data.Load(customerId, true);
                     Objects.Add(RecordTypeEnum.Customer.ToString(), data);
                 }
 

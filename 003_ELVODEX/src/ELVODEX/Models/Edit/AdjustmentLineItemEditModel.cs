@@ -74,11 +74,11 @@ namespace ELVODEX
             if (Data != null)
                 GetLineItemBins((Adjustment)adjustment);
 
-            if (Data != null && ConversionsHelper.IsTrackQuantityType(((FillLineItem)Data).ItemType))
+            if (Data != null && ConversionsHelper.IsTrackQuantityType(Data.ItemType))
             {
-                if (!((FillLineItem)Data).TrackLotOrSerial)
+                if (!Data.TrackLotOrSerial)
                 {
-                    DisableQuantity = ((FillLineItem)Data).Bins.Count() > 1;
+                    DisableQuantity = Data.Bins.Count() > 1;
                 }
                 else
                 {
@@ -118,18 +118,18 @@ namespace ELVODEX
             //Process Custom Data
             GetCustomFieldSchema();
 
-            ((FillLineItem)Data).IsLoaded = true;
+            Data.IsLoaded = true;
             FormParsingHelper.ParseFormsCollection(Data, formCollection, CustomFieldDefinitions, null);
-            ((FillLineItem)Data).IsLoaded = false;
+            Data.IsLoaded = false;
 
-            ((FillLineItem)Data).DocNo = adjustment.DocNo;
+            Data.DocNo = adjustment.DocNo;
             decimal quantity = Convert.ToDecimal(formCollection["Quantity"]);
             adjustment.SaveAdjustmentLineItem(Data, quantity);
 
             
             SessionHelper.SaveDocInSessionState(adjustment);
 
-            return ((FillLineItem)Data).DocNo;
+            return Data.DocNo;
         }
 
         private void GetLineItemBins(Adjustment adjustment)
@@ -141,11 +141,11 @@ namespace ELVODEX
             filters.Add(new FilterField { PropertyName = "TranType", FilterValueArray = ((int)adjustment.TranType).ToString(), IsHidden = true });
             filters.Add(new FilterField { PropertyName = "ItemRef.Id", FilterValueArray = Data.ItemRef.Id.ToString(), Operator = FilterOpEnum.ncEqualTo, IsHidden = true });
 
-            ((FillLineItem)Data).Bins = _service.List(filters);
-            if (((FillLineItem)Data).TrackLotOrSerial)
+            Data.Bins = _service.List(filters);
+            if (Data.TrackLotOrSerial)
             {
                 var docLotOrSerials = (new DocFillLotOrSerialService(AppSession)).List(filters);
-                foreach (var bin in ((FillLineItem)Data).Bins)
+                foreach (var bin in Data.Bins)
                 {
                     bin.LotOrSerials = new List<FillLotOrSerial>();
                     bin.LotOrSerials.AddRange(docLotOrSerials.Where(i => i.BinRef.Id == bin.BinRef.Id).ToList());

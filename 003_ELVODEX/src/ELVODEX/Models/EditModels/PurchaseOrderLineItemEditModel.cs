@@ -117,7 +117,7 @@ namespace ELVODEX
                 }
                 if (!hasMultipleShipDates)
                 {
-                    LineItemShipDate d = (LineItemShipDate)item.Dates.First();
+                    LineItemShipDate d = item.Dates.First();
                     d.Quantity = newQuantity;
                 }
             }

@@ -59,13 +59,13 @@ namespace ELVODEX
             });
             
     var ShipMethodList = new ShipMethodService(this.AppSession).List(filters);
-            this.LookupLists.Add("ShipMethodRef", ((List<ShipMethod>)ShipMethodList).Select(s => new SelectListItem
+            this.LookupLists.Add("ShipMethodRef", ShipMethodList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
             }));
     var LocationList = new LocationService(this.AppSession).List(filters);
-            var LocationDDL =  ((List<Location>)LocationList).Select(s => new SelectListItem
+            var LocationDDL =  LocationList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
@@ -77,31 +77,31 @@ namespace ELVODEX
             LookupLists.Add("OrderSOsBy", OrderSOsByList);
   
     var CustomerList = new CustomerService(this.AppSession).List(filters);
-            this.LookupLists.Add("SpecificCustomer", ((List<Customer>)CustomerList).Select(s => new SelectListItem
+            this.LookupLists.Add("SpecificCustomer", CustomerList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
             }).OrderBy(o => o.Text));
     var ItemList = new ItemService(this.AppSession).List(filters);
-            this.LookupLists.Add("SpecificItems", ((List<Item>)ItemList).Select(s => new SelectListItem
+            this.LookupLists.Add("SpecificItems", ItemList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
             }).OrderBy(o => o.Text));
     var ItemGroupList = new ItemGroupService(this.AppSession).List(filters);
-            this.LookupLists.Add("SpecificItemsGroup", ((List<ItemGroup>)ItemGroupList).Select(s => new SelectListItem
+            this.LookupLists.Add("SpecificItemsGroup", ItemGroupList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
             }).OrderBy(o => o.Text));
     var VendorList = new VendorService(this.AppSession).List(filters);
-            this.LookupLists.Add("SpecificVendor", ((List<Vendor>)VendorList).Select(s => new SelectListItem
+            this.LookupLists.Add("SpecificVendor", VendorList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name
             }).OrderBy(o => o.Text));
     var ClassList = new ClassService(this.AppSession).List(filters);
-            this.LookupLists.Add("SpecificClass", ((List<Class>)ClassList).Select(s => new SelectListItem
+            this.LookupLists.Add("SpecificClass", ClassList.Select(s => new SelectListItem
             {
                 Value = s.Id.ToString(),
                 Text = s.Name

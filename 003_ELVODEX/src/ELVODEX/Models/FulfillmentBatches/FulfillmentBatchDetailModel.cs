@@ -23,7 +23,7 @@ namespace ELVODEX
         public override void LoadData(int id)
         {
             FulfillmentBatchService fbService = new FulfillmentBatchService(AppSession);
-            this.Data = fbService.Load((int)id);
+            this.Data = fbService.Load(id);
             fulfillmentSaleOrderModel = BuildNCListModel(new FulfillmentSalesOrder().GetType(), id);
             fulfillmentSOLineModel = BuildNCListModel(new FulfillmentSOLine().GetType(), id);
             fulfillmentFillSOLineModel = BuildNCListModel(new FulfillmentFillSOLine().GetType(), id);
@@ -98,7 +98,7 @@ namespace ELVODEX
                 }
 
                 FulfillmentSOLineService fsoLineService = new FulfillmentSOLineService(AppSession);
-                FulfillmentSOLine temp = fsoLineService.Load((int)loadId,true);
+                FulfillmentSOLine temp = fsoLineService.Load(loadId,true);
                 model.List.AddRange(temp.FillLines);
                 return model;
             }
@@ -131,7 +131,7 @@ namespace ELVODEX
             newid = 0;
             FulfillmentFillSOLineService ffsoLineService = new FulfillmentFillSOLineService(AppSession);
             FulfillmentSOLineService fsoLineService = new FulfillmentSOLineService(AppSession);
-            FulfillmentSOLine temp = fsoLineService.Load((int)parentId);
+            FulfillmentSOLine temp = fsoLineService.Load(parentId);
 
             FulfillmentSalesOrderService fsService = new FulfillmentSalesOrderService(AppSession);
             FulfillmentSalesOrder fsOrder = fsService.LoadAll(temp.BatchShipSalesOrdersId);
@@ -139,7 +139,7 @@ namespace ELVODEX
             fsOrder.IsLoaded = true;
             fsLine.IsLoaded = true;
             fsLine.FillLines = filllines;
-            FulfillmentFillSOLine fsFillLine = fsLine.FillLines.Where(ff => ff.Id == (int)id).FirstOrDefault();
+            FulfillmentFillSOLine fsFillLine = fsLine.FillLines.Where(ff => ff.Id == id).FirstOrDefault();
             decimal oldentryQty = fsFillLine.QuantityAllocated;
             available = (fsFillLine.Available + fsFillLine.QuantityAllocated) - newentryqty;
             fsFillLine.QuantityAllocated = newentryqty;
@@ -175,7 +175,7 @@ namespace ELVODEX
             }
             else if(!fsFillLine.IsNew && newentryqty == 0)
             {
-                ffsoLineService.Delete((int)fsFillLine.Id);
+                ffsoLineService.Delete(fsFillLine.Id);
                 fsFillLine.IsNew = true;
             }
             else if (!fsFillLine.IsNew && newentryqty > 0)

@@ -199,7 +199,7 @@ namespace ELVODEX
             if (id != 0)
             {
                 var service = DataServiceHelper.GetService(Type, AppSession);
-                Data = ((dynamic)service).Load(id);
+                Data = service.Load(id);
 
             }
         }
@@ -279,7 +279,7 @@ namespace ELVODEX
             FormParsingHelper.ParseFormsCollection(this.Data, formCollection);
             var service = DataServiceHelper.GetService(Type, AppSession);
             Data.FinishedDateTime = null;
-            Data = ((dynamic)service).Save(Data);
+            Data = service.Save(Data);
 
             if (Data.Id != 0) //Run the Reorder Analysis
             {

@@ -276,7 +276,7 @@ namespace ELVODEX
 					foreach (PropTabContainer tab in t.Tabs.OrderBy(o => o.DisplayOrder))
 					{
 						//get the container
-						container = (PropertiesContainer)tab.PropertiesContainers.Where(j => j.Key == containerKey).FirstOrDefault();
+						container = tab.PropertiesContainers.Where(j => j.Key == containerKey).FirstOrDefault();
 
 						if (container != null)
 						{
@@ -845,7 +845,7 @@ namespace ELVODEX
 							if (string.IsNullOrEmpty(container1.Key))
 								container1.Key = Guid.NewGuid().ToString();
 
-							DetermineDisplayUnitsUsedSub((PropertiesContainer)container1);
+							DetermineDisplayUnitsUsedSub(container1);
 						}
 					}
 				}

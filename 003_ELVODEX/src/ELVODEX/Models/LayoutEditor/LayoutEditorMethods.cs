@@ -90,7 +90,7 @@ namespace ELVODEX
 					{
 						foreach (var container1 in tab.PropertiesContainers.OrderBy(x => x.DisplayOrder))
 						{
-							propertiesContainer = (PropertiesContainer)container1;
+							propertiesContainer = container1;
 							var displayUnit = propertiesContainer.GetPropertyUnit(propertyName);
 							if (displayUnit != null)
 								propertiesContainer.DisplayUnits.Remove(displayUnit);
@@ -132,7 +132,7 @@ namespace ELVODEX
 					{
 						foreach (var container1 in tab.PropertiesContainers.OrderBy(x => x.DisplayOrder))
 						{
-							propertiesContainer = (PropertiesContainer)container1;
+							propertiesContainer = container1;
 
 							var dunits = new List<DisplayUnit>();
 							dunits.AddRange(propertiesContainer.DisplayUnits);
@@ -163,7 +163,7 @@ namespace ELVODEX
 					var unit = propertiesContainer.GetPropertyUnit(propertyName);
 					if (unit != null)
 					{
-						var du = unit as DisplayProperty;
+						var du = unit;
 
 						if (du != null)
 							du.Disabled = disable;
@@ -177,12 +177,12 @@ namespace ELVODEX
 					{
 						foreach (var container1 in tab.PropertiesContainers.OrderBy(x => x.DisplayOrder))
 						{
-							var propertiesContainer = (PropertiesContainer)container1;
+							var propertiesContainer = container1;
 							var displayUnit = propertiesContainer.GetPropertyUnit(propertyName);
 							if (displayUnit != null)
 							{
 								if (displayUnit is DisplayProperty)
-									((DisplayProperty)displayUnit).Disabled = disable;
+									displayUnit.Disabled = disable;
 							}
 						}
 					}

@@ -64,7 +64,7 @@ namespace ELVODEX
                             CustomFieldDataService customfieldsservice = new CustomFieldDataService(session);
                             DocFillLotOrSerialService docfilllotorserialservice = new DocFillLotOrSerialService(session);
 
-                            customfieldsservice.SetupCustomFields(docfilllotorserialservice.TableName, (List<CustomFieldDefinition>)null, false);
+                            customfieldsservice.SetupCustomFields(docfilllotorserialservice.TableName, null, false);
 
                             var filterfields = new List<FilterField>();
 

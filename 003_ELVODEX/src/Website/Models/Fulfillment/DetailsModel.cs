@@ -22,7 +22,7 @@ namespace ELVODEX
             Data = svc.Load(id);
             LoadDisplayContainers();
             var salesOrderSvc = new SalesOrderService(AppSession);
-            Data.ShipAddress = (Address)salesOrderSvc.Load(Data.DocNo).ShipAddress;
+            Data.ShipAddress = salesOrderSvc.Load(Data.DocNo).ShipAddress;
         }
 
         public void LoadDisplayContainers()

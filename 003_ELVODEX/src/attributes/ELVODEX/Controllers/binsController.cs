@@ -121,7 +121,7 @@ namespace ELVODEX.Controllers
                 m = new AppPageModel(true, false);
 
                 var service = FenneNix.DataServiceHelper.GetService(RecordTypeEnum.Bin, m.AppSession);
-                ((dynamic)service).Delete(nameId, id);
+                service.Delete(nameId, id);
 
                 notice = SessionHelper.GetNotification(new Exception(UIMsgs.RecordDeleted));
                 notice.Type = NotificationTypeEnum.SaveResult;

@@ -284,8 +284,8 @@ namespace ELVODEX.Controllers
                 itemService.Save((AssemblyItem)itemBoS);
 
                 result = new BOM();
-                result.Cost = Math.Round((decimal)bomService.GetSumOfComponentsCost(id), 2);
-                result.Price = Math.Round((decimal)itemBoS.Price, 2);
+                result.Cost = Math.Round(bomService.GetSumOfComponentsCost(id), 2);
+                result.Price = Math.Round(itemBoS.Price, 2);
                 Notification notice = new Notification();
                 notice.Message = UIMsgs.RecordUpdated;
                 notice.Type = NotificationTypeEnum.SaveResult;

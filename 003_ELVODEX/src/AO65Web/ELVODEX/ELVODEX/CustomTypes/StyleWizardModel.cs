@@ -160,7 +160,7 @@ namespace ELVODEX
                 {
                     if (LineId == 0)
                     {
-                        Data = service.Load(ItemId, 1, ((dynamic)doc).CustomerRef.Id, TranType, currId, ((dynamic)doc).ExchangeRate, true);
+                        Data = service.Load(ItemId, 1, doc.CustomerRef.Id, TranType, currId, doc.ExchangeRate, true);
                     }
                     else if (doc is SalesOrder)
                     {

@@ -241,8 +241,8 @@ namespace ELVODEX
                 int cnl=0;
                 if (selections.Count > 0 && cnt > 0)
                 {
-                    cnt = cnt / ((int)selections.Count);
-                    cnl = rows / (cnt * (int)selections.Count);
+                    cnt = cnt / selections.Count;
+                    cnl = rows / (cnt * selections.Count);
                 }
                 for (int j = 0; j < cnl; j++)
                 {

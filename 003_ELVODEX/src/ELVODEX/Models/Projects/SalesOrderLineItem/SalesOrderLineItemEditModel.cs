@@ -158,7 +158,7 @@ namespace ELVODEX
                 else if(previousSalesTaxCodeId != result)
                 {
                     SalesTaxCalcService service = new SalesTaxCalcService(AppSession);
-                    FenneNix.SalesTaxCode obj = ((DataServiceAttributes<SalesTaxCode>)service).Load(result);
+                    FenneNix.SalesTaxCode obj = service.Load(result);
                     Data.SalesTaxCodeRef.Name = obj.Name;
                 }
                 else if(previousSalesTaxCodeId != 0)

@@ -8,7 +8,7 @@ namespace ELVODEX
 {
     public class WorkOrderComponentEditModel : GenericEditorModel<WorkOrderComponent>, IEditModelExtention, IInlineModelExtention
     {
-        public WorkOrderComponentEditModel(RecordTypeEnum tranType, int docNo, int lineId, bool isForJson = false) : base((RecordTypeEnum)RecordTypeEnum.WorkOrderComponent, isForJson)
+        public WorkOrderComponentEditModel(RecordTypeEnum tranType, int docNo, int lineId, bool isForJson = false) : base(RecordTypeEnum.WorkOrderComponent, isForJson)
         {
             TranType = tranType;
             DocNo = docNo;

@@ -179,12 +179,12 @@ namespace ELVODEX
                 }
 
                 object decimalcost = SessionHelper.GetPrefValue("CostDecimal", typeof(int), 2);
-                Data.Cost = Math.Round((decimal)Data.Cost, (int)decimalcost);
+                Data.Cost = Math.Round(Data.Cost, (int)decimalcost);
                 if (Data.Amount != null)
                     Data.Amount = Math.Round((decimal)Data.Amount, 2);
                 object decimalqty = SessionHelper.GetPrefValue("QtyDecimal", typeof(int), 2);
-                Data.Quantity = Math.Round((decimal)Data.Quantity, (int)decimalqty);
-                Data.EstQuantity = Math.Round((decimal)Data.EstQuantity, (int)decimalqty);
+                Data.Quantity = Math.Round(Data.Quantity, (int)decimalqty);
+                Data.EstQuantity = Math.Round(Data.EstQuantity, (int)decimalqty);
             }
         }
         public LineItem Save()

@@ -23,7 +23,7 @@ namespace ELVODEX
             Data = s.LoadAll(docNo, true); // with its lines' fill bins, which the page lists (Delete bin)
 
             var service = DataServiceHelper.GetService(Type, AppSession);
-            ((dynamic)service).UpdateStatus(Data);
+            service.UpdateStatus(Data);
 
             SessionHelper.SaveRecordHistory(AppSession, Type, Data.DocNo, EnumHelper<RecordTypeEnum>.GetDisplayValue(Type) + " - " + Data.DocNo);
             SessionHelper.SaveDocInSessionState(Data);

@@ -68,9 +68,9 @@ namespace ELVODEX
             dynamic parentTransfer = SessionHelper.GetDocFromSessionState(ParentId, TranType);
             Data = (TransferLineItem)(((Transfer)parentTransfer).LineItems).FirstOrDefault(i => i.Id == id);
 
-            if (ConversionsHelper.IsTrackQuantityType(((FillLineItem)Data).ItemType))
+            if (ConversionsHelper.IsTrackQuantityType(Data.ItemType))
             {
-                if (!((FillLineItem)Data).TrackLotOrSerial)
+                if (!Data.TrackLotOrSerial)
                 DisableQuantity = (Data.GetLineItemBinsOrLotsCount(parentTransfer, AppSession) > 1);
                 else
                 { DisableQuantity = true; }
@@ -125,11 +125,11 @@ namespace ELVODEX
             #endregion
 
             //Before Save
-            ((FillLineItem)Data).DocNo = tr.DocNo;
+            Data.DocNo = tr.DocNo;
             decimal quantity = Convert.ToDecimal(formCollection["Quantity"]);
             tr.SaveTransferLineItem(Data, quantity);
             SessionHelper.SaveDocInSessionState(tr);
-            return ((FillLineItem)Data).DocNo;
+            return Data.DocNo;
         }
         #endregion
 

@@ -217,7 +217,7 @@ namespace ELVODEX
         /// <param name="val"></param>
         public static void SetDisplayPropertyInUseToDetailsLineItemOptions(List<DisplayProperty> dUnits, string pName, bool val)
         {
-            DisplayUnit dUnit = (DisplayUnit)dUnits.Where(du => du.PropertyName == pName).FirstOrDefault();
+            DisplayUnit dUnit = dUnits.Where(du => du.PropertyName == pName).FirstOrDefault();
             dUnit.IsUsed = val;
         }
 

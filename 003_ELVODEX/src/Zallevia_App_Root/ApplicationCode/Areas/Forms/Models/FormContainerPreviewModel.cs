@@ -263,7 +263,7 @@ namespace ELVODEX
 
             if (form.TemplateType == TemplateTypeEnum.Form)
             {
-                var formtemplate = (FormTemplate)form;
+                var formtemplate = form;
                 if (formtemplate.IsRawHtmlMethod)
                 {
                     throw new Exception(UIMsgs.UnexpectedError);
