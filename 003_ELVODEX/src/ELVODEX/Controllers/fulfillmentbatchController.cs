@@ -212,7 +212,7 @@ namespace ELVODEX.Controllers
                 {
                     IsHidden = true,
                     PropertyName = "RecordType",
-                    FilterValueArray = ((int)4).ToString()
+                    FilterValueArray = ((int)RecordTypeEnum.ShipDoc).ToString()
                 });
                 formTemplateid = formtemplateSrvc.List(filters, null, "").FirstOrDefault().Id;
 

@@ -479,7 +479,7 @@ namespace ELVODEX {
                                                 }
 
                                                 if (tmp_da != null && tmp_da.Count > 0 && idFlg && !isSerial) {
-                                                    List<PropertyUnit> propertyUnits = SessionHelper.GetPropertyUnits((RecordTypeEnum)1120, (LayoutTypeEnum)0, null, false, false);
+                                                    List<PropertyUnit> propertyUnits = SessionHelper.GetPropertyUnits((RecordTypeEnum)1120, LayoutTypeEnum.FullList, null, false, false);
                                                     List<DisplayProperty> detailProperties = new List<DisplayProperty>();
                                                     foreach (DisplayProperty detailProp in container.DetailsOption.DisplayUnits) {
                                                         if (propertyUnits.Exists(e => e.Key == detailProp.PropertyName)) {
