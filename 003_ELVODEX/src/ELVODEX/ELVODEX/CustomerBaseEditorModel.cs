@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
-using MENU = ELVODEX.MenuConst;
 
 namespace ELVODEX
 {
@@ -15,11 +14,11 @@ namespace ELVODEX
         {
             if (type == RecordTypeEnum.Customer)
             {
-                MenuId = (int)MENU.CUSTOMER;
+                MenuId = MenuConst.CUSTOMER;
             }
             else
             {
-                MenuId = (int)MENU.LEAD;
+                MenuId = MenuConst.LEAD;
             }
             Messages.Add(new Notification() { Title = "ToggleCustomerOnHold", Message = Resources.UIMsgs.ToggleCustomerOnHold });
         }
