@@ -1,11 +1,7 @@
 using FenneNix;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
-using System.Web;
 using System.Web.Mvc;
-using Newtonsoft.Json;
-using System.Data;
 using FenneNix.Resources;
 using static FenneNix.Loggers;
 

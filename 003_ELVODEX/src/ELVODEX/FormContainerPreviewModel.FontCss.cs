@@ -1,13 +1,5 @@
 using FenneNix;
 using System;
-using System.Linq;
-using System.Web;
-using System.ComponentModel.DataAnnotations;
-using System.Web.UI;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
-using System.Reflection;
-using System.Security.Cryptography;
 
 
 namespace ELVODEX

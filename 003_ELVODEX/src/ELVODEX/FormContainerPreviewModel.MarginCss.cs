@@ -1,7 +1,4 @@
 using FenneNix;
-using System;
-using System.Linq;
-using System.Web;
 
 namespace ELVODEX
 {

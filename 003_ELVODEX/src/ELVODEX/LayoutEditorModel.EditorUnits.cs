@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Web;
 using FenneNix;
-using Newtonsoft.Json;
 
 namespace ELVODEX
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Text;
-using System.Web.Mvc.Html;
 using FenneNix;
 namespace ELVODEX
 {

@@ -1,16 +1,8 @@
 using System;
-using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Microsoft.VisualBasic;
 using System.Web;
 using System.Web.Mvc;
-using System.Web.Mvc.Ajax;
-using System.Web.Routing;
-using System.Web.Security;
-using System.Web.UI.HtmlControls;
-using System.Web.UI.WebControls;
-using System.ComponentModel.DataAnnotations;
 using FenneNix;
 
 namespace ELVODEX

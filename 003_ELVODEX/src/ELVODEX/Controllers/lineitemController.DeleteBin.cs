@@ -4,20 +4,6 @@ using System.Web.Mvc;
 
 
 using System;
-using RazorEngine.Templating;
-using System.Data.SqlClient;
-using System.Net.Configuration;
-using System.Drawing.Imaging;
-using System.Web;
-using System.Data;
-using System.Security.Policy;
-using System.Dynamic;
-using Microsoft.SqlServer.Server;
-using System.Linq.Expressions;
-using System.Web.UI.WebControls;
-using Newtonsoft.Json.Linq;
-using NLog.Filters;
-using System.Web.UI;
 
 namespace ELVODEX.Controllers
 {

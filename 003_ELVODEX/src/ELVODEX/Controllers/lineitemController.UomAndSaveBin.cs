@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Web.Mvc;
 using System.Linq;
-using System.Web;
 
 namespace ELVODEX.Controllers
 {
