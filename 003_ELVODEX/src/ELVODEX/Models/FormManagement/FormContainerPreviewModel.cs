@@ -478,7 +478,7 @@ namespace ELVODEX
 
             if (savedContainer != null
                 && savedContainer.Container.DetailsOption != null
-                && savedContainer.Container.DetailsOption.Type != 0)
+                && savedContainer.Container.DetailsOption.Type != PrintingOptionType.None)
             {
                 Data.Container.DetailsOption = savedContainer.Container.DetailsOption;
                 var displayUnitNames = savedContainer.Container
