@@ -73,8 +73,7 @@ namespace ELVODEX.Controllers
                     }
                     else
                     {
-                        dynamic recLineItem = lineItem;
-                        doc.DeleteFillLotOrSerial(recLineItem, id);
+                        doc.DeleteFillLotOrSerial(lineItem, id);
                     }
                 }
 
@@ -87,8 +86,7 @@ namespace ELVODEX.Controllers
                     }
                     else
                     {
-                        dynamic recLineItem = lineItem;
-                        doc.DeleteFillBin(recLineItem, id);
+                        doc.DeleteFillBin(lineItem, id);
                     }
                 }
                 doc.AppSession = null;

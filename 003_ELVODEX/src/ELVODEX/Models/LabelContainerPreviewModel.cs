@@ -46,10 +46,8 @@ namespace ELVODEX
         {
             var prop = DataServiceHelper.GetPropertyUnits(this.AppSession, this.PrimaryRecordType, LayoutTypeEnum.FullList, null, false, false);           
             this.IsDefault = isDefault;
-            var items = label;
-           if(items.TemplateType == TemplateTypeEnum.label)
+           if(label.TemplateType == TemplateTypeEnum.label)
             {
-                var i = label;
                 //load
                 this.Data = new LabelEditModel();
                 this.Data.Container = new SavedLabelSize();
@@ -58,15 +56,15 @@ namespace ELVODEX
                 this.PopulateDisplayUnits();
                 this.Data.DisplayUnitsHtml = new List<DisplayUnit>();
 
-                if (!string.IsNullOrEmpty(i.FormContainerJson))
+                if (!string.IsNullOrEmpty(label.FormContainerJson))
                 {
                     try
                     {
-                        ProcessDisplayUnitsJson(i.FormContainerJson, this.Data.DisplayUnitsHtml);
+                        ProcessDisplayUnitsJson(label.FormContainerJson, this.Data.DisplayUnitsHtml);
                         SavedLabelSizeService saveServ = new SavedLabelSizeService(this.AppSession);
-                        this.Data.Container = saveServ.Load(i.SavedLabelSizeId.Id);
+                        this.Data.Container = saveServ.Load(label.SavedLabelSizeId.Id);
                         this.Data.RecordType = label.RecordType;
-                        this.Data.LabelTemplate = i;
+                        this.Data.LabelTemplate = label;
                     }
                     catch (Exception ex)
                     {

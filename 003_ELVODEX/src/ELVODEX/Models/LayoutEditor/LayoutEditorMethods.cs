@@ -163,10 +163,8 @@ namespace ELVODEX
 					var unit = propertiesContainer.GetPropertyUnit(propertyName);
 					if (unit != null)
 					{
-						var du = unit;
-
-						if (du != null)
-							du.Disabled = disable;
+						if (unit != null)
+							unit.Disabled = disable;
 					}
 				}
 				else //cast the TabContainer
@@ -177,8 +175,7 @@ namespace ELVODEX
 					{
 						foreach (var container1 in tab.PropertiesContainers.OrderBy(x => x.DisplayOrder))
 						{
-							var propertiesContainer = container1;
-							var displayUnit = propertiesContainer.GetPropertyUnit(propertyName);
+							var displayUnit = container1.GetPropertyUnit(propertyName);
 							if (displayUnit != null)
 							{
 								if (displayUnit is DisplayProperty)

@@ -263,8 +263,7 @@ namespace ELVODEX
 
             if (form.TemplateType == TemplateTypeEnum.Form)
             {
-                var formtemplate = form;
-                if (formtemplate.IsRawHtmlMethod)
+                if (form.IsRawHtmlMethod)
                 {
                     throw new Exception(UIMsgs.UnexpectedError);
                 }
@@ -278,12 +277,12 @@ namespace ELVODEX
                 this.PopulateDisplayUnits();
 
 
-                if (!String.IsNullOrEmpty(formtemplate.FormContainerJson))
+                if (!String.IsNullOrEmpty(form.FormContainerJson))
                 {
                     try
                     {
                         //Extracting the form container from the json response
-                        var formContainerJson = JsonHelper.ToObjectAuto<FormObjectModel>(formtemplate.FormContainerJson);
+                        var formContainerJson = JsonHelper.ToObjectAuto<FormObjectModel>(form.FormContainerJson);
                         //Recaling the variable formContainerJson to format the SavedTemplateSchema into FormEditModel
                         FormEditModel tempForm = new FormEditModel();
                         tempForm.Container = new FormObjectModel();
@@ -292,7 +291,7 @@ namespace ELVODEX
                         this.Data.Container.Filters = tempForm.Container.Filters;
                         this.Data.RecordType = form.RecordType;
                         this.Data.FormTemplate =
-                        formtemplate;
+                        form;
 
                         //Loading the display containers
                         LoadDisplayContainersSections(tempForm);
