@@ -1,5 +1,5 @@
 // Check21 public types and the engine helpers CashLetterWriter and FtpConnection use, written from Check21.cs,
-// CashLetterWriter.cs and InPayWeb-.NET-Source/PaymentGateway.cs (FtpConnection): the enums, the
+// CashLetterWriter.cs and PaymentGateway/FtpConnection.cs (FtpConnection): the enums, the
 // status-listener interface, the public Origin / FTPConnection / CheckDetail wrappers over the engine records, the
 // local image files (System.IO) and the directory-listing matcher (System.Text.RegularExpressions).
 using System;

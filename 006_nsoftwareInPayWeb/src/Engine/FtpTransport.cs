@@ -1,7 +1,7 @@
 // The socket layer under Check21's FTP upload, written from its callers: the control-channel side of ResponseBase that
-// FtpConnection (InPayWeb-.NET-Source/PaymentGateway.cs) drives (remote host and port, line replies, explicit and
+// FtpConnection (PaymentGateway/FtpConnection.cs) drives (remote host and port, line replies, explicit and
 // implicit TLS, pending errors, event hooks), SocketServerBase (one data connection, made or accepted, whose events
-// FileListener in InPay60Web/ListenerBase.cs handles on its own thread) and the small helpers both use. Sockets and
+// FileListener in PaymentGateway/ListenerBase.cs handles on its own thread) and the small helpers both use. Sockets and
 // TLS are System.Net's (TcpClient, Socket, SslStream).
 using System;
 using System.IO;
