@@ -1,5 +1,5 @@
 using System;
-// Address2, ParcelOptions and FormData, split out of TestProject/ProviderRouter.cs (whose Ez routers stay out of the build) so
+// Address2, ParcelOptions and FormData, split out of ProviderRouter.cs (whose Ez routers stay out of the build) so
 // that the records the carrier engines hold compile.
 namespace MimeCore
 {
