@@ -48,6 +48,18 @@ namespace Tests.DataLayer
             Assert.Equal(email, new SessionInfo(guid).UserEmail);
             var ex = Assert.Throws<Exception>(() => new SessionInfo(Guid.NewGuid()));
             Assert.Equal(FenneNix.Resources.ValidationErrors.ResetGuidNotFound, ex.Message);
+
+            // a link sent now opens its login; one sent two days ago no longer does
+            email = "sent" + email;
+            using (var db = fx.Connect())
+                db.ExecNonQuery("INSERT INTO [Login] (Email, IsActive, CreatedDateTime, LastModifiedDateTime) VALUES (" + DBFunc.FixString(email) + ", 1, GETDATE(), GETDATE())");
+            var service = new LoginService(new SessionInfo(email));
+            Login login = service.GeneratePasswordResetGuid(service.Load(email));
+            Assert.Equal(email, new SessionInfo(login.ResetPasswordGuid.Value).UserEmail);
+            login.ResetPassTimeStamp = DateTime.UtcNow.AddDays(-2);
+            service.Save(login);
+            ex = Assert.Throws<Exception>(() => new SessionInfo(login.ResetPasswordGuid.Value));
+            Assert.Equal(FenneNix.Resources.ValidationErrors.ResetGuidNotFound, ex.Message);
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace FenneNix
         {
             var login = base.Load("where ResetPasswordGuid  = " + DBFunc.FixString(resetGuid.ToString(), false));
 
-            if (login.Id == 0)
+            if (login.Id == 0 || login.ResetPassTimeStamp < System.DateTime.UtcNow.AddDays(-1))
                 throw new Exception(Resources.ValidationErrors.ResetGuidNotFound);
 
             return login;

@@ -28,7 +28,7 @@ namespace FenneNix
             UserEmail = userEmail;
         }
 
-        /// <summary>The session of the login that was sent the password reset link with this id; ResetGuidNotFound when none was.</summary>
+        /// <summary>The session of the login that was sent the password reset link with this id; ResetGuidNotFound when none was or it was sent over a day ago.</summary>
         public SessionInfo(Guid resetPasswordGuid) : this()
         {
             Login login = new LoginService(this).Load(resetPasswordGuid);

@@ -99,7 +99,7 @@ namespace FenneNix.Master
 
                 MasterLogin obj = Load<MasterLogin>(db, " select * from " + TableName + "  where ResetPasswordGuid  = " +  DBFunc.FixString(resetGuid.ToString(), false));
 
-                if (obj.Id == 0) { throw new Exception( Resources.ValidationErrors.ResetGuidNotFound); }
+                if (obj.Id == 0 || obj.ResetPassTimeStamp < DateTime.UtcNow.AddDays(-1)) { throw new Exception( Resources.ValidationErrors.ResetGuidNotFound); }
 
                 Password p = new Password();
 
