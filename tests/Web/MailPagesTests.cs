@@ -147,7 +147,7 @@ namespace Tests.Web
                     "http://127.0.0.1:\\d+", site.WebEndpoint), "<encryption-key>"));
                 try
                 {
-                    string state = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"type\":" + (int)type + "}"));
+                    string state = Regex.Match(Open("/emailint"), "<option value=\"([^\"]*)\">" + type + "<").Groups[1].Value; // the account chosen on its page
                     Assert.Equal("/companypref", site.Get("/emailInt/ac", "code=consent-code&state=" + Uri.EscapeDataString(state), cookies).Location);
                     string subject = "Connected " + type + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
                     site.Post("/apphome/sendEmail", "ParentId=0&ParentType=0&Contact=&AdditionalTo=buyer%40example.com&CC=&BCC=&EmailTemplateId=&Subject=" + Uri.EscapeDataString(subject) + "&Body=Hello", cookies);

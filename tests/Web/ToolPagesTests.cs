@@ -265,6 +265,11 @@ namespace Tests.Web
                 Assert.Contains("Your Gmail account is connected", page);
                 Assert.Equal("/companypref", Get(Link(page, "/emailInt/Disconnect")).Location);
                 Assert.Contains("No account is connected", Open("/emailint"));
+                // the account chosen on the page of the user's other sign-in (another browser) connects there, not here
+                string other = site.Get("/emailint", "", site.SignIn()).Body;
+                fields = Fields(other, "/emailInt/ac", out url, "state", Option(other, "Gmail"), "code", "consent-" + tag).Skip(1);
+                Assert.Equal(200, Get(url + "?" + string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))).Status);
+                Assert.Contains("No account is connected", Open("/emailint"));
             }
         }
 

@@ -18,6 +18,8 @@ namespace ELVODEX.Controllers
     {
         public ActionResult Index()
         {
+            if (Session["emailIntState"] == null)
+                Session["emailIntState"] = Guid.NewGuid().ToString("N");
             return View();
         }
 
@@ -34,6 +36,9 @@ namespace ELVODEX.Controllers
                 string accessToken = Request.QueryString["code"];
                 byte[] data = Convert.FromBase64String(Request.QueryString["state"]);
                 var accountDetail = (Dictionary<string, object>)JsonHelper.ToObject<object>(System.Text.Encoding.UTF8.GetString(data));
+                object state;
+                if (Session["emailIntState"] == null || !accountDetail.TryGetValue("state", out state) || !Session["emailIntState"].Equals(state))
+                    throw new Exception(Resources.UIMsgs.EmailIntgRetryConnect);
 
                 var value = accountDetail["type"];
 
