@@ -76,5 +76,24 @@ namespace Tests.DocJobs
             InventoryThreadHelper.RecalcAvailWithParam(motor, session);
             Assert.Equal(4m, new InventoryService(session).List(new[] { motor }, 10).Sum(i => i.Available));
         }
+
+        [Fact]
+        public void BomComponentWithoutUseUnitHasItsItemsUnit()
+        {
+            var session = StockTests.Session(fx);
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+            int product = StockTests.NewPart(fx, session, "Lamp-" + tag), bulb = StockTests.NewPart(fx, session, "Bulb-" + tag);
+            using (var db = fx.Connect())
+            {
+                int bom = Convert.ToInt32(db.ExecScalar("INSERT INTO tblBOM (ItemID) VALUES (" + product + ") SELECT IDENT_CURRENT('tblBOM')"));
+                int step = Convert.ToInt32(db.ExecScalar("INSERT INTO tblBOMProcess (BOMID, DisplayOrder) VALUES (" + bom + ", 1) SELECT IDENT_CURRENT('tblBOMProcess')"));
+                // two components, so that the second's id is not the bulb's unit (Each, 1)
+                db.ExecNonQuery("INSERT INTO tblBOMComponents (BOMProcessID, CompItemID, CompDisplayOrder, QuantityPer) VALUES (" + step + ", " + bulb + ", 1, 2)");
+                db.ExecNonQuery("INSERT INTO tblBOMComponents (BOMProcessID, CompItemID, CompDisplayOrder, QuantityPer) VALUES (" + step + ", " + bulb + ", 2, 3)");
+            }
+            var component = new BOMService(session).LoadAll(product).Steps.Single().Components.Last();
+            Assert.Equal(1, component.UomRef.Id);
+            Assert.Equal("ea", component.UomRef.Name);
+        }
     }
 }

@@ -97,7 +97,7 @@ namespace FenneNix
                                 LineInstructions = DBFunc.DBStringValue(dr, "CompDescription"),
                                 Description = DBFunc.DBStringValue(dr, "CompPurchaseDesc"),
                                 UomConversionRate = 1,
-                                UomRef = new EntityRef() { Id = DBFunc.DBInt32Value(dr, "BOMComponentID"), Name = DBFunc.DBStringValue(dr, "DefUOM") },
+                                UomRef = new EntityRef() { Id = DBFunc.DBInt32Value(dr, "CompDefaultUOMID"), Name = DBFunc.DBStringValue(dr, "DefUOM") },
                                 ItemType = (ItemTypeEnum)DBFunc.DBInt32Value(dr, "NCItemTypeID"),
                                 KitComponentRef = new EntityRef() { Id = DBFunc.DBInt32Value(dr, "KitComponentID"), Name = DBFunc.DBStringValue(dr, "ComponentName") },
                                 KitSelectionRef = new EntityRef() { Id = DBFunc.DBInt32Value(dr, "KitSelectionID") },
