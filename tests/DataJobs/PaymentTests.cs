@@ -26,5 +26,24 @@ namespace Tests.DataJobs
             Assert.True(tran.Id > 0);
             Assert.EndsWith("1111", tran.CardNumberMasked);
         }
+
+        [Fact]
+        public void RefundAppliedToACustomerReturnGivesTheReturnsExternalId()
+        {
+            string txn = "TX-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int sd, applied;
+            using (var db = fx.Connect())
+            {
+                sd = Convert.ToInt32(db.ExecScalar("SELECT ISNULL(MAX(SDID), 0) + 1 FROM tblShipDoc"));
+                db.ExecNonQuery("INSERT INTO tblShipDoc (SDID, SDTranType, SDDate, SDFXRate, SDTargetTranType, SDQBTxnID) VALUES (" + sd + ", 10, GETDATE(), 1, 5, '" + txn + "')");
+                int refund = Convert.ToInt32(db.ExecScalar("INSERT INTO Payment (PaymentTranType, Amount, FXRate) VALUES (670, -20, 1) SELECT IDENT_CURRENT('Payment')"));
+                int from = Convert.ToInt32(db.ExecScalar("INSERT INTO CustomerLedger (DocNo, TranType, Amount) VALUES (" + refund + ", 670, -20) SELECT IDENT_CURRENT('CustomerLedger')"));
+                int to = Convert.ToInt32(db.ExecScalar("INSERT INTO CustomerLedger (DocNo, TranType, Amount) VALUES (" + sd + ", 10, 20) SELECT IDENT_CURRENT('CustomerLedger')"));
+                applied = Convert.ToInt32(db.ExecScalar("INSERT INTO CustomerLedgerApplied (AmountApplied, CustomerLedgerFromID, CustomerLedgerToID) VALUES (20, " + from + ", " + to + ") SELECT IDENT_CURRENT('CustomerLedgerApplied')"));
+            }
+            var session = fx.Session();
+            Assert.Equal(txn, new CustomerLedgerAppliedRefundPaymentService(session).Load(applied).ExternalId);
+            Assert.Equal(txn, new PaymentService(session).GetDocExternalTxnId(sd, RecordTypeEnum.CustomerReturn));
+        }
     }
 }

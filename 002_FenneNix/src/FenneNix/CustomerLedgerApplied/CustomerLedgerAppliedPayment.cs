@@ -90,7 +90,7 @@ namespace FenneNix
 
         [NCExcludeFromSave]
         [NCExcludeFromLayout]
-        [NCJoinFieldExtension(FieldName = "SDTargetTranType",
+        [NCJoinFieldExtension(FieldName = "SDQBTxnID",
             PropertyName = "DocRefRaw")]
         public string SDExternalIdRaw { get; set; }
 

@@ -49,7 +49,7 @@ namespace FenneNix
 
         [NCExcludeFromSave]
         [NCExcludeFromLayout]
-        [NCJoinFieldExtension(FieldName = "SDTargetTranType", PropertyName = "DocRef")]
+        [NCJoinFieldExtension(FieldName = "SDQBTxnID", PropertyName = "DocRef")]
         public string ExternalId { get; set; }
 
         internal void SetForDisplay(bool aftersave = false)

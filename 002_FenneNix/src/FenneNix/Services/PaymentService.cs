@@ -13,7 +13,7 @@ namespace FenneNix {
 			string extTxnId = string.Empty;
 
 			using (DB.Connection) {
-				string strSql = "SELECT SDTargetTranType FROM tblShipDoc " +
+				string strSql = "SELECT SDQBTxnID FROM tblShipDoc " +
 									" WHERE SDID=" + docNo + " AND SDTranType=" + (int)tranType;
 				extTxnId = Convert.ToString(DB.ExecScalar(strSql));
 			}

@@ -178,7 +178,7 @@ namespace FenneNix
 
         [NCExcludeFromSave]
         [NCExcludeFromLayout]
-        [NCJoinFieldExtension(FieldName = "SDTargetTranType", PropertyName = "DocRefRaw")]
+        [NCJoinFieldExtension(FieldName = "SDQBTxnID", PropertyName = "DocRefRaw")]
         public string SDExternalIdRaw { get; set; }
 
 
