@@ -152,6 +152,26 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void CarrierAccountSavedWithAServiceRemovedLeavesItInactive()
+        {
+            int ground, express;
+            using (var db = fx.Connect())
+            {
+                ground = Id(db, "INSERT INTO ShippingCarrierEstimatorServices (CarrierID, ServiceName, IsActive) VALUES (4, 'Ground', 0)", "ShippingCarrierEstimatorServices");
+                express = Id(db, "INSERT INTO ShippingCarrierEstimatorServices (CarrierID, ServiceName, IsActive) VALUES (4, 'Express', 0)", "ShippingCarrierEstimatorServices");
+            }
+            var service = new ShippingCarrierAccountService(fx.Session());
+            var account = service.Save(new ShippingCarrierAccount { Name = "Canada Post", ShippingCarrierRef = new EntityRef { Id = 4 }, DeliveryServices = ground + "," + express });
+            account.DeliveryServices = ground.ToString();   // Express taken out of the selection
+            service.Save(account);
+            using (var db = fx.Connect())
+            {
+                Assert.True(Convert.ToBoolean(db.ExecScalar("SELECT IsActive FROM ShippingCarrierEstimatorServices WHERE ID = " + ground)));
+                Assert.False(Convert.ToBoolean(db.ExecScalar("SELECT IsActive FROM ShippingCarrierEstimatorServices WHERE ID = " + express)));
+            }
+        }
+
+        [Fact]
         public void TimeBasedItemsComeFromListService()
         {
             int hours, service, part;

@@ -99,6 +99,7 @@ namespace FenneNix
 
                 if (data.DeliveryServices != null)
                 {
+                    DB.ExecNonQuery("Update ShippingCarrierEstimatorServices set isActive = 0 where CarrierID = " + data.ShippingCarrierRef.Id);
                     foreach (string i in data.DeliveryServices.Split(','))
                     {
                         int ID_ShippingCarrierEstimatorServices = int.Parse(i);
