@@ -172,6 +172,26 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void ListPagingProcedureGetsTheFiltersAsItsWhere()
+        {
+            using (var db = fx.Connect())
+            {
+                NewItem(db, "Filtered lamp", 10);
+                NewItem(db, "Other lamp", 10);
+                // a list's paging procedure as NCList.Display calls it (sp_List<Name>Paging): @Where narrows its rows
+                db.ExecNonQuery("CREATE PROCEDURE [dbo].[sp_ListLampsPaging] @Where nvarchar(max), @OrderBy nvarchar(255), @sortDir nvarchar(10), @pageNumber int, @recordsPerPage int AS BEGIN "
+                    + "DECLARE @sql nvarchar(max); SET @sql = 'SELECT FullName FROM ItemInventory'; IF @Where <> '' SET @sql = @sql + ' WHERE ' + @Where; EXEC (@sql); END");
+            }
+            var names = new List<string>();
+#pragma warning disable 612
+            var list = new NCList { AppSession = fx.Session(), Name = "Lamps" };
+#pragma warning restore 612
+            using (var r = list.Display(new List<FilterField> { new FilterField { FieldName = "FullName", FilterValueArray = "Filtered lamp" } }, "FullName", 1, 10))
+                while (r.Read()) names.Add(Convert.ToString(r["FullName"]));
+            Assert.Equal(new[] { "Filtered lamp" }, names);
+        }
+
+        [Fact]
         public void TimeBasedItemsComeFromListService()
         {
             int hours, service, part;

@@ -59,7 +59,7 @@ namespace FenneNix
         {
             List<FilterField> sp_parameters = new List<FilterField>();
 
-            sp_parameters.Add(new FilterField { FieldName = "Where", FilterValueArray = "" });
+            sp_parameters.Add(new FilterField { FieldName = "Where", FilterValueArray = string.Join(" AND ", filters.Select(f => f.BuildFilter(false, AppSession))) });
             sp_parameters.Add(new FilterField { FieldName = "OrderBy", FilterValueArray = orderBy });
             sp_parameters.Add(new FilterField { FieldName = "sortDir", FilterValueArray = sortDir });
             sp_parameters.Add(new FilterField { FieldName = "pageNumber", FilterValueArray = pageNumber.ToString() });
