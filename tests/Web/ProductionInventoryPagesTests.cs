@@ -334,6 +334,10 @@ namespace Tests.Web
             page = Open("/valueadjustment/Details/" + doc);
             Assert.Equal("5.0000", Line(page, name)["Amount"]);
             Assert.Matches("<span>3.0000</span>[\\s\\S]*<span>2.0000</span>", page);
+            // the first share deleted through its Delete entry form (posted with the page's token): the other one stays
+            Assert.Contains("\"Type\":1,", Submit(page, "deleteEntry").Body);
+            page = Open("/valueadjustment/Details/" + doc);
+            Assert.Equal(new[] { "2.0000" }, Regex.Matches(page, "<span>([^<]*)</span>\\s*<a href=\"[^\"]*\">Edit entry<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
         }
 
         [Fact]

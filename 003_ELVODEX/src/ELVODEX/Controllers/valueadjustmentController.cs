@@ -248,6 +248,8 @@ namespace ELVODEX.Controllers
             return Json(m.Data, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult deleteEntry(int docNo, int lineId, int id)
         {
             Notification note = null;
