@@ -398,6 +398,8 @@ namespace ELVODEX.Controllers
             return Json(notice, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult deleteStep(int id, int docNo, int tranType)
         {
             Notification notice = null;
