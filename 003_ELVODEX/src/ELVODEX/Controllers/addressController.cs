@@ -113,6 +113,8 @@ namespace ELVODEX.Controllers
             return PartialView(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Save(FormCollection formCollection)
         {
             Notification notice = null;
