@@ -152,8 +152,9 @@ namespace Tests.Web
             string quote = NewOrder(NewCustomer(), "quote");
             AddLine("quote", 13, quote, NewItem(), "2", "10");
             AddLine("quote", 13, quote, NewItem(), "6", "1.5");
-            Assert.Equal(29m, Value(Open("/quote/Details/" + quote), "TotalAmount"));
-            string order = Saved(site.Get("/quote/ConvertToSalesOrder", "id=" + quote, cookies), "/salesorder/details/");
+            string details = Open("/quote/Details/" + quote);
+            Assert.Equal(29m, Value(details, "TotalAmount"));
+            string order = Saved(site.Post("/quote/ConvertToSalesOrder/" + quote, "__RequestVerificationToken=" + Uri.EscapeDataString(Token(details)), cookies), "/salesorder/details/");
             string page = Open("/salesorder/Details/" + order);
             Assert.Equal(29m, Value(page, "TotalAmount"));
             Assert.Contains("<td>20.0000</td>", page);

@@ -207,8 +207,8 @@ namespace Tests.Web
             Assert.Contains(po, Open("/quote/Edit/" + quote));
             Assert.Contains(po, Rows("Quote", "CustomerPO"));
             // converted to a sales order from its details page
-            Open("/quote/Details/" + quote);
-            string so = Saved(site.Get("/quote/ConvertToSalesOrder", "id=" + quote, cookies), "/salesorder/details/");
+            string token = Token(Open("/quote/Details/" + quote));
+            string so = Saved(site.Post("/quote/ConvertToSalesOrder/" + quote, "__RequestVerificationToken=" + Uri.EscapeDataString(token), cookies), "/salesorder/details/");
             Assert.Contains(po, Open("/salesorder/Details/" + so));
         }
 

@@ -111,7 +111,7 @@ namespace Tests.Web
             int customer = NewId(Submit(Open("/customer/Edit/0"), "", "FullName", client, "Name", client).Body, "/customer/Details/");
             int quote = NewId(Submit(Open("/quote/AddFromCustomer?custId=" + customer), "", "CustomerPO", "Q " + tag).Location, "/quote/Details/");
             AddLine("/quote/Details/" + quote, NewItem("Lamp " + tag), "1");
-            int order = NewId(Get(Link(Open("/quote/Details/" + quote), "/quote/ConvertToSalesOrder/")).Location, "/salesorder/details/");
+            int order = NewId(Submit(Open("/quote/Details/" + quote), "/quote/ConvertToSalesOrder/" + quote).Location, "/salesorder/details/");
             string page = Open("/salesorder/Details/" + order);
             Assert.Equal("False", Field(page, "IsClosed"));
             Assert.Contains(">Approved</a>", Regex.Match(page, "<div class=\"record-actions status-actions\">[\\s\\S]*?</div>").Value);   // a new order's status links

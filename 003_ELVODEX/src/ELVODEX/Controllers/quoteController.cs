@@ -192,6 +192,8 @@ namespace ELVODEX.Controllers
             return View("~/Views/salesorder/Edit.cshtml", vModel);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ConvertToSalesOrder(int id, string customerPO = "")
         {
             Notification vNotice = null;
