@@ -108,7 +108,7 @@ namespace ELVODEX.Controllers {
             return View(model);
         }
 
-        [OutputCache(Duration = 60, VaryByParam = "none")]
+        [OutputCache(Duration = 60, VaryByParam = "none", Location = System.Web.UI.OutputCacheLocation.Client)]
         public ActionResult Sidelist() {
             if (SessionHelper.GetSessionInfo().AOId != SystemConsts.AdminUserId) {
                 Notification notice = SessionHelper.GetNotification(new Exception(string.Format(ValidationErrors.UserAccess_View, UIHelper.GetResourceString("C_44", typeof(Resources.AppMenuLabels)))), LayoutEnum.Public);
