@@ -187,6 +187,7 @@ namespace Tests.Web
                 LabelDesign = new { Type = 100, Position = new { X = 5 + 25 * i, Y = 5 }, Size = new { Width = 180, Height = 20 }, Font = new { font = "Arial", size = "12px" } }
             })));
             Assert.Equal(2, units.Count);
+            units.Add(JObject.FromObject(new { Type = 5, Caption = "Keep dry <indoors>", LabelDesign = new { Type = 100, Position = new { X = 55, Y = 5 }, Size = new { Width = 180, Height = 20 } } }));   // a text of its own
             string label = Regex.Match(Post(save, fields, "labeltemplate", template.ToString(), "savedlabelsize", sheet.ToString(), "modelEdit", units.ToString()), "\"Id\":(\\d+)").Groups[1].Value;
             Assert.Contains("name=\"Id\" value=\"" + label + "\"", Open("/label?id=" + label));
 
@@ -199,6 +200,7 @@ namespace Tests.Web
             string printed = Open(Regex.Match(Open("/item/Details/" + id), "<li>" + name + ":\\s*<a href=\"([^\"]*)\" class=\"label-preview\"").Groups[1].Value);
             Assert.Contains(">" + item.ToUpperInvariant() + "</p>", printed);
             Assert.Contains(">12.5000</p>", printed);
+            Assert.Contains(">Keep dry &lt;indoors&gt;</p>", printed);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace ELVODEX
                                 object[] newRow = new object[]{
                                     new XAttribute("class", "label-text ui-widget-content"),
                                     new XAttribute("style", styleClassClose),
-                                    new XElement("p", new XAttribute("style", styleClassOpen), disPlayObj.Caption)
+                                    new XElement("p", new XAttribute("style", styleClassOpen), System.Web.HttpUtility.HtmlEncode(disPlayObj.Caption))
                                 };
                                 doc.Add(new XElement("div", newRow));
                             }
