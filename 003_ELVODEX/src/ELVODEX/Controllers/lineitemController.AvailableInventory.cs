@@ -30,6 +30,8 @@ namespace ELVODEX.Controllers
                 os.IsLoaded = true;
                 percent /= 100M;
                 //Since all have the same property name
+                if (prop != "MarginPercent" && prop != "MarkupPercent" && prop != "DiscountPercent")
+                    throw new Exception(string.Format(FenneNix.Resources.ValidationErrors.InvalidValue, prop));
                 os.GetType().GetProperty(prop).SetValue(os, percent, null);
                 price = os.Price;
                 os.IsLoaded = false;
