@@ -125,6 +125,19 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void LotTrackedPartKeepsItsTrackingThroughAnEditOfItsPage()
+        {
+            // tracking is turned on by the item's own action (which moves its stock into lots), not by its editor's box
+            int item = NewItem("Drum " + tag);
+            Get("/item/StartTrackLotOrSerial?itemId=" + item + "&enabled=true");
+            for (int i = 0; i < 40 && !Get("/item/isTrackLotOrSerial?itemId=" + item).Body.Contains("true"); i++) System.Threading.Thread.Sleep(250);
+            string edit = Open("/item/Edit/" + item).Replace("name=\"TrackLotOrSerial\" id=\"TrackLotOrSerial\" value=\"true\" checked=\"checked\"", "name=\"TrackLotOrSerial\" id=\"TrackLotOrSerial\" value=\"true\"");
+            Assert.Contains("/item/Details/" + item, Submit(edit, "", "Name", "Drum renamed " + tag).Body);
+            Assert.Contains(">Drum renamed " + tag + "<", Open("/item/Details/" + item));
+            Assert.Contains("true", Get("/item/isTrackLotOrSerial?itemId=" + item).Body);
+        }
+
+        [Fact]
         public void KitPageShowsNoStatsNorTheTabsItsModelHidesForKits()
         {
             string kit = Open("/item/Details/" + NewItem("Kit " + tag, "Kits"));

@@ -173,7 +173,7 @@ namespace ELVODEX
             string[] excludeProperties = null;
             if (Data.Type != ItemTypeEnum.Kit)
             {
-                if (Data.Id == 0)
+                if (Convert.ToInt32(formCollection["Id"]) == 0) // Data is parsed from the form below: its Id is still 0 here
                 {
                     excludeProperties = new string[] { "IntegrationRef", "ImageFile" };
                 }
