@@ -1,3 +1,9 @@
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using nsoftware.InPay;
 using PaymentGateway;
 using Stubs.Services;
@@ -5,11 +11,11 @@ using Xunit;
 
 namespace Tests.InPay {
 	// Recurring billing through the Recurringbilling engine (GatewayRequest), behind the licence check, against an
-	// ARB-style XML stand-in: create, cancel, and a declined schedule.
+	// ARB-style XML stand-in: create, cancel, and a declined schedule; a LinkPoint order over SSL.
 	public class RecurringBillingTests {
-		private static GatewayRequest Engine(string url, string amount) {
+		private static GatewayRequest Engine(string url, string amount, int gateway = (int)RecurringbillingGateways.gwAuthorizeNet) {
 			GatewayRequest engine = new GatewayRequest(null, new object());
-			engine.SetGatewayCode((int)RecurringbillingGateways.gwAuthorizeNet);
+			engine.SetGatewayCode(gateway);
 			((PaymentGatewayBase)engine).FindNameOnCard(url);
 			((PaymentGatewayBase)engine).FindAuthCode("merchant");
 			engine.FindCardType("secret");
@@ -59,6 +65,45 @@ namespace Tests.InPay {
 				engine.SubmitCapture();
 				Assert.False(engine.Check().IsApproved());
 			}
+		}
+
+		// LinkPoint: the order XML over SSL to the URL's host and port (a gateway here with the FTP stand-in's
+		// certificate), one answer, then the connection closed; returns the order the gateway got
+		private static string SendToLinkPoint(GatewayRequest engine, string answer) {
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			string order = null;
+			Thread gateway = new Thread(() => {
+				try {
+					using (TcpClient client = listener.AcceptTcpClient())
+					using (SslStream ssl = new SslStream(client.GetStream())) {
+						ssl.AuthenticateAsServer(FtpStandIn.TestCertificate(), false, System.Security.Authentication.SslProtocols.Tls12, false);
+						StringBuilder text = new StringBuilder();
+						byte[] chunk = new byte[4096];
+						int read;
+						while (!text.ToString().Contains("</order>") && (read = ssl.Read(chunk, 0, chunk.Length)) > 0)
+							text.Append(Encoding.UTF8.GetString(chunk, 0, read));
+						order = text.ToString();
+						byte[] bytes = Encoding.UTF8.GetBytes(answer);
+						ssl.Write(bytes, 0, bytes.Length);
+					}
+				}
+				catch (SocketException) { } catch (IOException) { } catch (System.Security.Authentication.AuthenticationException) { }
+			}) { IsBackground = true };
+			gateway.Start();
+			((PaymentGatewayBase)engine).FindNameOnCard("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			engine.MM(new Certificate("*").Unwrap());
+			try { engine.SubmitCapture(); }
+			finally { listener.Stop(); gateway.Join(5000); }
+			return order;
+		}
+
+		[Fact]
+		public void A_linkpoint_order_goes_to_the_host_and_port_of_its_url() {
+			GatewayRequest engine = Engine("", "9.99", (int)RecurringbillingGateways.gwLinkPoint);
+			string order = SendToLinkPoint(engine, "<r_approved>APPROVED</r_approved><r_error></r_error>");
+			Assert.Contains("<chargetotal>9.99</chargetotal>", order);
+			Assert.True(engine.Check().IsApproved());
 		}
 	}
 }

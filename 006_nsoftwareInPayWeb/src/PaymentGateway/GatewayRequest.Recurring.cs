@@ -555,7 +555,7 @@ namespace PaymentGateway
 				temp.RemoveUpTo(portIndex + 1);
 				port = temp.ToInt();
 			}
-			host.Slice(hostStart, portIndex == -1 ? host.Length() : portIndex);
+			host.Crop(hostStart, portIndex == -1 ? host.Length() : portIndex);
 			connectionMode = 2;
 			((HttpClient)this).transferState = 1;
 			SetProtocol(1);
