@@ -99,11 +99,20 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
-		public void A_linkpoint_order_goes_to_the_host_and_port_of_its_url() {
+		public void A_linkpoint_order_goes_to_the_host_and_port_of_its_url_with_its_shipping_address() {
 			GatewayRequest engine = Engine("", "9.99", (int)RecurringbillingGateways.gwLinkPoint);
+			ContactInfo shipTo = new ContactInfo();
+			shipTo.SetName("Jane Doe");
+			shipTo.SetAddress("2 Dock Rd");
+			shipTo.SetCity("Portland");
+			engine.SetRecurring(shipTo);
 			string order = SendToLinkPoint(engine, "<r_approved>APPROVED</r_approved><r_error></r_error>");
 			Assert.Contains("<chargetotal>9.99</chargetotal>", order);
 			Assert.True(engine.Check().IsApproved());
+			System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+			sent.LoadXml(order);
+			Assert.Equal("Jane Doe2 Dock RdPortland", sent.SelectSingleNode("/order/shipping")?.InnerText);
+			Assert.Null(sent.SelectSingleNode("/order/city"));
 		}
 	}
 }

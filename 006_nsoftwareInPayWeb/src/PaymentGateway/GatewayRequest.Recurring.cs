@@ -484,15 +484,15 @@ namespace PaymentGateway
 			XmlFieldWriter.Write(xml, GetConfigValue(24), GetFieldValue(24));
 			xml.Append("\n  </billing>\n");
 			temp.Clear();
-			XmlFieldWriter.Write(xml, GetConfigValue(36), GetFieldValue(36));
-			XmlFieldWriter.Write(xml, GetConfigValue(38), GetFieldValue(38));
-			XmlFieldWriter.Write(xml, GetConfigValue(39), GetFieldValue(39));
-			XmlFieldWriter.Write(xml, GetConfigValue(40), GetFieldValue(40));
-			XmlFieldWriter.Write(xml, GetConfigValue(41), GetFieldValue(41));
-			XmlFieldWriter.Write(xml, GetConfigValue(42), GetFieldValue(42));
-			XmlFieldWriter.Write(xml, GetConfigValue(43), GetFieldValue(43));
-			XmlFieldWriter.Write(xml, GetConfigValue(45), GetFieldValue(45));
-			XmlFieldWriter.Write(xml, GetConfigValue(44), GetFieldValue(44));
+			XmlFieldWriter.Write(temp, GetConfigValue(36), GetFieldValue(36));
+			XmlFieldWriter.Write(temp, GetConfigValue(38), GetFieldValue(38));
+			XmlFieldWriter.Write(temp, GetConfigValue(39), GetFieldValue(39));
+			XmlFieldWriter.Write(temp, GetConfigValue(40), GetFieldValue(40));
+			XmlFieldWriter.Write(temp, GetConfigValue(41), GetFieldValue(41));
+			XmlFieldWriter.Write(temp, GetConfigValue(42), GetFieldValue(42));
+			XmlFieldWriter.Write(temp, GetConfigValue(43), GetFieldValue(43));
+			XmlFieldWriter.Write(temp, GetConfigValue(45), GetFieldValue(45));
+			XmlFieldWriter.Write(temp, GetConfigValue(44), GetFieldValue(44));
 			XmlFieldWriter.Write(xml, "shipping", temp.ToText());
 			// transaction details
 			xml.Append("  <transactiondetails>\n");
