@@ -7,6 +7,7 @@ using System.Threading;
 using nsoftware.InPay;
 using PaymentGateway;
 using Stubs.Services;
+using Tests.InShip;
 using Xunit;
 
 namespace Tests.InPay {
@@ -113,6 +114,22 @@ namespace Tests.InPay {
 			sent.LoadXml(order);
 			Assert.Equal("Jane Doe2 Dock RdPortland", sent.SelectSingleNode("/order/shipping")?.InnerText);
 			Assert.Null(sent.SelectSingleNode("/order/city"));
+		}
+
+		[Fact]
+		public void An_order_form_carries_a_customer_name_with_an_ampersand_as_its_text() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<EngineDocList/>";
+				GatewayRequest engine = Engine(gateway.Url, "999", 21);
+				Customer customer = new Customer();
+				customer.SetFirstName("Jones & Sons");
+				customer.SetAddress("1 Main St");
+				engine.SetBillingInfo(customer);
+				engine.SubmitCapture();
+				System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+				sent.LoadXml(gateway.LastBody);
+				Assert.Equal("Jones & Sons", sent.SelectSingleNode("//BillTo/Location/Address/FirstName").InnerText);
+			}
 		}
 	}
 }

@@ -945,7 +945,7 @@ namespace PaymentGateway
 				element.e((dt(base.GetCurrencyCode()) == 0) ? "840" : base.GetCurrencyCode());
 			}
 			element.e("\">");
-			element.e(value);
+			element.AppendEscaped(value);
 			element.e("</");
 			element.e(name);
 			element.e(">\n");
