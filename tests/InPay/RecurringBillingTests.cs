@@ -131,5 +131,19 @@ namespace Tests.InPay {
 				Assert.Equal("Jones & Sons", sent.SelectSingleNode("//BillTo/Location/Address/FirstName").InnerText);
 			}
 		}
+
+		[Fact]
+		public void A_stored_card_request_gives_its_credentials_their_namespace() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<Envelope><Body><Reply><Result/></Reply></Body></Envelope>";
+				GatewayRequest engine = Engine(gateway.Url, "9.99", 88);
+				engine.SubmitCapture();
+				System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+				sent.LoadXml(gateway.LastBody);
+				System.Xml.XmlNode user = sent.GetElementsByTagName("UserName")[0];
+				Assert.Equal("http://schemas.datacontract.org/2004/07/ThreeDelta.Web.Services.ECLinx.Definitions", user.NamespaceURI);
+				Assert.Equal("merchant", user.InnerText);
+			}
+		}
 	}
 }

@@ -602,7 +602,7 @@ namespace PaymentGateway
 				{
 					builder.e("<");
 					builder.e(name);
-					builder.e(" xmlns:");
+					builder.e(" xmlns=\"");
 					builder.e(ns);
 					builder.e("\">");
 					builder.e(value);
