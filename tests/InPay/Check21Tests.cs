@@ -168,5 +168,21 @@ namespace Tests.InPay {
 				Assert.DoesNotContain("STOR cash.x937", server.Commands);
 			}
 		}
+
+		[Fact]
+		public void Disconnect_closes_a_logged_on_connection() {
+			using (FtpStandIn server = new FtpStandIn()) {
+				FtpConnection ftp = new FtpConnection(null, new object());
+				ftp.lj((int)Check21SSLStartModes.sslNone);
+				ftp.SetRemoteHost("127.0.0.1");
+				ftp.SetRemotePort(server.Port);
+				ftp.SetUserName(FtpStandIn.User);
+				ftp.SetPassword(FtpStandIn.Password);
+				ftp.StartIdle();
+				Assert.True(ftp.IsConnected());
+				ftp.Disconnect();
+				Assert.False(ftp.IsConnected());
+			}
+		}
 	}
 }

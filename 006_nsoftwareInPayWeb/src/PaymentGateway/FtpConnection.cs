@@ -195,6 +195,7 @@ namespace PaymentGateway
     public override void Disconnect()
     {
       this.CancelOperation();
+      this.SetConnected(false);
     }
 
     public void StartList()
