@@ -1,6 +1,7 @@
 using nsoftware.InPay;
 using PaymentGateway;
 using Stubs.Services;
+using Tests.InShip;
 using Xunit;
 
 namespace Tests.InPay {
@@ -116,6 +117,30 @@ namespace Tests.InPay {
 				Assert.Equal("0.80", gateway.LastRequest["x_tax"]);
 				Assert.Equal("1.25", gateway.LastRequest["x_duty"]);
 				Assert.Equal("FALSE", gateway.LastRequest["x_tax_exempt"]);
+			}
+		}
+
+		[Fact]
+		public void A_sterling_sale_lists_its_level3_line_items() {
+			Level3Payload level3 = new Level3Payload(null, new object());
+			CustomerRecord item = new CustomerRecord();
+			item.hp("Widget");
+			item.SetCount(3);
+			item.Gh("2.00");
+			item.Gd("6.00");
+			level3.GetItems().Add(item);
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<GATEWAYRESPONSE/>";
+				ErrorForwardingWriter engine = Engine(45, gateway.Url);
+				engine.FindHashSecret("ORDER-1");
+				engine.FindAuthCode(level3.BuildXml());
+				engine.FindCurrencyCode("6.00");
+				engine.Sale();
+				System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+				sent.LoadXml(gateway.LastBody);
+				System.Xml.XmlNode products = sent.GetElementsByTagName("LEVEL3PRODUCTS")[0];
+				Assert.Equal("LEVEL3", products.ParentNode.Name);
+				Assert.Equal("Widget", ((System.Xml.XmlElement)products).GetElementsByTagName("ITEMNAME")[0].InnerText);
 			}
 		}
 }

@@ -128,7 +128,7 @@ namespace PaymentGateway {
 					}
 					products.e("</LEVEL3PRODUCT>");
 				}
-				XmlFieldWriter.p(xml, "<LEVEL3PRODUCTS>", products.q());
+				XmlFieldWriter.p(xml, "LEVEL3PRODUCTS", products.q());
 				XmlFieldWriter.p(xml, this.GetLevel2FieldName(3), this.GetLevel2FieldValue(3));
 				XmlFieldWriter.p(xml, this.GetLevel2FieldName(4), this.GetLevel2FieldValue(4));
 				names.Clear();
