@@ -15,7 +15,7 @@ $(function () {
     function render() {
         var list = page.find('.label-fields').empty();
         $.each(units, function (i, u) {
-            u.LabelDesign.Position.X = 5 + 25 * i;
+            u.LabelDesign.Position.Y = 5 + 25 * i;
             var li = $('<li/>').attr('data-property', u.PropertyName).text(u.Caption + (String(u.Type) === barcode ? ' (barcode) ' : ' ')).appendTo(list);
             if (i > 0) { li.append(button('Up', function () { units.splice(i - 1, 0, units.splice(i, 1)[0]); render(); }), ' '); }
             li.append(button('Remove', function () { units.splice(i, 1); render(); }));
@@ -26,7 +26,7 @@ $(function () {
         var option = page.find('.label-property option:selected'), type = Number(page.find('.label-kind').val());
         units.push({
             Type: type, PropertyName: option.val(), Caption: option.text(), ShowLabel: true, Symbology: type === Number(barcode) ? '1' : undefined,
-            LabelDesign: { Type: page.data('record-type'), Position: { X: 0, Y: 5 }, Size: { Width: 180, Height: type === Number(barcode) ? 40 : 20 }, Font: { font: 'Arial', size: '12px' } }
+            LabelDesign: { Type: page.data('record-type'), Position: { X: 5, Y: 0 }, Size: { Width: 180, Height: type === Number(barcode) ? 40 : 20 }, Font: { font: 'Arial', size: '12px' } }
         });
         render();
     });

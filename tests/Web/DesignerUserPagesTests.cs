@@ -184,10 +184,10 @@ namespace Tests.Web
             var units = new JArray(new[] { "Name", "Price" }.Where(p => designer.Contains("<option value=\"" + p + "\">")).Select((p, i) => JObject.FromObject(new
             {
                 Type = 0, PropertyName = p, Caption = p, ShowLabel = true,
-                LabelDesign = new { Type = 100, Position = new { X = 5 + 25 * i, Y = 5 }, Size = new { Width = 180, Height = 20 }, Font = new { font = "Arial", size = "12px" } }
+                LabelDesign = new { Type = 100, Position = new { X = 5, Y = 5 + 25 * i }, Size = new { Width = 180, Height = 20 }, Font = new { font = "Arial", size = "12px" } }
             })));
             Assert.Equal(2, units.Count);
-            units.Add(JObject.FromObject(new { Type = 5, Caption = "Keep dry <indoors>", LabelDesign = new { Type = 100, Position = new { X = 55, Y = 5 }, Size = new { Width = 180, Height = 20 } } }));   // a text of its own
+            units.Add(JObject.FromObject(new { Type = 5, Caption = "Keep dry <indoors>", LabelDesign = new { Type = 100, Position = new { X = 5, Y = 55 }, Size = new { Width = 180, Height = 20 } } }));   // a text of its own
             string label = Regex.Match(Post(save, fields, "labeltemplate", template.ToString(), "savedlabelsize", sheet.ToString(), "modelEdit", units.ToString()), "\"Id\":(\\d+)").Groups[1].Value;
             Assert.Contains("name=\"Id\" value=\"" + label + "\"", Open("/label?id=" + label));
 
@@ -201,6 +201,7 @@ namespace Tests.Web
             Assert.Contains(">" + item.ToUpperInvariant() + "</p>", printed);
             Assert.Contains(">12.5000</p>", printed);
             Assert.Contains(">Keep dry &lt;indoors&gt;</p>", printed);
+            Assert.Contains("top:55px; left:5px", printed);   // the text's place: 55 down, 5 across
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ELVODEX
             string posCss = string.Empty;
             if(design.Position != null)
             {
-                posCss = "top:" + design.Position.X + "px; left:" + design.Position.Y + "px ;";
+                posCss = "top:" + design.Position.Y + "px; left:" + design.Position.X + "px ;";
             }
 
             return new List<string>(){ styleCss, posCss };
