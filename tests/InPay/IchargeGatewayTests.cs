@@ -143,5 +143,25 @@ namespace Tests.InPay {
 				Assert.Equal("Widget", ((System.Xml.XmlElement)products).GetElementsByTagName("ITEMNAME")[0].InnerText);
 			}
 		}
+
+		[Fact]
+		public void A_gift_card_balance_inquiry_is_sent_by_sale() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<TransactionResult><Transaction_Approved>true</Transaction_Approved><TransarmorToken/><CurrentBalance>25.00</CurrentBalance></TransactionResult>";
+				ErrorForwardingWriter engine = Engine(13, gateway.Url);
+				Customer customer = new Customer();
+				customer.SetFullName("Jane Doe");
+				engine.SetAddressInfo(customer);
+				engine.Config("HashSecret=secret");
+				engine.Config("FDMSProcessGiftCard=True");
+				engine.Config("FDMSGiftCardTransactionType=2");
+				engine.FindCurrencyCode("10.00");
+				engine.Sale();
+				System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+				sent.LoadXml(gateway.LastBody);
+				Assert.Equal("86", sent.SelectSingleNode("/Transaction/Transaction_Type").InnerText);
+				Assert.Equal("Gift", sent.SelectSingleNode("/Transaction/CardType").InnerText);
+			}
+		}
 }
 }

@@ -361,7 +361,7 @@ namespace PaymentGateway
 				throw new EngineException(593, "Customer FullName must be specified.");
 			if (dt(base.GetHashSecret()) == 0)
 				throw new EngineException(593, "HashSecret config must be specified.");
-			if (nG() && (bo() != 1 && bo() != 2 && bo() != 4 && bo() != 6))
+			if (nG() && (bo() != 0 && bo() != 1 && bo() != 2 && bo() != 4 && bo() != 6))
 			{
 				throw new EngineException(593, "Invalid transaction type for processing Gift Cards.");
 			}
