@@ -145,5 +145,20 @@ namespace Tests.InPay {
 				Assert.Equal("merchant", user.InnerText);
 			}
 		}
+
+		[Fact]
+		public void A_cim_shipping_address_read_back_keeps_its_id() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<getCustomerShippingAddressResponse><messages><resultCode>Ok</resultCode></messages>"
+					+ "<address><firstName>Jane</firstName><lastName>Doe</lastName><city>Portland</city><customerAddressId>900</customerAddressId></address>"
+					+ "</getCustomerShippingAddressResponse>";
+				GatewayRequest engine = Engine(gateway.Url, "9.99", 85);
+				engine.Config("AuthNetCIMRequestType=2");
+				engine.Config("AuthNetCIMShippingAddressId=900");
+				engine.SetVoidReference("500");
+				Assert.Equal("getCustomerShippingAddressRequest", new System.Xml.XmlDocument { InnerXml = gateway.LastBody }.DocumentElement.LocalName);
+				Assert.Equal("900", engine.Config("AuthNetCIMShippingAddressId"));
+			}
+		}
 	}
 }

@@ -648,7 +648,7 @@ namespace PaymentGateway
 			}
 			addressPath.e("/");
 			fieldPath.Set(addressPath.q());
-			fieldPath.e("customerShippingAddressId");
+			fieldPath.e("customerAddressId");
 			SetCardholderName(TryGetResponseValue(fieldPath.q()));
 			fieldPath.Set(addressPath.q());
 			fieldPath.e("firstName");
