@@ -69,6 +69,19 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void AuthorizeNet_sale_sends_the_apple_pay_data_it_was_given() {
+			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
+				ErrorForwardingWriter engine = Engine(1, gateway.Url);
+				engine.Config("ApplePayData=eyJkYXRhIjoiQUJDIn0=");
+				Assert.Equal("eyJkYXRhIjoiQUJDIn0=", engine.Config("ApplePayData"));
+				engine.FindCurrencyCode("10.00");
+				engine.Sale();
+				Assert.Equal("eyJkYXRhIjoiQUJDIn0=", gateway.LastRequest["x_opaque_data_value"]);
+				Assert.Equal("COMMON.APPLE.INAPP.PAYMENT", gateway.LastRequest["x_opaque_data_descriptor"]);
+			}
+		}
+
+		[Fact]
 		public void A_malformed_card_request_is_rejected_before_it_is_sent() {
 			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
 				ErrorForwardingWriter engine = Engine(1, gateway.Url);

@@ -160,9 +160,9 @@ namespace PaymentGateway {
 		public string GetUserId() { return GetMyVirtualMerchantUserId(); }
 		public int SetMerchantCode(string value) { return SetPaymentWorkSuiteMerchantCode(value); }
 
-		// values that gateways return and Config() reads back
+		// the Apple Pay token Config() writes, and values that gateways return and Config() reads back
 		private string applePayData = "", cavvResponse = "", fdmsCurrentBalance = "";
-		public string GetApplePayData() { return applePayData; }
+		public string GetApplePayData() { return applePayData; } public int SetApplePayData(string value) { applePayData = value ?? ""; return 0; }
 		public string GetCavvResponse() { return cavvResponse; }
 		public string GetFdmsCurrentBalance() { return fdmsCurrentBalance; }
 	}

@@ -19,7 +19,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator {
 				if (!flag) {
 					return this.GetApplePayData();
 				} else {
-					this.ValidateCheckDigit(request.GetString());
+					this.SetApplePayData(request.GetString());
 					return "";
 				}
 			} else {
