@@ -115,6 +115,17 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_qbms_sale_sends_its_client_date_time_in_xml_form() {
+			using (CardGatewayStandIn gateway = new CardGatewayStandIn(CardGatewayStandIn.Format.Qbms)) {
+				ErrorForwardingWriter engine = Engine(61, gateway.Url);
+				engine.FindHashSecret("T-77");
+				engine.FindCurrencyCode("25.00");
+				engine.Sale();
+				Assert.Matches(@"<ClientDateTime>\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d</ClientDateTime>", gateway.LastBody);
+			}
+		}
+
+		[Fact]
 		public void A_level2_aggregate_goes_into_the_card_request() {
 			Level2Data level2 = new Level2Data(null, new object());
 			level2.SetPONumber("PO-77");

@@ -639,7 +639,7 @@ namespace PaymentGateway
           timestamp.e(timeParts.Get(1));
           timestamp.e("-");
           timestamp.e(timeParts.Get(2));
-          timestamp.e("\'T\'");
+          timestamp.e("T");
           timestamp.e(timeParts.Get(3));
           timestamp.e(":");
           timestamp.e(timeParts.Get(4));
