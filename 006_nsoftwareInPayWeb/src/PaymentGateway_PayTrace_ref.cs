@@ -191,7 +191,7 @@ namespace PaymentGateway {
             dateTime.Append(timestamp.Get(1));
             dateTime.Append("-");
             dateTime.Append(timestamp.Get(2));
-            dateTime.Append("'T'");
+            dateTime.Append("T");
             dateTime.Append(timestamp.Get(3));
             dateTime.Append(":");
             dateTime.Append(timestamp.Get(4));

@@ -69,6 +69,22 @@ namespace Tests.InPay {
 				Assert.Equal(0, gateway.Requests);
 			}
 		}
+
+		[Fact]
+		public void A_qbms_debit_sends_its_client_time_as_date_T_time() {
+			using (CardGatewayStandIn gateway = new CardGatewayStandIn(CardGatewayStandIn.Format.Qbms)) {
+				PaymentGatewayClient client = new PaymentGatewayClient(null, new object());
+				client.SetGatewayCode(61);
+				((PaymentGatewayBase)client).FindNameOnCard(gateway.Url);
+				((PaymentGatewayBase)client).FindAuthCode("merchant");
+				((PaymentGatewayBase)client).FindCardType("secret");
+				client.SetAccountInfo(new BankAccount("011000015", "000123456789", 0, 0, "First Bank", "Jane Doe"));
+				client.GetResponseValue("T-77");
+				client.FindTerminalId("25.00");
+				client.SubmitSale();
+				Assert.Matches(@"<ClientDateTime>\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}</ClientDateTime>", gateway.LastBody);
+			}
+		}
 	
 		[Theory]
 		[InlineData(6, CardGatewayStandIn.Format.PayflowPro, "V5000")]

@@ -4181,7 +4181,7 @@ namespace PaymentGateway
             buildTimeStamp.e("-");
             buildTimeStamp.e(tmpTimeStamp.Get(2));//DAY
 
-            buildTimeStamp.e("\'T\'");
+            buildTimeStamp.e("T");
 
             buildTimeStamp.e(tmpTimeStamp.Get(3));//HOUR
             buildTimeStamp.e(":");
