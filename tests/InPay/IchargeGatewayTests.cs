@@ -126,6 +126,18 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_cybersource_sale_sends_its_eci_as_the_commerce_indicator() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<soap:Envelope><soap:Body><nvpReply>decision=ACCEPT\nreasonCode=100</nvpReply></soap:Body></soap:Envelope>";
+				ErrorForwardingWriter engine = Engine(37, gateway.Url);
+				engine.SetEci("vbv");
+				engine.FindCurrencyCode("10.00");
+				engine.Sale();
+				Assert.Contains("ccAuthService_commerceIndicator=vbv", gateway.LastBody);
+			}
+		}
+
+		[Fact]
 		public void A_level2_aggregate_goes_into_the_card_request() {
 			Level2Data level2 = new Level2Data(null, new object());
 			level2.SetPONumber("PO-77");

@@ -268,7 +268,7 @@ namespace PaymentGateway
 							accountType = new TextBuilder();
 							accountType.SetText(base.Keys.GetAt(GetTransactionType()));
 							accountType.Append("_commerceIndicator");
-							AddField(accountType.GetText(), (IsCardPresent) ? "retail" : GetFieldName(n));
+							AddField(accountType.GetText(), (IsCardPresent) ? "retail" : GetFieldValue(n));
 						}
 					}
 				}
