@@ -69,9 +69,10 @@ namespace Tests.InPay {
 		}
 
 		// LinkPoint: the order XML over SSL to the URL's host and port (a gateway here with the FTP stand-in's
-		// certificate), one answer, then the connection closed; returns the order the gateway got
-		private static string SendToLinkPoint(GatewayRequest engine, string answer) {
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		// certificate; on a given port, the URL names none), one answer, then the connection closed; returns the
+		// order the gateway got
+		private static string SendToLinkPoint(GatewayRequest engine, string answer, int port = 0) {
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			string order = null;
 			Thread gateway = new Thread(() => {
@@ -92,7 +93,7 @@ namespace Tests.InPay {
 				catch (SocketException) { } catch (IOException) { } catch (System.Security.Authentication.AuthenticationException) { }
 			}) { IsBackground = true };
 			gateway.Start();
-			((PaymentGatewayBase)engine).FindNameOnCard("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			((PaymentGatewayBase)engine).FindNameOnCard("https://127.0.0.1" + (port == 0 ? ":" + ((IPEndPoint)listener.LocalEndpoint).Port : ""));
 			engine.MM(new Certificate("*").Unwrap());
 			try { engine.SubmitCapture(); }
 			finally { listener.Stop(); gateway.Join(5000); }
@@ -114,6 +115,14 @@ namespace Tests.InPay {
 			sent.LoadXml(order);
 			Assert.Equal("Jane Doe2 Dock RdPortland", sent.SelectSingleNode("/order/shipping")?.InnerText);
 			Assert.Null(sent.SelectSingleNode("/order/city"));
+		}
+
+		[Fact]
+		public void A_linkpoint_url_without_a_port_goes_to_the_default_port() {
+			GatewayRequest engine = Engine("", "9.99", (int)RecurringbillingGateways.gwLinkPoint);
+			string order = SendToLinkPoint(engine, "<r_approved>APPROVED</r_approved><r_error></r_error>", 1129);
+			Assert.Contains("<chargetotal>9.99</chargetotal>", order);
+			Assert.True(engine.Check().IsApproved());
 		}
 
 		[Fact]

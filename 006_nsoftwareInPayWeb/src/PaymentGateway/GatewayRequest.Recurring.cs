@@ -542,7 +542,7 @@ namespace PaymentGateway
 				hostStart = 0;
 			else
 				hostStart += 3;
-			portIndex = host.LastIndexOf(":");
+			portIndex = host.IndexOf(":", hostStart);
 			port = 0;
 			if (portIndex == -1)
 			{

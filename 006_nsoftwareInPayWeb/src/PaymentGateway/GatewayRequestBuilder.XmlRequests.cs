@@ -297,7 +297,7 @@ namespace PaymentGateway
 			buf.Set(base.GetNameOnCard());
      		p = buf.IndexOf("://");
     	  	p = p < 0 ? 0 : p + 3;
-        	c = buf.LastIndexOf(":");
+        	c = buf.IndexOf(":", p);
 	        int u = 0;
 	        if (c == -1)
 	        {

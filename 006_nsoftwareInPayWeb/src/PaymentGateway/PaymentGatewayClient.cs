@@ -2416,7 +2416,7 @@ namespace PaymentGateway
 
             iLength = url.IndexOf("://");
             iStart = iLength < 0 ? 0 : iLength + 3;
-            iLength = url.LastIndexOf(":");
+            iLength = url.IndexOf(":", iStart);
             int iPort = 0;
             if (iLength == -1)
             {
