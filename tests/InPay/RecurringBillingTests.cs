@@ -126,6 +126,23 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_catalog_profile_sends_no_placeholder_fields() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<interface_driver/>";
+				GatewayRequest engine = Engine(gateway.Url, "9.99", 31);
+				ContactInfo shipTo = new ContactInfo();
+				shipTo.SetName("Jane Doe");
+				shipTo.SetAddress("2 Dock Rd");
+				engine.SetRecurring(shipTo);
+				engine.SubmitCapture();
+				System.Xml.XmlDocument sent = new System.Xml.XmlDocument();
+				sent.LoadXml(gateway.LastBody);
+				Assert.Equal("2 Dock Rd", sent.SelectSingleNode("//inputs/shipaddr1")?.InnerText);
+				Assert.Empty(sent.GetElementsByTagName("NULL"));
+			}
+		}
+
+		[Fact]
 		public void An_order_form_carries_a_customer_name_with_an_ampersand_as_its_text() {
 			using (CarrierServer gateway = new CarrierServer()) {
 				gateway.ReplyBody = "<EngineDocList/>";

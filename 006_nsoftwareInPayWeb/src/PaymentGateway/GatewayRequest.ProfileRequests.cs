@@ -38,7 +38,7 @@ namespace PaymentGateway
 						{
 							XmlFieldWriter.X(request, this.GetConfigValue(index), this.IsAmountInvalid() ? this.GetFieldValue(index) : "", false);
 						}
-						else if (this.e(this.GetConfigValue(index), "NULL") != 0 || this.e(this.GetConfigValue(index), "FILLER") != 0)
+						else if (this.e(this.GetConfigValue(index), "NULL") != 0 && this.e(this.GetConfigValue(index), "FILLER") != 0)
 						{
 							XmlFieldWriter.X(request, this.GetConfigValue(index), this.GetFieldValue(index), false);
 						}
