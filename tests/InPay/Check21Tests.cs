@@ -141,6 +141,22 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void The_upload_goes_over_extended_passive_mode() {
+			CashLetterWriter reference = NewWriter();
+			reference.BuildFile();
+			using (FtpStandIn server = new FtpStandIn()) {
+				CashLetterWriter writer = NewWriter();
+				writer.SetOptions(Server(server).Unwrap());
+				writer.lj((int)Check21SSLStartModes.sslNone);
+				writer.SetPassiveMode(true);
+				writer.Z("UseEPSV=true");
+				writer.WriteFile();
+				Assert.Contains("EPSV", server.Commands);
+				Assert.Equal(reference.GetOutputBytes(), server.Files["/incoming/cash.x937"]);
+			}
+		}
+
+		[Fact]
 		public void The_upload_can_be_compressed_with_mode_z() {
 			CashLetterWriter reference = NewWriter();
 			reference.BuildFile();

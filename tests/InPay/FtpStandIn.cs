@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace Tests.InPay {
 	// Test helper: a small FTP server on 127.0.0.1 (a free port) for Check21's upload. One login (user/password),
-	// files kept in memory by path, active (PORT) and passive (PASV) data connections, and AUTH TLS / PROT P when it is
+	// files kept in memory by path, active (PORT) and passive (PASV, EPSV) data connections, and AUTH TLS / PROT P when it is
 	// given a certificate. It records the commands it got.
 	public sealed class FtpStandIn : IDisposable {
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -126,6 +126,11 @@ namespace Tests.InPay {
 						passive.Start();
 						int port = ((IPEndPoint)passive.LocalEndpoint).Port;
 						reply("227 Entering Passive Mode (127,0,0,1," + (port / 256) + "," + (port % 256) + ")");
+						break;
+					case "EPSV":
+						passive = new TcpListener(IPAddress.Loopback, 0);
+						passive.Start();
+						reply("229 Entering Extended Passive Mode (|||" + ((IPEndPoint)passive.LocalEndpoint).Port + "|)");
 						break;
 					case "PORT":
 						string[] parts = argument.Split(',');

@@ -1005,9 +1005,9 @@ namespace PaymentGateway
                 begin = 4;
               if (end == -1)
                 end = lastReply.Length;
-              while ((begin < lastReply.Length) && (!char.IsDigit(lastReply[begin])))
+              while ((begin < lastReply.Length) && (lastReply[begin] != '|'))
                 begin++;
-              while ((end > begin) && (!char.IsDigit(lastReply[end - 1])))
+              while ((end > begin) && (lastReply[end - 1] != '|'))
                 end--;
             }
             string address = ByteArrayCopier.Slice(lastReply, begin, end);
