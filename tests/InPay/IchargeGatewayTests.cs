@@ -157,6 +157,26 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_global_iris_sale_sends_its_3d_secure_values_only_when_set() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyBody = "<response><result>00</result></response>";
+				ErrorForwardingWriter engine = Engine(79, gateway.Url);
+				CardEntry card = new CardEntry("4111111111111111", 12, 30);
+				card.SetEntryDataSource(2);
+				engine.SetCardData(card);
+				engine.FindRequestValue("1234");
+				engine.FindCurrencyCode("1000");
+				engine.Sale();
+				Assert.DoesNotContain("<mpi>", gateway.LastBody);
+				engine.SetCavv("AAACAgSRBklmQCFgMpEGAAAAAAA=");
+				engine.SetXid("Y2FyZGluYWxjb21tZXJjZWF1dGg=");
+				engine.SetEci("5");
+				engine.Sale();
+				Assert.Contains("<mpi><cavv>AAACAgSRBklmQCFgMpEGAAAAAAA=</cavv><xid>Y2FyZGluYWxjb21tZXJjZWF1dGg=</xid><eci>5</eci></mpi>", gateway.LastBody);
+			}
+		}
+
+		[Fact]
 		public void A_sterling_sale_lists_its_level3_line_items() {
 			Level3Payload level3 = new Level3Payload(null, new object());
 			CustomerRecord item = new CustomerRecord();

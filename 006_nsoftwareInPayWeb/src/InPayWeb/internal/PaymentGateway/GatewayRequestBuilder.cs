@@ -98,7 +98,7 @@ namespace PaymentGateway
 			request.e("<autosettle flag=\"0\" />");
 			else
 			request.e("<autosettle flag=\"1\" />");
-			condition = (this.dt(this.GetFieldValue(45)) != 0) && (this.dt(this.GetFieldValue(46)) != 0) && (this.dt(this.GetFieldValue(47)) != 0);
+			condition = !((this.dt(this.GetFieldValue(45)) != 0) && (this.dt(this.GetFieldValue(46)) != 0) && (this.dt(this.GetFieldValue(47)) != 0));
 			if(!condition)
 			{
 				request.e("<mpi>");
