@@ -135,6 +135,7 @@ namespace MimeCore
               found = i;
 	      break;
             }
+            XmlNavigator.LT("../..");
           }
 
 	  XmlNavigator.LT("..");
@@ -218,6 +219,7 @@ namespace MimeCore
               found = i;
 	      break;
             }
+            XmlNavigator.LT("../..");
           }
 
 	  XmlNavigator.LT("..");
