@@ -109,5 +109,22 @@ namespace Tests.InShip
                 Assert.Equal(3, engine.FindResponseIndex("/Envelope/Body/TrackResponse/Shipment[1]", "ShipmentAddress", "02"));
             }
         }
+
+        [Fact]
+        public void Track_FindIndexFindsTheShipToAddressAfterTheShipperAddress()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = TwoAddresses();
+                var engine = new TrackingService(null, new object());
+                var account = new CookieEntry();
+                account.SetCookiePath(server.Url + "Track");
+                engine.SetCredentials(account);
+                engine.GetServiceCode("1Z12345E0205271688");
+
+                engine.XmlNavigator.LT("/Envelope/Body/TrackResponse");
+                Assert.Equal(3, engine.FindIndex(2, "ShipmentAddress", "02"));
+            }
+        }
     }
 }

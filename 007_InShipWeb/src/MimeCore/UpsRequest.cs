@@ -184,6 +184,7 @@ namespace MimeCore
               found = i;
 	      break;
             }
+            XmlNavigator.LT("../..");
           }
 
 	  XmlNavigator.LT("..");
