@@ -96,5 +96,29 @@ namespace Tests.InShip
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void EndiciaLabel_CustomsValueTotalledInDollarsAndCents()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<LabelRequestResponse><Status>0</Status><Label></Label><FinalPostage>45.75</FinalPostage></LabelRequestResponse>";
+                var engine = new PostageLabelRequest(null, new object());
+                var account = new ShipAddress();
+                account.SetStateProvinceCode(server.Url);
+                engine.SetSettings(account);
+                ((PostageApiClient)engine).SetPostageProvider(1);
+                engine.SetInternationalServiceType(84);
+                engine.Recipient = new ContactDetail { FirstName = "Marc", LastName = "Roy" }.Unwrap();
+                engine.GetSettings().Add(new CommodityDetail { Description = "Gloves", Value = "12.5" }.Unwrap());
+                engine.GetSettings().Add(new CommodityDetail { Description = "Scarf", Value = "7.25" }.Unwrap());
+                engine.Errors.Clear();
+                engine.Errors.Add(new ExportRecord());
+
+                engine.RequestPostage();
+
+                Assert.Contains("<Value>19.75</Value>", server.FormField("labelRequestXML"));
+            }
+        }
     }
 }

@@ -1037,7 +1037,7 @@ namespace MimeCore {
                 fraction.SetText(item.GetCustomsDuty());
                 if (fraction.IndexOf('.') > -1) {
                     fraction.RemoveFirst(fraction.IndexOf('.') + 1);
-                    cents += fraction.Length() == 0 ? 0 : ((LicenseChecker) this).FF(fraction.q());
+                    cents += fraction.Length() == 0 ? 0 : ((LicenseChecker) this).FF((fraction.q() + "00").Substring(0, 2));
                 }
             }
             TextBuffer total = new TextBuffer();
