@@ -52,5 +52,30 @@ namespace Tests.InShip
                 Assert.Equal(1, engine.GetResponseXml());
             }
         }
+
+        [Fact]
+        public void Track_WithoutSoap_RequestIsWellFormedInItsNamespace()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<TrackReply xmlns=\"http://fedex.com/ws/track/v6\"><HighestSeverity>SUCCESS</HighestSeverity>" +
+                    "<TrackDetails><TrackingNumber>123456789012</TrackingNumber>" + Scan("2026-12-09T10:12:00-05:00", "Delivered", "MEMPHIS").Replace("v6:", "") +
+                    "</TrackDetails></TrackReply>";
+                var engine = new TrackingClient(null, new object());
+                var account = new ShipmentRecord();
+                account.SetAddress1(server.Url + "xml");
+                account.SetCompany("DEVKEY1");
+                account.SetEmail("secret");
+                account.SetName("510087000");
+                account.SetPhone("118000000");
+                engine.SetClientAccount(account);
+                engine.Config("UseSOAP=false");
+
+                engine.TrackPackage("123456789012");
+
+                var request = System.Xml.Linq.XDocument.Parse(server.LastBody);
+                Assert.Equal("{http://fedex.com/ws/track/v6}TrackRequest", request.Root.Name.ToString());
+            }
+        }
     }
 }

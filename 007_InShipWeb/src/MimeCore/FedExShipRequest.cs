@@ -887,7 +887,7 @@ namespace MimeCore {
 				writer.n("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
 				writer.n("<");
 				writer.n(element);
-				writer.n("");
+				writer.n(" xmlns=\"");
 				writer.n(ns);
 				writer.n("\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n");
 			}
