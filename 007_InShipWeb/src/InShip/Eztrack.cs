@@ -686,7 +686,7 @@ namespace nsoftware.InShip {
 		public string ShipDateEnd {
 			get {
 				try {
-					return obj.GetShipDateEnd();
+					return obj.GetDateRangeEnd();
 				}
 				catch (EngineException ex) {
 					throw new InShipEztrackException(ex);
