@@ -356,7 +356,27 @@ namespace MimeCore {
         }        public int CompareText(string first, string second) {
             return first.Equals(second) ? 0 : -1;
         }        public object Clone() {
-            return MemberwiseClone();
+            WorkSchedule copy = (WorkSchedule)MemberwiseClone();
+            copy.ownerName = new TextBuffer(ownerName.q());
+            copy.sourceName = new TextBuffer(sourceName.q());
+            copy.reference = new TextBuffer(reference.q());
+            copy.notice = new TextBuffer(notice.q());
+            copy.title = new TextBuffer(title.q());
+            copy.code = new TextBuffer(code.q());
+            copy.carriers = CopyList(carriers);
+            copy.normalHours = CopyList(normalHours);
+            copy.restHours = CopyList(restHours);
+            copy.effectiveHours = CopyList(effectiveHours);
+            copy.exceptionalHours = CopyList(exceptionalHours);
+            copy.address = (AddressData)address.Clone();
+            copy.contact = (Address2)contact.Clone();
+            return copy;
+        }        private static ObjectList CopyList(ObjectList source) {
+            ObjectList list = new ObjectList();
+            for (int i = 0; i < source.Count(); i++) {
+                list.Add(((ICloneable)source.Get(i)).Clone());
+            }
+            return list;
         }
     }
 }

@@ -63,5 +63,40 @@ namespace Tests.InShip
                 Assert.NotEqual(0, locations[0].Attributes);
             }
         }
+
+        [Fact]
+        public void FindLocations_ClonedLocationChangedLeavesTheOriginal()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v1:SearchLocationsReply xmlns:v1=\"http://fedex.com/ws/gsai/v1\"><v1:HighestSeverity>SUCCESS</v1:HighestSeverity>" +
+                    "<v1:Notifications><v1:Severity>SUCCESS</v1:Severity><v1:Code>0</v1:Code><v1:Message>Success</v1:Message></v1:Notifications>" +
+                    "<v1:TotalResultsAvailable>1</v1:TotalResultsAvailable>" +
+                    Location("MEMA", "FedEx Ship Center", "Memphis", "FEDEX_OFFICE", "ACCEPTS_CASH", "FDXE").Replace("</v1:Carrier>",
+                        "</v1:Carrier><v1:NormalLatestDropOffDetails><v1:DayOfWeek>MON</v1:DayOfWeek><v1:Time>17:00:00</v1:Time></v1:NormalLatestDropOffDetails>" +
+                        "<v1:NormalLatestDropOffDetails><v1:DayOfWeek>TUE</v1:DayOfWeek><v1:Time>18:00:00</v1:Time></v1:NormalLatestDropOffDetails>") +
+                    "</v1:SearchLocationsReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new LocationSearchClient(null, new object());
+                var account = new ShipmentRecord();
+                account.SetAddress1(server.Url + "web-services");
+                account.SetCompany("DEVKEY1");
+                account.SetEmail("secret");
+                account.SetName("510087000");
+                account.SetPhone("118000000");
+                ((FedExShipRequest)engine).SetClientAccount(account);
+                engine.SetAddressInfo(new AddressDetail { City = "Memphis", State = "TN", ZipCode = "38103", CountryCode = "US" }.Unwrap());
+
+                engine.GetNotificationText();
+
+                var location = new LocationDetailList(engine.GetClientAccount(), false)[0];
+                Assert.Equal(2, location.CarrierNormalLatestDropoffCount);
+                Assert.Equal(1, location.CarrierNormalLatestDropoffIndex);
+                var copy = (LocationDetail)location.Clone();
+                copy.CarrierNormalLatestDropoffIndex = 0;
+                Assert.Equal(0, copy.CarrierNormalLatestDropoffIndex);
+                Assert.Equal(1, location.CarrierNormalLatestDropoffIndex);
+            }
+        }
     }
 }
