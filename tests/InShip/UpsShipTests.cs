@@ -142,6 +142,38 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void Ship_ClonedPackageGivenItsOwnReference()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<ship:ShipmentResponse xmlns:ship=\"http://www.ups.com/XMLSchema/XOLTWS/Ship/v1.0\"></ship:ShipmentResponse></soapenv:Body></soapenv:Envelope>";
+                var engine = new ShipmentClient(null, new object());
+                engine.Reset();
+                var account = new CookieEntry();
+                account.SetName("ACCESSKEY1");
+                account.SetValue("A1B2C3");
+                account.SetCookiePath(server.Url + "Ship");
+                engine.SetCredentials(account);
+                engine.SetShipFromAddress(new AddressDetail { Address1 = "1 Main St", City = "Chicago", State = "IL", ZipCode = "60601", CountryCode = "US" }.Unwrap());
+                engine.SetShipToAddress(new AddressDetail { Address1 = "9 Rodeo Dr", City = "Beverly Hills", State = "CA", ZipCode = "90210", CountryCode = "US" }.Unwrap());
+                var package = new PackageDetail((int)TPackagingTypes.ptYourPackaging, "4.5") { Reference = "PO:12345" };
+                var second = (PackageDetail)package.Clone();
+                second.Reference = "PO:67890";
+                engine.Packages.Add(package.Unwrap());
+                engine.Packages.Add(second.Unwrap());
+
+                engine.GetShipFromPhone();
+                engine.GetSpecialServices();
+
+                Assert.Equal("PO:12345", package.Reference);
+                Assert.Equal("PO:67890", second.Reference);
+                Assert.Contains("<Value>12345", server.LastBody);
+                Assert.Contains("<Value>67890", server.LastBody);
+            }
+        }
+
+        [Fact]
         public void CancelPickup_RequestWellFormedAndCarrierFaultBecomesError()
         {
             using (var server = new CarrierServer())

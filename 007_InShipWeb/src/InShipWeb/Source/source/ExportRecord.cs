@@ -539,7 +539,35 @@ namespace MimeCore
 
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			ExportRecord copy = (ExportRecord)this.MemberwiseClone();
+			copy.shipperName = new TextBuffer(shipperName.q());
+			copy.consigneeName = new TextBuffer(consigneeName.q());
+			copy.exporterCode = new TextBuffer(exporterCode.q());
+			copy.forwarderName = new TextBuffer(forwarderName.q());
+			copy.exportDate = new TextBuffer(exportDate.q());
+			copy.carrierName = new TextBuffer(carrierName.q());
+			copy.destination = new TextBuffer(destination.q());
+			copy.comment = new TextBuffer(comment.q());
+			copy.reference = new TextBuffer(reference.q());
+			copy.portOfExit = new TextBuffer(portOfExit.q());
+			copy.origin = new TextBuffer(origin.q());
+			copy.transportMode = new TextBuffer(transportMode.q());
+			copy.instructions = new TextBuffer(instructions.q());
+			copy.remarks = new TextBuffer(remarks.q());
+			copy.contactName = new TextBuffer(contactName.q());
+			copy.contactPhone = new TextBuffer(contactPhone.q());
+			copy.contactEmail = new TextBuffer(contactEmail.q());
+			copy.defaultFormat = new TextBuffer(defaultFormat.q());
+			copy.reportHash = new TextBuffer(reportHash.q());
+			copy.DocumentBuffer = new TextBuffer();
+			copy.DocumentBuffer.CopyFrom(DocumentBuffer);
+			copy.ReportBuffer = new TextBuffer();
+			copy.ReportBuffer.CopyFrom(ReportBuffer);
+			copy.AttachmentBuffer = new TextBuffer();
+			copy.AttachmentBuffer.CopyFrom(AttachmentBuffer);
+			copy.NotesBuffer = new TextBuffer();
+			copy.NotesBuffer.CopyFrom(NotesBuffer);
+			return copy;
 		}
 	}
 
