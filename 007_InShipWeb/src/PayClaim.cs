@@ -40,7 +40,16 @@ namespace MimeCore {
         }        public void SetCount(int value) {
             count = value;
         }        public object Clone() {
-            return MemberwiseClone();
+            PayClaim copy = (PayClaim)MemberwiseClone();
+            copy.title = new TextBuffer(title.q());
+            copy.subtitle = new TextBuffer(subtitle.q());
+            copy.bufferOne = new TextBuffer(bufferOne.q());
+            copy.bufferTwo = new TextBuffer(bufferTwo.q());
+            copy.bufferThree = new TextBuffer(bufferThree.q());
+            copy.address = (AddressData)address.Clone();
+            copy.sender = (Address2)sender.Clone();
+            copy.labelSet = (Address2)labelSet.Clone();
+            return copy;
         }
     }
 }

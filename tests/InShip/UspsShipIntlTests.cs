@@ -73,6 +73,38 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void PriorityMailIntl_RecipientClonedFromTheSenderKeepsItsOwnName()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<?xml version=\"1.0\"?><PriorityMailIntlResponse><Postage>45.75</Postage></PriorityMailIntlResponse>";
+                var engine = new PostageLabelRequest(null, new object());
+                var account = new ShipAddress();
+                account.SetStateProvinceCode(server.Url);
+                account.SetPostalCode("USER1");
+                engine.SetSettings(account);
+                engine.SetInternationalServiceType(84);
+                var sender = new ContactDetail { FirstName = "Ann", LastName = "Lee", Phone = "3125550100" };
+                var recipient = (ContactDetail)sender.Clone();
+                recipient.FirstName = "Marc";
+                engine.FromName = sender.Unwrap();
+                engine.Recipient = recipient.Unwrap();
+                engine.FromAddress = new AddressDetail { Address1 = "1 Main St", City = "Chicago", State = "IL", ZipCode = "60601" }.Unwrap();
+                engine.ToAddress = new AddressDetail { Address1 = "200 Rue Sainte-Catherine", City = "Montreal", State = "QC", ZipCode = "H2X 1L4", CountryCode = "CA" }.Unwrap();
+                var package = new ExportRecord();
+                package.SetDefaultFormat("2 lbs 8 oz");
+                engine.Errors.Clear();
+                engine.Errors.Add(package);
+
+                engine.RequestPostage();
+
+                string request = server.FormField("XML");
+                Assert.Contains("<FromFirstName>Ann</FromFirstName>", request);
+                Assert.Contains("<ToFirstName>Marc</ToFirstName>", request);
+            }
+        }
+
+        [Fact]
         public void Dazzle_LabelFileIsWellFormedXml()
         {
             string file = Path.Combine(Path.GetTempPath(), "dazzle-" + Guid.NewGuid().ToString("N") + ".xml");

@@ -129,7 +129,16 @@ namespace MimeCore
         /// <returns>A copy of this object.</returns>
         public Object Clone()
         {
-            return this.MemberwiseClone();
+            Address2 copy = (Address2)this.MemberwiseClone();
+            copy.phone = new TextBuffer(this.phone.q());
+            copy.email = new TextBuffer(this.email.q());
+            copy.reference = new TextBuffer(this.reference.q());
+            copy.firstName = new TextBuffer(this.firstName.q());
+            copy.lastName = new TextBuffer(this.lastName.q());
+            copy.middleName = new TextBuffer(this.middleName.q());
+            copy.fullName = new TextBuffer(this.fullName.q());
+            copy.company = new TextBuffer(this.company.q());
+            return copy;
         }
 	}
 
