@@ -157,5 +157,33 @@ namespace Tests.DocJobs
             Assert.All(stack, s => Assert.Equal(RecordTypeEnum.Receiver, s.TranType));
             Assert.Equal(first.DocNo, stack[0].DocNo);
         }
+
+        [Fact]
+        public void ShipDocCreatedFromTheSalesOrderTakesItsCustomFieldValue()
+        {
+            var session = Session(fx);
+            const string fields = "UPDATE refCustomFields SET QBField = {0} WHERE NCField = 'NCCustom1' AND NCTable IN ('tblSalesOrder', 'tblShipDoc')";
+            string cached = CacheManager.ConstructKey(session.TenantId, RecordTypeEnum.None, "CustomFields");
+            using (var db = fx.Connect())
+                db.ExecNonQuery(string.Format(fields, "'Dock'"));   // a custom field of the same caption on orders and ship docs
+            CacheManager.RemoveCache(cached);
+            try
+            {
+                int item = NewPart(fx, session, "Crate-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+                Receive(fx, session, item, 3, 2m, DateTime.Today.AddDays(-1));
+                var order = Order(fx, session, item, 3, 9m);
+                using (var db = fx.Connect())
+                    db.ExecNonQuery("UPDATE tblSalesOrder SET NCCustom1 = 'Dock 4' WHERE SOID = " + order.DocNo);
+
+                var sd = ShipFromOrder(session, order);
+                Assert.Equal("Dock 4", sd.CustomFields.Single(c => c.Caption == "Dock").Value);
+            }
+            finally
+            {
+                using (var db = fx.Connect())
+                    db.ExecNonQuery(string.Format(fields, "NULL"));
+                CacheManager.RemoveCache(cached);
+            }
+        }
     }
 }

@@ -209,7 +209,7 @@ namespace FenneNix
                     //get the parent record and copy custom fields from it if we have any
                     CustomFieldDataService customFieldDataService = new CustomFieldDataService(session);
 
-                    customFieldDataService.ObjectCopyCustomFields(relatedentity.CustomFields, data.CustomFields, tableName, "Activity");
+                    data.CustomFields = customFieldDataService.ObjectCopyCustomFields(relatedentity.CustomFields, data.CustomFields, tableName, "Activity");
                 }
             }
         }

@@ -418,12 +418,12 @@ namespace FenneNix
             }
         }
 
-        public void ObjectCopyCustomFields(List<CustomFieldData> source, List<CustomFieldData> target, string sourceTable, string targetTable, bool getAll = false)
+        public List<CustomFieldData> ObjectCopyCustomFields(List<CustomFieldData> source, List<CustomFieldData> target, string sourceTable, string targetTable, bool getAll = false)
         {
 
             if (source == null || source.Count == 0)
             {
-                return;
+                return target;
             }
 
 
@@ -459,7 +459,7 @@ namespace FenneNix
                     }
                 }
             }
-
+            return target;
           }
 
 

@@ -295,7 +295,7 @@ namespace FenneNix
                         RD.ExchangeRate = currency.ExchangeRate;
                     }
 
-                    icfService.ObjectCopyCustomFields(PO.CustomFields, RD.CustomFields, PO.CustomFieldTable, RD.CustomFieldTable, false);
+                    RD.CustomFields = icfService.ObjectCopyCustomFields(PO.CustomFields, RD.CustomFields, PO.CustomFieldTable, RD.CustomFieldTable, false);
                     first = false;
                 }
 
@@ -381,7 +381,7 @@ namespace FenneNix
                 var currency = currService.Load(RD.CurrencyRef.Id);
                 RD.ExchangeRate = currency.ExchangeRate;
             }
-            icfService.ObjectCopyCustomFields(PO.CustomFields, RD.CustomFields, PO.CustomFieldTable, RD.CustomFieldTable, false);
+            RD.CustomFields = icfService.ObjectCopyCustomFields(PO.CustomFields, RD.CustomFields, PO.CustomFieldTable, RD.CustomFieldTable, false);
             RD.IsNew = true;
 
             return RD;

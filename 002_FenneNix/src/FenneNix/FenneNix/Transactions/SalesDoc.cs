@@ -135,8 +135,8 @@ namespace FenneNix
 					var key = CacheManager.ConstructKey(AppSession.TenantId, RecordTypeEnum.CustomerAddress, "SalesDoc");
 					CacheManager.SetCache(key, shipTo, 0);
 					var svc = new CustomFieldDataService(AppSession);
-					svc.ObjectCopyCustomFields(_customer.CustomFields, CustomFields, "Customer", CustomFieldTable, false);
-					svc.ObjectCopyCustomFields(shipTo.CustomFields, CustomFields, "tblAddresses", CustomFieldTable, false);
+					CustomFields = svc.ObjectCopyCustomFields(_customer.CustomFields, CustomFields, "Customer", CustomFieldTable, false);
+					CustomFields = svc.ObjectCopyCustomFields(shipTo.CustomFields, CustomFields, "tblAddresses", CustomFieldTable, false);
 				}
 				_customerRef = value;
 				if (name.Length > 0)

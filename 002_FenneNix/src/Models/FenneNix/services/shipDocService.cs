@@ -573,7 +573,7 @@ namespace FenneNix
             SD.ClassRef = SO.ClassRef;
 
             CustomFieldDataService cfSvc = new CustomFieldDataService(AppSession);
-            cfSvc.ObjectCopyCustomFields(SO.CustomFields, SD.CustomFields, SO.CustomFieldTable, SD.CustomFieldTable, false);
+            SD.CustomFields = cfSvc.ObjectCopyCustomFields(SO.CustomFields, SD.CustomFields, SO.CustomFieldTable, SD.CustomFieldTable, false);
 
             SD.CurrencyRef = SO.CurrencyRef;
             if (SD.CurrencyRef != null)
@@ -1298,7 +1298,7 @@ namespace FenneNix
                     SD.ClassRef = SO.ClassRef;
 
                     CustomFieldDataService cfSvc = new CustomFieldDataService(AppSession);
-                    cfSvc.ObjectCopyCustomFields(SO.CustomFields, SD.CustomFields, SO.CustomFieldTable, SD.CustomFieldTable, false);
+                    SD.CustomFields = cfSvc.ObjectCopyCustomFields(SO.CustomFields, SD.CustomFields, SO.CustomFieldTable, SD.CustomFieldTable, false);
 
                     SD.CurrencyRef = SO.CurrencyRef;
                     if (SD.CurrencyRef != null)
