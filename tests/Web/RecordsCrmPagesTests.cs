@@ -136,6 +136,18 @@ namespace Tests.Web
         }
 
         [Fact]
+        public void ContactLookupWithARequisitionParentOffersItsCustomersContacts()
+        {
+            string customer = NewCustomer(Unique("Acme"));
+            string name = Unique("Ann");
+            Submit(Open("/contact/childEdit?nameId=" + customer + "&id=0"), "/contact/", "Name", name, "FirstName", "Ann");
+            // contacts looked up by name with a requisition as the parent and its customer as nameId (lists/autocompleteLookup)
+            string offered = site.Get("/lists/autocompleteLookup", "recordsPerPage=10&recordType=" + (int)FenneNix.RecordTypeEnum.Contact + "&parentType="
+                + (int)FenneNix.RecordTypeEnum.Requisition + "&nameId=" + customer + "&searchTerm=" + Uri.EscapeDataString(name), cookies).Body;
+            Assert.Equal(name, (string)JArray.Parse(offered).Single()["label"]);
+        }
+
+        [Fact]
         public void CustomerGetsASecondAddressAndListsBoth()
         {
             var docks = new List<string>();

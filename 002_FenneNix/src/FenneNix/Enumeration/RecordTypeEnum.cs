@@ -840,6 +840,7 @@ namespace FenneNix
 		FormContainer = 3066,
 		ReorderPoint = 3067,
 		CartEditModel = 3068,
-		LabelSize = 3069, LabelTemplate = 3070, TempFillBin = 3071, SalesReturn = 3072, CashSale = 3073, ARInvoice = 3074, Report = 3075, NcNotDefined = 3076
+		LabelSize = 3069, LabelTemplate = 3070, TempFillBin = 3071, SalesReturn = 3072, CashSale = 3073, ARInvoice = 3074, Report = 3075, NcNotDefined = 3076,
+		VendorContact = 5560 // named by listsController; last, so that Mono still prints each shared number by the name it printed before
 	}
 }

@@ -455,7 +455,7 @@ namespace ELVODEX.Controllers
                         {
                             filters.Add(new FilterField { IsHidden = true, PropertyName = "ItemRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
-                        else if (rType == RecordTypeEnum.Contact)
+                        else if (rType == RecordTypeEnum.VendorContact)
                         {
                             filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                         }
@@ -533,7 +533,7 @@ namespace ELVODEX.Controllers
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "CustomerRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
-                    if (rType == RecordTypeEnum.Contact && nameId > 0)
+                    if (rType == RecordTypeEnum.VendorContact && nameId > 0)
                     {
                         filters.Add(new FilterField { IsHidden = true, PropertyName = "VendorRef.Id", FilterValueArray = nameId.ToString(), Operator = FilterOpEnum.ncEqualTo, FieldType = DataTypeEnum.ncInt });
                     }
