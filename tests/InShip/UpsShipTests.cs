@@ -174,6 +174,30 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void ClonedPayorSedAndReferenceKeepTheirOwnValues()   // Upsshipintl's Payor and SED, Upsfreightship's References
+        {
+            var payor = new PayorDetail { AccountNumber = "A1B2C3", Name = "Acme" };
+            var sed = new SEDDetail { PointOfOrigin = "IL", ECCNNumber = "EAR99" };
+            var reference = new ReferenceDetail { Number = "BOL-1001", Weight = "12" };
+            var payorCopy = (PayorDetail)payor.Clone();
+            var sedCopy = (SEDDetail)sed.Clone();
+            var referenceCopy = (ReferenceDetail)reference.Clone();
+            payorCopy.AccountNumber = "X9Y8Z7";
+            sedCopy.PointOfOrigin = "CA";
+            referenceCopy.Number = "BOL-2002";
+
+            Assert.Equal("A1B2C3", payor.AccountNumber);
+            Assert.Equal("Acme", payorCopy.Name);
+            Assert.Equal("IL", sed.PointOfOrigin);
+            Assert.Equal("EAR99", sedCopy.ECCNNumber);
+            Assert.Equal("BOL-1001", reference.Number);
+            Assert.Equal("12", referenceCopy.Weight);
+            Assert.Equal("X9Y8Z7", payorCopy.AccountNumber);
+            Assert.Equal("CA", sedCopy.PointOfOrigin);
+            Assert.Equal("BOL-2002", referenceCopy.Number);
+        }
+
+        [Fact]
         public void CancelPickup_RequestWellFormedAndCarrierFaultBecomesError()
         {
             using (var server = new CarrierServer())

@@ -714,7 +714,17 @@ namespace MimeCore
 
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			PostalAddress copy = (PostalAddress)this.MemberwiseClone();
+			copy.company = new TextBuffer(company.q());
+			copy.country = new TextBuffer(country.q());
+			copy.street = new TextBuffer(street.q());
+			copy.city = new TextBuffer(city.q());
+			copy.state = new TextBuffer(state.q());
+			copy.postalCode = new TextBuffer(postalCode.q());
+			copy.name = new TextBuffer(name.q());
+			copy.phone = new TextBuffer(phone.q());
+			copy.taxId = new TextBuffer(taxId.q());
+			return copy;
 		}
 	}
 
@@ -770,7 +780,10 @@ namespace MimeCore
 
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			ReferenceCode copy = (ReferenceCode)this.MemberwiseClone();
+			copy.label = new TextBuffer(label.q());
+			copy.valueText = new TextBuffer(valueText.q());
+			return copy;
 		}
 	}
 
@@ -964,7 +977,15 @@ namespace MimeCore
 
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			LicenseDetails copy = (LicenseDetails)this.MemberwiseClone();
+			copy.licenseNumber = new TextBuffer(licenseNumber.q());
+			copy.licenseCode = new TextBuffer(licenseCode.q());
+			copy.exporter = new TextBuffer(exporter.q());
+			copy.importer = new TextBuffer(importer.q());
+			copy.controlNumber = new TextBuffer(controlNumber.q());
+			copy.entryNumber = new TextBuffer(entryNumber.q());
+			copy.transportMethod = new TextBuffer(transportMethod.q());
+			return copy;
 		}
 	}
 
