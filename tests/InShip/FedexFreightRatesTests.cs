@@ -45,5 +45,35 @@ namespace Tests.InShip
                 Assert.Equal("412.75", services[0].AccountNetCharge);
             }
         }
+
+        [Fact]
+        public void FreightRate_PayorMadeWithAccountNumberSendsIt()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v10:RateReply xmlns:v10=\"http://fedex.com/ws/rate/v10\"><v10:HighestSeverity>SUCCESS</v10:HighestSeverity>" +
+                    "<v10:RateReplyDetails><v10:ServiceType>FEDEX_1_DAY_FREIGHT</v10:ServiceType></v10:RateReplyDetails>" +
+                    "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new RateRequestHandler(null, new object());
+                var account = new ShipmentRecord();
+                account.SetAddress1(server.Url + "web-services");
+                account.SetCompany("DEVKEY1");
+                account.SetEmail("secret");
+                account.SetName("510087000");
+                account.SetPhone("118000000");
+                engine.SetClientAccount(account);
+                engine.packages.Add(new ExportRecord());
+                engine.ShipmentMode = 17;
+                var payor = new PayorDetail((int)TPayorTypes.ptSender, "630081440", "US");
+                engine.SetPayor(payor.Unwrap());
+
+                engine.GetAlternateKey();
+
+                Assert.Equal("630081440", payor.AccountNumber);
+                Assert.Equal("", payor.Name);
+                Assert.Contains("<AccountNumber>630081440</AccountNumber>", server.LastBody);
+            }
+        }
     }
 }

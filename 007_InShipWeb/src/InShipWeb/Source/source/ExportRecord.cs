@@ -591,10 +591,10 @@ namespace MimeCore
 			country.Set("US");
 		}
 
-		public PostalAddress(int code, string company, string country)
+		public PostalAddress(int code, string accountNumber, string country)
 		{
 			this.code = code;
-			this.company.Set(company);
+			this.taxId.Set(accountNumber);
 			this.country.Set(country);
 		}
 
