@@ -72,6 +72,7 @@ namespace Tests.InPay {
 			}
 			catch (SocketException) { }
 			catch (ObjectDisposedException) { }
+			catch (InvalidOperationException) { }   // stopped between two sessions, before the next accept
 		}
 
 		private void Session(TcpClient client) {
