@@ -169,7 +169,7 @@ namespace Tests.Web
             Func<string, bool> listed = controller =>
             {
                 decimal amount = decimal.Parse(Regex.Match(Open("/" + controller + "/Details/" + made[controller]), "<tr><th>TotalAmount</th><td>([^<]*)</td>").Groups[1].Value, CultureInfo.InvariantCulture), shown;
-                return rows.Any(r => r.Count == 3 && r[0] == made[controller].ToString() && decimal.TryParse(r[2], NumberStyles.Any, CultureInfo.InvariantCulture, out shown) && shown == Math.Round(amount, 2));
+                return rows.Any(r => r.Count == 3 && r[0] == made[controller].ToString() && decimal.TryParse(r[2], NumberStyles.Any, CultureInfo.InvariantCulture, out shown) && shown == Math.Round(amount, 2, MidpointRounding.AwayFromZero));
             };
             Assert.True(listed("salesorder") && !listed("quote"), string.Join(" | ", rows.Select(r => string.Join(",", r))));
         }
