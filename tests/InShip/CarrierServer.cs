@@ -60,6 +60,18 @@ namespace Tests.InShip
         }
 
         // the value of a form field of the last request (application/x-www-form-urlencoded)
+        /// <summary>The FedEx test account (key, password, account and meter numbers) whose server is the given address.</summary>
+        public static MimeCore.ShipmentRecord FedexAccount(string server)
+        {
+            var account = new MimeCore.ShipmentRecord();
+            account.SetAddress1(server);
+            account.SetCompany("DEVKEY1");
+            account.SetEmail("secret");
+            account.SetName("510087000");
+            account.SetPhone("118000000");
+            return account;
+        }
+
         public string FormField(string name)
         {
             foreach (var pair in LastBody.Split('&'))

@@ -23,13 +23,7 @@ namespace Tests.InShip
                     "<v10:Amount>412.75</v10:Amount></v10:TotalNetCharge></v10:ShipmentRateDetail></v10:RatedShipmentDetails></v10:RateReplyDetails>" +
                     "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new RateRequestHandler(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.packages.Add(new ExportRecord());
 
                 Assert.Equal(528, Assert.Throws<EngineException>(() => engine.GetAlternateKey()).GetCode());
@@ -56,13 +50,7 @@ namespace Tests.InShip
                     "<v10:RateReplyDetails><v10:ServiceType>FEDEX_1_DAY_FREIGHT</v10:ServiceType></v10:RateReplyDetails>" +
                     "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new RateRequestHandler(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.packages.Add(new ExportRecord());
                 engine.ShipmentMode = 17;
                 var payor = new PayorDetail((int)TPayorTypes.ptSender, "630081440", "US");

@@ -35,13 +35,7 @@ namespace Tests.InShip
                     Location("MEMS", "FedEx Ship Center", "Germantown", "FEDEX_AUTHORIZED_SHIP_CENTER", "ALREADY_OPEN", "FDXG") +
                     "</v1:SearchLocationsReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new LocationSearchClient(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                ((FedExShipRequest)engine).SetClientAccount(account);
+                ((FedExShipRequest)engine).SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.SetAddressInfo(new AddressDetail { City = "Memphis", State = "TN", ZipCode = "38103", CountryCode = "US" }.Unwrap());
 
                 engine.GetNotificationText();
@@ -78,13 +72,7 @@ namespace Tests.InShip
                         "<v1:NormalLatestDropOffDetails><v1:DayOfWeek>TUE</v1:DayOfWeek><v1:Time>18:00:00</v1:Time></v1:NormalLatestDropOffDetails>") +
                     "</v1:SearchLocationsReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new LocationSearchClient(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                ((FedExShipRequest)engine).SetClientAccount(account);
+                ((FedExShipRequest)engine).SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.SetAddressInfo(new AddressDetail { City = "Memphis", State = "TN", ZipCode = "38103", CountryCode = "US" }.Unwrap());
 
                 engine.GetNotificationText();

@@ -44,13 +44,7 @@ namespace Tests.InShip
                     Detail("FEDEX_GROUND", "9.80", "1.20", "11.00") + Detail("PRIORITY_OVERNIGHT", "48.10", "5.40", "53.50") +
                     "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new RateRequestBuilder2(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.SetApiVersion("3.0");
                 engine.packages.Add(new ExportRecord());
 
@@ -84,13 +78,7 @@ namespace Tests.InShip
                     Detail("FEDEX_GROUND", "9.80", "1.20", "11.00") + Detail("SMART_POST", "6.10", "0.40", "6.50") +
                     "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new RateRequestBuilder2(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
                 engine.packages.Add(new ExportRecord());
 
                 engine.IsCertify();

@@ -31,13 +31,7 @@ namespace Tests.InShip
                     Scan("2026-12-08T18:05:00-05:00", "Picked up", "NASHVILLE") +
                     "</v6:TrackDetails></v6:TrackReply></soapenv:Body></soapenv:Envelope>";
                 var engine = new TrackingClient(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
 
                 engine.TrackPackage("123456789012");
 
@@ -62,13 +56,7 @@ namespace Tests.InShip
                     "<TrackDetails><TrackingNumber>123456789012</TrackingNumber>" + Scan("2026-12-09T10:12:00-05:00", "Delivered", "MEMPHIS").Replace("v6:", "") +
                     "</TrackDetails></TrackReply>";
                 var engine = new TrackingClient(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(server.Url + "xml");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                engine.SetClientAccount(account);
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "xml"));
                 engine.Config("UseSOAP=false");
 
                 engine.TrackPackage("123456789012");

@@ -80,17 +80,23 @@ namespace Tests.InShip
             }
         }
 
-        // a shipment with its shipper address (type 01) before its ship-to address (type 02)
-        private static string TwoAddresses()
+        // tracks a shipment whose reply has its shipper address (type 01) before its ship-to address (type 02)
+        private static TrackingService TrackTwoAddresses(CarrierServer server)
         {
             Func<string, string, string> address = (code, city) => "<trk:ShipmentAddress><trk:Type><trk:Code>" + code + "</trk:Code>" +
                 "<trk:Description>ADDRESS</trk:Description></trk:Type><trk:Address><trk:City>" + city + "</trk:City></trk:Address></trk:ShipmentAddress>";
-            return "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+            server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
                 "<trk:TrackResponse xmlns:trk=\"http://www.ups.com/XMLSchema/XOLTWS/Track/v2.0\"><trk:Response/><trk:Shipment>" +
                 "<trk:InquiryNumber><trk:Value>1Z12345E0205271688</trk:Value></trk:InquiryNumber>" +
                 address("01", "CHICAGO") + address("02", "ATLANTA") +
                 "<trk:Package><trk:TrackingNumber>1Z12345E0205271688</trk:TrackingNumber>" + Activity("ATLANTA", "KB", "DELIVERED", "20261209", "141500") +
                 "</trk:Package></trk:Shipment></trk:TrackResponse></soapenv:Body></soapenv:Envelope>";
+            var engine = new TrackingService(null, new object());
+            var account = new CookieEntry();
+            account.SetCookiePath(server.Url + "Track");
+            engine.SetCredentials(account);
+            engine.GetServiceCode("1Z12345E0205271688");
+            return engine;
         }
 
         [Fact]
@@ -98,14 +104,7 @@ namespace Tests.InShip
         {
             using (var server = new CarrierServer())
             {
-                server.ReplyBody = TwoAddresses();
-                var engine = new TrackingService(null, new object());
-                var account = new CookieEntry();
-                account.SetCookiePath(server.Url + "Track");
-                engine.SetCredentials(account);
-
-                engine.GetServiceCode("1Z12345E0205271688");
-
+                var engine = TrackTwoAddresses(server);
                 Assert.Equal(3, engine.FindResponseIndex("/Envelope/Body/TrackResponse/Shipment[1]", "ShipmentAddress", "02"));
             }
         }
@@ -115,13 +114,7 @@ namespace Tests.InShip
         {
             using (var server = new CarrierServer())
             {
-                server.ReplyBody = TwoAddresses();
-                var engine = new TrackingService(null, new object());
-                var account = new CookieEntry();
-                account.SetCookiePath(server.Url + "Track");
-                engine.SetCredentials(account);
-                engine.GetServiceCode("1Z12345E0205271688");
-
+                var engine = TrackTwoAddresses(server);
                 engine.XmlNavigator.LT("/Envelope/Body/TrackResponse");
                 Assert.Equal(3, engine.FindIndex(2, "ShipmentAddress", "02"));
             }

@@ -35,13 +35,7 @@ namespace Tests.Standins
                 var upsRates = new ServiceDetailList(ups.GetPackages(), true);
 
                 var fedex = new RateRequestBuilder2(null, new object());
-                var fedexAccount = new ShipmentRecord();
-                fedexAccount.SetAddress1(carriers.Endpoint + "/fedex/web-services");
-                fedexAccount.SetCompany("DEVKEY1");
-                fedexAccount.SetEmail("secret");
-                fedexAccount.SetName("510087000");
-                fedexAccount.SetPhone("118000000");
-                fedex.SetClientAccount(fedexAccount);
+                fedex.SetClientAccount(Tests.InShip.CarrierServer.FedexAccount(carriers.Endpoint + "/fedex/web-services"));
                 fedex.SetApiVersion("4.5");
                 fedex.packages.Add(new ExportRecord());
                 fedex.IsCertify();

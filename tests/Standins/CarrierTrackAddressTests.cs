@@ -59,13 +59,7 @@ namespace Tests.Standins
             {
                 carriers.Start();
                 var fedex = new TrackingClient(null, new object());
-                var account = new ShipmentRecord();
-                account.SetAddress1(carriers.Endpoint + "/fedex/web-services");
-                account.SetCompany("DEVKEY1");
-                account.SetEmail("secret");
-                account.SetName("510087000");
-                account.SetPhone("118000000");
-                fedex.SetClientAccount(account);
+                fedex.SetClientAccount(Tests.InShip.CarrierServer.FedexAccount(carriers.Endpoint + "/fedex/web-services"));
                 // FedEx Express, 12 digits (mod 11 check digit 2): delivered; FedEx Ground, 15 digits: picked up yesterday, in transit
                 fedex.TrackPackage("123456789012");
                 Assert.Equal(new[] { "Delivered @ DALLAS", "On FedEx vehicle for delivery @ DALLAS", "Arrived at FedEx location @ DALLAS",
