@@ -88,5 +88,26 @@ namespace Tests.InShip
                 Assert.Equal(ServiceTypes.stFedExSmartPost, services[1].ServiceType);
             }
         }
+
+        [Fact]
+        public void Rate_ServerErrorWithoutFaultDetailIsAnError()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyStatus = 500;
+                foreach (string body in new[] { "", "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<soapenv:Fault><faultcode>soapenv:Server</faultcode><faultstring>Internal error</faultstring></soapenv:Fault>" +
+                    "</soapenv:Body></soapenv:Envelope>" })
+                {
+                    server.ReplyBody = body;
+                    var engine = new RateRequestBuilder2(null, new object());
+                    engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
+                    engine.packages.Add(new ExportRecord());
+
+                    Assert.Equal(151, Assert.Throws<EngineException>(() => engine.IsCertify()).Code);
+                    Assert.Equal(body, ((FedExShipRequest)engine).GetResponseXml());
+                }
+            }
+        }
     }
 }

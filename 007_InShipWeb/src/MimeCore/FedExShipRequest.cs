@@ -970,6 +970,7 @@ namespace MimeCore {
 					avi.LI(responseBuffer.q());
 					EF(false);
 					ThrowIfFault(this.useSoap?"/Envelope/Body/Fault/":"/soapenv:Fault/");
+					throw ex;
 				}else{
 					throw ex;
 				}
