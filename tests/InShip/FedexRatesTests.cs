@@ -109,5 +109,29 @@ namespace Tests.InShip
                 }
             }
         }
+
+        [Fact]
+        public void Rate_DryIceTotalKeepsTheGramsPlace()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v10:RateReply xmlns:v10=\"http://fedex.com/ws/rate/v10\"><v10:HighestSeverity>SUCCESS</v10:HighestSeverity>" +
+                    Detail("FEDEX_GROUND", "9.80", "1.20", "11.00") + "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new RateRequestBuilder2(null, new object());
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
+                engine.AddSpecialServiceFlag(FlagValues.O);
+                foreach (string dryIce in new[] { "0.5", "0.55" })
+                {
+                    var package = new ExportRecord();
+                    package.SetReportHash(dryIce);
+                    engine.packages.Add(package);
+                }
+
+                engine.IsCertify();
+
+                Assert.Contains("<PackageCount>2</PackageCount>\r\n<TotalWeight>\r\n<Units>KG</Units>\r\n<Value>1.050</Value>", server.LastBody);
+            }
+        }
     }
 }

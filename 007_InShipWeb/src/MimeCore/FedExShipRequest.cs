@@ -1286,7 +1286,7 @@ namespace MimeCore {
 			if (num > 0)
 			{
 				result.Append(".");
-				result.AppendNumber(num);
+				result.Append(num.ToString("000"));
 			}
 		}
 
