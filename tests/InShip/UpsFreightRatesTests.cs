@@ -75,5 +75,39 @@ namespace Tests.InShip
                 Assert.DoesNotContain("dock@example.com", server.LastBody);
             }
         }
+
+        [Fact]
+        public void FreightShip_ResetDropsThePickupOfTheLastShipment()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<freightShip:FreightShipResponse xmlns:freightShip=\"http://www.ups.com/XMLSchema/XOLTWS/FreightShip/v1.0\">" +
+                    "<freightShip:ShipmentResults><freightShip:PickupRequestConfirmationNumber>PU42</freightShip:PickupRequestConfirmationNumber>" +
+                    "</freightShip:ShipmentResults></freightShip:FreightShipResponse></soapenv:Body></soapenv:Envelope>";
+                var engine = new FreightShipment(null, new object());
+                var account = new CookieEntry();
+                account.SetName("ACCESSKEY1");
+                account.SetValue("A1B2C3");
+                account.SetCookiePath(server.Url + "FreightShip");
+                engine.SetCredentials(account);
+                var requester = new Address2();
+                requester.SetPhone("Dock A");
+                engine.SetRequester(requester);
+                engine.Config("PickupEarliestTime=0800");
+                engine.GetShipToAddress();
+                Assert.Contains("<EarliestTimeReady>0800</EarliestTimeReady>", server.LastBody);
+                Assert.Equal("PU42", engine.Config("PickupRequestConfirmationNumber"));
+
+                engine.Reset();
+
+                Assert.Equal("", engine.Config("PickupRequestConfirmationNumber"));
+                Assert.Equal("", engine.Config("PickupEarliestTime"));
+                account.SetValue("A1B2C3");
+                account.SetCookiePath(server.Url + "FreightShip");
+                engine.GetShipToAddress();
+                Assert.DoesNotContain("PickupRequest>", server.LastBody);
+            }
+        }
     }
 }

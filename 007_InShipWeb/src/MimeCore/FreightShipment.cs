@@ -77,6 +77,10 @@ namespace MimeCore
 			this.deliveryInstructions.SetText(""); // DeliveryInstructions
 			this.pickupInstructions.SetText(""); // PickupInstructions
 			this.specialInstructions.SetText(""); // SpecialInstructions
+			this.pickupConfirmationNumber.SetText(""); // PickupRequestConfirmationNumber
+			this.pickupEarliestTime.SetText(""); // PickupEarliestTime
+			this.pickupLatestTime.SetText(""); // PickupLatestTime
+			this.requester.ClearAll(); // PickupRequester
 			
 			barCodeReference = false;
 			
