@@ -105,6 +105,32 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void GlobalExpressGuaranteedThroughUsps_IsRefusedNotGivenTheLastPostage()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<?xml version=\"1.0\"?><PriorityMailIntlResponse><Postage>45.75</Postage></PriorityMailIntlResponse>";
+                var engine = new PostageLabelRequest(null, new object());
+                var account = new ShipAddress();
+                account.SetStateProvinceCode(server.Url);
+                engine.SetSettings(account);
+                engine.SetInternationalServiceType(84);
+                engine.FromName = new ContactDetail { FirstName = "Ann", LastName = "Lee" }.Unwrap();
+                engine.Recipient = new ContactDetail { FirstName = "Marc", LastName = "Roy" }.Unwrap();
+                engine.Errors.Clear();
+                engine.Errors.Add(new ExportRecord());
+                engine.RequestPostage();
+                var package = new ExportRecord();
+                engine.Errors.Clear();
+                engine.Errors.Add(package);
+                engine.SetInternationalServiceType(78);
+
+                Assert.Equal(528, Assert.Throws<EngineException>(() => engine.RequestPostage()).GetCode());
+                Assert.Equal("", package.Comment());
+            }
+        }
+
+        [Fact]
         public void Dazzle_LabelFileIsWellFormedXml()
         {
             string file = Path.Combine(Path.GetTempPath(), "dazzle-" + Guid.NewGuid().ToString("N") + ".xml");

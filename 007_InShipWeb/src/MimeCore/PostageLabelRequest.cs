@@ -631,6 +631,9 @@ namespace MimeCore {
                 this.RequestPriorityLabel();
                 break;
             }
+            default: {
+                throw new EngineException(528, "USPS international service type is invalid.");
+            }
             }
             record = (ExportRecord) Errors.Z(0);
             record.FZ(this.GetXmlText("", "/Postage"));
