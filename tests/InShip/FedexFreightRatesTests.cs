@@ -63,5 +63,22 @@ namespace Tests.InShip
                 Assert.Contains("<AccountNumber>630081440</AccountNumber>", server.LastBody);
             }
         }
+
+        [Fact]
+        public void ShipmentInfoClonedAndChangedLeavesTheOriginal()   // Fedexfreightrates.ShipmentInfo
+        {
+            var info = new FreightShipmentDetail { AccountNumber = "510087020", BillingPersonName = "Ann", BillingCity = "Memphis" };
+            var copy = (FreightShipmentDetail)info.Clone();
+            copy.AccountNumber = "510087021";
+            copy.BillingPersonName = "Marc";
+            copy.BillingCity = "Chicago";
+
+            Assert.Equal("510087020", info.AccountNumber);
+            Assert.Equal("Ann", info.BillingPersonName);
+            Assert.Equal("Memphis", info.BillingCity);
+            Assert.Equal("510087021", copy.AccountNumber);
+            Assert.Equal("Marc", copy.BillingPersonName);
+            Assert.Equal("Chicago", copy.BillingCity);
+        }
     }
 }

@@ -353,7 +353,23 @@ namespace MimeCore
   }
   public System.Object Clone()
   {
-    return MemberwiseClone();
+    TrackingRecord copy = (TrackingRecord)MemberwiseClone();
+    copy.name = new TextBuffer(name.q());
+    copy.referenceText = new TextBuffer(referenceText.q());
+    copy.contact = new TextBuffer(contact.q());
+    copy.phone = new TextBuffer(phone.q());
+    copy.street = new TextBuffer(street.q());
+    copy.city = new TextBuffer(city.q());
+    copy.state = new TextBuffer(state.q());
+    copy.postalCode = new TextBuffer(postalCode.q());
+    copy.country = new TextBuffer(country.q());
+    copy.email = new TextBuffer(email.q());
+    copy.note = new TextBuffer(note.q());
+    copy.primaryAddress = (AddressData)primaryAddress.Clone();
+    copy.secondaryAddress = (AddressData)secondaryAddress.Clone();
+    copy.primaryContact = (Address2)primaryContact.Clone();
+    copy.secondaryContact = (Address2)secondaryContact.Clone();
+    return copy;
   }
     }
 }
