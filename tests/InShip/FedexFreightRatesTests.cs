@@ -65,6 +65,31 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void FreightRate_BillingStreetLinesSentInOrderWithTheAlternateBillingStreet()
+        {
+            using (var server = new CarrierServer())
+            {
+                server.ReplyBody = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>" +
+                    "<v10:RateReply xmlns:v10=\"http://fedex.com/ws/rate/v10\"><v10:HighestSeverity>SUCCESS</v10:HighestSeverity>" +
+                    "<v10:RateReplyDetails><v10:ServiceType>FEDEX_FREIGHT_PRIORITY</v10:ServiceType></v10:RateReplyDetails>" +
+                    "</v10:RateReply></soapenv:Body></soapenv:Envelope>";
+                var engine = new RateRequestHandler(null, new object());
+                engine.SetClientAccount(CarrierServer.FedexAccount(server.Url + "web-services"));
+                engine.packages.Add(new ExportRecord());
+                engine.ShipmentMode = 30;
+                var info = new FreightShipmentDetail { AccountNumber = "510087020", BillingAddress1 = "1 Main St", BillingAddress2 = "Suite 5",
+                    AlternateBillingAccountNumber = "510087021", AlternateBillingStreetAddress = "9 Side Rd" };
+                engine.SetAccountInfo(info.Unwrap());
+
+                engine.GetAlternateKey();
+
+                Assert.Equal("1 Main St", info.BillingAddress1);
+                Assert.Contains("<StreetLines>1 Main St</StreetLines>\r\n<StreetLines>Suite 5</StreetLines>", server.LastBody);
+                Assert.Contains("<StreetLines>9 Side Rd</StreetLines>", server.LastBody);
+            }
+        }
+
+        [Fact]
         public void ShipmentInfoClonedAndChangedLeavesTheOriginal()   // Fedexfreightrates.ShipmentInfo
         {
             var info = new FreightShipmentDetail { AccountNumber = "510087020", BillingPersonName = "Ann", BillingCity = "Memphis" };

@@ -145,11 +145,11 @@ namespace MimeCore
   }
   public string GetPrimaryAddressLine1()
   {
-    return primaryAddress.Lw();
+    return primaryAddress.LZ();
   }
   public string GetPrimaryAddressCity()
   {
-    return primaryAddress.LZ();
+    return primaryAddress.Lw();
   }
   public string GetPrimaryAddressState()
   {
@@ -181,7 +181,7 @@ namespace MimeCore
   }
   public string GetSecondaryAddressLine1()
   {
-    return secondaryAddress.Lw();
+    return secondaryAddress.LZ();
   }
   public string GetSecondaryAddressCity()
   {
