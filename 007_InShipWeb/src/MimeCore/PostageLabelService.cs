@@ -954,8 +954,14 @@ sealed class PostageLabelService : LabelRequest
 		writer.Append("Prompt=\"NO\" AbortOnError=\"NO\" Test=\"");
 		writer.Append(((PostageApiClient)this).GetCertify()?"YES":"NO");
 		writer.Append("\" Start=\"PRINTING\" OutputFile=\"");
+		String fileName=Settings.GetServer();
+		if(index>0)
+		{
+			int dot=fileName.LastIndexOf(".xml");
+			fileName=(dot<0?fileName:fileName.Substring(0,dot))+".package"+(index+1)+".xml";
+		}
 		TextBuffer outputFile=new TextBuffer();
-		outputFile.SetText(Settings.GetServer());
+		outputFile.SetText(fileName);
 		outputFile.Slice(0,outputFile.IndexOf(".xml"));
 		outputFile.Append(".out.xml");
 		writer.Append(outputFile.GetText());
@@ -1074,7 +1080,7 @@ sealed class PostageLabelService : LabelRequest
 		writer.AddElement("ReturnAddress5","");
 		writer.AddElement("ReturnAddress6","");
 		writer.Append("</Package>\r\n</DAZzle>");
-		SaveFile(Settings.GetServer(),writer);
+		SaveFile(fileName,writer);
 	}
 
 	
