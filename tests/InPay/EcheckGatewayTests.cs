@@ -86,6 +86,21 @@ namespace Tests.InPay {
 			}
 		}
 	
+		[Fact]
+		public void A_sterling_debit_the_gateway_fails_without_an_error_page_throws() {
+			using (Tests.InShip.CarrierServer gateway = new Tests.InShip.CarrierServer()) {
+				gateway.ReplyStatus = 503;
+				PaymentGatewayClient client = new PaymentGatewayClient(null, new object());
+				client.SetGatewayCode(45);
+				((PaymentGatewayBase)client).FindNameOnCard(gateway.Url);
+				((PaymentGatewayBase)client).FindAuthCode("merchant");
+				client.SetAccountInfo(new BankAccount("011000015", "000123456789", 0, 0, "First Bank", "Jane Doe"));
+				client.GetResponseValue("ORDER-1");
+				client.FindTerminalId("25.00");
+				Assert.Throws<EngineException>(() => client.SubmitSale());
+			}
+		}
+
 		[Theory]
 		[InlineData(6, CardGatewayStandIn.Format.PayflowPro, "V5000")]
 		[InlineData(7, CardGatewayStandIn.Format.USAePay, "5000")]

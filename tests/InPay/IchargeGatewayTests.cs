@@ -201,6 +201,17 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_sterling_sale_the_gateway_fails_without_an_error_page_throws() {
+			using (CarrierServer gateway = new CarrierServer()) {
+				gateway.ReplyStatus = 503;
+				ErrorForwardingWriter engine = Engine(45, gateway.Url);
+				engine.FindHashSecret("ORDER-1");
+				engine.FindCurrencyCode("6.00");
+				Assert.Throws<EngineException>(() => engine.Sale());
+			}
+		}
+
+		[Fact]
 		public void A_gift_card_balance_inquiry_is_sent_by_sale() {
 			using (CarrierServer gateway = new CarrierServer()) {
 				gateway.ReplyBody = "<TransactionResult><Transaction_Approved>true</Transaction_Approved><TransarmorToken/><CurrentBalance>25.00</CurrentBalance></TransactionResult>";

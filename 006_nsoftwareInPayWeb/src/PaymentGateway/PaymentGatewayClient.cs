@@ -4443,6 +4443,10 @@ namespace PaymentGateway
                     responseData.Gl(DOMdoc.GetText()); // Error Message
                     responseData.hp("3"); // status code
                 }
+                else
+                {
+                    throw;
+                }
             }
 
             if (responseData.address.IsEqualTo("1"))

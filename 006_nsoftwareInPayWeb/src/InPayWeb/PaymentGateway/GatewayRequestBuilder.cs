@@ -171,6 +171,8 @@ namespace PaymentGateway {
 					html.SelectPath("/HTML/BODY/P");
 					gatewayResponse.Gl(html.GetText());
 					gatewayResponse.hp("3");
+				} else {
+					throw;
 				}
 			}
 			condition = !gatewayResponse.address.IsEqualTo("1");
