@@ -141,6 +141,19 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_data_connection_showing_another_certificate_than_the_accepted_one_is_refused() {
+			using (FtpStandIn server = new FtpStandIn(FtpStandIn.TestCertificate(), FtpStandIn.OtherCertificate())) {
+				CashLetterWriter writer = NewWriter();
+				writer.SetOptions(Server(server).Unwrap());
+				writer.lj((int)Check21SSLStartModes.sslExplicit);
+				writer.MM(new Certificate(FtpStandIn.TestCertificate().RawData).Unwrap());
+				writer.SetPassiveMode(true);
+				Assert.Throws<EngineException>(() => writer.WriteFile());
+				Assert.False(server.Files.ContainsKey("/incoming/cash.x937"));
+			}
+		}
+
+		[Fact]
 		public void The_upload_goes_over_extended_passive_mode() {
 			CashLetterWriter reference = NewWriter();
 			reference.BuildFile();

@@ -11,17 +11,19 @@ using System.Threading;
 namespace Tests.InPay {
 	// Test helper: a small FTP server on 127.0.0.1 (a free port) for Check21's upload. One login (user/password),
 	// files kept in memory by path, active (PORT) and passive (PASV, EPSV) data connections, and AUTH TLS / PROT P when it is
-	// given a certificate. It records the commands it got.
+	// given a certificate (on the data connections the second one, when it is given two). It records the commands it got.
 	public sealed class FtpStandIn : IDisposable {
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		private readonly Thread thread;
 		private readonly X509Certificate2 certificate;
+		private readonly X509Certificate2 dataCertificate;
 		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		public readonly List<string> Commands = new List<string>();
 		public const string User = "check21", Password = "s3cret";
 
-		public FtpStandIn(X509Certificate2 certificate = null) {
+		public FtpStandIn(X509Certificate2 certificate = null, X509Certificate2 dataCertificate = null) {
 			this.certificate = certificate;
+			this.dataCertificate = dataCertificate ?? certificate;
 			listener.Start();
 			thread = new Thread(Serve) { IsBackground = true };
 			thread.Start();
@@ -62,6 +64,38 @@ namespace Tests.InPay {
 			+ "2weO3uh1RafptUjzMGoZyYMLBAjxAoo3RD6WLgICCAA="), "standin");
 		}
 
+		// another self-signed certificate for CN=127.0.0.1 (made the same way), PKCS#12, password "standin"
+		public static X509Certificate2 OtherCertificate() {
+			return new X509Certificate2(Convert.FromBase64String(
+			"MIIJSQIBAzCCCQ8GCSqGSIb3DQEHAaCCCQAEggj8MIII+DCCA68GCSqGSIb3DQEHBqCCA6AwggOcAgEAMIIDlQYJKoZIhvcNAQcBMBwGCiqGSIb3DQEMAQMw"
+			+ "DgQI4OWibao+M3cCAggAgIIDaMAbIKvTxoUXcp18SO8vaqLCePWICi/ImbOa8fFVHs7DsvX80pvvlIQ8j+RnLKUZtUlp8zW/4y9Xl4dOzfSiYyuoeoAX4m+C"
+			+ "7M9yOPJiaRxkAiMebrJyomVrDdpHqEKkpqs8poDolB6djCvTWgTa886GzZgqBQ24XjDGxtJ/rd5//cE07sRg6izxrELeObYsOnyx+uhmDLiacZ7ksOzB46U+"
+			+ "PoiD+xij0eAvkH2BYKZ0T+O+aqMKoaMnXRPe/M8LC1td/XiHd0xU7c2A9DqbOs2Wiv2VmbdwIywH21jx21jF0O8vSoy4ZoNtNlRdt9qipzeRZ90txjVk/grq"
+			+ "wr4CnhIsNvjNkA8Oa9/qf0h+RbOWOEdPeYU9sqxOJbBii3VDMHHXSfhJJi6EpCYLWHcJXPO48gMLLrnn7Ctu9MsPSNJN/C5aGEs2RNI/3i3rqqdbDsrU3iGP"
+			+ "12aMfBOKUPrmRPpqtjM8YJFkuQmMkQVWe4bfncpPPcsetvFAeKBb7dc47TW7rDjh7DH+pjPk5ZR1In/LOnLVVo57Fl9T5rP6ALFnQOn9NNq2PpLFOtxth4NF"
+			+ "vhTApbjUwNfx8Z+ANw2WAWAXR+4UZy+Laz7BOpKdajc1ZBmgEKMRcq+x9+VMEP1RLed9luY128o1+ngT412j0FAkp7oxT8t2UC4Zws9YLDHJhqsIxDJW3DNX"
+			+ "vZ0Tk8e4gIt9o4PaQU3V1BSpR0NtV/TJJWDUQin7vAUhOxESetuDaCOlSbIE1VdyrJ+U89p5dWFhW3+RpS0qOPEBWcEjn+Po/VbKK2RUCNoNPIj3dvJJa9EI"
+			+ "sJa8mGP9vOBHcK2q0gdHDQnV+Y8IYu5G9HA9LmTadHkS1JOMPM40r2gbhNT+fuyKHJmjYszYRrVD020VY4lgz9QJMn5uqB2VHFW4A6jhErmCLLzRRC87e5LL"
+			+ "/Xy+5B6s5MqYV1zxqeGN8u871jyeHDAO58femgcwFhlREcYg8Nb0yv8jTbNU+kF2YmetjD7bUL7nIIsdsLDfLmu5hTmGzdnJDRYBPVs2IWWLjPeuTVp/IR4Z"
+			+ "7/GVQGVm96hatk7FC5UvT97DqyLFF76Zp+qWNJaC8yWplWUsBExREKM5oArkzLQKaC79RlaeAAa6LZHx/KowAArqFzvXkgK2hffJppJhw6vZMIIFQQYJKoZI"
+			+ "hvcNAQcBoIIFMgSCBS4wggUqMIIFJgYLKoZIhvcNAQwKAQKgggTuMIIE6jAcBgoqhkiG9w0BDAEDMA4ECC7YizFFeokCAgIIAASCBMjBfsLBgGoJZm8BZiwA"
+			+ "eWxp/tIFxZSCMdYo8rD37cy9NTxZCPAwLhV9SoNrnXRpqMVZLtxKJCyXpZ1Are+LZZ9B8tJ6m7gQGJNZ3Wbe6ZfwfIe4e63t/5xtGljpIEVY061zrLgB0mf1"
+			+ "0yFwFw5XqLyTVgFdxEA7Ukty4TjI1xLLU9UjNzc6jij+lBZqEngU0KwOvIM+igyipej2/4cz+2h7Os1dKMWs1jior33p7FA7zuLVN6fAHQcBZrmXbuPxEpB8"
+			+ "TLo9R4cUyyu6YdTUgk58We9xOVmAzUU6ELv1p/KUa/SpRY04TYPiI0jmpleRCmplyd0sI8zYz6VLJw9w0/6K+dqtYEBnCwUClLq+ADQvjG05ksb/KvbiT9Ry"
+			+ "4pwA1ikXzSmC4Hm0sdvfqmPByezKzxuj1iJEQGsCgPhpJ2ixPhTZe/cXh2DOd24NVKisOPZO8nKJQDD2NmQ6wLeO0nvlQKJRgg7c+GkMggPRvlRFCFhnPITt"
+			+ "6PdaGn8DL78tsRbk+bFiKDqUiysljT7nBvWOEUVkb6+2hw5mFZedcVrL2aACGB2cDL3hf1hLbmDsbnDIlAUXRaudeBivkTsPLgFZOFe75hpZPI2z3URfLIv1"
+			+ "rzpNU0NmFk7ngEXeKSt7RspgG2o9HRaJblFgkzzQevtLixRkEKAa1uZ/NuSZYerh/N+rNAHIMQ+HkoFkAyxiFWh7jO3cVarfexTxtXwcTJW9BhUX2t/TOUBv"
+			+ "vZ9QlJhDpwd4mdzOx2DKvE7L0i2UJDbaulhFmTWpHfDF6PYsNAhuzS0ZjhqC2zPT/+tO2UBfQ6cn4UrFzauJrKDu4lsTTaUg+Es7gEnDseNffv1dgizajzs3"
+			+ "AfQFWO1UgdLv1UT+Jk87HMggH0zcHQdyvEv/Z2phG7hAclkfqeJ4EZCC04SfLj3DDBwaf0J6vwjsXPTHr3FaT4oBlb9MB9kC6VgwPhEK88viSyndf4IDyxTS"
+			+ "QU0LQEWbtDv9Ptw4eNBjI9j9LZP/t2SVNLLF4Rq3exquvuCj0d/RAbX2j9dKQ9hQCQBdxsLYin1Mq93moVgDWN1bDQnyo+/XJ4zmRcfD5/QfjX2vNAUwEZjq"
+			+ "RTZz18vVFa9sxe6/SByRoCbFLelV1rHYAEeMwS0ZrLwHCzWFy98eiRkBwptu25PZ+hzpBqd6V3e412basY0P9bKjavi5dSFz6xdFQVl8TgX/2v7op0RgKd/2"
+			+ "KJzbQcpyVh2bkRzajTrshjDpC5OqhZPAOx3K2LPtLneQt1PIfU0T3jeUb2Rh/mu0Y7HNh+5qg4uWPFhIJAr+GilJCkhX/Wcp6DdzrFmsnDfX1/GeZ+nZUKjg"
+			+ "NLBgBBj/1ubBP7aa9zJSRzrM6XatfDsPH7gYECGidIVNMPnTLnSnZ6jN1w5SVZcuvJxJWLxtvtIbGqyAg3athvfyFC70OB8IIO+v7ZjZYCaPxF4JEiSYkGFJ"
+			+ "UwbF48W+rpfyLYB5u+Hit/lZOwke6Yi1BJVnNvpCIPmF3JQX3KHxXz97NwIhX7Opoagu4Gg7G36E90qrNpmUoNxA9F5umS0aGhLKl/Au/cnYuNWRKwP2D1K6"
+			+ "JhFu/EgV2G1mmBSsnrdRKG/qfj57Jrf+XWFj83NwrCFu1nuQmwBt2a8xJTAjBgkqhkiG9w0BCRUxFgQU1LZhytfg5PMCgTCxrxe2gfNJ6QYwMTAhMAkGBSsO"
+			+ "AwIaBQAEFO8WhzZEeVmMcAJaOEZYobBCyEdEBAjIFHQy23JuHwICCAA="), "standin");
+		}
+
 		private void Serve() {
 			try {
 				for (;;) {
@@ -90,7 +124,7 @@ namespace Tests.InPay {
 				else { data = new TcpClient(); data.Connect(active); }
 				if (!protect) return data.GetStream();
 				SslStream ssl = new SslStream(data.GetStream());
-				ssl.AuthenticateAsServer(certificate, false, System.Security.Authentication.SslProtocols.Tls12 | System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls, false);
+				ssl.AuthenticateAsServer(dataCertificate, false, System.Security.Authentication.SslProtocols.Tls12 | System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls, false);
 				return ssl;
 			};
 			for (;;) {

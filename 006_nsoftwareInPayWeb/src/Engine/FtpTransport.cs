@@ -539,8 +539,9 @@ namespace PaymentGateway {
 		/// connections too); the connected event runs again once it is up.</summary>
 		public void Ml(int unused) {
 			SslStream ssl = new SslStream(stream, false, (sender, certificate, chain, errors) => {
+				bool accept = errors == SslPolicyErrors.None || (sslServerCert != null && sslServerCert.Accepts(certificate)) || (sslCert != null && sslCert.Subject == "*");
 				if (certificate != null) sslServerCert = new CertificateData(certificate);
-				return errors == SslPolicyErrors.None || (sslServerCert != null && sslServerCert.Accepts(certificate)) || (sslCert != null && sslCert.Subject == "*");
+				return accept;
 			});
 			System.Security.Cryptography.X509Certificates.X509CertificateCollection certificates = new System.Security.Cryptography.X509Certificates.X509CertificateCollection();
 			if (sslCert != null && sslCert.Encoded.Length > 0) certificates.Add(new System.Security.Cryptography.X509Certificates.X509Certificate(sslCert.Encoded));
