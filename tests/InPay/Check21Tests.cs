@@ -154,6 +154,21 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_data_connection_that_is_not_answered_fails_after_the_timeout() {
+			using (FtpStandIn server = new FtpStandIn { PassiveUnanswered = true }) {
+				CashLetterWriter writer = NewWriter();
+				FTPConnection options = Server(server);
+				options.Timeout = 1;
+				writer.SetOptions(options.Unwrap());
+				writer.lj((int)Check21SSLStartModes.sslNone);
+				writer.SetPassiveMode(true);
+				System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+				Assert.Throws<EngineException>(() => writer.WriteFile());
+				Assert.True(watch.Elapsed.TotalSeconds < 30, watch.Elapsed.ToString());
+			}
+		}
+
+		[Fact]
 		public void The_upload_goes_over_extended_passive_mode() {
 			CashLetterWriter reference = NewWriter();
 			reference.BuildFile();

@@ -12,6 +12,8 @@ namespace Tests.InPay {
 	// Test helper: a small FTP server on 127.0.0.1 (a free port) for Check21's upload. One login (user/password),
 	// files kept in memory by path, active (PORT) and passive (PASV, EPSV) data connections, and AUTH TLS / PROT P when it is
 	// given a certificate (on the data connections the second one, when it is given two). It records the commands it got.
+	// With PassiveUnanswered, the port PASV names has its one-place queue filled (by a connection never accepted), so a
+	// connection to it is never answered.
 	public sealed class FtpStandIn : IDisposable {
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		private readonly Thread thread;
@@ -20,6 +22,8 @@ namespace Tests.InPay {
 		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		public readonly List<string> Commands = new List<string>();
 		public const string User = "check21", Password = "s3cret";
+		public bool PassiveUnanswered;
+		private TcpClient queued;
 
 		public FtpStandIn(X509Certificate2 certificate = null, X509Certificate2 dataCertificate = null) {
 			this.certificate = certificate;
@@ -158,7 +162,8 @@ namespace Tests.InPay {
 					case "PWD": reply("257 \"" + dir + "\""); break;
 					case "PASV":
 						passive = new TcpListener(IPAddress.Loopback, 0);
-						passive.Start();
+						passive.Start(PassiveUnanswered ? 0 : int.MaxValue);
+						if (PassiveUnanswered) { queued = new TcpClient(); queued.Connect((IPEndPoint)passive.LocalEndpoint); }
 						int port = ((IPEndPoint)passive.LocalEndpoint).Port;
 						reply("227 Entering Passive Mode (127,0,0,1," + (port / 256) + "," + (port % 256) + ")");
 						break;
@@ -216,6 +221,7 @@ namespace Tests.InPay {
 
 		public void Dispose() {
 			listener.Stop();
+			if (queued != null) queued.Close();
 			thread.Join(2000);
 		}
 	}

@@ -623,7 +623,7 @@ namespace PaymentGateway
       {
         if (dataChannel != null)
         {
-          dataChannel.SetSendBufferSize(timeout);
+          ((ITimeoutSettings)dataChannel).SetTimeout(timeout);
         }
         base.SetTimeout(timeout);
       }
