@@ -178,6 +178,16 @@ namespace Tests.Web
             Assert.Contains("/kit/DeleteRules", RuleForm(Open("/kit/Detail/" + kit), "Walnut " + tag));
         }
 
+        [Fact]
+        public void AssemblysKitComponentWhoseSelectionIsNotOnItsBomChangedToYesNo()
+        {
+            int assembly = NewItem("Stool " + tag, "Assemblies"), leg = NewItem("Leg " + tag);
+            int id = Saved(Submit(Open("/kit/EditKitComponent?id=0&nameId=" + assembly), "", "Name", "Legs", "Type", "2", "ItemRef", assembly.ToString()));
+            Saved(Submit(Open("/kit/EditKitSelection/0?nameId=" + id), "", "ItemRef", leg.ToString(), "QuantityPer", "4", "KitComponentRef", id.ToString(), "IsDefault", "true"));
+            Saved(Submit(Open("/kit/EditKitComponent/" + id + "?nameId=" + assembly), "", "Type", "3"));   // Yes/No
+            Assert.Contains("<option value=\"3\" selected=\"selected\"", Open("/kit/EditKitComponent/" + id + "?nameId=" + assembly));
+        }
+
         /// <summary>A new sales order of a new customer (customer/Edit, salesorder/AddFromCustomer); its details page.</summary>
         private string NewSalesOrder(out int so)
         {

@@ -250,7 +250,7 @@ namespace FenneNix
                 DB = AppSession.GetDBContext();
 
             DB.ExecNonQuery(string.Format("UPDATE KitSelection SET IsOptional = CASE WHEN IsDefault=1 THEN 0 ELSE 1 END WHERE KitComponentID={0}", component.Id));
-            if (isAssembly)
+            if (isAssembly && component.HasLinkedSelections)
             {
                 var bomCompId = component.Selections.Where(s => s.BOMComponentId != null).FirstOrDefault().BOMComponentId.Value;
                 var bomSercive = new BOMService(this.AppSession);
