@@ -75,6 +75,24 @@ namespace Tests.Services
         }
 
         [Fact]
+        public void LabelPrintJob_AsksForThePaperThatFitsTheLabelBest()
+        {
+            using (var web = new WebStandIn(HttpStandIn.FreePort(), Path.GetTempPath(), new[] { "Zebra ZP450" }))
+            {
+                web.Start();
+                SetAppSetting("PrintNodeApiUrl", web.Endpoint);
+                var helper = new PrintNodeHelper { api_key_production = "tenant-17-key" };
+                int printer = int.Parse(helper.GetPrintersList().Single().Key);
+                // an 8 x 10 in label: Letter leaves 0.5 x 1 in of it, A4 0.27 x 1.69 in; 4 x 6 in is too small
+                var label = new LabelEditModel { Container = new SavedLabelSize { PageWidth = 8, PageHeight = 10, UnitOfMeasurement = UnitOfMeasurementEnum.Inch } };
+                dynamic record = new System.Dynamic.ExpandoObject();
+                record.DocNo = 1001;
+                helper.PrintJobs(printer, "Address", new System.Collections.Generic.KeyValuePair<string, object>("ShipDoc", record), label, "JVBERi0xLjQK");
+                Assert.Equal("Letter", (string)web.PrintJobs.Single()["options"]["paper"]);
+            }
+        }
+
+        [Fact]
         public void RateEstimate_ForUpsFedExAndUsps_StopsAtTheCarrierComponentsLicenceCheck()
         {
             // no runtime licence key is set (NsoftRTL) and none may be made: each carrier's rate component refuses before any request

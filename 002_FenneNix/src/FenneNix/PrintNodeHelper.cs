@@ -388,18 +388,13 @@ namespace FenneNix
                     hF = p.Dimension[1] - h;
                     //to save changes
                     bool changed = false;
-                    // if its less than the other difference, save it
-                    if (wF <= diffW)
+                    // if both together are less than the other paper's differences, save them
+                    if (wF + hF <= diffW + diffH)
                     {
                         
                         diffW = wF;
-                        changed = true; 
-                    }
-                    // if its less than the other difference, save it
-                    if (hF <= diffH)
-                    {
                         diffH = hF;
-                        changed = true;
+                        changed = true; 
                     }
 
                     if (changed)
