@@ -170,7 +170,7 @@ namespace FenneNix
                             " WHERE  [RFQSOID] = {0} AND [RFQSOTranID] = {1} AND [RFQSOItemID] = {2} AND [RFQSOItemDispOrder] = {3} " +
                             " AND [RFQVendorID] <> {4}"
                             ,
-                             soid, (int)soTranType, i.ItemRef.Id, i.LineNo, vendorId);
+                             soid, (int)soTranType, i.ItemRef.Id, i.RFQSOItemDispOrder, vendorId);
                             DB.ExecNonQuery(sqlString);
                            
                         }
