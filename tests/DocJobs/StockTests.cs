@@ -159,6 +159,24 @@ namespace Tests.DocJobs
         }
 
         [Fact]
+        public void ShipDocLineDeletedLeavesTheNextLineItsFills()
+        {
+            var session = Session(fx);
+            int belt = NewPart(fx, session, "Belt-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            int gear = NewPart(fx, session, "Gear-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, belt, 2, 2m, DateTime.Today.AddDays(-1));
+            Receive(fx, session, gear, 3, 2m, DateTime.Today.AddDays(-1));
+            var order = Order(fx, session, belt, 2, 9m);
+            order.SaveRegularSalesOrderLineItem(order.AddRegularSalesOrderLineItem(gear, 3, 9m));
+
+            var sd = ShipFromOrder(session, new SalesOrderService(session).LoadAll(order.DocNo));
+            Assert.True(sd.DeleteLine(sd.GetShipDocLineItems().Single(l => l.ItemRef.Id == belt).Id));
+            var line = new ShipDocService(session).LoadAll(sd.DocNo, true).GetShipDocLineItems().Single();
+            Assert.Equal(1, line.LineNo);
+            Assert.Equal(3m, line.Bins.Sum(b => b.Quantity));   // the gear line, now line 1, keeps its fills
+        }
+
+        [Fact]
         public void ShipDocCreatedFromTheSalesOrderTakesItsCustomFieldValue()
         {
             var session = Session(fx);

@@ -631,7 +631,7 @@ namespace FenneNix
             return result;
         }
 
-        /// <summary>Removes a line with its fills, renumbers the lines after it and takes its fills out of the ledger.</summary>
+        /// <summary>Removes a line with its fills, renumbers the lines after it (and their fills) and takes its fills out of the ledger.</summary>
         public bool DeleteLine(int lineId)
         {
             if (IsReadOnly)
@@ -653,6 +653,8 @@ namespace FenneNix
                 LineItems.Remove(line);
                 foreach (var other in LineItems.Where(l => l.LineNo > line.LineNo))
                 {
+                    db.ExecNonQuery(string.Format("UPDATE tblItemLotNumbers SET ILNoRefNo3 = {0} WHERE ILNoTxnTypeID = {1} AND ILNoSourceID = {2} AND ILNoItemID = {3} AND ILNoRefNo3 = {4}", other.LineNo - 1, (int)TranType, DocNo, other.ItemRef.Id, other.LineNo));
+                    db.ExecNonQuery(string.Format("UPDATE tblItemLot SET ItemLotRefNo3 = {0} WHERE ItemLotTxnTypeID = {1} AND ItemLotSourceID = {2} AND ItemLotItemID = {3} AND ItemLotRefNo3 = {4}", other.LineNo - 1, (int)TranType, DocNo, other.ItemRef.Id, other.LineNo));
                     other.LineNo = Convert.ToInt16(other.LineNo - 1);
                     db.ExecNonQuery(string.Format("UPDATE tblShipDocItem SET SDIDisplayOrder = {0} WHERE SDICntr = {1}", other.LineNo, other.Id));
                 }
