@@ -46,6 +46,31 @@ namespace Tests.Standins
         }
 
         [Fact]
+        public void OrdersReportSortedByCustomerNotShown_Runs()
+        {
+            using (var db = fx.Connect())
+            {
+                int customer = System.Convert.ToInt32(db.ExecScalar("INSERT INTO Customer (FullName, Name) VALUES ('Acme', 'Acme') SELECT IDENT_CURRENT('Customer')"));
+                int so = System.Convert.ToInt32(db.ExecScalar("INSERT INTO tblSalesOrder (SOTranTypeID, SOOrderDate, SOCustomerID) VALUES (7, GETDATE(), " + customer + ") SELECT IDENT_CURRENT('tblSalesOrder')"));
+                try { new CompanyPrefService(fx.Session()).GetPrefValue("QtyDecimal", typeof(int), 2); } catch (System.NullReferenceException) { }
+                var session = fx.Session();
+                var grouping = new ReportGroupingService(session).BuildDataSources(1);
+                var orders = grouping.DataSources.First(d => d.SourceId == 1);
+
+                var report = new NCReport(session, grouping);
+                report.DataSources.Add(new ReportDataSourceRef { SourceKey = orders.Key });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID" });
+                report.Filters.Fields.Add(new FilterField { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID", FilterValueArray = so.ToString() });
+                report.Sorts.Fields.Add(new SortField { ReportDataSourceKey = orders.Key + "?", PropertyName = "CustomerRef" });
+
+                var found = new List<string>();
+                using (var reader = report.RunReport(db))
+                    while (reader.Read()) found.Add(reader.GetValue(0).ToString());
+                Assert.Equal(new[] { so.ToString() }, found.ToArray());
+            }
+        }
+
+        [Fact]
         public void GroupingWhoseSourceNamesNoTypes_IsListedWithTheOthers()
         {
             int grouping;

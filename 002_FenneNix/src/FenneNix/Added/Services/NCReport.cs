@@ -127,6 +127,7 @@ namespace FenneNix
                 throw new UIException("The report has no columns");
 
             string where = BuildWhere(q);
+            var order = Sorts.Fields.Select(s => ColumnExpression(q, s.ReportDataSourceKey, s.PropertyName, null) + (s.Direction == SortDirEnum.Desc ? " DESC" : " ASC")).ToList();
             string sql = "SELECT " + string.Join(", ", select) + " FROM " + q.From + " " + string.Join(" ", q.Joins) + where;
             if (summarize && groupBy.Count > 0)
                 sql += " GROUP BY " + string.Join(", ", groupBy);
@@ -134,7 +135,6 @@ namespace FenneNix
             if (RenderType == ReportRenderTypeEnum.Pivot)
                 return PivotSql(q, sql, where);
 
-            var order = Sorts.Fields.Select(s => ColumnExpression(q, s.ReportDataSourceKey, s.PropertyName, null) + (s.Direction == SortDirEnum.Desc ? " DESC" : " ASC")).ToList();
             if (order.Count > 0 && !summarize)
                 sql += " ORDER BY " + string.Join(", ", order);
             return sql;
