@@ -26,6 +26,14 @@ namespace Tests.DataLayer
             public string LocLocation { get; set; }
         }
 
+        public class MappedLocationRow
+        {
+            [NCColumn(Name = "LocID")]
+            public int Id { get; set; }
+            [NCColumn(Name = "LocLocation")]
+            public string Name { get; set; }
+        }
+
         [Fact]
         public void LiteralsWrittenByDBFuncComeBackThroughTheTypedReaders()
         {
@@ -78,6 +86,19 @@ namespace Tests.DataLayer
                     Assert.Equal(name, r.Name);
                     Assert.Null(dr.DBEntityRefValue("Other", "LocLocation", "", ""));
                 }
+            }
+        }
+
+        [Fact]
+        public void ListBySqlFillsAPropertyFromTheColumnItsNCColumnNames()
+        {
+            using (var db = fx.Connect())
+            {
+                string name = "Bay " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                int id = Convert.ToInt32(db.ExecScalar("INSERT INTO tblLocations (LocLocation) VALUES (" + DBFunc.FixString(name) + ") SELECT IDENT_CURRENT('tblLocations')"));
+                var row = DBFunc.ListBySql<MappedLocationRow>(db, "SELECT LocID, LocLocation FROM tblLocations WHERE LocID = " + id).Single();
+                Assert.Equal(id, row.Id);
+                Assert.Equal(name, row.Name);
             }
         }
 

@@ -221,12 +221,14 @@ namespace FenneNix
             return info;
         }
 
-        /// <summary>Sets every writable simple property of data from the column of its name.</summary>
+        /// <summary>Sets every writable simple property of data from its column (the one its NCColumn or join extension names, else the one of its name).</summary>
         public static T PopulateObjectFromDataReader<T>(T data, SqlDataReader dr)
         {
             foreach (PropertyInfo p in data.GetType().GetProperties(ReflectionHelper.GetFlags()))
             {
-                if (!p.CanWrite || p.GetIndexParameters().Length > 0 || !IsSimpleType(p.PropertyType) || !dr.HasColumn(p.Name))
+                object[] cols = p.GetCustomAttributes(typeof(NCColumn), true), exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true);
+                string column = exts.Length > 0 ? p.Name + "_" + ((NCJoinFieldExtension)exts[0]).FieldName : cols.Length > 0 && !string.IsNullOrEmpty(((NCColumn)cols[0]).Name) ? ((NCColumn)cols[0]).Name : p.Name;
+                if (!p.CanWrite || p.GetIndexParameters().Length > 0 || !IsSimpleType(p.PropertyType) || !dr.HasColumn(column))
                     continue;
                 p.SetValue(data, GetPropertyValueFromDataReader(data, p, dr), null);
             }
