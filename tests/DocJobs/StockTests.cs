@@ -140,6 +140,24 @@ namespace Tests.DocJobs
         }
 
         [Fact]
+        public void ShipDocFillDeletedLeavesTheLedgerOnUpdateStatus()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Cable-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 4, 2m, DateTime.Today.AddDays(-1));
+            var sd = ShipFromOrder(session, Order(fx, session, item, 4, 9m));
+            new InventoryLedgerService(session).RecordAll(sd);
+
+            var line = sd.GetShipDocLineItems().Single();
+            DBConn db = session.GetDBContext();
+            try { line.DeleteFillBin(session, sd, line.Bins.Single().Id, db); }   // as a location change drops a fill, the ledger left to UpdateStatus
+            finally { DBFunc.HandleCloseConnection(db); }
+            new InventoryLedgerService(session).UpdateStatus(sd);
+
+            Assert.Empty(new InventoryLedgerService(session).GetStack(item, "", null, null, RecordTypeEnum.Receiver, loadUses: true).Single().Uses);
+        }
+
+        [Fact]
         public void ReceiversPostTheirCostsToTheFifoStack()
         {
             var session = Session(fx);

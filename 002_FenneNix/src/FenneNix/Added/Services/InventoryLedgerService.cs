@@ -102,7 +102,7 @@ namespace FenneNix
         }
 
         /// <summary>Brings the ledger rows of a document (or of one of its lines or steps) in line with its fills
-        /// as they are now: rows of fills that are gone are removed, the others posted again.</summary>
+        /// as they are now: rows of fills that are gone (any document's) are removed, the others posted again.</summary>
         public void UpdateStatus(IDoc doc, object lineOrStep = null, bool recost = true)
         {
             var db = OwnDb();
@@ -113,6 +113,8 @@ namespace FenneNix
                 int? lineRef = LineReference(lineOrStep);
                 if (lineRef.HasValue)
                     where += string.Format(" AND (COALESCE(L.ItemLotRefNo1, N.ILNoRefNo1) = {0} OR COALESCE(L.ItemLotRefNo3, N.ILNoRefNo3) = {0})", lineRef.Value);
+                // a row whose fill is gone no longer names its document: every such row is taken, as sp_RecalcValuationWithParam_ELVODEX takes them
+                where = " (" + where + ") OR (V.RecordType IN (1120, 1130) AND L.ItemLotID IS NULL AND N.ILNoID IS NULL)";
                 foreach (var row in LoadRows(db, where))
                 {
                     var movement = LoadFillMovement(db, row.RecordType, row.TableId);
