@@ -170,5 +170,16 @@ namespace Tests.Web
             string kept = (string)reopened["Sections"].First(s => (int)s["Type"] == (int)FenneNix.FormSectionEnum.Footer)["CustomMessageFooter"];
             Assert.Equal("HB thanks", (string)JObject.Parse(Post(Attr(designer, "data-decode"), "message", kept))["decodedString"]);
         }
+
+        [Fact]
+        public void LogoPlacedRightIsPinnedRightAndCenteredIsCentered()
+        {
+            string designer = Designer(out JObject layout);
+            string css = (string)JToken.Parse(Post(Attr(designer, "data-css"), "formContainer", layout["FormContainer"].ToString()));
+            Func<FenneNix.PositionEnum, string> placed = p => (string)JToken.Parse(Post(Attr(designer, "data-logo"), "modelEdit", layout.ToString(), "propertyName", "Placement",
+                "css", css, "value", ((int)p).ToString()));
+            Assert.EndsWith(".editable_logo{left: auto}.editable_logo{right: 0}", placed(FenneNix.PositionEnum.Right));
+            Assert.EndsWith(".editable_logo{right: 40%; left :40%}", placed(FenneNix.PositionEnum.Center));
+        }
     }
 }

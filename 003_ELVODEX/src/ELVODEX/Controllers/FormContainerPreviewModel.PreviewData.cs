@@ -186,7 +186,7 @@ namespace ELVODEX
                 switch (container.FormLogo.Placement)
                 {
                     case PositionEnum.Left:
-                    case PositionEnum.Center:
+                    case PositionEnum.Right:
                         if (container.FormLogo.Placement == PositionEnum.Left)
                         {
                             if (css.Contains("h1.formEdit_Title"))
@@ -212,7 +212,7 @@ namespace ELVODEX
                             }
                         }
                         break;
-                    case PositionEnum.Right:
+                    case PositionEnum.Center:
                         if (css.Contains(".editable_logo"))
                         {
                             css += ".editable_logo{right: 40%; left :40%}";
