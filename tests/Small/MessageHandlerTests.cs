@@ -60,6 +60,16 @@ namespace Tests.Small
         }
 
         [Fact]
+        public void Sqs_JobLongerThan20480Characters_IsReceivedWhole()
+        {
+            IMessageHandler handler = MessageHandlerFactory.GetMessageHandler(true);
+            Assert.True(handler.SendMessage("bigqueue", new { JobId = 9, Name = new string('x', 30000) }), "" + handler.ClientException);
+            MessageDto received = handler.ReceiveFirstMessage<object>("bigqueue");
+            Assert.NotNull(received);
+            Assert.Equal(30000, ((string)((JObject)received.Body)["Name"]).Length);
+        }
+
+        [Fact]
         public void Sqs_UnknownQueue_ReturnsNothingAndKeepsTheError()
         {
             IMessageHandler handler = MessageHandlerFactory.GetMessageHandler(true);

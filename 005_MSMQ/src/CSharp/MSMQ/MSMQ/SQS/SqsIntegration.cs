@@ -62,7 +62,7 @@ namespace MSMQ
             }
         };
 
-        private const int MaxMessageLength = 20480;
+        private const int MaxMessageLength = 262144;
         private readonly List<string> _allAttributtes = new List<string> { "All" };
 
         public SqSIntegration()
@@ -257,7 +257,7 @@ namespace MSMQ
         {
             if (messageBody.Length > MaxMessageLength)
             {
-                messageBody = messageBody.Substring(0, MaxMessageLength);
+                throw new ArgumentException(string.Format("The message body is longer than the {0} characters SQS takes.", MaxMessageLength));
             }
 
             return messageBody;
