@@ -70,6 +70,17 @@ namespace Tests.Small
         }
 
         [Fact]
+        public void Sqs_EachReceiveTakesOneJobAndLeavesTheNextForTheNextReceive()
+        {
+            IMessageHandler handler = MessageHandlerFactory.GetMessageHandler(true);
+            for (int jobId = 1; jobId <= 3; jobId++)
+                Assert.True(handler.SendMessage("threequeue", new Job { JobId = jobId }), "" + handler.ClientException);
+            Assert.Equal(1, Assert.IsType<Job>(handler.ReceiveFirstMessage<Job>("threequeue").Body).JobId);
+            Assert.Equal(2, (int)Assert.IsType<JObject>(handler.ReceiveMessage("threequeue", TimeSpan.FromSeconds(1)).Body)["JobId"]);
+            Assert.Equal(3, (int)Assert.IsType<JObject>(handler.ReceiveMessage("threequeue", TimeSpan.FromSeconds(1)).Body)["JobId"]);
+        }
+
+        [Fact]
         public void Sqs_UnknownQueue_ReturnsNothingAndKeepsTheError()
         {
             IMessageHandler handler = MessageHandlerFactory.GetMessageHandler(true);

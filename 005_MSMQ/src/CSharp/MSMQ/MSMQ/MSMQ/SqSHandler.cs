@@ -75,7 +75,7 @@ namespace MSMQ
                 using (var sqsClient = new SqSIntegration())
                 {
                     var queueUrl = sqsClient.GetQueueUrl(queueName);
-                    var messages = sqsClient.ReceiveMessage(queueUrl);
+                    var messages = sqsClient.ReceiveMessage(queueUrl, 10, 1);
                     if (messages.Any())
                     {
                         return new MessageDto { Id = messages[0].MessageId, Body = JsonConvert.DeserializeObject<T>(messages[0].Body), ReceiptHandle = messages[0].ReceiptHandle };
@@ -157,7 +157,7 @@ namespace MSMQ
             {
                 var queueUrl = sqsClient.GetQueueUrl(queueName);
                 var seconds = timeout.Seconds;
-                var vMessages = sqsClient.ReceiveMessage(queueUrl, seconds);                
+                var vMessages = sqsClient.ReceiveMessage(queueUrl, seconds, 1);                
                 return vMessages.Any() ? vMessages.Select(r => new MessageDto {Body = JsonConvert.DeserializeObject(r.Body), Id = r.MessageId, ReceiptHandle = r.ReceiptHandle}).First() : new MessageDto();
             }
 

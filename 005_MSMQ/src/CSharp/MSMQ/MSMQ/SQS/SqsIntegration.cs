@@ -177,13 +177,13 @@ namespace MSMQ
             return response;
         }
 
-        public List<Message> ReceiveMessage(string queueUrl, int timeoutSeconds = 10)
+        public List<Message> ReceiveMessage(string queueUrl, int timeoutSeconds = 10, int maxNumberOfMessages = 10)
         {
             var receiveMessageRequest = new ReceiveMessageRequest
             {
                 QueueUrl = queueUrl,
                 WaitTimeSeconds = timeoutSeconds,
-                MaxNumberOfMessages = 10
+                MaxNumberOfMessages = maxNumberOfMessages
             };
             var receiveMessageResponse = _client.ReceiveMessage(receiveMessageRequest);
 
