@@ -386,19 +386,14 @@ namespace FenneNix
                     decimal wF, hF;
                     wF = p.Dimension[0] - w;
                     hF = p.Dimension[1] - h;
-                    //to save changes
-                    bool changed = false;
                     // if both together are less than the other paper's differences, save them
                     if (wF + hF <= diffW + diffH)
                     {
                         
                         diffW = wF;
                         diffH = hF;
-                        changed = true; 
-                    }
-
-                    if (changed)
                         pFinal = p;
+                    }
                     
 
                 }

@@ -177,7 +177,7 @@ namespace FenneNix
         /// <summary>The column named like the property, converted to the property's type (enums, nullables); the property's current value when the column is absent or NULL.</summary>
         public static object GetPropertyValueFromDataReader<T>(T data, PropertyInfo p, SqlDataReader dr)
         {
-            object[] joins = p.GetCustomAttributes(typeof(NCJoinField), true), cols = p.GetCustomAttributes(typeof(NCColumn), true);
+            object[] joins = p.GetCustomAttributes(typeof(NCJoinField), true);
             var join = joins.Length > 0 ? (NCJoinField)joins[0] : null;
             if (join != null && p.PropertyType == typeof(EntityRef))
                 return DBEntityRefValue(dr, join.AsOrdinalPrimary, join.AsOrdinalName, join.AsOrdinalDesc, join.AsOrdinalExternalId) ?? (p.CanRead ? p.GetValue(data, null) : null);
@@ -187,9 +187,7 @@ namespace FenneNix
             object[] taxCols = p.GetCustomAttributes(typeof(NCSalesTaxInfoFields), true);
             if (taxCols.Length > 0 && p.PropertyType == typeof(SalesTaxInfo))
                 return new SalesTaxInfo { TaxableAmount = DBDecimalValue(dr, ((NCSalesTaxInfoFields)taxCols[0]).TaxableAmountField), TaxAmount = DBDecimalValue(dr, ((NCSalesTaxInfoFields)taxCols[0]).TaxAmountField) };
-            var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
-            var exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true); var ext = exts.Length > 0 ? (NCJoinFieldExtension)exts[0] : null;
-            object v = ColumnValue(dr, ext != null ? p.Name + "_" + ext.FieldName : col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name);
+            object v = ColumnValue(dr, ColumnName(p));
             if (v == null)
                 return p.CanRead ? p.GetValue(data, null) : null;
             Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
@@ -202,6 +200,14 @@ namespace FenneNix
             if (v is IConvertible && typeof(IConvertible).IsAssignableFrom(t))
                 return Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
             return p.CanRead ? p.GetValue(data, null) : null;
+        }
+
+        /// <summary>The column a simple property is read from: the one its join extension or NCColumn names, else the one of its name.</summary>
+        private static string ColumnName(PropertyInfo p)
+        {
+            object[] cols = p.GetCustomAttributes(typeof(NCColumn), true), exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true);
+            var col = cols.Length > 0 ? (NCColumn)cols[0] : null;
+            return exts.Length > 0 ? p.Name + "_" + ((NCJoinFieldExtension)exts[0]).FieldName : col != null && !string.IsNullOrEmpty(col.Name) ? col.Name : p.Name;
         }
 
         /// <summary>A linked document (or document line) from the columns its NCDocRef / NCDocLineItemRef names.</summary>
@@ -226,9 +232,7 @@ namespace FenneNix
         {
             foreach (PropertyInfo p in data.GetType().GetProperties(ReflectionHelper.GetFlags()))
             {
-                object[] cols = p.GetCustomAttributes(typeof(NCColumn), true), exts = p.GetCustomAttributes(typeof(NCJoinFieldExtension), true);
-                string column = exts.Length > 0 ? p.Name + "_" + ((NCJoinFieldExtension)exts[0]).FieldName : cols.Length > 0 && !string.IsNullOrEmpty(((NCColumn)cols[0]).Name) ? ((NCColumn)cols[0]).Name : p.Name;
-                if (!p.CanWrite || p.GetIndexParameters().Length > 0 || !IsSimpleType(p.PropertyType) || !dr.HasColumn(column))
+                if (!p.CanWrite || p.GetIndexParameters().Length > 0 || !IsSimpleType(p.PropertyType) || !dr.HasColumn(ColumnName(p)))
                     continue;
                 p.SetValue(data, GetPropertyValueFromDataReader(data, p, dr), null);
             }
