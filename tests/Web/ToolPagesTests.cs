@@ -161,7 +161,10 @@ namespace Tests.Web
             string moved = Submit(page, "/binMove/CreateMoveBin", "items[0].LocationRef.Id", location, "items[0].ItemRef.Id", itemId, "items[0].FromBinRef.Id", from,
                 "items[0].ToBinRef.Id", to, "items[0].LotOrSerialNo", "", "items[0].Quantity", "4", "items[0].Date", DateTime.Today.ToString("yyyy-MM-dd")).Body;
             Assert.Contains("\"AdjIDs\":[", moved);
-            Assert.Equal(new[] { "6.00", "4.00" }, new[] { InBin(from)[item], InBin(to)[item] });
+            string[] expected = { "6.00", "4.00" }, moves = null;
+            for (int i = 0; i < 40 && (moves == null || !moves.SequenceEqual(expected)); i++, System.Threading.Thread.Sleep(250))   // each fill's recalculation runs after the save
+                moves = new[] { InBin(from), InBin(to) }.Select(b => b.ContainsKey(item) ? b[item] : null).ToArray();
+            Assert.Equal(expected, moves);
         }
 
         [Fact]
