@@ -19,35 +19,35 @@ namespace FenneNix
     /// <summary>Document status values as stored in the status columns; the same numbers as StatusTypeEnum (tblRMAStatus.StatusTypeId).</summary>
     public enum DocStatusTypeEnum
     {
-        WaitingForApproval = StatusTypeEnum.Processing,
-        Open = StatusTypeEnum.Presented,
-        Shipped = StatusTypeEnum.Shipped,
-        Returned = StatusTypeEnum.Returned,
-        Closed = StatusTypeEnum.Closed
+        WaitingForApproval = (int)StatusTypeEnum.Processing,
+        Open = (int)StatusTypeEnum.Presented,
+        Shipped = (int)StatusTypeEnum.Shipped,
+        Returned = (int)StatusTypeEnum.Returned,
+        Closed = (int)StatusTypeEnum.Closed
     }
 
     /// <summary>Status steps of a record, on the StatusTypeEnum scale.</summary>
     public enum RecordStatusEnum
     {
-        Completed = StatusTypeEnum.Closed
+        Completed = (int)StatusTypeEnum.Closed
     }
 
     /// <summary>Status steps of a quote, on the StatusTypeEnum scale.</summary>
     public enum QuoteStatusTypeEnum
     {
-        Expired = StatusTypeEnum.Closed
+        Expired = (int)StatusTypeEnum.Closed
     }
 
     /// <summary>listTypeID values of the SalesRep table (the record type of the name): a rep linked to an employee or other
     /// name (EmployeeOrOtherNameService renames it with its person; a vendor's, Vendor.cs, is 130).</summary>
     public enum ListTypeEnum
     {
-        SalesRep = RecordTypeEnum.EmployeeOrOtherName
+        SalesRep = (int)RecordTypeEnum.EmployeeOrOtherName
     }
 
     /// <summary>App types of order sources as stored in AppTypeId (same numbers as AppTypeEnum).</summary>
     public enum EnumAppTypes
     {
-        QBShipping = AppTypeEnum.Shipping
+        QBShipping = (int)AppTypeEnum.Shipping
     }
 }
