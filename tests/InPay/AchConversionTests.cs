@@ -44,6 +44,25 @@ namespace Tests.InPay {
 			Assert.Equal("0008200051", back.GetFileEntryHash());
 		}
 
+		private static string Ach() {
+			AchFileConverter converter = new AchFileConverter(null, new object());
+			converter.SetInputData(Xml);
+			converter.ParseIntoWriter();
+			return converter.GetOutputEncoded();
+		}
+
+		[Fact]
+		public void An_ach_file_whose_destination_starts_with_a_space_converts_to_xml_and_back_unchanged() {
+			string ach = Ach();
+			AchFileConverter toXml = new AchFileConverter(null, new object());
+			toXml.SetInputData(ach);
+			toXml.ConvertStreams();
+			AchFileConverter back = new AchFileConverter(null, new object());
+			back.SetInputData(toXml.GetOutputEncoded());
+			back.ParseIntoWriter();
+			Assert.Equal(ach, back.GetOutputEncoded());
+		}
+
 		[Fact]
 		public void Control_totals_that_do_not_match_are_rejected_unless_checking_is_off() {
 			string wrong = Xml.Replace("TotalDebit=\"2550\" TotalCredit=\"10000\" CompanyId", "TotalDebit=\"2500\" TotalCredit=\"10000\" CompanyId");

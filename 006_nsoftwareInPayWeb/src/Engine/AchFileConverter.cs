@@ -133,7 +133,7 @@ namespace PaymentGateway {
 				if (type == '9' && raw.Trim('9').Length == 0) continue; // block filler
 				if (!Layouts.ContainsKey(type)) throw new EngineException(702, "Unknown ACH record type '" + type + "' in record " + recordCount + ".");
 				XmlElement element = xml.CreateElement(Elements[type]);
-				foreach (Field field in Layouts[type]) element.SetAttribute(field.Name, raw.Substring(field.Start - 1, field.Length).Trim());
+				foreach (Field field in Layouts[type]) element.SetAttribute(field.Name, raw.Substring(field.Start - 1, field.Length).TrimEnd());
 				switch (type) {
 					case '1':
 						if (file != null) throw new EngineException(703, "The ACH file has more than one file header.");
