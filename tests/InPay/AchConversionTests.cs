@@ -52,6 +52,18 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void Xml_written_to_an_output_stream_reads_back_as_xml() {
+			AchFileConverter converter = new AchFileConverter(null, new object());
+			System.IO.MemoryStream output = new System.IO.MemoryStream();
+			converter.SetInputData(Ach());
+			converter.SetOutputStream(output);
+			converter.ConvertStreams();
+			System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+			xml.Load(new System.IO.MemoryStream(output.ToArray()));
+			Assert.Equal("ACHFile", xml.DocumentElement.Name);
+		}
+
+		[Fact]
 		public void An_ach_file_whose_destination_starts_with_a_space_converts_to_xml_and_back_unchanged() {
 			string ach = Ach();
 			AchFileConverter toXml = new AchFileConverter(null, new object());

@@ -169,9 +169,9 @@ namespace PaymentGateway {
 			Require(file != null, "The input holds no ACH file header.");
 			entryHash %= 10000000000L;
 			blockCount = (recordCount + 9) / 10;
-			StringBuilder text = new StringBuilder();
-			using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false })) xml.Save(writer);
-			WriteOutput(text.ToString());
+			MemoryStream text = new MemoryStream();
+			using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false, Encoding = new UTF8Encoding(false) })) xml.Save(writer);
+			WriteOutput(Encoding.UTF8.GetString(text.ToArray()));
 			return 0;
 		}
 
