@@ -52,6 +52,16 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void Xml_written_from_an_ach_file_validates_against_the_schema() {
+			AchFileConverter converter = new AchFileConverter(null, new object());
+			converter.SetInputData(Ach());
+			converter.ConvertStreams();
+			System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings { ValidationType = System.Xml.ValidationType.Schema };
+			settings.Schemas.Add(null, System.Xml.XmlReader.Create(new System.IO.StringReader(converter.GetXmlSchema())));
+			using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(converter.GetOutputEncoded()), settings)) while (reader.Read()) { }
+		}
+
+		[Fact]
 		public void Xml_written_to_an_output_stream_reads_back_as_xml() {
 			AchFileConverter converter = new AchFileConverter(null, new object());
 			System.IO.MemoryStream output = new System.IO.MemoryStream();

@@ -137,7 +137,7 @@ namespace PaymentGateway {
 				switch (type) {
 					case '1':
 						if (file != null) throw new EngineException(703, "The ACH file has more than one file header.");
-						file = xml.CreateElement("ACHFile"); xml.AppendChild(file); file.AppendChild(element); break;
+						file = element; xml.AppendChild(xml.CreateElement("ACHFile")).AppendChild(file); break;
 					case '5':
 						Require(file != null && batch == null, "A batch header must follow the file header or a batch control.");
 						batch = element; file.AppendChild(batch); batchEntries = batchHash = batchDebit = batchCredit = 0; batchCount++; break;
