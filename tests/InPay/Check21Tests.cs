@@ -200,6 +200,16 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void Mode_z_data_whose_first_piece_is_one_byte_inflates_whole() {
+			byte[] listing = System.Text.Encoding.ASCII.GetBytes("-rw-r--r-- 1 ftp ftp 10 Dec 10 12:00 cash.x937\r\n");
+			byte[] compressed = new DeflateHelper().Compress(listing, 0, listing.Length);
+			DeflateHelper inflater = new DeflateHelper();
+			List<byte> received = new List<byte>(inflater.Decompress(compressed, 0, 1));
+			received.AddRange(inflater.Decompress(compressed, 1, compressed.Length - 1));
+			Assert.Equal(listing, received.ToArray());
+		}
+
+		[Fact]
 		public void A_file_already_on_the_server_is_kept_unless_overwriting_is_allowed() {
 			using (FtpStandIn server = new FtpStandIn()) {
 				server.Files["/incoming/cash.x937"] = new byte[] { 1, 2, 3 };

@@ -76,7 +76,7 @@ namespace PaymentGateway {
 		private int position;
 		private bool zlib;
 		private bool partial = true;
-		private bool headerSkipped;
+		private int headerSkipped; // bytes of the zlib header skipped so far
 
 		public Inflater(DataStream input) {
 			this.input = input;
@@ -109,8 +109,8 @@ namespace PaymentGateway {
 			bool added = false;
 			while ((read = input.Read(chunk, 0, chunk.Length)) > 0) {
 				int skip = 0;
-				while (zlib && !headerSkipped && compressed.Length + skip < 2 && skip < read) skip++;
-				if (compressed.Length == 0 && skip == 2) headerSkipped = true;
+				while (zlib && headerSkipped + skip < 2 && skip < read) skip++;
+				headerSkipped += skip;
 				compressed.Write(chunk, skip, read - skip);
 				added = true;
 			}
