@@ -69,6 +69,18 @@ namespace Tests.InPay {
 		}
 
 		[Fact]
+		public void A_user_id_setting_is_kept_and_not_sent_as_an_original_transaction_id() {
+			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
+				ErrorForwardingWriter engine = Engine(1, gateway.Url);
+				engine.Config("UserId=merchant7");
+				Assert.Equal("merchant7", engine.Config("UserId"));
+				engine.FindCurrencyCode("10.00");
+				engine.Sale();
+				Assert.Null(gateway.LastRequest["x_trans_id"]);
+			}
+		}
+
+		[Fact]
 		public void AuthorizeNet_sale_sends_the_apple_pay_data_it_was_given() {
 			using (AimGatewayStandIn gateway = new AimGatewayStandIn()) {
 				ErrorForwardingWriter engine = Engine(1, gateway.Url);

@@ -155,7 +155,7 @@ internal partial class GatewayRequestBuilder : GatewayConfigurator {
 																		if (!flag) {
 																			return this.GetUserId();
 																		}
-																		this.SetUserId(request.GetString());
+																		this.SetMyVirtualMerchantUserId(request.GetString());
 																		return "";
 																	}
 																	flag = !request.Is("ValidateCardNumber");
