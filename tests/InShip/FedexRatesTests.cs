@@ -21,6 +21,22 @@ namespace Tests.InShip
             }
         }
 
+        [Fact]
+        public void FedExAccountClonedAndChangedLeavesTheOriginal()   // Fedexrates.FedExAccount
+        {
+            var account = new FedExAccount { AccountNumber = "510087000", MeterNumber = "118000000", Server = "https://ws.fedex.com/web-services" };
+            var copy = (FedExAccount)account.Clone();
+            copy.AccountNumber = "510087001";
+            copy.MeterNumber = "118000001";
+            copy.Server = "https://wsbeta.fedex.com/web-services";
+
+            Assert.Equal("510087000", account.AccountNumber);
+            Assert.Equal("118000000", account.MeterNumber);
+            Assert.Equal("https://ws.fedex.com/web-services", account.Server);
+            Assert.Equal("510087001", copy.AccountNumber);
+            Assert.Equal("https://wsbeta.fedex.com/web-services", copy.Server);
+        }
+
         private static string Detail(string service, string baseCharge, string surcharges, string net)
         {
             return "<v10:RateReplyDetails><v10:ServiceType>" + service + "</v10:ServiceType><v10:PackagingType>YOUR_PACKAGING</v10:PackagingType>" +

@@ -125,7 +125,17 @@ namespace MimeCore
 
 		public object Clone()
 		{
-			return this.MemberwiseClone();
+			ShipmentRecord copy = (ShipmentRecord)this.MemberwiseClone();
+			copy.name = new TextBuffer(this.name.q());
+			copy.company = new TextBuffer(this.company.q());
+			copy.phone = new TextBuffer(this.phone.q());
+			copy.email = new TextBuffer(this.email.q());
+			copy.address1 = new TextBuffer(this.address1.q());
+			copy.address2 = new TextBuffer(this.address2.q());
+			copy.city = new TextBuffer(this.city.q());
+			copy.postalCode = new TextBuffer(this.postalCode.q());
+			copy.state = new TextBuffer(this.state.q());
+			return copy;
 		}
 	}
 }
