@@ -146,7 +146,7 @@ namespace MimeCore {
         string status = ReadLine();
         while (ReadLine().Length > 0) { }
         string[] parts = status.Split(' ');
-        if (parts.Length < 2 || !parts[1].StartsWith("2")) throw new EngineException(118, "Firewall error: " + status);
+        if (parts.Length < 2 || !parts[1].StartsWith("2")) { Close(); throw new EngineException(118, "Firewall error: " + status); }
       }
       finally { pr.Connecting = false; }
     }
