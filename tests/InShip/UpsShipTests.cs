@@ -198,6 +198,17 @@ namespace Tests.InShip
         }
 
         [Fact]
+        public void ClonedDocumentKeepsItsOwnFileName()   // Upsfreightship's Documents
+        {
+            var document = new DocumentInfo { FileName = "bol.pdf" };
+            var copy = (DocumentInfo)document.Clone();
+            copy.FileName = "label.pdf";
+
+            Assert.Equal("bol.pdf", document.FileName);
+            Assert.Equal("label.pdf", copy.FileName);
+        }
+
+        [Fact]
         public void CancelPickup_RequestWellFormedAndCarrierFaultBecomesError()
         {
             using (var server = new CarrierServer())

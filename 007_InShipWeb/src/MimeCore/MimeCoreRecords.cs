@@ -270,7 +270,11 @@ namespace MimeCore
         /// <returns>A copy of this object.</returns>
         public Object Clone()
         {
-            return this.MemberwiseClone();
+            ParcelOptions copy = (ParcelOptions)this.MemberwiseClone();
+            copy.label = new TextBuffer();
+            copy.label.CopyFrom(this.label);
+            copy.memo = new TextBuffer(this.memo.q());
+            return copy;
         }
 	}
 
