@@ -377,7 +377,15 @@ namespace MimeCore
         /// <returns>A copy of this object.</returns>
         public Object Clone()
         {
-            return this.MemberwiseClone();
+            FormData copy = (FormData)this.MemberwiseClone();
+            copy.contactName = new TextBuffer(this.contactName.q());
+            copy.street = new TextBuffer(this.street.q());
+            copy.city = new TextBuffer(this.city.q());
+            copy.state = new TextBuffer(this.state.q());
+            copy.postalCode = new TextBuffer(this.postalCode.q());
+            copy.country = new TextBuffer(this.country.q());
+            copy.phoneNumber = new TextBuffer(this.phoneNumber.q());
+            return copy;
         }
 	}
 }
