@@ -177,6 +177,31 @@ namespace Tests.DocJobs
         }
 
         [Fact]
+        public void StockMovedBetweenBinsTakesTheCostItsMoveTookWhenAnOlderReceiptIsDatedBeforeIt()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Chain-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            int shelf;
+            using (var db = fx.Connect())
+                shelf = Convert.ToInt32(db.ExecScalar("INSERT INTO tblBin (BinName, LocID, IsActive, IsDefault, IsAvailable) VALUES ('Shelf " + item + "', 10, 1, 0, 1) SELECT IDENT_CURRENT('tblBin')"));
+            var first = Receive(fx, session, item, 10, 2m, DateTime.Today.AddDays(-2));
+            var second = Receive(fx, session, item, 5, 3m, DateTime.Today.AddDays(-1));
+            int move = new AdjustmentService(session).MoveBins(new List<BinMoveDetail> { new BinMoveDetail { LocationRef = new EntityRef { Id = 10 }, ItemRef = new EntityRef { Id = item },
+                FromBinRef = new EntityRef { Id = first.GetReceiverLineItems().Single().Bins.Single().BinRef.Id }, ToBinRef = new EntityRef { Id = shelf },
+                LotOrSerialNo = "", Quantity = 4, Date = DateTime.Today } }).Single();
+            InventoryThreadHelper.RecalcAvailWithParam(item, session);
+            new InventoryLedgerService(session).RecordAll(new AdjustmentService(session).LoadAll(move, true));
+
+            // the second receipt dated before the first: the move takes 4 of it at 3, and the shelf's 4 are worth what it took
+            second.Date = DateTime.Today.AddDays(-3);
+            new ReceiverService(session).Save(second);
+            new InventoryLedgerService(session).UpdateMovementStartDateOnly(second);   // what the save's date change posts with IsSaaS on
+            var moved = new InventoryLedgerService(session).GetStack(item, "", null, move, RecordTypeEnum.Adjustment);
+            Assert.Equal(-12m, moved.Single(r => r.Quantity < 0).ValueAmount);
+            Assert.Equal(12m, moved.Single(r => r.Quantity > 0).ValueAmount);
+        }
+
+        [Fact]
         public void ShipDocLineDeletedLeavesTheNextLineItsFills()
         {
             var session = Session(fx);

@@ -372,7 +372,7 @@ namespace FenneNix
         /// A value adjustment changes the value left of its source when it is made (its own row's date, then its
         /// id): the uses before it take none of its amount. A use finding no stock is costed at the last unit cost
         /// taken and left uncosted. A source that a use of the same document and line feeds (a transfer or move)
-        /// takes that use's unit cost.
+        /// is costed right after that use and takes its unit cost.
         /// </summary>
         internal void Restack(DBConn db, int itemId)
         {
@@ -398,7 +398,10 @@ namespace FenneNix
             var balance = new Dictionary<int, decimal>();
             var worth = new Dictionary<int, decimal>();
             decimal lastUnitCost = 0;
-            var ordered = rows.OrderBy(r => r.MovementStartDate).ThenBy(r => r.Quantity > 0 ? 0 : 1).ThenBy(r => r.Id).ToList();
+            // a source that a use of its document and line feeds comes among the uses of its date, right after that use
+            Func<InventoryLedger, InventoryLedger> fedBy = s => s.Quantity > 0 ? rows.FirstOrDefault(u => u.Quantity < 0 && u.TranType == s.TranType && u.DocNo == s.DocNo
+                                                                                        && u.Ref1 == s.Ref1 && u.Ref2 == s.Ref2 && u.Ref3 == s.Ref3) : null;
+            var ordered = rows.OrderBy(r => r.MovementStartDate).ThenBy(r => r.Quantity > 0 && fedBy(r) == null ? 0 : 1).ThenBy(r => (fedBy(r) ?? r).Id).ThenBy(r => r.Quantity > 0 ? 1 : 0).ToList();
             foreach (var row in ordered)
             {
                 if (row.Quantity > 0)
