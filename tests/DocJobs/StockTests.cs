@@ -202,6 +202,33 @@ namespace Tests.DocJobs
         }
 
         [Fact]
+        public void StockTransferredToAnotherLocationTakesTheCostItLeftWith()
+        {
+            var session = Session(fx);
+            int item = NewPart(fx, session, "Wheel-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Receive(fx, session, item, 10, 2m, DateTime.Today.AddDays(-1));
+            int annex = new LocationService(session).Save(new Location { Name = "Annex " + item, IsActive = true }).Id;
+            var service = new TransferService(session);
+            var transfer = service.Save(new Transfer { IsNew = true, DocNo = new DocNoHelper(session).GetDocNo(true, 0, RecordTypeEnum.Transfer), Date = DateTime.Today,
+                FromLocationRef = new EntityRef { Id = 10 }, ToLocationRef = new EntityRef { Id = annex } });
+            transfer = service.LoadAll(transfer.DocNo);
+            transfer.AppSession = session;
+            transfer.SaveTransferLineItem(transfer.AddTransferLineItem(item), 4);
+            InventoryThreadHelper.RecalcAvailWithParam(item, session);
+            transfer = service.LoadAll(transfer.DocNo, true);
+            var line = (TransferLineItem)transfer.LineItems.Single();
+            var ledger = new InventoryLedgerService(session);
+            ledger.RecordAll(transfer);
+            foreach (var bin in line.ToBins)
+                ledger.Record(transfer, line, bin);   // the to side, as the transfer's fill thread posts it with IsSaaS on
+
+            // the 4 leave the main location at the receipt's 2 and arrive in the annex worth what they took
+            var moved = new InventoryLedgerService(session).GetStack(item, "", null, transfer.DocNo, RecordTypeEnum.Transfer);
+            Assert.Equal(-8m, moved.Single(r => r.Quantity < 0).ValueAmount);
+            Assert.Equal(8m, moved.Single(r => r.Quantity > 0).ValueAmount);
+        }
+
+        [Fact]
         public void ShipDocLineDeletedLeavesTheNextLineItsFills()
         {
             var session = Session(fx);
