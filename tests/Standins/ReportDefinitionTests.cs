@@ -71,6 +71,34 @@ namespace Tests.Standins
         }
 
         [Fact]
+        public void PivotReportFilteredByCustomerWithNoOrdersYet_RunsEmpty()
+        {
+            using (var db = fx.Connect())
+            {
+                // a customer without orders: no pivot values, so the report runs without PIVOT, which the stand-in lacks
+                string name = "Pivot " + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+                db.ExecNonQuery("INSERT INTO Customer (FullName, Name) VALUES ('" + name + "', '" + name + "')");
+                try { new CompanyPrefService(fx.Session()).GetPrefValue("QtyDecimal", typeof(int), 2); } catch (System.NullReferenceException) { }
+                var session = fx.Session();
+                var grouping = new ReportGroupingService(session).BuildDataSources(1);
+                var orders = grouping.DataSources.First(d => d.SourceId == 1);
+
+                var report = new NCReport(session, grouping) { RenderType = ReportRenderTypeEnum.Pivot };
+                report.DataSources.Add(new ReportDataSourceRef { SourceKey = orders.Key });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID", PivotColumn = PivotColumnEnum.Row });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOTranTypeID", PivotColumn = PivotColumnEnum.Pivot });
+                report.Columns.Add(new ReportColumn { ReportDataSourceKey = orders.Key + "?", PropertyName = "SOID", PivotColumn = PivotColumnEnum.Data, SummaryType = ColumnSummaryTypeEnum.Count });
+                report.Filters.Fields.Add(new FilterField { ReportDataSourceKey = orders.Key + "?", PropertyName = "CustomerRef", FilterValueArray = name });
+
+                int rows = 0;
+                using (var reader = report.RunReport(db))
+                    while (reader.Read()) rows++;
+                Assert.Empty(report.PivotCols);
+                Assert.Equal(0, rows);
+            }
+        }
+
+        [Fact]
         public void GroupingWhoseSourceNamesNoTypes_IsListedWithTheOthers()
         {
             int grouping;

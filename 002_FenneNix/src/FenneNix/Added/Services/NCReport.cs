@@ -294,7 +294,8 @@ namespace FenneNix
                 return;
             var q = BuildFrom();
             string expr = "CAST(" + ColumnExpression(q, pivot.ReportDataSourceKey, pivot.PropertyName, pivot.Formula) + " AS nvarchar(255))";
-            string sql = "SELECT DISTINCT " + expr + " AS V FROM " + q.From + " " + string.Join(" ", q.Joins) + BuildWhere(q) + " ORDER BY 1";
+            string where = BuildWhere(q);
+            string sql = "SELECT DISTINCT " + expr + " AS V FROM " + q.From + " " + string.Join(" ", q.Joins) + where + " ORDER BY 1";
             using (var rdr = db.ExecReader(sql))
             {
                 while (rdr.Read())
