@@ -131,7 +131,9 @@ namespace Tests.Web
             Assert.True(track.Success, page);
             string key = (string)JToken.Parse(Get(track.Groups[1].Value).Body);
             for (int i = 0; i < 40 && Get(track.Groups[2].Value + "?key=" + key).Body != "false"; i++) Thread.Sleep(250);
-            Assert.Contains("<th>TrackLotOrSerial</th><td>True</td>", Open("/item/Details/" + item));   // the page reloaded
+            // the job puts its key in the cache only once its task starts, so a check before that already answers false
+            for (int i = 0; i < 40 && !(page = Open("/item/Details/" + item)).Contains("<th>TrackLotOrSerial</th><td>True</td>"); i++) Thread.Sleep(250);
+            Assert.Contains("<th>TrackLotOrSerial</th><td>True</td>", page);   // the page reloaded
 
             // the order's forms are posted in place, answer 1, and the order's page reloaded shows the discount and tax
             string discount = Profile("Discount", "Rate", "10", "IncomeAccountRef", Profile("Account", "AccountType", "Income"));
