@@ -399,15 +399,16 @@ namespace FenneNix
             var worth = new Dictionary<int, decimal>();
             decimal lastUnitCost = 0;
             // a source that a use of its document and line feeds comes among the uses of its date, right after that use
-            Func<InventoryLedger, InventoryLedger> fedBy = s => s.Quantity > 0 ? rows.FirstOrDefault(u => u.Quantity < 0 && u.TranType == s.TranType && u.DocNo == s.DocNo
-                                                                                        && u.Ref1 == (s.TranType == RecordTypeEnum.Transfer ? -s.Ref1 : s.Ref1) && u.Ref2 == s.Ref2 && u.Ref3 == s.Ref3) : null;
+            // (a transfer's to side carries its from side's Ref1 negated)
+            Func<InventoryLedger, InventoryLedger, bool> feeds = (u, s) => u.Quantity < 0 && u.TranType == s.TranType && u.DocNo == s.DocNo
+                                                                          && u.Ref1 == (s.TranType == RecordTypeEnum.Transfer ? -s.Ref1 : s.Ref1) && u.Ref2 == s.Ref2 && u.Ref3 == s.Ref3;
+            Func<InventoryLedger, InventoryLedger> fedBy = s => s.Quantity > 0 ? rows.FirstOrDefault(u => feeds(u, s)) : null;
             var ordered = rows.OrderBy(r => r.MovementStartDate).ThenBy(r => r.Quantity > 0 && fedBy(r) == null ? 0 : 1).ThenBy(r => (fedBy(r) ?? r).Id).ThenBy(r => r.Quantity > 0 ? 1 : 0).ToList();
             foreach (var row in ordered)
             {
                 if (row.Quantity > 0)
                 {
-                    var feeder = ordered.FirstOrDefault(u => u.Quantity < 0 && u.TranType == row.TranType && u.DocNo == row.DocNo
-                                                             && u.Ref1 == (row.TranType == RecordTypeEnum.Transfer ? -row.Ref1 : row.Ref1) && u.Ref2 == row.Ref2 && u.Ref3 == row.Ref3 && u.IsCosted);
+                    var feeder = ordered.FirstOrDefault(u => feeds(u, row) && u.IsCosted);
                     if (feeder != null && feeder.Quantity != 0)
                     {
                         row.ValueAmount = Math.Round(row.Quantity * (feeder.ValueAmount / feeder.Quantity), 5);
